@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+
+namespace torneTo.BAL
+{
+    /// <summary>
+    /// Grammar symbol for a level-three heading. Its children are heading levels four to nine,
+    /// paragraphs and tables.
+    /// </summary>
+    internal class Heading3ProductionSymbol : IHeadingProductionSymbol
+    {
+        XmlNode mNode;
+        string mParentXPath;
+        bool mRemoved;
+        private string mId;
+
+        /// <summary>
+        /// The removed flag is stored for IsRecursive and for the semantics lookup, and each
+        /// instance gets its own GUID Id.
+        /// </summary>
+        internal Heading3ProductionSymbol(XmlNode node, string parentXPath, bool removed)
+        {
+            mNode = node;
+            mParentXPath = parentXPath;
+            mId = Guid.NewGuid().ToString();
+            mRemoved = removed;
+        }
+        public List<SymbolEnums> AllowedChilds
+        {
+            get
+            {
+                // Only strictly deeper levels are listed, so no same-level or higher heading can
+                // nest here.
+                return new List<SymbolEnums>
+                {
+                    SymbolEnums.Heading4,
+                    SymbolEnums.Heading5,
+                    SymbolEnums.Heading6,
+                    SymbolEnums.Heading7,
+                    SymbolEnums.Heading8,
+                    SymbolEnums.Heading9,
+                    SymbolEnums.Paragraph,
+                    SymbolEnums.Table
+                };
+            }
+        }
+
+        public List<SymbolEnums> AllowedTags => null;
+        public Dictionary<string, string> Attributes => null;
+        public List<IIntermediateLang> IntermediateLangsSymbols => WordImportFactory.GetIntermediateLangs(mNode, mParentXPath);
+        /// <summary>
+        /// Recursion follows the removed flag.
+        /// </summary>
+        public bool IsRecursive { get { return mRemoved; } }
+        public bool IsAttribute { get { return false; } }
+        public bool IsTag { get { return true; } }
+        public SymbolEnums Name { get { return SymbolEnums.Heading3; } }
+        /// <summary>
+        /// The removed flag is passed on to the factory along with the node.
+        /// </summary>
+        public List<ISymantic> SymanticSymbols { get { return WordImportFactory.GetSymantics(mNode, mRemoved); } }
+        /// <summary>
+        /// For example, parent "/Headings" gives "/Headings/Heading3".
+        /// </summary>
+        public string Value { get { return mParentXPath + "/" + SymbolEnums.Heading3.ToString(); } }
+        public string Id { get { return mId; } }
+        public List<ISyntax> SyntaxSymbols { get { return WordImportFactory.GetSyntaxSymbols(mNode); } }
+        public List<ProductionRules> GeProductionSymbols()
+        {
+            return new List<ProductionRules>
+                {
+                    new ProductionRules
+                        {
+                            this
+                        },
+
+                };
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+
+namespace torneTo.BAL
+{
+    /// <summary>
+    /// Grammar symbol for the deepest heading level. It allows no heading children, only paragraphs
+    /// and tables.
+    /// </summary>
+    internal class Heading9ProductionSymbol : IHeadingProductionSymbol
+    {
+        XmlNode mNode;
+        string mParentXPath;
+        bool mRemoved;
+        private string mId;
+
+        /// <summary>
+        /// The removed flag is stored for IsRecursive and the semantics lookup, and each instance
+        /// gets a new GUID Id.
+        /// </summary>
+        internal Heading9ProductionSymbol(XmlNode node, string parentXPath, bool removed)
+        {
+            mNode = node;
+            mParentXPath = parentXPath;
+            mId = Guid.NewGuid().ToString();
+            mRemoved = removed;
+        }
+        public List<SymbolEnums> AllowedChilds
+        {
+            get
+            {
+                // No heading is listed because no level below nine exists.
+                return new List<SymbolEnums>
+                {
+                    SymbolEnums.Paragraph,
+                    SymbolEnums.Table
+                };
+            }
+        }
+
+        public List<SymbolEnums> AllowedTags => null;
+        public Dictionary<string, string> Attributes => null;
+        public List<IIntermediateLang> IntermediateLangsSymbols => WordImportFactory.GetIntermediateLangs(mNode, mParentXPath);
+        /// <summary>
+        /// Recursion follows the removed flag.
+        /// </summary>
+        public bool IsRecursive { get { return mRemoved; } }
+        public bool IsAttribute { get { return false; } }
+        public bool IsTag { get { return true; } }
+        public SymbolEnums Name { get { return SymbolEnums.Heading9; } }
+        /// <summary>
+        /// The removed flag is passed on to the factory.
+        /// </summary>
+        public List<ISymantic> SymanticSymbols { get { return WordImportFactory.GetSymantics(mNode, mRemoved); } }
+        /// <summary>
+        /// For example, parent "/Headings" gives "/Headings/Heading9".
+        /// </summary>
+        public string Value { get { return mParentXPath + "/" + SymbolEnums.Heading9.ToString(); } }
+        public string Id { get { return mId; } }
+        public List<ISyntax> SyntaxSymbols { get { return WordImportFactory.GetSyntaxSymbols(mNode); } }
+        public List<ProductionRules> GeProductionSymbols()
+        {
+            return new List<ProductionRules>
+                {
+                    new ProductionRules
+                        {
+                            this
+                        },
+
+                };
+        }
+    }
+}

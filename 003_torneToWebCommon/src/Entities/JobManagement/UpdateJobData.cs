@@ -1,0 +1,23 @@
+namespace torneTo.Web.Common.Entities.JobManagement
+{
+    /// <summary>
+    /// Job request for updating metadata such as the description and tags, with old and new values.
+    /// </summary>
+    public class UpdateJobData
+    {
+        public string Description { get; set; }
+        public string Tags { get; set; }
+        public string Type { get; set; }
+        public string RelServerPath { get; set; }
+        public string ParentFolderPath { get; set; }
+        public string OldValue { get; set; }
+        public string NewValue { get; set; }
+        public string Operation { get; set; }
+        public string Component { get; set; }
+        public string AccessTokenKey { get; set; }
+        public string OperationStatus { get; set; }
+        public string Result { get; set; }
+        public bool IsFolder { get; set; }
+        public bool WithWorkItemId { get; set; }
+    }
+}

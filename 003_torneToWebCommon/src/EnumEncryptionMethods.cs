@@ -1,0 +1,11 @@
+namespace torneTo.Web.Common
+{
+    public enum EnumEncryptionMethods
+    {
+        /// <summary>
+        /// SHA256 is a one-way hash. Only AES256 output can be decrypted.
+        /// </summary>
+        SHA256,
+        AES256
+    }
+}

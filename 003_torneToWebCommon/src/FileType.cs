@@ -1,0 +1,30 @@
+namespace torneTo.Web.Common
+{
+    public enum FileType
+    {
+        Simulation = 0,
+        Scenario = 1,
+        Diagram = 2,
+        Baselining = 3,
+        Traceability = 4,
+        Usecase = 5,
+        ReviewManagement = 6,
+        VstsQueriesSmartReport = 7,
+        VstsBacklogsSmartReport = 8,
+        VstsTestPlanSmartReport = 9,
+        QWizard = 10,
+        Reporting = 11,
+        SmartNote = 12,
+        SmartDocs = 13,
+        AliceBot = 14,
+        VersionManagement = 15,
+        Word = 16,
+        Excel = 17,
+        VariantManagement = 18,
+        /// <summary>
+        /// None is 19, not 0, so default(FileType) is Simulation. New members need explicit values
+        /// that clash with none of these.
+        /// </summary>
+        None = 19
+    }
+}

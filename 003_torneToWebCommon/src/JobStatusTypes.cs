@@ -1,0 +1,14 @@
+namespace torneTo.Web.Common
+{
+    public enum JobStatusTypes
+    {
+        /// <summary>
+        /// Success is 0, so an unset status reads as Success.
+        /// </summary>
+        Success = 0,
+
+        Failed = 1,
+
+        Aborted = 2
+    }
+}

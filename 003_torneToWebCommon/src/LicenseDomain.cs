@@ -1,0 +1,23 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace torneTo.Web.Common
+{
+    [Serializable]
+    [DataContract(Name = "licenseDomain", Namespace = "")]
+    public enum LicenseDomain
+    {
+        /// <summary>
+        /// EnumMember without a Value serializes the member name, so renaming a member changes the
+        /// wire form.
+        /// </summary>
+        [EnumMember]
+        None = 0,
+        [EnumMember]
+        MR4devOps = 1,
+        [EnumMember]
+        AzureMarketplace = 2,
+        [EnumMember]
+        VSMarketplace = 3
+    }
+}

@@ -1,0 +1,39 @@
+namespace torneTo.Web.Common
+{
+	public enum LinkExceptionType
+	{
+		#region Members
+
+		/// <summary>
+		/// Other is 0, so an unset value reads as Other. Codes 1 to 12 are distinct, not
+		/// combinable.
+		/// </summary>
+		Other = 0,
+
+		LinkNotFound = 1,
+
+		AddLinkCannotLinkToSelf = 2,
+
+		AddLinkDisabledType = 3,
+
+		AddLinkCircularity = 4,
+
+		AddLinkExtraParent = 5,
+
+		AddLinkChildIsAncestor = 6,
+
+		AddLinkAlreadyExists = 7,
+
+		AddLinkMaxDepthExceeded = 8,
+
+		DeleteLinkLocked = 9,
+
+		Unauthorized = 10,
+
+		LinkTypeNotFound = 11,
+
+		AddLinkLimitExceeded = 12
+
+		#endregion
+	}
+}

@@ -1,0 +1,17 @@
+namespace torneTo.Web.Common
+{
+    public enum MatchLinkTimeToFileCreationTime
+    {
+        /// <summary>
+        /// Values start at 1, so default 0 names no member.
+        /// </summary>
+        CompareBoth = 1,
+
+        ComapareFirst = 2,
+
+        CompareSecond = 3,
+
+        DonotCompareBoth = 4,
+
+    }
+}

@@ -1,0 +1,19 @@
+namespace torneTo.Web.Common
+{
+    public enum ModuleType
+    {
+        /// <summary>
+        /// The names equal the SettingConstants strings, and the implicit values run 0 to 4.
+        /// </summary>
+        BaselineSettings,
+
+        GeneralSettings,
+
+        ReviewManagementSettings,
+
+        SmartDocsSettings,
+
+        VersionPackageSettings
+
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Web.Services;
+
+namespace torneTo.Web.Common
+{
+    /// <summary>
+    /// Represents the Collection of Report link parameters.
+    /// </summary>
+    [CollectionDataContract(Name = "ReportWorkItemParametersCollection", Namespace = "")]
+    [Serializable]
+    public class ReportLinkParametersCollection : List<GetLinkParameters>
+    {
+    }
+}

@@ -1,0 +1,18 @@
+namespace torneTo.Web.Common
+{
+    public enum ResponseState
+    {
+        /// <summary>
+        /// Approved is 0, so an unset response reads as Approved, not NotRated.
+        /// </summary>
+        Approved = 0,
+
+        Rejected = 1,
+
+        NotRated = 2,
+
+        Comment = 3,
+
+        TextComment = 4
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+namespace torneTo.Web.Services
+{
+  /// <summary>
+  /// The empty namespace keeps the serialized collection element unqualified.
+  /// </summary>
+  [CollectionDataContract(Name = "projectFolderCollection", Namespace = "")]
+  public class ProjectFolderCollection : List<ProjectFolder> { }
+}

@@ -1,0 +1,20 @@
+using System.Web;
+using System.Web.Mvc;
+using System.Windows;
+using torneTo.Web.UI.Controllers;
+using torneTo.Web.Common; 
+using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Controls.HtmlHelpers; 
+using System.Web.Services;
+using System.Web.UI;
+using KendoUIWebUI.Models;
+using Kendo.Mvc.Extensions;
+using Kendo.Mvc.UI; 
+using BRName = torneTo.Web.UI.Models.BaselineReference;
+
+namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
+{
+    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, Models.Interfaces.IBaselineComponent, IVersionable
+    {
+    }
+}

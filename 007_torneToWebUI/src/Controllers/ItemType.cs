@@ -1,0 +1,31 @@
+using torneTo.Biz;
+using torneTo.DdlDataService.Core.Enumerations;
+using torneTo.Messages;
+using torneTo.Security;
+using torneTo.Services;
+using torneTo.Web.Common.Hubs;
+using torneTo.Web.UI.Controls.HtmlHelpers;
+using torneTo.Web.UI.Controls.Triumph;
+using torneTo.Web.UI.Extensions;
+using torneTo.Web.UI.ModelBinders;
+using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Models.ICMSDrill;
+using torneTo.Web.UI.ViewModels;
+using log4net;
+using Syncfusion.XlsIO;
+using System.Linq.Expressions;
+using System.Net.Http;
+using System.Web.Mvc;
+
+namespace torneTo.Web.UI.Controllers {
+	/// <summary>
+	/// Holds a single process-wide marker shared by every request; assigning Folder changes it for
+	/// all callers, since it is static and not per instance.
+	/// </summary>
+	public class ItemType {
+		/// <summary>
+		/// Typed as object, so any value can be stored; it stays null until some code assigns it.
+		/// </summary>
+		public static object Folder { get; set; }
+	}
+}

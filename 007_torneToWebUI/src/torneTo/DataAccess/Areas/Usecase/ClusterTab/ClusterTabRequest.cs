@@ -1,0 +1,3 @@
+namespace torneTo.DataAccess.Areas.Usecase.ClusterTab
+{
+}
