@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="torneTo.Web.UI.MvcApplication" Language="C#" %>

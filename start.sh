@@ -1,0 +1,67 @@
+#!/usr/bin/env bash
+# Starts the program on this machine: redis-server, the services web app (006) and the UI web app (007),
+# each under fastcgi-mono-server4 behind nginx on 127.0.0.1. `./start.sh stop` stops what it started.
+# Build first (see README.md). Logs and pid files go to .run/.
+set -u
+ROOT=$(cd "$(dirname "$0")" && pwd)
+RUN="$ROOT/.run"
+UI_PORT=${UI_PORT:-8080}
+SERVICES_PORT=${SERVICES_PORT:-8081}
+UI_FCGI=9080
+SERVICES_FCGI=9081
+REDIS_PORT=6379
+export MONO_IOMAP=all
+
+stop() {
+  [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null
+  for p in "$RUN"/*.pid; do
+    [ -f "$p" ] || continue
+    case "$p" in *nginx.pid) ;; *) kill "$(cat "$p")" 2>/dev/null ;; esac
+    rm -f "$p"
+  done
+  redis-cli -p $REDIS_PORT shutdown nosave >/dev/null 2>&1 || true
+}
+
+if [ "${1:-}" = stop ]; then stop; echo "stopped"; exit 0; fi
+stop
+mkdir -p "$RUN"
+
+redis-server --port $REDIS_PORT --bind 127.0.0.1 --save "" --daemonize yes --pidfile "$RUN/redis.pid" --logfile "$RUN/redis.log"
+
+start_app() { # name webroot fastcgi-port
+  (cd "$2" && nohup fastcgi-mono-server4 /applications=/:"$2" /socket=tcp:127.0.0.1:"$3" /printlog=false \
+     > "$RUN/$1.log" 2>&1 & echo $! > "$RUN/$1.pid")
+}
+start_app services "$ROOT/006_torneToWebServices" $SERVICES_FCGI
+start_app ui "$ROOT/007_torneToWebUI" $UI_FCGI
+
+server_block() { # port webroot fastcgi-port
+  cat <<CONF
+  server {
+    listen 127.0.0.1:$1;
+    root $2;
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:$3;
+      fastcgi_read_timeout 300;
+    }
+  }
+CONF
+}
+cat > "$RUN/nginx.conf" <<CONF
+pid $RUN/nginx.pid;
+error_log $RUN/nginx-error.log;
+events {}
+http {
+  access_log $RUN/nginx-access.log;
+  client_max_body_size 100m;
+$(server_block $UI_PORT "$ROOT/007_torneToWebUI" $UI_FCGI)
+$(server_block $SERVICES_PORT "$ROOT/006_torneToWebServices" $SERVICES_FCGI)
+}
+CONF
+nginx -c "$RUN/nginx.conf"
+
+echo "UI:       http://127.0.0.1:$UI_PORT/"
+echo "Services: http://127.0.0.1:$SERVICES_PORT/"
