@@ -1,5 +1,3 @@
-using System.Web.Optimization;
-using Microsoft.Ajax.Utilities;
 
 namespace torneTo.Web.UI.Models
 {

@@ -1,0 +1,26 @@
+using System.Web.Mvc;
+
+namespace torneTo.Web.UI.Areas.Simulation
+{
+    public class SimulationAreaRegistration : AreaRegistration
+    {
+        public override string AreaName
+        {
+            get
+            {
+                return "Simulation";
+            }
+        }
+
+        public override void RegisterArea(AreaRegistrationContext context)
+        {
+            // The simulation module is FormJS (views under ~/Areas/Simulation/Views/FormJS); only its namespace is matched.
+            context.MapRoute(
+                "Simulation_default",
+                "Simulation/{controller}/{action}/{id}",
+                new { area = "Simulation", controller = "FormJS", action = "Index", id = UrlParameter.Optional },
+                new string[] { "torneTo.Web.UI.Simulation.Controllers" }
+            );
+        }
+    }
+}
