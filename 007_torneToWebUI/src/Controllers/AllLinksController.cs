@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Helpers.Themes;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using Kendo.Mvc.UI;

@@ -22,7 +22,6 @@ using System.Web.Mvc;
 using Kendo.Mvc.UI;
 using System.Threading;
 using Syncfusion.HtmlConverter;
-using Syncfusion.Pdf;
 using Syncfusion.XlsIO;
 
 namespace torneTo.Web.UI.Controllers

@@ -1,12 +1,7 @@
-using torneTo.Notification;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.UI.Controls.HtmlHelpers;
-using torneTo.Web.UI.Controls.HtmlHelpers.InfoCaptureControl;
-using torneTo.Web.UI.Controls.HtmlHelpers.ListView;
 using torneTo.Web.UI.Utilities;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Utilities.Storage;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
 using Newtonsoft.Json;

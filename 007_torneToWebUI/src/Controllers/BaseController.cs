@@ -11,17 +11,12 @@ using torneTo.Web.Common.Entities.Alice;
 using torneTo.Web.UI.Models;
 
 using static System.String;
-using torneTo.Web.UI.Controls.Mvc.Interfaces;
 using System.Net.Http;
 using System.ServiceModel.Security;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using System.Net.Http.Formatting;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.CloudStorage.Services.DBAccess;
 using System.Web.WebPages;
-using static torneTo.Web.UI.Models.Enums;
 
 namespace torneTo.Web.UI.Controllers
 {

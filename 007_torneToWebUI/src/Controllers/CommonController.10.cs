@@ -1,10 +1,6 @@
-using AngleSharp.Html;
 using HtmlAgilityPack;
 using torneTo.Web.Common;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Resources;
-using torneTo.Web.UI.Traceability.Models;
 using Kendo.Mvc.Extensions;
 using Newtonsoft.Json;
 using System;
@@ -24,9 +20,8 @@ using System.Threading.Tasks;
 
 namespace torneTo.Web.UI.Controllers
 {
-    public class CommonController : BaseController
+    public partial class CommonController : BaseController
     {
-        private ExceptionDetails mLastExceptionOccured;
 
         public JsonResult GetWorkItemTypesAndLinkDetails()
         {

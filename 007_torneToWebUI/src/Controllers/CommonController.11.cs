@@ -1,8 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Models.JQX_TemplateDropDown;
-using torneTo.Web.UI.Traceability.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using System.Configuration;
 using System.Web;
 
 using torneTo.Web.UI.Models;
-using Kendo.Mvc.UI.Fluent;
 using Kendo.Mvc.UI;
 using torneTo.Web.Common;
 using System.Reflection;
@@ -18,7 +17,7 @@ using System.Linq;
 
 namespace torneTo.Web.UI.Controllers
 {
-    public class CommonController : BaseController
+    public partial class CommonController : BaseController
     {
 
         public ActionResult TestCasesPlugin(String containerId, string componentName)

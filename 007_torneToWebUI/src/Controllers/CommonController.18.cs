@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.ServiceModel.Syndication;
 using System.Web.Mvc;
 using torneTo.Web.UI.RequirementToolKit.Models;
-using torneTo.Web.UI.RequirementToolKit.ViewModels;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.SyncFusion;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using torneTo.Web.Common.Utility;
@@ -18,8 +16,6 @@ using System.Web;
 using System.Web.Configuration;
 using torneTo.Web.Common.MongoDB;
 using System.Linq;
-using torneTo.Web.UI.Service;
-using torneTo.Web.UI.Helpers;
 using System.Globalization;
 
 namespace torneTo.Web.UI.Controllers

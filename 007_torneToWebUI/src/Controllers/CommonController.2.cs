@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Web.Mvc;
 using Newtonsoft.Json;
 using System.Configuration;
+using ProjecBasedDataInfo = torneTo.Web.UI.Models.ProjecBasedDataInfo;
 
 namespace torneTo.Web.UI.Controllers
 {

@@ -1,5 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.UI.Controls;
 using torneTo.Web.UI.RequirementToolKit.Controllers;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using Microsoft.ApplicationInsights;
@@ -17,7 +16,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using torneTo.Web.Common.Utilities;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using StackExchange.Redis;
 using System.Reflection;
 

@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Properties;
 using Newtonsoft.Json;
 
 using System.Configuration;
@@ -18,10 +17,9 @@ namespace torneTo.Web.UI.Controllers
     /// Serves the dialog fragments for package, test configuration and version management, and gets
     /// template content from the backend resource service.
     /// </summary>
-    public class CommonController : BaseController
+    public partial class CommonController : BaseController
     {
         #region Private Members
-        private ExceptionDetails mLastExceptionOccured = null;
         #endregion
 
         #region Package Management

@@ -24,7 +24,6 @@ using System.Net.Http.Formatting;
 using System.Security.Cryptography;
 using System.Web.Helpers;
 using System.Web.Http;
-using torneTo.Web.UI.Models.Generic.Project;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 

@@ -15,11 +15,7 @@ using System.Threading.Tasks;
 using System.Net.Http.Formatting;
 using System.Web;
 using System.Web.Mvc;
-using torneTo.Web.UI.Helpers;
 using System.Text.RegularExpressions;
-using static torneTo.Web.UI.Models.UIConstants;
-using static torneTo.Web.UI.Models.HelperClass;
-using static torneTo.Web.UI.Models.UIUtility;
 
 namespace torneTo.Web.UI.Controllers
 {

@@ -4,10 +4,7 @@ using System.Web;
 using System.Web.Configuration;
 using System.Web.Mvc;
 using torneTo.Web.Common;
-using torneTo.Web.UI.Controls;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using torneTo.Web.UI.Models;
-using RedDog.Storage.Model;
 using System.Text;
 using torneTo.Web.UI.Controllers;
 using System.Xml.Serialization;
@@ -16,15 +13,8 @@ using Microsoft.Owin.Security;
 using System.Security.Claims;
 using System.Net.Http.Headers;
 using System.Web.Script.Serialization;
-using PerceptiveMCAPI.Models;
-using Extensions;
-using Syncfusion.DocIO.DLS;
-using Syncfusion.DocIO;
 using Syncfusion.HtmlConverter;
-using Syncfusion.Pdf;
-using Syncfusion.Presentation;
 using Syncfusion.XlsIO;
-using SLib;
 using System.IO;
 
 namespace torneTo.Web.UI.Controllers

@@ -14,17 +14,12 @@ using System.Threading.Tasks;
 using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.ExportExcel;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Models.AccountModels;
-using torneTo.Web.UI.Models.ClassifierManager;
 using torneTo.Web.UI.Models.JQX_QueryDropDown;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.OpenIdConnect;
-using torneTo.Web.UI.Utility;
 using System.Configuration;
-using torneTo.Web.UI.Models.ProjectManager;
 using System.Threading;
 
 #endregion Using Nmespaces

@@ -22,12 +22,10 @@ using Kendo.Mvc.Extensions;
 
 namespace torneTo.Web.UI.Controllers
 {
-    public class CommonController : BaseController
+    public partial class CommonController : BaseController
     {
         #region Declarations
 
-        private const string WorkItemSearchType = "torneToWebTfsWorkItem";
-        private const string CONST_GETTING_STATES_ERROR = "Some error occurred in getting work item states. (see logs for error details). Please refresh to continue.";
 
         #endregion
 

@@ -4,12 +4,7 @@ using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RequestParameters;
 using torneTo.Web.Common.Entities.ResponseEntities;
 #region references
-using torneTo.Web.UI.CanvasTaskboard.Bridge;
-using torneTo.Web.UI.HtmlHelpers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.RequirementToolKit.Bridge;
-using torneTo.Web.UI.RequirementToolKit.Common.Enums;
-using torneTo.Web.UI.RequirementToolKit.Enums;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using torneTo.Web.UI.Utilities;
 using log4net;
@@ -31,7 +26,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-using torneTo.Web.UI.RequirementToolKit.Utilities;
 using torneTo.Web.UI.RequirementToolKit.Controllers;
 #endregion
 

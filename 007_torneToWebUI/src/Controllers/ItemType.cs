@@ -1,16 +1,5 @@
-using torneTo.Biz;
-using torneTo.DdlDataService.Core.Enumerations;
-using torneTo.Messages;
-using torneTo.Security;
-using torneTo.Services;
 using torneTo.Web.Common.Hubs;
-using torneTo.Web.UI.Controls.HtmlHelpers;
-using torneTo.Web.UI.Controls.Triumph;
-using torneTo.Web.UI.Extensions;
-using torneTo.Web.UI.ModelBinders;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Models.ICMSDrill;
-using torneTo.Web.UI.ViewModels;
 using log4net;
 using Syncfusion.XlsIO;
 using System.Linq.Expressions;

@@ -10,11 +10,7 @@ using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.Common.MessageQueue;
 using torneTo.Web.Services;
-using torneTo.Web.UI.ActionFilters;
-using torneTo.Web.UI.CustomExceptions;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.ServiceInteraction;
-using torneTo.Web.UI.Hubs;
 using System.Web.Security;
 using torneTo.Web.UI.Utilities;
 

@@ -17,8 +17,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Adapters;
-using torneTo.Web.UI.Contracts;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using torneTo.Web.UI.Models;
 using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using Microsoft.Owin.Security;

@@ -13,7 +13,6 @@ using System.Web;
 using System.Net.Http;
 using System.Web.Script.Serialization;
 using torneTo.Web.Common;
-using torneTo.Web.UI.Controllers.Filters;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using torneTo.Web.Common.CloudExtensions;

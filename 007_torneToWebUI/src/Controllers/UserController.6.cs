@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using torneTo.Web.Common;
-using torneTo.Web.UI.Common;
-using torneTo.Web.UI.Common.Extensions;
 using torneTo.Web.UI.Models;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;

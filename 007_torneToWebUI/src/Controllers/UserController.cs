@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Utility;
 using torneTo.Web.Common.Entities.Alice;
 using System.Configuration;
 using System.Net.Http;

@@ -20,7 +20,6 @@ using Newtonsoft.Json;
 using System.Configuration;
 using IjnRequestContext = Microsoft.IJobNotification.WebApi.RequestContext;
 using IjnWebApiClient = Microsoft.IJobNotification.WebApi.DefaultIJobNotificationWebApiClient;
-using Microsoft.IJobNotification.WebApi;
 
 namespace torneTo.Web.UI.Controllers
 {

@@ -7,23 +7,12 @@ namespace torneTo.Web.UI.Controllers
     using Common;
     using torneTo.Web.UI.Models;
     using torneTo.Web.UI.Models.Interfaces;
-    using torneTo.Web.UI.Models.WITEdit;
-    using torneTo.Web.UI.Models.WITLink;
-    using torneTo.Web.UI.Areas.VersionPackages.Builder;
     using torneTo.Web.UI.Areas.VersionPackages.Controllers;
-    using torneTo.Web.UI.Models.EDIT;
-    using torneTo.Web.UI.Models.EDIT.Project;
-    using torneTo.Web.UI.Models.HTML;
-    using torneTo.Web.UI.Models.Job;
     using torneTo.Web.Common;
     using log4net;
-    using StreamXLS;
     using System.Web;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
-    using torneTo.Web.UI.Models.PPT;
-    using DocIO.Tables;
-    using DocIO.DLS;
 
 
     public partial class VSOTorneTo4TFSController : BaseController, ISmartReportGenerator, ICopyWorkItem, IWIManagment, IJobManagement, ICopyTestPlan

@@ -5,24 +5,16 @@ using System.Linq;
 using System.Net.Http;
 using System.Xml.Linq;
 using Newtonsoft.Json;
-using System.Data.Entity;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.ServiceModel;
 
 using torneTo.Web.Common;
-using torneTo.Web.UI.Enums;
-using torneTo.Web.UI.ViewModels;
 using torneTo.Web.Common.Interface;
-using torneTo.Web.UI.Jobs.Models;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 
 using Newtonsoft.Json.Linq;
-using torneTo.Web.UI.Export;
-using torneTo.Web.UI.Controllers.Base;
 using System.Configuration;
 using log4net;
-using static torneTo.Web.UI.Enums.TorneTo;
 
 namespace torneTo.Web.UI.Controllers
 {

@@ -1,5 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.RequirementToolKit.Controllers;
@@ -19,7 +18,6 @@ namespace torneTo.Web.UI.Controllers
         /// <summary>
         /// Controller lvl properties
         /// </summary>
-        public WorkItemInfoCollection VSOWorkItemInfoCollection { get; set; }
 
         /// <summary>
         /// Entry to admin setting

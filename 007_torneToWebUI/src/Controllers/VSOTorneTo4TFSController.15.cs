@@ -10,7 +10,6 @@ using torneTo.Web.Common.Mongo.ACModels;
 using torneTo.Web.Common.Project;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.Secure;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
@@ -28,7 +27,6 @@ namespace torneTo.Web.UI.Controllers
         /// error body, and read by CopyTestPlan after the copy call returns. CopyTestPlanService
         /// clears it first, so it only reflects that call.
         /// </summary>
-        private ExceptionDetails mLastExceptionOccured;
         #region IJobManagement
 
         /// <summary>

@@ -6,8 +6,6 @@ using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using SF.Helpers.Models.Constants;
-using SF.Helpers.Models.TFSApis;
 using HtmlAgilityPack;
 using torneTo.Web.UI;
 using System.IO.Compression;

@@ -10,10 +10,7 @@ using System.Reflection;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.Areas.ioGenerator.Properties;
 using Microsoft.Azure;
-using torneTo.Web.UI.Helpers;
-using torneTo.Web.UI.Models.InterfaceTraceability;
 using Newtonsoft.Json;
 using torneTo.Web.Common.Models;
 

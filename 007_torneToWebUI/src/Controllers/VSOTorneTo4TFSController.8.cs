@@ -1,4 +1,3 @@
-using torneTo.Web.Framework;
 using System.Security.Principal;
 using System;
 using System.Linq;
@@ -13,27 +12,20 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web.Configuration;
 using System.Configuration;
-using torneTo.Web.UI.Models.ViewModels;
 using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.Models;
 using torneTo.Web.Common.Extensions;
 using System.Net.Http;
 using Microsoft.VisualStudio.Services.Graph.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
 using Microsoft.VisualStudio.Services.WebApi;
-using torneTo.Web.UI.Areas.Model.Controllers;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
-using torneTo.Web.UI.Controls;
 using Microsoft.TeamFoundation.Core.WebApi.Types;
 using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi;
 using torneTo.Web.UI.Areas.ReviewMngt.Controllers;
 using Microsoft.Extensions.Logging;
-using torneTo.Web.UI.Areas.Macro.Controllers;
-using torneTo.Web.Framework.Models.Constants;
 using torneTo.TFS.Framework.TFSClient;
 using torneTo.TFS.Framework.TFSClient.Extention;
-using Cryptography;
-using torneTo.Web.RequirementsDiscussion.Areas.RequirementsDiscussion.Controllers;
 
 namespace torneTo.Web.UI.Controllers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Web.Mvc;
-using torneTo.Web.UI.Controls;
 using System.Collections.Generic;
 using System.Web;
 using torneTo.Web.Common;
@@ -19,7 +18,6 @@ namespace torneTo.Web.UI.Controllers
     public partial class VSOTorneTo4TFSController : BaseController, ISmartReportGenerator, ICopyWorkItem, IWIManagment, IJobManagement, ICopyTestPlan
     {
 
-        private ExceptionDetails mLastExceptionOccured;
 
         /// <summary>
         /// Renders the review request button, passing the client-side element ids, the configured

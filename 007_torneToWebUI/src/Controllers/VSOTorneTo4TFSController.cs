@@ -1,15 +1,10 @@
 using torneTo.Web.Common;
-using torneTo.Web.UI.Cache;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Models.Extensions;
 using torneTo.Web.UI.Models.Interfaces;
 using Kendo.Mvc.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using StackExchange.Redis;
-using Syncfusion.DocIO.DLS;
-using Syncfusion.Pdf;
 using Syncfusion.XlsIO;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
@@ -19,7 +14,6 @@ using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using TestPlanViewModel = torneTo.Web.UI.Models.TestPlanViewModel;
 using TestSuiteViewModel = torneTo.Web.UI.Models.TestSuiteViewModel;
-using Syncfusion.Presentation;
 using Syncfusion.HtmlConverter;
 
 namespace torneTo.Web.UI.Controllers

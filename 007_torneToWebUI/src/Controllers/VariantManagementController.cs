@@ -1,7 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
-using torneTo.Web.UI.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

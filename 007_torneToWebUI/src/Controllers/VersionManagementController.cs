@@ -8,7 +8,6 @@ using System.Net.Http;
 using torneTo.Web.UI.Models;
 using Microsoft.ApplicationInsights.DataContracts;
 using System.Text.RegularExpressions;
-using torneTo.Web.UI.Helpers;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;
 

@@ -1,5 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.UI.Resources;
 using System;
 using System.IO;
 using System.Net;

@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using System.Web;
-using torneTo.Web.UI.Resources;
 
 namespace torneTo.Web.UI.Models
 {

@@ -2,7 +2,6 @@ using System.Runtime.Serialization;
 using System.Web.Mvc;
 using System.Xml.Serialization;
 using torneTo.Web.Common;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using Kendo.Mvc.UI;
 
 namespace torneTo.Web.UI.Models

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.ComponentModel.DataAnnotations;
 using torneTo.Web.UI.Resources;
-using torneTo.Web.UI.ViewModels;
 using System.Web.Mvc;
 using torneTo.Web.Common;
 

@@ -6,7 +6,6 @@ using System.Collections.Concurrent;
 using StackExchange.Redis;
 using System.IO.Compression;
 using System.Collections.Generic;
-using torneTo.Web.Common.Utilities;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json;

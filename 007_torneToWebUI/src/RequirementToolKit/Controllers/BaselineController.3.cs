@@ -18,39 +18,9 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
     /// <summary>
     /// Provides actions for view baselines
     /// </summary>
-    public class BaselineController : BaseController, ISearchableComponent, ICountableComponent, IFileManagement, IWIManagment, IJobManagement, ISmartReportGenerator, IProjectConnection, IBaselineComponent, ICopyWorkItem
+    public partial class BaselineController : BaseController, ISearchableComponent, ICountableComponent, IFileManagement, IWIManagment, IJobManagement, ISmartReportGenerator, IProjectConnection, IBaselineComponent, ICopyWorkItem
     {
 
-        #region CONST
-
-        private const String CONST_BASELINE_TAB_STRING = "BASELINING|RequirementToolkit|Baseline|ViewBaselines|ig-baslining-container|torneTo.Web.Baseline";
-
-        #endregion CONST
-
-        #region Private Properties
-
-        private String ComparedWorkItems { get; set; }
-
-        #endregion
-
-        #region Public Properties
-
-        /// <summary>
-        /// Queried ScItemCollection
-        /// </summary>
-        public Dictionary<string, Dictionary<string, ScItemCollection>> AllBaselines { get; set; }
-
-        /// <summary>
-        /// Gets or Sets Baseline work item id collection.
-        /// </summary>
-        public ScItemCollection BaselineInfoCollection { get; set; }
-
-        /// <summary>
-        /// Relative server path
-        /// </summary>
-        private String RelativeServerPath { get; set; }
-
-        #endregion
         #region Private Method
 
         /// <summary>

@@ -1,7 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Resources;
-using torneTo.Web.UI.SmartReport;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

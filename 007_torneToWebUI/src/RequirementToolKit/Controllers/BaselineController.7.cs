@@ -10,7 +10,6 @@ using torneTo.Web.UI.Models;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using System.Linq;
-using torneTo.Web.UI.RequirementToolKit.Utilities;
 using Newtonsoft.Json;
 using torneTo.Web.UI.Controllers;
 using System.Configuration;

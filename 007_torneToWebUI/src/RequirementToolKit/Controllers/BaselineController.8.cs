@@ -18,20 +18,9 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
     /// Baseline component: answers title search and item counts, and fills the shared file and
     /// work-item hooks, mostly with default Success or Continue results.
     /// </summary>
-    public class BaselineController : BaseController, ISearchableComponent, ICountableComponent, IFileManagement, IWIManagment,
+    public partial class BaselineController : BaseController, ISearchableComponent, ICountableComponent, IFileManagement, IWIManagment,
         IJobManagement, ISmartReportGenerator, IProjectConnection,IBaselineComponent, ICopyWorkItem
     {
-        /// <summary>
-        /// Baselines grouped first by account key (server URL plus "/" plus collection name) and
-        /// then by project key (project URI with the team name appended when one is set). Search
-        /// and the file collection only read an entry when both keys are present.
-        /// </summary>
-        public Dictionary<string,Dictionary<string, ScItemCollection>> AllBaselines { get; set; }
-        /// <summary>
-        /// Latest baseline list taken from a finished background job or handed back by the folder
-        /// explorer; BeforePopulateFolderExplorer returns it as its payload.
-        /// </summary>
-        public ScItemCollection BaselineInfoCollection { get; set; }
 
         #region Commmon Methods For Baseline Inventory
         /// <summary>

@@ -1,10 +1,7 @@
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Filters;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.RequirementToolKit.Helpers;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using System;
 using System.Collections.Generic;
@@ -20,14 +17,7 @@ using System.Web.Http;
 using System.Web.Mvc;
 using Newtonsoft.Json;
 #region Syncfusion NameSpace
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Parsing;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.Drawing;
-using Syncfusion.Pdf.Grid;
 using Syncfusion.XlsIO;
-using Syncfusion.DocIO;
-using Syncfusion.DocIO.DLS;
 #endregion
 
 namespace torneTo.Web.UI.RequirementToolKit.Controllers

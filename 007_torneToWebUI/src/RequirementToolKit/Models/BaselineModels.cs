@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Utilities;
 using Newtonsoft.Json;

@@ -1,7 +1,4 @@
-using BusinessLogic.Managers;
 using torneTo.Web.Common;
-using EntitiesBusinessProcessModel;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using System;
@@ -12,20 +9,15 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
-using torneTo.Web.UI.Helpers.Constant;
 using Kendo.Mvc.UI;
-using torneTo.Web.Storage.Models;
 using Newtonsoft.Json;
 using Enum = System.Enum;
 using Path = System.IO.Path;
 using File = System.IO.File;
 using System.Security.Policy;
 using torneTo.Web.UI.Controllers;
-using Ionic.Zip;
-using WMLib;
 using Newtonsoft.Json.Linq;
 using Kendo.Mvc.Extensions;
-using EntitiesRequirementData;
 
 namespace torneTo.Web.UI.Simulation.Controllers
 {

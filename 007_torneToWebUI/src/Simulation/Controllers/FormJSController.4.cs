@@ -1,12 +1,5 @@
-using Ionic.Zip;
 using torneTo.Web.Common;
-using torneTo.Web.LuceneSearchService;
-using torneTo.Web.Simulation.Models;
-using torneTo.Web.Simulation.Models.Tasks;
-using torneTo.Web.Simulation.Report;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Controls.HtmlHelpers;
-using torneTo.Web.UI.Controls.HtmlHelpers.TreeViewItem;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using Kendo.Mvc.UI;
@@ -15,16 +8,10 @@ using Microsoft.WindowsAzure.Storage.Table;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using RedDog.Storage.Configuration;
-using RedDog.Storage.Tables;
 using SFUtility.Models;
 using SFUtility.SendMeMessages;
 using SFUtility.SmartMeetings;
-using Syncfusion.DocIO;
-using Syncfusion.DocIO.DLS;
 using Syncfusion.HtmlConverter;
-using Syncfusion.Pdf;
-using Syncfusion.Presentation;
 using Syncfusion.XlsIO;
 using System;
 using System.Collections.Concurrent;
@@ -38,10 +25,8 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
-using System.Web.Optimization;
 using System.Web.UI;
 using System.Xml.Serialization;
-using WebMatrix.WebData;
 
 namespace torneTo.Web.UI.Simulation.Controllers
 {

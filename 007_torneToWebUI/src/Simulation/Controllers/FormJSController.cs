@@ -12,7 +12,6 @@ using System.Web;
 using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Handlers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.Simulation.Models;

@@ -7,10 +7,6 @@ using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
-using Syncfusion.Drawing;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Grid;
-using Syncfusion.Pdf.Tables;
 
 namespace torneTo.Web.UI.Simulation.Controllers
 {

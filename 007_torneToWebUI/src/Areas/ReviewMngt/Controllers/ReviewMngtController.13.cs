@@ -12,7 +12,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web.Mvc;
-using torneTo.Web.UI.Helpers;
 using System.Linq.Expressions;
 using System.Globalization;
 using System.Web;

@@ -1,8 +1,6 @@
 #region Includes
 using torneTo.Web.Common;
-using torneTo.Web.UI.Areas.ReviewMngt.DBAccessor;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
-using torneTo.Web.UI.Areas.WorkItemPool.HelperClasses;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
@@ -14,8 +12,6 @@ using System.Globalization;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Graphics;
 using Syncfusion.HtmlConverter;
 using log4net;
 

@@ -15,11 +15,7 @@ using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
-using torneTo.Web.UI.Areas.ReviewMngt.Models.Notifications;
-using torneTo.Web.UI.Areas.CollectionAdminMngt.Models;
 using System.Net;
-using torneTo.Web.UI.Services;
-using torneTo.Web.UI.Models.Configuration;
 using torneTo.Web.UI.Controllers;
 
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers

@@ -1,7 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using Newtonsoft.Json;

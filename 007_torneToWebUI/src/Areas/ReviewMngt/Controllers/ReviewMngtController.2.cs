@@ -8,8 +8,7 @@ using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Controllers;
 using System.Net.Http;
-using torneTo.Web.UI.Filters;
-using static torneTo.Web.UI.Models.JQX_QueryDropDown;
+using torneTo.Web.UI.Models.JQX_QueryDropDown;
 
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 {

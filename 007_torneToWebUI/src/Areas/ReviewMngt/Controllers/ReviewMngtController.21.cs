@@ -16,17 +16,13 @@ using torneTo.Web.Common.IndexMngt.Models;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
 using torneTo.Web.Common.Security.Token;
-using ManageSmartDocs;
-using torneTo.Web.UI.Api;
 using torneTo.Web.Common.Models;
 using System.Security;
 using System.Web.Http;
 using torneTo.Web.UI.Models.Interfaces;
 using System.Web.Caching;
-using torneTo.Web.UI.Controls.Dashboard;
 using Kendo.Mvc.UI;
 using System.Web.SessionState;
-using Syncfusion.Windows.Presentation;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 

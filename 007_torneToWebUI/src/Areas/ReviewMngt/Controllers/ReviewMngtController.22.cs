@@ -17,7 +17,6 @@ using torneTo.Web.UI.Areas.ReviewMngt.Models;
 using System.Web.Http;
 using System.Web;
 using System.Security.Principal;
-using torneTo.Web.UI.Common;
 
 
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers

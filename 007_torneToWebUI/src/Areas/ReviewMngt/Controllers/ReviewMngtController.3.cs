@@ -1,5 +1,3 @@
-using Syncfusion.Pdf.Parsing;
-using Syncfusion.Presentation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

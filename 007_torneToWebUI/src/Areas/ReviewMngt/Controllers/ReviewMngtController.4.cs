@@ -8,11 +8,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
     using torneTo.Web.UI.Areas.ReviewMngt.Models;
     using torneTo.Web.UI.Controllers;
     using torneTo.Web.UI.Models;
-    using torneTo.Web.UI.Report;
-    using torneTo.Web.UI.ExportHelper;
     using System.Configuration;
-    using torneTo.Web.UI.Areas.ReviewMngt.Models.ReviewMngt;
-    using torneTo.Web.UI.Common;
     using Microsoft.IdentityModel;
     using System.Web.UI;
     using Microsoft.WindowsAzure.Storage.Auth;
@@ -22,8 +18,6 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
     /// </summary>
     public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, Models.Interfaces.IBaselineComponent, IVersionable
     {
-
-        public WorkItemInfoCollection FoundWorkitemInfoCollection { get; set; }
 
         /// <summary>
         /// Prepares the start-review dialog from the admin review rules and the creation limit.

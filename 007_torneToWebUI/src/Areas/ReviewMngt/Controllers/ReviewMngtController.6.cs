@@ -1,13 +1,7 @@
 using torneTo.Web.Common;
-using torneTo.Web.Exceptions;
-using torneTo.Web.UI.Controls.GridCommand;
-using torneTo.Web.UI.Controls.Helpers;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.Models.Navigation;
-using torneTo.Web.UI.Models.ReviewMngt;
 using torneTo.Web.UI.Utilities;
 using Microsoft.IdentityModel;
 using Newtonsoft.Json;
@@ -16,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using static torneTo.Web.UI.Areas.ReviewMngt.Reports.ResponseReportCreator;
 
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 {

@@ -1,16 +1,7 @@
 using torneTo.Web.Common;
-using torneTo.Web.UI.Areas.ISGQuickLinks.Helpers;
-using torneTo.Web.UI.Areas.ISGQuickLinks.Models;
-using torneTo.Web.UI.Areas.ReqQuickLinks.Helpers;
-using torneTo.Web.UI.Areas.ReqQuickLinks.Models;
-using torneTo.Web.UI.Areas.ReviewMngt.Helpers;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
-using torneTo.Web.UI.Areas.WorkItemMngt.Helpers;
-using torneTo.Web.UI.Areas.WorkItemMngt.Models;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Models.ProductManagement;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;

@@ -17,22 +17,6 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
     /// </summary>
     public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, IBaselineComponent, IVersionable
     {
-        const string CONST_MY_REQUESTED_REVIEWS_TEXT = "My Requested Reviews";
-        const string CONST_ASSIGNED_TO_REVIEWS_TEXT = "Reviews Assigned To Me";
-        const string CONST_ASSIGNED_TO_ACTIVE_APPROVALS_TEXT = "Active Approvals";
-        const string CONST_ASSIGNED_TO_COMPLETE_REVIEWS_TEXT = "Completed Reviews";
-
-        /// <summary>
-        /// Each folder path is built from the display texts, so renaming a text also changes the
-        /// folder's path and the folderId derived from it in FolderModel.
-        /// </summary>
-        const string COST_ASSIGN_TO_ME_PATH = "/" + CONST_ASSIGNED_TO_REVIEWS_TEXT;
-        const string COST_MY_REQUEST_REVIEW_ACTIVE_REQUEST_PATH = "/" + CONST_MY_REQUESTED_REVIEWS_TEXT + "/Active Requests";
-        const string COST_MY_REQUEST_REVIEW_CLOSED_REVIEW_PATH = "/" + CONST_MY_REQUESTED_REVIEWS_TEXT + "/Closed Reviews";
-        const string COST_REVIEW_ASSIGN_TO_ME_ACTIVE_REQUEST_PATH = "/" + CONST_ASSIGNED_TO_REVIEWS_TEXT + "/Active Requests";
-        const string COST_REVIEW_ASSIGN_TO_ME_ACTIVE_APPROVAL_PATH = "/" + CONST_ASSIGNED_TO_REVIEWS_TEXT + "/" + CONST_ASSIGNED_TO_ACTIVE_APPROVALS_TEXT;
-        const string COST_REVIEW_ASSIGN_TO_ME_CLOSED_REVIEW_PATH = "/" + CONST_ASSIGNED_TO_REVIEWS_TEXT + "/Closed Reviews";
-        const string COST_REVIEW_ASSIGN_TO_ME_COMPLETE_REVIEW_PATH = "/" + CONST_ASSIGNED_TO_REVIEWS_TEXT + "/" + CONST_ASSIGNED_TO_COMPLETE_REVIEWS_TEXT;
 
         /// <summary>
         /// Adds the user image URL and empty folder.

@@ -13,11 +13,6 @@ using torneTo.Web.Common.CollectionClasses;
 using torneTo.Web.Common.EntityClasses;
 
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
-using torneTo.Web.UI.Models.Helpers;
-using torneTo.Web.UI.Areas.Admin.Models;
-using torneTo.Web.UI.Areas.HomeMngt.Models;
-using torneTo.Web.UI.Areas.Baseline.Models;
-using torneTo.Web.UI.Areas.SmartDocs.Models;
 using torneTo.Web.Common.Constants;
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 {

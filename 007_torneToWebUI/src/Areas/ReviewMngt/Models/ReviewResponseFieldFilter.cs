@@ -1,5 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.UI.Models.ToolTip;
 using System;
 using System.Collections.Generic;
 using System.Linq;

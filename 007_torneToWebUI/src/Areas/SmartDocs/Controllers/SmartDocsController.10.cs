@@ -2,7 +2,6 @@ using HtmlAgilityPack;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using Newtonsoft.Json;

@@ -1,12 +1,8 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.DtoModels;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.Models.SmartDocs;
-using torneTo.Web.UI.Repositories.FileManagement;
-using torneTo.Web.UI.Repositories.SmartDocs;
 using Kendo.Mvc.UI;
 using Newtonsoft.Json;
 using System;

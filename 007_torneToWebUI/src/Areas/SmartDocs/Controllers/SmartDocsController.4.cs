@@ -1,21 +1,12 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.DataModel;
-using torneTo.Web.OOXML.Serializer;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.LicenseManagement;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Models.Attributes;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.Models.SessionExtenders;
-using RedDog.Search.Model;
-using Syncfusion.DocIO;
-using Syncfusion.DocIO.DLS;
 using System;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using torneTo.Web.SmartDocs;
 
 namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 {

@@ -28,18 +28,8 @@ using System.Threading.Tasks;
 using System.Web.Util;
 using System.Web.Mvc;
 using Newtonsoft.Json;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.Pdf.Parsing;
 using Syncfusion.XlsIO;
-using Syncfusion.Presentation;
-using Syncfusion.PresentationToPdfConverter;
-using Syncfusion.XlsIORenderer;
-using Syncfusion.OfficeChartToImageConverter;
-using Syncfusion.Drawing;
-using Syncfusion.OfficeChart;
 using System.Web;
-using Syncfusion.Office;
 using System.ServiceModel.Channels;
 
 #endregion using Directives

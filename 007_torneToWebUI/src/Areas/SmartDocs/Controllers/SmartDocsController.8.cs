@@ -9,8 +9,6 @@ using torneTo.Web.UI.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SFUtility;
-using Syncfusion.DocIO;
-using Syncfusion.DocIO.DLS;
 using System;
 using System.Collections.Generic;
 using System.Linq;

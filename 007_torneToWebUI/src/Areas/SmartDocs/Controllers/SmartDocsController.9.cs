@@ -8,10 +8,7 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.Models.Client;
-using torneTo.Web.UI.Models.ClientServices;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.TFSClient.Connectors.Attributes;
 using torneTo.Web.UI.Utilities;
 using Newtonsoft.Json;
 

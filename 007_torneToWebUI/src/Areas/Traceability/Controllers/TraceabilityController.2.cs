@@ -1,13 +1,10 @@
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Syncfusion.DocIO;
-using Syncfusion.DocIO.DLS;
 using Syncfusion.XlsIO;
 using System;
 using System.Collections.Generic;
@@ -17,7 +14,6 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Mvc;
-using WebGrease.Css.Extensions;
 
 namespace torneTo.Web.UI.Areas.Traceability.Controllers
 {

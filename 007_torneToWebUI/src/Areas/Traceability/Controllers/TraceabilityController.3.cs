@@ -5,7 +5,6 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
     using torneTo.Web.UI.Controllers;
     using torneTo.Web.UI.Models;
     using torneTo.Web.UI.Models.Interfaces;
-    using torneTo.Web.UI.Traceability.Models;
     using System;
     using System.Collections.Generic;
     using System.Configuration;
@@ -19,9 +18,6 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
     using System.Net.Http;
     using System.Web;
     using System.Diagnostics;
-    using Syncfusion.Presentation;
-    using Syncfusion.DocIO.DLS;
-    using Syncfusion.Pdf;
     using Newtonsoft.Json;
     using Syncfusion.XlsIO;
 

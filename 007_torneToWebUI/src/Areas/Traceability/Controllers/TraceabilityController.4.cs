@@ -12,22 +12,15 @@ using System.Configuration;
 using System.Web.UI;
 
 using Syncfusion.XlsIO;
-using Syncfusion.Pdf;
-using Syncfusion.Presentation;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.Providers;
-using torneTo.Web.UI.Utils;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 
 using SFUtility;
 
 using HtmlAgilityPack;
-using torneTo.Web.UI.Controllers.Helpers;
 
 #endregion
 

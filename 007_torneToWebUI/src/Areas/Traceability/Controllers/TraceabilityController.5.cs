@@ -1,10 +1,8 @@
 using torneTo.Web.Common;
-using torneTo.Web.UI.Attributes;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.Utilities;
-using torneTo.Web.UI.Validations;
 using Microsoft.ApplicationInsights;
 using Newtonsoft.Json;
 using System;

@@ -2,7 +2,6 @@ using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.UI.Models.Responses;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,17 +1,10 @@
-using torneTo.ReqTraceService.ServiceContracts.DataContracts;
-using torneTo.ReqTraceService.ServiceContracts.RestDataContracts;
-using torneTo.Utility;
-using torneTo.Utility.StringExtensions;
 using torneTo.Web.Common;
 using torneTo.Web.Common.CustomAttributes;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.UI.Controllers;
-using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.RequirementToolKit.Models;
-using torneTo.Web.UI.TeamServices;
-using Kendo.Mvc.AspNet.Mvc;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;
 using Newtonsoft.Json;

@@ -12,7 +12,6 @@ using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.Common.Entities.DownloadClient;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.DBModel;
 using System.Web.Configuration;
 using System.Xml.Serialization;
 using System.Linq;
@@ -21,9 +20,7 @@ using Microsoft.WindowsAzure.Storage.Auth;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using System.Collections.Concurrent;
-using torneTo.Web.UI.Controls.HtmlHelpers;
 using System.Globalization;
-using torneTo.Web.UI.Infrastructure.RequestHeaderUtil;
 
 namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 {

@@ -1,4 +1,3 @@
-using torneTo.DataAccess.Entities;
 using torneTo.Web.Common.Contracts;
 using torneTo.Web.Common.DominoDataAccess;
 using torneTo.Web.UI.Controllers;

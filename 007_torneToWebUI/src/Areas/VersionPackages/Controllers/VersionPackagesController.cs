@@ -1,21 +1,14 @@
 using System;
 using System.Web.Mvc;
 using torneTo.Web.Common;
-using torneTo.Web.UI.Areas.Copilot.Controllers;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models.Interfaces;
 using Record = torneTo.Web.UI.Models.Record;
-using Torneto.Web.UI.Services;
-using Torneto.Web.UI.Services.Interface;
 using System.Linq;
 using Newtonsoft.Json;
 using Syncfusion.XlsIO;
 using torneTo.Web.UI.Models;
 using System.Web;
-using torneTo.Web.UI.Models.ViewModels;
-using Torneto.Web.UI.Services.Models;
-using torneTo.Web.UI.Enums;
-using torneTo.Web.UI.Helpers;
 
 namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 {
