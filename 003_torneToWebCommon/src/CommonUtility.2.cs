@@ -5,14 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web;
-using Torrarix.Idea;
-using Torrarix.Idea.Contracts;
-using Torrarix.Idea.Helpers;
-using Torrarix.Idea.TFS;
-using torneTo.CodeReview.Contracts;
-using torneTo.Contracts;
-using torneTo.Shared.Contracts.Web;
-using torneTo.Web.Common.Extensions;
 using Newtonsoft.Json;
 
 namespace torneTo.Web.Common

@@ -167,9 +167,17 @@ namespace torneTo.Web.Common
         }
 
         /// <summary>
-        /// Gets capability of partner branding
+        /// Gets capability of partner branding: the states named in the ConfigurationStateFields
+        /// setting (comma separated, e.g. "Embed, OM"), none when the setting is missing or invalid.
         /// </summary>
-        public static ConfigurationStateFields ConfigurationState { get; }
+        public static ConfigurationStateFields ConfigurationState { get; } = ReadConfigurationState();
+
+        private static ConfigurationStateFields ReadConfigurationState()
+        {
+            ConfigurationStateFields state;
+            Enum.TryParse(ConfigurationManager.AppSettings["ConfigurationStateFields"], true, out state);
+            return state;
+        }
 
         /// <summary>
         /// Checks if the passed configuration value is supported
@@ -233,13 +241,13 @@ namespace torneTo.Web.Common
                 {
                     if (!string.IsNullOrEmpty(to))
                     {
-                        emails.Add(new MailboxAddress(to));
+                        emails.Add(MailboxAddress.Parse(to));
                         toEmails += to + ",";
                     }
                 }
 
                 message = new MimeMessage();
-                message.From.Add(new MailboxAddress(smtpSection.From));
+                message.From.Add(MailboxAddress.Parse(smtpSection.From));
                 message.To.AddRange(emails);
                 // The body's media subtype comes from a shared constant, so it must name a valid
                 // subtype such as html, or MimeKit rejects the part.
@@ -256,7 +264,7 @@ namespace torneTo.Web.Common
                         if (!string.IsNullOrEmpty(userInfo.EmailId))
                         {
                             DebugLogger.LogDebug("CC Email ID: " + userInfo.EmailId);
-                            message.Cc.Add(new MailboxAddress(userInfo.EmailId));
+                            message.Cc.Add(MailboxAddress.Parse(userInfo.EmailId));
                         }
                     }
                 }
@@ -268,7 +276,7 @@ namespace torneTo.Web.Common
                         if (!string.IsNullOrEmpty(userInfo.EmailId))
                         {
                             DebugLogger.LogDebug("ReplyTo Email ID: " + userInfo.EmailId);
-                            message.ReplyTo.Add(new MailboxAddress(userInfo.EmailId));
+                            message.ReplyTo.Add(MailboxAddress.Parse(userInfo.EmailId));
                         }
                     }
                 }

@@ -1,5 +1,4 @@
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.FolderMapping;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -67,7 +67,7 @@ namespace torneTo.Web.Common
                 }
                 Dictionary<string, string> scItemFileCollection = new Dictionary<string, string>();
                 // Rename ScItemMetaFileInfo in ScItemCollection
-                OperationResult removeScItemResult = scItemCollection.RenameScItem(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, out scItemFileCollection);
+                OperationResult removeScItemResult = scItemCollection.RenameScItem(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, ref scItemFileCollection);
                 if (removeScItemResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // Update Redis string for scItemCollection
@@ -248,7 +248,7 @@ namespace torneTo.Web.Common
                 }
                 Dictionary<string, string> scItemFileCollection = new Dictionary<string, string>();
                 // Move ScItemMetaFileInfo from ScItemCollection
-                OperationResult moveScItemResult = scItemCollection.MoveScItem(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, out scItemFileCollection);
+                OperationResult moveScItemResult = scItemCollection.MoveScItem(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, ref scItemFileCollection);
                 if (moveScItemResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // Update Redis string for scItemCollection
@@ -310,7 +310,7 @@ namespace torneTo.Web.Common
                 }
                 Dictionary<string, string> scItemFileCollection = new Dictionary<string, string>();
                 // Copy ScItemMetaFileInfo within ScItemCollection
-                OperationResult copyScItemResult = scItemCollection.CopyScIteminRedis(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, out scItemFileCollection);
+                OperationResult copyScItemResult = scItemCollection.CopyScIteminRedis(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, ref scItemFileCollection);
                 if (copyScItemResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // Update Redis string for scItemCollection

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using torneTo.Web.Common.Traceability;
 
 namespace torneTo.Web.Common
 {

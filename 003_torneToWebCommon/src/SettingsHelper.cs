@@ -386,7 +386,7 @@ namespace torneTo.Web.Common
                         List<Feature> features;
 
                         // Check whether constant is GeneralSettings
-                        if (constant == SettingsType.GeneralSettings)
+                        if (constant == SettingsType.WorkItemProperty)
                         {
                             // Check whether key is equal with constant key WorkitemDisplayProperties 
                             if (string.Compare(key, WORK_ITEM_DISPLAY_PROPERTIES, StringComparison.CurrentCulture) == 0)
@@ -603,7 +603,7 @@ namespace torneTo.Web.Common
                         features = generalSettings.GetFeatureList();
 
                         // Check whether constant is GeneralSettings
-                        if (constant == SettingsType.GeneralSettings)
+                        if (constant == SettingsType.WorkItemProperty)
                         {
                             // Only GeneralSettings lookups search every feature. The first
                             // feature, in GetFeatureList order, that contains a field with this
@@ -794,7 +794,7 @@ namespace torneTo.Web.Common
                     if (baselineSettings != null)
                     {
                         // Check whether constant is GeneralSettings
-                        if (constant == SettingsType.GeneralSettings)
+                        if (constant == SettingsType.WorkItemProperty)
                         {
                             // Check whether key is equal with constant key WorkItemDisplayPropertiesForCompare 
                             if (string.Compare(key, WORK_ITEM_DISPLAY_PROPERTIES_COMPARE, StringComparison.CurrentCulture) == 0)

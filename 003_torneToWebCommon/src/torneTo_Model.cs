@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Runtime.Serialization;
-using SharedLibs.WebCommon;
 
 namespace torneTo.Web.Common
 {

@@ -49,13 +49,13 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         /// Gets or sets the LastUpdatedUtc.
         /// </summary>
         [DataMember(Name = "lastUpdatedUtc")]
-        public DateTime LastUpdatedUtc { get; set; }
+        public System.DateTime LastUpdatedUtc { get; set; }
 
         /// <summary>
         /// Gets or sets the AddedDateUtc.
         /// </summary>
         [DataMember(Name = "addedDateUtc")]
-        public DateTime AddedDateUtc { get; set; }
+        public System.DateTime AddedDateUtc { get; set; }
 
         /// <summary>
         /// Gets or sets the AddedBy.

@@ -52,13 +52,13 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         public string AddedBy { get; set; }
 
         [DataMember(Name = "addedDateUtc")]
-        public DateTime AddedDateUtc { get; set; }
+        public System.DateTime AddedDateUtc { get; set; }
 
         [DataMember(Name = "lastUpdatedBy")]
         public string LastUpdatedBy { get; set; }
 
         [DataMember(Name = "lastUpdateDateUtc")]
-        public DateTime LastUpdateDateUtc { get; set; }
+        public System.DateTime LastUpdateDateUtc { get; set; }
 
         [DataMember(Name = "vpmVersions")]
         public FileVersion FileVersions { get; set; }

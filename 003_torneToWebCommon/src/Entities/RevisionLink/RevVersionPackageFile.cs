@@ -51,7 +51,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
 
         [BsonElement("createdDate")]
         [DataMember(Name = "createdDate")]
-        public DateTime CreatedDate { get; set; }
+        public System.DateTime CreatedDate { get; set; }
 
         [BsonElement("projectId")]
         [DataMember(Name = "projectId")]
@@ -103,7 +103,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
 
         [BsonElement("ModifiedDate")]
         [DataMember(Name = "ModifiedDate")]
-        public DateTime ModifiedDate { get; set; }
+        public System.DateTime ModifiedDate { get; set; }
 
         #region Vault attributes
         [BsonElement("description")]
@@ -130,7 +130,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
             DebugLogger.LogStart("RevVersionPackageFile", "Clone");
             var c = new RevVersionPackageFile();
             c.CreatedBy = createdBy;
-            c.CreatedDate = DateTime.UtcNow;
+            c.CreatedDate = System.DateTime.UtcNow;
             c.FileType = this.FileType;
             c.ProjectId = this.ProjectId;
             c.TeamName = this.TeamName;

@@ -46,7 +46,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         public string CreatedBy { get; set; }
 
         [BsonElement("createdDate")]
-        public DateTime CreatedDate { get; set; }
+        public System.DateTime CreatedDate { get; set; }
 
         [BsonElement("ModifiedBy")]
         [System.Runtime.Serialization.DataMember(Name = "ModifiedBy")]
@@ -55,7 +55,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         [BsonElement("ModifiedDate")]
         [System.Runtime.Serialization.DataMember(Name = "ModifiedDate")]
 
-        public DateTime ModifiedDate { get; set; }
+        public System.DateTime ModifiedDate { get; set; }
 
         /// <summary>
         /// Stored flag, kept separately from Childern, which is not persisted.
@@ -112,7 +112,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
             var c = new RevVersionPackageFolder();
             c.Name = Name;
             c.CreatedBy = createdBy;
-            c.CreatedDate = DateTime.UtcNow;
+            c.CreatedDate = System.DateTime.UtcNow;
             c.ItemId = System.Guid.NewGuid();
             c.HasChildern = HasChildern;
             c.ProjectId = ProjectId;

@@ -1,4 +1,3 @@
-using torneTo.Web.Common.Entities.Integration.Mongo.RevisionLink;
 using MongoDB.Bson.Serialization.Attributes;
 using System;
 using System.Collections.Generic;
@@ -46,7 +45,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         public string AddedBy { get; set; }
 
         [DataMember(Name = "addedDateUtc")]
-        public DateTime AddedDateUtc { get; set; }
+        public System.DateTime AddedDateUtc { get; set; }
 
         [DataMember(Name = "lastUpdatedBy")]
         public string LastUpdatedBy { get; set; }
@@ -58,7 +57,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         public RevPropagationType PropagationType { get; set; }
 
         [DataMember(Name = "lastUpdateDateUtc")]
-        public DateTime LastUpdateDateUtc { get; set; }
+        public System.DateTime LastUpdateDateUtc { get; set; }
 
         [DataMember(Name = "comments")]
 

@@ -47,7 +47,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
 
         [Obsolete]
         [DataMember(Name = "workItemAsOf")]
-        public DateTime? WorkItemAsOf { get; set; }
+        public System.DateTime? WorkItemAsOf { get; set; }
 
         [DataMember(Name = "isLive")]
         public bool IsLive { get; set; }

@@ -38,7 +38,7 @@ namespace torneTo.Web.Common.Entities.Variant_Management
         /// Gets or sets the WorkItemAsOfDate.
         /// </summary>
         [DataMember(Name = "workItemAsOfDate")]
-        public DateTime? WorkItemAsOfDate { get; set; }
+        public System.DateTime? WorkItemAsOfDate { get; set; }
 
         /// <summary>
         /// Gets or sets the ProjectGuid.
@@ -112,7 +112,7 @@ namespace torneTo.Web.Common.Entities.Variant_Management
         /// Gets or sets the CreatedDate.
         /// </summary>
         [DataMember(Name = "createdDate")]
-        public DateTime CreatedDate { get; set; }
+        public System.DateTime CreatedDate { get; set; }
 
         /// <summary>
         /// Gets or sets the DisplayDate.
