@@ -35,7 +35,7 @@ namespace torneTo.Web.Common
         public const string CONST_CONNECTION_CONFIG_SETTINGS = "iG4TFSConnectionConfiguration";
         public const string CONST_CONTEXTUAL_TOGGLE_BUTTON_VISIBLITY = "ContextualToggleButtonVisibility";
         public const string CONST_DATE_PATTERN_FIELD = "DatePatternField";
-        public const string CONST_DATE_TIME_CONFIG_TIME_STAMP_SHOW = "IsTimeStampShow";
+        private const string CONST_DATE_TIME_CONFIG_TIME_STAMP_SHOW = "IsTimeStampShow";
         public const string CONST_DATE_TIME_CONFIG_UTC = "UTC";
         public const string CONST_DEFAULT_COLLECTION_SETTINGS = "DefaultCollectionSettings";
         public const string CONST_DEFAULT_CONNECTION_CONFIG_FILE_PATH = "~/App_Data/DefaultSettings/ConnectionConfiguration.json";
