@@ -25,6 +25,20 @@ namespace torneTo.Web.Common
         /// None is 19, not 0, so default(FileType) is Simulation. New members need explicit values
         /// that clash with none of these.
         /// </summary>
-        None = 19
+        None = 19,
+        // Other kinds of file the code names. Callers' other spellings point at the existing
+        // kinds (SMARTDOCS, SmartDoc, SmartDocument -> SmartDocs; BaseLine -> Baselining;
+        // Review -> ReviewManagement; UseCase -> Usecase; VPM, Variant -> VariantManagement; ...).
+        Template = 20,
+        Document = 21,
+        Html = 22,
+        Text = 23,
+        Css = 24,
+        Rms = 25,
+        iRise = 26,
+        FAQ = 27,
+        Attachment = 28,
+        Folder = 29,
+        PORTFOLIO_GENERICDOCUMENT = 30
     }
 }

@@ -13,6 +13,9 @@ namespace torneTo.Web.Common
 
         Comment = 3,
 
-        TextComment = 4
+        TextComment = 4,
+        // Accepted, Approve -> Approved; Reject -> Rejected; NoResponse, NotResponded -> NotRated.
+        ChangeRequested = 5,
+        Removed = 6
     }
 }

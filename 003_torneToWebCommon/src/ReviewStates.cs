@@ -9,6 +9,8 @@ namespace torneTo.Web.Common
 
         Closed = 1,
 
-        Completed = 2
+        Completed = 2,
+        // Open, Active -> Openned; Close -> Closed; Complete -> Completed.
+        Draft = 3
     }
 }
