@@ -31,6 +31,9 @@ namespace torneTo.Web.Common
                         string address = ConfigurationManager.AppSettings[CONST_REDIS_CONNECTION_STRING];
                         ConfigurationOptions options = ConfigurationOptions.Parse(string.IsNullOrEmpty(address) ? CONST_DEFAULT_REDIS_ADDRESS : address);
                         options.AbortOnConnectFail = false;
+                        // The library's own socket threads never complete a connection under Mono;
+                        // the thread pool does.
+                        options.SocketManager = SocketManager.ThreadPool;
                         mConnection = ConnectionMultiplexer.Connect(options);
                     }
                     return mConnection.GetDatabase();
