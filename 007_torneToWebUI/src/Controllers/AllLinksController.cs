@@ -8,7 +8,6 @@ using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using Kendo.Mvc.UI;
 using Kendo.Mvc.Extensions;
-using torneTo.Web.Common.Helper;
 #endregion
 
 

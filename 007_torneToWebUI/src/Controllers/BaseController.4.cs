@@ -194,7 +194,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult LicenseValidationWork(string selectedTab,string userName)
         {
             
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsSetupDone))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Configured))
             {
 
 
@@ -219,12 +219,12 @@ namespace torneTo.Web.UI.Controllers
                         if (currentLicense != null
                             && (currentLicense.LicenseType == LicenseType.LifetimeFloating || currentLicense.LicenseType == LicenseType.MonthlySubscriptionFloating))
                             if (currentLicense.IsAllFloatingSeatReserved)
-                                return new OperationResult(OperationStatusTypes.Error, WAStatusCode.LicenseFeatureNotAllowed, currentLicense)
+                                return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LicenseFeatureNotAllowed, currentLicense)
                                 {
                                     Message = currentLicense.LicenseActivationFailedMessage + '<' + "span>" + "Click</span>  <a onclick='licenseEmbedUtility.onBtnStakeHolderClick()' href='' onfocus='this.blur()'>here</a> <span>to continue as stakeholder.</span" + "<" + "span>Click</span>  <a href='javaScript:igCommonUtility.showReservedSeatPopup();' onfocus='this.blur()'>here</a> <span>to view reserved seat user list.</span"
                                 };
 
-                        return new OperationResult(OperationStatusTypes.Error, WAStatusCode.LicenseActivationFailed)
+                        return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LicenseActivationFailed)
                         {
                             Message = result.Message
                         };
@@ -265,7 +265,7 @@ namespace torneTo.Web.UI.Controllers
                 //Check Tab level features
                 if (!string.IsNullOrEmpty(selectedTab) && string.Compare(selectedTab, "copilotchat") != 0)
                     if (this.LicenseInformation.AllowedFeatures != null && !this.LicenseInformation.AllowedFeatures.Any(x => x.Equals(this.GetTabName(selectedTab))))
-                        return new OperationResult(OperationStatusTypes.Error, WAStatusCode.LicenseFeatureNotAllowed)
+                        return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LicenseFeatureNotAllowed)
                         {
                             Message = "This feature is not included with your license." + '<' + "span>" + "Click</span>  <a onclick='licenseEmbedUtility.onBtnStakeHolderClick()' href='' onfocus='this.blur()'>here</a> <span>to continue as stakeholder.</span"
                         };
@@ -282,7 +282,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult CheckProductIsActivated(String userName = null)
         {
             DebugLogger.LogDebug("BaseController.CheckProductIsActivated(): Start");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             LicenseInfo licInfo = this.ValidateLicense(userName).Result;
 
             if (licInfo == null)
@@ -302,7 +302,7 @@ namespace torneTo.Web.UI.Controllers
                     // nothing is cached.
                     if (licInfo.AllowedFeatures == null || licInfo.AllowedFeatures.Count == 0)
                     {
-                        result = new OperationResult(OperationStatusTypes.Warn, licInfo);
+                        result = new OperationResult(OperationStatusTypes.Warning, licInfo);
                         result.Message = "Key does not belong to this product.";
                     }
                     else
@@ -315,12 +315,12 @@ namespace torneTo.Web.UI.Controllers
                 }
                 else if (licInfo.LicenseType == LicenseType.LifetimeFloating)
                 {
-                    result = new OperationResult(OperationStatusTypes.Error, licInfo);
+                    result = new OperationResult(OperationStatusTypes.Failed, licInfo);
                     result.Message = licInfo.LicenseActivationFailedMessage;
                 }
                 else
                 {
-                    result = new OperationResult(OperationStatusTypes.Warn, licInfo);
+                    result = new OperationResult(OperationStatusTypes.Warning, licInfo);
                     result.Message = "Your product is not activated.";
                 }
             }
@@ -404,15 +404,15 @@ namespace torneTo.Web.UI.Controllers
                 else if (diagnosticsInfo.ProjectConnectionInfo != null && !avoidRepoStatus)
                 {
                     var projConnStatus = diagnosticsInfo.ProjectConnectionInfo.ProjectConnectionStatus;
-                    if (projConnStatus == ProjectConnectionStatus.NoPermissionOnProject)
+                    if (projConnStatus == ProjectConnectionStatus.NoPermission)
                     {
                         diagnosticsData.Status = NO_PERMISSION_ON_PROJECT;
                     }
-                    else if (projConnStatus == ProjectConnectionStatus.ConnectionNotDone)
+                    else if (projConnStatus == ProjectConnectionStatus.NotConnected)
                     {
                         diagnosticsData.Status = PROJECT_NOT_CONNECTED;
                     }
-                    else if (projConnStatus == ProjectConnectionStatus.NoDefaultRepositoryDetected)
+                    else if (projConnStatus == ProjectConnectionStatus.NoDefaultRepoFound)
                     {
                         // The name of the repository that was checked is returned so the page can
                         // show it.

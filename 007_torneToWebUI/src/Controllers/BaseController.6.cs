@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JobManagement;
-using torneTo.Web.Common.Entities.TFS;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using Newtonsoft.Json;
@@ -376,7 +375,7 @@ namespace torneTo.Web.UI.Controllers
         /// <returns>If Source and Target TFS are Same/ Token for Target TFS-Url.</returns>
         protected string GetTargetTfsToken(string targetTfsUrl)
         {
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.TFS_OAUTH))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Oauth))
             {
                 
                 char[] separator = new char[] { '/' };
@@ -725,7 +724,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult Rename(string data)
         {
             DebugLogger.LogDebug("BaseController.Rename(): Start");
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             // Empty data returns a bare Error result without contacting the service.
             if (!string.IsNullOrEmpty(data))
             {
@@ -763,7 +762,7 @@ namespace torneTo.Web.UI.Controllers
                                 }
                                 else if (renameJobResult != null && !renameJobResult.IsOperationSuccess)
                                 {
-                                    opResult = new OperationResult(OperationStatusTypes.Error, new JobEventResult { EventResult = renameJobResult.Result.ToString() });
+                                    opResult = new OperationResult(OperationStatusTypes.Failed, new JobEventResult { EventResult = renameJobResult.Result.ToString() });
                                 }
                             }
                         }
@@ -777,7 +776,7 @@ namespace torneTo.Web.UI.Controllers
                                 response.EnsureSuccessStatusCode();
 
                             var error = ExceptionHelper.ReportException(result);
-                            opResult = new OperationResult(OperationStatusTypes.Error, new JobEventResult { EventResult = error });
+                            opResult = new OperationResult(OperationStatusTypes.Failed, new JobEventResult { EventResult = error });
                         }
                     }
                 }
@@ -804,7 +803,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult Delete(string data)
         {
             DebugLogger.LogDebug("BaseController.Delete(): Start");
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             // Empty data skips the service call entirely and returns a bare Error result.
             if (!string.IsNullOrEmpty(data))
             {
@@ -841,7 +840,7 @@ namespace torneTo.Web.UI.Controllers
                                 response.EnsureSuccessStatusCode();
 
                             var error = ExceptionHelper.ReportException(result);
-                            opResult = new OperationResult(OperationStatusTypes.Error, new JobEventResult { EventResult = error });
+                            opResult = new OperationResult(OperationStatusTypes.Failed, new JobEventResult { EventResult = error });
                         }
                     }
                 }

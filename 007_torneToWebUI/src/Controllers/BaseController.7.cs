@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Web.Mvc;
@@ -21,7 +22,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult MoveItem(string data)
         {
             DebugLogger.LogDebug("BaseController.MoveItem(): Start");
-            OperationResult retVal = new OperationResult(OperationStatusTypes.Error);
+            OperationResult retVal = new OperationResult(OperationStatusTypes.Failed);
             if (!string.IsNullOrEmpty(data))
             {
                 try
@@ -71,11 +72,11 @@ namespace torneTo.Web.UI.Controllers
                                     // Same endpoint as the soft move with softMove=False, built
                                     // only after the soft move reports success.
                                     string hardMoveUri = serviceAddress + "/Services/ResourceService.svc/resources/moveItem?softMove=" + false.ToString();
-                                    retVal = new OperationResult(OperationStatusTypes.Complete, new JobEventResult { JobUri = hardMoveUri, JobData = data });
+                                    retVal = new OperationResult(OperationStatusTypes.Success, new JobEventResult { JobUri = hardMoveUri, JobData = data });
                                 }
                                 else if (moveJobResult != null && !moveJobResult.IsOperationSuccess)
                                 {
-                                    retVal = new OperationResult(OperationStatusTypes.Error, new JobEventResult { EventResult = moveJobResult.Result.ToString() });
+                                    retVal = new OperationResult(OperationStatusTypes.Failed, new JobEventResult { EventResult = moveJobResult.Result.ToString() });
                                 }
                             }
                         }
@@ -90,7 +91,7 @@ namespace torneTo.Web.UI.Controllers
                                 response.EnsureSuccessStatusCode();
                             }
                             string error = ExceptionHelper.ReportException(exceptionDetails);
-                            retVal = new OperationResult(OperationStatusTypes.Error, new JobEventResult { EventResult = error });
+                            retVal = new OperationResult(OperationStatusTypes.Failed, new JobEventResult { EventResult = error });
                         }
 
 
@@ -405,7 +406,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult AfterRenameOperation(string data, string result, string sessionName, ScItemCollection itemCollection)
         {
             DebugLogger.LogDebug("BaseController.AfterRenameOperation(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 RenameJobData renameJobData = JsonConvert.DeserializeObject<RenameJobData>(data);
@@ -445,20 +446,20 @@ namespace torneTo.Web.UI.Controllers
                         }
                     }
                 }
-                renameJobData.OperationStatus = OperationStatusTypes.Complete.ToString();
+                renameJobData.OperationStatus = OperationStatusTypes.Success.ToString();
                 string jobData = JsonConvert.SerializeObject(renameJobResult); ;
                 JsonResult jsonResult = Json(jobData);
-                operationResult = new OperationResult(OperationStatusTypes.Complete, jsonResult);
+                operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
                 // The job's numeric Result is cast straight to WAStatusCode to pick the success
                 // message.
                 WAStatusCode statusCode = (WAStatusCode)renameJobResult.Result;
-                operationResult.Message = statusCode.GetSuccessMessage();
+                operationResult.Message = WAStatusCodeExternsion.StatusDescription(statusCode);
 
             }
             catch (Exception ex)
             {
                 var jsonResult = Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Error, jsonResult) { Message = ex.Message };
+                operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult) { Message = ex.Message };
             }
 
             DebugLogger.LogDebug("BaseController.AfterRenameOperation(): End");
@@ -473,7 +474,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult AfterUpdateOperation(string data, string result, string sessionName, ScItemCollection itemCollection)
         {
             DebugLogger.LogDebug("BaseController.AfterUpdateOperation(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 UpdateJobData updateJobData = JsonConvert.DeserializeObject<UpdateJobData>(data);
@@ -497,18 +498,18 @@ namespace torneTo.Web.UI.Controllers
                         scItem.Tags = updateJobResult.Tags;
                     }
                 }
-                updateJobData.OperationStatus = OperationStatusTypes.Complete.ToString();
+                updateJobData.OperationStatus = OperationStatusTypes.Success.ToString();
                 string jobData = JsonConvert.SerializeObject(updateJobResult); ;
                 JsonResult jsonResult = Json(jobData);
-                operationResult = new OperationResult(OperationStatusTypes.Complete, jsonResult);
+                operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
                 WAStatusCode statusCode = (WAStatusCode)updateJobResult.Result;
-                operationResult.Message = statusCode.GetSuccessMessage();
+                operationResult.Message = WAStatusCodeExternsion.StatusDescription(statusCode);
 
             }
             catch (Exception ex)
             {
                 var jsonResult = Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Error, jsonResult) { Message = ex.Message };
+                operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult) { Message = ex.Message };
             }
 
             DebugLogger.LogDebug("BaseController.AfterUpdateOperation(): End");
@@ -522,7 +523,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult AfterDeleteOperation(string data, string result, string sessionName, ScItemCollection itemCollection)
         {
             DebugLogger.LogDebug("BaseController.AfterDeleteOperation(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 DeleteJobData deleteJobData = JsonConvert.DeserializeObject<DeleteJobData>(data);
@@ -541,20 +542,20 @@ namespace torneTo.Web.UI.Controllers
 
                     }
                 }
-                deleteJobData.OperationStatus = OperationStatusTypes.Complete.ToString();
+                deleteJobData.OperationStatus = OperationStatusTypes.Success.ToString();
                 string jobData = JsonConvert.SerializeObject(deleteJobData); ;
                 JsonResult jsonResult = Json(jobData);
-                operationResult = new OperationResult(OperationStatusTypes.Complete, jsonResult);
+                operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
                 // Goes through the enum's name text; a name that WAStatusCode does not define
                 // makes Enum.Parse throw, which gives the Error result.
                 WAStatusCode statusCode = (WAStatusCode)Enum.Parse(typeof(WAStatusCode), deleteJobResult.WaStatusCode.ToString());
-                operationResult.Message = statusCode.GetSuccessMessage();
+                operationResult.Message = WAStatusCodeExternsion.StatusDescription(statusCode);
 
             }
             catch (Exception ex)
             {
                 var jsonResult = Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Error, jsonResult) { Message = ex.Message };
+                operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult) { Message = ex.Message };
             }
 
             DebugLogger.LogDebug("BaseController.AfterDeleteOperation(): End");
@@ -569,7 +570,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult AfterMoveOperation(string data, string result, string sessionName, ScItemCollection itemCollection)
         {
             DebugLogger.LogDebug("BaseController.AfterMoveOperation(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 MoveJobResult moveJobResult = new MoveJobResult();
@@ -668,15 +669,15 @@ namespace torneTo.Web.UI.Controllers
                     // the method returns the initial Error.
                     string jobData = JsonConvert.SerializeObject(moveJobResult); ;
                     JsonResult jsonResult = Json(jobData);
-                    operationResult = new OperationResult(OperationStatusTypes.Complete, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
                     WAStatusCode statusCode = (WAStatusCode)moveJobResult.Result;
-                    operationResult.Message = statusCode.GetSuccessMessage();
+                    operationResult.Message = WAStatusCodeExternsion.StatusDescription(statusCode);
                 }
             }
             catch (Exception ex)
             {
                 var jsonResult = Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Error, jsonResult) { Message = ex.Message };
+                operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult) { Message = ex.Message };
             }
 
             DebugLogger.LogDebug("BaseController.AfterMoveOperation(): End");
@@ -692,12 +693,12 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogDebug("BaseController.AfterSmartReportJobOperation(): Start");
             JobResultData jobResultData = JsonConvert.DeserializeObject<JobResultData>(result);
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
-            if (jobResultData.Status == JobStatusTypes.Complete)
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
+            if (jobResultData.Status == JobStatusTypes.Success)
             {
                 SaveSmartReportImagesInCache(jobResultData.Result);
                 var jsonResult = Json(jobResultData.Result);
-                operationResult = new OperationResult(OperationStatusTypes.Complete, jsonResult);
+                operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
             }
             else
             {
@@ -712,7 +713,7 @@ namespace torneTo.Web.UI.Controllers
                 {
                     error = ExceptionHelper.ReportException(mLastExceptionDetails);
                 }
-                operationResult = new OperationResult(OperationStatusTypes.Error, Json(new { value = true, data = error }));
+                operationResult = new OperationResult(OperationStatusTypes.Failed, Json(new { value = true, data = error }));
 
             }
             DebugLogger.LogDebug("BaseController.AfterSmartReportJobOperation(): End");
@@ -727,7 +728,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult AfterCopyOperationCommpleted(string data, string result, string sessionName, ScItemCollection itemCollection)
         {
             DebugLogger.LogDebug("BaseController.AfterCopyOperation(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 CopyJobResult copyJobResult = new CopyJobResult();
@@ -797,15 +798,15 @@ namespace torneTo.Web.UI.Controllers
 
                     string jobData = JsonConvert.SerializeObject(copyJobResult); ;
                     JsonResult jsonResult = Json(jobData);
-                    operationResult = new OperationResult(OperationStatusTypes.Complete, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
                     WAStatusCode statusCode = (WAStatusCode)copyJobResult.Result;
-                    operationResult.Message = statusCode.GetSuccessMessage();
+                    operationResult.Message = WAStatusCodeExternsion.StatusDescription(statusCode);
                 }
             }
             catch (Exception ex)
             {
                 var jsonResult = Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Error, jsonResult) { Message = ex.Message };
+                operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult) { Message = ex.Message };
             }
 
             DebugLogger.LogDebug("BaseController.AfterCopyOperation(): End");

@@ -231,7 +231,7 @@ namespace torneTo.Web.UI.Controllers
 
             try
             {
-                string datePatternData = GetGeneralSettings("DatePattern", SettingsType.DatePattern, this.ProjectCollectionName, this.ProjectCollectionId);
+                string datePatternData = GetGeneralSettings("DatePattern", SettingsType.DatePatternField, this.ProjectCollectionName, this.ProjectCollectionId);
 
                 datePatternData = JsonConvert.DeserializeObject<string>(datePatternData);
 
@@ -269,7 +269,7 @@ namespace torneTo.Web.UI.Controllers
 
             try
             {
-                string timePatternData = GetGeneralSettings("TimePattern", SettingsType.TimePattern, this.ProjectCollectionName, this.ProjectCollectionId);
+                string timePatternData = GetGeneralSettings("TimePattern", SettingsType.TimePatternField, this.ProjectCollectionName, this.ProjectCollectionId);
 
                 timePatternData = JsonConvert.DeserializeObject<string>(timePatternData);
                 if (string.IsNullOrEmpty(timePatternData))
@@ -580,7 +580,7 @@ namespace torneTo.Web.UI.Controllers
             // OpenBaseline complete hyperlink
             string hyperlink = string.Empty;
 
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VsoMod))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 hyperlink = this.GetBaselineUrlHyperLink(copyParams.completeUrlForVSO, null, null, null, null);
             }
@@ -759,7 +759,7 @@ namespace torneTo.Web.UI.Controllers
             {
                 Name = copyResult.BaselineLabel,
                 id = copyResult.SourceControlFileItem.RelServerPath,
-                FileType = ModuleType.Baselining.ToString(),
+                FileType = ModuleType.BaselineSettings.ToString(),
                 RelServerPath = copyResult.SourceControlFileItem.RelServerPath,
                 imageUrl = "../Content/Icons/baselining.ico",
                 hasChildren = false,
@@ -773,7 +773,7 @@ namespace torneTo.Web.UI.Controllers
 
 
             string tfsUrl = string.Empty;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VsoMod))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 tfsUrl = this.TfsServerURL;
             }

@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
@@ -204,6 +209,214 @@ namespace torneTo.Web.UI.Controllers
       else
         values[uiGuid] = value;
       return values;
+    }
+    #endregion
+
+    #region Session state of the user's server
+    /// <summary>The last error the services reported to a base call.</summary>
+    protected ExceptionDetails mLastExceptionDetails;
+
+    /// <summary>Set once the tab's project is connected in this request.</summary>
+    protected bool isProjectConnected;
+
+    /// <summary>Header that names the module tab a request comes from.</summary>
+    protected const string SELECTED_TAB = "SelectedTab";
+
+    /// <summary>Redis keys (after the token key) of the background jobs' results.</summary>
+    protected const string TFS_USERS_INFO_JOB = "_TfsUsersInfoJob";
+    protected const string TFS_USERS_INFO_JOB_ID = "_TfsUsersInfoJobId";
+    protected const string WORKITEM_STATES_INFO_JOB = "_WorkItemStatesInfoJob";
+    protected const string WORKITEM_STATES_INFO_JOB_ID = "_WorkItemStatesInfoJobId";
+    protected const string WORKITEM_TYPES_FIELDS_INFO_JOB = "_WorkItemTypesFieldsInfoJob";
+    protected const string WORKITEM_TYPES_AND_FIELDS_INFO_JOB_ID = "_WorkItemTypesAndFieldsInfoJobId";
+    protected const string WORKITEM_FIELDS_INFO_JOB = "_WorkItemFieldsInfoJob";
+    protected const string WORKITEM_FIELDS_INFO_JOB_ID = "_WorkItemFieldsInfoJobId";
+    protected const string ALL_BASELINES_JOB = "_AllBaselinesJob";
+    protected const string ALL_BASELINES_JOB_ID = "_AllBaselinesJobId";
+    protected const string ALL_MY_REVIEWS_JOB = "_AllMyReviewsJob";
+    protected const string ALL_MY_REVIEWS_JOB_ID = "_AllMyReviewsJobId";
+    protected const string ALL_ASSIGNED_TO_ME_REVIEWS_JOB = "_AllAssignedToMeReviewsJob";
+    protected const string ALL_ASSIGNED_TO_ME_REVIEWS_JOB_ID = "_AllAssignedToMeReviewsJobId";
+    protected const string ALL_FOLDER_EXPLORER_HIERARCHY_TRACEABILITY_JOB = "_AllFolderExplorerHierarchyTraceabilityJob";
+    protected const string ALL_FOLDER_EXPLORER_HIERARCHY_TRACEABILITY_JOB_ID = "_AllFolderExplorerHierarchyTraceabilityJobId";
+    protected const string ALL_FOLDER_EXPLORER_HIERARCHY_SIMULATION_JOB = "_AllFolderExplorerHierarchySimulationJob";
+    protected const string ALL_FOLDER_EXPLORER_HIERARCHY_SIMULATION_JOB_ID = "_AllFolderExplorerHierarchySimulationJobId";
+    protected const string LAST_EXCEPTION_IN_GET_TFS_USERS_INFO = "LastExceptionInGetTfsUsersInfo";
+    protected const string NO_PERMISSION_ON_PROJECT = "No permission on the project.";
+    protected const string NO_DEFAULT_REPO_FOUND = "No default repository found.";
+
+    /// <summary>Names of the review settings' rule and due-date fields.</summary>
+    protected const string RULES_CONFIGURATION_SHOW_RULES_SECTION = "ShowRulesSection";
+    protected const string RULES_CONFIGURATION_SHOW_APPROVED_AS_PACKAGE = "ShowApprovedAsPackage";
+    protected const string RULES_CONFIGURATION_CHECKED_APPROVED_AS_PACKAGE = "CheckedApprovedAsPackage";
+    protected const string RULES_CONFIGURATION_SHOW_ASK_FOR_PWD = "ShowAskForPassword";
+    protected const string RULES_CONFIGURATION_CHECKED_ASK_FOR_PWD = "CheckedAskForPassword";
+    protected const string RULES_CONFIGURATION_SHOW_STATES = "ShowStates";
+    protected const string RULES_CONFIGURATION_SHOW_AUTOClOSE = "ShowAutoClose";
+    protected const string RULES_CONFIGURATION_CHECKED_AUTOClOSE = "CheckedAutoClose";
+    protected const string CONFIG_SHOW_DUEDATE = "ShowDueDate";
+    protected const string CONFIG_DEFAULT_DUEDATE_CHEKED = "DefaultDueDateChecked";
+    protected const string CONFIG_DEFAULT_DUEDATE_VALUE = "DefaultDueDateValue";
+    protected const string CONFIG_ALLOW_DEFAULT_DUEDATE_EXTEND = "AllowDefaultDueDateExtend";
+    protected const string CONFIG_ALLOW_INITIATOR_EXTEND_DUEDATE = "AllowInitiatorExtendDueDate";
+    protected const string CONFIG_ALLOW_INITIATOR_CLEAR_DUEDATE = "AllowInitiatorClearDueDate";
+    protected const string CONFIG_ALLOW_ALL_AUTHENTICATION_FOR_APPROVAL = "AllowAllAuthenticationForApproval";
+    protected const string CONST_MANDATORY_APPROVER_ROLE = "MandatoryApproverRole";
+
+    /// <summary>Collections of the server and their projects, as listed at sign-in.</summary>
+    public Dictionary<ProjectNode, ProjectNodeCollection> AllProjectCollections
+    {
+      get { return Session["AllProjectCollections"] as Dictionary<ProjectNode, ProjectNodeCollection>; }
+      set { Session["AllProjectCollections"] = value; }
+    }
+
+    /// <summary>Teams per project id.</summary>
+    public Dictionary<string, ProjectNodeCollection> AllProjectTeamsCollection
+    {
+      get { return Session["AllProjectTeamsCollection"] as Dictionary<string, ProjectNodeCollection>; }
+      set { Session["AllProjectTeamsCollection"] = value; }
+    }
+
+    /// <summary>Teams per project uri.</summary>
+    public Dictionary<string, TfsTeamCollection> TfsTeamsCollection
+    {
+      get { return Session["TfsTeamsCollection"] as Dictionary<string, TfsTeamCollection>; }
+      set { Session["TfsTeamsCollection"] = value; }
+    }
+
+    /// <summary>Work item types and their fields per server, collection and project.</summary>
+    public Dictionary<string, Dictionary<string, Dictionary<string, List<WorkItemFieldsInfo>>>> WorkItemTypesAndFieldsInfo
+    {
+      get { return Session["WorkItemTypesAndFieldsInfo"] as Dictionary<string, Dictionary<string, Dictionary<string, List<WorkItemFieldsInfo>>>>; }
+      set { Session["WorkItemTypesAndFieldsInfo"] = value; }
+    }
+
+    /// <summary>Work item states per server and collection.</summary>
+    public Dictionary<string, Dictionary<string, List<ServerElementStates>>> WorkItemStatesInfo
+    {
+      get { return Session["WorkItemStatesInfo"] as Dictionary<string, Dictionary<string, List<ServerElementStates>>>; }
+      set { Session["WorkItemStatesInfo"] = value; }
+    }
+
+    /// <summary>The current project's work item types and their fields.</summary>
+    public Dictionary<string, List<WorkItemFieldsInfo>> WorkItemTypesAndFieldsInfoCollection
+    {
+      get { return Session["WorkItemTypesAndFieldsInfoCollection"] as Dictionary<string, List<WorkItemFieldsInfo>>; }
+      set { Session["WorkItemTypesAndFieldsInfoCollection"] = value; }
+    }
+
+    /// <summary>The current project's work item states.</summary>
+    public List<ServerElementStates> WorkItemStatesInfoCollection
+    {
+      get { return Session["WorkItemStatesInfoCollection"] as List<ServerElementStates>; }
+      set { Session["WorkItemStatesInfoCollection"] = value; }
+    }
+
+    public RecentProjectCollection RecentProjects
+    {
+      get { return Session[Constants.SESSION_RECENT_PROJECT_LIST] as RecentProjectCollection; }
+      set { Session[Constants.SESSION_RECENT_PROJECT_LIST] = value; }
+    }
+
+    public bool IsDefaultTeam
+    {
+      get { return Session["IsDefaultTeam"] as bool? ?? true; }
+      set { Session["IsDefaultTeam"] = value; }
+    }
+
+    public bool RememberMe
+    {
+      get { return Session[Constants.SESSION_REMEMBER_ME] as bool? ?? false; }
+      set { Session[Constants.SESSION_REMEMBER_ME] = value; }
+    }
+
+    public string TfsServerInstanceId
+    {
+      get { return Session["TfsServerInstanceId"] as string; }
+      set { Session["TfsServerInstanceId"] = value; }
+    }
+
+    /// <summary>The user of an approval with his own (MR) credentials, while that flow runs.</summary>
+    public MrUser MrUserInfo
+    {
+      get { return Session[Constants.SESSION_MR_USER_INFO] as MrUser; }
+      set { Session[Constants.SESSION_MR_USER_INFO] = value; }
+    }
+
+    /// <summary>The user's own folder for exports under the content folder.</summary>
+    public string UserExportPath
+    {
+      get { return PublicPath + @"\" + UserName; }
+    }
+    private const string SESSION_CACHED_IMAGES = "CachedImages";
+    private const string SESSION_CACHED_IMAGES_TASKS = "CachedImagesTasks";
+
+    /// <summary>Work item fields per server and collection, then per project (and team).</summary>
+    public Dictionary<string, Dictionary<string, List<WorkItemFieldsInfo>>> WorkItemFieldsInfo
+    {
+      get { return Session["WorkItemFieldsInfo"] as Dictionary<string, Dictionary<string, List<WorkItemFieldsInfo>>>; }
+      set { Session["WorkItemFieldsInfo"] = value; }
+    }
+
+    /// <summary>The current project's work item fields; null until fetched.</summary>
+    public List<WorkItemFieldsInfo> WorkItemFieldsInfoCollection
+    {
+      get { return Session["WorkItemFieldsInfoCollection"] as List<WorkItemFieldsInfo>; }
+      set { Session["WorkItemFieldsInfoCollection"] = value; }
+    }
+
+    /// <summary>The OAuth token of the signed-in user, when he signed in through OAuth.</summary>
+    public OAuthAccessTokenInfo OAuthAccessTokenInfo
+    {
+      get { return Session["OAuthAccessTokenInfo"] as OAuthAccessTokenInfo; }
+      set { Session["OAuthAccessTokenInfo"] = value; }
+    }
+
+    /// <summary>The instance id of the team server, sent to the services as SetServerUriId.</summary>
+    public string GetServerUriId()
+    {
+      return TfsServerInstanceId ?? string.Empty;
+    }
+    #endregion
+
+    #region Files of the team server
+    /// <summary>A file (an attachment or an image) of the team server, fetched through the services.</summary>
+    protected async Task<DownloadedFile> DownloadFilesFromServer(string fileUrl, string tokenKey)
+    {
+      using (var client = new HttpClient())
+      {
+        client.DefaultRequestHeaders.Add("tokenkey", tokenKey);
+        client.DefaultRequestHeaders.Add("downloadFileUrl", fileUrl);
+        HttpResponseMessage response = await client.GetAsync(ServiceAddress + "/Services/BaselineService.svc/tfsbaselines/downloadfiles");
+        response.EnsureSuccessStatusCode();
+        var data = new MemoryStream(await response.Content.ReadAsByteArrayAsync());
+        string name = response.Content.Headers.ContentDisposition?.FileName?.Trim('"');
+        return new DownloadedFile { FileData = data, FileName = string.IsNullOrEmpty(name) ? Path.GetFileName(new Uri(fileUrl).AbsolutePath) : name };
+      }
+    }
+
+    /// <summary>
+    /// Keeps the team server images of a generated smart report in the cache (key: token + " : " + url), so the
+    /// report page's image requests (DownloadResource) need not go to the server again.
+    /// </summary>
+    protected void SaveSmartReportImagesInCache(string reportHtml)
+    {
+      string tokenKey = TokenKey;
+      foreach (Match image in Regex.Matches(reportHtml ?? string.Empty, "<img[^>]+src=[\"']([^\"']+)[\"']", RegexOptions.IgnoreCase))
+      {
+        string url = HttpUtility.HtmlDecode(image.Groups[1].Value);
+        if (!url.StartsWith("http", StringComparison.OrdinalIgnoreCase) || RedisHelper.KeyExist(tokenKey + " : " + url))
+          continue;
+        try
+        {
+          DownloadedFile file = DownloadFilesFromServer(url, tokenKey).Result;
+          RedisHelper.SaveInCache(tokenKey + " : " + url, JsonConvert.SerializeObject(file), TimeSpan.FromHours(24));
+        }
+        catch (Exception ex)
+        {
+          DebugLogger.LogError(ex);
+        }
+      }
     }
     #endregion
 

@@ -15,7 +15,6 @@ using System.Net.Http;
 using System.ServiceModel.Security;
 using System.Net.Http.Formatting;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.CloudStorage.Services.DBAccess;
 using System.Web.WebPages;
 
 namespace torneTo.Web.UI.Controllers

@@ -162,7 +162,7 @@ namespace torneTo.Web.UI.Controllers
                     FileType fileType = (FileType)Enum.Parse(typeof(FileType), fileTypeStr);
 
                     var reportParts = this.GetSmartReportXmlDesignParts( fileType );                    
-                    if(reportParts.OperationStatus == OperationStatusTypes.Successful || reportParts.OperationStatus == OperationStatusTypes.Failed)
+                    if(reportParts.OperationStatus == OperationStatusTypes.Success || reportParts.OperationStatus == OperationStatusTypes.Failed)
                     {
                         var resultReport = reportParts.Tag as JsonResult;
                         if (resultReport?.Data != null)
@@ -233,7 +233,7 @@ namespace torneTo.Web.UI.Controllers
 
                 jsonResult.MaxJsonLength = int.MaxValue;
 
-                opResult = new OperationResult(OperationStatusTypes.Successful, jsonResult);
+                opResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
 
             }
             catch (Exception ex)

@@ -211,7 +211,7 @@ namespace torneTo.Web.UI.Controllers
 
                 if (folderName == "Basic")
                 {
-                    OperationResult operResult = new OperationResult(OperationStatusTypes.NotStarted);
+                    OperationResult operResult = new OperationResult(OperationStatusTypes.None);
 
                     IFileManagement controller = UIUtility.GetModuleController(componentName, this.ControllerContext);
                     string fileContent = string.Empty;

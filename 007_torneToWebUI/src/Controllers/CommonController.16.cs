@@ -53,7 +53,7 @@ namespace torneTo.Web.UI.Controllers
                     var templateFolder = templateFolders[counter];
                     if (templateFolder.Name == "Basic")
                     {
-                        OperationResult blankTemplateFileContentResult = new OperationResult(OperationStatusTypes.Error);
+                        OperationResult blankTemplateFileContentResult = new OperationResult(OperationStatusTypes.Failed);
                         IFileManagement controller = UIUtility.GetModuleController(componentName, ControllerContext);
                         string fileContent = string.Empty;
 
@@ -352,7 +352,7 @@ namespace torneTo.Web.UI.Controllers
                     // type's extension. Without successful blank content, no Blank entry is added.
                     if (templateFolder.Name == "Basic")
                     {
-                        OperationResult blankTemplateFileContentResult = new OperationResult(OperationStatusTypes.Error);
+                        OperationResult blankTemplateFileContentResult = new OperationResult(OperationStatusTypes.Failed);
                         IFileManagement controller = UIUtility.GetModuleController(componentName, ControllerContext);
                         string fileContent = string.Empty;
 

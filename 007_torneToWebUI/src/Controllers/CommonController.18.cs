@@ -8,13 +8,11 @@ using torneTo.Web.UI.RequirementToolKit.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using torneTo.Web.Common.Utility;
 using System.Configuration;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Configuration;
-using torneTo.Web.Common.MongoDB;
 using System.Linq;
 using System.Globalization;
 

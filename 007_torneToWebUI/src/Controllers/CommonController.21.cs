@@ -15,7 +15,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
-using torneTo.Web.Common.Utilities;
 using StackExchange.Redis;
 using System.Reflection;
 

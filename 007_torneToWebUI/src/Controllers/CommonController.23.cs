@@ -15,8 +15,6 @@ using torneTo.Web.UI.Models;
 using System.Linq;
 using System.Security.Claims;
 using System.Web.Security;
-using torneTo.Web.Common.Entities.User;
-using torneTo.Web.Common.Entities.License;
 using System.Web.Configuration;
 using System.Collections.Concurrent;
 using HtmlAgilityPack;
@@ -466,13 +464,13 @@ namespace torneTo.Web.UI.Controllers
                     }
                     else
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, "Unable to Apply License File");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, "Unable to Apply License File");
                     }
                 }
             }
             else
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, "The selected file is empty");
+                operationResult = new OperationResult(OperationStatusTypes.Failed, "The selected file is empty");
                 DebugLogger.LogDebug("CommonController.UploadFileThroughService: End");
                 CommonUtility.DeleteFile(data.FilePath);
                 return operationResult;

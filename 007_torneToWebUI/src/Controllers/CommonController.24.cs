@@ -161,7 +161,7 @@ namespace torneTo.Web.UI.Controllers
                     }
                     else
                     {
-                        var opResult = new OperationResult(OperationStatusTypes.Failure, "Unable to Apply License File");
+                        var opResult = new OperationResult(OperationStatusTypes.Failed, "Unable to Apply License File");
                     }
                 }
             }
@@ -202,7 +202,7 @@ namespace torneTo.Web.UI.Controllers
              string fileName = string.Empty;
             string errorMsg = string.Empty;
             bool isUploadError = false;
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
 
             Request.Headers.Add(UI_GUID, uiGuid);
             if (string.IsNullOrEmpty(UserName))
@@ -254,7 +254,7 @@ namespace torneTo.Web.UI.Controllers
         [HttpPost]
         public ActionResult isRulesetFileExists(string fileName)
         {
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             var jsonResult = new JsonResult();
             try
             {
@@ -284,7 +284,7 @@ namespace torneTo.Web.UI.Controllers
         [HttpPost]
         public async Task<OperationResult> isRulesetFileExistsCore(string fileName)
         {
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             bool isExists = false;
             try
             {
@@ -450,8 +450,8 @@ namespace torneTo.Web.UI.Controllers
                 catch { /* If sanitization fails, proceed with original data */ }
 
                 string errorMessage = string.Empty;
-                OperationResult opResult = new OperationResult(OperationStatusTypes.Error);
-                OperationResult opOutput = new OperationResult(OperationStatusTypes.Error);
+                OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
+                OperationResult opOutput = new OperationResult(OperationStatusTypes.Failed);
                 ICopyable icpy = UIUtility.GetCopyableFileModuleController(componentName, ControllerContext);
                 if (icpy != null)
                 {

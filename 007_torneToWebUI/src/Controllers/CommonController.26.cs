@@ -11,7 +11,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.UI.Models;
-using static torneTo.Web.Common.Global;
 
 namespace torneTo.Web.UI.Controllers
 {

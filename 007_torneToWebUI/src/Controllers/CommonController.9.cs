@@ -1,8 +1,6 @@
 using HtmlAgilityPack;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.Entities.RequestParameters;
-using torneTo.Web.Common.Entities.ResponseEntities;
 #region references
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.RequirementToolKit.Models;

@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.TestAPI;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.ProjecBasedDataInfo;
 using Kendo.Mvc.Extensions;

@@ -1,4 +1,3 @@
-using torneTo.Web.Common.Hubs;
 using torneTo.Web.UI.Models;
 using log4net;
 using Syncfusion.XlsIO;

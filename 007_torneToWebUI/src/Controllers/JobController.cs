@@ -109,7 +109,7 @@ namespace torneTo.Web.UI.Controllers
                     // line is reached.
                     return Json(new { status = "success", data = eventResult == null ? "" : eventResult.EventResult, jobId = jobId, clientJobGuid = clientJobGuid });
                 }
-                else if (operationResult.OperationStatus == torneTo.Web.Common.OperationStatusTypes.Error)
+                else if (operationResult.OperationStatus == torneTo.Web.Common.OperationStatusTypes.Failed)
                 {
                     torneTo.Web.UI.Models.JobEventResult eventResult = operationResult.Tag as torneTo.Web.UI.Models.JobEventResult;
                     return Json(new { status = "failed", result = eventResult == null ? "" : eventResult.EventResult });
@@ -164,7 +164,7 @@ namespace torneTo.Web.UI.Controllers
             }
             else
             {
-                string sendMessageToClientJobId = JobManager.Add(() => SendMessageToClientJob(torneTo.Web.Common.OperationStatusTypes.Error, clientJobGuid, serviceOperationJobGuid,containerId));
+                string sendMessageToClientJobId = JobManager.Add(() => SendMessageToClientJob(torneTo.Web.Common.OperationStatusTypes.Failed, clientJobGuid, serviceOperationJobGuid,containerId));
                 torneTo.Web.Common.RedisHelper.SaveInCache(CONST_SEND_MESAGETOCLIENT_JOB_ID_PREFIX + clientJobGuid, sendMessageToClientJobId);
             }
             torneTo.Web.Common.DebugLogger.LogDebug("JobController.JobWatcher(): End");
@@ -271,7 +271,7 @@ namespace torneTo.Web.UI.Controllers
             torneTo.Web.Common.DebugLogger.LogDebug("JobController.AfterJobCompleted(): End");
             // The fallback returns the raw cached string as Data, which is empty when the load
             // failed or was never reached.
-            jobMessageResult = new JobMessageResult() { Data = result, Component = component, Operation = operation, OperationStatus = torneTo.Web.Common.OperationStatusTypes.Error.ToString(), Result = "Failed" };
+            jobMessageResult = new JobMessageResult() { Data = result, Component = component, Operation = operation, OperationStatus = torneTo.Web.Common.OperationStatusTypes.Failed.ToString(), Result = "Failed" };
             return Json(jobMessageResult);
         }
 
@@ -358,7 +358,7 @@ namespace torneTo.Web.UI.Controllers
         {
             torneTo.Web.Common.DebugLogger.LogDebug("JobController.StartJob():: start");
             //Web call for this operation
-            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error);
+            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed);
             if (!string.IsNullOrEmpty(data) && !string.IsNullOrEmpty(uri))
             {
                 try
@@ -401,7 +401,7 @@ namespace torneTo.Web.UI.Controllers
                                 response.EnsureSuccessStatusCode();
                             }
                             string exceptionMessage = torneTo.Web.UI.Models.ExceptionHelper.ReportException(mLastExceptionOccured);
-                            operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error, exceptionMessage);
+                            operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed, exceptionMessage);
                             // Errors are cached in the same shape as successes, with
                             // OperationStatus "Error", so JobWatcher routes them to SendError.
                             var result = Newtonsoft.Json.JsonConvert.SerializeObject(new JobMessageResult { Data = data, Result = exceptionMessage, OperationStatus = operationResult.OperationStatus.ToString(), Component = component, Operation = operation });
@@ -431,7 +431,7 @@ namespace torneTo.Web.UI.Controllers
         {
             torneTo.Web.Common.DebugLogger.LogDebug("JobController.StartJobProcessAtService():: start");
             torneTo.Web.Common.JobIdentity jobIdentity = new torneTo.Web.Common.JobIdentity();
-            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error);
+            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed);
             if (!string.IsNullOrEmpty(data) && !string.IsNullOrEmpty(uri))
             {
                 try
@@ -464,7 +464,7 @@ namespace torneTo.Web.UI.Controllers
                                 response.EnsureSuccessStatusCode();
                             }
                             string exceptionMessage = torneTo.Web.UI.Models.ExceptionHelper.ReportException(mLastExceptionOccured);
-                            operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error, exceptionMessage);
+                            operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed, exceptionMessage);
                             var result = Newtonsoft.Json.JsonConvert.SerializeObject(new JobMessageResult { Data = data, Result = exceptionMessage, OperationStatus = operationResult.OperationStatus.ToString(), Component = component, Operation = operation });
                             torneTo.Web.Common.RedisHelper.SaveInCache(clientJobGuid + CONST_JOB_CONTROLLER_OPERATION_RESULT_MESSAGE, result, TimeSpan.FromHours(24));
                         }
@@ -481,7 +481,7 @@ namespace torneTo.Web.UI.Controllers
             }
             else
             {
-                operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error);
+                operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed);
                 var result = Newtonsoft.Json.JsonConvert.SerializeObject(new JobMessageResult { Data = data, Result = "parameters empty", OperationStatus = operationResult.OperationStatus.ToString(), Component = component, Operation = operation });
                 torneTo.Web.Common.RedisHelper.SaveInCache(clientJobGuid + CONST_JOB_CONTROLLER_OPERATION_RESULT_MESSAGE, result, TimeSpan.FromHours(24));
             }
@@ -498,7 +498,7 @@ namespace torneTo.Web.UI.Controllers
         private async Task<torneTo.Web.Common.OperationResult> GetJobResulFromService(string accessTokenKey, string serviceJobGuid)
         {
             torneTo.Web.Common.DebugLogger.LogDebug("JobController.GetJobResulFromService():: start");
-            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error);
+            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed);
             if (!string.IsNullOrEmpty(accessTokenKey) && !string.IsNullOrEmpty(serviceJobGuid))
             {
                 try
@@ -535,7 +535,7 @@ namespace torneTo.Web.UI.Controllers
                             }
                             string exceptionMessage = torneTo.Web.UI.Models.ExceptionHelper.ReportException(mLastExceptionOccured);
                             torneTo.Web.Common.DebugLogger.LogDebug("JobController.GetJobResulFromService() Exception message:" + exceptionMessage);
-                            operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error, exceptionMessage);
+                            operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed, exceptionMessage);
                         }
                     }
                 }
@@ -550,7 +550,7 @@ namespace torneTo.Web.UI.Controllers
             }
             else
             {
-                operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Error, "parameters empty");
+                operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed, "parameters empty");
             }
             torneTo.Web.Common.DebugLogger.LogDebug("JobController.GetJobResulFromService():: end");
             return operationResult;

@@ -1,4 +1,3 @@
-using torneTo.Web.Common.DTO;
 using System.Web;
 
 namespace torneTo.Web.UI.Controllers {

@@ -229,7 +229,7 @@ namespace torneTo.Web.UI.Controllers
                         // ViewBag, TempData and the request header below.
                         var result = obj.AuthenticateAndConnect(ServerUrl, CollectionName, ProjectName: ProjectName,
                             SelectedTeam: TeamGUID, UserTimeZoneOffset: UserTimeZoneOffset,
-                            authOrConnect: AuthenticateOrConnect.BothAuthenticateAndConnectProject);
+                            authOrConnect: AuthenticateOrConnect.AuthenticateAndConnect);
 
                         // If connection is NOT success, then redirect to the appropriate message to user.
                         if (result.OperationStatus != OperationStatusTypes.Success)
@@ -522,7 +522,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 connectionResult = obj.AuthenticateAndConnect(ServerUrl, CollectionName, TeamProjectName, ProjectName,
                                     teamName, TeamGUID, UserTimeZoneOffset,
-                                    authOrConnect: AuthenticateOrConnect.ProjectConnectionOnly);
+                                    authOrConnect: AuthenticateOrConnect.ConnectOnly);
                             }
                             else
                             {

@@ -41,7 +41,7 @@ namespace torneTo.Web.UI.Controllers
             }
 
             //Remove the trailing slash from tfsServer.
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.USE_VSONLINE))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 if (tfsServer.EndsWith("/"))
                 {
@@ -145,7 +145,7 @@ namespace torneTo.Web.UI.Controllers
             {
                 #region OnPremise mode
                 DebugLogger.LogWarn("Application is not working in VSO mode, exiting from OAuth Call Handle");
-                return new OperationResult(OperationStatusTypes.Error, WAStatusCode.WAErrorSeatAvailabilityIssue);
+                return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.WAErrorSeatAvailabilityIssue);
                 #endregion
             }
             else
@@ -187,7 +187,7 @@ namespace torneTo.Web.UI.Controllers
                         tfsProject = GetCookieValue("VSO.TfsProject");
                     }
 
-                    if (string.IsNullOrEmpty(email) && !CommonUtility.HasConfigurationState(ConfigurationStateFields.ENTERPRISE_TFS_MODE))
+                    if (string.IsNullOrEmpty(email) && !CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                     {
                         email = GetCookieValue("VSO.Email");
                     }
@@ -199,7 +199,7 @@ namespace torneTo.Web.UI.Controllers
                 }
 
                 bool addToRequestHeader = false;
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.OAUTH_MODE) && string.IsNullOrEmpty(localVsoAccessToken))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Oauth) && string.IsNullOrEmpty(localVsoAccessToken))
                 {
                     addToRequestHeader = true;
                 }
@@ -209,7 +209,7 @@ namespace torneTo.Web.UI.Controllers
                     if ((string.IsNullOrEmpty(tfsServer) || (string.IsNullOrEmpty(tfsCollection) && !CommonUtility.HasConfigurationState(ConfigurationStateFields.CONTAINER_CONTROLLER_MODE)) || string.IsNullOrEmpty(tfsProjectId) || string.IsNullOrEmpty(tfsProject) || string.IsNullOrEmpty(email)) || addToRequestHeader)
                     {
                         DebugLogger.LogError(string.Format("One or more parameters missing:  tfsServer({0}),tfsCollection({1}),tfsProjectId({2}),tfsProject({3}), email({4})", tfsServer, tfsCollection, tfsProjectId, tfsProject, email));
-                        return new OperationResult(OperationStatusTypes.Error, WAStatusCode.WAErrorNotPermitted);
+                        return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.WAErrorNotPermitted);
                     }
                 }
 
@@ -302,26 +302,26 @@ namespace torneTo.Web.UI.Controllers
                     }
                 }
 
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.GenericOAuth))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Oauth))
                 {
                     if (!MvcApplication.VSOClientsTokenCache.IsRegistered(email))
                     {
                         // redirect action to get token code url code then OAuthSignIn
                         DebugLogger.LogDebug("##Redirecting to OAuth registration");
-                        return new OperationResult(OperationStatusTypes.Error, WAStatusCode.WASuccessRegisterOAuthRedirect) { Message = email };
+                        return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.WASuccessRegisterOAuthRedirect) { Message = email };
                     }
 
                     //if user OAuth access token is not valid, redirect to login page
                     OperationResult validateTokenResult = MvcApplication.VSOClientsTokenCache.ValidateToken(email, this.TokenKey);
-                    if (validateTokenResult.OperationStatus == OperationStatusTypes.Error)
+                    if (validateTokenResult.OperationStatus == OperationStatusTypes.Failed)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, WAStatusCode.WASuccessOAuthLogin) { Message = validateTokenResult.Message };
+                        return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.WASuccessOAuthLogin) { Message = validateTokenResult.Message };
                     }
                 }
 
                 //get OAuth access token from session stored after logged In or refreshed
 
-                var oAuthAccessToken = CommonUtility.HasConfigurationState(ConfigurationStateFields.GenericOAuth) ? MvcApplication.VSOClientsTokenCache.GetOAuthAccessToken(email) : localVsoAccessToken;
+                var oAuthAccessToken = CommonUtility.HasConfigurationState(ConfigurationStateFields.Oauth) ? MvcApplication.VSOClientsTokenCache.GetOAuthAccessToken(email) : localVsoAccessToken;
 
                 DebugLogger.LogDebug("## oAuthAccessToken found oAuthAccessToken(" + MaskSecretForLog(oAuthAccessToken) + ")");
 
@@ -349,7 +349,7 @@ namespace torneTo.Web.UI.Controllers
                     OperationStatusTypes validateStatus = this.ValidateProjectSession(tfsProjectId, teamId, oAuthAccessTokenInfo, isDefaultTeam, tfsProject).OperationStatus;
                     uiGuid = this.GetCurrentUiGuid(true);
                     //This happens when the user relaunch the Applicaiton after deleting the cookie 
-                    if (validateStatus == OperationStatusTypes.Error)
+                    if (validateStatus == OperationStatusTypes.Failed)
                     {
                         DebugLogger.LogDebug("Connect to project required.");
                         connectToProject = true;
@@ -365,9 +365,9 @@ namespace torneTo.Web.UI.Controllers
                     TempData["Guid"] = GetCurrentUiGuid(true);
                 }
 
-                if (initializeServiceResult.OperationStatus == OperationStatusTypes.Error)
+                if (initializeServiceResult.OperationStatus == OperationStatusTypes.Failed)
                 {
-                    return new OperationResult(OperationStatusTypes.Error, WAStatusCode.WALogOffConnect) { Message = initializeServiceResult.Message };
+                    return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.WALogOffConnect) { Message = initializeServiceResult.Message };
                 }
 
                 DebugLogger.LogDebug("##connectToProject(" + connectToProject + ")");
@@ -488,7 +488,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 if (dataStream == null)
                                 {
-                                    operationResult = new OperationResult(OperationStatusTypes.Error, "Some error occured");
+                                    operationResult = new OperationResult(OperationStatusTypes.Failed, "Some error occured");
                                 }
                                 else
                                 {
@@ -503,7 +503,7 @@ namespace torneTo.Web.UI.Controllers
                                         if (string.IsNullOrEmpty(cookieTokenKey))
                                         {
                                             DebugLogger.LogDebug("## Failed to get token key.");
-                                            operationResult = new OperationResult(OperationStatusTypes.Error, "Failed to get token key.");
+                                            operationResult = new OperationResult(OperationStatusTypes.Failed, "Failed to get token key.");
                                         }
                                         else
                                         {
@@ -553,10 +553,10 @@ namespace torneTo.Web.UI.Controllers
                     bool isReported = true;
                     var exceptionId = ExceptionHelper.ReportException(ex, ref isReported);
                     DebugLogger.LogError(ex);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                     if (isReported)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, exceptionId);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionId);
                     }
                 }
             }

@@ -8,8 +8,6 @@ using System.Web;
 using System.Web.Hosting;
 using System.Web.Mvc;
 using torneTo.Web.Common;
-using torneTo.Web.Common.MessageQueue;
-using torneTo.Web.Services;
 using torneTo.Web.UI.Models;
 using System.Web.Security;
 using torneTo.Web.UI.Utilities;
@@ -200,9 +198,9 @@ namespace torneTo.Web.UI.Controllers
                                 bool IsHandled = true;
                                 var returnjson = ExceptionHelper.ReportException(e, ref IsHandled);
                                 if (IsHandled)
-                                    operationResult = new OperationResult(OperationStatusTypes.InvalidSessionException, returnjson);
+                                    operationResult = new OperationResult(OperationStatusTypes.ReLogin, returnjson);
                                 else
-                                    operationResult = new OperationResult(OperationStatusTypes.InvalidSessionException, WAStatusCode.Unauthorized) { Message = returnjson };
+                                    operationResult = new OperationResult(OperationStatusTypes.ReLogin, WAStatusCode.Unauthorized) { Message = returnjson };
                                 return operationResult;
                             }
                         }

@@ -16,7 +16,6 @@ using System.Web.Script.Serialization;
 using System.Web.SessionState;
 using System.Web.UI;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Adapters;
 using torneTo.Web.UI.Models;
 using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using Microsoft.Owin.Security;
@@ -153,7 +152,7 @@ namespace torneTo.Web.UI.Controllers
                                             return RedirectToAction("Index", "TorneTo4TFS", new ViewArguments<string>(""));
                                         }
 
-                                        if (operationStatus.OperationStatus == OperationStatusTypes.Abort)
+                                        if (operationStatus.OperationStatus == OperationStatusTypes.Aborted)
                                         {
                                             var licenseInfo = operationStatus.Tag as LicenseInfo;
                                             TempData["LicenseInfo"] = licenseInfo;
@@ -350,7 +349,7 @@ namespace torneTo.Web.UI.Controllers
                                         return RedirectToAction("Index", "TorneTo4TFS", new ViewArguments<string>(""));
                                     }
 
-                                    if (operationStatus.OperationStatus == OperationStatusTypes.Abort)
+                                    if (operationStatus.OperationStatus == OperationStatusTypes.Aborted)
                                     {
                                         var licenseInfo = operationStatus.Tag as LicenseInfo;
                                         TempData["LicenseInfo"] = licenseInfo;

@@ -15,8 +15,6 @@ using System.Web.Script.Serialization;
 using torneTo.Web.Common;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using torneTo.Web.Common.CloudExtensions;
-using torneTo.Web.Common.Claims;
 
 namespace torneTo.Web.UI.Controllers
 {

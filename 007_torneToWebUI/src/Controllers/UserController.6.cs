@@ -52,7 +52,7 @@ namespace torneTo.Web.UI.Controllers
 
             // The result starts as Error, so any path below that never assigns it, such as a
             // failed disconnect, reports Error to the caller.
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogStart("UserController", "UpdateTfsDataCore");
 
             if (!this.isProjectConnected)
@@ -122,7 +122,7 @@ namespace torneTo.Web.UI.Controllers
                     DebugLogger.LogInfo("##Disconnect Result(" + disconnectResult.OperationStatus + ")");
                     // The switch only goes ahead when the disconnect reports OK. On Error nothing
                     // is reassigned and the method returns the initial Error result.
-                    if (disconnectResult.OperationStatus == OperationStatusTypes.OK)
+                    if (disconnectResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         #region Remove background job queue
                         // Background job entries are keyed as TokenKey plus a suffix. They are
@@ -215,7 +215,7 @@ namespace torneTo.Web.UI.Controllers
                         // Same project, server and team: nothing is reconnected. The entry is only
                         // moved to the top of the recent list and the current UI guid is returned.
                         AddProjectIntoList();
-                        result = new OperationResult(OperationStatusTypes.OK, GetCurrentUiGuid(true));
+                        result = new OperationResult(OperationStatusTypes.Success, GetCurrentUiGuid(true));
                         SelectedTab = "";
                     }
                    
@@ -228,11 +228,11 @@ namespace torneTo.Web.UI.Controllers
                 #region Handle Account Change
                 //connect to same server
                 result = AuthenticateAndConnect(tfsServerUrl, collectionName, projectUri, projectName, teamName, teamGuid, UserTimeZoneOffset,
-                    AuthenticateOrConnect.AuthenticateThenConnect);
+                    AuthenticateOrConnect.AuthenticateAndConnect);
 
                 // Only a successful authenticate-and-connect updates the guid used by later code
                 // in this request.
-                if (result.OperationStatus == OperationStatusTypes.OK)
+                if (result.OperationStatus == OperationStatusTypes.Success)
                 {
                     // The UI_GUID header is overwritten or added so code later in this request
                     // reads the new project's guid instead of the one sent by the browser.
@@ -261,7 +261,7 @@ namespace torneTo.Web.UI.Controllers
             // the preset Error result "Cannot navigate to selected project." is returned.
             DebugLogger.LogDebug("UserController.ConnectToTfsProject(): Start");
             DebugLogger.LogInfo("##TokenKey(" + (string.IsNullOrEmpty(TokenKey) ? "empty" : "set") + ")");
-            OperationResult ret = new OperationResult(OperationStatusTypes.Error, "Cannot navigate to selected project.");
+            OperationResult ret = new OperationResult(OperationStatusTypes.Failed, "Cannot navigate to selected project.");
             if (!string.IsNullOrEmpty(TokenKey))
             {
                 
@@ -284,7 +284,7 @@ namespace torneTo.Web.UI.Controllers
                         request.Credentials = CredentialCache.DefaultNetworkCredentials;
                         // Outside the Vsts configuration, the URL sent to the authenticator is
                         // rewritten to include the collection.
-                        if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Vsts))
+                        if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
                         {
                             serviceUri = VstsHandler.GetServerCompatibleUrl(serviceUri, ProjectCollectionName);
                         }
@@ -395,7 +395,7 @@ namespace torneTo.Web.UI.Controllers
                 DebugLogger.LogDebug("UserController.ConnectToTfsProject(): End");
                 // On success the result carries the current UI guid, which callers put in TempData
                 // and request headers.
-                ret = new OperationResult(OperationStatusTypes.OK, GetCurrentUiGuid(true));
+                ret = new OperationResult(OperationStatusTypes.Success, GetCurrentUiGuid(true));
                 return ret;
             }
             
@@ -460,7 +460,7 @@ namespace torneTo.Web.UI.Controllers
         private OperationResult DisconnectCore(string projectUri,string teamName)
         {
             DebugLogger.LogDebug("UserController.Disconnect(): Start");
-            var ret = new OperationResult(OperationStatusTypes.OK);
+            var ret = new OperationResult(OperationStatusTypes.Success);
 
             if (!string.IsNullOrEmpty(TokenKey))
             {
@@ -492,7 +492,7 @@ namespace torneTo.Web.UI.Controllers
                     }
                     catch (Exception ex)
                     {
-                        ret = new OperationResult(OperationStatusTypes.Error);
+                        ret = new OperationResult(OperationStatusTypes.Failed);
 
                         ExceptionHelper.ReportException(ex);
                         DebugLogger.LogError(ex, "UserController.Disconnect(): Exception Occured");
@@ -722,7 +722,7 @@ namespace torneTo.Web.UI.Controllers
                 Request.Headers[UI_GUID] = currentProjectCodeUrl;
             }
 
-            if (projectStatus == ProjectStatus.NotConnected)
+            if (projectStatus == ProjectStatus.Disconnected)
             {
                 isConnected = false;
                 message = "Team project is not connected.";

@@ -134,7 +134,7 @@ namespace torneTo.Web.UI.Controllers
             SetUiGuidInRequestHeader(teamId, tfsProjectId, isDefaultTeam, tfsProject);
             string tokenKey = TokenKey;
             if (string.IsNullOrEmpty(tokenKey))
-                return new OperationResult(OperationStatusTypes.Error) { Message = "No session for the project." };
+                return new OperationResult(OperationStatusTypes.Failed) { Message = "No session for the project." };
             try
             {
                 using (HttpClient client = CreateAuthenticatorClient(tokenKey))
@@ -142,13 +142,13 @@ namespace torneTo.Web.UI.Controllers
                     HttpResponseMessage response = client.GetAsync(GetServiceURL(Service.Authenticator) + "/IsConnectedToProject?projectId=" +
                         HttpUtility.UrlEncode(tfsProjectId) + "&teamId=" + HttpUtility.UrlEncode(teamId)).Result;
                     bool connected = response.IsSuccessStatusCode && response.Content.ReadAsAsync<bool>().Result;
-                    return new OperationResult(connected ? OperationStatusTypes.Success : OperationStatusTypes.Error);
+                    return new OperationResult(connected ? OperationStatusTypes.Success : OperationStatusTypes.Failed);
                 }
             }
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                return new OperationResult(OperationStatusTypes.Error) { Message = ex.Message };
+                return new OperationResult(OperationStatusTypes.Failed) { Message = ex.Message };
             }
         }
 

@@ -9,7 +9,6 @@ using torneTo.Web.UI.Models;
 using torneTo.Web.Common.Entities.Alice;
 using System.Configuration;
 using System.Net.Http;
-using torneTo.Web.Common.Cloud;
 using System.Net;
 
 namespace torneTo.Web.UI.Controllers
@@ -55,7 +54,7 @@ namespace torneTo.Web.UI.Controllers
 
             var trialValidationResult = LicenseValidationWork(string.Empty, userName);
 
-            if (null != trialValidationResult && trialValidationResult.OperationStatus == OperationStatusTypes.Failure)
+            if (null != trialValidationResult && trialValidationResult.OperationStatus == OperationStatusTypes.Failed)
             {
                 var licenseVaidationResult2 = trialValidationResult.SecondaryObject as LicenseInfo;
                 if (null != licenseVaidationResult2)

@@ -156,7 +156,7 @@ namespace torneTo.Web.UI.Controllers
 
                 var productActivatedResult = CheckProductIsActivated(null);
 
-                if (productActivatedResult.OperationStatus == OperationStatusTypes.Sucess)
+                if (productActivatedResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     IsUserLoggedIn = true;
 
@@ -177,7 +177,7 @@ namespace torneTo.Web.UI.Controllers
                     return RedirectToAction("ProjectCollections", "User");
                 }
 
-                else if (productActivatedResult.OperationStatus == OperationStatusTypes.ActivationFailed)
+                else if (productActivatedResult.OperationStatus == OperationStatusTypes.Aborted)
                 {
                     var licenseInfo = productActivatedResult.Tag as LicenseInfo;
                     TempData["LicenseInfo"] = licenseInfo;

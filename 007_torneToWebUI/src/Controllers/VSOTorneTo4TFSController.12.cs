@@ -11,7 +11,6 @@ using HtmlAgilityPack;
 using torneTo.Web.UI.Models;
 using System.Web.SessionState;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.Common.Configuration;
 using torneTo.Web.UI.RequirementToolKit.Controllers;
 using Microsoft.IdentityModel.Protocols;
 

@@ -10,7 +10,6 @@ using System.Xml.XPath;
 using System.ServiceModel;
 
 using torneTo.Web.Common;
-using torneTo.Web.Common.Interface;
 
 using Newtonsoft.Json.Linq;
 using System.Configuration;

@@ -308,7 +308,7 @@ namespace torneTo.Web.UI.Controllers
             string configurationUrl = System.Configuration.ConfigurationManager.AppSettings["ServiceAddress"];
             // The result starts as Error, so any operation other than "smartReport", and any
             // exception below, returns Error with no job data.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (operation == "smartReport")

@@ -6,8 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Mongo;
-using torneTo.Web.Common.Mongo.ACModels;
-using torneTo.Web.Common.Project;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using System.Net.Http;
@@ -41,7 +39,7 @@ namespace torneTo.Web.UI.Controllers
         public OperationResult AfterJob(string data, string result, string operation, string serviceOperationJobGuid, string clientData)
         {
             DebugLogger.LogDebug("VSOTorneTo4TFSController.AfterJob(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.success);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             // Only "smartReport" gets post-processing. Any other operation returns a plain success
             // result.
             if (operation == "smartReport")
@@ -63,7 +61,7 @@ namespace torneTo.Web.UI.Controllers
             DebugLogger.LogDebug("VSOTorneTo4TFSController.JobError(): Start");
             DebugLogger.LogDebug("VSOTorneTo4TFSController.JobError(): End");
             // Always reports error, whatever data or operation is passed.
-            return new OperationResult(OperationStatusTypes.error);
+            return new OperationResult(OperationStatusTypes.Failed);
         }
         #endregion
         #region ISmartReportGenerator
@@ -368,7 +366,7 @@ namespace torneTo.Web.UI.Controllers
         #region CopyTestPlan
         public OperationResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam)
         {
-            OperationResult response = new OperationResult(OperationStatusTypes.success);
+            OperationResult response = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogStart("VSOTorneTo4TFSController", "CopyTestPlan");
             MvcApplication.AppInsights.TrackEvent("Copy Test Plan", new Dictionary<string, string> { { "Module", "EXT Copy Test Plan" } });
 
@@ -405,7 +403,7 @@ namespace torneTo.Web.UI.Controllers
             }
             else
             {
-                response = new OperationResult(OperationStatusTypes.error, gridDataSource);
+                response = new OperationResult(OperationStatusTypes.Failed, gridDataSource);
             }
             DebugLogger.LogEnd("VSOTorneTo4TFSController", "CopyTestPlan");
             return response;

@@ -12,7 +12,6 @@ using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using Microsoft.Azure;
 using Newtonsoft.Json;
-using torneTo.Web.Common.Models;
 
 namespace torneTo.Web.UI.Controllers
 {

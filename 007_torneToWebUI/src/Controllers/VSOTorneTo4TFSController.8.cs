@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using System.Web.Configuration;
 using System.Configuration;
 using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.Models;
-using torneTo.Web.Common.Extensions;
 using System.Net.Http;
 using Microsoft.VisualStudio.Services.Graph.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;

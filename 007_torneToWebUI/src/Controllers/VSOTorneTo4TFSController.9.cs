@@ -93,7 +93,7 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogStart("TorneTo4TFSController", "GetHtml");
             MvcApplication.AppInsights.TrackEvent("Generate Smart Report", new Dictionary<string, string>() { { "Module", "EXT Smart Report" } });
-            OperationResult result = new OperationResult(OperationStatusTypes.Fail);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             JavaScriptSerializer ser = new JavaScriptSerializer();
             Dictionary<string, string> dictParameters = ser.Deserialize<Dictionary<string, string>>(data);
 

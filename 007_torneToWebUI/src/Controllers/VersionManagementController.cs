@@ -430,7 +430,7 @@ namespace torneTo.Web.UI.Controllers
         public JsonResult GetVersionCollection(string filePath, FileType fileType, bool addCurrentVersion, string componentName)
         {
             DebugLogger.LogStart(this.GetType().Name, "GetVersionCollection");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ContinueOperation);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Continue);
             string errorMessage = string.Empty;
             JsonResult result = null;
             // A module hook is optional. When none is found for componentName, every Before and
@@ -445,7 +445,7 @@ namespace torneTo.Web.UI.Controllers
             // A Before hook that cancels supplies the result itself through Tag. The cast requires
             // a FileVersionCollection, and any other type throws an InvalidCastException outside
             // any try block.
-            if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+            if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
             {
                 versionCollection = (FileVersionCollection)operationResult.Tag;
             }
@@ -489,7 +489,7 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogStart(this.GetType().Name, "OpenVersion");
             string errorMessage = string.Empty;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ContinueOperation);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Continue);
 
             IVersionable versionable = UIUtility.GetModuleVersionController(componentName, ControllerContext);
             MvcApplication.AppInsights.TrackEvent("Open Version " + fileType.ToString(), new Dictionary<string, string> { { "Module", componentName } });
@@ -500,7 +500,7 @@ namespace torneTo.Web.UI.Controllers
 
             VersionManagementResult versionManagementResult = null;
             JsonResult versionContent = null;
-            if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+            if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
             {
                 // A cancelling hook must put a VersionManagementResult in Tag, or the cast throws.
                 versionManagementResult = (VersionManagementResult)operationResult.Tag;
@@ -518,7 +518,7 @@ namespace torneTo.Web.UI.Controllers
                     operationResult = versionable.AfterOpenVersion(versionManagementResult.VersionContent);
                 }
 
-                if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+                if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
                 {
                     // When the After hook cancels, its Tag must be a JsonResult, and that becomes
                     // the response exactly as given.
@@ -564,14 +564,14 @@ namespace torneTo.Web.UI.Controllers
             float timeOffSet = GetTimeZoneOffsetByUtcSetting(null, null);
             bool isShowTimeStamp = GetTimeStampShowSetting();
             VersionManagementResult versionManagementResult;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ContinueOperation);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Continue);
             IVersionable versionable = UIUtility.GetModuleVersionController(componentName, ControllerContext);
             MvcApplication.AppInsights.TrackEvent("Create Version " + fileType.ToString(), new Dictionary<string, string> { { "Module", componentName } });
             if (versionable != null)
             {
                 operationResult = versionable.BeforeOpenVersion();
             }
-            if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+            if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
             {
                 // A cancelling hook supplies the result, and no sanitising or service call takes
                 // place.
@@ -661,14 +661,14 @@ namespace torneTo.Web.UI.Controllers
             VersionManagementResult versionManagementResult;
             string errorMessage = string.Empty;
             JsonResult result = null;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ContinueOperation);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Continue);
             IVersionable versionable = UIUtility.GetModuleVersionController(componentName, ControllerContext);
             MvcApplication.AppInsights.TrackEvent("Delete Version " + fileType.ToString(), new Dictionary<string, string> { { "Module", componentName } });
             if (versionable != null)
             {
                 operationResult = versionable.BeforeDeleteVersion();
             }
-            if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+            if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
             {
                 versionManagementResult = (VersionManagementResult)operationResult.Tag;
             }
@@ -710,7 +710,7 @@ namespace torneTo.Web.UI.Controllers
             string errorMessage = string.Empty;
             JsonResult result = null;
             VersionManagementResult versionManagementResult;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ContinueOperation);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Continue);
             IVersionable versionable = UIUtility.GetModuleVersionController(componentName, ControllerContext);
             MvcApplication.AppInsights.TrackEvent("Compare Versions " + fileType.ToString(), new Dictionary<string, string> { { "Module", componentName } });
             if (versionable != null)
@@ -718,7 +718,7 @@ namespace torneTo.Web.UI.Controllers
                 // A cancelling hook must supply a VersionManagementResult in Tag.
                 operationResult = versionable.BeforeVersionComparision();
             }
-            if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+            if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
             {
                 versionManagementResult = (VersionManagementResult)operationResult.Tag;
             }
@@ -734,7 +734,7 @@ namespace torneTo.Web.UI.Controllers
                 {
                     operationResult = versionable.AfterVersionComparision(versionManagementResult.VersionContent);    
                 }
-                if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+                if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
                 {
                     // The After hook's Tag must be a JsonResult when it cancels, and it is
                     // returned as the comparison response.
@@ -768,7 +768,7 @@ namespace torneTo.Web.UI.Controllers
         public ActionResult GetVersion([Kendo.Mvc.UI.DataSourceRequest]Kendo.Mvc.UI.DataSourceRequest dataSourceRequest, string filePath, FileType fileType, bool addCurrentVersion, string componentName)
         {
             DebugLogger.LogStart(this.GetType().Name, "GetVersionCollection");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ContinueOperation);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Continue);
             string errorMessage = string.Empty;
             JsonResult result = null;
             IVersionable versionable = UIUtility.GetModuleVersionController(componentName, ControllerContext);
@@ -780,7 +780,7 @@ namespace torneTo.Web.UI.Controllers
             FileVersionCollection versionCollection = new FileVersionCollection();
             // An empty filePath skips the service call. The collection stays empty and counts as
             // no data below.
-            if (operationResult.OperationStatus == OperationStatusTypes.CancelOperation)
+            if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
             {
                 versionCollection = (FileVersionCollection)operationResult.Tag;
             }

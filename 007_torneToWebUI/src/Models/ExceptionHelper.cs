@@ -208,7 +208,7 @@ namespace torneTo.Web.UI.Models
 
                     // Only the online configuration gets a clickable anchor; otherwise the URL is
                     // shown as plain text.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.TFSOnline))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
                     {
                         exceptionMessage = string.Format(@"Default repo 'MR4TFS' not found in current project. Click here to see how to create a custom repo: <a target='_blank' href='{0}'>{0}</a>", url);
                     }
@@ -676,7 +676,7 @@ namespace torneTo.Web.UI.Models
                     {
                         exceptionMessage = "TF237201: Cannot add a new link because one of the work items being linked will exceed the 1000 link limit. Remove links from that item and try again.";
                     }
-                    else if (exceptionDetails.Details.Contains(LinkExceptionType.CircularlLinkingNotAllowed.ToString()) && exceptionDetails.Details.Contains("message:"))
+                    else if (exceptionDetails.Details.Contains(LinkExceptionType.AddLinkCircularity.ToString()) && exceptionDetails.Details.Contains("message:"))
                     {
                         // Returns the text after "message:", skipping its 8 characters; for
                         // example "...message:Loop found" gives "Loop found".

@@ -52,3 +52,13 @@ namespace torneTo.Web.UI.Models
         public string ExportToExcelFieldData { get; set; }
     }
 }
+
+namespace torneTo.Web.UI.Models
+{
+    /// <summary>One work item with its links, as the services send them for the all-links page.</summary>
+    public class AllLinkInfoParam
+    {
+        public WorkItemInfo WorkItemInfo { get; set; }
+        public LinkInfoCollection LinkInfoCollection { get; set; }
+    }
+}

@@ -694,7 +694,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         public OperationResult BeforeGetQueryWorkItemsCount()
         {
             // There is no precondition for baselines, so counting always proceeds.
-            return new OperationResult(OperationStatusTypes.Valid);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         /// <summary>
@@ -703,7 +703,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         /// <returns>OperationResult</returns>
         public OperationResult AfterGetQueryWorkItemsCount()
         {
-            return new OperationResult(OperationStatusTypes.Valid);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         /// <summary>

@@ -981,7 +981,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
 
             DebugLogger.LogDebug("BaselineController.ConnectToTfsProject(): Start");
             DebugLogger.LogInfo("##TokenKey(" + (string.IsNullOrEmpty(tokenKey) ? string.Empty : "***") + ")");
-            OperationResult response = new OperationResult(OperationStatusTypes.ERROR, "Cannot navigate to given project.");
+            OperationResult response = new OperationResult(OperationStatusTypes.Failed, "Cannot navigate to given project.");
             TfsProjectInfo info = null;
             if (!string.IsNullOrEmpty(tokenKey))
             {
@@ -1047,7 +1047,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     return response;
                 }
                 DebugLogger.LogDebug("UserController.ConnectToTfsProject(): End");
-                response = new OperationResult(OperationStatusTypes.SUCCESS, info);
+                response = new OperationResult(OperationStatusTypes.Success, info);
                 return response;
             }
             DebugLogger.LogDebug("UserController.ConnectToTfsProject(): End");

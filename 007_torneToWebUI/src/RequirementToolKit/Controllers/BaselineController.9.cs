@@ -42,7 +42,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
             // Dispatches on the operation name sent with the finished job. Every branch replaces
             // the initial Error result, so an unknown operation returns Error with no payload.
             DebugLogger.LogDebug("BaselineController.AfterJob(): Start");
-            OperationResult oOperationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult oOperationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 List<string> lstRelServerPath = new List<string>();
@@ -307,7 +307,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                                 WarningMessage = "Some error occured in creating baseline."
                             });
                         }
-                        oOperationResult = new OperationResult(OperationStatusTypes.Error, resultJson);
+                        oOperationResult = new OperationResult(OperationStatusTypes.Failed, resultJson);
                     }
                 }
                 else if (operation == "smartReport") //On SmartReport job completion 
@@ -338,7 +338,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                         string errorMessage = ExceptionHelper.ReportException(exceptionDetails);
                         System.Web.Mvc.JsonResult resultData = Json(new { success = false, Message = errorMessage });
                         System.Web.Mvc.JsonResult resultJson = Json(new { jobGuid = serviceOperationJobGuid, result = resultData });
-                        oOperationResult = new OperationResult(OperationStatusTypes.Error, resultJson);
+                        oOperationResult = new OperationResult(OperationStatusTypes.Failed, resultJson);
                         oOperationResult.Message = "Failed";
                     }
                 }
@@ -348,7 +348,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                 // Any exception in a branch ends here and echoes the original job data back, with
                 // the exception text as the message.
                 System.Web.Mvc.JsonResult resultJson = Json(data);
-                oOperationResult = new OperationResult(OperationStatusTypes.Error, resultJson);
+                oOperationResult = new OperationResult(OperationStatusTypes.Failed, resultJson);
                 oOperationResult.Message = ex.Message;
             }
             DebugLogger.LogDebug("BaselineController.AfterJob(): End");
@@ -428,7 +428,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         public OperationResult JobError(string data, string operation)
         {
             DebugLogger.LogDebug("BaselineController.JobError(): Start");
-            OperationResult oOperationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult oOperationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (operation == "Rename") //On rename change the client side collection as well
@@ -452,14 +452,14 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     }
                     string jsonResult = JsonConvert.SerializeObject(renameJobData);
                     System.Web.Mvc.JsonResult resultJson = Json(jsonResult);
-                    oOperationResult = new OperationResult(OperationStatusTypes.Error, resultJson);
+                    oOperationResult = new OperationResult(OperationStatusTypes.Failed, resultJson);
                 }
                 else if (operation == "Delete") //On delete change the client side collection as well
                 {
                     DeleteJobData deleteJobdata = JsonConvert.DeserializeObject<DeleteJobData>(data);
                     string jsonResult = JsonConvert.SerializeObject(deleteJobdata);
                     System.Web.Mvc.JsonResult resultJson = Json(jsonResult);
-                    oOperationResult = new OperationResult(OperationStatusTypes.Error, resultJson);
+                    oOperationResult = new OperationResult(OperationStatusTypes.Failed, resultJson);
                 }
                 // The move error data is read as MoveJobResult because it carries the old path and
                 // old parent folder that are restored below.
@@ -485,7 +485,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     }
                     string jsonResult = JsonConvert.SerializeObject(moveJobData);
                     System.Web.Mvc.JsonResult resultJson = Json(jsonResult);
-                    oOperationResult = new OperationResult(OperationStatusTypes.Error, resultJson);
+                    oOperationResult = new OperationResult(OperationStatusTypes.Failed, resultJson);
                 }
             }
             catch (Exception)
@@ -568,7 +568,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         public OperationResult GetSmartReportExportResult(string data, string component, string tokenKey, float timeZoneOffset, string parameter, bool isGetHtml = false, bool isAllowedTestApiWork = false, LicenseInfo licInfo = null)
         {
             DebugLogger.LogStart("BaselineController", "GetHtml");
-            OperationResult oOperationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult oOperationResult = new OperationResult(OperationStatusTypes.Failed);
             JavaScriptSerializer objJavaScriptSerializer = new JavaScriptSerializer();
             // Deserialized outside the try, so malformed JSON propagates to the caller instead of
             // becoming an Error result.

@@ -337,15 +337,15 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
             get
             {
                 string status = string.Empty;
-                if (ResponderType == ResponderType.Approval)
+                if (ResponderType == ResponderType.Approver)
                 {
                     status = this.UpdateId.ToString() + " (Approved)";
                 }
-                else if (ResponderType == ResponderType.Review)
+                else if (ResponderType == ResponderType.Reviewer)
                 {
                     status = this.UpdateId.ToString() + " (Reviewed)";
                 }
-                else if (ResponderType == ResponderType.ReviewAndApproval)
+                else if (ResponderType == ResponderType.ApproverAndReviewer)
                 {
                     status = this.UpdateId.ToString() + " (Approved/Reviewed)";
                 }

@@ -52,11 +52,11 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
                 // Only APPROVED, REVIEWER and APPROVED_AND_REVIEWED add a suffix; any other
                 // ResponderType shows the bare number. Example: revision 5 with REVIEWER gives "5
                 // (Reviewed)".
-                if (this.ResponderType == ResponderType.APPROVED)
+                if (this.ResponderType == ResponderType.Approver)
                     revisionAndReviewStatus = this.RevisionNumber + " (Approved)";
-                else if (this.ResponderType == ResponderType.REVIEWER)
+                else if (this.ResponderType == ResponderType.Reviewer)
                     revisionAndReviewStatus = this.RevisionNumber + " (Reviewed)";
-                else if (this.ResponderType == ResponderType.APPROVED_AND_REVIEWED)
+                else if (this.ResponderType == ResponderType.ApproverAndReviewer)
                     revisionAndReviewStatus = this.RevisionNumber + " (Approved/Reviewed)";
                 else
                     revisionAndReviewStatus = this.RevisionNumber.ToString();
@@ -73,14 +73,6 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
         /// ListReviewStatus.
         /// </summary>
         public string ReviewStatus { get; set; }
-    }
-
-    public class TargetServerInfo
-    {
-        public string UserName { get; set; }
-        public string TargetServerUrl { get; set; }
-        public string Domain { get; set; }
-        public string TargteServerTokenKey { get; set; }
     }
 
     /// <summary>

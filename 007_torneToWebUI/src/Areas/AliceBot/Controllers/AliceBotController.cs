@@ -754,7 +754,7 @@ namespace torneTo.Web.UI.Areas.AliceBot.Controllers
         {
             DebugLogger.LogDebug($"AliceBotController.BeforePopulateFolderExplorer() :: Start");
             
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // Failure is returned when there is no session tree and no job id in Redis, or when
             // the job did not succeed. NotApplicable carries the tree to use.
             if (AliceBotFolderAndFileCollection == null)
@@ -797,7 +797,7 @@ namespace torneTo.Web.UI.Areas.AliceBot.Controllers
         {
             DebugLogger.LogDebug($"AliceBotController.AfterPopulateFolderExplorer() :: Start");
             
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // A null collection leaves the session untouched and reports Failure.
             if (scItemCollection != null)
             {

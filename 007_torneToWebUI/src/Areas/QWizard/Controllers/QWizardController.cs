@@ -614,7 +614,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
         public OperationResult BeforePopulateFolderExplorer()
         {
             DebugLogger.LogDebug("QWizardController.BeforePopulateFolderExplorer() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (QWizardFolderAndFileCollection == null)
             {
                 // When the job-id key exists, this waits for the job, copies its tree into
@@ -653,7 +653,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
         public OperationResult AfterPopulateFolderExplorer(ScItemCollection scItemCollection)
         {
             DebugLogger.LogDebug("QWizardController.AfterPopulateFolderExplorer() :: End");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (scItemCollection != null)
             {
                 QWizardFolderAndFileCollection = scItemCollection;
@@ -779,7 +779,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
         public OperationResult AfterCopyCompleted(string data, string result)
         {
             DebugLogger.LogDebug("QWizardController.AfterCopyCompleted(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 var QWizardScItemCollection = this.QWizardFolderAndFileCollection;
@@ -791,7 +791,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
             catch (Exception e)
             {
                 var res = base.Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Error, res) {Message = e.Message};
+                operationResult = new OperationResult(OperationStatusTypes.Failed, res) {Message = e.Message};
             }
 
             DebugLogger.LogDebug("QWizardController.AfterCopyCompleted(): End");
@@ -1317,7 +1317,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
         {
             DebugLogger.LogDebug("QWizardController.BeforeJobOperation(): Start");
             var serviceUri = ConfigurationManager.AppSettings["ServiceAddress"];
-            var result = new OperationResult(OperationStatusTypes.Error);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // Operation names are compared case-sensitively. Note that the smart report name
@@ -1350,7 +1350,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                     {
                         // Both JobUri and JobData are empty, so no job can be started from this
                         // result.
-                        result = new OperationResult(OperationStatusTypes.Error, new JobEventResult()
+                        result = new OperationResult(OperationStatusTypes.Failed, new JobEventResult()
                         {
                             JobUri = "",
                             JobData = "",
@@ -1392,7 +1392,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
             string clientData)
         {
             DebugLogger.LogDebug("QWizardController.AfterJob(): Start");
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // The helpers receive this reference and may change it. The assignment below then
@@ -1426,7 +1426,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
             catch (Exception e)
             {
                 var res = base.Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Error, res) {Message = e.Message};
+                operationResult = new OperationResult(OperationStatusTypes.Failed, res) {Message = e.Message};
             }
 
             DebugLogger.LogDebug("QWizardController.AfterJob(): End");
@@ -1442,7 +1442,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
         public OperationResult JobError(string data, string operation)
         {
             DebugLogger.LogDebug("QWizardController.JobError(): Start");
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (operation == "Rename")
@@ -1469,7 +1469,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                     // The restored rename data is sent back so the client can revert its display.
                     var jsondata = JsonConvert.SerializeObject(jsonData);
                     var res = base.Json(jsondata);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, res);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, res);
                 }
                 else if (operation == "Delete")
                 {
@@ -1477,7 +1477,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                     // are echoed back.
                     var jsondata = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<DeleteJobData>(data));
                     var res = base.Json(jsondata);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, res);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, res);
                 }
 
                 // Move is checked with a separate if rather than else-if. It does not affect the
@@ -1502,7 +1502,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
 
                     var jsondata = JsonConvert.SerializeObject(jsonData);
                     var res = base.Json(jsondata);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, res);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, res);
                 }
             }
             catch (Exception)
@@ -1526,7 +1526,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
             float timeZoneOffset, string parameter, bool isGetHtml = false, bool isAllowedTestApiWork = false, LicenseInfo licInfo = null)
         {
             DebugLogger.LogStart("QWizardController", "GetHtml");
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             // A missing "workitemIds" key inside GetSmartReport is caught below, and its message
             // is returned to the client.

@@ -588,7 +588,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
         /// </summary>
         public OperationResult BeforePopulateFolderExplorer()
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (!sessionValidate())
             {
                 operationResult.Message = "Session is not found. You are attempting to access the requested endpoint without authentication or an active session.";
@@ -629,7 +629,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
         /// </summary>
         public OperationResult AfterPopulateFolderExplorer(ScItemCollection scItemCollection)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (scItemCollection != null)
             {
                 ReportingFolderAndFileCollection = scItemCollection;
@@ -650,12 +650,12 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
 
         public OperationResult BeforeDiscardCheckout()
         {
-            return new OperationResult(OperationStatusTypes.Failure);
+            return new OperationResult(OperationStatusTypes.Failed);
         }
 
         public OperationResult AfterDiscardCheckout(string serverPath, ScItemStatus scItemStatus)
         {
-            return new OperationResult(OperationStatusTypes.Failure);
+            return new OperationResult(OperationStatusTypes.Failed);
         }
 
         public ScItemCollection FilesAndFolderCollection

@@ -92,7 +92,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult SendAllReviewResponse(SendResponseInfo responseInfo)
         {
             DebugLogger.LogDebug("ReviewMngtController.SendAllReviewResponse(): start");
-            OperationResult result = new OperationResult(OperationStatusTypes.Ok);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
 
             // Default failure payload; every early return sends this as the job event result with
             // status Ok, so the client sees success false without a job being queued.
@@ -101,7 +101,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             {
                 DebugLogger.LogDebug("Response info is null");
                 DebugLogger.LogDebug("ReviewMngtController.SendAllReviewResponse(): End");
-                result = new OperationResult(OperationStatusTypes.Ok, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
+                result = new OperationResult(OperationStatusTypes.Success, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
                 return result;
             }
 
@@ -116,7 +116,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             {
                 DebugLogger.LogDebug("Invalid req id or response item is null");
                 DebugLogger.LogDebug("ReviewMngtController.SendAllReviewResponse(): End");
-                result = new OperationResult(OperationStatusTypes.Ok, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
+                result = new OperationResult(OperationStatusTypes.Success, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
                 return result;
             }
 
@@ -270,7 +270,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 // is queued and the result is returned as Ok with only the client payload.
                 if (reviewItemUpdationInfo.ReviewItemHistoryUpdationInfo == null && reviewItemUpdationInfo.ReviewingItemsForStateUpdation == null)
                 {
-                    result = new OperationResult(OperationStatusTypes.Ok, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
+                    result = new OperationResult(OperationStatusTypes.Success, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
                 }
                 else
                 {
@@ -278,7 +278,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     // so the job runner can post the follow-up item updates after the client has
                     // already received EventResult.
                     string strUri = ConfigurationManager.AppSettings["ServiceAddress"];
-                    result = new OperationResult(OperationStatusTypes.Pending, new JobEventResult()
+                    result = new OperationResult(OperationStatusTypes.InProgress, new JobEventResult()
                     {
                         JobUri = strUri + "/Services/ReviewManagementService.svc/reviews/udpateitemsstate",
                         JobData = CommonUtility.Serialize<ReviewItemUpdationInfo>(reviewItemUpdationInfo),
@@ -288,7 +288,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             }
             else
             {
-                result = new OperationResult(OperationStatusTypes.Ok, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
+                result = new OperationResult(OperationStatusTypes.Success, new JobEventResult() { EventResult = JsonConvert.SerializeObject(returnJason.Data) });
             }
 
             DebugLogger.LogDebug("ReviewMngtController.SendAllReviewResponse(): End");

@@ -10,7 +10,6 @@ using System.Web;
 using System.Net.Http;
 using System.Linq.Expressions;
 using System.Security;
-using torneTo.Web.Common.Util;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
@@ -266,7 +265,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 }
                 reqReviewData.Description = WebUtility.HtmlDecode(reqReviewData.Description);
 
-                beforeRequestOpResult = new OperationResult(OperationStatusTypes.Async, new JobEventResult()
+                beforeRequestOpResult = new OperationResult(OperationStatusTypes.InProgress, new JobEventResult()
                 {
                     JobUri = "/Services/ReviewManagementService.svc/reviewrequest",
                     JobData = CommonUtility.Serialize(reqReviewData),
@@ -467,7 +466,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             }
 
             JsonResult jsonResult = Json(new { success = isReviewRequestSuccessfull, emailSend = emailSend, reqReviewTreeItem, prevSelectionReset = isPrevSelectionReset, isErrorOccured = !(isReviewRequestSuccessfull), errorMessage = (isReviewRequestSuccessfull ? string.Empty : errorMsg) });
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Async, jsonResult);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.InProgress, jsonResult);
             opResult.Message = "Success";
             DebugLogger.LogDebug("ReviewMngtController.AfrerRequestReviewSend():review sucess is" + isReviewRequestSuccessfull);
             DebugLogger.LogDebug("ReviewMngtController.AfrerRequestReviewSend(): End");

@@ -440,7 +440,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult BeforeGetVersionCollection()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -448,7 +448,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult AfterGetVersionCollection()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);            
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);            
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -456,7 +456,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult BeforeDeleteVersion()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -464,7 +464,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult AfterDeleteVersion()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -472,7 +472,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult BeforeVersionComparision()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -486,7 +486,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult AfterVersionComparision(string contentData)
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // Failure is returned for empty content, for content that does not deserialize, or for
             // an empty section collection. Success is reported only when at least one section is
             // present.
@@ -522,7 +522,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult BeforeOpenVersion()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -530,7 +530,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult AfterOpenVersion(string contentData)
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -541,7 +541,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult BeforeCreateVersion()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -552,7 +552,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         public OperationResult AfterCreateVersion()
         {
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");
             return operationResult;
         }

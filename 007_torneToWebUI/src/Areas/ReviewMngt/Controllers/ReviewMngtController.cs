@@ -9,11 +9,8 @@ using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.Common;
-using torneTo.Web.Common.CollectionClasses;
-using torneTo.Web.Common.EntityClasses;
 
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
-using torneTo.Web.Common.Constants;
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 {
     public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, IBaselineComponent, IVersionable

@@ -1,8 +1,5 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.Extensions;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.InternalServices.DataModels;
-using torneTo.Web.Common.MoveAndCopyService;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;

@@ -354,7 +354,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeCreateFile(string fileName, string fileType, string parentPath)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateFile() :: End");
             return operationResult;
         }
@@ -366,7 +366,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterCreateFile(ScItem scFileItem, string fileType, string parentPath)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterCreateFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             if (SmartDocsFolderAndFileCollection != null)
             {
                 SmartDocsFolderAndFileCollection.AddScItemToParent(scFileItem, parentPath);
@@ -378,7 +378,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeGetFile()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetFile() :: End");
             return operationResult;
         }
@@ -386,7 +386,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetFile()
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterGetFile() :: End");
             return operationResult;
         }
@@ -394,7 +394,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeEditFile()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeEditFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeEditFile() :: End");
             return operationResult;
         }
@@ -406,7 +406,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterEditFile(string fileServerPath, ScItemStatus scItemStatus)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterEditFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             if (SmartDocsFolderAndFileCollection != null && !string.IsNullOrEmpty(fileServerPath) && scItemStatus != null)
             {
                 try
@@ -435,7 +435,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeSaveFile()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeSaveFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeSaveFile() :: End");
             return operationResult;
         }
@@ -443,7 +443,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterSaveFile()
         {
             DebugLogger.LogDebug("SmartDocsController.AfterSaveFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterSaveFile() :: End");
             return operationResult;
         }
@@ -451,7 +451,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeCheckInFile()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeCheckInFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeCheckInFile() :: End");
             return operationResult;
         }
@@ -459,7 +459,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterCheckInFile(string fileServerPath, ScItemStatus scItemStatus)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterCheckInFile() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             if (SmartDocsFolderAndFileCollection != null && !string.IsNullOrEmpty(fileServerPath) && scItemStatus != null)
             {
                 try
@@ -489,7 +489,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterSilentFileUpdate()
         {
             DebugLogger.LogDebug("SmartDocsController.AfterSilentFileUpdate() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterSilentFileUpdate() :: End");
             return operationResult;
         }
@@ -497,7 +497,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeSilentFileUpdate()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeSilentFileUpdate() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeSilentFileUpdate() :: End");
             return operationResult;
         }
@@ -510,7 +510,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforePopulateFolderExplorer()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforePopulateFolderExplorer() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ErrorOccured);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (SmartDocsFolderAndFileCollection == null || isGetFilesFromServer)
             {
                 if (RedisHelper.KeyExist(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB_ID))
@@ -531,7 +531,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
                         // The serialized tree is removed once it has been read, so the next forced
                         // refresh must come from a new job.
                         RedisHelper.RemoveFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB);
-                        operationResult = new OperationResult(OperationStatusTypes.NoError, scItems);
+                        operationResult = new OperationResult(OperationStatusTypes.Success, scItems);
                     }
                     DebugLogger.LogDebug("SmartDocsController.BeforePopulateFolderExplorer() :: End");
                     // This early return skips the reset below, so isGetFilesFromServer stays set
@@ -542,7 +542,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             }
             else
             {
-                operationResult = new OperationResult(OperationStatusTypes.NoError, SmartDocsFolderAndFileCollection);
+                operationResult = new OperationResult(OperationStatusTypes.Success, SmartDocsFolderAndFileCollection);
             }
             isGetFilesFromServer = false;
             DebugLogger.LogDebug("SmartDocsController.BeforePopulateFolderExplorer() :: End");
@@ -556,11 +556,11 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterPopulateFolderExplorer(ScItemCollection scItemCollection)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterPopulateFolderExplorer() :: End");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ErrorOccured);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (scItemCollection != null)
             {
                 SmartDocsFolderAndFileCollection = scItemCollection;
-                operationResult = new OperationResult(OperationStatusTypes.NoError);
+                operationResult = new OperationResult(OperationStatusTypes.Success);
             }
             DebugLogger.LogDebug("SmartDocsController.AfterPopulateFolderExplorer() :: End");
             return operationResult;
@@ -569,7 +569,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforePopulateDraftExplorer()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforePopulateDraftExplorer() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforePopulateDraftExplorer() :: End");
             return operationResult;
         }
@@ -577,7 +577,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterPopulateDraftExplorer()
         {
             DebugLogger.LogDebug("SmartDocsController.AfterPopulateDraftExplorer() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterPopulateDraftExplorer() :: End");
             return operationResult;
         }
@@ -585,7 +585,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeDiscardCheckout()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeDiscardCheckout() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeDiscardCheckout() :: End");
             return operationResult;
         }
@@ -593,7 +593,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterDiscardCheckout(string serverPath, ScItemStatus scItemStatus)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterDiscardCheckout() :: Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.NoError);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success);
             if (SmartDocsFolderAndFileCollection != null && !string.IsNullOrEmpty(serverPath) && scItemStatus != null)
             {
                 try
@@ -627,7 +627,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeAddNewFolder()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeAddNewFolder() :: Start");
-            var operationResult = new OperationResult(OperationStatusTypes.NoError);
+            var operationResult = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeAddNewFolder() :: End");
             return operationResult;
         }
@@ -639,7 +639,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterAddNewFolder(ScItem folder, string folderServerPath, ScItemType type)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterAddNewFolder() :: Start");
-            var operationResult = new OperationResult(OperationStatusTypes.NoError);
+            var operationResult = new OperationResult(OperationStatusTypes.Success);
             if (SmartDocsFolderAndFileCollection != null)
             {
                 SmartDocsFolderAndFileCollection.AddScItemToParent(folder, folderServerPath);

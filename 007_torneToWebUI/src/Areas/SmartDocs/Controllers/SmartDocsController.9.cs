@@ -25,7 +25,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         /// </summary>
         public OperationResult BeforeSaveFileAsTemplate(string fileContent, bool overrideTemplate)
         {
-            var result = new OperationResult(OperationStatusTypes.FAILED);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogDebug("SmartDocsController.BeforeSaveFileAsTemplate(): Start");
             if (!String.IsNullOrEmpty(fileContent))
             {
@@ -55,12 +55,12 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
                     }
 
                     var fileContentWithoutMetaInfo = JsonConvert.SerializeObject(scDocsFile, Formatting.Indented);
-                    result = new OperationResult(OperationStatusTypes.SUCCESS, fileContentWithoutMetaInfo);
+                    result = new OperationResult(OperationStatusTypes.Success, fileContentWithoutMetaInfo);
                     MvcApplication.AppInsights.TrackEvent("SmartDocDesigner", new Dictionary<string, string> { { "Module", "Save SmartDocDesigner Template" } });
                 }
                 catch (Exception ex)
                 {
-                    result = new OperationResult(OperationStatusTypes.EXCEPTION, ex.Message);
+                    result = new OperationResult(OperationStatusTypes.Failed, ex.Message);
                     DebugLogger.LogError(ex);
                 }
             }
@@ -68,7 +68,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             {
                 // Empty or null content is passed through unchanged as a success, with no GUID
                 // assigned and no telemetry event sent.
-                result = new OperationResult(OperationStatusTypes.SUCCESS, fileContent);
+                result = new OperationResult(OperationStatusTypes.Success, fileContent);
             }
 
             DebugLogger.LogDebug("SmartDocsController.BeforeSaveFileAsTemplate(): End");
@@ -77,13 +77,13 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 
         public OperationResult AfterSaveFileAsTemplate()
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
         #endregion
 
         public OperationResult DeleteScItemFromSession(string workItemId)
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
         /// <summary>
         /// Runs after a copy finishes and updates the cached folder and file collection to reflect
@@ -93,7 +93,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         {
             DebugLogger.LogDebug("SmartDocsController.AfterCopyCompleted(): Start");
 
-            var opResult = new OperationResult(OperationStatusTypes.FAILED);
+            var opResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // The collection is read once into a local, handed to the shared copy handler
@@ -110,7 +110,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
                 // On failure the original data is wrapped as JSON in a FAILED result, with the
                 // exception message in Message, so the caller can see what was being copied.
                 var js = base.Json(data);
-                opResult = new OperationResult(OperationStatusTypes.FAILED, js)
+                opResult = new OperationResult(OperationStatusTypes.Failed, js)
                 {
                     Message = ex.Message
                 };
@@ -123,7 +123,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             DebugLogger.LogDebug("SmartDocsController.GetBlankTemplateFileContent(): Start");
             // Always reports FAILED with no content, so no blank template is offered from this
             // module.
-            var result = new OperationResult(OperationStatusTypes.FAILED);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogDebug("SmartDocsController.GetBlankTemplateFileContent(): End");
             return result;
         }
@@ -131,7 +131,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeCreateWorkItem(string wiType, string wiTitle, string customData)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateWorkItem() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
 
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateWorkItem() :: End");
             return result;
@@ -140,25 +140,25 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterCreateWorkItem(WorkItemInfo workItemInfo, string customData)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterCreateWorkItem() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterCreateWorkItem() :: End");
             return result;
         }
 
         public OperationResult BeforeCreateWorkItemFromWorkItemMapping(string wiType, string wiTitle, string customData)
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult AfterCreateWorkItemFromWorkItemMapping(WorkItemInfo workItemInfo, string customData)
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult BeforeCreateLinkedWorkItem(string wiType, string wiTitle, string linkType, string workitemId)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateLinkedWorkItem() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateLinkedWorkItem() :: End");
             return result;
         }
@@ -166,7 +166,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterCreateLinkedWorkItem(string wId, string linkedWid, string linkType, WorkItemInfo workItemInfo, LinkInfoCollection linkInfoCollection)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterCreateLinkedWorkItem() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterCreateLinkedWorkItem() :: End");
             return result;
         }
@@ -174,7 +174,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeCreateLinkToExistingWorkItem(List<int> workitemIds, string workitemId)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateLinkToExistingWorkItem() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateLinkToExistingWorkItem() :: End");
             return result;
         }
@@ -182,7 +182,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterCreateLinkToExistingWorkItem(LinkedWorkItemCollectionModel workItemCollection, string linkType, string wId)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterCreateLinkToExistingWorkItem() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             // A null collection is accepted and simply leaves the result as success with nothing
             // changed.
             if (workItemCollection != null)
@@ -200,7 +200,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeDeleteLinkBetweenWorkItems()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeDeleteLinkBetweenWorkItems() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeDeleteLinkBetweenWorkItems() :: End");
             return result;
         }
@@ -208,7 +208,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterDeleteLinkBetweenWorkItems(string wId, List<int> linkedWid, string linkType)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterDeleteLinkBetweenWorkItems() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterDeleteLinkBetweenWorkItems() :: End");
             return result;
         }
@@ -216,7 +216,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeGetAllLinkedWorkItemsWithPage(string wId)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetAllLinkedWorkItemsWithPage() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetAllLinkedWorkItemsWithPage() :: End");
             return result;
         }
@@ -227,7 +227,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetAllLinkedWorkItemsWithPage(AllLinkInfoParam allLinkInfoParam)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetAllLinkedWorkItemsWithPage() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             var linkedWiCollection = new LinkedWorkItemCollectionModel();
             // With null input or a null link list the result is a plain success with no collection
             // attached, not an empty collection.
@@ -249,7 +249,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
                     SetColorCodeValue(linkedWorkItemModel);
                     linkedWiCollection.Add(linkedWorkItemModel);
                 }
-                result = new OperationResult(OperationStatusTypes.SUCCESS, linkedWiCollection);
+                result = new OperationResult(OperationStatusTypes.Success, linkedWiCollection);
             }
             DebugLogger.LogDebug("SmartDocsController.AfterGetAllLinkedWorkItemsWithPage() :: End");
             return result;
@@ -258,7 +258,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeGetWorkItemByIds(List<int> workItemIds, string customData)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByIds() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByIds() :: End");
             return result;
         }
@@ -266,25 +266,25 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetWorkItemByIds(WorkItemInfoCollection workItemCollection, string customdata)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByIds() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByIds() :: End");
             return result;
         }
 
         public OperationResult BeforeGetWorkItemByRevisions(List<int> workItemIds, List<int> revisions, string customData)
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult AfterGetWorkItemByRevisions(WorkItemInfoCollection workItemCollection, string customdata)
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult BeforeGetWorkItemByTitle(string title)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByTitle() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByTitle() :: End");
             return result;
         }
@@ -292,7 +292,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetWorkItemByTitle(WorkItemInfoCollection workItemInfoCollection)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByTitle() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByTitle() :: End");
             return result;
         }
@@ -300,7 +300,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeGetWorkItemsByQuery(string queryGuid)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemsByQuery() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemsByQuery() :: End");
             return result;
         }
@@ -308,7 +308,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetWorkItemsByQuery(WorkItemInfoCollection workItemInfoCollection)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemsByQuery() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemsByQuery() :: End");
             return result;
         }
@@ -316,7 +316,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeGetWorkItemsByQueryString(string queryString)
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemsByQueryString() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemsByQueryString() :: End");
             return result;
         }
@@ -324,7 +324,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetWorkItemsByQueryString(WorkItemInfoCollection workItemInfoCollection)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemsByQueryString() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemsByQueryString() :: End");
             return result;
         }
@@ -332,7 +332,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeGetWorkItemByCreateDate()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByCreateDate() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByCreateDate() :: End");
             return result;
         }
@@ -340,7 +340,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetWorkItemByCreateDate(WorkItemInfoCollection workItemInfoCollection)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByCreateDate() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByCreateDate() :: End");
             return result;
         }
@@ -348,7 +348,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeGetWorkItemByRevision()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByRevision() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeGetWorkItemByRevision() :: End");
             return result;
         }
@@ -356,7 +356,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterGetWorkItemByRevision(WorkItemInfo workItemInfo)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByRevision() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterGetWorkItemByRevision() :: End");
             return result;
         }
@@ -364,7 +364,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforePublishUserStory()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforePublishUserStory() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforePublishUserStory() :: End");
             return result;
         }
@@ -372,7 +372,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterPublishUserStory()
         {
             DebugLogger.LogDebug("SmartDocsController.AfterPublishUserStory() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterPublishUserStory() :: End");
             return result;
         }
@@ -380,7 +380,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforePublishUseCase()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforePublishUseCase() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforePublishUseCase() :: End");
             return result;
         }
@@ -388,7 +388,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterPublishUseCase(WorkItemInfo workItemInfo)
         {
             DebugLogger.LogDebug("SmartDocsController.AfterPublishUseCase() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterPublishUseCase() :: End");
             return result;
         }
@@ -396,7 +396,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult BeforeCreateTestCase()
         {
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateTestCase() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.BeforeCreateTestCase() :: End");
             return result;
         }
@@ -404,39 +404,39 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         public OperationResult AfterCreateTestCase()
         {
             DebugLogger.LogDebug("SmartDocsController.AfterCreateTestCase() :: Start");
-            var result = new OperationResult(OperationStatusTypes.SUCCESS);
+            var result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogDebug("SmartDocsController.AfterCreateTestCase() :: End");
             return result;
         }
 
         public OperationResult BeforeGetWorkitemQueryType()
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult AfterGetWorkitemQueryType()
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult BeforeAddHyperlinkToWorkItem()
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult AfterAddHyperlinkToWorkItem()
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult BeforeGetQueryWorkItemsCount()
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         public OperationResult AfterGetQueryWorkItemsCount()
         {
-            return new OperationResult(OperationStatusTypes.SUCCESS);
+            return new OperationResult(OperationStatusTypes.Success);
         }
 
         #region [ ISearchableComponent interface implementation ]

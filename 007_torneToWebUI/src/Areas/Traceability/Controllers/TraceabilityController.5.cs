@@ -416,7 +416,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         {
             // Returns Error only when scFileItem is null. Otherwise the item is added to the
             // session tree and Success is returned.
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             string collectionURI = $"{TfsServerURL}/{ProjectCollectionName}";
             if (scFileItem != null)
             {
@@ -475,7 +475,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         /// </summary>
         public OperationResult BeforePopulateFolderExplorer()
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             string collectionURI = $"{TfsServerURL}/{ProjectCollectionName}";
             Dictionary<string, Dictionary<string, ScItemCollection>> fileInfo = AllTraceabilityFilesinfo;
             if (fileInfo == null || (!fileInfo.ContainsKey(collectionURI) || !fileInfo[collectionURI].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName))))
@@ -513,11 +513,11 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         /// </summary>
         public OperationResult BeforeDiscardCheckout()
         {
-            return new OperationResult(OperationStatusTypes.Error);
+            return new OperationResult(OperationStatusTypes.Failed);
         }
         public OperationResult AfterDiscardCheckout(string serverPath, ScItemStatus scItemStatus)
         {
-            return new OperationResult(OperationStatusTypes.Error);
+            return new OperationResult(OperationStatusTypes.Failed);
         }
 
         /// <summary>
@@ -632,7 +632,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         public OperationResult AfterCopyCompleted(string data, string result)
         {
             DebugLogger.LogDebug("TraceabilityController.AfterCopyCompleted(): Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // The cached collection is read once and handed to the helper, and the same
@@ -644,7 +644,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
             catch (Exception ex)
             {
                 JsonResult jsonResult = Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, jsonResult) { Message = ex.Message };
+                operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult) { Message = ex.Message };
             }
             DebugLogger.LogDebug("TraceabilityController.AfterCopyCompleted(): End");
             return operationResult;

@@ -37,7 +37,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         public OperationResult JobError(string data, string operation)
         {
             DebugLogger.LogDebug("TraceabilityController.JobError(): Start");
-            var result = new OperationResult(OperationStatusTypes.OK);
+            var result = new OperationResult(OperationStatusTypes.Success);
             // Any failure, including malformed JSON, is swallowed, and the caller then gets the OK
             // result without a payload.
             try
@@ -65,14 +65,14 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
                     }
                     var renameResult = JsonConvert.SerializeObject(rename);
                     var jsonResult = Json(renameResult);
-                    result = new OperationResult(OperationStatusTypes.OK, jsonResult);
+                    result = new OperationResult(OperationStatusTypes.Success, jsonResult);
                 }
                 else if (operation == "Delete")
                 {
                     var del = JsonConvert.DeserializeObject<Common.Entities.JobManagement.DeleteJobData>(data);
                     var delResult = JsonConvert.SerializeObject(del);
                     var jsonResult = Json(delResult);
-                    result = new OperationResult(OperationStatusTypes.OK, jsonResult);
+                    result = new OperationResult(OperationStatusTypes.Success, jsonResult);
                 }
                 // This is a separate if rather than else-if, but the operation values do not
                 // overlap, so at most one branch runs.
@@ -94,7 +94,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
                     }
                     var moveResult = JsonConvert.SerializeObject(move);
                     var jsonResult = Json(moveResult);
-                    result = new OperationResult(OperationStatusTypes.OK, jsonResult);
+                    result = new OperationResult(OperationStatusTypes.Success, jsonResult);
                 }
 
             }

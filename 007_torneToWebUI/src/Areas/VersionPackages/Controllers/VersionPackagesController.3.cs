@@ -1,5 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.CustomAttributes;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;

@@ -18,8 +18,6 @@ using torneTo.Web.UI.Models;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using HtmlAgilityPack;
-using torneTo.Web.Common.Entities.Get;
-using torneTo.Web.Common.Entities.VersionPackages;
 using Microsoft.Win32;
 using Microsoft.WindowsAzure.Storage.Blob;
 using System.Net.Http.Formatting;

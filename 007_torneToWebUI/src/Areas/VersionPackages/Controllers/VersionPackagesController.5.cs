@@ -16,13 +16,9 @@ using System.Web.SessionState;
 using System.Threading.Tasks;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Entities.WorkItemLink;
-using torneTo.Web.Common.Entities.Skeleton;
 using Kendo.Mvc;
 using Kendo.Mvc.UI;
-using torneTo.Web.Common.Enums;
 using Syncfusion.HtmlConverter;
-using torneTo.Web.Common.Entities.Skeleton.Convert;
 
 namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 {
@@ -467,7 +463,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterCreatePackageVariant(ScItem scFileItem, string fileType, string parentPath)
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterCreatePackageVariant");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             scFileItem.ModifiedByName = this.LoginUserInfo.DisplayName;
             // DateTime.Now.ToString() uses the server's local time zone and current culture
             // format.
@@ -499,7 +495,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeCreateFile(string fileName, string fileType, string parentPath)
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeCreateFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeCreateFile");
             return result;
         }
@@ -510,7 +506,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterCreateFile(ScItem scFileItem, string fileType, string parentPath)
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterCreateFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             scFileItem.ModifiedByName = this.LoginUserInfo.DisplayName;
             scFileItem.ModifiedDate = DateTime.Now.ToString();
             if (this.VersionPackagesFolderAndFileCollection != null)
@@ -524,7 +520,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeGetFile()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeGetFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeGetFile");
             return result;
         }
@@ -532,7 +528,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterGetFile()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterGetFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterGetFile");
             return result;
         }
@@ -540,7 +536,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeEditFile()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeEditFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeEditFile");
             return result;
         }
@@ -548,7 +544,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterEditFile(string fileServerPath, ScItemStatus scItemStatus)
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterEditFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterEditFile");
             return result;
         }
@@ -556,7 +552,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeSaveFile()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeSaveFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeSaveFile");
             return result;
         }
@@ -564,7 +560,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterSaveFile()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterSaveFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterSaveFile");
             return result;
         }
@@ -572,7 +568,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeCheckInFile()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeCheckInFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeCheckInFile");
             return result;
         }
@@ -580,7 +576,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterCheckInFile(string fileServerPath, ScItemStatus scItemStatus)
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterCheckInFile");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterCheckInFile");
             return result;
         }
@@ -588,14 +584,14 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterSilentFileUpdate()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterSilentFileUpdate");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterSilentFileUpdate");
             return result;
         }
         public OperationResult BeforeSilentFileUpdate()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeSilentFileUpdate");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeSilentFileUpdate");
             return result;
         }
@@ -606,7 +602,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforePopulateFolderExplorer()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforePopulateFolderExplorer");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded, null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success, null);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforePopulateFolderExplorer");
             return result;
         }
@@ -622,7 +618,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             if (scItemCollection != null)
             {
                 this.VersionPackagesFolderAndFileCollection = scItemCollection;
-                result = new OperationResult(OperationStatusTypes.Succeeded);
+                result = new OperationResult(OperationStatusTypes.Success);
             }
 
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterPopulateFolderExplorer");
@@ -631,14 +627,14 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforePopulateDraftExplorer()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforePopulateDraftExplorer");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforePopulateDraftExplorer");
             return result;
         }
         public OperationResult AfterPopulateDraftExplorer()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterPopulateDraftExplorer");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterPopulateDraftExplorer");
             return result;
         }
@@ -648,7 +644,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeDiscardCheckout()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeDiscardCheckout");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeDiscardCheckout");
             return result;
         }
@@ -656,7 +652,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterDiscardCheckout(string serverPath, ScItemStatus scItemStatus)
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterDiscardCheckout");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "AfterDiscardCheckout");
             return result;
         }
@@ -669,7 +665,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeAddNewFolder()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeAddNewFolder");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeAddNewFolder");
             return result;
         }
@@ -681,7 +677,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterAddNewFolder(ScItem folder, string folderServerPath, ScItemType type)
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "AfterAddNewFolder");
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             if (this.VersionPackagesFolderAndFileCollection != null)
             {
                 this.VersionPackagesFolderAndFileCollection.AddScItemToParent(folder, folderServerPath);
@@ -728,7 +724,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                     // Indented output. Field names and null handling follow the default
                     // Newtonsoft.Json settings.
                     string templateString = JsonConvert.SerializeObject(smartFile, Newtonsoft.Json.Formatting.Indented);
-                    oResult = new OperationResult(OperationStatusTypes.Succeeded, templateString);
+                    oResult = new OperationResult(OperationStatusTypes.Success, templateString);
                     // Telemetry is sent only after serialization succeeds.
                     MvcApplication.AppInsights.TrackEvent("Version pkg Designer", new Dictionary<string, string> { { "Module", "Save Version Pkg Designer Template" } });
                 }
@@ -740,7 +736,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             }
             else
             {
-                oResult = new OperationResult(OperationStatusTypes.Succeeded, fileContent);
+                oResult = new OperationResult(OperationStatusTypes.Success, fileContent);
             }
             DebugLogger.LogEnd(nameof(VersionPackagesController), "BeforeSaveFileAsTemplate");
             return oResult;
@@ -751,7 +747,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         /// </summary>
         public OperationResult AfterSaveFileAsTemplate()
         {
-            OperationResult oResult = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult oResult = new OperationResult(OperationStatusTypes.Success);
             return oResult;
         }
         #endregion
@@ -760,7 +756,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 
         public OperationResult DeleteScItemFromSession(string workItemId)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Succeeded);
+            OperationResult result = new OperationResult(OperationStatusTypes.Success);
             return result;
         }
         #endregion

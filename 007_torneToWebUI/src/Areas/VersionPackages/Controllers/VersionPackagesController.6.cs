@@ -9,7 +9,6 @@ using torneTo.Web.Common;
 using Newtonsoft.Json;
 using System.Configuration;
 using torneTo.Web.UI.Models.Interfaces;
-using torneTo.Web.Common.Entities.DownloadClient;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using System.Web.Configuration;
@@ -45,7 +44,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult GetBlankTemplateFileContent()
         {
             DebugLogger.LogStart("VersionPackagesController", "GetBlankTemplateFileContent");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "GetBlankTemplateFileContent");
             return operationResult;
         }
@@ -62,7 +61,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             DebugLogger.LogStart("VersionPackagesController", "BeforeStartJob");
             // baseUrl is read from configuration but nothing below uses it.
             string baseUrl = System.Configuration.ConfigurationManager.AppSettings["ServiceAddress"];
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // Any exception from a handler is logged and swallowed. The caller then receives the
             // Failure created above, not the handler's partial result.
             try
@@ -107,7 +106,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             DebugLogger.LogStart("VersionPackagesController", "AfterJob");
             // the function was implemented in controller and could get components
 
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
 
             try
             {
@@ -144,7 +143,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                 // On an exception the original job data is returned with the exception message, so
                 // the client can tell which item failed.
                 JsonResult jsonResult = this.Json(data);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, jsonResult)
+                operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult)
                 {
                     Message = ex.Message
                 };
@@ -161,7 +160,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult JobError(string data, string operation)
         {
             DebugLogger.LogStart("VersionPackagesController", "JobError");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (operation == "Rename")
@@ -187,7 +186,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                     }
                     string resultString = JsonConvert.SerializeObject(renameData);
                     JsonResult jsonResult = this.Json(resultString);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult);
                 }
                 else if (operation == "Delete")
                 {
@@ -196,7 +195,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                     DeleteJobData deleteData = JsonConvert.DeserializeObject<DeleteJobData>(data);
                     string resultString = JsonConvert.SerializeObject(deleteData);
                     JsonResult jsonResult = this.Json(resultString);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult);
                 }
                 // This is a separate if rather than an else if. Because operation can hold only
                 // one value, it still runs only for "Move".
@@ -218,7 +217,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                     }
                     string resultString = JsonConvert.SerializeObject(moveData);
                     JsonResult jsonResult = this.Json(resultString);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult);
                 }
             }
             catch (Exception)
@@ -489,7 +488,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeGetVersionCollection()
         {
             DebugLogger.LogStart("VersionPackagesController", "BeforeGetVersionCollection");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "BeforeGetVersionCollection");
             return operationResult;
         }
@@ -497,7 +496,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterGetVersionCollection()
         {
             DebugLogger.LogStart("VersionPackagesController", "AfterGetVersionCollection");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "AfterGetVersionCollection");
             return operationResult;
         }
@@ -505,7 +504,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeDeleteVersion()
         {
             DebugLogger.LogStart("VersionPackagesController", "BeforeDeleteVersion");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "BeforeDeleteVersion");
             return operationResult;
         }
@@ -513,7 +512,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterDeleteVersion()
         {
             DebugLogger.LogStart("VersionPackagesController", "AfterDeleteVersion");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "AfterDeleteVersion");
             return operationResult;
         }
@@ -521,7 +520,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeVersionComparision()
         {
             DebugLogger.LogStart("VersionPackagesController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -533,7 +532,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterVersionComparision(string contentData)
         {
             DebugLogger.LogStart("VersionPackagesController", "AfterVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (!string.IsNullOrEmpty(contentData))
             {
                 SmartDocsSectionCollection smartDocsSectionCollection = CommonUtility.Deserialize<SmartDocsSectionCollection>(contentData);
@@ -557,7 +556,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeOpenVersion()
         {
             DebugLogger.LogStart("VersionPackagesController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -568,7 +567,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterOpenVersion(string contentData)
         {
             DebugLogger.LogStart("VersionPackagesController", "AfterOpenVersion");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (!string.IsNullOrEmpty(contentData))
             {
                 SmartDocsResult smartDocsResult = CommonUtility.Deserialize<SmartDocsResult>(contentData);
@@ -585,7 +584,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeCreateVersion()
         {
             DebugLogger.LogStart("VersionPackagesController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -593,7 +592,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult AfterCreateVersion()
         {
             DebugLogger.LogStart("VersionPackagesController", "BeforeVersionComparision");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "BeforeVersionComparision");
             return operationResult;
         }
@@ -604,7 +603,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult BeforeRollback()
         {
             DebugLogger.LogStart("VersionPackagesController", "BeforeRollback");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogEnd("VersionPackagesController", "BeforeRollback");
             return operationResult;
         }
@@ -645,7 +644,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                         message = rollbackVersionResult.Message
                     }, JsonRequestBehavior.AllowGet);
                     jsonResult.MaxJsonLength = Int32.MaxValue;
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, jsonResult);
                 }
             }
             DebugLogger.LogEnd("VersionPackagesController", "AfterRollback");
@@ -662,7 +661,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public OperationResult GetSmartReportExportResult(string data, string component, string tokenKey, float timeZoneOffset, string paramater, bool isGetHtml = false, bool isAllowedTestApiWork = false, LicenseInfo licInfo = null)
         {
             DebugLogger.LogStart("VersionPackagesController", "GetSmartReportExportResult");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             JavaScriptSerializer js = new JavaScriptSerializer();
             Dictionary<string, string> dict = js.Deserialize<Dictionary<string, string>>(data);
             try

@@ -1,5 +1,3 @@
-using torneTo.Web.Common.Contracts;
-using torneTo.Web.Common.DominoDataAccess;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;

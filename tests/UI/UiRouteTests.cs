@@ -1,0 +1,50 @@
+using System.Web.Mvc;
+using System.Web.Routing;
+using Xunit;
+
+namespace torneTo.Tests.UI
+{
+    public class UiRouteTests
+    {
+        private static RouteData Route(string path)
+        {
+            var routes = new RouteCollection();
+            foreach (AreaRegistration area in new AreaRegistration[]
+            {
+                new torneTo.Web.UI.Areas.ReviewMngt.ReviewMngtAreaRegistration(),
+                new torneTo.Web.UI.Areas.SmartDocs.SmartDocsAreaRegistration(),
+                new torneTo.Web.UI.RequirementToolKit.Controllers.RequirementToolkitAreaRegistration()
+            })
+                area.RegisterArea(new AreaRegistrationContext(area.AreaName, routes));
+            torneTo.Web.UI.RouteConfig.RegisterRoutes(routes);
+            return routes.GetRouteData(new FakeHttpContext(path));
+        }
+
+        [Fact]
+        public void RootOpensTheSignInScreen()
+        {
+            RouteData data = Route("/");
+            Assert.Equal("User", data.Values["controller"]);
+            Assert.Equal("SignIn", data.Values["action"]);
+        }
+
+        [Fact]
+        public void AreaUrlReachesTheAreaController()
+        {
+            RouteData data = Route("/RequirementToolkit/Baseline/ViewBaselines");
+            Assert.Equal("RequirementToolkit", data.DataTokens["area"]);
+            Assert.Equal("Baseline", data.Values["controller"]);
+            Assert.Equal("ViewBaselines", data.Values["action"]);
+        }
+
+        [Fact]
+        public void ModuleUrlOpensTheModule()
+        {
+            RouteData data = Route("/SmartDocs/SmartDocs/SmartDocs");
+            Assert.Equal("SmartDocs", data.DataTokens["area"]);
+            Assert.Equal("SmartDocs", data.Values["controller"]);
+            Assert.Equal("SmartDocs", data.Values["action"]);
+            Assert.Contains("torneTo.Web.UI.Areas.SmartDocs.Controllers", (string[])data.DataTokens["Namespaces"]);
+        }
+    }
+}

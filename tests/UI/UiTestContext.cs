@@ -1,0 +1,54 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using System.Web.SessionState;
+
+namespace torneTo.Tests.UI
+{
+    /// <summary>A request to the UI without a web server: a URL, a form, cookies, headers and a session.</summary>
+    internal class FakeRequest : HttpRequestBase
+    {
+        private readonly string path;
+        public FakeRequest(string path) { this.path = path; }
+        public override string AppRelativeCurrentExecutionFilePath => "~" + path;
+        public override string PathInfo => string.Empty;
+        public override string ApplicationPath => "/";
+        public override NameValueCollection Form { get; } = new NameValueCollection();
+        public override NameValueCollection QueryString { get; } = new NameValueCollection();
+        public override NameValueCollection Headers { get; } = new NameValueCollection();
+        public override HttpCookieCollection Cookies { get; } = new HttpCookieCollection();
+        public override System.Uri Url => new System.Uri("http://127.0.0.1" + path);
+    }
+
+    internal class FakeSession : HttpSessionStateBase
+    {
+        private readonly Dictionary<string, object> items = new Dictionary<string, object>();
+        public override object this[string name] { get { object v; return items.TryGetValue(name, out v) ? v : null; } set { items[name] = value; } }
+        public override void Clear() { items.Clear(); }
+    }
+
+    internal class FakeHttpContext : HttpContextBase
+    {
+        private readonly FakeRequest request;
+        private readonly HttpSessionStateBase session = new FakeSession();
+        private readonly IDictionary items = new Hashtable();
+        public FakeHttpContext(string path) { request = new FakeRequest(path); }
+        public override HttpRequestBase Request => request;
+        public override HttpSessionStateBase Session => session;
+        public override IDictionary Items => items;
+    }
+
+    internal static class UiTestContext
+    {
+        /// <summary>Gives the controller a request for path, with the route data the routes find for it.</summary>
+        public static T WithRequest<T>(T controller, string path) where T : Controller
+        {
+            var http = new FakeHttpContext(path);
+            controller.ControllerContext = new ControllerContext(http, new RouteData(), controller);
+            return controller;
+        }
+    }
+}
