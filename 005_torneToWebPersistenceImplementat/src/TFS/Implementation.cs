@@ -126,7 +126,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
     /// </summary>
     public class LinkInfoCollection : ILinkInfoCollection
     {
-        private List<torneTo.Web.Persistence.Implementation.TFS.ILinkInfo> mlinkInfos;
+        private List<ILinkInfo> mlinkInfos;
 
         internal LinkInfoCollection(List<ILinkInfo> linkInfos)
         {

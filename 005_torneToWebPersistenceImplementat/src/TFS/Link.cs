@@ -1,5 +1,4 @@
 using Torrarix.TfsClients.Api;
-using IWorkItemLinkTypeEnd = torneTo.Web.Persistence.IWorkItemLinkTypeEnd;
 
 namespace torneTo.Web.Persistence.Implementation.TFS
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
-using IWorkItemLinkTypeEnd = torneTo.Web.Persistence.IWorkItemLinkTypeEnd;
 
 namespace torneTo.Web.Persistence.Implementation.TFS
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Torrarix.TfsClients.Api;
-using IWorkItemLinkTypeEnd = torneTo.Web.Persistence.IWorkItemLinkTypeEnd;
 
 namespace torneTo.Web.Persistence.Implementation.TFS
 {

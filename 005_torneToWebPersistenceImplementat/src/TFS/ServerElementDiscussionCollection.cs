@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Torrarix.TfsClients.Api;
-using IWorkItemLinkTypeEnd = torneTo.Web.Persistence.IWorkItemLinkTypeEnd;
 
 namespace torneTo.Web.Persistence.Implementation.TFS
 {

@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using Torrarix.TfsClients.Api;
-using IWorkItemLinkTypeEnd = torneTo.Web.Persistence.IWorkItemLinkTypeEnd;
 
 namespace torneTo.Web.Persistence.Implementation.TFS
 {

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace torneTo.Web.Persistence
+{
+    /// <summary>
+    /// Read-only list of IFieldComparisonResult by position.
+    /// </summary>
+    public interface IFieldComparisonResultCollection : IReadOnlyList<IFieldComparisonResult>
+    {
+    }
+}
