@@ -1,5 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.Contracts;
 using torneTo.Web.Common.Entities;
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using Integration.TFS.Utility;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using System.Linq;
-using Integration.TFS.VariantManagement;
 
 using System.Web;
 

@@ -2,6 +2,7 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
 using Integration.TFS.Utility;
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace torneTo.Web.Persistence.Implementation.Mongo
@@ -196,6 +197,73 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
 
             DebugLogger.LogEnd(GetType().Name, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+        }
+
+        #endregion
+
+        #region - ISourceControlFile check-out and check-in
+
+        /// <summary>
+        /// Model files keep no versions, so no earlier version can be read.
+        /// </summary>
+        public OperationResult GetSpecificVersion(string version)
+        {
+            return new OperationResult(OperationStatusTypes.Failure, $"No versions are kept for file: '{mServerPath}'");
+        }
+
+        public OperationResult CheckOut(IDictionary<string, object> parameters)
+        {
+            if (mFileCommonLockingManager.IsFileLocked(mServerPath, true))
+                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to current user.");
+            if (mFileCommonLockingManager.IsFileLocked(mServerPath, false))
+                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to another user.");
+            return mFileCommonLockingManager.LockFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failure, $"Failed to lock file: {mServerPath}");
+        }
+
+        /// <summary>
+        /// Stages the new content until CheckIn.
+        /// </summary>
+        public OperationResult UpdateFile(Stream stream, bool useLatestVersion = true)
+        {
+            if (stream == null)
+                return new OperationResult(OperationStatusTypes.Failure, null, new ArgumentNullException(nameof(stream)));
+            mFileStream = new MemoryStream();
+            stream.Position = 0;
+            stream.CopyTo(mFileStream);
+            return OperationResult.SuccessWithNoMessage;
+        }
+
+        /// <summary>
+        /// The controller stores model file content only when a file is added, so the staged content
+        /// replaces the file: it is deleted and added again with the same path and details.
+        /// </summary>
+        public OperationResult CheckIn(IDictionary<string, object> parameters)
+        {
+            if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
+                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
+            if (mFileStream == null)
+                return new OperationResult(OperationStatusTypes.Conflict, "No changes detected.");
+            OperationResult operationResult = mSourceController.DeleteFile(mServerPath);
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
+            {
+                mFileStream.Position = 0;
+                operationResult = mSourceController.AddFile(mFileStream, mServerPath, mFile.Template, mFile.Description, mFile.Tags, null);
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
+                {
+                    mFile = operationResult.Tag as IMongoModelSCFile ?? mFile;
+                    mFileStream = null;
+                    mFileCommonLockingManager.ReleaseFile(mServerPath);
+                }
+            }
+            return operationResult;
+        }
+
+        public OperationResult DiscardCheckOut(IDictionary<string, object> parameters)
+        {
+            if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
+                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
+            mFileStream = null;
+            return mFileCommonLockingManager.ReleaseFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
         }
 
         #endregion

@@ -5,7 +5,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Common.Mongo;
-using torneTo.Web.Persistence.Generic;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using System;

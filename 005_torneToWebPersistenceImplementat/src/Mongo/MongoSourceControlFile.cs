@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 using Integration.Mongo.SourceControl;
 using Integration.Mongo.Utility;
 using Integration.TFS.Common;
-using Integration.TFS.Common.RSC_GIT;
 using Integration.TFS.Utility;
+using File = Integration.Mongo.SourceControl.File;
 
 #endregion U S A G E S
 

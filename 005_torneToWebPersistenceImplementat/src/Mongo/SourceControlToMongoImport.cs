@@ -1,6 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.Import;
-using torneTo.Web.Persistence.Implementation.Tfs;
 using System;
 using System.Collections.Generic;
 using System.IO;

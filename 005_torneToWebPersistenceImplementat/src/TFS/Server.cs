@@ -1,8 +1,6 @@
-using Torrarix.Error;
 using Torrarix.TfsClients.Api;
 using Integration.TFS.Common;
 using torneTo.Web.Common;
-using torneTo.Web.Persistence.TfsImplementation;
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -6,7 +6,6 @@ using Torrarix.TfsClients.Api;
 using torneTo.Web.Persistence.Interfaces;
 using torneTo.Web.Common;
 
-using TFSApi.Common;
 using torneTo.Web.Persistence.Implementation.Mongo;
 using Integration.Mongo.RevisionLink;
 using torneTo.Web.Common.Entities.RevisionLink;

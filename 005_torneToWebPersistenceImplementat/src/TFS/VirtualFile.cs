@@ -1,7 +1,6 @@
 using System;
 using torneTo.Web.Common;
 using System.IO;
-using TFSApi.Common;
 using System.Text.RegularExpressions;
 
 
