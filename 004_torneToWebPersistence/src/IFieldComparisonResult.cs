@@ -4,7 +4,7 @@ namespace torneTo.Web.Persistence
     /// This enum has Updated and Changed, and also NotApplicable, which
     /// AttachmentComparisonResultEnum lacks. The two enums cannot be cast into each other.
     /// </summary>
-    public enum ComparisonResultEnum { Updated, Changed, Deleted, Added, None , NotApplicable}
+    public enum ComparisonResultEnum { Updated, Changed, Deleted, Added, None , NotApplicable, Removed}
 
     /// <summary>
     /// To get basic comparison result between two baselines

@@ -359,7 +359,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         /// <returns>Source control type</returns>
         public SourceControlTypes SourceControlType
         {
-            get { return SourceControlTypes.MONGO_MODEL; }
+            get { return SourceControlTypes.MongoDB; }
         }
 
         /// <summary>

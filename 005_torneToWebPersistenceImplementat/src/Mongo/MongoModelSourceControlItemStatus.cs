@@ -9,14 +9,14 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
     /// </summary>
     internal class MongoModelSourceControlItemStatus : ISourceControlItemStatus
     {
-        private ItemStatuses mItemStatuses = ItemStatuses.NotInWorkspace;
+        private ItemStatuses mItemStatuses = ItemStatuses.None;
         private string mCheckedOutBy = string.Empty;
         private DateTime mLastCheckedInDate = DateTime.MinValue;
         private bool mIsLatest = true;
 
         public MongoModelSourceControlItemStatus()
         {
-            mItemStatuses = ItemStatuses.Included;
+            mItemStatuses = ItemStatuses.CheckedIn;
             mCheckedOutBy = string.Empty;
         }
 

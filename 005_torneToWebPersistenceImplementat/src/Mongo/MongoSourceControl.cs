@@ -107,12 +107,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     {
                         Name = ((IVirtualFile)item).DisplayName,
                         FileType = ((IVirtualFile)item).FileType,
-                        IsCheckedOut = ((item.Status == ItemStatuses.CheckedOutToOther) || (item.Status == ItemStatuses.CheckedOutToUser)),
+                        IsCheckedOut = ((item.Status == ItemStatuses.CheckedOutToOther) || (item.Status == ItemStatuses.CheckedOut)),
                         RelServerPath = item.ServerPath,
                         FileId = ((IVirtualFile)item).Id,
                         Status = new ScItemStatus()
                         {
-                            IsCheckedOut = (item.Status == ItemStatuses.CheckedOutToUser),
+                            IsCheckedOut = (item.Status == ItemStatuses.CheckedOut),
                             CheckedoutBy = item.CheckedOutBy,
                             IsCheckedByOther = (item.Status == ItemStatuses.CheckedOutToOther)
                         }
@@ -124,12 +124,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     {
                         Name = ((IVirtualFile)item).DisplayName,
                         FileType = ((IVirtualFile)item).FileType,
-                        IsCheckedOut = ((item.Status == ItemStatuses.CheckedOutToOther) || (item.Status == ItemStatuses.CheckedOutToUser)),
+                        IsCheckedOut = ((item.Status == ItemStatuses.CheckedOutToOther) || (item.Status == ItemStatuses.CheckedOut)),
                         RelServerPath = item.ServerPath,
                         FileId = ((IVirtualFile)item).Id,
                         Status = new ScItemStatus()
                         {
-                            IsCheckedOut = (item.Status == ItemStatuses.CheckedOutToUser),
+                            IsCheckedOut = (item.Status == ItemStatuses.CheckedOut),
                             CheckedoutBy = item.CheckedOutBy,
                             IsCheckedByOther = (item.Status == ItemStatuses.CheckedOutToOther)
                         }
@@ -211,7 +211,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 scItem = new ScFolderItem()
                 {
                     Name = item.Name,
-                    IsCheckedOut = ((item.Status == ItemStatuses.CheckedOutToOther) || (item.Status == ItemStatuses.CheckedOutToUser)),
+                    IsCheckedOut = ((item.Status == ItemStatuses.CheckedOutToOther) || (item.Status == ItemStatuses.CheckedOut)),
                     RelServerPath = item.ServerPath,
                     Children = scItemCollection
                 };

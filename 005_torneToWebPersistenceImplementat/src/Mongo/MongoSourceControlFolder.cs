@@ -1403,8 +1403,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         return null;
 
                     string lockOwner = "";
-                    ItemStatuses status = ItemStatuses.VirtualItem;
-                    // When no status is requested, files keep the VirtualItem status and an empty
+                    ItemStatuses status = ItemStatuses.None;
+                    // When no status is requested, files keep the None status and an empty
                     // lock owner, which avoids a lock lookup for each file.
                     if (getFileStatus)
                     {
@@ -1481,7 +1481,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             else if (lockOwner == mUserId)
             {
-                status = ItemStatuses.CheckedOutToMe;
+                status = ItemStatuses.CheckedOut;
             }
             else
             {
@@ -1500,7 +1500,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             string parentFolderServerPath = mServerPath;
             foreach (Folder folder in folders)
             {
-                ItemStatuses status = ItemStatuses.VirtualItem;
+                ItemStatuses status = ItemStatuses.None;
                 string folderServerPath = mSourceController.GetServerFolderPath(folder).Substring(parentFolderServerPath.Length);
 
                 VirtualFolder virtualFolder = new VirtualFolder(folderServerPath, status, "");

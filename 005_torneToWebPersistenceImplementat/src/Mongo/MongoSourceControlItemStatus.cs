@@ -12,7 +12,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         private Integration.TFS.Utility.TfsFileCommonLockingManager mFileCommonLockingManager;
 
         private string mServerPath = string.Empty;
-        private ItemStatuses mItemStatuses = ItemStatuses.NotInWorkspace;
+        private ItemStatuses mItemStatuses = ItemStatuses.None;
         private string mCheckedOutBy = string.Empty;
         private System.DateTime mLastCheckedInDate = System.DateTime.MinValue;
         private bool mIsLatest = true;
@@ -50,7 +50,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
                     else
                     {
-                        mItemStatuses = ItemStatuses.Included;
+                        mItemStatuses = ItemStatuses.CheckedIn;
                         mCheckedOutBy = string.Empty;
                         mLastCheckedInDate = mongoFolder.Timestamp;
                     }
@@ -71,17 +71,17 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         mCheckedOutBy = mFileCommonLockingManager.GetLockOwner(mServerPath);
                         if (string.IsNullOrEmpty(mCheckedOutBy))
                         {
-                            mItemStatuses = ItemStatuses.Included;
+                            mItemStatuses = ItemStatuses.CheckedIn;
                         }
                         else
                         {
                             if (string.Compare(mCheckedOutBy.ToLower(), mMongoSourceController.UserInfo.ToLower(), System.StringComparison.CurrentCulture) == 0)
                             {
-                                mItemStatuses = ItemStatuses.CheckedOutByMe;
+                                mItemStatuses = ItemStatuses.CheckedOut;
                             }
                             else
                             {
-                                mItemStatuses = ItemStatuses.CheckedOut;
+                                mItemStatuses = ItemStatuses.CheckedOutToOther;
                             }
                         }
                         mLastCheckedInDate = mongoFileChangeset.Date;

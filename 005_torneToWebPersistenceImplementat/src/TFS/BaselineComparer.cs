@@ -93,7 +93,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                      
                         if (sWorkItem == null)
                         {
-                            // An id missing from the second set is reported as ItemNotFoundInTFS,
+                            // An id missing from the second set is reported as NotFounded,
                             // with no second revision.
                             var baselineWorkItemComparisonResult = new BaselineWorkItemComparisonResult
                             {
@@ -101,7 +101,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                 FirstRevisionNumber = fWorkItemInfo.RevisionNumber,
                                 FirstWorkItemTitle = fWorkItemInfo.WorkItemTitle,
                                 FirstWorkItemType = fWorkItemInfo.WorkItemType,
-                                BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.ItemNotFoundInTFS
+                                BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.NotFounded
                             };
                             baselineWorkItemComparisonList.Add(baselineWorkItemComparisonResult);
                         }
@@ -120,21 +120,21 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             };
 
                             // Any revision difference in either direction counts as
-                            // BackwardUpdateConflict. Only equal revisions give AsInTFS. For
+                            // Change. Only equal revisions give NoChange. For
                             // example, 3 vs 5 and 5 vs 3 are both conflicts.
                             if (fRev < sRev)
                             {
-                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.BackwardUpdateConflict;
+                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Change;
                             }
 
                             if (fRev > sRev)
                             {
-                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.BackwardUpdateConflict;
+                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Change;
                             }
 
                             if (fRev == sRev)
                             {
-                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.AsInTFS;
+                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.NoChange;
                             }
                             baselineWorkItemComparisonList.Add(baselineWorkItemComparisonResult);
                         }
@@ -181,7 +181,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                 FirstRevisionNumber = fWorkItemInfo.RevisionNumber,
                                 FirstWorkItemTitle = fWorkItemInfo.WorkItemTitle,
                                 FirstWorkItemType = fWorkItemInfo.WorkItemType,
-                                BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.ItemNotFoundInTFS
+                                BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.NotFounded
                             };
                             baselineWorkItemComparisonList.Add(baselineWorkItemComparisonResult);
                         }
@@ -200,20 +200,20 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             };
 
                             // Revisions that differ either way are a conflict; equal revisions
-                            // count as AsInTFS.
+                            // count as NoChange.
                             if (fRev < sRev)
                             {
-                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.BackwardUpdateConflict;
+                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Change;
                             }
 
                             if (fRev > sRev)
                             {
-                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.BackwardUpdateConflict;
+                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Change;
                             }
 
                             if (fRev == sRev)
                             {
-                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.AsInTFS;
+                                baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.NoChange;
                             }
                             baselineWorkItemComparisonList.Add(baselineWorkItemComparisonResult);
                         }
@@ -364,7 +364,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                         {
                                             // In summary or conflicts-only mode, results that
                                             // match the server are left out.
-                                            if (wiCompResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.AsInTFS)
+                                            if (wiCompResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.NoChange)
                                             {
                                                 baselineWorkItemComparisonList.Add(wiCompResult);
                                             }
@@ -404,7 +404,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                         //Add only when its isSummarize or Not showing all the work items(i.e show only the work items with conflict)
                                         if ((isSumarize || (!isSumarize && !showAllWorkItems)))
                                         {
-                                            if (wiCompResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.AsInTFS)
+                                            if (wiCompResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.NoChange)
                                             {
                                                 baselineWorkItemComparisonList.Add(wiCompResult);
                                             }

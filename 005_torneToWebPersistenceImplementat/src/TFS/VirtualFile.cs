@@ -81,7 +81,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 this.mDisplayName = null;
                 this.mServerPath = null;
-                this.mStatus = ItemStatuses.Invalid;
+                this.mStatus = ItemStatuses.None;
                 this.mCheckedOutby = null;
                 this.mWorkItemId = 0;                
             }

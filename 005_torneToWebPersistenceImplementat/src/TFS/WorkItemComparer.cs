@@ -65,7 +65,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         lcr.LinkTypeName = fLink.LinkType;
                         lcr.TargetLinkWorkItemId = fLink.RelatedWorkItemId;
                         lcr.TargetLinkWorkItemInfo = res1;
-                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.DeletedAtSecond;
+                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.Deleted;
                         lcrs.Add(lcr);
                     }
                     else
@@ -76,7 +76,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             lcr.LinkTypeName = fLink.LinkType;
                             lcr.TargetLinkWorkItemId = fLink.RelatedWorkItemId;
                             lcr.TargetLinkWorkItemInfo = res1;
-                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.DeletedAtSecond;
+                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.Deleted;
                             lcrs.Add(lcr);
                         }
                         else
@@ -85,7 +85,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             lcr.LinkTypeName = sLink.LinkType;
                             lcr.TargetLinkWorkItemId = sLink.RelatedWorkItemId;
                             lcr.TargetLinkWorkItemInfo = res2;
-                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.Nochanged;
+                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.None;
 
                             // Each second-side index is recorded once it is paired; duplicate
                             // first-side links can pair with the same second-side index, because
@@ -93,7 +93,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             iadded.Add(index);
                             // Matched links are always Nochanged, so in summary mode only deleted
                             // and added links are reported.
-                            if (this.WorkItemComparerParams.IsSummarize && lcr.LinkComparisonStatus == LinkComparisonResultEnum.Nochanged)
+                            if (this.WorkItemComparerParams.IsSummarize && lcr.LinkComparisonStatus == LinkComparisonResultEnum.None)
                             {
                                 continue;
                             }
@@ -121,7 +121,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         lcr.LinkTypeName = sLink.LinkType;
                         lcr.TargetLinkWorkItemId = sLink.RelatedWorkItemId;
                         lcr.TargetLinkWorkItemInfo = res2;
-                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.AddedToSecond;
+                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.Added;
                         lcrs.Add(lcr);
                     }
                 }
@@ -164,7 +164,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         lcr.LinkTypeName = fLink.LinkType;
                         lcr.TargetLinkWorkItemId = fLink.RelatedWorkItemId;
                         lcr.TargetLinkWorkItemInfo = res1;
-                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.DeletedAtSecond;
+                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.Deleted;
                         lcrs.Add(lcr);
                     }
                     else
@@ -175,7 +175,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             lcr.LinkTypeName = fLink.LinkType;
                             lcr.TargetLinkWorkItemId = fLink.RelatedWorkItemId;
                             lcr.TargetLinkWorkItemInfo = res1;
-                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.DeletedAtSecond;
+                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.Deleted;
                             lcrs.Add(lcr);
                         }
                         else
@@ -184,10 +184,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             lcr.LinkTypeName = sLink.LinkType;
                             lcr.TargetLinkWorkItemId = sLink.RelatedWorkItemId;
                             lcr.TargetLinkWorkItemInfo = res2;
-                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.Nochanged;
+                            lcr.LinkComparisonStatus = LinkComparisonResultEnum.None;
 
                             iadded.Add(index);
-                            if (this.WorkItemComparerParams.IsSummarize && lcr.LinkComparisonStatus == LinkComparisonResultEnum.Nochanged)
+                            if (this.WorkItemComparerParams.IsSummarize && lcr.LinkComparisonStatus == LinkComparisonResultEnum.None)
                             {
                                 continue;
                             }
@@ -213,7 +213,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         lcr.LinkTypeName = sLink.LinkType;
                         lcr.TargetLinkWorkItemId = sLink.RelatedWorkItemId;
                         lcr.TargetLinkWorkItemInfo = res2;
-                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.AddedToSecond;
+                        lcr.LinkComparisonStatus = LinkComparisonResultEnum.Added;
                         lcrs.Add(lcr);
                     }
                 }
@@ -252,7 +252,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     lcr.LinkTypeName = fLink.LinkType;
                     lcr.TargetLinkWorkItemId = fLink.RelatedWorkItemId;
                     lcr.TargetLinkWorkItemInfo = res1;
-                    lcr.LinkComparisonStatus = LinkComparisonResultEnum.Nochanged;
+                    lcr.LinkComparisonStatus = LinkComparisonResultEnum.None;
 
                     lcrs.Add(lcr);
                 }
@@ -409,7 +409,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     acr.AttachmentName = fAttch.Name;
                     acr.AttachmentUri = fAttch.Uri;
                     acr.AttachmentDate = fAttch.AttachedTimeUtc;
-                    acr.AttachmentComparisonStatus = AttachmentComparisonResultEnum.Nochanged;
+                    acr.AttachmentComparisonStatus = AttachmentComparisonResultEnum.None;
                     acrs.Add(acr);
                 }
             }
@@ -467,12 +467,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                         if (index < 0)
                         {
-                            fcr.FieldComparisonStatus = ComparisonResultEnum.AddedToSecond;
+                            fcr.FieldComparisonStatus = ComparisonResultEnum.Added;
                             // In summary mode AddedToSecond and Nochanged entries are both
                             // skipped, so only changed, removed, added-at-second and
                             // deleted-at-second field results remain.
-                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                             {
                                 continue;
                             }
@@ -486,9 +486,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             var sField = secondWIFields[index];
                             if (sField == null)
                             {
-                                fcr.FieldComparisonStatus = ComparisonResultEnum.AddedToSecond;
-                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                                fcr.FieldComparisonStatus = ComparisonResultEnum.Added;
+                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                                 {
                                     continue;
                                 }
@@ -506,8 +506,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                 // only the second item's fields that were never paired.
                                 iadded.Add(index);
 
-                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                                 {
                                     continue;
                                 }
@@ -537,9 +537,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             fcr.FieldReferenceName = sField.ReferenceName;
                             fcr.FieldType = this.GetFieldType(this.WorkItemComparerParams.SecondWorkItemDef, sField.ReferenceName);
                             fcr.FieldSecondValue = sField.Value;
-                            fcr.FieldComparisonStatus = ComparisonResultEnum.AddedToSecond;
-                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                            fcr.FieldComparisonStatus = ComparisonResultEnum.Added;
+                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                             {
                                 continue;
                             }
@@ -581,9 +581,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                         if (index < 0)
                         {
-                            fcr.FieldComparisonStatus = ComparisonResultEnum.AddedToSecond;
-                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                            fcr.FieldComparisonStatus = ComparisonResultEnum.Added;
+                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                             {
                                 continue;
                             }
@@ -597,9 +597,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             var sField = secondWIFields[index];
                             if (sField == null)
                             {
-                                fcr.FieldComparisonStatus = ComparisonResultEnum.AddedToSecond;
-                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                                fcr.FieldComparisonStatus = ComparisonResultEnum.Added;
+                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                                 {
                                     continue;
                                 }
@@ -615,8 +615,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                                 iadded.Add(index);
 
-                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                                if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                                 {
                                     continue;
                                 }
@@ -644,9 +644,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             fcr.FieldReferenceName = sField.ReferenceName;
                             fcr.FieldType = this.GetFieldType(this.WorkItemComparerParams.SecondWorkItemDef, sField.ReferenceName);
                             fcr.FieldSecondValue = sField.Value;
-                            fcr.FieldComparisonStatus = ComparisonResultEnum.AddedToSecond;
-                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.AddedToSecond
-                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.Nochanged))
+                            fcr.FieldComparisonStatus = ComparisonResultEnum.Added;
+                            if (this.WorkItemComparerParams.IsSummarize && (fcr.FieldComparisonStatus == ComparisonResultEnum.Added
+                                    || fcr.FieldComparisonStatus == ComparisonResultEnum.None))
                             {
                                 continue;
                             }
@@ -684,7 +684,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                         // With no change the first value is copied into both sides, so the second
                         // item's fields are never read.
-                        fcr.FieldComparisonStatus = ComparisonResultEnum.Nochanged;
+                        fcr.FieldComparisonStatus = ComparisonResultEnum.None;
                         fcr.FieldSecondValue = fField.Value;
                         fcrs.Add(fcr);
                     }
@@ -772,7 +772,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
         private ComparisonResultEnum DetectingFieldComparisonResult(IField fField, IField sField)
         {
-            ComparisonResultEnum ce = ComparisonResultEnum.AddedToSecond;
+            ComparisonResultEnum ce = ComparisonResultEnum.Added;
             // Fields match when either the display name or the reference name agrees; if neither
             // does, the result stays AddedToSecond.
             if (fField.Name == sField.Name || fField.ReferenceName == sField.ReferenceName)
@@ -794,26 +794,26 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 // string first.
                 if (fVal == sVal)
                 {
-                    ce = ComparisonResultEnum.Nochanged;
+                    ce = ComparisonResultEnum.None;
                 }
                 else
                 {
                     // Empty and non-empty values are only told apart when both snapshots hold the
                     // same item id; comparing values of two different items reports
-                    // DeletedAtSecond for any difference.
+                    // Deleted for any difference.
                     if (this.WorkItemComparerParams.FirstWorkItem.Id == this.WorkItemComparerParams.SecondWorkItem.Id)
                     {
-                        // A value that becomes empty is RemovedFromSecond, one that appears from
-                        // empty is AddedAtSecond, and any other difference is Changed. For
-                        // example, "5" to "" gives RemovedFromSecond and "" to "5" gives
-                        // AddedAtSecond.
+                        // A value that becomes empty is Removed, one that appears from
+                        // empty is Added, and any other difference is Changed. For
+                        // example, "5" to "" gives Removed and "" to "5" gives
+                        // Added.
                         if (!string.IsNullOrEmpty(fVal) && string.IsNullOrEmpty(sVal))
                         {
-                            ce = ComparisonResultEnum.RemovedFromSecond;
+                            ce = ComparisonResultEnum.Removed;
                         }
                         else if (string.IsNullOrEmpty(fVal) && !string.IsNullOrEmpty(sVal))
                         {
-                            ce = ComparisonResultEnum.AddedAtSecond;
+                            ce = ComparisonResultEnum.Added;
                         }
                         else if (fVal != sVal)
                         {
@@ -822,13 +822,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     }
                     else
                     {
-                        ce = ComparisonResultEnum.DeletedAtSecond;
+                        ce = ComparisonResultEnum.Deleted;
                     }
                 }
             }
             else
             {
-                ce = ComparisonResultEnum.AddedToSecond;
+                ce = ComparisonResultEnum.Added;
             }
             return ce;
         }
@@ -852,7 +852,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             titleFieldComparisonResult.FieldSecondValue = secondWITitle;
             if (firstWITitle == secondWITitle)
             {
-                titleFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.Nochanged;
+                titleFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.None;
             }
             else
             {
@@ -892,7 +892,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     descriptionFieldComparisonResult.FieldType = GetFieldType(this.WorkItemComparerParams.FirstWorkItemDef, "System.Description");
                     if (firstWIDescription == secondWIDescription)
                     {
-                        descriptionFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.Nochanged;
+                        descriptionFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.None;
                     }
                     else
                     {
@@ -1014,7 +1014,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             titleFieldComparisonResult.FieldSecondValue = secondWITitle;
             if (firstWITitle == secondWITitle)
             {
-                titleFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.Nochanged;
+                titleFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.None;
             }
             else
             {
@@ -1072,7 +1072,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     descriptionFieldComparisonResult.FieldType = GetFieldType(this.WorkItemComparerParams.FirstWorkItemDef, "System.Description");
                     if (firstWIDescription == secondWIDescription)
                     {
-                        descriptionFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.Nochanged;
+                        descriptionFieldComparisonResult.FieldComparisonStatus = ComparisonResultEnum.None;
                     }
                     else
                     {
@@ -1181,13 +1181,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 if (isComparerWorkItemNotFound)
                 {
-                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.DeletedAtSecond;
+                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.NotFounded;
                     //If work item has been deleted just add the first work item as second next time for comparison.
                     //So that, like new item added everything should be detected as new.
                     //This would work fine if the item has been newly restored.
                     secondWI =firstWI;
                     // The deleted item is compared against itself so that later stages always see
-                    // a non-null second item; the status was set to DeletedAtSecond above and only
+                    // a non-null second item; the status was set to NotFounded above and only
                     // the revision checks below could overwrite it, and they cannot because both
                     // revisions are now equal.
                     this.WorkItemComparerParams.SecondWorkItem = secondWI;
@@ -1207,13 +1207,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 // snapshot compared against an earlier one is also reported as changed.
                 if (firstRevNumber < secondRevNumber)
                 {
-                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Changed;
+                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Change;
                     this.WorkItemComparerParams.IsChanged = true;
                 }
 
                 if (firstRevNumber > secondRevNumber)
                 {
-                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Changed;
+                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Change;
                     this.WorkItemComparerParams.IsChanged = true;
                 }
 
@@ -1221,7 +1221,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 // substituting the first item makes both revisions equal.
                 if (firstRevNumber == secondRevNumber && !isComparerWorkItemNotFound)
                 {
-                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.Nochanged;
+                    baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.NoChange;
                     this.WorkItemComparerParams.IsChanged = false;
                 }
 
