@@ -54,7 +54,7 @@ namespace torneTo.Web.Persistence.Implementation
             }
             catch (Exception ex)
             {
-                PersistenceUtility.Log(LogLevel.Exception, ex);
+                PersistenceUtility.Log(LogLevel.Error, ex);
             }
             return fileName;
         }
@@ -75,7 +75,7 @@ namespace torneTo.Web.Persistence.Implementation
             }
             catch (Exception ex)
             {
-                PersistenceUtility.Log(LogLevel.Exception, ex);
+                PersistenceUtility.Log(LogLevel.Error, ex);
             }
             return directoryName;
         }
@@ -174,7 +174,7 @@ namespace torneTo.Web.Persistence.Implementation
             {
                 switch (level)
                 {
-                    case LogLevel.Exception:
+                    case LogLevel.Error:
                         mLogger.LogError(obj);
                         break;
 
@@ -182,7 +182,7 @@ namespace torneTo.Web.Persistence.Implementation
                         mLogger.LogInfo(obj);
                         break;
 
-                    case LogLevel.Warning:
+                    case LogLevel.Warn:
                         mLogger.LogWarn(obj);
                         break;
 
@@ -227,7 +227,7 @@ namespace torneTo.Web.Persistence.Implementation
 						// becomes an empty string.
 						if (!items.ContainsKey("CreUserName") || !items.ContainsKey("CrePassword") || !items.ContainsKey("CreUserDomain"))
 						{
-							return new OperationResult(OperationStatusTypes.Error, WAStatusCode.GetTFSCredential);
+							return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.GetTFSCredential);
 						}
 						string userName = (items["CreUserName"] ?? string.Empty).ToString();
 						string password = (items["CrePassword"] ?? string.Empty).ToString();
@@ -247,7 +247,7 @@ namespace torneTo.Web.Persistence.Implementation
                 // Error result.
                 if (!settings.ContainsKey("SetServerUri") || !settings.ContainsKey("SetProjectUri"))
                 {
-                    return new OperationResult(OperationStatusTypes.Error, WAStatusCode.GetTFSSettings);
+                    return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.GetTFSSettings);
                 }
 
                 string serverUri = (settings["SetServerUri"] ?? string.Empty).ToString();
@@ -308,8 +308,8 @@ namespace torneTo.Web.Persistence.Implementation
             }
             catch (Exception exception)
             {
-                PersistenceUtility.Log(LogLevel.Exception, exception);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, exception);
+                PersistenceUtility.Log(LogLevel.Error, exception);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, exception);
             }
 
             // The elapsed time is split the same way as in CreateServer, but minutes are not

@@ -409,7 +409,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd(nameof(MongoModelSourceControl), nameof(GetSourceControlItems));
             return opResult;
@@ -425,7 +425,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // Failure means only that the model was null. Otherwise Success carries whether the
             // item exists.
             DebugLogger.LogStart(nameof(MongoModelSourceControl), nameof(IsScItemAlreadyExist));
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             if (scItemDirectoryUpdationModel != null)
             {
                 // A parent of "/" means the root itself, so nothing is appended to the root path.

@@ -115,7 +115,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
             // Starts as a failure so that a null stream from the controller is reported as Failure
             // with no payload.
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
 
             // get memory file
             Stream file = mSourceController.GetFileStream(mServerPath);
@@ -208,16 +208,16 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         /// </summary>
         public OperationResult GetSpecificVersion(string version)
         {
-            return new OperationResult(OperationStatusTypes.Failure, $"No versions are kept for file: '{mServerPath}'");
+            return new OperationResult(OperationStatusTypes.Failed, $"No versions are kept for file: '{mServerPath}'");
         }
 
         public OperationResult CheckOut(IDictionary<string, object> parameters)
         {
             if (mFileCommonLockingManager.IsFileLocked(mServerPath, true))
-                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to current user.");
             if (mFileCommonLockingManager.IsFileLocked(mServerPath, false))
-                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to another user.");
-            return mFileCommonLockingManager.LockFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failure, $"Failed to lock file: {mServerPath}");
+                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to another user.");
+            return mFileCommonLockingManager.LockFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failed, $"Failed to lock file: {mServerPath}");
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult UpdateFile(Stream stream, bool useLatestVersion = true)
         {
             if (stream == null)
-                return new OperationResult(OperationStatusTypes.Failure, null, new ArgumentNullException(nameof(stream)));
+                return new OperationResult(OperationStatusTypes.Failed, null, new ArgumentNullException(nameof(stream)));
             mFileStream = new MemoryStream();
             stream.Position = 0;
             stream.CopyTo(mFileStream);
@@ -240,9 +240,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult CheckIn(IDictionary<string, object> parameters)
         {
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
-                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
             if (mFileStream == null)
-                return new OperationResult(OperationStatusTypes.Conflict, "No changes detected.");
+                return new OperationResult(OperationStatusTypes.Failed, "No changes detected.");
             OperationResult operationResult = mSourceController.DeleteFile(mServerPath);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
@@ -261,9 +261,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult DiscardCheckOut(IDictionary<string, object> parameters)
         {
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
-                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
             mFileStream = null;
-            return mFileCommonLockingManager.ReleaseFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
+            return mFileCommonLockingManager.ReleaseFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
         }
 
         #endregion

@@ -155,7 +155,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             DebugLogger.LogStart(nameof(MongoModelSourceControlFolder), nameof(AddFile));
             // The result starts as ERROR, so the two validation branches below only need to set a
             // message.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // Empty streams are rejected before the controller is called, so a zero-length file is
             // never stored. Stream.Length throws on streams that cannot seek.
             if (stream == null || stream.Length <= 0)
@@ -171,11 +171,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // fileName is joined to this folder's path with "/", so it is a name or relative
                 // path with no leading separator.
                 operationResult = this.mSourceController.AddFile(stream, this.mServerPath + "/" + fileName, template, description, tags, smartDocsTemplate);
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // On success, the controller's Tag holds the stored record. It is wrapped so
                     // that callers receive an ISourceControlItem rather than the raw record.
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                    operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
                 }
             }
 
@@ -195,7 +195,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult AddFile(Guid contentId, string fileName, string template, string description = "", string tags = "")
         {
             DebugLogger.LogStart(nameof(MongoModelSourceControlFolder), nameof(AddFile));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (string.IsNullOrEmpty(fileName))
             {
                 operationResult.Message = "File name is empty to add.";
@@ -205,9 +205,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // The content is referenced by its id instead of being uploaded again from a
                 // stream.
                 operationResult = this.mSourceController.AddScFile(contentId, this.mServerPath + "/" + fileName, template, description, tags);
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                    operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
                 }
             }
 
@@ -270,10 +270,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     string name = newRelServerPath.Substring(refPos + 1);
 
                     operationResult = this.mSourceController.CopyFile(sourcePath, targetFolderPath, name);
-                    if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         IMongoModelSCFile scFile = (IMongoModelSCFile)operationResult.Tag;
-                        operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFile(this.mSourceController, scFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                        operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFile(this.mSourceController, scFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
                     }
                 }
             }
@@ -281,7 +281,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 // Exceptions, including those from null paths, become ERROR results that carry the
                 // exception, so callers always get a result object.
-                operationResult = new OperationResult(OperationStatusTypes.ERROR, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(MongoModelSourceControlFolder.CopySourceControlItem));
@@ -299,10 +299,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // folderName is resolved by the controller relative to the loaded folder record, not
             // to a server path string.
             OperationResult operationResult = this.mSourceController.CreateFolder(folderName, this.mFolder);
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 IMongoModelSCFolder scFolder = (IMongoModelSCFolder)operationResult.Tag;
-                operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
+                operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(CreateFolder));
@@ -345,10 +345,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
 
             operationResult = this.mSourceController.CreateFolder(folderName, tempFolder);
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 IMongoModelSCFolder scFolder = (IMongoModelSCFolder)operationResult.Tag;
-                operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
+                operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(CreateFolderByServerPath));
@@ -373,17 +373,17 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 if (this.mFileCommonLockingManager.IsFileLocked(serverPath, false))
                 {
                     int result = (int)JobResultStatusTypes.XFILEDELETEERR;
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, result.ToString());
+                    operationResult = new OperationResult(OperationStatusTypes.Success, result.ToString());
                 }
                 else
                 {
                     // A failed delete keeps the controller's own result unchanged, so its status
                     // is not Successful and it carries no job code.
                     operationResult = this.mSourceController.DeleteFile(serverPath);
-                    if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         int result = (int)JobResultStatusTypes.XFILEDELETESUCCESS;
-                        operationResult = new OperationResult(OperationStatusTypes.Successful, result.ToString());
+                        operationResult = new OperationResult(OperationStatusTypes.Success, result.ToString());
                     }
                 }
             }
@@ -392,10 +392,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // Folders are deleted without any lock check. Only files go through the locking
                 // manager.
                 operationResult = this.mSourceController.DeleteFolder(serverPath);
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     int result = (int)JobResultStatusTypes.XFOLDERDELETESUCCESS;
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, result.ToString());
+                    operationResult = new OperationResult(OperationStatusTypes.Success, result.ToString());
                 }
             }
 
@@ -643,7 +643,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     operationResult = this.mSourceController.MoveFolder(sourcePath, parentPath);
                 }
 
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // ParentFolderPath is the relative part before the last "/", and the root is
                     // reported as "/". For example, "/Reqs/a.docx" gives "/Reqs", and "/a.docx"
@@ -690,18 +690,18 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         result.IsFolder = true;
                     }
 
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, result);
+                    operationResult = new OperationResult(OperationStatusTypes.Success, result);
                 }
                 else
                 {
                     // Any non-successful move from the controller is replaced by this fixed
                     // message, so the controller's own message does not reach the caller.
-                    operationResult = new OperationResult(OperationStatusTypes.ERROR, "CheckIn File to the TFS is Failed On Moving.");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, "CheckIn File to the TFS is Failed On Moving.");
                 }
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.ERROR, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(MoveSourceControlItemItem));
@@ -764,7 +764,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult RenameCopiedScFolderItem(string oldRelServerPath, string newRelServerPath, bool isFolder)
         {
             // This operation always reports NotSupported and changes nothing.
-            return new OperationResult(OperationStatusTypes.NotSupported, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.Failed, "Operation currently not implemented.");
         }
 
         /// <summary>
@@ -808,7 +808,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 operationResult = this.mSourceController.UpdateFolderInfo(serverPath, description, tags);
             }
 
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 // The display name is taken from the full server path, while the parent folder
                 // comes from the relative path. The two paths must point to the same item.
@@ -832,7 +832,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Tags = tags
                 };
 
-                operationResult = new OperationResult(OperationStatusTypes.Successful, result);
+                operationResult = new OperationResult(OperationStatusTypes.Success, result);
             }
 
             return operationResult;
@@ -877,7 +877,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 operationResult = this.mSourceController.RenameFolder(oldPath, newFolderName, oldFileName, isCaseSensitive);
             }
 
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 RenameJobResult result = new RenameJobResult();
                 int indexFolder = newFileName.LastIndexOf("/", StringComparison.CurrentCulture);
@@ -929,7 +929,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     result.Id = newFileName;
                 }
 
-                operationResult = new OperationResult(OperationStatusTypes.Successful, result);
+                operationResult = new OperationResult(OperationStatusTypes.Success, result);
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(RenameSourceControlItemItem));

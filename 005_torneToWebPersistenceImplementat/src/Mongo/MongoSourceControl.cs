@@ -532,7 +532,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         private OperationResult MoveFoldersAndFilesToAnotherModule(ISourceControlItemCollection itemsToBeMoved, ISourceControlFolder parentFolder, ISourceControl toSourceControl, string fileExtension = "")
         {
             DebugLogger.LogDebug("SourceControl.MoveFoldersAndFilesToAnotherModule::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 ISourceControlItem item = null;
@@ -629,7 +629,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception excep)
             {
                 DebugLogger.LogError(excep);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, excep);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, excep);
             }
             DebugLogger.LogDebug("SourceControl.MoveFoldersAndFilesToAnotherModule::End");
             return operationResult;
@@ -741,7 +741,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception excep)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, excep);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, excep);
             }
             return operationResult;
         }
@@ -787,7 +787,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 File file = mSourceController.GetFileByServerPath(filePath, false);
                 if (file == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("File not found at server path: '{0}'", filePath));
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("File not found at server path: '{0}'", filePath));
                 }
                 else
                 {
@@ -796,7 +796,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return operationResult;
         }
@@ -825,7 +825,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception excep)
             {
                 DebugLogger.LogError(excep);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, excep);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, excep);
             }
             DebugLogger.LogDebug("SourceControl.MoveSourceControlItemsToAnotherModule::End");
             return operationResult;
@@ -892,7 +892,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             DebugLogger.LogInfo("SourceControl.UpdateScItemDirectory::Start");
             // An action outside the listed cases leaves this Error result in place.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 string user = mUserId;

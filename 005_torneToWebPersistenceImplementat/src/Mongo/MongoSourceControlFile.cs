@@ -199,7 +199,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         private OperationResult GetPreviousVersionCore(string versionId)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 Guid guid;
@@ -218,7 +218,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         }
                         else
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Failure, $"Contents for file: '{this.mServerPath}' not found.");
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, $"Contents for file: '{this.mServerPath}' not found.");
                         }
                     }
                 }
@@ -226,7 +226,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception e)
             {
                 PersistenceUtility.Log(LogLevel.Error, e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             return operationResult;
         }
@@ -307,13 +307,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // anyone. CheckOut uses false for the any-other-user case.
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
             {
-                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
             }
             // A check-in without a staged edit is rejected rather than creating an empty
             // changeset. Edits are staged only through UpdateFile or loaded at construction.
             if (mFileStream == null)
             {
-                return new OperationResult(OperationStatusTypes.Conflict, "No changes detected.");
+                return new OperationResult(OperationStatusTypes.Failed, "No changes detected.");
             }
 
             OperationResult operationResult = null;
@@ -375,13 +375,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
                     else
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
                     }
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -393,11 +393,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // message before the general lock test.
             if (this.mFileCommonLockingManager.IsFileLocked(this.mServerPath, true))
             {
-                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to current user.");
             }
             if (mFileCommonLockingManager.IsFileLocked(mServerPath, false))
             {
-                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to another user.");
+                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to another user.");
             }
 
             OperationResult operationResult = null;
@@ -411,12 +411,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to lock file: {this.mServerPath}");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to lock file: {this.mServerPath}");
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -426,7 +426,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
             {
-                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
             }
 
             OperationResult operationResult = null;
@@ -442,12 +442,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -467,7 +467,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     FileContent fileContent = mSourceController.GetFileContent(mFile.FileContentId);
                     if (fileContent == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, $"Contents for file: '{this.mServerPath}' not found.");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, $"Contents for file: '{this.mServerPath}' not found.");
                     }
                     else
                     {
@@ -488,7 +488,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -498,7 +498,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             if (stream == null)
             {
-                return new OperationResult(OperationStatusTypes.Failure, null, new ArgumentNullException(nameof(stream)));
+                return new OperationResult(OperationStatusTypes.Failed, null, new ArgumentNullException(nameof(stream)));
             }
 
             OperationResult operationResult = null;
@@ -521,7 +521,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;

@@ -180,7 +180,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         public OperationResult GetSpecificVersion(string version)
         {
-            return new OperationResult(OperationStatusTypes.InformationMessage, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.Failed, "Operation currently not implemented.");
         }
 
         public OperationResult GetLatest(bool rebuildItems)
@@ -393,7 +393,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // A missing file is reported as an error result, not as an exception.
             if (file == null)
             {
-                operation = new OperationResult(OperationStatusTypes.Error,
+                operation = new OperationResult(OperationStatusTypes.Failed,
                     string.Format("File with name '{0}' not found in current folder", oldFileName));
             }
             else
@@ -694,7 +694,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     File srcFile = mSourceController.GetFileByServerPath(oldServerPath, false);
                     if (srcFile == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("File not found on mentioned server path:'{0}'", oldServerPath));
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("File not found on mentioned server path:'{0}'", oldServerPath));
                     }
                     else
                     {
@@ -706,7 +706,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         Folder targetFolder = mSourceController.GetFolderByServerPath(newParentFolderServerPath, false);
                         if (targetFolder == null)
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
                         }
                         else
                         {
@@ -719,7 +719,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Folder srcFolder = mSourceController.GetFolderByServerPath(oldServerPath, false);
                     if (srcFolder == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("Folder not found on mentioned server path:'{0}'", oldServerPath));
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("Folder not found on mentioned server path:'{0}'", oldServerPath));
                     }
                     else
                     {
@@ -728,7 +728,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         Folder targetFolder = mSourceController.GetFolderByServerPath(newParentFolderServerPath, false);
                         if (targetFolder == null)
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
                         }
                         else
                         {
@@ -740,7 +740,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // Any failed store move is replaced by one generic error message.
                 if (operationResult.OperationStatus != OperationStatusTypes.Success)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error, "CheckIn File to the TFS is Failed On Moving.");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, "CheckIn File to the TFS is Failed On Moving.");
                 }
                 else
                 {
@@ -800,7 +800,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             if (operationResult.OperationStatus == OperationStatusTypes.Success && mRapidScData != null && mIsSyncToTFSAllowed())
@@ -865,11 +865,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                     if (sourceFolder == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find target folder from path: '{0}'", sourceItemPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find target folder from path: '{0}'", sourceItemPath));
                     }
                     if (destination == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
                     }
 
                     opResult = mSourceController.CopyFolder(sourceFolder, destination);
@@ -903,11 +903,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                     if (sourceFile == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find target file from path: '{0}'", sourceItemPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find target file from path: '{0}'", sourceItemPath));
                     }
                     if (destination == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
                     }
                     opResult = mSourceController.CopyFile(sourceFile, destination, newFileName);
 
@@ -939,7 +939,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception ex)
             {
-                opResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             return opResult;
@@ -947,7 +947,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         public OperationResult RenameCopiedScFolderItem(string oldRelServerPath, string newRelServerPath, bool isFolder)
         {
-            return new OperationResult(OperationStatusTypes.InformationMessage, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.Failed, "Operation currently not implemented.");
         }
 
         /// <summary>
@@ -1088,7 +1088,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 File file = mSourceController.GetFileByServerPath(fileSourcePath, false);
                 if (file == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error,
+                    operationResult = new OperationResult(OperationStatusTypes.Failed,
                         string.Format("File with name '{0}' not found in current folder.", oldFileName));
                 }
                 else
@@ -1106,7 +1106,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 Folder folder = mSourceController.GetFolderByServerPath(srcFolderPath, false);
                 if (folder == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error,
+                    operationResult = new OperationResult(OperationStatusTypes.Failed,
                         string.Format("File with name '{0}' not found in current folder.", oldFileName));
                 }
                 else

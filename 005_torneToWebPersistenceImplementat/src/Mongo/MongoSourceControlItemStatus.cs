@@ -46,7 +46,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Folder mongoFolder = mMongoSourceController.GetFolderByServerPath(mServerPath, false);
                     if (mongoFolder == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, "Item not found at mentioned server path.");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, "Item not found at mentioned server path.");
                     }
                     else
                     {
@@ -62,7 +62,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     // owner and date are left unchanged.
                     if (mongoFileChangeset == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, "Current file changeset not found.");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, "Current file changeset not found.");
                     }
                     else
                     {
@@ -90,7 +90,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (System.Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return operationResult;
         }

@@ -63,7 +63,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (System.Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd(this.GetType().Name, "ExportCore");
@@ -126,7 +126,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (System.Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd(this.GetType().Name, "ImportFolderCore");
 
@@ -168,7 +168,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     DebugLogger.LogError("Failed to get file content: " + mongoFilePath);
                     DebugLogger.LogEnd("MongoToRapidScExport", "ImportFileCore");
-                    return new OperationResult(OperationStatusTypes.Failure, "Failed to get file content: " + mongoFilePath);
+                    return new OperationResult(OperationStatusTypes.Failed, "Failed to get file content: " + mongoFilePath);
                 }
 
                 // The stream is disposed once this block ends, so the update or add call must
@@ -190,7 +190,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd("MongoToRapidScExport", "ImportFileCore");
 

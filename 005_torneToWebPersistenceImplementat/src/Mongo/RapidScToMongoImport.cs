@@ -83,7 +83,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd(GetType().Name, "ImportCore");
@@ -148,7 +148,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd(GetType().Name, "ImportFolderCore");
 
@@ -203,7 +203,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd(GetType().Name, "ImportFileCore");
 

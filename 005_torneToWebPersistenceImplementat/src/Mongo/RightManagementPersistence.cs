@@ -301,7 +301,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 DebugLogger.LogError("Parameter 'featureIds', 'featureValue' cannot be null or empty.");
                 DebugLogger.LogEnd("RightManagementPersistence", "SetGroupsPermissions");
-                return new OperationResult(OperationStatusTypes.Error, null, new ArgumentException("Parameter 'featureIds', 'featureValue' cannot be null or empty."));
+                return new OperationResult(OperationStatusTypes.Failed, null, new ArgumentException("Parameter 'featureIds', 'featureValue' cannot be null or empty."));
             }
             operationResult = mPermissionController.GetGroupByTfsGroupId(tfsGroupGuid, projectGuid);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
@@ -333,14 +333,14 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                         {
                                             if (permission.State.Equals(PermissionState.Deny))
                                             {
-                                                operationResult = new OperationResult(OperationStatusTypes.Error, "Parent group has deny permissions");
+                                                operationResult = new OperationResult(OperationStatusTypes.Failed, "Parent group has deny permissions");
                                                 return operationResult;
                                             }
                                             // Inherit under a parent Allow is refused and reported
                                             // with the same deny message.
                                             if (permission.State.Equals(PermissionState.Allow) && permissionState.Equals(PermissionState.Inherit))
                                             {
-                                                operationResult = new OperationResult(OperationStatusTypes.Error, "Parent group has deny permissions");
+                                                operationResult = new OperationResult(OperationStatusTypes.Failed, "Parent group has deny permissions");
                                                 return operationResult;
                                             }
                                         }

@@ -109,7 +109,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 // Any exception thrown while refreshing or copying ends the whole import and is
                 // returned as a Fail result instead of being thrown to the caller.
-                result = new OperationResult(OperationStatusTypes.Fail, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             finally
             {
@@ -232,7 +232,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     // Children are never copied when the destination folder could not be made or
                     // found.
-                    result = new OperationResult(OperationStatusTypes.Fail, "Failed to create or find folder: " + sourceSourceControlFolder.Name);
+                    result = new OperationResult(OperationStatusTypes.Failed, "Failed to create or find folder: " + sourceSourceControlFolder.Name);
                     return result;
                 }
 
@@ -245,7 +245,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                     // This loop checks for Fail only, while the top-level loop stops on any
                     // non-Success status.
-                    if (result.OperationStatus == OperationStatusTypes.Fail)
+                    if (result.OperationStatus == OperationStatusTypes.Failed)
                     {
                         if (mAbortOnError)
                         {

@@ -75,7 +75,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogDebug("SourceControlToReviewMongoImport- ImportCore() : End");
@@ -99,7 +99,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             if (sourceControlFile == null)
             {
                 DebugLogger.LogDebug("Unable to cast sourceControlItem into sourceControlFile");
-                return new OperationResult(OperationStatusTypes.Failure);
+                return new OperationResult(OperationStatusTypes.Failed);
             }
             operationResult = sourceControlFile.GetFileStream();
             if (operationResult.OperationStatus == OperationStatusTypes.Success)

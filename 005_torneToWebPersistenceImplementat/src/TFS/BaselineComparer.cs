@@ -54,7 +54,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             // Starts as Error, so if the collection check below fails the result stays Error
             // without an exception.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 int total = secondWorkItems.Count;
@@ -150,7 +150,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 operationResult.Message = ex.Message;
             }
             return operationResult;
@@ -161,7 +161,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// </summary>
         internal OperationResult ExecuteBaselineComparison(IWorkItemInfoCollection firstWorkItemInfos, IWorkItemInfoCollection secondWorkItemInfos)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 var baselineWorkItemComparisonList = new List<IBaselineWorkItemComparisonResult>();
@@ -229,7 +229,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 operationResult.Message = ex.Message;
             }
             return operationResult;
@@ -241,7 +241,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// </summary>
         internal OperationResult ExecuteBaselineComparisonForReport(List<IWorkItem> firstWorkItems, List<IWorkItem> firstWorkItemsWithNextRev, List<IWorkItem> secondWorkItems, List<IWorkItem> secondWorkItemsWithNextRev, bool isSumarize, bool showAllWorkItems, IWIProject wiProject, DateTime firstBaselineCreationTime, DateTime secondBaselineCreationTime)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 int total = secondWorkItems.Count;
@@ -428,7 +428,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 operationResult.Message = ex.Message;
             }
             return operationResult;

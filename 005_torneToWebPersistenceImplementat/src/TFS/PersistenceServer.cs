@@ -31,13 +31,17 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         private string mWorkingFolder;
         private PersistenceServer mSecondaryPersistence;
 
+        /// <summary>
+        /// Connects the TFS client and makes the stores. isConfigStateSet (Git loose source) is read
+        /// again by GetTfsClient, which picks the Git client for it.
+        /// </summary>
         internal OperationResult Initialize(IPersistenceServerSettings serverSettings, string workingfolder, bool isConfigStateSet, string accessTokenKey, bool enableLoadBalancer, bool useCredentialsForChangeServer)
         {
             mServerSettings = serverSettings as PersistenceServerSettings;
             if (mServerSettings == null)
                 return new OperationResult(OperationStatusTypes.Failed, "Persistence Server Settings: Not compatible with Team Foundation Server settings");
             mWorkingFolder = workingfolder;
-            OperationResult result = PersistenceUtility.GetTfsClient(mServerSettings, accessTokenKey, isConfigStateSet || CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode), enableLoadBalancer, useCredentialsForChangeServer);
+            OperationResult result = PersistenceUtility.GetTfsClient(mServerSettings, accessTokenKey, CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso), enableLoadBalancer, useCredentialsForChangeServer);
             if (result.OperationStatus != OperationStatusTypes.Success)
                 return result;
             mTfsClient = (ITFSClient)result.Tag;

@@ -429,7 +429,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("ReviewPersistence", string.Format("StoreReviewSourceControlFile(Update={0})", isUpdate));

@@ -47,9 +47,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         internal OperationResult Initialize(IServerSettings serverSettings,bool useWithOutCredentialsForTeams=false)
         {
             if (!(serverSettings is ServerSettings))
-                return new OperationResult(OperationStatusTypes.Error, "Server Settings: Not compatible with Team Foundation Server settings");
+                return new OperationResult(OperationStatusTypes.Failed, "Server Settings: Not compatible with Team Foundation Server settings");
             if (!serverSettings.Settings.ContainsKey("SetServerUri"))
-                return new OperationResult(OperationStatusTypes.Error, "Server Settings: Server URI missing");
+                return new OperationResult(OperationStatusTypes.Failed, "Server Settings: Server URI missing");
 
             // Stays false whenever a credentials object is supplied, so in that case the
             // on-premises client is used here even if the instance was built in online mode.
@@ -60,8 +60,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             if (serverSettings.ServerCredential.CredentialsObject == null)
             {
                 IReadOnlyDictionary<string, object> parameters = serverSettings.ServerCredential.Items;
-                IsVSOMode = CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode);
-                if (!IsVSOMode && !CommonUtility.HasConfigurationState(ConfigurationStateFields.InTfsEmbedded))
+                IsVSOMode = CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso);
+                if (!IsVSOMode && !CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed))
                 {
                     if (!parameters.ContainsKey("CreUserName") || !parameters.ContainsKey("CrePassword") || !parameters.ContainsKey("CreUserDomain"))
                     {
@@ -69,7 +69,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         // settings are still stored, and later calls then build credentials from
                         // whatever keys exist.
                         if (!useWithOutCredentialsForTeams)
-                            return new OperationResult(OperationStatusTypes.Error, "Server Credentials: UserName, Password or Domain missing");
+                            return new OperationResult(OperationStatusTypes.Failed, "Server Credentials: UserName, Password or Domain missing");
                     }
                 }
             }
@@ -94,7 +94,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 // The token is only checked against the server in embedded or existing-server
                 // mode; otherwise its presence alone counts as success.
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InTfsEmbedded)||CommonUtility.HasConfigurationState(ConfigurationStateFields.InTfsExisting))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed)||CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                 {
                     result = PersistenceUtility.GetOperationResult(objTFSyUtil.ValidateCredentials(serverUri, null, this.ServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString()));
                 }
@@ -109,7 +109,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             // Clearing the settings on error makes every later lookup that checks for null return
             // an empty result instead of calling the server with rejected credentials.
-            if (result.OperationStatus == OperationStatusTypes.Error)
+            if (result.OperationStatus == OperationStatusTypes.Failed)
                 this.mServerSettings = null;
 
             return result;
@@ -593,13 +593,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 }
                 else
                 {
-                    result= new OperationResult(OperationStatusTypes.Denied, "TFS server currently only supports OAuth Access Token updates.");
+                    result= new OperationResult(OperationStatusTypes.Failed, "TFS server currently only supports OAuth Access Token updates.");
                 }
 
             }
             else
             {
-                result= new OperationResult(OperationStatusTypes.Error, "No Server Credentials found to update.");
+                result= new OperationResult(OperationStatusTypes.Failed, "No Server Credentials found to update.");
             }
             DebugLogger.LogDebug("Server.UpdateServerCredentials() :: End");
             return result;
@@ -651,7 +651,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public List<string> GetCollectionLevelWorkItemTypes(string serverUrl, string oAuthToken)
         {
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
             }
@@ -682,7 +682,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
 
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
             }
@@ -715,7 +715,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             DebugLogger.LogStart("Server", "GetSecondaryProjectInfo");
             ITFSClient objTFSClient;
             ProjectInfo retVal = new ProjectInfo();
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
             }
@@ -741,7 +741,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
 
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
             }
@@ -775,7 +775,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             DebugLogger.LogStart("Server", "IsCollectionAdminUser");
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
             }
@@ -817,7 +817,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             DebugLogger.LogStart("Server", "GetCompatibleProjectsByWorkItemTypes");
             IProjectCollection retProj = null;
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
             }

@@ -116,7 +116,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ICollection<IServerElementProperty> invalidProperties = this.Validate();
             if (invalidProperties != null && invalidProperties.Count > 0)
             {
-                return new OperationResult(OperationStatusTypes.ValidationFailure);
+                return new OperationResult(OperationStatusTypes.Failed);
             }
 
             OperationResult result = PersistenceUtility.GetOperationResult(mWorkItem.Save(true));
@@ -524,7 +524,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 if (string.IsNullOrEmpty(linkType) && linkedIds == null)
                 {
                     PersistenceUtility.Log(LogLevel.Error, "Failed link to existing work item due to undefined parameters of Link Id(s) & Link type");
-                    return new OperationResult(OperationStatusTypes.Failure, "Failed link to existing work item due to undefined parameters of Link Id(s) & Link type");
+                    return new OperationResult(OperationStatusTypes.Failed, "Failed link to existing work item due to undefined parameters of Link Id(s) & Link type");
                 }
                 else
                 {
@@ -560,14 +560,14 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     }
                     else
                     {
-                        result = new OperationResult(OperationStatusTypes.Failure, saveresult.Message, saveresult.ExceptionObject);
+                        result = new OperationResult(OperationStatusTypes.Failed, saveresult.Message, saveresult.ExceptionObject);
                     }
                 }
             }
             catch (Exception ex)
             {
                 DebugLogger.LogDebug("Exception message: " + ex.Message);
-                result = new OperationResult(OperationStatusTypes.Failure, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, ex);
                 result.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
             }
@@ -623,7 +623,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                var errResult = new OperationResult(OperationStatusTypes.Failure, ex);
+                var errResult = new OperationResult(OperationStatusTypes.Failed, ex);
                 errResult.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
                 return errResult;
@@ -649,7 +649,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                var errResult = new OperationResult(OperationStatusTypes.Failure, ex);
+                var errResult = new OperationResult(OperationStatusTypes.Failed, ex);
                 errResult.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
                 return errResult;
@@ -664,7 +664,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public OperationResult IsLinkedToExistingWorkItem(int linkedIds, List<string> linkTypes = null)
         {
             DebugLogger.LogStart("SmartDocsRepository", "IsLinkedToExistingWorkItem");
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure, (string)null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, (string)null);
             string linkType = string.Empty;
             try
             {
@@ -684,7 +684,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Failure, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, ex);
                 result.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
             }
@@ -781,7 +781,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public OperationResult CreateLinkToNewWorkItem(string linkType, string title, string wiType)
         {
             DebugLogger.LogStart("ServerElement", "CreateLinkToNewWorkItem");
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
 
             // All three inputs are required; if any is missing nothing is created and a Failure
             // with a fixed message is returned.
@@ -821,7 +821,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                         if (invalidProperties != null && invalidProperties.Count > 0)
                         {
-                            return new OperationResult(OperationStatusTypes.ValidationFailure, "A work item cannot be created due to invalid field value", saveResult.ExceptionObject);
+                            return new OperationResult(OperationStatusTypes.Failed, "A work item cannot be created due to invalid field value", saveResult.ExceptionObject);
                         }
 
                         #endregion Validation
@@ -860,7 +860,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     }
                     else
                     {
-                        resultCreateLinkWorkItem = new OperationResult(OperationStatusTypes.Failure, resultCreateLinkWorkItem.Message, resultCreateLinkWorkItem.ExceptionObject);
+                        resultCreateLinkWorkItem = new OperationResult(OperationStatusTypes.Failed, resultCreateLinkWorkItem.Message, resultCreateLinkWorkItem.ExceptionObject);
                         return resultCreateLinkWorkItem;
                     }
                 }
@@ -868,7 +868,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 {
                     string message = ex.Message;
                     DebugLogger.LogDebug("Exception message: " + message);
-                    result = new OperationResult(OperationStatusTypes.Failure, ex);
+                    result = new OperationResult(OperationStatusTypes.Failed, ex);
                     result.Message = message;
                     PersistenceUtility.Log(LogLevel.Error, ex);
                 }
@@ -963,7 +963,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// <returns>operation result to denote success or failure of operation</returns>
         public OperationResult DeleteLinks(List<int> linkedWiIds, string linkType)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // Refresh first so removal acts on the latest links from the server.
@@ -1018,7 +1018,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     else
                     {
                         var message = "Link(s) does not exist";
-                        result = new OperationResult(OperationStatusTypes.Failure);
+                        result = new OperationResult(OperationStatusTypes.Failed);
                         result.Message = message;
                         PersistenceUtility.Log(LogLevel.Error, message);
                     }
@@ -1026,7 +1026,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Failure);
+                result = new OperationResult(OperationStatusTypes.Failed);
                 result.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
             }
@@ -1041,7 +1041,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// <returns>operation result to denote success or failure of operation</returns>
         public OperationResult DeleteLinks(List<int> linkedWiIds)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 this.Refresh();
@@ -1078,7 +1078,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 else
                 {
                     var message = "Link(s) does not exist";
-                    result = new OperationResult(OperationStatusTypes.Failure);
+                    result = new OperationResult(OperationStatusTypes.Failed);
                     result.Message = message;
                     PersistenceUtility.Log(LogLevel.Error, message);
                 }
@@ -1086,7 +1086,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Failure);
+                result = new OperationResult(OperationStatusTypes.Failed);
                 result.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
             }
@@ -1101,7 +1101,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// <returns>operation result to denote success or failure of operation</returns>
         public OperationResult CreateWorkItem(string wiType, string wiTitle)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // Only both inputs missing is rejected; a single missing input still goes on to
@@ -1234,7 +1234,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
         public OperationResult AddWorkItemChildren(bool refresh = true, bool shouldGetUpdateID = true, bool useCacheUpdates = true, List<string> addSpecificLinkTypeChildrens = null)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // Cleared first so a failed run leaves no stale items from an earlier call.
@@ -1283,7 +1283,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Failure);
+                result = new OperationResult(OperationStatusTypes.Failed);
                 result.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
             }
@@ -1472,7 +1472,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// <returns></returns>
         public OperationResult Copy()
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
 
             OperationResult copyResult = this.mWorkItem.Copy();
             if (copyResult.OperationStatus == OperationStatusTypes.Success)
@@ -1500,7 +1500,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 return new OperationResult(OperationStatusTypes.Success, copiedElement);
             }
-            return new OperationResult(OperationStatusTypes.Failure, copyResult.Message);
+            return new OperationResult(OperationStatusTypes.Failed, copyResult.Message);
         }
 
         /// <summary>
@@ -1863,7 +1863,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 }
                 // The invalid properties travel in the result so callers can show which fields
                 // failed; nothing is sent to the server.
-                return new OperationResult(OperationStatusTypes.ValidationFailure, invalidProperties);
+                return new OperationResult(OperationStatusTypes.Failed, invalidProperties);
 
             }
 
@@ -2026,7 +2026,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             string linkType = "Child";
             string wiType = "Feedback Request";
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
 
             // linkType is a fixed non-empty string, so only title, application type and start
             // information decide this branch; desc may be empty.
@@ -2080,14 +2080,14 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     else
                     {
                         PersistenceUtility.Log(LogLevel.Error, resultCreateLinkWorkItem.ExceptionObject);
-                        result = new OperationResult(OperationStatusTypes.Failure, (string)null);
+                        result = new OperationResult(OperationStatusTypes.Failed, (string)null);
                         result.Message = "Failed to create Link to new work item";
                         return result;
                     }
                 }
                 catch (Exception ex)
                 {
-                    result = new OperationResult(OperationStatusTypes.Failure, ex);
+                    result = new OperationResult(OperationStatusTypes.Failed, ex);
                     result.Message = ex.Message;
                     PersistenceUtility.Log(LogLevel.Error, ex);
                 }
@@ -2121,7 +2121,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
         private OperationResult SetTeamFieldValue(IWorkItem wokItem)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (mTeamField != null && wokItem != null)
@@ -2149,7 +2149,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 // Callers here ignore the returned result, so a failing team field only reaches
                 // the debug log and the save that follows.
-                result = new OperationResult(OperationStatusTypes.ValidationFailure, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 DebugLogger.LogError(ex);
             }
             return result;

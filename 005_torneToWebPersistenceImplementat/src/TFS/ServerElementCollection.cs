@@ -72,7 +72,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 // itself rather than its wrapper.
                 if (Ex.InnerException != null && Ex.InnerException.Message.Contains("TF30063")) throw Ex.InnerException;
                 DebugLogger.LogDebug(Ex);
-                lOpRes = new OperationResult(OperationStatusTypes.Error, null, Ex);
+                lOpRes = new OperationResult(OperationStatusTypes.Failed, null, Ex);
             }
 
             DebugLogger.LogDebug("ServerElementCollection.Delete::End");
@@ -97,7 +97,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 if (wi == null)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Error, "Failed to create work item");
+                    opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to create work item");
                 }
                 else
                 {
@@ -111,7 +111,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 PersistenceUtility.Log(LogLevel.Error, ex);
 
-                opResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug("ServerElementCollection.Create::End");
@@ -135,7 +135,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 if (wi == null)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Error, "Failed to create work item");
+                    opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to create work item");
                 }
                 else
                 {
@@ -149,7 +149,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 PersistenceUtility.Log(LogLevel.Error, ex);
 
-                opResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug("ServerElementCollection.Create::End");
@@ -964,7 +964,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             if (string.IsNullOrEmpty(queryString))
             {
-                return new OperationResult(OperationStatusTypes.InvalidParameter);
+                return new OperationResult(OperationStatusTypes.Failed);
             }
 
             OperationResult opRes;
@@ -993,7 +993,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 if (Ex.Message.Contains("TF30063")) throw;
                 if (Ex.InnerException != null && Ex.InnerException.Message.Contains("TF30063")) throw Ex.InnerException;
                 DebugLogger.LogDebug(Ex);
-                opRes = new OperationResult(OperationStatusTypes.Error, Ex);
+                opRes = new OperationResult(OperationStatusTypes.Failed, Ex);
             }
 
             return opRes;
@@ -1011,7 +1011,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             if (ids == null || revisions == null || ids.Count() == 0 || ids.Count() != revisions.Count())
             {
-                opRes = new OperationResult(OperationStatusTypes.InvalidParameter, "invalid parameter");
+                opRes = new OperationResult(OperationStatusTypes.Failed, "invalid parameter");
                 return opRes;
             }
 
@@ -1040,7 +1040,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 if (Ex.Message.Contains("TF30063")) throw;
                 if (Ex.InnerException != null && Ex.InnerException.Message.Contains("TF30063")) throw Ex.InnerException;
                 DebugLogger.LogDebug(Ex);
-                opRes = new OperationResult(OperationStatusTypes.Error, Ex);
+                opRes = new OperationResult(OperationStatusTypes.Failed, Ex);
             }
 
             return opRes;
@@ -1149,7 +1149,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             DebugLogger.LogStart("ServerElementCollection", "CopyTestPlan");
 
-            OperationResult dataSource = new OperationResult(OperationStatusTypes.Error);
+            OperationResult dataSource = new OperationResult(OperationStatusTypes.Failed);
 
             try
             {
@@ -1602,7 +1602,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                     if (wi == null)
                     {
-                        if (opRes.OperationStatus == OperationStatusTypes.Error)
+                        if (opRes.OperationStatus == OperationStatusTypes.Failed)
                         {
                             var exceptionDetails = opRes.Tag as ExceptionDetails;
                             //user might not be having permission but the WI is newly created
@@ -1612,12 +1612,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             }
                             else
                             {
-                                res.Add(new OperationResult(OperationStatusTypes.Error, "Failed to create work item"));
+                                res.Add(new OperationResult(OperationStatusTypes.Failed, "Failed to create work item"));
                             }
                         }
                         else
                         {
-                            res.Add(new OperationResult(OperationStatusTypes.Error, "Failed to create work item"));
+                            res.Add(new OperationResult(OperationStatusTypes.Failed, "Failed to create work item"));
                         }
                     }
                     else
@@ -1696,7 +1696,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 if (wi == null)
                 {
-                    resList.Add(new OperationResult(OperationStatusTypes.Error, "Failed to create work item"));
+                    resList.Add(new OperationResult(OperationStatusTypes.Failed, "Failed to create work item"));
                 }
                 else
                 {

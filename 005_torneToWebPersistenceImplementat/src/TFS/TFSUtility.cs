@@ -39,14 +39,14 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 }
                 else
                 {
-                    result = new OperationResult(OperationStatusTypes.Failure, "Unable to get working project");
+                    result = new OperationResult(OperationStatusTypes.Failed, "Unable to get working project");
                     DebugLogger.LogDebug("Unable to get working project");
                 }
             }
             catch (Exception err)
             {
                 PersistenceUtility.Log(LogLevel.Error, err);
-                result = new OperationResult(OperationStatusTypes.Failure, null, err);
+                result = new OperationResult(OperationStatusTypes.Failed, null, err);
                 DebugLogger.LogDebug("Exception" + err.Message);
             }
             // Ticks are 100 ns each. Minutes excludes whole hours, so a call taking 1 h 2 min logs

@@ -131,7 +131,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "AddPackage");
@@ -175,7 +175,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "DelePackage");
@@ -222,7 +222,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "RenamePackage");
@@ -247,7 +247,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("VariantManagementPersistence", "UpdatePackage");
             return operationResult;
@@ -275,7 +275,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("VariantManagementPersistence", "UpdatePackage");
             return operationResult;
@@ -302,7 +302,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "SaveAsVersionPackage");
@@ -341,7 +341,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "CreateLinkFromPackageToPackage");
@@ -377,7 +377,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "RemoveLinkFromPackageToPackage");
@@ -414,7 +414,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "UpdateLinkFromPackageToPackage");
@@ -508,7 +508,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         catch (Exception ex)
                         {
                             DebugLogger.LogError(ex);
-                            result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                            result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                         }
                     }, 
                     CancellationToken.None, TaskCreationOptions.None, mSourceControlTasksScheduler);

@@ -1268,7 +1268,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 // Any failure, including a null first work item, becomes an Error result carrying
                 // the exception instead of being thrown to the caller.
-                opResult = new OperationResult(OperationStatusTypes.Error, null, exp)
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, exp)
                 {
                     Message = exp.Message
                 };

@@ -201,7 +201,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
                                         catch (Exception ex)
                                         {
                                             DebugLogger.LogError(ex);
-                                            oResult = new OperationResult(OperationStatusTypes.Exception, null, ex);
+                                            oResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                                         }
                                     }, CancellationToken.None, TaskCreationOptions.None, mSourceControlTasksScheduler);
                                 }
@@ -213,7 +213,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                oResult = new OperationResult(OperationStatusTypes.Exception, null, ex);
+                oResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("MongoToRapidScExportForVariantManagement", "ExportCore");

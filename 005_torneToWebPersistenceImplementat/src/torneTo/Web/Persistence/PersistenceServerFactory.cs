@@ -118,20 +118,20 @@ namespace torneTo.Web.Persistence
                     // None and unknown types both return Failure, but with different messages so
                     // callers can tell them apart.
                     case PersitenceServerTypes.None:
-                        operationResult = new OperationResult(OperationStatusTypes.Failure,
+                        operationResult = new OperationResult(OperationStatusTypes.Failed,
                             "No persistence server type defined.");
                         break;
 
                     default:
-                        operationResult = new OperationResult(OperationStatusTypes.Failure,
+                        operationResult = new OperationResult(OperationStatusTypes.Failed,
                             "Persistence Server type not supported.");
                         break;
                 }
             }
             catch (Exception exception)
             {
-                PersistenceUtility.Log(LogLevel.Exception, exception);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, exception);
+                PersistenceUtility.Log(LogLevel.Error, exception);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, exception);
             }
             
             startTime = DateTime.Now.Ticks - startTime;

@@ -107,20 +107,20 @@ namespace torneTo.Web.Persistence
 
 
                     case ServerTypes.None:
-                        operationResult = new OperationResult(OperationStatusTypes.Failure,
+                        operationResult = new OperationResult(OperationStatusTypes.Failed,
                             "No server type defined.");
                         break;
 
                     default:
-                        operationResult = new OperationResult(OperationStatusTypes.Failure,
+                        operationResult = new OperationResult(OperationStatusTypes.Failed,
                             "Server type not supported.");
                         break;
                 }
             }
             catch (Exception exception)
             {
-                PersistenceUtility.Log(LogLevel.Exception, exception);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, exception);
+                PersistenceUtility.Log(LogLevel.Error, exception);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, exception);
             }
 
             return operationResult;
