@@ -260,7 +260,7 @@ namespace torneTo.Web.Persistence.Implementation
                 // path always gets the default client.
                 if (configurationState)
                 {
-                    tfsClient = TFSFactory.GetTFSClient(TFSClientType.GitClient);
+                    tfsClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
                 }
                 else
                 {
@@ -301,7 +301,7 @@ namespace torneTo.Web.Persistence.Implementation
                 {
                     if (operationResult.Tag != null && ((WAStatusCode)operationResult.Tag) == WAStatusCode.NewTeamProject)
                     {
-                        tfsClient.ProjectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.NewTeamProject;
+                        tfsClient.ProjectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.NoDefaultRepoFound;
                     }
                     operationResult = new OperationResult(OperationStatusTypes.Success, tfsClient);
                 }

@@ -453,24 +453,24 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 OperationResult operationResult = null;
                 switch (scItemDirectoryUpdationAction)
                 {
-                    case ScItemDirectoryUpdationAction.CreateFolderFile:
+                    case ScItemDirectoryUpdationAction.Add:
                         operationResult = new OperationResult(OperationStatusTypes.Success);
                         break;
-                    case ScItemDirectoryUpdationAction.RenameFolderFile:
+                    case ScItemDirectoryUpdationAction.Rename:
                         operationResult = new OperationResult(OperationStatusTypes.Success, new RenameJobResult() { IsOperationSuccess = true });
                         break;
-                    case ScItemDirectoryUpdationAction.DeleteFolderFile:
+                    case ScItemDirectoryUpdationAction.Delete:
                         operationResult = new OperationResult(OperationStatusTypes.Success) { Message = WAStatusCode.FileDeletedSuccess.ToString() };
                         break;
-                    case ScItemDirectoryUpdationAction.UpdateFolderFile:
+                    case ScItemDirectoryUpdationAction.Update:
                         operationResult = new OperationResult(OperationStatusTypes.Success, new UpdateJobResult() { IsOperationSuccess = true });
                         break;
-                    case ScItemDirectoryUpdationAction.MoveFolderFile:
+                    case ScItemDirectoryUpdationAction.Move:
                         MoveJobResult result = new MoveJobResult() { IsOperationSuccess = true };
                         operationResult = new OperationResult(OperationStatusTypes.Success, result);
                         operationResult.Message = WAStatusCode.ConciliationSessionSuccessMessageMove.ToString();
                         break;
-                    case ScItemDirectoryUpdationAction.CopyFolderFile:
+                    case ScItemDirectoryUpdationAction.Copy:
                         CopyJobResult copyResult = new CopyJobResult() { IsOperationSuccess = true };
                         operationResult = new OperationResult(OperationStatusTypes.Success, copyResult);
                         operationResult.Message = WAStatusCode.ConciliationSessionSuccessMessageCopy.ToString();

@@ -236,11 +236,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                     latestChangeSet = latestFileChangesets.Where(nf => nf.FileId == files[index].FileId).FirstOrDefault();
                                     if (latestChangeSet != null)
                                     {
-                                        // Document and Rms files keep the real date but always
+                                        // Baselining and review files keep the real date but always
                                         // show "N/A" as the date string and the modifier names.
                                         // Only the other file types show a formatted date and
                                         // resolve the user through persistenceServer.
-                                        if (fileType == FileType.Document || fileType == FileType.Rms)
+                                        if (fileType == FileType.Baselining || fileType == FileType.ReviewManagement)
                                         {
                                             artifactInfo.LastModifiedDate = latestChangeSet.Date;
                                             artifactInfo.LastModifiedDateString = "N/A";
@@ -267,7 +267,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                                 User changesetUser = latestFileChangesetUsers.Where(u => u.UserUniqueId == latestChangeSet.ChangedBy).FirstOrDefault();
                                                 if (changesetUser != null)
                                                 {
-                                                    if (fileType == FileType.Document || fileType == FileType.Rms)
+                                                    if (fileType == FileType.Baselining || fileType == FileType.ReviewManagement)
                                                     {
                                                         artifactInfo.LastModifiedDisplayName = "N/A";
                                                         artifactInfo.LastModifiedBy = "N/A";
@@ -514,7 +514,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 try
                 {
-                    FileType fileType = FileType.Unknown;
+                    FileType fileType = FileType.None;
 
                     // Determine the FileType based on file extension
                     string fileExtension = "";
@@ -527,15 +527,15 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                     if (fileExtension == CommonUtility.CONST_SMARTDOCS_FILE_EXTENSION) // Smartdoc file
                     {
-                        fileType = FileType.Integral;
+                        fileType = FileType.SmartDocs;
                     }
                     else if (fileExtension == CommonUtility.CONST_BASELINING_FILE_EXTENSION) // Baselining file
                     {
-                        fileType = FileType.Document;
+                        fileType = FileType.Baselining;
                     }
                     else if (fileExtension == CommonUtility.CONST_REVIEW_MANAGEMENT_FILE_EXTENSION) // Review Management file
                     {
-                        fileType = FileType.Rms;
+                        fileType = FileType.ReviewManagement;
                     }
                     else if (fileExtension == CommonUtility.CONST_ALICEBOT_FILE_EXTENSION) // AliceBot file
                     {
@@ -551,7 +551,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
 
                     // Make sure file type is not unknown
-                    if (fileType != FileType.Unknown)
+                    if (fileType != FileType.None)
                     {
                         // The content is read fully into a MemoryStream per file, so memory grows
                         // with the number and size of the files imported.

@@ -911,10 +911,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     case ScItemDirectoryUpdationAction.Update:
                         operationResult = UpdateRedisScItemInfo(scItemDirectoryUpdationModel);
                         break;
-                    case ScItemDirectoryUpdationAction.MoveItem:
+                    case ScItemDirectoryUpdationAction.Move:
                         operationResult = MoveItemRedisScItemInfo(scItemDirectoryUpdationModel);
                         break;
-                    case ScItemDirectoryUpdationAction.CopyItem:
+                    case ScItemDirectoryUpdationAction.Copy:
                         operationResult = CopyItemRedisScItemInfo(scItemDirectoryUpdationModel);
                         break;
                 }

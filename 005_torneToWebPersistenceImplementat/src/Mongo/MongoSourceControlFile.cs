@@ -347,7 +347,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                 // scheduler argument, StartNew throws here.
                                 Task.Factory.StartNew(() =>
                                 {
-                                    var rapidSc = RapidSourceControlFactory.GetInstance(!string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.RapidGIT : RapidSourceControlTypes.RapidTFVC);
+                                    var rapidSc = RapidSourceControlFactory.GetInstance(!string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                                     // These assignments change the shared mRapidScData instance
                                     // from inside the task. Other items created by GetByServerPath

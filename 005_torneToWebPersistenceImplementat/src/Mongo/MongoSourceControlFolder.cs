@@ -251,7 +251,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Task.Factory.StartNew(() =>
                     {
                         IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(
-                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate TFVC server path
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath + "/" + folderName);
@@ -299,7 +299,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Task.Factory.StartNew(() =>
                     {
                         IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(
-                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate TFVC server path
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath ?? "");
@@ -403,7 +403,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath);
@@ -576,7 +576,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Task.Factory.StartNew(() =>
                     {
                         // Get TFVC object
-                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(serverPath);
@@ -807,7 +807,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 Task.Factory.StartNew(() =>
                 {
-                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                     // Generate server path in TFVC source conytrol
                     if (isPerformMoveOperationBetweenModules)
@@ -879,7 +879,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                            IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                             // Generate server path in TFVC source conytrol
                             mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(this.mServerPath + oldRelServerPath);
@@ -923,7 +923,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                             Task.Factory.StartNew(() =>
                             {
                                 IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(
-                                    string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                                    string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                                 // Generate server path in TFVC source conytrol
                                 mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath + oldRelServerPath);
@@ -997,7 +997,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     var task = Task.Factory.StartNew(() =>
                     {
-                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol                        
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(folderServerPath);
@@ -1192,7 +1192,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath);
@@ -1300,7 +1300,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 Task.Factory.StartNew(() =>
                 {
                     // Get TFVC object
-                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                     // Generate server path in TFVC source conytrol
                     mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(serverPath);

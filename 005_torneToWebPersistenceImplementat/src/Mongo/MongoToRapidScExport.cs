@@ -36,7 +36,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
             // A non-empty Git repository name alone picks Git over TFS.
             bool isGitRepo = (!string.IsNullOrEmpty(mRapidScData.GITRepoName));
-            mRapidSc = RapidSourceControlFactory.GetInstance(isGitRepo ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfs);
+            mRapidSc = RapidSourceControlFactory.GetInstance(isGitRepo ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
             if (isGitRepo)
             {
                 mScRootPath = "/" + mAppFolderName;

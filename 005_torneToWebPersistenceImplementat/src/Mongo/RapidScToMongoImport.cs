@@ -34,7 +34,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             mOverrideExistingData = overrideExistingData;
 
             bool isGitRepo = (!string.IsNullOrEmpty(mRapidScData.GITRepoName));
-            mRapidSc = RapidSourceControlFactory.GetInstance(isGitRepo ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfs);
+            mRapidSc = RapidSourceControlFactory.GetInstance(isGitRepo ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
             if (isGitRepo)
             {
                 mScRootPath = "/" + mAppFolderName;

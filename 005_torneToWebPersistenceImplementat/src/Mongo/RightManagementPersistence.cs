@@ -63,7 +63,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // This same result is passed to DeleteTfsGroupsInDb below. Deletion therefore
                 // works from the list read before any groups were added here, and new groups are
                 // never deleted in the same call.
-                OperationResult result = mPermissionController.GetGroups(Asgard.GroupAssociation.TfsProject, tfsGroups[0].ProjectGuid);
+                OperationResult result = mPermissionController.GetGroups(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
                 Asgard.Group[] allGroups = result.Tag as Asgard.Group[];
                 // If the read fails, nothing is added here. Deletion then skips too because it
                 // checks the same status, but the member and user steps still run against a fresh
@@ -116,7 +116,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                 // Reread after adds and deletes so the member and user steps see the new groups
                 // and their ids.
-                result = mPermissionController.GetGroups(Asgard.GroupAssociation.TfsProject, tfsGroups[0].ProjectGuid);
+                result = mPermissionController.GetGroups(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
                 allGroups = result.Tag as Asgard.Group[];
 
                 DebugLogger.LogInfo("Add/Delete tfsGroupMembers");
@@ -211,7 +211,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     // Fire and forget: the method returns before the push finishes, and any
                     // failure in the task is not seen here. The lambda reads tfsGroups when the
                     // task runs.
-                    Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(Asgard.GroupAssociation.TfsProject, tfsGroups[0].ProjectGuid); });
+                    Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid); });
                 }
             }
             catch (Exception ex)
@@ -338,7 +338,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                             }
                                             // Inherit under a parent Allow is refused and reported
                                             // with the same deny message.
-                                            if (permission.State.Equals(PermissionState.Allow) && permissionState.Equals(PermissionState.Inherit))
+                                            if (permission.State.Equals(PermissionState.Allow) && permissionState.Equals(PermissionState.NotSet))
                                             {
                                                 operationResult = new OperationResult(OperationStatusTypes.Failed, "Parent group has deny permissions");
                                                 return operationResult;
@@ -356,7 +356,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         DebugLogger.LogInfo("UpdateAllGroupsOnServer start in task from SetGroupsPermissions");
-                        Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(Asgard.GroupAssociation.TfsProject, projectGuid); });
+                        Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(Asgard.GroupAssociation.Project, projectGuid); });
                     }
                 }
             }
@@ -378,7 +378,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             DebugLogger.LogStart("RightManagementPersistence", "UpdateGroupsInDb");
 
-            OperationResult result = mPermissionController.GetGroups(Asgard.GroupAssociation.TfsProject, tfsGroups[0].ProjectGuid);
+            OperationResult result = mPermissionController.GetGroups(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
             Asgard.Group[] allGroups = result.Tag as Asgard.Group[];
             foreach (TfsGroup tfsGroup in tfsGroups)
             {
@@ -622,7 +622,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 DebugLogger.LogEnd("RightManagementPersistence", "AddNewTfsGroupInDb");
                 return;
             }
-            OperationResult operationResult = mPermissionController.AddGroup(tfsGroup.Name, Asgard.GroupAssociation.TfsProject, tfsGroup.ProjectGuid, tfsGroup.IsAdminGroup, fileVersion, tfsGroup.IsAadGroup);
+            OperationResult operationResult = mPermissionController.AddGroup(tfsGroup.Name, Asgard.GroupAssociation.Project, tfsGroup.ProjectGuid, tfsGroup.IsAdminGroup, fileVersion, tfsGroup.IsAadGroup);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 Asgard.Group logicalGroup = operationResult.Tag as Asgard.Group;

@@ -396,7 +396,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 string fileName = string.Format("{0}{1}", reviewId, CommonUtility.CONST_REVIEW_MANAGEMENT_FILE_EXTENSION);
                 string targetServerPath = GetSourceControlServerPath() + "/" + fileName;
-                IRapidSourceControl sourceControl = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.VSTFS : RapidSourceControlTypes.GIT);
+                IRapidSourceControl sourceControl = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
                 string filestring;
                 if (IsEncryptionEnabled == true)
                 {
@@ -445,7 +445,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 string fileName = string.Format("{0}{1}", reviewId, CommonUtility.CONST_REVIEW_MANAGEMENT_FILE_EXTENSION);
                 string targetServerPath = GetSourceControlServerPath() + "/" + fileName;
-                IRapidSourceControl sourceControl = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.VSTFS : RapidSourceControlTypes.GIT);
+                IRapidSourceControl sourceControl = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
                 mRapidScData.ServerPath = targetServerPath;
                 OperationResult fileOpRes = sourceControl.GetFile(mRapidScData);
                 if (fileOpRes.OperationStatus == OperationStatusTypes.Success && fileOpRes.Tag is Stream)

@@ -27,7 +27,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             this.mGuid = Guid.NewGuid();
             ITFSClient objITFSClient = null;
             if (inVSOMode)
-                objITFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objITFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objITFSClient = TFSFactory.GetTFSClient();
 
@@ -83,7 +83,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (IsVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -134,7 +134,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -240,7 +240,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 ITFSClient objTFSClient = null;
 
                 if (this.mInVSOMode)
-                    objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                    objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
                 else
                     objTFSClient = TFSFactory.GetTFSClient();
 
@@ -312,7 +312,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -352,7 +352,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -405,7 +405,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             TfsTeamCollection teamCollection = null;
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -456,7 +456,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -469,7 +469,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -486,7 +486,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -502,7 +502,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             DebugLogger.LogDebug("Server.GetTfsServerInstanceId() :: START");
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -653,7 +653,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -684,7 +684,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -717,7 +717,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ProjectInfo retVal = new ProjectInfo();
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -743,7 +743,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -777,7 +777,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -819,7 +819,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {

@@ -151,7 +151,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfVersionControl);
+                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                             this.mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(relServerPath);
                             OperationResult opResult = null;
@@ -196,7 +196,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         // Proceed with Source Control
                         Task.Factory.StartNew(() =>
                         {
-                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfVersionControl);
+                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                             this.mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(oldServerPath);
                             this.mRapidScData.NewServerPath = GetTfsVcCompatibleServerPath(newServerPath);
@@ -466,7 +466,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                             bool isGitBasedSourceControl = !String.IsNullOrEmpty(this.mRapidScData.GITRepoName);
 
-                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(isGitBasedSourceControl ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfVersionControl);
+                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(isGitBasedSourceControl ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                             string vmSourceControlFileContent = String.Empty;
                             if (!IsEncryptionEnabled.GetValueOrDefault())

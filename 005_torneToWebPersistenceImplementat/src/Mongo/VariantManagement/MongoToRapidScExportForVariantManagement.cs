@@ -94,7 +94,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
             mcollectionId = collectionId;
             mTfsLoggedInUserInfo = TfsLoggedInUserInfo;
             Boolean bIsGit = mRapidScData != null && !String.IsNullOrEmpty(mRapidScData.GITRepoName);
-            mRapidSc = RapidSourceControlFactory.GetInstance(bIsGit ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfsVc);
+            mRapidSc = RapidSourceControlFactory.GetInstance(bIsGit ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
             if (bIsGit)
             {
                 //Git doesn't need any context and by pass
@@ -174,7 +174,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
                                             };
 
                                             bool Git = !String.IsNullOrEmpty(mRapidScData.GITRepoName);
-                                            Torrarix.TfsClients.Api.IRapidSourceControl variantMgmtBackupRapidSC = RapidSourceControlFactory.GetInstance(Git ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfsVc);
+                                            Torrarix.TfsClients.Api.IRapidSourceControl variantMgmtBackupRapidSC = RapidSourceControlFactory.GetInstance(Git ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
                                             string fileContents = string.Empty;
                                             if(IsEncryptionEnabled.GetValueOrDefault())
                                                  fileContents = GetEncryptedSourceControlFile(variantManagementVpmSourceControlFile);
