@@ -214,9 +214,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult CheckOut(IDictionary<string, object> parameters)
         {
             if (mFileCommonLockingManager.IsFileLocked(mServerPath, true))
-                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to current user.");
             if (mFileCommonLockingManager.IsFileLocked(mServerPath, false))
-                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to another user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to another user.");
             return mFileCommonLockingManager.LockFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failed, $"Failed to lock file: {mServerPath}");
         }
 
@@ -240,9 +240,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult CheckIn(IDictionary<string, object> parameters)
         {
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
-                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
             if (mFileStream == null)
-                return new OperationResult(OperationStatusTypes.Failed, "No changes detected.");
+                return new OperationResult(OperationStatusTypes.Conflict, "No changes detected.");
             OperationResult operationResult = mSourceController.DeleteFile(mServerPath);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
@@ -261,7 +261,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult DiscardCheckOut(IDictionary<string, object> parameters)
         {
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
-                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
             mFileStream = null;
             return mFileCommonLockingManager.ReleaseFile(mServerPath) ? OperationResult.SuccessWithNoMessage : new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
         }

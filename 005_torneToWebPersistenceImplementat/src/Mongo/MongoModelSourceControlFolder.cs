@@ -764,7 +764,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult RenameCopiedScFolderItem(string oldRelServerPath, string newRelServerPath, bool isFolder)
         {
             // This operation always reports NotSupported and changes nothing.
-            return new OperationResult(OperationStatusTypes.Failed, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.NotSupported, "Operation currently not implemented.");
         }
 
         /// <summary>

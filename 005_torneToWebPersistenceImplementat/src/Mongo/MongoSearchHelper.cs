@@ -236,11 +236,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                     latestChangeSet = latestFileChangesets.Where(nf => nf.FileId == files[index].FileId).FirstOrDefault();
                                     if (latestChangeSet != null)
                                     {
-                                        // Baselining and review files keep the real date but always
+                                        // Document and Rms files keep the real date but always
                                         // show "N/A" as the date string and the modifier names.
                                         // Only the other file types show a formatted date and
                                         // resolve the user through persistenceServer.
-                                        if (fileType == FileType.Baselining || fileType == FileType.ReviewManagement)
+                                        if (fileType == FileType.Document || fileType == FileType.Rms)
                                         {
                                             artifactInfo.LastModifiedDate = latestChangeSet.Date;
                                             artifactInfo.LastModifiedDateString = "N/A";
@@ -267,7 +267,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                                 User changesetUser = latestFileChangesetUsers.Where(u => u.UserUniqueId == latestChangeSet.ChangedBy).FirstOrDefault();
                                                 if (changesetUser != null)
                                                 {
-                                                    if (fileType == FileType.Baselining || fileType == FileType.ReviewManagement)
+                                                    if (fileType == FileType.Document || fileType == FileType.Rms)
                                                     {
                                                         artifactInfo.LastModifiedDisplayName = "N/A";
                                                         artifactInfo.LastModifiedBy = "N/A";
@@ -531,11 +531,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
                     else if (fileExtension == CommonUtility.CONST_BASELINING_FILE_EXTENSION) // Baselining file
                     {
-                        fileType = FileType.Baselining;
+                        fileType = FileType.Document;
                     }
                     else if (fileExtension == CommonUtility.CONST_REVIEW_MANAGEMENT_FILE_EXTENSION) // Review Management file
                     {
-                        fileType = FileType.ReviewManagement;
+                        fileType = FileType.Rms;
                     }
                     else if (fileExtension == CommonUtility.CONST_ALICEBOT_FILE_EXTENSION) // AliceBot file
                     {

@@ -307,13 +307,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // anyone. CheckOut uses false for the any-other-user case.
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
             {
-                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
             }
             // A check-in without a staged edit is rejected rather than creating an empty
             // changeset. Edits are staged only through UpdateFile or loaded at construction.
             if (mFileStream == null)
             {
-                return new OperationResult(OperationStatusTypes.Failed, "No changes detected.");
+                return new OperationResult(OperationStatusTypes.Conflict, "No changes detected.");
             }
 
             OperationResult operationResult = null;
@@ -393,11 +393,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // message before the general lock test.
             if (this.mFileCommonLockingManager.IsFileLocked(this.mServerPath, true))
             {
-                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to current user.");
             }
             if (mFileCommonLockingManager.IsFileLocked(mServerPath, false))
             {
-                return new OperationResult(OperationStatusTypes.Failed, "File already checked out to another user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File already checked out to another user.");
             }
 
             OperationResult operationResult = null;
@@ -426,7 +426,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             if (!mFileCommonLockingManager.IsFileLocked(mServerPath, true))
             {
-                return new OperationResult(OperationStatusTypes.Failed, "File not checked out to current user.");
+                return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
             }
 
             OperationResult operationResult = null;

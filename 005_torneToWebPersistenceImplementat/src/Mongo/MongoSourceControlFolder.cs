@@ -180,7 +180,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         public OperationResult GetSpecificVersion(string version)
         {
-            return new OperationResult(OperationStatusTypes.Failed, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.Information, "Operation currently not implemented.");
         }
 
         public OperationResult GetLatest(bool rebuildItems)
@@ -947,7 +947,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         public OperationResult RenameCopiedScFolderItem(string oldRelServerPath, string newRelServerPath, bool isFolder)
         {
-            return new OperationResult(OperationStatusTypes.Failed, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.Information, "Operation currently not implemented.");
         }
 
         /// <summary>

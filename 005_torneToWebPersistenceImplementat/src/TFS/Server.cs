@@ -593,7 +593,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 }
                 else
                 {
-                    result= new OperationResult(OperationStatusTypes.Failed, "TFS server currently only supports OAuth Access Token updates.");
+                    result= new OperationResult(OperationStatusTypes.Denied, "TFS server currently only supports OAuth Access Token updates.");
                 }
 
             }

@@ -116,7 +116,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ICollection<IServerElementProperty> invalidProperties = this.Validate();
             if (invalidProperties != null && invalidProperties.Count > 0)
             {
-                return new OperationResult(OperationStatusTypes.Failed);
+                return new OperationResult(OperationStatusTypes.ValidationFailure);
             }
 
             OperationResult result = PersistenceUtility.GetOperationResult(mWorkItem.Save(true));
@@ -821,7 +821,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                         if (invalidProperties != null && invalidProperties.Count > 0)
                         {
-                            return new OperationResult(OperationStatusTypes.Failed, "A work item cannot be created due to invalid field value", saveResult.ExceptionObject);
+                            return new OperationResult(OperationStatusTypes.ValidationFailure, "A work item cannot be created due to invalid field value", saveResult.ExceptionObject);
                         }
 
                         #endregion Validation
@@ -1863,7 +1863,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 }
                 // The invalid properties travel in the result so callers can show which fields
                 // failed; nothing is sent to the server.
-                return new OperationResult(OperationStatusTypes.Failed, invalidProperties);
+                return new OperationResult(OperationStatusTypes.ValidationFailure, invalidProperties);
 
             }
 
@@ -2149,7 +2149,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 // Callers here ignore the returned result, so a failing team field only reaches
                 // the debug log and the save that follows.
-                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
+                result = new OperationResult(OperationStatusTypes.ValidationFailure, null, ex);
                 DebugLogger.LogError(ex);
             }
             return result;

@@ -964,7 +964,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             if (string.IsNullOrEmpty(queryString))
             {
-                return new OperationResult(OperationStatusTypes.Failed);
+                return new OperationResult(OperationStatusTypes.ValidationFailure);
             }
 
             OperationResult opRes;
@@ -1011,7 +1011,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             if (ids == null || revisions == null || ids.Count() == 0 || ids.Count() != revisions.Count())
             {
-                opRes = new OperationResult(OperationStatusTypes.Failed, "invalid parameter");
+                opRes = new OperationResult(OperationStatusTypes.ValidationFailure, "invalid parameter");
                 return opRes;
             }
 
