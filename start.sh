@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the program on this machine: redis-server, the services web app (006) and the UI web app (007),
+# Starts the program on this machine: redis-server, the MongoDB stand-in, the services web app (006) and the UI web app (007),
 # each under fastcgi-mono-server4 behind nginx on 127.0.0.1. `./start.sh stop` stops what it started.
 # Build first (see README.md). Logs and pid files go to .run/.
 set -u
@@ -27,6 +27,13 @@ stop
 mkdir -p "$RUN"
 
 redis-server --port $REDIS_PORT --bind 127.0.0.1 --save "" --daemonize yes --pidfile "$RUN/redis.pid" --logfile "$RUN/redis.log"
+
+# MongoDB stand-in (stubs/MongoStandIn) on 127.0.0.1:27017, keeping its documents in .run/mongo-data;
+# stop() ends it through its pid file.
+MONGO_EXE="$ROOT/stubs/MongoStandIn/bin/Debug/MongoStandIn.exe"
+[ -f "$MONGO_EXE" ] || dotnet build "$ROOT/stubs/MongoStandIn/MongoStandIn.csproj" > "$RUN/mongo-build.log" 2>&1
+nohup mono "$MONGO_EXE" "$RUN/mongo-data" > "$RUN/mongo.log" 2>&1 & echo $! > "$RUN/mongo.pid"
+export MONGODB_CONNECTION_STRING=${MONGODB_CONNECTION_STRING:-mongodb://127.0.0.1:27017}
 
 start_app() { # name webroot fastcgi-port
   (cd "$2" && nohup fastcgi-mono-server4 /applications=/:"$2" /socket=tcp:127.0.0.1:"$3" /printlog=false \

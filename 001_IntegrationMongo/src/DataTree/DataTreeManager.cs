@@ -83,6 +83,7 @@ namespace Integration.Mongo.DataTree
             // Class maps are process-wide and the driver refuses to register one type twice. The
             // check and the register must run under one lock, or two instances built at once could
             // both pass the check.
+            Utility.MongoUtility.RegisterGuidSerializer();
             lock (string.Intern(LOCK_CLASS_MAP))
             {
                 // Registering the subclasses as well as the base lets documents read through a

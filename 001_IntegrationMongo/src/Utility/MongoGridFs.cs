@@ -5,7 +5,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
-using torneTo.Web.Common.Utility;
 
 namespace Integration.Mongo.Utility
 {
