@@ -17,11 +17,12 @@ namespace Integration.Mongo.MongoMeta
     public class MongoMetaController<T>
     {
         private readonly IMongoCollection<BsonDocument> mCollection;
-        private readonly BsonClassMap mMetaFileMap = BsonClassMap.LookupClassMap(typeof(MetaFile<T>));
+        private readonly BsonClassMap mMetaFileMap;
 
         public MongoMetaController(string collectionName)
         {
             mCollection = MongoUtility.GetDatabase().GetCollection<BsonDocument>(collectionName);
+            mMetaFileMap = BsonClassMap.LookupClassMap(typeof(MetaFile<T>));
         }
 
         /// <summary>

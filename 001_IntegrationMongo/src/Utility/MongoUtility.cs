@@ -32,7 +32,16 @@ namespace Integration.Mongo.Utility
 
         static MongoUtility()
         {
-            BsonSerializer.TryRegisterSerializer(new GuidSerializer(GuidRepresentation.CSharpLegacy));
+            try
+            {
+                BsonSerializer.TryRegisterSerializer(new GuidSerializer(GuidRepresentation.CSharpLegacy));
+            }
+            catch (BsonSerializationException ex)
+            {
+                // Something serialized a Guid before Mongo access started, so the default
+                // serializer is already fixed for this process.
+                torneTo.Web.Common.DebugLogger.LogError(ex);
+            }
         }
 
         /// <summary>
