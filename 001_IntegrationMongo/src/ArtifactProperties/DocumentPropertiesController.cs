@@ -3,6 +3,7 @@ using Integration.Mongo.Utility;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Driver;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities;
 
 namespace Integration.Mongo.ArtifactProperties
 {
