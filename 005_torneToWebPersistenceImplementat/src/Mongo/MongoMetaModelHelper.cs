@@ -1,5 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
+using torneTo.Web.Common.Mongo;
 
 using Integration.Mongo.MongoMeta;
 

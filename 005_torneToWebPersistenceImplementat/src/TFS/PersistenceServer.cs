@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Torrarix.TfsClients.Api;
-using Integration.Mongo.RevisionLink;
-using Integration.Mongo.SourceControl;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Persistence.Implementation.Mongo;
@@ -18,7 +16,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
     /// One project's connection: the TFS client that PersistenceUtility connects through TFSFactory,
     /// the server elements over its project, and the Mongo-backed stores of the project and team.
     /// </summary>
-    internal sealed class PersistenceServer : IPersistenceServer
+    internal sealed partial class PersistenceServer : IPersistenceServer
     {
         private const string CONST_STATE_FIELD = "System.State";
         private readonly Guid mGuid = Guid.NewGuid();
@@ -70,10 +68,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             SmartDocsPersistance = new SmartDocsMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
             AliceBotPersistence = new AliceBotMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
             VersionManagementPersistence = new VersionManagementMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            Guid collectionGuid;
-            Guid.TryParse(collectionId, out collectionGuid);
-            RevVersionPackagePersistance = new RevVersionPackageMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId,
-                new RevModelController(mLoggedInUser, collectionGuid), new MongoSourceController(mLoggedInUser, projectId));
+            CreateRevVersionPackagePersistance(projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId);
 
             ReviewPersistence = new ReviewPersistence(projectId, appFolder, mLoggedInUser);
             VariantManagementPersistence = new VariantManagementPersistence(projectId, null, appFolder, mLoggedInUser, teamName, rootDir, collectionId);
@@ -83,6 +78,11 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ProcessTemplate = mTfsClient.WorkingProject?.ProcessTemplate;
             return new OperationResult(OperationStatusTypes.Success, result.Tag);
         }
+
+        /// <summary>
+        /// Makes the model store of the revision version packages (PersistenceServer.RevVersionPackage.cs).
+        /// </summary>
+        partial void CreateRevVersionPackagePersistance(Guid projectId, string projectName, string projectUri, string rootDir, string teamName, string teamGuid, string appFolder, string collectionName, string collectionId);
 
         private string Setting(string key)
         {

@@ -1,5 +1,6 @@
 using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
