@@ -15,6 +15,8 @@ using File = Integration.Mongo.SourceControl.File;
 
 namespace torneTo.Web.Persistence.Implementation.Mongo
 {
+    using MongoUtility = Integration.Mongo.Utility.MongoUtility;
+
     /// <summary>
     /// Provides Search in mongo database , by using its implemented driver search models.
     /// </summary>

@@ -16,6 +16,8 @@ using File = Integration.Mongo.SourceControl.File;
 
 namespace torneTo.Web.Persistence.Implementation.Mongo
 {
+    using MongoUtility = Integration.Mongo.Utility.MongoUtility;
+
     #region C L A S S   M O N G O  S O U R C E   C O N T R O L   F I L E
 
     internal class MongoSourceControlFile : ISourceControlFile

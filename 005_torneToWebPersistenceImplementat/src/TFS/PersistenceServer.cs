@@ -57,21 +57,20 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             string rootDir = Setting(TFSConstants.PARAM_SOURCE_CONTROL_ROOT_FOLDER), teamName = Setting(TFSConstants.PARAM_CONNECTED_TEAM_FOLDER);
             string appFolder = Setting(TFSConstants.PARAM_APPLICATION_FOLDER), collectionName = Setting(TFSConstants.PARAM_CONNECTED_COLLECTION_NAME);
 
-            Persistence = new DiagramMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            BaselinePersistance = new BaselineMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            UsecasePersistence = new UsecaseMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            TraceabilityPersistance = new TraceabilityMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            ModelPersistance = new ModelMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            QWizardPersistance = new QWizardMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            ReportingPersistance = new ReportingMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            SmartNotePersistance = new SmartNoteMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            SmartDocsPersistance = new SmartDocsMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            AliceBotPersistence = new AliceBotMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            VersionManagementPersistence = new VersionManagementMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId);
-            CreateRevVersionPackagePersistance(projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId);
+            Persistence = new DiagramMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            BaselinePersistance = new BaselineMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            UsecasePersistence = new UsecaseMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            TraceabilityPersistance = new TraceabilityMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            ModelPersistance = new ModelMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            QWizardPersistance = new QWizardMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            ReportingPersistance = new ReportingMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            SmartNotePersistance = new SmartNoteMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            SmartDocsPersistance = new SmartDocsMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            AliceBotPersistence = new AliceBotMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            VersionManagementPersistence = new VersionManagementMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, appFolder, collectionName, collectionId, null);
+            CreateRevisionLinkPersistences(projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId);
 
             ReviewPersistence = new ReviewPersistence(projectId, appFolder, mLoggedInUser);
-            VariantManagementPersistence = new VariantManagementPersistence(projectId, null, appFolder, mLoggedInUser, teamName, rootDir, collectionId);
             RightManagementPersistence = new RightManagementPersistence(Setting(TFSConstants.PARAM_SERVER_SETTINGS_SERVER_URI), collectionId);
             UsersManagementPersistence = new UsersPersistence();
             Copilot4Devops = new CopilotPersistence();
@@ -80,9 +79,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         }
 
         /// <summary>
-        /// Makes the model store of the revision version packages (PersistenceServer.RevVersionPackage.cs).
+        /// Makes the stores kept through the revision link controller: the model store of the version
+        /// packages and the variant management persistence (PersistenceServer.RevisionLink.cs).
         /// </summary>
-        partial void CreateRevVersionPackagePersistance(Guid projectId, string projectName, string projectUri, string rootDir, string teamName, string teamGuid, string appFolder, string collectionName, string collectionId);
+        partial void CreateRevisionLinkPersistences(Guid projectId, string projectName, string projectUri, string rootDir, string teamName, string teamGuid, string appFolder, string collectionName, string collectionId);
 
         private string Setting(string key)
         {

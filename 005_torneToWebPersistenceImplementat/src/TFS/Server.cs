@@ -104,7 +104,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
             {
                 ICredentials credentials = this.GetCredentialsObject();
-                result = PersistenceUtility.GetOperationResult(objTFSyUtil.ValidateCredentials(serverUri, credentials));
+                result = PersistenceUtility.GetOperationResult(objTFSyUtil.ValidateCredentials(serverUri, credentials, null));
             }
 
             // Clearing the settings on error makes every later lookup that checks for null return
@@ -460,7 +460,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
-            return PersistenceUtility.GetOperationResult(objTFSClient.GetTfsUtility().ValidateCredentials(serverUri, credentials));
+            return PersistenceUtility.GetOperationResult(objTFSClient.GetTfsUtility().ValidateCredentials(serverUri, credentials, null));
         }
 
         public bool ValidateUserServer(ICredentials credentials)

@@ -2287,8 +2287,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     string attachStrToUri = attachment.Uri.ToString();
 
                     // special handling for handling image in Rich Text Editors - refer rendering as source pattern
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.APPLICATION_PARADIGM_CLIENT) && 
-                        !CommonUtility.HasConfigurationState(ConfigurationStateFields.PLATFORM_WEB))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Standalone) && 
+                        !CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed))
                     {
                         attachStrToUri = CommonUtility.AddParameterInUri(attachStrToUri, "fileGuid", attachment.FileGuid);
                     }

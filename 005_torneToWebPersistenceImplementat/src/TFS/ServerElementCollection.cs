@@ -1596,7 +1596,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             try
             {
-                OperationResult[] opResults = mWiProject.BatchCreate(elementTypes, defaultValues);
+                List<OperationResult> opResults = mWiProject.BatchCreate(elementTypes, defaultValues);
                 foreach (OperationResult opRes in opResults)
                 {
                     IWorkItem wi = opRes.Tag as IWorkItem;
@@ -1651,7 +1651,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             try
             {
                 List<string> lElementTypes = elementTypes.ToList();
-                OperationResult[] opResults = mWiProject.BatchCreate(lElementTypes, defaultValues);
+                List<OperationResult> opResults = mWiProject.BatchCreate(lElementTypes, defaultValues);
                 foreach (OperationResult opRes in opResults)
                 {
                     IWorkItem wi = opRes.Tag as IWorkItem;
@@ -1787,7 +1787,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
 
             List<OperationResult> resList = new List<OperationResult>();
-            OperationResult[] res = mWiProject.UpdateFieldsRestAPI(workItemsList, oAuthAccessToken, serverUri, fieldsToUpdate);
+            List<OperationResult> res = mWiProject.UpdateFieldsRestAPI(workItemsList, oAuthAccessToken, serverUri, fieldsToUpdate);
 
             foreach (OperationResult opRes in res)
             {

@@ -35,15 +35,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ILinkInfoCollection firstWILinks = this.WorkItemComparerParams.FirstWorkItemLinkInfoCollection;            
             ILinkInfoCollection secondWILinks = this.WorkItemComparerParams.SecondWorkItemLinkInfoCollection;
 
-            // All related ids from both sides are fetched in one call, and the call throws if any
-            // id is not found, so every dictionary lookup below is expected to hit.
+            // All related ids from both sides are fetched in one call, so every dictionary lookup
+            // below is expected to hit.
             var relatedIds = GetIdsFromLinks(firstWILinks, secondWILinks);
-            var res = wiProject.GetItems(relatedIds.ToArray(),
-                    returnMinFields: true,
-                    returnText: true,
-                    deletedSince: null,
-                    throwOnNotFound: true,
-                    typeOfRevision: true);
+            var res = wiProject.GetItems(relatedIds.ToArray());
 
             // The dictionary keeps the first entry per id, so duplicate ids returned by GetItems
             // do not throw.
@@ -141,12 +136,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ILinkInfoCollection secondWILinks = this.WorkItemComparerParams.SecondWorkItemLinkInfoCollection;
 
             var relatedIds = GetIdsFromLinks(firstWILinks, secondWILinks);
-            var res = wiProject.GetItems(relatedIds.ToArray(),
-                    returnMinFields: true,
-                    returnText: true,
-                    deletedSince: null,
-                    throwOnNotFound: true,
-                    typeOfRevision: true);
+            var res = wiProject.GetItems(relatedIds.ToArray());
 
             var workItemInfoAndIdsDictionary = GetDictionaryWithWorkItemInfosAndIds(res);
             for (int i = 0; i < firstWILinks.Count; i++)
@@ -232,12 +222,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             // An empty second collection is passed so that only the first item's related ids are
             // fetched.
             var relatedIds = GetIdsFromLinks(firstWILinks, new LinkInfoCollection(new List<ILinkInfo>()));
-            var res = wiProject.GetItems(relatedIds.ToArray(),
-                    returnMinFields: true,
-                    returnText: true,
-                    deletedSince: null,
-                    throwOnNotFound: true,
-                    typeOfRevision: true);
+            var res = wiProject.GetItems(relatedIds.ToArray());
 
             var workItemInfoAndIdsDictionary = GetDictionaryWithWorkItemInfosAndIds(res);
             // Every non-null link is reported as Nochanged; IsSummarize is not consulted here.

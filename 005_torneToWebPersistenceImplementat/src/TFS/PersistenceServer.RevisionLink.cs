@@ -7,12 +7,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 {
     internal sealed partial class PersistenceServer
     {
-        partial void CreateRevVersionPackagePersistance(Guid projectId, string projectName, string projectUri, string rootDir, string teamName, string teamGuid, string appFolder, string collectionName, string collectionId)
+        partial void CreateRevisionLinkPersistences(Guid projectId, string projectName, string projectUri, string rootDir, string teamName, string teamGuid, string appFolder, string collectionName, string collectionId)
         {
             Guid collectionGuid;
             Guid.TryParse(collectionId, out collectionGuid);
             RevVersionPackagePersistance = new RevVersionPackageMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId,
                 new RevModelController(mLoggedInUser, collectionGuid), new MongoSourceController(mLoggedInUser, projectId));
+            VariantManagementPersistence = new VariantManagementPersistence(projectId, null, appFolder, mLoggedInUser, teamName, rootDir, collectionId);
         }
     }
 }
