@@ -485,5 +485,31 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         }
 
         #endregion ISourceControl Members
+
+        /// <summary>
+        /// Succeeds when the working folder holds a file of that name.
+        /// </summary>
+        public OperationResult GetFile(string fileName)
+        {
+            string filePath = ServerPath + "/" + fileName;
+            try
+            {
+                return mSourceController.GetFileByServerPath(filePath) == null
+                    ? new OperationResult(OperationStatusTypes.Failed, string.Format("File not found at server path: '{0}'", filePath))
+                    : OperationResult.SuccessWithNoMessage;
+            }
+            catch (Exception ex)
+            {
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+        }
+
+        /// <summary>
+        /// Version packages live in their own model store, so they are not moved between modules.
+        /// </summary>
+        public OperationResult MoveSourceControlItemsToAnotherModule(ISourceControl fromSourceControl, ISourceControl toSourceControl, string fileExtension = "")
+        {
+            return new OperationResult(OperationStatusTypes.NotSupported, "Model items are not moved between modules.");
+        }
     }
 }

@@ -3,6 +3,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Threading.Tasks;
+    using torneTo.Web.Persistence.Implementation.TFS;
     using torneTo.Web.Common;
     using torneTo.Web.Common.Entities.JobManagement;
     using torneTo.Web.Common.Interfaces.Mongo;
@@ -935,5 +937,87 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(RenameSourceControlItemItem));
             return operationResult;
         }
+
+        #region - Sub items and versions
+
+        /// <summary>
+        /// The folder's children as the record holds them; built on first access.
+        /// </summary>
+        public ISourceControlItemCollection Items
+        {
+            get
+            {
+                if (this.mSubItemsReadOnlyCollection == null)
+                {
+                    this.mSubItems = new List<ISourceControlItem>();
+                    foreach (IMongoModelSCItem item in this.mFolder.Childern ?? new List<IMongoModelSCItem>())
+                    {
+                        if (item is IMongoModelSCFile)
+                            this.mSubItems.Add(new MongoModelSourceControlFile(this.mSourceController, (IMongoModelSCFile)item, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                        else if (item is IMongoModelSCFolder)
+                            this.mSubItems.Add(new MongoModelSourceControlFolder(this.mSourceController, (IMongoModelSCFolder)item, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
+                    }
+                    this.mSubItemsReadOnlyCollection = new SourceControlItemCollection(this.mSubItems);
+                }
+                return this.mSubItemsReadOnlyCollection;
+            }
+        }
+
+        /// <summary>
+        /// Whether this folder holds a file of that name, ignoring case and surrounding spaces.
+        /// </summary>
+        public bool IsFileExistsInSourceControl(string fileName)
+        {
+            return this.mSourceController.IsFileExist(this.mServerPath + "/" + fileName.Trim(), false);
+        }
+
+        /// <summary>
+        /// Folders keep no versions.
+        /// </summary>
+        public OperationResult GetSpecificVersion(string version)
+        {
+            return new OperationResult(OperationStatusTypes.NotSupported, "Folders keep no versions.");
+        }
+
+        public Task<IList<IVirtualItem>> GetSubItems(string type, bool withWorkItem, bool isDeleted)
+        {
+            return GetSubItems(type, ExtendedItemType.Any, ItemSpecRecursionType.Full, true, withWorkItem, isDeleted);
+        }
+
+        /// <summary>
+        /// The children as virtual items, paths relative to this folder; with full recursion the
+        /// sub folders' children are listed too. Model items are not deleted softly, so isDeleted
+        /// lists nothing.
+        /// </summary>
+        public Task<IList<IVirtualItem>> GetSubItems(string type, ExtendedItemType itemType, ItemSpecRecursionType recursionType, bool getFileStatus, bool withWorkItem, bool isDeleted)
+        {
+            IList<IVirtualItem> items = new List<IVirtualItem>();
+            if (!isDeleted)
+                AddVirtualItems(this.mFolder, items, itemType, recursionType == ItemSpecRecursionType.Full, getFileStatus, withWorkItem);
+            return Task.FromResult(items);
+        }
+
+        private void AddVirtualItems(IMongoModelSCFolder folder, IList<IVirtualItem> items, ExtendedItemType itemType, bool recursive, bool getFileStatus, bool withWorkItem)
+        {
+            foreach (IMongoModelSCItem item in folder.Childern ?? new List<IMongoModelSCItem>())
+            {
+                string relativePath = item.ServerPath.Substring(this.mServerPath.Length);
+                if (item is IMongoModelSCFile && itemType != ExtendedItemType.Folder)
+                {
+                    string lockOwner = getFileStatus ? this.mFileCommonLockingManager.GetLockOwner(item.ServerPath) : string.Empty;
+                    ItemStatuses status = string.IsNullOrEmpty(lockOwner) ? ItemStatuses.CheckedIn : (lockOwner == this.mUserId ? ItemStatuses.CheckedOut : ItemStatuses.CheckedOutToOther);
+                    items.Add(new VirtualFile(relativePath, status, lockOwner, withWorkItem));
+                }
+                else if (item is IMongoModelSCFolder)
+                {
+                    if (itemType != ExtendedItemType.File)
+                        items.Add(new VirtualFolder(relativePath, ItemStatuses.None, string.Empty));
+                    if (recursive)
+                        AddVirtualItems(this.mSourceController.GetFolderByServerPath(item.ServerPath) ?? (IMongoModelSCFolder)item, items, itemType, true, getFileStatus, withWorkItem);
+                }
+            }
+        }
+
+        #endregion
     }
 }
