@@ -134,10 +134,12 @@ namespace MongoStandIn
       }
       catch (MongoError e)
       {
+        if (e.Code != 26) Console.Error.WriteLine(command.GetElement(0).Name + ": " + e.Message);
         return new BsonDocument { { "ok", 0.0 }, { "errmsg", e.Message }, { "code", e.Code }, { "codeName", e.CodeName } };
       }
       catch (Exception e)
       {
+        Console.Error.WriteLine(command.GetElement(0).Name + ": " + e);
         return new BsonDocument { { "ok", 0.0 }, { "errmsg", e.Message }, { "code", 2 }, { "codeName", "BadValue" } };
       }
     }
