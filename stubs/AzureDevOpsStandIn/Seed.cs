@@ -109,6 +109,7 @@ namespace AzureDevOpsStandIn
             Changesets.Add(new ChangesetRecord { Id = 1, Author = alice, Comment = "Initial check-in", CreatedDate = SampleStart.AddDays(1), Changes = { new TfvcChangeRecord { Path = "$/" + P, ChangeType = "add" }, new TfvcChangeRecord { Path = "$/" + P + "/src", ChangeType = "add" }, new TfvcChangeRecord { Path = "$/" + P + "/README.md", ChangeType = "add" }, new TfvcChangeRecord { Path = "$/" + P + "/src/Login.cs", ChangeType = "add" } } });
             Changesets.Add(new ChangesetRecord { Id = 2, Author = bob, Comment = "Password check", CreatedDate = SampleStart.AddDays(2), Changes = { new TfvcChangeRecord { Path = "$/" + P + "/src/Login.cs", ChangeType = "edit" } }, WorkItems = { task } });
             Labels.Add(new LabelRecord { Id = 1, Name = "v1.0", Scope = "$/" + P, Comment = "First release", Owner = alice, Modified = SampleStart.AddDays(2), Items = { "$/" + P + "/README.md", "$/" + P + "/src/Login.cs" }, ChangesetId = 2 });
+            GitRepositories.Add(new GitRepositoryRecord { Id = new Guid("5a1e0000-0000-0000-0000-000000000004"), Project = P, Name = P });
             seedClock = null;
         }
 
