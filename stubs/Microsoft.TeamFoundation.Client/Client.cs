@@ -135,10 +135,10 @@ namespace Microsoft.TeamFoundation.Client
         public TemplateVersion GetVersion() => new TemplateVersion(new Guid(new System.Security.Cryptography.MD5CryptoServiceProvider().ComputeHash(System.Text.Encoding.UTF8.GetBytes(Name))));
     }
     public class TemplateVersion { internal TemplateVersion(Guid id) { TypeId = id; } public Guid TypeId { get; } public int Major => 1; public int Minor => 0; }
-    class ProcessTemplates : IProcessTemplates
+    class OmProcessTemplates : IProcessTemplates
     {
         readonly TfsTeamProjectCollection tpc;
-        public ProcessTemplates(TfsTeamProjectCollection c) { tpc = c; }
+        public OmProcessTemplates(TfsTeamProjectCollection c) { tpc = c; }
         List<string> Names => tpc.Store.Projects.Select(p => p.Process).Distinct().ToList();
         public TemplateHeader[] TemplateHeaders() => Names.Select((n, i) => new TemplateHeader(i + 1, n)).ToArray();
         public int GetTemplateIndex(string name) => Names.IndexOf(name) + 1;
@@ -206,10 +206,10 @@ namespace Microsoft.TeamFoundation.Framework.Client
         TeamFoundationIdentity ReadIdentity(IdentitySearchFactor factor, string value, MembershipQuery membership, ReadIdentityOptions options);
         TeamFoundationIdentity[][] ReadIdentities(IdentitySearchFactor factor, string[] values, MembershipQuery membership, ReadIdentityOptions options);
     }
-    class IdentityManagementService : IIdentityManagementService
+    class OmIdentityManagementService : IIdentityManagementService
     {
         readonly Microsoft.TeamFoundation.Client.TfsConnection c;
-        public IdentityManagementService(Microsoft.TeamFoundation.Client.TfsConnection con) { c = con; }
+        public OmIdentityManagementService(Microsoft.TeamFoundation.Client.TfsConnection con) { c = con; }
         public TeamFoundationIdentity ReadIdentity(IdentitySearchFactor factor, string value, MembershipQuery membership, ReadIdentityOptions options)
         {
             var u = c.Store.FindUser(value);

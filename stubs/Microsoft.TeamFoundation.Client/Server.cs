@@ -25,10 +25,10 @@ namespace Microsoft.TeamFoundation.Server
         ProjectInfo GetProjectFromName(string name);
         void GetProjectProperties(string projectUri, out string name, out string state, out int templateId, out ProjectProperty[] properties);
     }
-    class CommonStructureService : ICommonStructureService
+    class OmCommonStructureService : ICommonStructureService
     {
         readonly TfsTeamProjectCollection tpc;
-        public CommonStructureService(TfsTeamProjectCollection c) { tpc = c; }
+        public OmCommonStructureService(TfsTeamProjectCollection c) { tpc = c; }
         ProjectRecord[] Projects => tpc.Store.ProjectsOf(tpc.DisplayName).ToArray();
         public ProjectInfo[] ListAllProjects() => Projects.Select(p => new ProjectInfo(p)).ToArray();
         public ProjectInfo[] ListProjects() => ListAllProjects();
@@ -36,13 +36,13 @@ namespace Microsoft.TeamFoundation.Server
         public void GetProjectProperties(string projectUri, out string name, out string state, out int templateId, out ProjectProperty[] properties)
         {
             var p = Projects.FirstOrDefault(x => projectUri.EndsWith(x.Id.ToString(), StringComparison.OrdinalIgnoreCase)) ?? throw new TeamFoundationServerException("TF200016: The project " + projectUri + " does not exist.");
-            name = p.Name; state = p.State; templateId = new ProcessTemplatesIndex(tpc).Of(p.Process);
+            name = p.Name; state = p.State; templateId = new OmProcessTemplatesIndex(tpc).Of(p.Process);
             properties = new[] { new ProjectProperty("Process Template", p.Process), new ProjectProperty("Source Control", p.SourceControl) };
         }
     }
-    class ProcessTemplatesIndex
+    class OmProcessTemplatesIndex
     {
-        readonly TfsTeamProjectCollection tpc; public ProcessTemplatesIndex(TfsTeamProjectCollection c) { tpc = c; }
+        readonly TfsTeamProjectCollection tpc; public OmProcessTemplatesIndex(TfsTeamProjectCollection c) { tpc = c; }
         public int Of(string process) => tpc.GetService<IProcessTemplates>().GetTemplateIndex(process);
     }
 
@@ -58,9 +58,9 @@ namespace Microsoft.TeamFoundation.Server
     {
         Identity ReadIdentity(SearchFactor factor, string value, QueryMembership membership);
     }
-    class GroupSecurityService : IGroupSecurityService
+    class OmGroupSecurityService : IGroupSecurityService
     {
-        readonly TfsConnection c; public GroupSecurityService(TfsConnection con) { c = con; }
+        readonly TfsConnection c; public OmGroupSecurityService(TfsConnection con) { c = con; }
         public Identity ReadIdentity(SearchFactor factor, string value, QueryMembership membership) { var u = c.Store.FindUser(value); return u == null ? null : new Identity(u); }
     }
 
@@ -72,9 +72,9 @@ namespace Microsoft.TeamFoundation.Server
     }
     public interface IRegistration { RegistrationEntry[] GetRegistrationEntries(string toolId); }
     /// <summary>Registers each project's web portal ("Project:Portal") under "TeamProjects".</summary>
-    class Registration : IRegistration
+    class OmRegistration : IRegistration
     {
-        readonly TfsTeamProjectCollection tpc; public Registration(TfsTeamProjectCollection c) { tpc = c; }
+        readonly TfsTeamProjectCollection tpc; public OmRegistration(TfsTeamProjectCollection c) { tpc = c; }
         public RegistrationEntry[] GetRegistrationEntries(string toolId) => toolId != "TeamProjects" ? new RegistrationEntry[0] :
             new[] { new RegistrationEntry("TeamProjects", tpc.Store.ProjectsOf(tpc.DisplayName).Select(p => new ServiceInterface(p.Name + ":Portal", tpc.Uri.ToString().TrimEnd('/') + "/" + Uri.EscapeDataString(p.Name))).ToArray()) };
     }

@@ -29,9 +29,9 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     }
     public class TestAttachmentLink { public string Name { get; set; } public string Uri { get; set; } public string Comment { get; set; } }
     public interface ITestAttachment { string Name { get; } Uri Uri { get; } string AttachmentType { get; } string Comment { get; } }
-    class TestAttachment : ITestAttachment
+    class OmTestAttachment : ITestAttachment
     {
-        public TestAttachment(string name, Uri uri) { Name = name; Uri = uri; }
+        public OmTestAttachment(string name, Uri uri) { Name = name; Uri = uri; }
         public string Name { get; } public Uri Uri { get; } public string AttachmentType => "GeneralAttachment"; public string Comment => "";
     }
     public interface ITestAction { int Id { get; } }
@@ -44,16 +44,16 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         ITestAttachment CreateAttachment(string localPath);
     }
     public interface ISharedStepReference : ITestAction { int SharedStepId { get; set; } ISharedStep FindSharedStep(); }
-    class TestStep : ITestStep
+    class OmTestStep : ITestStep
     {
         public int Id { get; set; }
         public ParameterizedString Title { get; set; } = "";
         public ParameterizedString ExpectedResult { get; set; } = "";
         public TestActionType TestStepType { get; set; }
         public IList<ITestAttachment> Attachments { get; } = new List<ITestAttachment>();
-        public ITestAttachment CreateAttachment(string localPath) => new TestAttachment(System.IO.Path.GetFileName(localPath), new Uri(new Uri(System.IO.Path.GetFullPath(localPath)).AbsoluteUri));
+        public ITestAttachment CreateAttachment(string localPath) => new OmTestAttachment(System.IO.Path.GetFileName(localPath), new Uri(new Uri(System.IO.Path.GetFullPath(localPath)).AbsoluteUri));
     }
-    class SharedStepReference : ISharedStepReference
+    class OmSharedStepReference : ISharedStepReference
     {
         internal ITestManagementTeamProject Project;
         public int Id { get; set; }
@@ -81,10 +81,10 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     public interface ISharedStep : ITestBase { }
     public interface ISharedParameterDataSet { string Title { get; } IList<string> ParameterNames { get; } }
 
-    class TestBase : ITestCase3, ISharedStep
+    class OmTestBase : ITestCase3, ISharedStep
     {
         internal ITestManagementTeamProject Project;
-        public TestBase(WorkItem wi, ITestManagementTeamProject p = null) { WorkItem = wi; Project = p; if (wi?[StepsField] is string xml) LoadActions(xml, null); }
+        public OmTestBase(WorkItem wi, ITestManagementTeamProject p = null) { WorkItem = wi; Project = p; if (wi?[StepsField] is string xml) LoadActions(xml, null); }
         const string StepsField = "Microsoft.VSTS.TCM.Steps";
         public WorkItem WorkItem { get; }
         public int Id => WorkItem?.Id ?? 0;
@@ -103,19 +103,19 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
             foreach (var e in XElement.Parse(xml).Elements())
             {
                 int.TryParse((string)e.Attribute("id"), out var id);
-                if (e.Name.LocalName == "compref") Actions.Add(new SharedStepReference { Id = id, SharedStepId = int.Parse((string)e.Attribute("ref")), Project = Project });
+                if (e.Name.LocalName == "compref") Actions.Add(new OmSharedStepReference { Id = id, SharedStepId = int.Parse((string)e.Attribute("ref")), Project = Project });
                 else if (e.Name.LocalName == "step")
                 {
                     var s = e.Elements("parameterizedString").Select(x => x.Value).ToList();
-                    var step = new TestStep { Id = id, Title = s.ElementAtOrDefault(0) ?? "", ExpectedResult = s.ElementAtOrDefault(1) ?? "", TestStepType = (string)e.Attribute("type") == "ActionStep" ? TestActionType.ActionStep : TestActionType.ValidateStep };
+                    var step = new OmTestStep { Id = id, Title = s.ElementAtOrDefault(0) ?? "", ExpectedResult = s.ElementAtOrDefault(1) ?? "", TestStepType = (string)e.Attribute("type") == "ActionStep" ? TestActionType.ActionStep : TestActionType.ValidateStep };
                     foreach (var a in attachments ?? new TestAttachmentLink[0])
-                        if (a.Comment == "[TestStep=" + id + "]:") step.Attachments.Add(new TestAttachment(a.Name, new Uri(a.Uri)));
+                        if (a.Comment == "[OmTestStep=" + id + "]:") step.Attachments.Add(new OmTestAttachment(a.Name, new Uri(a.Uri)));
                     Actions.Add(step);
                 }
             }
         }
-        public ITestStep CreateTestStep() => new TestStep { Id = Actions.Select(a => a.Id).DefaultIfEmpty(1).Max() + 1 };
-        public ISharedStepReference CreateSharedStepReference() => new SharedStepReference { Id = Actions.Select(a => a.Id).DefaultIfEmpty(1).Max() + 1, Project = Project };
+        public ITestStep CreateTestStep() => new OmTestStep { Id = Actions.Select(a => a.Id).DefaultIfEmpty(1).Max() + 1 };
+        public ISharedStepReference CreateSharedStepReference() => new OmSharedStepReference { Id = Actions.Select(a => a.Id).DefaultIfEmpty(1).Max() + 1, Project = Project };
         /// <summary>Writes the actions back as steps XML into the work item and saves it.</summary>
         public void Save()
         {
@@ -130,14 +130,14 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
             WorkItem.Save();
         }
     }
-    public class TestBaseHelper { public ITestBase Create() => new TestBase(null); }
+    public class TestBaseHelper { public ITestBase Create() => new OmTestBase(null); }
 
     public interface ITestManagementService { ITestManagementTeamProject GetTeamProject(string projectName); ITestManagementTeamProject GetTeamProject(Project project); }
-    class TestManagementService : ITestManagementService
+    class OmTestManagementService : ITestManagementService
     {
         readonly TfsTeamProjectCollection tpc;
-        public TestManagementService(TfsTeamProjectCollection c) { tpc = c; }
-        public ITestManagementTeamProject GetTeamProject(string name) => new TestManagementTeamProject(tpc, name);
+        public OmTestManagementService(TfsTeamProjectCollection c) { tpc = c; }
+        public ITestManagementTeamProject GetTeamProject(string name) => new OmTestManagementTeamProject(tpc, name);
         public ITestManagementTeamProject GetTeamProject(Project p) => GetTeamProject(p.Name);
     }
     public interface ITestManagementTeamProject
@@ -150,10 +150,10 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         TestResultHelper TestResults { get; }
         TestConfigurationHelper TestConfigurations { get; }
     }
-    class TestManagementTeamProject : ITestManagementTeamProject
+    class OmTestManagementTeamProject : ITestManagementTeamProject
     {
         internal readonly TfsTeamProjectCollection Tpc; internal readonly WorkItemStore Wit;
-        public TestManagementTeamProject(TfsTeamProjectCollection c, string name)
+        public OmTestManagementTeamProject(TfsTeamProjectCollection c, string name)
         {
             Tpc = c; TeamProjectName = name; Wit = c.GetService<WorkItemStore>();
             TestCases = new TestCaseHelper(this); SharedSteps = new SharedStepHelper(this); TestPlans = new TestPlanHelper(this);
@@ -163,7 +163,7 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         internal HostStore S => Tpc.Store;
         public TestCaseHelper TestCases { get; } public SharedStepHelper SharedSteps { get; } public TestPlanHelper TestPlans { get; }
         public TestSuiteHelper TestSuites { get; } public TestResultHelper TestResults { get; } public TestConfigurationHelper TestConfigurations { get; }
-        internal TestBase Base(WorkItem w) => new TestBase(w, this);
+        internal OmTestBase Base(WorkItem w) => new OmTestBase(w, this);
     }
 
     /// <summary>The WHERE clause of a test management query: conditions "Field IN (..)" or "Field = v" joined by AND.</summary>
@@ -185,10 +185,10 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
             return true;
         }
     }
-    public abstract class HelperBase { internal TestManagementTeamProject P; }
+    public abstract class HelperBase { internal OmTestManagementTeamProject P; }
     public class TestCaseHelper : HelperBase
     {
-        internal TestCaseHelper(TestManagementTeamProject p) { P = p; }
+        internal TestCaseHelper(OmTestManagementTeamProject p) { P = p; }
         public ITestCase Find(int id) => P.Base(P.Wit.GetWorkItem(id));
         public ITestCase Find(int id, int revision) => P.Base(P.Wit.GetWorkItem(id, revision));
         /// <summary>Test cases of the work item query (WIQL, or "SELECT * FROM WorkItem WHERE Id IN (..)").</summary>
@@ -197,43 +197,43 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     }
     public class SharedStepHelper : HelperBase
     {
-        internal SharedStepHelper(TestManagementTeamProject p) { P = p; }
+        internal SharedStepHelper(OmTestManagementTeamProject p) { P = p; }
         public ISharedStep Find(int id) => P.Base(P.Wit.GetWorkItem(id));
         public IEnumerable<ISharedStep> Query(string query) => P.Wit.Query(TestCaseHelper.Wiql(query)).Cast<WorkItem>().Select(w => (ISharedStep)P.Base(w)).ToList();
     }
 
     public interface ITestConfiguration { int Id { get; } string Name { get; } bool IsDefault { get; } }
-    class TestConfiguration : ITestConfiguration { public int Id { get; set; } public string Name { get; set; } public bool IsDefault { get; set; } }
+    class OmTestConfiguration : ITestConfiguration { public int Id { get; set; } public string Name { get; set; } public bool IsDefault { get; set; } }
     public class TestConfigurationHelper : HelperBase
     {
-        internal TestConfigurationHelper(TestManagementTeamProject p) { P = p; }
+        internal TestConfigurationHelper(OmTestManagementTeamProject p) { P = p; }
         public IList<ITestConfiguration> Query(string q) => P.S.TestConfigurations.Where(c => c.Project == P.TeamProjectName && TcmQuery.Match(q, f => f == "name" ? c.Name : f == "configurationid" || f == "id" ? (object)c.Id : null))
-            .Select(c => (ITestConfiguration)new TestConfiguration { Id = c.Id, Name = c.Name, IsDefault = c.IsDefault }).ToList();
+            .Select(c => (ITestConfiguration)new OmTestConfiguration { Id = c.Id, Name = c.Name, IsDefault = c.IsDefault }).ToList();
     }
 
     public interface ITestPlan { int Id { get; } string Name { get; } string AreaPath { get; } string Iteration { get; } IStaticTestSuite RootSuite { get; } ITestPointCollection QueryTestPoints(string query); }
     public class ITestPlanCollection : List<ITestPlan> { }
-    class TestPlan : ITestPlan
+    class OmTestPlan : ITestPlan
     {
-        internal TestManagementTeamProject P; internal TestPlanRecord R;
+        internal OmTestManagementTeamProject P; internal TestPlanRecord R;
         public int Id => R.Id; public string Name => R.Name; public string AreaPath => R.AreaPath; public string Iteration => R.Iteration;
         public IStaticTestSuite RootSuite => (IStaticTestSuite)P.TestSuites.Find(R.RootSuiteId);
         public ITestPointCollection QueryTestPoints(string q)
         {
             var c = new ITestPointCollection();
             c.AddRange(P.S.TestPoints.Where(t => t.PlanId == Id && TcmQuery.Match(q, f => f == "testcaseid" ? t.TestCaseId : f == "suiteid" ? t.SuiteId : f == "pointid" || f == "id" ? t.Id : f == "configurationid" ? (object)t.ConfigurationId : null))
-                .Select(t => (ITestPoint)new TestPoint { P = P, R = t, Plan = this }));
+                .Select(t => (ITestPoint)new OmTestPoint { P = P, R = t, Plan = this }));
             return c;
         }
     }
     public class TestPlanHelper : HelperBase
     {
-        internal TestPlanHelper(TestManagementTeamProject p) { P = p; }
-        public ITestPlan Find(int id) => Query("SELECT * FROM TestPlan WHERE PlanId = " + id).FirstOrDefault();
+        internal TestPlanHelper(OmTestManagementTeamProject p) { P = p; }
+        public ITestPlan Find(int id) => Query("SELECT * FROM OmTestPlan WHERE PlanId = " + id).FirstOrDefault();
         public ITestPlanCollection Query(string q)
         {
             var c = new ITestPlanCollection();
-            c.AddRange(P.S.TestPlans.Where(t => t.Project == P.TeamProjectName && TcmQuery.Match(q, f => f == "planid" || f == "id" ? t.Id : f == "name" ? (object)t.Name : null)).Select(t => (ITestPlan)new TestPlan { P = P, R = t }));
+            c.AddRange(P.S.TestPlans.Where(t => t.Project == P.TeamProjectName && TcmQuery.Match(q, f => f == "planid" || f == "id" ? t.Id : f == "name" ? (object)t.Name : null)).Select(t => (ITestPlan)new OmTestPlan { P = P, R = t }));
             return c;
         }
     }
@@ -242,26 +242,26 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     public interface IStaticTestSuite : ITestSuiteBase { IList<ITestSuiteBase> SubSuites { get; } }
     public interface IRequirementTestSuite : ITestSuiteBase { int RequirementId { get; } }
     public class ITestSuiteCollection : List<ITestSuiteBase> { }
-    class TestSuite : IStaticTestSuite, IRequirementTestSuite
+    class OmTestSuite : IStaticTestSuite, IRequirementTestSuite
     {
-        internal TestManagementTeamProject P; internal TestSuiteRecord R;
+        internal OmTestManagementTeamProject P; internal TestSuiteRecord R;
         public int Id => R.Id; public string Title => R.Name; public int RequirementId => R.RequirementId;
         public TestSuiteType TestSuiteType => Enum.TryParse<TestSuiteType>(R.SuiteType, out var t) ? t : TestSuiteType.StaticTestSuite;
         public ITestPlan Plan => P.TestPlans.Find(R.PlanId);
         public IList<ITestCase> TestCases => R.TestCaseIds.Select(i => P.TestCases.Find(i)).ToList();
         public IList<ITestCase> AllTestCases => TestCases.Concat(SubSuites.SelectMany(s => s.AllTestCases)).GroupBy(t => t.Id).Select(g => g.First()).ToList();
-        public IList<ITestSuiteBase> SubSuites => P.S.TestSuites.Where(s => s.ParentId == Id && s.PlanId == R.PlanId).Select(s => (ITestSuiteBase)new TestSuite { P = P, R = s }).ToList();
+        public IList<ITestSuiteBase> SubSuites => P.S.TestSuites.Where(s => s.ParentId == Id && s.PlanId == R.PlanId).Select(s => (ITestSuiteBase)new OmTestSuite { P = P, R = s }).ToList();
     }
     public class TestSuiteHelper : HelperBase
     {
-        internal TestSuiteHelper(TestManagementTeamProject p) { P = p; }
-        public ITestSuiteBase Find(int id) => Query("SELECT * FROM TestSuite WHERE SuiteId = " + id).FirstOrDefault();
+        internal TestSuiteHelper(OmTestManagementTeamProject p) { P = p; }
+        public ITestSuiteBase Find(int id) => Query("SELECT * FROM OmTestSuite WHERE SuiteId = " + id).FirstOrDefault();
         public ITestSuiteCollection Query(string q)
         {
             var plans = new HashSet<int>(P.S.TestPlans.Where(p => p.Project == P.TeamProjectName).Select(p => p.Id));
             var c = new ITestSuiteCollection();
             c.AddRange(P.S.TestSuites.Where(s => plans.Contains(s.PlanId) && TcmQuery.Match(q, f => f == "requirementid" ? s.RequirementId : f == "suiteid" || f == "id" ? s.Id : f == "planid" ? s.PlanId : f == "title" ? (object)s.Name : null))
-                .Select(s => (ITestSuiteBase)new TestSuite { P = P, R = s }));
+                .Select(s => (ITestSuiteBase)new OmTestSuite { P = P, R = s }));
             return c;
         }
     }
@@ -273,9 +273,9 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         int MostRecentRunId { get; } int MostRecentResultId { get; } TestOutcome MostRecentResultOutcome { get; } TestResultState MostRecentResultState { get; }
     }
     public class ITestPointCollection : List<ITestPoint> { }
-    class TestPoint : ITestPoint
+    class OmTestPoint : ITestPoint
     {
-        internal TestManagementTeamProject P; internal TestPointRecord R;
+        internal OmTestManagementTeamProject P; internal TestPointRecord R;
         public ITestPlan Plan { get; internal set; }
         public int Id => R.Id; public int TestCaseId => R.TestCaseId; public int SuiteId => R.SuiteId; public int ConfigurationId => R.ConfigurationId;
         public string ConfigurationName => P.S.TestConfigurations.FirstOrDefault(c => c.Id == R.ConfigurationId)?.Name;
@@ -291,9 +291,9 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         TestOutcome Outcome { get; } TestResultState State { get; } bool IsFinished { get; } string BuildNumber { get; } string Comment { get; } DateTime DateCompleted { get; }
     }
     public class ITestCaseResultCollection : List<ITestCaseResult> { }
-    class TestCaseResult : ITestCaseResult
+    class OmTestCaseResult : ITestCaseResult
     {
-        internal TestManagementTeamProject P; internal TestResultRecord R;
+        internal OmTestManagementTeamProject P; internal TestResultRecord R;
         public int TestRunId => R.RunId; public int TestResultId => R.Id; public int TestPointId => R.PointId; public int TestCaseId => R.TestCaseId;
         public int TestConfigurationId => R.ConfigurationId; public string TestConfigurationName => P.S.TestConfigurations.FirstOrDefault(c => c.Id == R.ConfigurationId)?.Name;
         public TestOutcome Outcome => Enum.TryParse<TestOutcome>(R.Outcome, out var o) ? o : TestOutcome.Unspecified;
@@ -303,13 +303,13 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     }
     public class TestResultHelper : HelperBase
     {
-        internal TestResultHelper(TestManagementTeamProject p) { P = p; }
+        internal TestResultHelper(OmTestManagementTeamProject p) { P = p; }
         public ITestCaseResultCollection Query(string q)
         {
             var runs = new HashSet<int>(P.S.TestRuns.Where(r => r.Project == P.TeamProjectName).Select(r => r.Id));
             var c = new ITestCaseResultCollection();
             c.AddRange(P.S.TestResults.Where(r => runs.Contains(r.RunId) && TcmQuery.Match(q, f => f == "testcaseid" ? r.TestCaseId : f == "testrunid" ? r.RunId : f == "testpointid" ? r.PointId : f == "outcome" ? (object)r.Outcome : null))
-                .OrderByDescending(r => r.CompletedDate).Select(r => (ITestCaseResult)new TestCaseResult { P = P, R = r }));
+                .OrderByDescending(r => r.CompletedDate).Select(r => (ITestCaseResult)new OmTestCaseResult { P = P, R = r }));
             return c;
         }
     }
