@@ -171,7 +171,7 @@ namespace Integration.TFS.TFS2017.Classes
                         virtualWorkItems = GetFilterOutByTestConfig(virtualWorkItems);
                     }
                 }
-                else if (operationResult.OperationStatus == OperationStatusTypes.BusinessLogicError)
+                else if (operationResult.OperationStatus == OperationStatusTypes.Failed)
                 {
                     if (operationResult.ExceptionObject.InnerException != null && operationResult.ExceptionObject.InnerException.InnerException != null &&
                         string.IsNullOrEmpty(operationResult.ExceptionObject.InnerException.InnerException.Message) == false &&

@@ -82,7 +82,7 @@ namespace Integration.TFS.TFS2017.Classes
                     }
                     // Starting as SystemException marks "not fetched yet"; the status check
                     // further down uses it to trigger a server call.
-                    OperationResult res = new OperationResult(OperationStatusTypes.SystemException, null);
+                    OperationResult res = new OperationResult(OperationStatusTypes.Failed, null);
 
 
                     // Suites fetched by an earlier call under a test plan parent are reused to
@@ -92,7 +92,7 @@ namespace Integration.TFS.TFS2017.Classes
                         res = virtualData.TestSuites;
                     }
                         
-                    if (res.OperationStatus == OperationStatusTypes.SystemException)
+                    if (res.OperationStatus == OperationStatusTypes.Failed)
                     {
                         if (definition.Ids == null)
                         {
@@ -130,7 +130,7 @@ namespace Integration.TFS.TFS2017.Classes
                         }
                         virtualData.TestSuites = res;
                     }
-                    else if (res.OperationStatus == OperationStatusTypes.SystemException)
+                    else if (res.OperationStatus == OperationStatusTypes.Failed)
                     {
                         // On servers that do not expose the test plan client resource, the error
                         // text contains "api resource location"; this falls back to the older test

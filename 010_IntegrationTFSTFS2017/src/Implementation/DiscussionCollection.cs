@@ -50,7 +50,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 revisionHistoryField = revision.Fields[CoreField.History];
                 if (revisionHistoryField == null)
                 {
-                    Helper.Log(LogLevel.Warning, string.Format("History field not found in Revision: ({0}) WorkItem with ID: ({1})."
+                    Helper.Log(LogLevel.Warn, string.Format("History field not found in Revision: ({0}) WorkItem with ID: ({1})."
                         , revision.WorkItem.Rev, mServerWorkItem.Id));
                     // Revisions lacking a History field are skipped rather than failing the whole
                     // list.
@@ -67,7 +67,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     {
                         commentAuthor = revision.GetTagLine();
                         commentAuthor = FilterAddedByValue(commentAuthor);
-                        Helper.Log(LogLevel.Warning, string.Format("ChangedBy field not found in Revision: ({0}) WorkItem with ID: ({1})."
+                        Helper.Log(LogLevel.Warn, string.Format("ChangedBy field not found in Revision: ({0}) WorkItem with ID: ({1})."
                             , revision.WorkItem.Rev, mServerWorkItem.Id));
                     }
                     else
@@ -121,7 +121,7 @@ namespace Integration.TFS.TFS2017.Implementation
             Field historyField = mServerWorkItem.Fields[CoreField.History];
             if (historyField == null)
             {
-                Helper.Log(LogLevel.Warning, string.Format("History field not found in WorkItem with ID: ({0})."
+                Helper.Log(LogLevel.Warn, string.Format("History field not found in WorkItem with ID: ({0})."
                     , mServerWorkItem.Id));
                 // Without a History field nothing is saved, and the newest existing revision is
                 // returned instead.
@@ -151,7 +151,7 @@ namespace Integration.TFS.TFS2017.Implementation
             Field historyField = mServerWorkItem.Fields[CoreField.History];
             if (historyField == null)
             {
-                Helper.Log(LogLevel.Warning, string.Format("History field not found in WorkItem with ID: ({0})."
+                Helper.Log(LogLevel.Warn, string.Format("History field not found in WorkItem with ID: ({0})."
                     , mServerWorkItem.Id));
                 return null;
             }
@@ -169,7 +169,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
             if (revisionHistoryField == null)
             {
-                Helper.Log(LogLevel.Warning, string.Format("History field not found in Revision: ({0}) WorkItem with ID: ({1})."
+                Helper.Log(LogLevel.Warn, string.Format("History field not found in Revision: ({0}) WorkItem with ID: ({1})."
                     , revision.WorkItem.Rev, mServerWorkItem.Id));
             }
 

@@ -175,7 +175,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             DebugLogger.LogDebug("LinkCollection.AddHyperlinkLinkInWorkItem() : START");
             // Starts as Unsuccess so that a negative index from Add also reports failure.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Unsuccess);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 Hyperlink link = new Hyperlink(location);
@@ -188,16 +188,16 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (ValidationException ex)
             {
-                Helper.Log(LogLevel.ERROR, ex);
+                Helper.Log(LogLevel.Error, ex);
                 // Takes the text before the first colon as the code; a message with no colon makes
                 // IndexOf return -1 and Substring throw, escaping this method.
                 String exceptionCode = ex.Message.Substring(0, ex.Message.IndexOf(':'));
                 TfsWorkItemException workItemException = new TfsWorkItemException() { ExceptionCode = exceptionCode, ExceptionMessage = ex.Message };
-                operationResult = new OperationResult(OperationStatusTypes.Unsuccess, null, workItemException);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, workItemException);
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Unsuccess, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 operationResult.Message = ex.Message;
             }
             DebugLogger.LogDebug("LinkCollection.AddHyperlinkLinkInWorkItem() : END");
@@ -216,7 +216,7 @@ namespace Integration.TFS.TFS2017.Implementation
             DebugLogger.LogDebug("LinkCollection.AddLinkedWorkItem() : START");
 
             // Starts as Unsuccess; a negative index from Add also leaves it that way.
-            OperationResult res = new OperationResult(OperationStatusTypes.Unsuccess);
+            OperationResult res = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 Helper.IsNull(linkType);
@@ -240,16 +240,16 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (ValidationException ex)
             {
-                Helper.Log(LogLevel.ERROR, ex);
+                Helper.Log(LogLevel.Error, ex);
                 // Same colon rule as in AddHyperlinkLinkInWorkItem: a message without a colon
                 // throws out of the catch block.
                 String exceptionCode = ex.Message.Substring(0, ex.Message.IndexOf(':'));
                 TfsWorkItemException workItemException = new TfsWorkItemException() { ExceptionCode = exceptionCode, ExceptionMessage = ex.Message };
-                res = new OperationResult(OperationStatusTypes.Unsuccess, null, workItemException);
+                res = new OperationResult(OperationStatusTypes.Failed, null, workItemException);
             }
             catch (Exception ex)
             {
-                res = new OperationResult(OperationStatusTypes.Unsuccess, null, ex);
+                res = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 res.Message = ex.Message;
             }
 

@@ -127,7 +127,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     // With no document this falls back to the process template reader; otherwise
                     // the XPath runs directly against the document.
                     OperationResult visibleField = GetXmlNodeList(workItemType, xPath, xmlDocument);
-                    if (visibleField.OperationStatus == OperationStatusTypes.ERROR_FREE)
+                    if (visibleField.OperationStatus == OperationStatusTypes.Success)
                     {
                         var xNodeControl = (XmlNodeList)visibleField.Tag;
                         // A field counts as visible only if at least one Control under the Layout
@@ -143,7 +143,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             mPropertiesCache.Add(keyXpath, visible);
                         }
                     }
-                    else if (visibleField.OperationStatus == OperationStatusTypes.NOT_FOUND)
+                    else if (visibleField.OperationStatus == OperationStatusTypes.Failed)
                     {
                         if (mPropertiesCache.ContainsKey(keyXpath))
                         {
@@ -248,7 +248,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
             if (xmlDocument == null)
             {
-                Helper.Log(LogLevel.TRACE, "FieldNames not find from work item definition " + workItemType);
+                Helper.Log(LogLevel.Debug, "FieldNames not find from work item definition " + workItemType);
             }
             else
             {
@@ -312,7 +312,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 try
                 {
                     OperationResult displayNameList = mProcessTemplateReader.EvaluateXPathInWorkItemType(workItemType, xPath);
-                    if (displayNameList.OperationStatus == OperationStatusTypes.ERROR_FREE)
+                    if (displayNameList.OperationStatus == OperationStatusTypes.Success)
                     {
                         var xNodeControl = (XmlNodeList)displayNameList.Tag;
 
@@ -340,7 +340,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             }
                         }
                     }
-                    else if (displayNameList.OperationStatus == OperationStatusTypes.NOT_FOUND)
+                    else if (displayNameList.OperationStatus == OperationStatusTypes.Failed)
                     {
                         if (mPropertiesCache.ContainsKey(keyXpath))
                         {
@@ -357,7 +357,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception ex)
                 {
-                    Helper.Log(LogLevel.ERROR, ex);
+                    Helper.Log(LogLevel.Error, ex);
                 }
             }
 
@@ -408,7 +408,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.ERROR, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             return hiddenTypes.ToArray();
@@ -452,7 +452,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.ERROR, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
 
@@ -480,7 +480,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.ERROR, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             return label;
@@ -493,9 +493,9 @@ namespace Integration.TFS.TFS2017.Implementation
                 return mProcessTemplateReader.EvaluateXPathInWorkItemType(workItemType, xpath); ;
             }
 
-            // A caller-supplied document always yields ERROR_FREE, even when nothing matches;
-            // NOT_FOUND comes only from the reader.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ERROR_FREE, xmlDocument.SelectNodes(xpath));
+            // A caller-supplied document always yields Success, even when nothing matches;
+            // Failed comes only from the reader.
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Success, xmlDocument.SelectNodes(xpath));
             return operationResult;
         }
 
@@ -507,7 +507,7 @@ namespace Integration.TFS.TFS2017.Implementation
         private string EvaluateXpath(string workItemType, string xpath, string label, bool checkParent = false, XmlDocument xmlDocument = null)
         {
             OperationResult labelList = GetXmlNodeList(workItemType, xpath, xmlDocument);
-            if (labelList.OperationStatus == OperationStatusTypes.ERROR_FREE)
+            if (labelList.OperationStatus == OperationStatusTypes.Success)
             {
                 var xNodeControl = (XmlNodeList)labelList.Tag;
                 if (xNodeControl != null && xNodeControl.Count > 0)

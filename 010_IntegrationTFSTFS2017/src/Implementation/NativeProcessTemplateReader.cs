@@ -52,7 +52,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 var templateNameProjectProperty = properties.Where(c => c.Name == CONST_PROCESS_TEMPLATE).SingleOrDefault();
                 if (templateNameProjectProperty == null)
                 {
-                    Helper.Log(LogLevel.Trace, @"TFS project template associated with project has been upgraded or deleted.");
+                    Helper.Log(LogLevel.Debug, @"TFS project template associated with project has been upgraded or deleted.");
                     return;
                 }
 
@@ -60,7 +60,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 if (templateHeader == null)
                 {
                     mProcessTemplateExtractionPath = null;
-                    Helper.Log(LogLevel.Trace, string.Format(@"TFS project template named: '{0}' associated with project has been upgraded or deleted.", templateNameProjectProperty.Value));
+                    Helper.Log(LogLevel.Debug, string.Format(@"TFS project template named: '{0}' associated with project has been upgraded or deleted.", templateNameProjectProperty.Value));
                     return;
                 }
                 var templateZip = processTemplate.GetTemplateData(templateHeader.TemplateId);
@@ -70,7 +70,7 @@ namespace Integration.TFS.TFS2017.Implementation
             catch (Exception y)
             {
                 mProcessTemplateExtractionPath = null;
-                Helper.Log(LogLevel.Trace, y);
+                Helper.Log(LogLevel.Debug, y);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                 if (templateNameProjectProperty == null)
                 {
-                    Helper.Log(LogLevel.Trace, @"TFS project template associated with project has been upgraded or deleted.");
+                    Helper.Log(LogLevel.Debug, @"TFS project template associated with project has been upgraded or deleted.");
                 }
                 else
                 {
@@ -174,7 +174,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 if (templateHeader == null)
                 {
                     mProcessTemplateExtractionPath = null;
-                    Helper.Log(LogLevel.Trace, string.Format(@"TFS project template named: '{0}' associated with project has been upgraded or deleted.", templateNameProjectProperty.Value));
+                    Helper.Log(LogLevel.Debug, string.Format(@"TFS project template named: '{0}' associated with project has been upgraded or deleted.", templateNameProjectProperty.Value));
                 }
                 else
                 {
@@ -194,7 +194,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 catch (Exception y)
                 {
                     mProcessTemplateExtractionPath = null;
-                    Helper.Log(LogLevel.Trace, y);
+                    Helper.Log(LogLevel.Debug, y);
                 }
             }
             DebugLogger.LogDebug("NativeProcessTemplateReader.NativeProcessTemplateReader() :: END");
@@ -247,7 +247,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                     else
                     {
-                        Helper.Log(LogLevel.Trace, "Process Template file: " + filePathString + " doest not exist.");
+                        Helper.Log(LogLevel.Debug, "Process Template file: " + filePathString + " doest not exist.");
                     }
                     
                 }
@@ -258,7 +258,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception pe)
             {
-                Helper.Log(LogLevel.Trace, pe);
+                Helper.Log(LogLevel.Debug, pe);
             }
             return nodes;
         }
@@ -268,7 +268,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             // Starts as Fail with no payload. A type that is not found, or any exception, returns
             // Fail; a match returns Success with the node list, which may be empty.
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Fail, (string)null);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, (string)null);
             XmlDocument workitemXmlDoc = null;
            
                 try
@@ -317,7 +317,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception pe)
                 {
-                    Helper.Log(LogLevel.Trace, pe);
+                    Helper.Log(LogLevel.Debug, pe);
                 }
            
 
@@ -351,7 +351,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception pe)
                 {
-                    Helper.Log(LogLevel.Trace, pe);
+                    Helper.Log(LogLevel.Debug, pe);
                 }
             }
             return null;

@@ -66,7 +66,7 @@ namespace Integration.TFS.TFS2017.Implementation {
                     });
 
                 } catch (Exception ex) {
-                    Helper.Log(LogLevel.Critical, ex);
+                    Helper.Log(LogLevel.Fatal, ex);
                 }
             }
 
@@ -503,7 +503,7 @@ namespace Integration.TFS.TFS2017.Implementation {
                         }
                         wiCol.Add(wiModel);
                     } catch (Exception ex) {
-                        Helper.Log(LogLevel.Critical, ex);
+                        Helper.Log(LogLevel.Fatal, ex);
                     }
                 }
             }
@@ -557,7 +557,7 @@ namespace Integration.TFS.TFS2017.Implementation {
                         }
                         wiCol.Add(wiModel);
                     } catch (Exception ex) {
-                        Helper.Log(LogLevel.Critical, ex);
+                        Helper.Log(LogLevel.Fatal, ex);
                     }
                 }
             }

@@ -113,7 +113,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception exp)
                 {
-                    Helper.Log(LogLevel.DEBUG, exp);
+                    Helper.Log(LogLevel.Debug, exp);
                 }
             }
 
@@ -342,7 +342,7 @@ namespace Integration.TFS.TFS2017.Implementation
             st.Stop();
             // Elapsed.Minutes wraps at 60, so a run longer than an hour is reported without its
             // hours.
-            Helper.Log(LogLevel.BENCHMARK,
+            Helper.Log(LogLevel.Debug,
                 $"Time taken to GetTestResultFromWebApiUsingTestSuite is {st.Elapsed.Minutes}:{st.Elapsed.Seconds}:{st.Elapsed.Milliseconds} min:secs:mil ");
             DebugLogger.LogInfo("QueryRunnerForTestManagementProject.GetTestResultFromWebApiUsingTestSuite() End");
             return testCaseDetailedCol;
@@ -619,7 +619,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception exp)
             {
-                Helper.Log(LogLevel.DEBUG, exp);
+                Helper.Log(LogLevel.Debug, exp);
             }
 
             return testCaseResultCol;
@@ -663,7 +663,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception exp)
             {
-                Helper.Log(LogLevel.DEBUG, exp);
+                Helper.Log(LogLevel.Debug, exp);
             }
 
             st.Stop();
@@ -706,7 +706,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception exp)
             {
-                Helper.Log(LogLevel.DEBUG, exp);
+                Helper.Log(LogLevel.Debug, exp);
             }
 
             st.Stop();

@@ -364,7 +364,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             else if (exception.InnerException.InnerException.Message.ToLower().Contains("api resource location")) 
             {
-                result = new OperationResult(OperationStatusTypes.Failure, points, exception);
+                result = new OperationResult(OperationStatusTypes.Failed, points, exception);
             }
             else
             {

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace Integration.TFS.TFS2017.Implementation
 {
-    class QueryRunnerForTestManagementProject : QueryRunner
+    partial class QueryRunnerForTestManagementProject : QueryRunner
     {
         public TestCaseMetaInformation GetTestCasesByPlanSuiteId1(List<KeyValuePair<int, int>> pairs)
         {
@@ -128,7 +128,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         public OperationResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
 
             try
             {
@@ -201,7 +201,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             DebugLogger.LogInfo("QueryRunnerForTestManagementProject.GetSuitesByPlanSuiteIds() - Start");
 
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             Stopwatch stopWatch = new Stopwatch();
             stopWatch.Start();
 
@@ -354,7 +354,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             else if (exception.InnerException.Message.ToLower().Contains("api resource location"))
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, testSuiteList, exception);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, testSuiteList, exception);
             }
             else
             {
@@ -370,7 +370,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 else if (exception.InnerException.InnerException.Message.ToLower().Contains("api resource location"))
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, testSuiteList, exception);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, testSuiteList, exception);
                 }
                 else
                 {
@@ -418,7 +418,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             else if (exception.InnerException.Message.Contains("api resource location"))
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, testSuiteList, exception);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, testSuiteList, exception);
             }
             else
             {

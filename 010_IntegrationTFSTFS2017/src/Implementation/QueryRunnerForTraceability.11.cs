@@ -283,7 +283,7 @@ namespace Integration.TFS.TFS2017.Implementation
             // This runs after an error too, in which case results may still be the empty source.
             results = SetTestResultFieldInDataSourceForQueryBasedType(results, hmCustomFields);
             ste.Stop();
-            Helper.Log(LogLevel.Performance, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", mTestCaseIDForTestResult.Count, ste.Elapsed.Minutes, ste.Elapsed.Seconds, ste.Elapsed.Milliseconds));
+            Helper.Log(LogLevel.Debug, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", mTestCaseIDForTestResult.Count, ste.Elapsed.Minutes, ste.Elapsed.Seconds, ste.Elapsed.Milliseconds));
             DebugLogger.LogInfo("QueryRunnerForTraceability.RunQueryForHorizontalForQueryBased() End");
             return results;
         }
@@ -426,7 +426,7 @@ namespace Integration.TFS.TFS2017.Implementation
             // Test results are filled before link comments, and both use the final results.
             results = SetTestResultFieldInDataSource(results, hmCustomFields);
             sw.Stop();
-            Helper.Log(LogLevel.Performance, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", mTestCaseIDForTestResult.Count, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
+            Helper.Log(LogLevel.Debug, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", mTestCaseIDForTestResult.Count, sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
             
             //UpdateLinkComment
             Stopwatch sw2 = new Stopwatch();
@@ -640,10 +640,10 @@ namespace Integration.TFS.TFS2017.Implementation
 
         private Dictionary<int, string> GetTestCaseModelFromServer(List<int> testCaseIDs)
         {
-            Helper.Log(LogLevel.Performance, "GetTestCaseModelFromServer: Start");
+            Helper.Log(LogLevel.Debug, "GetTestCaseModelFromServer: Start");
             var testCaseModelCol = this.WIProject.GetTestCaseDetailsFromTestProject(testCaseIDs, true, false, false, false, false, null);
             var testResultcollection = ConvertTestCaseModel(testCaseModelCol);
-            Helper.Log(LogLevel.Performance, "GetTestCaseModelFromServer: End");
+            Helper.Log(LogLevel.Debug, "GetTestCaseModelFromServer: End");
             return testResultcollection;
         }
 

@@ -78,7 +78,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception ex)
                 {
-                    Helper.Log(LogLevel.ERROR, ex);
+                    Helper.Log(LogLevel.Error, ex);
                 }
             }
             return traceabilityWILinkCollection;

@@ -407,15 +407,6 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// Doubling single quotes keeps a value inside a WIQL string literal. A null value stays
-        /// null.
-        /// </summary>
-        private static string EscapeWiqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Reads one revision of a test case into its steps. Shared steps are listed by title and
         /// open into inner steps only when fetchSubSharedSteps is true. On error the result is
         /// logged and returned as far as it was filled.

@@ -161,7 +161,7 @@ namespace Integration.TFS.TFS2017.Implementation
             Tuple<List<IWorkItem>, List<WorkItemLinkInfo>> tuple = null, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
         {
             HorizontalMatrixDataSource dataSources = null;
-            Helper.Log(LogLevel.INFO, "RunQueryForHorizontalMatrix Start");
+            Helper.Log(LogLevel.Info, "RunQueryForHorizontalMatrix Start");
             Stopwatch watch = Stopwatch.StartNew();
             List<string> queries = new List<string>();
             List<QueryOutput> queryOutputs = new List<QueryOutput>();
@@ -257,7 +257,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
 
             watch.Stop();
-            Helper.Log(LogLevel.INFO, "RunQueryForHorizontalMatrix End TotalMilliseconds: " + watch.Elapsed.TotalMilliseconds + " TotalSeconds: " + watch.Elapsed.TotalSeconds);
+            Helper.Log(LogLevel.Info, "RunQueryForHorizontalMatrix End TotalMilliseconds: " + watch.Elapsed.TotalMilliseconds + " TotalSeconds: " + watch.Elapsed.TotalSeconds);
             return dataSources;
         }
 

@@ -74,7 +74,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
     public OperationResult Get(string itemPath, bool isFile, string changeSetVersion)
     {
-      OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+      OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
       try
       {
         int csVersion;
@@ -111,7 +111,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -124,7 +124,7 @@ namespace Integration.TFS.TFS2017.Implementation
       if (!isFile &&
         string.Compare(itemPath, mWorkingFolder, StringComparison.CurrentCultureIgnoreCase) == 0)
       {
-        return new OperationResult(OperationStatusTypes.InvalidInput,
+        return new OperationResult(OperationStatusTypes.Failed,
           "Operation not allowed on root, please specify the sub directory.");
       }
       try
@@ -176,7 +176,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        return new OperationResult(OperationStatusTypes.Failure, null, e);
+        return new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return GetOperationResult(getStatus);
     }
@@ -214,7 +214,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -259,7 +259,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -780,7 +780,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -1096,7 +1096,7 @@ namespace Integration.TFS.TFS2017.Implementation
     {
       if (getStatus == null)
       {
-        return new OperationResult(OperationStatusTypes.Failure);
+        return new OperationResult(OperationStatusTypes.Failed);
       }
       // Success is the default; any failure switches the whole result to Failure and joins every
       // failure message, one per line.
@@ -1104,7 +1104,7 @@ namespace Integration.TFS.TFS2017.Implementation
       Microsoft.TeamFoundation.VersionControl.Client.Failure[] failures = getStatus.GetFailures();
       if (failures != null && failures.Length > 0)
       {
-        operationResult = new OperationResult(OperationStatusTypes.Failure);
+        operationResult = new OperationResult(OperationStatusTypes.Failed);
         StringBuilder sbErrMesages = new StringBuilder();
         for (int i = 0; i < failures.Length; i++)
         {

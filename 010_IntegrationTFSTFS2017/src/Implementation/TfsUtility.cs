@@ -329,12 +329,12 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         internal static bool IsTfsServiceCredentials(Uri serverUri, ICredentials credentials)
         {
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.IsTfsServiceCredentials(): serverUri(" + (serverUri?.ToString()) + ")");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.IsTfsServiceCredentials(): serverUri(" + (serverUri?.ToString()) + ")");
             bool isTfsService = false;
             NetworkCredential nc = credentials as NetworkCredential;
             if (nc != null)
             {
-                Helper.Log(LogLevel.VerboseLog, "Checking for: User Name: '" + nc.UserName + "', Domain: '" + nc.Domain + "'");
+                Helper.Log(LogLevel.Debug, "Checking for: User Name: '" + nc.UserName + "', Domain: '" + nc.Domain + "'");
                 if (serverUri.Scheme.ToLower() == "https")
                 {
                     if (serverUri.Host.ToLower().EndsWith("visualstudio.com") || serverUri.Host.ToLower().EndsWith("dev.azure.com"))
@@ -344,7 +344,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                 }
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.IsTfsServiceCredentials()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.IsTfsServiceCredentials()");
             return isTfsService;
         }
 
@@ -536,7 +536,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 
                 // Check if GIT Version Control
                 isGitProject = RapidSc.GitRapidSc.IsRepoExists(rapidScData);
-                operationResult = new OperationResult(isGitProject ? OperationStatusTypes.Success : OperationStatusTypes.Error);
+                operationResult = new OperationResult(isGitProject ? OperationStatusTypes.Success : OperationStatusTypes.Failed);
                 if (!isGitProject)
                 {
                     operationResult.Message = message;
@@ -551,7 +551,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                     operationResult.Message = ex.Message;
                 }
                     
@@ -616,7 +616,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns>An <seealso cref="OperationResult"/> containing a list of process templates from a TFS Project Collection.</returns>
         public OperationResult GetProcessTemplatesOfCollection(Uri serverUri, Guid projectCollectionGuid, ICredentials credentials, string accessToken)
         {
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.GetProcessTemplatesOfCollection(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + ")");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.GetProcessTemplatesOfCollection(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + ")");
             OperationResult operationResult = null;
             try
             {
@@ -637,9 +637,9 @@ namespace Integration.TFS.TFS2017.Implementation
             catch (Exception ec)
             {
                 Helper.Log(LogLevel.Error, ec);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ec);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ec);
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.GetProcessTemplatesOfCollection()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProcessTemplatesOfCollection()");
             return operationResult;
         }
 
@@ -654,7 +654,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns>An <seealso cref="OperationResult"/> containing the subscribed process template name for a specific TFS Team Project.</returns>
         public OperationResult GetProcessTemplateOfProject(Uri serverUri, Guid projectCollectionGuid, string projectName, ICredentials credentials, string accessToken)
         {
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.GetProcessTemplateOfProject(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + "), projectName(" + projectName + ")");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.GetProcessTemplateOfProject(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + "), projectName(" + projectName + ")");
             OperationResult operationResult = null;
             try
             {
@@ -686,9 +686,9 @@ namespace Integration.TFS.TFS2017.Implementation
             catch (Exception ec)
             {
                 Helper.Log(LogLevel.Error, ec);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ec);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ec);
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.GetProcessTemplateOfProject()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProcessTemplateOfProject()");
             return operationResult;
         }
 
@@ -702,7 +702,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <remarks>Not yet optimized for network failures</remarks>
         public OperationResult GetProjectCollectionList(Uri serverUri, ICredentials credentials, string accessToken)
         {
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.GetProjectCollectionList(): serverUri(" + (serverUri?.ToString()) + ")");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.GetProjectCollectionList(): serverUri(" + (serverUri?.ToString()) + ")");
             TfsConfigurationServer tcs = null;
             OperationResult operationResult = null;
             try
@@ -730,7 +730,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                 }
                 CatalogNode treeStructure = tcs.CatalogNode;
-                Helper.Log(LogLevel.VerboseLog, "Connected to Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                Helper.Log(LogLevel.Debug, "Connected to Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                 ReadOnlyCollection<CatalogNode> collectionNodes = treeStructure.QueryChildren(new Guid[] { CatalogResourceTypes.ProjectCollection }, false, CatalogQueryOptions.None);
 
                 CatalogNode collectionNode = null;
@@ -742,14 +742,14 @@ namespace Integration.TFS.TFS2017.Implementation
                     // Each collection's InstanceId property is parsed as a Guid. A missing or
                     // malformed value throws and turns the whole call into an Error result.
                     collectionList[i] = new ProjectCollectionNode(collectionNode.Resource.DisplayName, collectionNode.Resource.Description, new Guid(collectionNode.Resource.Properties["InstanceId"]));
-                    Helper.Log(LogLevel.VerboseLog, string.Format("== '{0}' Collection Listing ==", collectionList[i].Name));
+                    Helper.Log(LogLevel.Debug, string.Format("== '{0}' Collection Listing ==", collectionList[i].Name));
                 }
                 operationResult = new OperationResult(OperationStatusTypes.Success, collectionList);
             }
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             finally
             {
@@ -760,36 +760,36 @@ namespace Integration.TFS.TFS2017.Implementation
                 {
                     try
                     {
-                        Helper.Log(LogLevel.VerboseLog, "Flushing Services from Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                        Helper.Log(LogLevel.Debug, "Flushing Services from Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                         tcs.FlushServices();
                     }
                     catch (Exception ex)
                     {
-                        Helper.Log(LogLevel.VerboseLog, ex);
+                        Helper.Log(LogLevel.Debug, ex);
                     }
 
                     try
                     {
-                        Helper.Log(LogLevel.VerboseLog, "Disconnecting Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                        Helper.Log(LogLevel.Debug, "Disconnecting Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                         tcs.Disconnect();
                     }
                     catch (Exception ex)
                     {
-                        Helper.Log(LogLevel.VerboseLog, ex);
+                        Helper.Log(LogLevel.Debug, ex);
                     }
 
                     try
                     {
-                        Helper.Log(LogLevel.VerboseLog, "Disposing Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                        Helper.Log(LogLevel.Debug, "Disposing Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                         tcs.Dispose();
                     }
                     catch (Exception ex)
                     {
-                        Helper.Log(LogLevel.VerboseLog, ex);
+                        Helper.Log(LogLevel.Debug, ex);
                     }
                 }
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.GetProjectCollectionList()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProjectCollectionList()");
             return operationResult;
         }
 
@@ -805,7 +805,7 @@ namespace Integration.TFS.TFS2017.Implementation
         public OperationResult GetProjectList(Uri serverUri, string collectionName, Guid projectCollectionGuid, ICredentials credentials, string accessToken, bool onlyGit, bool isTargetTeamProject = false)
         {
             OperationResult operationResult = null;
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.GetProjectList(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + ")");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.GetProjectList(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + ")");
             // Null credentials select the REST path with the OAuth token. Credentials with an
             // empty token select the object-model path. When both credentials and a token are
             // supplied, neither branch runs and the result is null.
@@ -820,7 +820,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     var url = serverUri.ToString();
                     url = VstsHandler.GetServerCompatibleUrl(url, collectionName);
                     var urls = new Uri(url);
-                    Helper.Log(LogLevel.VerboseLog, "url: " + urls);
+                    Helper.Log(LogLevel.Debug, "url: " + urls);
                     var vssToken = new VssOAuthAccessTokenCredential(accessToken);
                     var teamProjectClient = new Microsoft.TeamFoundation.Core.WebApi.ProjectHttpClient(urls, vssToken);
 
@@ -847,7 +847,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     // loop so long as the last request returned any projects
                     while (teams != null && teams.Any());
 
-                    Helper.Log(LogLevel.VerboseLog, "iteration: " + iteration);
+                    Helper.Log(LogLevel.Debug, "iteration: " + iteration);
                     var getProjects = new List<Task<Microsoft.TeamFoundation.Core.WebApi.TeamProject>>();
                     foreach (TeamProjectReference teamProjectReference in teamProjectReferences)
                     {
@@ -887,7 +887,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 catch (AggregateException e)
                 {
                     Helper.Log(LogLevel.Error, e);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, null, e);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
                 }
             }
             else if (string.IsNullOrEmpty(accessToken))
@@ -933,14 +933,14 @@ namespace Integration.TFS.TFS2017.Implementation
                         var sid = infos[i].Uri.Substring(infos[i].Uri.LastIndexOf('/') + 1);
                         var ProjGuid = new Guid(sid);
                         projects[i] = new TFSProjectInfo(infos[i].Uri, infos[i].Name, infos[i].Status.ToString(), string.Empty, isGit,ProjGuid);
-                        Helper.Log(LogLevel.VerboseLog, string.Format("Project# {0}: {1}", (i + 1), projects[i].Name));
+                        Helper.Log(LogLevel.Debug, string.Format("Project# {0}: {1}", (i + 1), projects[i].Name));
                     }
                     operationResult = new OperationResult(OperationStatusTypes.Success, projects);
                 }
                 catch (Exception ec)
                 {
                     Helper.Log(LogLevel.Error, ec);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, null, ec);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, null, ec);
                 }
                 finally
                 {
@@ -950,35 +950,35 @@ namespace Integration.TFS.TFS2017.Implementation
                     {
                         try
                         {
-                            Helper.Log(LogLevel.VerboseLog, "Flushing Services from Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                            Helper.Log(LogLevel.Debug, "Flushing Services from Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                             tcs.FlushServices();
                         }
                         catch (Exception ex)
                         {
-                            Helper.Log(LogLevel.VerboseLog, ex);
+                            Helper.Log(LogLevel.Debug, ex);
                         }
                         try
                         {
-                            Helper.Log(LogLevel.VerboseLog, "Disconnecting Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                            Helper.Log(LogLevel.Debug, "Disconnecting Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                             tcs.Disconnect();
                         }
                         catch (Exception ex)
                         {
-                            Helper.Log(LogLevel.VerboseLog, ex);
+                            Helper.Log(LogLevel.Debug, ex);
                         }
                         try
                         {
-                            Helper.Log(LogLevel.VerboseLog, "Disposing Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                            Helper.Log(LogLevel.Debug, "Disposing Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                             tcs.Dispose();
                         }
                         catch (Exception ex)
                         {
-                            Helper.Log(LogLevel.VerboseLog, ex);
+                            Helper.Log(LogLevel.Debug, ex);
                         }
                     }
                 }
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.GetProjectList()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProjectList()");
             return operationResult;
         }
 
@@ -1066,7 +1066,7 @@ namespace Integration.TFS.TFS2017.Implementation
         public OperationResult GetTeams(Uri serverUri, string collectionName, Guid projectCollectionGuid, string projectUri, ICredentials credentials, string projectName = null, string accessToken = null)
         {
             OperationResult operationResult = null;
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.GetTeams(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + ")), projectUri(" + (projectUri?.ToString()) + ")");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.GetTeams(): serverUri(" + (serverUri?.ToString()) + "), projectCollectionGuid(" + projectCollectionGuid.ToString() + ")), projectUri(" + (projectUri?.ToString()) + ")");
             TfsTeamCollection teamsCollection = new TfsTeamCollection();
             if (credentials == null)
             {
@@ -1078,7 +1078,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     var url = serverUri.ToString();
                     url = VstsHandler.GetServerCompatibleUrl(url, collectionName);
                     var urls = new Uri(url);
-                    Helper.Log(LogLevel.VerboseLog, "url: " + urls);
+                    Helper.Log(LogLevel.Debug, "url: " + urls);
                     var vssToken = new VssOAuthAccessTokenCredential(accessToken);
                     // The project identifier passed to the REST calls is the last non-empty
                     // segment of projectUri.
@@ -1150,7 +1150,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 catch (AggregateException ae)
                 {
                     Helper.Log(LogLevel.Error, ae);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, null, ae);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, null, ae);
                 }
                 
             }
@@ -1213,7 +1213,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 catch (Exception ec)
                 {
                     Helper.Log(LogLevel.Error, ec);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, null, ec);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, null, ec);
                 }
                 finally
                 {
@@ -1221,37 +1221,37 @@ namespace Integration.TFS.TFS2017.Implementation
                     {
                         try
                         {
-                            Helper.Log(LogLevel.VerboseLog, "Flushing Services from Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                            Helper.Log(LogLevel.Debug, "Flushing Services from Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                             tcs.FlushServices();
                         }
                         catch (Exception ex)
                         {
-                            Helper.Log(LogLevel.VerboseLog, ex);
+                            Helper.Log(LogLevel.Debug, ex);
                         }
 
                         try
                         {
-                            Helper.Log(LogLevel.VerboseLog, "Disconnecting Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                            Helper.Log(LogLevel.Debug, "Disconnecting Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                             tcs.Disconnect();
                         }
                         catch (Exception ex)
                         {
-                            Helper.Log(LogLevel.VerboseLog, ex);
+                            Helper.Log(LogLevel.Debug, ex);
                         }
 
                         try
                         {
-                            Helper.Log(LogLevel.VerboseLog, "Disposing Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
+                            Helper.Log(LogLevel.Debug, "Disposing Configuration Server: Instance Id(" + tcs.InstanceId.ToString() + "), Cached Instance Id(" + tcs.CachedInstanceId.ToString() + ")");
                             tcs.Dispose();
                         }
                         catch (Exception ex)
                         {
-                            Helper.Log(LogLevel.VerboseLog, ex);
+                            Helper.Log(LogLevel.Debug, ex);
                         }
                     }
                 }
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.GetTeams()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.GetTeams()");
             return operationResult;
         }
 
@@ -1262,7 +1262,7 @@ namespace Integration.TFS.TFS2017.Implementation
         public void SetLoggerInstance(ILogger logger)
         {
             Helper.Logger = logger;
-            Helper.Log(LogLevel.Information, "TFS 2017 Api is running.");
+            Helper.Log(LogLevel.Info, "TFS 2017 Api is running.");
         }
 
         /// <summary>
@@ -1277,7 +1277,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </returns>
         public OperationResult ValidateCredentials(Uri serverUri, ICredentials credentials, string accessToken)
         {
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.ValidateCredentials()");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.ValidateCredentials()");
             OperationResult operationResult = null;
             TfsConfigurationServer tcs = null;
             try
@@ -1309,19 +1309,19 @@ namespace Integration.TFS.TFS2017.Implementation
                 CatalogNode catalogTree = tcs.CatalogNode;
                 
                 if (catalogTree == null)
-                    operationResult = new OperationResult(OperationStatusTypes.Error, "Authentication failed: Unknown error occured.");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, "Authentication failed: Unknown error occured.");
                 else
                     operationResult = OperationResult.SuccessWithNoMessage;
             }
             catch (Microsoft.TeamFoundation.TeamFoundationServerInvalidResponseException ee)
             {
                 Helper.Log(LogLevel.Error, ee);
-                operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.ConnectionFailed, null);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.ConnectionFailed, null);
             }
             catch (Exception ec)
             {
                 Helper.Log(LogLevel.Error, ec);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ec);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ec);
             }
             finally
             {
@@ -1333,7 +1333,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                     catch (Exception ex)
                     {
-                        Helper.Log(LogLevel.VerboseLog, ex);
+                        Helper.Log(LogLevel.Debug, ex);
                     }
 
                     try
@@ -1342,7 +1342,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                     catch (Exception ex)
                     {
-                        Helper.Log(LogLevel.VerboseLog, ex);
+                        Helper.Log(LogLevel.Debug, ex);
                     }
                     try
                     {
@@ -1350,11 +1350,11 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                     catch (Exception ex)
                     {
-                        Helper.Log(LogLevel.VerboseLog, ex);
+                        Helper.Log(LogLevel.Debug, ex);
                     }
                 }
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.ValidateCredentials()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.ValidateCredentials()");
             return operationResult;
         }
 
@@ -1367,7 +1367,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns>Returns true if the credentials provided is of the service account, false otherwise.</returns>
         public bool ValidateUserServer(Uri serverUri, ICredentials credentials, string accessToken)
         {
-            Helper.Log(LogLevel.VerboseLog, "Start - TFSUtility.ValidateUserServer()");
+            Helper.Log(LogLevel.Debug, "Start - TFSUtility.ValidateUserServer()");
             bool isVsoCredentials = false;
             try
             {
@@ -1377,7 +1377,7 @@ namespace Integration.TFS.TFS2017.Implementation
             {
                 DebugLogger.LogError(ec);
             }
-            Helper.Log(LogLevel.VerboseLog, "End - TFSUtility.ValidateUserServer()");
+            Helper.Log(LogLevel.Debug, "End - TFSUtility.ValidateUserServer()");
             return isVsoCredentials;
         }
 

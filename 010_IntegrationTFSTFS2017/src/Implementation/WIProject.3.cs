@@ -532,11 +532,11 @@ namespace Integration.TFS.TFS2017.Implementation
         }
         public IList<IWorkItem> GetItems(string wiType)
         {
-            Helper.Log(LogLevel.Trace, "Start - WIProject.GetItems():wiType(" + wiType + ")");
+            Helper.Log(LogLevel.Debug, "Start - WIProject.GetItems():wiType(" + wiType + ")");
 
             Helper.IsNull(wiType);
             WorkItemCollection workItems = null;
-            Helper.Log(LogLevel.Trace, "Project ID: " + _project.Guid.ToString());
+            Helper.Log(LogLevel.Debug, "Project ID: " + _project.Guid.ToString());
 
             try
             {
@@ -590,7 +590,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 
             }
 
-            Helper.Log(LogLevel.Trace, "End - WIProject.GetItems()");
+            Helper.Log(LogLevel.Debug, "End - WIProject.GetItems()");
             return items;
         }
 

@@ -547,7 +547,7 @@ namespace Integration.TFS.TFS2017.Implementation
             // check for null.
             if (testCaseIds == null || testCaseIds.Count == 0)
             {
-                Helper.Log(LogLevel.Warning, "DetailsFromTestProject(): null testCaseIds");
+                Helper.Log(LogLevel.Warn, "DetailsFromTestProject(): null testCaseIds");
                 return null;
             }
 
@@ -722,7 +722,7 @@ namespace Integration.TFS.TFS2017.Implementation
             // Null or empty input returns null, as in GetTestCaseDetailsFromTestProject.
             if (wiIDs == null || wiIDs.Count == 0)
             {
-                Helper.Log(LogLevel.Warning, "GetSharedStepsDetailFromTestProject(): null workitem IDs");
+                Helper.Log(LogLevel.Warn, "GetSharedStepsDetailFromTestProject(): null workitem IDs");
                 return null;
             }
             TestCaseDetailedCollection detailedCollection = new TestCaseDetailedCollection();

@@ -607,7 +607,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns></returns>
         public OperationResult GetWorkItemsByQuery(int[] ids, int[] revisions, string queryString, bool skipOfflineVersion)
         {
-            OperationResult outputOperation = new OperationResult(OperationStatusTypes.Error);
+            OperationResult outputOperation = new OperationResult(OperationStatusTypes.Failed);
             List<IWorkItem> converted = null;
             // Missing ids, missing revisions or an empty query string give an Error result with no
             // exception attached.
@@ -624,7 +624,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception ex)
                 {
-                    outputOperation = new OperationResult(OperationStatusTypes.Error, null, ex);
+                    outputOperation = new OperationResult(OperationStatusTypes.Failed, null, ex);
                     Helper.Log(LogLevel.Error, ex);
                 }
             }
@@ -735,7 +735,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns></returns>
         public OperationResult GetWorkItemsByQuery(int[] ids, string queryString, bool skipOfflineVersion)
         {
-            OperationResult outputOperation = new OperationResult(OperationStatusTypes.Error);
+            OperationResult outputOperation = new OperationResult(OperationStatusTypes.Failed);
             List<IWorkItem> converted = null;
 
             if (ids != null && ids.Length > 0 && !string.IsNullOrEmpty(queryString))
@@ -751,7 +751,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 catch (Exception ex)
                 {
                     Helper.Log(LogLevel.Error, ex);
-                    outputOperation = new OperationResult(OperationStatusTypes.Error, null, ex);
+                    outputOperation = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 }
             }
 
@@ -766,7 +766,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns></returns>
         public OperationResult GetWorkItemsByQuery(int[] ids, string queryString, DateTime asof, bool skipOfflineVersion, bool shouldGetUpdateID = true, bool useCacheUpdates = true, bool callFromBaseline = false)
         {
-            OperationResult outputOperation = new OperationResult(OperationStatusTypes.Error);
+            OperationResult outputOperation = new OperationResult(OperationStatusTypes.Failed);
             List<IWorkItem> converted = null;
 
             if (ids != null && ids.Length > 0 && !string.IsNullOrEmpty(queryString))
@@ -785,7 +785,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                     catch (Exception ex)
                     {
-                        outputOperation = new OperationResult(OperationStatusTypes.Error, null, ex);
+                        outputOperation = new OperationResult(OperationStatusTypes.Failed, null, ex);
                         Helper.Log(LogLevel.Error, ex);
                     }
                 }

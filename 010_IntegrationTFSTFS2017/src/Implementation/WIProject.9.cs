@@ -65,7 +65,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 DebugLogger.LogError(ex);
             }
             return result;
@@ -124,7 +124,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         public OperationResult CreateTestCaseStep(Int32 wiId, List<TestCasesStep> testCasesSteps)
         {
-            OperationResult loresult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult loresult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 var testCase = TestManagementProject.TestCases.Find(wiId);

@@ -104,7 +104,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
                     DebugLogger.LogDebug("From path cannot be root '$/" + data.ProjectName + "'");
                     DebugLogger.LogEnd("TfvcRapidSc", "CopyFolderCore");
 
-                    result = new OperationResult(OperationStatusTypes.Error, "From path cannot be root '$/" + data.ProjectName + "'");
+                    result = new OperationResult(OperationStatusTypes.Failed, "From path cannot be root '$/" + data.ProjectName + "'");
                     return result;
                 }
 
@@ -203,7 +203,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "CopyFolderCore");
@@ -263,7 +263,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd("TfvcRapidSc", "GetFileStructure");
             return result;
@@ -330,7 +330,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "AddFile");
@@ -399,7 +399,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "UpdateFile");
@@ -449,7 +449,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "RenameFile");
@@ -496,7 +496,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "DeleteFile");
@@ -530,7 +530,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "MoveFile");
@@ -563,7 +563,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "CopyFile");
@@ -586,7 +586,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
 
                 if (item == null)
                 {
-                    result = new OperationResult(OperationStatusTypes.Exception, "Item not found at path " + data.ServerPath);
+                    result = new OperationResult(OperationStatusTypes.Failed, "Item not found at path " + data.ServerPath);
                 }
                 else
                 {
@@ -600,7 +600,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "GetFile");
@@ -623,13 +623,13 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
 
                 if (tfvcItem == null)
                 {
-                    result = new OperationResult(OperationStatusTypes.Exception, "Item not found at path " + data.ServerPath);
+                    result = new OperationResult(OperationStatusTypes.Failed, "Item not found at path " + data.ServerPath);
                 }
                 else
                 {
                     if (!tfvcItem.IsFolder)
                     {
-                        result = new OperationResult(OperationStatusTypes.Exception, "Folder not found at path " + data.ServerPath);
+                        result = new OperationResult(OperationStatusTypes.Failed, "Folder not found at path " + data.ServerPath);
                     }
                     else
                     {
@@ -641,7 +641,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "GetFolder");
@@ -686,7 +686,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "AddFolder");
@@ -734,7 +734,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "RenameFolder");
@@ -784,7 +784,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "DeleteFolder");
@@ -815,7 +815,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "MoveFolder");
@@ -838,7 +838,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                result = new OperationResult(OperationStatusTypes.Exception, null, e);
+                result = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             DebugLogger.LogEnd("TfvcRapidSc", "CopyFolder");
