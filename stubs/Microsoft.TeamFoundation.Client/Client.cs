@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using AzureDevOpsStandIn;
 using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.Framework.Common;
+using Microsoft.VisualStudio.Services.Common;
 
 [assembly: InternalsVisibleTo("Microsoft.TeamFoundation.WorkItemTracking.Client")]
 [assembly: InternalsVisibleTo("Microsoft.TeamFoundation.VersionControl.Client")]
@@ -41,12 +42,14 @@ namespace Microsoft.TeamFoundation.Client
         public void EnsureAuthenticated()
         {
             if (user != null) return;
-            var c = TokenCredential ?? credentials?.GetCredential(Uri, "Basic");
-            var u = c == null ? null : Store.Authenticate(c.UserName, c.Password, c.Domain) ?? Store.AuthenticateToken(c.Password);
+            UserRecord u = null;
+            if (ClientCredentials != null) try { u = ClientCredentials.Authenticate(Store, Uri); } catch (VssUnauthorizedException) { }
+            else { var c = credentials?.GetCredential(Uri, "Basic"); u = c == null ? null : Store.Authenticate(c.UserName, c.Password, c.Domain); }
             user = u ?? throw new TeamFoundationServerUnauthorizedException("TF30063: You are not authorized to access " + Uri + ".");
         }
-        /// <summary>Set by the credential classes of the REST stubs (VssCredentials.OM.cs).</summary>
-        internal NetworkCredential TokenCredential;
+        VssCredentials clientCredentials;
+        /// <summary>Credentials of the newer client style; when set they are used instead of Credentials.</summary>
+        public VssCredentials ClientCredentials { get => clientCredentials; set { clientCredentials = value; user = null; } }
 
         public T GetService<T>() => (T)GetService(typeof(T));
         /// <summary>One instance per service type, made by its class's constructor taking this connection.</summary>
@@ -73,6 +76,7 @@ namespace Microsoft.TeamFoundation.Client
     {
         public TfsTeamProjectCollection(Uri uri) : this(uri, CredentialCache.DefaultCredentials) { }
         public TfsTeamProjectCollection(Uri uri, ICredentials creds) : base(uri, creds) { }
+        public TfsTeamProjectCollection(Uri uri, VssCredentials creds) : base(uri, null) { ClientCredentials = creds; }
         internal CollectionRecord Collection => Store.FindCollection(Uri);
         public override Guid InstanceId => Collection?.Id ?? Guid.Empty;
         public string DisplayName => Collection?.Name;
@@ -91,7 +95,7 @@ namespace Microsoft.TeamFoundation.Client
         public TfsTeamProjectCollection GetTeamProjectCollection(Guid id)
         {
             var c = Store.Collections.FirstOrDefault(x => x.Id == id) ?? throw new TeamFoundationServerException("TF31002: project collection " + id + " not found.");
-            return new TfsTeamProjectCollection(new Uri(Uri.ToString().TrimEnd('/') + "/" + c.Name), Credentials) { TokenCredential = TokenCredential };
+            return new TfsTeamProjectCollection(new Uri(Uri.ToString().TrimEnd('/') + "/" + c.Name), Credentials) { ClientCredentials = ClientCredentials };
         }
     }
 

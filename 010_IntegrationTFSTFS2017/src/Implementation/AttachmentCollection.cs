@@ -5,7 +5,6 @@ namespace Integration.TFS.TFS2017.Implementation
 {
     using System.Collections;
     using System.IO;
-    using Microsoft.TeamFoundation.WorkItemTracking.Common;
     using Torrarix.TfsClients.Api;
     using torneTo.Web.Common;
     using System.Net;

@@ -7,8 +7,6 @@ using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
 using torneTo.Web.Common;
 using Torrarix.TfsClients.Api;
-using Microsoft.TeamFoundation.WorkItemTracking.Common;
-using Microsoft.TeamFoundation.Common;
 using Microsoft.VisualStudio.Services.Identity;
 
 namespace Integration.TFS.TFS2017.Implementation

@@ -1,4 +1,3 @@
-using torneTo.Framework;
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.Framework.Client;

@@ -9,12 +9,7 @@ using Integration.TFS;
 using Microsoft.TeamFoundation.TestManagement.Client;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.Entities.ExecutionBuilds;
-using torneTo.Web.Common.Entities.SharedSteps;
 using torneTo.Web.Common.Entities.TestCases;
-using torneTo.Web.Common.Entities.TestPlans;
-using torneTo.Web.Common.Entities.TestRuns;
-using torneTo.Web.Common.Entities.TestSuites;
 using TestCaseResult = Microsoft.TeamFoundation.TestManagement.WebApi.TestCaseResult;
 using TestOutcome = Microsoft.TeamFoundation.TestManagement.WebApi.TestOutcome;
 

@@ -1,6 +1,5 @@
 using Integration.TFS.Utility;
 using torneTo.Web.Common;
-using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.Core.WebApi;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.VisualStudio.Services.Common;

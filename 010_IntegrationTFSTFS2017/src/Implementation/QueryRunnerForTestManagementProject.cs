@@ -1,8 +1,6 @@
-using Integration.TFS.TFS2017.Interface;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.TestCases;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.TestManagement.Client;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.TeamFoundation.VersionControl.Client;

@@ -6,9 +6,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using torneTo.Web.Common;
-using Integration.Common;
 using TestManagement = Microsoft.TeamFoundation.TestManagement.Client;
-using Integration.TFSApi.TFSRepository.TorraRixClientProxy;
 
 using Microsoft.TeamFoundation.Core.WebApi;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
@@ -18,11 +16,9 @@ using Microsoft.VisualStudio.Services.Client;
 using Microsoft.VisualStudio.Services.WebApi;
 using Newtonsoft.Json.Linq;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
-using Integration.TFS.TFS2017.TorraRixClientProxy;
 using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi;
 using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.Models;
 using Microsoft.TeamFoundation.Client;
-using Integration.TFSApi.TFSRepository;
 using Microsoft.TeamFoundation.VersionControl.Client;
 
 namespace Integration.TFS.TFS2017.Implementation

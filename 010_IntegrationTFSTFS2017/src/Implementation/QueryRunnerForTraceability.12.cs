@@ -5,7 +5,6 @@ using torneTo.Web.Common;
 using Torrarix.TfsClients.Api;
 using System.Collections.Generic;
 using System.Data;
-using torneTo.Web.Common.TFS;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.TeamFoundation.TestManagement.Client;
 

@@ -1,7 +1,6 @@
 namespace Integration.TFS.TFS2017.Implementation
 {
     using Torrarix.TfsClients.Api;
-    using global::TFSApi;
     using torneTo.Web.Common;
     using Microsoft.TeamFoundation.WorkItemTracking.Client;
     using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Text;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
-using Microsoft.TeamFoundation.ProjectManagement.WebApi;
 using System.Text.RegularExpressions;
 using System.Net;
 using System.Net.Http;
@@ -16,7 +15,6 @@ using System.Web;
 
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using Integration.TFS.Traceability;
 using Integration.Mongo;
 using Microsoft.VisualStudio.Services.Client;
 using Microsoft.VisualStudio.Services.Common;

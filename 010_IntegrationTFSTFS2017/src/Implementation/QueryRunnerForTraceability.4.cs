@@ -1,5 +1,3 @@
-using Integration.TFS.TFS;
-using Integration.TFS.Util;
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models;

@@ -8,7 +8,6 @@ using Microsoft.TeamFoundation.TestManagement.WebApi;
 using torneTo.Web.Common;
 using System.Data;
 using Microsoft.TeamFoundation.Core.WebApi;
-using Microsoft.VisualStudio.Services.Client.Interactive;
 using Microsoft.VisualStudio.Services.Common;
 using Microsoft.VisualStudio.Services.WebApi;
 using Microsoft.VisualStudio.Services.WebApi.Patch;

@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
-using Microsoft.TeamFoundation.WorkItemTracking.Common;
 using Microsoft.VisualStudio.Services.Common;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Torrarix.TfsClients.Api;
-using Torrarix.TfsClients.Api.Implementation;
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.TestManagement.WebApi;

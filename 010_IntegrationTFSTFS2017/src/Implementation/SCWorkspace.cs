@@ -1,15 +1,10 @@
-using Torrarix.TFSLib;
 using Torrarix.TfsClients.Api;
-using Torrarix.TfsClients.Implementation.TFS2017.Utility;
-using torneTo.Application.Logger.Implementation.ReflectionUtil;
 using torneTo.Web.Common;
-using Integration.TFS.Implementation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using TFSWrapper.Logger.Aspect;
 
 namespace Integration.TFS.TFS2017.Implementation
 {

@@ -1,6 +1,5 @@
 using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Constants;
 using torneTo.Web.Common.Entities;
 using Integration.TFS;
 using Integration.TFS.Utility;

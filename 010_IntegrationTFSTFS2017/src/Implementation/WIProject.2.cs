@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using Integration.TFS.Utility;
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation;
-using Microsoft.TeamFoundation.Common;
 using System.Threading.Tasks;
 using Microsoft.VisualStudio.Services.Client;
 using System.Linq;

@@ -12,10 +12,8 @@ using torneTo.Web.Common.Entities.RevisionLink;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
-using Integration.Mongo.RevisionLink;
 using Integration.TFS.TFS2017.Classes;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models;
-using Integration.Mongo.WitsApp;
 using WorkItem = Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem;
 
 

@@ -8,7 +8,6 @@ using Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TFSApi;
 using TestPoint = Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.TestPoint;
 using TestSuite = Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.TestSuite;
 

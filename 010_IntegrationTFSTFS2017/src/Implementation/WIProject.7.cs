@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using Torrarix.TfsClients.Api.TestRuns;
 
 namespace Integration.TFS.TFS2017.Implementation
 {

@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using System.Xml;
 using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
-using Integration.TFS.TFS2017.Core;
 using WorkItemType = Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemType;
 using FormLayout = Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.Models.FormLayout;
 

@@ -1,7 +1,6 @@
 using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
 using Integration.Mongo;
-using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
 using System;
