@@ -6,7 +6,6 @@ using Torrarix.TfsClients.Api;
 using torneTo.Web.Persistence.Interfaces;
 using torneTo.Web.Common;
 
-using TFSApi.Common;
 using torneTo.Web.Persistence.Implementation.Mongo;
 using Integration.Mongo.RevisionLink;
 using torneTo.Web.Common.Entities.RevisionLink;
@@ -132,7 +131,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "AddPackage");
@@ -152,7 +151,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfVersionControl);
+                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                             this.mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(relServerPath);
                             OperationResult opResult = null;
@@ -176,7 +175,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "DelePackage");
@@ -197,7 +196,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         // Proceed with Source Control
                         Task.Factory.StartNew(() =>
                         {
-                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfVersionControl);
+                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(!String.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                             this.mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(oldServerPath);
                             this.mRapidScData.NewServerPath = GetTfsVcCompatibleServerPath(newServerPath);
@@ -223,7 +222,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "RenamePackage");
@@ -248,7 +247,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("VariantManagementPersistence", "UpdatePackage");
             return operationResult;
@@ -276,7 +275,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("VariantManagementPersistence", "UpdatePackage");
             return operationResult;
@@ -303,7 +302,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "SaveAsVersionPackage");
@@ -342,7 +341,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "CreateLinkFromPackageToPackage");
@@ -378,7 +377,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "RemoveLinkFromPackageToPackage");
@@ -415,7 +414,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementPersistence", "UpdateLinkFromPackageToPackage");
@@ -467,7 +466,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                             bool isGitBasedSourceControl = !String.IsNullOrEmpty(this.mRapidScData.GITRepoName);
 
-                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(isGitBasedSourceControl ? RapidSourceControlTypes.Git : RapidSourceControlTypes.TfVersionControl);
+                            IRapidSourceControl rapidSourceControl = RapidSourceControlFactory.GetInstance(isGitBasedSourceControl ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                             string vmSourceControlFileContent = String.Empty;
                             if (!IsEncryptionEnabled.GetValueOrDefault())
@@ -509,7 +508,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         catch (Exception ex)
                         {
                             DebugLogger.LogError(ex);
-                            result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                            result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                         }
                     }, 
                     CancellationToken.None, TaskCreationOptions.None, mSourceControlTasksScheduler);

@@ -1,23 +1,18 @@
-using Torrarix.Mongo;
 using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.SourceControl.WebApi;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.TeamFoundation.VersionControl.Client;
-using Microsoft.TeamFoundation.VersionControl.Common;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models;
 using Microsoft.VisualStudio.Services.Common;
 using Microsoft.VisualStudio.Services.OAuth;
-using Microsoft.VisualStudio.Services.Profile;
 using Microsoft.VisualStudio.Services.WebApi;
 using Microsoft.VisualStudio.Services.WebApi.Patch;
 using Microsoft.VisualStudio.Services.WebApi.Patch.Json;
-using Microsoft.VisualStudio.TestManagement.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -532,11 +527,11 @@ namespace Integration.TFS.TFS2017.Implementation
         }
         public IList<IWorkItem> GetItems(string wiType)
         {
-            Helper.Log(LogLevel.Trace, "Start - WIProject.GetItems():wiType(" + wiType + ")");
+            Helper.Log(LogLevel.Debug, "Start - WIProject.GetItems():wiType(" + wiType + ")");
 
             Helper.IsNull(wiType);
             WorkItemCollection workItems = null;
-            Helper.Log(LogLevel.Trace, "Project ID: " + _project.Guid.ToString());
+            Helper.Log(LogLevel.Debug, "Project ID: " + _project.Guid.ToString());
 
             try
             {
@@ -590,7 +585,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 
             }
 
-            Helper.Log(LogLevel.Trace, "End - WIProject.GetItems()");
+            Helper.Log(LogLevel.Debug, "End - WIProject.GetItems()");
             return items;
         }
 
