@@ -7,9 +7,9 @@ ROOT=$(cd "$(dirname "$0")" && pwd)
 RUN="$ROOT/.run"
 UI_PORT=${UI_PORT:-8080}
 SERVICES_PORT=${SERVICES_PORT:-8081}
-UI_FCGI=9080
-SERVICES_FCGI=9081
-REDIS_PORT=6379
+UI_FCGI=$((UI_PORT + 1000))
+SERVICES_FCGI=$((SERVICES_PORT + 1000))
+REDIS_PORT=${REDIS_PORT:-6379}
 export MONO_IOMAP=all
 
 stop() {
@@ -19,7 +19,6 @@ stop() {
     case "$p" in *nginx.pid) ;; *) kill "$(cat "$p")" 2>/dev/null ;; esac
     rm -f "$p"
   done
-  redis-cli -p $REDIS_PORT shutdown nosave >/dev/null 2>&1 || true
 }
 
 if [ "${1:-}" = stop ]; then stop; echo "stopped"; exit 0; fi
