@@ -9,12 +9,7 @@ using Integration.TFS;
 using Microsoft.TeamFoundation.TestManagement.Client;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.Entities.ExecutionBuilds;
-using torneTo.Web.Common.Entities.SharedSteps;
 using torneTo.Web.Common.Entities.TestCases;
-using torneTo.Web.Common.Entities.TestPlans;
-using torneTo.Web.Common.Entities.TestRuns;
-using torneTo.Web.Common.Entities.TestSuites;
 using TestCaseResult = Microsoft.TeamFoundation.TestManagement.WebApi.TestCaseResult;
 using TestOutcome = Microsoft.TeamFoundation.TestManagement.WebApi.TestOutcome;
 
@@ -113,7 +108,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception exp)
                 {
-                    Helper.Log(LogLevel.DEBUG, exp);
+                    Helper.Log(LogLevel.Debug, exp);
                 }
             }
 
@@ -342,7 +337,7 @@ namespace Integration.TFS.TFS2017.Implementation
             st.Stop();
             // Elapsed.Minutes wraps at 60, so a run longer than an hour is reported without its
             // hours.
-            Helper.Log(LogLevel.BENCHMARK,
+            Helper.Log(LogLevel.Debug,
                 $"Time taken to GetTestResultFromWebApiUsingTestSuite is {st.Elapsed.Minutes}:{st.Elapsed.Seconds}:{st.Elapsed.Milliseconds} min:secs:mil ");
             DebugLogger.LogInfo("QueryRunnerForTestManagementProject.GetTestResultFromWebApiUsingTestSuite() End");
             return testCaseDetailedCol;
@@ -619,7 +614,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception exp)
             {
-                Helper.Log(LogLevel.DEBUG, exp);
+                Helper.Log(LogLevel.Debug, exp);
             }
 
             return testCaseResultCol;
@@ -663,7 +658,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception exp)
             {
-                Helper.Log(LogLevel.DEBUG, exp);
+                Helper.Log(LogLevel.Debug, exp);
             }
 
             st.Stop();
@@ -706,7 +701,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception exp)
             {
-                Helper.Log(LogLevel.DEBUG, exp);
+                Helper.Log(LogLevel.Debug, exp);
             }
 
             st.Stop();

@@ -1,15 +1,10 @@
-using Torrarix.TFSLib;
 using Torrarix.TfsClients.Api;
-using Torrarix.TfsClients.Implementation.TFS2017.Utility;
-using torneTo.Application.Logger.Implementation.ReflectionUtil;
 using torneTo.Web.Common;
-using Integration.TFS.Implementation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using TFSWrapper.Logger.Aspect;
 
 namespace Integration.TFS.TFS2017.Implementation
 {
@@ -74,7 +69,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
     public OperationResult Get(string itemPath, bool isFile, string changeSetVersion)
     {
-      OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+      OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
       try
       {
         int csVersion;
@@ -111,7 +106,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -124,7 +119,7 @@ namespace Integration.TFS.TFS2017.Implementation
       if (!isFile &&
         string.Compare(itemPath, mWorkingFolder, StringComparison.CurrentCultureIgnoreCase) == 0)
       {
-        return new OperationResult(OperationStatusTypes.InvalidInput,
+        return new OperationResult(OperationStatusTypes.Failed,
           "Operation not allowed on root, please specify the sub directory.");
       }
       try
@@ -176,7 +171,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        return new OperationResult(OperationStatusTypes.Failure, null, e);
+        return new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return GetOperationResult(getStatus);
     }
@@ -214,7 +209,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -259,7 +254,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -780,7 +775,7 @@ namespace Integration.TFS.TFS2017.Implementation
       catch (Exception e)
       {
         Helper.Log(LogLevel.Error, e);
-        operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+        operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
       }
       return operationResult;
     }
@@ -1096,7 +1091,7 @@ namespace Integration.TFS.TFS2017.Implementation
     {
       if (getStatus == null)
       {
-        return new OperationResult(OperationStatusTypes.Failure);
+        return new OperationResult(OperationStatusTypes.Failed);
       }
       // Success is the default; any failure switches the whole result to Failure and joins every
       // failure message, one per line.
@@ -1104,7 +1099,7 @@ namespace Integration.TFS.TFS2017.Implementation
       Microsoft.TeamFoundation.VersionControl.Client.Failure[] failures = getStatus.GetFailures();
       if (failures != null && failures.Length > 0)
       {
-        operationResult = new OperationResult(OperationStatusTypes.Failure);
+        operationResult = new OperationResult(OperationStatusTypes.Failed);
         StringBuilder sbErrMesages = new StringBuilder();
         for (int i = 0; i < failures.Length; i++)
         {
