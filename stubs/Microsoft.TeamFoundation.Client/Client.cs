@@ -197,7 +197,12 @@ namespace Microsoft.TeamFoundation.Framework.Client
         public bool IsActive => true;
         public bool IsContainer => User.IsGroup;
         public IdentityDescriptor Descriptor => new IdentityDescriptor(User.IsGroup ? "Microsoft.TeamFoundation.Identity" : "System.Security.Principal.WindowsIdentity", User.Id.ToString());
-        public object GetProperty(string name) => name == "Mail" || name == "Account" ? (name == "Mail" ? User.Email : (object)User.Account) : null;
+        public int UniqueUserId => 0;
+        public object GetProperty(string name) => name == "Mail" ? User.Email : name == "Account" ? User.Account : name == "Domain" ? User.Domain : (object)null;
+        public bool TryGetProperty(string name, out object value) { value = name == "ConfirmedNotificationAddress" ? User.Email : GetProperty(name); return value != null; }
+        public string GetAttribute(string name, string defaultValue) => name == "Domain" ? User.Domain ?? defaultValue : name == "Account" ? User.Account : name == "Mail" ? User.Email ?? defaultValue : defaultValue;
+        /// <summary>A group's members: the users of the store in that group.</summary>
+        public IdentityDescriptor[] Members => HostStore.Current.Users.Where(u => u.Groups.Contains(User.Account)).Select(u => new IdentityDescriptor("System.Security.Principal.WindowsIdentity", u.Id.ToString())).ToArray();
         public IdentityDescriptor[] MemberOf => User.Groups.Select(g => new IdentityDescriptor("Microsoft.TeamFoundation.Identity", g)).ToArray();
     }
     public class IdentityDescriptor
@@ -209,6 +214,7 @@ namespace Microsoft.TeamFoundation.Framework.Client
     {
         TeamFoundationIdentity ReadIdentity(IdentitySearchFactor factor, string value, MembershipQuery membership, ReadIdentityOptions options);
         TeamFoundationIdentity[][] ReadIdentities(IdentitySearchFactor factor, string[] values, MembershipQuery membership, ReadIdentityOptions options);
+        TeamFoundationIdentity[] ReadIdentities(IdentityDescriptor[] descriptors, MembershipQuery membership, ReadIdentityOptions options);
     }
     class OmIdentityManagementService : IIdentityManagementService
     {
@@ -221,6 +227,8 @@ namespace Microsoft.TeamFoundation.Framework.Client
         }
         public TeamFoundationIdentity[][] ReadIdentities(IdentitySearchFactor factor, string[] values, MembershipQuery membership, ReadIdentityOptions options) =>
             values.Select(v => ReadIdentity(factor, v, membership, options)).Select(i => i == null ? new TeamFoundationIdentity[0] : new[] { i }).ToArray();
+        public TeamFoundationIdentity[] ReadIdentities(IdentityDescriptor[] descriptors, MembershipQuery membership, ReadIdentityOptions options) =>
+            descriptors.Select(d => c.Store.FindUser(d.Identifier)).Select(u => u == null ? null : new TeamFoundationIdentity(u)).ToArray();
     }
 
     /// <summary>A node of the configuration server's catalog: the root, or one project collection.</summary>

@@ -37,7 +37,7 @@ namespace Microsoft.TeamFoundation.Server
         {
             var p = Projects.FirstOrDefault(x => projectUri.EndsWith(x.Id.ToString(), StringComparison.OrdinalIgnoreCase)) ?? throw new TeamFoundationServerException("TF200016: The project " + projectUri + " does not exist.");
             name = p.Name; state = p.State; templateId = new OmProcessTemplatesIndex(tpc).Of(p.Process);
-            properties = new[] { new ProjectProperty("Process Template", p.Process), new ProjectProperty("Source Control", p.SourceControl) };
+            properties = new[] { new ProjectProperty("Process Template", p.Process), new ProjectProperty("System.SourceControlGitEnabled", (p.SourceControl == "Git").ToString()), new ProjectProperty("System.SourceControlTfvcEnabled", (p.SourceControl != "Git").ToString()) };
         }
     }
     class OmProcessTemplatesIndex

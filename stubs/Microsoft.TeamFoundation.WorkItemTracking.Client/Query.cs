@@ -27,7 +27,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsBatchReadMode => ids != null;
         public DisplayFieldList DisplayFieldList => new DisplayFieldList(parsed.Columns.Select(c => Store.FieldDefinitions.TryGetByName(c)).Where(f => f != null));
         public SortFieldList SortFieldList => new SortFieldList(parsed.Order.Select(o => new SortField(Store.FieldDefinitions.TryGetByName(o.Field), o.Desc ? SortType.Descending : SortType.Ascending)).Where(s => s.FieldDefinition != null));
-        AzureDevOpsStandIn.WiqlResult Run() { Store.Diagnostics.QueryCount++; return Store.Backend.Run(Store, QueryString, context, ids); }
+        AzureDevOpsStandIn.WiqlResult Run()
+        {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            try { return Store.Backend.Run(Store, QueryString, context, ids); }
+            finally { Store.Diagnostics.RoundTripCount++; Store.Diagnostics.RoundTripTime += sw.ElapsedMilliseconds; }
+        }
 
         public WorkItemCollection RunQuery()
         {

@@ -61,7 +61,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public string ExportGlobalLists() => "<gl:GLOBALLISTS xmlns:gl=\"http://schemas.microsoft.com/VisualStudio/2005/workitemtracking/globallists\" />";
     }
     [Flags] public enum SaveFlags { None = 0, MergeLinks = 1, MergeAll = 3 }
-    public class WorkItemStoreDiagnostics { public int QueryCount { get; internal set; } }
+    /// <summary>Counts the calls the store made to the host and the time they took (ms).</summary>
+    public class WorkItemStoreDiagnostics { public int RoundTripCount { get; internal set; } public long RoundTripTime { get; internal set; } }
 
     public class DeniedOrNotExistException : Exception { public DeniedOrNotExistException(string m) : base(m) { } }
     public class WorkItemTypeDeniedOrNotExistException : Exception { public WorkItemTypeDeniedOrNotExistException(string m) : base(m) { } }

@@ -143,7 +143,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             mPropertiesCache.Add(keyXpath, visible);
                         }
                     }
-                    else if (visibleField.OperationStatus == OperationStatusTypes.Failed)
+                    else if (visibleField.OperationStatus == OperationStatusTypes.NotFound)
                     {
                         if (mPropertiesCache.ContainsKey(keyXpath))
                         {
@@ -340,7 +340,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             }
                         }
                     }
-                    else if (displayNameList.OperationStatus == OperationStatusTypes.Failed)
+                    else if (displayNameList.OperationStatus == OperationStatusTypes.NotFound)
                     {
                         if (mPropertiesCache.ContainsKey(keyXpath))
                         {

@@ -119,7 +119,7 @@ namespace Integration.TFS.TFS2017.Implementation
       if (!isFile &&
         string.Compare(itemPath, mWorkingFolder, StringComparison.CurrentCultureIgnoreCase) == 0)
       {
-        return new OperationResult(OperationStatusTypes.Failed,
+        return new OperationResult(OperationStatusTypes.ValidationFailure,
           "Operation not allowed on root, please specify the sub directory.");
       }
       try
