@@ -5,7 +5,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Common.Mongo;
-using torneTo.Web.Persistence.Generic;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using System;
@@ -515,7 +514,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 try
                 {
-                    FileType fileType = FileType.Unknown;
+                    FileType fileType = FileType.None;
 
                     // Determine the FileType based on file extension
                     string fileExtension = "";
@@ -528,7 +527,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                     if (fileExtension == CommonUtility.CONST_SMARTDOCS_FILE_EXTENSION) // Smartdoc file
                     {
-                        fileType = FileType.Integral;
+                        fileType = FileType.SmartDocs;
                     }
                     else if (fileExtension == CommonUtility.CONST_BASELINING_FILE_EXTENSION) // Baselining file
                     {
@@ -552,7 +551,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
 
                     // Make sure file type is not unknown
-                    if (fileType != FileType.Unknown)
+                    if (fileType != FileType.None)
                     {
                         // The content is read fully into a MemoryStream per file, so memory grows
                         // with the number and size of the files imported.
