@@ -10,6 +10,8 @@ namespace Torrarix.TfsClients.Api
         TFS2015,
         TFS2017,
         TFSVSO,
+        /// <summary>Git loose source: the Azure DevOps REST client.</summary>
+        GitClient,
 		None,
 	}
 }

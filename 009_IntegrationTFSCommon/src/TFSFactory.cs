@@ -55,7 +55,7 @@ namespace Integration.TFS.Common
         #endregion
 
         /// <summary>
-        /// Returns a new client on each call. TFSClientType.Unknown, or any value not listed, gives
+        /// Returns a new client on each call. TFSClientType.None, or any value not listed, gives
         /// null, so callers must check the result.
         /// </summary>
         public static ITFSClient GetTFSClient(TFSClientType client)
@@ -64,11 +64,12 @@ namespace Integration.TFS.Common
 
             switch (client)
             {
-                case TFSClientType.TFS2017OnPremise:
+                case TFSClientType.TFS2017:
                     returnVal = new TFS2017.Implementation.TFSClient();
                     break;
  
                 case TFSClientType.TFSVSO:
+                case TFSClientType.GitClient:
                     returnVal = new VsoTfsClient();
                     break;
             }
@@ -91,7 +92,7 @@ namespace Integration.TFS.Common
             // adding a client type.
             switch (clientType)
             {
-                case TFSClientType.TFS2017OnPremise:
+                case TFSClientType.TFS2017:
                     client = new TFS2017.Implementation.TFSClient();
                     break;
                 case TFSClientType.TFSVSO:
@@ -111,13 +112,13 @@ namespace Integration.TFS.Common
             var clientVersion = default(Version);
             // Unknown is returned only if the try block throws, and GetTFSClient turns it into a
             // null client.
-            var returnVal = TFSClientType.Unknown;
+            var returnVal = TFSClientType.None;
 
             try
             {
                 // This returns at once without reading the registry keys or versions declared
                 // above.
-                return TFSClientType.TFS2017OnPremise;
+                return TFSClientType.TFS2017;
 
             }
             catch (Exception ex)

@@ -592,12 +592,6 @@ namespace Integration.TFS.TFSVSO.Implementation
             return workItemWIModelCol;
         }
 
-        private static string EscapeWiqlValue(string value)
-        {
-            // Single quotes are doubled, so the value can sit inside a quoted WIQL literal:
-            // O'Brien becomes O''Brien. Null stays null.
-            return value?.Replace("'", "''");
-        }
 
     }
 }

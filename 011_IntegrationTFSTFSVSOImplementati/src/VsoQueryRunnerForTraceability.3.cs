@@ -59,12 +59,6 @@ namespace Integration.TFS.TFSVSO.Implementation
             return linkInfo;
         }
 
-        private static string EscapeWiqlValue(string value)
-        {
-            // Doubling single quotes is how WIQL escapes a quote inside a quoted value, e.g.
-            // O'Neil becomes O''Neil.
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         //Create WiQuery text to run Query
         private string CreateQueryString(bool isLinkQuery, List<int> wiIDs, string wiType, string linkWIType, List<string> linkTypes, string areaIterationClause, bool includeProject)

@@ -4,7 +4,6 @@ using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models;
 using Microsoft.VisualStudio.Services.Common;
-using Microsoft.VisualStudio.Services.Location;
 using Microsoft.VisualStudio.Services.WebApi;
 using torneTo.Web.Common;
 using System;
@@ -13,18 +12,13 @@ using System.Linq;
 using System.Web;
 using System.Web.Script.Serialization;
 using System.Web.Configuration;
-using Microsoft.VisualStudio.Services.Client.Interactive;
 using System.Linq.Expressions;
 using System.Security.Policy;
-using Microsoft.Extensions.Configuration;
 using Microsoft.TeamFoundation.Work.WebApi;
-using Microsoft.VisualStudio.Services.Client;
 using System.Xml.Linq;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.Common;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using torneTo.Web.Models;
 
 namespace Integration.TFS.TFSVSO.Implementation
 {

@@ -371,12 +371,6 @@ namespace Integration.TFS.TFSVSO.Implementation
             return tfsResultCollection;
         }
 
-        private static string EscapeWiqlValue(string value)
-        {
-            // Doubles single quotes so that a value cannot end a quoted WIQL literal. For example,
-            // O'Neil becomes O''Neil.
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         /// <summary>
         /// Builds a WIQL query. All conditions are joined with AND, and areaIterationClause is

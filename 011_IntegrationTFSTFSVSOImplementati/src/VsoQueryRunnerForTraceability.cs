@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 
 using Integration.TFS.TFSVSO.Classes;
-using Integration.TFS.TFSVSO.Definition;
 using Integration.TFS.TFSVSO.Implementation;
 using torneTo.Web.Common;
 
@@ -15,7 +14,6 @@ using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Torrarix.TfsClients.Api;
-using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Clients;
 using Microsoft.VisualStudio.Services.WebApi.Patch;
 
 namespace Integration.TFS.TFSVSO.Implementation

@@ -1,7 +1,4 @@
-using Torrarix.TfsClients.TFSApi.TFSVSO.BAL;
-using Integration.TFS.TFSVSO.BAL;
 using Integration.TFS.TFSVSO.Classes;
-using torneTo.Framework;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using Microsoft.TeamFoundation.Core.WebApi;
@@ -1894,7 +1891,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
         public TFSClientType ClientType
         {
-            get { return TFSClientType.VSO_REST; }
+            get { return TFSClientType.TFSVSO; }
         }
 
         public string CollectionName

@@ -99,3 +99,22 @@ namespace Microsoft.VisualStudio.Services.Account
         public AccountStatus AccountStatus { get; set; }
     }
 }
+
+namespace Microsoft.VisualStudio.Services.Profile
+{
+    public enum AttributesScope { Core, Application }
+    [Flags] public enum CoreProfileAttributes { Minimal = 0, Email = 1, Avatar = 2, DisplayName = 4, ContactWithOffers = 8, All = 65535 }
+    public partial class ProfileQueryContext { public ProfileQueryContext(AttributesScope scope, CoreProfileAttributes coreAttributes = CoreProfileAttributes.All) { Scope = scope; CoreAttributes = coreAttributes; } public AttributesScope Scope { get; } public CoreProfileAttributes CoreAttributes { get; } }
+    public partial class Profile { public Guid Id { get; set; } public string DisplayName { get; set; } public string EmailAddress { get; set; } public string PublicAlias { get; set; } public int Revision { get; set; } }
+}
+
+namespace Microsoft.VisualStudio.Services.Profile.Client
+{
+    public partial class ProfileHttpClient : VssHttpClientBase
+    {
+        public ProfileHttpClient(Uri baseUrl, VssCredentials credentials) : base(baseUrl, credentials) { }
+        /// <summary>The signed-in user's profile.</summary>
+        public Task<Profile> GetProfileAsync(ProfileQueryContext profileQueryContext, object userState = null) =>
+            Call(u => new Profile { Id = u.Id, DisplayName = u.DisplayName, EmailAddress = u.Email, PublicAlias = u.Id.ToString(), Revision = 1 });
+    }
+}
