@@ -173,7 +173,8 @@ namespace AzureDevOpsStandIn
                         foreach (var rel in src.r.Relations.Where(x => x.TargetId != 0 && items.ContainsKey(x.TargetId)))
                         {
                             var t = items[rel.TargetId];
-                            if (Eval(where, src.w, depth == 0 ? src.r : null, t.w, t.r, rel.Rel) == true || (depth > 0 && Eval(where, null, null, t.w, t.r, rel.Rel) == true)) targets.Add((t, rel.Rel));
+                            // below the roots the source conditions are unknown (null), so only a false result drops a link
+                            if (Eval(where, src.w, depth == 0 ? src.r : null, t.w, t.r, rel.Rel) != false) targets.Add((t, rel.Rel));
                         }
                         foreach (var (t, rel) in targets)
                         {
