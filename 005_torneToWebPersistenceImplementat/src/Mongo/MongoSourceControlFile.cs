@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 using Integration.Mongo.SourceControl;
 using Integration.Mongo.Utility;
 using Integration.TFS.Common;
-using Integration.TFS.Common.RSC_GIT;
 using Integration.TFS.Utility;
+using File = Integration.Mongo.SourceControl.File;
 
 #endregion U S A G E S
 
@@ -199,7 +199,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         private OperationResult GetPreviousVersionCore(string versionId)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 Guid guid;
@@ -218,7 +218,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         }
                         else
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Failure, $"Contents for file: '{this.mServerPath}' not found.");
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, $"Contents for file: '{this.mServerPath}' not found.");
                         }
                     }
                 }
@@ -226,7 +226,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception e)
             {
                 PersistenceUtility.Log(LogLevel.Error, e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             return operationResult;
         }
@@ -347,7 +347,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                 // scheduler argument, StartNew throws here.
                                 Task.Factory.StartNew(() =>
                                 {
-                                    var rapidSc = RapidSourceControlFactory.GetInstance(!string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.RapidGIT : RapidSourceControlTypes.RapidTFVC);
+                                    var rapidSc = RapidSourceControlFactory.GetInstance(!string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                                     // These assignments change the shared mRapidScData instance
                                     // from inside the task. Other items created by GetByServerPath
@@ -375,13 +375,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
                     else
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
                     }
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -411,12 +411,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to lock file: {this.mServerPath}");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to lock file: {this.mServerPath}");
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -442,12 +442,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -467,7 +467,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     FileContent fileContent = mSourceController.GetFileContent(mFile.FileContentId);
                     if (fileContent == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, $"Contents for file: '{this.mServerPath}' not found.");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, $"Contents for file: '{this.mServerPath}' not found.");
                     }
                     else
                     {
@@ -488,7 +488,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -498,7 +498,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             if (stream == null)
             {
-                return new OperationResult(OperationStatusTypes.Failure, null, new ArgumentNullException(nameof(stream)));
+                return new OperationResult(OperationStatusTypes.Failed, null, new ArgumentNullException(nameof(stream)));
             }
 
             OperationResult operationResult = null;
@@ -521,7 +521,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;

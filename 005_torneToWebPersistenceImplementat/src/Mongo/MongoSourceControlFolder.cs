@@ -180,7 +180,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         public OperationResult GetSpecificVersion(string version)
         {
-            return new OperationResult(OperationStatusTypes.InformationMessage, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.Information, "Operation currently not implemented.");
         }
 
         public OperationResult GetLatest(bool rebuildItems)
@@ -251,7 +251,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Task.Factory.StartNew(() =>
                     {
                         IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(
-                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate TFVC server path
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath + "/" + folderName);
@@ -299,7 +299,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Task.Factory.StartNew(() =>
                     {
                         IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(
-                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                            string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate TFVC server path
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath ?? "");
@@ -393,7 +393,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // A missing file is reported as an error result, not as an exception.
             if (file == null)
             {
-                operation = new OperationResult(OperationStatusTypes.Error,
+                operation = new OperationResult(OperationStatusTypes.Failed,
                     string.Format("File with name '{0}' not found in current folder", oldFileName));
             }
             else
@@ -403,7 +403,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath);
@@ -576,7 +576,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Task.Factory.StartNew(() =>
                     {
                         // Get TFVC object
-                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(serverPath);
@@ -694,7 +694,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     File srcFile = mSourceController.GetFileByServerPath(oldServerPath, false);
                     if (srcFile == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("File not found on mentioned server path:'{0}'", oldServerPath));
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("File not found on mentioned server path:'{0}'", oldServerPath));
                     }
                     else
                     {
@@ -706,7 +706,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         Folder targetFolder = mSourceController.GetFolderByServerPath(newParentFolderServerPath, false);
                         if (targetFolder == null)
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
                         }
                         else
                         {
@@ -719,7 +719,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Folder srcFolder = mSourceController.GetFolderByServerPath(oldServerPath, false);
                     if (srcFolder == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("Folder not found on mentioned server path:'{0}'", oldServerPath));
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("Folder not found on mentioned server path:'{0}'", oldServerPath));
                     }
                     else
                     {
@@ -728,7 +728,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         Folder targetFolder = mSourceController.GetFolderByServerPath(newParentFolderServerPath, false);
                         if (targetFolder == null)
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Error, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, string.Format("New parent folder not found on mentioned server path:'{0}'", newParentFolderServerPath));
                         }
                         else
                         {
@@ -740,7 +740,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // Any failed store move is replaced by one generic error message.
                 if (operationResult.OperationStatus != OperationStatusTypes.Success)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error, "CheckIn File to the TFS is Failed On Moving.");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, "CheckIn File to the TFS is Failed On Moving.");
                 }
                 else
                 {
@@ -800,14 +800,14 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             if (operationResult.OperationStatus == OperationStatusTypes.Success && mRapidScData != null && mIsSyncToTFSAllowed())
             {
                 Task.Factory.StartNew(() =>
                 {
-                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                     // Generate server path in TFVC source conytrol
                     if (isPerformMoveOperationBetweenModules)
@@ -865,11 +865,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                     if (sourceFolder == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find target folder from path: '{0}'", sourceItemPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find target folder from path: '{0}'", sourceItemPath));
                     }
                     if (destination == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
                     }
 
                     opResult = mSourceController.CopyFolder(sourceFolder, destination);
@@ -879,7 +879,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                            IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                             // Generate server path in TFVC source conytrol
                             mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(this.mServerPath + oldRelServerPath);
@@ -903,11 +903,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                     if (sourceFile == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find target file from path: '{0}'", sourceItemPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find target file from path: '{0}'", sourceItemPath));
                     }
                     if (destination == null)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
+                        return new OperationResult(OperationStatusTypes.Failed, string.Format("Failed to find destination folder from path: '{0}'", targetParentPath));
                     }
                     opResult = mSourceController.CopyFile(sourceFile, destination, newFileName);
 
@@ -923,7 +923,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                             Task.Factory.StartNew(() =>
                             {
                                 IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(
-                                    string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                                    string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                                 // Generate server path in TFVC source conytrol
                                 mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath + oldRelServerPath);
@@ -939,7 +939,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception ex)
             {
-                opResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             return opResult;
@@ -947,7 +947,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         public OperationResult RenameCopiedScFolderItem(string oldRelServerPath, string newRelServerPath, bool isFolder)
         {
-            return new OperationResult(OperationStatusTypes.InformationMessage, "Operation currently not implemented.");
+            return new OperationResult(OperationStatusTypes.Information, "Operation currently not implemented.");
         }
 
         /// <summary>
@@ -997,7 +997,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     var task = Task.Factory.StartNew(() =>
                     {
-                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol                        
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(folderServerPath);
@@ -1088,7 +1088,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 File file = mSourceController.GetFileByServerPath(fileSourcePath, false);
                 if (file == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error,
+                    operationResult = new OperationResult(OperationStatusTypes.Failed,
                         string.Format("File with name '{0}' not found in current folder.", oldFileName));
                 }
                 else
@@ -1106,7 +1106,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 Folder folder = mSourceController.GetFolderByServerPath(srcFolderPath, false);
                 if (folder == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error,
+                    operationResult = new OperationResult(OperationStatusTypes.Failed,
                         string.Format("File with name '{0}' not found in current folder.", oldFileName));
                 }
                 else
@@ -1192,7 +1192,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                        IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                         // Generate server path in TFVC source conytrol
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(mServerPath);
@@ -1300,7 +1300,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 Task.Factory.StartNew(() =>
                 {
                     // Get TFVC object
-                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.TFVC : RapidSourceControlTypes.GIT);
+                    IRapidSourceControl rapidClient = RapidSourceControlFactory.GetInstance(string.IsNullOrEmpty(this.mRapidScData.GITRepoName) ? RapidSourceControlTypes.Tfvc : RapidSourceControlTypes.Git);
 
                     // Generate server path in TFVC source conytrol
                     mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(serverPath);
@@ -1403,8 +1403,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         return null;
 
                     string lockOwner = "";
-                    ItemStatuses status = ItemStatuses.VirtualItem;
-                    // When no status is requested, files keep the VirtualItem status and an empty
+                    ItemStatuses status = ItemStatuses.None;
+                    // When no status is requested, files keep the None status and an empty
                     // lock owner, which avoids a lock lookup for each file.
                     if (getFileStatus)
                     {
@@ -1481,7 +1481,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             else if (lockOwner == mUserId)
             {
-                status = ItemStatuses.CheckedOutToMe;
+                status = ItemStatuses.CheckedOut;
             }
             else
             {
@@ -1500,7 +1500,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             string parentFolderServerPath = mServerPath;
             foreach (Folder folder in folders)
             {
-                ItemStatuses status = ItemStatuses.VirtualItem;
+                ItemStatuses status = ItemStatuses.None;
                 string folderServerPath = mSourceController.GetServerFolderPath(folder).Substring(parentFolderServerPath.Length);
 
                 VirtualFolder virtualFolder = new VirtualFolder(folderServerPath, status, "");
