@@ -11,7 +11,6 @@ using Integration.TFS.Utility;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using System.Linq;
-using Integration.TFS.VariantManagement;
 
 using System.Web;
 
@@ -360,7 +359,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         /// <returns>Source control type</returns>
         public SourceControlTypes SourceControlType
         {
-            get { return SourceControlTypes.MONGO_MODEL; }
+            get { return SourceControlTypes.MongoDB; }
         }
 
         /// <summary>
@@ -410,7 +409,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd(nameof(MongoModelSourceControl), nameof(GetSourceControlItems));
             return opResult;
@@ -426,7 +425,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // Failure means only that the model was null. Otherwise Success carries whether the
             // item exists.
             DebugLogger.LogStart(nameof(MongoModelSourceControl), nameof(IsScItemAlreadyExist));
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             if (scItemDirectoryUpdationModel != null)
             {
                 // A parent of "/" means the root itself, so nothing is appended to the root path.
@@ -454,24 +453,24 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 OperationResult operationResult = null;
                 switch (scItemDirectoryUpdationAction)
                 {
-                    case ScItemDirectoryUpdationAction.CreateFolderFile:
+                    case ScItemDirectoryUpdationAction.Add:
                         operationResult = new OperationResult(OperationStatusTypes.Success);
                         break;
-                    case ScItemDirectoryUpdationAction.RenameFolderFile:
+                    case ScItemDirectoryUpdationAction.Rename:
                         operationResult = new OperationResult(OperationStatusTypes.Success, new RenameJobResult() { IsOperationSuccess = true });
                         break;
-                    case ScItemDirectoryUpdationAction.DeleteFolderFile:
+                    case ScItemDirectoryUpdationAction.Delete:
                         operationResult = new OperationResult(OperationStatusTypes.Success) { Message = WAStatusCode.FileDeletedSuccess.ToString() };
                         break;
-                    case ScItemDirectoryUpdationAction.UpdateFolderFile:
+                    case ScItemDirectoryUpdationAction.Update:
                         operationResult = new OperationResult(OperationStatusTypes.Success, new UpdateJobResult() { IsOperationSuccess = true });
                         break;
-                    case ScItemDirectoryUpdationAction.MoveFolderFile:
+                    case ScItemDirectoryUpdationAction.Move:
                         MoveJobResult result = new MoveJobResult() { IsOperationSuccess = true };
                         operationResult = new OperationResult(OperationStatusTypes.Success, result);
                         operationResult.Message = WAStatusCode.ConciliationSessionSuccessMessageMove.ToString();
                         break;
-                    case ScItemDirectoryUpdationAction.CopyFolderFile:
+                    case ScItemDirectoryUpdationAction.Copy:
                         CopyJobResult copyResult = new CopyJobResult() { IsOperationSuccess = true };
                         operationResult = new OperationResult(OperationStatusTypes.Success, copyResult);
                         operationResult.Message = WAStatusCode.ConciliationSessionSuccessMessageCopy.ToString();
