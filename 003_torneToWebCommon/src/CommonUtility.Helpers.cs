@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml.Serialization;
+using HtmlAgilityPack;
+
+namespace torneTo.Web.Common
+{
+    /// <summary>
+    /// Helpers of CommonUtility that the other parts call: file kinds and template folders, ids,
+    /// files and folders, AES strings, and small list and HTML utilities.
+    /// </summary>
+    public static partial class CommonUtility
+    {
+        public const string CONST_SMARTDOCS_FILE_EXTENSION = ".smd";
+        public const string CONST_BASELINING_FILE_EXTENSION = ".bln";
+        public const string CONST_REVIEW_MANAGEMENT_FILE_EXTENSION = ".rvw";
+        public const string CONST_SMARTNOTE_FILE_EXTENSION = ".snt";
+        public const string CONST_QWIZARD_FILE_EXTENSION = ".qwz";
+        public const string CONST_ALICEBOT_FILE_EXTENSION = ".abt";
+        public const string CONST_VERSION_MANAGEMENT_FILE_EXTENSION = ".vaf";
+        public const string CONST_MONGO_COL_NAME_CONFIG_PARAM = "ProjectConfigureParams";
+        public const string CONST_GIT_CREDENTIALS_GUID = "GitCredentials";
+        private const string CONST_TEMPLATES_FOLDER = "Templates";
+        private const string CONST_MY_TEMPLATES_FOLDER = "My Templates";
+
+        /// <summary>The MR4DevOpsApplicationMode setting (how this instance of the program runs).</summary>
+        public static string MR4DevOpsApplicationMode => ConfigurationManager.AppSettings["MR4DevOpsApplicationMode"];
+
+        /// <summary>The DalvoRoApplicationMode setting.</summary>
+        public static string DalvoRoApplicationMode => ConfigurationManager.AppSettings["DalvoRoApplicationMode"];
+
+        public static void SetLoggerInstance(ILogger logger)
+        {
+            ErrorHandlerUtility.SetLogger(logger);
+        }
+
+        /// <summary>The extension of a kind of file (a FileType name, any case); empty for other kinds.</summary>
+        public static string GetFileExtension(string fileType)
+        {
+            FileType type;
+            if (!Enum.TryParse(fileType, true, out type))
+            {
+                return string.Empty;
+            }
+            switch (type)
+            {
+                case FileType.SmartDocs: return CONST_SMARTDOCS_FILE_EXTENSION;
+                case FileType.Baselining: return CONST_BASELINING_FILE_EXTENSION;
+                case FileType.ReviewManagement: return CONST_REVIEW_MANAGEMENT_FILE_EXTENSION;
+                case FileType.SmartNote: return CONST_SMARTNOTE_FILE_EXTENSION;
+                case FileType.QWizard: return CONST_QWIZARD_FILE_EXTENSION;
+                case FileType.AliceBot: return CONST_ALICEBOT_FILE_EXTENSION;
+                case FileType.VariantManagement: return CONST_VERSION_MANAGEMENT_FILE_EXTENSION;
+                case FileType.Word: return ".docx";
+                case FileType.Excel: return ".xlsx";
+                default: return string.Empty;
+            }
+        }
+
+        /// <summary>The folder of a module's templates inside each template root.</summary>
+        private static string GetTemplateModuleFolder(FileType fileType)
+        {
+            switch (fileType)
+            {
+                case FileType.QWizard: return CONST_QWIZARD_SAVE_AS_TEMPLATE_FOLDER;
+                case FileType.Reporting: return CONST_REPORTING_TEMPLATE_FOLDER;
+                case FileType.SmartNote: return CONST_SMARTNOTE_TEMPLATE_FOLDER;
+                case FileType.SmartDocs: return CONST_SMARTDOCS_TEMPLATE_FOLDER;
+                case FileType.AliceBot: return CONST_ALICEBOT_TEMPLATE_FOLDER;
+                case FileType.VariantManagement: return CONST_VERSION_PACKAGE_TEMPLATE_FOLDER;
+                default: return fileType.ToString();
+            }
+        }
+
+        private static string GetTemplateRootPath(string root, FileType fileType)
+        {
+            return string.Format("{0}\\{1}\\{2}\\{3}", WorkspaceFolder, "torneTo4TFS", root, GetTemplateModuleFolder(fileType));
+        }
+
+        public static string GetTemplateFolderPath(FileType fileType) => GetTemplateRootPath(CONST_TEMPLATES_FOLDER, fileType);
+
+        public static string GetMyTemplateFolderPath(FileType fileType) => GetTemplateRootPath(CONST_MY_TEMPLATES_FOLDER, fileType);
+
+        public static string GetMyUploadedWordTemplateFolderPath() => GetTemplateRootPath(CONST_MY_TEMPLATES_FOLDER, FileType.Word);
+
+        public static string GetMyUploadedExcelTemplateFolderPath() => GetTemplateRootPath(CONST_MY_TEMPLATES_FOLDER, FileType.Excel);
+
+        public static string GetMyTemplateFolderName(FileType fileType) => CONST_MY_TEMPLATES_FOLDER;
+
+        public static string GetMetaTemplateFolderName(FileType fileType) => CONST_MY_META_TEMPLATE_FOLDER;
+
+        public static string GetRecycleBinTemplateFolderName(FileType fileType) => CONST_RECYCLE_BIN_TEMPLATE_FOLDER;
+
+        /// <summary>The folder name of a module's smart report parts (its template folder name).</summary>
+        public static string GetSmartReportPartsRootFolderPath(FileType fileType) => GetTemplateModuleFolder(fileType);
+
+        /// <summary>The module (FileType name) whose smart report parts sit in the named folder.</summary>
+        public static string GetSmartReportPartsMappedRootFolderPath(string folderName)
+        {
+            foreach (FileType fileType in Enum.GetValues(typeof(FileType)))
+            {
+                if (string.Equals(GetTemplateModuleFolder(fileType), folderName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return fileType.ToString();
+                }
+            }
+            return folderName;
+        }
+
+        /// <summary>A server path without its first (root) folder: "$/Root/a/b" gives "a/b".</summary>
+        public static string GetPathWithoutRootName(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return path;
+            }
+            string[] parts = path.Replace('\\', '/').TrimStart('$').Trim('/').Split('/');
+            return string.Join("/", parts.Skip(1));
+        }
+
+        /// <summary>An id usable as a MongoDB name: without braces and hyphens.</summary>
+        public static string GetMongoCompatibleId(string id)
+        {
+            return id?.Replace("{", string.Empty).Replace("}", string.Empty).Replace("-", string.Empty);
+        }
+
+        /// <summary>A team or project id written as "{guid}" without its braces.</summary>
+        public static string ExtractIdForTeamAndProject(string id)
+        {
+            if (!string.IsNullOrEmpty(id) && id.StartsWith("{"))
+            {
+                id = id.Substring(1, id.Length - 2);
+            }
+            return id;
+        }
+
+        /// <summary>The admin panel's read-only work-item fields of a collection.</summary>
+        public static Feature GetReadOnlyFieldsFromAdminPanelReadOnlySection(string collectionId)
+        {
+            RootSettings rootSettings = SettingsHelper.iG4TFSSettings;
+            CollectionSettings collectionSetting = rootSettings?.CollectionSettings?.Find(cs => string.Compare(cs.Id, collectionId, StringComparison.CurrentCulture) == 0);
+            GeneralSettings generalSettings = (collectionSetting?.UserSettings?.GeneralSettings ?? rootSettings?.UserSettings?.GeneralSettings) as GeneralSettings;
+            return generalSettings?.WorkitemReadonlyFields;
+        }
+
+        public static void WriteToBinaryFile<T>(string filePath, T objectToWrite)
+        {
+            using (Stream stream = File.Open(filePath, FileMode.Create))
+            {
+                new BinaryFormatter().Serialize(stream, objectToWrite);
+            }
+        }
+
+        public static T ReadFromBinaryFile<T>(string filePath)
+        {
+            using (Stream stream = File.Open(filePath, FileMode.Open))
+            {
+                return (T)new BinaryFormatter().Deserialize(stream);
+            }
+        }
+
+        public static T XmlDeserializeFromString<T>(string xml)
+        {
+            using (var reader = new StringReader(xml))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+        }
+
+        public static void CreateDirectory(string directoryPath)
+        {
+            if (!Directory.Exists(directoryPath))
+            {
+                Directory.CreateDirectory(directoryPath);
+            }
+        }
+
+        public static void DeleteFile(string filePath)
+        {
+            if (File.Exists(filePath))
+            {
+                File.Delete(filePath);
+            }
+        }
+
+        /// <summary>The temp folder where downloads are put together.</summary>
+        public static string GetTempDownloadFolder() => Path.Combine(WorkspaceFolder, "TempDownloads");
+
+        /// <summary>A new, empty folder of its own under the given folder.</summary>
+        public static string GetUniqueDownloadFolderPath(string folderPath)
+        {
+            string uniqueFolderPath = Path.Combine(folderPath, Guid.NewGuid().ToString());
+            Directory.CreateDirectory(uniqueFolderPath);
+            return uniqueFolderPath;
+        }
+
+        public static string RemoveSpecialCharactersFromFileName(string fileName)
+        {
+            return string.Concat(fileName.Split(Path.GetInvalidFileNameChars()));
+        }
+
+        public static bool IsValidUrl(string url)
+        {
+            Uri uri;
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
+        }
+
+        /// <summary>A byte count as text with its unit: 1536 gives "1.5 KB".</summary>
+        public static string SizeSuffix(long value, int decimalPlaces = 1)
+        {
+            string[] units = { "bytes", "KB", "MB", "GB", "TB" };
+            int unit = 0;
+            decimal size = Math.Abs(value);
+            while (size >= 1024 && unit < units.Length - 1)
+            {
+                size /= 1024;
+                unit++;
+            }
+            return string.Format("{0} {1}", Math.Round(size * Math.Sign(value), decimalPlaces), units[unit]);
+        }
+
+        /// <summary>The list in consecutive pieces of at most nSize items.</summary>
+        public static IEnumerable<List<T>> SplitList<T>(List<T> items, int nSize = 100)
+        {
+            for (int i = 0; i < items.Count; i += nSize)
+            {
+                yield return items.GetRange(i, Math.Min(nSize, items.Count - i));
+            }
+        }
+
+        /// <summary>The outer HTML and the given attribute of every node the XPath selects.</summary>
+        public static List<Tuple<string, string>> GetAllTagsFromHTML(string html, string xpath, string attributeName)
+        {
+            var document = new HtmlDocument();
+            document.LoadHtml(html ?? string.Empty);
+            HtmlNodeCollection nodes = document.DocumentNode.SelectNodes(xpath);
+            return nodes == null ? new List<Tuple<string, string>>() : nodes.Select(n => Tuple.Create(n.OuterHtml, n.GetAttributeValue(attributeName, string.Empty))).ToList();
+        }
+
+        /// <summary>Encrypts text with AES-256 (CBC) under a Base64 key and init vector; returns Base64.</summary>
+        public static string EncryptStringAES256(string plainText, string keyBase64, string ivBase64)
+        {
+            using (var aes = Aes.Create())
+            using (var encryptor = aes.CreateEncryptor(Convert.FromBase64String(keyBase64), Convert.FromBase64String(ivBase64)))
+            {
+                byte[] plainBytes = Encoding.UTF8.GetBytes(plainText);
+                return Convert.ToBase64String(encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length));
+            }
+        }
+
+        public static string DescryptCipherTextAES256(string cipherText, string keyBase64, string ivBase64)
+        {
+            return DescryptCipherTextAES256(Convert.FromBase64String(cipherText), keyBase64, ivBase64);
+        }
+
+        public static string DescryptCipherTextAES256(byte[] cipherBytes, string keyBase64, string ivBase64)
+        {
+            using (var aes = Aes.Create())
+            using (var decryptor = aes.CreateDecryptor(Convert.FromBase64String(keyBase64), Convert.FromBase64String(ivBase64)))
+            {
+                return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length));
+            }
+        }
+    }
+}
