@@ -41,6 +41,17 @@ namespace torneTo.Web.Common
             ErrorHandlerUtility.SetLogger(logger);
         }
 
+        /// <summary>The connection state saved under a session's key; Disconnected when none or unknown.</summary>
+        public static bool GetProjectStatus(string connectionFlag, out ProjectStatus projectStatus)
+        {
+            if (Enum.TryParse(connectionFlag, out projectStatus))
+            {
+                return true;
+            }
+            projectStatus = ProjectStatus.Disconnected;
+            return false;
+        }
+
         /// <summary>The extension of a kind of file (a FileType name, any case); empty for other kinds.</summary>
         public static string GetFileExtension(string fileType)
         {

@@ -12,6 +12,10 @@ namespace torneTo.Web.Common
         CompareSecond = 3,
 
         DonotCompareBoth = 4,
+        // FirstTimeAsOfAndSecondTimeAfterAndBefore -> CompareBoth, FirstTimeAsOfAndSecondTimeBefore
+        // -> ComapareFirst, SecondTimeAsOfAndFirstTimeBefore -> CompareSecond, BothTimeBefore ->
+        // DonotCompareBoth. Both sides being the same revision is a state of its own:
+        BothFirstAndSecondAreEqual = 5,
 
     }
 }
