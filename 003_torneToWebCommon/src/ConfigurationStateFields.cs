@@ -19,6 +19,22 @@ namespace torneTo.Web.Common
     AccessToken = 128,
     ShowLoginDialog = 256,
 
+    // Other names callers use for these states: PersistanceLayer ->
+    // ApplicationRepositoryPersistenceLayer; CollectionBaseline -> BaselineSettings;
+    // ADMIN_PANEL_CONFIGURATION, AdminCollectionLevel, CollectionSpecific, ISSPECIFIC -> Collection;
+    // IsServerConnected, IsSetupDone, PostConfiguration, SettingsExist -> Configured;
+    // IsCollectionEmailSet, SmtpSection, SmtpSettings -> EmailCredentialsFromAdminPanel;
+    // InTfsEmbedded, IsEmbedModeActivated, VisualStudio -> Embed; IsFloatingSeatLimitConfiguration ->
+    // IsFloatingLicenseConfiguration; DisableCache -> NoCache; TFS2015Impl -> OM; GenericOAuth,
+    // OAUTH_MODE, TFS_OAUTH -> Oauth; TfsOffline -> Offline; PlainRestConn,
+    // UseWebApiForTestManagement, WebClient, WorkItemTrackingService -> Rest;
+    // OnPremiseWithTFSCredential, TfsCredentialLogin -> ShowLoginDialog; UseCollectionNameAlone ->
+    // SkipProjectCollection; APPLICATION_PARADIGM_CLIENT, PLATFORM_WEB, SystemMode, Web -> Standalone;
+    // ENTERPRISE_TFS_MODE, InTfsExisting, IsOnPremiseAutoConnect, IsOnPremiseDeploy, OnPremColab,
+    // OnPremise, On_Premise -> Tfs; InVSOMode, IsAzureAutoConnect, TFSOnline, USE_VSONLINE, VSO,
+    // VSOEnabled, VisualStudioOnline, VsOnline, VsoMod, Vsts -> Vso; VSTSExtension,
+    // VisualStudioExtension -> VstsExtension.
+
     // Further states the code tests; each is one bit, so any of them combine as well.
     AIEnabled = 1UL << 9,
     AllowCustomFeatures = 1UL << 10,

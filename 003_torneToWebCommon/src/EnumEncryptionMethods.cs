@@ -1,5 +1,6 @@
 namespace torneTo.Web.Common
 {
+    // Other names callers use: AES_256 -> AES256.
     public enum EnumEncryptionMethods
     {
         /// <summary>

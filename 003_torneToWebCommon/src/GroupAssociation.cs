@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 namespace torneTo.Web.Common
 {
+    // Other names callers use: TfsProject -> Project.
     [Serializable]
     [DataContract(Name = "GroupAssociation")]
     [Flags]

@@ -1,5 +1,6 @@
 namespace torneTo.Web.Common
 {
+    // Other names callers use: Error, Exception, Failure, Fail -> Failed; Complete, Completed -> Success.
     public enum JobStatusTypes
     {
         /// <summary>

@@ -3,6 +3,9 @@ namespace torneTo.Web.Common
   /// <summary>
   /// Higher values admit more messages, from Off = 0 up to All = 6.
   /// </summary>
+  // Other names callers use: Warning, WARN, CAUTIONARY -> Warn; ERROR, Exception, LogError -> Error;
+  // Critical -> Fatal; INFO, Information, Medium -> Info; DEBUG, Verbose, VerboseLog, Trace, Entry,
+  // Exit, Start, Low, RequestResponse, Performance, PROFILE, BENCHMARK -> Debug.
   public enum LogLevel
   {
     Off = 0,

@@ -1,5 +1,6 @@
 namespace torneTo.Web.Common
 {
+    // Other names callers use: Generic -> GeneralSettings; Review -> ReviewManagementSettings; Baselining -> BaselineSettings; VersionPackage -> VersionPackageSettings.
     public enum ModuleType
     {
         /// <summary>

@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 namespace torneTo.Web.Common
 {
+    // Other names callers use: Denied -> Deny; Inherit -> NotSet.
     [Serializable]
     [DataContract(Name = "PermissionState")]
     [Flags]

@@ -1,5 +1,6 @@
 namespace torneTo.Web.Common
 {
+    // Other names callers use: NewFolder, CreateFolderFile -> Add; CopyItem, CopyFolderFile, Clone -> Copy; MoveItem, MoveFolderFile -> Move; RenameFolderFile -> Rename; DeleteFolderFile -> Delete; UpdateMetaFile, UpdateFolderFile -> Update.
     public enum ScItemDirectoryUpdationAction
     {
         /// <summary>

@@ -1,5 +1,6 @@
 namespace torneTo.Web.Common
 {
+    // Other names callers use: GeneralSettings -> WorkItemProperty (the work item display fields); UserGeneralSettings -> TablePropertiesConfigurations (its keys are the table properties); DatePattern -> DatePatternField; TimePattern -> TimePatternField; CONFIGFIELD -> ConfigField.
     public enum SettingsType
     {
         /// <summary>
