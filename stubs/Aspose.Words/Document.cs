@@ -72,7 +72,7 @@ namespace Aspose.Words
         public override NodeType NodeType => NodeType.Document;
         public SectionCollection Sections => new SectionCollection(this);
         public Section FirstSection => Children.OfType<Section>().FirstOrDefault();
-        public Section LastSection => Children.OfType<Section>().LastOrDefault();
+        internal Section LastSection => Children.OfType<Section>().LastOrDefault();
         public BuiltInDocumentProperties BuiltInDocumentProperties { get; } = new BuiltInDocumentProperties();
         public CustomDocumentProperties CustomDocumentProperties { get; } = new CustomDocumentProperties();
 
@@ -221,16 +221,11 @@ namespace Aspose.Words.Properties
 
     public class BuiltInDocumentProperties : DocumentPropertyCollection
     {
-        internal static readonly string[] Names = { "Title", "Subject", "Author", "Keywords", "Comments", "Category", "LastSavedBy", "ContentStatus", "Company", "Manager" };
+        internal static readonly string[] Names = { "Title", "Subject", "Author", "Keywords", "Comments", "Category", "Company", "Manager" };
         internal BuiltInDocumentProperties() { foreach (var n in Names) Set(n, string.Empty); }
         string Get(string n) => (string)this[n].Value;
         public string Title { get => Get("Title"); set => Set("Title", value); }
-        public string Subject { get => Get("Subject"); set => Set("Subject", value); }
         public string Author { get => Get("Author"); set => Set("Author", value); }
-        public string Keywords { get => Get("Keywords"); set => Set("Keywords", value); }
-        public string Comments { get => Get("Comments"); set => Set("Comments", value); }
-        public string Category { get => Get("Category"); set => Set("Category", value); }
-        public string Company { get => Get("Company"); set => Set("Company", value); }
     }
 
     public class CustomDocumentProperties : DocumentPropertyCollection
@@ -255,7 +250,7 @@ namespace Aspose.Words.Fields
         public override NodeType NodeType => NodeType.FieldStart;
         public Field Field { get; private set; }
         internal Font Font = new Font();
-        public override string GetText() => Field.Result;
+        internal override string GetText() => Field.Result;
         internal override Node CloneTo(Document target, bool deep)
         {
             var f = (FieldStart)base.CloneTo(target, deep);
@@ -286,16 +281,7 @@ namespace Aspose.Words.Fields
                 return w == "HYPERLINK" ? FieldType.FieldHyperlink : w == "SEQ" ? FieldType.FieldSequence : w == "DOCPROPERTY" ? FieldType.FieldDocProperty : w == "PAGE" ? FieldType.FieldPage : w == "NUMPAGES" ? FieldType.FieldNumPages : w == "TOC" ? FieldType.FieldTOC : w == "REF" ? FieldType.FieldRef : FieldType.FieldOther;
             }
         }
-        public string GetFieldCode() => Code;
         public void Remove() => Start?.Remove();
-        /// <summary>Replaces the field with its result text.</summary>
-        public bool Unlink()
-        {
-            if (Start?.ParentNode == null) return false;
-            var r = new Run(Start.Document, Result); r.SetFont(Start.Font.Copy());
-            Start.ParentNode.ReplaceChild(r, Start);
-            return true;
-        }
         public void Update() { }
     }
 
@@ -352,8 +338,6 @@ namespace Aspose.Words.Layout
         public LayoutCollector(Document doc) { Document = doc; }
         public Document Document { get; }
         public object GetEntity(Node node) => node;
-        public int GetStartPageIndex(Node node) => 1;
-        public int GetEndPageIndex(Node node) => 1;
     }
 
     /// <summary>Plain stand-in: a row's rectangle is the sum of its cells' widths at the left margin.</summary>
@@ -382,12 +366,12 @@ namespace Aspose.Words.Layout
 }
 
 namespace Aspose.Words.Replacing { /// <summary>Holds the namespace the callers import.</summary>
-    public class FindReplaceOptions { } }
+    class FindReplaceOptions { } }
 namespace Aspose.Words.BuildingBlocks { /// <summary>Holds the namespace the callers import.</summary>
-    public class BuildingBlock { } }
+    class BuildingBlock { } }
 namespace Aspose.Words.Fonts { /// <summary>Holds the namespace the callers import.</summary>
-    public class FontSettings { } }
+    class FontSettings { } }
 namespace Aspose.Words.Reporting { /// <summary>Holds the namespace the callers import.</summary>
-    public class ReportingEngine { } }
+    class ReportingEngine { } }
 namespace Aspose.Words.Drawing.Charts { /// <summary>Holds the namespace the callers import.</summary>
-    public class Chart { } }
+    class Chart { } }

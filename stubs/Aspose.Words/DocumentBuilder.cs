@@ -22,6 +22,7 @@ namespace Aspose.Words
         {
             Document = doc;
             para = doc.FirstSection.Body.FirstParagraph;
+            before = para.FirstChild;
         }
 
         Document document;
@@ -32,7 +33,6 @@ namespace Aspose.Words
         public ParagraphFormat ParagraphFormat => para.ParagraphFormat;
         public ListFormat ListFormat => para.ListFormat;
         public Paragraph CurrentParagraph => para;
-        public Node CurrentNode => before;
         public Section CurrentSection => (Section)para.GetAncestor(NodeType.Section);
 
         public void MoveToDocumentEnd() { para = Document.LastSection.Body.LastParagraph; before = null; tables.Clear(); }
@@ -100,7 +100,9 @@ namespace Aspose.Words
 
         public Table StartTable()
         {
+            if (before == null && para.HasChildNodes) InsertParagraph();
             var table = new Table(Document);
+            table.SetBorders(LineStyle.Single, 0.5, System.Drawing.Color.Black);
             para.ParentNode.InsertBefore(table, para);
             tables.Push((table, null, true));
             return table;

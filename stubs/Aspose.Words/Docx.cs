@@ -98,7 +98,8 @@ namespace Aspose.Words
         {
             var b = doc.BuiltInDocumentProperties;
             var pp = pkg.PackageProperties;
-            pp.Title = b.Title; pp.Subject = b.Subject; pp.Creator = b.Author; pp.Keywords = b.Keywords; pp.Description = b.Comments; pp.Category = b.Category;
+            string V(string n) => (string)b[n].Value;
+            pp.Title = V("Title"); pp.Subject = V("Subject"); pp.Creator = V("Author"); pp.Keywords = V("Keywords"); pp.Description = V("Comments"); pp.Category = V("Category");
             if (doc.CustomDocumentProperties.Count == 0) return;
             var props = new CP.Properties();
             int pid = 2;
@@ -356,7 +357,7 @@ namespace Aspose.Words
             if (!body.HasChildNodes && doc.Sections.Count > 1) section.Remove();
             var pp = pkg.PackageProperties;
             var b = doc.BuiltInDocumentProperties;
-            b.Title = pp.Title ?? ""; b.Subject = pp.Subject ?? ""; b.Author = pp.Creator ?? ""; b.Keywords = pp.Keywords ?? ""; b.Comments = pp.Description ?? ""; b.Category = pp.Category ?? "";
+            b["Title"].Value = pp.Title ?? ""; b["Subject"].Value = pp.Subject ?? ""; b["Author"].Value = pp.Creator ?? ""; b["Keywords"].Value = pp.Keywords ?? ""; b["Comments"].Value = pp.Description ?? ""; b["Category"].Value = pp.Category ?? "";
             foreach (var p in pkg.CustomFilePropertiesPart?.Properties?.Elements<CP.CustomDocumentProperty>() ?? Enumerable.Empty<CP.CustomDocumentProperty>())
             {
                 var v = p.FirstChild;
@@ -421,6 +422,14 @@ namespace Aspose.Words
             if (tw?.Type?.Value == W.TableWidthUnitValues.Pct) table.PreferredWidth = PreferredWidth.FromPercent(double.Parse(tw.Width.Value.TrimEnd('%'), CultureInfo.InvariantCulture) / (tw.Width.Value.EndsWith("%") ? 1 : 50));
             else if (tw?.Type?.Value == W.TableWidthUnitValues.Dxa) table.PreferredWidth = PreferredWidth.FromPoints(Pt(tw.Width));
             if (tPr?.TableLayout?.Type?.Value == W.TableLayoutValues.Fixed) table.AllowAutoFit = false;
+            foreach (var b in tPr?.TableBorders?.Elements<W.BorderType>() ?? Enumerable.Empty<W.BorderType>())
+            {
+                var i = b is W.TopBorder ? BorderType.Top : b is W.BottomBorder ? BorderType.Bottom : b is W.LeftBorder ? BorderType.Left : b is W.RightBorder ? BorderType.Right : b is W.InsideHorizontalBorder ? BorderType.Horizontal : BorderType.Vertical;
+                var v = b.Val?.Value;
+                table.Borders[i].LineStyle = v == null || v == W.BorderValues.Nil || v == W.BorderValues.None ? LineStyle.None : v == W.BorderValues.Double ? LineStyle.Double : LineStyle.Single;
+                table.Borders[i].LineWidth = (b.Size?.Value ?? 4) / 8.0;
+                table.Borders[i].Color = ColorOf(b.Color?.Value);
+            }
             foreach (var tr in Unwrap(t.ChildElements).OfType<W.TableRow>())
             {
                 var row = (Row)table.AppendChild(new Row(doc));

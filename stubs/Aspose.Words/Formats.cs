@@ -11,8 +11,8 @@ namespace Aspose.Words
     public enum ParagraphAlignment { Left, Center, Right, Justify }
     public enum Underline { None, Single }
     public enum LineStyle { None, Single, Double }
-    public enum BorderType { Bottom, Left, Right, Top, Horizontal, Vertical }
-    public enum StyleType { Paragraph, Character, Table, List }
+    enum BorderType { Bottom, Left, Right, Top, Horizontal, Vertical }
+    enum StyleType { Paragraph, Character, Table, List }
     public enum StyleIdentifier { Normal = 0, Heading1 = 1, Heading2, Heading3, Heading4, Heading5, Heading6, Heading7, Heading8, Heading9, Title = 62, User = 4094 }
     public enum SectionStart { Continuous, NewColumn, NewPage, EvenPage, OddPage }
     public enum HeightRule { AtLeast, Exactly, Auto }
@@ -64,10 +64,9 @@ namespace Aspose.Words
     {
         internal Style(string name, StyleType type) { Name = name; Type = type; }
         public string Name { get; set; }
-        public StyleType Type { get; }
+        internal StyleType Type { get; }
         public StyleIdentifier StyleIdentifier => IdOf(Name);
         internal static StyleIdentifier IdOf(string name) => Enum.TryParse(name.Replace(" ", ""), out StyleIdentifier id) && Enum.IsDefined(typeof(StyleIdentifier), id) ? id : StyleIdentifier.User;
-        public string BaseStyleName { get; set; }
         public Font Font { get; } = new Font();
         public ParagraphFormat ParagraphFormat { get; } = new ParagraphFormat();
         internal static string NameOf(StyleIdentifier id) => id >= StyleIdentifier.Heading1 && id <= StyleIdentifier.Heading9 ? "Heading " + (int)id : id.ToString();
@@ -81,7 +80,7 @@ namespace Aspose.Words
         public Style this[string name] => items.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
         public Style this[StyleIdentifier sti] => this[Style.NameOf(sti)] ?? Add(StyleType.Paragraph, Style.NameOf(sti));
         public Style this[int index] => items[index];
-        public Style Add(StyleType type, string name) { var s = new Style(name, type); items.Add(s); return s; }
+        internal Style Add(StyleType type, string name) { var s = new Style(name, type); items.Add(s); return s; }
         public IEnumerator<Style> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -91,20 +90,19 @@ namespace Aspose.Words
         public LineStyle LineStyle { get; set; }
         public double LineWidth { get; set; } = 0.5;
         public Color Color { get; set; } = Color.Empty;
-        public bool IsVisible => LineStyle != LineStyle.None;
         public void ClearFormatting() { LineStyle = LineStyle.None; LineWidth = 0.5; Color = Color.Empty; }
     }
 
     public class BorderCollection : IEnumerable<Border>
     {
         internal Border[] items = Enumerable.Range(0, 6).Select(i => new Border()).ToArray();
-        public Border this[BorderType type] => items[(int)type];
+        internal Border this[BorderType type] => items[(int)type];
         public Border Top => items[(int)BorderType.Top];
         public Border Bottom => items[(int)BorderType.Bottom];
         public Border Left => items[(int)BorderType.Left];
         public Border Right => items[(int)BorderType.Right];
-        public Border Horizontal => items[(int)BorderType.Horizontal];
-        public Border Vertical => items[(int)BorderType.Vertical];
+        internal Border Horizontal => items[(int)BorderType.Horizontal];
+        internal Border Vertical => items[(int)BorderType.Vertical];
         public LineStyle LineStyle { get => Top.LineStyle; set { foreach (var b in items) b.LineStyle = value; } }
         public double LineWidth { get => Top.LineWidth; set { foreach (var b in items) b.LineWidth = value; } }
         public Color Color { get => Top.Color; set { foreach (var b in items) b.Color = value; } }
@@ -117,8 +115,7 @@ namespace Aspose.Words
     public class Shading : Format
     {
         public Color BackgroundPatternColor { get; set; } = Color.Empty;
-        public Color ForegroundPatternColor { get; set; } = Color.Empty;
-        public void ClearFormatting() { BackgroundPatternColor = ForegroundPatternColor = Color.Empty; }
+        public void ClearFormatting() { BackgroundPatternColor = Color.Empty; }
     }
 
     public class PageSetup : Format

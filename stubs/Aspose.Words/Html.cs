@@ -142,7 +142,7 @@ namespace Aspose.Words
                 b.EndRow();
             }
             b.CellFormat.ClearFormatting();
-            if (n.GetAttributeValue("border", "0") != "0" || (Css(n, "border") ?? "").Contains("solid")) table.SetBorders(LineStyle.Single, 0.5, Color.Black);
+            if (n.GetAttributeValue("border", "0") == "0" && !(Css(n, "border") ?? "").Contains("solid")) table.ClearBorders();
             b.EndTable();
         }
 

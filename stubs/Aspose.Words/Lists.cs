@@ -32,12 +32,10 @@ namespace Aspose.Words.Lists
     {
         internal List(int id, ListTemplate template)
         {
-            ListId = id;
             var ch = template == ListTemplate.BulletTick ? "\u2713" : "\u2022";
             ListLevels = Enumerable.Range(0, 9).Select(i => new ListLevel(i, template != ListTemplate.NumberDefault, ch)).ToList();
         }
-        public int ListId { get; }
-        public IList<ListLevel> ListLevels { get; }
+        internal IList<ListLevel> ListLevels { get; }
     }
 
     public class ListCollection : IEnumerable<List>
@@ -67,7 +65,5 @@ namespace Aspose.Words.Lists
         public void RemoveNumbers() { List = null; ListLevelNumber = 0; }
         public void ListIndent() { if (ListLevelNumber < 8) ListLevelNumber++; }
         public void ListOutdent() { if (ListLevelNumber > 0) ListLevelNumber--; }
-        public void ApplyBulletDefault() { List = owner.Document.Lists.Add(ListTemplate.BulletDefault); }
-        public void ApplyNumberDefault() { List = owner.Document.Lists.Add(ListTemplate.NumberDefault); }
     }
 }

@@ -36,8 +36,8 @@ namespace Aspose.Words
             return null;
         }
         public void Remove() { ParentNode?.RemoveChild(this); }
-        public virtual string GetText() => string.Empty;
-        public string ToString(SaveFormat format) => format == SaveFormat.Text ? GetText().Replace("\r", "\r\n").Replace("\f", "") : GetText();
+        internal virtual string GetText() => string.Empty;
+        public string ToString(SaveFormat format) => format == SaveFormat.Text ? GetText().Replace("\a", "\r").Replace("\r", "\r\n").Replace("\f", "") : GetText();
         public Node Clone(bool isCloneChildren) => CloneTo(doc, isCloneChildren);
         internal virtual Node CloneTo(Document target, bool deep)
         {
@@ -52,16 +52,14 @@ namespace Aspose.Words
         internal List<Node> Children = new List<Node>();
         protected CompositeNode(DocumentBase doc) : base(doc) { }
         public NodeCollection ChildNodes => new NodeCollection(Children);
-        public Node FirstChild => Children.FirstOrDefault();
-        public Node LastChild => Children.LastOrDefault();
+        internal Node FirstChild => Children.FirstOrDefault();
+        internal Node LastChild => Children.LastOrDefault();
         public bool HasChildNodes => Children.Count > 0;
-        public override string GetText() => string.Concat(Children.Select(c => c.GetText()));
+        internal override string GetText() => string.Concat(Children.Select(c => c.GetText()));
         public Node AppendChild(Node n) => Insert(n, Children.Count);
-        public Node PrependChild(Node n) => Insert(n, 0);
-        public Node InsertAfter(Node n, Node refNode) => Insert(n, refNode == null ? 0 : Children.IndexOf(refNode) + 1);
-        public Node InsertBefore(Node n, Node refNode) => Insert(n, refNode == null ? Children.Count : Children.IndexOf(refNode));
-        public Node RemoveChild(Node n) { Children.Remove(n); n.ParentNode = null; return n; }
-        public void RemoveAllChildren() { foreach (var c in Children.ToList()) RemoveChild(c); }
+        internal Node InsertAfter(Node n, Node refNode) => Insert(n, refNode == null ? 0 : Children.IndexOf(refNode) + 1);
+        internal Node InsertBefore(Node n, Node refNode) => Insert(n, refNode == null ? Children.Count : Children.IndexOf(refNode));
+        internal Node RemoveChild(Node n) { Children.Remove(n); n.ParentNode = null; return n; }
         public Node ReplaceChild(Node newChild, Node oldChild) { InsertBefore(newChild, oldChild); return RemoveChild(oldChild); }
         Node Insert(Node n, int i)
         {
@@ -97,7 +95,6 @@ namespace Aspose.Words
         internal NodeCollection(IEnumerable<Node> nodes) { items = nodes.ToList(); }
         public int Count => items.Count;
         public Node this[int index] => items[index < 0 ? items.Count + index : index];
-        public Node[] ToArray() => items.ToArray();
         public IEnumerator<Node> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -109,12 +106,9 @@ namespace Aspose.Words
         internal NodeCollection(CompositeNode parent) { this.parent = parent; items = parent.Children.OfType<T>().ToList(); }
         public int Count => items.Count;
         public T this[int index] => items[index < 0 ? items.Count + index : index];
-        public T[] ToArray() => items.ToArray();
-        public int IndexOf(T node) => items.IndexOf(node);
         public void Add(T node) => parent.AppendChild(node);
         public void Insert(int index, T node) => parent.InsertBefore(node, index < Count ? items[index] : null);
         public void Remove(T node) => parent.RemoveChild(node);
-        public void RemoveAt(int index) => parent.RemoveChild(items[index]);
         public void Clear() { foreach (var n in items) parent.RemoveChild(n); }
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -130,7 +124,7 @@ namespace Aspose.Words
         public override NodeType NodeType => NodeType.Section;
         public PageSetup PageSetup { get; private set; } = new PageSetup();
         public Body Body => Children.OfType<Body>().FirstOrDefault();
-        public HeaderFooterCollection HeadersFooters => new HeaderFooterCollection(this);
+        internal HeaderFooterCollection HeadersFooters => new HeaderFooterCollection(this);
         public HeaderFooterCollection Headers => HeadersFooters;
         internal override Node CloneTo(Document target, bool deep)
         {
@@ -146,8 +140,8 @@ namespace Aspose.Words
         public ParagraphCollection Paragraphs => new ParagraphCollection(this);
         public TableCollection Tables => new TableCollection(this);
         public Paragraph FirstParagraph => Children.OfType<Paragraph>().FirstOrDefault();
-        public Paragraph LastParagraph => Children.OfType<Paragraph>().LastOrDefault();
-        public void EnsureMinimum() { if (LastParagraph == null) AppendChild(new Paragraph(doc)); }
+        internal Paragraph LastParagraph => Children.OfType<Paragraph>().LastOrDefault();
+        internal void EnsureMinimum() { if (LastParagraph == null) AppendChild(new Paragraph(doc)); }
     }
 
     public class Body : Story
@@ -163,7 +157,7 @@ namespace Aspose.Words
         public HeaderFooter(DocumentBase doc, HeaderFooterType type) : base(doc) { HeaderFooterType = type; }
         public override NodeType NodeType => NodeType.HeaderFooter;
         public HeaderFooterType HeaderFooterType { get; }
-        public bool IsHeader => HeaderFooterType == HeaderFooterType.HeaderPrimary || HeaderFooterType == HeaderFooterType.HeaderFirst || HeaderFooterType == HeaderFooterType.HeaderEven;
+        internal bool IsHeader => HeaderFooterType == HeaderFooterType.HeaderPrimary || HeaderFooterType == HeaderFooterType.HeaderFirst || HeaderFooterType == HeaderFooterType.HeaderEven;
     }
 
     public class HeaderFooterCollection : NodeCollection<HeaderFooter>
@@ -183,7 +177,7 @@ namespace Aspose.Words
         public RunCollection Runs => new RunCollection(this);
         public bool IsListItem => ListFormat.IsListItem;
         public Story ParentStory => (Story)(GetAncestor(NodeType.Body) ?? GetAncestor(NodeType.HeaderFooter));
-        public override string GetText() => base.GetText() + (ParentNode is Cell && NextSibling == null ? "\a" : "\r");
+        internal override string GetText() => base.GetText() + (ParentNode is Cell && NextSibling == null ? "\a" : "\r");
         internal override Node CloneTo(Document target, bool deep)
         {
             var p = (Paragraph)base.CloneTo(target, deep);
@@ -202,7 +196,7 @@ namespace Aspose.Words
         public string Text { get; set; } = string.Empty;
         public Font Font { get; private set; } = new Font();
         internal Font SetFont(Font f) => Font = f;
-        public override string GetText() => Text;
+        internal override string GetText() => Text;
         internal override Node CloneTo(Document target, bool deep)
         {
             var r = (Run)base.CloneTo(target, deep);
@@ -230,8 +224,7 @@ namespace Aspose.Words
     {
         readonly Node node;
         internal Range(Node node) { this.node = node; }
-        public string Text => node.GetText();
-        public FieldCollection Fields => new FieldCollection(node is CompositeNode c ? c.All<FieldStart>().Select(f => f.Field) : node is FieldStart fs ? new[] { fs.Field } : new Field[0]);
+                public FieldCollection Fields => new FieldCollection(node is CompositeNode c ? c.All<FieldStart>().Select(f => f.Field) : node is FieldStart fs ? new[] { fs.Field } : new Field[0]);
         public void UpdateFields() { }
     }
 

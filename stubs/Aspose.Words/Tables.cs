@@ -8,13 +8,13 @@ namespace Aspose.Words.Tables
 {
     public enum CellMerge { None, First, Previous }
     public enum AutoFitBehavior { AutoFitToContents, AutoFitToWindow, FixedColumnWidths }
-    public enum PreferredWidthType { Auto, Percent, Points }
+    enum PreferredWidthType { Auto, Percent, Points }
 
     public sealed class PreferredWidth
     {
         PreferredWidth(PreferredWidthType type, double value) { Type = type; Value = value; }
         public static readonly PreferredWidth Auto = new PreferredWidth(PreferredWidthType.Auto, 0);
-        public PreferredWidthType Type { get; }
+        internal PreferredWidthType Type { get; }
         public double Value { get; }
         public static PreferredWidth FromPercent(double percent) => new PreferredWidth(PreferredWidthType.Percent, percent);
         public static PreferredWidth FromPoints(double points) => new PreferredWidth(PreferredWidthType.Points, points);
@@ -29,8 +29,6 @@ namespace Aspose.Words.Tables
         public Table(DocumentBase doc) : base(doc) { }
         public override NodeType NodeType => NodeType.Table;
         public RowCollection Rows => new RowCollection(this);
-        public Row FirstRow => Children.OfType<Row>().FirstOrDefault();
-        public Row LastRow => Children.OfType<Row>().LastOrDefault();
         public bool AllowAutoFit { get; set; } = true;
         public PreferredWidth PreferredWidth { get; set; } = PreferredWidth.Auto;
         public double LeftIndent { get; set; }
@@ -70,8 +68,6 @@ namespace Aspose.Words.Tables
         public Row(DocumentBase doc) : base(doc) { }
         public override NodeType NodeType => NodeType.Row;
         public CellCollection Cells => new CellCollection(this);
-        public Cell FirstCell => Children.OfType<Cell>().FirstOrDefault();
-        public Table ParentTable => ParentNode as Table;
         public RowFormat RowFormat { get; internal set; } = new RowFormat();
         internal override Node CloneTo(Document target, bool deep)
         {
@@ -86,8 +82,7 @@ namespace Aspose.Words.Tables
         public Cell(DocumentBase doc) : base(doc) { }
         public override NodeType NodeType => NodeType.Cell;
         public CellFormat CellFormat { get; internal set; } = new CellFormat();
-        public Row ParentRow => ParentNode as Row;
-        public override string GetText() => base.GetText().TrimEnd('\r', '\a') + "\a";
+        internal override string GetText() => base.GetText().TrimEnd('\r', '\a') + "\a";
         internal override Node CloneTo(Document target, bool deep)
         {
             var c = (Cell)base.CloneTo(target, deep);
@@ -110,11 +105,11 @@ namespace Aspose.Words.Tables
         public double Width { get; set; }
         public PreferredWidth PreferredWidth { get; set; } = PreferredWidth.Auto;
         public CellMerge HorizontalMerge { get; set; }
-        public CellMerge VerticalMerge { get; set; }
+        internal CellMerge VerticalMerge { get; set; }
         public double LeftPadding { get; set; } = 5.4;
         public double RightPadding { get; set; } = 5.4;
-        public double TopPadding { get; set; }
-        public double BottomPadding { get; set; }
+        internal double TopPadding { get; set; }
+        internal double BottomPadding { get; set; }
         public Shading Shading { get; private set; } = new Shading();
         public BorderCollection Borders { get; private set; } = new BorderCollection();
         public void SetPaddings(double left, double top, double right, double bottom) { LeftPadding = left; TopPadding = top; RightPadding = right; BottomPadding = bottom; }

@@ -103,7 +103,6 @@ namespace GemBox.Document
     public class ListFormat
     {
         public bool IsList { get; set; }
-        public int ListLevelNumber { get; set; }
     }
 
     public class Paragraph : Block
@@ -119,7 +118,7 @@ namespace GemBox.Document
         internal override string Text_ => base.Text_ + Environment.NewLine;
     }
 
-    public class CharacterFormat
+    class CharacterFormat
     {
         public bool Bold { get; set; }
         public bool Italic { get; set; }
@@ -131,7 +130,7 @@ namespace GemBox.Document
         public Run(DocumentModel document, string text) : base(document) { Text = text ?? string.Empty; }
         public override ElementType ElementType => ElementType.Run;
         public string Text { get; set; }
-        public CharacterFormat CharacterFormat { get; set; } = new CharacterFormat();
+        internal CharacterFormat CharacterFormat { get; set; } = new CharacterFormat();
         internal override string Text_ => Text;
     }
 
@@ -139,7 +138,7 @@ namespace GemBox.Document
     {
         public SpecialCharacter(DocumentModel document, SpecialCharacterType characterType) : base(document) { CharacterType = characterType; }
         public override ElementType ElementType => ElementType.SpecialCharacter;
-        public SpecialCharacterType CharacterType { get; }
+        internal SpecialCharacterType CharacterType { get; }
         internal override string Text_ => CharacterType == SpecialCharacterType.Tab ? "\t" : CharacterType == SpecialCharacterType.LineBreak ? "\v" : "\f";
     }
 
@@ -306,7 +305,7 @@ namespace GemBox.Document.Tables
         public TableCell(DocumentModel document) : base(document) { Blocks = new BlockCollection(this); }
         public override ElementType ElementType => ElementType.TableCell;
         public BlockCollection Blocks { get; }
-        public int ColumnSpan { get; set; } = 1;
+        internal int ColumnSpan { get; set; } = 1;
         internal override IEnumerable<Element> Children => Blocks;
     }
 }

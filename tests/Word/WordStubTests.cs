@@ -66,11 +66,11 @@ namespace torneTo.Tests.Word
 
             var paragraphs = doc.FirstSection.Body.Paragraphs;
             Assert.Equal(StyleIdentifier.Heading2, paragraphs[0].ParagraphFormat.StyleIdentifier);
-            Assert.Equal("Scope", paragraphs[0].GetText().Trim());
+            Assert.Equal("Scope", paragraphs[0].ToString(Aspose.Words.SaveFormat.Text).Trim());
             Assert.Equal(new[] { false, true }, paragraphs[1].Runs.Select(r => r.Font.Bold));
             var table = (Table)doc.GetChildNodes(NodeType.Table, true)[0];
             Assert.Equal(new[] { CellMerge.First, CellMerge.Previous }, table.Rows[0].Cells.Select(c => c.CellFormat.HorizontalMerge).ToArray());
-            Assert.Equal("b\a", table.Rows[1].Cells[1].GetText());
+            Assert.Equal("b", table.Rows[1].Cells[1].ToString(Aspose.Words.SaveFormat.Text).Trim());
         }
 
         [Fact]
