@@ -1,8 +1,6 @@
-using Torrarix.Error;
 using Torrarix.TfsClients.Api;
 using Integration.TFS.Common;
 using torneTo.Web.Common;
-using torneTo.Web.Persistence.TfsImplementation;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -29,7 +27,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             this.mGuid = Guid.NewGuid();
             ITFSClient objITFSClient = null;
             if (inVSOMode)
-                objITFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objITFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objITFSClient = TFSFactory.GetTFSClient();
 
@@ -49,9 +47,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         internal OperationResult Initialize(IServerSettings serverSettings,bool useWithOutCredentialsForTeams=false)
         {
             if (!(serverSettings is ServerSettings))
-                return new OperationResult(OperationStatusTypes.Error, "Server Settings: Not compatible with Team Foundation Server settings");
+                return new OperationResult(OperationStatusTypes.Failed, "Server Settings: Not compatible with Team Foundation Server settings");
             if (!serverSettings.Settings.ContainsKey("SetServerUri"))
-                return new OperationResult(OperationStatusTypes.Error, "Server Settings: Server URI missing");
+                return new OperationResult(OperationStatusTypes.Failed, "Server Settings: Server URI missing");
 
             // Stays false whenever a credentials object is supplied, so in that case the
             // on-premises client is used here even if the instance was built in online mode.
@@ -62,8 +60,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             if (serverSettings.ServerCredential.CredentialsObject == null)
             {
                 IReadOnlyDictionary<string, object> parameters = serverSettings.ServerCredential.Items;
-                IsVSOMode = CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode);
-                if (!IsVSOMode && !CommonUtility.HasConfigurationState(ConfigurationStateFields.InTfsEmbedded))
+                IsVSOMode = CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso);
+                if (!IsVSOMode && !CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed))
                 {
                     if (!parameters.ContainsKey("CreUserName") || !parameters.ContainsKey("CrePassword") || !parameters.ContainsKey("CreUserDomain"))
                     {
@@ -71,7 +69,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         // settings are still stored, and later calls then build credentials from
                         // whatever keys exist.
                         if (!useWithOutCredentialsForTeams)
-                            return new OperationResult(OperationStatusTypes.Error, "Server Credentials: UserName, Password or Domain missing");
+                            return new OperationResult(OperationStatusTypes.Failed, "Server Credentials: UserName, Password or Domain missing");
                     }
                 }
             }
@@ -85,7 +83,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (IsVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -96,7 +94,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 // The token is only checked against the server in embedded or existing-server
                 // mode; otherwise its presence alone counts as success.
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InTfsEmbedded)||CommonUtility.HasConfigurationState(ConfigurationStateFields.InTfsExisting))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed)||CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                 {
                     result = PersistenceUtility.GetOperationResult(objTFSyUtil.ValidateCredentials(serverUri, null, this.ServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString()));
                 }
@@ -111,7 +109,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             // Clearing the settings on error makes every later lookup that checks for null return
             // an empty result instead of calling the server with rejected credentials.
-            if (result.OperationStatus == OperationStatusTypes.Error)
+            if (result.OperationStatus == OperationStatusTypes.Failed)
                 this.mServerSettings = null;
 
             return result;
@@ -136,7 +134,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -242,7 +240,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 ITFSClient objTFSClient = null;
 
                 if (this.mInVSOMode)
-                    objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                    objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
                 else
                     objTFSClient = TFSFactory.GetTFSClient();
 
@@ -314,7 +312,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -354,7 +352,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ITFSClient objTFSClient = null;
 
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);//VSO - setting for new PAT token feature.
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);//VSO - setting for new PAT token feature.
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -407,7 +405,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             TfsTeamCollection teamCollection = null;
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -458,7 +456,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -471,7 +469,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -488,7 +486,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -504,7 +502,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             DebugLogger.LogDebug("Server.GetTfsServerInstanceId() :: START");
             ITFSClient objTFSClient = null;
             if (this.mInVSOMode)
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
@@ -601,7 +599,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
             else
             {
-                result= new OperationResult(OperationStatusTypes.Error, "No Server Credentials found to update.");
+                result= new OperationResult(OperationStatusTypes.Failed, "No Server Credentials found to update.");
             }
             DebugLogger.LogDebug("Server.UpdateServerCredentials() :: End");
             return result;
@@ -653,9 +651,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public List<string> GetCollectionLevelWorkItemTypes(string serverUrl, string oAuthToken)
         {
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -684,9 +682,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
 
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -717,9 +715,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             DebugLogger.LogStart("Server", "GetSecondaryProjectInfo");
             ITFSClient objTFSClient;
             ProjectInfo retVal = new ProjectInfo();
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -743,9 +741,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
 
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -777,9 +775,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             DebugLogger.LogStart("Server", "IsCollectionAdminUser");
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
@@ -819,9 +817,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             DebugLogger.LogStart("Server", "GetCompatibleProjectsByWorkItemTypes");
             IProjectCollection retProj = null;
             ITFSClient objTFSClient = null;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.InVSOMode))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
-                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.Online);
+                objTFSClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
             }
             else
             {
