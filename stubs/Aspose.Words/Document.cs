@@ -81,8 +81,19 @@ namespace Aspose.Words
             foreach (var s in srcDoc.Sections) AppendChild(ImportNode(s, true, importFormatMode));
         }
 
-        /// <summary>Stand-in: field results are kept as stored (no field engine).</summary>
-        public void UpdateFields() { }
+        /// <summary>Updates DOCPROPERTY results from the document properties and numbers SEQ fields;
+        /// fields that need page layout (PAGE, NUMPAGES, TOC) keep their stored results.</summary>
+        public void UpdateFields()
+        {
+            var seq = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            foreach (var f in All<FieldStart>().Select(s => s.Field))
+            {
+                var args = System.Text.RegularExpressions.Regex.Matches(f.Code, "\"[^\"]*\"|\\S+").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value.Trim('"')).ToList();
+                if (args.Count < 2) continue;
+                if (f.Type == FieldType.FieldDocProperty && (BuiltInDocumentProperties[args[1]] ?? CustomDocumentProperties[args[1]]) is DocumentProperty p) f.Result = p.ToString();
+                else if (f.Type == FieldType.FieldSequence) { seq.TryGetValue(args[1], out var n); f.Result = (seq[args[1]] = n + 1).ToString(); }
+            }
+        }
         /// <summary>Stand-in: there is no page layout engine.</summary>
         public void UpdatePageLayout() { }
 
@@ -271,7 +282,7 @@ namespace Aspose.Words.Fields
         public FieldStart Start { get; internal set; }
         internal Field Copy() => (Field)MemberwiseClone();
         internal string Code;
-        public string Result { get; set; }
+        internal string Result { get; set; }
         public string DisplayResult => Result;
         public FieldType Type
         {
@@ -282,7 +293,6 @@ namespace Aspose.Words.Fields
             }
         }
         public void Remove() => Start?.Remove();
-        public void Update() { }
     }
 
     public class FieldHyperlink : Field

@@ -225,7 +225,6 @@ namespace Aspose.Words
         readonly Node node;
         internal Range(Node node) { this.node = node; }
                 public FieldCollection Fields => new FieldCollection(node is CompositeNode c ? c.All<FieldStart>().Select(f => f.Field) : node is FieldStart fs ? new[] { fs.Field } : new Field[0]);
-        public void UpdateFields() { }
     }
 
     public class ControlChar

@@ -59,6 +59,22 @@ namespace torneTo.Tests.Word
         }
 
         [Fact]
+        public void TemplateDocPropertyFieldsTakeTheUpdatedPropertyValue()
+        {
+            var doc = new Aspose.Words.Document();
+            doc.CustomDocumentProperties.Add("Reviewer", "Ann");
+            new DocumentBuilder(doc).InsertField("DOCPROPERTY Reviewer \\* MERGEFORMAT", "Ann");
+            var ms = new MemoryStream();
+            doc.Save(ms, Aspose.Words.SaveFormat.Docx);
+            ms.Position = 0;
+
+            var template = new Aspose.Words.Document(ms);
+            template.CustomDocumentProperties["Reviewer"].Value = "Bob";
+            template.UpdateFields();
+            Assert.Equal("Bob", template.Range.Fields[0].DisplayResult);
+        }
+
+        [Fact]
         public void InsertHtmlBuildsHeadingsRunsAndMergedTableCells()
         {
             var doc = new Aspose.Words.Document();
