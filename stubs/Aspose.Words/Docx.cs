@@ -86,7 +86,7 @@ namespace Aspose.Words
                     new W.StartNumberingValue { Val = 1 },
                     new W.NumberingFormat { Val = lv.NumberStyle == NumberStyle.Bullet ? W.NumberFormatValues.Bullet : lv.NumberStyle == NumberStyle.None ? W.NumberFormatValues.None : W.NumberFormatValues.Decimal },
                     new W.LevelSuffix { Val = lv.TrailingCharacter == ListTrailingCharacter.Space ? W.LevelSuffixValues.Space : lv.TrailingCharacter == ListTrailingCharacter.Nothing ? W.LevelSuffixValues.Nothing : W.LevelSuffixValues.Tab },
-                    new W.LevelText { Val = lv.NumberStyle == NumberStyle.None ? string.Empty : lv.NumberFormat },
+                    new W.LevelText { Val = lv.NumberStyle == NumberStyle.None ? string.Empty : string.Concat(lv.NumberFormat.Select(c => c < 9 ? "%" + (c + 1) : c.ToString())) },
                     new W.LevelJustification { Val = lv.Alignment == ListLevelAlignment.Center ? W.LevelJustificationValues.Center : lv.Alignment == ListLevelAlignment.Right ? W.LevelJustificationValues.Right : W.LevelJustificationValues.Left },
                     new W.PreviousParagraphProperties(new W.Indentation { Left = Twips(lv.TextPosition), Hanging = Twips(Math.Max(0, lv.TextPosition - lv.NumberPosition)) }),
                     RunProps(lv.Font)) { LevelIndex = i })) { AbstractNumberId = lists.IndexOf(l) + 1 });
@@ -189,7 +189,7 @@ namespace Aspose.Words
             int pos = 0;
             foreach (var s in parts)
             {
-                if (s.Length > 0) run.Append(new W.Text(s) { Space = SpaceProcessingModeValues.Preserve });
+                if (s.Length > 0) run.Append(new W.Text(new string(s.Where(ch => ch >= ' ').ToArray())) { Space = SpaceProcessingModeValues.Preserve });
                 pos += s.Length;
                 if (pos < text.Length)
                 {
@@ -336,7 +336,7 @@ namespace Aspose.Words
                     int i = lv.LevelIndex?.Value ?? 0;
                     if (i > 8) continue;
                     var ll = list.ListLevels[i];
-                    ll.NumberFormat = lv.LevelText?.Val?.Value ?? ll.NumberFormat;
+                    ll.NumberFormat = System.Text.RegularExpressions.Regex.Replace(lv.LevelText?.Val?.Value ?? string.Empty, "%([1-9])", m => ((char)(m.Groups[1].Value[0] - '1')).ToString());
                     var fmt = lv.NumberingFormat?.Val?.Value;
                     ll.NumberStyle = fmt == W.NumberFormatValues.Bullet ? NumberStyle.Bullet : fmt == W.NumberFormatValues.None ? NumberStyle.None : NumberStyle.Arabic;
                 }

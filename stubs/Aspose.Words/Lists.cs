@@ -15,11 +15,12 @@ namespace Aspose.Words.Lists
         internal ListLevel(int level, bool bullet, string bulletChar)
         {
             NumberStyle = bullet ? NumberStyle.Bullet : NumberStyle.Arabic;
-            NumberFormat = bullet ? bulletChar : "%" + (level + 1) + ".";
+            NumberFormat = bullet ? bulletChar : (char)level + ".";
             TextPosition = 36 * (level + 1);
             NumberPosition = TextPosition - 18;
         }
         public NumberStyle NumberStyle { get; set; }
+        /// <summary>The level text; characters 0 to 8 stand for the numbers of levels 1 to 9.</summary>
         public string NumberFormat { get; set; }
         public double NumberPosition { get; set; }
         public double TextPosition { get; set; }
