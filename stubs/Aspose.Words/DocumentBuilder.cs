@@ -92,6 +92,7 @@ namespace Aspose.Words
                     sec.PageSetup.SectionStart = breakType == BreakType.SectionBreakContinuous ? SectionStart.Continuous : SectionStart.NewPage;
                     Document.InsertAfter(sec, old);
                     var body = (Body)sec.AppendChild(new Body(Document));
+                    if (para.ParentNode != old.Body) { MoveTo(body); break; }
                     InsertParagraph();
                     foreach (var n in old.Body.Children.Skip(old.Body.Children.IndexOf(para)).ToList()) body.AppendChild(n);
                     break;

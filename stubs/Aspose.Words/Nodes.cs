@@ -56,16 +56,15 @@ namespace Aspose.Words
         internal Node LastChild => Children.LastOrDefault();
         public bool HasChildNodes => Children.Count > 0;
         internal override string GetText() => string.Concat(Children.Select(c => c.GetText()));
-        public Node AppendChild(Node n) => Insert(n, Children.Count);
-        internal Node InsertAfter(Node n, Node refNode) => Insert(n, refNode == null ? 0 : Children.IndexOf(refNode) + 1);
-        internal Node InsertBefore(Node n, Node refNode) => Insert(n, refNode == null ? Children.Count : Children.IndexOf(refNode));
+        public Node AppendChild(Node n) { Detach(n); return Insert(n, Children.Count); }
+        internal Node InsertAfter(Node n, Node refNode) { Detach(n); return Insert(n, refNode == null ? 0 : Children.IndexOf(refNode) + 1); }
+        internal Node InsertBefore(Node n, Node refNode) { Detach(n); return Insert(n, refNode == null ? Children.Count : Children.IndexOf(refNode)); }
         internal Node RemoveChild(Node n) { Children.Remove(n); n.ParentNode = null; return n; }
         public Node ReplaceChild(Node newChild, Node oldChild) { InsertBefore(newChild, oldChild); return RemoveChild(oldChild); }
+        static void Detach(Node n) => n.ParentNode?.RemoveChild(n);
         Node Insert(Node n, int i)
         {
-            n.ParentNode?.Children.Remove(n);
-            if (n.ParentNode == this && i > Children.Count) i = Children.Count;
-            Children.Insert(i, n); n.ParentNode = this; n.doc = doc ?? n.doc;
+            Children.Insert(i, n); n.ParentNode = this; n.doc = Document ?? n.doc;
             return n;
         }
         public NodeCollection GetChildNodes(NodeType type, bool isDeep) => new NodeCollection(Descendants(isDeep).Where(n => n.NodeType == type));
