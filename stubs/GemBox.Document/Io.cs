@@ -31,7 +31,7 @@ namespace GemBox.Document
                     ids[s.StyleId?.Value ?? name] = doc.Styles.GetOrAdd(name);
                 }
                 foreach (var s in wstyles)
-                    if (s.BasedOn?.Val?.Value != null && ids.TryGetValue(s.BasedOn.Val.Value, out var b) && ids.TryGetValue(s.StyleId?.Value ?? string.Empty, out var st)) st.BaseStyle = b;
+                    if (ids.TryGetValue(s.StyleId?.Value ?? string.Empty, out var st)) st.BaseStyle = s.BasedOn?.Val?.Value != null && ids.TryGetValue(s.BasedOn.Val.Value, out var b) ? b : null;
                 var section = new Section(doc);
                 doc.Sections.Add(section);
                 foreach (var e in Unwrap(pkg.MainDocumentPart.Document.Body.ChildElements))
@@ -48,7 +48,8 @@ namespace GemBox.Document
         {
             foreach (var e in elements)
             {
-                if (e is W.SdtBlock || e is W.SdtRun || e is W.SdtCell || e is W.SdtRow)
+                if (IsToc(e)) yield return e;
+                else if (e is W.SdtBlock || e is W.SdtRun || e is W.SdtCell || e is W.SdtRow)
                     foreach (var c in Unwrap(e.Elements().Where(x => x is W.SdtContentBlock || x is W.SdtContentRun || x is W.SdtContentCell || x is W.SdtContentRow).SelectMany(x => x.ChildElements))) yield return c;
                 else if (e is W.Hyperlink || e is W.SimpleField || e is W.InsertedRun || e is W.CustomXmlRun || e is W.CustomXmlBlock)
                     foreach (var c in Unwrap(e.ChildElements)) yield return c;
@@ -56,8 +57,16 @@ namespace GemBox.Document
             }
         }
 
+        static bool IsToc(OpenXmlElement e) => e is W.SdtBlock sdt && sdt.SdtProperties?.GetFirstChild<W.SdtContentDocPartObject>()?.GetFirstChild<W.DocPartGallery>()?.Val?.Value == "Table of Contents";
+
         static Block Block(DocumentModel doc, OpenXmlElement e, Dictionary<string, Style> ids)
         {
+            if (IsToc(e))
+            {
+                var toc = new TableOfEntries(doc);
+                foreach (var c in Unwrap(e.GetFirstChild<W.SdtContentBlock>()?.ChildElements ?? Enumerable.Empty<OpenXmlElement>())) { var b = Block(doc, c, ids); if (b != null) toc.Entries.Add(b); }
+                return toc;
+            }
             if (e is W.Table t)
             {
                 var table = new Table(doc);
@@ -145,7 +154,12 @@ namespace GemBox.Document
                 }
                 return table;
             }
-            if (b is TableOfEntries toc) return new W.Paragraph(new W.Run(new W.Text(string.Join(" ", toc.Entries.Select(e => e.Content.ToString().Trim())))));
+            if (b is TableOfEntries toc)
+            {
+                var content = new W.SdtContentBlock();
+                foreach (var e in toc.Entries) content.Append(Block(e, ref id));
+                return new W.SdtBlock(new W.SdtProperties(new W.SdtContentDocPartObject(new W.DocPartGallery { Val = "Table of Contents" }, new W.DocPartUnique())), content);
+            }
             var p = (Paragraph)b;
             var wp = new W.Paragraph(new W.ParagraphProperties { ParagraphStyleId = new W.ParagraphStyleId { Val = p.ParagraphFormat.Style.Name.Replace(" ", "") } });
             var open = new Dictionary<string, int>();
