@@ -111,12 +111,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 catch (AggregateException ae)
                 {
-                    Helper.Log(LogLevel.LogError, ae);
+                    Helper.Log(LogLevel.Error, ae);
                 }
             }
             catch (AggregateException e)
             {
-                Helper.Log(LogLevel.LogError, e);
+                Helper.Log(LogLevel.Error, e);
             }
 
             return retWorkItems;
@@ -202,7 +202,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                                 // A completed create that returns null is recorded as an error
                                 // rather than a success.
-                                var result = newWorkItem == null ? new OperationResult(OperationStatusTypes.Error) : new OperationResult(OperationStatusTypes.Success, newWorkItem);
+                                var result = newWorkItem == null ? new OperationResult(OperationStatusTypes.Failed) : new OperationResult(OperationStatusTypes.Success, newWorkItem);
                                 operationResultList.Add(result);
                             }
                         }
@@ -300,7 +300,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                                 }
                                 catch (Exception ex1)
                                 {
-                                    Helper.Log(LogLevel.LogError, ex1);
+                                    Helper.Log(LogLevel.Error, ex1);
                                 }
                             }
                             else
@@ -313,7 +313,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                                     // caller to recognise this case.
                                     var opr = new ExceptionDetails() { Details = exceptionMessage, Status = 218 };
 
-                                    operationResultList.Add(new OperationResult(OperationStatusTypes.Error, opr));
+                                    operationResultList.Add(new OperationResult(OperationStatusTypes.Failed, opr));
                                 }
                             }
                         }
@@ -344,7 +344,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (AggregateException e)
             {
-                Helper.Log(LogLevel.LogError, e);
+                Helper.Log(LogLevel.Error, e);
             }
 
             return operationResultList;

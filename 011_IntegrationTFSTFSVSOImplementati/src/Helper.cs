@@ -42,19 +42,19 @@ namespace Integration.TFS.TFSVSO.Implementation
                 // Levels other than these four are ignored.
                 switch (level)
                 {
-                    case LogLevel.ERROR:
+                    case LogLevel.Error:
                         logger.LogError(obj);
                         break;
 
-                    case LogLevel.INFO:
+                    case LogLevel.Info:
                         logger.LogInfo(obj);
                         break;
 
-                    case LogLevel.WARN:
+                    case LogLevel.Warn:
                         logger.LogWarn(obj);
                         break;
 
-                    case LogLevel.DEBUG:
+                    case LogLevel.Debug:
                         logger.LogDebug(obj);
                         break;
                 }

@@ -308,6 +308,53 @@ namespace Integration.TFS.TFSVSO.Implementation
         }
 
         /// <summary>
+        /// Builds the area and iteration trees of the project whose GUID is secProjectGuid, read
+        /// with the given credentials, or with the OAuth token when there are none. If the project
+        /// is not found, an empty ProjectInfo is returned.
+        /// </summary>
+        public ProjectInfo GetSecondaryProjectInfo(string secProjectGuid, string serverUrl, ICredentials activeCredentials, string oAuthAccessToken = null)
+        {
+            DebugLogger.LogStart("VsoTfsUtility", "GetSecondaryProjectInfo");
+            ProjectInfo info = new ProjectInfo();
+            try
+            {
+                Uri uri = GetServerUriWithCollectionOnly(serverUrl);
+                VssCredentials credentials = activeCredentials == null
+                    ? new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken))
+                    : GetVssCredentials(activeCredentials as NetworkCredential ?? activeCredentials.GetCredential(uri, "Basic"));
+                TeamProject project = new ProjectHttpClient(uri, credentials).GetProject(secProjectGuid).Result;
+                WorkItemTrackingHttpClient witClient = new WorkItemTrackingHttpClient(uri, credentials);
+                info.AreaPath = ConvertToItemInfo(new VsoScNode(witClient.GetClassificationNodeAsync(project.Id, TreeStructureGroup.Areas, null, 100).Result, null));
+                info.IterationPath = ConvertToItemInfo(new VsoScNode(witClient.GetClassificationNodeAsync(project.Id, TreeStructureGroup.Iterations, null, 100).Result, null));
+                info.ProjectName = project.Name;
+                info.ProjectGuid = secProjectGuid;
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+            }
+            DebugLogger.LogEnd("VsoTfsUtility", "GetSecondaryProjectInfo");
+            return info;
+        }
+
+        private static List<torneTo.Web.Common.Entities.ItemHierarchy> ConvertToItemInfo(ISCNode node)
+        {
+            var item = new torneTo.Web.Common.Entities.ItemHierarchy
+            {
+                id = node.Id,
+                path = node.Path,
+                title = node.Name,
+                hasChildren = node.HasChildNodes,
+                parentId = node.ParentNode == null ? -1 : node.ParentNode.Id
+            };
+            if (node.HasChildNodes)
+            {
+                item.children = node.ChildNodes.SelectMany(ConvertToItemInfo).ToList();
+            }
+            return new List<torneTo.Web.Common.Entities.ItemHierarchy> { item };
+        }
+
+        /// <summary>
         /// Returns null if reading the token or building the credential throws. Callers then reach
         /// the server with no credentials.
         /// </summary>
@@ -386,7 +433,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProcessTemplatesOfCollection()");
@@ -419,7 +466,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             {
                 Helper.Log(LogLevel.Error, ex);
 
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProcessTemplateOfProject()");
@@ -445,7 +492,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 var projectCollections = new List<ProjectCollectionNode>();
 
                 // Note: Use this in case the collection based identification can be done
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.UseCollectionNameAlone))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection))
                 {
                     // NOTE VSTS Token 
                     VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
@@ -460,7 +507,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 else
                 {
-                    // With UseCollectionNameAlone off, the server is not queried. One placeholder
+                    // With Collection off, the server is not queried. One placeholder
                     // collection with an empty name is returned instead.
                     projectCollections.Add(new ProjectCollectionNode(string.Empty, "Default Collection", DEFAULT_COLLECTION_GUID));
                     operationResult = new OperationResult(OperationStatusTypes.Success, projectCollections.ToArray());
@@ -469,7 +516,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProjectCollectionList()");
@@ -557,7 +604,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (AggregateException ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             Helper.Log(LogLevel.Debug, "End - TFSUtility.GetProjectList()");
@@ -637,7 +684,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex.InnerException ?? ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             return operationResult;
@@ -677,7 +724,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     // Success means only that a non-null first page of projects came back.
                     // Authentication errors surface as exceptions and are caught by the outer
                     // catch.
-                    operationResult = new OperationResult(task.Result == null ? OperationStatusTypes.Error : OperationStatusTypes.Success);
+                    operationResult = new OperationResult(task.Result == null ? OperationStatusTypes.Failed : OperationStatusTypes.Success);
                 }
                 else
                 {
@@ -702,19 +749,19 @@ namespace Integration.TFS.TFSVSO.Implementation
                         CatalogNode catalogNode = ts.CatalogNode;
 
                         if (catalogNode == null)
-                            operationResult = new OperationResult(OperationStatusTypes.Error, "Authentication failed: Unknown error occured.");
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, "Authentication failed: Unknown error occured.");
                         else
                             operationResult = OperationResult.SuccessWithNoMessage;
                     }
                     catch (Microsoft.TeamFoundation.TeamFoundationServerInvalidResponseException ex)
                     {
                         Helper.Log(LogLevel.Error, ex);
-                        operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.NetworkAccessDenied, null);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.NetworkAccessDenied, null);
                     }
                     catch (Exception ex)
                     {
                         Helper.Log(LogLevel.Error, ex);
-                        operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                     }
                     finally
                     {
@@ -751,7 +798,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             return operationResult;
@@ -1136,7 +1183,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 isExists = IsRepoExists(data);
 
-                opResult = new OperationResult(isExists ? OperationStatusTypes.Success : OperationStatusTypes.Error);
+                opResult = new OperationResult(isExists ? OperationStatusTypes.Success : OperationStatusTypes.Failed);
                 if (!isExists)
                 {
                     opResult.Message = errorMessage;
@@ -1154,7 +1201,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 else
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                    opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                     opResult.Message = ex.Message;
                 }
             }
@@ -1255,7 +1302,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
         public OperationResult GetCompatibleProjectsByWorkItemTypes(string serverUrl, ICredentials activeCredentials, string projectName, string oAuthAccessToken = null)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
 
             return result;
         }

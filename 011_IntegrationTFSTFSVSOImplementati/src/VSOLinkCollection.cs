@@ -104,12 +104,12 @@ namespace Integration.TFS.TFSVSO.Implementation
         }
         public OperationResult AddHyperlinkLinkInWorkItem(int workItemId, string location, string comments)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // A work item that has not been created yet has no Id to patch, so the call fails
             // early with a message.
             if (mWorkItem == null)
             {
-                return new OperationResult(OperationStatusTypes.Error, "Work item not created as yet.");
+                return new OperationResult(OperationStatusTypes.Failed, "Work item not created as yet.");
             }
 
             try
@@ -141,12 +141,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                 // Reloads the work item after the server change. This is expected to refresh
                 // mWorkItem through InternalWorkitem and so rebuild mInnerList.
                 this.mVsoWorkItem.SyncToLatest();
-                operationResult = new OperationResult(OperationStatusTypes.Ok );
+                operationResult = new OperationResult(OperationStatusTypes.Success );
 
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex );
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex );
 
                 Helper.Log(LogLevel.Error, ex);
                 if (ex.InnerException != null)
@@ -158,7 +158,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         // catch block, so the exception escapes this method.
                         string exceptionCode = ex.InnerException.Message.Substring(0, ex.InnerException.Message.IndexOf(':'));
                         TfsWorkItemException tfsWorkItemException = new TfsWorkItemException() { ExceptionCode = exceptionCode, ExceptionMessage = ex.InnerException.Message };
-                        operationResult = new OperationResult(OperationStatusTypes.Error, null, tfsWorkItemException);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, null, tfsWorkItemException);
                     }
                 }
             }
@@ -166,10 +166,10 @@ namespace Integration.TFS.TFSVSO.Implementation
         }
         public OperationResult AddLinkedWorkItem(int linkedWorkItemId, string linkType, string comments)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (mWorkItem == null)
             {
-                return new OperationResult(OperationStatusTypes.Error, "Work item not created as yet.");
+                return new OperationResult(OperationStatusTypes.Failed, "Work item not created as yet.");
             }
 
             try
@@ -201,12 +201,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                 WorkItemTrackingHttpClient client = new WorkItemTrackingHttpClient(mWiTrackingHttpClientParam.BaseUri, TFSUtility.GetVssCredentials(mWiTrackingHttpClientParam));
                 WorkItem wiCheckout = client.UpdateWorkItemAsync(cacheMasterPatchDocument, mWorkItem.Id.Value).Result;
                 this.mVsoWorkItem.SyncToLatest();
-                operationResult = new OperationResult(OperationStatusTypes.Ok);
+                operationResult = new OperationResult(OperationStatusTypes.Success);
 
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
 
                 Helper.Log(LogLevel.Error, ex);
                 if (ex.InnerException != null)
@@ -216,7 +216,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     {                       
                         string exceptionCode = ex.InnerException.Message.Substring(0, ex.InnerException.Message.IndexOf(':'));
                         TfsWorkItemException tfsWorkItemException = new TfsWorkItemException() { ExceptionCode = exceptionCode, ExceptionMessage = ex.InnerException.Message};
-                        operationResult = new OperationResult(OperationStatusTypes.Error, null, tfsWorkItemException);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, null, tfsWorkItemException);
                     }
                 }
             }

@@ -144,7 +144,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 catch (Exception ex)
                 {
-                    Helper.Log(LogLevel.LogError, ex);
+                    Helper.Log(LogLevel.Error, ex);
                 }
 
                 return extesion;
@@ -214,7 +214,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 catch (Exception ex)
                 {
-                    Helper.Log(LogLevel.LogError, ex);
+                    Helper.Log(LogLevel.Error, ex);
                 }
 
                 return lenght;
@@ -278,7 +278,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.LogError, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             return data;

@@ -178,7 +178,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 				}
 				catch (Exception ex)
 				{
-                    Helper.Log(LogLevel.LogError, ex);
+                    Helper.Log(LogLevel.Error, ex);
 				}
 			}
 
@@ -224,7 +224,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 catch (Exception ex)
                 {
-                    Helper.Log(LogLevel.LogError, ex);
+                    Helper.Log(LogLevel.Error, ex);
                 }
             }
 

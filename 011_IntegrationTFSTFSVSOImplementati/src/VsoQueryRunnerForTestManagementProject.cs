@@ -723,7 +723,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         catch (Exception e)
                         {
                             DebugLogger.LogDebug($"Iterate for foundTestcases");
-                            Helper.Log(LogLevel.Exception, e);
+                            Helper.Log(LogLevel.Error, e);
                         }
                     }
                 }
@@ -733,7 +733,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception e)
             {
 
-                Helper.Log(LogLevel.Exception,e +
+                Helper.Log(LogLevel.Error,e +
                                                     $"{nameof(VsoQueryRunnerForTestManagementProject)}.{nameof(GetTestCaseResultLinkInfoFromServer)}()"
                     );
             }
@@ -811,7 +811,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception e)
             {
 
-                Helper.Log(LogLevel.Exception,e +
+                Helper.Log(LogLevel.Error,e +
                                                     $"{nameof(VsoQueryRunnerForTestManagementProject)}.{nameof(GetTestCaseResultLinkInfoThroughTestPointFromServer)}()");
             }
             stopWatch.Stop();

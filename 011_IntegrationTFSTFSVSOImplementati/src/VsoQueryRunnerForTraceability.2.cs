@@ -527,7 +527,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                             wiIDs.Add(item.Target.Id);
                         }
                     }
-                    workItemCol = GetWorkitemByIDs(wiIDs);
+                    workItemCol = GetWorkitemByIDs(wiIDs, true);
                 }
                
                 List<WorkItemLink> workItemLinkCol = null;
@@ -542,7 +542,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         // duplicates.
                         wiIDs.Sort();
                         wiIDs = wiIDs.Distinct().ToList();
-                        string wiqlQuery = CreateQueryString(true, wiIDs, string.Empty, string.Empty, linkTypes, string.Empty);
+                        string wiqlQuery = CreateQueryString(true, wiIDs, string.Empty, string.Empty, linkTypes, string.Empty, false);
                         workItemLinkCol = GetWorkItemLinkInfo(wiqlQuery);
                     }
                     if (workItemLinkCol != null && workItemLinkCol.Count > 0)

@@ -53,7 +53,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.Exception, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             return linkInfo;
@@ -317,7 +317,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.Exception, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             Helper.Log(LogLevel.Debug, "RunQueryForHorizontal End");
@@ -594,7 +594,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.Exception, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             Stopwatch stopwatch = new Stopwatch();

@@ -437,7 +437,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.ERROR, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             //Set TestResult into HorizontalMatrix
@@ -448,7 +448,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             horizontalDS = this.SetTestResultFieldInDataSource(horizontalDS, hmCustomFields);            
             stopwatch.Stop();
 
-            Helper.Log(LogLevel.PROFILE, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", this.mTestCaseIDForTestResult.Count, stopwatch.Elapsed.Minutes, stopwatch.Elapsed.Seconds, stopwatch.Elapsed.Milliseconds));
+            Helper.Log(LogLevel.Debug, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", this.mTestCaseIDForTestResult.Count, stopwatch.Elapsed.Minutes, stopwatch.Elapsed.Seconds, stopwatch.Elapsed.Milliseconds));
 
             return horizontalDS;
         }

@@ -164,7 +164,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             String dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true
             )
         {
-            Helper.Log(LogLevel.INFO, "RunQueryForHorizontalMatrix End");
+            Helper.Log(LogLevel.Info, "RunQueryForHorizontalMatrix End");
             Stopwatch sw = Stopwatch.StartNew();
             List<string> queries = new List<string>(); 
             List<QueryOutput> queryOutputs = 
@@ -230,7 +230,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             // using a task. A fault surfaces as an AggregateException.
             HorizontalMatrixDataSource result = taskHorizontalMatrixDataSourceCol.Result;
             sw.Stop();
-            Helper.Log(LogLevel.INFO, "RunQueryForHorizontalMatrix End " + 
+            Helper.Log(LogLevel.Info, "RunQueryForHorizontalMatrix End " + 
                 "TotalMilliseconds: " + sw.Elapsed.TotalMilliseconds.ToString() +
                 " TotalSeconds: " + sw.Elapsed.TotalSeconds.ToString());
             return result;

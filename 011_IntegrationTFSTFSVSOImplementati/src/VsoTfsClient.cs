@@ -78,7 +78,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             mActiveProjectInfo = null;
             mTeamProject = null;
             mProjectHttpClient = null;
-            projectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.Disconnect;
+            projectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.NotConnected;
         }
         /// <summary>
         /// Updates the access token in client objects
@@ -131,7 +131,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 {
                     if (string.IsNullOrEmpty(query))
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
 
                     // Uri.Query keeps the leading "?", so it is stripped before splitting.
@@ -146,17 +146,17 @@ namespace Integration.TFS.TFSVSO.Implementation
                     string[] parts = query.Split('&');
                     if (parts.Length < 2)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
                     string[] str1 = parts[0].Split('=');
                     if (str1.Length != 2)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
                     string[] str2 = parts[1].Split('=');
                     if (str2.Length != 2)
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
 
                     // Key matching ignores case, and either order is accepted, so
@@ -171,7 +171,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     }
                     else
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
 
                     if (str1[0].ToLower() == CONST_FILENAME.ToLower())
@@ -184,14 +184,14 @@ namespace Integration.TFS.TFSVSO.Implementation
                     }
                     else
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
 
                     // An empty guid or name such as "FileNameGuid=&FileName=x" splits cleanly into
                     // two parts, so it is caught here instead of by the length checks.
                     if (string.IsNullOrEmpty(fileGuid) || string.IsNullOrEmpty(fileName))
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
                 }
                 else
@@ -206,7 +206,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     }
                     else
                     {
-                        return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                        return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
                     }
 
                 }
@@ -222,7 +222,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             return result;
@@ -279,12 +279,12 @@ namespace Integration.TFS.TFSVSO.Implementation
             // SetVsoTfsClientToken must be called before Connect.
             if (string.IsNullOrEmpty(mOAuthAccessToken))
             {
-                return new OperationResult(OperationStatusTypes.Error, "For TFS VSO OAuth Access Token cannot be null or empty.");
+                return new OperationResult(OperationStatusTypes.Failed, "For TFS VSO OAuth Access Token cannot be null or empty.");
             }
 
             if (string.IsNullOrEmpty(appUri) || string.IsNullOrEmpty(projectId))
             {
-                return new OperationResult(OperationStatusTypes.Error, "Server & project URI cannot be null or empty.");
+                return new OperationResult(OperationStatusTypes.Failed, "Server & project URI cannot be null or empty.");
             }
 
             try
@@ -323,7 +323,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 {
                     mVssCredentials = null;
                     mProjectHttpClient = null;
-                    return new OperationResult(OperationStatusTypes.Error, "Project not found.");
+                    return new OperationResult(OperationStatusTypes.Failed, "Project not found.");
                 }
 
                 // IsConnected depends only on mActiveProjectInfo, so setting it here makes the
@@ -343,7 +343,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 // The status becomes Connect only after every step above has succeeded. Any
                 // exception leaves the status at Disconnect through the catch block.
-                projectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.Connect;
+                projectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.Connected;
                 return new OperationResult(OperationStatusTypes.Success);
             }
             catch (Exception ex)
@@ -366,10 +366,10 @@ namespace Integration.TFS.TFSVSO.Implementation
                 // projectConnectionInfo is null when the failure happened before it was created.
                 if (projectConnectionInfo != null)
                 {
-                    projectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.Disconnect;
+                    projectConnectionInfo.ProjectConnectionStatus = ProjectConnectionStatus.NotConnected;
                 }
                 Helper.Log(LogLevel.Error, ex);
-                return new OperationResult(OperationStatusTypes.Error, null, ex);
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
         }
 
@@ -715,7 +715,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 catch (Exception exc)
                 {
                     Helper.Log(LogLevel.Error, exc);
-                    result = new OperationResult(OperationStatusTypes.Error, null, exc);
+                    result = new OperationResult(OperationStatusTypes.Failed, null, exc);
                 }
             }
             return result;
@@ -738,7 +738,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return result;
         }
@@ -771,7 +771,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     }
                 }
                 else
-                    return new OperationResult(OperationStatusTypes.Error, "Invalid file URI");
+                    return new OperationResult(OperationStatusTypes.Failed, "Invalid file URI");
 
                 VssCredentials credentials = new VssCredentials(new VssOAuthAccessTokenCredential(this.mOAuthAccessToken));
 
@@ -787,14 +787,14 @@ namespace Integration.TFS.TFSVSO.Implementation
                         result = new OperationResult(OperationStatusTypes.Success, stream);
                     }
                     else
-                        return new OperationResult(OperationStatusTypes.Error, "File guid is not found");
+                        return new OperationResult(OperationStatusTypes.Failed, "File guid is not found");
                 }
             }
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
 
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return result;
         }
@@ -826,7 +826,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 catch (Exception exc)
                 {
                     Helper.Log(LogLevel.Error, exc);
-                    result = new OperationResult(OperationStatusTypes.Error, null, exc);
+                    result = new OperationResult(OperationStatusTypes.Failed, null, exc);
                 }
             }
             return result;

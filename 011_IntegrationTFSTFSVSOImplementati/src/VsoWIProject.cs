@@ -172,7 +172,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         }
 
         public List<TestConfigurationInfo> TestConfiguration =>
-            TestManagementClient.GetTestConfigurationsAsync(mTeamProject.Id).Result.Select(c => new TestConfigurationInfo { Id = c.Id, Name = c.Name }).ToList();
+            TestManagementClient.GetTestConfigurationsAsync(mTeamProject.Id).Result.Select(c => new TestConfigurationInfo(c.Id, c.Name)).ToList();
         #endregion
 
         #region IWIProject: work items
@@ -341,7 +341,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
         #region IWIProject: traceability and test project
         public TraceabilityWIModelCollection GetItemsForTraceability(int[] ids, bool traverseLinks, bool anyProject) =>
-            TraceabilityRunner.ConvertToTraceabilityWIModel(WorkItemClient.GetWorkItemsAsync(ids, null, null, WorkItemExpand.All, WorkItemErrorPolicy.Omit).Result.Where(w => w != null && InProject(w, anyProject)).ToList(), traverseLinks);
+            TraceabilityRunner.ConvertToTraceabilityWIModel(WorkItemClient.GetWorkItemsAsync(ids, null, null, WorkItemExpand.All, WorkItemErrorPolicy.Omit).Result.Where(w => w != null && InProject(w, anyProject)).ToList(), RelationTypes, traverseLinks);
         public TraceabilityGridDataSource GetTraceabilityDataSource(TraceabilityMatrixQueryTypeField tmCustomField) => TraceabilityRunner.RunQuery(tmCustomField);
         public TraceabilityGridDataSource GetTraceabilityDataSource(TraceabilityMatrixCustomeFields tmCustomFields) => TraceabilityRunner.RunQuery(tmCustomFields);
         public HorizontalMatrixDataSource GetHorizontalMatrixDataSource(HorizontalMatrixQueryTypeField hmQueryTypeField, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true) =>
@@ -367,7 +367,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         public TestCaseDetailedInfo GetTestCaseStepsFromTestProject(int testCaseID, int revisionID) => TraceabilityRunner.GetTestSteps(new List<int> { testCaseID }, false, false).FirstOrDefault();
         public TestCaseDetailedInfo GetTestStep(int testCaseID, int revisionID, bool fetchSubSharedSteps) => TraceabilityRunner.GetTestSteps(new List<int> { testCaseID }, fetchSubSharedSteps, false).FirstOrDefault();
         public TestCaseDetailedCollection GetTestCaseResultLinkInfoFromServer(List<int> testCaseIDs, List<int> linkedWIIDs) => TestRunner.GetTestCaseResultLinkInfo(testCaseIDs, linkedWIIDs);
-        public AttachmentInfo GetTestResultAttachmentContent(int runId, int resultId, int attachmentId) => TestRunner.GetTestResultAttachmentContent(runId, resultId, attachmentId);
+        public torneTo.Web.Common.Entities.AttachmentInfo GetTestResultAttachmentContent(int runId, int resultId, int attachmentId) => TestRunner.GetTestResultAttachmentContent(runId, resultId, attachmentId);
         #endregion
     }
 }

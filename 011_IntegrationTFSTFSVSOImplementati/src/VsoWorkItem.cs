@@ -754,7 +754,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return result;
 
@@ -826,7 +826,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                             }
                             if (changed == null)
                             {
-                                res = new OperationResult(OperationStatusTypes.Error, "Failed to save workitem.");
+                                res = new OperationResult(OperationStatusTypes.Failed, "Failed to save workitem.");
                             }
                             isSuccess = true;
                             // Pending state is cleared only after the service accepts the
@@ -927,14 +927,14 @@ namespace Integration.TFS.TFSVSO.Implementation
                                         // Setting isSuccess here only stops the retry loop. The
                                         // result it leaves is an error.
                                         isSuccess = true;
-                                        res = new OperationResult(OperationStatusTypes.Error, "Failed to save workitem.");
+                                        res = new OperationResult(OperationStatusTypes.Failed, "Failed to save workitem.");
                                     }
                                 }
                                 catch (Exception ex1)
                                 {
                                     Helper.Log(LogLevel.Error, ex1);
                                     isSuccess = true;
-                                    res = new OperationResult(OperationStatusTypes.Error, "Failed to save workitem.");
+                                    res = new OperationResult(OperationStatusTypes.Failed, "Failed to save workitem.");
                                 }
                             }
                             else
@@ -949,11 +949,11 @@ namespace Integration.TFS.TFSVSO.Implementation
                                     torneTo.Web.Common.ExceptionDetails exceptionDetails = new torneTo.Web.Common.ExceptionDetails();
                                     exceptionDetails.Details = exMessage;
                                     exceptionDetails.Status = 218;
-                                    res = new OperationResult(OperationStatusTypes.Error, exceptionDetails);
+                                    res = new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                                 }
                                 else
                                 {
-                                    res = new OperationResult(OperationStatusTypes.Error, "Failed to save workitem.");
+                                    res = new OperationResult(OperationStatusTypes.Failed, "Failed to save workitem.");
                                 }
                             }
                         }
@@ -966,7 +966,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                res = new OperationResult(OperationStatusTypes.Error, null, ex);
+                res = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return res;
         }
@@ -997,7 +997,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return operationResult;
         }
@@ -1075,7 +1075,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         /// </summary>
         public OperationResult CopyAttachmentTo(int attachmentId, IWorkItem targetWorkItem)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (attachmentId > 0 && targetWorkItem != null)
@@ -1119,7 +1119,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         /// </summary>
         public OperationResult CopyAttachmentTo(string attachmentLocalPath, IWorkItem targetWorkItem)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (!string.IsNullOrEmpty(attachmentLocalPath) && targetWorkItem != null)

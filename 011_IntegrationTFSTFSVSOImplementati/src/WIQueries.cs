@@ -91,7 +91,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                                             }
                                             catch (Exception ex)
                                             {
-                                                Helper.Log(torneTo.Web.Common.LogLevel.Critical, ex);
+                                                Helper.Log(torneTo.Web.Common.LogLevel.Fatal, ex);
                                                 continue;
                                             }
                                         }

@@ -72,7 +72,6 @@ namespace Microsoft.TeamFoundation.Core.WebApi
     }
 
     public partial class WebApiTeam : WebApiTeamRef { public string Description { get; set; } public string ProjectName { get; set; } public Guid ProjectId { get; set; } }
-    public partial class TeamMember { public IdentityRef Identity { get; set; } public bool IsTeamAdmin { get; set; } }
     public partial class TeamHttpClient : VssHttpClientBase
     {
         public TeamHttpClient(Uri baseUrl, VssCredentials credentials) : base(baseUrl, credentials) { }

@@ -69,6 +69,7 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
         public ShallowReference TestSuite { get; set; }
         public ShallowReference Configuration { get; set; }
         public ShallowReference Project { get; set; }
+        public ShallowReference Build { get; set; }
         public string TestCaseTitle { get; set; }
         public int TestCaseRevision { get; set; }
         public string Outcome { get; set; }
@@ -132,7 +133,7 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
                 TestPlan = run == null ? null : new ShallowReference(run.PlanId, Store.TestPlans.FirstOrDefault(p => p.Id == run.PlanId)?.Name, Url("Plans/" + run.PlanId)),
                 TestSuite = suite == null ? null : new ShallowReference(suite.Id, suite.Name, Url("Plans/" + suite.PlanId + "/suites/" + suite.Id)), RequirementId = suite?.RequirementId ?? 0,
                 Configuration = new ShallowReference(r.ConfigurationId, Store.TestConfigurations.FirstOrDefault(c => c.Id == r.ConfigurationId)?.Name, null),
-                Owner = new IdentityRef(Store.FindUser(r.Owner)), RunBy = new IdentityRef(Store.FindUser(r.Owner)),
+                Owner = new IdentityRef(Store.FindUser(r.Owner)), RunBy = new IdentityRef(Store.FindUser(r.Owner)), Build = run?.BuildNumber == null ? null : new ShallowReference(run.BuildNumber, run.BuildNumber, null),
                 AssociatedBugs = r.AssociatedBugs.Select(b => new ShallowReference(b, null, HostStore.WorkItemUrl(b))).ToList(),
                 IterationDetails = !details ? null : new List<TestIterationDetailsModel> { new TestIterationDetailsModel { Id = 1, Outcome = r.Outcome, CompletedDate = r.CompletedDate, ActionResults = r.StepOutcomes.Select((o, i) => new TestActionResultModel { ActionPath = (i + 2).ToString("x8"), Outcome = o, IterationId = 1 }).ToList() } },
             };

@@ -57,6 +57,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models
         public bool AlwaysRequired { get; set; }
         public string HelpText { get; set; }
         public object DefaultValue { get; set; }
+        public WorkItemFieldReference Field { get; set; }
     }
     public partial class WorkItemTypeFieldInstance : WorkItemTypeFieldInstanceBase { public string[] AllowedValues { get; set; } }
     public partial class WorkItemTypeFieldWithReferences : WorkItemTypeFieldInstanceBase { public object[] AllowedValues { get; set; } }

@@ -230,7 +230,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi
         public static WorkItemField ToField(FieldRecord f) => new WorkItemField { Name = f.Name, ReferenceName = f.ReferenceName, Type = TypeOf(f.Type), ReadOnly = f.ReadOnly, IsIdentity = f.Type == "Identity", IsPicklist = f.AllowedValues.Count > 0, Description = f.HelpText, Url = HostStore.BaseUrl + "_apis/wit/fields/" + f.ReferenceName };
         WorkItemType ToType(WorkItemTypeRecord t)
         {
-            var fields = t.Fields.Select(Store.FindField).Where(f => f != null).Select(f => new WorkItemTypeFieldInstance { Name = f.Name, ReferenceName = f.ReferenceName, AlwaysRequired = t.Required.Contains(f.ReferenceName), AllowedValues = f.ReferenceName == "System.State" ? t.States.ToArray() : f.AllowedValues.ToArray(), HelpText = f.HelpText, Url = HostStore.BaseUrl + "_apis/wit/fields/" + f.ReferenceName }).ToList();
+            var fields = t.Fields.Select(Store.FindField).Where(f => f != null).Select(f => new WorkItemTypeFieldInstance { Name = f.Name, ReferenceName = f.ReferenceName, AlwaysRequired = t.Required.Contains(f.ReferenceName), AllowedValues = f.ReferenceName == "System.State" ? t.States.ToArray() : f.AllowedValues.ToArray(), HelpText = f.HelpText, Url = HostStore.BaseUrl + "_apis/wit/fields/" + f.ReferenceName, Field = new WorkItemFieldReference { Name = f.Name, ReferenceName = f.ReferenceName, Url = HostStore.BaseUrl + "_apis/wit/fields/" + f.ReferenceName } }).ToList();
             return new WorkItemType
             {
                 Name = t.Name, ReferenceName = t.Name.Replace(" ", ""), Description = t.Description, Color = t.Color, Fields = fields, FieldInstances = fields, XmlForm = FormXml(t),

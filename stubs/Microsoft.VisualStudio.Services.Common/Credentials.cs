@@ -1,4 +1,4 @@
-// Stands in for Microsoft.VisualStudio.Services.Common (VssCredentials, VssBasicCredential, WindowsCredential, VssException):
+// Stands in for Microsoft.VisualStudio.Services.Common (VssCredentials, VssBasicCredential, WindowsCredential, VssException, VssServiceException):
 // credentials are checked against the users of the AzureDevOpsStandIn store.
 using System;
 using System.Net;
@@ -65,6 +65,12 @@ namespace Microsoft.VisualStudio.Services.Common
     {
         public VssException(string message) : base(message) { }
         public VssException(string message, Exception inner) : base(message, inner) { }
+    }
+    [Serializable]
+    public partial class VssServiceException : VssException
+    {
+        public VssServiceException(string message) : base(message) { }
+        public VssServiceException(string message, Exception inner) : base(message, inner) { }
     }
     [Serializable]
     public partial class VssUnauthorizedException : VssException { public VssUnauthorizedException(string message) : base(message) { } }

@@ -1,5 +1,5 @@
 // Stands in for Microsoft.VisualStudio.Services.WebApi (VssConnection, VssHttpClientBase, IdentityRef, reference links,
-// paged lists, VssServiceException, the OAuth token credential): clients read and write the AzureDevOpsStandIn store.
+// paged lists, TeamMember, the OAuth token credential): clients read and write the AzureDevOpsStandIn store.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +38,8 @@ namespace Microsoft.VisualStudio.Services.WebApi
         public VssConnection(Uri baseUrl, VssCredentials credentials) { Uri = baseUrl; Credentials = credentials; }
         public Uri Uri { get; }
         public VssCredentials Credentials { get; }
+        /// <summary>The id of the collection the connection points at.</summary>
+        public Guid ServerId => HostStore.Current.FindCollection(Uri)?.Id ?? Guid.Empty;
         public bool HasAuthenticated { get; private set; }
         public Task ConnectAsync() { try { Connect(); return Task.CompletedTask; } catch (Exception e) { return Task.FromException(e); } }
         public void Connect() { Credentials.Authenticate(HostStore.Current, Uri); HasAuthenticated = true; }
@@ -105,12 +107,7 @@ namespace Microsoft.VisualStudio.Services.WebApi
         public string ContinuationToken { get; }
     }
 
-    [Serializable]
-    public partial class VssServiceException : VssException
-    {
-        public VssServiceException(string message) : base(message) { }
-        public VssServiceException(string message, Exception inner) : base(message, inner) { }
-    }
+    public partial class TeamMember { public IdentityRef Identity { get; set; } public bool IsTeamAdmin { get; set; } }
 }
 
 namespace Microsoft.VisualStudio.Services.OAuth
