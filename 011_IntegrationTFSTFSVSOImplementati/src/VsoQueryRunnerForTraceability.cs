@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 
 using Integration.TFS.TFSVSO.Classes;
-using Integration.TFS.TFSVSO.Definition;
 using Integration.TFS.TFSVSO.Implementation;
 using torneTo.Web.Common;
 
@@ -15,7 +14,6 @@ using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Torrarix.TfsClients.Api;
-using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Clients;
 using Microsoft.VisualStudio.Services.WebApi.Patch;
 
 namespace Integration.TFS.TFSVSO.Implementation
@@ -166,7 +164,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             String dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true
             )
         {
-            Helper.Log(LogLevel.INFO, "RunQueryForHorizontalMatrix End");
+            Helper.Log(LogLevel.Info, "RunQueryForHorizontalMatrix End");
             Stopwatch sw = Stopwatch.StartNew();
             List<string> queries = new List<string>(); 
             List<QueryOutput> queryOutputs = 
@@ -232,7 +230,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             // using a task. A fault surfaces as an AggregateException.
             HorizontalMatrixDataSource result = taskHorizontalMatrixDataSourceCol.Result;
             sw.Stop();
-            Helper.Log(LogLevel.INFO, "RunQueryForHorizontalMatrix End " + 
+            Helper.Log(LogLevel.Info, "RunQueryForHorizontalMatrix End " + 
                 "TotalMilliseconds: " + sw.Elapsed.TotalMilliseconds.ToString() +
                 " TotalSeconds: " + sw.Elapsed.TotalSeconds.ToString());
             return result;
