@@ -2,6 +2,7 @@ namespace torneTo.Web.Common
 {
     using System;
     using System.IO;
+    using System.Runtime.CompilerServices;
     using log4net;
     using log4net.Config;
 
@@ -70,6 +71,17 @@ namespace torneTo.Web.Common
         public static void LogEnd(string className, string methodName)
         {
             if (mLog.IsDebugEnabled) mLog.Debug(string.Format("{0}.{1}::End", className, methodName));
+        }
+
+        /// <summary>Start of the calling method, named by the compiler.</summary>
+        public static void LogStart([CallerMemberName] string methodName = "")
+        {
+            if (mLog.IsDebugEnabled) mLog.Debug(methodName + "::Start");
+        }
+
+        public static void LogEnd([CallerMemberName] string methodName = "")
+        {
+            if (mLog.IsDebugEnabled) mLog.Debug(methodName + "::End");
         }
 
         public static void LogThreadStart(int parentThreadId, string className, string step)

@@ -26,5 +26,7 @@ namespace torneTo.Web.Common
         public string ImageUrl { get; set; }
         [DataMember(Name = "isUserResponded")]
         public bool IsUserResponded { get; set; }
+        [DataMember(Name = "stakeholderAssociatedGroup")]
+        public IdentityAssociatedGroup StakeholderAssociatedGroup { get; set; }
     }
 }

@@ -16,5 +16,11 @@ namespace torneTo.Web.Common
             string words = Regex.Replace(name.Replace('_', ' '), "(?<=[a-z0-9])(?=[A-Z])", " ").Trim();
             return words.Substring(0, 1).ToUpperInvariant() + words.Substring(1).ToLowerInvariant();
         }
+
+        /// <summary>The text shown when an operation ends with this code.</summary>
+        public static string GetSuccessMessage(this WAStatusCode statusCode)
+        {
+            return StatusDescription(statusCode);
+        }
     }
 }
