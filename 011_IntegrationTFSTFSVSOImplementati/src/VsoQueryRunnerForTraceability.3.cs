@@ -53,18 +53,12 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.Exception, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             return linkInfo;
         }
 
-        private static string EscapeWiqlValue(string value)
-        {
-            // Doubling single quotes is how WIQL escapes a quote inside a quoted value, e.g.
-            // O'Neil becomes O''Neil.
-            return value == null ? null : value.Replace("'", "''");
-        }
 
         //Create WiQuery text to run Query
         private string CreateQueryString(bool isLinkQuery, List<int> wiIDs, string wiType, string linkWIType, List<string> linkTypes, string areaIterationClause, bool includeProject)
@@ -323,7 +317,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.Exception, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             Helper.Log(LogLevel.Debug, "RunQueryForHorizontal End");
@@ -600,7 +594,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             catch (Exception ex)
             {
-                Helper.Log(LogLevel.Exception, ex);
+                Helper.Log(LogLevel.Error, ex);
             }
 
             Stopwatch stopwatch = new Stopwatch();

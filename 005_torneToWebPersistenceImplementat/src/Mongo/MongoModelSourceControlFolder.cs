@@ -3,6 +3,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Threading.Tasks;
+    using torneTo.Web.Persistence.Implementation.TFS;
     using torneTo.Web.Common;
     using torneTo.Web.Common.Entities.JobManagement;
     using torneTo.Web.Common.Interfaces.Mongo;
@@ -155,7 +157,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             DebugLogger.LogStart(nameof(MongoModelSourceControlFolder), nameof(AddFile));
             // The result starts as ERROR, so the two validation branches below only need to set a
             // message.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // Empty streams are rejected before the controller is called, so a zero-length file is
             // never stored. Stream.Length throws on streams that cannot seek.
             if (stream == null || stream.Length <= 0)
@@ -171,11 +173,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // fileName is joined to this folder's path with "/", so it is a name or relative
                 // path with no leading separator.
                 operationResult = this.mSourceController.AddFile(stream, this.mServerPath + "/" + fileName, template, description, tags, smartDocsTemplate);
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // On success, the controller's Tag holds the stored record. It is wrapped so
                     // that callers receive an ISourceControlItem rather than the raw record.
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                    operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
                 }
             }
 
@@ -195,7 +197,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult AddFile(Guid contentId, string fileName, string template, string description = "", string tags = "")
         {
             DebugLogger.LogStart(nameof(MongoModelSourceControlFolder), nameof(AddFile));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (string.IsNullOrEmpty(fileName))
             {
                 operationResult.Message = "File name is empty to add.";
@@ -205,9 +207,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // The content is referenced by its id instead of being uploaded again from a
                 // stream.
                 operationResult = this.mSourceController.AddScFile(contentId, this.mServerPath + "/" + fileName, template, description, tags);
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                    operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFile(this.mSourceController, operationResult.Tag as IMongoModelSCFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
                 }
             }
 
@@ -270,10 +272,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     string name = newRelServerPath.Substring(refPos + 1);
 
                     operationResult = this.mSourceController.CopyFile(sourcePath, targetFolderPath, name);
-                    if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         IMongoModelSCFile scFile = (IMongoModelSCFile)operationResult.Tag;
-                        operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFile(this.mSourceController, scFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                        operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFile(this.mSourceController, scFile, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
                     }
                 }
             }
@@ -281,7 +283,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 // Exceptions, including those from null paths, become ERROR results that carry the
                 // exception, so callers always get a result object.
-                operationResult = new OperationResult(OperationStatusTypes.ERROR, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(MongoModelSourceControlFolder.CopySourceControlItem));
@@ -299,10 +301,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             // folderName is resolved by the controller relative to the loaded folder record, not
             // to a server path string.
             OperationResult operationResult = this.mSourceController.CreateFolder(folderName, this.mFolder);
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 IMongoModelSCFolder scFolder = (IMongoModelSCFolder)operationResult.Tag;
-                operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
+                operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(CreateFolder));
@@ -345,10 +347,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
 
             operationResult = this.mSourceController.CreateFolder(folderName, tempFolder);
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 IMongoModelSCFolder scFolder = (IMongoModelSCFolder)operationResult.Tag;
-                operationResult = new OperationResult(OperationStatusTypes.Successful, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
+                operationResult = new OperationResult(OperationStatusTypes.Success, new MongoModelSourceControlFolder(this.mSourceController, scFolder, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(CreateFolderByServerPath));
@@ -373,17 +375,17 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 if (this.mFileCommonLockingManager.IsFileLocked(serverPath, false))
                 {
                     int result = (int)JobResultStatusTypes.XFILEDELETEERR;
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, result.ToString());
+                    operationResult = new OperationResult(OperationStatusTypes.Success, result.ToString());
                 }
                 else
                 {
                     // A failed delete keeps the controller's own result unchanged, so its status
                     // is not Successful and it carries no job code.
                     operationResult = this.mSourceController.DeleteFile(serverPath);
-                    if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         int result = (int)JobResultStatusTypes.XFILEDELETESUCCESS;
-                        operationResult = new OperationResult(OperationStatusTypes.Successful, result.ToString());
+                        operationResult = new OperationResult(OperationStatusTypes.Success, result.ToString());
                     }
                 }
             }
@@ -392,10 +394,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // Folders are deleted without any lock check. Only files go through the locking
                 // manager.
                 operationResult = this.mSourceController.DeleteFolder(serverPath);
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     int result = (int)JobResultStatusTypes.XFOLDERDELETESUCCESS;
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, result.ToString());
+                    operationResult = new OperationResult(OperationStatusTypes.Success, result.ToString());
                 }
             }
 
@@ -643,7 +645,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     operationResult = this.mSourceController.MoveFolder(sourcePath, parentPath);
                 }
 
-                if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // ParentFolderPath is the relative part before the last "/", and the root is
                     // reported as "/". For example, "/Reqs/a.docx" gives "/Reqs", and "/a.docx"
@@ -690,18 +692,18 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         result.IsFolder = true;
                     }
 
-                    operationResult = new OperationResult(OperationStatusTypes.Successful, result);
+                    operationResult = new OperationResult(OperationStatusTypes.Success, result);
                 }
                 else
                 {
                     // Any non-successful move from the controller is replaced by this fixed
                     // message, so the controller's own message does not reach the caller.
-                    operationResult = new OperationResult(OperationStatusTypes.ERROR, "CheckIn File to the TFS is Failed On Moving.");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, "CheckIn File to the TFS is Failed On Moving.");
                 }
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.ERROR, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(MoveSourceControlItemItem));
@@ -808,7 +810,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 operationResult = this.mSourceController.UpdateFolderInfo(serverPath, description, tags);
             }
 
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 // The display name is taken from the full server path, while the parent folder
                 // comes from the relative path. The two paths must point to the same item.
@@ -832,7 +834,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Tags = tags
                 };
 
-                operationResult = new OperationResult(OperationStatusTypes.Successful, result);
+                operationResult = new OperationResult(OperationStatusTypes.Success, result);
             }
 
             return operationResult;
@@ -877,7 +879,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 operationResult = this.mSourceController.RenameFolder(oldPath, newFolderName, oldFileName, isCaseSensitive);
             }
 
-            if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 RenameJobResult result = new RenameJobResult();
                 int indexFolder = newFileName.LastIndexOf("/", StringComparison.CurrentCulture);
@@ -929,11 +931,93 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     result.Id = newFileName;
                 }
 
-                operationResult = new OperationResult(OperationStatusTypes.Successful, result);
+                operationResult = new OperationResult(OperationStatusTypes.Success, result);
             }
 
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(RenameSourceControlItemItem));
             return operationResult;
         }
+
+        #region - Sub items and versions
+
+        /// <summary>
+        /// The folder's children as the record holds them; built on first access.
+        /// </summary>
+        public ISourceControlItemCollection Items
+        {
+            get
+            {
+                if (this.mSubItemsReadOnlyCollection == null)
+                {
+                    this.mSubItems = new List<ISourceControlItem>();
+                    foreach (IMongoModelSCItem item in this.mFolder.Childern ?? new List<IMongoModelSCItem>())
+                    {
+                        if (item is IMongoModelSCFile)
+                            this.mSubItems.Add(new MongoModelSourceControlFile(this.mSourceController, (IMongoModelSCFile)item, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName, this.mRapidScData, this.mSourceControlTasksScheduler, this.mIsSyncToTFSAllowed));
+                        else if (item is IMongoModelSCFolder)
+                            this.mSubItems.Add(new MongoModelSourceControlFolder(this.mSourceController, (IMongoModelSCFolder)item, this.mFileCommonLockingManager, this.mUserId, this.mAppFolderName));
+                    }
+                    this.mSubItemsReadOnlyCollection = new SourceControlItemCollection(this.mSubItems);
+                }
+                return this.mSubItemsReadOnlyCollection;
+            }
+        }
+
+        /// <summary>
+        /// Whether this folder holds a file of that name, ignoring case and surrounding spaces.
+        /// </summary>
+        public bool IsFileExistsInSourceControl(string fileName)
+        {
+            return this.mSourceController.IsFileExist(this.mServerPath + "/" + fileName.Trim(), false);
+        }
+
+        /// <summary>
+        /// Folders keep no versions.
+        /// </summary>
+        public OperationResult GetSpecificVersion(string version)
+        {
+            return new OperationResult(OperationStatusTypes.NotSupported, "Folders keep no versions.");
+        }
+
+        public Task<IList<IVirtualItem>> GetSubItems(string type, bool withWorkItem, bool isDeleted)
+        {
+            return GetSubItems(type, ExtendedItemType.Any, ItemSpecRecursionType.Full, true, withWorkItem, isDeleted);
+        }
+
+        /// <summary>
+        /// The children as virtual items, paths relative to this folder; with full recursion the
+        /// sub folders' children are listed too. Model items are not deleted softly, so isDeleted
+        /// lists nothing.
+        /// </summary>
+        public Task<IList<IVirtualItem>> GetSubItems(string type, ExtendedItemType itemType, ItemSpecRecursionType recursionType, bool getFileStatus, bool withWorkItem, bool isDeleted)
+        {
+            IList<IVirtualItem> items = new List<IVirtualItem>();
+            if (!isDeleted)
+                AddVirtualItems(this.mFolder, items, itemType, recursionType == ItemSpecRecursionType.Full, getFileStatus, withWorkItem);
+            return Task.FromResult(items);
+        }
+
+        private void AddVirtualItems(IMongoModelSCFolder folder, IList<IVirtualItem> items, ExtendedItemType itemType, bool recursive, bool getFileStatus, bool withWorkItem)
+        {
+            foreach (IMongoModelSCItem item in folder.Childern ?? new List<IMongoModelSCItem>())
+            {
+                string relativePath = item.ServerPath.Substring(this.mServerPath.Length);
+                if (item is IMongoModelSCFile && itemType != ExtendedItemType.Folder)
+                {
+                    string lockOwner = getFileStatus ? this.mFileCommonLockingManager.GetLockOwner(item.ServerPath) : string.Empty;
+                    ItemStatuses status = string.IsNullOrEmpty(lockOwner) ? ItemStatuses.CheckedIn : (lockOwner == this.mUserId ? ItemStatuses.CheckedOut : ItemStatuses.CheckedOutToOther);
+                    items.Add(new VirtualFile(relativePath, status, lockOwner, withWorkItem));
+                }
+                else if (item is IMongoModelSCFolder)
+                {
+                    if (itemType != ExtendedItemType.File)
+                        items.Add(new VirtualFolder(relativePath, ItemStatuses.None, string.Empty));
+                    if (recursive)
+                        AddVirtualItems(this.mSourceController.GetFolderByServerPath(item.ServerPath) ?? (IMongoModelSCFolder)item, items, itemType, true, getFileStatus, withWorkItem);
+                }
+            }
+        }
+
+        #endregion
     }
 }

@@ -9,13 +9,15 @@ using System.Threading.Tasks;
 using Integration.Mongo.SourceControl;
 using Integration.Mongo.Utility;
 using Integration.TFS.Common;
-using Integration.TFS.Common.RSC_GIT;
 using Integration.TFS.Utility;
+using File = Integration.Mongo.SourceControl.File;
 
 #endregion U S A G E S
 
 namespace torneTo.Web.Persistence.Implementation.Mongo
 {
+    using MongoUtility = Integration.Mongo.Utility.MongoUtility;
+
     #region C L A S S   M O N G O  S O U R C E   C O N T R O L   F I L E
 
     internal class MongoSourceControlFile : ISourceControlFile
@@ -199,7 +201,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         private OperationResult GetPreviousVersionCore(string versionId)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 Guid guid;
@@ -218,7 +220,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         }
                         else
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Failure, $"Contents for file: '{this.mServerPath}' not found.");
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, $"Contents for file: '{this.mServerPath}' not found.");
                         }
                     }
                 }
@@ -226,7 +228,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             catch (Exception e)
             {
                 PersistenceUtility.Log(LogLevel.Error, e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             return operationResult;
         }
@@ -347,7 +349,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                 // scheduler argument, StartNew throws here.
                                 Task.Factory.StartNew(() =>
                                 {
-                                    var rapidSc = RapidSourceControlFactory.GetInstance(!string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.RapidGIT : RapidSourceControlTypes.RapidTFVC);
+                                    var rapidSc = RapidSourceControlFactory.GetInstance(!string.IsNullOrEmpty(mRapidScData.GITRepoName) ? RapidSourceControlTypes.Git : RapidSourceControlTypes.Tfvc);
 
                                     // These assignments change the shared mRapidScData instance
                                     // from inside the task. Other items created by GetByServerPath
@@ -375,13 +377,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
                     else
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
                     }
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -411,12 +413,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to lock file: {this.mServerPath}");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to lock file: {this.mServerPath}");
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -442,12 +444,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, $"Failed to release file: '{mServerPath}'");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, $"Failed to release file: '{mServerPath}'");
                 }
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -467,7 +469,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     FileContent fileContent = mSourceController.GetFileContent(mFile.FileContentId);
                     if (fileContent == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, $"Contents for file: '{this.mServerPath}' not found.");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, $"Contents for file: '{this.mServerPath}' not found.");
                     }
                     else
                     {
@@ -488,7 +490,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;
@@ -498,7 +500,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             if (stream == null)
             {
-                return new OperationResult(OperationStatusTypes.Failure, null, new ArgumentNullException(nameof(stream)));
+                return new OperationResult(OperationStatusTypes.Failed, null, new ArgumentNullException(nameof(stream)));
             }
 
             OperationResult operationResult = null;
@@ -521,7 +523,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (Exception e)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
 
             return operationResult;

@@ -1,5 +1,6 @@
 using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -72,7 +73,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 // itself rather than its wrapper.
                 if (Ex.InnerException != null && Ex.InnerException.Message.Contains("TF30063")) throw Ex.InnerException;
                 DebugLogger.LogDebug(Ex);
-                lOpRes = new OperationResult(OperationStatusTypes.Error, null, Ex);
+                lOpRes = new OperationResult(OperationStatusTypes.Failed, null, Ex);
             }
 
             DebugLogger.LogDebug("ServerElementCollection.Delete::End");
@@ -97,7 +98,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 if (wi == null)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Error, "Failed to create work item");
+                    opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to create work item");
                 }
                 else
                 {
@@ -111,7 +112,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 PersistenceUtility.Log(LogLevel.Error, ex);
 
-                opResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug("ServerElementCollection.Create::End");
@@ -135,7 +136,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 if (wi == null)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Error, "Failed to create work item");
+                    opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to create work item");
                 }
                 else
                 {
@@ -149,7 +150,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 PersistenceUtility.Log(LogLevel.Error, ex);
 
-                opResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug("ServerElementCollection.Create::End");
@@ -964,7 +965,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             if (string.IsNullOrEmpty(queryString))
             {
-                return new OperationResult(OperationStatusTypes.InvalidParameter);
+                return new OperationResult(OperationStatusTypes.ValidationFailure);
             }
 
             OperationResult opRes;
@@ -993,7 +994,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 if (Ex.Message.Contains("TF30063")) throw;
                 if (Ex.InnerException != null && Ex.InnerException.Message.Contains("TF30063")) throw Ex.InnerException;
                 DebugLogger.LogDebug(Ex);
-                opRes = new OperationResult(OperationStatusTypes.Error, Ex);
+                opRes = new OperationResult(OperationStatusTypes.Failed, Ex);
             }
 
             return opRes;
@@ -1011,7 +1012,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             if (ids == null || revisions == null || ids.Count() == 0 || ids.Count() != revisions.Count())
             {
-                opRes = new OperationResult(OperationStatusTypes.InvalidParameter, "invalid parameter");
+                opRes = new OperationResult(OperationStatusTypes.ValidationFailure, "invalid parameter");
                 return opRes;
             }
 
@@ -1040,7 +1041,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 if (Ex.Message.Contains("TF30063")) throw;
                 if (Ex.InnerException != null && Ex.InnerException.Message.Contains("TF30063")) throw Ex.InnerException;
                 DebugLogger.LogDebug(Ex);
-                opRes = new OperationResult(OperationStatusTypes.Error, Ex);
+                opRes = new OperationResult(OperationStatusTypes.Failed, Ex);
             }
 
             return opRes;
@@ -1149,7 +1150,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             DebugLogger.LogStart("ServerElementCollection", "CopyTestPlan");
 
-            OperationResult dataSource = new OperationResult(OperationStatusTypes.Error);
+            OperationResult dataSource = new OperationResult(OperationStatusTypes.Failed);
 
             try
             {
@@ -1595,14 +1596,14 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             try
             {
-                OperationResult[] opResults = mWiProject.BatchCreate(elementTypes, defaultValues);
+                List<OperationResult> opResults = mWiProject.BatchCreate(elementTypes, defaultValues);
                 foreach (OperationResult opRes in opResults)
                 {
                     IWorkItem wi = opRes.Tag as IWorkItem;
 
                     if (wi == null)
                     {
-                        if (opRes.OperationStatus == OperationStatusTypes.Error)
+                        if (opRes.OperationStatus == OperationStatusTypes.Failed)
                         {
                             var exceptionDetails = opRes.Tag as ExceptionDetails;
                             //user might not be having permission but the WI is newly created
@@ -1612,12 +1613,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             }
                             else
                             {
-                                res.Add(new OperationResult(OperationStatusTypes.Error, "Failed to create work item"));
+                                res.Add(new OperationResult(OperationStatusTypes.Failed, "Failed to create work item"));
                             }
                         }
                         else
                         {
-                            res.Add(new OperationResult(OperationStatusTypes.Error, "Failed to create work item"));
+                            res.Add(new OperationResult(OperationStatusTypes.Failed, "Failed to create work item"));
                         }
                     }
                     else
@@ -1650,7 +1651,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             try
             {
                 List<string> lElementTypes = elementTypes.ToList();
-                OperationResult[] opResults = mWiProject.BatchCreate(lElementTypes, defaultValues);
+                List<OperationResult> opResults = mWiProject.BatchCreate(lElementTypes, defaultValues);
                 foreach (OperationResult opRes in opResults)
                 {
                     IWorkItem wi = opRes.Tag as IWorkItem;
@@ -1696,7 +1697,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 if (wi == null)
                 {
-                    resList.Add(new OperationResult(OperationStatusTypes.Error, "Failed to create work item"));
+                    resList.Add(new OperationResult(OperationStatusTypes.Failed, "Failed to create work item"));
                 }
                 else
                 {
@@ -1786,7 +1787,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
 
             List<OperationResult> resList = new List<OperationResult>();
-            OperationResult[] res = mWiProject.UpdateFieldsRestAPI(workItemsList, oAuthAccessToken, serverUri, fieldsToUpdate);
+            List<OperationResult> res = mWiProject.UpdateFieldsRestAPI(workItemsList, oAuthAccessToken, serverUri, fieldsToUpdate);
 
             foreach (OperationResult opRes in res)
             {

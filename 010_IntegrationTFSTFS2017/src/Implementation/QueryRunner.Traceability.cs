@@ -1,4 +1,3 @@
-using torneTo.Framework;
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.Framework.Client;
@@ -66,7 +65,7 @@ namespace Integration.TFS.TFS2017.Implementation {
                     });
 
                 } catch (Exception ex) {
-                    Helper.Log(LogLevel.Critical, ex);
+                    Helper.Log(LogLevel.Fatal, ex);
                 }
             }
 
@@ -503,7 +502,7 @@ namespace Integration.TFS.TFS2017.Implementation {
                         }
                         wiCol.Add(wiModel);
                     } catch (Exception ex) {
-                        Helper.Log(LogLevel.Critical, ex);
+                        Helper.Log(LogLevel.Fatal, ex);
                     }
                 }
             }
@@ -557,7 +556,7 @@ namespace Integration.TFS.TFS2017.Implementation {
                         }
                         wiCol.Add(wiModel);
                     } catch (Exception ex) {
-                        Helper.Log(LogLevel.Critical, ex);
+                        Helper.Log(LogLevel.Fatal, ex);
                     }
                 }
             }
