@@ -255,7 +255,7 @@ namespace torneTo.Web.UI.Controllers
         public ActionResult GeneralAdminSettings()
         {
             DebugLogger.LogDebug("AdminPanelController.GeneralAdminSettings(): Start");
-            var isVsConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.VisualStudioExtension);
+            var isVsConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.VstsExtension);
             SelectedAdminPanelTab = CONST_ADMIN_GENERAL_TAB;
             ViewBag.IsVsts = VstsHandler.IsVstsConnected(TfsServerURL);
             if (!isVsConfigurationState)
@@ -789,7 +789,7 @@ namespace torneTo.Web.UI.Controllers
                 string serviceUrl = ConfigurationManager.AppSettings["ServiceAddress"];
 
                 collectionName = VstsHandler.GetServerCompatibleCollectionName(tfsServeUri, collectionName) ?? string.Empty;
-                if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.VisualStudio))
+                if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed))
                 {
                     tfsServeUri = VstsHandler.GetServerCompatibleUrl(tfsServeUri, collectionName);
                 }
@@ -915,7 +915,7 @@ namespace torneTo.Web.UI.Controllers
             DebugLogger.LogStart("ReviewMngtController", "GenerateReviewReportsZipTask");
             WAStatusCode status = WAStatusCode.GenericError;
             string serviceUrl = ConfigurationManager.AppSettings["ServiceAddress"];
-            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.VisualStudio))
+            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed))
             {
                 tfsServeUri = VstsHandler.GetServerCompatibleUrl(tfsServeUri, collectionName);
             }
@@ -1024,7 +1024,7 @@ namespace torneTo.Web.UI.Controllers
                 string serviceUrl = ConfigurationManager.AppSettings["ServiceAddress"];
 
                 collectionName = VstsHandler.GetServerCompatibleCollectionName(tfsServeUri, collectionName) ?? string.Empty;
-                if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.VisualStudio))
+                if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed))
                 {
                     tfsServeUri = VstsHandler.GetServerCompatibleUrl(tfsServeUri, collectionName);
                 }

@@ -38,7 +38,7 @@ namespace torneTo.Web.UI.Controllers
 
                 // The trailing slash is trimmed and the URL normalised only once setup has
                 // recorded a server connection; otherwise the raw header value is used as it is.
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsServerConnected))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Configured))
                 {
                     if (serverUrl.EndsWith("/"))
                         serverUrl = serverUrl.Remove(serverUrl.Length - 1);

@@ -420,6 +420,84 @@ namespace torneTo.Web.UI.Controllers
     }
     #endregion
 
+    #region Licence and project state
+    /// <summary>App setting that tells the Copilot application runs on its own (no zero-click screen).</summary>
+    protected const string COPILOT_IS_STANDALONE = "Copilot.IsStandalone";
+
+    /// <summary>App setting with the Copilot application's address (ends with '/').</summary>
+    protected const string COPILOT_APPLICATION_URL = "Copilot.ApplicationUrl";
+
+    /// <summary>The licence's type as the pages show it, and its state (days left, expired or not activated).</summary>
+    public Tuple<string, string> GetLicenseInformation(LicenseInfo licenseInfo)
+    {
+      if (licenseInfo == null)
+        return Tuple.Create(string.Empty, string.Empty);
+      string status = !licenseInfo.ProductActivated ? "Not activated"
+        : licenseInfo.IsTrialExpired ? "Expired"
+        : licenseInfo.DaysLeft > 0 ? licenseInfo.DaysLeft + " days left" : "Active";
+      return Tuple.Create(licenseInfo.LicenseType.ToString(), status);
+    }
+
+    /// <summary>True while the OAuth token has not expired.</summary>
+    protected bool IsTokenValid(OAuthAccessTokenInfo tokenInfo)
+    {
+      return tokenInfo != null && !string.IsNullOrEmpty(tokenInfo.OAuthTokenKey) && tokenInfo.OAuthTokenExpireDateTime > DateTime.UtcNow;
+    }
+
+    /// <summary>Whether the services hold the tab's project connected; Disconnected when they cannot say.</summary>
+    protected async Task<ProjectStatus> GetTfsProjectConnectionStatus()
+    {
+      try
+      {
+        using (var client = new HttpClient())
+        {
+          client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
+          HttpResponseMessage response = await client.GetAsync(GetServiceURL(Service.Authenticator) + "/GetTfsProjectConnectionStatus");
+          response.EnsureSuccessStatusCode();
+          return await response.Content.ReadAsAsync<ProjectStatus>();
+        }
+      }
+      catch (Exception ex)
+      {
+        DebugLogger.LogError(ex);
+        return ProjectStatus.Disconnected;
+      }
+    }
+    #endregion
+
+    #region Tabs by value
+    /// <summary>True when a tab is connected to the team (or, with no team given, to the project).</summary>
+    public bool CheckValueInTeamGuidCollection(string teamGuid, string projectName)
+    {
+      if (string.IsNullOrEmpty(teamGuid))
+        return ProjectNameCollection != null && ProjectNameCollection.ContainsValue(projectName);
+      return TeamGUIDCollection != null && TeamGUIDCollection.ContainsValue(teamGuid);
+    }
+
+    /// <summary>The UI guid of a tab connected to the project, or null.</summary>
+    public string GetProjectNameUiGuidByValue(string projectName)
+    {
+      return ProjectNameCollection?.FirstOrDefault(kv => kv.Value == projectName).Key;
+    }
+
+    public bool CheckUiGuidInTeamGuidCollection(string uiGuid)
+    {
+      return uiGuid != null && TeamGUIDCollection != null && TeamGUIDCollection.ContainsKey(uiGuid);
+    }
+
+    public string GetTeamGuidValueByUiGuid(string uiGuid)
+    {
+      string teamGuid;
+      return uiGuid != null && TeamGUIDCollection != null && TeamGUIDCollection.TryGetValue(uiGuid, out teamGuid) ? teamGuid : null;
+    }
+
+    /// <summary>The UI guid of a tab connected to the team, or null.</summary>
+    public string GetTeamGuidUiGuidByValue(string teamGuid)
+    {
+      return TeamGUIDCollection?.FirstOrDefault(kv => kv.Value == teamGuid).Key;
+    }
+    #endregion
+
     #region Paths
     /// <summary>The folder of the application's content files.</summary>
     public string ApplicationContentPath

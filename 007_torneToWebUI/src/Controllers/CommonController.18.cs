@@ -156,7 +156,7 @@ namespace torneTo.Web.UI.Controllers
             string baselineURLHyperLink = string.Empty;
             // The VSO or TFS URL sent by the client is used only under the VSTS extension
             // configuration; in every other case the link is built from the server's own settings.
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VSTSExtension))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VstsExtension))
             {
                 if (string.IsNullOrEmpty(param.completeUrlForVSO))
                     baselineURLHyperLink = GetBaselineUrlHyperLink(null, null, null, null, null);

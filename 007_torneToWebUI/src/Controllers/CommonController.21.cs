@@ -119,7 +119,7 @@ namespace torneTo.Web.UI.Controllers
             string completeUrl = string.Empty;
             // For a plain REST connection the hyperlink is built from the VSO URL only; otherwise
             // from server, collection and project.
-            if (CommonUtility.HasConfigurationState(Common.ConfigurationStateFields.PlainRestConn))
+            if (CommonUtility.HasConfigurationState(Common.ConfigurationStateFields.Rest))
             {
                 //this is the case when we have to create vso connection
                 completeUrl = GetBaselineUrlHyperLink(copyParams.completeUrlForVSO, null, null, null, copyParams.TargetTeamGuid, true);

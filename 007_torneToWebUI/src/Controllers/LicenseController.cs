@@ -21,6 +21,13 @@ namespace torneTo.Web.UI.Controllers
             return View();
         }
 
+        /// <summary>The user goes on with a stakeholder licence (kept in the session and the stakeHolder cookie).</summary>
+        public void ContinueAsStakeHolderLicense(bool isStakeHolder)
+        {
+            IsStakeHolder = isStakeHolder;
+            SaveCookieValue(Models.Constants.COOKIES_VALUE_STAKEHOLDER, isStakeHolder.ToString());
+        }
+
         /// <summary>
         /// Asks the services to refresh the user's licence information (forcedSync: even when it is recent);
         /// returns what the services answered.

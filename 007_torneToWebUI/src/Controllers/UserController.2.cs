@@ -127,7 +127,7 @@ namespace torneTo.Web.UI.Controllers
 
             #endregion
             #region Merging OnPremise and OnPremise with TFS Credential mode
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.OnPremiseWithTFSCredential))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ShowLoginDialog))
             {
                 var usernameFromDomain = this.GetUserNameFromDomain(userName);
                 DebugLogger.LogDebug("Username from request header = " + usernameFromDomain);
@@ -141,7 +141,7 @@ namespace torneTo.Web.UI.Controllers
                 }
             }
             #endregion
-            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.OnPremiseWithTFSCredential))
+            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.ShowLoginDialog))
             {
                 #region OnPremise mode
                 DebugLogger.LogWarn("Application is not working in VSO mode, exiting from OAuth Call Handle");
@@ -193,7 +193,7 @@ namespace torneTo.Web.UI.Controllers
                     }
                 }
 
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.OnPremiseWithTFSCredential))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ShowLoginDialog))
                 {
                     email = userName;
                 }
@@ -326,7 +326,7 @@ namespace torneTo.Web.UI.Controllers
                 DebugLogger.LogDebug("## oAuthAccessToken found oAuthAccessToken(" + MaskSecretForLog(oAuthAccessToken) + ")");
 
                 UserModels model = new UserModels();
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.TfsCredentialLogin))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ShowLoginDialog))
                 {
                     model = GetUserModelForShowLoginDialog(userName);
                 }
@@ -465,7 +465,7 @@ namespace torneTo.Web.UI.Controllers
                 request.Headers.Add("SetServerUri", HttpUtility.UrlEncode(vsoTfsServer));
                 request.Headers.Add("id", HttpUtility.UrlEncode(emailAddress));
                 request.Headers.Add("domain", HttpUtility.UrlEncode(serverUserDomain));
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.TfsCredentialLogin))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ShowLoginDialog))
                 {
                     request.Headers.Add("pwd", HttpUtility.UrlEncode(password));
                 }

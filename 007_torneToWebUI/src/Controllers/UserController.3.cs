@@ -116,7 +116,7 @@ namespace torneTo.Web.UI.Controllers
                                 // The server URL is only rewritten to the collection-specific form
                                 // when it is not VSTS and on-premise auto-connect is off.
                                 // Otherwise it is sent as stored.
-                                if (!VstsHandler.IsVstsConnected(serverName) && !torneTo.Web.Common.CommonUtility.HasConfigurationState(ConfigurationStateFields.IsOnPremiseAutoConnect))
+                                if (!VstsHandler.IsVstsConnected(serverName) && !torneTo.Web.Common.CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                                 {
                                     serverName = VstsHandler.GetServerCompatibleUrl(serverName, collectionName);
                                 }
@@ -137,7 +137,7 @@ namespace torneTo.Web.UI.Controllers
                                 connectRequest.Headers.Add("runConnectionTask", Convert.ToString(true));
                                 // The collection name is sent only for Azure auto-connect, using
                                 // the normalized value from above.
-                                if (torneTo.Web.Common.CommonUtility.HasConfigurationState(ConfigurationStateFields.IsAzureAutoConnect))
+                                if (torneTo.Web.Common.CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
                                 {
                                     connectRequest.Headers.Add("SetCollectionName", System.Web.HttpUtility.UrlEncode(ProjectCollectionName));
                                 }

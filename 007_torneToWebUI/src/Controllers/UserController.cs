@@ -386,7 +386,7 @@ namespace torneTo.Web.UI.Controllers
                 }
                 else if (tag == WAStatusCode.AllFloatingConfigurationAreUsed)
                 {
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsFloatingSeatLimitConfiguration))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsFloatingLicenseConfiguration))
                     {
                         return Json(new { success = true, licenseMessage = oAuthCallCoreResult.Message }, JsonRequestBehavior.AllowGet);
                     }
@@ -676,7 +676,7 @@ namespace torneTo.Web.UI.Controllers
                 }
                 else if (tag == WAStatusCode.AllFloatingConfigurationAreUsed)
                 {
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsFloatingSeatLimitConfiguration))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsFloatingLicenseConfiguration))
                     {
                         return Json(new { success = true, licenseMessage = oAuthCallCoreResult.Message }, JsonRequestBehavior.AllowGet);
                     }

@@ -315,7 +315,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     srcItemsToCopy.Add(key.Key, key.Value);
                 }
 
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsOnPremiseDeploy))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                 {
                     string uri = string.Format("{0}/{1}", copyParams.TargetServerUriCollectionName, copyParams.TargetProjectName);
                     copyParams.TargetServerUriCollectionName = uri;
@@ -485,7 +485,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
 
                     // As in the reuse path, on-premise deployments send only the last path segment
                     // of the project URI, with any trailing slash removed first.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsOnPremiseDeploy))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                     {
                         client.DefaultRequestHeaders.Add("SetServerUri", copyParam.TargetServerUriCollectionName);
 

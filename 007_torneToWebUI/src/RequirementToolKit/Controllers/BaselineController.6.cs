@@ -11,8 +11,8 @@ using System.Web.Script.Serialization;
 namespace torneTo.Web.UI.RequirementToolKit.Controllers
 {
     public partial class BaselineController : BaseController,
-        Models.ISearchableComponent, Models.ICountableComponent, Models.Interfaces.IFileManagement, Models.IWIManagment, Models.IJobManagement,
-        Models.ISmartReportGenerator, Models.IProjectConnection, Models.Interfaces.IBaselineComponent, Models.Interfaces.ICopyWorkItem
+        UI.Models.ISearchableComponent, UI.Models.ICountableComponent, UI.Models.Interfaces.IFileManagement, UI.Models.IWIManagment, UI.Models.IJobManagement,
+        UI.Models.ISmartReportGenerator, UI.Models.IProjectConnection, UI.Models.Interfaces.IBaselineComponent, UI.Models.Interfaces.ICopyWorkItem
     {
 
         /// <summary>

@@ -430,7 +430,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
         public ActionResult Reporting()
         {
             MvcApplication.AppInsights.TrackEvent("Advance Reporting", new Dictionary<string, string> { { "Module", "Advance Reporting" } });
-            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.TfsOffline) && !AllowedFeatures.Contains("torneTo.Web.Reporting"))
+            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Offline) && !AllowedFeatures.Contains("torneTo.Web.Reporting"))
             {
                 DebugLogger.LogDebug("ReportingController.Reporting(): End");
                 return RedirectToAction("ErrorExPartial", "ErrorPage", new { heading = "", message = "You are not authorized to access this feature." });

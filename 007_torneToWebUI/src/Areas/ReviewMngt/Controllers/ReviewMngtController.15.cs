@@ -229,7 +229,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 if (reqReviewData.EmailContent.Contains(CONST_REVIEW_LINK))
                 {
                     string teamURL = string.Empty;
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VSO))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
                     {
                         if (string.IsNullOrEmpty(reqReviewData.CompleteUrlForVSO))
                         {

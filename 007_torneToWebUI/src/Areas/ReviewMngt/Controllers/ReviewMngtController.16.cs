@@ -120,7 +120,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             {
                 var reviewUrlTeamConnector = string.Empty;
 
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VSOEnabled))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
                 {
                     // A client-supplied base URL is used only when its host and port match a
                     // configured server; otherwise the configured VSO URL is used.

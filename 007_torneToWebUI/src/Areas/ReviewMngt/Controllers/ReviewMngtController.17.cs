@@ -105,7 +105,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 if (reviewRequestdata.EmailContent.Contains(CONST_REVIEW_LINK))
                 {
                     string MsTeamEncodedGuid = string.Empty;
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VisualStudioOnline))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
                     {
                         if (string.IsNullOrEmpty(reviewRequestdata.CompleteUrlForVSO))
                         {
@@ -518,7 +518,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             DebugLogger.LogDebug("ReviewMngtController.GetReviewLink(): Start");
 
             string reviewUrl;
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VisualStudioOnline))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
             {
                 reviewUrl = CompleteUrlForVSO + "?reviewId=[reviewId]";
             }

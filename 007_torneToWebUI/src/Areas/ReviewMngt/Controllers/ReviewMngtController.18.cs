@@ -341,7 +341,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 if (reviewRemindeSenddata.EmailContent.Contains("[reviewlink]"))
                 {
                     string reviewUrl;
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.OnPremColab))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                     {
                         reviewUrl = CompleteUrlForVSO + @"?reviewId=[reviewId]";
                     }

@@ -386,7 +386,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
                 string appUrl = null;
                 string paramAddon = string.Empty;
 
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.WorkItemTrackingService))//if VSO then
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Rest))//if VSO then
                 {
                     appUrl = CompleteUrlForVSO + "?" + "modulecommandtype" + "=" + CONST_TRACEABILITY_URL_MODULE_COMMAND_TYPE_ATTRIBUTE_VALUE + "&";
                     if (!string.IsNullOrEmpty(TeamGUID))

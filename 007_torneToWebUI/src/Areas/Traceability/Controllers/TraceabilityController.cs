@@ -178,7 +178,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         {
             //setting embed mode
             ViewBag.isEmbed = Common.CommonUtility.HasConfigurationState(Common
-                .ConfigurationStateFields.IsEmbedModeActivated);
+                .ConfigurationStateFields.Embed);
 
             bool isLiteEnabled = false;
             bool isCopilotPermisionEnable = false;
