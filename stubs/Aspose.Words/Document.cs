@@ -26,6 +26,8 @@ namespace Aspose.Words
         protected DocumentBase() : base(null) { }
         public StyleCollection Styles { get; } = new StyleCollection();
         public ListCollection Lists { get; } = new ListCollection();
+        /// <summary>The styles part of the .docx this document was loaded from, written back on save.</summary>
+        internal string SourceStyles;
 
         public Node ImportNode(Node srcNode, bool isImportChildren) => ImportNode(srcNode, isImportChildren, ImportFormatMode.UseDestinationStyles);
         public Node ImportNode(Node srcNode, bool isImportChildren, ImportFormatMode importFormatMode)

@@ -32,7 +32,8 @@ namespace Aspose.Words
 
         static string Twips(double points) => ((int)Math.Round(points * 20)).ToString(CultureInfo.InvariantCulture);
         static string Hex(Color c) => c.IsEmpty ? "auto" : (c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2"));
-        internal static string StyleId(string name) => name.Replace(" ", string.Empty);
+        readonly Dictionary<string, string> styleIds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        string StyleId(string name) => styleIds.TryGetValue(name, out var id) ? id : name.Replace(" ", string.Empty);
 
         internal static void Write(Document doc, Stream stream)
         {
@@ -46,6 +47,9 @@ namespace Aspose.Words
         {
             main = pkg.AddMainDocumentPart();
             part = main;
+            if (doc.SourceStyles != null)
+                foreach (var st in new W.Styles(doc.SourceStyles).Elements<W.Style>().Where(x => x.StyleName?.Val != null && x.StyleId != null))
+                    styleIds[DocxReader.NameOf(st.StyleName.Val.Value)] = st.StyleId.Value;
             var body = new W.Body();
             var sections = doc.Sections.ToList();
             for (int i = 0; i < sections.Count; i++)
@@ -58,12 +62,14 @@ namespace Aspose.Words
             }
             main.Document = new W.Document(body);
             var names = doc.Styles.Select(s => s.Name).Concat(doc.All<Paragraph>().Select(p => p.ParagraphFormat.EffectiveStyleName)).Distinct(StringComparer.OrdinalIgnoreCase);
-            main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(names.Select(Style));
+            var styles = doc.SourceStyles != null ? new W.Styles(doc.SourceStyles) : new W.Styles();
+            foreach (var n in names.Where(n => !styleIds.ContainsKey(n))) styles.Append(Style(n));
+            main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
             if (lists.Count > 0) main.AddNewPart<NumberingDefinitionsPart>().Numbering = Numbering();
             Properties(doc, pkg);
         }
 
-        static W.Style Style(string name)
+        W.Style Style(string name)
         {
             var id = StyleId(name);
             var s = new W.Style(new W.StyleName { Val = name }) { Type = W.StyleValues.Paragraph, StyleId = id, Default = id == "Normal" ? OnOffValue.FromBoolean(true) : null };
@@ -306,6 +312,7 @@ namespace Aspose.Words
 
         DocxReader(Document doc) { this.doc = doc; }
 
+        internal static string NameOf(string styleName) => styleName.Length > 8 && styleName.StartsWith("heading ") ? "Heading " + styleName.Substring(8) : styleName;
         static double Pt(string twips) => double.TryParse(twips, NumberStyles.Any, CultureInfo.InvariantCulture, out var v) ? v / 20 : 0;
         static Color ColorOf(string hex) { try { return hex == null || hex == "auto" ? Color.Empty : ColorTranslator.FromHtml("#" + hex); } catch (Exception) { return Color.Empty; } }
 
@@ -317,11 +324,12 @@ namespace Aspose.Words
         void Read(WordprocessingDocument pkg)
         {
             main = pkg.MainDocumentPart; part = main;
+            doc.SourceStyles = main.StyleDefinitionsPart?.Styles?.OuterXml;
             foreach (var s in main.StyleDefinitionsPart?.Styles?.Elements<W.Style>() ?? Enumerable.Empty<W.Style>())
             {
                 var name = s.StyleName?.Val?.Value ?? s.StyleId?.Value;
                 if (name == null) continue;
-                name = name.Length > 7 && name.StartsWith("heading ") ? "Heading " + name.Substring(8) : name;
+                name = NameOf(name);
                 styleNames[s.StyleId?.Value ?? name] = name;
                 if (doc.Styles[name] == null) doc.Styles.Add(s.Type?.Value == W.StyleValues.Character ? StyleType.Character : s.Type?.Value == W.StyleValues.Table ? StyleType.Table : StyleType.Paragraph, name);
             }

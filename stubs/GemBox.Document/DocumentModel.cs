@@ -248,6 +248,7 @@ namespace GemBox.Document
         public override ElementType ElementType => ElementType.DocumentModel;
         public SectionCollection Sections { get; }
         public StyleCollection Styles { get; } = new StyleCollection();
+        internal byte[] Source;
         internal override IEnumerable<Element> Children => Sections;
 
         public static DocumentModel Load(string path) => Load(path, IsHtml(path) ? (LoadOptions)LoadOptions.HtmlDefault : LoadOptions.DocxDefault);

@@ -20,6 +20,7 @@ namespace GemBox.Document
         internal static void Read(DocumentModel doc, Stream stream)
         {
             var ms = new MemoryStream(); stream.CopyTo(ms); ms.Position = 0;
+            doc.Source = ms.ToArray();
             using (var pkg = WordprocessingDocument.Open(ms, false))
             {
                 var ids = new Dictionary<string, Style>();
@@ -112,15 +113,22 @@ namespace GemBox.Document
     {
         internal static void Write(DocumentModel doc, Stream stream)
         {
+            // A document loaded from .docx is written into a copy of that package, so its headers,
+            // footers, page setup and style definitions stay; the body is written from the model.
             var ms = new MemoryStream();
-            using (var pkg = WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document))
+            if (doc.Source != null) ms.Write(doc.Source, 0, doc.Source.Length);
+            using (var pkg = doc.Source != null ? WordprocessingDocument.Open(ms, true) : WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document))
             {
-                var main = pkg.AddMainDocumentPart();
+                var main = pkg.MainDocumentPart ?? pkg.AddMainDocumentPart();
+                var sectPr = main.Document?.Body?.Elements<W.SectionProperties>().LastOrDefault()?.CloneNode(true) ?? new W.SectionProperties();
                 int id = 0;
                 var body = new W.Body(doc.Sections.SelectMany(s => s.Blocks).Select(b => Block(b, ref id)));
-                body.Append(new W.SectionProperties());
+                body.Append(sectPr);
                 main.Document = new W.Document(body);
-                main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(doc.Styles.Select(s =>
+                var part = main.StyleDefinitionsPart ?? main.AddNewPart<StyleDefinitionsPart>();
+                var styles = part.Styles ?? new W.Styles();
+                var have = new HashSet<string>(styles.Elements<W.Style>().Select(x => x.StyleId?.Value ?? string.Empty));
+                styles.Append(doc.Styles.Where(s => !have.Contains(s.Name.Replace(" ", ""))).Select(s =>
                 {
                     var st = new W.Style(new W.StyleName { Val = s.Name }) { Type = W.StyleValues.Paragraph, StyleId = s.Name.Replace(" ", "") };
                     if (s.BaseStyle != null) st.Append(new W.BasedOn { Val = s.BaseStyle.Name.Replace(" ", "") });
@@ -128,6 +136,7 @@ namespace GemBox.Document
                     if (m.Success) st.Append(new W.StyleParagraphProperties(new W.OutlineLevel { Val = int.Parse(m.Groups[1].Value) - 1 }), new W.StyleRunProperties(new W.Bold()));
                     return st;
                 }));
+                if (part.Styles == null) part.Styles = styles;
             }
             ms.WriteTo(stream);
         }
