@@ -11,14 +11,11 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml;
 using Torrarix.TfsClients.Api;
-using Torrarix.TfsClients.Interactive;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using Integration.TFS.TFSVSO.Classes;
 using Microsoft.TeamFoundation;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.Client.Channels;
-using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.Core.WebApi;
 using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.Framework.Common;
@@ -726,7 +723,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         catch (Exception e)
                         {
                             DebugLogger.LogDebug($"Iterate for foundTestcases");
-                            Helper.Log(LogLevel.Exception, e);
+                            Helper.Log(LogLevel.Error, e);
                         }
                     }
                 }
@@ -736,7 +733,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception e)
             {
 
-                Helper.Log(LogLevel.Exception,e +
+                Helper.Log(LogLevel.Error,e +
                                                     $"{nameof(VsoQueryRunnerForTestManagementProject)}.{nameof(GetTestCaseResultLinkInfoFromServer)}()"
                     );
             }
@@ -814,7 +811,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             catch (Exception e)
             {
 
-                Helper.Log(LogLevel.Exception,e +
+                Helper.Log(LogLevel.Error,e +
                                                     $"{nameof(VsoQueryRunnerForTestManagementProject)}.{nameof(GetTestCaseResultLinkInfoThroughTestPointFromServer)}()");
             }
             stopWatch.Stop();
