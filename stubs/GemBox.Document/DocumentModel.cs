@@ -251,7 +251,12 @@ namespace GemBox.Document
         internal byte[] Source;
         internal override IEnumerable<Element> Children => Sections;
 
-        public static DocumentModel Load(string path) => Load(path, IsHtml(path) ? (LoadOptions)LoadOptions.HtmlDefault : LoadOptions.DocxDefault);
+        public static DocumentModel Load(string path)
+        {
+            var bytes = File.ReadAllBytes(path);
+            bool zip = bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K';
+            return Load(new MemoryStream(bytes), zip ? (LoadOptions)LoadOptions.DocxDefault : LoadOptions.HtmlDefault);
+        }
         public static DocumentModel Load(string path, LoadOptions options) { using (var s = File.OpenRead(path)) return Load(s, options); }
         public static DocumentModel Load(Stream stream, LoadOptions options)
         {
