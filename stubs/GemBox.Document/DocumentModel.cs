@@ -11,7 +11,7 @@ using GemBox.Document.Tables;
 
 namespace GemBox.Document
 {
-    public enum ElementType { DocumentModel, Section, Paragraph, Run, SpecialCharacter, BookmarkStart, BookmarkEnd, Table, TableRow, TableCell, TableOfEntries }
+    public enum ElementType { DocumentModel, Section, Paragraph, Run, SpecialCharacter, BookmarkStart, BookmarkEnd, Picture, Table, TableRow, TableCell, TableOfEntries }
     public enum SpecialCharacterType { LineBreak, PageBreak, Tab }
     public enum StyleTemplateType { Normal, Heading1, Heading2, Heading3, Heading4, Heading5, Heading6, Heading7, Heading8, Heading9, ListParagraph }
     public enum FreeLimitReachedAction { ThrowException, Stop, ContinueAsTrial }
@@ -154,6 +154,16 @@ namespace GemBox.Document
         public BookmarkEnd(DocumentModel document, string name) : base(document) { Name = name; }
         public override ElementType ElementType => ElementType.BookmarkEnd;
         public string Name { get; }
+    }
+
+    /// <summary>An inline picture read from a .docx (written to HTML as an embedded image).</summary>
+    class Picture : Inline
+    {
+        internal Picture(DocumentModel document, byte[] data, string contentType, double width, double height) : base(document) { Data = data; ContentType = contentType; Width = width; Height = height; }
+        public override ElementType ElementType => ElementType.Picture;
+        internal readonly byte[] Data;
+        internal readonly string ContentType;
+        internal readonly double Width, Height;
     }
 
     /// <summary>A table of contents; Update lists the heading paragraphs (page numbers need a renderer).</summary>

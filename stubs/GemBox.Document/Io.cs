@@ -37,7 +37,7 @@ namespace GemBox.Document
                 doc.Sections.Add(section);
                 foreach (var e in Unwrap(pkg.MainDocumentPart.Document.Body.ChildElements))
                 {
-                    var block = Block(doc, e, ids);
+                    var block = Block(doc, e, ids, pkg.MainDocumentPart);
                     if (block != null) section.Blocks.Add(block);
                     if (e is W.Paragraph p && p.ParagraphProperties?.SectionProperties != null) doc.Sections.Add(section = new Section(doc));
                 }
@@ -60,12 +60,12 @@ namespace GemBox.Document
 
         static bool IsToc(OpenXmlElement e) => e is W.SdtBlock sdt && sdt.SdtProperties?.GetFirstChild<W.SdtContentDocPartObject>()?.GetFirstChild<W.DocPartGallery>()?.Val?.Value == "Table of Contents";
 
-        static Block Block(DocumentModel doc, OpenXmlElement e, Dictionary<string, Style> ids)
+        static Block Block(DocumentModel doc, OpenXmlElement e, Dictionary<string, Style> ids, MainDocumentPart main)
         {
             if (IsToc(e))
             {
                 var toc = new TableOfEntries(doc);
-                foreach (var c in Unwrap(e.GetFirstChild<W.SdtContentBlock>()?.ChildElements ?? Enumerable.Empty<OpenXmlElement>())) { var b = Block(doc, c, ids); if (b != null) toc.Entries.Add(b); }
+                foreach (var c in Unwrap(e.GetFirstChild<W.SdtContentBlock>()?.ChildElements ?? Enumerable.Empty<OpenXmlElement>())) { var b = Block(doc, c, ids, main); if (b != null) toc.Entries.Add(b); }
                 return toc;
             }
             if (e is W.Table t)
@@ -79,7 +79,7 @@ namespace GemBox.Document
                     {
                         var cell = new TableCell(doc) { ColumnSpan = tc.TableCellProperties?.GridSpan?.Val?.Value ?? 1 };
                         row.Cells.Add(cell);
-                        foreach (var c in Unwrap(tc.ChildElements)) { var b = Block(doc, c, ids); if (b != null) cell.Blocks.Add(b); }
+                        foreach (var c in Unwrap(tc.ChildElements)) { var b = Block(doc, c, ids, main); if (b != null) cell.Blocks.Add(b); }
                     }
                 }
                 return table;
@@ -92,6 +92,15 @@ namespace GemBox.Document
             var names = new Dictionary<string, string>();
             foreach (var c in Unwrap(wp.ChildElements))
             {
+                foreach (var d in c is W.Run ? c.Descendants<W.Drawing>() : Enumerable.Empty<W.Drawing>())
+                {
+                    var blip = d.Descendants<DocumentFormat.OpenXml.Drawing.Blip>().FirstOrDefault()?.Embed?.Value;
+                    var ext = d.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent>().FirstOrDefault();
+                    if (blip == null || !(main.GetPartById(blip) is ImagePart ip)) continue;
+                    var data = new MemoryStream();
+                    using (var st = ip.GetStream()) st.CopyTo(data);
+                    p.Inlines.Add(new Picture(doc, data.ToArray(), ip.ContentType, (ext?.Cx?.Value ?? 0) / 9525.0, (ext?.Cy?.Value ?? 0) / 9525.0));
+                }
                 if (c is W.BookmarkStart bs) { if (bs.Name?.Value == "_GoBack") continue; names[bs.Id?.Value ?? ""] = bs.Name?.Value; p.Inlines.Add(new BookmarkStart(doc, bs.Name?.Value)); }
                 else if (c is W.BookmarkEnd be && names.TryGetValue(be.Id?.Value ?? "", out var n)) p.Inlines.Add(new BookmarkEnd(doc, n));
                 else if (c is W.Run r)
@@ -308,6 +317,7 @@ namespace GemBox.Document
                 var x = inlines[i];
                 if (x is Run r) sb.Append(r.CharacterFormat.Bold ? "<b>" : "").Append(r.CharacterFormat.Italic ? "<i>" : "").Append(SecurityElement.Escape(r.Text)).Append(r.CharacterFormat.Italic ? "</i>" : "").Append(r.CharacterFormat.Bold ? "</b>" : "");
                 else if (x is SpecialCharacter sc) sb.Append(sc.CharacterType == SpecialCharacterType.Tab ? "\t" : "<br />");
+                else if (x is Picture pic) sb.Append("<img src=\"data:").Append(pic.ContentType).Append(";base64,").Append(Convert.ToBase64String(pic.Data)).Append("\" width=\"").Append((int)pic.Width).Append("\" height=\"").Append((int)pic.Height).Append("\" />");
                 else if (x is BookmarkStart bs)
                 {
                     bool closes = inlines.Skip(i + 1).OfType<BookmarkEnd>().Any(e => e.Name == bs.Name);
