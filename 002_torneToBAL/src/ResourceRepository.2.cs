@@ -18,16 +18,6 @@ namespace torneTo.BAL
     public partial class ResourceRepository : IDisposable
     {
         /// <summary>
-        /// The mSourceControl
-        /// </summary>
-        private ISourceControl mSourceControl;
-
-        /// <summary>
-        /// The mPersistenceServer
-        /// </summary>
-        private IPersistenceServer mPersistenceServer;
-
-        /// <summary>
         /// The function to RenameScItem
         /// </summary>
         /// <param name="newName">the newName</param>

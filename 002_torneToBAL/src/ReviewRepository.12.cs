@@ -29,12 +29,8 @@ using ResponseState = torneTo.Web.Common.ResponseState;
 
 namespace torneTo.BAL
 {
-    public class ReviewRepository : IDiscussionableRepository, ILinkableRepository, IIndexableMongoMeta
+    public partial class ReviewRepository : IDiscussionableRepository, ILinkableRepository, IIndexableMongoMeta
     {
-        private IPersistenceServer mPersistenceServer;
-        private const string CONST_REVIEW_FAILED_STATE_VALUE = "Removed";
-        private const string CONST_REVIEW_INVALID_PARAMETERS = "Invalid Parameters";
-        private const string CONST_WORKITEM_HISTORY_IN_PROCESS = "WorkItemHistoryInProcess";
 
         /// <summary>
         /// Sends the given response for all unanswered items of a review.

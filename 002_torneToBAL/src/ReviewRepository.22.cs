@@ -18,25 +18,6 @@ namespace torneTo.BAL
 {
     public partial class ReviewRepository : IDiscussionableRepository, ILinkableRepository, IIndexableMongoMeta
     {
-        private IPersistenceServer mPersistenceServer;
-        private const string CONST_RESP_WI_RATING_FIELD = "Rating";
-        private const string CONST_ASSIGNED_TO_FIELD = "Assigned To";
-        private const string CONST_RESP_ACCEPTED_VALUE = "5 - Excellent";
-        private const string CONST_RESP_REJECTED_VALUE = "1 - Poor";
-
-        private const string CONST_RESP_ACCEPTED_HISTORY_VALUE = "Approved";
-        private const string CONST_RESP_REJECTED_HISTORY_VALUE = "Rejected";
-
-        private const string CONST_E_SIGNED = " -- <span style='font-weight: 700;'>e-signed</span>";
-
-        private const string CONST_Via = "<span style='font-weight: 700;'>{0}</span>";
-        private const string CONST_USER_INFO_FORMAT = " by {0}";
-
-        private const string CONST_RESP_COMMENT_IN_HISTORY = "<span style=\"color: rgb(114 114 114);font-weight:bold\">" +
-                                                                  "[ReviewDesk generated comment] </span> <br/ >" +
-                                                                  "<a href=\"{0}\" >{1}</a> - {2}{3}<br /><br /> {4}{5}{6}{7}{8}{9}";
-
-        private const string CONST_MR_DATA = "MR-Data";
 
         /// <summary>
         /// Get the responded Response work items of the given workItemId
