@@ -12,8 +12,6 @@ namespace torneTo.BAL
     using System.Web;
     using torneTo.Web.Common;
     using torneTo.Web.Persistence;
-    using torneTo.Web.Persistence.TfsImplementation;
-    using torneTo.Web.WordImport;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     /// <summary>

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using HtmlAgilityPack;
 using Aspose.Words;
 using Aspose.Words.Lists;
-using torneTo.Web.Persistence.TfsImplementation;
 using System.Net;
 using Aspose.Words.BuildingBlocks;
 using System.Net.Http;

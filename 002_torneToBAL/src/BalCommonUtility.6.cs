@@ -3,7 +3,6 @@ using Aspose.Words.Tables;
 using HtmlAgilityPack;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
-using Microsoft.VisualStudio.Services.Common;
 using Newtonsoft.Json;
 using SFUtility;
 using System;

@@ -22,8 +22,6 @@ using System.Web.UI;
 using System.IO.Compression;
 using Aspose.Words.Replacing;
 using System.Runtime.InteropServices;
-using torneTo.Web.Persistence.Implementation.Raven;
-using torneTo.Web.Persistence.TfsImplementation;
 
 /// <summary>
 /// This is a common file which contain all common functions.

@@ -6,8 +6,6 @@ using GemBox.Document;
 using HtmlAgilityPack;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
-using torneTo.Web.Security;
-using torneTo.Web.WordImport.V2;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

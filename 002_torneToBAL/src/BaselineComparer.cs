@@ -53,7 +53,7 @@ namespace torneTo.BAL
 
         internal OperationResult ExecuteBaselineComparison(CompareBaselineModel compareBaselineModel)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Fail);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             Stopwatch watch = new Stopwatch();
             watch.Start();
             try
@@ -424,7 +424,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Fail, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 result.Message = ex.Message;
             }
             watch.Stop();
@@ -469,7 +469,7 @@ namespace torneTo.BAL
             string collectionName, string collectionId,
             IPersistenceServer persistenceServer, bool isContextualComparison)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Fail);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 int firstworkItemsLength = firstWorkItems.Length;
@@ -695,7 +695,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Fail, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 result.Message = ex.Message;
             }
             return result;
@@ -708,7 +708,7 @@ namespace torneTo.BAL
             string collectionName, string collectionId,
             IPersistenceServer persistenceServer)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Fail);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (!DateTime.TryParse(this.BaselineComparerParams.FirstBaselineCreationDate,
@@ -926,7 +926,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Fail, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 result.Message = ex.Message;
             }
             return result;
@@ -1091,7 +1091,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogInfo("BaselineComparer.ExecuteBaselineComparisonToBaseLine() Start");
             Stopwatch watch = Stopwatch.StartNew();
-            OperationResult result = new OperationResult(OperationStatusTypes.Fail);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             WorkItemComparer wiComparer = new WorkItemComparer(persistenceServer);
             try
             {
@@ -1736,7 +1736,7 @@ namespace torneTo.BAL
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(OperationStatusTypes.Fail, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 result.Message = ex.Message;
             }
             watch.Stop();
@@ -1788,7 +1788,7 @@ namespace torneTo.BAL
             )
         {
             DebugLogger.LogStart("BaselineComparer", "ExecuteBaselineComparisonForReport");
-            OperationResult result = new OperationResult(OperationStatusTypes.Fail);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 Dictionary<string, IServerElement> secondWorkItemDict = new Dictionary<string, IServerElement>();
@@ -2041,7 +2041,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Fail, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 result.Message = ex.Message;
             }
             DebugLogger.LogEnd("BaselineComparer", "ExecuteBaselineComparisonForReport");

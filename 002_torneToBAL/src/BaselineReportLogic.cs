@@ -51,7 +51,7 @@ namespace torneTo.BAL
         internal OperationResult ExecuteBaselineLogicForReport(List<IServerElement> firstWorkItems, List<IServerElement> firstWorkItemsWithNextRev, List<IServerElement> secondWorkItems, List<IServerElement> secondWorkItemsWithNextRev, bool isSumarize, bool showAllWorkItems, DateTime firstBaselineCreationTime)
         {
             // Starts as Error so the method never returns without a status.
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 int workItemCount = secondWorkItems.Count;
@@ -126,7 +126,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 result.Message = ex.Message;
             }
             return result;

@@ -373,7 +373,7 @@ namespace torneTo.BAL
                     IServerElementDefinition firstBaselineWivalue = this.mPersistenceServer.ServerElements.GetDefinition(firstBaselineWorkItem.Type);
                     if (firstBaselineWivalue == null)
                     {
-                        Utility.Log(LogLevel.Critical, "BaselinePersistence.WorkItem Defination Not found");
+                        Utility.Log(LogLevel.Fatal, "BaselinePersistence.WorkItem Defination Not found");
                     }
                     workItemComparer.WorkItemComparerParams.FirstWorkItemDef = firstBaselineWivalue;
                     workItemComparer.WorkItemComparerParams.SecondWorkItemDef = (firstBaselineWorkItem.Type == secondBaselineWorkItem.Type) ? firstBaselineWivalue : this.mPersistenceServer.ServerElements.GetDefinition(secondBaselineWorkItem.Type);

@@ -6,11 +6,8 @@ namespace torneTo.BAL
     using System.Linq;
     using System.Web;
     using torneTo.Web.Common;
-    using torneTo.Web.Common.Enums;
     using torneTo.Web.Common.Interfaces.Mongo;
     using torneTo.Web.Persistence;
-    using torneTo.Web.Persistence.Entities;
-    using torneTo.Web.Persistence.RepositoryFramework;
     using System.Xml.Serialization;
     using System.Diagnostics;
 
@@ -27,7 +24,7 @@ namespace torneTo.BAL
         public OperationResult ExecuteBaselineComparisonCount(string firstBaseLineLabel, string secondBaseLineLabel)
         {
             DebugLogger.LogInfo("BaselineRepository.ExecuteBaselineComparisonCount() Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             Baseline firstBaoseline = null;
             // Each baseline is read first from its local binary file. When the file is missing,
             // unreadable or holds no label, it is loaded with GetBaseline and written back, so
@@ -137,7 +134,7 @@ namespace torneTo.BAL
         {
             // Same count as ExecuteBaselineComparisonCount, but the second side is the live work
             // item set of the project whose id is secondBaseLineLabel, not a saved baseline.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogInfo("BaselineRepository.ExecuteBaselineComparisonQueryTypeCount() Start");
             Baseline firstBaoseline = null;
             string filePath = this.GetBaselineFilePath(firstBaseLineLabel);
@@ -197,7 +194,7 @@ namespace torneTo.BAL
             // Compares one page of a saved baseline against the live work items of the project
             // identified by secondBaseLineLabel. When that label is not a Guid, the method returns
             // the initial Error result without comparing.
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             Baseline firstBaoseline = null;
             string filePath = this.GetBaselineFilePath(firstBaseLineLabel);
             firstBaoseline = filePath == null ? null : CommonUtility.ReadFromBinaryFile<Baseline>(filePath);
@@ -373,13 +370,13 @@ namespace torneTo.BAL
         public OperationResult ExecuteBaselineComparisonWithCurrentState(string baseLineLabel, int pageNumber, int pageSize, bool isContextualComparison, string comparedBaselineType)
         {
             DebugLogger.LogStart("BaselineRepository", "ExecuteBaselineComparisonWithCurrentState");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             Stopwatch stopWatch = Stopwatch.StartNew();
             try
             {
                 if (string.IsNullOrEmpty(baseLineLabel) == true)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Error, "Empty Baseline Name");
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, "Empty Baseline Name");
                     return operationResult;
                 }
 
@@ -402,7 +399,7 @@ namespace torneTo.BAL
                     firstBaoseline = this.GetBaseline(baseLineLabel);
                     if (firstBaoseline == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, "Couldn't get " + baseLineLabel + " Baseline");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, "Couldn't get " + baseLineLabel + " Baseline");
                         return operationResult;
                     }
 
@@ -567,7 +564,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
                 operationResult.Message = ex.Message;
             }
 

@@ -13,20 +13,20 @@ namespace torneTo.BAL
         public OperationResult ExecuteBaselineComparisonWithCurrentState(string baseLineLabel, int firstIndex, int lastIndex, BaselineWorkItemComparisonResultCollection gridData, IPersistenceServer persistenceServer)
         {
 
-            OperationResult opresult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opresult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 // A null or empty label returns an error result before any server call is made.
                 if (string.IsNullOrEmpty(baseLineLabel))
                 {
-                    opresult = new OperationResult(OperationStatusTypes.Error, "Empty Baseline Name");
+                    opresult = new OperationResult(OperationStatusTypes.Failed, "Empty Baseline Name");
                     return opresult;
                 }
                 Baseline currentBaseline = GetBaseline(baseLineLabel);
                 // An unknown baseline returns an error that names the label, instead of throwing.
                 if (currentBaseline == null)
                 {
-                    opresult = new OperationResult(OperationStatusTypes.Error, "Couldn't get " + baseLineLabel + " Baseline");
+                    opresult = new OperationResult(OperationStatusTypes.Failed, "Couldn't get " + baseLineLabel + " Baseline");
                     return opresult;
                 }
 
@@ -65,7 +65,7 @@ namespace torneTo.BAL
                 // The elapsed ticks are wrapped in a DateTime only to read minutes and seconds for
                 // the log line.
                 DateTime lDiffTime = new DateTime(lDiff);
-                Utility.Log(LogLevel.Critical, "Time taken to get current state of " + secondBaselineItems.Length + " workitems is " + lDiffTime.Minute + " mins and " + lDiffTime.Second + " secs.");
+                Utility.Log(LogLevel.Fatal, "Time taken to get current state of " + secondBaselineItems.Length + " workitems is " + lDiffTime.Minute + " mins and " + lDiffTime.Second + " secs.");
 
                 string projectName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
                 string projectID = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
@@ -130,7 +130,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                opresult = new OperationResult(OperationStatusTypes.Error, ex);
+                opresult = new OperationResult(OperationStatusTypes.Failed, ex);
                 opresult.Message = ex.Message;
 
             }
@@ -139,13 +139,13 @@ namespace torneTo.BAL
 
         public OperationResult ExecuteBaselineComparisonWithCurrentState(string firstBaseLineLabel, string SecondBaseLineLabel, int firstIndex, int lastIndex, BaselineWorkItemComparisonResultCollection gridData, IPersistenceServer persistenceServer)
         {
-            OperationResult opresult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opresult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (string.IsNullOrEmpty(firstBaseLineLabel))
                 {
                     DebugLogger.LogError("Empty Baseline Name");
-                    opresult = new OperationResult(OperationStatusTypes.Error, "Empty Baseline Name");
+                    opresult = new OperationResult(OperationStatusTypes.Failed, "Empty Baseline Name");
                     return opresult;
                 }
                 Baseline firstBaseline = GetBaseline(firstBaseLineLabel);
@@ -154,7 +154,7 @@ namespace torneTo.BAL
                 // drive the comparison.
                 if (firstBaseline == null)
                 {
-                    opresult = new OperationResult(OperationStatusTypes.Error, "Couldn't get " + firstBaseLineLabel + " Baseline");
+                    opresult = new OperationResult(OperationStatusTypes.Failed, "Couldn't get " + firstBaseLineLabel + " Baseline");
                     DebugLogger.LogError("Couldn't get " + firstBaseLineLabel + " Baseline");
                     return opresult;
                 }
@@ -200,7 +200,7 @@ namespace torneTo.BAL
                 DateTime end = DateTime.Now;
                 lDiff = end.Ticks - lDiff;
                 DateTime lDiffTime = new DateTime(lDiff);
-                Utility.Log(LogLevel.Critical, "Time taken to get current state of " + secondBaselineItems.Length + " workitems is " + lDiffTime.Minute + " mins and " + lDiffTime.Second + " secs.");
+                Utility.Log(LogLevel.Fatal, "Time taken to get current state of " + secondBaselineItems.Length + " workitems is " + lDiffTime.Minute + " mins and " + lDiffTime.Second + " secs.");
 
                 string projectName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
                 string projectID = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
@@ -290,7 +290,7 @@ namespace torneTo.BAL
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                opresult = new OperationResult(OperationStatusTypes.Error, ex);
+                opresult = new OperationResult(OperationStatusTypes.Failed, ex);
                 opresult.Message = ex.Message;
                 return opresult;
 
@@ -300,19 +300,19 @@ namespace torneTo.BAL
 
         public OperationResult ExecuteQueryBaselineComparisonWithCurrentState(string firstBaseLineLabel, string SecondBaseLineLabel, int firstIndex, int lastIndex, BaselineWorkItemComparisonResultCollection gridData, IPersistenceServer persistenceServer)
         {
-            OperationResult opresult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opresult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (string.IsNullOrEmpty(firstBaseLineLabel))
                 {
                     DebugLogger.LogError("Empty Baseline Name");
-                    opresult = new OperationResult(OperationStatusTypes.Error, "Empty Baseline Name");
+                    opresult = new OperationResult(OperationStatusTypes.Failed, "Empty Baseline Name");
                     return opresult;
                 }
                 Baseline firstBaseline = GetBaseline(firstBaseLineLabel);
                 if (firstBaseline == null)
                 {
-                    opresult = new OperationResult(OperationStatusTypes.Error, "Couldn't get " + firstBaseLineLabel + " Baseline");
+                    opresult = new OperationResult(OperationStatusTypes.Failed, "Couldn't get " + firstBaseLineLabel + " Baseline");
                     DebugLogger.LogError("Couldn't get " + firstBaseLineLabel + " Baseline");
                     return opresult;
                 }
@@ -355,7 +355,7 @@ namespace torneTo.BAL
                 DateTime end = DateTime.Now;
                 lDiff = end.Ticks - lDiff;
                 DateTime lDiffTime = new DateTime(lDiff);
-                Utility.Log(LogLevel.Critical, "Time taken to get current state of " + secondBaselineItems.Length + " workitems is " + lDiffTime.Minute + " mins and " + lDiffTime.Second + " secs.");
+                Utility.Log(LogLevel.Fatal, "Time taken to get current state of " + secondBaselineItems.Length + " workitems is " + lDiffTime.Minute + " mins and " + lDiffTime.Second + " secs.");
 
                 string projectName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
                 string projectID = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
@@ -436,7 +436,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                opresult = new OperationResult(OperationStatusTypes.Error, ex);
+                opresult = new OperationResult(OperationStatusTypes.Failed, ex);
                 opresult.Message = ex.Message;
                 return opresult;
 
@@ -459,7 +459,7 @@ namespace torneTo.BAL
         /// </summary>
         public OperationResult GetCoreWorkItems(List<int> workItemIds, List<int> workItemRevIds = null)
         {
-            var opResult = new OperationResult(OperationStatusTypes.Error, (string)null);
+            var opResult = new OperationResult(OperationStatusTypes.Failed, (string)null);
 
             try
             {
@@ -508,12 +508,12 @@ namespace torneTo.BAL
                     }
                 }
 
-                return new OperationResult(OperationStatusTypes.Ok, elements);
+                return new OperationResult(OperationStatusTypes.Success, elements);
             }
             catch (Exception ex)
             {
                 // Failures return an Error result with the exception and no elements.
-                return new OperationResult(OperationStatusTypes.Error, null, ex);
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
         }
 

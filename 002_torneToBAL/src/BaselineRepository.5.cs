@@ -14,7 +14,6 @@ using MongoDB.Bson;
 using System.Globalization;
 using System.Security.Cryptography;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.WordImport;
 
 namespace torneTo.BAL
 {

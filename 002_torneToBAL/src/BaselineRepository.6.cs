@@ -12,7 +12,6 @@ using System.Globalization;
 
 namespace torneTo.BAL
 {
-    using torneTo.Web.Persistence.Implementation.TFS.E2EExecution;
     using System.Collections;
 
     public partial class BaselineRepository : IBaselineRepository, IDisposable, torneTo.Web.Common.Interfaces.Mongo.IIndexableMongoMeta

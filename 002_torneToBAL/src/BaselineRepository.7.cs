@@ -1,26 +1,7 @@
 using Aspose.Words.Drawing;
-using torneTo.BAL.Enum;
-using torneTo.BAL.Util;
-using torneTo.BAL.Util.TreeView;
-using torneTo.BAL.Util.WordImport;
-using torneTo.BAL.Util.WordImport.StructureVerifier;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.WordImport.API;
-using torneTo.Web.WordImport.BAL.Converters;
-using torneTo.Web.WordImport.BAL.DependencyMapping;
-using torneTo.Web.WordImport.BAL.ReuseWrongItem;
-using torneTo.Web.WordImport.BAL.ReuseWrongItem.Comparer;
-using torneTo.Web.WordImport.BAL.Search;
-using torneTo.Web.WordImport.BAL.Validation;
-using torneTo.Web.WordImport.Database.Mongo;
-using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models;
-using Microsoft.VisualStudio.Services.Common;
-using Microsoft.VisualStudio.Services.WebApi;
-using Microsoft.VisualStudio.Services.WebApi.Patch;
-using Microsoft.VisualStudio.Services.WebApi.Patch.Json;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
@@ -248,7 +229,7 @@ namespace torneTo.BAL
             string tagsFieldValue, bool isReuseBaseline = false, string areaPath = null, string iterationPath = null, WrapperCollection<ISCNode> areaNodes = null, WrapperCollection<ISCNode> iterationNodes = null)
         {
             DebugLogger.LogDebug("BaselineRepository.CopyWorkItemToTargetProject::Start");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 DebugLogger.LogDebug("SrcWorkItem.Type" + srcWorkItem.Type);
@@ -321,13 +302,13 @@ namespace torneTo.BAL
                 {
                     DebugLogger.LogDebug("Work Item Creation With particulat type is failed");
                     copyWorkItemSumary.AppendLine("Work Item Id: " + srcWorkItem.Id + ", Revision: " + srcWorkItem.Rev + ", Work Item Type: " + srcWorkItem.Type);
-                    result = new OperationResult(OperationStatusTypes.Error);
+                    result = new OperationResult(OperationStatusTypes.Failed);
                 }
 
             }
             catch (Exception ex)
             {
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogDebug("BaselineRepository.CopyWorkItemToTargetProject::End");
             return result;

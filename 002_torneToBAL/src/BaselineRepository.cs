@@ -108,7 +108,7 @@ namespace torneTo.BAL
                 return null;
             }
 
-            var operationResult = new OperationResult(OperationStatusTypes.ERROR);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             Baseline tfsBaseLine = null;
 
 
@@ -240,7 +240,7 @@ namespace torneTo.BAL
             {
                 // Any exception while building, zipping or uploading is turned into an ERROR
                 // result that carries the exception, so callers see no throw.
-                operationResult = new OperationResult(OperationStatusTypes.ERROR, null, exception);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, exception);
                 DebugLogger.LogError(exception);
             }
             DebugLogger.LogDebug("BaselineRepository.CreateBaseLine::End");
@@ -255,7 +255,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogDebug("ReviewRepository.AddHyperLinkInLinkedWorkItems() : START");
 
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
 
             if (workItemInfos != null && workItemInfos.Count > 0)
             {
@@ -276,7 +276,7 @@ namespace torneTo.BAL
                 catch (Exception exception)
                 {
                     DebugLogger.LogError(exception);
-                    operationResult = new OperationResult(OperationStatusTypes.ERROR);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed);
                     operationResult.Message = exception.Message;
                 }
             }

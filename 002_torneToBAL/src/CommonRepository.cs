@@ -3,8 +3,6 @@ using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.IgPlugin;
 using torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
 using torneTo.Web.Persistence;
-using torneTo.Web.WordImport;
-using Integration.Mongo.ArtifactProperties;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -491,7 +489,7 @@ namespace torneTo.BAL
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(OperationStatusTypes.Failure, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, ex);
                 result.Message = string.Format("Unable to read File: {0}", fileName);
             }
 
@@ -664,7 +662,7 @@ namespace torneTo.BAL
                             mrUser.CredentialsResetDate = DateTime.UtcNow;
                             mrUser.Password = mrRegisterationUserInfo.Password;
                             mrUser.AllPasswords.Insert(0, mrRegisterationUserInfo.Password);
-                            mrUser.EncryptionMethod = EnumEncryptionMethods.AES_256;
+                            mrUser.EncryptionMethod = EnumEncryptionMethods.AES256;
                             statusCode = mPersistenceServer.UsersManagementPersistence.SaveUser(mrUser);
                         }
                     }
@@ -678,7 +676,7 @@ namespace torneTo.BAL
                         Password = mrRegisterationUserInfo.Password,
                         DomainName = mrRegisterationUserInfo.DomainName,
                         AllPasswords = new List<string> { mrRegisterationUserInfo.Password },
-                        EncryptionMethod = EnumEncryptionMethods.AES_256,
+                        EncryptionMethod = EnumEncryptionMethods.AES256,
                         CredentialsResetDate = DateTime.UtcNow
                     };
 
@@ -737,7 +735,7 @@ namespace torneTo.BAL
                 {
                     string decryptedString = CommonUtility.DecryptString(mrUser.Password ?? string.Empty, "<legacy-passphrase>", "<legacy-salt>", "MD5", 3, "<legacy-iv>", 256);
                     mrUser.Password = CommonUtility.EncryptStringAES256(decryptedString, "<aes-256-key>", "<aes-256-iv>");
-                    mrUser.EncryptionMethod = EnumEncryptionMethods.AES_256;
+                    mrUser.EncryptionMethod = EnumEncryptionMethods.AES256;
                     if (mrUser.AllPasswords != null && mrUser.AllPasswords.Count > 0)
                     {
                         allPasswords = new List<string>();
@@ -748,7 +746,7 @@ namespace torneTo.BAL
                             allPasswords.Add(encryptedString);
                         }
 
-                        mrUser.EncryptionMethod = EnumEncryptionMethods.AES_256;
+                        mrUser.EncryptionMethod = EnumEncryptionMethods.AES256;
                         mrUser.AllPasswords = allPasswords;
                     }
 

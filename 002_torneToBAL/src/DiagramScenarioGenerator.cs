@@ -1,5 +1,4 @@
 using torneTo.Common.Constants;
-using torneTo.Common.DTO;
 using System;
 using System.Collections;
 using System.Linq;

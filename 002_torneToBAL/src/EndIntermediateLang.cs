@@ -80,10 +80,10 @@ namespace torneTo.BAL
 
         public OperationResult GenerateILObject(WordParseTreeItem paresTreeItem, Dictionary<string, string> variables)
         {
-            OperationResult oResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult oResult = new OperationResult(OperationStatusTypes.Failed);
             if (paresTreeItem == null)
             {
-                oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.InvalidEndPoint);
+                oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.InvalidEndPoint);
             }
             else
             {
@@ -98,7 +98,7 @@ namespace torneTo.BAL
                     if (string.IsNullOrEmpty(strEndValue))
                     {
                         DebugLogger.LogInfo("Invalid Attribute Value.");
-                        oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.InvalidAttributeValue);
+                        oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.InvalidAttributeValue);
                     }
                     else
                     {
@@ -123,14 +123,14 @@ namespace torneTo.BAL
                         string strHTMLValue = CommonUtility.SplitHtml(paresTreeItem.HtmlValue, 0, iEndValue);
                         // The empty string fills the name slot here, and the cut text goes in the
                         // value slot.
-                        WorkItemPropertyMetaInfo prop = new WorkItemPropertyMetaInfo(paresTreeItem.Id, strValue, strFirstPart, strHTMLValue, CONST_PROP_TYPE, paresTreeItem.Name.ToString(), PropertyMappingType.Default);
+                        WorkItemPropertyMetaInfo prop = new WorkItemPropertyMetaInfo(paresTreeItem.Id, strValue, strFirstPart, strHTMLValue, CONST_PROP_TYPE, paresTreeItem.Name.ToString(), PropertyMappingType.Single);
                         oResult = new OperationResult(OperationStatusTypes.Success, prop);
                     }
                 }
                 else
                 {
                     DebugLogger.LogError("Work item type not supported in node: " + paresTreeItem.Name.ToString());
-                    oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.EndPointNotAllowed);
+                    oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.EndPointNotAllowed);
                 }
             }
 
@@ -143,7 +143,7 @@ namespace torneTo.BAL
         /// </summary>
         public OperationResult ResolveConflict(WordParseTreeItem paresTreeItem, WorkItemPropertyMetaInfo oldProperty, WorkItemPropertyMetaInfo newProperty)
         {
-            OperationResult oResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult oResult = new OperationResult(OperationStatusTypes.Failed);
 
             string Value1 = oldProperty.Value;
             string Value2 = newProperty.Value;

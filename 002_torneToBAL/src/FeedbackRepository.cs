@@ -27,7 +27,7 @@ namespace torneTo.BAL
         /// <returns>returns a dictionary</returns>
         public static Dictionary<string, Dictionary<string, string>> GetTFSProjectValidUsers(IPersistenceServer persistenceServer)
         {
-            Utility.Log(torneTo.Web.Common.LogLevel.Entry, "FeedbackRepository.GetTFSProjectValidUsers::Start");
+            Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.GetTFSProjectValidUsers::Start");
 
             Dictionary<string, Dictionary<string, string>> userdetails = new Dictionary<string, Dictionary<string, string>>();
 
@@ -37,7 +37,7 @@ namespace torneTo.BAL
                 if (persistenceServer == null)
                 {
                     Utility.Log(torneTo.Web.Common.LogLevel.Error, "Persistance Server is Null.");
-                    Utility.Log(torneTo.Web.Common.LogLevel.Exit, "FeedbackRepository.GetTFSProjectValidUsers::End");
+                    Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.GetTFSProjectValidUsers::End");
                     return userdetails;
                 }
 
@@ -54,7 +54,7 @@ namespace torneTo.BAL
                 }, System.Net.HttpStatusCode.InternalServerError);
             }
 
-            Utility.Log(torneTo.Web.Common.LogLevel.Entry, "FeedbackRepository.GetTFSProjectValidUsers::End");
+            Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.GetTFSProjectValidUsers::End");
             return userdetails;
         }
 
@@ -68,7 +68,7 @@ namespace torneTo.BAL
         /// <returns>List of string where fail status request titles are contained</returns>
         public static List<string> RequestFeedback(IPersistenceServer persistenceServer, FeedbackRequestParam param, SmtpSection smtpSection, string accessTokenKey)
         {
-            Utility.Log(torneTo.Web.Common.LogLevel.Entry, "FeedbackRepository.RequestFeedback::Start");
+            Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.RequestFeedback::Start");
 
             // No request is made unless the server is source-control backed and every required
             // argument is present; otherwise the list of failed titles comes back empty.
@@ -77,7 +77,7 @@ namespace torneTo.BAL
             {
                 Utility.Log(torneTo.Web.Common.LogLevel.Error,
                     string.Format("Required Parameter(s) {0} is/are NULL", "param or smtpSection or peristenceServer"));
-                Utility.Log(torneTo.Web.Common.LogLevel.Entry, "FeedbackRepository.RequestFeedback::End");
+                Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.RequestFeedback::End");
                 return new List<string>();
             }
 
@@ -203,13 +203,13 @@ namespace torneTo.BAL
 
                         string emailContent = param.EmailContent;
                         Regex reg = new Regex(@"(\[feedbacklink])", RegexOptions.Multiline);
-                        Utility.Log(torneTo.Web.Common.LogLevel.Entry, string.Format("createdFbitemIds: {0}", createdFBitemIds));
-                        Utility.Log(torneTo.Web.Common.LogLevel.Entry, string.Format("Original Message: {0}", emailContent));
+                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("createdFbitemIds: {0}", createdFBitemIds));
+                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("Original Message: {0}", emailContent));
                         // The link goes in only where the content has the [feedbacklink] token;
                         // content without the token is sent unchanged.
                         if (emailContent.Contains("[feedbacklink]"))
                         {
-                            Utility.Log(torneTo.Web.Common.LogLevel.Entry, string.Format("FeedbackUrl: {0}", url));
+                            Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("FeedbackUrl: {0}", url));
                             emailContent = reg.Replace(emailContent, url);
                         }
 
@@ -272,7 +272,7 @@ namespace torneTo.BAL
                 }, System.Net.HttpStatusCode.InternalServerError);
             }
 
-            Utility.Log(torneTo.Web.Common.LogLevel.Entry, "FeedbackRepository.RequestFeedback::End");
+            Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.RequestFeedback::End");
             // The returned list holds only the titles of failed requests; an empty list means
             // every request was created.
             return returnList;
@@ -286,7 +286,7 @@ namespace torneTo.BAL
         /// <returns>Response collections</returns>
         public static FeedbackResponseCollection GetFeedbackResponse(IPersistenceServer persistenceServer, string wid)
         {
-            Utility.Log(torneTo.Web.Common.LogLevel.Entry, "FeedbackRepository.GetFeedbackResponse::Start");
+            Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.GetFeedbackResponse::Start");
             FeedbackResponseCollection response = new FeedbackResponseCollection();
 
             try
@@ -295,8 +295,8 @@ namespace torneTo.BAL
                 // any fault.
                 if (persistenceServer == null || !persistenceServer.Persistence.IsSourceControl || string.IsNullOrEmpty(wid))
                 {
-                    Utility.Log(torneTo.Web.Common.LogLevel.Exit, "Persistance Server is Null.");
-                    Utility.Log(torneTo.Web.Common.LogLevel.Exit, "FeedbackRepository.GetFeedbackResponse::End");
+                    Utility.Log(torneTo.Web.Common.LogLevel.Debug, "Persistance Server is Null.");
+                    Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.GetFeedbackResponse::End");
                     return response;
                 }
 
@@ -340,7 +340,7 @@ namespace torneTo.BAL
 
                             if (requestWorkItem.Links.Count == 0)
                             {
-                                Utility.Log(torneTo.Web.Common.LogLevel.Entry, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
+                                Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
                             }
                             else
                             {
@@ -350,7 +350,7 @@ namespace torneTo.BAL
 
                                     if (linkReqWk == null)
                                     {
-                                        Utility.Log(torneTo.Web.Common.LogLevel.Entry, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
+                                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
                                         continue;
                                     }
 
@@ -391,7 +391,7 @@ namespace torneTo.BAL
                                     }
                                     else
                                     {
-                                        Utility.Log(torneTo.Web.Common.LogLevel.Exit, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
+                                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
                                     }
                                 }
                             }
@@ -400,7 +400,7 @@ namespace torneTo.BAL
                         {
                             // A link to a non-request item, or to one that cannot be found, is
                             // only logged.
-                            Utility.Log(torneTo.Web.Common.LogLevel.Exit, string.Format("{0} does not exist for {1}", "Feedback Request", wid));
+                            Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Request", wid));
                         }
                     }
                 }
@@ -415,7 +415,7 @@ namespace torneTo.BAL
                 }, System.Net.HttpStatusCode.InternalServerError);
             }
 
-            Utility.Log(torneTo.Web.Common.LogLevel.Entry, "FeedbackRepository.GetFeedbackResponse::End");
+            Utility.Log(torneTo.Web.Common.LogLevel.Debug, "FeedbackRepository.GetFeedbackResponse::End");
             return response;
         }
 

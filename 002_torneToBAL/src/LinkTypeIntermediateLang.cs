@@ -79,10 +79,10 @@ namespace torneTo.BAL
 
         public OperationResult GenerateILObject(WordParseTreeItem paresTreeItem, Dictionary<string, string> variables)
         {
-            OperationResult oResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult oResult = new OperationResult(OperationStatusTypes.Failed);
             if (paresTreeItem == null)
             {
-                oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.InvalidEndPoint);
+                oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.InvalidEndPoint);
             }
             else
             {
@@ -97,7 +97,7 @@ namespace torneTo.BAL
                     // value unchanged.
                     if (string.IsNullOrEmpty(strLinkType))
                     {
-                        oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.InvalidLinkType);
+                        oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.InvalidLinkType);
                     }
                     else
                     {
@@ -108,7 +108,7 @@ namespace torneTo.BAL
                 else
                 {
                     DebugLogger.LogError("Work item type not supported in node: " + paresTreeItem.Name.ToString());
-                    oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.EndPointNotAllowed);
+                    oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.EndPointNotAllowed);
                 }
             }
 

@@ -1,4 +1,3 @@
-using torneTo.Persistence.Utility.Enums;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -27,7 +27,7 @@ namespace torneTo.BAL
             bool isWiExistAndModified = false;
             List<int> workItems = new List<int>();
             OperationResult workItemOperationResult = null;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure, workItemId);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, workItemId);
             IServerElement createdWorkItem = null;
             // Any id other than "0" means the work item already exists and is edited in place.
             // Convert.ToInt32 throws on a value that is not numeric, and the catch below turns
@@ -163,7 +163,7 @@ namespace torneTo.BAL
                         }
                         else
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Failure, workItemId);
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, workItemId);
                         }
                     }
                 }
@@ -171,7 +171,7 @@ namespace torneTo.BAL
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, workItemId, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, workItemId, e);
                 operationResult.Message = e.Message;
             }
 
@@ -184,7 +184,7 @@ namespace torneTo.BAL
         /// <returns>OperationResult.</returns>
         public OperationResult CreateWorkItemWithMultipleLinks(WorkItemInfoWithLinks workItemInfoWithLinks)
         {
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
 
             try
             {
@@ -303,7 +303,7 @@ namespace torneTo.BAL
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
                 operationResult.Message = e.Message;
             }
 
@@ -381,7 +381,7 @@ namespace torneTo.BAL
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, e);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, e);
                 operationResult.Message = e.Message;
             }
 
@@ -395,7 +395,7 @@ namespace torneTo.BAL
         public torneTo.Web.Common.OperationResult RollBackWorkItem(torneTo.Web.Common.RollbackWorkItem rollbackWorkItem)
         {
             DebugLogger.LogStart("ProjectRepository", "RollBackWorkItem");
-            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failure);
+            torneTo.Web.Common.OperationResult operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed);
 
             try
             {
@@ -530,13 +530,13 @@ namespace torneTo.BAL
                 else
                 {
                     DebugLogger.LogDebug("No Workitem list is found to rollback");
-                    operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failure, torneTo.Web.Common.WAStatusCode.RollbackFailed.ToString());
+                    operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed, torneTo.Web.Common.WAStatusCode.RollbackFailed.ToString());
                 }
             }
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failure, torneTo.Web.Common.WAStatusCode.RollbackFailed.ToString(), e);
+                operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed, torneTo.Web.Common.WAStatusCode.RollbackFailed.ToString(), e);
                 operationResult.Message = e.Message;
             }
             DebugLogger.LogEnd("ProjectRepository", "RollBackWorkItem");

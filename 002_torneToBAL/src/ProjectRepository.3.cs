@@ -1,16 +1,13 @@
 using System;
 using System.Net;
 using System.Linq;
-using torneTo.Web.Diff;
 using System.ServiceModel.Web;
 using System.Collections.Generic;
 using torneTo.Web.Persistence;
 using torneTo.Web.Common;
 using System.Globalization;
 using System.Text;
-using torneTo.Web.WordImport;
 using System.Web;
-using AWSBedrockInference;
 using System.Threading.Tasks;
 
 namespace torneTo.BAL
@@ -134,12 +131,12 @@ namespace torneTo.BAL
                 results = mPersistenceServer.ServerElements.BatchSave(wItemToSave);
                 if (results.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Failed))
                 {
-                    if (results.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Succeeded))
+                    if (results.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Success))
                     {
                         //some items succeeded, others failed.
                         var successStatusResult = new List<OperationResult>()
                                              {
-                                                 new OperationResult(OperationStatusTypes.Succeeded, WAStatusCode.ItemRollbackedPartially.ToString())
+                                                 new OperationResult(OperationStatusTypes.Success, WAStatusCode.ItemRollbackedPartially.ToString())
                                              };
                         results = successStatusResult.ToArray();
                     }
@@ -161,11 +158,11 @@ namespace torneTo.BAL
                     // an earlier item is reported as Success.
                     if(additionalResults == WAStatusCode.RichTextImageRenamingError)
                     {
-                        successStatusResult.Add(new OperationResult(OperationStatusTypes.Succeeded, WAStatusCode.RichTextImageRenamingError.ToString()));
+                        successStatusResult.Add(new OperationResult(OperationStatusTypes.Success, WAStatusCode.RichTextImageRenamingError.ToString()));
                     }
                     else
                     {
-                        successStatusResult.Add(new OperationResult(OperationStatusTypes.Succeeded, WAStatusCode.Success.ToString()));
+                        successStatusResult.Add(new OperationResult(OperationStatusTypes.Success, WAStatusCode.Success.ToString()));
                     }
                     results = successStatusResult.ToArray();
                 }

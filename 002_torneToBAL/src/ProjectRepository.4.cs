@@ -29,7 +29,7 @@ namespace torneTo.BAL
                 // The elapsed ticks are wrapped in a DateTime only so that Minute and Second can
                 // be read. Whole hours are dropped, so a 65 minute call is logged as 5 Mins.
                 timeInTicks = DateTime.Now.Ticks - timeInTicks;
-                Utility.Log(LogLevel.Verbose, "Time taken From Tfs Lib to get work items from query with guid: (" + queryId + ") is: "
+                Utility.Log(LogLevel.Debug, "Time taken From Tfs Lib to get work items from query with guid: (" + queryId + ") is: "
                                     + new DateTime(timeInTicks).Minute.ToString() + "Mins and "
                                     + new DateTime(timeInTicks).Second.ToString() + "secs.");
                 // The stopwatch is reset here so that the next log line covers only the conversion
@@ -62,7 +62,7 @@ namespace torneTo.BAL
                 }
 
                 timeInTicks = DateTime.Now.Ticks - timeInTicks;
-                Utility.Log(LogLevel.Verbose, "Time taken of conversion in Persistance is: "
+                Utility.Log(LogLevel.Debug, "Time taken of conversion in Persistance is: "
                                             + new DateTime(timeInTicks).Minute.ToString() + "Mins and "
                                             + new DateTime(timeInTicks).Second.ToString() + "secs.");
             }
@@ -145,7 +145,7 @@ namespace torneTo.BAL
                                                                       null); // if it is only to get the server elements with query id
 
                 timeInTicks = DateTime.Now.Ticks - timeInTicks;
-                Utility.Log(LogLevel.Verbose, "Time taken From Tfs Lib to get work items from query with guid: (" + queryId + ") is: "
+                Utility.Log(LogLevel.Debug, "Time taken From Tfs Lib to get work items from query with guid: (" + queryId + ") is: "
                                     + new DateTime(timeInTicks).Minute.ToString() + "Mins and "
                                     + new DateTime(timeInTicks).Second.ToString() + "secs.");
                 // No conversion happens between this reset and the next measurement, so the second
@@ -154,7 +154,7 @@ namespace torneTo.BAL
 
                 //Query is processed the entries are there.
                 timeInTicks = DateTime.Now.Ticks - timeInTicks;
-                Utility.Log(LogLevel.Verbose, "Time taken of conversion in Persistance is: "
+                Utility.Log(LogLevel.Debug, "Time taken of conversion in Persistance is: "
                                             + new DateTime(timeInTicks).Minute.ToString() + "Mins and "
                                             + new DateTime(timeInTicks).Second.ToString() + "secs.");
             }

@@ -202,7 +202,7 @@ namespace torneTo.BAL
                                                 ei.IsWorkItemUpdated = true;
                                             }
                                         }
-                                        else if (or.OperationStatus == OperationStatusTypes.Fail)
+                                        else if (or.OperationStatus == OperationStatusTypes.Failed)
                                         {
                                             EditWorkItem ei = editWorkItemInfo.WorkItemInfo.Find(x => element != null && x != null && x.WorkItemId == element.Id);
                                             if (ei != null)
@@ -329,7 +329,7 @@ namespace torneTo.BAL
                     ExceptionDetails exceptionDetails = new ExceptionDetails();
                     exceptionDetails.Details = "Workitem doesnot exist on server";
                     exceptionDetails.Status = (int)ExceptionCodeType.WorkitemDoesnotExist;
-                    operationResult = new OperationResult(OperationStatusTypes.Fail, exceptionDetails);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                     DebugLogger.LogError("this.mPersistenceServer.ServerElements.GetByQuery returns null or empty value");
                 }
                 else
@@ -599,7 +599,7 @@ namespace torneTo.BAL
                 DebugLogger.LogError(ex);
                 // Unexpected errors become a Fail result carrying the exception, so callers must
                 // check the status, not just null.
-                operationResult = new OperationResult(OperationStatusTypes.Fail, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
             }
 
             DebugLogger.LogDebug("ProjectRepository.GetWorkItemWithHtmlFields:: End");

@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Models;
 using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence;
 using System;
@@ -213,7 +212,7 @@ namespace torneTo.BAL
                     }
                 }
 
-                opResult = new OperationResult(OperationStatusTypes.Successful, workItemDetails);
+                opResult = new OperationResult(OperationStatusTypes.Success, workItemDetails);
             }
             catch (Exception ex)
             {

@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

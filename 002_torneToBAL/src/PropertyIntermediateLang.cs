@@ -235,10 +235,10 @@ namespace torneTo.BAL
 
         public OperationResult GenerateILObject(WordParseTreeItem paresTreeItem, Dictionary<string, string> variables)
         {
-            OperationResult oResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult oResult = new OperationResult(OperationStatusTypes.Failed);
             if (paresTreeItem == null)
             {
-                oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.InvalidEndPoint);
+                oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.InvalidEndPoint);
             }
             else
             {
@@ -260,7 +260,7 @@ namespace torneTo.BAL
                             if ((attInfoName == null) || (attInfoName.ValueInfo == null))
                             {
                                 DebugLogger.LogInfo("Property name not found.");
-                                oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.PropertyNameNotFound);
+                                oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.PropertyNameNotFound);
                             }
                             else
                             {
@@ -286,7 +286,7 @@ namespace torneTo.BAL
                                 if (string.IsNullOrEmpty(propName))
                                 {
                                     DebugLogger.LogInfo("Property name not found.");
-                                    oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.PropertyNameNotFound);
+                                    oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.PropertyNameNotFound);
                                 }
                                 else
                                 {
@@ -324,7 +324,7 @@ namespace torneTo.BAL
                                                     // built.
                                                     propType = attInfoProperty.ValueInfo.Value;
 
-                                                    WorkItemPropertyMetaInfo propDetails = new WorkItemPropertyMetaInfo(paresTreeItem.Id, propName, propValue, htmlValue, propType, paresTreeItem.Name.ToString(), PropertyMappingType.Default);
+                                                    WorkItemPropertyMetaInfo propDetails = new WorkItemPropertyMetaInfo(paresTreeItem.Id, propName, propValue, htmlValue, propType, paresTreeItem.Name.ToString(), PropertyMappingType.Single);
                                                     oResult = new OperationResult(OperationStatusTypes.Success, propDetails);
                                                 }
                                             }
@@ -337,7 +337,7 @@ namespace torneTo.BAL
                         else
                         {
                             DebugLogger.LogInfo("Property name not found.");
-                            oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.PropertyNameNotFound);
+                            oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.PropertyNameNotFound);
                         }
                     }
                     else if (mIsAttribute)
@@ -366,12 +366,12 @@ namespace torneTo.BAL
                         if (string.IsNullOrEmpty(propName))
                         {
                             DebugLogger.LogInfo("Property name not found.");
-                            oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.PropertyNameNotFound);
+                            oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.PropertyNameNotFound);
                         }
                         else
                         {
                             string htmlValue = paresTreeItem.HtmlValue;
-                            WorkItemPropertyMetaInfo propDetails = new WorkItemPropertyMetaInfo(paresTreeItem.Id, propName, propValue, htmlValue, mPropertyType, paresTreeItem.Name.ToString(), PropertyMappingType.Default);
+                            WorkItemPropertyMetaInfo propDetails = new WorkItemPropertyMetaInfo(paresTreeItem.Id, propName, propValue, htmlValue, mPropertyType, paresTreeItem.Name.ToString(), PropertyMappingType.Single);
                             oResult = new OperationResult(OperationStatusTypes.Success, propDetails);
                         }
                     }
@@ -379,7 +379,7 @@ namespace torneTo.BAL
                 else
                 {
                     DebugLogger.LogError("Property not supported in node: " + paresTreeItem.Name.ToString());
-                    oResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.EndPointNotAllowed);
+                    oResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.EndPointNotAllowed);
                 }
             }
 

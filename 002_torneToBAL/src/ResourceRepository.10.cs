@@ -27,7 +27,7 @@ namespace torneTo.BAL
         /// <returns>CopyJobResult</returns>
         public CopyJobResult SoftCopy(string fileName, string type, bool withWorkItemId, CopyJobResult copyJobResult)
         {
-            Utility.Log(LogLevel.RequestResponse, "ResourceRepository.SoftCopy::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.SoftCopy::Start");
             CopyJobResult actualCopyJobResult = new CopyJobResult();
             try
             {
@@ -96,12 +96,12 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
             }
-            Utility.Log(LogLevel.RequestResponse, "ResourceRepository.SoftCopy::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.SoftCopy::End");
             return actualCopyJobResult;
         }
         private bool UpdatedScItem(string sourceNode, string targetNode, string sourceUpdatedName, ScItemCollection itemCollection, ref Dictionary<string, string> relServerPathDictionary)
         {
-            Utility.Log(LogLevel.RequestResponse, "ResourceRepository.updatedScItem::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.updatedScItem::Start");
             bool status = true;
             try
             {
@@ -164,7 +164,7 @@ namespace torneTo.BAL
                 // dictionary.
                 status = false;
             }
-            Utility.Log(LogLevel.RequestResponse, "ResourceRepository.updatedScItem::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.updatedScItem::End");
             return status;
         }
 

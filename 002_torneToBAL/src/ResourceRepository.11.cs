@@ -12,7 +12,6 @@ using System.ServiceModel.Web;
 using System.Text;
 using HtmlAgilityPack;
 using Newtonsoft.Json;
-using torneTo.Web.Common.Connectors;
 
 namespace torneTo.BAL
 {

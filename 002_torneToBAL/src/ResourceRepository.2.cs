@@ -91,7 +91,7 @@ namespace torneTo.BAL
             // empty string here.
             operationResult = this.RenameCore(fileServerName, newServerName, isfile, newFileServerName, fileServerPath, withWorkItemId);
 
-            if (operationResult.OperationStatus == OperationStatusTypes.OK)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 // Tag is cast directly, so RenameCore must put a RenameJobResult in Tag whenever
                 // the status is OK, or an InvalidCastException escapes. On failure an empty
@@ -150,13 +150,13 @@ namespace torneTo.BAL
             // returns false.
             if (!this.mSourceControl.IsSourceControl)
             {
-                Utility.Log(LogLevel.Warning, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
             }
             else
             {
                 if (this.mSourceControl.LastException != null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
+                    Utility.Log(LogLevel.Warn, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
                     Utility.Log(LogLevel.Debug, "ResourceRepository.DiscardCheckout::End");
                     // An exception left over from an earlier source-control call turns this
                     // request into a ServerError fault before any item is touched.
@@ -165,7 +165,7 @@ namespace torneTo.BAL
 
                 if (this.mSourceControl.ActiveRootDirectory == null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.ActiveRootDirectory is null");
+                    Utility.Log(LogLevel.Warn, "sourceControl.ActiveRootDirectory is null");
                 }
                 else
                 {
@@ -197,17 +197,17 @@ namespace torneTo.BAL
                             var difoOption = new Dictionary<string, object>();
                             OperationResult operationResult = versionedItem.DiscardCheckOut(difoOption);
 
-                            if (operationResult.OperationStatus == OperationStatusTypes.OK)
+                            if (operationResult.OperationStatus == OperationStatusTypes.Success)
                             {
                                 result = true;
                             }
                             else if (operationResult.ExceptionObject != null)
                             {
-                                Utility.Log(LogLevel.Warning, operationResult.ExceptionObject.Message);
+                                Utility.Log(LogLevel.Warn, operationResult.ExceptionObject.Message);
                             }
                             else
                             {
-                                Utility.Log(LogLevel.Warning, operationResult.Message);
+                                Utility.Log(LogLevel.Warn, operationResult.Message);
                             }
                         }
                         else
@@ -217,7 +217,7 @@ namespace torneTo.BAL
                             if (versionedItem.Status.ItemStatus == ItemStatuses.None ||
                                 versionedItem.Status.ItemStatus == ItemStatuses.CheckedIn)
                             {
-                                Utility.Log(LogLevel.Warning, string.Format("{0} is not checked out.", versionedItem.Name));
+                                Utility.Log(LogLevel.Warn, string.Format("{0} is not checked out.", versionedItem.Name));
                             }
                         }
                     }
@@ -244,13 +244,13 @@ namespace torneTo.BAL
 
             if (!this.mSourceControl.IsSourceControl)
             {
-                Utility.Log(LogLevel.Warning, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
             }
             else
             {
                 if (this.mSourceControl.LastException != null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
+                    Utility.Log(LogLevel.Warn, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
                     Utility.Log(LogLevel.Debug, "ResourceRepository.GetChangeSetID::End");
                     // Unlike the file getters, a pending exception here gives -1 rather than a
                     // fault.
@@ -259,7 +259,7 @@ namespace torneTo.BAL
 
                 if (this.mSourceControl.ActiveRootDirectory == null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.ActiveRootDirectory is null");
+                    Utility.Log(LogLevel.Warn, "sourceControl.ActiveRootDirectory is null");
                 }
                 else
                 {
@@ -269,7 +269,7 @@ namespace torneTo.BAL
                     bool isEver = !string.IsNullOrEmpty(Path.GetExtension(itemServerPath));
                     if (!this.mSourceControl.ActiveRootDirectory.IsServerItem(this.mSourceControl.ServerPath + itemServerPath, isEver))
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
                         // An unknown path is a fault rather than -1, so callers must handle both a
                         // thrown ItemNotFound and a -1 result.
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
@@ -293,7 +293,7 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
                     }
                 }
             }
@@ -316,27 +316,27 @@ namespace torneTo.BAL
 
             if (!this.mSourceControl.IsSourceControl)
             {
-                Utility.Log(LogLevel.Warning, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
             }
             else
             {
                 if (this.mSourceControl.LastException != null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
+                    Utility.Log(LogLevel.Warn, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
                     Utility.Log(LogLevel.Debug, "ResourceRepository.GetChangeSetID::End");
                     return changeSet;
                 }
 
                 if (this.mSourceControl.ActiveRootDirectory == null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.ActiveRootDirectory is null");
+                    Utility.Log(LogLevel.Warn, "sourceControl.ActiveRootDirectory is null");
                 }
                 else
                 {
                     bool isEver = !string.IsNullOrEmpty(Path.GetExtension(itemServerPath));
                     if (!this.mSourceControl.ActiveRootDirectory.IsServerItem(this.mSourceControl.ServerPath + itemServerPath, isEver))
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
                     }
 
@@ -355,7 +355,7 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
                     }
                 }
             }
@@ -381,7 +381,7 @@ namespace torneTo.BAL
 
             if (!this.mSourceControl.IsSourceControl)
             {
-                Utility.Log(LogLevel.Warning, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
             }
             else
             {
@@ -400,14 +400,14 @@ namespace torneTo.BAL
                     ScItemCollection scItemCollection = this.GetScItemCollection(type, true, true);
                     if (scItemCollection == null)
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", item));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", item));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", item));
                     }
 
                     ScItem newScItem = this.FindScItemByWorkItemId(serverElementItem, scItemCollection);
                     if (newScItem == null)
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", item));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", item));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", item));
                     }
 
@@ -418,14 +418,14 @@ namespace torneTo.BAL
                 // lookup is also surfaced here as a ServerError fault.
                 if (this.mSourceControl.LastException != null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
+                    Utility.Log(LogLevel.Warn, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
                     Utility.Log(LogLevel.Debug, "ResourceRepository.GetFile::End");
                     throw new CustomWebServiceException(WAStatusCode.ServerError, this.mSourceControl.LastException.Message);
                 }
 
                 if (this.mSourceControl.ActiveRootDirectory == null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.ActiveRootDirectory is null");
+                    Utility.Log(LogLevel.Warn, "sourceControl.ActiveRootDirectory is null");
                 }
                 else
                 {
@@ -433,7 +433,7 @@ namespace torneTo.BAL
                     // The second argument is always true here because only files can be streamed.
                     if (!this.mSourceControl.ActiveRootDirectory.IsServerItem(serverName, true))
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", serverName));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", serverName));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", serverName));
                     }
 
@@ -457,14 +457,14 @@ namespace torneTo.BAL
 
                     if (version == null)
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", item));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", item));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", item));
                     }
                    
                     OperationResult operationResult = version.GetFileStream();
                     // When the stream cannot be read, a null stream is returned with no fault, so
                     // callers must handle null.
-                    if (operationResult.OperationStatus == OperationStatusTypes.OK)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         stream = operationResult.Tag as Stream;
                     }
@@ -477,7 +477,7 @@ namespace torneTo.BAL
                             message += operationResult.ExceptionObject.Message;
                         }
 
-                        Utility.Log(LogLevel.Warning, message);
+                        Utility.Log(LogLevel.Warn, message);
                     }
                 }
             }
@@ -505,7 +505,7 @@ namespace torneTo.BAL
 
             if (!this.mSourceControl.IsSourceControl)
             {
-                Utility.Log(LogLevel.Warning, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
             }
             else
             {
@@ -522,14 +522,14 @@ namespace torneTo.BAL
                     ScItemCollection scItemCollection = this.GetScItemCollection(type, true, true);
                     if (scItemCollection == null)
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", item));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", item));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", item));
                     }
 
                     ScItem newScItem = this.FindScItemByWorkItemId(serverElementItem, scItemCollection);
                     if (newScItem == null)
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", item));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", item));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", item));
                     }
 
@@ -538,21 +538,21 @@ namespace torneTo.BAL
 
                 if (this.mSourceControl.LastException != null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
+                    Utility.Log(LogLevel.Warn, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
                     Utility.Log(LogLevel.Debug, "ResourceRepository.GetFile::End");
                     throw new CustomWebServiceException(WAStatusCode.ServerError, this.mSourceControl.LastException.Message);
                 }
 
                 if (this.mSourceControl.ActiveRootDirectory == null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.ActiveRootDirectory is null");
+                    Utility.Log(LogLevel.Warn, "sourceControl.ActiveRootDirectory is null");
                 }
                 else
                 {
                     string serverName = this.mSourceControl.ServerPath + item;
                     if (!this.mSourceControl.ActiveRootDirectory.IsServerItem(serverName, true))
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", serverName));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", serverName));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", serverName));
                     }
 
@@ -566,14 +566,14 @@ namespace torneTo.BAL
 
                     if (versionFile == null)
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", item));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", item));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", item));
                     }
 
                     // The version string is passed through unchanged, and its format is left to
                     // the source-control file.
                     OperationResult operationResult = versionFile.GetSpecificVersion(version);
-                    if (operationResult.OperationStatus == OperationStatusTypes.OK)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         stream = operationResult.Tag as Stream;
                     }
@@ -585,7 +585,7 @@ namespace torneTo.BAL
                             message += operationResult.ExceptionObject.Message;
                         }
 
-                        Utility.Log(LogLevel.Warning, message);
+                        Utility.Log(LogLevel.Warn, message);
                     }
                 }
             }
@@ -621,7 +621,7 @@ namespace torneTo.BAL
                     OperationResult operationResult = repo.SearchIndexableMongoMeta(searchClause, new Guid(collectionId));
                     if (operationResult != null)
                     {
-                        if (operationResult.OperationStatus == OperationStatusTypes.OK)
+                        if (operationResult.OperationStatus == OperationStatusTypes.Success)
                         {
                             // A string Tag takes precedence; a non-blank Message is used only when
                             // Tag is not a string.
@@ -659,20 +659,20 @@ namespace torneTo.BAL
             string fileName = Path.GetFileName(item);
             if (!this.mSourceControl.IsSourceControl)
             {
-                Utility.Log(LogLevel.Warning, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
             }
             else
             {
                 if (this.mSourceControl.LastException != null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
+                    Utility.Log(LogLevel.Warn, "sourceControl.LastException::" + this.mSourceControl.LastException.Message);
                     Utility.Log(LogLevel.Debug, "ResourceRepository.GetFile::End");
                     throw new CustomWebServiceException(WAStatusCode.ServerError, this.mSourceControl.LastException.Message);
                 }
 
                 if (this.mSourceControl.ActiveRootDirectory == null)
                 {
-                    Utility.Log(LogLevel.Warning, "sourceControl.ActiveRootDirectory is null");
+                    Utility.Log(LogLevel.Warn, "sourceControl.ActiveRootDirectory is null");
                 }
                 else
                 {
@@ -702,7 +702,7 @@ namespace torneTo.BAL
                         }
                         if (!this.mSourceControl.ActiveRootDirectory.IsServerItem(serverName, true))
                         {
-                            Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", serverName));
+                            Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", serverName));
                             DebugLogger.LogDebug("BaselineRelInfoLogging:serverpath:" + serverName + ":is not server item");
                             throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", serverName));
                         }
@@ -728,7 +728,7 @@ namespace torneTo.BAL
 
                     if (versionFile == null)
                     {
-                        Utility.Log(LogLevel.Warning, string.Format("{0} not found.Either it is deleted or renamed", item));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", item));
                         throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", item));
                     }
                 }
@@ -753,7 +753,7 @@ namespace torneTo.BAL
             // depends on which part of that result is filled.
             OperationResult operationResult = this.GetSourceControlFile(item, type, withWorkItem);
 
-            if (operationResult.OperationStatus == OperationStatusTypes.OK)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 ISourceControlFile versionFile = operationResult.Tag as ISourceControlFile;
                 if (versionFile != null)
@@ -763,7 +763,7 @@ namespace torneTo.BAL
                     versionFile.GetLatest();
                     operationResult = versionFile.GetFileStream();
 
-                    if (operationResult.OperationStatus == OperationStatusTypes.OK)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         stream = operationResult.Tag as Stream;
 
@@ -773,19 +773,19 @@ namespace torneTo.BAL
                         // the stream already obtained is dropped and a 500 fault is raised, so the
                         // caller never edits content it could not lock.
                         operationResult = versionFile.CheckOut(difoOption);
-                        if (operationResult.OperationStatus != OperationStatusTypes.OK)
+                        if (operationResult.OperationStatus != OperationStatusTypes.Success)
                         {
                             ExceptionDetails exceptionDetails = new ExceptionDetails();
                             exceptionDetails.Status = (int)WAStatusCode.ServerError;
                             if (operationResult.ExceptionObject == null)
                             {
                                 exceptionDetails.Details = operationResult.Message;
-                                Utility.Log(LogLevel.Warning, operationResult.Message);
+                                Utility.Log(LogLevel.Warn, operationResult.Message);
                             }
                             else
                             {
                                 exceptionDetails.Details = operationResult.ExceptionObject.Message;
-                                Utility.Log(LogLevel.Warning, operationResult.ExceptionObject);
+                                Utility.Log(LogLevel.Warn, operationResult.ExceptionObject);
                             }
 
                             throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.InternalServerError);
@@ -801,7 +801,7 @@ namespace torneTo.BAL
                             message += operationResult.ExceptionObject.Message;
                         }
 
-                        Utility.Log(LogLevel.Warning, message);
+                        Utility.Log(LogLevel.Warn, message);
                     }
                 }
                 else
@@ -813,12 +813,12 @@ namespace torneTo.BAL
                     if (operationResult.ExceptionObject == null)
                     {
                         exceptionDetails.Details = operationResult.Message;
-                        Utility.Log(LogLevel.Warning, operationResult.Message);
+                        Utility.Log(LogLevel.Warn, operationResult.Message);
                     }
                     else
                     {
                         exceptionDetails.Details = operationResult.ExceptionObject.Message;
-                        Utility.Log(LogLevel.Warning, operationResult.ExceptionObject);
+                        Utility.Log(LogLevel.Warn, operationResult.ExceptionObject);
                     }
 
                     throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.NotFound);
@@ -853,14 +853,14 @@ namespace torneTo.BAL
             bool result = false;
 
             OperationResult operationResult = this.GetSourceControlFile(item, type, withWorkItem);
-            if (operationResult.OperationStatus == OperationStatusTypes.OK)
+            if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 ISourceControlFile versionFile = operationResult.Tag as ISourceControlFile;
                 if (versionFile != null)
                 {
                     var difoOption = new Dictionary<string, object>();
                     operationResult = versionFile.CheckOut(difoOption);
-                    if (operationResult.OperationStatus == OperationStatusTypes.OK)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         result = true;
                     }
@@ -871,12 +871,12 @@ namespace torneTo.BAL
                         if (operationResult.ExceptionObject == null)
                         {
                             exceptionDetails.Details = operationResult.Message;
-                            Utility.Log(LogLevel.Warning, operationResult.Message);
+                            Utility.Log(LogLevel.Warn, operationResult.Message);
                         }
                         else
                         {
                             exceptionDetails.Details = operationResult.ExceptionObject.Message;
-                            Utility.Log(LogLevel.Warning, operationResult.ExceptionObject);
+                            Utility.Log(LogLevel.Warn, operationResult.ExceptionObject);
                         }
 
                         throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.InternalServerError);
@@ -889,12 +889,12 @@ namespace torneTo.BAL
                     if (operationResult.ExceptionObject == null)
                     {
                         exceptionDetails.Details = operationResult.Message;
-                        Utility.Log(LogLevel.Warning, operationResult.Message);
+                        Utility.Log(LogLevel.Warn, operationResult.Message);
                     }
                     else
                     {
                         exceptionDetails.Details = operationResult.ExceptionObject.Message;
-                        Utility.Log(LogLevel.Warning, operationResult.ExceptionObject);
+                        Utility.Log(LogLevel.Warn, operationResult.ExceptionObject);
                     }
 
                     throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.NotFound);

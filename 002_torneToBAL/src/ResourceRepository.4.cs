@@ -10,7 +10,6 @@ using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence;
 using torneTo.BAL.Models;
-using torneTo.Utils;
 
 namespace torneTo.BAL
 {
@@ -386,7 +385,7 @@ namespace torneTo.BAL
         /// <param name="param">Template file or folder to delete</param>
         public void DeleteTemplateFile(UpdateTemplateParam param)
         {
-            Utility.Log(LogLevel.Start, "ResourceRepository.DeleteTemplateFile::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.DeleteTemplateFile::Start");
             try
             {
                 string fileName = param.FileName;

@@ -1,10 +1,6 @@
 using torneTo.BAL.Models;
-using torneTo.Integration.Mongo;
 using torneTo.Web.Common;
-using torneTo.Web.Common.FieldOption;
-using torneTo.Web.Common.Import;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.Interfaces.AvaTemplates;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 using torneTo.Web.WordImport;
@@ -20,14 +16,7 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel.Web;
 using System.Web;
-using torneTo.Web.Common.Import.TableStyleAttributes;
-using torneTo.Web.Common.Diagram;
-using torneTo.Web.Common.Interfaces.AzureAI;
-using torneTo.Web.Common.PDOC;
-using torneTo.Web.Persistence.TfsImplementation;
 using torneTo.BAL.Repositories;
-using torneTo.Web.Common.Utility;
-using torneTo.BAL.Helper;
 
 namespace torneTo.BAL
 {
@@ -42,7 +31,7 @@ namespace torneTo.BAL
         public ScFileItem AddFile(string name, string parFolder, string type, Stream content, string workItemType, string prefix, bool checkoutFile, bool withWorkItem, string workItemId = "", string templateName = "", string areaPath = "", string accessTokenKey = "", string description = "", string tags = "", bool createContent = true, Guid contentId = new Guid(), bool getTemplateFileContent = false)
         {
             DebugLogger.LogDebug("ResourceRepository.AddFile::Start withWorkItem= " + withWorkItem.ToString());
-            Utility.Log(LogLevel.DEBUG, "ResourceRepository.AddFile::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.AddFile::Start");
             ScFileItem tResult = null;
 
             if (mSourceControl == null)
@@ -53,8 +42,8 @@ namespace torneTo.BAL
             // throwing.
             if (mSourceControl.ActiveRootDirectory == null)
             {
-                Utility.Log(LogLevel.DEBUG, "sourceControl.ActiveRootDirectory is null");
-                Utility.Log(LogLevel.DEBUG, "ResourceRepository.AddFile::End");
+                Utility.Log(LogLevel.Debug, "sourceControl.ActiveRootDirectory is null");
+                Utility.Log(LogLevel.Debug, "ResourceRepository.AddFile::End");
                 return tResult;
             }
             if (mPersistenceServer == null)
@@ -117,12 +106,12 @@ namespace torneTo.BAL
             if (fileExistsResult.OperationStatus == OperationStatusTypes.Failed || (bool)fileExistsResult.Tag)
             {
                 DebugLogger.LogDebug("ResourceRepository.AddFile:: fileExistsResult.OperationStatus == Failed");
-                Utility.Log(LogLevel.ERROR, string.Format("{0} already exists", name));
+                Utility.Log(LogLevel.Error, string.Format("{0} already exists", name));
                 throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("{0} already exists", name), Status = ErrorCodes.FileAlreadyExists }, HttpStatusCode.InternalServerError);
             }
             //Check if it is a folder
             string actualParentPath = GetServerPath(parFolder);
-            Utility.Log(LogLevel.DEBUG, "ResourceRepository.AddFile::Parent folder path is! " + actualParentPath);
+            Utility.Log(LogLevel.Debug, "ResourceRepository.AddFile::Parent folder path is! " + actualParentPath);
             OperationResult result = null;
             // The parent must resolve to a folder. A missing path or a non-folder item gives null,
             // which is reported as deleted or renamed only after the work item step has already
@@ -242,7 +231,7 @@ namespace torneTo.BAL
                             throw new WebFaultException<ExceptionDetails>(exceptionObj, HttpStatusCode.InternalServerError);
                         }
                         else
-                            Utility.Log(LogLevel.ERROR, result.Message);
+                            Utility.Log(LogLevel.Error, result.Message);
                     }
                     if (result.OperationStatus == OperationStatusTypes.InvalidFieldValue)
                     {
@@ -345,7 +334,7 @@ namespace torneTo.BAL
                             if (scItemDirectoryResult.OperationStatus != OperationStatusTypes.Success)
                             {
                                 DebugLogger.LogDebug("ResourceRepository.AddFile:: scItemDirectoryResult.OperationStatus is Fail ");
-                                Utility.Log(LogLevel.ERROR, string.Format("Failed to update meta file for {0}", name));
+                                Utility.Log(LogLevel.Error, string.Format("Failed to update meta file for {0}", name));
                                 throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("Failed to update meta file for {0}", name), Status = ErrorCodes.OperationFailed }, HttpStatusCode.InternalServerError);
                             }
                             if (checkoutFile)
@@ -366,14 +355,14 @@ namespace torneTo.BAL
                         else
                         {
                             DebugLogger.LogDebug("ResourceRepository.AddFile:: operationResult.OperationStatus is failed");
-                            Utility.Log(LogLevel.ERROR, result.ExceptionObject == null ? (string.IsNullOrEmpty(result.Message) ? "AddFile Failed." : "AddFile Failed." + result.Message) : (string.IsNullOrEmpty(result.ExceptionObject.Message) ? "AddFile Failed." : "AddFile Failed." + result.ExceptionObject.Message));
+                            Utility.Log(LogLevel.Error, result.ExceptionObject == null ? (string.IsNullOrEmpty(result.Message) ? "AddFile Failed." : "AddFile Failed." + result.Message) : (string.IsNullOrEmpty(result.ExceptionObject.Message) ? "AddFile Failed." : "AddFile Failed." + result.ExceptionObject.Message));
                             throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("Failed to add {0} on server", fileName), Status = ErrorCodes.OperationFailed }, HttpStatusCode.InternalServerError);
                         }
 
                     }
                     else
                     {
-                        Utility.Log(LogLevel.DEBUG, string.Format("{0} not found.Either it is deleted or renamed", actualParentPath));
+                        Utility.Log(LogLevel.Debug, string.Format("{0} not found.Either it is deleted or renamed", actualParentPath));
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("{0} not found.Either it is deleted or renamed", actualParentPath), Status = ErrorCodes.OperationFailed }, HttpStatusCode.InternalServerError);
                     }
                 }
@@ -388,7 +377,7 @@ namespace torneTo.BAL
                         failMsg += result.ExceptionObject.Message;
                     else
                         failMsg = result.Message;
-                    Utility.Log(LogLevel.ERROR, failMsg);
+                    Utility.Log(LogLevel.Error, failMsg);
                     throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("Failed to add {0} on server", name), Status = ErrorCodes.OperationFailed }, HttpStatusCode.InternalServerError);
                 }
 
@@ -521,14 +510,14 @@ namespace torneTo.BAL
                         }
                         if (result1.OperationStatus != OperationStatusTypes.Success)
                         {
-                            Utility.Log(LogLevel.ERROR, string.Format("Failed to update meta file for {0}", name));
+                            Utility.Log(LogLevel.Error, string.Format("Failed to update meta file for {0}", name));
                             var exceptionDetails = new ExceptionDetails { Details = string.Format("Failed to update meta file for {0}", name), Status = ErrorCodes.OperationFailed };
                             // In API application mode with the configured state flag set, a failed
                             // listing update for diagrams is only logged and the add is reported
                             // as successful. In every other case it throws.
                             if (fileType == FileType.DIAGRAM && scItemDirectoryUpdationModel != null && scItemDirectoryUpdationModel.ScItemMetaFileInfo != null && string.Compare(CommonUtility.MR4DevOpsApplicationMode, APPLICATIONMODE.API.ToString(), StringComparison.CurrentCultureIgnoreCase) == 0 && CommonUtility.HasConfigurationState(ConfigurationStateFields.CONTAINS_DIAGRAM_REDIS_ADD_EXCEPTION))
                             {
-                                Utility.Log(LogLevel.ERROR, string.Format("Unable to add ScItem in redis. : ", name));
+                                Utility.Log(LogLevel.Error, string.Format("Unable to add ScItem in redis. : ", name));
                             }
                             else
                             {
@@ -547,18 +536,18 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        Utility.Log(LogLevel.ERROR, result.ExceptionObject == null ? (string.IsNullOrEmpty(result.Message) ? "AddFile Failed." : "AddFile Failed." + result.Message) : (string.IsNullOrEmpty(result.ExceptionObject.Message) ? "AddFile Failed." : "AddFile Failed." + result.ExceptionObject.Message));
+                        Utility.Log(LogLevel.Error, result.ExceptionObject == null ? (string.IsNullOrEmpty(result.Message) ? "AddFile Failed." : "AddFile Failed." + result.Message) : (string.IsNullOrEmpty(result.ExceptionObject.Message) ? "AddFile Failed." : "AddFile Failed." + result.ExceptionObject.Message));
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("Failed to add {0} on server", fileName), Status = ErrorCodes.OperationFailed }, HttpStatusCode.InternalServerError);
                     }
 
                 }
                 else
                 {
-                    Utility.Log(LogLevel.DEBUG, string.Format("{0} not found.Either it is deleted or renamed", actualParentPath));
+                    Utility.Log(LogLevel.Debug, string.Format("{0} not found.Either it is deleted or renamed", actualParentPath));
                     throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("{0} not found.Either it is deleted or renamed", actualParentPath), Status = ErrorCodes.OperationFailed }, HttpStatusCode.InternalServerError);
                 }
             }
-            Utility.Log(LogLevel.DEBUG, "ResourceRepository.AddFile::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.AddFile::End");
             return tResult;
         }
 

@@ -32,14 +32,14 @@ namespace torneTo.BAL
         /// <returns>Returns the status of the file, or null if it could not be determined.</returns>
         public ScItemStatus GetFileStatus(string item, string type, bool withWorkItem)
         {
-            Utility.Log(LogLevel.INFORMATIONALVERBOSE, "ResourceRepository.GetFileStatus:Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.GetFileStatus:Start");
             ScItemStatus scItemStatus = null;
             int latestChangeSetId = -1;
             string strPath = item;
 
             if (!mSourceControl.IsSourceControl)
             {
-                Utility.Log(LogLevel.CAUTIONARY, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
             }
             else
             {
@@ -51,7 +51,7 @@ namespace torneTo.BAL
 
                 if (element == null && withWorkItem)
                 {
-                    Utility.Log(LogLevel.ERROR, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + strPath + ")"));
+                    Utility.Log(LogLevel.Error, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + strPath + ")"));
                 }
                 else
                 {
@@ -64,15 +64,15 @@ namespace torneTo.BAL
                     }
                     if (mSourceControl.LastException != null)
                     {
-                        Utility.Log(LogLevel.CAUTIONARY, "sourceControl.LastException::" + mSourceControl.LastException.Message);
-                        Utility.Log(LogLevel.ERROR, "ResourceRepository.GetFileStatus::End");
+                        Utility.Log(LogLevel.Warn, "sourceControl.LastException::" + mSourceControl.LastException.Message);
+                        Utility.Log(LogLevel.Error, "ResourceRepository.GetFileStatus::End");
                         return scItemStatus;
                     }
 
                     if (mSourceControl.ActiveRootDirectory == null)
                     {
-                        Utility.Log(LogLevel.CAUTIONARY, "sourceControl.ActiveRootDirectory is null");
-                        Utility.Log(LogLevel.ERROR, "ResourceRepository.GetFileStatus::End");
+                        Utility.Log(LogLevel.Warn, "sourceControl.ActiveRootDirectory is null");
+                        Utility.Log(LogLevel.Error, "ResourceRepository.GetFileStatus::End");
                         return scItemStatus;
                     }
 
@@ -81,7 +81,7 @@ namespace torneTo.BAL
 
                     if (!mSourceControl.ActiveRootDirectory.IsServerItem(serverPath, true))
                     {
-                        Utility.Log(LogLevel.CAUTIONARY, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
+                        Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                         throw new WebFaultException<ExceptionDetails>(
                              new ExceptionDetails
                              {
@@ -112,7 +112,7 @@ namespace torneTo.BAL
                     };
                 }
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.GetFileStatus::End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.GetFileStatus::End");
             return scItemStatus;
         }
 
@@ -129,7 +129,7 @@ namespace torneTo.BAL
         /// <returns>Returns ScFolderItem object</returns>
         public ScFolderItem AddFolder(string folderName, string parentFolder, string type, bool waitForTFVCFolderCreation = false, bool isTemplateFolder = false)
         {
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.AddFolder::Start");
+            Utility.Log(LogLevel.Error, "ResourceRepository.AddFolder::Start");
             ScFolderItem scFolder = null;
             var collectionName = (mPersistenceServer.ServerSettings.Settings["collectionName"] ?? string.Empty).ToString();
 
@@ -154,18 +154,18 @@ namespace torneTo.BAL
                     string resolvedFullPath = Path.GetFullPath(fullPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
                     if (!resolvedFullPath.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))
                     {
-                        Utility.Log(LogLevel.ERROR, "ResourceRepository.AddFolder::End");
+                        Utility.Log(LogLevel.Error, "ResourceRepository.AddFolder::End");
                         throw new CustomWebServiceException(WAStatusCode.InvalidInputParameters, "Invalid in parameters");
                     }
 
 
                     if (Directory.Exists(fullPath))
                     {
-                        Utility.Log(LogLevel.ERROR, "Folder already exists");
+                        Utility.Log(LogLevel.Error, "Folder already exists");
                         ExceptionDetails exceptionDetails = new ExceptionDetails();
                         exceptionDetails.Details = string.Format("{0} already exists", folderName);
                         exceptionDetails.Status = (int)WAStatusCode.FolderAlreadyExists;
-                        Utility.Log(LogLevel.ERROR, "ResourceRepository.AddFolder::End");
+                        Utility.Log(LogLevel.Error, "ResourceRepository.AddFolder::End");
                         throw new WebFaultException<ExceptionDetails>(
                              exceptionDetails,
                             HttpStatusCode.InternalServerError
@@ -206,22 +206,22 @@ namespace torneTo.BAL
                         ScFolderName = mSourceControl.ActiveRootDirectory.Name
                     };
                     OperationResult existResult = mSourceControl.IsScItemAlreadyExist(metaFileInfo);
-                    if (existResult.OperationStatus == OperationStatusTypes.Failure ||
+                    if (existResult.OperationStatus == OperationStatusTypes.Failed ||
                         (bool)existResult.Tag
                         )
                     {
-                        if (existResult.OperationStatus == OperationStatusTypes.Failure)
+                        if (existResult.OperationStatus == OperationStatusTypes.Failed)
                         {
-                            Utility.Log(LogLevel.ERROR, "Folder not exists");
+                            Utility.Log(LogLevel.Error, "Folder not exists");
                         }
                         else if (((bool)existResult.Tag))
                         {
-                            Utility.Log(LogLevel.ERROR, "Folder already exists");
+                            Utility.Log(LogLevel.Error, "Folder already exists");
                         }
                         ExceptionDetails exceptionDetails = new ExceptionDetails();
                         exceptionDetails.Details = string.Format("{0} already exists", folderName);
                         exceptionDetails.Status = (int)WAStatusCode.FolderAlreadyExists;
-                        Utility.Log(LogLevel.ERROR, "ResourceRepository.AddFolder::End");
+                        Utility.Log(LogLevel.Error, "ResourceRepository.AddFolder::End");
                         throw new WebFaultException<ExceptionDetails>(
                              exceptionDetails,
                             HttpStatusCode.InternalServerError
@@ -233,7 +233,7 @@ namespace torneTo.BAL
                     string completePath = serverItemFullPath + folderName;
                     if (mSourceControl.ActiveRootDirectory == null)
                     {
-                        Utility.Log(LogLevel.ERROR, "sourceControl.ActiveRootDirectory is null");
+                        Utility.Log(LogLevel.Error, "sourceControl.ActiveRootDirectory is null");
                         return scFolder;
                     }
                     if (mSourceControl.ActiveRootDirectory.IsServerItem(completePath, false))
@@ -241,7 +241,7 @@ namespace torneTo.BAL
                         ExceptionDetails exceptionDetails = new ExceptionDetails();
                         exceptionDetails.Details = string.Format("{0} already exists", folderName);
                         exceptionDetails.Status = (int)WAStatusCode.FolderAlreadyExists;
-                        Utility.Log(LogLevel.ERROR, "ResourceRepository.AddFolder::End");
+                        Utility.Log(LogLevel.Error, "ResourceRepository.AddFolder::End");
                         throw new WebFaultException<ExceptionDetails>(
                              exceptionDetails,
                             HttpStatusCode.InternalServerError
@@ -275,7 +275,7 @@ namespace torneTo.BAL
 
                         if (mSourceControl.UpdateScItemDirectory(metaFileInfo, ScItemDirectoryUpdationAction.NewFolder).OperationStatus != OperationStatusTypes.Success)
                         {
-                            Utility.Log(LogLevel.CAUTIONARY, string.Format("Failed to update meta file for {0}", folderName));
+                            Utility.Log(LogLevel.Warn, string.Format("Failed to update meta file for {0}", folderName));
                             throw new WebFaultException<ExceptionDetails>(
                                  new ExceptionDetails
                                  {
@@ -293,10 +293,10 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        Utility.Log(LogLevel.CAUTIONARY, createFolderResult.Message);
+                        Utility.Log(LogLevel.Warn, createFolderResult.Message);
                         if (createFolderResult.ExceptionObject != null)
                         {
-                            Utility.Log(LogLevel.CAUTIONARY, createFolderResult.ExceptionObject);
+                            Utility.Log(LogLevel.Warn, createFolderResult.ExceptionObject);
                         }
                         throw new WebFaultException<ExceptionDetails>(
                              new ExceptionDetails
@@ -314,7 +314,7 @@ namespace torneTo.BAL
                     throw new CustomWebServiceException(WAStatusCode.InvalidInputParameters, "Invalid in parameters");
                 }
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.AddFolder::End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.AddFolder::End");
             return scFolder;
         }
 
@@ -329,7 +329,7 @@ namespace torneTo.BAL
         public OperationResult CreateNestedFolders(string folderPath, string module)
         {
             DebugLogger.LogStart("ResourceRepository", "CreateNestedFolders");
-            OperationResult createfolderopreation = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult createfolderopreation = new OperationResult(OperationStatusTypes.Failed);
             if (folderPath.Length > 1)
             {
                 if (folderPath.StartsWith("/"))
@@ -349,7 +349,7 @@ namespace torneTo.BAL
                         var status = (WAStatusCode)Enum.Parse(typeof(WAStatusCode), ex.Detail.Status.ToString());
                         if (!(status.Equals(WAStatusCode.FolderAlreadyExists))
                             &&
-                            (createfolderopreation.OperationStatus == OperationStatusTypes.Failure)
+                            (createfolderopreation.OperationStatus == OperationStatusTypes.Failed)
                             )
                         {
                             ExceptionDetails exceptionDetails = new ExceptionDetails();
@@ -388,7 +388,7 @@ namespace torneTo.BAL
         /// <returns>Returns boolean status</returns>
         public bool CheckFolderAlreadyExist(string folderName, string parentFolder, string type)
         {
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.CheckFolderAlreadyExist::Start");
+            Utility.Log(LogLevel.Error, "ResourceRepository.CheckFolderAlreadyExist::Start");
             bool folderalreadyexists = false;
             if (!string.IsNullOrEmpty(folderName) &&
            !string.IsNullOrEmpty(parentFolder) &&
@@ -412,7 +412,7 @@ namespace torneTo.BAL
             {
                 throw new CustomWebServiceException(WAStatusCode.InvalidInputParameters, "Invalid in parameters");
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.CheckFolderAlreadyExist::End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.CheckFolderAlreadyExist::End");
             return folderalreadyexists;
         }
 
@@ -424,12 +424,12 @@ namespace torneTo.BAL
         /// <param name="itemName">itemName</param>
         public void SaveAsImage(Stream imageStream, string wId, string itemName)
         {
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.SaveMockupAsImage::Start");
+            Utility.Log(LogLevel.Error, "ResourceRepository.SaveMockupAsImage::Start");
             try
             {
                 if (!mSourceControl.IsSourceControl)
                 {
-                    Utility.Log(LogLevel.CAUTIONARY, "Persistance Server is Null.");
+                    Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
                 }
                 else
                 {
@@ -438,7 +438,7 @@ namespace torneTo.BAL
 
                     if (element == null)
                     {
-                        Utility.Log(LogLevel.ERROR, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + wId + ")"));
+                        Utility.Log(LogLevel.Error, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + wId + ")"));
                     }
                     else
                     {
@@ -473,7 +473,7 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.SaveMockupAsImage::End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.SaveMockupAsImage::End");
         }
 
         private string MakeDescriptionWithImage(string oldDesc, string itemName, Stream imageStream, bool isVso, string startTag="",string endTag="", string description = "")
@@ -566,12 +566,12 @@ namespace torneTo.BAL
         /// <param name="fileName"></param>
          public void SaveDescAndImageinWiDescription(Stream imageStream, string imageDescription, string wId, string fileType, string fileName,string startTag,string endTag,bool maintainOldDescription)
         {
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.SaveUseCaseStepsAndImage::Start");
+            Utility.Log(LogLevel.Error, "ResourceRepository.SaveUseCaseStepsAndImage::Start");
             try
             {
                 if (!mSourceControl.IsSourceControl)
                 {
-                    Utility.Log(LogLevel.CAUTIONARY, "Persistance Server is Null.");
+                    Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
                 }
                 else
                 {
@@ -585,7 +585,7 @@ namespace torneTo.BAL
 
                     if (element == null)
                     {
-                        Utility.Log(LogLevel.ERROR, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + wId + ")"));
+                        Utility.Log(LogLevel.Error, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + wId + ")"));
                     }
                     else
                     {
@@ -637,7 +637,7 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.SaveUseCaseStepsAndImage::End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.SaveUseCaseStepsAndImage::End");
         }
 
         /// <summary>
@@ -651,14 +651,14 @@ namespace torneTo.BAL
         /// <returns>Returns Stream.</returns>
         public Stream SaveAsCustomControls(Stream customControlsXmlStream, string folderPath, string controlGroupName, string controlID, bool isReplace)
         {
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.SaveAsCustomControls :: Start");
+            Utility.Log(LogLevel.Error, "ResourceRepository.SaveAsCustomControls :: Start");
             Stream fileStream = null;
             try
             {
 
                 if (!mSourceControl.IsSourceControl)
                 {
-                    Utility.Log(LogLevel.CAUTIONARY, "Persistance Server is Null.");
+                    Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
                 }
                 else
                 {
@@ -726,7 +726,7 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.SaveAsCustomControls :: End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.SaveAsCustomControls :: End");
             return fileStream;
         }
 
@@ -745,14 +745,14 @@ namespace torneTo.BAL
         /// <returns>Returns Stream.</returns>
         public Stream GetCustomControls(string folderPath)
         {
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.GetCustomControls :: Start");
+            Utility.Log(LogLevel.Error, "ResourceRepository.GetCustomControls :: Start");
             Stream fileStream = null;
             try
             {
 
                 if (!mSourceControl.IsSourceControl)
                 {
-                    Utility.Log(LogLevel.CAUTIONARY, "Persistance Server is Null.");
+                    Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
                 }
                 else
                 {
@@ -767,7 +767,7 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.GetCustomControls :: End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.GetCustomControls :: End");
             return fileStream;
         }
 
@@ -778,14 +778,14 @@ namespace torneTo.BAL
         /// <returns></returns>
         public bool IsCustomControlXmlAlreadyExists(string folderPath)
         {
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.IsCustomControlXmlAlreadyExists :: Start");
+            Utility.Log(LogLevel.Error, "ResourceRepository.IsCustomControlXmlAlreadyExists :: Start");
             bool isCustomControlXmlAlreadyExists = false;
             try
             {
 
                 if (!mSourceControl.IsSourceControl)
                 {
-                    Utility.Log(LogLevel.CAUTIONARY, "Persistance Server is Null.");
+                    Utility.Log(LogLevel.Warn, "Persistance Server is Null.");
                 }
                 else
                 {
@@ -800,7 +800,7 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
             }
-            Utility.Log(LogLevel.ERROR, "ResourceRepository.IsCustomControlXmlAlreadyExists :: End");
+            Utility.Log(LogLevel.Error, "ResourceRepository.IsCustomControlXmlAlreadyExists :: End");
             return isCustomControlXmlAlreadyExists;
         }
         #endregion Public Methods

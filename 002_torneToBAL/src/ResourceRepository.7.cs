@@ -12,8 +12,6 @@ namespace torneTo.BAL
     using System.Xml.XPath;
 
     using torneTo.BAL.Models;
-    using torneTo.Web.Common.ExternalTool;
-    using Microsoft.TeamFoundation.Common;
 
     public partial class ResourceRepository : IDisposable
     {

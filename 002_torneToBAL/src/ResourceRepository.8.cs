@@ -21,14 +21,14 @@ namespace torneTo.BAL
         /// </summary>
         private OperationResult GetSourceControlFile(string item, string type, bool withWorkItem = true)
         {
-            Utility.Log(LogLevel.Medium, "ResourceRepository.GetSourceControlFile::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.GetSourceControlFile::Start");
             var operationResult = new OperationResult(OperationStatusTypes.Failed);
 
             // When source control is off, nothing is looked up and the initial Failed result is
             // returned without exception details.
             if (mSourceControl.IsSourceControl == false)
             {
-                Utility.Log(LogLevel.Low, "Persistance Server is Null.");
+                Utility.Log(LogLevel.Info, "Persistance Server is Null.");
             }
             else
             {
@@ -38,14 +38,14 @@ namespace torneTo.BAL
                     // searched, otherwise the result stays Failed with no details.
                     if (!(mPersistenceServer.ServerElements[item] is IServerElement))
                     {
-                        Utility.Log(LogLevel.Medium, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + item + ")"));
+                        Utility.Log(LogLevel.Debug, string.Format("{0} not found.Either it is deleted or renamed", "Server Element(" + item + ")"));
                     }
                     else
                     {
                         var scItemCollection = GetScItemCollection(type);
                         if (scItemCollection == null)
                         {
-                            Utility.Log(LogLevel.Low, "scItemCollection is NULL");
+                            Utility.Log(LogLevel.Info, "scItemCollection is NULL");
                             return new OperationResult(OperationStatusTypes.Failed);
                         }
 
@@ -53,7 +53,7 @@ namespace torneTo.BAL
 
                         if (scItem == null)
                         {
-                            Utility.Log(LogLevel.Low, "scItem is NULL");
+                            Utility.Log(LogLevel.Info, "scItem is NULL");
                             return new OperationResult(OperationStatusTypes.Failed);
                         }
                         // From here on item holds the relative server path, not the id, so the
@@ -64,8 +64,8 @@ namespace torneTo.BAL
                         // reported as status 16 with its message.
                         if (mSourceControl.LastException != null)
                         {
-                            Utility.Log(LogLevel.Low, "sourceControl.LastException::" + mSourceControl.LastException.Message);
-                            Utility.Log(LogLevel.Medium, "ResourceRepository.EditFile::End");
+                            Utility.Log(LogLevel.Info, "sourceControl.LastException::" + mSourceControl.LastException.Message);
+                            Utility.Log(LogLevel.Debug, "ResourceRepository.EditFile::End");
                             ExceptionDetails details = new ExceptionDetails();
                             details.Status = 16;
                             details.Details = mSourceControl.LastException.Message;
@@ -74,7 +74,7 @@ namespace torneTo.BAL
 
                         if (mSourceControl.ActiveRootDirectory == null)
                         {
-                            Utility.Log(LogLevel.Low, "sourceControl.ActiveRootDirectory is null");
+                            Utility.Log(LogLevel.Info, "sourceControl.ActiveRootDirectory is null");
                         }
                         else
                         {
@@ -84,7 +84,7 @@ namespace torneTo.BAL
                             string serverPath = mSourceControl.ServerPath + item;
                             if (!mSourceControl.ActiveRootDirectory.IsServerItem(serverPath, true, false))
                             {
-                                Utility.Log(LogLevel.Low, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
+                                Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                                 ExceptionDetails exceptionDetails = new ExceptionDetails();
                                 exceptionDetails.Status = 13;
                                 exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
@@ -103,13 +103,13 @@ namespace torneTo.BAL
                             // with status 13.
                             if (file == null)
                             {
-                                Utility.Log(LogLevel.Low, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
+                                Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                                 ExceptionDetails exceptionDetails = new ExceptionDetails();
                                 exceptionDetails.Status = 13;
                                 exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
                                 return new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                             }
-                            operationResult = new OperationResult(OperationStatusTypes.Successful, file);
+                            operationResult = new OperationResult(OperationStatusTypes.Success, file);
                         }
                     }
                 }
@@ -119,8 +119,8 @@ namespace torneTo.BAL
                     // the given relative path.
                     if (mSourceControl.LastException != null)
                     {
-                        Utility.Log(LogLevel.Low, "sourceControl.LastException::" + mSourceControl.LastException.Message);
-                        Utility.Log(LogLevel.Medium, "ResourceRepository.EditFile::End");
+                        Utility.Log(LogLevel.Info, "sourceControl.LastException::" + mSourceControl.LastException.Message);
+                        Utility.Log(LogLevel.Debug, "ResourceRepository.EditFile::End");
                         ExceptionDetails details = new ExceptionDetails();
                         details.Status = 16;
                         details.Details = mSourceControl.LastException.Message;
@@ -129,14 +129,14 @@ namespace torneTo.BAL
 
                     if (mSourceControl.ActiveRootDirectory == null)
                     {
-                        Utility.Log(LogLevel.Low, "sourceControl.ActiveRootDirectory is null");
+                        Utility.Log(LogLevel.Info, "sourceControl.ActiveRootDirectory is null");
                     }
                     else
                     {
                         string serverPath = mSourceControl.ServerPath + item;
                         if (!mSourceControl.ActiveRootDirectory.IsServerItem(serverPath, true, false))
                         {
-                            Utility.Log(LogLevel.Low, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
+                            Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                             ExceptionDetails exceptionDetails = new ExceptionDetails();
                             exceptionDetails.Status = 13;
                             exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
@@ -150,19 +150,19 @@ namespace torneTo.BAL
                         }
                         if (file == null)
                         {
-                            Utility.Log(LogLevel.Low, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
+                            Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                             ExceptionDetails exceptionDetails = new ExceptionDetails();
                             exceptionDetails.Status = 13;
                             exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
                             return new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                         }
-                        operationResult = new OperationResult(OperationStatusTypes.Successful, file);
+                        operationResult = new OperationResult(OperationStatusTypes.Success, file);
                     }
                 }
 
             }
 
-            Utility.Log(LogLevel.Medium, "ResourceRepository.GetSourceControlFile::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.GetSourceControlFile::End");
             return operationResult;
         }
         /// <summary>
@@ -336,7 +336,7 @@ namespace torneTo.BAL
         /// </summary>
         private string GetImageTagFromDescription(string description)
         {
-            Utility.Log(LogLevel.Medium, "ResourceRepository.GetImageTagFromDescription::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.GetImageTagFromDescription::Start");
             var result = string.Empty;
             try
             {
@@ -369,7 +369,7 @@ namespace torneTo.BAL
                 DebugLogger.LogError(ex);
             }
 
-            Utility.Log(LogLevel.Medium, "ResourceRepository.GetImageTagFromDescription::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.GetImageTagFromDescription::End");
 
             return result;
         }
@@ -381,7 +381,7 @@ namespace torneTo.BAL
         /// </summary>
         private string RemoveImageTagFromDescription(string description)
         {
-            Utility.Log(LogLevel.Medium, "ResourceRepository.RemoveImageTagFromDescription::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.RemoveImageTagFromDescription::Start");
             string result = description;
             try
             {
@@ -420,7 +420,7 @@ namespace torneTo.BAL
                 DebugLogger.LogError(ex);
             }
 
-            Utility.Log(LogLevel.Medium, "ResourceRepository.RemoveImageTagFromDescription::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.RemoveImageTagFromDescription::End");
             return result;
         }
 
@@ -510,7 +510,7 @@ namespace torneTo.BAL
                 // Only a Successful result replaces the default; its Tag must hold an
                 // UpdateJobResult or the cast throws and is logged.
                 var updateScItemResult = mSourceControl.UpdateScItemDirectory(scItemDirectoryInfo, ScItemDirectoryUpdationAction.Update);
-                if (updateScItemResult.OperationStatus == OperationStatusTypes.Successful)
+                if (updateScItemResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     updateResult = (UpdateJobResult)updateScItemResult.Tag;
                 }
@@ -534,7 +534,7 @@ namespace torneTo.BAL
         /// </summary>
         public RenameJobResult SoftRename(string newName, string fileServerPath, string parentPath, string type, bool isFolder, bool withWorkItemId)
         {
-            Utility.Log(LogLevel.Medium, "ResourceRepository.SoftRename::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.SoftRename::Start");
 
             RenameJobResult renameResult = new RenameJobResult();
             try
@@ -560,12 +560,12 @@ namespace torneTo.BAL
                     var itemStatus = GetFileStatus(fileServerPath, type, false);
                     if (itemStatus.IsCheckedOut)
                     {
-                        Utility.Log(LogLevel.Low, "File is already checked out.");
+                        Utility.Log(LogLevel.Info, "File is already checked out.");
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails() { Status = 122 }, HttpStatusCode.InternalServerError);
                     }
                     else if (itemStatus.IsCheckedByOther)
                     {
-                        Utility.Log(LogLevel.Low, "File is already checked out.");
+                        Utility.Log(LogLevel.Info, "File is already checked out.");
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails() { Status = 124 }, HttpStatusCode.InternalServerError);
                     }
                 }
@@ -603,7 +603,7 @@ namespace torneTo.BAL
                 };
 
                 var updateScItemResult = mSourceControl.UpdateScItemDirectory(scItemDirectoryInfo, ScItemDirectoryUpdationAction.Rename);
-                if (updateScItemResult.OperationStatus == OperationStatusTypes.Successful)
+                if (updateScItemResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     renameResult = (RenameJobResult)updateScItemResult.Tag;
                 }
@@ -618,7 +618,7 @@ namespace torneTo.BAL
                 DebugLogger.LogError(ex);
             }
 
-            Utility.Log(LogLevel.Medium, "ResourceRepository.SoftRename::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.SoftRename::End");
 
             return renameResult;
         }
@@ -691,7 +691,7 @@ namespace torneTo.BAL
         /// </summary>
         public RenameJobResult HardRename(string newName, string fileServerPath, string type, bool withWorkItemId, bool isFolder = false)
         {
-            Utility.Log(LogLevel.Medium, "ResourceRepository.HardRename::Start");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.HardRename::Start");
             RenameJobResult renameResult = null;
             try
             {
@@ -701,7 +701,7 @@ namespace torneTo.BAL
             {
                 throw;
             }
-            Utility.Log(LogLevel.Medium, "ResourceRepository.HardRename::End");
+            Utility.Log(LogLevel.Debug, "ResourceRepository.HardRename::End");
             return renameResult;
         }
     }

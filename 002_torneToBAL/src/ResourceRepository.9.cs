@@ -5,33 +5,18 @@ using System.Linq;
 using System.Management;
 using System.Net;
 using Integration.Mongo;
-using Integration.Mongo.Models.Common;
-using torneTo.AIService.Contract;
-using torneTo.AIService.Contract.Interface;
 using torneTo.BAL.Models;
-using torneTo.DAL;
-using torneTo.DAL.Mongo.TfsDAO;
-using torneTo.QaService.Contract;
-using torneTo.SFUtility;
 #if !NETFRAMEWORK
-using torneTo.Web.API;
 #else
 using System.ServiceModel.Web;
 using torneTo.Web.Common;
 #endif
-using torneTo.Web.Common.Database.DatabaseInterface;
 using torneTo.Web.Common.Entities.JobManagement;
-using torneTo.Web.Common.Enums;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Models.Keywords;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.WordImport;
-using Microsoft.TeamFoundation.TestManagement.Client;
 using MongoDB.Bson;
 using Newtonsoft.Json;
-using SourceControlItem = torneTo.Web.Common.SourceControlItem;
 
 namespace torneTo.BAL
 {
@@ -54,7 +39,7 @@ namespace torneTo.BAL
         private OperationResult CopyCoreScItem(string sourceName, bool isFile, string type, string sourceNode, string targetNode, bool isWithWorkItemId, bool replaceChildLinks)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.CopyCoreScItem::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 CopyJobResult copyJobResult = new CopyJobResult();
@@ -382,7 +367,7 @@ namespace torneTo.BAL
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.UpdateScItemInfoAndRenameCopiedScFolderItem::Start");
             ScItem copiedScFileItem = null;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (item is ScFileItem srcFileItem)
@@ -450,7 +435,7 @@ namespace torneTo.BAL
         private OperationResult UpdatedScItemInfo(string sourceName, bool isFolder, string newRelServerPath, bool isWithWorkItemId, CopyJobResult copyJobResult)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.UpdatedScItemInfo::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 string newParentPath = string.Empty;
@@ -595,7 +580,7 @@ namespace torneTo.BAL
         private OperationResult RemoveRelatedWorkItemLinks(ref IServerElement clonedWorkItem, string linkId)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.RemoveAllWorkItemLinks::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 IServerElementLinkCollection serverElementLinkCollections = clonedWorkItem.WorkItemLinks;
@@ -636,7 +621,7 @@ namespace torneTo.BAL
         private OperationResult ReplaceAllChildLinkTypeWithRelated(ref IServerElement clonedWorkItem, IServerElement sourceWorkItem)
         {
             DebugLogger.LogDebug("ResourceRepository.ReplaceAllChildLinkTypeWithRelated::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 IServerElementLinkCollection serverElementLinkCollections = sourceWorkItem.WorkItemLinks;
@@ -687,7 +672,7 @@ namespace torneTo.BAL
         public OperationResult CreateCloneWorkItemForScItem(CopyJobResult copyJobResult, bool replaceChildLinks)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.CreateCloneWorkItemForScItem::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 IServerElementBase[] serverElementBases = new IServerElementBase[] { mPersistenceServer.ServerElements[copyJobResult.OrignalId] };

@@ -2,8 +2,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.WordImport;
 using torneTo.BAL.Models;
 using torneTo.BAL.Repositories;
 using System;

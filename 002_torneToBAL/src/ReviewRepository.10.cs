@@ -6,23 +6,11 @@ using System.Net;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using HtmlAgilityPack;
-using torneTo.Reviews.BAL.History;
-using torneTo.Reviews.BL;
-using torneTo.Reviews.DAD;
-using torneTo.Reviews.DL;
-using torneTo.Reviews.Job_Scheduler;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Model.V4;
-using torneTo.Web.Common.Services;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
-using ReviewIntegrationAPI;
-using ReviewIntegrationAPI.Notification;
 using MongoDB.Bson;
 using Newtonsoft.Json.Linq;
-using torneTo.Web.Common.Utility.ReviewMetaInfo;
-using torneTo.Web.Common.Utility.FieldsMapping;
 using System.Net.Configuration;
 
 namespace torneTo.BAL
@@ -171,7 +159,7 @@ namespace torneTo.BAL
                             // response entry.
                             if (containsKeyInSelectedVersions && containsKeyInAllVersions)
                             {
-                                OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+                                OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
                                 List<ReviewResponseMetaInfo> itemResponsesAgainstSelectedVersionsMeta = itemResponsesAgainstSelectedVersion[reviewItem];
                                 List<ReviewResponseMetaInfo> itemResponsesAgainstAllVersionsMeta = itemResponsesAgainstAllVersions[reviewItem];
                                 IServerElement reviewItemResource = reviewedItems.FirstOrDefault(x => x.Id == reviewItem.ItemId);

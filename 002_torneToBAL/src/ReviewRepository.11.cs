@@ -11,9 +11,7 @@ using System.Threading.Tasks;
 using System.Web;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Util;
 using torneTo.Web.Persistence;
-using torneTo.Web.WordImport;
 using MongoDB.Bson;
 using Newtonsoft.Json.Linq;
 #endregion

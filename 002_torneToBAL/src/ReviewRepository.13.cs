@@ -22,7 +22,7 @@ namespace torneTo.BAL
         private OperationResult CreateReviewResponse(ReviewMetaInfo reviewMetaInfo, ReviewResponseItem responseItem, IServerElement reviewingItemServerElement)
         {
             DebugLogger.LogStart("ReviewRepository", "CreateReviewResponse");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error, WAStatusCode.INVALID_PARAMETERS);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.INVALID_PARAMETERS);
             string reviewingItemTitle = reviewingItemServerElement.Title;
             if (reviewMetaInfo != null && responseItem != null && reviewingItemTitle != null)
             {
@@ -123,7 +123,7 @@ namespace torneTo.BAL
             {
                 linkedWiLinkTypes.Add("Related");
                 linkedWiComments.Add("");
-                batchLinkWorkItemsResult.Add(new OperationResult(OperationStatusTypes.Error));
+                batchLinkWorkItemsResult.Add(new OperationResult(OperationStatusTypes.Failed));
                 isFailedList.Add(false);
             }
 
@@ -155,7 +155,7 @@ namespace torneTo.BAL
                         if (result[i].OperationStatus != OperationStatusTypes.Success)
                         {
                             isFailedList[i] = true;
-                            batchLinkWorkItemsResult[i] = new OperationResult(OperationStatusTypes.Error, WAStatusCode.LINK_TO_RESP_WI_API_ERROR);
+                            batchLinkWorkItemsResult[i] = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LINK_TO_RESP_WI_API_ERROR);
 
                             if (result[i].ExceptionObject == null)
                             {
@@ -216,7 +216,7 @@ namespace torneTo.BAL
                     {
                         if (linkfinalResWithreqWIListResults[i].OperationStatus != OperationStatusTypes.Success)
                         {
-                            batchLinkWorkItemsResult[i] = new OperationResult(OperationStatusTypes.Error, WAStatusCode.LINK_TO_REQ_WI_API_ERROR);
+                            batchLinkWorkItemsResult[i] = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LINK_TO_REQ_WI_API_ERROR);
 
                             if (linkfinalResWithreqWIListResults[i].ExceptionObject == null)
                             {
@@ -241,14 +241,14 @@ namespace torneTo.BAL
                 catch (Exception ex)
                 {
                     DebugLogger.LogError(ex);
-                    batchLinkWorkItemsResult.Add(new OperationResult(OperationStatusTypes.Failure, WAStatusCode.LINK_TO_RESP_WI_API_ERROR));
+                    batchLinkWorkItemsResult.Add(new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LINK_TO_RESP_WI_API_ERROR));
                     batchLinkWorkItemsResult[0].Message = ex.Message;
                 }
             }
             else
             {
                 DebugLogger.LogError("Invalid Parameters.");
-                batchLinkWorkItemsResult.Add(new OperationResult(OperationStatusTypes.Error, WAStatusCode.LINK_TO_RESP_WI_API_ERROR));
+                batchLinkWorkItemsResult.Add(new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LINK_TO_RESP_WI_API_ERROR));
             }
             DebugLogger.LogDebug("ReviewRepository.LinkWorkItemsWithRespWorkItems::End");
 

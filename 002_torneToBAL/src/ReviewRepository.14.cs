@@ -2,11 +2,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.Persistence.TfsImplementation.Common.Entities;
-using torneTo.Web.WordImport;
-using Microsoft.TeamFoundation.Common;
-using Microsoft.VisualStudio.Services.WebApi;
 using Newtonsoft.Json;
 using SFUtility;
 using System;
@@ -47,7 +42,7 @@ namespace torneTo.BAL
                             Id = user.Id,
                             Name = user.Name,
                             EmailAddress = user.EmailId,
-                            ReviewerType = ReviewerType.Stakeholder,
+                            ReviewerType = ReviewerType.StakeHolder,
                             TotalCount = reviewMetaInfo.Items.Count,
                             ReviewCompleted = reviewMetaInfo.UserBasedStateInfo != null && reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Completed),
                         });

@@ -1,7 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.Implementation.MongoDB;
 using torneTo.Web.Persistence.Implementation.TFS;
 using System;
 using System.Collections;
@@ -339,7 +338,7 @@ namespace torneTo.BAL
             string reqInitiator = requestElement.CreatedBy;
             string connectedUser = mPersistenceServer.TfsLoggedInUserInfo.DisplayName;
 
-            ReviewerType reviewerType = ReviewerType.Stakeholder;
+            ReviewerType reviewerType = ReviewerType.StakeHolder;
             bool hasUserTokenInSettings = mPersistenceServer.ServerSettings.ServerCredential.Items.ContainsKey("CreoAuthAccessToken");
             ReviewStates reviewState = reviewResponseAction.ReviewStates;
 
@@ -419,7 +418,7 @@ namespace torneTo.BAL
                     bool isApprover = reviewMetaInfo.Approvers != null && reviewMetaInfo.Approvers.Exists(user => user.Id == logInUserId);
                     bool isStakeHolder = reviewMetaInfo.StakeHolders != null && reviewMetaInfo.StakeHolders.Exists(user => user.Id == logInUserId);
 
-                    reviewerType = isApprover ? ReviewerType.Approver : ReviewerType.Stakeholder;
+                    reviewerType = isApprover ? ReviewerType.Approver : ReviewerType.StakeHolder;
 
                     if (isApprover || isStakeHolder)
                     {

@@ -8,16 +8,13 @@ using System.Linq;
 using System.Net.Configuration;
 using System.Net.Mail;
 using System.Threading.Tasks;
-using torneTo.Web.WI.Common;
 using torneTo.Web.Persistence;
 using System.Data.Common;
 using System.Data.SqlClient;
-using torneTo.Web.Persistence.TfsImplementation;
 using System.Security.AccessControl;
 using GemBox.Document;
 using System.Web;
 using System.Globalization;
-using Microsoft.VisualStudio.Services.Common;
 using MongoDB.Bson;
 
 namespace torneTo.BAL

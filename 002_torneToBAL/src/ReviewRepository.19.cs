@@ -3,7 +3,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,6 @@
-using torneTo.Integration.Common;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Email;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.UploadOperations;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
 using MongoDB.Bson;
 using System;
 using System.Collections.Generic;
@@ -16,9 +12,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Linq;
 using System.Net.Configuration;
-using torneTo.Web.Common.Redis;
-using Tfs.Interop.AsyncServer;
-using torneTo.Web.Common.AIChatbot;
 
 namespace torneTo.BAL
 {
@@ -225,7 +218,7 @@ namespace torneTo.BAL
                     catch (Exception ex)
                     {
                         DebugLogger.LogError(ex);
-                        requestResult = new OperationResult(OperationStatusTypes.Error,
+                        requestResult = new OperationResult(OperationStatusTypes.Failed,
                             WAStatusCode.Failur_AnErrorInProcess);
                     }
                 }
@@ -233,7 +226,7 @@ namespace torneTo.BAL
             else
             {
                 DebugLogger.LogError(CONST_REVIEW_INVALID_PARAMETERS);
-                requestResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.ReviewRequestParametersValidation);
+                requestResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.ReviewRequestParametersValidation);
             }
 
             DebugLogger.LogDebug("ReviewRepository.RequestReview::End");

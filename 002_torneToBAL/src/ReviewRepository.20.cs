@@ -287,7 +287,7 @@ namespace torneTo.BAL
 		private async Task<OperationResult> CreateRequestWorkItem(ReviewRequest reviewRequest)
 		{
 			DebugLogger.LogDebug("ReviewRepository.CreateRequestWorkItem::Start");
-			var operationResult = new OperationResult(OperationStatusTypes.Error);
+			var operationResult = new OperationResult(OperationStatusTypes.Failed);
 			// A request needs a subject and an initiator. Without them it fails with BadRequest
 			// before anything is created.
 			if (reviewRequest is not null && !string.IsNullOrEmpty(reviewRequest.Subject) && reviewRequest.InitiatedBy is not null)
@@ -542,7 +542,7 @@ namespace torneTo.BAL
 							}
 							// A failed save leaves the created work item unsaved and writes no
 							// metadata.
-							operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.BadRequest);
+							operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.BadRequest);
 							operationResult.Message = "Unable to save request work item.";
 						}
 					}
@@ -557,7 +557,7 @@ namespace torneTo.BAL
 						{
 							DebugLogger.LogError(operationResultCreate.ExceptionObject);
 						}
-						operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.BadRequest);
+						operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.BadRequest);
 						operationResult.Message = "Unable to Create Request Work Item.";
 					}
 				}
@@ -573,7 +573,7 @@ namespace torneTo.BAL
 			else
 			{
 				DebugLogger.LogError("Invalid parameters");
-				operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.BadRequest);
+				operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.BadRequest);
 			}
 			DebugLogger.LogDebug("ReviewRepository.CreateRequestWorkItem::End");
 			return operationResult;

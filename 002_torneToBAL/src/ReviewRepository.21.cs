@@ -180,13 +180,13 @@ namespace torneTo.BAL
 		private OperationResult LinkWorkItemsWithRequestWorkItem(IServerElement requestElement, List<ReviewItemInfo> lstReviewItems)
         {
             DebugLogger.LogDebug("ReviewRepository.LinkWorkItemsWithRequestWorkItem::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (requestElement != null && lstReviewItems != null && lstReviewItems.Count > 0)
             {
                 try
                 {
                     DebugLogger.LogDebug("Reviewing Item Count: " + lstReviewItems.Count);
-                    OperationResult opResult = new OperationResult(OperationStatusTypes.Error);
+                    OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
                     // If the request has no link collection, opResult stays Error and its message
                     // becomes the returned message.
                     ILinksCollection link = requestElement.Links;
@@ -235,7 +235,7 @@ namespace torneTo.BAL
                         }
                         else
                         {
-                            operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateResponseFailed);
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed);
                             if (opResult.ExceptionObject == null)
                             {
                                 operationResult.Message = opResult.Message;
@@ -248,7 +248,7 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateResponseFailed);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed);
                         if (opResult.ExceptionObject == null)
                         {
                             operationResult.Message = opResult.Message;
@@ -268,7 +268,7 @@ namespace torneTo.BAL
             else
             {
                 DebugLogger.LogError("Invalid parameters");
-                operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateResponseFailed);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed);
             }
             DebugLogger.LogDebug("ReviewRepository.LinkWorkItemsWithRequestWorkItem::End");
             return operationResult;
@@ -277,7 +277,7 @@ namespace torneTo.BAL
         private OperationResult AddHyperLinkInLinkedWorkItems(List<ReviewItemInfo> reviewLinkedItems, string urlHyperLink, string title)
         {
             DebugLogger.LogDebug("ReviewRepository.AddHyperLinkInLinkedWorkItems() : START");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (reviewLinkedItems != null && reviewLinkedItems.Count > 0)
             {
                 try
@@ -305,7 +305,7 @@ namespace torneTo.BAL
                 catch (Exception ex)
                 {
                     DebugLogger.LogError(ex);
-                    operationResult = new OperationResult(OperationStatusTypes.Error);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed);
                     operationResult.Message = ex.Message;
                 }
             }
@@ -316,7 +316,7 @@ namespace torneTo.BAL
         private OperationResult CreateResponseWorkItem(ReviewMetaInfo reviewMetaInfo, ReviewResponseItem responseItem, string reviewingItemTitle)
         {
             //Setting ResponseAcceptanceStatus as Error by default
-            OperationResult createWIOpResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.CreateResponseWIFailed);
+            OperationResult createWIOpResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.CreateResponseWIFailed);
             if (reviewMetaInfo != null && responseItem != null && reviewingItemTitle != null)
             {
                 //create wi
@@ -395,7 +395,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogDebug("ReviewRepository.LinkWorkItemsWithRespWorkItems::Start");
             //Setting ResponseAcceptanceStatus as Error by default
-            OperationResult linkResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult linkResult = new OperationResult(OperationStatusTypes.Failed);
             if (respWorkItem != null && requestWorkItem != null && reviewingWorkItemId > 0)
             {
                 try
@@ -410,7 +410,7 @@ namespace torneTo.BAL
                     if (addLinkResult.OperationStatus != OperationStatusTypes.Success)
                     {
                         anyErrorFound = true;
-                        linkResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateResponseFailed);
+                        linkResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed);
                         if (addLinkResult.ExceptionObject == null)
                         {
                             linkResult.Message = addLinkResult.Message;
@@ -431,7 +431,7 @@ namespace torneTo.BAL
                         if (opResult.OperationStatus != OperationStatusTypes.Success)
                         {
                             anyErrorFound = true;
-                            linkResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateRequestFailed);
+                            linkResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateRequestFailed);
                             if (opResult.ExceptionObject == null)
                             {
                                 linkResult.Message = opResult.Message;
@@ -462,7 +462,7 @@ namespace torneTo.BAL
                             if (res.OperationStatus != OperationStatusTypes.Success)
                             {
                                 //set false because some of work item save is failed.
-                                linkResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateResponseFailed);
+                                linkResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed);
                                 if (res.ExceptionObject == null)
                                 {
                                     linkResult.Message = res.Message;
@@ -487,7 +487,7 @@ namespace torneTo.BAL
             else
             {
                 DebugLogger.LogError("Invalid Parameters.");
-                linkResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateResponseFailed);
+                linkResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed);
             }
             DebugLogger.LogDebug("ReviewRepository.LinkWorkItemsWithRespWorkItems::End");
             return linkResult;
@@ -506,12 +506,12 @@ namespace torneTo.BAL
         private OperationResult SendEmail(SmtpSection smtpSection, List<UserInfo> lstStakeHolders, string emailContent, string emailSubject, List<UserInfo> lstInitiatorUserInfo, int reviewId)
         {
             DebugLogger.LogDebug("ReviewRepository.SendEmail::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // A null stakeholder list or a null SMTP section fails straight away. Any delivery
             // method other than Network also returns EmailNotificationFailed without sending.
             if (lstStakeHolders == null || smtpSection == null)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.EmailNotificationFailed);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.EmailNotificationFailed);
             }
             else if (smtpSection.DeliveryMethod == SmtpDeliveryMethod.Network)
             {
@@ -567,7 +567,7 @@ namespace torneTo.BAL
             else
             {
                 DebugLogger.LogError("SMTP delivery method is not network.");
-                operationResult = new OperationResult(OperationStatusTypes.Error, WAStatusCode.EmailNotificationFailed);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.EmailNotificationFailed);
             }
             DebugLogger.LogDebug("ReviewRepository.SendEmail::End");
             return operationResult;

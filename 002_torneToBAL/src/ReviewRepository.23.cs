@@ -87,7 +87,7 @@ namespace torneTo.BAL
             var serverElements = mPersistenceServer.ServerElements.GetItemsInBatchAsync(workItemInfos.AllWorkItemIDs.ToArray(), workItemInfos.AllWorkItemRevisions.ToArray(), true, true, true).Result;
 
             myStopWatch.Stop();
-            Utility.Log(LogLevel.Verbose, string.Format("Time taken From GetItemsInBatchAsync and links is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
+            Utility.Log(LogLevel.Debug, string.Format("Time taken From GetItemsInBatchAsync and links is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
 
             SmartReportDataSource smartReportDataSource = null;
             string smartReportHtml = null;
@@ -115,7 +115,7 @@ namespace torneTo.BAL
                     serverElements: serverElements);
 
                 myStopWatch.Stop();
-                Utility.Log(LogLevel.Verbose, string.Format("Time taken From smartReportHtml is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
+                Utility.Log(LogLevel.Debug, string.Format("Time taken From smartReportHtml is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
             }
 
             // The HTML-only path returns before images are downloaded or a document is built, so
@@ -133,14 +133,14 @@ namespace torneTo.BAL
             string tempfolderPath = Guid.NewGuid().ToString();
             string chunkedfileContent = imageHandler.EditWorkItemImageHtml(smartReportHtml, false, true, tempfolderPath, false, "");
             myStopWatch.Stop();
-            Utility.Log(LogLevel.Verbose, string.Format("Time taken From download images is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
+            Utility.Log(LogLevel.Debug, string.Format("Time taken From download images is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
 
             myStopWatch.Restart();
             // The document is built from the HTML with local image paths, so it must run before
             // the temporary images are removed below.
             byte[] finalDocument = BalCommonUtility.GenerateDocumentFromChunksHtml(chunkedfileContent, exportFilePath, mPersistenceServer);
             myStopWatch.Stop();
-            Utility.Log(LogLevel.Verbose, string.Format("Time taken From GenerateDocumentFromChunksHtml is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
+            Utility.Log(LogLevel.Debug, string.Format("Time taken From GenerateDocumentFromChunksHtml is: {0}min:{1}sec:{2}mil", myStopWatch.Elapsed.Minutes, myStopWatch.Elapsed.Seconds, myStopWatch.Elapsed.Milliseconds));
 
             // Cleanup runs only on the normal path; if document generation throws, the temporary
             // folder is left on disk.

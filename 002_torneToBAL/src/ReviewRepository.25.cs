@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Attributes;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Integration.Encore.Interface;
-using torneTo.Web.Integration.Encore.ViewExplorer;
 using torneTo.Web.Persistence;
-using Integration.Core.Persistence;
 using System.Net;
 using System.Globalization;
 using Integration.Mongo;
-using torneTo.Web.Persistence.TfsImplementation.Utility;
 using System.ServiceModel;
 using HtmlAgilityPack;
 

@@ -1,11 +1,6 @@
 using HtmlAgilityPack;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
-using Microsoft.VisualStudio.Services.WebApi;
-using Microsoft.VisualStudio.Services.WebApi.Patch;
-using Microsoft.VisualStudio.Services.WebApi.Patch.Json;
-using Microsoft.VisualStudio.Services.Common;
-using Microsoft.TeamFoundation.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -17,14 +12,10 @@ using System.Net.Mail;
 using System.ServiceModel.Web;
 using System.Web;
 using System.Web.Configuration;
-using torneTo.Web.Common.Enums;
 using torneTo.Web.Common.Interfaces.Mongo;
-using Microsoft.TeamFoundation.Framework.Common;
 using System.Dynamic;
 using System.Resources;
 using torneTo.Web.Common.Interfaces;
-using Microsoft.TeamFoundation.Diff.WebApi;
-using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
 
 namespace torneTo.BAL
 {
@@ -322,7 +313,7 @@ namespace torneTo.BAL
                                     // The initiator is the only recipient, and the second list is
                                     // passed empty.
                                     if (SendEmail(smtpSection, new List<UserInfo>() { initiatorInfo }, sEmailContent, sEmailSubject, new List<UserInfo>(),
-                                        reviewResponseAction.ReviewId).OperationStatus == OperationStatusTypes.EmailSendSuccessful)
+                                        reviewResponseAction.ReviewId).OperationStatus == OperationStatusTypes.Success)
                                     {
                                         DebugLogger.LogDebug(CONST_REVIEW_SUCCESSFUL_SEND_EMAIL);
                                     }
@@ -441,7 +432,7 @@ namespace torneTo.BAL
                         };
                         // The work item id of the request element is passed as the review id here.
                         if (SendEmail(smtpSection, new List<UserInfo>() { initiatorInfo }, sEmailContent, sEmailSubject, new List<UserInfo>(),
-                                        requestServerElement.Id).OperationStatus == OperationStatusTypes.EmailSendSuccessful)
+                                        requestServerElement.Id).OperationStatus == OperationStatusTypes.Success)
                         {
                             DebugLogger.LogDebug(CONST_REVIEW_SUCCESSFUL_SEND_EMAIL);
                         }
@@ -646,7 +637,7 @@ namespace torneTo.BAL
                     if (bIsStakeholder | bIsApprover)
                     {
                         if (SendEmail(smtpSection, new List<UserInfo>() { sendEmailUserInfo }, emailContent, emailSubject, new List<UserInfo>(),
-                            reviewWorkItemId).OperationStatus == OperationStatusTypes.EmailSendSuccessful)
+                            reviewWorkItemId).OperationStatus == OperationStatusTypes.Success)
                         {
                             DebugLogger.LogDebug(CONST_REVIEW_SUCCESSFUL_SEND_EMAIL);
                         }
@@ -747,7 +738,7 @@ namespace torneTo.BAL
                                 // EmailSendError, which is different from the EmailSendFailed
                                 // default.
                                 statusCode = SendEmail(smtpSection, new List<UserInfo>() { sendEmailUserInfo }, emailContent, emailSubject,
-                                    new List<UserInfo>(), reviewId).OperationStatus == OperationStatusTypes.EmailSendSuccessful ?
+                                    new List<UserInfo>(), reviewId).OperationStatus == OperationStatusTypes.Success ?
                                     WAStatusCode.RequestSuccesful : WAStatusCode.EmailSendError;
                             }
 
@@ -790,7 +781,7 @@ namespace torneTo.BAL
                     if (user.Id == userInfo.Id)
                     {
                         DebugLogger.LogEnd("ReviewRepository", "CurrentUserIsApproverOrStakeHolder");
-                        return ReviewerType.Stakeholder.ToString();
+                        return ReviewerType.StakeHolder.ToString();
                     }
                 }
 

@@ -14,7 +14,6 @@ namespace torneTo.BAL
     using torneTo.Web.Common;
     using torneTo.Web.Common.Interfaces.Mongo;
     using torneTo.Web.Persistence;
-    using Microsoft.VisualStudio.Services.WebApi;
     using MongoDB.Bson;
     using MongoDB.Bson.Serialization;
     using Newtonsoft.Json;

@@ -194,7 +194,7 @@ namespace torneTo.BAL
         private OperationResult SendAutoEmailReminder(ReviewAutoEmailInfo reviewAutoEmailInfo, System.Net.Configuration.SmtpSection smtpSection)
         {
             DebugLogger.LogStart("ReviewRepository", "SendAutoEmailReminder");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 var subject = CONST_REVIEW_AUTO_EMAIL_SUBJECT;

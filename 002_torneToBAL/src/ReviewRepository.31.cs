@@ -324,7 +324,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("ReviewRespository", "AddAllLegacyResponsesInMongo");
 
-            var operationResult = new OperationResult(OperationStatusTypes.Failure);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 int reviewId = reviewMetaInfo.ReviewId;
@@ -567,7 +567,7 @@ namespace torneTo.BAL
         private OperationResult AddLegacyResponseLinks(IServerElement responseServerElement, ReviewResponseMetaInfo responseMetaInfo)
         {
             DebugLogger.LogStart("ReviewRepository", "AddLegacyResponseLinks");
-            var operationResult = new OperationResult(OperationStatusTypes.Failure);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 if (responseServerElement != null)

@@ -248,7 +248,7 @@ namespace torneTo.BAL
             // loop left unmarked. If this read does not succeed, that pass is skipped and only the
             // loop's marks remain.
             op = this.mPersistenceServer.ReviewPersistence.GetReviewMetaInfo(reviewId);
-            if (op.OperationStatus == Web.Common.OperationStatusTypes.SUCCESS)
+            if (op.OperationStatus == Web.Common.OperationStatusTypes.Success)
             {
                 ReviewMetaInfo metaInfo = op.Tag as ReviewMetaInfo;
                 var discussions = metaInfo.Discussions;
@@ -549,7 +549,7 @@ namespace torneTo.BAL
             // Stays ERROR with no exception attached if an exception is thrown below, because the
             // catch only logs it. A missing response instead returns ERROR carrying an exception
             // with a message.
-            var operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.ERROR);
+            var operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed);
             try
             {
 
@@ -561,14 +561,14 @@ namespace torneTo.BAL
                 {
                     var LinkCollection = torneTo.Web.Common.CommonUtility.Serialize(ResponseMetaInfo.ReviewLinkMetaInfoCollection);
                     DebugLogger.LogEnd("ReviewRepository", "GetAllLinks");
-                    operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.SUCCESS, LinkCollection);
+                    operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Success, LinkCollection);
                 }
                 else
                 {
                     string errorMsg = "Unable to get review response from Mongo.";
                     DebugLogger.LogError(errorMsg);
                     Exception ex = new Exception(errorMsg);
-                    operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.ERROR, ex);
+                    operationResult = new torneTo.Web.Common.OperationResult(torneTo.Web.Common.OperationStatusTypes.Failed, ex);
                 }
             }
             catch (Exception ex)

@@ -8,7 +8,6 @@ using System.Globalization;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
 using torneTo.Web.Persistence.Implementation.Mongo;
-using torneTo.Web.WordImport;
 using torneTo.Web.Common.Mongo;
 using Newtonsoft.Json;
 using System.Web;
@@ -138,7 +137,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("ReviewRepository", "SearchIndexableMongoMeta");
 
-            OperationResult result = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             
             ArtifactsInfoCollection lstArtifactsInfos = new ArtifactsInfoCollection();
 

@@ -7,14 +7,10 @@ using System.Web;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.ReviewManagement;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.Interfaces.BAL;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.BAL.UserManagement;
 using torneTo.Web.Persistence;
 using torneTo.Web.WordImport;
-using Microsoft.TeamFoundation;
 using System.Net;
-using torneTo.Web.Common.Entities.Mail;
 
 namespace torneTo.BAL
 {
@@ -306,7 +302,7 @@ namespace torneTo.BAL
         {
             // The start and end logs use the name GetReviewIds, not this method's name.
             DebugLogger.LogStart(nameof(ReviewRepository), nameof(GetReviewIds));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure, null);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 List<int> revList = null;
@@ -358,7 +354,7 @@ namespace torneTo.BAL
         public OperationResult GetReviewIds(int workItemId, int startRev, int endRev, bool searAcrossProject)
         {
             DebugLogger.LogStart(nameof(ReviewRepository), nameof(GetReviewIds));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 string errorMsg = CONST_REVIED_WI_NOT_FOUND_CURRENT_PROJECT;
@@ -407,7 +403,7 @@ namespace torneTo.BAL
         public OperationResult GetReviewDetails(int reviewId, bool searchAcrossProject)
         {
             DebugLogger.LogStart(nameof(ReviewRepository), nameof(GetReviewDetails));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // The error message is chosen before the try block so every "not found" fault reports
             // the same scope.
             string errorMsg = CONST_REVIEV_NOT_FOUND_CURREN_PROJECT;

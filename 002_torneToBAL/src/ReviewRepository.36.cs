@@ -2,21 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using torneTo.BAL.Helpers;
 using torneTo.Web.Common;
-using torneTo.Web.Common.BALInterfaces;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.ReviewManagement;
-using torneTo.Web.Common.EXTInterfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.Entities;
 using torneTo.Web.Persistence.Implementation.Mongo;
-using torneTo.Web.Persistence.Provider;
 using MongoDB.Bson;
 using Newtonsoft.Json;
-using ReviewInfo = torneTo.Web.Common.ReviewInfo;
  
 namespace torneTo.BAL
 {
@@ -30,7 +24,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("ReviewRepository", "GetReviewsDetailsInBatch");
     
-            var transactionStatus = new OperationResult(OperationStatusTypes.Failure);
+            var transactionStatus = new OperationResult(OperationStatusTypes.Failed);
             transactionStatus = GetReviewDetailsInBatchCore(reviewIds, searchAcrossProject, projectId);
     
             DebugLogger.LogEnd("ReviewRepository", "GetReviewsDetailsInBatch");
@@ -41,7 +35,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("ReviewRepository", "GetReviewDetailsInBatchCore");
      
-            var transactionStatus = new OperationResult(OperationStatusTypes.Failure);
+            var transactionStatus = new OperationResult(OperationStatusTypes.Failed);
             List<ReviewRequestDetails> reviewsDetail = new List<ReviewRequestDetails>();
             Dictionary<int, IServerElement> reviewsWorkItemDetails = new Dictionary<int, IServerElement>();
             Dictionary<int, ReviewMetaInfo> reviewsMetaInfo = new Dictionary<int, ReviewMetaInfo>();
@@ -495,7 +489,7 @@ namespace torneTo.BAL
         private OperationResult GetReviewIdsBatchCore(List<WorkItemWithStartToEndRev> fetchParamList, bool searAcrossProject)
         {
             DebugLogger.LogStart("ReviewRepository", "GetReviewIdsBatchCore");
-            OperationResult transactionStatus = new OperationResult(OperationStatusTypes.Failure, null);
+            OperationResult transactionStatus = new OperationResult(OperationStatusTypes.Failed, null);
     
          
     

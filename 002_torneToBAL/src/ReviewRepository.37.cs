@@ -284,14 +284,14 @@ namespace torneTo.BAL
                     // The same parameters object is changed for each report, so name and template
                     // must be set again before each call.
                     reportGenerationParameters.ReportName = reportName + " - Approval Audit Report";
-                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ApprovalAudit);
-                    reportResult = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ApprovalAudit, generateAndAttachedNewReport, tzOffset);
+                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ApprovalAuditReport);
+                    reportResult = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ApprovalAuditReport, generateAndAttachedNewReport, tzOffset);
                 }
                 if (stakeHolders.Count > 0)
                 {
                     reportGenerationParameters.ReportName = reportName + " - Review Results Report";
-                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ReviewResult);
-                    reportResult = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ReviewResult, generateAndAttachedNewReport, tzOffset);
+                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ReviewResultsReport);
+                    reportResult = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ReviewResultsReport, generateAndAttachedNewReport, tzOffset);
                 }
             }
             catch (Exception ex)
@@ -324,8 +324,8 @@ namespace torneTo.BAL
                 {
                     reportGenerationParameters.ReportName = reportName + " - Approval Audit Report";
                     DebugLogger.LogInfo(" **{Audit_Report_Log}** GeneratingApproval Audit Report for reviewId: " + reviewId.ToString() + " **{Audit_Report_Log}** ");
-                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ApprovalAudit);
-                    ReportResult report = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ApprovalAudit, generateAndAttachedNewReport, tzOffset);
+                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ApprovalAuditReport);
+                    ReportResult report = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ApprovalAuditReport, generateAndAttachedNewReport, tzOffset);
                     if (report.FileBytes == null)
                     {
                         status = WAStatusCode.AuditReportGenerationFailed;
@@ -340,8 +340,8 @@ namespace torneTo.BAL
                 {
                     reportGenerationParameters.ReportName = reportName + " - Review Results Report";
                     DebugLogger.LogInfo(" **{Audit_Report_Log}** GeneratingReview Results Report for reviewId: " + reviewId.ToString() + " **{Audit_Report_Log}** ");
-                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ReviewResult);
-                    ReportResult report = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ReviewResult, generateAndAttachedNewReport, tzOffset);
+                    reportGenerationParameters.TemplatePath = GetLastSelectedReportTemplate(reviewMetaInfo, requestServerElement, ReviewReportType.ReviewResultsReport);
+                    ReportResult report = GenerateCustomReport(reviewMetaInfo, requestServerElement, reportGenerationParameters, ReviewReportType.ReviewResultsReport, generateAndAttachedNewReport, tzOffset);
                     if (report.FileBytes == null)
                     {
                         status = WAStatusCode.AuditReportGenerationFailed;

@@ -5,13 +5,10 @@ using System.Net;
 using System.Threading.Tasks;
 using System.ServiceModel.Channels;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.Mongo;
 using torneTo.Web.Common;
 using System.ServiceModel.Web;
-using Constants = torneTo.Web.Common.Constants;
 using torneTo.Web.Common.Interfaces.Mongo;
 using Integration.Mongo;
-using torneTo.Web.Common.MongoSchema.Collections;
 using System.Globalization;
 
 namespace torneTo.BAL

@@ -176,8 +176,8 @@ namespace torneTo.BAL
                             // The two overrides run in sequence, and at most one can match.
                             // Combined initiator roles therefore get their constant suffix, and
                             // other roles keep "(Role)".
-                            accountNameSuffix = (accountRole == ResponderRoles.Initiator_Reviewer) ? CONST_REVIEW_SUMMARY_INITIATOR_REVIEWER_ROLE : accountNameSuffix;
-                            accountNameSuffix = (accountRole == ResponderRoles.Initiator_Approver) ? CONST_REVIEW_SUMMARY_INITIATOR_APPROVER_ROLE : accountNameSuffix;
+                            accountNameSuffix = (accountRole == ResponderRoles.InitiatorAndReviewer) ? CONST_REVIEW_SUMMARY_INITIATOR_REVIEWER_ROLE : accountNameSuffix;
+                            accountNameSuffix = (accountRole == ResponderRoles.InitiatorAndApprover) ? CONST_REVIEW_SUMMARY_INITIATOR_APPROVER_ROLE : accountNameSuffix;
 
                             reviewDetails.CommentedBy = reviewDetails.CommentedBy ?? new List<ReviewerSummary>();
                             reviewDetails.CommentedBy.Add(new ReviewerSummary() { AccountName = reviewTextResponseMetaInfo.ResponderInfo.AccountName + accountNameSuffix, Id = reviewTextResponseMetaInfo.ResponderInfo.Id });
@@ -198,8 +198,8 @@ namespace torneTo.BAL
                                 commentCount = commentCount + reviewResponseMetaInfo.ReviewResponseData.Comments.Count;
                             }
 
-                            accountNameSuffix = (accountRole == ResponderRoles.Initiator_Reviewer) ? CONST_REVIEW_SUMMARY_INITIATOR_REVIEWER_ROLE : accountNameSuffix;
-                            accountNameSuffix = (accountRole == ResponderRoles.Initiator_Approver) ? CONST_REVIEW_SUMMARY_INITIATOR_APPROVER_ROLE : accountNameSuffix;
+                            accountNameSuffix = (accountRole == ResponderRoles.InitiatorAndReviewer) ? CONST_REVIEW_SUMMARY_INITIATOR_REVIEWER_ROLE : accountNameSuffix;
+                            accountNameSuffix = (accountRole == ResponderRoles.InitiatorAndApprover) ? CONST_REVIEW_SUMMARY_INITIATOR_APPROVER_ROLE : accountNameSuffix;
 
                             reviewDetails.CommentedBy = reviewDetails.CommentedBy ?? new List<ReviewerSummary>();
                             // This keeps one CommentedBy entry per responder Id across both loops.
@@ -230,8 +230,8 @@ namespace torneTo.BAL
                             {
                                 var accountRole = GetRespondersRole(reviewMetaInfo, reviewTextResponseMetaInfo.ResponderInfo);
                                 var accountNameSuffix = " (" + accountRole.ToString() + ")";
-                                accountNameSuffix = (accountRole == ResponderRoles.Initiator_Reviewer) ? CONST_REVIEW_SUMMARY_INITIATOR_REVIEWER_ROLE : accountNameSuffix;
-                                accountNameSuffix = (accountRole == ResponderRoles.Initiator_Approver) ? CONST_REVIEW_SUMMARY_INITIATOR_APPROVER_ROLE : accountNameSuffix;
+                                accountNameSuffix = (accountRole == ResponderRoles.InitiatorAndReviewer) ? CONST_REVIEW_SUMMARY_INITIATOR_REVIEWER_ROLE : accountNameSuffix;
+                                accountNameSuffix = (accountRole == ResponderRoles.InitiatorAndApprover) ? CONST_REVIEW_SUMMARY_INITIATOR_APPROVER_ROLE : accountNameSuffix;
 
                                 reviewDetails.TextCommentedBy.Add(new ReviewerSummary() { AccountName = reviewTextResponseMetaInfo.ResponderInfo.AccountName + accountNameSuffix, Id = reviewTextResponseMetaInfo.ResponderInfo.Id });
                             }
@@ -503,11 +503,11 @@ namespace torneTo.BAL
             // Any throws.
             if (reviewMetaInfo.Approvers.Any(a => a.Id == responderInfo.Id))
             {
-                responderRole = responderRole == ResponderRoles.Initiator ? ResponderRoles.Initiator_Approver : ResponderRoles.Approver;
+                responderRole = responderRole == ResponderRoles.Initiator ? ResponderRoles.InitiatorAndApprover : ResponderRoles.Approver;
             }
             else if (reviewMetaInfo.StakeHolders.Any(a => a.Id == responderInfo.Id))
             {
-                responderRole = responderRole == ResponderRoles.Initiator ? ResponderRoles.Initiator_Reviewer : ResponderRoles.Reviewer;
+                responderRole = responderRole == ResponderRoles.Initiator ? ResponderRoles.InitiatorAndReviewer : ResponderRoles.Reviewer;
             }
 
             DebugLogger.LogEnd("ReviewRepository", "GetRespondersRole");

@@ -3,19 +3,11 @@ using torneTo.BAL.Repositories;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Entities.WorkItemManagement;
-using torneTo.Web.Common.Extensions;
-using torneTo.Web.Common.Globalization;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence;
 using torneTo.Web.Persistence.Implementation.Mongo;
-using torneTo.Web.WordImport;
 using Integration.Mongo.RevisionLink;
-using torneTo.Web.Persistence.TfsImplementation.TfsStoredQueries;
-using Microsoft.TeamFoundation.Common;
-using Microsoft.VisualStudio.Services.CircuitBreaker;
-using Microsoft.VisualStudio.Services.WebApi;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -34,7 +26,6 @@ using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Principal;
-using torneTo.Web.Common.Entities.Security;
 
 namespace torneTo.BAL
 {

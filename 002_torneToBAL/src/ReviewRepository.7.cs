@@ -4,7 +4,6 @@ using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsExtensions;
 using Integration.Mongo;
 using MongoDB.Bson;
 using Newtonsoft.Json;

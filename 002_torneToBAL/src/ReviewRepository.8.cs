@@ -1,17 +1,9 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.DataTransferObject;
-using torneTo.Web.Common.DataTransferObject.TFSAuthentication;
-using torneTo.Web.Common.DataTransferObject.Version4;
-using torneTo.Web.Common.DataTransferObject.Version5;
-using torneTo.Web.Common.Generic;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Interfaces.TFS;
 using torneTo.Web.Common.Mongo;
-using torneTo.Web.Common.RepositoryException;
 using torneTo.Web.Persistence;
 using torneTo.Web.Persistence.Implementation.Mongo;
-using torneTo.Web.Persistence.TfsImplementation;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

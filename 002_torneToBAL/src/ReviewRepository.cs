@@ -1,14 +1,7 @@
-using torneTo.DAL.Common;
-using torneTo.Framework;
 using torneTo.Web.Common;
-using torneTo.Web.Common.BL.DiscussionsAndLinks;
 
-using torneTo.Web.WordImport;
 
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.Utility;
-using torneTo.Web.Persistence.Extensions;
-using torneTo.Web.Persistence.Model;
 
 
 using Newtonsoft.Json;
@@ -17,18 +10,12 @@ using Aspose.Words;
 
 
 
-using ams = Integration.Mongo.Models.ams;
-using core = Integration.Mongo.Models.core;
 using System;
 using System.Web;
 using System.Xml;
 using System.Net.Mail;
 using System.Collections.Generic;
-using torneTo.Web.Common.Extensions;
-using torneTo.Framework.SmartDocs;
 using HtmlAgilityPack;
-using Microsoft.VisualStudio.Services.Common;
-using Microsoft.VisualStudio.Services.WebApi;
 
 namespace torneTo.BAL
 {

@@ -5,11 +5,8 @@ namespace torneTo.BAL
     using Aspose.Words.Loading;
     using HtmlAgilityPack;
     using torneTo.Web.Common;
-    using torneTo.Web.Common.Entities.Conversation;
     using torneTo.Web.Common.Entities.TestCases;
     using torneTo.Web.Persistence;
-    using torneTo.Web.Persistence.TfsImplementation;
-    using Microsoft.TeamFoundation.Common;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -23,15 +20,8 @@ namespace torneTo.BAL
     using static SFUtility.SmartReport;
     using System.Collections.Concurrent;
     using Newtonsoft.Json;
-    using torneTo.Web.Persistence.TfsImplementation.Persistence;
-    using static torneTo.Web.Common.CommonHelperFunctions;
     using static torneTo.Web.Common.CommonConstants;
-    using static torneTo.Web.Common.CachingServices;
-    using torneTo.Web.Common.Entities.Schema.TfsSchema;
-    using static torneTo.Web.Common.Constants.Constants;
     using Integration.Mongo;
-    using SMProperty = torneTo.Web.Common.Constants.Constants.SmartReport.Properties;
-    using torneTo.Web.Common.Extensions;
 
     /// <summary>
     /// Class to encapsulate all the Smart Report related functionality

@@ -8,16 +8,9 @@ using System.Net;
 using System.Threading.Tasks;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
-using torneTo.BAL.TestOptimization;
 using Azure.AI.OpenAI;
-using torneTo.BAL.ServerBase.Ingestion.SourceProcessor.TFSProcessor;
 using SharpToken;
-using torneTo.BAL.ServerBase.Ingestion.Application;
-using torneTo.BAL.ServerBase.Ingestion;
 using Integration.Mongo;
-using Amazon;
-using torneTo.BAL.AWS;
-using torneTo.BAL.ServerBase;
 
 namespace torneTo.BAL
 {

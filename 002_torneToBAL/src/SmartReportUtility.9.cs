@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using System.Text.RegularExpressions;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using torneTo.Web.Persistence.TfsImplementation;
 using System.Security.Cryptography;
 
 namespace torneTo.BAL
@@ -180,7 +179,7 @@ namespace torneTo.BAL
                         wItems.Add(wItem);
                     }
                 }
-                return new OperationResult(OperationStatusTypes.SUCCESS, wItems);
+                return new OperationResult(OperationStatusTypes.Success, wItems);
             }
             catch (Exception ex)
             {

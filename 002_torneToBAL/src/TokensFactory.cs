@@ -587,7 +587,7 @@ namespace torneTo.BAL
         private OperationResult ConvertStreamIntoHtml()
         {
             DebugLogger.LogEnd("TokensFactory", "ConvertStreamIntoHtml");
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 this.ConvertStreamIntoDocumnetModel();
@@ -632,7 +632,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                return new OperationResult(OperationStatusTypes.Error, ex.Message);
+                return new OperationResult(OperationStatusTypes.Failed, ex.Message);
             }
 
             DebugLogger.LogEnd("TokensFactory", "ConvertStreamIntoHtml");
@@ -646,7 +646,7 @@ namespace torneTo.BAL
         /// </summary>
         private OperationResult ConvertStreamIntoDocumnetModel()
         {
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 this.mDocumentModel = DocumentModel.Load(this.mWordDocument, LoadOptions.DocxDefault);
@@ -701,7 +701,7 @@ namespace torneTo.BAL
             }
             catch (Exception exception)
             {
-                return new OperationResult(OperationStatusTypes.Error, exception);
+                return new OperationResult(OperationStatusTypes.Failed, exception);
             }
 
             return new OperationResult(OperationStatusTypes.Success);
@@ -718,7 +718,7 @@ namespace torneTo.BAL
             }
             catch (Exception exception)
             {
-                return new OperationResult(OperationStatusTypes.Error, exception);
+                return new OperationResult(OperationStatusTypes.Failed, exception);
             }
 
             return new OperationResult(OperationStatusTypes.Success);
@@ -746,7 +746,7 @@ namespace torneTo.BAL
             }
             catch (Exception exception)
             {
-                return new OperationResult(OperationStatusTypes.Error, exception);
+                return new OperationResult(OperationStatusTypes.Failed, exception);
             }
 
             return new OperationResult(OperationStatusTypes.Success);

@@ -1,12 +1,8 @@
 using HtmlAgilityPack;
 using torneTo.BAL.Repositories;
-using torneTo.DataSources;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.WordImport;
-using torneTo.Web.WordImport.Utilities;
 using System;
 using System.Linq;
 using System.Collections;

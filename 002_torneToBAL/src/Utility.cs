@@ -2,7 +2,6 @@ using HtmlAgilityPack;
 using Integration.Mongo;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
-using Microsoft.VisualStudio.Services.WebApi;
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
 using Newtonsoft.Json.Linq;

@@ -195,7 +195,7 @@ namespace torneTo.BAL
                     DebugLogger.LogError(ex);
                     // Malformed XML and any failure while building rules come back as Error with
                     // InvalidInputParameters, and the exception is logged.
-                    result = new OperationResult(OperationStatusTypes.Error, WAStatusCode.InvalidInputParameters, ex);
+                    result = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.InvalidInputParameters, ex);
                 }
             }
             else
@@ -1084,7 +1084,7 @@ namespace torneTo.BAL
                 catch (Exception ex)
                 {
                     DebugLogger.LogError(ex);
-                    operationResult = new OperationResult(OperationStatusTypes.Error, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
                 }
             }
             ticks = DateTime.Now.Ticks - ticks;

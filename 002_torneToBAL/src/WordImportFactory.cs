@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Linq;
-using torneTo.BAL.Expression;
 using System.Collections.Generic;
 using torneTo.Web.Common;
 

@@ -3083,13 +3083,13 @@ namespace torneTo.BAL
                 {
                     baselineWorkItemComparisonResult.FieldComparisonResultList.RemoveAll(x => string.Compare(x.FieldReferenceName, "Microsoft.VSTS.TCM.Parameters",StringComparison.CurrentCulture)==0);
                 }
-                operationResult = new OperationResult(OperationStatusTypes.OK, baselineWorkItemComparisonResult);
+                operationResult = new OperationResult(OperationStatusTypes.Success, baselineWorkItemComparisonResult);
             }
             catch (Exception ex)
             {
                 // Any exception turns into an Error result with no payload. Callers must check the
                 // status before reading the comparison.
-                operationResult = new OperationResult(OperationStatusTypes.Error, null, ex) { Message = ex.Message };
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex) { Message = ex.Message };
             }
             DebugLogger.LogEnd("WorkItemComparer", "ExecuteWorkItemComparisonForReport");
             return operationResult;

@@ -567,7 +567,7 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                tmpResult = new OperationResult(OperationStatusTypes.Error, null, ex)
+                tmpResult = new OperationResult(OperationStatusTypes.Failed, null, ex)
                 {
                     Message = ex.Message
                 };

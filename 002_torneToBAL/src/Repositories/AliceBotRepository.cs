@@ -243,7 +243,7 @@ namespace torneTo.BAL.Repositories
                 if (mPersistenceWorkItemList.Contains(aliceBotBacklogWorkItem.WiTypeMap, StringComparer.OrdinalIgnoreCase))
                 {
                     OperationResult operationResult = mPersistenceServer.ServerElements.Create(aliceBotBacklogWorkItem.WiTypeMap);
-                    if (operationResult.OperationStatus == OperationStatusTypes.OperationPassed)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         IServerElement serverElement = operationResult.Tag as IServerElement;
                         if (serverElement != null)
@@ -266,7 +266,7 @@ namespace torneTo.BAL.Repositories
                                 }
                             }
 
-                            if (serverElement.Save(true).OperationStatus == OperationStatusTypes.OperationPassed)
+                            if (serverElement.Save(true).OperationStatus == OperationStatusTypes.Success)
                             {
 
                                 aliceBotBacklogWorkItem.IsPublish = true;
@@ -468,7 +468,7 @@ namespace torneTo.BAL.Repositories
                         int[] linkToIds = { childServerElement.Id };
 
                         // The parent is saved only when the link operation reports success.
-                        if (parentServerElement.CreateLinkToExistingWorkItem(linkToIds, CONST_CHILD_WI_LINK_TYPE,string.Empty,false).OperationStatus == OperationStatusTypes.OperationPassed)
+                        if (parentServerElement.CreateLinkToExistingWorkItem(linkToIds, CONST_CHILD_WI_LINK_TYPE,string.Empty,false).OperationStatus == OperationStatusTypes.Success)
                         {
                             parentServerElement.Save(true);
                         }
@@ -555,7 +555,7 @@ namespace torneTo.BAL.Repositories
 
             if (AliceBotTemplateEnable(fileContent, persistenceWorkItemList))
             {
-                isCompatible = new OperationResult(OperationStatusTypes.OperationPassed);
+                isCompatible = new OperationResult(OperationStatusTypes.Success);
             }
 
             return isCompatible;

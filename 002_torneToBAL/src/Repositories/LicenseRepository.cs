@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Integration.Mongo.License;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Licensing;
 using Newtonsoft.Json;
 
 namespace torneTo.BAL.Repositories
@@ -29,7 +27,7 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart(nameof(LicenseRepository), "GetLicenseStatus()");
             // This initial value is always overwritten. Only node-lock licensing is checked here.
-            OperationResult OpResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult OpResult = new OperationResult(OperationStatusTypes.Failed);
             
             OpResult = GetNodeLockLicenseStatus(userName);
             
@@ -45,7 +43,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult GetAzureLicenseStatus(string userName)
         {
             DebugLogger.LogStart(nameof(LicenseRepository), nameof(GetAzureLicenseStatus));
-            OperationResult opResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             LicenseInfo licenseInfo = new LicenseInfo();
 
             try
@@ -77,12 +75,12 @@ namespace torneTo.BAL.Repositories
                         licenseInfo.ProductDefined = true;
                         licenseInfo.AllowedFeatures = GetAzureAllowedFeatures(productId);
                     }
-                    opResult = new OperationResult(OperationStatusTypes.SUCCESS, licenseInfo);
+                    opResult = new OperationResult(OperationStatusTypes.Success, licenseInfo);
                 }
             }
             catch (Exception ex)
             {
-                opResult = new OperationResult(OperationStatusTypes.ERROR, ex.Message);
+                opResult = new OperationResult(OperationStatusTypes.Failed, ex.Message);
                 DebugLogger.LogError(ex);
             }
 
@@ -98,7 +96,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult GetAzureCopilotStandAloneLicenseStatus(string userName)
         {
             DebugLogger.LogStart(nameof(LicenseRepository), nameof(GetAzureCopilotStandAloneLicenseStatus));
-            OperationResult opResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             LicenseInfo licenseInfo = new LicenseInfo();
 
             try
@@ -135,12 +133,12 @@ namespace torneTo.BAL.Repositories
                         // profile.
                         licenseInfo.AllowedFeatures = new List<string> { CONST_COPILOT4DEVOPS, CONST_COPILOT4DEVOPS_PLUS };
                     }
-                    opResult = new OperationResult(OperationStatusTypes.SUCCESS, licenseInfo);
+                    opResult = new OperationResult(OperationStatusTypes.Success, licenseInfo);
                 }
             }
             catch (Exception ex)
             {
-                opResult = new OperationResult(OperationStatusTypes.ERROR, ex.Message);
+                opResult = new OperationResult(OperationStatusTypes.Failed, ex.Message);
                 DebugLogger.LogError(ex);
             }
 
@@ -165,7 +163,7 @@ namespace torneTo.BAL.Repositories
                     // A failed first load is only logged. The watcher is still registered, so a
                     // corrected file is picked up on its next write.
                     OperationResult opResult = UpdateNodeLockLicenseAtStartUp();
-                    if (opResult.OperationStatus != OperationStatusTypes.SUCCESS)
+                    if (opResult.OperationStatus != OperationStatusTypes.Success)
                     {
                         DebugLogger.LogError(opResult.Message);
                     }
@@ -224,7 +222,7 @@ namespace torneTo.BAL.Repositories
                     // Only floating licenses hold seats. For any other type this does nothing and
                     // returns true. An exception is logged but also returns true.
                     opResult = mSourceController.CheckOutNodeLockFloatingUser(userName);
-                    if (opResult.OperationStatus != OperationStatusTypes.SUCCESS)
+                    if (opResult.OperationStatus != OperationStatusTypes.Success)
                     {
                         DebugLogger.LogError(opResult.Message);
                         isSecceeded = false;
@@ -261,7 +259,7 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart(nameof(LicenseRepository), "RemoveUsersFromNLFloatingList()");
             OperationResult opResult = mSourceController.RemoveUsersFromNLFloatingList(timeOut);
-            if (opResult.OperationStatus == OperationStatusTypes.SUCCESS)
+            if (opResult.OperationStatus == OperationStatusTypes.Success)
             {
                 // Assumes the controller puts a List of released user names in Tag on success.
                 foreach (string str in opResult.Tag as List<string>)
@@ -279,7 +277,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult GetNodeLockFloatingUsersList()
         {
             DebugLogger.LogStart(nameof(LicenseRepository), "GetNodeLockFloatingUsersList");
-            OperationResult opResult = new OperationResult(OperationStatusTypes.ERROR);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             
             opResult = mSourceController.GetNodeLockFloatingUsersList();
             
@@ -291,7 +289,7 @@ namespace torneTo.BAL.Repositories
         private OperationResult GetNodeLockLicenseStatus(string userName)
         {
             DebugLogger.LogStart(nameof(LicenseRepository), "GetLicenseStatus::GetNodeLockLicenseStatus()");
-            OperationResult opResult = new OperationResult(OperationStatusTypes.ERROR, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
             NodeLockLicenseFileCollection nodeLockLicenseFileCollection = new NodeLockLicenseFileCollection();
             LicenseInfo licenseInfo = new LicenseInfo();
             string nodeLockLicenseFileName = CommonUtility.WorkspaceFolder + "\\" + CONST_NODE_LOCK_LICENSE_FILE_NAME;
@@ -312,19 +310,19 @@ namespace torneTo.BAL.Repositories
                 nodeLockLicenseFileCollection = ReadModelFromFile();
                 if (nodeLockLicenseFileCollection == null || nodeLockLicenseFileCollection.Count == 0)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.ERROR, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
+                    opResult = new OperationResult(OperationStatusTypes.Failed, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
                     DebugLogger.LogEnd(nameof(LicenseRepository), "GetLicenseStatus::GetNodeLockLicenseStatus()");
                     return opResult;
                 }
 
                 opResult = mSourceController.AddLicenseInfo(LicenseType.NODELOCK, nodeLockLicenseFileCollection, NodeLockLicenseFile.COLLECTION_NAME);
-                if (opResult.OperationStatus == OperationStatusTypes.SUCCESS)
+                if (opResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     DebugLogger.LogInfo("License model has been successfully save into MongoDB.");
                 }
                 else
                 {
-                    opResult = new OperationResult(OperationStatusTypes.ERROR, CONST_NODE_LOCK_LICENSE_MONGO_SAVE_FAILURE);
+                    opResult = new OperationResult(OperationStatusTypes.Failed, CONST_NODE_LOCK_LICENSE_MONGO_SAVE_FAILURE);
                     DebugLogger.LogEnd(nameof(LicenseRepository), "GetLicenseStatus::GetNodeLockLicenseStatus()");
                     return opResult;
                 }
@@ -334,14 +332,14 @@ namespace torneTo.BAL.Repositories
             try
             {
                 opResult = mSourceController.GetLicenseInfo(LicenseType.NODELOCK, userName, string.Empty);
-                if (opResult.OperationStatus == OperationStatusTypes.SUCCESS)
+                if (opResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     NodeLockLicenseInfo nodeLockLicenseInfo = new NodeLockLicenseInfo();
                     NodeLockLicenseFile nodeLockLicenseFile = new NodeLockLicenseFile();
                     nodeLockLicenseFile = opResult.Tag as NodeLockLicenseFile;
                     if (nodeLockLicenseFile == null)
                     {
-                        opResult = new OperationResult(OperationStatusTypes.ERROR, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
+                        opResult = new OperationResult(OperationStatusTypes.Failed, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
                         DebugLogger.LogEnd(nameof(LicenseRepository), "GetLicenseStatus::GetNodeLockLicenseStatus()");
                         return opResult;
                     }
@@ -450,18 +448,18 @@ namespace torneTo.BAL.Repositories
                             }
                         }
 
-                        opResult = new OperationResult(OperationStatusTypes.SUCCESS, licenseInfo);
+                        opResult = new OperationResult(OperationStatusTypes.Success, licenseInfo);
                     }
                     else
                     {
                         // A user not in the licensed list gets ERROR with no message.
-                        opResult = new OperationResult(OperationStatusTypes.ERROR);
+                        opResult = new OperationResult(OperationStatusTypes.Failed);
                     }
                 }
             }
             catch (Exception ex)
             {
-                opResult = new OperationResult(OperationStatusTypes.ERROR, ex.Message);
+                opResult = new OperationResult(OperationStatusTypes.Failed, ex.Message);
                 DebugLogger.LogError(ex);
             }
            
@@ -509,7 +507,7 @@ namespace torneTo.BAL.Repositories
         private static OperationResult UpdateNodeLockLicenseAtStartUp()
         {
             DebugLogger.LogStart(nameof(LicenseRepository), "UpdateNodeLockLicenseAtStartUp()");
-            OperationResult opResult = new OperationResult(OperationStatusTypes.ERROR, CONST_NODE_LOCK_LICENSE_MONGO_SAVE_FAILURE);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, CONST_NODE_LOCK_LICENSE_MONGO_SAVE_FAILURE);
             NodeLockLicenseFileCollection nodeLockLicenseFileCollection = new NodeLockLicenseFileCollection();
             MongoLicenseController LicenseController = new MongoLicenseController();
             try
@@ -517,11 +515,11 @@ namespace torneTo.BAL.Repositories
                 //// Drop all license related model
                 if (LicenseController.IsLicenseModelExist(LicenseType.NODELOCK, NodeLockLicenseFile.COLLECTION_NAME))
                 {
-                    OperationResult removeOpResult = new OperationResult(OperationStatusTypes.ERROR);
+                    OperationResult removeOpResult = new OperationResult(OperationStatusTypes.Failed);
                     removeOpResult = LicenseController.RemoveLicenseInfo(LicenseType.NODELOCK, string.Empty);
-                    if (removeOpResult.OperationStatus != OperationStatusTypes.SUCCESS)
+                    if (removeOpResult.OperationStatus != OperationStatusTypes.Success)
                     {
-                        opResult = new OperationResult(OperationStatusTypes.ERROR, removeOpResult.Message);
+                        opResult = new OperationResult(OperationStatusTypes.Failed, removeOpResult.Message);
                         DebugLogger.LogError(removeOpResult.Message);
                         DebugLogger.LogEnd(nameof(LicenseRepository), "UpdateNodeLockLicenseAtStartUp()");
                         return opResult;
@@ -535,13 +533,13 @@ namespace torneTo.BAL.Repositories
                 // returns the not-found error.
                 if (nodeLockLicenseFileCollection == null || nodeLockLicenseFileCollection.Count == 0)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.ERROR, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
+                    opResult = new OperationResult(OperationStatusTypes.Failed, CONST_NODE_LOCK_LICENSE_FILE_NOT_FOUND);
                     DebugLogger.LogEnd(nameof(LicenseRepository), "UpdateNodeLockLicenseAtStartUp()");
                     return opResult;
                 }
 
                 opResult = LicenseController.AddLicenseInfo(LicenseType.NODELOCK, nodeLockLicenseFileCollection, NodeLockLicenseFile.COLLECTION_NAME);
-                if (opResult.OperationStatus == OperationStatusTypes.SUCCESS)
+                if (opResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     DebugLogger.LogInfo("License model has been successfully updated into MongoDB.");
                 }
@@ -550,11 +548,11 @@ namespace torneTo.BAL.Repositories
                 // in again against the new license.
                 if (LicenseController.IsLicenseModelExist(LicenseType.NODELOCK, NodeLockFloatingInfo.COLLECTION_NAME))
                 {
-                    OperationResult removeOpResult = new OperationResult(OperationStatusTypes.ERROR);
+                    OperationResult removeOpResult = new OperationResult(OperationStatusTypes.Failed);
                     removeOpResult = LicenseController.RemoveLicenseInfo(LicenseType.NODELOCK_FLOATING, string.Empty);
-                    if (removeOpResult.OperationStatus != OperationStatusTypes.SUCCESS)
+                    if (removeOpResult.OperationStatus != OperationStatusTypes.Success)
                     {
-                        opResult = new OperationResult(OperationStatusTypes.ERROR, removeOpResult.Message);
+                        opResult = new OperationResult(OperationStatusTypes.Failed, removeOpResult.Message);
                         DebugLogger.LogError(removeOpResult.Message);
                         DebugLogger.LogEnd(nameof(LicenseRepository), "UpdateNodeLockLicenseAtStartUp()");
                         return opResult;
@@ -668,7 +666,7 @@ namespace torneTo.BAL.Repositories
                 // one, without using another seat. The name compare is case-sensitive, while
                 // stored names are lower-cased.
                 opResult = mSourceController.GetLicenseInfo(LicenseType.NODELOCK_FLOATING, userName, encryptedKey);
-                if (opResult.OperationStatus == OperationStatusTypes.SUCCESS)
+                if (opResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     DebugLogger.LogInfo("User found in NodeLockFloating in List.");
                     nodeLockFloatingInfoCollection = opResult.Tag as NodeLockFloatingInfoCollection;
@@ -743,7 +741,7 @@ namespace torneTo.BAL.Repositories
                 // Any change to the license file rebuilds the cached model and clears every
                 // floating seat.
                 opResult = UpdateNodeLockLicenseAtStartUp();
-                if (opResult.OperationStatus != OperationStatusTypes.SUCCESS)
+                if (opResult.OperationStatus != OperationStatusTypes.Success)
                 {
                     DebugLogger.LogError(opResult.Message);
                 }
@@ -777,7 +775,7 @@ namespace torneTo.BAL.Repositories
                     NodeLockFloatingInfo nodeLockFloatingInfo = new NodeLockFloatingInfo { UniqueId = Guid.NewGuid(), UserName = userName.ToLower(), EncryptedKey = encryptedKey, UserInstances = userInstance, LastAccessDateTime = DateTime.UtcNow };
                     nodeLockFloatingInfoCollection.Add(nodeLockFloatingInfo);
                     opResult = mSourceController.AddLicenseInfo(LicenseType.NODELOCK, nodeLockFloatingInfoCollection, NodeLockFloatingInfo.COLLECTION_NAME);
-                    if (opResult.OperationStatus != OperationStatusTypes.SUCCESS)
+                    if (opResult.OperationStatus != OperationStatusTypes.Success)
                     {
                         isSecceeded = false;
                     }
@@ -787,7 +785,7 @@ namespace torneTo.BAL.Repositories
                     // record gets matched depends on the controller, not on UniqueId or the key.
                     NodeLockFloatingInfo updatedNodeLockFloatingInfo = new NodeLockFloatingInfo { UserName = userName.ToLower(), UserInstances = userInstance, LastAccessDateTime = DateTime.UtcNow };
                     opResult = mSourceController.UpdateNLFloatingLicenseInfo(LicenseType.NODELOCK_FLOATING, updatedNodeLockFloatingInfo, NodeLockFloatingInfo.COLLECTION_NAME);
-                    if (opResult.OperationStatus != OperationStatusTypes.SUCCESS)
+                    if (opResult.OperationStatus != OperationStatusTypes.Success)
                     {
                         isSecceeded = false;
                     }

@@ -2,11 +2,8 @@ using torneTo.Web.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using torneTo.Web.Common.CustomColumnSettings;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Interfaces.SimpleSearch;
-using torneTo.Web.Common.UserSignOff.UserSignOffSettings.SignOffDocumentTemplate;
 using torneTo.Web.Persistence;
 using System.Data;
 
@@ -536,7 +533,7 @@ namespace torneTo.BAL.Repositories
                     OperationResult operationResult = this.mPersistenceServer.ServerElements.GetWorkItemLinkInfo(queryStringToFetchWiidsOfTargetForAllLinks);
 
                     List<int> workItemIds = new List<int>();
-                    if (operationResult.OperationStatus == OperationStatusTypes.OK)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         List<IServerElementLinkDetail> serverElementLinkDetailsList = operationResult.Tag as List<IServerElementLinkDetail>;
                         if (serverElementLinkDetailsList != null && serverElementLinkDetailsList.Count > 0)

@@ -1,12 +1,9 @@
-using torneTo.BAL.AppUtility;
 using torneTo.BAL.Models;
 using torneTo.BAL.Models.SmartDocs;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.WordImport;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using System;

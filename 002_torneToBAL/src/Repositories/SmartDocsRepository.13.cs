@@ -8,7 +8,6 @@ using torneTo.Web.Common;
 using System.Web;
 using System.Xml;
 using Newtonsoft.Json;
-using torneTo.BAL.Repositories.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.BAL.Models.SmartDocs;

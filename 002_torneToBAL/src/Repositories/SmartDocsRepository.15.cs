@@ -1,15 +1,7 @@
 using HtmlAgilityPack;
 using torneTo.Web.Common;
-using torneTo.Web.Common.CurationEntity;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.WebService;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.Mongo;
-using torneTo.Web.Persistence.Mongo.Palisade;
-using torneTo.Web.Persistence.Mongo.SmartDocs;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.WordImport;
-using torneTo.Web.WordImport.DocFormat;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

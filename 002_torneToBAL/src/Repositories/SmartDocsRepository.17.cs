@@ -6,8 +6,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.SmartForms;
-using torneTo.Web.Common.XML;
 using torneTo.Web.Persistence;
 using Newtonsoft.Json;
 

@@ -1,14 +1,8 @@
 using HtmlAgilityPack;
-using torneTo.BAL.Mappers;
-using torneTo.BAL.Utilities;
-using torneTo.BAL.Utilities.Roundtrip;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Mappings.WordRequirements;
-using torneTo.Web.WordImport;
-using Microsoft.VisualStudio.Services.WebApi;
 using MongoDB.Bson;
 using System;
 using System.Collections;
@@ -281,7 +275,7 @@ namespace torneTo.BAL.Repositories
 
                         // A failure here does not stop the copy. Failed items are retried, or the
                         // retry throws.
-                        if (workItemSaveResult.Any(op=>op.OperationStatus == OperationStatusTypes.Failure))
+                        if (workItemSaveResult.Any(op=>op.OperationStatus == OperationStatusTypes.Failed))
                         {
                             SetMandatoryFieldsAndSave(workItemSaveResult, serverElements, workItemsCreated, isChangeProject, copyFileParams);
                         }
@@ -460,7 +454,7 @@ namespace torneTo.BAL.Repositories
         private void SetMandatoryFieldsAndSave(OperationResult[] operationResults, List<IServerElement> serverElements, List<IServerElementBase> elementBases, bool isChangeProject = false, CopyFileParams copyFileParams = null)
         {
             DebugLogger.LogStart("SmartDocsRepository", "SetMandatoryFieldsAndSave");
-            var failedWorkItems = operationResults.ToList().FindAll(op => op.OperationStatus == OperationStatusTypes.Failure);
+            var failedWorkItems = operationResults.ToList().FindAll(op => op.OperationStatus == OperationStatusTypes.Failed);
             if (failedWorkItems.Count > 0)
             {
                 DebugLogger.LogInfo("Failed Work Items Count : " + failedWorkItems.Count);
@@ -477,7 +471,7 @@ namespace torneTo.BAL.Repositories
                         // condition that marks skipped duplicates.
                         if (failedElement != null && !String.IsNullOrEmpty(failedElement.Title))
                         {
-                            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+                            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
                             if (copyFileParams != null && !String.IsNullOrEmpty(copyFileParams.AreaPath))
                             {
                                 DebugLogger.LogInfo("Area Path set on workitem Id " + failedElement.Id + "and it Area Path is = " + copyFileParams.AreaPath);
@@ -511,7 +505,7 @@ namespace torneTo.BAL.Repositories
                                         serverElements[index] = wiToSave;
                                         elementBases[index] = wiToSave;
                                     }
-                                    else if (operationResult.OperationStatus == OperationStatusTypes.Failure)
+                                    else if (operationResult.OperationStatus == OperationStatusTypes.Failed)
                                     {
                                         if (operationResult.ExceptionObject != null && !String.IsNullOrEmpty(operationResult.ExceptionObject.Message))
                                         {
@@ -528,7 +522,7 @@ namespace torneTo.BAL.Repositories
                                                 }
                                                 else
                                                 {
-                                                    OperationResult opResult = new OperationResult(OperationStatusTypes.Failure, "Failed to save workitem.");
+                                                    OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to save workitem.");
                                                     throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = message }, HttpStatusCode.InternalServerError);
                                                 }
                                             }
@@ -536,7 +530,7 @@ namespace torneTo.BAL.Repositories
                                     }
                                     else if (operationResult.OperationStatus == OperationStatusTypes.NotFound)
                                     {
-                                        OperationResult opResult = new OperationResult(OperationStatusTypes.Failure, "Failed to save workitem.");
+                                        OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to save workitem.");
                                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = "Failed To Create Work Items" }, HttpStatusCode.InternalServerError);
                                     }
                                 }

@@ -369,7 +369,7 @@ namespace torneTo.BAL.Repositories
                             operationResults = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).ServerElements.BatchSave(targetServerElemensList, false);
                         }
 
-                        bool toCheck = operationResults.Any(op => op.OperationStatus == OperationStatusTypes.Error);                                                                        
+                        bool toCheck = operationResults.Any(op => op.OperationStatus == OperationStatusTypes.Failed);                                                                        
                         DebugLogger.LogInfo("Is any work item failed to saved " + toCheck.ToString());
                         if (toCheck)
                         {

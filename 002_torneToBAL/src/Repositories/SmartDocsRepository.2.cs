@@ -9,25 +9,15 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using HtmlAgilityPack;
 using Integration.Mongo;
-using torneTo.BAL.Repositories.MondoDBRepository;
 using torneTo.Web.Common;
-using torneTo.Web.Common.CommonTypes;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.ManualTest;
-using torneTo.Web.MSOffice;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.Redis;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.Persistence.TfsImplementation.Mongo;
-using torneTo.Web.WordImport;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using SFUtility;
 using static torneTo.Web.Common.CommonEnums;
 using static torneTo.Web.Common.SmartDocsFieldHelper;
 using File = System.IO.File;
-using MongoDbRefreshCountBAL = torneTo.Web.Persistence.MondoDBRepository.MongoDbRefreshCount;
-using MongoDbRefreshCountObj = torneTo.Web.Common.MongoDbRefreshCount;
 
 namespace torneTo.BAL.Repositories
 {

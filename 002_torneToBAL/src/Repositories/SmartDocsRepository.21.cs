@@ -31,7 +31,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult CreateNewSmartDocsDocument(DocumentDetailsRestApi documentDetails, string wiType = null)
         {
             DebugLogger.LogStart(nameof(SmartDocsRepository), nameof(CreateNewSmartDocsDocument));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 #region code to create nested folders and check if file already exist
@@ -131,7 +131,7 @@ namespace torneTo.BAL.Repositories
                 // A Successful result from ValidateDuplicateWorkItems means duplicates were found.
                 // The request is then rejected, and the validator's message and tag become the
                 // fault details.
-                if (validateDuplicateResult.OperationStatus == OperationStatusTypes.Successful)
+                if (validateDuplicateResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     throw new WebFaultException<ExceptionDetails>(
                     new ExceptionDetails
@@ -208,7 +208,7 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart(nameof(SmartDocsRepository), nameof(UpdateSmartDocsDocument));
             bool isTemplateRuleEnable = true;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error, "Unable to update provided file. See error log for more detail.");
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, "Unable to update provided file. See error log for more detail.");
             string fileServerPath = string.Empty;
             // The root folder is special-cased so the path starts with a single slash and not
             // "//".
@@ -240,7 +240,7 @@ namespace torneTo.BAL.Repositories
                 // Passing the stored root id lets the duplicate check take the existing root into
                 // account.
                 var validateDuplicateResult = ValidateDuplicateWorkItems(documentDetails.WorkItemDetails, rootMetaInfo.Id);
-                if (validateDuplicateResult.OperationStatus == OperationStatusTypes.Successful)
+                if (validateDuplicateResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     throw new WebFaultException<ExceptionDetails>(
                     new ExceptionDetails
@@ -313,7 +313,7 @@ namespace torneTo.BAL.Repositories
                                                 {
                                                     foreach (string childLink in currentTemplateLinkInfo.childLinks)
                                                     {
-                                                        if (AddLinkedWorkItem(rootKey.Key, childKey.Key, childLink).OperationStatus == OperationStatusTypes.Successful)
+                                                        if (AddLinkedWorkItem(rootKey.Key, childKey.Key, childLink).OperationStatus == OperationStatusTypes.Success)
                                                         {
                                                             isLinkCreated = true;
                                                             break;
@@ -334,7 +334,7 @@ namespace torneTo.BAL.Repositories
                                                         foreach (string link in alternativeLinks)
                                                         {
                                                             var result = AddLinkedWorkItem(rootKey.Key, childKey.Key, link);
-                                                            if (result.OperationStatus == OperationStatusTypes.Successful)
+                                                            if (result.OperationStatus == OperationStatusTypes.Success)
                                                             {
                                                                 isLinkCreated = true;
                                                                 break;
@@ -367,7 +367,7 @@ namespace torneTo.BAL.Repositories
                             // cleared on load.
                             smartDocsFile.SmartDocsMetaInfo.Children = rootMetaInfo.Children;
                             this.CheckInSmartDocsFile(smartDocsFile, fileServerPath, false);
-                            operationResult = new OperationResult(OperationStatusTypes.Successful, fileServerPath);
+                            operationResult = new OperationResult(OperationStatusTypes.Success, fileServerPath);
                         }
                         catch (Exception exception)
                         {
@@ -409,7 +409,7 @@ namespace torneTo.BAL.Repositories
             }
             else
             {
-                operationResult = new OperationResult(OperationStatusTypes.Error, "Unable to find Smart Doc file: " + fileServerPath);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, "Unable to find Smart Doc file: " + fileServerPath);
             }
             DebugLogger.LogEnd(nameof(SmartDocsRepository), nameof(UpdateSmartDocsDocument));
             return operationResult;
@@ -417,7 +417,7 @@ namespace torneTo.BAL.Repositories
 
         private OperationResult DocumentGenerationCore(DocumentDetailsRestApi documentDetails, IServerElementBase[] serverElementBases, SmartDocsTemplate smartDocsTemplate, string wiType = null)
         {
-            OperationResult updateResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult updateResult = new OperationResult(OperationStatusTypes.Failed);
             // DocumentGeneration throws on template or root problems, so a null result here only
             // means no root was built.
             SmartDocsMetaInfo rootSmartElement = DocumentGeneration(serverElementBases, documentDetails, smartDocsTemplate, wiType);
@@ -437,11 +437,11 @@ namespace torneTo.BAL.Repositories
                             // path and the new root id. For example, a file at "/Docs/A" and root
                             // 42 give "/Docs/A and rootWorkitem: 42".
                             string metaData = string.Format("{0} and rootWorkitem: {1}", scFileItem.RelServerPath, rootSmartElement.Id);
-                            updateResult = new OperationResult(OperationStatusTypes.Successful, metaData);
+                            updateResult = new OperationResult(OperationStatusTypes.Success, metaData);
                         }
                         else
                         {
-                            updateResult = new OperationResult(OperationStatusTypes.Successful, scFileItem.RelServerPath);
+                            updateResult = new OperationResult(OperationStatusTypes.Success, scFileItem.RelServerPath);
                         }
                     }
                 }
@@ -483,11 +483,11 @@ namespace torneTo.BAL.Repositories
                         },
                         HttpStatusCode.InternalServerError);
                     }
-                    OperationResult result = new OperationResult(OperationStatusTypes.Error);
+                    OperationResult result = new OperationResult(OperationStatusTypes.Failed);
                     // The new root is created on the server before any validation of the other
                     // work items runs. It is saved with the document name as its title.
                     result = mPersistenceServer.ServerElements.Create(rootTypeOfWorkItem);
-                    if (result.OperationStatus == OperationStatusTypes.Successful)
+                    if (result.OperationStatus == OperationStatusTypes.Success)
                     {
                         rootSmartElementServer = result.Tag as IServerElement;
                         if (rootSmartElementServer != null)
@@ -650,7 +650,7 @@ namespace torneTo.BAL.Repositories
                                                 {
                                                     foreach (string childLink in currentTemplateLinkInfo.childLinks)
                                                     {
-                                                        if (AddLinkedWorkItem(rootKey.Key, childKey.Key, childLink).OperationStatus == OperationStatusTypes.Successful)
+                                                        if (AddLinkedWorkItem(rootKey.Key, childKey.Key, childLink).OperationStatus == OperationStatusTypes.Success)
                                                         {
                                                             isLinkCreated = true;
                                                             break;
@@ -669,7 +669,7 @@ namespace torneTo.BAL.Repositories
                                                         foreach (string link in alternativeLinks)
                                                         {
                                                             var result = AddLinkedWorkItem(rootKey.Key, childKey.Key, link);
-                                                            if (result.OperationStatus == OperationStatusTypes.Successful)
+                                                            if (result.OperationStatus == OperationStatusTypes.Success)
                                                             {
                                                                 isLinkCreated = true;
                                                                 break;

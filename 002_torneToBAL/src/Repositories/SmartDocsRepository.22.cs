@@ -7,7 +7,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
 
 namespace torneTo.BAL.Repositories
 {
@@ -455,14 +454,14 @@ namespace torneTo.BAL.Repositories
                                             where g.Count() > 1
                                             select g.Key).FirstOrDefault();
                     enumStatusCode = WAStatusCode.SmartDocs_Dup_Link;
-                    operationResult = new OperationResult(OperationStatusTypes.Error, enumStatusCode);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, enumStatusCode);
                     strMessage = CONST_DUPLICATE_WI_SIBLING_MSG.Replace("@workitemId", "'" + whatIsDupliacate.ToString() + "'");
 
                 }
                 else // isParentAvailableInExcelLinks means parent id is avaibalbe in children. Like cyclic dependency.
                 {
                     enumStatusCode = WAStatusCode.SmartDocs_Parent_As_Child; ;
-                    operationResult = new OperationResult(OperationStatusTypes.Error, enumStatusCode);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, enumStatusCode);
                     strMessage = CONST_DUPLICATE_WI_ITSELF_MSG.Replace("@workitemId", "'" + parentId.ToString() + "'");
                 }
 
@@ -480,7 +479,7 @@ namespace torneTo.BAL.Repositories
                     // Recursion stops at the first error, and that result is returned. Otherwise
                     // the result of the last nested check, or the initial Success, is returned.
                     operationResult = ValidateDuplicateWorkItems(workItemRestApi.Links, workItemRestApi.Id);
-                    if (operationResult.OperationStatus == OperationStatusTypes.Error)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Failed)
                         break;
                 }
             }

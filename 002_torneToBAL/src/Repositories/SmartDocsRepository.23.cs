@@ -226,7 +226,7 @@ namespace torneTo.BAL.Repositories
 							}
 							// Success means no result reports Failure. An empty result list
 							// therefore also counts as success.
-							flag = !mPersistenceServer.ServerElements.BatchSave(list2, false).Any((OperationResult op) => op.OperationStatus == OperationStatusTypes.Failure);
+							flag = !mPersistenceServer.ServerElements.BatchSave(list2, false).Any((OperationResult op) => op.OperationStatus == OperationStatusTypes.Failed);
 						}
 					}
 				}
@@ -251,7 +251,7 @@ namespace torneTo.BAL.Repositories
 
 		public OperationResult AddIndexableMongoMeta(Guid collectionId, string collectionName, Guid projectId, string projectName, Guid teamId, string teamName, Guid fileId, Stream content)
 		{
-			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure, null);
+			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, null);
 			SmartDocsFile smartDocsFile = null;
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
@@ -282,7 +282,7 @@ namespace torneTo.BAL.Repositories
 
 		public OperationResult UpdateIndexableMongoMeta(Guid projectId, Guid fileId, Stream content)
 		{
-			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure, null);
+			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, null);
 			SmartDocsFile smartDocsFile = null;
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
@@ -297,14 +297,14 @@ namespace torneTo.BAL.Repositories
 
 		public OperationResult DeleteIndexableMongoMeta(Guid projectId, List<Guid> fileIds, bool isSoftDelete)
 		{
-			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure, null);
+			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, null);
 			return MongoMetaModelHelper.DeleteMongoMetaModel<SmartDocsFile>(MongoCollectionName, projectId, fileIds, isSoftDelete);
 		}
 
 		public OperationResult SearchIndexableMongoMeta(SearchClause searchClause, Guid collectionId = default(Guid))
 		{
 			DebugLogger.LogStart("SmartDocsRepository", "SearchIndexableMongoMeta");
-			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
 			ArtifactsInfoCollection artifactsInfoCollection = new ArtifactsInfoCollection();
 			List<ISearchPart> list = null;
 			List<MetaFile<SmartDocsFile>> list2 = null;

@@ -7,7 +7,6 @@ using System.Text.Json.Nodes;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Model;
 using torneTo.Web.Persistence;
 
 using MongoDB.Bson;

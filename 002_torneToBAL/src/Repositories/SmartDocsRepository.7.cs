@@ -7,7 +7,6 @@ using System.Web;
 using System.Net;
 using System.Threading.Tasks;
 using System.IO;
-using torneTo.BAL.ExtensionMethods;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
 using Aspose.Words;
@@ -153,7 +152,7 @@ namespace torneTo.BAL.Repositories
 
                         OperationResult saveWorkItemResult = newWorkitem.Save();
 
-                        if (saveWorkItemResult.OperationStatus == OperationStatusTypes.Failure)
+                        if (saveWorkItemResult.OperationStatus == OperationStatusTypes.Failed)
                         {
                             if (saveWorkItemResult.Tag != null)
                             {
@@ -174,7 +173,7 @@ namespace torneTo.BAL.Repositories
                                         }
                                         saveWorkItemResult = newWorkitem.Save();
                                         DebugLogger.LogInfo("Default Area Path set : " + sourceAreaPath);
-                                        if (saveWorkItemResult.OperationStatus == OperationStatusTypes.Failure)
+                                        if (saveWorkItemResult.OperationStatus == OperationStatusTypes.Failed)
                                         {
                                             throw new WebFaultException<ExceptionDetails>(new ExceptionDetails
                                             {
@@ -256,7 +255,7 @@ namespace torneTo.BAL.Repositories
                         // An Error status, as distinct from Failure, is raised as status 218 only
                         // when an exception message is available. Otherwise execution continues
                         // and records the item Id.
-                        if (saveWorkItemResult.OperationStatus == OperationStatusTypes.Error)
+                        if (saveWorkItemResult.OperationStatus == OperationStatusTypes.Failed)
                         {
                             DebugLogger.LogInfo("*** Work Item save operation failed.");
                             if (saveWorkItemResult.ExceptionObject != null && saveWorkItemResult.ExceptionObject.Message != null)
@@ -283,7 +282,7 @@ namespace torneTo.BAL.Repositories
                         smartDocsSection.Id = wiId;
                     }
                 }
-                else if (createNewWorkItemResult.OperationStatus == OperationStatusTypes.Error)
+                else if (createNewWorkItemResult.OperationStatus == OperationStatusTypes.Failed)
                 {
                     if (createNewWorkItemResult.ExceptionObject != null && !string.IsNullOrEmpty(createNewWorkItemResult.ExceptionObject.Message))
                     {
@@ -391,7 +390,7 @@ namespace torneTo.BAL.Repositories
         private OperationResult AddExistingLinkInWorkItems(IServerElement serverElement, IServerElement createdServerElement)
         {
             DebugLogger.LogStart("SmartDocsRepository", "AddExistingLinkInWorkItems");
-            OperationResult opResut = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opResut = new OperationResult(OperationStatusTypes.Failed);
             string workItemLinkName = string.Empty;
             try
             {
@@ -425,7 +424,7 @@ namespace torneTo.BAL.Repositories
 
                                 // If a child link is rejected, a related link to the same target
                                 // is tried instead, so the item still ends up connected.
-                                if (opResut.OperationStatus == OperationStatusTypes.Error
+                                if (opResut.OperationStatus == OperationStatusTypes.Failed
                                     && string.Compare(workItemLinkName, CONST_CHILD_WI_LINK_TYPE, StringComparison.InvariantCulture) == 0)
                                 {
                                     opResut = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, CONST_RELATED_WI_LINK_TYPE);
@@ -472,7 +471,7 @@ namespace torneTo.BAL.Repositories
                             foreach (IServerElementHyperLink hyperlink in hyperlinks)
                             {
                                 OperationResult opr = createdServerElement.Links.AddHyperlinkLinkInWorkItem(createdServerElement.Id, hyperlink.Location, hyperlink.Comment);
-                                if (opr.OperationStatus == OperationStatusTypes.Error)
+                                if (opr.OperationStatus == OperationStatusTypes.Failed)
                                 {
                                     DebugLogger.LogInfo("Unable to add Hyper link " + hyperlink.Location);
                                 }
@@ -567,7 +566,7 @@ namespace torneTo.BAL.Repositories
         private OperationResult DownloadFileFromTfsServer(Uri fileUri, string downloadPath, bool isChangeProject)
         {
             DebugLogger.LogStart("SmartDocsRepository", "DownloadFileFromTfsServer");
-            OperationResult opr = new OperationResult(OperationStatusTypes.Error);
+            OperationResult opr = new OperationResult(OperationStatusTypes.Failed);
 
             //Checkout - File Issue fix: While checking out serverelement bases object, downloading file from new tfs server obj
             if (isChangeProject)

@@ -1,14 +1,9 @@
 #region NameSpaces
 
 using torneTo.Web.Common;
-using torneTo.Web.Common.DataTypes;
-using torneTo.Web.Common.DAO;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.DataTypes.Interfaces;
-using torneTo.Web.Persistence.DataTypes.TFS;
-using torneTo.Web.WordImport;
 using SFUtility;
 using System;
 using System.Collections.Generic;
@@ -19,13 +14,7 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Xml;
 using System.Text.RegularExpressions;
-using torneTo.Web.Common.Caching;
-using torneTo.Web.Persistence.IntegrationMongo.Models;
-using torneTo.Web.Common.DataTypes.TestRunner;
-using torneTo.Utilities;
 using System.Xml.Serialization;
-using WorkItemImportExport;
-using torneTo.Web.Persistence.TfsImplementation.TFS;
 using System.Collections;
 using HtmlAgilityPack;
 #endregion

@@ -11,13 +11,10 @@ namespace torneTo.BAL.Repositories
     using Aspose.Words.Tables;
     using static torneTo.Web.Common.ExenstionMethods;
     using Newtonsoft.Json;
-    using torneTo.Web.Persistence.TfsImplementation;
     using System.IO;
     using static torneTo.BAL.SmartDocumentConstant;
     using torneTo.Web.Common.Interfaces.Mongo;
     using Newtonsoft.Json.Linq;
-    using PersistenceMetaDataGroup = torneTo.Web.Common.PersistenceMetaDataGroup;
-    using torneTo.Web.Common.Utility.Diff_Match_Patch;
 
     public partial class SmartDocsRepository : IDisposable, ISaveAsTemplateComponent, IVersionManagement, ICopyFile, IRollback, IIndexableMongoMeta
     {

@@ -4,7 +4,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation.Cubes;
 using Integration.Mongo;
 using MongoDB.Bson;
 using Newtonsoft.Json;
@@ -20,8 +19,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Hosting;
-using static torneTo.Web.Common.SmartGuiClasses;
-using static torneTo.Web.Common.SmartReportGuiClasses;
 
 namespace torneTo.BAL.Repositories
 {
@@ -569,7 +566,7 @@ namespace torneTo.BAL.Repositories
                             var saveResult = tempwi.Save(true);
                             // OK is returned only on a successful save. Every other outcome,
                             // including a swallowed exception, falls through to OperationFailed.
-                            if (saveResult.OperationStatus == OperationStatusTypes.success)
+                            if (saveResult.OperationStatus == OperationStatusTypes.Success)
                             {
                                 return WAStatusCode.OK;
                             }

@@ -9,7 +9,6 @@ using System.Text;
 using torneTo.Web.Persistence;
 using System.IO;
 using System.Globalization;
-using torneTo.Web.Common.Converters;
 using Aspose.Words.Drawing.Charts;
 using SFUtility;
 using System.Web;

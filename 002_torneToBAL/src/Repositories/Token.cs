@@ -1,6 +1,5 @@
 using torneTo.BAL.Repositories;
 using HtmlAgilityPack;
-using torneTo.BAL.Common;
 using torneTo.Web.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,26 +1,12 @@
-using torneTo.BAL.Exceptions;
 using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Constants;
-using torneTo.Web.Common.Entities.Mongo.VariantInfo;
-using torneTo.Web.Common.Entities.Repository;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Entities.RevisionLink.Results;
-using torneTo.Web.Common.Helpers;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Redirects;
-using torneTo.Web.Common.Request;
-using torneTo.Web.Common.Utility;
-using torneTo.Web.Config;
 using torneTo.Web.Persistence;
-using Microsoft.VisualStudio.Services.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SharpToken;
-using Smartdocs.GenAI.Common.Entities;
-using Smartdocs.GenAI.Common.Request;
-using Smartdocs.GenAI.Common.Utility;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,10 +17,6 @@ using System.ServiceModel.Security;
 using System.Xml;
 using Integration.Mongo.RevisionLink;
 using static System.Net.Mime.MediaTypeNames;
-using torneTo.Web.Common.Entities.Repository.RepositorySettings;
-using torneTo.Web.Common.Mappers;
-using torneTo.Web.Common.Entities.RevisionLink.Comments;
-using torneTo.Web.Common.Modals;
 using System.CodeDom.Compiler;
 
 namespace torneTo.BAL.Repositories

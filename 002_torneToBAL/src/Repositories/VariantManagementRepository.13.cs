@@ -1,27 +1,17 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.DTO;
-using torneTo.Web.Common.Entities.Dispo_Management;
-using torneTo.Web.Common.Entities.Project_Schedular;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Entities.System_Operation;
 using torneTo.Web.Common.Entities.Variant_Management;
-using torneTo.Web.Common.Enums;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 using torneTo.BAL.Models.VariantManagement;
-using Integration.Mongo.ProjectSchedular;
 using Integration.Mongo.RevisionLink;
-using Integration.Mongo.System_Operation;
 using Integration.Mongo.Variant_Management;
-using Microsoft.TeamFoundation.Framework.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
-using TFService;
 using static System.Net.Mime.MediaTypeNames;
 using Newtonsoft.Json;
 

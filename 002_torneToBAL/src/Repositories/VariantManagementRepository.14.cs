@@ -2,25 +2,17 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Persistence;
-using torneTo.Web.Common.Enumerations;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using torneTo.RevisionManagementLink.Package;
-using torneTo.Web.Common.Utility;
-using torneTo.Shared.Entities;
-using torneTo.Web.Common.CustomExceptions;
 using System.Security.Cryptography;
 #region RevisionManagement added
-using torneTo.Shared.Entities.RevisionLink;
-using torneTo.Mongo.Access;
 using torneTo.Web.Common.Entities.RevisionLink;
 using System.Runtime.Remoting.Contexts;
 using System.Runtime.Remoting.Messaging;
 using System.Web;
-using torneTo.Web.Common.Utility.BaseEntities;
 using System.Runtime.ExceptionServices;
 using static torneTo.BAL.Constants.Constants;
 #endregion RevisionManagement added

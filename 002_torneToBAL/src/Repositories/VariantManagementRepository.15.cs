@@ -1,19 +1,11 @@
-using torneTo.BAL.Models.ChronologyHistory;
 using torneTo.BAL.Models.VariantManagement;
-using torneTo.Integration.Mongo;
-using torneTo.Integration.Mongo.Common;
 using torneTo.Web.Common;
-using torneTo.Web.Common.ContentModel;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Entities.TraceabilityMatrix;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Integration.TFS2017;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.QueryModels;
-using torneTo.Web.Persistence.TfsImplementation.TfsModels.TfsWorkItem;
 using Integration.Mongo.Variant_Management;
 using MongoDB.Bson;
 using Newtonsoft.Json;
@@ -102,7 +94,7 @@ namespace torneTo.BAL.Repositories
                 List<IServerElementBase> lstServerElements = new List<IServerElementBase>();
                 foreach (OperationResult result in opRes)
                 {
-                    if (result.OperationStatus == OperationStatusTypes.success)
+                    if (result.OperationStatus == OperationStatusTypes.Success)
                     {
                         if (result.Tag is IServerElementBase)
                         {
@@ -137,7 +129,7 @@ namespace torneTo.BAL.Repositories
                         if (secondaryPersistenceServer == null)
                         {
                             OperationResult copyWithoutLinkResult = sourceServerElement.CopyWithoutLinks();
-                            if (copyWithoutLinkResult.OperationStatus == OperationStatusTypes.success)
+                            if (copyWithoutLinkResult.OperationStatus == OperationStatusTypes.Success)
                             {
                                 IServerElement copyServerElement = copyWithoutLinkResult.Tag as IServerElement;    //Temp Clone Element with Fields 
                                 CopyFieldsToSameProject(copyServerElement, ref targetServerElement, createVariantInfo);
@@ -168,7 +160,7 @@ namespace torneTo.BAL.Repositories
                         createVariantInfos.VariantInfoCollection.Remove(createVariantInfos.VariantInfoCollection.Where(s => s.WorkItemId == createVariantInfo.WorkItemId).Single());
                     }
 
-                    bool saveResult1 = mPersistenceServer.ServerElements.BatchSave(lstTargetElements, true).Any(op => op.OperationStatus == OperationStatusTypes.failed);
+                    bool saveResult1 = mPersistenceServer.ServerElements.BatchSave(lstTargetElements, true).Any(op => op.OperationStatus == OperationStatusTypes.Failed);
                     if (saveResult1)
                     {
                         string strDetails = CONST_REQUIRED_FIELDS_ERR_MSG;
@@ -185,7 +177,7 @@ namespace torneTo.BAL.Repositories
                     {
                         //Fetch already existing mongo info for Variant Group use
                         OperationResult opResultAlreadyExist = mVariantMongoController.GetVariantInfo(item.Value.Item2.Id, Variant_Management.Variant.COLLECTION_NAME);
-                        if (opResultAlreadyExist.OperationStatus == OperationStatusTypes.success)
+                        if (opResultAlreadyExist.OperationStatus == OperationStatusTypes.Success)
                         {
                             VariantCollection collab = (VariantCollection)opResultAlreadyExist.Tag;
                             if (collab.SourceVariantCollection.Count > 0)
@@ -240,14 +232,14 @@ namespace torneTo.BAL.Repositories
                     }
 
                     // Save work item again to create Variant hyperlinks
-                    bool saveResult = mPersistenceServer.ServerElements.BatchSave(lstTargetElements, true).Any(op => op.OperationStatus == OperationStatusTypes.failed);
+                    bool saveResult = mPersistenceServer.ServerElements.BatchSave(lstTargetElements, true).Any(op => op.OperationStatus == OperationStatusTypes.Failed);
                     if (saveResult)
                     {
                         DebugLogger.LogWarn(CONST_WI_LINK_CREATION_ERR_MSG);
                     }
 
                     OperationResult mongoAddOperationResult = mVariantMongoController.AddVariantInfo(lstCreatedVariantInfo, Variant_Management.Variant.COLLECTION_NAME);
-                    if (mongoAddOperationResult.OperationStatus == OperationStatusTypes.success)
+                    if (mongoAddOperationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         variantCollection.TargetVariantCollection = lstCreatedVariantInfo;
                     }
@@ -282,7 +274,7 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart("VariantManagementRepository", "GetVariantCore");
             VariantCollection variantCollection = new VariantCollection();
-            OperationResult opResult = new OperationResult(OperationStatusTypes.failed, null);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, null);
 
 
             try
@@ -290,7 +282,7 @@ namespace torneTo.BAL.Repositories
                 opResult = mVariantMongoController.GetVariantInfo(sourceWorkItemId, Variant_Management.Variant.COLLECTION_NAME);
 
 
-                if (opResult != null && opResult.OperationStatus == OperationStatusTypes.success)
+                if (opResult != null && opResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     variantCollection = opResult.Tag as VariantCollection;
 
@@ -342,7 +334,7 @@ namespace torneTo.BAL.Repositories
         private OperationResult DeleteVariantCore(int variantWorkItemId, VariantFetchLevel variantFetchLevel)
         {
             DebugLogger.LogStart("VariantManagementRepository", "DeleteVariantCore");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.failed, null);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, null);
 
 
             try
@@ -350,7 +342,7 @@ namespace torneTo.BAL.Repositories
                 if (variantWorkItemId > 0)
                 {
                     OperationResult opgetvariantCollection = mVariantMongoController.GetVariantInfo(variantWorkItemId, Variant_Management.Variant.COLLECTION_NAME);
-                    if (opgetvariantCollection != null || opgetvariantCollection.OperationStatus == OperationStatusTypes.success)
+                    if (opgetvariantCollection != null || opgetvariantCollection.OperationStatus == OperationStatusTypes.Success)
                     {
                         VariantCollection variantCollection = opgetvariantCollection.Tag as VariantCollection;
                         if (variantCollection != null && variantCollection.SourceVariantCollection.Count > 0)
@@ -362,7 +354,7 @@ namespace torneTo.BAL.Repositories
                 }
 
                 operationResult = mVariantMongoController.DeleteVariants(variantWorkItemId, variantFetchLevel, Variant_Management.Variant.COLLECTION_NAME);
-                if (operationResult == null || operationResult.OperationStatus != OperationStatusTypes.success)
+                if (operationResult == null || operationResult.OperationStatus != OperationStatusTypes.Success)
                 {
                     string strDetails = operationResult.Message;
                     WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
@@ -392,7 +384,7 @@ namespace torneTo.BAL.Repositories
             try
             {
                 OperationResult opResultAlreadyExist = mVariantMongoController.GetVariantInfo(workItemId, Variant_Management.Variant.COLLECTION_NAME);
-                if (opResultAlreadyExist == null || opResultAlreadyExist.OperationStatus != OperationStatusTypes.success)
+                if (opResultAlreadyExist == null || opResultAlreadyExist.OperationStatus != OperationStatusTypes.Success)
                 {
                     string strDetails = opResultAlreadyExist.Message;
                     WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(

@@ -5,7 +5,6 @@ using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 using Integration.Mongo.RevisionLink;
 using Integration.Mongo.Variant_Management;

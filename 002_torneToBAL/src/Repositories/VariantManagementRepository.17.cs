@@ -1,16 +1,9 @@
 using HtmlAgilityPack;
 using torneTo.BAL.Models.VariantManagement;
-using torneTo.BAL.RestClient;
-using torneTo.BAL.TfsClientOperations;
-using torneTo.BAL.WordImportLogic;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Aspose.Service;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.MessageLog;
-using torneTo.Web.Common.MindTouch.WordExportDataService;
 using torneTo.Web.Persistence;
-using torneTo.Web.WordImport;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -31,7 +24,6 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using RestClientUtility = torneTo.BAL.RestClient.RestClientUtility;
 namespace torneTo.BAL.Repositories
 {
     public partial class VariantManagementRepository : IContentModel, ISaveAsTemplateComponent, IVersionManagement, IRollback, IIndexableMongoMeta, ISyncToSourceControl

@@ -5,7 +5,6 @@ using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence.Implementation.Mongo;
-using torneTo.Web.Persistence.RevisionLink;
 using MongoDB.Bson;
 using System;
 using System.Collections.Generic;
@@ -96,7 +95,7 @@ namespace torneTo.BAL.Repositories {
         /// </summary>
         public OperationResult SearchIndexableMongoMeta(SearchClause searchClause, Guid collectionId = default) {
             DebugLogger.LogStart();
-            OperationResult mgOperationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult mgOperationResult = new OperationResult(OperationStatusTypes.Failed);
             try {
                 List<ISearchPart> searchClauseRevVersionPackageFile = null;
                 List<RevVersionPackageFile> packageFiles = null;
@@ -123,7 +122,7 @@ namespace torneTo.BAL.Repositories {
                         if (packageFiles?.Count > 0) {
                             mgOperationResult = new OperationResult(OperationStatusTypes.Success, packageFiles);
                         } else {
-                            mgOperationResult = new OperationResult(OperationStatusTypes.Error, "No package files found for SearchByRelServerPath.");
+                            mgOperationResult = new OperationResult(OperationStatusTypes.Failed, "No package files found for SearchByRelServerPath.");
                             DebugLogger.LogError("No package files found for SearchByRelServerPath.");
                         }
                         break;
@@ -169,15 +168,15 @@ namespace torneTo.BAL.Repositories {
                                 if (packageFiles?.Count > 0) {
                                     mgOperationResult = new OperationResult(OperationStatusTypes.Success, packageFiles);
                                 } else {
-                                    mgOperationResult = new OperationResult(OperationStatusTypes.Error, "No package files found for SearchByTemplateGuid.");
+                                    mgOperationResult = new OperationResult(OperationStatusTypes.Failed, "No package files found for SearchByTemplateGuid.");
                                     DebugLogger.LogError("No package files found for SearchByTemplateGuid.");
                                 }
                             } else {
-                                mgOperationResult = new OperationResult(OperationStatusTypes.Error, "No valid file content GUIDs found for SearchByTemplateGuid.");
+                                mgOperationResult = new OperationResult(OperationStatusTypes.Failed, "No valid file content GUIDs found for SearchByTemplateGuid.");
                                 DebugLogger.LogError("No valid file content GUIDs found for SearchByTemplateGuid.");
                             }
                         } else {
-                            mgOperationResult = new OperationResult(OperationStatusTypes.Error, "No template files found for SearchByTemplateGuid.");
+                            mgOperationResult = new OperationResult(OperationStatusTypes.Failed, "No template files found for SearchByTemplateGuid.");
                             DebugLogger.LogError("No template files found for SearchByTemplateGuid.");
                         }
                         break;
@@ -229,20 +228,20 @@ namespace torneTo.BAL.Repositories {
                                 } else {
                                     // Unlike the other criteria, failures here carry an empty
                                     // message, and the reason goes only to the log.
-                                    mgOperationResult = new OperationResult(OperationStatusTypes.Error, string.Empty);
+                                    mgOperationResult = new OperationResult(OperationStatusTypes.Failed, string.Empty);
                                     DebugLogger.LogError("No package files found for the given version ID.");
                                 }
                             } else {
-                                mgOperationResult = new OperationResult(OperationStatusTypes.Error, string.Empty);
+                                mgOperationResult = new OperationResult(OperationStatusTypes.Failed, string.Empty);
                                 DebugLogger.LogError("No valid file content GUIDs found for the given version ID.");
                             }
                         } else {
-                            mgOperationResult = new OperationResult(OperationStatusTypes.Error, string.Empty);
+                            mgOperationResult = new OperationResult(OperationStatusTypes.Failed, string.Empty);
                             DebugLogger.LogError("No file contents found for the given version ID.");
                         }
                         break;
                     default:
-                        mgOperationResult = new OperationResult(OperationStatusTypes.Error, "Unsupported search criteria.");
+                        mgOperationResult = new OperationResult(OperationStatusTypes.Failed, "Unsupported search criteria.");
                         DebugLogger.LogError($"Unsupported search criteria: {searchClause.Criteria}");
                         break;
                 }
@@ -250,7 +249,7 @@ namespace torneTo.BAL.Repositories {
                 DebugLogger.LogError(ex);
                 // Exceptions become an Error result with the exception attached, so callers see a
                 // failed search rather than an exception being thrown.
-                mgOperationResult = new OperationResult(OperationStatusTypes.Error, "An error occurred during search operation.", ex);
+                mgOperationResult = new OperationResult(OperationStatusTypes.Failed, "An error occurred during search operation.", ex);
             }
             
             DebugLogger.LogEnd();

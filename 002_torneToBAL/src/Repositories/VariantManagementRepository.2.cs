@@ -1,29 +1,9 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.Entities.AssemblyManagement;
-using torneTo.Web.Common.Entities.Article_QA;
-using torneTo.Web.Common.Entities.BranchMetaData;
-using torneTo.Web.Common.Entities.Documents;
-using torneTo.Web.Common.Entities.Editors;
-using torneTo.Web.Common.Entities.ExternalDocumentManagement;
-using torneTo.Web.Common.Entities.GalleryArtwork;
-using torneTo.Web.Common.Entities.GalleryPopup;
-using torneTo.Web.Common.Entities.GalleryTable;
-using torneTo.Web.Common.Entities.Localized_Editorial_Review;
-using torneTo.Web.Common.Entities.LWDITA.API;
-using torneTo.Web.Common.Entities.LWDITA.Interface;
-using torneTo.Web.Common.Entities.Media;
-using torneTo.Web.Common.Entities.Project;
-using torneTo.Web.Common.Entities.RelatedContents;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Entities.ShortDescription;
-using torneTo.Web.Common.Entities.Table;
 using torneTo.Web.Common.Entities.Variant_Management;
-using torneTo.Web.Common.Extensions;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.IWorkItem;
-using torneTo.Web.Common.Entities.Review_Feedback;
 using torneTo.Web.Persistence;
 using System;
 using System.Collections.Generic;
@@ -59,7 +39,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             // Elapsed time is written in minutes, as a fraction; for example, 30 seconds logs as
@@ -89,7 +69,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "GetLinkedPackages");
@@ -112,7 +92,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "RemoveLinkedPackageLink");
@@ -133,7 +113,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(string.Format("## Time to Create package link: {0} minutes", (DateTime.Now - startTime).TotalMinutes));
@@ -155,7 +135,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "GetSubPackages");
@@ -175,7 +155,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "RemoveSubPackageLink");
@@ -198,7 +178,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(string.Format("## Time to add version Id to source linked & sub packages: {0} minutes", (DateTime.Now - startTime).TotalMinutes));
@@ -219,7 +199,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "RemovePackageVariantLink");
@@ -303,7 +283,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "GetLinkedWorkItemsInPackage");
@@ -355,7 +335,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "RefreshPackageModel");
@@ -371,7 +351,7 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogStart("VariantManagementRepository", "CreateVariant");
             // Starts as Error, but every failure path throws, so a returned result is always the
             // Success one built below.
-            OperationResult result = new OperationResult(OperationStatusTypes.Error, null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 if (createVariantInfos == null)
@@ -401,7 +381,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult GetVariant(Int32 sourceWorkItemId)
         {
             DebugLogger.LogStart("VariantManagementRepository", "GetVariant");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error, null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 // Only negative ids are refused; zero reaches GetVariantCore.
@@ -433,7 +413,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult DeleteVariant(Int32 variantWorkItemId, VariantFetchLevel variantFetchLevel)
         {
             DebugLogger.LogStart("VariantManagementRepository", "DeleteVariant");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error, null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 // Zero and negative ids are rejected here, while GetVariant rejects only
@@ -467,7 +447,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult CreateExistingVariant(CreateExistingVariantInfo createVariantWithExistingInfo)
         {
             DebugLogger.LogStart("VariantManagementRepository", "CreateVariantWithExisting");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error, null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 if (createVariantWithExistingInfo == null)
@@ -507,7 +487,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult IsVariantExists(List<int> workItemIds,VariantFetchLevel variantFetchLevel)
         {
             DebugLogger.LogStart("VariantManagementRepository", "isVariantExists");
-            var result = new OperationResult(OperationStatusTypes.Error, null);
+            var result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 result = IsVariantExistsCore(workItemIds,variantFetchLevel);                
@@ -515,7 +495,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("VariantManagementRepository", "isVariantExists");
             return result;
@@ -528,7 +508,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult UpdateLinkComment(Int32 workItemId, string commentText, bool isLive)
         {
             DebugLogger.LogStart("VariantManagementRepository", "UpdateLinkComment");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error, null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 if (workItemId <= 0)
@@ -565,7 +545,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult CreateReuseVariant(SmartDocsSectionCollection smartDocsSections, CreateVariantInfoCollection createVariantInfo)
         {
             DebugLogger.LogStart("VariantManagementRepository", "CreateReuseVariant");
-            var result = new OperationResult(OperationStatusTypes.Error, null);
+            var result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 var variants = CreateReuseVariantCore(smartDocsSections, createVariantInfo);
@@ -575,7 +555,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogEnd("VariantManagementRepository", "CreateReuseVariant");
@@ -585,7 +565,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult GetWorkItemVariantGroups(List<int> workItemIds)
         {
             DebugLogger.LogStart("VariantManagementRepository", "GetWorkItemVariantGroups");
-            var result = new OperationResult(OperationStatusTypes.Error, null);
+            var result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 var variantGroups = GetWorkItemVariantGroupsCore(workItemIds);
@@ -594,7 +574,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("VariantManagementRepository", "GetWorkItemVariantGroups");
             return result;
@@ -608,7 +588,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult GetWorkItemVariantsOfSameGroup(int workItemId)
         {
             DebugLogger.LogStart("VariantManagementRepository", "GetWorkItemVariantsOfSameGroup");
-            var result = new OperationResult(OperationStatusTypes.Error, null);
+            var result = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 // GetWorkItemVariantGroupsCore is given a single id, so a non-empty result is
@@ -626,7 +606,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                result = new OperationResult(OperationStatusTypes.Error, null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("VariantManagementRepository", "GetWorkItemVariantsOfSameGroup");
             return result;
@@ -639,7 +619,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult BindReviewWithVersionPackageManagement(VersionMeta versionMeta, string relServerPath, int reviewId, string reviewTitle, bool reviewAssignedToMe, string componentName)
         {
             DebugLogger.LogStart("VariantManagementRepository", "BindReviewWithVersionPackageManagement");
-            OperationResult result = new OperationResult(OperationStatusTypes.Error);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
 
             try
             {

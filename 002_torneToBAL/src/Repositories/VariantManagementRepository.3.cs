@@ -1,18 +1,12 @@
 using HtmlAgilityPack;
 using torneTo.BAL;
-using torneTo.BAL.LoggerIntegration;
-using torneTo.BAL.Models.Settings;
 using torneTo.BAL.Repositories;
-using torneTo.BAL.Services.SubscriptionService;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.ResourceSupplyChain;
 using Integration.Mongo.RevisionLink;
-using Integration.Mongo.RevisionLink.Repositories.Implementations;
-using Integration.Mongo.RevisionLink.Repositories.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -28,7 +22,6 @@ using System.Web;
 using torneTo.BAL.Models.VariantManagement;
 using static torneTo.BAL.DamCommonUtility;
 using torneTo.Web.Persistence;
-using torneTo.Web.Common.Utilities;
 
 namespace torneTo.BAL.Repositories
 {

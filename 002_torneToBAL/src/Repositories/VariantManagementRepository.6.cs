@@ -1,19 +1,11 @@
 using HtmlAgilityPack;
 using torneTo.BAL.Models.VariantManagement;
-using torneTo.BAL.Services;
-using torneTo.BAL.Services.Common;
-using torneTo.Integration.Mongo;
-using torneTo.SFUtility;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Enums;
-using torneTo.Web.Common.Exceptions;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Models;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation.RevisionLink;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using Newtonsoft.Json;
@@ -23,7 +15,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Web;
 using System.Web.Configuration;
-using Tfs = torneTo.Web.Persistence.TfsImplementation;
 
 namespace torneTo.BAL.Repositories
 {

@@ -9,16 +9,10 @@ using Integration.Mongo.RevisionLink;
 
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.Entities.BoardPosting;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Utility;
-using torneTo.Web.Common.Constants;
 
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.ServerElementMigration;
-using torneTo.Web.WordImport;
 
-using Microsoft.VisualStudio.Services.WebApi;
 using torneTo.BAL.Models.VariantManagement;
 
 namespace torneTo.BAL.Repositories

@@ -8,7 +8,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 
 namespace torneTo.BAL.Repositories

@@ -7,7 +7,6 @@ using System.ServiceModel.Web;
 
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.BAL.Models.VariantManagement;
 
@@ -156,7 +155,7 @@ namespace torneTo.BAL.Repositories
                 // No new sections means Failure, even when the core call returned only a parent.
                 if (newSmartDocsSectionCollection.Count == 0)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Failure);
+                    opResult = new OperationResult(OperationStatusTypes.Failed);
                 }
                 else
                 {
@@ -175,7 +174,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             // Elapsed time is logged in minutes as a fraction, so 90 seconds logs as 1.5.
@@ -206,7 +205,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(string.Format("## Time to Remove Workitem from Version package: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));
@@ -235,7 +234,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(String.Format("## Time to Break Workitem Link from Version package: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));
@@ -262,7 +261,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(String.Format("## Time to Lock Version package: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));
@@ -285,7 +284,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(String.Format("## Time to Lock Version package: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));
@@ -367,7 +366,7 @@ namespace torneTo.BAL.Repositories
                 // and the cache is left untouched.
                 if (newRevSmartDocsSectionCollection == null)
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Failure, "Failed to get Smart Docs Section Collection");
+                    opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to get Smart Docs Section Collection");
                 }
                 else
                 {
@@ -382,7 +381,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(String.Format("## Time to Update Change WorkItm Type in package: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));
@@ -463,14 +462,14 @@ namespace torneTo.BAL.Repositories
                 }
                 else
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Failure, "Failed to get Smart Docs Section Collection");
+                    opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to get Smart Docs Section Collection");
                 }
                  
             }
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(String.Format("## Time to Set Work Item Version in package: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));
@@ -545,14 +544,14 @@ namespace torneTo.BAL.Repositories
                 }
                 else
                 {
-                    opResult = new OperationResult(OperationStatusTypes.Failure, "Failed to get Smart Docs Section Collection");
+                    opResult = new OperationResult(OperationStatusTypes.Failed, "Failed to get Smart Docs Section Collection");
                 }
                    
             }
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(String.Format("## Time to Lock Hierarchy: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));
@@ -587,7 +586,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogDebug(ex);
-                opResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
 
             DebugLogger.LogDebug(String.Format("## Time to Create package link: {0} minutes", (DateTime.Now - dtStart).TotalMinutes));

@@ -3,7 +3,6 @@ namespace torneTo.BAL.Repositories
     using torneTo.Web.Common;
     using torneTo.Web.Common.Entities;
     using torneTo.Web.Persistence;
-    using torneTo.Web.WordImport;
     using System;
     using System.IO;
     using System.Text;
@@ -163,7 +162,7 @@ namespace torneTo.BAL.Repositories
         /// <returns>Operation result with the deleted file information</returns>
         public OperationResult DeleteRulesetFile(UploadFile uploadfileinfo)
         {
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             RulesetDeleteFileInfo rulesetDeleteFileInfo = new RulesetDeleteFileInfo();
             DebugLogger.LogStart("WordImportRepository", "DeleteRulesetFile");
             WAStatusCode statusCode;
@@ -193,7 +192,7 @@ namespace torneTo.BAL.Repositories
                     statusCode = WAStatusCode.WordImportFileNotExists;
                     rulesetDeleteFileInfo.FileName = String.Empty;
                     rulesetDeleteFileInfo.StatusCode = statusCode;
-                    operationResult = new OperationResult(OperationStatusTypes.Error, rulesetDeleteFileInfo);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, rulesetDeleteFileInfo);
                 }
             }
             catch (Exception)
@@ -201,7 +200,7 @@ namespace torneTo.BAL.Repositories
                 statusCode = WAStatusCode.WordImportFileNotExists;
                 rulesetDeleteFileInfo.FileName = String.Empty;
                 rulesetDeleteFileInfo.StatusCode = statusCode;
-                operationResult = new OperationResult(OperationStatusTypes.Error, rulesetDeleteFileInfo);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, rulesetDeleteFileInfo);
             }
             DebugLogger.LogEnd("WordImportRepository", "DeleteRulesetFile");
             return operationResult;
@@ -209,7 +208,7 @@ namespace torneTo.BAL.Repositories
 
         public OperationResult RenameRulesetFile(RenameFile renamefileinfo)
         {
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             RulesetRenameFileInfo rulesetRenameFileInfo = new RulesetRenameFileInfo();
             DebugLogger.LogStart("WordImportRepository", "RenameRulesetFile");
             WAStatusCode statusCode;
@@ -243,7 +242,7 @@ namespace torneTo.BAL.Repositories
                     rulesetRenameFileInfo.OldFileName = String.Empty;
                     rulesetRenameFileInfo.NewFileName = String.Empty;
                     rulesetRenameFileInfo.StatusCode = statusCode;
-                    operationResult = new OperationResult(OperationStatusTypes.Error, rulesetRenameFileInfo);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, rulesetRenameFileInfo);
                 }
             }
             catch (Exception)
@@ -252,7 +251,7 @@ namespace torneTo.BAL.Repositories
                 rulesetRenameFileInfo.OldFileName = string.Empty;
                 rulesetRenameFileInfo.NewFileName = string.Empty;
                 rulesetRenameFileInfo.StatusCode = statusCode;
-                operationResult = new OperationResult(OperationStatusTypes.Error, rulesetRenameFileInfo);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, rulesetRenameFileInfo);
             }
 
             DebugLogger.LogEnd("WordImportRepository", "RenameRulesetFile");
@@ -261,7 +260,7 @@ namespace torneTo.BAL.Repositories
 
         public OperationResult UploadRulesetFile(UploadFile uploadfileinfo)
         {
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             RulesetUploadFileInfo rulesetUploadFileInfo = new RulesetUploadFileInfo();
             DebugLogger.LogStart("WordImportService", "UploadRulesetFile");
             WAStatusCode statusCode;
@@ -299,7 +298,7 @@ namespace torneTo.BAL.Repositories
                 statusCode = WAStatusCode.WordImportWordImportFileUploadFailed;
                 rulesetUploadFileInfo.FileName = String.Empty;
                 rulesetUploadFileInfo.StatusCode = statusCode;
-                operationResult = new OperationResult(OperationStatusTypes.Error, rulesetUploadFileInfo);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, rulesetUploadFileInfo);
             }
 
             DebugLogger.LogEnd("WordImportService", "UploadWordImportFile");
@@ -336,7 +335,7 @@ namespace torneTo.BAL.Repositories
         public async Task<OperationResult> CompileWord(Stream wordDocument, string ruleSet)
         {
             DebugLogger.LogStart("CommonService", "CompileWord");
-            var operationResult = new OperationResult(OperationStatusTypes.Error);
+            var operationResult = new OperationResult(OperationStatusTypes.Failed);
             var compiler = new torneTo.Web.WordImport.WordImportCompiler(wordDocument, ruleSet);
             operationResult = await compiler.Compile();
             DebugLogger.LogEnd("CommonService", "CompileWord");

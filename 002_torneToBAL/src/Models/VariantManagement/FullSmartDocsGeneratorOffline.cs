@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 using Integration.Mongo;
 using MongoDB.Bson;

@@ -1,10 +1,8 @@
 using Integration.Mongo.RevisionLink;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Constants;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +51,7 @@ namespace torneTo.BAL.Models.VariantManagement
 				}
 				else
 				{
-					result = new OperationResult(OperationStatusTypes.Failure, "Propagation type is not Add.");
+					result = new OperationResult(OperationStatusTypes.Failed, "Propagation type is not Add.");
 				}
 			}
 			catch (Exception ex)
@@ -76,7 +74,7 @@ namespace torneTo.BAL.Models.VariantManagement
 				}
 				else
 				{
-					result = new OperationResult(OperationStatusTypes.Failure, "Propagation type is not Delete.");
+					result = new OperationResult(OperationStatusTypes.Failed, "Propagation type is not Delete.");
 				}
 			}
 			catch (Exception ex)
@@ -98,7 +96,7 @@ namespace torneTo.BAL.Models.VariantManagement
 				}
 				else
 				{
-					result = new OperationResult(OperationStatusTypes.Failure, "Propagation type is not VariantCreateReplace.");
+					result = new OperationResult(OperationStatusTypes.Failed, "Propagation type is not VariantCreateReplace.");
 				}
 			}
 			catch (Exception ex)

@@ -6,7 +6,6 @@ using System.Linq;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 using Microsoft.VisualStudio.Services.Common;
 using Integration.Mongo.Variant_Management;

@@ -1,8 +1,6 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.DataTransport;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 using System;
 using System.Collections.Concurrent;

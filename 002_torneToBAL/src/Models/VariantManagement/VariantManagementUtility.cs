@@ -1,7 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Utility;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -75,7 +74,7 @@ namespace torneTo.BAL.Models.VariantManagement
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
-                retVal = new OperationResult(OperationStatusTypes.Fail, null, e);
+                retVal = new OperationResult(OperationStatusTypes.Failed, null, e);
             }
             DebugLogger.LogEnd("VariantManagementRepository", "RemoveLinksFromPackage");
 

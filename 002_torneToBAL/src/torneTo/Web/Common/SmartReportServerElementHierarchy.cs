@@ -1,6 +1,4 @@
-using torneTo.Web.Common.Helpers;
 using torneTo.Web.Persistence;
-using Microsoft.VisualStudio.Services.Common;
 using Sf = SFUtility;
 using System;
 using System.Collections.Generic;
