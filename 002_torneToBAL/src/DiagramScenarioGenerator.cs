@@ -1,4 +1,3 @@
-using torneTo.Common.Constants;
 using System;
 using System.Collections;
 using System.Linq;
