@@ -119,7 +119,7 @@ namespace torneTo.BAL
                 }
 
                 BaselineComparer baselineComparer = new BaselineComparer();
-                baselineComparer.BaselineComparerParams = new BaselineComparerParams()
+                baselineComparer.BaselineComparerParams = new BaselineComparerParam()
                 {
                     FirstBaselineCreationDate = currentBaseline.Properties.CreatedDate,
                     SecondBaselineCreationDate = null
@@ -173,7 +173,7 @@ namespace torneTo.BAL
                 {
                     // Only rows already marked CONTENT_DIFFERENT are fetched. Identical or missing
                     // rows need no revision data from the server.
-                    if (gridData[i].BaselineWorkItemComparisonStatus == BaselineWorkItemComparisonStatus.CONTENT_DIFFERENT)
+                    if (gridData[i].BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change)
                     {
                         firstWorkItemIdList.Add(firstBaselineWorkItemInfoCollection[i].WorkItemId);
                         firstWorkItemRevisionList.Add(firstBaselineWorkItemInfoCollection[i].RevisionNumber);
@@ -277,7 +277,7 @@ namespace torneTo.BAL
 
 
                 BaselineComparer baselineComparer = new BaselineComparer();
-                baselineComparer.BaselineComparerParams = new BaselineComparerParams()
+                baselineComparer.BaselineComparerParams = new BaselineComparerParam()
                 {
                     FirstBaselineCreationDate = firstBaseline.Properties.CreatedDate,
                     SecondBaselineCreationDate = secondBaseline.Properties.CreatedDate
@@ -331,7 +331,7 @@ namespace torneTo.BAL
                 for (int i = firstIndex; i < lastIndex && i < gridData.Count; i++)
                 {
                     // Only CONTENT_DIFFERENT rows are loaded for the query comparison.
-                    if (gridData[i].BaselineWorkItemComparisonStatus == BaselineWorkItemComparisonStatus.CONTENT_DIFFERENT)
+                    if (gridData[i].BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change)
                     {
                         firstWorkItemIdList.Add(firstBaselineWorkItemInfoCollection[i].WorkItemId);
                         firstWorkItemRevisionList.Add(firstBaselineWorkItemInfoCollection[i].RevisionNumber);
@@ -424,7 +424,7 @@ namespace torneTo.BAL
                     }
                 }
                 BaselineComparer baselineComparer = new BaselineComparer();
-                baselineComparer.BaselineComparerParams = new BaselineComparerParams()
+                baselineComparer.BaselineComparerParams = new BaselineComparerParam()
                 {
                     FirstBaselineCreationDate = firstBaseline.Properties.CreatedDate,
                     SecondBaselineCreationDate = "----------"
