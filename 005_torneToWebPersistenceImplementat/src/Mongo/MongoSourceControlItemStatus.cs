@@ -12,7 +12,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         private Integration.TFS.Utility.TfsFileCommonLockingManager mFileCommonLockingManager;
 
         private string mServerPath = string.Empty;
-        private ItemStatuses mItemStatuses = ItemStatuses.NotInWorkspace;
+        private ItemStatuses mItemStatuses = ItemStatuses.None;
         private string mCheckedOutBy = string.Empty;
         private System.DateTime mLastCheckedInDate = System.DateTime.MinValue;
         private bool mIsLatest = true;
@@ -46,11 +46,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Folder mongoFolder = mMongoSourceController.GetFolderByServerPath(mServerPath, false);
                     if (mongoFolder == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, "Item not found at mentioned server path.");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, "Item not found at mentioned server path.");
                     }
                     else
                     {
-                        mItemStatuses = ItemStatuses.Included;
+                        mItemStatuses = ItemStatuses.CheckedIn;
                         mCheckedOutBy = string.Empty;
                         mLastCheckedInDate = mongoFolder.Timestamp;
                     }
@@ -62,7 +62,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     // owner and date are left unchanged.
                     if (mongoFileChangeset == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, "Current file changeset not found.");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, "Current file changeset not found.");
                     }
                     else
                     {
@@ -71,17 +71,17 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         mCheckedOutBy = mFileCommonLockingManager.GetLockOwner(mServerPath);
                         if (string.IsNullOrEmpty(mCheckedOutBy))
                         {
-                            mItemStatuses = ItemStatuses.Included;
+                            mItemStatuses = ItemStatuses.CheckedIn;
                         }
                         else
                         {
                             if (string.Compare(mCheckedOutBy.ToLower(), mMongoSourceController.UserInfo.ToLower(), System.StringComparison.CurrentCulture) == 0)
                             {
-                                mItemStatuses = ItemStatuses.CheckedOutByMe;
+                                mItemStatuses = ItemStatuses.CheckedOut;
                             }
                             else
                             {
-                                mItemStatuses = ItemStatuses.CheckedOut;
+                                mItemStatuses = ItemStatuses.CheckedOutToOther;
                             }
                         }
                         mLastCheckedInDate = mongoFileChangeset.Date;
@@ -90,7 +90,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             catch (System.Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return operationResult;
         }
