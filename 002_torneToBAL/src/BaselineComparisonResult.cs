@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using torneTo.Web.Persistence;
 
 namespace torneTo.BAL
 {

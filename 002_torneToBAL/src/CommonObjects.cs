@@ -200,6 +200,22 @@ namespace torneTo.BAL
         public const string CONST_TEST_CASE_TYPE = "Test Case";
 
         /// <summary>
+        /// Class and method names that AliceBotRepository logs on entry and exit.
+        /// </summary>
+        /// <summary>
+        /// Name of the request header that carries the access token key.
+        /// </summary>
+        public const string CONST_TOKENKEY = "tokenkey";
+        public const string CONST_CLASS_ALICEBOT_REPOSITORY = "AliceBotRepository";
+        public const string CONST_METHOD_PUBLISHBACKLOGWORKITEMS = "PublishBacklogWorkItems";
+        public const string CONST_METHOD_CREATEWORKITEMANDPROPERTYUPDATE = "CreateWorkItemAndPropertyUpdate";
+        public const string CONST_METHOD_GETWORKITEMPOPERTYANDUPDATE = "GetWorkItemPopertyAndUpdate";
+        public const string CONST_METHOD_CREATEWORKITEM = "CreateWorkItem";
+        public const string CONST_METHOD_CREATEWORKITEMRELATION = "CreateWorkItemRelation";
+        public const string CONST_METHOD_GETSERVERELEMENT = "GetServerElement";
+        public const string CONST_METHOD_ORDERLISTINHTML = "OrderListInHtml";
+
+        /// <summary>
         /// Ends with a space so the offending field name can be appended directly.
         /// </summary>
         public const string CONST_READONLY_FIELD_ERROR_MESSAGE_FOR_BASELINE = "An error occurred while creating the baseline due to the read-only field ";

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace torneTo.BAL
@@ -53,7 +54,7 @@ namespace torneTo.BAL
 
         public FieldTypeEnum FieldType { get; set; }
 
-        public string Uri { get; set; }
+        public Uri Uri { get; set; }
 
         public bool AddClassAttribute { get; set; }
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Integration.Mongo;
+using Integration.Mongo.Variant_Management;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Persistence;
