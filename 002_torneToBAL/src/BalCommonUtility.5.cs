@@ -424,7 +424,7 @@ namespace torneTo.BAL
         {
             // Reviews use a repository that needs the access token. Every other file type falls
             // back to the discussion repository.
-            if (fileType == FileType.Reviews)
+            if (fileType == FileType.ReviewManagement)
             {
                 return new ReviewRepository(persistenceServer, accessTokenKey);
             }
@@ -441,7 +441,7 @@ namespace torneTo.BAL
         {
             ILinkableRepository linkableRepository = null;
             // Only Reviews have a linkable repository. Every other file type gets null back.
-            if (fileType == FileType.Reviews)
+            if (fileType == FileType.ReviewManagement)
             {
                 linkableRepository = new ReviewRepository(persistenceServer, accessTokenKey);
             }

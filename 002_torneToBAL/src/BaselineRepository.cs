@@ -42,7 +42,7 @@ namespace torneTo.BAL
             // If the persistence layer does not implement IBaselineSourceControl,
             // mBaselineSourceControl is left null.
             this.mBaselineSourceControl = this.mPersistenceServer.BaselinePersistance as IBaselineSourceControl;
-            this.mResourceRepository = new ResourceRepository(persistenceServer, FileType.BASELINE.ToString(), null, null);
+            this.mResourceRepository = new ResourceRepository(persistenceServer, FileType.Baselining.ToString(), null, null);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace torneTo.BAL
         {
             this.mPersistenceServer = persistenceServer;
             this.mBaselineSourceControl = this.mPersistenceServer.BaselinePersistance as IBaselineSourceControl;
-            this.mResourceRepository = new ResourceRepository(persistenceServer, FileType.BASELINE.ToString(), null, null);
+            this.mResourceRepository = new ResourceRepository(persistenceServer, FileType.Baselining.ToString(), null, null);
             this.userInterfaceReportGenerationId = userInterfaceReportGenerationId;
             redisPageSize = redisPageCount;
         }
@@ -144,7 +144,7 @@ namespace torneTo.BAL
                 // finish reading it before returning.
                 using (MemoryStream memoryStream = new MemoryStream(baselineXmlByteArray))
                 {
-                    scFileItem = mResourceRepository.AddFile(baseLineLabel, parentFolderPath, FileType.BASELINE.ToString(), memoryStream, "");
+                    scFileItem = mResourceRepository.AddFile(baseLineLabel, parentFolderPath, FileType.Baselining.ToString(), memoryStream, "");
                 }
 
                 // A null scFileItem means the upload failed. operationResult then stays the ERROR
@@ -173,7 +173,7 @@ namespace torneTo.BAL
 
                     // The result carries the baseline, including its SourceControlFileItem, in
                     // Tag.
-                    operationResult = new OperationResult(OperationStatusTypes.SUCCESSFUL, tfsBaseLine);
+                    operationResult = new OperationResult(OperationStatusTypes.Success, tfsBaseLine);
 
                     // Add baseline hyper link for linked workitems
                     if (addHyperLink && hyperLinkForBaselineWorkItems != null)
@@ -294,7 +294,7 @@ namespace torneTo.BAL
 
             string xmlString = string.Empty;
             var getFileStreamResult = file.GetFileStream();
-            if (getFileStreamResult.OperationStatus == OperationStatusTypes.SUCCESSFUL)
+            if (getFileStreamResult.OperationStatus == OperationStatusTypes.Success)
             {
                 var stream = getFileStreamResult.Tag as Stream;
                 // Rewind before copying, because the stream handed back by GetFileStream may
@@ -347,7 +347,7 @@ namespace torneTo.BAL
 
                     var scFIleItem = new ScFileItem();
                     scFIleItem.Name = baseline.BaselineLabel;
-                    scFIleItem.FileType = FileType.BASELINE.ToString();
+                    scFIleItem.FileType = FileType.Baselining.ToString();
                     // IsCheckedOut is true for a checkout by anyone, while Status below separates
                     // the current user's checkout from someone else's.
                     scFIleItem.IsCheckedOut = file.Status.ItemStatus == ItemStatuses.CheckedOut || file.Status.ItemStatus == ItemStatuses.CheckedOutByOther;

@@ -159,7 +159,7 @@ namespace torneTo.BAL
 
         private OperationResult GetCoreWorkItems(List<int> workItemIds, List<int> workItemRevIds = null)
         {
-            OperationResult opResult = new OperationResult(OperationStatusTypes.UnHandledException, (string)null);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, (string)null);
             try
             {
                 List<object> workItemDetails = new List<object>();
@@ -218,7 +218,7 @@ namespace torneTo.BAL
             {
                 // Any failure is returned as an UnHandledException result rather than thrown, and
                 // no partial items are returned.
-                opResult = new OperationResult(OperationStatusTypes.UnHandledException, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return opResult;
         }

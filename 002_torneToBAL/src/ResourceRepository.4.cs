@@ -408,7 +408,7 @@ namespace torneTo.BAL
                 FileType type = (FileType)Enum.Parse(typeof(FileType), fileType);
                 // smd and vaf files are always looked up in the root folder as non-meta. Other
                 // types may be narrowed to a component subfolder.
-                if (type == FileType.smd || type == FileType.vaf)
+                if (type == FileType.SmartDocs || type == FileType.vaf)
                 {
                     ServerFolderPath = GetServerFolderPath(fileType, templateType, false, out Extension, restrictToRootFolder: true);
                 }
@@ -500,7 +500,7 @@ namespace torneTo.BAL
                     {
                         // Only smd files are soft-deleted in this branch. Every other non-Company
                         // type is removed for good with File.Delete.
-                        if (type == FileType.smd)
+                        if (type == FileType.SmartDocs)
                         {
                             string existdFilepath = FilePath;
                             FilePath = string.Format("{0}\\{1}", ServerFolderPath, Guid.NewGuid().ToString() + "_" + fileName + Extension);

@@ -233,7 +233,7 @@ namespace torneTo.BAL
                         else
                             Utility.Log(LogLevel.Error, result.Message);
                     }
-                    if (result.OperationStatus == OperationStatusTypes.InvalidFieldValue)
+                    if (result.OperationStatus == OperationStatusTypes.ValidationFailure)
                     {
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = "Work item can not be created due to invalid field value. To change work item type, refer to mapping file", Status = ErrorCodes.InvalidValueSpecified }, HttpStatusCode.Forbidden);
                     }

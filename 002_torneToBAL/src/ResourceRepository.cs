@@ -91,45 +91,45 @@ namespace torneTo.BAL
 
                 mFileType = enumFileType;
 
-                // A file type not listed below leaves mSourceControl null. SmartDocument and
-                // SmartNotes share the general Persistence store.
+                // A file type not listed below leaves mSourceControl null. Document and
+                // Text share the general Persistence store.
                 switch (enumFileType)
                 {                    
-                    case FileType.SmartObjectModel:
+                    case FileType.Diagram:
                         mSourceControl = persistenceServer.ModelPersistance as ISourceControl;
                         break;
-                    case FileType.SmartDocument:
-                    case FileType.SmartNotes:
+                    case FileType.Document:
+                    case FileType.Text:
                         mSourceControl = persistenceServer.Persistence as ISourceControl;
                         break;
-                    case FileType.UseCaseModel:
+                    case FileType.Usecase:
                         mSourceControl = persistenceServer.UsecasePersistence as ISourceControl;
                         break;
-                    case FileType.SmartBaseline:
+                    case FileType.Baselining:
                         mSourceControl = persistenceServer.BaselinePersistance as ISourceControl;
                         break;
-                    case FileType.SmartTraceability:
+                    case FileType.Traceability:
                         mSourceControl = persistenceServer.TraceabilityPersistance as ISourceControl;
                         break;
-                    case FileType.QuestionnaireWizard:
+                    case FileType.QWizard:
                         mSourceControl = persistenceServer.QWizardPersistance as ISourceControl;
                         break;
-                    case FileType.SmartReporting:
+                    case FileType.Reporting:
                         mSourceControl = persistenceServer.ReportingPersistance as ISourceControl;
                         break;
-                    case FileType.NotepadNew:
+                    case FileType.SmartNote:
                         mSourceControl = persistenceServer.SmartNotePersistance as ISourceControl;
                         break;
-                    case FileType.SmartDocsNew:
+                    case FileType.SmartDocs:
                         mSourceControl = persistenceServer.SmartDocsPersistance as ISourceControl;
                         break;
-                    case FileType.KVModel:
+                    case FileType.AliceBot:
                         mSourceControl = persistenceServer.AliceBotPersistence as ISourceControl;
                         break;
-                    case FileType.VersionManagementModel:
+                    case FileType.VersionManagement:
                         mSourceControl = persistenceServer.VersionManagementPersistence as ISourceControl;
                         break;
-                    case FileType.RevVersionPackage:
+                    case FileType.VariantManagement:
                         mSourceControl = persistenceServer.RevVersionPackagePersistance as ISourceControl;
                         break;
                 }
@@ -662,12 +662,12 @@ namespace torneTo.BAL
             // SmartDocsNew and RevVersionPackage resolve ids through their own repositories. Every
             // other type derives the ids from file names. An empty path list yields an empty
             // result.
-            if (fileType == FileType.SmartDocsNew)
+            if (fileType == FileType.SmartDocs)
             {
-                SmartDocsRepository smartDocsRepository = new SmartDocsRepository(this.mPersistenceServer, FileType.SmartDocsNew.ToString(), null);
+                SmartDocsRepository smartDocsRepository = new SmartDocsRepository(this.mPersistenceServer, FileType.SmartDocs.ToString(), null);
                 relWiids = smartDocsRepository.GetWidsFromDocuments(relServerPath);
             }
-            else if (fileType == FileType.RevVersionPackage)
+            else if (fileType == FileType.VariantManagement)
             {
                 // Only the first path is used. A root id of zero or less is not added, so the
                 // result may be empty.
@@ -716,9 +716,9 @@ namespace torneTo.BAL
             FileType fileType = (FileType)Enum.Parse(typeof(FileType), documentDefinedPropertiesRequestModel.FileType);
             DocumentPropertyModelCollection scWiItemCollection = new DocumentPropertyModelCollection();
 
-            if (fileType == FileType.SmartDocsNew)
+            if (fileType == FileType.SmartDocs)
             {
-                SmartDocsRepository smartDocsRepository = new SmartDocsRepository(this.mPersistenceServer, FileType.SmartDocsNew.ToString(), null);
+                SmartDocsRepository smartDocsRepository = new SmartDocsRepository(this.mPersistenceServer, FileType.SmartDocs.ToString(), null);
                 scWiItemCollection = smartDocsRepository.GetRootWIProperties(documentDefinedPropertiesRequestModel, udpCollection);
             }
             

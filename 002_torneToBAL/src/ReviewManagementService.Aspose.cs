@@ -688,7 +688,7 @@ namespace torneTo.BAL
 
             // An end date is shown only while the review is Started and its text does not contain
             // "9999". Any other case leaves the line as a single space.
-            if (auditReportMetaData.ReviewState == ReviewStates.Started)
+            if (auditReportMetaData.ReviewState == ReviewStates.Openned)
             {
                 if (!auditReportMetaData.EndDate.ToString().Contains("9999"))
                 {
@@ -797,7 +797,7 @@ namespace torneTo.BAL
                     builder.Font.Bold = true;
                     builder.Write("End on: ");
                     builder.Font.Bold = false;
-                    builder.Writeln((srcInfo.EndDate != null) && (srcInfo.SourceReviewState == ReviewStates.Started) && !srcInfo.EndDate.Contains("9999") ? srcInfo.EndDate : " ");
+                    builder.Writeln((srcInfo.EndDate != null) && (srcInfo.SourceReviewState == ReviewStates.Openned) && !srcInfo.EndDate.Contains("9999") ? srcInfo.EndDate : " ");
 
                     builder.Font.Bold = true;
                     builder.Write("No. of Work Items: ");

@@ -182,7 +182,7 @@ namespace torneTo.BAL
                     try
                     {
                         OperationResult operationResult = mPersistenceServer.ReviewPersistence.UpdateReviewResponseMetaInfo(reviewResponseMetaInfo, false);
-                        if (operationResult.OperationStatus == OperationStatusTypes.SuccessfullyCompleted)
+                        if (operationResult.OperationStatus == OperationStatusTypes.Success)
                         {
                             statusCode = WAStatusCode.DataSavedSuccessfully;
                         }

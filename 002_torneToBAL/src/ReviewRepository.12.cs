@@ -471,7 +471,7 @@ namespace torneTo.BAL
                 // The NoResponse test reads reviewMetaInfo.Responded without a null check. It is
                 // reached only after the first condition has failed, so the response is known to
                 // be non-null by then.
-                if ((reviewResponseMetaInfo == null || reviewResponseMetaInfo.ResponseId < 1) || backtrackResponse || (responseItem.ResponseState == ResponseState.NoResponse && reviewResponseMetaInfo.Responded))
+                if ((reviewResponseMetaInfo == null || reviewResponseMetaInfo.ResponseId < 1) || backtrackResponse || (responseItem.ResponseState == ResponseState.NotRated && reviewResponseMetaInfo.Responded))
                 {
                     OperationResult createResponse = CreateReviewResponse(reviewMetaInfo, responseItem, reviewItemServerElement);
                     if (createResponse.OperationStatus == OperationStatusTypes.Success)
@@ -516,11 +516,11 @@ namespace torneTo.BAL
                         }
                         else
                         {
-                            reviewResponseMetaInfo.ResponderRating = ResponseState.NoResponse;
+                            reviewResponseMetaInfo.ResponderRating = ResponseState.NotRated;
                         }
                         // NoResponse counts as responded here, unlike the bulk overload, and sets
                         // ResponderRating to NoResponse.
-                        reviewResponseMetaInfo.Responded = responseItem.ResponseState == ResponseState.Approved || responseItem.ResponseState == ResponseState.Rejected || responseItem.ResponseState == ResponseState.NoResponse;
+                        reviewResponseMetaInfo.Responded = responseItem.ResponseState == ResponseState.Approved || responseItem.ResponseState == ResponseState.Rejected || responseItem.ResponseState == ResponseState.NotRated;
                         // Highlight data is replaced only when the caller sends some. A null value
                         // keeps the earlier highlight.
                         if (responseItem.DataToHighlight != null)
@@ -536,7 +536,7 @@ namespace torneTo.BAL
 
                     // NoResponse and comments are saved with different flags from verdicts. What
                     // the flags control lies inside the persistence layer.
-                    if (responseItem.ResponseState == ResponseState.NoResponse || responseItem.ResponseState == ResponseState.Comment)
+                    if (responseItem.ResponseState == ResponseState.NotRated || responseItem.ResponseState == ResponseState.Comment)
                     {
                         saveResult = mPersistenceServer.ReviewPersistence.SaveResponseMetaInfo(reviewResponseMetaInfo, false, true);
                     }

@@ -78,7 +78,7 @@ namespace torneTo.BAL
                 // Content, highlight data and a response time are recorded only for an actual
                 // response. A NotResponded entry gets an empty time string, so it can be told
                 // apart from a real response.
-                if (responseItem.ResponseState != ResponseState.NotResponded)
+                if (responseItem.ResponseState != ResponseState.NotRated)
                 {
                     responseMeta.Description = responseItem.ResponseContent;
                     // The time is stored in UTC with the invariant culture, so parsing it does not

@@ -84,12 +84,12 @@ namespace torneTo.BAL
                             {
                                 // A responded rating that is neither Approve nor Reject raises no
                                 // count.
-                                if (reviewResponse.ResponderRating == ResponseState.Approve)
+                                if (reviewResponse.ResponderRating == ResponseState.Approved)
                                 {
                                     reviewerInfo.ApprovedCount++;
                                 }
 
-                                if (reviewResponse.ResponderRating == ResponseState.Reject)
+                                if (reviewResponse.ResponderRating == ResponseState.Rejected)
                                 {
                                     reviewerInfo.RejectedCount++;
                                 }

@@ -199,7 +199,7 @@ namespace torneTo.BAL
                 if (previousReviewState == ReviewStates.Closed)
                 {
                     reviewMetaInfo.CloseReviewStatus = ClosedReviewStatus.Open;
-                    reviewMetaInfo.State = ReviewStates.Open;
+                    reviewMetaInfo.State = ReviewStates.Openned;
                 }
 
                 // A work item in the failed state keeps that state. Every other state, including

@@ -432,7 +432,7 @@ namespace torneTo.BAL
 			List<int> failedWorkItemIds = new List<int>();
 			if (operationResults != null && operationResults.Length > 0)
 			{
-				OperationResult operationResult = new OperationResult(OperationStatusTypes.Unknown);
+				OperationResult operationResult = new OperationResult(OperationStatusTypes.None);
 				for (int index = 0; index < operationResults.Length; index++)
 				{
 					operationResult = operationResults[index];

@@ -52,7 +52,7 @@ namespace torneTo.BAL
 						{
 							foreach (ReviewResponseMetaInfo responseMetaInfo in responseMetaInfos)
 							{
-								if (responseMetaInfo != null && responseMetaInfo.Responded == true && responseMetaInfo.ResponderRating == ResponseState.Accepted &&
+								if (responseMetaInfo != null && responseMetaInfo.Responded == true && responseMetaInfo.ResponderRating == ResponseState.Approved &&
 									(reviewMetaInfo.Approvers.Exists(user => user.Id == responseMetaInfo.ResponderId)))
 								{
 									ApprovedCount++;
@@ -102,7 +102,7 @@ namespace torneTo.BAL
 						{
 							foreach (ReviewResponseMetaInfo responseMetaInfo in responseMetaInfos)
 							{
-								if (responseMetaInfo != null && responseMetaInfo.Responded == true && responseMetaInfo.ResponderRating == ResponseState.Accepted &&
+								if (responseMetaInfo != null && responseMetaInfo.Responded == true && responseMetaInfo.ResponderRating == ResponseState.Approved &&
 									(reviewMetaInfo.Approvers.Exists(user => user.Id == responseMetaInfo.ResponderId)))
 								{
 									ApprovedCount++;
@@ -233,7 +233,7 @@ namespace torneTo.BAL
 					{
 						// set the new review status - meta info is not updated for the unaffected responses, only the review and its response item is updated
 						existingResponse.Description = responseItem.ResponseContent;
-						existingResponse.Properties["Microsoft.VSTS.Common.Rating"].Value = (responseItem.ResponseState == ResponseState.Accepted ? CONST_RESP_ACCEPTED_VALUE : CONST_RESP_REJECTED_VALUE);
+						existingResponse.Properties["Microsoft.VSTS.Common.Rating"].Value = (responseItem.ResponseState == ResponseState.Approved ? CONST_RESP_ACCEPTED_VALUE : CONST_RESP_REJECTED_VALUE);
 
 
 						string sysInfoFieldValue = ((object)existingResponse.Properties[CONST_SYSTEM_INFO_FIELD].Value).ToString();
@@ -301,8 +301,8 @@ namespace torneTo.BAL
 							reviewResponseMetaInfo.ResponseId = responseId;
 							reviewResponseMetaInfo.ResponderId = mPersistenceServer.TfsLoggedInUserInfo.Id;
 							reviewResponseMetaInfo.ResponderInfo = mPersistenceServer.TfsLoggedInUserInfo;
-							reviewResponseMetaInfo.ResponderRating = responseItem.ResponseState == ResponseState.Accepted ? ResponseState.Accepted : ResponseState.Rejected;
-							if (responseItem.ResponseState == ResponseState.Accepted || responseItem.ResponseState == ResponseState.Rejected)
+							reviewResponseMetaInfo.ResponderRating = responseItem.ResponseState == ResponseState.Approved ? ResponseState.Approved : ResponseState.Rejected;
+							if (responseItem.ResponseState == ResponseState.Approved || responseItem.ResponseState == ResponseState.Rejected)
 							{
 								reviewResponseMetaInfo.ReviewingItemResponseRev = reviewingSE.Revision;
 								reviewResponseMetaInfo.ReviewingItemResponseUpdateId = reviewingSE.UpdateId;
@@ -322,8 +322,8 @@ namespace torneTo.BAL
 										responseMetaInfo.ResponderId = mPersistenceServer.TfsLoggedInUserInfo.Id;
 										responseMetaInfo.ResponderInfo = mPersistenceServer.TfsLoggedInUserInfo;
 										//Version check has been added to set proper rating on updated article while sharing ResponseMetaData 
-										responseMetaInfo.ResponderRating = responseItem.ResponseState == ResponseState.Accepted ? ResponseState.Accepted : ResponseState.Rejected;
-										if (responseItem.ResponseState == ResponseState.Accepted || responseItem.ResponseState == ResponseState.Rejected)
+										responseMetaInfo.ResponderRating = responseItem.ResponseState == ResponseState.Approved ? ResponseState.Approved : ResponseState.Rejected;
+										if (responseItem.ResponseState == ResponseState.Approved || responseItem.ResponseState == ResponseState.Rejected)
 										{
 											responseMetaInfo.ReviewingItemResponseRev = reviewingSE.Revision;
 											responseMetaInfo.ReviewingItemResponseUpdateId = reviewingSE.UpdateId;
@@ -339,8 +339,8 @@ namespace torneTo.BAL
 							reviewResponseMetaInfo.ResponseId = responseId;
 							reviewResponseMetaInfo.ResponderId = mPersistenceServer.TfsLoggedInUserInfo.Id;
 							reviewResponseMetaInfo.ResponderInfo = mPersistenceServer.TfsLoggedInUserInfo;
-							reviewResponseMetaInfo.ResponderRating = responseItem.ResponseState == ResponseState.Accepted ? ResponseState.Accepted : ResponseState.Rejected;
-							if (responseItem.ResponseState == ResponseState.Accepted || responseItem.ResponseState == ResponseState.Rejected)
+							reviewResponseMetaInfo.ResponderRating = responseItem.ResponseState == ResponseState.Approved ? ResponseState.Approved : ResponseState.Rejected;
+							if (responseItem.ResponseState == ResponseState.Approved || responseItem.ResponseState == ResponseState.Rejected)
 							{
 								reviewResponseMetaInfo.ReviewingItemResponseRev = reviewingSE.Revision;
 								reviewResponseMetaInfo.ReviewingItemResponseUpdateId = reviewingSE.UpdateId;

@@ -262,7 +262,7 @@ namespace torneTo.BAL
                 catch (Exception ex)
                 {
                     DebugLogger.LogError(ex);
-                    operationResult = new OperationResult(OperationStatusTypes.Exception, WAStatusCode.UpdateResponseFailed) { Message = ex.Message };
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed) { Message = ex.Message };
                 }
             }
             else
@@ -358,7 +358,7 @@ namespace torneTo.BAL
                     // current UTC time.
                     if (responseItem.ResponseState != ResponseState.ChangeRequested)
                     {
-                        element.Properties[CONST_RESP_WI_RATING_FIELD].Value = (responseItem.ResponseState == ResponseState.Accepted) ? CONST_RESP_ACCEPTED_VALUE : CONST_RESP_REJECTED_VALUE;
+                        element.Properties[CONST_RESP_WI_RATING_FIELD].Value = (responseItem.ResponseState == ResponseState.Approved) ? CONST_RESP_ACCEPTED_VALUE : CONST_RESP_REJECTED_VALUE;
                         element.Description = responseItem.ResponseContent;
                         // The invariant culture keeps the stored time format the same across
                         // server locales.
@@ -481,7 +481,7 @@ namespace torneTo.BAL
                 catch (Exception ex)
                 {
                     DebugLogger.LogError(ex);
-                    linkResult = new OperationResult(OperationStatusTypes.Exception, WAStatusCode.UpdateResponseFailed) { Message = ex.Message };
+                    linkResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateResponseFailed) { Message = ex.Message };
                 }
             }
             else
@@ -561,7 +561,7 @@ namespace torneTo.BAL
                     // Exceptions are caught here, including a FormatException from
                     // CheckValidEmailHost on a malformed address. The whole send then reports
                     // EmailNotificationFailed.
-                    operationResult = new OperationResult(OperationStatusTypes.Exception, WAStatusCode.EmailNotificationFailed);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.EmailNotificationFailed);
                 }
             }
             else

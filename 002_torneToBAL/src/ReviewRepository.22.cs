@@ -181,7 +181,7 @@ namespace torneTo.BAL
                 }
                 reviewingItem.PartialOpen();
                 string reqUrl = mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString() + "/" + mPersistenceServer.GetConnectedProjectName(accessTokenKey) + "/_workitems#_a=edit&id=" + requestElement.Id.ToString();
-                string respState = responseItem.ResponseState == ResponseState.ACCEPTED ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
+                string respState = responseItem.ResponseState == ResponseState.Approved ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
                 // An item captured with an update id is reported by version, otherwise by
                 // revision. For example, ItemUpdateId 3 gives " -- Requested on Ver#3", while
                 // ItemUpdateId 0 with revision 7 gives " -- Requested on Rev#7".
@@ -260,7 +260,7 @@ namespace torneTo.BAL
                 // This builds the same request link format as the other overload, from the values
                 // passed in.
                 string reqUrl = serverUri + "/" + connectedProjectName + "/_workitems#_a=edit&id=" + requestElement.Id.ToString();
-                string respState = historyUpdationInfo.ResponseState == ResponseState.ACCEPTED ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
+                string respState = historyUpdationInfo.ResponseState == ResponseState.Approved ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
                 if (itemUpdId > 0)
                 {
                     responseRevText = " -- Requested on Ver#" + itemUpdId.ToString();
@@ -375,11 +375,11 @@ namespace torneTo.BAL
                                     ResponseState respState = ResponseState.IN_PROGRESS;
                                     if (responseRating == CONST_RESP_ACCEPTED_VALUE)
                                     {
-                                        respState = ResponseState.ACCEPTED;
+                                        respState = ResponseState.Approved;
                                     }
                                     else if (responseRating == CONST_RESP_REJECTED_VALUE)
                                     {
-                                        respState = ResponseState.REJECTED;
+                                        respState = ResponseState.Rejected;
                                     }
 
                                     UserInfo userInfo = null;

@@ -110,7 +110,7 @@ namespace torneTo.BAL
                 // Restart resets the stopwatch to zero so the logged time covers only HTML
                 // generation, not the earlier batch load.
                 myStopWatch.Restart();
-                smartReportHtml = helper.GetSmartReportHtmlFormat(smartReportDataSource, fileType: FileType.Review, defaultPath: workItemInfos.ReportFilePath,
+                smartReportHtml = helper.GetSmartReportHtmlFormat(smartReportDataSource, fileType: FileType.ReviewManagement, defaultPath: workItemInfos.ReportFilePath,
                     defaultCssPath: workItemInfos.CssFilePath, onlyBodyHtml: onlyBodyHtml, approvalSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature),
                     serverElements: serverElements);
 

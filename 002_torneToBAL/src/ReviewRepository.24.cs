@@ -374,7 +374,7 @@ namespace torneTo.BAL
                                 responsesDataCollection.Add(responserResponseInfo);
 
                             }
-                            else if (responseMetaInfo.ResponderRating == ResponseState.REJECTED)
+                            else if (responseMetaInfo.ResponderRating == ResponseState.Rejected)
                             {
                                 // A rejection lowers the not-rated counters on every occurrence.
                                 // Unlike an approval, it does not check whether the responder was
@@ -533,7 +533,7 @@ namespace torneTo.BAL
                         approvalList[responseMetaInfo.ResponderInfo.DisplayName].AddRange(response);
                     }
                 }
-                else if (responseMetaInfo.ResponderRating is ResponseState.REJECTED)
+                else if (responseMetaInfo.ResponderRating is ResponseState.Rejected)
                 {
                     var response = new List<string>();
                     foreach (var reviewResponseItem in ls)

@@ -50,7 +50,7 @@ namespace torneTo.BAL
                     DebugLogger.LogInfo($"Total Review count is: " + $"{reviewMetaInfoCollectionsFromMongo.Count}");
                     // Only reviews in the Complete state count toward approval. Every other state
                     // is dropped here, and if none remain the method returns an empty collection.
-                    closeReviews = reviewMetaInfoCollectionsFromMongo.FindAll(review => review.State == ReviewStates.Complete);
+                    closeReviews = reviewMetaInfoCollectionsFromMongo.FindAll(review => review.State == ReviewStates.Completed);
                 }
 
                 if (closeReviews != null && closeReviews.Count > 0)
@@ -98,7 +98,7 @@ namespace torneTo.BAL
 
                                 // Only approvals given by someone flagged as an approver count
                                 // here. Responses with no ReviewResponseData are ignored.
-                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approve);
+                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approved);
 
                                 if (collectionAgainstReview != null)
                                 {
@@ -123,7 +123,7 @@ namespace torneTo.BAL
                                             // An approver is matched either by ResponderId or by
                                             // ResponderInfo.Id, because a response may carry
                                             // either one.
-                                            if (reviewResponseMetaInfoCollectionFromMongo.Find(resp => (resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Approve)) != null)
+                                            if (reviewResponseMetaInfoCollectionFromMongo.Find(resp => (resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Approved)) != null)
                                             {
                                                 approvedCount++;
                                             }
@@ -133,7 +133,7 @@ namespace torneTo.BAL
                                                 {
                                                     var isUserInfoAvailableInUserBasedStateInfo = reviewMetaInfo.UserBasedStateInfo.Exists((userId) => userId.ReviewerId == approverId);
 
-                                                    var isApproverRejected = reviewResponseMetaInfoCollectionFromMongo.Find(resp => resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Reject);
+                                                    var isApproverRejected = reviewResponseMetaInfoCollectionFromMongo.Find(resp => resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Rejected);
                                                     if (!isUserInfoAvailableInUserBasedStateInfo || isApproverRejected != null)
                                                     {
                                                         break;
@@ -188,7 +188,7 @@ namespace torneTo.BAL
                             else if (reviewMetaInfo.StakeHolders != null && reviewMetaInfo.StakeHolders.Count > 0)
                             {
                                 var url = reviewMetaInfo.Url.Replace("[reviewId]", reviewMetaInfo.ReviewId.ToString());
-                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && !resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approve);
+                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && !resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approved);
 
                                 int maxRevNumber = itemReviewRev;
                                 int maxUpdateId = itemReviewUpdateId;
@@ -473,7 +473,7 @@ namespace torneTo.BAL
                 }
 
                 //Update the close details for closed review
-                if (reportCollectionsFromMongo.State == ReviewStates.Complete)
+                if (reportCollectionsFromMongo.State == ReviewStates.Completed)
                 {
                     // The closer is read from the TFS ClosedBy field, which holds a display name,
                     // and then resolved to a user. If the user is not found, ClosedBy stays unset

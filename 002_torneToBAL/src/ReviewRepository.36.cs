@@ -519,7 +519,7 @@ namespace torneTo.BAL
             {
                 switch (reviewMetaInfo.State)
                 {
-                    case ReviewStates.Active:
+                    case ReviewStates.Openned:
                         {
                             reviewState = "Active";
                             break;

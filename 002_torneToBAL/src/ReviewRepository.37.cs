@@ -126,7 +126,7 @@ namespace torneTo.BAL
 
                         // A reviewer, not an approver, who accepted is shown as "reviewed" rather
                         // than with the raw Accepted rating; approvers keep the rating text.
-                        if (responderComments.Responder == CONST_RESPONDER_REVIEWER && responseMetaInfo.ResponderRating == ResponseState.Accepted)
+                        if (responderComments.Responder == CONST_RESPONDER_REVIEWER && responseMetaInfo.ResponderRating == ResponseState.Approved)
                         {
                             responderComments.ResponseRating = CONST_RESPONDER_REVIEWED;
                         }
@@ -135,7 +135,7 @@ namespace torneTo.BAL
                         // ESigned is true only for an approver whose rating is Accepted or
                         // NeedsChange and whose response asked for re-authentication; every other
                         // response stays unsigned.
-                        if (responseMetaInfo.ReviewResponseData.ResponderIsApprover && (responseMetaInfo.ResponderRating == ResponseState.Accepted || responseMetaInfo.ResponderRating == ResponseState.NeedsChange))
+                        if (responseMetaInfo.ReviewResponseData.ResponderIsApprover && (responseMetaInfo.ResponderRating == ResponseState.Approved || responseMetaInfo.ResponderRating == ResponseState.NeedsChange))
                         {
                             response.ESigned = responseMetaInfo.ReviewResponseData.ReAuthenticationRequired;
                         }

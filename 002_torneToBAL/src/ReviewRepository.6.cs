@@ -186,7 +186,7 @@ namespace torneTo.BAL
                                 // the current user's response above.
                                 foreach (ReviewResponseMetaInfo metaInfo in reviewResponseMetaInfo)
                                 {
-                                    if (metaInfo != null && metaInfo.ResponderRating == ResponseState.Reject)
+                                    if (metaInfo != null && metaInfo.ResponderRating == ResponseState.Rejected)
                                     {
                                         isReviewResponseRejected = true;
                                         isReviewResponseStateSet = true;

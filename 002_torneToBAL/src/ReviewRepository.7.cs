@@ -35,7 +35,7 @@ namespace torneTo.BAL
                                                                 MetaFile<SmartDocsFile> smartdocsMetaFile, float tzoffset = 0, bool isSmartDocsBindedReview = true)
         {
             DebugLogger.LogStart("ReviewRepository", "GetSmartDocsSections");
-            SmartDocsRepository smartDocsRepository = new SmartDocsRepository(mPersistenceServer, FileType.smartdocs.ToString());
+            SmartDocsRepository smartDocsRepository = new SmartDocsRepository(mPersistenceServer, FileType.SmartDocs.ToString());
             List<Tuple<int, int>> workItemIdUpdateIdTuples = new List<Tuple<int, int>>();
             SmartDocsSectionCollection smartDocsSectionCollection = null;
             bool isReviewIndirectlyBinded = IsReviewIndirectlyBinded(reviewMetaInfo.LinkComponentData, CONST_SMART_DOCS_COMPONENT);
@@ -72,7 +72,7 @@ namespace torneTo.BAL
                             workItemIdUpdateIdTuples.Add(new Tuple<int, int>(reviewItemInfo.ItemId, reviewItemInfo.ItemUpdateId));
                         }
                         List<WorkItemUpdateIdCollection> mainFolderFolderIds = mPersistenceServer.ServerElements.GetWorkItemLinksByUpdateId(workItemIdUpdateIdTuples);
-                        SmartDocsRepository smartDocsManagementRepo = new SmartDocsRepository(mPersistenceServer, FileType.smartdocs.ToString());
+                        SmartDocsRepository smartDocsManagementRepo = new SmartDocsRepository(mPersistenceServer, FileType.SmartDocs.ToString());
                         List<SmartReportParam> smartReports = null;
                         // Update-id links exist, so the hierarchy comes from those stored links;
                         // otherwise it is rebuilt from each item's id and revision number.
@@ -558,7 +558,7 @@ namespace torneTo.BAL
                         Responder = item.CreatedBy.ToString(),
                         ResponseContent = item.Description,
                         ResponseState = contentRating == CONST_RESP_ACCEPTED_VALUE ?
-                                            ResponseState.Accepted :
+                                            ResponseState.Approved :
                                             contentRating == CONST_RESP_REJECTED_VALUE ?
                                             ResponseState.Rejected : ResponseState.ChangesRequested,
                         ResponderIsApprover = responderIsApprover,

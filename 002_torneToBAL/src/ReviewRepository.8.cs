@@ -313,7 +313,7 @@ namespace torneTo.BAL
             }
             else if (commentsReviewResponseItem != null && commentsReviewResponseItem.Count > 0)
             {
-                ResponseState responseType = ResponseState.NoResponse;
+                ResponseState responseType = ResponseState.NotRated;
 
                 responseItems.Add(new ReviewResponseItem
                 {

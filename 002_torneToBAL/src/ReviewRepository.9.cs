@@ -237,11 +237,11 @@ namespace torneTo.BAL {
                 }
 
                 // An open review is always reported as Pending, whatever responses exist.
-                if (reviewHeaderInfo.State == ReviewStates.Open) {
+                if (reviewHeaderInfo.State == ReviewStates.Openned) {
                     latestApprovedTimeStr = "Date is not applicable as review is still Open.";
                     noResponseTime = latestApprovedTimeStr;
                     lastestResponsestatus = "Pending";
-                } else if (reviewHeaderInfo.State == ReviewStates.Close) {
+                } else if (reviewHeaderInfo.State == ReviewStates.Closed) {
                     string reivewClosedDate = CommonUtility.GetFormattedDateTimePattern(reviewHeaderInfo.EndDate, dateFormat: smartReportParam.UserDateTimeFormat, offsetMinute: smartReportParam.UserTimeZoneOffset, isUTC: false, isShowTimeStamp: smartReportParam.UserIsTimeStampShow);
                     noResponseTime = "Review Closed at, " + reivewClosedDate;
 

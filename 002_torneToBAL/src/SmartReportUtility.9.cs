@@ -184,7 +184,7 @@ namespace torneTo.BAL
             catch (Exception ex)
             {
                 // On failure Tag is null, and callers that cast Tag receive null.
-                return new OperationResult(OperationStatusTypes.FAILURE, null, ex);
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
         }
 

@@ -109,7 +109,7 @@ namespace torneTo.BAL {
 			string dateTimePattren = CommonUtility.GetDateTimePattern(collectionId, collectionName);
 			bool AddTimeStampShowSetting = CommonUtility.GetTimeStampShowSetting(collectionId, collectionName);
 			// A null hmQueryTypeField skips the SmartDoc branch and goes to the server call as is.
-			if ((hmQueryTypeField != null) && (hmQueryTypeField.QueryType == FileType.SmartDocFile.ToString())) 
+			if ((hmQueryTypeField != null) && (hmQueryTypeField.QueryType == FileType.SmartDocs.ToString())) 
             {
 				// SmartDoc queries are routed to the SmartDoc path with offset 0, whatever
 				// tzoffset the caller passed.
@@ -127,7 +127,7 @@ namespace torneTo.BAL {
 			DebugLogger.LogStart("TraceabilityRepository", "GetHorizontalMatrixDataSourceForSmartDoc");
 			// Only SmartDoc queries that have a tag and at least one custom row are handled.
 			// Anything else returns null without touching the server.
-			if ((hmQueryTypeField == null) || (hmQueryTypeField.CustomRows == null) || (hmQueryTypeField.CustomRows.Count == 0) || (hmQueryTypeField.QueryType != FileType.SmartDocFile.ToString()) || (string.IsNullOrEmpty(hmQueryTypeField.Tag))) {
+			if ((hmQueryTypeField == null) || (hmQueryTypeField.CustomRows == null) || (hmQueryTypeField.CustomRows.Count == 0) || (hmQueryTypeField.QueryType != FileType.SmartDocs.ToString()) || (string.IsNullOrEmpty(hmQueryTypeField.Tag))) {
 				DebugLogger.LogDebug("Invalid input parameters");
 				DebugLogger.LogEnd("TraceabilityRepository", "GetHorizontalMatrixDataSourceForSmartDoc");
 				return null;
@@ -136,7 +136,7 @@ namespace torneTo.BAL {
 			HorizontalMatrixDataSource toRet = null;
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
-			SmartDocsRepository smartDocsRepository = new SmartDocsRepository(persistenceServer, FileType.SmartDocFile.ToString(), null);
+			SmartDocsRepository smartDocsRepository = new SmartDocsRepository(persistenceServer, FileType.SmartDocs.ToString(), null);
 			String collectionId = persistenceServer.ServerSettings.Settings["collectionId"] as string;
 			// new Guid throws if the collectionId setting is missing or not in a Guid format.
 			Guid collectionGuid = new Guid(collectionId);

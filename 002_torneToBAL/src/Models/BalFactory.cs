@@ -139,7 +139,7 @@ namespace torneTo.BAL.Models
                     indexableMongoMeta = new BaselineRepository(persistenceServer);
                     break;
                     
-                case FileType.Review:
+                case FileType.ReviewManagement:
                     indexableMongoMeta = new ReviewRepository(persistenceServer);
                     break;
                 case FileType.VariantManagement:

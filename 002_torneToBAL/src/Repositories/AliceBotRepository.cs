@@ -551,7 +551,7 @@ namespace torneTo.BAL.Repositories
         {
             // The result defaults to failed and becomes passed only when every mapped type is
             // present.
-            OperationResult isCompatible = new OperationResult(OperationStatusTypes.OperationFailed);
+            OperationResult isCompatible = new OperationResult(OperationStatusTypes.Failed);
 
             if (AliceBotTemplateEnable(fileContent, persistenceWorkItemList))
             {

@@ -266,11 +266,11 @@ namespace torneTo.BAL.Repositories
                     // of the current one.
                     if (isChangeProject)
                     {
-                        id = mSecondaryResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocument.ToString(), false);
+                        id = mSecondaryResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocs.ToString(), false);
                     }
                     else
                     {
-                        id = mResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocument.ToString(), false);
+                        id = mResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocs.ToString(), false);
                     }
 
                 }

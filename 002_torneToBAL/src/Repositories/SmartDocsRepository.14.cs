@@ -232,7 +232,7 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart("SmartDocsRepository", "GetSmartDocFileModel");
             String data = string.Empty;
-            using (var contentStream = resourceRepository.GetFile(filePath, FileType.smartdocs.ToString(), false))
+            using (var contentStream = resourceRepository.GetFile(filePath, FileType.SmartDocs.ToString(), false))
             {
                 if (contentStream != null)
                 {
@@ -469,7 +469,7 @@ namespace torneTo.BAL.Repositories
             {
                 String data = string.Empty;
                 // Earlier versions are always read from the primary resource repository.
-                using (var contentStream = mResourceRepository.GetPreviousVersionFile(filePath, FileType.smartdocs.ToString(), false, version))
+                using (var contentStream = mResourceRepository.GetPreviousVersionFile(filePath, FileType.SmartDocs.ToString(), false, version))
                 {
                     if (contentStream != null)
                     {

@@ -542,8 +542,8 @@ namespace torneTo.BAL.Repositories
                     // raised below.
                     if (actualFile.FileVersions.Versions.Find((ver) => ver != null && ver.VersionId == versionId && !ver.IsDeleted) != null)
                     {
-                        ResourceRepository versionRepository = new ResourceRepository(mPersistenceServer, FileType.SmartDoc.ToString());
-                        section = GetPreviousSmartDocFileModel<SmartDocsSection>(actualFile.FileVersions.FileName, versionId, FileType.SmartDoc.ToString(), versionRepository);
+                        ResourceRepository versionRepository = new ResourceRepository(mPersistenceServer, FileType.SmartDocs.ToString());
+                        section = GetPreviousSmartDocFileModel<SmartDocsSection>(actualFile.FileVersions.FileName, versionId, FileType.SmartDocs.ToString(), versionRepository);
                     }
                     else
                     {
@@ -638,22 +638,22 @@ namespace torneTo.BAL.Repositories
             {
                 DebugLogger.LogInfo("SmartDocsRepository -- CheckAndCreateVersion -- Resource Repository is null");
             }
-            else if (resourceRepository.CheckFolderAlreadyExist(CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME, "/", FileType.SmartDoc.ToString()))
+            else if (resourceRepository.CheckFolderAlreadyExist(CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME, "/", FileType.SmartDocs.ToString()))
             {
                 // A file with no stored version name yet gets a new version file under the GUID
                 // name.
                 if ((smartDocsFile.FileVersions == null) || (smartDocsFile.FileVersions != null && string.IsNullOrEmpty(smartDocsFile.FileVersions.FileName)))
                 {
-                    versionStoredPath = resourceRepository.AddFile(fileName.ToString(), parentPath, FileType.SmartDoc.ToString(), memoryStream).RelServerPath;
+                    versionStoredPath = resourceRepository.AddFile(fileName.ToString(), parentPath, FileType.SmartDocs.ToString(), memoryStream).RelServerPath;
                 }
                 else if (isCopyPasteOperationPerformed)
                 {
-                    versionStoredPath = resourceRepository.AddFile(fileName.ToString(), parentPath, FileType.SmartDoc.ToString(), memoryStream).RelServerPath;
+                    versionStoredPath = resourceRepository.AddFile(fileName.ToString(), parentPath, FileType.SmartDocs.ToString(), memoryStream).RelServerPath;
                 }
                 else if (smartDocsFile.FileVersions != null && !string.IsNullOrEmpty(smartDocsFile.FileVersions.FileName))
                 {
                     //check in the file
-                    resourceRepository.CheckInFile(smartDocsFile.FileVersions.FileName, memoryStream, FileType.SmartDoc.ToString());
+                    resourceRepository.CheckInFile(smartDocsFile.FileVersions.FileName, memoryStream, FileType.SmartDocs.ToString());
                     versionStoredPath = smartDocsFile.FileVersions.FileName;
                 }
             }
@@ -661,10 +661,10 @@ namespace torneTo.BAL.Repositories
             {
                 // The version folder does not exist yet, so it is created first. The file is then
                 // added under the folder's returned path rather than the fixed parent path.
-                ScFolderItem scFolderItem = resourceRepository.AddFolder(CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME, "/", FileType.SmartDoc.ToString());
+                ScFolderItem scFolderItem = resourceRepository.AddFolder(CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME, "/", FileType.SmartDocs.ToString());
                 if (scFolderItem != null)
                 {
-                    versionStoredPath = resourceRepository.AddFile(fileName.ToString(), scFolderItem.RelServerPath, FileType.SmartDoc.ToString(), memoryStream).RelServerPath;
+                    versionStoredPath = resourceRepository.AddFile(fileName.ToString(), scFolderItem.RelServerPath, FileType.SmartDocs.ToString(), memoryStream).RelServerPath;
                 }
             }
             DebugLogger.LogEnd("SmartDocsRepository", nameof(CheckAndCreateVersion));

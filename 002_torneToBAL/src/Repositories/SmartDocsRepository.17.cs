@@ -35,7 +35,7 @@ namespace torneTo.BAL.Repositories
 					FileVersionCollection versions = smartDocsFile.FileVersions.Versions;
 					if (versions != null)
 					{
-						ResourceRepository metaResourceRepository = new ResourceRepository(mPersistenceServer, FileType.SmartDocsMeta.ToString(), null, null);
+						ResourceRepository metaResourceRepository = new ResourceRepository(mPersistenceServer, FileType.SmartDocs.ToString(), null, null);
 						for (int j = 0; j < versions.Count; j++)
 						{
 							VersionMeta versionItem = versions[j];
@@ -45,7 +45,7 @@ namespace torneTo.BAL.Repositories
 								// Each non-deleted version's section tree is loaded, given
 								// UniqueIds, and written back as new content. Deleted or null
 								// entries keep their old VersionId.
-								currentSmartDocsSection = this.GetPreviousSmartDocFileModel<SmartDocsSection>(smartDocsFile.FileVersions.FileName, versionItem.VersionId, FileType.SmartDocsMeta.ToString(), metaResourceRepository);
+								currentSmartDocsSection = this.GetPreviousSmartDocFileModel<SmartDocsSection>(smartDocsFile.FileVersions.FileName, versionItem.VersionId, FileType.SmartDocs.ToString(), metaResourceRepository);
 								if (currentSmartDocsSection != null)
 								{
 									UpdateSmartDocsSectionCollectionRecursively(currentSmartDocsSection, ref alreadyAddedSections);

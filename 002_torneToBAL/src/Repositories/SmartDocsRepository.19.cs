@@ -204,7 +204,7 @@ namespace torneTo.BAL.Repositories
                     foreach (OperationResult batchCreation in batchCreations)
                     {
                         // Check for exceptions and handle them
-                        if (batchCreation.OperationStatus == OperationStatusTypes.SuccessfullyExecuted)
+                        if (batchCreation.OperationStatus == OperationStatusTypes.Success)
                         {
                             if (batchCreation.Tag is IServerElementBase)
                             {
@@ -308,7 +308,7 @@ namespace torneTo.BAL.Repositories
                                             {
                                                 // save the testcase workitems
                                                 var saveResult = serverElement.Save(true);
-                                                if (saveResult.OperationStatus == OperationStatusTypes.SuccessfullyExecuted)
+                                                if (saveResult.OperationStatus == OperationStatusTypes.Success)
                                                 {
                                                     CreateTescaseSteps(serverElement, null, testCaseItem);
                                                 }

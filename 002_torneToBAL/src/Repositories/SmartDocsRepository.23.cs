@@ -350,7 +350,7 @@ namespace torneTo.BAL.Repositories
 				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "fileId", "collectionId", "collectionName", "projectId", "projectName", "teamId", "teamName" });
 				if (list2 != null && list2.Count > 0)
 				{
-					artifactsInfoCollection = MongoSearchHelper.SearchBy<SmartDocsFile>(mPersistenceServer, list2, FileType.SmartDocument);
+					artifactsInfoCollection = MongoSearchHelper.SearchBy<SmartDocsFile>(mPersistenceServer, list2, FileType.SmartDocs);
 					if (artifactsInfoCollection != null && artifactsInfoCollection.Count > 0)
 					{
 						// Results found this way carry no work item update id, so a fixed

@@ -438,7 +438,7 @@ namespace torneTo.BAL.Repositories
             string fileContentsToBeCheckedIn = JsonConvert.SerializeObject(smartDocsFile, Formatting.Indented);
             using (MemoryStream inputStream = new MemoryStream(Encoding.UTF8.GetBytes(fileContentsToBeCheckedIn)))
             {
-                if (mResourceRepository.CheckInFile(filePath, inputStream, FileType.SMARTDOCS.ToString()) > -1)
+                if (mResourceRepository.CheckInFile(filePath, inputStream, FileType.SmartDocs.ToString()) > -1)
                 {
                     DebugLogger.LogInfo("Template updated Successfully");
                 }

@@ -211,7 +211,7 @@ namespace torneTo.BAL.Repositories
         private OperationResult GetSmartDocFileModelWithStatus(string filePath)
         {
             DebugLogger.LogStart("SmartDocsRepository", "GetSmartDocFileModelWithStatus");
-            OperationResult result = new OperationResult(OperationStatusTypes.RepositoryOperationFailed);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             SmartDocsFile smartDocsFile = null;
             try
             {
@@ -238,7 +238,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception ex)
             {
                 DebugLogger.LogError((object)ex);
-                result = new OperationResult(OperationStatusTypes.RepositoryOperationFailed, (object)null, ex);
+                result = new OperationResult(OperationStatusTypes.Failed, (object)null, ex);
             }
             DebugLogger.LogEnd("SmartDocsRepository", "GetSmartDocFileModelWithStatus");
             return result;
@@ -249,7 +249,7 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogInfo("SmartDocsRepository.BindReviewWithSmartDocs():: Start");
             // This result is never changed, so the method reports RepositoryOperationFailed even
             // after the check-in succeeds.
-            OperationResult result = new OperationResult(OperationStatusTypes.RepositoryOperationFailed);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 SmartDocsFile smartDocsFile = GetSmartDocFileModel(relServerPath);

@@ -317,7 +317,7 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogStart("SmartDocsRepository", "GenerateHMSmartReportDatasource");
             ExportFilePathResult filePathResult = new ExportFilePathResult();
             IServerElementBase[] serverElements = null;
-            FileType fileType = FileType.HTML;
+            FileType fileType = FileType.Html;
             List<IServerElementBase> listServerElements = new List<IServerElementBase>();
             Stopwatch stopWatch = new Stopwatch();
             List<IServerElement> elements = null;
@@ -496,7 +496,7 @@ namespace torneTo.BAL.Repositories
                 responseSignature = approvalSignatureTask.Result;
             }
 
-            string html = smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.HTML, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,addHeaderFooter: false, reviewReportApprovalSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature), elements:elements);
+            string html = smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Html, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,addHeaderFooter: false, reviewReportApprovalSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature), elements:elements);
             stopWatch.Stop();
 
             Utility.Log(LogLevel.Info, String.Format("Time taken From sfHtml is: {0}min:{1}sec:{2}mil", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));

@@ -50,11 +50,11 @@ namespace torneTo.BAL.Repositories
                 if (objSmartDocsFileModel != null)
                 {
                     // Creating Resource Repository
-                    ResourceRepository resourceRepository = new ResourceRepository(mPersistenceServer, FileType.SmartDoc.ToString());
+                    ResourceRepository resourceRepository = new ResourceRepository(mPersistenceServer, FileType.SmartDocs.ToString());
                     ResourceRepository resourceSecondaryRepository = null;
                     if (isSourceOrTargetSettingIsDifferent)
                     {
-                        resourceSecondaryRepository = new ResourceRepository(mSecondaryPersistenceServer, FileType.SmartDoc.ToString());
+                        resourceSecondaryRepository = new ResourceRepository(mSecondaryPersistenceServer, FileType.SmartDocs.ToString());
                     }
                     SmartDocsSection smartDocsSectionModel = smartDocSection;
                     if (smartDocsSectionModel == null)

@@ -198,7 +198,7 @@ namespace torneTo.BAL.Repositories
             string htmlReportContent = string.Empty;
 
             //Generate html from prepared datasource
-            htmlReportContent = smartReport.GetSmartReportHtmlFormat(smartReportDataSource, FileType.Variant, workItemInfos.ReportFilePath, workItemInfos.CssFilePath, false, reviewReportApprovalSignature, Convert.ToBoolean(workItemInfos.AddSignature), lstWIModelAsFullServerElement);
+            htmlReportContent = smartReport.GetSmartReportHtmlFormat(smartReportDataSource, FileType.VariantManagement, workItemInfos.ReportFilePath, workItemInfos.CssFilePath, false, reviewReportApprovalSignature, Convert.ToBoolean(workItemInfos.AddSignature), lstWIModelAsFullServerElement);
 
             if (workItemInfos.GetHtml)
             {
@@ -634,7 +634,7 @@ namespace torneTo.BAL.Repositories
             var jsonStr = string.Empty;
             // The file is read as Variant content. A null stream or empty text leaves the passed
             // smartDocFile unchanged.
-            using (var respStream = resourceRepository.GetFile(filePath, FileType.Variant.ToString(), false))
+            using (var respStream = resourceRepository.GetFile(filePath, FileType.VariantManagement.ToString(), false))
             {
                 if (respStream != null)
                 {

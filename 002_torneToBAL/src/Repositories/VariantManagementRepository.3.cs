@@ -203,11 +203,11 @@ namespace torneTo.BAL.Repositories
                 RevVersionPackage versionPackageContent = GetVersionPackageContentFromRepository(filePath, mResourceRepository);
                 if (versionPackageContent != null)
                 {
-                    ResourceRepository resourceRepository = new ResourceRepository(mPersistenceServer, FileType.vm.ToString());
+                    ResourceRepository resourceRepository = new ResourceRepository(mPersistenceServer, FileType.VariantManagement.ToString());
                     ResourceRepository secondaryResourceRepository = null;
                     if (isSameProjectDifferentTeam)
                     {
-                        secondaryResourceRepository = new ResourceRepository(mSecondaryPersistenceServer, FileType.vm.ToString());
+                        secondaryResourceRepository = new ResourceRepository(mSecondaryPersistenceServer, FileType.VariantManagement.ToString());
                     }
 
                     string versionFilePath = CreateVersionCore(versionPackageContent, resourceRepository, accessTokenKey, secondaryResourceRepository, isSameProjectDifferentTeam, liveWorkItemUpdateIds);

@@ -585,7 +585,7 @@ namespace torneTo.BAL.Models.VariantManagement
             {
                 IServerElement childServerElement = dsu.Item1;
                 OperationResult operationResult = Mongocontroller.GetVariantInfo(childServerElement.Id, Variant.COLLECTION_NAME);
-                if (operationResult.OperationStatus == OperationStatusTypes.NoError)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     VariantCollection variantCollection = operationResult.Tag as VariantCollection;
 
