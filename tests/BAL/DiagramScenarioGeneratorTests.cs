@@ -23,8 +23,8 @@ namespace torneTo.Tests.BAL
             ScenarioDefList cases = new DiagramScenarioGenerator(page).GetTestCases();
 
             Assert.Equal(2, cases.Count);
-            Assert.Equal("Start > Check > Accept > ", cases[0].ScenarioName);
-            Assert.Equal("Start > Check > Reject > ", cases[1].ScenarioName);
+            Assert.Equal("Start > Check > Accept > ", cases[0].ScenarioDescriptionString);
+            Assert.Equal("Start > Check > Reject > ", cases[1].ScenarioDescriptionString);
         }
     }
 }
