@@ -18,7 +18,7 @@ namespace torneTo.BAL
         /// <summary>
         /// The removed flag is stored once and drives both IsRecursive and the semantics lookup.
         /// </summary>
-        internal Heading1ProductionSymbol(XmlNode node, string parentXPath, bool removed)
+        internal Heading1ProductionSymbol(XmlNode node, string parentXPath, bool removed = false)
         {
             mNode = node;
             mParentXPath = parentXPath;

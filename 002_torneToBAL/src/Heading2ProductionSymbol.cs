@@ -19,7 +19,7 @@ namespace torneTo.BAL
         /// The removed flag is kept for IsRecursive and for the semantics lookup, and a new GUID Id
         /// is created for each instance.
         /// </summary>
-        internal Heading2ProductionSymbol(XmlNode node, string parentXPath, bool removed)
+        internal Heading2ProductionSymbol(XmlNode node, string parentXPath, bool removed = false)
         {
             mNode = node;
             mParentXPath = parentXPath;

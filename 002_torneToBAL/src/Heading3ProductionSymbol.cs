@@ -19,7 +19,7 @@ namespace torneTo.BAL
         /// The removed flag is stored for IsRecursive and for the semantics lookup, and each
         /// instance gets its own GUID Id.
         /// </summary>
-        internal Heading3ProductionSymbol(XmlNode node, string parentXPath, bool removed)
+        internal Heading3ProductionSymbol(XmlNode node, string parentXPath, bool removed = false)
         {
             mNode = node;
             mParentXPath = parentXPath;

@@ -19,7 +19,7 @@ namespace torneTo.BAL
         /// The removed flag is stored for IsRecursive and the semantics lookup, and a new GUID Id
         /// is made for each instance.
         /// </summary>
-        internal Heading4ProductionSymbol(XmlNode node, string parentXPath, bool removed)
+        internal Heading4ProductionSymbol(XmlNode node, string parentXPath, bool removed = false)
         {
             mNode = node;
             mParentXPath = parentXPath;

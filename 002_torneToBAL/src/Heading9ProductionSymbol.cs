@@ -19,7 +19,7 @@ namespace torneTo.BAL
         /// The removed flag is stored for IsRecursive and the semantics lookup, and each instance
         /// gets a new GUID Id.
         /// </summary>
-        internal Heading9ProductionSymbol(XmlNode node, string parentXPath, bool removed)
+        internal Heading9ProductionSymbol(XmlNode node, string parentXPath, bool removed = false)
         {
             mNode = node;
             mParentXPath = parentXPath;
