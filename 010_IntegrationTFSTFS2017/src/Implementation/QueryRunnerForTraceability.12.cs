@@ -5,7 +5,6 @@ using torneTo.Web.Common;
 using Torrarix.TfsClients.Api;
 using System.Collections.Generic;
 using System.Data;
-using torneTo.Web.Common.TFS;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.TeamFoundation.TestManagement.Client;
 
@@ -78,7 +77,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception ex)
                 {
-                    Helper.Log(LogLevel.ERROR, ex);
+                    Helper.Log(LogLevel.Error, ex);
                 }
             }
             return traceabilityWILinkCollection;
