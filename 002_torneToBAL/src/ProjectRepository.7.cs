@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Models;
 using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence;
 using System;
@@ -160,7 +159,7 @@ namespace torneTo.BAL
 
         private OperationResult GetCoreWorkItems(List<int> workItemIds, List<int> workItemRevIds = null)
         {
-            OperationResult opResult = new OperationResult(OperationStatusTypes.UnHandledException, (string)null);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, (string)null);
             try
             {
                 List<object> workItemDetails = new List<object>();
@@ -213,13 +212,13 @@ namespace torneTo.BAL
                     }
                 }
 
-                opResult = new OperationResult(OperationStatusTypes.Successful, workItemDetails);
+                opResult = new OperationResult(OperationStatusTypes.Success, workItemDetails);
             }
             catch (Exception ex)
             {
                 // Any failure is returned as an UnHandledException result rather than thrown, and
                 // no partial items are returned.
-                opResult = new OperationResult(OperationStatusTypes.UnHandledException, null, ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             return opResult;
         }

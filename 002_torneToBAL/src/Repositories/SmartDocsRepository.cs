@@ -4,7 +4,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation.Cubes;
 using Integration.Mongo;
 using MongoDB.Bson;
 using Newtonsoft.Json;
@@ -20,8 +19,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Hosting;
-using static torneTo.Web.Common.SmartGuiClasses;
-using static torneTo.Web.Common.SmartReportGuiClasses;
 
 namespace torneTo.BAL.Repositories
 {
@@ -320,7 +317,7 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogStart("SmartDocsRepository", "GenerateHMSmartReportDatasource");
             ExportFilePathResult filePathResult = new ExportFilePathResult();
             IServerElementBase[] serverElements = null;
-            FileType fileType = FileType.HTML;
+            FileType fileType = FileType.Html;
             List<IServerElementBase> listServerElements = new List<IServerElementBase>();
             Stopwatch stopWatch = new Stopwatch();
             List<IServerElement> elements = null;
@@ -499,7 +496,7 @@ namespace torneTo.BAL.Repositories
                 responseSignature = approvalSignatureTask.Result;
             }
 
-            string html = smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.HTML, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,addHeaderFooter: false, reviewReportApprovalSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature), elements:elements);
+            string html = smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Html, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,addHeaderFooter: false, reviewReportApprovalSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature), elements:elements);
             stopWatch.Stop();
 
             Utility.Log(LogLevel.Info, String.Format("Time taken From sfHtml is: {0}min:{1}sec:{2}mil", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));
@@ -569,7 +566,7 @@ namespace torneTo.BAL.Repositories
                             var saveResult = tempwi.Save(true);
                             // OK is returned only on a successful save. Every other outcome,
                             // including a swallowed exception, falls through to OperationFailed.
-                            if (saveResult.OperationStatus == OperationStatusTypes.success)
+                            if (saveResult.OperationStatus == OperationStatusTypes.Success)
                             {
                                 return WAStatusCode.OK;
                             }

@@ -6,7 +6,6 @@ using System.Linq;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
-using torneTo.Web.Common.Utility;
 using torneTo.Web.Persistence;
 using Microsoft.VisualStudio.Services.Common;
 using Integration.Mongo.Variant_Management;
@@ -586,7 +585,7 @@ namespace torneTo.BAL.Models.VariantManagement
             {
                 IServerElement childServerElement = dsu.Item1;
                 OperationResult operationResult = Mongocontroller.GetVariantInfo(childServerElement.Id, Variant.COLLECTION_NAME);
-                if (operationResult.OperationStatus == OperationStatusTypes.NoError)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     VariantCollection variantCollection = operationResult.Tag as VariantCollection;
 
