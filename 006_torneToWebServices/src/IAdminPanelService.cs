@@ -1,7 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Audit;
 using torneTo.Web.Common.Entities.DateTime;
-using torneTo.Web.Common.FormSettings.Services.V2;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;

@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,3 @@
-using torneTo.Web.BAL.Enums.Common;
 using torneTo.Web.Common;
 using System;
 using System.ServiceModel;

@@ -1,5 +1,4 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.Entities.ProjectWorkspace;
 
 namespace torneTo.Web.Services
 {

@@ -7,7 +7,6 @@ using System.Configuration;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Web;
-using TFSApi;
 
 namespace torneTo.Web.Services.Common
 {

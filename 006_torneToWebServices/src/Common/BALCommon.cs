@@ -1,0 +1,110 @@
+namespace torneTo.Web.Services
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Configuration;
+    using System.Net.Configuration;
+    using System.Web;
+    using torneTo.Web.Common;
+    using torneTo.Web.Persistence;
+    using torneTo.Web.Persistence.Implementation.TFS;
+    using torneTo.Web.Services.OAuth;
+
+    /// <summary>
+    /// What the services share: settings, request logging, the session's credentials and the servers made from them.
+    /// </summary>
+    public static class BALCommon
+    {
+        /// <summary>The application folder of the project settings ("applicationfolder").</summary>
+        public const string CONST_WEBACCESS_FOLDER = "torneTo";
+
+        /// <summary>The log4net configuration file (virtual path): the LogConfigurationFile setting, else ~/log4net.config.</summary>
+        public static string LogConfigurationFile
+        {
+            get { return ConfigurationManager.AppSettings["LogConfigurationFile"] ?? "~/log4net.config"; }
+        }
+
+        public static string WorkspaceFolder
+        {
+            get { return CommonUtility.WorkspaceFolder; }
+        }
+
+        /// <summary>The SMTP settings of system.net/mailSettings.</summary>
+        public static SmtpSection SMTPServerSettings
+        {
+            get { return (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp"); }
+        }
+
+        /// <summary>Logs the method and address of the current request.</summary>
+        public static void LogRequestInfo()
+        {
+            HttpContext context = HttpContext.Current;
+            if (context != null)
+            {
+                DebugLogger.LogDebug(string.Format("Request: {0} {1}", context.Request.HttpMethod, context.Request.Url));
+            }
+        }
+
+        /// <summary>The source-control root folder of a project: the UI sends the project name, the root is $/name.</summary>
+        public static string GetRootFolder(string projectName)
+        {
+            return string.IsNullOrEmpty(projectName) || projectName.StartsWith("$/") ? projectName : "$/" + projectName;
+        }
+
+        /// <summary>The credential items of a session user; the OAuth token only when the user signed in with one.</summary>
+        public static Dictionary<string, object> GetCredentials(User user)
+        {
+            Dictionary<string, object> credentials = new Dictionary<string, object>
+            {
+                { TFSConstants.PARAM_CREDENTIAL_USERNAME, user.Login },
+                { TFSConstants.PARAM_CREDENTIAL_PASSWORD, user.Password },
+                { TFSConstants.PARAM_CREDENTIAL_DOMAIN, user.Domain ?? string.Empty }
+            };
+            if (!string.IsNullOrEmpty(user.OAuthAccessToken))
+            {
+                credentials.Add(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN, user.OAuthAccessToken);
+            }
+            return credentials;
+        }
+
+        /// <summary>Creates the server (collection level) for the user and validates the credentials; Tag holds the IServer.</summary>
+        public static OperationResult CreateServer(string serverUrl, User user, bool useWithOutCredentialsForTeams)
+        {
+            IDictionary<string, object> settings = new Dictionary<string, object> { { "SetServerUri", serverUrl } };
+            return ServerFactory.CreateServer(ServerTypes.TeamFoundationServer, settings, GetCredentials(user), useWithOutCredentialsForTeams);
+        }
+
+        /// <summary>Creates the persistence server of a project connection; Tag holds the IPersistenceServer.</summary>
+        public static OperationResult CreatePersistanceServer(IDictionary<string, object> projectSettings, Dictionary<string, object> credentials, string accessTokenKey, bool useCredentialsForChangeServer)
+        {
+            return PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, projectSettings, credentials, WorkspaceFolder, accessTokenKey, Global.EnableLoadBalancer, useCredentialsForChangeServer);
+        }
+
+        /// <summary>
+        /// The persistence server of the caller's session (token: tokenKey, else providerIdentifier, else the tokenkey header);
+        /// with a secondary project guid (workspaceType, else the secondaryProjectGuid header) that project's connection.
+        /// </summary>
+        public static IPersistenceServer GetPersistenceServer(string workspaceType = null, string providerIdentifier = null, string tokenKey = null)
+        {
+            HttpContext context = HttpContext.Current;
+            string token = tokenKey ?? providerIdentifier ?? (context == null ? null : context.Request.Headers["tokenkey"]);
+            string secondaryProjectGuid = workspaceType ?? (context == null ? null : context.Request.Headers["secondaryProjectGuid"]);
+            OAuthConsumerTokenManager tokenManager = Global.TokenManager;
+            if (tokenManager == null || string.IsNullOrEmpty(token))
+            {
+                return null;
+            }
+            if (string.IsNullOrEmpty(secondaryProjectGuid))
+            {
+                return tokenManager.GetPersistanceServer(token);
+            }
+            WorkSpaceSession session = tokenManager.GetSession(token);
+            IPersistenceServer server = null;
+            if (session != null && session.SecondaryConnectionInfo != null)
+            {
+                session.SecondaryConnectionInfo.TryGetValue(secondaryProjectGuid, out server);
+            }
+            return server;
+        }
+    }
+}
