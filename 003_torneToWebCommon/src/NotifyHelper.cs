@@ -429,7 +429,10 @@ namespace torneTo.Web.Common
             {
                 // A missing setting or an unreachable server makes Connect throw. The error is
                 // logged and mRedisDatabase stays null until GetRedisDatabase tries again.
-                mRedisConnection = ConnectionMultiplexer.Connect(ConfigurationManager.AppSettings[NOTIFICATION_REDIS_CONNECTION_STRING]);
+                ConfigurationOptions options = ConfigurationOptions.Parse(ConfigurationManager.AppSettings[NOTIFICATION_REDIS_CONNECTION_STRING]);
+                // The library's own socket threads never complete a connection under Mono.
+                options.SocketManager = SocketManager.ThreadPool;
+                mRedisConnection = ConnectionMultiplexer.Connect(options);
                 if (mRedisConnection != null)
                 {
                     mRedisDatabase = mRedisConnection.GetDatabase();
