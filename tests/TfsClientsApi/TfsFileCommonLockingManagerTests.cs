@@ -1,0 +1,31 @@
+using System;
+using Integration.TFS.Utility;
+using torneTo.Tests.Common;
+using Xunit;
+
+namespace torneTo.Tests.TfsClientsApi
+{
+    /// <summary>File locks kept in the redis-server that the RedisConnectionString setting names.</summary>
+    public class TfsFileCommonLockingManagerTests
+    {
+        public class Probe : MarshalByRefObject
+        {
+            public string LockAsAliceThenTryAsBob(string projectUri)
+            {
+                var alice = new TfsFileCommonLockingManager("alice", projectUri, "Team", "Proj");
+                var bob = new TfsFileCommonLockingManager("bob", projectUri, "Team", "Proj");
+                bool locked = alice.LockFile("$/Proj/a.smd");
+                return string.Join("|", locked, bob.IsFileLocked("$/Proj/a.smd", false), bob.IsFileLocked("$/Proj/a.smd", true),
+                    bob.ReleaseFile("$/Proj/a.smd"), bob.GetLockOwner("$/Proj/a.smd"), alice.ReleaseFile("$/Proj/a.smd"), alice.IsFileLocked("$/Proj/a.smd", false));
+            }
+        }
+
+        [Fact]
+        public void OnlyTheOwnerReleasesALock()
+        {
+            var probe = SettingsDomain.Create<Probe>("RedisConnectionString", "127.0.0.1:6379");
+
+            Assert.Equal("True|True|False|False|alice|True|False", probe.LockAsAliceThenTryAsBob("proj-" + Guid.NewGuid()));
+        }
+    }
+}
