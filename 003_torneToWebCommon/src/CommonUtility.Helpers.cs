@@ -41,6 +41,74 @@ namespace torneTo.Web.Common
             ErrorHandlerUtility.SetLogger(logger);
         }
 
+        /// <summary>The test steps of a test case as an HTML table (step, action, expected result);
+        /// a shared step's own steps follow it, numbered under it.</summary>
+        public static string GetHtmlOfTestCaseField(TestCaseDetailedInfo testCase)
+        {
+            return GetTestStepsHtml(testCase, true);
+        }
+
+        /// <summary>As GetHtmlOfTestCaseField, with the steps' plain text, so revisions compare by text.</summary>
+        public static string GetHtmlOfTestCaseFieldForRevision(TestCaseDetailedInfo testCase)
+        {
+            return GetTestStepsHtml(testCase, false);
+        }
+
+        private static string GetTestStepsHtml(TestCaseDetailedInfo testCase, bool innerHtml)
+        {
+            if (testCase?.Steps == null || testCase.Steps.Count == 0)
+            {
+                return string.Empty;
+            }
+            var html = new StringBuilder("<table><tr><th>Step</th><th>Action</th><th>Expected Result</th></tr>");
+            AppendTestSteps(html, testCase.Steps, string.Empty, innerHtml);
+            return html.Append("</table>").ToString();
+        }
+
+        private static void AppendTestSteps(StringBuilder html, List<TestCasesStep> steps, string prefix, bool innerHtml)
+        {
+            for (int i = 0; i < steps.Count; i++)
+            {
+                TestCasesStep step = steps[i];
+                string number = prefix + (i + 1);
+                string action = innerHtml && !string.IsNullOrEmpty(step.ActionInnerHtml) ? step.ActionInnerHtml : System.Web.HttpUtility.HtmlEncode(step.Action);
+                string expected = innerHtml && !string.IsNullOrEmpty(step.ExpectedResultInnerHtml) ? step.ExpectedResultInnerHtml : System.Web.HttpUtility.HtmlEncode(step.ExpectedResult);
+                html.AppendFormat("<tr><td>{0}</td><td>{1}</td><td>{2}</td></tr>", number, action, expected);
+                if (step.SharedSteps != null && step.SharedSteps.Count > 0)
+                {
+                    AppendTestSteps(html, step.SharedSteps, number + ".", innerHtml);
+                }
+            }
+        }
+
+        /// <summary>The parameter values of a test case as an HTML table: one column per parameter,
+        /// one row per iteration.</summary>
+        public static string GenerateHtmlOfTestCaseParameterField(TestCaseDetailedInfo testCase)
+        {
+            Dictionary<string, List<string>> values = testCase?.ParameterValues?.ParamValues;
+            if (values == null || values.Count == 0)
+            {
+                return string.Empty;
+            }
+            var html = new StringBuilder("<table><tr>");
+            foreach (string name in values.Keys)
+            {
+                html.AppendFormat("<th>{0}</th>", System.Web.HttpUtility.HtmlEncode(name));
+            }
+            html.Append("</tr>");
+            int rows = values.Values.Max(v => v?.Count ?? 0);
+            for (int row = 0; row < rows; row++)
+            {
+                html.Append("<tr>");
+                foreach (List<string> column in values.Values)
+                {
+                    html.AppendFormat("<td>{0}</td>", column != null && row < column.Count ? System.Web.HttpUtility.HtmlEncode(column[row]) : string.Empty);
+                }
+                html.Append("</tr>");
+            }
+            return html.Append("</table>").ToString();
+        }
+
         /// <summary>The connection state saved under a session's key; Disconnected when none or unknown.</summary>
         public static bool GetProjectStatus(string connectionFlag, out ProjectStatus projectStatus)
         {

@@ -1,5 +1,6 @@
 namespace torneTo.Web.Common
 {
+    // Other names callers use: XML, XmlTemplates, SmartReportXML -> Xml; CSS, SmartReportCSS -> Css.
     public enum ConfigurationItem
     {
 
