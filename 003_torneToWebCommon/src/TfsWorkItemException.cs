@@ -1,10 +1,10 @@
+using System;
+
 namespace torneTo.Web.Common
 {
-    using System;
-
     /// <summary>
-    /// A work-item operation the server refused: the server's error code (e.g. "TF201033"), its
-    /// message, and the kind of link failure it means.
+    /// A work item or link change the TFS server refused, carried in OperationResult.ExceptionObject:
+    /// the server's error code (as "TF201035"), its message, and the kind of link failure.
     /// </summary>
     [Serializable]
     public class TfsWorkItemException : Exception

@@ -527,7 +527,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                             wiIDs.Add(item.Target.Id);
                         }
                     }
-                    workItemCol = GetWorkitemByIDs(wiIDs);
+                    workItemCol = GetWorkitemByIDs(wiIDs, true);
                 }
                
                 List<WorkItemLink> workItemLinkCol = null;
@@ -542,7 +542,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         // duplicates.
                         wiIDs.Sort();
                         wiIDs = wiIDs.Distinct().ToList();
-                        string wiqlQuery = CreateQueryString(true, wiIDs, string.Empty, string.Empty, linkTypes, string.Empty);
+                        string wiqlQuery = CreateQueryString(true, wiIDs, string.Empty, string.Empty, linkTypes, string.Empty, false);
                         workItemLinkCol = GetWorkItemLinkInfo(wiqlQuery);
                     }
                     if (workItemLinkCol != null && workItemLinkCol.Count > 0)
@@ -592,12 +592,6 @@ namespace Integration.TFS.TFSVSO.Implementation
             return workItemWIModelCol;
         }
 
-        private static string EscapeWiqlValue(string value)
-        {
-            // Single quotes are doubled, so the value can sit inside a quoted WIQL literal:
-            // O'Brien becomes O''Brien. Null stays null.
-            return value?.Replace("'", "''");
-        }
 
     }
 }

@@ -86,7 +86,7 @@ namespace Aspose.Words
                     new W.StartNumberingValue { Val = 1 },
                     new W.NumberingFormat { Val = lv.NumberStyle == NumberStyle.Bullet ? W.NumberFormatValues.Bullet : lv.NumberStyle == NumberStyle.None ? W.NumberFormatValues.None : W.NumberFormatValues.Decimal },
                     new W.LevelSuffix { Val = lv.TrailingCharacter == ListTrailingCharacter.Space ? W.LevelSuffixValues.Space : lv.TrailingCharacter == ListTrailingCharacter.Nothing ? W.LevelSuffixValues.Nothing : W.LevelSuffixValues.Tab },
-                    new W.LevelText { Val = lv.NumberStyle == NumberStyle.None ? string.Empty : lv.NumberFormat },
+                    new W.LevelText { Val = lv.NumberStyle == NumberStyle.None ? string.Empty : string.Concat(lv.NumberFormat.Select(c => c < 9 ? "%" + (c + 1) : c.ToString())) },
                     new W.LevelJustification { Val = lv.Alignment == ListLevelAlignment.Center ? W.LevelJustificationValues.Center : lv.Alignment == ListLevelAlignment.Right ? W.LevelJustificationValues.Right : W.LevelJustificationValues.Left },
                     new W.PreviousParagraphProperties(new W.Indentation { Left = Twips(lv.TextPosition), Hanging = Twips(Math.Max(0, lv.TextPosition - lv.NumberPosition)) }),
                     RunProps(lv.Font)) { LevelIndex = i })) { AbstractNumberId = lists.IndexOf(l) + 1 });
@@ -98,7 +98,8 @@ namespace Aspose.Words
         {
             var b = doc.BuiltInDocumentProperties;
             var pp = pkg.PackageProperties;
-            pp.Title = b.Title; pp.Subject = b.Subject; pp.Creator = b.Author; pp.Keywords = b.Keywords; pp.Description = b.Comments; pp.Category = b.Category;
+            string V(string n) => (string)b[n].Value;
+            pp.Title = V("Title"); pp.Subject = V("Subject"); pp.Creator = V("Author"); pp.Keywords = V("Keywords"); pp.Description = V("Comments"); pp.Category = V("Category");
             if (doc.CustomDocumentProperties.Count == 0) return;
             var props = new CP.Properties();
             int pid = 2;
@@ -188,7 +189,7 @@ namespace Aspose.Words
             int pos = 0;
             foreach (var s in parts)
             {
-                if (s.Length > 0) run.Append(new W.Text(s) { Space = SpaceProcessingModeValues.Preserve });
+                if (s.Length > 0) run.Append(new W.Text(new string(s.Where(ch => ch >= ' ').ToArray())) { Space = SpaceProcessingModeValues.Preserve });
                 pos += s.Length;
                 if (pos < text.Length)
                 {
@@ -335,7 +336,7 @@ namespace Aspose.Words
                     int i = lv.LevelIndex?.Value ?? 0;
                     if (i > 8) continue;
                     var ll = list.ListLevels[i];
-                    ll.NumberFormat = lv.LevelText?.Val?.Value ?? ll.NumberFormat;
+                    ll.NumberFormat = System.Text.RegularExpressions.Regex.Replace(lv.LevelText?.Val?.Value ?? string.Empty, "%([1-9])", m => ((char)(m.Groups[1].Value[0] - '1')).ToString());
                     var fmt = lv.NumberingFormat?.Val?.Value;
                     ll.NumberStyle = fmt == W.NumberFormatValues.Bullet ? NumberStyle.Bullet : fmt == W.NumberFormatValues.None ? NumberStyle.None : NumberStyle.Arabic;
                 }
@@ -356,7 +357,7 @@ namespace Aspose.Words
             if (!body.HasChildNodes && doc.Sections.Count > 1) section.Remove();
             var pp = pkg.PackageProperties;
             var b = doc.BuiltInDocumentProperties;
-            b.Title = pp.Title ?? ""; b.Subject = pp.Subject ?? ""; b.Author = pp.Creator ?? ""; b.Keywords = pp.Keywords ?? ""; b.Comments = pp.Description ?? ""; b.Category = pp.Category ?? "";
+            b["Title"].Value = pp.Title ?? ""; b["Subject"].Value = pp.Subject ?? ""; b["Author"].Value = pp.Creator ?? ""; b["Keywords"].Value = pp.Keywords ?? ""; b["Comments"].Value = pp.Description ?? ""; b["Category"].Value = pp.Category ?? "";
             foreach (var p in pkg.CustomFilePropertiesPart?.Properties?.Elements<CP.CustomDocumentProperty>() ?? Enumerable.Empty<CP.CustomDocumentProperty>())
             {
                 var v = p.FirstChild;
@@ -421,6 +422,14 @@ namespace Aspose.Words
             if (tw?.Type?.Value == W.TableWidthUnitValues.Pct) table.PreferredWidth = PreferredWidth.FromPercent(double.Parse(tw.Width.Value.TrimEnd('%'), CultureInfo.InvariantCulture) / (tw.Width.Value.EndsWith("%") ? 1 : 50));
             else if (tw?.Type?.Value == W.TableWidthUnitValues.Dxa) table.PreferredWidth = PreferredWidth.FromPoints(Pt(tw.Width));
             if (tPr?.TableLayout?.Type?.Value == W.TableLayoutValues.Fixed) table.AllowAutoFit = false;
+            foreach (var b in tPr?.TableBorders?.Elements<W.BorderType>() ?? Enumerable.Empty<W.BorderType>())
+            {
+                var i = b is W.TopBorder ? BorderType.Top : b is W.BottomBorder ? BorderType.Bottom : b is W.LeftBorder ? BorderType.Left : b is W.RightBorder ? BorderType.Right : b is W.InsideHorizontalBorder ? BorderType.Horizontal : BorderType.Vertical;
+                var v = b.Val?.Value;
+                table.Borders[i].LineStyle = v == null || v == W.BorderValues.Nil || v == W.BorderValues.None ? LineStyle.None : v == W.BorderValues.Double ? LineStyle.Double : LineStyle.Single;
+                table.Borders[i].LineWidth = (b.Size?.Value ?? 4) / 8.0;
+                table.Borders[i].Color = ColorOf(b.Color?.Value);
+            }
             foreach (var tr in Unwrap(t.ChildElements).OfType<W.TableRow>())
             {
                 var row = (Row)table.AppendChild(new Row(doc));

@@ -15,11 +15,12 @@ namespace Aspose.Words.Lists
         internal ListLevel(int level, bool bullet, string bulletChar)
         {
             NumberStyle = bullet ? NumberStyle.Bullet : NumberStyle.Arabic;
-            NumberFormat = bullet ? bulletChar : "%" + (level + 1) + ".";
+            NumberFormat = bullet ? bulletChar : (char)level + ".";
             TextPosition = 36 * (level + 1);
             NumberPosition = TextPosition - 18;
         }
         public NumberStyle NumberStyle { get; set; }
+        /// <summary>The level text; characters 0 to 8 stand for the numbers of levels 1 to 9.</summary>
         public string NumberFormat { get; set; }
         public double NumberPosition { get; set; }
         public double TextPosition { get; set; }
@@ -32,12 +33,10 @@ namespace Aspose.Words.Lists
     {
         internal List(int id, ListTemplate template)
         {
-            ListId = id;
             var ch = template == ListTemplate.BulletTick ? "\u2713" : "\u2022";
             ListLevels = Enumerable.Range(0, 9).Select(i => new ListLevel(i, template != ListTemplate.NumberDefault, ch)).ToList();
         }
-        public int ListId { get; }
-        public IList<ListLevel> ListLevels { get; }
+        internal IList<ListLevel> ListLevels { get; }
     }
 
     public class ListCollection : IEnumerable<List>
@@ -67,7 +66,5 @@ namespace Aspose.Words.Lists
         public void RemoveNumbers() { List = null; ListLevelNumber = 0; }
         public void ListIndent() { if (ListLevelNumber < 8) ListLevelNumber++; }
         public void ListOutdent() { if (ListLevelNumber > 0) ListLevelNumber--; }
-        public void ApplyBulletDefault() { List = owner.Document.Lists.Add(ListTemplate.BulletDefault); }
-        public void ApplyNumberDefault() { List = owner.Document.Lists.Add(ListTemplate.NumberDefault); }
     }
 }
