@@ -244,7 +244,7 @@ namespace Aspose.Words
 
         static void Inline(Node n, StringBuilder sb)
         {
-            var text = WebUtility.HtmlEncode(n.GetText()).Replace("\v", "<br />").Replace("\f", string.Empty);
+            var text = new string(WebUtility.HtmlEncode(n.GetText()).Replace("\v", "<br />").Where(c => c >= ' ').ToArray());
             if (n is Run r)
                 sb.Append(r.Font.Bold ? "<b>" : "").Append(r.Font.Italic ? "<i>" : "").Append(text).Append(r.Font.Italic ? "</i>" : "").Append(r.Font.Bold ? "</b>" : "");
             else if (n is FieldStart fs && fs.Field is FieldHyperlink h)

@@ -11,6 +11,9 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using GemBox.Document.Tables;
 using HtmlAgilityPack;
+using A = DocumentFormat.OpenXml.Drawing;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using PIC = DocumentFormat.OpenXml.Drawing.Pictures;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace GemBox.Document
@@ -94,8 +97,8 @@ namespace GemBox.Document
             {
                 foreach (var d in c is W.Run ? c.Descendants<W.Drawing>() : Enumerable.Empty<W.Drawing>())
                 {
-                    var blip = d.Descendants<DocumentFormat.OpenXml.Drawing.Blip>().FirstOrDefault()?.Embed?.Value;
-                    var ext = d.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent>().FirstOrDefault();
+                    var blip = d.Descendants<A.Blip>().FirstOrDefault()?.Embed?.Value;
+                    var ext = d.Descendants<DW.Extent>().FirstOrDefault();
                     if (blip == null || !(main.GetPartById(blip) is ImagePart ip)) continue;
                     var data = new MemoryStream();
                     using (var st = ip.GetStream()) st.CopyTo(data);
@@ -131,7 +134,7 @@ namespace GemBox.Document
                 var main = pkg.MainDocumentPart ?? pkg.AddMainDocumentPart();
                 var sectPr = main.Document?.Body?.Elements<W.SectionProperties>().LastOrDefault()?.CloneNode(true) ?? new W.SectionProperties();
                 int id = 0;
-                var body = new W.Body(doc.Sections.SelectMany(s => s.Blocks).Select(b => Block(b, ref id)));
+                var body = new W.Body(doc.Sections.SelectMany(s => s.Blocks).Select(b => Block(b, ref id, main)));
                 body.Append(sectPr);
                 main.Document = new W.Document(body);
                 var part = main.StyleDefinitionsPart ?? main.AddNewPart<StyleDefinitionsPart>();
@@ -150,7 +153,22 @@ namespace GemBox.Document
             ms.WriteTo(stream);
         }
 
-        static OpenXmlElement Block(Block b, ref int id)
+        internal static string Clean(string text) => new string(text.Where(c => c >= ' ' || c == '\t').ToArray());
+
+        static W.Run Image(MainDocumentPart main, Picture pic, int id)
+        {
+            var ip = main.AddImagePart(pic.ContentType.Contains("png") ? ImagePartType.Png : pic.ContentType.Contains("gif") ? ImagePartType.Gif : ImagePartType.Jpeg);
+            ip.FeedData(new MemoryStream(pic.Data));
+            long cx = (long)(pic.Width * 9525), cy = (long)(pic.Height * 9525);
+            return new W.Run(new W.Drawing(new DW.Inline(new DW.Extent { Cx = cx, Cy = cy }, new DW.DocProperties { Id = (uint)id, Name = "Picture " + id },
+                new A.Graphic(new A.GraphicData(new PIC.Picture(
+                    new PIC.NonVisualPictureProperties(new PIC.NonVisualDrawingProperties { Id = (uint)id, Name = "Picture " + id }, new PIC.NonVisualPictureDrawingProperties()),
+                    new PIC.BlipFill(new A.Blip { Embed = main.GetIdOfPart(ip) }, new A.Stretch(new A.FillRectangle())),
+                    new PIC.ShapeProperties(new A.Transform2D(new A.Offset { X = 0, Y = 0 }, new A.Extents { Cx = cx, Cy = cy }), new A.PresetGeometry(new A.AdjustValueList()) { Preset = A.ShapeTypeValues.Rectangle })))
+                { Uri = "http://schemas.openxmlformats.org/drawingml/2006/picture" }))));
+        }
+
+        static OpenXmlElement Block(Block b, ref int id, MainDocumentPart main)
         {
             if (b is Table t)
             {
@@ -164,7 +182,7 @@ namespace GemBox.Document
                     foreach (var c in r.Cells)
                     {
                         var tc = new W.TableCell(new W.TableCellProperties(new W.TableCellWidth { Type = W.TableWidthUnitValues.Auto, Width = "0" }) { GridSpan = c.ColumnSpan > 1 ? new W.GridSpan { Val = c.ColumnSpan } : null });
-                        foreach (var cb in c.Blocks) tc.Append(Block(cb, ref id));
+                        foreach (var cb in c.Blocks) tc.Append(Block(cb, ref id, main));
                         if (!(tc.LastChild is W.Paragraph)) tc.Append(new W.Paragraph());
                         tr.Append(tc);
                     }
@@ -175,7 +193,7 @@ namespace GemBox.Document
             if (b is TableOfEntries toc)
             {
                 var content = new W.SdtContentBlock();
-                foreach (var e in toc.Entries) content.Append(Block(e, ref id));
+                foreach (var e in toc.Entries) content.Append(Block(e, ref id, main));
                 return new W.SdtBlock(new W.SdtProperties(new W.SdtContentDocPartObject(new W.DocPartGallery { Val = "Table of Contents" }, new W.DocPartUnique())), content);
             }
             var p = (Paragraph)b;
@@ -186,9 +204,10 @@ namespace GemBox.Document
                 if (i is Run r)
                 {
                     var rp = new W.RunProperties { Bold = r.CharacterFormat.Bold ? new W.Bold() : null, Italic = r.CharacterFormat.Italic ? new W.Italic() : null };
-                    wp.Append(new W.Run(rp, new W.Text(r.Text) { Space = SpaceProcessingModeValues.Preserve }));
+                    wp.Append(new W.Run(rp, new W.Text(Clean(r.Text)) { Space = SpaceProcessingModeValues.Preserve }));
                 }
                 else if (i is SpecialCharacter sc) wp.Append(new W.Run(sc.CharacterType == SpecialCharacterType.Tab ? new W.TabChar() : sc.CharacterType == SpecialCharacterType.PageBreak ? new W.Break { Type = W.BreakValues.Page } : (OpenXmlElement)new W.Break()));
+                else if (i is Picture pic) wp.Append(Image(main, pic, ++id));
                 else if (i is BookmarkStart bs) { open[bs.Name] = ++id; wp.Append(new W.BookmarkStart { Name = bs.Name, Id = id.ToString() }); }
                 else if (i is BookmarkEnd be && open.TryGetValue(be.Name, out var bid)) wp.Append(new W.BookmarkEnd { Id = bid.ToString() });
             }
@@ -232,6 +251,13 @@ namespace GemBox.Document
                 }
                 else if (n.NodeType != HtmlNodeType.Element || name == "head" || name == "script" || name == "style") continue;
                 else if (name == "br") Current(doc, blocks, ref p).Inlines.Add(new SpecialCharacter(doc, SpecialCharacterType.LineBreak));
+                else if (name == "img")
+                {
+                    var m = Regex.Match(n.GetAttributeValue("src", string.Empty), "^data:([^;,]*);base64,(.*)$", RegexOptions.Singleline);
+                    if (!m.Success) continue;
+                    try { Current(doc, blocks, ref p).Inlines.Add(new Picture(doc, Convert.FromBase64String(m.Groups[2].Value), m.Groups[1].Value, n.GetAttributeValue("width", 100), n.GetAttributeValue("height", 100))); }
+                    catch (FormatException) { }
+                }
                 else if (name == "table")
                 {
                     var table = new Table(doc);
@@ -315,7 +341,7 @@ namespace GemBox.Document
             for (int i = 0; i < inlines.Count; i++)
             {
                 var x = inlines[i];
-                if (x is Run r) sb.Append(r.CharacterFormat.Bold ? "<b>" : "").Append(r.CharacterFormat.Italic ? "<i>" : "").Append(SecurityElement.Escape(r.Text)).Append(r.CharacterFormat.Italic ? "</i>" : "").Append(r.CharacterFormat.Bold ? "</b>" : "");
+                if (x is Run r) sb.Append(r.CharacterFormat.Bold ? "<b>" : "").Append(r.CharacterFormat.Italic ? "<i>" : "").Append(SecurityElement.Escape(DocxWriter.Clean(r.Text))).Append(r.CharacterFormat.Italic ? "</i>" : "").Append(r.CharacterFormat.Bold ? "</b>" : "");
                 else if (x is SpecialCharacter sc) sb.Append(sc.CharacterType == SpecialCharacterType.Tab ? "\t" : "<br />");
                 else if (x is Picture pic) sb.Append("<img src=\"data:").Append(pic.ContentType).Append(";base64,").Append(Convert.ToBase64String(pic.Data)).Append("\" width=\"").Append((int)pic.Width).Append("\" height=\"").Append((int)pic.Height).Append("\" />");
                 else if (x is BookmarkStart bs)
