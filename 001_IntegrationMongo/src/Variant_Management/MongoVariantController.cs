@@ -55,7 +55,7 @@ namespace Integration.Mongo.Variant_Management
             DebugLogger.LogStart(nameof(MongoVariantController), nameof(AddVariantInfo));
             // Every method starts as Failure, so any path that never reaches an explicit Success
             // returns Failure.
-            var result = new OperationResult(OperationStatusTypes.Failure);
+            var result = new OperationResult(OperationStatusTypes.Failed);
            
             try
             {
@@ -72,7 +72,7 @@ namespace Integration.Mongo.Variant_Management
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(operationStatus: OperationStatusTypes.Failure, message: ex.Message);
+                result = new OperationResult(operationStatus: OperationStatusTypes.Failed, message: ex.Message);
 
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), nameof(AddVariantInfo));
@@ -88,7 +88,7 @@ namespace Integration.Mongo.Variant_Management
         public OperationResult GetVariantInfo(int sourceWorkItemId, string collectionName)
         {
             DebugLogger.LogStart(nameof(MongoVariantController), nameof(GetVariantInfo));
-            var result = new OperationResult(OperationStatusTypes.Failure);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             VariantCollection collection = new VariantCollection();
             List<Variant> sourceVariantColection = new List<Variant>();
             List<Variant> targetVariantColection = new List<Variant>();
@@ -145,7 +145,7 @@ namespace Integration.Mongo.Variant_Management
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(operationStatus: OperationStatusTypes.Failure, message: ex.Message);
+                result = new OperationResult(operationStatus: OperationStatusTypes.Failed, message: ex.Message);
 
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), nameof(GetVariantInfo));
@@ -160,7 +160,7 @@ namespace Integration.Mongo.Variant_Management
         public OperationResult GetVariantsByGroupName(List<string> variantGroups)
         {
             DebugLogger.LogStart(nameof(MongoVariantController), nameof(GetVariantsByGroupName));
-            var result = new OperationResult(OperationStatusTypes.Failure);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 
@@ -197,7 +197,7 @@ namespace Integration.Mongo.Variant_Management
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(operationStatus: OperationStatusTypes.Failure, message: ex.Message);
+                result = new OperationResult(operationStatus: OperationStatusTypes.Failed, message: ex.Message);
 
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), nameof(GetVariantsByGroupName));
@@ -214,7 +214,7 @@ namespace Integration.Mongo.Variant_Management
         public OperationResult DeleteVariants(int variantWorkItemId, VariantFetchLevel variantFetchLevel, string collectionName)
         {
             DebugLogger.LogStart(nameof(MongoVariantController), nameof(DeleteVariants));
-            var result = new OperationResult(OperationStatusTypes.Failure);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 var variantCollection = mMongoClient.GetDatabase(mDbName)
@@ -252,7 +252,7 @@ namespace Integration.Mongo.Variant_Management
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(operationStatus: OperationStatusTypes.Failure, message: ex.Message);
+                result = new OperationResult(operationStatus: OperationStatusTypes.Failed, message: ex.Message);
 
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), nameof(DeleteVariants));
@@ -269,7 +269,7 @@ namespace Integration.Mongo.Variant_Management
         public OperationResult IsVariantExists(List<int> workItemIds, VariantFetchLevel variantFetchLevel, string collectionName)
         {
             DebugLogger.LogStart(nameof(MongoVariantController), "isVariantExists");
-            var result = new OperationResult(OperationStatusTypes.Failure);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             // This value is never set to true, so callers must read existence from the status:
             // Success means at least one live record matched and Failure means none did.
             bool response = false;
@@ -335,7 +335,7 @@ namespace Integration.Mongo.Variant_Management
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(operationStatus: OperationStatusTypes.Failure, message: ex.Message);
+                result = new OperationResult(operationStatus: OperationStatusTypes.Failed, message: ex.Message);
 
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), "isVariantExists");
@@ -352,7 +352,7 @@ namespace Integration.Mongo.Variant_Management
         public OperationResult UpdateLinkComment(int workItemId, string commentText, string collectionName)
         {
             DebugLogger.LogStart(nameof(MongoVariantController), nameof(UpdateLinkComment));
-            var result = new OperationResult(OperationStatusTypes.Failure);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 var variantCollection = mMongoClient.GetDatabase(mDbName)
@@ -372,7 +372,7 @@ namespace Integration.Mongo.Variant_Management
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(operationStatus: OperationStatusTypes.Failure, message: ex.Message);
+                result = new OperationResult(operationStatus: OperationStatusTypes.Failed, message: ex.Message);
 
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), nameof(UpdateLinkComment));
@@ -388,7 +388,7 @@ namespace Integration.Mongo.Variant_Management
         public OperationResult UpdateVariantInfo(Variant variant, string collectionName)
         {
             DebugLogger.LogStart(nameof(MongoVariantController), nameof(UpdateVariantInfo));
-            var result = new OperationResult(OperationStatusTypes.Failure);
+            var result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 var variantCollection = mMongoClient.GetDatabase(mDbName)
@@ -407,7 +407,7 @@ namespace Integration.Mongo.Variant_Management
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = new OperationResult(operationStatus: OperationStatusTypes.Failure, message: ex.Message);
+                result = new OperationResult(operationStatus: OperationStatusTypes.Failed, message: ex.Message);
 
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), nameof(UpdateVariantInfo));
