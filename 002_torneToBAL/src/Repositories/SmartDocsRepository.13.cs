@@ -8,7 +8,6 @@ using torneTo.Web.Common;
 using System.Web;
 using System.Xml;
 using Newtonsoft.Json;
-using torneTo.BAL.Repositories.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.BAL.Models.SmartDocs;
@@ -267,11 +266,11 @@ namespace torneTo.BAL.Repositories
                     // of the current one.
                     if (isChangeProject)
                     {
-                        id = mSecondaryResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocument.ToString(), false);
+                        id = mSecondaryResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocs.ToString(), false);
                     }
                     else
                     {
-                        id = mResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocument.ToString(), false);
+                        id = mResourceRepository.CheckInFile(filepath, stream, FileType.SmartDocs.ToString(), false);
                     }
 
                 }
