@@ -1,6 +1,7 @@
 namespace torneTo.Web.Common
 {
     using System;
+    using System.Net;
     using System.ServiceModel.Channels;
     using System.ServiceModel.Dispatcher;
 
@@ -21,6 +22,11 @@ namespace torneTo.Web.Common
             if (fault != null && !fault.Properties.ContainsKey(WebBodyFormatMessageProperty.Name))
             {
                 fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+                object response;
+                if (fault.Properties.TryGetValue(HttpResponseMessageProperty.Name, out response))
+                {
+                    ((HttpResponseMessageProperty)response).Headers[HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
+                }
             }
         }
     }

@@ -8,11 +8,18 @@ using System.ServiceModel.Web;
 using System.Web;
 using Cryptography;
 using torneTo.Web.Common;
+using torneTo.Web.Services.Configurations.Others;
+using torneTo.Web.Services.Configurations.ServiceConfigurations;
+using torneTo.Web.Services.DataExchangeService;
+using torneTo.Web.Services.HelperSevices;
 using torneTo.Web.Services.OAuth;
+using torneTo.Web.Services.Security;
 using torneTo.Web.Persistence;
 using torneTo.BAL;
+using torneTo.BAL.Helpers;
 using Task = System.Threading.Tasks.Task;
 using torneTo.BAL.Repositories;
+using Integration.Mongo.Models;
 using torneTo.Web.Common.Entities.DateTime;
 using torneTo.Web.Common.Entities.Audit;
 

@@ -11,6 +11,7 @@ using System.Text;
 using System.Web;
 using System.Web.Http;
 using torneTo.BAL;
+using torneTo.BAL.Models.ExternalService;
 using torneTo.BAL.Repositories;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;

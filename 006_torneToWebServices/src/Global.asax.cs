@@ -101,6 +101,9 @@ namespace torneTo.Web.Services
 
         protected void Application_Start()
         {
+            // The [BsonId] Guid classes need the Guid serializer registered before any Mongo access.
+            Integration.Mongo.Utility.MongoUtility.RegisterGuidSerializer();
+
             // Both flags must be set before anything reads TokenManager or the Redis-backed
             // license storage.
             if(CheckEnableLoadBalancer())

@@ -11,6 +11,9 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.IgPlugin;
 using torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
+using torneTo.Web.Common.Extensions;
+using torneTo.Web.Common.Logging;
+using torneTo.Web.Common.MessageBoxAppService;
 using torneTo.Web.Persistence;
 
 namespace torneTo.Web.Services

@@ -4,8 +4,10 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Web.Http;
 using torneTo.BAL;
+using torneTo.BAL.Models.ExternalService;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.IgPlugin;
+using torneTo.Web.Common.Logging;
 using torneTo.Web.Persistence;
 
 namespace torneTo.Web.Services

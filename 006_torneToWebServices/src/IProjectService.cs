@@ -1,6 +1,7 @@
 using torneTo.BAL;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
+using torneTo.Web.Common.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,9 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Web.UI;
 using System.Web;
+using torneTo.Web.Characteristics;
+using torneTo.Web.Data.Mongo;
+using torneTo.Web.Persistence.Views;
 using System.Web.Http;
 using Torrarix.LM.ExternalService;
 

@@ -8,7 +8,9 @@ namespace torneTo.Web.Services.Common
     using System.ServiceModel.Channels;
     using System.ServiceModel.Description;
     using System.ServiceModel.Dispatcher;
+    using System.ServiceModel.Web;
     using System.Web;
+    using System.Xml;
 
     /// <summary>
     /// The factory that the Services/*.svc files name. Mono's ServiceHostFactory.CreateServiceHost(string, Uri[])
@@ -19,7 +21,22 @@ namespace torneTo.Web.Services.Common
     {
         public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
         {
-            ServiceHost host = CreateServiceHost(Type.GetType(constructorString, true), baseAddresses);
+            Type serviceType = System.Web.Compilation.BuildManager.GetType(constructorString, true);
+            ServiceHost host = CreateServiceHost(serviceType, baseAddresses);
+            // One webHttp endpoint per contract: JSON unless an operation says otherwise, and large messages (file uploads).
+            foreach (Type contract in serviceType.GetInterfaces())
+            {
+                if (contract.GetCustomAttributes(typeof(ServiceContractAttribute), false).Length == 0)
+                    continue;
+                WebHttpBinding binding = new WebHttpBinding { MaxReceivedMessageSize = int.MaxValue, MaxBufferPoolSize = int.MaxValue, TransferMode = TransferMode.Buffered };
+                binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
+                ServiceEndpoint endpoint = host.AddServiceEndpoint(contract, binding, string.Empty);
+                endpoint.Behaviors.Add(new WebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
+            }
+            // Service behaviours given as attributes of the class ([ErrorBehavior]): Mono's host does not take them up itself.
+            foreach (IServiceBehavior behavior in serviceType.GetCustomAttributes(typeof(IServiceBehavior), true))
+                if (!host.Description.Behaviors.Contains(behavior.GetType()))
+                    host.Description.Behaviors.Add(behavior);
             host.Description.Behaviors.Add(new HttpContextBehavior());
             return host;
         }
