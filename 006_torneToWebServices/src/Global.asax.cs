@@ -217,7 +217,7 @@ namespace torneTo.Web.Services
                     CommonUtility.InitializeUserSettings();
                     // System settings are initialized only when no persistence layer is
                     // configured.
-                    if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.PersistanceLayer))
+                    if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.ApplicationRepositoryPersistenceLayer))
                     {
                         CommonUtility.InitializeSystemSettings();
                     }
@@ -255,7 +255,7 @@ namespace torneTo.Web.Services
                         licensetimer.Start();
                     }
                     
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.PersistanceLayer))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ApplicationRepositoryPersistenceLayer))
                     {
                         //Added timer for removing the person server instance. which will not be accessed once user closed visual studio or machine restart.
                         System.Timers.Timer EmbeddedLastAccessTimer = new System.Timers.Timer(CONST_TIMER_INTERVAL_EMBEDDED_LAST_ACCESS);
@@ -566,7 +566,7 @@ namespace torneTo.Web.Services
                         DebugLogger.LogInfo(string.Format("NodeLock-Floating found: {0} timeOut is {1} ", mNodeLockFloating.ToString(), removeLicenseTimeOutString.ToString()));
                         LicenseService licenseService = new LicenseService();
                         OperationResult result1 = licenseService.RemoveUsersFromNLFloatingList(removeLicenseTimeOutString);
-                        if(result1.OperationStatus == OperationStatusTypes.Succeed)
+                        if(result1.OperationStatus == OperationStatusTypes.Success)
                         {
                             DebugLogger.LogInfo("licensetimer_Elapsed: Seats of nodelock floating has been release.");
                         }

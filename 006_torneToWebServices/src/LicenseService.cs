@@ -649,7 +649,7 @@ namespace torneTo.Web.Services
                 if (string.IsNullOrEmpty(userName))
                 {
                     ExceptionDetails ed = new ExceptionDetails();
-                    ed.Status = WAStatusCode.NoUserFound;   // "No user found!"
+                    ed.Status = (int)WAStatusCode.NoUserFound;   // "No user found!"
                     var ex = new WebFaultException<ExceptionDetails>(ed, System.Net.HttpStatusCode.InternalServerError);
                     throw ex;
                 }
@@ -671,7 +671,7 @@ namespace torneTo.Web.Services
                     if (operationResult.OperationStatus != OperationStatusTypes.Success && (LicenseType)operationResult.Tag != LicenseType.NetworkNode)
                     {
                         ExceptionDetails ed = new ExceptionDetails();
-                        ed.Status = WAStatusCode.CommonLicenseNotActivatingError; //"License is not activated due to some reason. Please check error log!"
+                        ed.Status = (int)WAStatusCode.CommonLicenseNotActivatingError; //"License is not activated due to some reason. Please check error log!"
                         var ex = new WebFaultException<ExceptionDetails>(ed, System.Net.HttpStatusCode.InternalServerError);
                         throw ex;
                     }
@@ -718,7 +718,7 @@ namespace torneTo.Web.Services
                                             {
                                                 DebugLogger.LogWarn("No feature(s) has been found");
                                                 ExceptionDetails ed = new ExceptionDetails();
-                                                ed.Status = WAStatusCode.NoLicenseFeaturesFound; //"Response file verification failed, due to invalid license feature(s)."
+                                                ed.Status = (int)WAStatusCode.NoLicenseFeaturesFound; //"Response file verification failed, due to invalid license feature(s)."
                                                 var ex = new WebFaultException<ExceptionDetails>(ed, System.Net.HttpStatusCode.InternalServerError);
                                                 throw ex;
                                             }
@@ -728,7 +728,7 @@ namespace torneTo.Web.Services
                                     {
                                         DebugLogger.LogWarn(result1.Message);
                                         ExceptionDetails ed = new ExceptionDetails();
-                                        ed.Status = WAStatusCode.ResponseFileVerificationFailed; //"Response file verification failed.";
+                                        ed.Status = (int)WAStatusCode.ResponseFileVerificationFailed; //"Response file verification failed.";
                                         ed.Details = result1.Message;
                                         var ex = new WebFaultException<ExceptionDetails>(ed, System.Net.HttpStatusCode.InternalServerError);
                                         throw ex;
@@ -738,7 +738,7 @@ namespace torneTo.Web.Services
                                 {
                                     DebugLogger.LogWarn(result1.Message);
                                     ExceptionDetails ed = new ExceptionDetails();
-                                    ed.Status = WAStatusCode.ResponseFileVerificationFailed; //"Response file verification failed.";
+                                    ed.Status = (int)WAStatusCode.ResponseFileVerificationFailed; //"Response file verification failed.";
                                     ed.Details = result1.Message;
                                     var ex = new WebFaultException<ExceptionDetails>(ed, System.Net.HttpStatusCode.InternalServerError);
                                     throw ex;
@@ -748,7 +748,7 @@ namespace torneTo.Web.Services
                         else
                         {
                             ExceptionDetails ed = new ExceptionDetails();
-                            ed.Status = WAStatusCode.OfflineFileNotSaved; //"Response file not found due to some reasons.";
+                            ed.Status = (int)WAStatusCode.OfflineFileNotSaved; //"Response file not found due to some reasons.";
                             var ex = new WebFaultException<ExceptionDetails>(ed, System.Net.HttpStatusCode.InternalServerError);
                             throw ex;
                         }
@@ -756,7 +756,7 @@ namespace torneTo.Web.Services
                     else
                     {
                         ExceptionDetails ed = new ExceptionDetails();
-                        ed.Status = WAStatusCode.OfflineFileNotSaved; //"Response file not found due to some reasons.";
+                        ed.Status = (int)WAStatusCode.OfflineFileNotSaved; //"Response file not found due to some reasons.";
                         var ex = new WebFaultException<ExceptionDetails>(ed, System.Net.HttpStatusCode.InternalServerError);
                         throw ex;
                     }
@@ -1034,7 +1034,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart(CONST_CLASS_NAME, "RemoveUserFromNLFloatingList");
             LicenseRepository licRepository = new LicenseRepository();
             torneTo.Web.Common.OperationResult operationResult = licRepository.RemoveUsersFromNLFloatingList(timeOut);
-            if (operationResult.OperationStatus == torneTo.Web.Common.OperationStatusTypes.NoRecord)
+            if (operationResult.OperationStatus == torneTo.Web.Common.OperationStatusTypes.NotFound)
             {
                 DebugLogger.LogInfo(operationResult.Message);
                 Global.NodeLockFloating = false;

@@ -97,7 +97,7 @@ namespace torneTo.Web.Services.Common
                     Torrarix.LM.OperationResult operationResult = license.UnRegisterFloatingLicense();
                     if (operationResult != null)
                     {
-                        if (operationResult.OperationStatus == OperationStatusTypes.Successful)
+                        if (operationResult.OperationStatus == Torrarix.LM.OperationStatusTypes.Successful)
                         {
                             DebugLogger.LogDebug("LicenseUtility.CheckOutUsers:: User:" + userKeyValue.Key + " seat has been released.");
                             DebugLogger.LogDebug(operationResult.Message);
