@@ -408,7 +408,7 @@ namespace torneTo.BAL
                     // precedence over Layout when both are set.
                     requestedProperties = oldWorkItemInfo.WorkItemPropertiesCollection;
                 }
-                else if ((fetchLevel & ServerElementFetchLevel.Layout) == ServerElementFetchLevel.Layout)
+                else if ((fetchLevel & ServerElementFetchLevel.LayoutInfo) == ServerElementFetchLevel.LayoutInfo)
                 {
                     // With no layout pages, the fallback lists every field definition that is
                     // visible on the UI. Otherwise the fields come from the layout pages.

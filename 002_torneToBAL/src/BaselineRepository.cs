@@ -350,12 +350,12 @@ namespace torneTo.BAL
                     scFIleItem.FileType = FileType.Baselining.ToString();
                     // IsCheckedOut is true for a checkout by anyone, while Status below separates
                     // the current user's checkout from someone else's.
-                    scFIleItem.IsCheckedOut = file.Status.ItemStatus == ItemStatuses.CheckedOut || file.Status.ItemStatus == ItemStatuses.CheckedOutByOther;
+                    scFIleItem.IsCheckedOut = file.Status.ItemStatus == ItemStatuses.CheckedOut || file.Status.ItemStatus == ItemStatuses.CheckedOutToOther;
                     // The path is derived from the file's actual location, not from the XML, so it
                     // reflects where the file is stored now.
                     scFIleItem.RelServerPath = this.mResourceRepository.GetRelativePath(file.Path, true);
                     scFIleItem.FileId = Convert.ToUInt32(0);
-                    scFIleItem.Status = new ScItemStatus { IsCheckedOut = file.Status.ItemStatus == ItemStatuses.CheckedOut, CheckedoutBy = file.Status.CheckedOutBy, IsCheckedByOther = file.Status.ItemStatus == ItemStatuses.CheckedOutByOther };
+                    scFIleItem.Status = new ScItemStatus { IsCheckedOut = file.Status.ItemStatus == ItemStatuses.CheckedOut, CheckedoutBy = file.Status.CheckedOutBy, IsCheckedByOther = file.Status.ItemStatus == ItemStatuses.CheckedOutToOther };
                     scFIleItem.CreatedBy = file.FileCreatedBy;
                     // The creation time is stored as a UTC string in the invariant culture, so it
                     // reads the same whatever the server's culture.

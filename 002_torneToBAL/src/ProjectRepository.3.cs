@@ -599,7 +599,7 @@ namespace torneTo.BAL
 
                 serverElementInfo = new WorkItemInfoCollection();
                 // LAYOUT fetch level is used. withPagesInfo is passed through to the conversion.
-                BalCommonUtility.ConvertToWorkItemInfo(serverElements, serverElementInfo, fetchLevel: ServerElementFetchLevel.LAYOUT, withPagesInfo: withPagesInfo);
+                BalCommonUtility.ConvertToWorkItemInfo(serverElements, serverElementInfo, fetchLevel: ServerElementFetchLevel.LayoutInfo, withPagesInfo: withPagesInfo);
             }
             catch (Exception ex)
             {
@@ -638,7 +638,7 @@ namespace torneTo.BAL
 
 
                 var tfsUsers = mPersistenceServer.GetTfsUsersByDisplayNames(assignedToNames.ToArray());
-                BalCommonUtility.ConvertToWorkItemInfo(serverElements, serverElementInfo, tfsUsers, fetchLevel: ServerElementFetchLevel.LAYOUT);
+                BalCommonUtility.ConvertToWorkItemInfo(serverElements, serverElementInfo, tfsUsers, fetchLevel: ServerElementFetchLevel.LayoutInfo);
             }
             catch (Exception ex)
             {

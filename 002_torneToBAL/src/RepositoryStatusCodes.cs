@@ -75,6 +75,18 @@ namespace torneTo.BAL.Repositories
         CPD_Create_Duplicate_New_CLM_TA237111_Error
     }
 
+    /// <summary>Faults of variant operations called without a required parameter (VariantManagementRepository).</summary>
+    internal enum InternalServerError
+    {
+        Missing_RequiredParameter_CreateVariant = 1,
+        Missing_RequiredParameter_CreateExistingVariant,
+        Missing_RequiredParameter_CreateReplaceVariant,
+        Missing_RequiredParameter_DeleteVariant,
+        Missing_RequiredParameter_GetVariant,
+        Missing_RequiredParameter_SwitchVariant,
+        Missing_RequiredParameter_UpdateLinkComment
+    }
+
     /// <summary>Change made to the node-locked floating licence list (LicenseRepository).</summary>
     public enum NodeLockFloatingOperation
     {

@@ -371,7 +371,7 @@ namespace torneTo.BAL
         /// <param name="type">type</param>
         /// <param name="withWorkItem">with work item</param>
         /// <returns>Returns the file</returns>
-        public Stream GetFile(string item, string type, bool withWorkItem)
+        public Stream GetFile(string item, string type, bool withWorkItem = false)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.GetFile::Start");
             Stream stream = null;

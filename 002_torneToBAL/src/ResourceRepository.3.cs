@@ -95,7 +95,7 @@ namespace torneTo.BAL
         /// item cannot be found, or the file is not checked out. Only a checkout held by another
         /// user throws.
         /// </summary>
-        public int CheckInFile(string fileServerpath, Stream fileContents, string type, bool withWorkItem)
+        public int CheckInFile(string fileServerpath, Stream fileContents, string type, bool withWorkItem = false)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.CheckInFile::Start");
             int changeSetId = -1;
@@ -141,12 +141,12 @@ namespace torneTo.BAL
                     {
                         Utility.Log(LogLevel.Debug, string.Format("File: {0} exists", controlFile.Path));
                         bool isCheckedOut = false;
-                        if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOutByCurrentUser)
+                        if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOut)
                         {
                             Utility.Log(LogLevel.Debug, "Already checkedout");
                             isCheckedOut = true;
                         }
-                        else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOutByOtherUser)
+                        else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOutToOther)
                         {
                             CustomWebServiceException ex = new CustomWebServiceException(WAStatusCode.CheckedOutByOtherUser, string.Format(Utility.CONST_RESOURCE_CHECKED_OUT_TO_OTHER, "file", controlFile.Name, controlFile.Status.CheckedOutBy));
                             Utility.Log(LogLevel.Error, ex);
@@ -274,7 +274,7 @@ namespace torneTo.BAL
                     if (controlFile != null)
                     {
                         Utility.Log(LogLevel.Debug, string.Format("File: {0} exists", controlFile.Path));
-                        if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOutByCurrentUser)
+                        if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOut)
                         {
                             // The content is written without a check-in. The checkout stays with
                             // the user.
@@ -290,7 +290,7 @@ namespace torneTo.BAL
                         {
                             Utility.Log(LogLevel.Error, "File is in read only mode.");
                         }
-                        else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOutByOtherUser)
+                        else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedOutToOther)
                         {
                             Utility.Log(LogLevel.Error, string.Format(Utility.CONST_RESOURCE_CHECKED_OUT_TO_OTHER, "file", controlFile.Name, controlFile.Status.CheckedOutBy));
                         }

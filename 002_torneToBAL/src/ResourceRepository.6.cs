@@ -30,7 +30,7 @@ namespace torneTo.BAL
         /// <param name="withWorkItem">Flag to decide whether "item" parameter is workitem id or path </param>
         /// <param name="type">Type should be Module type string, which will be used in case of Git</param>
         /// <returns>Returns the status of the file, or null if it could not be determined.</returns>
-        public ScItemStatus GetFileStatus(string item, string type, bool withWorkItem)
+        public ScItemStatus GetFileStatus(string item, string type, bool withWorkItem = false)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.GetFileStatus:Start");
             ScItemStatus scItemStatus = null;
@@ -105,9 +105,9 @@ namespace torneTo.BAL
 
                     scItemStatus = new ScItemStatus
                     {
-                        IsCheckedOut = status.ItemStatus == ItemStatuses.IsCheckedoutForCurrentUser,
+                        IsCheckedOut = status.ItemStatus == ItemStatuses.CheckedOut,
                         CheckedoutBy = status.CheckedOutBy,
-                        IsCheckedByOther = status.ItemStatus == ItemStatuses.IsCheckedOutForOthers,
+                        IsCheckedByOther = status.ItemStatus == ItemStatuses.CheckedOutToOther,
                         LatestChangeSetID = latestChangeSetId
                     };
                 }

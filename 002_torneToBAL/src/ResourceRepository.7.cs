@@ -74,7 +74,7 @@ namespace torneTo.BAL
                             status.Refresh();
                             // Any checkout blocks the delete, including the current user's own,
                             // and the message names the checkout owner.
-                            if (status.ItemStatus == ItemStatuses.CheckedOut || status.ItemStatus == ItemStatuses.CheckedOutByAnotherUser)
+                            if (status.ItemStatus == ItemStatuses.CheckedOut || status.ItemStatus == ItemStatuses.CheckedOutToOther)
                             {
                                 Utility.Log(LogLevel.Error, string.Format(Utility.CONST_RESOURCE_CHECKED_OUT_TO_OTHER, "File", scElement.Name, status.CheckedOutBy));
                                 throw new CustomWebServiceException(torneTo.Web.Common.WAStatusCode.ResourceCheckedOut, string.Format(Utility.CONST_RESOURCE_CHECKED_OUT_TO_OTHER, "File", scElement.Name, status.CheckedOutBy));
@@ -260,7 +260,7 @@ namespace torneTo.BAL
             return scFileItems;
         }
 
-        public TemplateFileCollection GetTemplateFiles(FileType fileType, string folderName, bool isTemplateCompatiblityEnable, bool withContent = true, bool isCalledFromTemplateDesigner = false, bool loadDocumentTemplateFiles = false, string filePath = null)
+        public TemplateFileCollection GetTemplateFiles(FileType fileType, string folderName, bool isTemplateCompatiblityEnable = false, bool withContent = true, bool isCalledFromTemplateDesigner = false, bool loadDocumentTemplateFiles = false, string filePath = null)
         {
             DebugLogger.LogStart("ResourceRepository", "GetTemplateFiles");
             var templateFiles = new TemplateFileCollection();

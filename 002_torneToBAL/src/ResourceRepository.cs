@@ -587,7 +587,7 @@ namespace torneTo.BAL
             return queryParameters;
         }
     
-    public ScItemCollection GetScItemCollection(string type, bool withCreatedInfo, bool withWorkItem = true, bool folderFileFromServer = false, bool isDeleted = false, bool withModifiedInfo = false)
+    public ScItemCollection GetScItemCollection(string type, bool withCreatedInfo = false, bool withWorkItem = true, bool folderFileFromServer = false, bool isDeleted = false, bool withModifiedInfo = false)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.GetScItemMetaInfoCollection::Start");
 

@@ -521,11 +521,11 @@ namespace torneTo.BAL
                     reportResult.ReportName = name;
                     if (pdfAttachmentRef.Extension == ".pdf")
                     {
-                        reportResult.ReportOutputType = ReportOutputType.Pdf;
+                        reportResult.ReportOutputType = ReportOutputType.pdf;
                     }
                     else
                     {
-                        reportResult.ReportOutputType = ReportOutputType.Word;
+                        reportResult.ReportOutputType = ReportOutputType.docx;
                     }
                     reportResult.Success = true;
                     // If the download fails, the result is still Success but has null bytes.

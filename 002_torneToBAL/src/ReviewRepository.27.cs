@@ -350,11 +350,11 @@ namespace torneTo.BAL
                 // Docx.
                 if (format == ".pdf")
                 {
-                    reportResult.ReportOutputType = ReportOutputType.Pdf;
+                    reportResult.ReportOutputType = ReportOutputType.pdf;
                 }
                 else
                 {
-                    reportResult.ReportOutputType = ReportOutputType.Docx;
+                    reportResult.ReportOutputType = ReportOutputType.docx;
                 }
 
                 reportResult.Success = true;

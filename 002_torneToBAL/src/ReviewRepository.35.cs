@@ -93,7 +93,7 @@ namespace torneTo.BAL
                                 var responderType = ResponderType.Approver;
                                 if (reviewMetaInfo.StakeHolders != null && reviewMetaInfo.StakeHolders.Count > 0)
                                 {
-                                    responderType = ResponderType.Both;
+                                    responderType = ResponderType.ApproverAndReviewer;
                                 }
 
                                 // Only approvals given by someone flagged as an approver count

@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 using Newtonsoft.Json;
 using System;
@@ -357,12 +358,12 @@ namespace torneTo.BAL
                 templateDefaultPath = string.Format("{0}\\{1}\\{2}", templateDefaultPath,
                 "Review Reports Default", "Legacy Audit Report");
             }
-            else if(reportType == ReviewReportType.ReviewReport)
+            else if(reportType == ReviewReportType.ReviewAuditReport)
             {
                 templateDefaultPath = string.Format("{0}\\{1}\\{2}", templateDefaultPath,
                 "Review Reports Default", "Review Results Report");
             }
-            else if(reportType == ReviewReportType.ApprovalReport)
+            else if(reportType == ReviewReportType.ApprovalAuditReport)
             {
                 templateDefaultPath = string.Format("{0}\\{1}\\{2}", templateDefaultPath,
                 "Review Reports Default", "Approval Audit Report");

@@ -27,8 +27,8 @@ namespace torneTo.BAL
       if (serverElements != null && serverElements.Length > 0)
       {
         List<IServerElement> lstSE = serverElements.Cast<IServerElement>().Select(item => item).ToList();
-        reportPath = GetValidExtentionedFilePath(reportPath, ConfigurationItem.ReportXml);
-        cssPath = GetValidExtentionedFilePath(cssPath, ConfigurationItem.PrintPreviewStyle);
+        reportPath = GetValidExtentionedFilePath(reportPath, ConfigurationItem.Xml);
+        cssPath = GetValidExtentionedFilePath(cssPath, ConfigurationItem.Css);
         if (!string.IsNullOrEmpty(reportPath))
         {
           outputDataSource = smartReportUtility.GenerateSmartReportDatasource(lstSE, null, workItemUrl, reportPath,

@@ -222,7 +222,7 @@ namespace torneTo.BAL
             {
                 throw new ArgumentException("File name must refer to a file inside the workspace folder.", nameof(fileName));
             }
-            filePath = GetValidExtentionedFilePath(filePath, ConfigurationItem.SmartReportXML);
+            filePath = GetValidExtentionedFilePath(filePath, ConfigurationItem.Xml);
 
             string content = File.ReadAllText(filePath);
 
@@ -238,7 +238,7 @@ namespace torneTo.BAL
             DebugLogger.LogDebug("SmartReportUtility.GetSmartReportAllOtherConfigurationData: Start");
             List<string> filesList = new List<string>();
             #region For XML
-            if (item == ConfigurationItem.SmartReportXML)
+            if (item == ConfigurationItem.Xml)
             {
                 foreach (string folder in Directory.EnumerateDirectories(GetRootConfigurationFolder))
                 {
@@ -276,7 +276,7 @@ namespace torneTo.BAL
             DebugLogger.LogDebug("SmartReportUtility.GetDefaultSmartReportFiles: Start");
             List<string> filesList = new List<string>();
             #region For XML
-            if (item == ConfigurationItem.SmartReportXML)
+            if (item == ConfigurationItem.Xml)
             {
                 // For XML
                 List<string> files = GetAllFiles(nameof(FileType.Default), item, true);

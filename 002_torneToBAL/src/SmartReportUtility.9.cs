@@ -483,7 +483,7 @@ namespace torneTo.BAL
         /// <param name="reportFilePath"></param>
         /// <param name="extension"></param>
         /// <returns></returns>
-        public string GetValidExtentionedFilePath(string reportFilePath, ConfigurationItem extension)
+        public string GetValidExtentionedFilePath(string reportFilePath, ConfigurationItem extension = ConfigurationItem.Xml)
         {
             if (string.IsNullOrEmpty(reportFilePath))
                 return reportFilePath;

@@ -185,7 +185,7 @@ namespace torneTo.BAL
         /// <returns>Return virtual work item definition of type virtualworkitemdefinition</returns>
         public VirtualWorkItemDefinition GetWorkItemHirarchyFromReportPart(string reportFilePath, bool isRootCheck = true, string testConfiguration = null)
         {
-         reportFilePath = GetValidExtentionedFilePath(reportFilePath, ConfigurationItem.XML);
+         reportFilePath = GetValidExtentionedFilePath(reportFilePath, ConfigurationItem.Xml);
             VirtualWorkItemDefinition root = new VirtualWorkItemDefinition();
             if (!File.Exists(reportFilePath))
             {
@@ -208,7 +208,7 @@ namespace torneTo.BAL
         /// <returns>Return List of XMLStrct</returns>
         public List<XMLStrct> GetWorkItemHirarchyFromXMLReportPart(string reportFilePath)
         {
-            reportFilePath = GetValidExtentionedFilePath(reportFilePath, ConfigurationItem.XML);
+            reportFilePath = GetValidExtentionedFilePath(reportFilePath, ConfigurationItem.Xml);
             if (!File.Exists(reportFilePath))
             {
                 reportFilePath = Path.Combine(CommonUtility.WorkspaceFolder, reportFilePath);
@@ -722,7 +722,7 @@ namespace torneTo.BAL
             bool isValidSchema = false;
             string retHtml = string.Empty;
 
-            reportPath = GetValidExtentionedFilePath(reportPath, ConfigurationItem.XML);
+            reportPath = GetValidExtentionedFilePath(reportPath, ConfigurationItem.Xml);
 
             if (!File.Exists(reportPath))
             {
@@ -742,7 +742,7 @@ namespace torneTo.BAL
                 isValidSchema = this.SFValidateXML(xmlBuffer);
                 if (isValidSchema == true)
                 {
-                    string cssConfPath = GetValidExtentionedFilePath(cssPath, ConfigurationItem.CSS);
+                    string cssConfPath = GetValidExtentionedFilePath(cssPath, ConfigurationItem.Css);
                     if (!File.Exists(cssConfPath))
                     {
                         cssConfPath = Path.Combine(CommonUtility.WorkspaceFolder, cssConfPath);
@@ -819,12 +819,12 @@ namespace torneTo.BAL
 
             //Get All the config or Css files depending upon the configurationItem.
             List<string> files = GetSmartReportFilesPath(module, item);
-            if (item == ConfigurationItem.XML)
+            if (item == ConfigurationItem.Xml)
             {
                 result.XmlFiles = files;
                 result.OtherXmlFiles = GetAllOtherSmartReportFiles(module, item);
             }
-            else if (item == ConfigurationItem.CSS)
+            else if (item == ConfigurationItem.Css)
             {
                 result.CssFiles = files;
                 result.CssFilesDependantInfo = GetAllCssFileDependantInfo(module, files);

@@ -631,10 +631,10 @@ namespace torneTo.BAL
         {
             Dictionary<int, WorkItemInfo> workItemInfoDictionary = new Dictionary<int, WorkItemInfo>();
             WorkItemInfoCollection workItemInfoCollection = new WorkItemInfoCollection();
-            // ServerElementFetchLevel.BasicOnly keeps conversion light; link results need only
+            // ServerElementFetchLevel.BasicProps keeps conversion light; link results need only
             // title, type, state and similar details.
             BalCommonUtility.ConvertToWorkItemInfo(linkedWorkItems, workItemInfoCollection, null, null,
-                ServerElementFetchLevel.BasicOnly, true, null, false, updateRevisedDate);
+                ServerElementFetchLevel.BasicProps, true, null, false, updateRevisedDate);
             for (int i = 0; i < linkedWorkItems.Length; i++)
             {
                 IServerElement workItem = linkedWorkItems[i] as IServerElement;

@@ -156,7 +156,7 @@ namespace torneTo.BAL.Repositories
                         permissions.AddRange(featuresPermisionDic.Select(feaKeyValuePair => new Permission
                         {
                             FeatureId = feaKeyValuePair.Key,
-                            State = PermissionState.Denied,
+                            State = PermissionState.Deny,
                             Id = Guid.NewGuid()
                         }));
 
@@ -376,7 +376,7 @@ namespace torneTo.BAL.Repositories
                     // Each feature then gets its feature group's default value.
                     if (group.SectionId != CONST_RIGHTS_MNGT_COMMON_GROUP)
                     {
-                        var value = PermissionState.Denied;
+                        var value = PermissionState.Deny;
                         if (group.EnableOnUi.ToString().ToLower() == "true")
                         {
                             value = PermissionState.Allow;
@@ -534,7 +534,7 @@ namespace torneTo.BAL.Repositories
                         var value = GetModuleSectionEnableValue(group.SectionId, groupPermissions);
                         // A section is enabled unless its stored state is Denied. A section with
                         // no stored entry counts as Allow.
-                        modulesGroup.EnableOnUi =  value != PermissionState.Denied.ToString();
+                        modulesGroup.EnableOnUi =  value != PermissionState.Deny.ToString();
 
                         if (group.FeaturesGroups != null)
                         {

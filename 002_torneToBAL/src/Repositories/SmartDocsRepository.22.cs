@@ -336,7 +336,7 @@ namespace torneTo.BAL.Repositories
                                 wiType = item.wiType,
                                 wiTypeGuid = item.wiTypeGuid,
                                 displayProps = item.displayProps,
-                                displayPropsNumbering = item.displayPropsNumbering == Numbering.NoNumber ? numbering : item.displayPropsNumbering,
+                                displayPropsNumbering = item.displayPropsNumbering == Numbering.None ? numbering : item.displayPropsNumbering,
                                 refName = item.refName,
                                 icon = item.refName == CONST_MR_DIAGRAM_REF ? CONST_MR_DIAGRAM_IMG_PATH : string.Empty
                             };
@@ -371,7 +371,7 @@ namespace torneTo.BAL.Repositories
                                         wiType = templateItem.wiType,
                                         wiTypeGuid = templateItem.wiTypeGuid,
                                         displayProps = templateItem.displayProps,
-                                        displayPropsNumbering = templateItem.displayPropsNumbering == Numbering.NoNumber ? numbering : templateItem.displayPropsNumbering,
+                                        displayPropsNumbering = templateItem.displayPropsNumbering == Numbering.None ? numbering : templateItem.displayPropsNumbering,
                                         refName = templateItem.refName,
                                         icon = templateItem.refName == CONST_MR_DIAGRAM_REF ? CONST_MR_DIAGRAM_IMG_PATH : string.Empty
                                     };
@@ -393,7 +393,7 @@ namespace torneTo.BAL.Repositories
                                             wiType = subChild.wiType,
                                             wiTypeGuid = subChild.wiTypeGuid,
                                             displayProps = subChild.displayProps,
-                                            displayPropsNumbering = subChild.displayPropsNumbering == Numbering.NoNumber ? numbering : subChild.displayPropsNumbering,
+                                            displayPropsNumbering = subChild.displayPropsNumbering == Numbering.None ? numbering : subChild.displayPropsNumbering,
                                             refName = subChild.refName,
                                             icon = subChild.refName == CONST_MR_DIAGRAM_REF ? CONST_MR_DIAGRAM_IMG_PATH : string.Empty
                                         };

@@ -30,6 +30,7 @@ using static torneTo.Web.Common.Entities.SmartDocsAISettings;
 using System.Web.UI;
 using System.Xml.Serialization;
 using System.Threading;
+using RevisionLink = torneTo.Web.Common.Entities.RevisionLink;
 
 namespace torneTo.BAL.Repositories
 {
@@ -72,7 +73,7 @@ namespace torneTo.BAL.Repositories
                 RevModelController controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
 
                 OperationResult operationResult = controller.GetVersionPackage(packageId: contextSectionTag.PackageId);
-                if (operationResult.OperationStatus != Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus != OperationStatusTypes.Success)
                 {
                     throw new Exception("Failed to get Version Package ID: " + contextSectionTag.PackageId);
                 }
@@ -414,7 +415,7 @@ namespace torneTo.BAL.Repositories
                 OperationResult operationResult = mPersistenceServer.VariantManagementPersistence.CreateLinkFromPackageToPackage(fromPackageId, toPackageId, upLink ? CONST_PKG_LINK_UP : CONST_PKG_LINK_DOWN, comments, propagationType);
                 // A non-success status returns false. Exceptions are logged and rethrown rather
                 // than turned into false.
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     isLinkCreated = true;
                 }
@@ -446,7 +447,7 @@ namespace torneTo.BAL.Repositories
             {
                 var controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
                 OperationResult operationResult = mPersistenceServer.VariantManagementPersistence.UpdateLinkFromPackageToPackage(fromPackageId, toPackageId, linkType, comments, propagationType);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     isLinkUpdated = true;
                 }
@@ -477,7 +478,7 @@ namespace torneTo.BAL.Repositories
             {
                 var controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
                 OperationResult operationResult = controller.GetLinkedPackages(fromPackageId, upLink ? CONST_PKG_LINK_UP : CONST_PKG_LINK_DOWN, versionId: versionId);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // The result stays null when the status is not success. Callers must tell null
                     // (failure) apart from an empty list (no links).
@@ -509,7 +510,7 @@ namespace torneTo.BAL.Repositories
             {
                 RevModelController controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
                 OperationResult operationResult = mPersistenceServer.VariantManagementPersistence.RemoveLinkFromPackageToPackage(fromPackageId, toPackageId, upLink ? CONST_PKG_LINK_UP : CONST_PKG_LINK_DOWN);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     isLinkRemoved = true;
                 }
@@ -543,7 +544,7 @@ namespace torneTo.BAL.Repositories
             {
                 RevModelController controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
                 OperationResult operationResult = mPersistenceServer.VariantManagementPersistence.CreateLinkFromPackageToPackage(fromPackageId, toPackageId, CONST_PKG_LINK_SUB_PACKAGE, comments, propagationType);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     isLinkCreated = true;
                 }
@@ -573,7 +574,7 @@ namespace torneTo.BAL.Repositories
                 // isIncludedAs is forwarded to the lookup. The same null-on-failure rule as
                 // GetLinkedPackagesCore applies.
                 OperationResult operationResult = controller.GetLinkedPackages(fromPackageId, CONST_PKG_LINK_SUB_PACKAGE, isIncludedAs, versionId);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     revPackageLinksCollection = (List<RevisionLink.RevVersionPackageLinkInfo>)operationResult.Tag;
                 }
@@ -603,7 +604,7 @@ namespace torneTo.BAL.Repositories
                 // Only a link of the sub-package type is removed. Up, down and variant links
                 // between the same two packages are not affected by this call.
                 OperationResult operationResult = mPersistenceServer.VariantManagementPersistence.RemoveLinkFromPackageToPackage(fromPackageId, toPackageId, CONST_PKG_LINK_SUB_PACKAGE);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     isLinkRemoved = true;
                 }
@@ -633,7 +634,7 @@ namespace torneTo.BAL.Repositories
             {
                 RevModelController controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
                 OperationResult operationResult = controller.AddVersionIdInLinkedAndSubPackages(sourcePackageId, versionId);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     isVersionIdAddedInAllPackages = true;
                 }
@@ -664,7 +665,7 @@ namespace torneTo.BAL.Repositories
             try
             {
                 OperationResult operationResult = mPersistenceServer.VariantManagementPersistence.RemoveLinkFromPackageToPackage(fromPackageId, toPackageId, CONST_PKG_LINK_VARIANT);
-                if (operationResult.OperationStatus == Common.OperationStatusTypes.Success)
+                if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     isLinkRemoved = true;
                 }

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.ServiceModel.Web;
+using Variant_Management = torneTo.Web.Common.Entities.Variant_Management;
 
 namespace torneTo.BAL.Repositories
 {

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel.Web;
 using System.Linq.Expressions;
+using RevisionLink = torneTo.Web.Common.Entities.RevisionLink;
 
 namespace torneTo.BAL.Repositories
 {
