@@ -45,6 +45,16 @@ namespace torneTo.BAL
         RemoveError
     }
 
+    /// <summary>Faults of reading review and feedback requests (ReviewRepository).</summary>
+    internal enum ResourceStatusMessages
+    {
+        InvalidParams = 1,
+        FeedbackRequestDoesNotExist,
+        FeedbackRequestDidNotHaveValidState,
+        ReviewRequestCanceled,
+        GetDoumentsFailed
+    }
+
     /// <summary>Where AdminPanelRepository reads and writes collection settings.</summary>
     public enum AdminPanelSettingsStorage
     {

@@ -112,7 +112,7 @@ namespace torneTo.BAL
                         if (Directory.Exists(RestoreFilePath))
                         {
                             ExceptionDetails Detail = new ExceptionDetails();
-                            Detail.Status = WAStatusCode.AlreadyExist;
+                            Detail.Status = (int)WAStatusCode.AlreadyExist;
 
                             DebugLogger.LogEnd("ResourceRepository", "RestoreTemplateFile");
                             throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
@@ -124,7 +124,7 @@ namespace torneTo.BAL
                     else
                     {
                         ExceptionDetails Detail = new ExceptionDetails();
-                        Detail.Status = WAStatusCode.FileDoesNotExist;
+                        Detail.Status = (int)WAStatusCode.FileDoesNotExist;
                         DebugLogger.LogEnd("ResourceRepository", "RestoreTemplateFile");
                         throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
                     }
@@ -136,7 +136,7 @@ namespace torneTo.BAL
                         if (File.Exists(RestoreFilePath))
                         {
                             ExceptionDetails Detail = new ExceptionDetails();
-                            Detail.Status = WAStatusCode.AlreadyExist;
+                            Detail.Status = (int)WAStatusCode.AlreadyExist;
 
                             DebugLogger.LogEnd("ResourceRepository", "RestoreTemplateFile");
                             throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
@@ -147,7 +147,7 @@ namespace torneTo.BAL
                     else
                     {
                         ExceptionDetails Detail = new ExceptionDetails();
-                        Detail.Status = WAStatusCode.FileDoesNotExist;
+                        Detail.Status = (int)WAStatusCode.FileDoesNotExist;
 
                         DebugLogger.LogEnd("ResourceRepository", "RestoreTemplateFile");
                         throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
@@ -164,7 +164,7 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogDebug("ResourceRepository.RstoreTemplateFile:: Restore As Template error " + ex);
                 ExceptionDetails Detail = new ExceptionDetails();
-                Detail.Status = WAStatusCode.OperationFailed;
+                Detail.Status = (int)WAStatusCode.OperationFailed;
 
                 DebugLogger.LogEnd("ResourceRepository", "RestoreTemplateFile");
                 throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
@@ -252,7 +252,7 @@ namespace torneTo.BAL
                         else
                         {
                             ExceptionDetails Detail = new ExceptionDetails();
-                            Detail.Status = WAStatusCode.FileDoesNotExist;
+                            Detail.Status = (int)WAStatusCode.FileDoesNotExist;
                             DebugLogger.LogEnd("ResourceRepository", "RenameTemplateFile");
                             throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
                         }
@@ -270,7 +270,7 @@ namespace torneTo.BAL
                             if (directories.Contains(destinationRenamedDirectory))
                             {
                                 ExceptionDetails Detail = new ExceptionDetails();
-                                Detail.Status = WAStatusCode.AlreadyExist;
+                                Detail.Status = (int)WAStatusCode.AlreadyExist;
                                 DebugLogger.LogDebug("ResourceRepository.RenameTemplateFile::End");
                                 throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
                             }
@@ -318,7 +318,7 @@ namespace torneTo.BAL
                         else
                         {
                             ExceptionDetails Detail = new ExceptionDetails();
-                            Detail.Status = WAStatusCode.FileDoesNotExist;
+                            Detail.Status = (int)WAStatusCode.FileDoesNotExist;
                             DebugLogger.LogEnd("ResourceRepository", "RenameTemplateFile");
                             throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
                         }
@@ -343,7 +343,7 @@ namespace torneTo.BAL
                         if (blnFileExist)
                         {
                             ExceptionDetails Detail = new ExceptionDetails();
-                            Detail.Status = WAStatusCode.FileAlreadyExist;
+                            Detail.Status = (int)WAStatusCode.FileAlreadyExist;
                             DebugLogger.LogDebug("ResourceRepository.RenameTemplateFile::End");
                             throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
 
@@ -366,11 +366,11 @@ namespace torneTo.BAL
                 // InvalidParameters.
                 if (ex.Message == "Cannot create a file when that file already exists.\r\n")
                 {
-                    Detail.Status = WAStatusCode.FileAlreadyExist;
+                    Detail.Status = (int)WAStatusCode.FileAlreadyExist;
                 }
                 else
                 {
-                    Detail.Status = WAStatusCode.InvalidParameters;
+                    Detail.Status = (int)WAStatusCode.InvalidParameters;
                 }
 
                 DebugLogger.LogEnd("ResourceRepository", "RenameTemplateFile");
@@ -459,7 +459,7 @@ namespace torneTo.BAL
                         else
                         {
                             ExceptionDetails Detail = new ExceptionDetails();
-                            Detail.Status = WAStatusCode.FileDoesNotExist;
+                            Detail.Status = (int)WAStatusCode.FileDoesNotExist;
                             DebugLogger.LogDebug("ResourceRepository.DeleteTemplateFile::End");
                             throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
                         }
@@ -486,7 +486,7 @@ namespace torneTo.BAL
                         else
                         {
                             ExceptionDetails Detail = new ExceptionDetails();
-                            Detail.Status = WAStatusCode.FileDoesNotExist;
+                            Detail.Status = (int)WAStatusCode.FileDoesNotExist;
                             DebugLogger.LogDebug("ResourceRepository.DeleteTemplateFile::End");
                             throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
                         }
@@ -518,7 +518,7 @@ namespace torneTo.BAL
 
                         ExceptionDetails Detail = new ExceptionDetails();
 
-                        Detail.Status = WAStatusCode.FileDoesNotExist;
+                        Detail.Status = (int)WAStatusCode.FileDoesNotExist;
 
                         DebugLogger.LogDebug("ResourceRepository.DeleteTemplateFile::End");
                         throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);
@@ -534,7 +534,7 @@ namespace torneTo.BAL
                 DebugLogger.LogError("ResourceRepository.DeleteTemplateFile:: Delete Template file error " + ex);
                 ExceptionDetails Detail = new ExceptionDetails();
 
-                Detail.Status = WAStatusCode.BALError;
+                Detail.Status = (int)WAStatusCode.BALError;
 
                 DebugLogger.LogDebug("ResourceRepository.DeleteTemplateFile::End");
                 throw new WebFaultException<ExceptionDetails>(Detail, HttpStatusCode.InternalServerError);

@@ -86,10 +86,10 @@ namespace torneTo.BAL
                 // fails, the element already shows the cancellation while the IsCancelled flag is
                 // not stored.
                 OperationResult result = reviewRequest.Save();
-                if (result.OperationStatus == Common.OperationStatusTypes.Success)
+                if (result.OperationStatus == OperationStatusTypes.Success)
                 {
                     OperationResult metaInforesult = mPersistenceServer.ReviewPersistence.SaveReviewMetaInfo(reviewMetaInfo);
-                    if (metaInforesult.OperationStatus == Common.OperationStatusTypes.Success)
+                    if (metaInforesult.OperationStatus == OperationStatusTypes.Success)
                     {
                         if (isEmailSend)
                         {
@@ -377,7 +377,7 @@ namespace torneTo.BAL
                 // A failed state save is only logged; the comment is still added, and the return
                 // value reflects only the comment.
                 OperationResult updateReviewStatusResult = reviewElement.Save();
-                if (updateReviewStatusResult.OperationStatus != Common.OperationStatusTypes.Success)
+                if (updateReviewStatusResult.OperationStatus != OperationStatusTypes.Success)
                 {
                     DebugLogger.LogInfo("Request server element state value change failed element id= " + reviewElement.Id.ToString());
                     if (updateReviewStatusResult.ExceptionObject != null)
@@ -398,7 +398,7 @@ namespace torneTo.BAL
             comment = comment.Replace("@reviewid", reviewElement.Id.ToString());
             comment = comment.Replace("@reviewtitle", reviewElement.Title);
             OperationResult addCommentResult = AddDiscussions(reviewElement.Id.ToString(), true, true, comment);
-            if (addCommentResult.OperationStatus != Common.OperationStatusTypes.Success)
+            if (addCommentResult.OperationStatus != OperationStatusTypes.Success)
             {
                 commentSuccessful = false;
                 DebugLogger.LogInfo("Comment could not be added successful in auto close review Id=" + reviewElement.Id.ToString());
@@ -512,7 +512,7 @@ namespace torneTo.BAL
                     // The download uses the file GUID in place of the file id in the attachment
                     // URI.
                     Uri sourceUri = new Uri(pdfAttachmentRef.Uri.ToString().Replace("FileID=" + pdfAttachmentRef.Id, "FileNameGuid=" + pdfAttachmentRef.FileGuid));
-                    if (mPersistenceServer.DownloadFileFromTfsServer(sourceUri, reportFileName).OperationStatus == Common.OperationStatusTypes.Success)
+                    if (mPersistenceServer.DownloadFileFromTfsServer(sourceUri, reportFileName).OperationStatus == OperationStatusTypes.Success)
                     {
                         FileInfo fileinfo = new FileInfo(reportFileName);
                         pdfFileBytes = File.ReadAllBytes(fileinfo.FullName);

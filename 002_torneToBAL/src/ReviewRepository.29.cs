@@ -125,7 +125,7 @@ namespace torneTo.BAL
                 {
                     // A null or empty id list is a fault. The catch below logs this exception and
                     // throws a new one with the same status.
-                    throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = WAStatusCode.TeamServicesException }, HttpStatusCode.InternalServerError);
+                    throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)WAStatusCode.TeamServicesException }, HttpStatusCode.InternalServerError);
                 }
             }
             catch (Exception e)
@@ -133,7 +133,7 @@ namespace torneTo.BAL
                 DebugLogger.LogError(e);
                 // Every failure, including a bad id list or missing field, reaches the client as
                 // the same 500 TeamServicesException fault.
-                throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = WAStatusCode.TeamServicesException }, HttpStatusCode.InternalServerError);
+                throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)WAStatusCode.TeamServicesException }, HttpStatusCode.InternalServerError);
             }
             DebugLogger.LogEnd("ReviewRepository", "GetReviewMetaInfo");
             return metaInfo;

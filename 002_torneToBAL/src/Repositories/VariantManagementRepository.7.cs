@@ -142,7 +142,7 @@ namespace torneTo.BAL.Repositories
                         // untouched.
                         if (displayProp.Type == "Html" && !string.IsNullOrEmpty(propertyValueString) && configureParameterFieldValues != null && configureParameterFieldValues.ConfigureParamsPair != null)
                         {
-                            propertyValueString = Common.BalCommonUtility.ReplaceConfigParamsInHtml(propertyValueString, configureParameterFieldValues);
+                            propertyValueString = BalCommonUtility.ReplaceConfigParamsInHtml(propertyValueString, configureParameterFieldValues);
                         }
 
                         OWorkItemProperties.PropertyName = displayProp.Label;
@@ -226,7 +226,7 @@ namespace torneTo.BAL.Repositories
                         // get 20 WIs if latest
                         if (contextSmartDocsSection.TagSection.WorkItemInfo.IsLive)
                         {
-                            string queryString = Common.BalCommonUtility.GetQueryStringToFetchLinksInfo(serverElement.Id, linkWifilter);
+                            string queryString = BalCommonUtility.GetQueryStringToFetchLinksInfo(serverElement.Id, linkWifilter);
                             OperationResult operationResult = mPersistenceServer.ServerElements.GetWorkItemLinkInfo(queryString);
                             List<int> linkListIds = new List<int>();
                             if (operationResult.OperationStatus == OperationStatusTypes.Success)
@@ -261,7 +261,7 @@ namespace torneTo.BAL.Repositories
                             else
                                 workItemIds = linkListIds;
 
-                            queryString = Common.BalCommonUtility.GetQueryStringToFetchWorkItems(workItemIds, linkWifilter);
+                            queryString = BalCommonUtility.GetQueryStringToFetchWorkItems(workItemIds, linkWifilter);
                             wis = mPersistenceServer.ServerElements.GetByQuery(queryString, true, true, 0, true, true);
                         }
                         else   // get upto 20 WIs if not latest (as per update id)
@@ -317,7 +317,7 @@ namespace torneTo.BAL.Repositories
                                     {
                                         workItemIds = workItemIds.Distinct().ToList();
                                         workItemIds.Sort();
-                                        string queryString = Common.BalCommonUtility.GetQueryStringToFetchWorkItems(workItemIds, linkWifilter);
+                                        string queryString = BalCommonUtility.GetQueryStringToFetchWorkItems(workItemIds, linkWifilter);
 
                                         wis = mPersistenceServer.ServerElements.GetByQuery(queryString, true, true, 0, true, true);
                                     }
