@@ -75,6 +75,15 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             UsersManagementPersistence = new UsersPersistence();
             Copilot4Devops = new CopilotPersistence();
             ProcessTemplate = mTfsClient.WorkingProject?.ProcessTemplate;
+
+            // Callers use ActiveRootDirectory straight away, so every store finds or creates its
+            // project, team and working folders now.
+            foreach (ISourceControl store in BlobStores.Concat(new[] { RevVersionPackagePersistance }).OfType<ISourceControl>())
+            {
+                OperationResult storeResult = store.GetSourceControlItems(accessTokenKey);
+                if (storeResult.OperationStatus != OperationStatusTypes.Success)
+                    return storeResult;
+            }
             return new OperationResult(OperationStatusTypes.Success, result.Tag);
         }
 
