@@ -260,7 +260,7 @@ namespace torneTo.Web.Persistence.Implementation
                 // path always gets the default client.
                 if (configurationState)
                 {
-                    tfsClient = TFSFactory.GetTFSClient(TFSClientType.TFSVSO);
+                    tfsClient = TFSFactory.GetTFSClient(TFSClientType.GitClient);
                 }
                 else
                 {
