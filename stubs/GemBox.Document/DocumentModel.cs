@@ -11,7 +11,7 @@ using GemBox.Document.Tables;
 
 namespace GemBox.Document
 {
-    public enum ElementType { DocumentModel, Section, Paragraph, Run, SpecialCharacter, BookmarkStart, BookmarkEnd, Table, TableRow, TableCell, TableOfEntries }
+    public enum ElementType { DocumentModel, Section, Paragraph, Run, SpecialCharacter, BookmarkStart, BookmarkEnd, Picture, Table, TableRow, TableCell, TableOfEntries }
     public enum SpecialCharacterType { LineBreak, PageBreak, Tab }
     public enum StyleTemplateType { Normal, Heading1, Heading2, Heading3, Heading4, Heading5, Heading6, Heading7, Heading8, Heading9, ListParagraph }
     public enum FreeLimitReachedAction { ThrowException, Stop, ContinueAsTrial }
@@ -156,6 +156,16 @@ namespace GemBox.Document
         public string Name { get; }
     }
 
+    /// <summary>An inline picture read from a .docx (written to HTML as an embedded image).</summary>
+    class Picture : Inline
+    {
+        internal Picture(DocumentModel document, byte[] data, string contentType, double width, double height) : base(document) { Data = data; ContentType = contentType; Width = width; Height = height; }
+        public override ElementType ElementType => ElementType.Picture;
+        internal readonly byte[] Data;
+        internal readonly string ContentType;
+        internal readonly double Width, Height;
+    }
+
     /// <summary>A table of contents; Update lists the heading paragraphs (page numbers need a renderer).</summary>
     public class TableOfEntries : Block
     {
@@ -248,9 +258,15 @@ namespace GemBox.Document
         public override ElementType ElementType => ElementType.DocumentModel;
         public SectionCollection Sections { get; }
         public StyleCollection Styles { get; } = new StyleCollection();
+        internal byte[] Source;
         internal override IEnumerable<Element> Children => Sections;
 
-        public static DocumentModel Load(string path) => Load(path, IsHtml(path) ? (LoadOptions)LoadOptions.HtmlDefault : LoadOptions.DocxDefault);
+        public static DocumentModel Load(string path)
+        {
+            var bytes = File.ReadAllBytes(path);
+            bool zip = bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K';
+            return Load(new MemoryStream(bytes), zip ? (LoadOptions)LoadOptions.DocxDefault : LoadOptions.HtmlDefault);
+        }
         public static DocumentModel Load(string path, LoadOptions options) { using (var s = File.OpenRead(path)) return Load(s, options); }
         public static DocumentModel Load(Stream stream, LoadOptions options)
         {

@@ -20,6 +20,7 @@ namespace GemBox.Document
         internal static void Read(DocumentModel doc, Stream stream)
         {
             var ms = new MemoryStream(); stream.CopyTo(ms); ms.Position = 0;
+            doc.Source = ms.ToArray();
             using (var pkg = WordprocessingDocument.Open(ms, false))
             {
                 var ids = new Dictionary<string, Style>();
@@ -36,7 +37,7 @@ namespace GemBox.Document
                 doc.Sections.Add(section);
                 foreach (var e in Unwrap(pkg.MainDocumentPart.Document.Body.ChildElements))
                 {
-                    var block = Block(doc, e, ids);
+                    var block = Block(doc, e, ids, pkg.MainDocumentPart);
                     if (block != null) section.Blocks.Add(block);
                     if (e is W.Paragraph p && p.ParagraphProperties?.SectionProperties != null) doc.Sections.Add(section = new Section(doc));
                 }
@@ -59,12 +60,12 @@ namespace GemBox.Document
 
         static bool IsToc(OpenXmlElement e) => e is W.SdtBlock sdt && sdt.SdtProperties?.GetFirstChild<W.SdtContentDocPartObject>()?.GetFirstChild<W.DocPartGallery>()?.Val?.Value == "Table of Contents";
 
-        static Block Block(DocumentModel doc, OpenXmlElement e, Dictionary<string, Style> ids)
+        static Block Block(DocumentModel doc, OpenXmlElement e, Dictionary<string, Style> ids, MainDocumentPart main)
         {
             if (IsToc(e))
             {
                 var toc = new TableOfEntries(doc);
-                foreach (var c in Unwrap(e.GetFirstChild<W.SdtContentBlock>()?.ChildElements ?? Enumerable.Empty<OpenXmlElement>())) { var b = Block(doc, c, ids); if (b != null) toc.Entries.Add(b); }
+                foreach (var c in Unwrap(e.GetFirstChild<W.SdtContentBlock>()?.ChildElements ?? Enumerable.Empty<OpenXmlElement>())) { var b = Block(doc, c, ids, main); if (b != null) toc.Entries.Add(b); }
                 return toc;
             }
             if (e is W.Table t)
@@ -78,7 +79,7 @@ namespace GemBox.Document
                     {
                         var cell = new TableCell(doc) { ColumnSpan = tc.TableCellProperties?.GridSpan?.Val?.Value ?? 1 };
                         row.Cells.Add(cell);
-                        foreach (var c in Unwrap(tc.ChildElements)) { var b = Block(doc, c, ids); if (b != null) cell.Blocks.Add(b); }
+                        foreach (var c in Unwrap(tc.ChildElements)) { var b = Block(doc, c, ids, main); if (b != null) cell.Blocks.Add(b); }
                     }
                 }
                 return table;
@@ -91,6 +92,15 @@ namespace GemBox.Document
             var names = new Dictionary<string, string>();
             foreach (var c in Unwrap(wp.ChildElements))
             {
+                foreach (var d in c is W.Run ? c.Descendants<W.Drawing>() : Enumerable.Empty<W.Drawing>())
+                {
+                    var blip = d.Descendants<DocumentFormat.OpenXml.Drawing.Blip>().FirstOrDefault()?.Embed?.Value;
+                    var ext = d.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent>().FirstOrDefault();
+                    if (blip == null || !(main.GetPartById(blip) is ImagePart ip)) continue;
+                    var data = new MemoryStream();
+                    using (var st = ip.GetStream()) st.CopyTo(data);
+                    p.Inlines.Add(new Picture(doc, data.ToArray(), ip.ContentType, (ext?.Cx?.Value ?? 0) / 9525.0, (ext?.Cy?.Value ?? 0) / 9525.0));
+                }
                 if (c is W.BookmarkStart bs) { if (bs.Name?.Value == "_GoBack") continue; names[bs.Id?.Value ?? ""] = bs.Name?.Value; p.Inlines.Add(new BookmarkStart(doc, bs.Name?.Value)); }
                 else if (c is W.BookmarkEnd be && names.TryGetValue(be.Id?.Value ?? "", out var n)) p.Inlines.Add(new BookmarkEnd(doc, n));
                 else if (c is W.Run r)
@@ -112,15 +122,22 @@ namespace GemBox.Document
     {
         internal static void Write(DocumentModel doc, Stream stream)
         {
+            // A document loaded from .docx is written into a copy of that package, so its headers,
+            // footers, page setup and style definitions stay; the body is written from the model.
             var ms = new MemoryStream();
-            using (var pkg = WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document))
+            if (doc.Source != null) ms.Write(doc.Source, 0, doc.Source.Length);
+            using (var pkg = doc.Source != null ? WordprocessingDocument.Open(ms, true) : WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document))
             {
-                var main = pkg.AddMainDocumentPart();
+                var main = pkg.MainDocumentPart ?? pkg.AddMainDocumentPart();
+                var sectPr = main.Document?.Body?.Elements<W.SectionProperties>().LastOrDefault()?.CloneNode(true) ?? new W.SectionProperties();
                 int id = 0;
                 var body = new W.Body(doc.Sections.SelectMany(s => s.Blocks).Select(b => Block(b, ref id)));
-                body.Append(new W.SectionProperties());
+                body.Append(sectPr);
                 main.Document = new W.Document(body);
-                main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(doc.Styles.Select(s =>
+                var part = main.StyleDefinitionsPart ?? main.AddNewPart<StyleDefinitionsPart>();
+                var styles = part.Styles ?? new W.Styles();
+                var have = new HashSet<string>(styles.Elements<W.Style>().Select(x => x.StyleId?.Value ?? string.Empty));
+                styles.Append(doc.Styles.Where(s => !have.Contains(s.Name.Replace(" ", ""))).Select(s =>
                 {
                     var st = new W.Style(new W.StyleName { Val = s.Name }) { Type = W.StyleValues.Paragraph, StyleId = s.Name.Replace(" ", "") };
                     if (s.BaseStyle != null) st.Append(new W.BasedOn { Val = s.BaseStyle.Name.Replace(" ", "") });
@@ -128,6 +145,7 @@ namespace GemBox.Document
                     if (m.Success) st.Append(new W.StyleParagraphProperties(new W.OutlineLevel { Val = int.Parse(m.Groups[1].Value) - 1 }), new W.StyleRunProperties(new W.Bold()));
                     return st;
                 }));
+                if (part.Styles == null) part.Styles = styles;
             }
             ms.WriteTo(stream);
         }
@@ -299,6 +317,7 @@ namespace GemBox.Document
                 var x = inlines[i];
                 if (x is Run r) sb.Append(r.CharacterFormat.Bold ? "<b>" : "").Append(r.CharacterFormat.Italic ? "<i>" : "").Append(SecurityElement.Escape(r.Text)).Append(r.CharacterFormat.Italic ? "</i>" : "").Append(r.CharacterFormat.Bold ? "</b>" : "");
                 else if (x is SpecialCharacter sc) sb.Append(sc.CharacterType == SpecialCharacterType.Tab ? "\t" : "<br />");
+                else if (x is Picture pic) sb.Append("<img src=\"data:").Append(pic.ContentType).Append(";base64,").Append(Convert.ToBase64String(pic.Data)).Append("\" width=\"").Append((int)pic.Width).Append("\" height=\"").Append((int)pic.Height).Append("\" />");
                 else if (x is BookmarkStart bs)
                 {
                     bool closes = inlines.Skip(i + 1).OfType<BookmarkEnd>().Any(e => e.Name == bs.Name);
