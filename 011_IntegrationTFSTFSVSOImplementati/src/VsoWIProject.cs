@@ -207,19 +207,11 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             return CreateNewWorkItem(workItemType);
         }
-        /// <summary>A new, unsaved work item of the type; saving it creates it in the project.</summary>
+        /// <summary>A new, unsaved work item of the type (it has no server work item yet); saving it creates it in the project.</summary>
         public IWorkItem CreateNewWorkItem(string workItemType, IDictionary<string, string> defaultValues)
         {
             var type = FindType(workItemType);
-            var workItem = new WorkItem { Fields = new Dictionary<string, object> { ["System.WorkItemType"] = type.Name, ["System.TeamProject"] = Name, ["System.AreaPath"] = Name, ["System.IterationPath"] = Name } };
-            if (defaultValues != null)
-            {
-                foreach (var kv in defaultValues)
-                {
-                    workItem.Fields[kv.Key] = kv.Value;
-                }
-            }
-            var newWorkItem = new VsoWorkItem(mWiTrackingHttpClientParam, this, GetWorkItemFields(type.Name), workItem, RelationTypes, mUserInfo, type.Name, mVsoGuids);
+            var newWorkItem = new VsoWorkItem(mWiTrackingHttpClientParam, this, GetWorkItemFields(type.Name), null, RelationTypes, mUserInfo, type.Name, mVsoGuids);
             if (defaultValues != null)
             {
                 foreach (var kv in defaultValues)

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Integration.TFS.TFSVSO.Classes;
+using Integration.TFS.TFSVSO.Implementation;
+using torneTo.Web.Common;
+using Xunit;
+
+namespace torneTo.Tests.Vso
+{
+    /// <summary>011's REST client over the Azure DevOps stand-in, signed in as the sample user.</summary>
+    public class VsoClientTests
+    {
+        static readonly string Uri = VsoStandIn.Collection.ToString();
+
+        static VsoTfsClient Connect(string token, out OperationResult result, string user = "alice@sample.local")
+        {
+            var store = VsoStandIn.Store;
+            var client = new VsoTfsClient();
+            client.SetVsoTfsClientToken(Uri, user, token);
+            result = client.Connect(Uri, VsoStandIn.Project, store.FindProject(VsoStandIn.Project).Id.ToString(), VsoStandIn.Project + " Team", null, true, false, token);
+            return client;
+        }
+        static int Id(string title) => VsoStandIn.Store.WorkItems.First(w => (string)w.Revisions[0]["System.Title"] == title).Id;
+
+        [Fact]
+        public void ConnectsWithTheSampleUserAndRefusesAWrongPassword()
+        {
+            var client = Connect(VsoStandIn.Token, out var ok);
+            Assert.Equal(OperationStatusTypes.Success, ok.OperationStatus);
+            Assert.True(client.IsConnected);
+            Assert.Equal(VsoStandIn.Project, client.Project.Name);
+
+            Connect("not-a-token", out var refused, "mallory@sample.local");
+            Assert.Equal(OperationStatusTypes.Failed, refused.OperationStatus);
+            var utility = client.GetTfsUtility();
+            Assert.Equal(OperationStatusTypes.Success, utility.ValidateCredentials(VsoStandIn.Collection, null, VsoStandIn.Token).OperationStatus);
+            Assert.Equal(OperationStatusTypes.Failed, utility.ValidateCredentials(VsoStandIn.Collection, new NetworkCredential("", "alice-pass-wrong"), null).OperationStatus);
+        }
+
+        [Fact]
+        public void WorkItemUpdateMakesARevisionTheHistoryShows()
+        {
+            var project = Connect(VsoStandIn.Token, out _).Project;
+            var created = project.CreateNewWorkItem("Task");
+            created.Fields["System.Title"].Value = "Write the sign-out form";
+            Assert.Equal(OperationStatusTypes.Success, created.Save().OperationStatus);
+
+            var item = project.GetItem(created.Id, 0);
+            item.Fields["System.State"].Value = "Active";
+            Assert.Equal(OperationStatusTypes.Success, item.Save().OperationStatus);
+
+            var history = project.GetItem(created.Id, 0).Revisions;
+            Assert.Equal(2, history.Count);
+            Assert.Equal("New", history[0].Fields["System.State"].Value);
+            Assert.Equal("Active", history[1].Fields["System.State"].Value);
+            Assert.Equal("Alice Admin <alice@sample.local>", history[1].Fields["System.ChangedBy"].Value);
+        }
+
+        [Fact]
+        public void TraceabilityQueryReturnsTheLinkedItems()
+        {
+            var client = Connect(VsoStandIn.Token, out _);
+            var project = (VsoWIProject)client.Project;
+            var runner = new VsoQueryRunnerForTraceability(new WITrackingHttpClientParam { BaseUri = TFSUtility.GetServerUriWithCollectionOnly(Uri), UserEmailAddress = "alice@sample.local" }, project, project.RelationTypes, client.User);
+            Guid Query(string path) => VsoStandIn.Store.Queries.First(q => q.Path == path).Id;
+            var grid = runner.RunQuery(new TraceabilityMatrixQueryTypeField { RowQueryGuid = Query("Shared Queries/Active Stories"), ColumnQueryGuid = Query("Shared Queries/Test Cases"), LinkTypes = new List<string> { "Microsoft.VSTS.Common.TestedBy-Forward" } });
+
+            int story = Id("User signs in with a password"), tc1 = Id("Sign in with a valid password"), tc2 = Id("Sign in with a wrong password");
+            Assert.Equal(new[] { tc1, tc2 }, grid.columnDataSource.Select(c => c.id));
+            var row = Assert.Single(grid.rowDataSource);
+            Assert.Equal(story, row.id);
+            Assert.Equal(new[] { tc1, tc2 }, row.links.Select(l => l.id).OrderBy(i => i));
+        }
+    }
+}
