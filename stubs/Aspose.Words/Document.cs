@@ -72,7 +72,7 @@ namespace Aspose.Words
         public override NodeType NodeType => NodeType.Document;
         public SectionCollection Sections => new SectionCollection(this);
         public Section FirstSection => Children.OfType<Section>().FirstOrDefault();
-        public Section LastSection => Children.OfType<Section>().LastOrDefault();
+        internal Section LastSection => Children.OfType<Section>().LastOrDefault();
         public BuiltInDocumentProperties BuiltInDocumentProperties { get; } = new BuiltInDocumentProperties();
         public CustomDocumentProperties CustomDocumentProperties { get; } = new CustomDocumentProperties();
 
@@ -81,8 +81,19 @@ namespace Aspose.Words
             foreach (var s in srcDoc.Sections) AppendChild(ImportNode(s, true, importFormatMode));
         }
 
-        /// <summary>Stand-in: field results are kept as stored (no field engine).</summary>
-        public void UpdateFields() { }
+        /// <summary>Updates DOCPROPERTY results from the document properties and numbers SEQ fields;
+        /// fields that need page layout (PAGE, NUMPAGES, TOC) keep their stored results.</summary>
+        public void UpdateFields()
+        {
+            var seq = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            foreach (var f in All<FieldStart>().Select(s => s.Field))
+            {
+                var args = System.Text.RegularExpressions.Regex.Matches(f.Code, "\"[^\"]*\"|\\S+").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value.Trim('"')).ToList();
+                if (args.Count < 2) continue;
+                if (f.Type == FieldType.FieldDocProperty && (BuiltInDocumentProperties[args[1]] ?? CustomDocumentProperties[args[1]]) is DocumentProperty p) f.Result = p.ToString();
+                else if (f.Type == FieldType.FieldSequence) { seq.TryGetValue(args[1], out var n); f.Result = (seq[args[1]] = n + 1).ToString(); }
+            }
+        }
         /// <summary>Stand-in: there is no page layout engine.</summary>
         public void UpdatePageLayout() { }
 
@@ -221,16 +232,11 @@ namespace Aspose.Words.Properties
 
     public class BuiltInDocumentProperties : DocumentPropertyCollection
     {
-        internal static readonly string[] Names = { "Title", "Subject", "Author", "Keywords", "Comments", "Category", "LastSavedBy", "ContentStatus", "Company", "Manager" };
+        internal static readonly string[] Names = { "Title", "Subject", "Author", "Keywords", "Comments", "Category", "Company", "Manager" };
         internal BuiltInDocumentProperties() { foreach (var n in Names) Set(n, string.Empty); }
         string Get(string n) => (string)this[n].Value;
         public string Title { get => Get("Title"); set => Set("Title", value); }
-        public string Subject { get => Get("Subject"); set => Set("Subject", value); }
         public string Author { get => Get("Author"); set => Set("Author", value); }
-        public string Keywords { get => Get("Keywords"); set => Set("Keywords", value); }
-        public string Comments { get => Get("Comments"); set => Set("Comments", value); }
-        public string Category { get => Get("Category"); set => Set("Category", value); }
-        public string Company { get => Get("Company"); set => Set("Company", value); }
     }
 
     public class CustomDocumentProperties : DocumentPropertyCollection
@@ -255,7 +261,7 @@ namespace Aspose.Words.Fields
         public override NodeType NodeType => NodeType.FieldStart;
         public Field Field { get; private set; }
         internal Font Font = new Font();
-        public override string GetText() => Field.Result;
+        internal override string GetText() => Field.Result;
         internal override Node CloneTo(Document target, bool deep)
         {
             var f = (FieldStart)base.CloneTo(target, deep);
@@ -276,7 +282,7 @@ namespace Aspose.Words.Fields
         public FieldStart Start { get; internal set; }
         internal Field Copy() => (Field)MemberwiseClone();
         internal string Code;
-        public string Result { get; set; }
+        internal string Result { get; set; }
         public string DisplayResult => Result;
         public FieldType Type
         {
@@ -286,17 +292,7 @@ namespace Aspose.Words.Fields
                 return w == "HYPERLINK" ? FieldType.FieldHyperlink : w == "SEQ" ? FieldType.FieldSequence : w == "DOCPROPERTY" ? FieldType.FieldDocProperty : w == "PAGE" ? FieldType.FieldPage : w == "NUMPAGES" ? FieldType.FieldNumPages : w == "TOC" ? FieldType.FieldTOC : w == "REF" ? FieldType.FieldRef : FieldType.FieldOther;
             }
         }
-        public string GetFieldCode() => Code;
         public void Remove() => Start?.Remove();
-        /// <summary>Replaces the field with its result text.</summary>
-        public bool Unlink()
-        {
-            if (Start?.ParentNode == null) return false;
-            var r = new Run(Start.Document, Result); r.SetFont(Start.Font.Copy());
-            Start.ParentNode.ReplaceChild(r, Start);
-            return true;
-        }
-        public void Update() { }
     }
 
     public class FieldHyperlink : Field
@@ -352,8 +348,6 @@ namespace Aspose.Words.Layout
         public LayoutCollector(Document doc) { Document = doc; }
         public Document Document { get; }
         public object GetEntity(Node node) => node;
-        public int GetStartPageIndex(Node node) => 1;
-        public int GetEndPageIndex(Node node) => 1;
     }
 
     /// <summary>Plain stand-in: a row's rectangle is the sum of its cells' widths at the left margin.</summary>
@@ -382,12 +376,12 @@ namespace Aspose.Words.Layout
 }
 
 namespace Aspose.Words.Replacing { /// <summary>Holds the namespace the callers import.</summary>
-    public class FindReplaceOptions { } }
+    class FindReplaceOptions { } }
 namespace Aspose.Words.BuildingBlocks { /// <summary>Holds the namespace the callers import.</summary>
-    public class BuildingBlock { } }
+    class BuildingBlock { } }
 namespace Aspose.Words.Fonts { /// <summary>Holds the namespace the callers import.</summary>
-    public class FontSettings { } }
+    class FontSettings { } }
 namespace Aspose.Words.Reporting { /// <summary>Holds the namespace the callers import.</summary>
-    public class ReportingEngine { } }
+    class ReportingEngine { } }
 namespace Aspose.Words.Drawing.Charts { /// <summary>Holds the namespace the callers import.</summary>
-    public class Chart { } }
+    class Chart { } }
