@@ -14,7 +14,7 @@ namespace Microsoft.TeamFoundation.SourceControl.WebApi
     [Flags] public enum VersionControlChangeType { None = 0, Add = 1, Edit = 2, Encoding = 4, Rename = 8, Delete = 16, Undelete = 32, Branch = 64, Merge = 128, Lock = 256, Rollback = 512, SourceRename = 1024, TargetRename = 2048, Property = 4096, All = 8191 }
     public enum ItemContentType { RawText, Base64Encoded }
     public partial class ItemContent { public string Content { get; set; } public ItemContentType ContentType { get; set; } }
-    public abstract partial class ItemModel { public string Path { get; set; } public bool IsFolder { get; set; } public string Url { get; set; } public ItemContent Content { get; set; } }
+    public abstract partial class ItemModel { public string Path { get; set; } public bool IsFolder { get; set; } public string Url { get; set; } public string Content { get; set; } }
     public partial class TfvcItem : ItemModel
     {
         public int Id { get; set; }

@@ -19,7 +19,7 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
 
     public partial class TestBaseHelper { public ITestBase Create() => new TestBase(); }
 
-    internal class TestAttachment : ITestAttachment { public string Name { get; set; } public string Url { get; set; } public string Comment { get; set; } }
+    internal class StepAttachment : ITestAttachment { public string Name { get; set; } public string Url { get; set; } public string Comment { get; set; } }
     internal class TestStep : ITestStep
     {
         public int Id { get; set; }
@@ -58,7 +58,7 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
                     var comment = link.Attributes != null && link.Attributes.TryGetValue("comment", out var c) ? Convert.ToString(c) : "";
                     var m = Regex.Match(comment ?? "", @"\[TestStep=(\d+)\]");
                     if (m.Success && int.Parse(m.Groups[1].Value) == id)
-                        step.Attachments.Add(new TestAttachment { Url = link.Url, Comment = comment, Name = link.Attributes.TryGetValue("name", out var n) ? Convert.ToString(n) : null });
+                        step.Attachments.Add(new StepAttachment { Url = link.Url, Comment = comment, Name = link.Attributes.TryGetValue("name", out var n) ? Convert.ToString(n) : null });
                 }
                 Actions.Add(step);
             }
