@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using torneTo.Web.Common;
@@ -9,7 +10,8 @@ namespace Integration.TFS.TFSVSO.Implementation
 {
     /// <summary>
     /// The IWIProject members that the REST project answers from the work item forms, and those it
-    /// does not carry (update ids, virtual items, test plan cloning): these throw NotSupportedException.
+    /// does not carry (virtual items, test plan cloning, ...): these throw NotSupportedException. Updates and
+    /// their links come from the work item's update history.
     /// </summary>
     internal partial class VsoWIProject
     {
@@ -50,15 +52,6 @@ namespace Integration.TFS.TFSVSO.Implementation
         public TestCaseDetailedInfo GetTestCaseStepsFromTestProjectWebAPI(string xml) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public IList<IWorkItemLinkDetail> GetWorkitemLinks(int[] ids, int[] revisions) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public OperationResult GetWorkItemLinksByAsOf(int[] ids, DateTime asof) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public List<WorkItemUpdateIdCollection> GetWorkItemLinksByUpdateId(List<Tuple<int, int>> workitemInfo) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public List<WorkItemUpdateIdCollection> GetWorkItemLinksBetweenUpdateIds(List<Tuple<int, int, int>> workitemInfo) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public UpdateInfoCollection GetWorkItemUpdates(int workItemId, bool fetchedLatest = false, bool isSmartView = false) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public UpdateInfo GetWorkItemUpdate(int workItemId, int updateId) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public int GetWorkItemUpdateId(int workItemId, DateTime revisedDate, int revision = -1, DateTime asOfDateTime = default(DateTime)) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public Dictionary<int, int> GetWorkItemsUpdateIds(List<Tuple<int, DateTime, int?, DateTime?>> workItemInfo, bool useCacheUpdates = true) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public UpdateInfo GetWorkItemUpdate(int workItemId, DateTime revisedDate, int revision = -1, DateTime asOfDateTime = default(DateTime)) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public Dictionary<int, UpdateInfo> GetWorkItemsUpdates(List<Tuple<int, DateTime, int?, DateTime?>> workItemInfo) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public UpdateInfoCollection GetWorkItemsUpdateByAsOfDate(List<Tuple<int, DateTime, int?, DateTime?>> workItemInfo, bool useCacheUpdates) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields) => throw new NotSupportedException(CONST_NOT_ON_REST);
@@ -68,5 +61,60 @@ namespace Integration.TFS.TFSVSO.Implementation
         public List<torneTo.Web.Common.Entities.ItemHierarchy> GetSuitesAsTreeViewByPlanId(int planId) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public TestRunInputParameter GetTestApiConfigurationofOrganization() => throw new NotSupportedException(CONST_NOT_ON_REST);
         public OperationResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam) => throw new NotSupportedException(CONST_NOT_ON_REST);
+
+        /// <summary>The updates (revisions) of a work item, oldest first.</summary>
+        private List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemUpdate> Updates(int workItemId) => WorkItemClient.GetUpdatesAsync(workItemId).Result;
+        private static UpdateInfo ToUpdateInfo(Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemUpdate u) =>
+            new UpdateInfo { Id = u.Id, WorkItemId = u.WorkItemId, Rev = u.Rev, RevisedBy = u.RevisedBy?.DisplayName, RevisedDate = u.RevisedDate, FormatedRevisedDate = u.RevisedDate.ToString(CultureInfo.CurrentCulture) };
+        /// <summary>The update that made the revision, or else the last one made by revisedDate (or by asOfDateTime when given).</summary>
+        private Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemUpdate FindUpdate(int workItemId, DateTime revisedDate, int? revision, DateTime? asOfDateTime)
+        {
+            var updates = Updates(workItemId);
+            if (revision > 0)
+            {
+                return updates.FirstOrDefault(u => u.Rev == revision);
+            }
+            var by = asOfDateTime.HasValue && asOfDateTime.Value != default(DateTime) ? asOfDateTime.Value : revisedDate;
+            return updates.LastOrDefault(u => u.RevisedDate <= by) ?? updates.FirstOrDefault();
+        }
+        public UpdateInfoCollection GetWorkItemUpdates(int workItemId, bool fetchedLatest = false, bool isSmartView = false) => new UpdateInfoCollection(Updates(workItemId).Select(ToUpdateInfo));
+        public UpdateInfo GetWorkItemUpdate(int workItemId, int updateId) => Updates(workItemId).Where(u => u.Id == updateId).Select(ToUpdateInfo).FirstOrDefault();
+        public UpdateInfo GetWorkItemUpdate(int workItemId, DateTime revisedDate, int revision = -1, DateTime asOfDateTime = default(DateTime)) =>
+            FindUpdate(workItemId, revisedDate, revision, asOfDateTime) is var u && u != null ? ToUpdateInfo(u) : null;
+        public int GetWorkItemUpdateId(int workItemId, DateTime revisedDate, int revision = -1, DateTime asOfDateTime = default(DateTime)) =>
+            FindUpdate(workItemId, revisedDate, revision, asOfDateTime)?.Id ?? -1;
+        public Dictionary<int, UpdateInfo> GetWorkItemsUpdates(List<Tuple<int, DateTime, int?, DateTime?>> workItemInfo) =>
+            workItemInfo.GroupBy(t => t.Item1).Select(g => g.First()).ToDictionary(t => t.Item1, t => FindUpdate(t.Item1, t.Item2, t.Item3, t.Item4) is var u && u != null ? ToUpdateInfo(u) : null);
+        public Dictionary<int, int> GetWorkItemsUpdateIds(List<Tuple<int, DateTime, int?, DateTime?>> workItemInfo, bool useCacheUpdates = true) =>
+            GetWorkItemsUpdates(workItemInfo).ToDictionary(kv => kv.Key, kv => kv.Value?.Id ?? -1);
+        public UpdateInfoCollection GetWorkItemsUpdateByAsOfDate(List<Tuple<int, DateTime, int?, DateTime?>> workItemInfo, bool useCacheUpdates) =>
+            new UpdateInfoCollection(GetWorkItemsUpdates(workItemInfo).Values.Where(u => u != null));
+
+        private static WorkItemUpdateIdLinkCollection ToLinkInfo(Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemRelation r, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemUpdate u) =>
+            new WorkItemUpdateIdLinkCollection { WorkItemId = r.GetWorkItemId(), LinkType = r.Rel, LinkTypeRevisedDate = u.RevisedDate, LinkTypeRevisedByDisplayName = u.RevisedBy?.DisplayName, LinkTypeRevisedById = u.RevisedBy?.Id, Comment = r.Attributes != null && r.Attributes.TryGetValue("comment", out var c) ? c?.ToString() : null };
+        private static bool IsWorkItemLink(Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemRelation r) => r.Url != null && r.Url.IndexOf("/_apis/wit/workItems/", StringComparison.OrdinalIgnoreCase) >= 0;
+        /// <summary>The work item links an item had after each given update.</summary>
+        public List<WorkItemUpdateIdCollection> GetWorkItemLinksByUpdateId(List<Tuple<int, int>> workitemInfo) => workitemInfo.Select(t =>
+        {
+            var updates = Updates(t.Item1).Where(u => u.Id <= t.Item2).ToList();
+            var links = new Dictionary<string, WorkItemUpdateIdLinkCollection>();
+            foreach (var u in updates.Where(u => u.Relations != null))
+            {
+                foreach (var r in (u.Relations.Removed ?? Enumerable.Empty<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemRelation>()).Where(IsWorkItemLink)) links.Remove(r.Rel + r.Url);
+                foreach (var r in (u.Relations.Added ?? Enumerable.Empty<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemRelation>()).Where(IsWorkItemLink)) links[r.Rel + r.Url] = ToLinkInfo(r, u);
+            }
+            return new WorkItemUpdateIdCollection { WorkItemId = t.Item1, WorkItemUpdateId = t.Item2, WorkItemUpdateIdLinkCollection = links.Values.ToList() };
+        }).ToList();
+        /// <summary>The work item links added by each given update itself.</summary>
+        public List<WorkItemUpdateIdCollection> GetParticularWorkItemLinksByUpdateId(List<Tuple<int, int>> workItemInfoCollection) =>
+            workItemInfoCollection.Select(t => GetWorkItemLinksBetweenUpdateIds(new List<Tuple<int, int, int>> { Tuple.Create(t.Item1, t.Item2, t.Item2) }).Single()).ToList();
+        /// <summary>The work item links added by the updates from the first to the second id of each entry.</summary>
+        public List<WorkItemUpdateIdCollection> GetWorkItemLinksBetweenUpdateIds(List<Tuple<int, int, int>> workitemInfo) => workitemInfo.Select(t => new WorkItemUpdateIdCollection
+        {
+            WorkItemId = t.Item1,
+            WorkItemUpdateId = t.Item3,
+            WorkItemUpdateIdLinkCollection = Updates(t.Item1).Where(u => u.Id >= t.Item2 && u.Id <= t.Item3 && u.Relations?.Added != null)
+                .SelectMany(u => u.Relations.Added.Where(IsWorkItemLink).Select(r => ToLinkInfo(r, u))).ToList(),
+        }).ToList();
     }
 }

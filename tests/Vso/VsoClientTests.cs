@@ -56,6 +56,7 @@ namespace torneTo.Tests.Vso
             Assert.Equal("New", history[0].Fields["System.State"].Value);
             Assert.Equal("Active", history[1].Fields["System.State"].Value);
             Assert.Equal("Alice Admin <alice@sample.local>", history[1].Fields["System.ChangedBy"].Value);
+            Assert.Equal(new[] { 1, 2 }, project.GetWorkItemUpdates(created.Id).Select(u => u.Rev));
         }
 
         [Fact]
