@@ -18,25 +18,6 @@ namespace torneTo.BAL
 {
     public partial class ReviewRepository : IDiscussionableRepository, ILinkableRepository, IIndexableMongoMeta
     {
-        private IPersistenceServer mPersistenceServer;
-        private const string CONST_RESP_WI_RATING_FIELD = "Rating";
-        private const string CONST_ASSIGNED_TO_FIELD = "Assigned To";
-        private const string CONST_RESP_ACCEPTED_VALUE = "5 - Excellent";
-        private const string CONST_RESP_REJECTED_VALUE = "1 - Poor";
-
-        private const string CONST_RESP_ACCEPTED_HISTORY_VALUE = "Approved";
-        private const string CONST_RESP_REJECTED_HISTORY_VALUE = "Rejected";
-
-        private const string CONST_E_SIGNED = " -- <span style='font-weight: 700;'>e-signed</span>";
-
-        private const string CONST_Via = "<span style='font-weight: 700;'>{0}</span>";
-        private const string CONST_USER_INFO_FORMAT = " by {0}";
-
-        private const string CONST_RESP_COMMENT_IN_HISTORY = "<span style=\"color: rgb(114 114 114);font-weight:bold\">" +
-                                                                  "[ReviewDesk generated comment] </span> <br/ >" +
-                                                                  "<a href=\"{0}\" >{1}</a> - {2}{3}<br /><br /> {4}{5}{6}{7}{8}{9}";
-
-        private const string CONST_MR_DATA = "MR-Data";
 
         /// <summary>
         /// Get the responded Response work items of the given workItemId
@@ -200,7 +181,7 @@ namespace torneTo.BAL
                 }
                 reviewingItem.PartialOpen();
                 string reqUrl = mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString() + "/" + mPersistenceServer.GetConnectedProjectName(accessTokenKey) + "/_workitems#_a=edit&id=" + requestElement.Id.ToString();
-                string respState = responseItem.ResponseState == ResponseState.ACCEPTED ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
+                string respState = responseItem.ResponseState == ResponseState.Approved ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
                 // An item captured with an update id is reported by version, otherwise by
                 // revision. For example, ItemUpdateId 3 gives " -- Requested on Ver#3", while
                 // ItemUpdateId 0 with revision 7 gives " -- Requested on Rev#7".
@@ -279,7 +260,7 @@ namespace torneTo.BAL
                 // This builds the same request link format as the other overload, from the values
                 // passed in.
                 string reqUrl = serverUri + "/" + connectedProjectName + "/_workitems#_a=edit&id=" + requestElement.Id.ToString();
-                string respState = historyUpdationInfo.ResponseState == ResponseState.ACCEPTED ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
+                string respState = historyUpdationInfo.ResponseState == ResponseState.Approved ? CONST_RESP_ACCEPTED_HISTORY_VALUE : CONST_RESP_REJECTED_HISTORY_VALUE;
                 if (itemUpdId > 0)
                 {
                     responseRevText = " -- Requested on Ver#" + itemUpdId.ToString();
@@ -394,11 +375,11 @@ namespace torneTo.BAL
                                     ResponseState respState = ResponseState.IN_PROGRESS;
                                     if (responseRating == CONST_RESP_ACCEPTED_VALUE)
                                     {
-                                        respState = ResponseState.ACCEPTED;
+                                        respState = ResponseState.Approved;
                                     }
                                     else if (responseRating == CONST_RESP_REJECTED_VALUE)
                                     {
-                                        respState = ResponseState.REJECTED;
+                                        respState = ResponseState.Rejected;
                                     }
 
                                     UserInfo userInfo = null;
