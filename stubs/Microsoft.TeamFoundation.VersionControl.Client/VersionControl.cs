@@ -122,11 +122,19 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public string Name { get; } public Uri ArtifactUri { get; } public string ServerItem { get; }
     }
 
+    /// <summary>Resolves version control artifact links (vstfs:///VersionControl/...) of this server.</summary>
+    public class VersionControlArtifactProvider
+    {
+        internal VersionControlArtifactProvider(VersionControlServer s) { Server = s; }
+        public VersionControlServer Server { get; }
+    }
+
     public class VersionControlServer
     {
         internal readonly TfsTeamProjectCollection Tpc;
         public VersionControlServer(TfsTeamProjectCollection tpc) { Tpc = tpc; }
         public TfsTeamProjectCollection TeamProjectCollection => Tpc;
+        public VersionControlArtifactProvider ArtifactProvider => new VersionControlArtifactProvider(this);
         internal HostStore Store => Tpc.Store;
         public string AuthorizedUser => Tpc.User.IdentityName;
         /// <summary>The version of the path that was current at changeset cs; null when none was.</summary>

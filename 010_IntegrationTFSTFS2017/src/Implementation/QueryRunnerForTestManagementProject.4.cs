@@ -1,6 +1,5 @@
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
-using Microsoft.VisualStudio.Services.Client;
 using Microsoft.VisualStudio.Services.WebApi;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@ using Microsoft.TeamFoundation.Core.WebApi;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.VisualStudio.Services.Common;
 using System.Net.WebSockets;
-using Microsoft.VisualStudio.Services.Client;
 using Microsoft.VisualStudio.Services.WebApi;
 using Newtonsoft.Json.Linq;
 using Microsoft.TeamFoundation.WorkItemTracking.WebApi;

@@ -16,7 +16,6 @@ using System.Web;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using Integration.Mongo;
-using Microsoft.VisualStudio.Services.Client;
 using Microsoft.VisualStudio.Services.Common;
 using Microsoft.VisualStudio.Services.WebApi;
 using System.Diagnostics;

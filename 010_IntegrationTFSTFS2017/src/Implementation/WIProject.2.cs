@@ -12,7 +12,6 @@ using Integration.TFS.Utility;
 using torneTo.Web.Common;
 using Microsoft.TeamFoundation;
 using System.Threading.Tasks;
-using Microsoft.VisualStudio.Services.Client;
 using System.Linq;
 using Microsoft.VisualStudio.Services.Common;
 using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi;
