@@ -271,6 +271,7 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         int Id { get; } int TestCaseId { get; } int SuiteId { get; } int ConfigurationId { get; } string ConfigurationName { get; }
         ITestPlan Plan { get; } ITestCase TestCaseWorkItem { get; }
         int MostRecentRunId { get; } int MostRecentResultId { get; } TestOutcome MostRecentResultOutcome { get; } TestResultState MostRecentResultState { get; }
+        ITestCaseResult MostRecentResult { get; }
     }
     public class ITestPointCollection : List<ITestPoint> { }
     class OmTestPoint : ITestPoint
@@ -283,10 +284,13 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         public int MostRecentRunId => R.LastRunId; public int MostRecentResultId => R.LastResultId;
         public TestOutcome MostRecentResultOutcome => Enum.TryParse<TestOutcome>(R.Outcome, out var o) ? o : TestOutcome.Unspecified;
         public TestResultState MostRecentResultState => R.LastRunId > 0 ? TestResultState.Completed : TestResultState.Unspecified;
+        public ITestCaseResult MostRecentResult => P.S.TestResults.FirstOrDefault(r => r.Id == R.LastResultId) is TestResultRecord r ? new OmTestCaseResult { P = P, R = r } : null;
     }
 
+    public class TestCaseResultIdentifier { public TestCaseResultIdentifier(int runId, int resultId) { TestRunId = runId; TestResultId = resultId; } public int TestRunId { get; } public int TestResultId { get; } }
     public interface ITestCaseResult
     {
+        TestCaseResultIdentifier Id { get; }
         int TestRunId { get; } int TestResultId { get; } int TestPointId { get; } int TestCaseId { get; } int TestConfigurationId { get; } string TestConfigurationName { get; }
         TestOutcome Outcome { get; } TestResultState State { get; } bool IsFinished { get; } string BuildNumber { get; } string Comment { get; } DateTime DateCompleted { get; }
     }
@@ -294,6 +298,7 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     class OmTestCaseResult : ITestCaseResult
     {
         internal OmTestManagementTeamProject P; internal TestResultRecord R;
+        public TestCaseResultIdentifier Id => new TestCaseResultIdentifier(R.RunId, R.Id);
         public int TestRunId => R.RunId; public int TestResultId => R.Id; public int TestPointId => R.PointId; public int TestCaseId => R.TestCaseId;
         public int TestConfigurationId => R.ConfigurationId; public string TestConfigurationName => P.S.TestConfigurations.FirstOrDefault(c => c.Id == R.ConfigurationId)?.Name;
         public TestOutcome Outcome => Enum.TryParse<TestOutcome>(R.Outcome, out var o) ? o : TestOutcome.Unspecified;

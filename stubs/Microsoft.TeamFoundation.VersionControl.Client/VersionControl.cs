@@ -100,11 +100,10 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public DateTime CreationDate => rec.CreatedDate.ToLocalTime();
         public Uri ArtifactUri => new Uri("vstfs:///VersionControl/Changeset/" + rec.Id);
         public Change[] Changes => rec.Changes.Select(c => new Change(server.ItemAt(c.Path, rec.Id), ParseChange(c.ChangeType))).ToArray();
-        public WorkItemRef[] WorkItems => rec.WorkItems.Select(i => new WorkItemRef(i)).ToArray();
+        /// <summary>The work items associated with the changeset, read from the collection's work item store.</summary>
+        public Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem[] WorkItems { get { var store = server.Tpc.GetService<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItemStore>(); return rec.WorkItems.Select(i => store.GetWorkItem(i)).ToArray(); } }
         static ChangeType ParseChange(string s) => s.Split(',').Select(x => Enum.TryParse<ChangeType>(x.Trim(), true, out var t) ? t : ChangeType.None).Aggregate((a, b) => a | b);
     }
-    /// <summary>A work item a changeset is associated with; its Id is what callers read.</summary>
-    public class WorkItemRef { internal WorkItemRef(int id) { Id = id; } public int Id { get; } }
 
     public class VersionControlLabel
     {
@@ -113,6 +112,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         { LabelId = r.Id; LastModifiedDate = r.Modified.ToLocalTime(); Items = r.Items.Select(p => server.ItemAt(p, r.ChangesetId)).Where(i => i != null).ToArray(); }
         public string Name { get; } public string OwnerName { get; } public string Scope { get; } public string Comment { get; }
         public int LabelId { get; } public DateTime LastModifiedDate { get; }
+        public Uri ArtifactUri => new Uri("vstfs:///VersionControl/Label/" + LabelId);
         public Item[] Items { get; } = new Item[0];
     }
     public class LabelResult { internal LabelResult(string label, string scope, LabelResultStatus s) { Label = label; Scope = scope; Status = s; } public string Label { get; } public string Scope { get; } public LabelResultStatus Status { get; } }

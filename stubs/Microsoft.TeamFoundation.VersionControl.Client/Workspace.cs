@@ -18,8 +18,9 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public string ServerItem { get; internal set; } public string LocalItem { get; } public ChangeType ChangeType { get; internal set; }
         public string SourceServerItem { get; }
         public ItemType ItemType => Directory.Exists(LocalItem) ? ItemType.Folder : ItemType.File;
+        public static string GetLocalizedStringForChangeType(ChangeType t) => t.ToString().ToLowerInvariant();
     }
-    public class Failure { internal Failure(string item, string msg) { ServerItem = item; Message = msg; } public string ServerItem { get; } public string Message { get; } public override string ToString() => Message; }
+    public class Failure { internal Failure(string item, string msg) { ServerItem = item; Message = msg; } public string ServerItem { get; } public string Message { get; } public string GetFormattedMessage() => Message; public override string ToString() => Message; }
     public class GetStatus
     {
         internal GetStatus(int n, List<Failure> f) { NumOperations = n; failures = f; }
@@ -29,7 +30,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public Failure[] GetFailures() => failures.ToArray();
     }
     /// <summary>A local file changed by hand where the server has a newer version.</summary>
-    public class Conflict { internal Conflict(string server) { ServerPath = server; } public string ServerPath { get; } public Resolution Resolution { get; set; } public bool IsResolved { get; internal set; } }
+    public class Conflict { internal Conflict(string server) { ServerPath = server; } public string ServerPath { get; } public ItemType BaseItemType => ItemType.File; public ChangeType YourChangeType => ChangeType.Edit; public Resolution Resolution { get; set; } public bool IsResolved { get; internal set; } }
     public class ExtendedItem
     {
         internal ExtendedItem(Item latest, int local, string localItem) { SourceServerItem = latest.ServerItem; VersionLatest = latest.ChangesetId; VersionLocal = local; DeletionId = latest.DeletionId; ItemId = latest.ItemId; CheckinDate = latest.CheckinDate; LocalItem = localItem; ItemType = latest.ItemType; }

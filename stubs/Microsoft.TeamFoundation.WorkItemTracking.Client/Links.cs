@@ -9,6 +9,8 @@ using System.Linq;
 namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 {
     public enum BaseLinkType { RelatedLink, Hyperlink, ExternalLink }
+    public enum Topology { Network, Tree, Dependency }
+    public enum LinkValidationExceptionType { Unknown, AddedLinkExists, CircularReference, MultipleParents, LinkTypeNotFound, TargetNotFound }
     public abstract class Link
     {
         public string Comment { get; set; }
@@ -56,6 +58,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     {
         WorkItem owner; List<Link> all = new List<Link>(); List<Link> saved = new List<Link>();
         internal LinkCollection(WorkItem w) { owner = w; }
+        public WorkItem WorkItem => owner;
         IEnumerable<Link> Current => all.Where(l => l.RemovedDate == DateTime.MaxValue);
         internal IEnumerable<Link> All => all;
         internal bool Dirty => all.Any(l => l.IsNew) || saved.Any(l => !all.Contains(l)) || all.Any(l => l.RemovedDate != DateTime.MaxValue && l.RemovedDate == DateTime.MinValue);
@@ -95,10 +98,18 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public DateTime AddedDate => Link.AddedDate;
         public DateTime RemovedDate => Link.RemovedDate;
         public DateTime ChangedDate => RemovedDate != DateTime.MaxValue ? RemovedDate : AddedDate;
+        public DateTime AddedDateUtc => AddedDate.ToUniversalTime();
+        public DateTime RemovedDateUtc => RemovedDate == DateTime.MaxValue ? RemovedDate : RemovedDate.ToUniversalTime();
+        public bool IsNew => Link.IsNew;
         public string AddedBy { get; internal set; }
         public string RemovedBy { get; internal set; }
     }
-    public class WorkItemLinkCollection : ReadOnlyList<WorkItemLink> { public WorkItemLinkCollection(IEnumerable<WorkItemLink> l) : base(l) { } }
+    public class WorkItemLinkCollection : ReadOnlyList<WorkItemLink>
+    {
+        public WorkItemLinkCollection(IEnumerable<WorkItemLink> l) : base(l) { }
+        public IEnumerable<WorkItemLink> AddedLinks => Items.Where(l => l.IsNew);
+        public IEnumerable<WorkItemLink> DeletedLinks => Items.Where(l => l.Link.RemovedDate == DateTime.MinValue);
+    }
 
     /// <summary>One row of a link query: SourceId 0 marks a top-level item.</summary>
     public struct WorkItemLinkInfo
@@ -121,6 +132,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
         public string ReferenceName { get; }
         public string Topology { get; }
+        public Topology LinkTopology => (Topology)Enum.Parse(typeof(Topology), Topology, true);
+        public bool IsOneToMany => LinkTopology == Client.Topology.Tree;
+        public bool IsNonCircular => LinkTopology != Client.Topology.Network;
         public WorkItemLinkTypeEnd ForwardEnd { get; }
         public WorkItemLinkTypeEnd ReverseEnd { get; }
         public bool IsDirectional => ForwardEnd != ReverseEnd;
@@ -177,6 +191,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public DateTime AttachedTime => AttachedTimeUtc.ToLocalTime();
         public DateTime CreationTime => AttachedTime;
         public DateTime LastWriteTime => AttachedTime;
+        public DateTime CreationTimeUtc => AttachedTimeUtc;
+        public DateTime LastWriteTimeUtc => AttachedTimeUtc;
         public Uri Uri { get; internal set; }
     }
     public class AttachmentCollection : IEnumerable<Attachment>

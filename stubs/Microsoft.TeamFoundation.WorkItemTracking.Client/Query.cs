@@ -46,6 +46,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             var ends = Store.WorkItemLinkTypes.LinkTypeEnds;
             return Run().Links.Select(l => new WorkItemLinkInfo(l.SourceId, l.TargetId, l.LinkType != null && ends.TryGetByName(l.LinkType, out var e) ? e.Id : 0)).ToArray();
         }
+        /// <summary>The ids a flat query selects, in its order.</summary>
+        public int[] RunRegularQuery() => Run().Ids.ToArray();
         public int RunCountQuery() { var r = Run(); return r.IsLinkQuery ? r.Links.Count : r.Ids.Count; }
         public ICancelableAsyncResult BeginQuery() => new AsyncQuery(this);
         public WorkItemCollection EndQuery(ICancelableAsyncResult r) => RunQuery();
@@ -73,6 +75,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsPersonal { get; set; }
         public bool IsNew => false;
         public bool IsDeleted => false;
+        public bool IsRootNode => Parent == null;
         public string Path => Parent == null || Parent.Parent == null ? Name : Parent.Path + "/" + Name;
         public void Delete() => Parent?.Remove(this);
     }

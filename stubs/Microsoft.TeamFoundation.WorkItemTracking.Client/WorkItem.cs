@@ -84,6 +84,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsPartialOpen { get; private set; }
         public bool IsReadOnlyOpen => false;
         public bool IsReadOnly => false;
+        public bool IsAccessDenied => false;
         public bool IsValid() => Validate().Count == 0;
 
         public void Open() { IsOpen = true; }
@@ -148,6 +149,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsLimitedToAllowedValues => AllowedValues.Count > 0 && FieldDefinition.FieldType == FieldType.String;
         public AllowedValuesCollection AllowedValues => FieldDefinition.AllowedValues;
         public bool IsValid => Status == FieldStatus.Valid;
+        public bool HasAllowedValuesList => AllowedValues.Count > 0;
+        public bool HasPatternMatch => false;
         public FieldStatus Status
         {
             get
@@ -168,6 +171,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public Field this[string name] => list.FirstOrDefault(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)) ?? throw new FieldDefinitionNotExistException("TF26026: " + name);
         public Field this[CoreField f] => this[wi.RefName(f.ToString())] ;
         public bool Contains(string name) => list.Any(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+        public Field GetById(int id) => list.FirstOrDefault(x => x.Id == id) ?? throw new FieldDefinitionNotExistException("TF26026: field " + id);
         public bool TryGetById(int id, out Field f) { f = list.FirstOrDefault(x => x.Id == id); return f != null; }
         public IEnumerator<Field> GetEnumerator() => list.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();

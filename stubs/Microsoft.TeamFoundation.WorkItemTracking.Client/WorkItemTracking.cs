@@ -67,7 +67,11 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     public class DeniedOrNotExistException : Exception { public DeniedOrNotExistException(string m) : base(m) { } }
     public class WorkItemTypeDeniedOrNotExistException : Exception { public WorkItemTypeDeniedOrNotExistException(string m) : base(m) { } }
     public class ValidationException : Exception { public ValidationException(string m) : base(m) { } }
-    public class WorkItemLinkValidationException : ValidationException { public WorkItemLinkValidationException(string m) : base(m) { } }
+    public class WorkItemLinkValidationException : ValidationException
+    {
+        public WorkItemLinkValidationException(string m, LinkValidationExceptionType type = LinkValidationExceptionType.Unknown) : base(m) { ExceptionType = type; }
+        public LinkValidationExceptionType ExceptionType { get; }
+    }
     public class BatchSaveError
     {
         public BatchSaveError(WorkItem wi, Exception e) { WorkItem = wi; Exception = e; }
@@ -80,7 +84,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int Id { get; }
         public Exception Exception { get; }
     }
-    public class BatchReadParameter { public BatchReadParameter(int id) { Id = id; } public BatchReadParameter(int id, int rev) : this(id) { Revision = rev; } public int Id { get; } public int Revision { get; } }
+    public class BatchReadParameter { public BatchReadParameter(int id) { Id = id; } public BatchReadParameter(int id, int rev) : this(id) { Revision = rev; } public int Id { get; } public int Revision { get; } public int ProjectHint { get; set; } }
     public class BatchReadParameterCollection : List<BatchReadParameter> { }
 
     public class ReadOnlyList<T> : IEnumerable<T>
@@ -114,6 +118,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public NodeCollection AreaRootNodes => Store.Backend.Nodes(this, "Area");
         public NodeCollection IterationRootNodes => Store.Backend.Nodes(this, "Iteration");
         public QueryHierarchy QueryHierarchy => Store.Backend.Queries(this);
+        public Uri AreaRootNodeUri => new Uri("vstfs:///Classification/Node/" + Store.Backend.NodeId(this, Name, "Area"));
+        public bool HasWorkItemReadRights => true; public bool HasWorkItemWriteRights => true;
+        public bool HasWorkItemReadRightsRecursive => true; public bool HasWorkItemWriteRightsRecursive => true;
         public CategoryCollection Categories => new CategoryCollection(Store.Backend.Categories(this));
         public override string ToString() => Name;
     }
@@ -145,6 +152,11 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool HasChildNodes => ChildNodes.Count > 0;
         public bool IsAreaNode { get; set; }
         public bool IsIterationNode => !IsAreaNode;
+        public bool HasWorkItemReadRights => true; public bool HasWorkItemWriteRights => true;
+        public bool HasWorkItemReadRightsRecursive => true; public bool HasWorkItemWriteRightsRecursive => true;
+        /// <summary>The node under this one at the relative path ("a\b"), or with the id.</summary>
+        public Node FindNodeInSubTree(string path) => path.Split('\\').Aggregate(this, (n, part) => n.ChildNodes[part]);
+        public Node FindNodeInSubTree(int id) => ChildNodes.GetById(id) ?? throw new ArgumentException("TF26208: node " + id);
     }
     public class NodeCollection : ReadOnlyList<Node>
     {
@@ -195,6 +207,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public AllowedValuesCollection AllowedValues { get; }
         public Type SystemType => FieldType == FieldType.Integer ? typeof(int) : FieldType == FieldType.Double ? typeof(double) : FieldType == FieldType.DateTime ? typeof(DateTime) : FieldType == FieldType.Boolean ? typeof(bool) : typeof(string);
         public string HelpText => "";
+        /// <summary>Numbers and dates are measures and dimensions of the warehouse; long text is not reported.</summary>
+        public bool IsReportable => !IsLongText;
     }
     public class FieldDefinitionCollection : ReadOnlyList<FieldDefinition>
     {
@@ -203,6 +217,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public FieldDefinition TryGetByName(string name) => TryGet(name);
         FieldDefinition TryGet(string name) => Items.FirstOrDefault(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
         public bool Contains(string name) => TryGet(name) != null;
+        public FieldDefinition GetById(int id) => Items.FirstOrDefault(f => f.Id == id) ?? throw new FieldDefinitionNotExistException("TF26026: field " + id);
+        public int IndexOf(FieldDefinition f) => Items.IndexOf(f);
     }
     public class FieldDefinitionNotExistException : Exception { public FieldDefinitionNotExistException(string m) : base(m) { } }
 }

@@ -9,6 +9,8 @@ using Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi;
 using Integration.TFS.TFS2017.Implementation;
 using PlanTestSuite = Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.TestSuite;
 using WebApiTestSuite = Microsoft.TeamFoundation.TestManagement.WebApi.TestSuite;
+using WorkItem = Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem;
+using Field = Microsoft.TeamFoundation.WorkItemTracking.Client.Field;
 
 namespace Integration.TFS.TFS2017.Classes
 {

@@ -4,9 +4,11 @@ using Integration.TFS.TFS2017.Implementation;
 using Integration.TFS.Utility;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi;
+using WorkItem = Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Field = Microsoft.TeamFoundation.WorkItemTracking.Client.Field;
 
 namespace Integration.TFS.TFS2017.Classes
 {

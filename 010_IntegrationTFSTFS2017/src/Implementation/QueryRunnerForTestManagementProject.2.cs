@@ -1,4 +1,5 @@
 using Microsoft.TeamFoundation.TestManagement.Client;
+using ITestBase = Microsoft.TeamFoundation.TestManagement.Client.ITestBase;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi;
 using Microsoft.VisualStudio.Services.Common;
@@ -17,6 +18,8 @@ using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.TeamFoundation.Framework.Client;
 using TestSuite = Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.TestSuite;
 using SuiteExpand = Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.SuiteExpand;
+using ITestStep = Microsoft.TeamFoundation.TestManagement.Client.ITestStep;
+using ISharedStep = Microsoft.TeamFoundation.TestManagement.Client.ISharedStep;
 
 namespace Integration.TFS.TFS2017.Implementation
 {

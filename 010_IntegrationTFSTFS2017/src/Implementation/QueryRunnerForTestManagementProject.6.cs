@@ -8,6 +8,7 @@ using Microsoft.TeamFoundation.TestManagement.Client;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using TestCaseResultDetailedInfo = torneTo.Web.Common.TestCaseDetailedInfo;
 using TestPoint = Microsoft.TeamFoundation.TestManagement.WebApi.TestPoint;
+using ISharedStep = Microsoft.TeamFoundation.TestManagement.Client.ISharedStep;
 
 namespace Integration.TFS.TFS2017.Implementation
 {

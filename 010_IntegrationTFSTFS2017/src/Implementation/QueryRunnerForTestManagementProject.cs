@@ -2,6 +2,7 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.TestCases;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.TestManagement.Client;
+using ITestBase = Microsoft.TeamFoundation.TestManagement.Client.ITestBase;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;

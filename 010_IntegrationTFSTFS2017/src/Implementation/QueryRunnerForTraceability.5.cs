@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using QueryType = Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.QueryType;
+using WorkItemReference = Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference;
 
 namespace Integration.TFS.TFS2017.Implementation
 {

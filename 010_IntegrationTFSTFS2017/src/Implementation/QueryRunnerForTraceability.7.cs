@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using WorkItem = Torrarix.TfsClients.Api.WorkItem;
 
 namespace Integration.TFS.TFS2017.Implementation
 {

@@ -1151,5 +1151,20 @@ namespace Integration.TFS.TFS2017.Implementation
             this.item.Close();
         }
 
+        /// <summary>
+        /// Uploads the stream as a work item attachment and returns its URL; null when the upload fails.
+        /// </summary>
+        public string UploadToAttachementStore(System.IO.Stream stream)
+        {
+            try
+            {
+                return mWiProject.WorkItemTrackingWebApiClient.CreateAttachmentAsync(stream).Result.Url;
+            }
+            catch (Exception exception)
+            {
+                Helper.Log(LogLevel.Error, exception);
+                return null;
+            }
+        }
     }
 }
