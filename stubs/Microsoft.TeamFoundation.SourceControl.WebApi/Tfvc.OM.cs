@@ -45,8 +45,14 @@ namespace Microsoft.TeamFoundation.SourceControl.WebApi
             var item = ToItem(r, Store.Changesets.FirstOrDefault(c => c.Id == r.ChangesetId));
             var name = r.Path.Substring(r.Path.LastIndexOf('/') + 1);
             if (!r.IsFolder) item.ContentMetadata = new FileContentMetadata { Encoding = 65001, FileName = name, Extension = System.IO.Path.GetExtension(name), ContentType = "text/plain" };
-            if (content && !r.IsFolder) item.Content = r.ContentBase64 == null ? "" : Encoding.UTF8.GetString(Convert.FromBase64String(r.ContentBase64));
+            if (content && !r.IsFolder) SetContent(item, r.ContentBase64 == null ? "" : Encoding.UTF8.GetString(Convert.FromBase64String(r.ContentBase64)));
             return item;
+        }
+        /// <summary>The item's text content: ItemModel.Content is a string in the client library (ItemContent in the stub's first cut).</summary>
+        static void SetContent(ItemModel item, string text)
+        {
+            var p = typeof(ItemModel).GetProperty("Content");
+            p.SetValue(item, p.PropertyType == typeof(string) ? (object)text : new ItemContent { Content = text, ContentType = ItemContentType.RawText });
         }
 
         public Task<List<TfvcItem>> GetItemsAsync(Guid project, string scopePath = null, VersionControlRecursionType? recursionLevel = null, bool? includeLinks = null, TfvcVersionDescriptor versionDescriptor = null, object userState = null) => Call(_ =>
