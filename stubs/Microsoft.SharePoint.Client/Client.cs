@@ -1,16 +1,239 @@
-// Stands in for the SharePoint client object model (CSOM), which holds the reference documents. So far only the types a
-// services session keeps (the client contexts per portal and the library folders); the document operations are not here yet.
+// Stands in for the SharePoint client object model (CSOM), which holds the reference documents: a plain stand-in over a
+// local folder. The folder is the SharePoint.StandIn.Folder app setting (else the environment variable of that name, else
+// a folder in the temp directory); a server-relative URL "/Lib/Sub/a.docx" is the path Lib/Sub/a.docx under it.
+// Changes apply at once (ExecuteQuery only confirms them); a file is checked out while a "<name>.checkout" file lies beside it.
 namespace Microsoft.SharePoint.Client
 {
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Configuration;
+    using System.IO;
+    using System.Linq;
+    using System.Linq.Expressions;
+    using System.Net;
+
+    public enum FileLevel { Published = 1, Draft = 2, Checkout = 255 }
+
+    public enum CheckOutType { Online = 0, Offline = 1, None = 2 }
+
+    public class ServerException : Exception
+    {
+        public ServerException(string message, int serverErrorCode, string serverErrorTypeName) : base(message)
+        {
+            ServerErrorCode = serverErrorCode;
+            ServerErrorTypeName = serverErrorTypeName;
+        }
+
+        public int ServerErrorCode { get; private set; }
+        public string ServerErrorTypeName { get; private set; }
+
+        internal static ServerException NotFound(string url)
+        {
+            return new ServerException("File Not Found: " + url, -2147024894, "System.IO.FileNotFoundException");
+        }
+    }
+
+    /// <summary>Raised by the real client when the request cannot reach the server; the stand-in never raises it.</summary>
+    public class ClientRequestException : Exception
+    {
+        public ClientRequestException(string message) : base(message) { }
+    }
+
+    public class ListTemplate
+    {
+        public string Name { get; set; }
+    }
+
     public class ClientContext
     {
-        public ClientContext(string webFullUrl) { Url = webFullUrl; }
+        public const string FolderSetting = "SharePoint.StandIn.Folder";
+
+        public ClientContext(string webFullUrl) : this(new Uri(webFullUrl)) { }
+
+        public ClientContext(Uri webFullUrl)
+        {
+            Url = webFullUrl.ToString();
+            Root = ConfigurationManager.AppSettings[FolderSetting] ?? Environment.GetEnvironmentVariable(FolderSetting)
+                ?? Path.Combine(Path.GetTempPath(), "sharepoint-standin");
+            Directory.CreateDirectory(Root);
+            Web = new Web(this);
+        }
+
         public string Url { get; private set; }
+        public ICredentials Credentials { get; set; }
+        public Web Web { get; private set; }
+        internal string Root { get; private set; }
+
+        internal string LocalPath(string serverRelativeUrl)
+        {
+            return Path.Combine(Root, Uri.UnescapeDataString(serverRelativeUrl ?? string.Empty).Trim('/').Replace('/', Path.DirectorySeparatorChar));
+        }
+
+        public void Load<T>(T clientObject, params Expression<Func<T, object>>[] retrievals) { }
+
+        public void ExecuteQuery() { }
+    }
+
+    public class Web
+    {
+        private readonly ClientContext mContext;
+
+        internal Web(ClientContext context) { mContext = context; }
+
+        public string Title { get { return Path.GetFileName(mContext.Root); } }
+        public string ServerRelativeUrl { get { return "/"; } }
+
+        /// <summary>The libraries: the folders at the top of the stand-in folder.</summary>
+        public ListCollection Lists
+        {
+            get { return new ListCollection(Directory.GetDirectories(mContext.Root).Select(d => new List(new Folder(mContext, "/" + Path.GetFileName(d))))); }
+        }
+
+        public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl)
+        {
+            return new Folder(mContext, serverRelativeUrl);
+        }
+    }
+
+    public class List
+    {
+        internal List(Folder rootFolder) { RootFolder = rootFolder; }
+        public string Title { get { return RootFolder.Name; } }
+        public Folder RootFolder { get; private set; }
+    }
+
+    public class ListCollection : ClientObjectCollection<List>
+    {
+        internal ListCollection(IEnumerable<List> items) : base(items) { }
+    }
+
+    public abstract class ClientObjectCollection<T> : IEnumerable<T>
+    {
+        private readonly List<T> mItems;
+
+        protected ClientObjectCollection(IEnumerable<T> items) { mItems = items.ToList(); }
+
+        public bool AreItemsAvailable { get { return true; } }
+        public int Count { get { return mItems.Count; } }
+        public T this[int index] { get { return mItems[index]; } }
+        public IEnumerator<T> GetEnumerator() { return mItems.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return mItems.GetEnumerator(); }
     }
 
     public class Folder
     {
-        public string Name { get; set; }
-        public string ServerRelativeUrl { get; set; }
+        private readonly ClientContext mContext;
+
+        internal Folder(ClientContext context, string serverRelativeUrl)
+        {
+            mContext = context;
+            ServerRelativeUrl = "/" + (serverRelativeUrl ?? string.Empty).Trim('/');
+        }
+
+        public string Name { get { return Path.GetFileName(ServerRelativeUrl.TrimEnd('/')); } }
+        public string ServerRelativeUrl { get; private set; }
+        private string LocalPath { get { return mContext.LocalPath(ServerRelativeUrl); } }
+
+        public FolderCollection Folders
+        {
+            get { return new FolderCollection(this, Exists ? Directory.GetDirectories(LocalPath).Select(d => new Folder(mContext, ServerRelativeUrl + "/" + Path.GetFileName(d))) : new Folder[0]); }
+        }
+
+        public FileCollection Files
+        {
+            get
+            {
+                return new FileCollection(Exists ? Directory.GetFiles(LocalPath).Where(f => !f.EndsWith(File.CheckOutMarker))
+                    .Select(f => new File(mContext, ServerRelativeUrl + "/" + Path.GetFileName(f))) : new File[0]);
+            }
+        }
+
+        private bool Exists { get { return Directory.Exists(LocalPath); } }
+
+        public bool IsPropertyAvailable(string propertyName) { return Exists; }
+
+        internal Folder AddFolder(string name)
+        {
+            if (!Exists) throw ServerException.NotFound(ServerRelativeUrl);
+            Folder folder = new Folder(mContext, ServerRelativeUrl + "/" + name);
+            Directory.CreateDirectory(folder.LocalPath);
+            return folder;
+        }
+    }
+
+    public class FolderCollection : ClientObjectCollection<Folder>
+    {
+        private readonly Folder mParent;
+
+        internal FolderCollection(Folder parent, IEnumerable<Folder> items) : base(items) { mParent = parent; }
+
+        public Folder Add(string url) { return mParent.AddFolder(url); }
+    }
+
+    public class FileCollection : ClientObjectCollection<File>
+    {
+        internal FileCollection(IEnumerable<File> items) : base(items) { }
+    }
+
+    public class FileInformation
+    {
+        internal FileInformation(Stream stream) { Stream = stream; }
+        public Stream Stream { get; private set; }
+    }
+
+    public class File
+    {
+        internal const string CheckOutMarker = ".checkout";
+        private readonly ClientContext mContext;
+
+        internal File(ClientContext context, string serverRelativeUrl)
+        {
+            mContext = context;
+            ServerRelativeUrl = serverRelativeUrl;
+        }
+
+        public string Name { get { return Path.GetFileName(ServerRelativeUrl); } }
+        public string ServerRelativeUrl { get; private set; }
+        private string LocalPath { get { return mContext.LocalPath(ServerRelativeUrl); } }
+        private bool IsCheckedOut { get { return System.IO.File.Exists(LocalPath + CheckOutMarker); } }
+        public FileLevel Level { get { return IsCheckedOut ? FileLevel.Checkout : FileLevel.Published; } }
+        public CheckOutType CheckOutType { get { return IsCheckedOut ? CheckOutType.Online : CheckOutType.None; } }
+
+        public bool IsPropertyAvailable(string propertyName) { return System.IO.File.Exists(LocalPath); }
+
+        public void CheckOut()
+        {
+            if (!System.IO.File.Exists(LocalPath)) throw ServerException.NotFound(ServerRelativeUrl);
+            if (IsCheckedOut) throw new ServerException("The file is checked out.", -2130575306, "Microsoft.SharePoint.SPFileCheckOutException");
+            System.IO.File.WriteAllText(LocalPath + CheckOutMarker, DateTime.UtcNow.ToString("o"));
+        }
+
+        public void UndoCheckOut()
+        {
+            System.IO.File.Delete(LocalPath + CheckOutMarker);
+        }
+
+        public void DeleteObject()
+        {
+            if (!System.IO.File.Exists(LocalPath)) throw ServerException.NotFound(ServerRelativeUrl);
+            System.IO.File.Delete(LocalPath);
+            UndoCheckOut();
+        }
+
+        public static FileInformation OpenBinaryDirect(ClientContext context, string serverRelativeUrl)
+        {
+            string path = context.LocalPath(serverRelativeUrl);
+            if (!System.IO.File.Exists(path)) throw ServerException.NotFound(serverRelativeUrl);
+            return new FileInformation(new MemoryStream(System.IO.File.ReadAllBytes(path)));
+        }
+
+        public static void SaveBinaryDirect(ClientContext context, string serverRelativeUrl, Stream stream, bool overwriteIfExists)
+        {
+            string path = context.LocalPath(serverRelativeUrl);
+            if (!Directory.Exists(Path.GetDirectoryName(path))) throw ServerException.NotFound(serverRelativeUrl);
+            if (System.IO.File.Exists(path) && !overwriteIfExists) throw new ServerException("The file " + serverRelativeUrl + " already exists.", -2130575257, "Microsoft.SharePoint.SPFileExistsException");
+            using (FileStream target = System.IO.File.Create(path)) stream.CopyTo(target);
+        }
     }
 }
