@@ -28,7 +28,7 @@ namespace torneTo.BAL
         /// AddFile to Folder.
         /// </summary>
 
-        public ScFileItem AddFile(string name, string parFolder, string type, Stream content, string workItemType, string prefix, bool checkoutFile, bool withWorkItem, string workItemId = "", string templateName = "", string areaPath = "", string accessTokenKey = "", string description = "", string tags = "", bool createContent = true, Guid contentId = new Guid(), bool getTemplateFileContent = false)
+        public ScFileItem AddFile(string name, string parFolder, string type, Stream content, string workItemType = "", string prefix = "", bool checkoutFile = false, bool withWorkItem = false, string workItemId = "", string templateName = "", string areaPath = "", string accessTokenKey = "", string description = "", string tags = "", bool createContent = true, Guid contentId = new Guid(), bool getTemplateFileContent = false)
         {
             DebugLogger.LogDebug("ResourceRepository.AddFile::Start withWorkItem= " + withWorkItem.ToString());
             Utility.Log(LogLevel.Debug, "ResourceRepository.AddFile::Start");

@@ -60,7 +60,7 @@ namespace torneTo.BAL
         {
         }
 
-        public ResourceRepository(IPersistenceServer persistenceServer, string fileType, IList<string> typeMapping = null, IPersistenceServer secondaryPersistenceServer = null)
+        public ResourceRepository(IPersistenceServer persistenceServer, string fileType = null, IList<string> typeMapping = null, IPersistenceServer secondaryPersistenceServer = null)
         {
             mPersistenceServer = persistenceServer;
 

@@ -86,7 +86,7 @@ namespace torneTo.BAL {
                             // TryParse sets approvedTime to DateTime.MinValue when parsing fails.
                             // The raw ResponseTime string is then kept as timeStr, unformatted.
                             if (DateTime.TryParse(timeStr, CultureInfo.InvariantCulture, DateTimeStyles.None, out approvedTime)) {
-                                timeStr = CommonUtility.GetFormattedDateTimePattern(approvedTime, dateFormat: smartReportParam.UserDateTimeFormat, offsetMinute: smartReportParam.UserTimeZoneOffset, isUTC: false, isShowTimeStamp: smartReportParam.UserIsTimeStampShow);
+                                timeStr = CommonUtility.GetFormattedDateTimePattern(approvedTime, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
                             }
                         }
 
@@ -197,7 +197,7 @@ namespace torneTo.BAL {
                             }
 
                             approvedTime = keyPairRow.Value;
-                            timeStr = CommonUtility.GetFormattedDateTimePattern(approvedTime, dateFormat: smartReportParam.UserDateTimeFormat, offsetMinute: smartReportParam.UserTimeZoneOffset, isUTC: false, isShowTimeStamp: smartReportParam.UserIsTimeStampShow);
+                            timeStr = CommonUtility.GetFormattedDateTimePattern(approvedTime, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
 
                             approvalsummary.Add(new ReviewReportApprovalSignatureSummary {
                                 ResponderId = keyPairRow.Key,
@@ -233,7 +233,7 @@ namespace torneTo.BAL {
 
                     // This overall date is the latest response of any kind. It is overwritten
                     // below when the review is Open, or Closed with a result.
-                    latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(tempTime, dateFormat: smartReportParam.UserDateTimeFormat, offsetMinute: smartReportParam.UserTimeZoneOffset, isUTC: false, isShowTimeStamp: smartReportParam.UserIsTimeStampShow);
+                    latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(tempTime, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
                 }
 
                 // An open review is always reported as Pending, whatever responses exist.
@@ -242,7 +242,7 @@ namespace torneTo.BAL {
                     noResponseTime = latestApprovedTimeStr;
                     lastestResponsestatus = "Pending";
                 } else if (reviewHeaderInfo.State == ReviewStates.Closed) {
-                    string reivewClosedDate = CommonUtility.GetFormattedDateTimePattern(reviewHeaderInfo.EndDate, dateFormat: smartReportParam.UserDateTimeFormat, offsetMinute: smartReportParam.UserTimeZoneOffset, isUTC: false, isShowTimeStamp: smartReportParam.UserIsTimeStampShow);
+                    string reivewClosedDate = CommonUtility.GetFormattedDateTimePattern(reviewHeaderInfo.EndDate, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
                     noResponseTime = "Review Closed at, " + reivewClosedDate;
 
                     //To check whether any of the approvers has pending workitems
@@ -262,10 +262,10 @@ namespace torneTo.BAL {
                         lastestResponsestatus = "Pending";
                     } else if (hasApprovers) {
                         lastestResponsestatus = ResponseState.Approved.ToString();
-                        latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(latestApprovedTime, dateFormat: smartReportParam.UserDateTimeFormat, offsetMinute: smartReportParam.UserTimeZoneOffset, isUTC: false, isShowTimeStamp: smartReportParam.UserIsTimeStampShow);
+                        latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(latestApprovedTime, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
                     } else if (hasAnyRejection) {
                         lastestResponsestatus = ResponseState.Rejected.ToString();
-                        latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(latestRejectedTime, dateFormat: smartReportParam.UserDateTimeFormat, offsetMinute: smartReportParam.UserTimeZoneOffset, isUTC: false, isShowTimeStamp: smartReportParam.UserIsTimeStampShow);
+                        latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(latestRejectedTime, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
                     }
                 }
 
