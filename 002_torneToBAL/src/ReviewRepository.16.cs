@@ -8,16 +8,13 @@ using System.Linq;
 using System.Net.Configuration;
 using System.Net.Mail;
 using System.Threading.Tasks;
-using torneTo.Web.WI.Common;
 using torneTo.Web.Persistence;
 using System.Data.Common;
 using System.Data.SqlClient;
-using torneTo.Web.Persistence.TfsImplementation;
 using System.Security.AccessControl;
 using GemBox.Document;
 using System.Web;
 using System.Globalization;
-using Microsoft.VisualStudio.Services.Common;
 using MongoDB.Bson;
 
 namespace torneTo.BAL
@@ -202,7 +199,7 @@ namespace torneTo.BAL
                 if (previousReviewState == ReviewStates.Closed)
                 {
                     reviewMetaInfo.CloseReviewStatus = ClosedReviewStatus.Open;
-                    reviewMetaInfo.State = ReviewStates.Open;
+                    reviewMetaInfo.State = ReviewStates.Openned;
                 }
 
                 // A work item in the failed state keeps that state. Every other state, including
