@@ -99,7 +99,7 @@ namespace torneTo.Web.Services.Common
             {
                 string message = "No spp site found. To assign a site with a team project please go to visual studio, open project and select ‘project portal settings’";
                 DebugLogger.LogInfo(message);
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, message);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, message);
                 isConnectionRequired = false;
             }
             if (isConnectionRequired)
@@ -149,14 +149,14 @@ namespace torneTo.Web.Services.Common
                                 {
                                     error.Details = wExp.Message;
                                     error.Status = 20;
-                                    operationResult = new OperationResult(OperationStatusTypes.Failure, error, wExp);
+                                    operationResult = new OperationResult(OperationStatusTypes.Failed, error, wExp);
                                     operationResult.Message = error.Details;
                                 }
                                 else if (response.StatusCode == HttpStatusCode.Unauthorized)
                                 {
                                     error.Details = CONST_LOGIN_STATUS_UNAUTHORIZED;
                                     error.Status = 8;
-                                    operationResult = new OperationResult(OperationStatusTypes.Failure, error, wExp);
+                                    operationResult = new OperationResult(OperationStatusTypes.Failed, error, wExp);
                                     operationResult.Message = error.Details;
                                     stop = true; //webexp error stop the loop
                                 }
@@ -164,7 +164,7 @@ namespace torneTo.Web.Services.Common
                             }
                             catch (Exception exp)
                             {
-                                operationResult = new OperationResult(OperationStatusTypes.Failure, exp);
+                                operationResult = new OperationResult(OperationStatusTypes.Failed, exp);
                                 operationResult.Message = CONST_LOGIN_FAILED_MSG;
                                 DebugLogger.LogError(exp, exp.Message);
                             }
@@ -178,7 +178,7 @@ namespace torneTo.Web.Services.Common
                     // This marks that a connection was tried but is not usable, so every caller's
                     // check of Item2 fails.
                     connectionTried = new Tuple<bool, bool>(true, false);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exp);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exp);
                     operationResult.Message = Message;
                 }
             }
@@ -232,7 +232,7 @@ namespace torneTo.Web.Services.Common
                 }
                 catch (Exception exp)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exp);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exp);
                     operationResult.Message = exp.Message;
                 }
             }
@@ -306,12 +306,12 @@ namespace torneTo.Web.Services.Common
                 {
                     string Message = CONST_Library_NOTFOUND + folderUri;
                     DebugLogger.LogError(ex, Message);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
                 }
                 else
                 {
                     DebugLogger.LogError(ex, ex.Message);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
                     operationResult.Message = ex.Message;
                 }
             }
@@ -343,7 +343,7 @@ namespace torneTo.Web.Services.Common
             {
                 exceptionObj.Details = string.Format("Required Parameter(s) {0} is/are NULL", "folder name");
                 exceptionObj.Status = 5;
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, exceptionObj);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, exceptionObj);
                 operationResult.Message = exceptionObj.Details;
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.CreateFolder: End");
@@ -353,7 +353,7 @@ namespace torneTo.Web.Services.Common
             {
                 exceptionObj.Details = string.Format("Required Parameter(s) {0} is/are NULL", "folder name");
                 exceptionObj.Status = 5;
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, exceptionObj);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, exceptionObj);
                 operationResult.Message = exceptionObj.Details;
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.CreateFolder: End");
@@ -397,7 +397,7 @@ namespace torneTo.Web.Services.Common
                             }
                             else
                             {
-                                operationResult = new OperationResult(OperationStatusTypes.Failure, "Unable to add the folder at location: " + parentFolderUri);
+                                operationResult = new OperationResult(OperationStatusTypes.Failed, "Unable to add the folder at location: " + parentFolderUri);
                                 DebugLogger.LogDebug(operationResult.Message);
                             }
                             stop = true;
@@ -425,7 +425,7 @@ namespace torneTo.Web.Services.Common
                                 exceptionObj.Details = string.Format("Unable to create a subfolder \"{0}\"", folderName);
                                 exceptionObj.Status = 20;
                             }
-                            operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, ex);
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, ex);
                             operationResult.Message = exceptionObj.Details;
                             DebugLogger.LogError(exceptionObj.Details);
                             DebugLogger.LogError(ex, ex.Message);
@@ -434,13 +434,13 @@ namespace torneTo.Web.Services.Common
                 }
                 else
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, "parent folder not found at url: " + parentFolderUri);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, "parent folder not found at url: " + parentFolderUri);
                     DebugLogger.LogDebug(operationResult.Message);
                 }
             }
             catch (Exception exp)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, exp);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, exp);
                 operationResult.Message = exp.Message;
                 DebugLogger.LogError(exp, exp.Message);
             }
@@ -467,14 +467,14 @@ namespace torneTo.Web.Services.Common
             }
             if (string.IsNullOrEmpty(fileUri))
             {
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, "File uri should not be empty.");
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, "File uri should not be empty.");
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.DownloadFile: End");
                 return operationResult;
             }
             if (string.IsNullOrEmpty(parentFolderUri))
             {
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, "parent folder url should not be empty.");
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, "parent folder url should not be empty.");
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.DownloadFile: End");
                 return operationResult;
@@ -486,7 +486,7 @@ namespace torneTo.Web.Services.Common
                 file = GetCachedFile(fileUri, parentFolderUri);
                 if(file == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, CONST_FILE_NOTFOUND);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, CONST_FILE_NOTFOUND);
                 }
                 else
                 {
@@ -495,7 +495,7 @@ namespace torneTo.Web.Services.Common
                     var fileInformation = Microsoft.SharePoint.Client.File.OpenBinaryDirect(clientContext, fileUri);
                     if (fileInformation == null || fileInformation.Stream == null)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, "Unable to get the file stream");
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, "Unable to get the file stream");
                         DebugLogger.LogDebug(string.Format("{0} having uri: {1}", operationResult.Message, fileUri));
                     }
                     else
@@ -514,7 +514,7 @@ namespace torneTo.Web.Services.Common
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
                 operationResult.Message = ex.Message;
                 DebugLogger.LogError(ex, ex.Message);
             }
@@ -543,14 +543,14 @@ namespace torneTo.Web.Services.Common
             }
             if (string.IsNullOrEmpty(fileName))
             {
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, "file name should not be empty.");
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, "file name should not be empty.");
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.UploadFile: End");
                 return operationResult;
             }
             if (string.IsNullOrEmpty(parentFolderUri))
             {
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, "parent folder url should not be empty.");
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, "parent folder url should not be empty.");
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.UploadFile: End");
                 return operationResult;
@@ -560,7 +560,7 @@ namespace torneTo.Web.Services.Common
             Folder parentFolder = GetCachedLibrary(parentFolderUri);
             if(parentFolder == null)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, "file cannot be added as parent folder is not found ");
+                operationResult = new OperationResult(OperationStatusTypes.Failed, "file cannot be added as parent folder is not found ");
                 DebugLogger.LogDebug(string.Format("{0} having uri: {1}", operationResult.Message, parentFolderUri));
                 return operationResult;
             }
@@ -588,7 +588,7 @@ namespace torneTo.Web.Services.Common
                 catch (ClientRequestException exp)
                 {
                     DebugLogger.LogError(exp, message);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, message, exp);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, message, exp);
                     operationResult.Message = exp.Message;
                     //Server/Communication Error: Cannot invoke HTTP DAV Request. Please do not call ClientContext.ExecuteQuery until after the request is complete.
                     if (!string.IsNullOrEmpty(exp.Message))
@@ -622,7 +622,7 @@ namespace torneTo.Web.Services.Common
                                     exceptionObj.Details = message;
                                     exceptionObj.Status = 16;
                                     DebugLogger.LogError(ex, message);
-                                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, ex);
+                                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, ex);
                                     operationResult.Message = message;
                                 }
                             }
@@ -635,7 +635,7 @@ namespace torneTo.Web.Services.Common
                             exceptionObj = new ExceptionDetails();
                             exceptionObj.Details = message;
                             exceptionObj.Status = 19;
-                            operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, exp);
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, exp);
                             operationResult.Message = message;
                         }
 
@@ -658,7 +658,7 @@ namespace torneTo.Web.Services.Common
                         exceptionObj.Details = String.Format("Unable to upload the file \"{0}\"", fileName);
                         exceptionObj.Status = 16;
                     }
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, ex);
                     operationResult.Message = ex.Message;
                     DebugLogger.LogError(ex, ex.Message);
                     DebugLogger.LogError(exceptionObj.Details);
@@ -686,14 +686,14 @@ namespace torneTo.Web.Services.Common
             }
             if (string.IsNullOrEmpty(fileUri))
             {
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, "file name should not be empty.");
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, "file name should not be empty.");
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.DeleteFile: End");
                 return operationResult;
             }
             if (string.IsNullOrEmpty(parentFolderUri))
             {
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, "parent folder url should not be empty.");
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, "parent folder url should not be empty.");
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.DeleteFile: End");
                 return operationResult;
@@ -704,7 +704,7 @@ namespace torneTo.Web.Services.Common
             Microsoft.SharePoint.Client.File file = GetCachedFile(fileUri, parentFolderUri);
             if (file == null)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, "File cannot be found. Please refresh and try again");
+                operationResult = new OperationResult(OperationStatusTypes.Failed, "File cannot be found. Please refresh and try again");
                 DebugLogger.LogDebug(string.Format("{0} having uri: {1}", operationResult.Message, parentFolderUri));
             }
             else
@@ -758,7 +758,7 @@ namespace torneTo.Web.Services.Common
                             exceptionObj.Details = message;
                             exceptionObj.StatusDescription = ex.Message;
                         }
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, ex);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, ex);
                         DebugLogger.LogDebug(message);
                         DebugLogger.LogError(ex);
                     }
@@ -769,7 +769,7 @@ namespace torneTo.Web.Services.Common
                         exceptionObj.Status = 20;
                         exceptionObj.StatusDescription = exp.Message;
                         exceptionObj.Details = message;
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, exp);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, exp);
                         DebugLogger.LogDebug(message);
                         DebugLogger.LogError(exp);
                     }
@@ -802,7 +802,7 @@ namespace torneTo.Web.Services.Common
                 exceptionObj = new ExceptionDetails();
                 exceptionObj.Details = "Unable to find the file. Please refresh the folder";
                 exceptionObj.Status = 13;
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, exceptionObj);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, exceptionObj);
                 operationResult.Message = exceptionObj.Details;
                 DebugLogger.LogDebug(exceptionObj.Details);
                 DebugLogger.LogDebug("SharepointManager.CheckOutFile: End");
@@ -843,7 +843,7 @@ namespace torneTo.Web.Services.Common
                         exceptionObj.Details = "Unable to checkOut the file";
                         exceptionObj.Status = 20;
                     }
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj);
                     operationResult.Message = exceptionObj.Details;
                     DebugLogger.LogDebug(operationResult.Message);
                     DebugLogger.LogError(ex);
@@ -853,7 +853,7 @@ namespace torneTo.Web.Services.Common
                     exceptionObj = new ExceptionDetails();
                     exceptionObj.Details = "Unable to checkOut the file";
                     exceptionObj.Status = 20;
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj);
                     operationResult.Message = exceptionObj.Details;
                     DebugLogger.LogDebug(operationResult.Message);
                     DebugLogger.LogError(exp);
@@ -887,7 +887,7 @@ namespace torneTo.Web.Services.Common
             {
                 exceptionObj.Details = "File name should not be empty.";
                 exceptionObj.Status = 7;
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, exceptionObj);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, exceptionObj);
                 operationResult.Message = exceptionObj.Details;
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.CheckInFile: End");
@@ -921,7 +921,7 @@ namespace torneTo.Web.Services.Common
             }
             if (!isValidAction)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj);
                 operationResult.Message = exceptionObj.Details;
                 DebugLogger.LogDebug(operationResult.Message);
                 DebugLogger.LogDebug("SharepointManager.CheckInFile: End");
@@ -961,7 +961,7 @@ namespace torneTo.Web.Services.Common
                 catch (ClientRequestException exp)
                 {
                     DebugLogger.LogError(exp, message);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, message, exp);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, message, exp);
                     operationResult.Message = exp.Message;
                     //Server/Communication Error: Cannot invoke HTTP DAV Request. Please do not call ClientContext.ExecuteQuery until after the request is complete.
                     if (!string.IsNullOrEmpty(exp.Message))
@@ -992,7 +992,7 @@ namespace torneTo.Web.Services.Common
                                     exceptionObj.Details = message;
                                     exceptionObj.Status = 16;
                                     DebugLogger.LogError(ex, message);
-                                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, ex);
+                                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, ex);
                                     operationResult.Message = message;
                                 }
                             }
@@ -1005,7 +1005,7 @@ namespace torneTo.Web.Services.Common
                             exceptionObj = new ExceptionDetails();
                             exceptionObj.Details = message;
                             exceptionObj.Status = 19;
-                            operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, exp);
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, exp);
                             operationResult.Message = message;
                         }
                     }
@@ -1026,7 +1026,7 @@ namespace torneTo.Web.Services.Common
                         exceptionObj.Details = String.Format("Unable to check in the file \"{0}\"", fileName);
                         exceptionObj.Status = 16;
                     }
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, ex);
                     operationResult.Message = ex.Message;
                     DebugLogger.LogError(ex, ex.Message);
                     DebugLogger.LogError(exceptionObj.Details);
@@ -1045,7 +1045,7 @@ namespace torneTo.Web.Services.Common
                         exceptionObj.Details = string.Format("Unable to check in the file \"{0}\"", fileName);
                     }
                     exceptionObj.Status = 20;
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj, ex);
                     operationResult.Message = ex.Message;
                     DebugLogger.LogError(ex, ex.Message);
                     DebugLogger.LogError(exceptionObj.Details);
@@ -1076,7 +1076,7 @@ namespace torneTo.Web.Services.Common
                 exceptionObj = new ExceptionDetails();
                 exceptionObj.Details = "Unable to find the file. Please refresh the folder";
                 exceptionObj.Status = 13;
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, exceptionObj);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, exceptionObj);
                 operationResult.Message = exceptionObj.Details;
                 DebugLogger.LogDebug(exceptionObj.Details);
                 DebugLogger.LogDebug("SharepointManager.DiscardCheckOutFile: End");
@@ -1144,7 +1144,7 @@ namespace torneTo.Web.Services.Common
                     // no Details.
                     if(!isSuccessDueToError)
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj);
+                        operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj);
                         operationResult.Message = exceptionObj.Details;
                     }
                     DebugLogger.LogDebug(operationResult.Message);
@@ -1154,7 +1154,7 @@ namespace torneTo.Web.Services.Common
                     exceptionObj = new ExceptionDetails();
                     exceptionObj.Details = "Unable to discard check out the file";
                     exceptionObj.Status = 20;
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, exceptionObj);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionObj);
                     operationResult.Message = exceptionObj.Details;
                     DebugLogger.LogDebug(operationResult.Message);
                     DebugLogger.LogError(exp);
@@ -1188,6 +1188,31 @@ namespace torneTo.Web.Services.Common
             return description;
         }
 
+        /// <summary>
+        /// Loads the file from the server rather than the session cache, so its check-out state is current.
+        /// The Tag of a successful result holds the File.
+        /// </summary>
+        private static OperationResult GetFileFromServer(string fileUri, string parentFolderUri)
+        {
+            DebugLogger.LogDebug("SharepointManager.GetFileFromServer: Start");
+            OperationResult operationResult = null;
+            try
+            {
+                ClientContext clientContext = ClientContext;
+                Folder folder = clientContext.Web.GetFolderByServerRelativeUrl(parentFolderUri);
+                clientContext.Load(folder, a => a.Files);
+                clientContext.ExecuteQuery();
+                Microsoft.SharePoint.Client.File file = folder.Files.FirstOrDefault(x => x.ServerRelativeUrl == fileUri);
+                operationResult = file == null ? new OperationResult(OperationStatusTypes.Failed, CONST_FILE_NOTFOUND) : new OperationResult(OperationStatusTypes.Success, file);
+            }
+            catch (Exception exp)
+            {
+                DebugLogger.LogError(exp, exp.Message);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, exp);
+            }
+            DebugLogger.LogDebug("SharepointManager.GetFileFromServer: End");
+            return operationResult;
+        }
         /// <summary>
         /// Looks a file up in the cached Files of its parent folder, matching ServerRelativeUrl
         /// exactly and case-sensitively. Any failure is logged and reported as null. The method
@@ -1427,7 +1452,7 @@ namespace torneTo.Web.Services.Common
             }
             catch (Exception exp)
             {
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, exp);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, exp);
                 operationResult.Message = exp.Message;
                 DebugLogger.LogError(exp);
             }
@@ -1489,28 +1514,28 @@ namespace torneTo.Web.Services.Common
                 status = false;
                 message = "AccessTokenKey should not be null.";
                 DebugLogger.LogInfo(message);
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, message);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, message);
             }
             else if (Global.TokenManager.GetSession(mAccessTokenKey) == null)
             {
                 status = false;
                 message = "Unable to get the session";
                 DebugLogger.LogInfo(message);
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, message);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, message);
             }
             else if (persistenceObj == null)
             {
                 status = false;
                 message = "PersistenceServer should not be null.";
                 DebugLogger.LogInfo(message);
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, message);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, message);
             }
             else if (persistenceObj.PortalUri == null)
             {
                 status = false;
                 message = "Portal uri should not be null.";
                 DebugLogger.LogInfo(message);
-                operationResult = new OperationResult(OperationStatusTypes.InvalidISMRequest, message);
+                operationResult = new OperationResult(OperationStatusTypes.ValidationFailure, message);
             }
             return status;
         }
