@@ -45,6 +45,16 @@ namespace torneTo.BAL
         RemoveError
     }
 
+    /// <summary>Faults of reading review and feedback requests (ReviewRepository).</summary>
+    internal enum ResourceStatusMessages
+    {
+        InvalidParams = 1,
+        FeedbackRequestDoesNotExist,
+        FeedbackRequestDidNotHaveValidState,
+        ReviewRequestCanceled,
+        GetDoumentsFailed
+    }
+
     /// <summary>Where AdminPanelRepository reads and writes collection settings.</summary>
     public enum AdminPanelSettingsStorage
     {
@@ -73,6 +83,18 @@ namespace torneTo.BAL.Repositories
         CopyFile_CloneNotCreated = 1,
         Diagram_Create_Duplicate_attachment_Fail,
         CPD_Create_Duplicate_New_CLM_TA237111_Error
+    }
+
+    /// <summary>Faults of variant operations called without a required parameter (VariantManagementRepository).</summary>
+    internal enum InternalServerError
+    {
+        Missing_RequiredParameter_CreateVariant = 1,
+        Missing_RequiredParameter_CreateExistingVariant,
+        Missing_RequiredParameter_CreateReplaceVariant,
+        Missing_RequiredParameter_DeleteVariant,
+        Missing_RequiredParameter_GetVariant,
+        Missing_RequiredParameter_SwitchVariant,
+        Missing_RequiredParameter_UpdateLinkComment
     }
 
     /// <summary>Change made to the node-locked floating licence list (LicenseRepository).</summary>

@@ -60,7 +60,7 @@ namespace torneTo.BAL
         {
         }
 
-        public ResourceRepository(IPersistenceServer persistenceServer, string fileType, IList<string> typeMapping = null, IPersistenceServer secondaryPersistenceServer = null)
+        public ResourceRepository(IPersistenceServer persistenceServer, string fileType = null, IList<string> typeMapping = null, IPersistenceServer secondaryPersistenceServer = null)
         {
             mPersistenceServer = persistenceServer;
 
@@ -587,7 +587,7 @@ namespace torneTo.BAL
             return queryParameters;
         }
     
-    public ScItemCollection GetScItemCollection(string type, bool withCreatedInfo, bool withWorkItem = true, bool folderFileFromServer = false, bool isDeleted = false, bool withModifiedInfo = false)
+    public ScItemCollection GetScItemCollection(string type, bool withCreatedInfo = false, bool withWorkItem = true, bool folderFileFromServer = false, bool isDeleted = false, bool withModifiedInfo = false)
         {
             Utility.Log(LogLevel.Debug, "ResourceRepository.GetScItemMetaInfoCollection::Start");
 
