@@ -35,8 +35,10 @@ nohup mono "$MONGO_EXE" "$RUN/mongo-data" > "$RUN/mongo.log" 2>&1 & echo $! > "$
 export MONGODB_CONNECTION_STRING=${MONGODB_CONNECTION_STRING:-mongodb://127.0.0.1:27017}
 
 start_app() { # name webroot fastcgi-port
-  (cd "$2" && nohup fastcgi-mono-server4 /applications=/:"$2" /socket=tcp:127.0.0.1:"$3" /printlog=false \
-     > "$RUN/$1.log" 2>&1 & echo $! > "$RUN/$1.pid")
+  cd "$2"
+  nohup fastcgi-mono-server4 /applications=/:"$2" /socket=tcp:127.0.0.1:"$3" /printlog=false > "$RUN/$1.log" 2>&1 &
+  echo $! > "$RUN/$1.pid"
+  cd "$ROOT"
 }
 start_app services "$ROOT/006_torneToWebServices" $SERVICES_FCGI
 start_app ui "$ROOT/007_torneToWebUI" $UI_FCGI
