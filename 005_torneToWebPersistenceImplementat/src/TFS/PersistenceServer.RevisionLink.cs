@@ -13,7 +13,6 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             Guid.TryParse(collectionId, out collectionGuid);
             RevVersionPackagePersistance = new RevVersionPackageMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId,
                 new RevModelController(mLoggedInUser, collectionGuid), new MongoSourceController(mLoggedInUser, projectId));
-            VariantManagementPersistence = new VariantManagementPersistence(projectId, null, appFolder, mLoggedInUser, teamName, rootDir, collectionId);
         }
     }
 }

@@ -71,6 +71,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             CreateRevisionLinkPersistences(projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId);
 
             ReviewPersistence = new ReviewPersistence(projectId, appFolder, mLoggedInUser);
+            VariantManagementPersistence = new VariantManagementPersistence(projectId, null, appFolder, mLoggedInUser, teamName, rootDir, collectionId);
             RightManagementPersistence = new RightManagementPersistence(Setting(TFSConstants.PARAM_SERVER_SETTINGS_SERVER_URI), collectionId);
             UsersManagementPersistence = new UsersPersistence();
             Copilot4Devops = new CopilotPersistence();
@@ -88,8 +89,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         }
 
         /// <summary>
-        /// Makes the stores kept through the revision link controller: the model store of the version
-        /// packages and the variant management persistence (PersistenceServer.RevisionLink.cs).
+        /// Makes the model store of the revision version packages (PersistenceServer.RevisionLink.cs).
         /// </summary>
         partial void CreateRevisionLinkPersistences(Guid projectId, string projectName, string projectUri, string rootDir, string teamName, string teamGuid, string appFolder, string collectionName, string collectionId);
 
