@@ -13,7 +13,7 @@ namespace Integration.Mongo.RevisionLink
     /// the revision links between work item revisions (RevLink), package templates and the
     /// packages' file structure entries.
     /// </summary>
-    public class RevModelController
+    public partial class RevModelController
     {
         /// <summary>
         /// Package links also carry "VersionIds", the versions they were made for, which the
@@ -33,6 +33,9 @@ namespace Integration.Mongo.RevisionLink
         {
             mUserInfo = userInfo;
             mCollectionId = collectionId.ToString();
+            Guid.TryParse(projectId, out mProjectId);
+            mTeamGuid = workspaceId;
+            mTeamName = workspaceName;
             mDatabase = MongoUtility.GetDatabase();
             mPackages = mDatabase.GetCollection<RevVersionPackage>(RevVersionPackage.COLLECTION_NAME);
             mPackageLinks = mDatabase.GetCollection<RevPackageToPackageLink>(PACKAGE_LINKS_COLLECTION_NAME);

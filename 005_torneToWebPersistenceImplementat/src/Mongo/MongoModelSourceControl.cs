@@ -216,7 +216,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 fileItem.FileContentGuid = file.FileContentId;
                 fileItem.IsDeleted = file.IsDeleted;
                 fileItem.CreatedBy = file.CreatedBy;
-                fileItem.CreatedDate = CommonUtility.ConvertDateTimeToLocal(file.CreatedDate, isUTCSource: true);
+                fileItem.CreatedDate = CommonUtility.ConvertDateTimeToLocal(file.CreatedDate);
                 fileItem.IsCheckedOut = false;
                 // Mongo items have no check-out, so the status is always reported as not checked
                 // out.
@@ -242,7 +242,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
                 }
                 // Runs even when ModifiedBy is empty, so the date is always converted from UTC.
-                scItem.ModifiedDate = CommonUtility.ConvertDateTimeToLocal(file.ModifiedDate, isUTCSource: true);
+                scItem.ModifiedDate = CommonUtility.ConvertDateTimeToLocal(file.ModifiedDate);
             }
             else if (item is IMongoModelSCFolder)
             {
@@ -260,7 +260,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 folderItem.Children = childernScItems;
                 folderItem.IsDeleted = folder.IsDeleted;
                 folderItem.CreatedBy = folder.CreatedBy;
-                folderItem.CreatedDate = CommonUtility.ConvertDateTimeToLocal(folder.CreatedDate, isUTCSource: true);
+                folderItem.CreatedDate = CommonUtility.ConvertDateTimeToLocal(folder.CreatedDate);
                 folderItem.Description = folder.Description;
                 folderItem.Tags = folder.Tags;
                 scItem = folderItem;

@@ -12,7 +12,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             Guid collectionGuid;
             Guid.TryParse(collectionId, out collectionGuid);
             RevVersionPackagePersistance = new RevVersionPackageMongoSourceControl(mLoggedInUser, projectId, projectName, projectUri, rootDir, teamName, teamGuid, appFolder, collectionName, collectionId,
-                new RevModelController(mLoggedInUser, collectionGuid), new MongoSourceController(mLoggedInUser, projectId));
+                new RevModelController(mLoggedInUser, collectionGuid, projectId.ToString(), projectName, teamGuid, teamName), new MongoSourceController(mLoggedInUser, projectId));
         }
     }
 }
