@@ -75,7 +75,7 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         ISharedStepReference CreateSharedStepReference();
         void Save();
     }
-    public interface ITestCase : ITestBase { bool DefaultTableReadOnly { get; } }
+    public interface ITestCase : ITestBase { System.Data.DataTable DefaultTableReadOnly { get; } }
     public interface ITestCase2 : ITestCase { bool ReferencesSharedParameterDataSet { get; } int DefaultSharedParameterDataSetWorkItemId { get; } }
     public interface ITestCase3 : ITestCase2 { ISharedParameterDataSet DefaultSharedParameterDataSet { get; } }
     public interface ISharedStep : ITestBase { }
@@ -91,7 +91,8 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         public int Revision => WorkItem?.Rev ?? 0;
         public string Title { get => WorkItem?.Title; set { if (WorkItem != null) WorkItem.Title = value; } }
         public TestActionCollection Actions { get; } = new TestActionCollection();
-        public bool DefaultTableReadOnly => false;
+        /// <summary>The test case's parameter values: one column per parameter, one row per iteration (none in the store's test cases).</summary>
+        public System.Data.DataTable DefaultTableReadOnly => new System.Data.DataTable();
         public bool ReferencesSharedParameterDataSet => false;
         public int DefaultSharedParameterDataSetWorkItemId => -1;
         public ISharedParameterDataSet DefaultSharedParameterDataSet => null;

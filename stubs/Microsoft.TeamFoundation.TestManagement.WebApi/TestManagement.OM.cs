@@ -32,6 +32,20 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
     public class PointAssignment { public ShallowReference Configuration { get; set; } public IdentityRef Tester { get; set; } }
     public class SuiteTestCase { public WorkItemReference Workitem { get; set; } public List<PointAssignment> PointAssignments { get; set; } }
 
+    public partial class TestCaseResult
+    {
+        public IdentityRef LastUpdatedBy { get; set; } public DateTime LastUpdatedDate { get; set; } public DateTime CreatedDate { get; set; }
+        public int Priority { get; set; } public double DurationInMs { get; set; } public string ResolutionState { get; set; } public string FailureType { get; set; }
+    }
+    public partial class TestIterationDetailsModel
+    {
+        public DateTime StartedDate { get; set; } public double DurationInMs { get; set; } public string Comment { get; set; }
+        public List<TestCaseResultAttachmentModel> Attachments { get; set; } public List<TestResultParameterModel> Parameters { get; set; }
+    }
+    public class TestCaseResultAttachmentModel { public int Id { get; set; } public string Name { get; set; } public int IterationId { get; set; } public string ActionPath { get; set; } public long Size { get; set; } public string Url { get; set; } }
+    public partial class TestActionResultModel { public string StepIdentifier { get; set; } public DateTime StartedDate { get; set; } public DateTime CompletedDate { get; set; } }
+    public partial class TestPoint { public IdentityRef LastUpdatedBy { get; set; } }
+
     /// <summary>The calls of the test REST API; the test management client derives from it.</summary>
     public abstract class TestHttpClientBase : VssHttpClientBase
     {
@@ -66,6 +80,8 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
         public Task<TestCaseResult> GetTestResultByIdAsync(string project, int runId, int testCaseResultId, ResultDetails? detailsToInclude = null, object userState = null) =>
             Call(_ => Client.ToResult(Store.TestResults.FirstOrDefault(r => r.RunId == runId && r.Id == testCaseResultId) ?? throw new VssServiceException("TF200005: Test result " + testCaseResultId + " does not exist."), detailsToInclude.HasValue && (detailsToInclude.Value & ResultDetails.Iterations) != 0));
         public Task<List<TestAttachment>> GetTestRunAttachmentsAsync(string project, int runId, object userState = null) => Call(_ => { Run(project, runId); return Attachments("run" + runId); });
+        public Task<Stream> GetTestResultAttachmentContentAsync(string project, int runId, int testCaseResultId, int attachmentId, object userState = null) =>
+            Call(_ => (Stream)new MemoryStream(Store.AttachmentContent(Store.Attachments.ElementAtOrDefault(attachmentId - 1)?.Id ?? throw new VssServiceException("TF200022: Attachment " + attachmentId + " does not exist."))));
         public Task<List<TestAttachment>> GetTestResultAttachmentsAsync(string project, int runId, int testCaseResultId, object userState = null) => Call(_ => Attachments("result" + testCaseResultId));
         /// <summary>The results of the filter's test case (and points, and plan when not 0), newest first.</summary>
         public Task<TestResultsQuery> GetTestResultsByQueryAsync(TestResultsQuery query, string project, object userState = null) => Call(_ =>

@@ -80,6 +80,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public void RemoveAt(int i) => Remove(this[i]);
         public void Clear() { foreach (var l in Current.ToList()) Remove(l); }
         public bool Contains(Link link) => Current.Any(l => l == link || l.Key == link.Key);
+        public int IndexOf(Link link) => Current.ToList().IndexOf(link);
         public IEnumerator<Link> GetEnumerator() => Current.ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -210,6 +211,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public void RemoveAt(int i) => list.RemoveAt(i);
         public void Clear() => list.Clear();
         public bool Contains(Attachment a) => list.Contains(a);
+        public int IndexOf(Attachment a) => list.IndexOf(a);
         public IEnumerator<Attachment> GetEnumerator() => list.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
     }

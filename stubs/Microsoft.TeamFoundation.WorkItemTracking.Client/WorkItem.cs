@@ -172,7 +172,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public Field this[CoreField f] => this[wi.RefName(f.ToString())] ;
         public bool Contains(string name) => list.Any(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
         public Field GetById(int id) => list.FirstOrDefault(x => x.Id == id) ?? throw new FieldDefinitionNotExistException("TF26026: field " + id);
-        public bool TryGetById(int id, out Field f) { f = list.FirstOrDefault(x => x.Id == id); return f != null; }
+        public Field TryGetById(int id) => list.FirstOrDefault(x => x.Id == id);
+        public bool Contains(int id) => list.Any(x => x.Id == id);
+        public int IndexOf(Field f) => list.IndexOf(f);
         public IEnumerator<Field> GetEnumerator() => list.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
     }

@@ -41,6 +41,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemCollection Query(string wiql) => new Query(this, wiql).RunQuery();
         public WorkItemCollection Query(string wiql, IDictionary context) => new Query(this, wiql, context).RunQuery();
         public WorkItemCollection Query(int[] ids, string wiql) => new Query(this, wiql, ids).RunQuery();
+        /// <summary>The work items at the given revisions (ids and revisions are parallel arrays).</summary>
+        public WorkItemCollection Query(int[] ids, int[] revisions, string wiql) => new WorkItemCollection(ids.Select((id, i) => GetWorkItem(id, revisions[i])));
         public WorkItemCollection Query(BatchReadParameterCollection batch, string wiql) => new Query(this, wiql, batch.Select(b => b.Id).ToArray()).RunQuery();
         public int QueryCount(string wiql) => new Query(this, wiql).RunCountQuery();
         public int QueryCount(string wiql, IDictionary context) => new Query(this, wiql, context).RunCountQuery();
@@ -94,6 +96,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int Count => Items.Count;
         public T this[int i] => Items[i];
         public bool Contains(T t) => Items.Contains(t);
+        public int IndexOf(T t) => Items.IndexOf(t);
         public IEnumerator<T> GetEnumerator() => Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => Items.GetEnumerator();
     }
@@ -103,7 +106,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemCollection(IEnumerable<WorkItem> items, Query q = null) : base(items) { Query = q; }
         public Query Query { get; }
         public int PageSize { get; set; } = 50;
-        public int IndexOf(WorkItem w) => Items.IndexOf(w);
     }
 
     public class Project
@@ -217,6 +219,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public FieldDefinition TryGetByName(string name) => TryGet(name);
         FieldDefinition TryGet(string name) => Items.FirstOrDefault(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
         public bool Contains(string name) => TryGet(name) != null;
+        public bool Contains(int id) => Items.Any(f => f.Id == id);
         public FieldDefinition GetById(int id) => Items.FirstOrDefault(f => f.Id == id) ?? throw new FieldDefinitionNotExistException("TF26026: field " + id);
         public int IndexOf(FieldDefinition f) => Items.IndexOf(f);
     }

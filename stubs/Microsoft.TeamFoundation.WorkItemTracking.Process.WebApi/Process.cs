@@ -12,20 +12,21 @@ using Microsoft.VisualStudio.Services.WebApi;
 
 namespace Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.Models
 {
+    public enum CustomizationType { System, Inherited, Custom }
     public class WitContribution { public string ContributionId { get; set; } public Dictionary<string, object> Inputs { get; set; } public bool? ShowOnDeletedWorkItem { get; set; } }
     public class Control
     {
         public string Id { get; set; } public string Label { get; set; } public string ControlType { get; set; } public bool? ReadOnly { get; set; } public bool? Visible { get; set; }
-        public bool? IsContribution { get; set; } public WitContribution Contribution { get; set; } public string Metadata { get; set; } public string Watermark { get; set; }
+        public bool IsContribution { get; set; } public WitContribution Contribution { get; set; } public string Metadata { get; set; } public string Watermark { get; set; }
     }
-    public class Group { public string Id { get; set; } public string Label { get; set; } public bool? Visible { get; set; } public List<Control> Controls { get; set; } public bool? IsContribution { get; set; } }
+    public class Group { public string Id { get; set; } public string Label { get; set; } public bool? Visible { get; set; } public List<Control> Controls { get; set; } public bool IsContribution { get; set; } }
     public class Section { public string Id { get; set; } public List<Group> Groups { get; set; } }
-    public class Page { public string Id { get; set; } public string Label { get; set; } public bool? Visible { get; set; } public List<Section> Sections { get; set; } public bool? IsContribution { get; set; } }
+    public class Page { public string Id { get; set; } public string Label { get; set; } public bool? Visible { get; set; } public List<Section> Sections { get; set; } public bool IsContribution { get; set; } }
     public class FormLayout { public List<Page> Pages { get; set; } public List<Control> SystemControls { get; set; } }
     public class ProcessWorkItemType
     {
         public string Name { get; set; } public string ReferenceName { get; set; } public string Description { get; set; } public string Color { get; set; }
-        public bool IsDisabled { get; set; } public string Inherits { get; set; } public string Customization { get; set; } public FormLayout Layout { get; set; }
+        public bool IsDisabled { get; set; } public string Inherits { get; set; } public CustomizationType Customization { get; set; } public FormLayout Layout { get; set; }
     }
 }
 
@@ -64,7 +65,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi
         };
 
         public Task<List<ProcessWorkItemType>> GetProcessWorkItemTypesAsync(Guid processId, GetWorkItemTypeExpand? expand = null, object userState = null) =>
-            Call(_ => TypesOf(processId).Select(t => new ProcessWorkItemType { Name = t.Name, ReferenceName = RefName(t), Description = t.Description, Color = t.Color, Customization = "system", Layout = expand == GetWorkItemTypeExpand.Layout ? Layout(t) : null }).ToList());
+            Call(_ => TypesOf(processId).Select(t => new ProcessWorkItemType { Name = t.Name, ReferenceName = RefName(t), Description = t.Description, Color = t.Color, Customization = CustomizationType.System, Layout = expand == GetWorkItemTypeExpand.Layout ? Layout(t) : null }).ToList());
 
         public Task<FormLayout> GetFormLayoutAsync(Guid processId, string witRefName, object userState = null) =>
             Call(_ => Layout(TypesOf(processId).FirstOrDefault(t => RefName(t) == witRefName || t.Name == witRefName) ?? throw new VssServiceException("VS402323: Work item type " + witRefName + " does not exist.")));

@@ -17,6 +17,8 @@ namespace Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi
     public enum Outcome { Unspecified, None, Passed, Failed, Inconclusive, Timeout, Aborted, Blocked, NotExecuted, Warning, Error, NotApplicable, Paused, InProgress, NotImpacted }
     public enum ResultState { Unspecified, Pending, Queued, InProgress, Paused, Completed }
 
+    /// <summary>The headers of the last response: no continuation token, since every list comes whole.</summary>
+    public class ResponseContext { public System.Net.Http.Headers.HttpResponseHeaders Headers { get; } = new System.Net.Http.HttpResponseMessage().Headers; }
     public class TestPlanReference { public int Id { get; set; } public string Name { get; set; } }
     public class TestSuiteReference { public int Id { get; set; } public string Name { get; set; } }
     public class TestConfigurationReference { public int Id { get; set; } public string Name { get; set; } }
@@ -35,7 +37,8 @@ namespace Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi
         public List<TestSuite> Children { get; set; } public IdentityRef LastUpdatedBy { get; set; } public DateTime LastUpdatedDate { get; set; } public ProjectReference Project { get; set; }
     }
     public class SuiteEntry { public int Id { get; set; } public int SequenceNumber { get; set; } public SuiteEntryTypes SuiteEntryType { get; set; } public int SuiteId { get; set; } }
-    public class TestConfiguration { public int Id { get; set; } public string Name { get; set; } public bool IsDefault { get; set; } public ProjectReference Project { get; set; } }
+    public class NameValuePair { public string Name { get; set; } public string Value { get; set; } }
+    public class TestConfiguration { public int Id { get; set; } public string Name { get; set; } public string Description { get; set; } public string State { get; set; } = "Active"; public bool IsDefault { get; set; } public List<NameValuePair> Values { get; set; } = new List<NameValuePair>(); public ProjectReference Project { get; set; } }
     public class LastResultDetails { public DateTime DateCompleted { get; set; } public long Duration { get; set; } public IdentityRef RunBy { get; set; } }
     public class TestPointResults
     {
@@ -57,20 +60,21 @@ namespace Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi
         public List<PointAssignment> PointAssignments { get; set; } public int Order { get; set; }
     }
 
-    public class SourceTestPlanInfo { public int Id { get; set; } public List<int> SuiteIds { get; set; } }
+    public class SourceTestPlanInfo { public int id { get; set; } public List<int> suiteIds { get; set; } }
     public class DestinationTestPlanCloneParams { public string Name { get; set; } public string AreaPath { get; set; } public string Iteration { get; set; } public string Project { get; set; } public IdentityRef Owner { get; set; } }
     public class CloneOptions
     {
         public bool CopyAllSuites { get; set; } public bool CopyAncestorHierarchy { get; set; } public bool CloneRequirements { get; set; }
         public string RelatedLinkComment { get; set; } public string DestinationWorkItemType { get; set; } public Dictionary<string, string> OverrideParameters { get; set; }
     }
-    public class CloneTestPlanParams { public SourceTestPlanInfo SourceTestPlan { get; set; } public DestinationTestPlanCloneParams DestinationTestPlan { get; set; } public CloneOptions CloneOptions { get; set; } }
+    public class CloneTestPlanParams { public SourceTestPlanInfo sourceTestPlan { get; set; } public DestinationTestPlanCloneParams destinationTestPlan { get; set; } public CloneOptions cloneOptions { get; set; } }
     public class CloneOperationCommonResponse { public int OpId { get; set; } public string State { get; set; } public DateTime CreationDate { get; set; } public DateTime CompletionDate { get; set; } }
     public class CloneTestPlanOperationInformation { public CloneOperationCommonResponse CloneOperationResponse { get; set; } public TestPlan DestinationTestPlan { get; set; } public TestPlan SourceTestPlan { get; set; } public CloneOptions CloneOptions { get; set; } }
 
     public abstract class TestPlanHttpClientBase : VssHttpClientBase
     {
         protected TestPlanHttpClientBase(Uri baseUrl, VssCredentials credentials) : base(baseUrl, credentials) { }
+        public ResponseContext LastResponseContext { get; } = new ResponseContext();
 
         ProjectReference Proj(string name) { var p = Store.FindProject(name); return p == null ? null : new ProjectReference { Id = p.Id, Name = p.Name }; }
         TestPlan ToPlan(TestPlanRecord p) => new TestPlan
@@ -160,10 +164,10 @@ namespace Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi
         /// <summary>Copies the source plan (all suites, or the given ones, with their test cases and points) into a new plan.</summary>
         public Task<CloneTestPlanOperationInformation> CloneTestPlanAsync(CloneTestPlanParams cloneRequestBody, string project, bool? deepClone = null, object userState = null) => Call(_ =>
         {
-            var src = Plan(project, cloneRequestBody.SourceTestPlan.Id); var d = cloneRequestBody.DestinationTestPlan;
+            var src = Plan(project, cloneRequestBody.sourceTestPlan.id); var d = cloneRequestBody.destinationTestPlan;
             int planId = Store.TestPlans.Max(p => p.Id) + 1, suiteId = Store.TestSuites.Max(s => s.Id) + 1, pointId = Store.TestPoints.Select(p => p.Id).DefaultIfEmpty(0).Max() + 1;
             var map = new Dictionary<int, int>();
-            var chosen = cloneRequestBody.SourceTestPlan.SuiteIds;
+            var chosen = cloneRequestBody.sourceTestPlan.suiteIds;
             foreach (var s in Store.TestSuites.Where(s => s.PlanId == src.Id && (chosen == null || chosen.Count == 0 || chosen.Contains(s.Id) || s.Id == src.RootSuiteId)).OrderBy(s => s.ParentId).ToList())
             {
                 map[s.Id] = suiteId;
@@ -174,7 +178,7 @@ namespace Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi
             }
             var plan = new TestPlanRecord { Id = planId, Project = d.Project ?? src.Project, Name = d.Name, AreaPath = d.AreaPath ?? src.AreaPath, Iteration = d.Iteration ?? src.Iteration, Owner = src.Owner, RootSuiteId = map[src.RootSuiteId] };
             Store.TestPlans.Add(plan); Store.Save();
-            return new CloneTestPlanOperationInformation { CloneOperationResponse = new CloneOperationCommonResponse { OpId = planId, State = "succeeded", CreationDate = DateTime.UtcNow, CompletionDate = DateTime.UtcNow }, SourceTestPlan = ToPlan(src), DestinationTestPlan = ToPlan(plan), CloneOptions = cloneRequestBody.CloneOptions };
+            return new CloneTestPlanOperationInformation { CloneOperationResponse = new CloneOperationCommonResponse { OpId = planId, State = "succeeded", CreationDate = DateTime.UtcNow, CompletionDate = DateTime.UtcNow }, SourceTestPlan = ToPlan(src), DestinationTestPlan = ToPlan(plan), CloneOptions = cloneRequestBody.cloneOptions };
         });
     }
 

@@ -442,7 +442,7 @@ namespace Integration.TFS.TFS2017.Implementation {
         /*
          * Conversion of TFS object model to contract object model
          */
-        public static TraceabilityWIModelCollection ConvertToTraceabilityWIModel(List<WorkItem> workItems, bool traverseLinks) {
+        public static TraceabilityWIModelCollection ConvertToTraceabilityWIModel(List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> workItems, bool traverseLinks) {
 
             if (workItems == null || workItems.Count == 0) {
                 return new TraceabilityWIModelCollection();
@@ -455,7 +455,7 @@ namespace Integration.TFS.TFS2017.Implementation {
             }
             return wiCol;
         }
-        TraceabilityWIModelCollection ConvertToTraceabilityWIModel(List<WorkItem> workItems, List<WorkItemLinkInfo> wiLinkInfo) {
+        TraceabilityWIModelCollection ConvertToTraceabilityWIModel(List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> workItems, List<WorkItemLinkInfo> wiLinkInfo) {
 
             if (workItems == null || workItems.Count == 0) {
                 return new TraceabilityWIModelCollection();
@@ -479,7 +479,7 @@ namespace Integration.TFS.TFS2017.Implementation {
                 }
             }
 
-            foreach (WorkItem workItem in workItems) {
+            foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem in workItems) {
                 if (workItem != null) {
                     // A work item that fails to convert is logged and left out, so the result can
                     // hold fewer items than the input.

@@ -346,13 +346,13 @@ namespace Integration.TFS.TFS2017.Implementation
                     else
                     {
                         List<int> ids = new List<int>();
-                        List<WorkItemLink> workItemLinks = null;
+                        List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink> workItemLinks = null;
                         // Tree and one-hop results carry relations. If none are present, the plain
                         // list of work items is used and the result is returned flat.
                         if (query.WorkItemRelations != null)
                         {
                             workItemLinks = query.WorkItemRelations.ToList();
-                            foreach (WorkItemLink linkObj in workItemLinks)
+                            foreach (Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink linkObj in workItemLinks)
                             {
                                 if (linkObj.Source != null)
                                 {
@@ -1778,7 +1778,7 @@ namespace Integration.TFS.TFS2017.Implementation
             return result;
         }
 
-        private List<WorkItem> WalkWebApiLinksUltra(List<WorkItemLink> workItemLinks, List<WorkItemLinkType> linkTypes, IList<Torrarix.TfsClients.Api.IWorkItem> wiCache, int level, bool shouldGetUpdateID = true)
+        private List<WorkItem> WalkWebApiLinksUltra(List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink> workItemLinks, List<WorkItemLinkType> linkTypes, IList<Torrarix.TfsClients.Api.IWorkItem> wiCache, int level, bool shouldGetUpdateID = true)
         {
             // Returns an empty list for no links or for level 0, before any maps are built.
             if (workItemLinks == null || workItemLinks.Count == 0)
@@ -1831,13 +1831,13 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
             }
 
-            Dictionary<int, List<WorkItemLink>> sourceIdLinkMap = new Dictionary<int, List<WorkItemLink>>(workItemLinks.Count / 2 + 8);
+            Dictionary<int, List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink>> sourceIdLinkMap = new Dictionary<int, List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink>>(workItemLinks.Count / 2 + 8);
             HashSet<int> linkRootIds = new HashSet<int>();
             HashSet<int> nonRootIds = new HashSet<int>();
             
             for (int x = 0; x < workItemLinks.Count; x++)
             {
-                WorkItemLink linkObj = workItemLinks[x];
+                Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink linkObj = workItemLinks[x];
                 if (linkObj == null || linkObj.Target == null)
                     continue;
 
@@ -1855,10 +1855,10 @@ namespace Integration.TFS.TFS2017.Implementation
                 // Source-less links are grouped under key 0, which is the same key a root's
                 // virtual parent would have. Because of this, the fallback above and the walk from
                 // id 0 both find them.
-                List<WorkItemLink> sourceList;
+                List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink> sourceList;
                 if (!sourceIdLinkMap.TryGetValue(sourceId, out sourceList))
                 {
-                    sourceList = new List<WorkItemLink>();
+                    sourceList = new List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink>();
                     sourceIdLinkMap.Add(sourceId, sourceList);
                 }
                 sourceList.Add(linkObj);
@@ -1873,7 +1873,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
 
             // If no root ids found, fall back to entries with Source == null
-            List<WorkItemLink> nullSources;
+            List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink> nullSources;
             // If pruning removed every candidate, the targets of all source-less links become
             // roots again. The result then keeps a top level instead of coming back empty.
             if (linkRootIds.Count == 0 && sourceIdLinkMap.TryGetValue(0, out nullSources))
@@ -1913,7 +1913,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     continue;
                 
                 
-                List<WorkItemLink> linkedEdges;
+                List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink> linkedEdges;
                 if (!sourceIdLinkMap.TryGetValue(currentId, out linkedEdges) || linkedEdges == null)
                     continue;
 
@@ -1983,9 +1983,9 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         private delegate WorkItem TestDelegate(List<WorkItemLinkInfo> workItemLinks, WorkItemLinkInfo linkInfo);
-        private delegate WorkItem WebApiDelegate(List<WorkItemLink> workItemLinks, WorkItemLink linkInfo);
+        private delegate WorkItem WebApiDelegate(List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink> workItemLinks, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink linkInfo);
 
-        private List<WorkItem> WalkWebApiLinks(List<WorkItemLink> workItemLinks, List<WorkItemLinkType> linkTypes, WorkItem current, IList<Torrarix.TfsClients.Api.IWorkItem> wiCache, int level, bool shouldGetUpdateID = true)
+        private List<WorkItem> WalkWebApiLinks(List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink> workItemLinks, List<WorkItemLinkType> linkTypes, WorkItem current, IList<Torrarix.TfsClients.Api.IWorkItem> wiCache, int level, bool shouldGetUpdateID = true)
         {
             WebApiDelegate dele =
             (workItemLinks2, linkInfo2) =>
@@ -2048,7 +2048,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             // As in WalkLinks, the children work on a copy that dele prunes, so each link is
             // consumed once.
-            var workItemLinksForChildren = new List<WorkItemLink>(workItemLinks);
+            var workItemLinksForChildren = new List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink>(workItemLinks);
             var result = workItemLinks.Where(
                 (linkInfo) =>
                 {

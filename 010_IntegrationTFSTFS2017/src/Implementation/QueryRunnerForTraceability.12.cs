@@ -88,7 +88,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         /// <param name="workItem">WorkItem object</param>
         /// <returns></returns>
-        public static TraceabilityWIModel ConvertToTraceabilityWIModel(WorkItem workItem, bool traverseLinks)
+        public static TraceabilityWIModel ConvertToTraceabilityWIModel(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem, bool traverseLinks)
         {
             if (workItem == null)
                 return null;
@@ -370,7 +370,7 @@ namespace Integration.TFS.TFS2017.Implementation
             HorizontalMatrixDataSource horizontalMatrixDataSource = new HorizontalMatrixDataSource();
 
             //filter the actual data with satisfy our needs.
-            var filteredData = (from item in workItems.Cast<WorkItem>()
+            var filteredData = (from item in workItems.Cast<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>()
                                 select item
                                  ).Where(wi => string.Equals(wi.Type.Name, hmCustomField.WiType, StringComparison.CurrentCultureIgnoreCase)).ToList();
 
@@ -397,13 +397,13 @@ namespace Integration.TFS.TFS2017.Implementation
             if (hmCustomField == null || workItems == null || workItems.Count == 0)
                 return new HorizontalMatrixDataSource();
 
-            List <WorkItem> filteredData = new List<WorkItem>();
+            List <Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> filteredData = new List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>();
 
             //create output object
             HorizontalMatrixDataSource horizontalMatrixDataSource = new HorizontalMatrixDataSource();
 
             //filter the actual data with satisfy our needs.
-            foreach (WorkItem item in workItems)
+            foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem item in workItems)
             {
                 // Only items whose ids appear in WorkItemIds are kept, each at most once, in the
                 // order of the query results.
@@ -449,7 +449,7 @@ namespace Integration.TFS.TFS2017.Implementation
             return horizontalMatrixDataSource;
         }
 
-        public HorizontalMatrixDataSource ConvertToHorizontalMatrixDataSource(List<WorkItem> workItems)
+        public HorizontalMatrixDataSource ConvertToHorizontalMatrixDataSource(List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> workItems)
         {
             if (workItems == null || workItems.Count == 0)
                 return new HorizontalMatrixDataSource();
@@ -468,7 +468,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         /// <param name="workItem"></param>
         /// <returns></returns>
-        public HorizontalMatrixWIModel ConvertToHorizontalMatrixWIModel(WorkItem workItem, List<string> customFields, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
+        public HorizontalMatrixWIModel ConvertToHorizontalMatrixWIModel(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem, List<string> customFields, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
         {
             if (workItem == null)
                 return null;
@@ -505,7 +505,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         /// <param name="workItem"></param>
         /// <returns></returns>
-        public HorizontalMatrixWIModel ConvertToHorizontalMatrixWIModel(WorkItem workItem, HorizontalMatrixCustomField hmCustomField = null, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
+        public HorizontalMatrixWIModel ConvertToHorizontalMatrixWIModel(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem, HorizontalMatrixCustomField hmCustomField = null, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
         {
             if (workItem == null)
                 return null;
@@ -583,7 +583,7 @@ namespace Integration.TFS.TFS2017.Implementation
             return res;
         }
 
-        public HorizontalMatrixWIModel ConvertToHorizontalMatrixWIModelQuerybasedType(WorkItem workItem, HorizontalMatrixQueryBasedTypeField hmCustomField = null, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
+        public HorizontalMatrixWIModel ConvertToHorizontalMatrixWIModelQuerybasedType(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem, HorizontalMatrixQueryBasedTypeField hmCustomField = null, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
         {
             if (workItem == null)
                 return null;
@@ -610,7 +610,7 @@ namespace Integration.TFS.TFS2017.Implementation
             return res;
         }
 
-        public List<Tuple<string, string>> GetHorizontalCustomFields(WorkItem workItem, List<string> lstRefrenceName, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
+        public List<Tuple<string, string>> GetHorizontalCustomFields(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem, List<string> lstRefrenceName, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
         {
             List<Tuple<string, string>> customFields = new List<Tuple<string, string>>();
 

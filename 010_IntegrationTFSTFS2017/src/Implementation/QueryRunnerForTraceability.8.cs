@@ -324,7 +324,7 @@ namespace Integration.TFS.TFS2017.Implementation
             var dele = new DelegateForHorizontalMatrixFilter((workItemLinks2, linkInfo2, customFieldList) =>
             {
                 HorizontalMatrixWIModel target = null;
-                WorkItem targetWi = null;
+                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem targetWi = null;
                 var targetWIType = string.Empty;
                 foreach (HorizontalMatrixWIModel wi in wiCache)
                 {

@@ -133,14 +133,14 @@ namespace Integration.TFS.TFS2017.Implementation
                 mActiveProjectInfo = new TFSProjectInfo(project.Uri.ToString(), project.Name, state, processTemplate, isGitProject, project.Guid);
                 mUserInfo = new LoggedInUserInfo(mTeamProjectCollection.AuthorizedIdentity, mTeamProjectCollection.GetService<IIdentityManagementService>());
                 mWiProject = new WIProject(project, mCultureInformation, isGitProject, mTeamProjectCollection, this);
-                mProjectConnectionInfo = new ProjectConnectionInfo { ProjectConnectionStatus = ProjectConnectionStatus.Connect };
+                mProjectConnectionInfo = new ProjectConnectionInfo { ProjectConnectionStatus = ProjectConnectionStatus.Connected };
                 return new OperationResult(OperationStatusTypes.Success);
             }
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
                 DisconnectCore();
-                mProjectConnectionInfo = new ProjectConnectionInfo { ProjectConnectionStatus = ProjectConnectionStatus.Disconnect };
+                mProjectConnectionInfo = new ProjectConnectionInfo { ProjectConnectionStatus = ProjectConnectionStatus.NotConnected };
                 return new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             finally
