@@ -46,6 +46,12 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
     public partial class TestActionResultModel { public string StepIdentifier { get; set; } public DateTime StartedDate { get; set; } public DateTime CompletedDate { get; set; } }
     public partial class TestPoint { public IdentityRef LastUpdatedBy { get; set; } }
 
+    public partial class TestManagementHttpClient
+    {
+        public Task<List<TestPoint>> GetPointsAsync(string project, int planId, int suiteId, string witFields, string configurationId, string testCaseId, string testPointIds, bool? includePointDetails, int? skip, int? top, object userState, System.Threading.CancellationToken cancellationToken) =>
+            GetPointsAsync(project, planId, suiteId, witFields, configurationId, testCaseId, testPointIds, includePointDetails, skip, top, userState);
+    }
+
     /// <summary>The calls of the test REST API; the test management client derives from it.</summary>
     public abstract class TestHttpClientBase : VssHttpClientBase
     {
@@ -73,6 +79,9 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
         public Task<List<TestRun>> GetTestRunsAsync(string project, string buildUri = null, string owner = null, string tmiRunId = null, int? planId = null, bool? includeRunDetails = null, bool? automated = null, int? skip = null, int? top = null, object userState = null) =>
             Call(_ => Runs(project).Where(r => (planId == null || r.PlanId == planId) && automated != true).Skip(skip ?? 0).Take(top ?? int.MaxValue).Select(r => ToRun(r, includeRunDetails == true)).ToList());
         /// <summary>Runs matching the query's WHERE clause (the store's test query filter).</summary>
+        /// <summary>The runs of the project last updated between the two dates.</summary>
+        public Task<List<TestRun>> QueryTestRunsAsync2(string project, DateTime minLastUpdatedDate, DateTime maxLastUpdatedDate, string state = null, List<int> planIds = null, bool? isAutomated = null, object userState = null) =>
+            Call(_ => Runs(project).Where(r => r.CompletedDate >= minLastUpdatedDate.ToUniversalTime() && r.CompletedDate <= maxLastUpdatedDate.ToUniversalTime() && (planIds == null || planIds.Contains(r.PlanId)) && (state == null || r.State == state)).Select(r => ToRun(r, false)).ToList());
         public Task<List<TestRun>> GetTestRunsByQueryAsync(QueryModel query, string project, bool? includeRunDetails = null, int? skip = null, int? top = null, object userState = null) =>
             Call(_ => Store.QueryTestRecords(Runs(project), query.Query).Skip(skip ?? 0).Take(top ?? int.MaxValue).Select(r => ToRun(r, includeRunDetails == true)).ToList());
         public Task<List<TestCaseResult>> GetTestResultsAsync(string project, int runId, ResultDetails? detailsToInclude = null, int? skip = null, int? top = null, IEnumerable<TestOutcome> outcomes = null, object userState = null) =>

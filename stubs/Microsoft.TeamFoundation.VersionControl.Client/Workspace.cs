@@ -36,7 +36,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         internal ExtendedItem(Item latest, int local, string localItem) { SourceServerItem = latest.ServerItem; VersionLatest = latest.ChangesetId; VersionLocal = local; DeletionId = latest.DeletionId; ItemId = latest.ItemId; CheckinDate = latest.CheckinDate; LocalItem = localItem; ItemType = latest.ItemType; }
         public string SourceServerItem { get; } public string TargetServerItem => SourceServerItem; public string LocalItem { get; }
         public int VersionLatest { get; } public int VersionLocal { get; } public int DeletionId { get; } public int ItemId { get; }
-        public DateTime CheckinDate { get; } public ItemType ItemType { get; }
+        public DateTime CheckinDate { get; set; } public ItemType ItemType { get; }
         public bool IsLatest => VersionLocal == VersionLatest; public bool IsInWorkspace => VersionLocal > 0;
         public ChangeType ChangeType { get; internal set; } = ChangeType.None;
     }

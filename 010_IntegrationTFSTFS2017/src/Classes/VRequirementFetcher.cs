@@ -554,14 +554,14 @@ namespace Integration.TFS.TFS2017.Classes
                 SuiteIdprop.Name = "Suite Id";
                 SuiteIdprop.ReferenceName = "Suite Id";
                 SuiteIdprop.Value = suiteId;
-                SuiteIdprop.FieldType = WIFieldType.WIFieldTypeString.ToString();
+                SuiteIdprop.FieldType = WIFieldType.String.ToString();
                 virtualItem.VirtualProperties.Add(SuiteIdprop);
 
                 VirtualProperty wiprop = new VirtualProperty();
                 wiprop.Name = "System.WorkItemType";
                 wiprop.ReferenceName = "System.WorkItemType";
                 wiprop.Value = workItem.Type;
-                wiprop.FieldType = WIFieldType.WIFieldTypeTreePath.ToString();
+                wiprop.FieldType = WIFieldType.TreePath.ToString();
                 virtualItem.VirtualProperties.Add(wiprop);
 
                 if (random != null)

@@ -475,7 +475,7 @@ namespace Integration.TFS.TFS2017.Classes
                                                     tuples.Add(new Tuple<string, object, string>("Run By", runBy, WIFieldType.String.ToString()));
                                                     tuples.Add(new Tuple<string, object, string>("Last Updated By", updatedBy, WIFieldType.String.ToString()));
                                                     tuples.Add(new Tuple<string, object, string>("Last Updated Date", result.LastUpdatedDate, WIFieldType.DateTime.ToString()));
-                                                    tuples.Add(new Tuple<string, object, string>("Priority", result.Priority, WIFieldType.Int.ToString()));
+                                                    tuples.Add(new Tuple<string, object, string>("Priority", result.Priority, WIFieldType.Integer.ToString()));
 
                                                     if (result.TestPlan == null)
                                                     {
@@ -765,10 +765,10 @@ namespace Integration.TFS.TFS2017.Classes
                                                     }
 
                                                     tuples.Add(new Tuple<string, object, string>("Details", json, WIFieldType.String.ToString()));
-                                                    tuples.Add(new Tuple<string, object, string>("Total Test steps", totalSteps, WIFieldType.Int.ToString()));
-                                                    tuples.Add(new Tuple<string, object, string>("Pass Test", pass, WIFieldType.Int.ToString()));
-                                                    tuples.Add(new Tuple<string, object, string>("Failed Tests", failed, WIFieldType.Int.ToString()));
-                                                    tuples.Add(new Tuple<string, object, string>("Unspecified Tests", unspecified, WIFieldType.Int.ToString()));
+                                                    tuples.Add(new Tuple<string, object, string>("Total Test steps", totalSteps, WIFieldType.Integer.ToString()));
+                                                    tuples.Add(new Tuple<string, object, string>("Pass Test", pass, WIFieldType.Integer.ToString()));
+                                                    tuples.Add(new Tuple<string, object, string>("Failed Tests", failed, WIFieldType.Integer.ToString()));
+                                                    tuples.Add(new Tuple<string, object, string>("Unspecified Tests", unspecified, WIFieldType.Integer.ToString()));
 
                                                     if (result.Build != null && !string.IsNullOrEmpty(result.Build.Name))
                                                     {
@@ -777,7 +777,7 @@ namespace Integration.TFS.TFS2017.Classes
 
                                                     // The build name is a string but is tagged Int.
                                                     // Consumers should not expect a number here.
-                                                    tuples.Add(new Tuple<string, object, string>("Build Number", buildName, WIFieldType.Int.ToString()));
+                                                    tuples.Add(new Tuple<string, object, string>("Build Number", buildName, WIFieldType.Integer.ToString()));
                                                     
 
                                                     string attachmentContent = GetTestResultAttachment(newRunId, result.Id, attachments);
@@ -819,9 +819,9 @@ namespace Integration.TFS.TFS2017.Classes
 
 
                                         List<Tuple<string, object, string>> tempTuples = new List<Tuple<string, object, string>>();
-                                        tempTuples.Add(new Tuple<string, object, string>("Failed Tests", warnings, WIFieldType.Int.ToString()));
-                                        tempTuples.Add(new Tuple<string, object, string>("Blocked Tests", blocked, WIFieldType.Int.ToString()));
-                                        tempTuples.Add(new Tuple<string, object, string>("Build Number", buildName, WIFieldType.Int.ToString()));
+                                        tempTuples.Add(new Tuple<string, object, string>("Failed Tests", warnings, WIFieldType.Integer.ToString()));
+                                        tempTuples.Add(new Tuple<string, object, string>("Blocked Tests", blocked, WIFieldType.Integer.ToString()));
+                                        tempTuples.Add(new Tuple<string, object, string>("Build Number", buildName, WIFieldType.Integer.ToString()));
 
                                         var vrops = populateProperties(tempTuples);
 

@@ -17,7 +17,7 @@ namespace Integration.TFS.TFS2017.Implementation
         private WorkItem mServerWorkItem = null;
         private List<Discussion> mDiscussions = new List<Discussion>();
 
-        internal DiscussionCollection(WorkItem serverWorkItem)
+        internal DiscussionCollection(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem serverWorkItem)
         {
             mServerWorkItem = serverWorkItem;
 

@@ -32,14 +32,14 @@ namespace Integration.TFS.TFS2017.Implementation
             get
             {
                 // The -1 start is always replaced, since one of the two branches always runs.
-                int field = -1;
+                int @field = -1;
 
                 if (fCollection == null)
-                    field = fiCollection.Count;
+                    @field = fiCollection.Count;
                 else
-                    field = fCollection.Count;
+                    @field = fCollection.Count;
 
-                return field;
+                return @field;
             }
         }
 
@@ -47,20 +47,20 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             get
             {
-                IField field;
+                IField @field;
                 if (fCollection == null)
                 {
                     // Copies the whole list on every indexed read; an out-of-range index throws
                     // from the copy.
                     List<VirtualProperty> flist = fiCollection.ToList();
-                    field = new Field(flist[index]);
+                    @field = new Field(flist[index]);
                 }
                 else
                 {
-                    field = new Field(fCollection[index]);
+                    @field = new Field(fCollection[index]);
                 }
 
-                return field;
+                return @field;
             }
         }
 

@@ -154,9 +154,9 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             get
             {
-                // Identity is only the starting value; a failed parse sets fldType to the enum
-                // default, so an unknown server type does not yield Identity.
-                WIFieldType fldType = WIFieldType.Identity;
+                // String is only the starting value; a failed parse sets fldType to the enum
+                // default.
+                WIFieldType fldType = WIFieldType.String;
                 Enum.TryParse<WIFieldType>(fieldDef.FieldType.ToString(), out fldType);
                 return fldType;
             }

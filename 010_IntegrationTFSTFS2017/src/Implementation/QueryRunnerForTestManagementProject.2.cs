@@ -25,6 +25,8 @@ namespace Integration.TFS.TFS2017.Implementation
 {
     internal partial class QueryRunnerForTestManagementProject : QueryRunner
     {
+        private const string ClassName = nameof(QueryRunnerForTestManagementProject);
+
         /// <summary>
         /// Rebuilds testCaseDetails.Steps from the actions of testBase, in order. Plain test steps
         /// are formatted and get their attachment links rewritten. Shared step references become
@@ -168,7 +170,7 @@ namespace Integration.TFS.TFS2017.Implementation
         public IList<TestCaseResult> GetTestResultsByTestCaseIds(List<int> ids)
         {
             DebugLogger.LogStart(ClassName, MethodBase.GetCurrentMethod().Name);
-            IList<TestCaseResult> overAllResults = new List<TestCaseResult>();
+            List<TestCaseResult> overAllResults = new List<TestCaseResult>();
             var tasks = new List<Task<TestResultsQuery>>();
             DebugLogger.LogInfo("test case count: " + ids.Count);
             Stopwatch s = new Stopwatch();
@@ -223,7 +225,7 @@ namespace Integration.TFS.TFS2017.Implementation
         public IList<TestCaseResult> GetTestResultsByTestPointMetaInfos(List<TestPointMetaInfo> infos)
         {
             DebugLogger.LogStart(ClassName, MethodBase.GetCurrentMethod().Name);
-            IList<TestCaseResult> overAllResults = new List<TestCaseResult>();
+            List<TestCaseResult> overAllResults = new List<TestCaseResult>();
             var tasks = new List<Task<TestResultsQuery>>();
             DebugLogger.LogInfo("infos.Count: " + infos.Count);
             Stopwatch s = new Stopwatch();

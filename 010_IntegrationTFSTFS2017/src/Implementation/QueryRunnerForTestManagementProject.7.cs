@@ -18,7 +18,7 @@ namespace Integration.TFS.TFS2017.Implementation
         private List<TestSuite> GetTestSuitesByPlanIdAndSuiteId(IDictionary<int, int> ints)
         {
             List<TestSuite> efgf = new List<TestSuite>();
-            DebugLogger.LogStart(nameof(VsoQueryRunnerForTestManagementProject), nameof(GetTestSuitesByPlanIdAndSuiteId));
+            DebugLogger.LogStart(nameof(QueryRunnerForTestManagementProject), nameof(GetTestSuitesByPlanIdAndSuiteId));
             try
             {
                 List<Task<TestSuite>> toto = new List<Task<TestSuite>>();
@@ -45,7 +45,7 @@ namespace Integration.TFS.TFS2017.Implementation
             {
                 DebugLogger.LogError(ex);
             }
-            DebugLogger.LogEnd(nameof(VsoQueryRunnerForTestManagementProject), nameof(GetTestSuitesByPlanIdAndSuiteId));
+            DebugLogger.LogEnd(nameof(QueryRunnerForTestManagementProject), nameof(GetTestSuitesByPlanIdAndSuiteId));
             return efgf;
         }
 
@@ -110,7 +110,7 @@ namespace Integration.TFS.TFS2017.Implementation
         public List<TestPoint> GetTestPointsPageWise(List<int> testcaseIds)
         {
 
-            DebugLogger.LogStart(nameof(VsoQueryRunnerForTestManagementProject), nameof(GetTestPointsPageWise));
+            DebugLogger.LogStart(nameof(QueryRunnerForTestManagementProject), nameof(GetTestPointsPageWise));
             List<TestPoint> efgf = new List<TestPoint>();
             try
             {
@@ -159,7 +159,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 DebugLogger.LogError(ex);
             }
 
-            DebugLogger.LogEnd(nameof(VsoQueryRunnerForTestManagementProject), nameof(GetTestPointsPageWise));
+            DebugLogger.LogEnd(nameof(QueryRunnerForTestManagementProject), nameof(GetTestPointsPageWise));
             return efgf;
         }
 

@@ -95,7 +95,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                         foreach (WorkItemCollection wiCol in wic)
                         {
-                            foreach (WorkItem wi in wiCol)
+                            foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem wi in wiCol)
                             {
                                 foreach (HorizontalMatrixQueryBasedTypeField hmForHlier in hmCustomFields)
                                 {
@@ -211,7 +211,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         {
                             try
                             {
-                                WorkItem wi = wicol[j];                             
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem wi = wicol[j];                             
                                 //find and add all the custom fields in wiBasedCustomField @ConvertToHorizontalMatrixWIModelQuerybasedType
                                 foreach (HorizontalMatrixQueryBasedTypeField hmForHlier in queryOutput.HorizontalMatrixQueryBasedTypeFields)
                                 {

@@ -67,7 +67,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         List<int> workItemIDs_TestPlan = new List<int>();
                         List<int> workItemIDs_TestSuite = new List<int>();
                         List<int> workItemIDs_TestCase = new List<int>();
-                        List<WorkItem> queryWorkItems = new List<WorkItem>();
+                        List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> queryWorkItems = new List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>();
                         List<int> workItemIDs = new List<int>();
                         foreach (HorizontalMatrixCustomField item in lstCustomFields)
                         {

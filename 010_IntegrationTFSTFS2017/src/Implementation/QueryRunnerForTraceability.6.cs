@@ -22,7 +22,7 @@ namespace Integration.TFS.TFS2017.Implementation
             Stopwatch watchQuery = new Stopwatch();
             watchQuery.Start();
             Helper.IsNull(queryString);
-            List<WorkItem> wiCol = null;
+            List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> wiCol = null;
             List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem> workItemsPageWise = null;
             TraceabilityWIModelCollection wiModelCol = new TraceabilityWIModelCollection();
             List<WorkItemLinkInfo> matchingLinks = null;
@@ -48,7 +48,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         var wiCollection = queryEng.RunQuery();
                         if (wiCollection != null && wiCollection.Count > 0)
                         {
-                            wiCol = wiCollection.Cast<WorkItem>().ToList();
+                            wiCol = wiCollection.Cast<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>().ToList();
                             // wiIDs is filled only when the query returned items, so an empty
                             // result leaves it empty.
                             wiIDs = queryEng.RunRegularQuery().ToList();
@@ -277,7 +277,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             string ddddd = string.Format(@" AND [System.Id] IN ({0})", idStrligHere);
 
                             string newGeneratedQuery = query + ddddd;
-                            List<WorkItem> workItemsList = RunFlatQuery(newGeneratedQuery);
+                            List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> workItemsList = RunFlatQuery(newGeneratedQuery);
                             // If the narrowed query returns items, the found IDs are passed as the
                             // test case IDs. Otherwise the two ID lists are swapped in the call.
                             if (workItemsList != null && workItemsList.Count > 0)
@@ -487,7 +487,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 {
                     flatQueryWIColl = new Task<List<WorkItem>>(() =>
                     {
-                        List<WorkItem> wlist = RunFlatQuery(queryStr);
+                        List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> wlist = RunFlatQuery(queryStr);
                         return wlist;
                     });
                     // Each chunk's query starts as soon as its task is built, so all chunks run at

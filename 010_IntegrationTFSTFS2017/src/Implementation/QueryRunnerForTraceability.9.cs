@@ -55,7 +55,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 string linkType = string.Empty;
                 string linkRefName = string.Empty;
                 string wiType = string.Empty;
-                WorkItem wi = null;
+                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem wi = null;
 
 
                 if (filteredModel == null)
@@ -65,7 +65,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                         // The preloaded collection is searched first. Only ids missing from it
                         // cost a server call to GetWorkItem below.
-                        foreach (WorkItem wiInCollection in collection)//Fast
+                        foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem wiInCollection in collection)//Fast
                         {
                             if (wiInCollection.Id == linkInfo2.TargetId)
                             {

@@ -205,7 +205,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// Returns true when the user cannot see the item. That is the case when IsAccessDenied is
         /// true, or when reading it throws and reading Project.Id also throws.
         /// </summary>
-        private bool CheckForEmptyWiObject(WorkItem workItem)
+        private bool CheckForEmptyWiObject(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem workItem)
         {
             bool bNoAccessToUser = false;
 

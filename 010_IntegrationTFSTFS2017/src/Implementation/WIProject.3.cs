@@ -544,7 +544,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                           + "WHERE [System.TeamProject] = @project and [System.WorkItemType] = @wiType ORDER BY [System.WorkItemType], [System.Id]";
                 workItems = _project.Store.Query(sWiql, queryContext);
             }
-            catch (TeamFoundationServerUnauthorizedException authException)
+            catch (Microsoft.TeamFoundation.TeamFoundationServerUnauthorizedException authException)
             {
                 DebugLogger.LogError(authException);
                 throw;

@@ -173,7 +173,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         public HorizontalMatrixDataSource GetItemsForHorizontalMatrixDataSource(int[] ids, bool anyProject)
         {
-            Helper.IsNull<int[]>(ids);
+            Helper.IsNull(ids);
             HorizontalMatrixDataSource outputHorizontalMatrixWiModel = new HorizontalMatrixDataSource();
             try
             {
@@ -335,7 +335,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         }
                         for (int linkIndex = 0; linkIndex < links.Count; linkIndex++)
                         {
-                            WorkItemLink link = links[linkIndex];
+                            Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItemLink link = links[linkIndex];
                             // A link counts as active only while its RemovedDate is still in year
                             // DateTime.MaxValue.Year. Links with a real removal date, and links
                             // with a non-positive SourceId, are skipped.
@@ -371,7 +371,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns></returns>
         public IList<IWorkItem> GetItems(int[] ids, int[] revisions, bool skipWiOfflineVersion, bool anyProject, string queryString, bool shouldGetUpdateID = true)
         {
-            Helper.IsNull<int[]>(ids);
+            Helper.IsNull(ids);
             WorkItemCollection workItemCollection = null;
             IList<IWorkItem> wiCollection = new List<IWorkItem>();
             try

@@ -13,7 +13,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// Stays null when built from link info alone; only the constructors that receive a link
         /// type end set it.
         /// </summary>
-        private WorkItemLinkInfo mLinkInfo = null;
+        private WorkItemLinkInfo mLinkInfo;
         /// <summary>
         /// Null unless a matching end was supplied, in which case the name, reference name,
         /// direction and topology members fall back to empty or false.
