@@ -27,6 +27,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi
     {
         public Task<List<WorkItemTypeFieldInstance>> GetWorkItemTypeFieldsAsync(Guid project, string type, WorkItemTypeFieldsExpandLevel? expand = null, object userState = null) =>
             GetWorkItemTypeAsync(project, type, userState).ContinueWith(t => t.Result.Fields.ToList());
+        public Task<List<WorkItem>> GetWorkItemsAsync(Guid project, IEnumerable<int> ids, IEnumerable<string> fields = null, DateTime? asOf = null, WorkItemExpand? expand = null, WorkItemErrorPolicy? errorPolicy = null, object userState = null) =>
+            GetWorkItemsAsync(ids, fields, asOf, expand, errorPolicy, userState);
         public Task<List<WorkItemUpdate>> GetUpdatesAsync(Guid project, int id, int? top = null, int? skip = null, object userState = null) => GetUpdatesAsync(id, top, skip, userState);
         public Task<WorkItemUpdate> GetUpdateAsync(Guid project, int id, int updateNumber, object userState = null) => GetUpdateAsync(id, updateNumber, userState);
 

@@ -82,12 +82,12 @@ namespace Integration.TFS.TFS2017.Implementation
                 VirtualWorkItemQueryRunner virtualWorkItemQueryRunner = new VirtualWorkItemQueryRunner(this._project.Store.TeamProjectCollection, this._project.Name, this, this._teamProjectCollection.Credentials);
                 // Logic to decide on the Type of Work Item
                 List<int> ids = runner.GetWorkItemIdsFromQueryGuid(hmQuertyTyeField.QueryGuid);
-                List<WorkItem> workItems = runner.GetWorkItemsPageWise(ids, WorkItemExpand.None);
+                List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem> workItems = runner.GetWorkItemsPageWise(ids, WorkItemExpand.None);
 
                 List<int> planIds = new List<int>();
                 List<int> suiteIds = new List<int>();
                 List<int> pbiIds = new List<int>();
-                foreach (WorkItem workItem in workItems)
+                foreach (Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem workItem in workItems)
                 {
                     // Work items without a type field are ignored. Types other than plan, suite
                     // and the three requirement names are ignored too.
