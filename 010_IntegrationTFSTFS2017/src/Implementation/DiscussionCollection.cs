@@ -14,7 +14,7 @@ namespace Integration.TFS.TFS2017.Implementation
     /// </summary>
     internal class DiscussionCollection : IDiscussionCollection
     {
-        private WorkItem mServerWorkItem = null;
+        private Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem mServerWorkItem = null;
         private List<Discussion> mDiscussions = new List<Discussion>();
 
         internal DiscussionCollection(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem serverWorkItem)
@@ -39,13 +39,13 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         private void GetAllDiscussions()
         {
-            Field revisionHistoryField, revisionChangedByField;
+            Microsoft.TeamFoundation.WorkItemTracking.Client.Field revisionHistoryField, revisionChangedByField;
             Discussion discussion = null;
 
             // Refresh discussion list
             mDiscussions.Clear();
 
-            foreach (Revision revision in mServerWorkItem.Revisions)
+            foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.Revision revision in mServerWorkItem.Revisions)
             {
                 revisionHistoryField = revision.Fields[CoreField.History];
                 if (revisionHistoryField == null)
@@ -118,7 +118,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns></returns>
         public IDiscussion AddComment(string comment)
         {
-            Field historyField = mServerWorkItem.Fields[CoreField.History];
+            Microsoft.TeamFoundation.WorkItemTracking.Client.Field historyField = mServerWorkItem.Fields[CoreField.History];
             if (historyField == null)
             {
                 Helper.Log(LogLevel.Warn, string.Format("History field not found in WorkItem with ID: ({0})."
@@ -148,7 +148,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         public IDiscussion SetComment(string comment)
         {
-            Field historyField = mServerWorkItem.Fields[CoreField.History];
+            Microsoft.TeamFoundation.WorkItemTracking.Client.Field historyField = mServerWorkItem.Fields[CoreField.History];
             if (historyField == null)
             {
                 Helper.Log(LogLevel.Warn, string.Format("History field not found in WorkItem with ID: ({0})."
@@ -162,9 +162,9 @@ namespace Integration.TFS.TFS2017.Implementation
 
         private IDiscussion GetLastAddedDisucssion()
         {
-            Field revisionHistoryField;
+            Microsoft.TeamFoundation.WorkItemTracking.Client.Field revisionHistoryField;
             // Takes the newest revision; a work item with no revisions would make this index -1.
-            Revision revision = mServerWorkItem.Revisions[mServerWorkItem.Revisions.Count - 1];
+            Microsoft.TeamFoundation.WorkItemTracking.Client.Revision revision = mServerWorkItem.Revisions[mServerWorkItem.Revisions.Count - 1];
             revisionHistoryField = revision.Fields[CoreField.History];
 
             if (revisionHistoryField == null)
