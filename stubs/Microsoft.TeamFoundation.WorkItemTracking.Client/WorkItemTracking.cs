@@ -60,7 +60,10 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public void RefreshCache(bool force) { }
         public void ResetCachedData() { }
         public void SyncToCache() { }
-        public string ExportGlobalLists() => "<gl:GLOBALLISTS xmlns:gl=\"http://schemas.microsoft.com/VisualStudio/2005/workitemtracking/globallists\" />";
+        /// <summary>The collection's global lists: the store keeps none, so the document holds an empty list set.</summary>
+        public System.Xml.XmlDocument ExportGlobalLists() { var d = new System.Xml.XmlDocument(); d.LoadXml("<gl:GLOBALLISTS xmlns:gl=\"http://schemas.microsoft.com/VisualStudio/2005/workitemtracking/globallists\" />"); return d; }
+        /// <summary>The work items of the ids as they were at asOf.</summary>
+        public WorkItemCollection Query(int[] ids, string wiql, DateTime asOf) => new WorkItemCollection(ids.Select(id => Backend.Load(this, id, asOf)).Where(w => w != null));
     }
     [Flags] public enum SaveFlags { None = 0, MergeLinks = 1, MergeAll = 3 }
     /// <summary>Counts the calls the store made to the host and the time they took (ms).</summary>

@@ -59,7 +59,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                 {
                                     if (testBase.WorkItem != null && testBase.WorkItem.Attachments != null)
                                     {
-                                        foreach (Attachment a in testBase.WorkItem.Attachments)
+                                        foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.Attachment a in testBase.WorkItem.Attachments)
                                         {
                                             if (attachment.Uri != null)
                                             {
@@ -122,7 +122,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                                     {
                                                         if (sharedStepInfo.WorkItem != null && sharedStepInfo.WorkItem.Attachments != null)
                                                         {
-                                                            foreach (Attachment a in sharedStepInfo.WorkItem.Attachments)
+                                                            foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.Attachment a in sharedStepInfo.WorkItem.Attachments)
                                                             {
                                                                 if (attachment.Uri != null)
                                                                 {

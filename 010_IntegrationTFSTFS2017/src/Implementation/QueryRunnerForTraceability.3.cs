@@ -63,7 +63,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     // built and dataSource stays null.
                     if (workItemTypes.Count > 1)
                     {
-                        List<WorkItem> allWorkItems = new List<WorkItem>();
+                        List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> allWorkItems = new List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>();
                         List<int> workItemIDs_TestPlan = new List<int>();
                         List<int> workItemIDs_TestSuite = new List<int>();
                         List<int> workItemIDs_TestCase = new List<int>();

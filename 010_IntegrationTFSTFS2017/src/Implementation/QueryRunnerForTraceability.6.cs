@@ -421,12 +421,12 @@ namespace Integration.TFS.TFS2017.Implementation
          *  <param name="workItemIDs" type="List">IDs of the work items to get</param>
          *  <returns>List of work items</returns>
          */
-        private List<WorkItem> GetWorkItemsByID(List<int> workItemIDs, bool traverseLinks)
+        private List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> GetWorkItemsByID(List<int> workItemIDs, bool traverseLinks)
         {
             Helper.Log(LogLevel.Info, "GetWorkItemsByID Start");
             Stopwatch watchID = new Stopwatch();
             watchID.Start();
-            List<WorkItem> wiCol = new List<WorkItem>();
+            List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> wiCol = new List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>();
 
             if (workItemIDs == null || workItemIDs.Count == 0) {
                 Helper.Log(LogLevel.Info, "GetWorkItemsByID End");
@@ -479,13 +479,13 @@ namespace Integration.TFS.TFS2017.Implementation
             }
 
 
-            Task<List<WorkItem>> flatQueryWIColl = new List<Task<List<WorkItem>>>().FirstOrDefault();
+            Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>> flatQueryWIColl = new List<Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>>>().FirstOrDefault();
             List<Task<List<WorkItem>>> flatQueryWIList = new List<Task<List<WorkItem>>>();
             foreach (var queryStr in queryChunks)
             {
                 try
                 {
-                    flatQueryWIColl = new Task<List<WorkItem>>(() =>
+                    flatQueryWIColl = new Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>>(() =>
                     {
                         List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> wlist = RunFlatQuery(queryStr);
                         return wlist;

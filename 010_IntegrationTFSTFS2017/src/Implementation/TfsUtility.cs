@@ -1504,7 +1504,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             // Iterate fields.
                             for (var field = 0; field < workItemTypeCollection[item].FieldDefinitions.Count; ++field)
                             {
-                                FieldDefinition fieldDefinition = workItemTypeCollection[item].FieldDefinitions[field];
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.FieldDefinition fieldDefinition = workItemTypeCollection[item].FieldDefinitions[field];
                                 // The first field seen with a given reference name wins. Its
                                 // allowed values are taken from the project and type where it was
                                 // first found.
@@ -1538,7 +1538,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                 // Iterate fields.
                                 for (var field = 0; field < workItemTypeCollection[item].FieldDefinitions.Count; ++field)
                                 {
-                                    FieldDefinition fieldDefinition = workItemTypeCollection[item].FieldDefinitions[field];
+                                    Microsoft.TeamFoundation.WorkItemTracking.Client.FieldDefinition fieldDefinition = workItemTypeCollection[item].FieldDefinitions[field];
                                     if (wiFields.Exists(delegate (WorkItemFieldsInfo fieldInfo) { return fieldInfo.ReferenceName == fieldDefinition.ReferenceName; }) == false)
                                     {
                                         // The type name passed here is the requested wiType, which
