@@ -114,7 +114,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             dataSource = new HorizontalMatrixDataSource();
                             foreach (TestPoint point in Points)
                             {
-                                WorkItem oWorkItem = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItem = null;
                                 int planId = 0, suiteId = 0, testcaseId = 0;
 
                                 // A point without plan data gets its plan ID from its URL. A point
@@ -237,7 +237,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                     item = ConvertToHorizontalMatrixWIModel(oWorkItem, OWorkItem);
                                 }
                                 HorizontalMatrixWIModel linkItem = new HorizontalMatrixWIModel();
-                                WorkItem oWorkItemLink = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItemLink = null;
                                 HorizontalMatrixCustomField OWorkItemLink = null;
 
                                 // The child level is chosen the same way from the second field and
@@ -333,7 +333,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             dataSource = new HorizontalMatrixDataSource();
                             foreach (TestSuite suite in Suites)
                             {
-                                WorkItem oWorkItem = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItem = null;
                                 // On this path the root is the suite's plan when the first level
                                 // is Test Plan, and otherwise the suite itself.
                                 if (lstCustomFields[0].WiType == "Test Plan")
@@ -362,7 +362,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                                 }
                                 HorizontalMatrixWIModel linkItem = new HorizontalMatrixWIModel();
-                                WorkItem oWorkItemLink = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItemLink = null;
                                 HorizontalMatrixCustomField OWorkItemLink = null;
 
                                 // The child is the plan or the suite, following the second level.
