@@ -1,20 +1,12 @@
 using Aspose.Words.Tables;
 using HtmlAgilityPack;
-using torneTo.BAL.Cache.Redis;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Constants;
-using torneTo.Web.Common.DataAccess;
-using torneTo.Web.Common.EmailTemplating;
-using torneTo.Web.Common.Extensions;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Jira;
-using torneTo.Web.Common.Utility.MessagePack;
 using torneTo.Web.Persistence;
 using Microsoft.Extensions.Logging;
 using MongoDB.Bson.IO;
 using Newtonsoft.Json.Linq;
 using SFUtility;
-using SFUtility.Misc;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -29,12 +21,8 @@ using ResponseState = torneTo.Web.Common.ResponseState;
 
 namespace torneTo.BAL
 {
-    public class ReviewRepository : IDiscussionableRepository, ILinkableRepository, IIndexableMongoMeta
+    public partial class ReviewRepository : IDiscussionableRepository, ILinkableRepository, IIndexableMongoMeta
     {
-        private IPersistenceServer mPersistenceServer;
-        private const string CONST_REVIEW_FAILED_STATE_VALUE = "Removed";
-        private const string CONST_REVIEW_INVALID_PARAMETERS = "Invalid Parameters";
-        private const string CONST_WORKITEM_HISTORY_IN_PROCESS = "WorkItemHistoryInProcess";
 
         /// <summary>
         /// Sends the given response for all unanswered items of a review.
@@ -483,7 +471,7 @@ namespace torneTo.BAL
                 // The NoResponse test reads reviewMetaInfo.Responded without a null check. It is
                 // reached only after the first condition has failed, so the response is known to
                 // be non-null by then.
-                if ((reviewResponseMetaInfo == null || reviewResponseMetaInfo.ResponseId < 1) || backtrackResponse || (responseItem.ResponseState == ResponseState.NoResponse && reviewResponseMetaInfo.Responded))
+                if ((reviewResponseMetaInfo == null || reviewResponseMetaInfo.ResponseId < 1) || backtrackResponse || (responseItem.ResponseState == ResponseState.NotRated && reviewResponseMetaInfo.Responded))
                 {
                     OperationResult createResponse = CreateReviewResponse(reviewMetaInfo, responseItem, reviewItemServerElement);
                     if (createResponse.OperationStatus == OperationStatusTypes.Success)
@@ -528,11 +516,11 @@ namespace torneTo.BAL
                         }
                         else
                         {
-                            reviewResponseMetaInfo.ResponderRating = ResponseState.NoResponse;
+                            reviewResponseMetaInfo.ResponderRating = ResponseState.NotRated;
                         }
                         // NoResponse counts as responded here, unlike the bulk overload, and sets
                         // ResponderRating to NoResponse.
-                        reviewResponseMetaInfo.Responded = responseItem.ResponseState == ResponseState.Approved || responseItem.ResponseState == ResponseState.Rejected || responseItem.ResponseState == ResponseState.NoResponse;
+                        reviewResponseMetaInfo.Responded = responseItem.ResponseState == ResponseState.Approved || responseItem.ResponseState == ResponseState.Rejected || responseItem.ResponseState == ResponseState.NotRated;
                         // Highlight data is replaced only when the caller sends some. A null value
                         // keeps the earlier highlight.
                         if (responseItem.DataToHighlight != null)
@@ -548,7 +536,7 @@ namespace torneTo.BAL
 
                     // NoResponse and comments are saved with different flags from verdicts. What
                     // the flags control lies inside the persistence layer.
-                    if (responseItem.ResponseState == ResponseState.NoResponse || responseItem.ResponseState == ResponseState.Comment)
+                    if (responseItem.ResponseState == ResponseState.NotRated || responseItem.ResponseState == ResponseState.Comment)
                     {
                         saveResult = mPersistenceServer.ReviewPersistence.SaveResponseMetaInfo(reviewResponseMetaInfo, false, true);
                     }

@@ -1,32 +1,21 @@
 using torneTo.Web.Common;
-using torneTo.Web.Common.Constants;
-using torneTo.Web.Common.Enum;
-using torneTo.Web.Common.ExceptionHandling;
-using torneTo.Web.Common.AIModel;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.Reporting;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using Microsoft.TeamFoundation.Common;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using static torneTo.Web.Common.ResponseCustomStateValueInfos;
 using static System.Net.WebRequestMethods;
 using Integration.Mongo;
-using static torneTo.Web.Common.PreDefinedResponseStateValueInfos;
 using Aspose.Words;
 using Aspose.Words.Saving;
 using Aspose.Words.Replacing;
 using Aspose.Words.Lists;
 using Aspose.Words.Fonts;
 using Newtonsoft.Json;
-using torneTo.BAL.TFSIntegrationManager;
-using torneTo.Web.Common.LoggingUtility;
 using HtmlAgilityPack;
 using MongoDB.Bson.Serialization;
 
@@ -385,7 +374,7 @@ namespace torneTo.BAL
                                 responsesDataCollection.Add(responserResponseInfo);
 
                             }
-                            else if (responseMetaInfo.ResponderRating == ResponseState.REJECTED)
+                            else if (responseMetaInfo.ResponderRating == ResponseState.Rejected)
                             {
                                 // A rejection lowers the not-rated counters on every occurrence.
                                 // Unlike an approval, it does not check whether the responder was
@@ -544,7 +533,7 @@ namespace torneTo.BAL
                         approvalList[responseMetaInfo.ResponderInfo.DisplayName].AddRange(response);
                     }
                 }
-                else if (responseMetaInfo.ResponderRating is ResponseState.REJECTED)
+                else if (responseMetaInfo.ResponderRating is ResponseState.Rejected)
                 {
                     var response = new List<string>();
                     foreach (var reviewResponseItem in ls)

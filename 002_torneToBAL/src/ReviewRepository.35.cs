@@ -7,14 +7,10 @@ using System.Web;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.ReviewManagement;
 using torneTo.Web.Common.Interfaces;
-using torneTo.Web.Common.Interfaces.BAL;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.BAL.UserManagement;
 using torneTo.Web.Persistence;
 using torneTo.Web.WordImport;
-using Microsoft.TeamFoundation;
 using System.Net;
-using torneTo.Web.Common.Entities.Mail;
 
 namespace torneTo.BAL
 {
@@ -54,7 +50,7 @@ namespace torneTo.BAL
                     DebugLogger.LogInfo($"Total Review count is: " + $"{reviewMetaInfoCollectionsFromMongo.Count}");
                     // Only reviews in the Complete state count toward approval. Every other state
                     // is dropped here, and if none remain the method returns an empty collection.
-                    closeReviews = reviewMetaInfoCollectionsFromMongo.FindAll(review => review.State == ReviewStates.Complete);
+                    closeReviews = reviewMetaInfoCollectionsFromMongo.FindAll(review => review.State == ReviewStates.Completed);
                 }
 
                 if (closeReviews != null && closeReviews.Count > 0)
@@ -102,7 +98,7 @@ namespace torneTo.BAL
 
                                 // Only approvals given by someone flagged as an approver count
                                 // here. Responses with no ReviewResponseData are ignored.
-                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approve);
+                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approved);
 
                                 if (collectionAgainstReview != null)
                                 {
@@ -127,7 +123,7 @@ namespace torneTo.BAL
                                             // An approver is matched either by ResponderId or by
                                             // ResponderInfo.Id, because a response may carry
                                             // either one.
-                                            if (reviewResponseMetaInfoCollectionFromMongo.Find(resp => (resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Approve)) != null)
+                                            if (reviewResponseMetaInfoCollectionFromMongo.Find(resp => (resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Approved)) != null)
                                             {
                                                 approvedCount++;
                                             }
@@ -137,7 +133,7 @@ namespace torneTo.BAL
                                                 {
                                                     var isUserInfoAvailableInUserBasedStateInfo = reviewMetaInfo.UserBasedStateInfo.Exists((userId) => userId.ReviewerId == approverId);
 
-                                                    var isApproverRejected = reviewResponseMetaInfoCollectionFromMongo.Find(resp => resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Reject);
+                                                    var isApproverRejected = reviewResponseMetaInfoCollectionFromMongo.Find(resp => resp.ReviewId == reviewMetaInfo.ReviewId && (resp.ResponderId == approverId || (resp.ResponderInfo != null && resp.ResponderInfo.Id == approverId)) && resp.ResponderRating == ResponseState.Rejected);
                                                     if (!isUserInfoAvailableInUserBasedStateInfo || isApproverRejected != null)
                                                     {
                                                         break;
@@ -192,7 +188,7 @@ namespace torneTo.BAL
                             else if (reviewMetaInfo.StakeHolders != null && reviewMetaInfo.StakeHolders.Count > 0)
                             {
                                 var url = reviewMetaInfo.Url.Replace("[reviewId]", reviewMetaInfo.ReviewId.ToString());
-                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && !resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approve);
+                                List<ReviewResponseMetaInfo> collectionAgainstReview = reviewResponseMetaInfoCollectionFromMongo.FindAll(resp => resp.ReviewId == reviewMetaInfo.ReviewId && resp.ReviewResponseData != null && !resp.ReviewResponseData.ResponderIsApprover && resp.ResponderRating == ResponseState.Approved);
 
                                 int maxRevNumber = itemReviewRev;
                                 int maxUpdateId = itemReviewUpdateId;
@@ -306,7 +302,7 @@ namespace torneTo.BAL
         {
             // The start and end logs use the name GetReviewIds, not this method's name.
             DebugLogger.LogStart(nameof(ReviewRepository), nameof(GetReviewIds));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure, null);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 List<int> revList = null;
@@ -358,7 +354,7 @@ namespace torneTo.BAL
         public OperationResult GetReviewIds(int workItemId, int startRev, int endRev, bool searAcrossProject)
         {
             DebugLogger.LogStart(nameof(ReviewRepository), nameof(GetReviewIds));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
                 string errorMsg = CONST_REVIED_WI_NOT_FOUND_CURRENT_PROJECT;
@@ -407,7 +403,7 @@ namespace torneTo.BAL
         public OperationResult GetReviewDetails(int reviewId, bool searchAcrossProject)
         {
             DebugLogger.LogStart(nameof(ReviewRepository), nameof(GetReviewDetails));
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // The error message is chosen before the try block so every "not found" fault reports
             // the same scope.
             string errorMsg = CONST_REVIEV_NOT_FOUND_CURREN_PROJECT;
@@ -477,7 +473,7 @@ namespace torneTo.BAL
                 }
 
                 //Update the close details for closed review
-                if (reportCollectionsFromMongo.State == ReviewStates.Complete)
+                if (reportCollectionsFromMongo.State == ReviewStates.Completed)
                 {
                     // The closer is read from the TFS ClosedBy field, which holds a display name,
                     // and then resolved to a user. If the user is not found, ClosedBy stays unset

@@ -32,7 +32,8 @@ namespace Aspose.Words
 
         static string Twips(double points) => ((int)Math.Round(points * 20)).ToString(CultureInfo.InvariantCulture);
         static string Hex(Color c) => c.IsEmpty ? "auto" : (c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2"));
-        internal static string StyleId(string name) => name.Replace(" ", string.Empty);
+        readonly Dictionary<string, string> styleIds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        string StyleId(string name) => styleIds.TryGetValue(name, out var id) ? id : name.Replace(" ", string.Empty);
 
         internal static void Write(Document doc, Stream stream)
         {
@@ -46,6 +47,9 @@ namespace Aspose.Words
         {
             main = pkg.AddMainDocumentPart();
             part = main;
+            if (doc.SourceStyles != null)
+                foreach (var st in new W.Styles(doc.SourceStyles).Elements<W.Style>().Where(x => x.StyleName?.Val != null && x.StyleId != null))
+                    styleIds[DocxReader.NameOf(st.StyleName.Val.Value)] = st.StyleId.Value;
             var body = new W.Body();
             var sections = doc.Sections.ToList();
             for (int i = 0; i < sections.Count; i++)
@@ -58,12 +62,14 @@ namespace Aspose.Words
             }
             main.Document = new W.Document(body);
             var names = doc.Styles.Select(s => s.Name).Concat(doc.All<Paragraph>().Select(p => p.ParagraphFormat.EffectiveStyleName)).Distinct(StringComparer.OrdinalIgnoreCase);
-            main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(names.Select(Style));
+            var styles = doc.SourceStyles != null ? new W.Styles(doc.SourceStyles) : new W.Styles();
+            foreach (var n in names.Where(n => !styleIds.ContainsKey(n))) styles.Append(Style(n));
+            main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
             if (lists.Count > 0) main.AddNewPart<NumberingDefinitionsPart>().Numbering = Numbering();
             Properties(doc, pkg);
         }
 
-        static W.Style Style(string name)
+        W.Style Style(string name)
         {
             var id = StyleId(name);
             var s = new W.Style(new W.StyleName { Val = name }) { Type = W.StyleValues.Paragraph, StyleId = id, Default = id == "Normal" ? OnOffValue.FromBoolean(true) : null };
@@ -86,7 +92,7 @@ namespace Aspose.Words
                     new W.StartNumberingValue { Val = 1 },
                     new W.NumberingFormat { Val = lv.NumberStyle == NumberStyle.Bullet ? W.NumberFormatValues.Bullet : lv.NumberStyle == NumberStyle.None ? W.NumberFormatValues.None : W.NumberFormatValues.Decimal },
                     new W.LevelSuffix { Val = lv.TrailingCharacter == ListTrailingCharacter.Space ? W.LevelSuffixValues.Space : lv.TrailingCharacter == ListTrailingCharacter.Nothing ? W.LevelSuffixValues.Nothing : W.LevelSuffixValues.Tab },
-                    new W.LevelText { Val = lv.NumberStyle == NumberStyle.None ? string.Empty : lv.NumberFormat },
+                    new W.LevelText { Val = lv.NumberStyle == NumberStyle.None ? string.Empty : string.Concat(lv.NumberFormat.Select(c => c < 9 ? "%" + (c + 1) : c.ToString())) },
                     new W.LevelJustification { Val = lv.Alignment == ListLevelAlignment.Center ? W.LevelJustificationValues.Center : lv.Alignment == ListLevelAlignment.Right ? W.LevelJustificationValues.Right : W.LevelJustificationValues.Left },
                     new W.PreviousParagraphProperties(new W.Indentation { Left = Twips(lv.TextPosition), Hanging = Twips(Math.Max(0, lv.TextPosition - lv.NumberPosition)) }),
                     RunProps(lv.Font)) { LevelIndex = i })) { AbstractNumberId = lists.IndexOf(l) + 1 });
@@ -98,7 +104,8 @@ namespace Aspose.Words
         {
             var b = doc.BuiltInDocumentProperties;
             var pp = pkg.PackageProperties;
-            pp.Title = b.Title; pp.Subject = b.Subject; pp.Creator = b.Author; pp.Keywords = b.Keywords; pp.Description = b.Comments; pp.Category = b.Category;
+            string V(string n) => (string)b[n].Value;
+            pp.Title = V("Title"); pp.Subject = V("Subject"); pp.Creator = V("Author"); pp.Keywords = V("Keywords"); pp.Description = V("Comments"); pp.Category = V("Category");
             if (doc.CustomDocumentProperties.Count == 0) return;
             var props = new CP.Properties();
             int pid = 2;
@@ -188,7 +195,7 @@ namespace Aspose.Words
             int pos = 0;
             foreach (var s in parts)
             {
-                if (s.Length > 0) run.Append(new W.Text(s) { Space = SpaceProcessingModeValues.Preserve });
+                if (s.Length > 0) run.Append(new W.Text(new string(s.Where(ch => ch >= ' ').ToArray())) { Space = SpaceProcessingModeValues.Preserve });
                 pos += s.Length;
                 if (pos < text.Length)
                 {
@@ -305,6 +312,7 @@ namespace Aspose.Words
 
         DocxReader(Document doc) { this.doc = doc; }
 
+        internal static string NameOf(string styleName) => styleName.Length > 8 && styleName.StartsWith("heading ") ? "Heading " + styleName.Substring(8) : styleName;
         static double Pt(string twips) => double.TryParse(twips, NumberStyles.Any, CultureInfo.InvariantCulture, out var v) ? v / 20 : 0;
         static Color ColorOf(string hex) { try { return hex == null || hex == "auto" ? Color.Empty : ColorTranslator.FromHtml("#" + hex); } catch (Exception) { return Color.Empty; } }
 
@@ -316,11 +324,12 @@ namespace Aspose.Words
         void Read(WordprocessingDocument pkg)
         {
             main = pkg.MainDocumentPart; part = main;
+            doc.SourceStyles = main.StyleDefinitionsPart?.Styles?.OuterXml;
             foreach (var s in main.StyleDefinitionsPart?.Styles?.Elements<W.Style>() ?? Enumerable.Empty<W.Style>())
             {
                 var name = s.StyleName?.Val?.Value ?? s.StyleId?.Value;
                 if (name == null) continue;
-                name = name.Length > 7 && name.StartsWith("heading ") ? "Heading " + name.Substring(8) : name;
+                name = NameOf(name);
                 styleNames[s.StyleId?.Value ?? name] = name;
                 if (doc.Styles[name] == null) doc.Styles.Add(s.Type?.Value == W.StyleValues.Character ? StyleType.Character : s.Type?.Value == W.StyleValues.Table ? StyleType.Table : StyleType.Paragraph, name);
             }
@@ -335,7 +344,7 @@ namespace Aspose.Words
                     int i = lv.LevelIndex?.Value ?? 0;
                     if (i > 8) continue;
                     var ll = list.ListLevels[i];
-                    ll.NumberFormat = lv.LevelText?.Val?.Value ?? ll.NumberFormat;
+                    ll.NumberFormat = System.Text.RegularExpressions.Regex.Replace(lv.LevelText?.Val?.Value ?? string.Empty, "%([1-9])", m => ((char)(m.Groups[1].Value[0] - '1')).ToString());
                     var fmt = lv.NumberingFormat?.Val?.Value;
                     ll.NumberStyle = fmt == W.NumberFormatValues.Bullet ? NumberStyle.Bullet : fmt == W.NumberFormatValues.None ? NumberStyle.None : NumberStyle.Arabic;
                 }
@@ -356,7 +365,7 @@ namespace Aspose.Words
             if (!body.HasChildNodes && doc.Sections.Count > 1) section.Remove();
             var pp = pkg.PackageProperties;
             var b = doc.BuiltInDocumentProperties;
-            b.Title = pp.Title ?? ""; b.Subject = pp.Subject ?? ""; b.Author = pp.Creator ?? ""; b.Keywords = pp.Keywords ?? ""; b.Comments = pp.Description ?? ""; b.Category = pp.Category ?? "";
+            b["Title"].Value = pp.Title ?? ""; b["Subject"].Value = pp.Subject ?? ""; b["Author"].Value = pp.Creator ?? ""; b["Keywords"].Value = pp.Keywords ?? ""; b["Comments"].Value = pp.Description ?? ""; b["Category"].Value = pp.Category ?? "";
             foreach (var p in pkg.CustomFilePropertiesPart?.Properties?.Elements<CP.CustomDocumentProperty>() ?? Enumerable.Empty<CP.CustomDocumentProperty>())
             {
                 var v = p.FirstChild;
@@ -421,6 +430,14 @@ namespace Aspose.Words
             if (tw?.Type?.Value == W.TableWidthUnitValues.Pct) table.PreferredWidth = PreferredWidth.FromPercent(double.Parse(tw.Width.Value.TrimEnd('%'), CultureInfo.InvariantCulture) / (tw.Width.Value.EndsWith("%") ? 1 : 50));
             else if (tw?.Type?.Value == W.TableWidthUnitValues.Dxa) table.PreferredWidth = PreferredWidth.FromPoints(Pt(tw.Width));
             if (tPr?.TableLayout?.Type?.Value == W.TableLayoutValues.Fixed) table.AllowAutoFit = false;
+            foreach (var b in tPr?.TableBorders?.Elements<W.BorderType>() ?? Enumerable.Empty<W.BorderType>())
+            {
+                var i = b is W.TopBorder ? BorderType.Top : b is W.BottomBorder ? BorderType.Bottom : b is W.LeftBorder ? BorderType.Left : b is W.RightBorder ? BorderType.Right : b is W.InsideHorizontalBorder ? BorderType.Horizontal : BorderType.Vertical;
+                var v = b.Val?.Value;
+                table.Borders[i].LineStyle = v == null || v == W.BorderValues.Nil || v == W.BorderValues.None ? LineStyle.None : v == W.BorderValues.Double ? LineStyle.Double : LineStyle.Single;
+                table.Borders[i].LineWidth = (b.Size?.Value ?? 4) / 8.0;
+                table.Borders[i].Color = ColorOf(b.Color?.Value);
+            }
             foreach (var tr in Unwrap(t.ChildElements).OfType<W.TableRow>())
             {
                 var row = (Row)table.AppendChild(new Row(doc));

@@ -11,7 +11,7 @@ using GemBox.Document.Tables;
 
 namespace GemBox.Document
 {
-    public enum ElementType { DocumentModel, Section, Paragraph, Run, SpecialCharacter, BookmarkStart, BookmarkEnd, Table, TableRow, TableCell, TableOfEntries }
+    public enum ElementType { DocumentModel, Section, Paragraph, Run, SpecialCharacter, BookmarkStart, BookmarkEnd, Picture, Table, TableRow, TableCell, TableOfEntries }
     public enum SpecialCharacterType { LineBreak, PageBreak, Tab }
     public enum StyleTemplateType { Normal, Heading1, Heading2, Heading3, Heading4, Heading5, Heading6, Heading7, Heading8, Heading9, ListParagraph }
     public enum FreeLimitReachedAction { ThrowException, Stop, ContinueAsTrial }
@@ -103,7 +103,6 @@ namespace GemBox.Document
     public class ListFormat
     {
         public bool IsList { get; set; }
-        public int ListLevelNumber { get; set; }
     }
 
     public class Paragraph : Block
@@ -119,7 +118,7 @@ namespace GemBox.Document
         internal override string Text_ => base.Text_ + Environment.NewLine;
     }
 
-    public class CharacterFormat
+    class CharacterFormat
     {
         public bool Bold { get; set; }
         public bool Italic { get; set; }
@@ -131,7 +130,7 @@ namespace GemBox.Document
         public Run(DocumentModel document, string text) : base(document) { Text = text ?? string.Empty; }
         public override ElementType ElementType => ElementType.Run;
         public string Text { get; set; }
-        public CharacterFormat CharacterFormat { get; set; } = new CharacterFormat();
+        internal CharacterFormat CharacterFormat { get; set; } = new CharacterFormat();
         internal override string Text_ => Text;
     }
 
@@ -139,7 +138,7 @@ namespace GemBox.Document
     {
         public SpecialCharacter(DocumentModel document, SpecialCharacterType characterType) : base(document) { CharacterType = characterType; }
         public override ElementType ElementType => ElementType.SpecialCharacter;
-        public SpecialCharacterType CharacterType { get; }
+        internal SpecialCharacterType CharacterType { get; }
         internal override string Text_ => CharacterType == SpecialCharacterType.Tab ? "\t" : CharacterType == SpecialCharacterType.LineBreak ? "\v" : "\f";
     }
 
@@ -155,6 +154,16 @@ namespace GemBox.Document
         public BookmarkEnd(DocumentModel document, string name) : base(document) { Name = name; }
         public override ElementType ElementType => ElementType.BookmarkEnd;
         public string Name { get; }
+    }
+
+    /// <summary>An inline picture read from a .docx (written to HTML as an embedded image).</summary>
+    class Picture : Inline
+    {
+        internal Picture(DocumentModel document, byte[] data, string contentType, double width, double height) : base(document) { Data = data; ContentType = contentType; Width = width; Height = height; }
+        public override ElementType ElementType => ElementType.Picture;
+        internal readonly byte[] Data;
+        internal readonly string ContentType;
+        internal readonly double Width, Height;
     }
 
     /// <summary>A table of contents; Update lists the heading paragraphs (page numbers need a renderer).</summary>
@@ -249,9 +258,15 @@ namespace GemBox.Document
         public override ElementType ElementType => ElementType.DocumentModel;
         public SectionCollection Sections { get; }
         public StyleCollection Styles { get; } = new StyleCollection();
+        internal byte[] Source;
         internal override IEnumerable<Element> Children => Sections;
 
-        public static DocumentModel Load(string path) => Load(path, IsHtml(path) ? (LoadOptions)LoadOptions.HtmlDefault : LoadOptions.DocxDefault);
+        public static DocumentModel Load(string path)
+        {
+            var bytes = File.ReadAllBytes(path);
+            bool zip = bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K';
+            return Load(new MemoryStream(bytes), zip ? (LoadOptions)LoadOptions.DocxDefault : LoadOptions.HtmlDefault);
+        }
         public static DocumentModel Load(string path, LoadOptions options) { using (var s = File.OpenRead(path)) return Load(s, options); }
         public static DocumentModel Load(Stream stream, LoadOptions options)
         {
@@ -306,7 +321,7 @@ namespace GemBox.Document.Tables
         public TableCell(DocumentModel document) : base(document) { Blocks = new BlockCollection(this); }
         public override ElementType ElementType => ElementType.TableCell;
         public BlockCollection Blocks { get; }
-        public int ColumnSpan { get; set; } = 1;
+        internal int ColumnSpan { get; set; } = 1;
         internal override IEnumerable<Element> Children => Blocks;
     }
 }

@@ -11,6 +11,9 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using GemBox.Document.Tables;
 using HtmlAgilityPack;
+using A = DocumentFormat.OpenXml.Drawing;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using PIC = DocumentFormat.OpenXml.Drawing.Pictures;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace GemBox.Document
@@ -20,6 +23,7 @@ namespace GemBox.Document
         internal static void Read(DocumentModel doc, Stream stream)
         {
             var ms = new MemoryStream(); stream.CopyTo(ms); ms.Position = 0;
+            doc.Source = ms.ToArray();
             using (var pkg = WordprocessingDocument.Open(ms, false))
             {
                 var ids = new Dictionary<string, Style>();
@@ -31,12 +35,12 @@ namespace GemBox.Document
                     ids[s.StyleId?.Value ?? name] = doc.Styles.GetOrAdd(name);
                 }
                 foreach (var s in wstyles)
-                    if (s.BasedOn?.Val?.Value != null && ids.TryGetValue(s.BasedOn.Val.Value, out var b) && ids.TryGetValue(s.StyleId?.Value ?? string.Empty, out var st)) st.BaseStyle = b;
+                    if (ids.TryGetValue(s.StyleId?.Value ?? string.Empty, out var st)) st.BaseStyle = s.BasedOn?.Val?.Value != null && ids.TryGetValue(s.BasedOn.Val.Value, out var b) ? b : null;
                 var section = new Section(doc);
                 doc.Sections.Add(section);
                 foreach (var e in Unwrap(pkg.MainDocumentPart.Document.Body.ChildElements))
                 {
-                    var block = Block(doc, e, ids);
+                    var block = Block(doc, e, ids, pkg.MainDocumentPart);
                     if (block != null) section.Blocks.Add(block);
                     if (e is W.Paragraph p && p.ParagraphProperties?.SectionProperties != null) doc.Sections.Add(section = new Section(doc));
                 }
@@ -48,7 +52,8 @@ namespace GemBox.Document
         {
             foreach (var e in elements)
             {
-                if (e is W.SdtBlock || e is W.SdtRun || e is W.SdtCell || e is W.SdtRow)
+                if (IsToc(e)) yield return e;
+                else if (e is W.SdtBlock || e is W.SdtRun || e is W.SdtCell || e is W.SdtRow)
                     foreach (var c in Unwrap(e.Elements().Where(x => x is W.SdtContentBlock || x is W.SdtContentRun || x is W.SdtContentCell || x is W.SdtContentRow).SelectMany(x => x.ChildElements))) yield return c;
                 else if (e is W.Hyperlink || e is W.SimpleField || e is W.InsertedRun || e is W.CustomXmlRun || e is W.CustomXmlBlock)
                     foreach (var c in Unwrap(e.ChildElements)) yield return c;
@@ -56,8 +61,16 @@ namespace GemBox.Document
             }
         }
 
-        static Block Block(DocumentModel doc, OpenXmlElement e, Dictionary<string, Style> ids)
+        static bool IsToc(OpenXmlElement e) => e is W.SdtBlock sdt && sdt.SdtProperties?.GetFirstChild<W.SdtContentDocPartObject>()?.GetFirstChild<W.DocPartGallery>()?.Val?.Value == "Table of Contents";
+
+        static Block Block(DocumentModel doc, OpenXmlElement e, Dictionary<string, Style> ids, MainDocumentPart main)
         {
+            if (IsToc(e))
+            {
+                var toc = new TableOfEntries(doc);
+                foreach (var c in Unwrap(e.GetFirstChild<W.SdtContentBlock>()?.ChildElements ?? Enumerable.Empty<OpenXmlElement>())) { var b = Block(doc, c, ids, main); if (b != null) toc.Entries.Add(b); }
+                return toc;
+            }
             if (e is W.Table t)
             {
                 var table = new Table(doc);
@@ -69,7 +82,7 @@ namespace GemBox.Document
                     {
                         var cell = new TableCell(doc) { ColumnSpan = tc.TableCellProperties?.GridSpan?.Val?.Value ?? 1 };
                         row.Cells.Add(cell);
-                        foreach (var c in Unwrap(tc.ChildElements)) { var b = Block(doc, c, ids); if (b != null) cell.Blocks.Add(b); }
+                        foreach (var c in Unwrap(tc.ChildElements)) { var b = Block(doc, c, ids, main); if (b != null) cell.Blocks.Add(b); }
                     }
                 }
                 return table;
@@ -82,6 +95,15 @@ namespace GemBox.Document
             var names = new Dictionary<string, string>();
             foreach (var c in Unwrap(wp.ChildElements))
             {
+                foreach (var d in c is W.Run ? c.Descendants<W.Drawing>() : Enumerable.Empty<W.Drawing>())
+                {
+                    var blip = d.Descendants<A.Blip>().FirstOrDefault()?.Embed?.Value;
+                    var ext = d.Descendants<DW.Extent>().FirstOrDefault();
+                    if (blip == null || !(main.GetPartById(blip) is ImagePart ip)) continue;
+                    var data = new MemoryStream();
+                    using (var st = ip.GetStream()) st.CopyTo(data);
+                    p.Inlines.Add(new Picture(doc, data.ToArray(), ip.ContentType, (ext?.Cx?.Value ?? 0) / 9525.0, (ext?.Cy?.Value ?? 0) / 9525.0));
+                }
                 if (c is W.BookmarkStart bs) { if (bs.Name?.Value == "_GoBack") continue; names[bs.Id?.Value ?? ""] = bs.Name?.Value; p.Inlines.Add(new BookmarkStart(doc, bs.Name?.Value)); }
                 else if (c is W.BookmarkEnd be && names.TryGetValue(be.Id?.Value ?? "", out var n)) p.Inlines.Add(new BookmarkEnd(doc, n));
                 else if (c is W.Run r)
@@ -103,15 +125,22 @@ namespace GemBox.Document
     {
         internal static void Write(DocumentModel doc, Stream stream)
         {
+            // A document loaded from .docx is written into a copy of that package, so its headers,
+            // footers, page setup and style definitions stay; the body is written from the model.
             var ms = new MemoryStream();
-            using (var pkg = WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document))
+            if (doc.Source != null) ms.Write(doc.Source, 0, doc.Source.Length);
+            using (var pkg = doc.Source != null ? WordprocessingDocument.Open(ms, true) : WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document))
             {
-                var main = pkg.AddMainDocumentPart();
+                var main = pkg.MainDocumentPart ?? pkg.AddMainDocumentPart();
+                var sectPr = main.Document?.Body?.Elements<W.SectionProperties>().LastOrDefault()?.CloneNode(true) ?? new W.SectionProperties();
                 int id = 0;
-                var body = new W.Body(doc.Sections.SelectMany(s => s.Blocks).Select(b => Block(b, ref id)));
-                body.Append(new W.SectionProperties());
+                var body = new W.Body(doc.Sections.SelectMany(s => s.Blocks).Select(b => Block(b, ref id, main)));
+                body.Append(sectPr);
                 main.Document = new W.Document(body);
-                main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(doc.Styles.Select(s =>
+                var part = main.StyleDefinitionsPart ?? main.AddNewPart<StyleDefinitionsPart>();
+                var styles = part.Styles ?? new W.Styles();
+                var have = new HashSet<string>(styles.Elements<W.Style>().Select(x => x.StyleId?.Value ?? string.Empty));
+                styles.Append(doc.Styles.Where(s => !have.Contains(s.Name.Replace(" ", ""))).Select(s =>
                 {
                     var st = new W.Style(new W.StyleName { Val = s.Name }) { Type = W.StyleValues.Paragraph, StyleId = s.Name.Replace(" ", "") };
                     if (s.BaseStyle != null) st.Append(new W.BasedOn { Val = s.BaseStyle.Name.Replace(" ", "") });
@@ -119,11 +148,27 @@ namespace GemBox.Document
                     if (m.Success) st.Append(new W.StyleParagraphProperties(new W.OutlineLevel { Val = int.Parse(m.Groups[1].Value) - 1 }), new W.StyleRunProperties(new W.Bold()));
                     return st;
                 }));
+                if (part.Styles == null) part.Styles = styles;
             }
             ms.WriteTo(stream);
         }
 
-        static OpenXmlElement Block(Block b, ref int id)
+        internal static string Clean(string text) => new string(text.Where(c => c >= ' ' || c == '\t').ToArray());
+
+        static W.Run Image(MainDocumentPart main, Picture pic, int id)
+        {
+            var ip = main.AddImagePart(pic.ContentType.Contains("png") ? ImagePartType.Png : pic.ContentType.Contains("gif") ? ImagePartType.Gif : ImagePartType.Jpeg);
+            ip.FeedData(new MemoryStream(pic.Data));
+            long cx = (long)(pic.Width * 9525), cy = (long)(pic.Height * 9525);
+            return new W.Run(new W.Drawing(new DW.Inline(new DW.Extent { Cx = cx, Cy = cy }, new DW.DocProperties { Id = (uint)id, Name = "Picture " + id },
+                new A.Graphic(new A.GraphicData(new PIC.Picture(
+                    new PIC.NonVisualPictureProperties(new PIC.NonVisualDrawingProperties { Id = (uint)id, Name = "Picture " + id }, new PIC.NonVisualPictureDrawingProperties()),
+                    new PIC.BlipFill(new A.Blip { Embed = main.GetIdOfPart(ip) }, new A.Stretch(new A.FillRectangle())),
+                    new PIC.ShapeProperties(new A.Transform2D(new A.Offset { X = 0, Y = 0 }, new A.Extents { Cx = cx, Cy = cy }), new A.PresetGeometry(new A.AdjustValueList()) { Preset = A.ShapeTypeValues.Rectangle })))
+                { Uri = "http://schemas.openxmlformats.org/drawingml/2006/picture" }))));
+        }
+
+        static OpenXmlElement Block(Block b, ref int id, MainDocumentPart main)
         {
             if (b is Table t)
             {
@@ -137,7 +182,7 @@ namespace GemBox.Document
                     foreach (var c in r.Cells)
                     {
                         var tc = new W.TableCell(new W.TableCellProperties(new W.TableCellWidth { Type = W.TableWidthUnitValues.Auto, Width = "0" }) { GridSpan = c.ColumnSpan > 1 ? new W.GridSpan { Val = c.ColumnSpan } : null });
-                        foreach (var cb in c.Blocks) tc.Append(Block(cb, ref id));
+                        foreach (var cb in c.Blocks) tc.Append(Block(cb, ref id, main));
                         if (!(tc.LastChild is W.Paragraph)) tc.Append(new W.Paragraph());
                         tr.Append(tc);
                     }
@@ -145,7 +190,12 @@ namespace GemBox.Document
                 }
                 return table;
             }
-            if (b is TableOfEntries toc) return new W.Paragraph(new W.Run(new W.Text(string.Join(" ", toc.Entries.Select(e => e.Content.ToString().Trim())))));
+            if (b is TableOfEntries toc)
+            {
+                var content = new W.SdtContentBlock();
+                foreach (var e in toc.Entries) content.Append(Block(e, ref id, main));
+                return new W.SdtBlock(new W.SdtProperties(new W.SdtContentDocPartObject(new W.DocPartGallery { Val = "Table of Contents" }, new W.DocPartUnique())), content);
+            }
             var p = (Paragraph)b;
             var wp = new W.Paragraph(new W.ParagraphProperties { ParagraphStyleId = new W.ParagraphStyleId { Val = p.ParagraphFormat.Style.Name.Replace(" ", "") } });
             var open = new Dictionary<string, int>();
@@ -154,9 +204,10 @@ namespace GemBox.Document
                 if (i is Run r)
                 {
                     var rp = new W.RunProperties { Bold = r.CharacterFormat.Bold ? new W.Bold() : null, Italic = r.CharacterFormat.Italic ? new W.Italic() : null };
-                    wp.Append(new W.Run(rp, new W.Text(r.Text) { Space = SpaceProcessingModeValues.Preserve }));
+                    wp.Append(new W.Run(rp, new W.Text(Clean(r.Text)) { Space = SpaceProcessingModeValues.Preserve }));
                 }
                 else if (i is SpecialCharacter sc) wp.Append(new W.Run(sc.CharacterType == SpecialCharacterType.Tab ? new W.TabChar() : sc.CharacterType == SpecialCharacterType.PageBreak ? new W.Break { Type = W.BreakValues.Page } : (OpenXmlElement)new W.Break()));
+                else if (i is Picture pic) wp.Append(Image(main, pic, ++id));
                 else if (i is BookmarkStart bs) { open[bs.Name] = ++id; wp.Append(new W.BookmarkStart { Name = bs.Name, Id = id.ToString() }); }
                 else if (i is BookmarkEnd be && open.TryGetValue(be.Name, out var bid)) wp.Append(new W.BookmarkEnd { Id = bid.ToString() });
             }
@@ -200,6 +251,13 @@ namespace GemBox.Document
                 }
                 else if (n.NodeType != HtmlNodeType.Element || name == "head" || name == "script" || name == "style") continue;
                 else if (name == "br") Current(doc, blocks, ref p).Inlines.Add(new SpecialCharacter(doc, SpecialCharacterType.LineBreak));
+                else if (name == "img")
+                {
+                    var m = Regex.Match(n.GetAttributeValue("src", string.Empty), "^data:([^;,]*);base64,(.*)$", RegexOptions.Singleline);
+                    if (!m.Success) continue;
+                    try { Current(doc, blocks, ref p).Inlines.Add(new Picture(doc, Convert.FromBase64String(m.Groups[2].Value), m.Groups[1].Value, n.GetAttributeValue("width", 100), n.GetAttributeValue("height", 100))); }
+                    catch (FormatException) { }
+                }
                 else if (name == "table")
                 {
                     var table = new Table(doc);
@@ -283,8 +341,9 @@ namespace GemBox.Document
             for (int i = 0; i < inlines.Count; i++)
             {
                 var x = inlines[i];
-                if (x is Run r) sb.Append(r.CharacterFormat.Bold ? "<b>" : "").Append(r.CharacterFormat.Italic ? "<i>" : "").Append(SecurityElement.Escape(r.Text)).Append(r.CharacterFormat.Italic ? "</i>" : "").Append(r.CharacterFormat.Bold ? "</b>" : "");
+                if (x is Run r) sb.Append(r.CharacterFormat.Bold ? "<b>" : "").Append(r.CharacterFormat.Italic ? "<i>" : "").Append(SecurityElement.Escape(DocxWriter.Clean(r.Text))).Append(r.CharacterFormat.Italic ? "</i>" : "").Append(r.CharacterFormat.Bold ? "</b>" : "");
                 else if (x is SpecialCharacter sc) sb.Append(sc.CharacterType == SpecialCharacterType.Tab ? "\t" : "<br />");
+                else if (x is Picture pic) sb.Append("<img src=\"data:").Append(pic.ContentType).Append(";base64,").Append(Convert.ToBase64String(pic.Data)).Append("\" width=\"").Append((int)pic.Width).Append("\" height=\"").Append((int)pic.Height).Append("\" />");
                 else if (x is BookmarkStart bs)
                 {
                     bool closes = inlines.Skip(i + 1).OfType<BookmarkEnd>().Any(e => e.Name == bs.Name);
