@@ -58,7 +58,16 @@ namespace Integration.TFS.TFSVSO.Implementation
         public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public WorkItemLayoutInfo GetWorkItemLayoutInfo(string workItemType, bool withPagesInfo = false) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public List<string> GetMultiValueControlBindedFieldsName(string workItemName, Guid processTemplateGuid) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public List<torneTo.Web.Common.Entities.ItemHierarchy> GetSuitesAsTreeViewByPlanId(int planId) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>The plan's suites as a tree: the root suite with its children under it.</summary>
+        public List<torneTo.Web.Common.Entities.ItemHierarchy> GetSuitesAsTreeViewByPlanId(int planId)
+        {
+            var suites = TestManagementClient.GetTestSuitesForPlanAsync(Id, planId).Result;
+            List<torneTo.Web.Common.Entities.ItemHierarchy> Children(string parentId, string parentPath) => suites
+                .Where(x => x.Parent?.Id == parentId)
+                .Select(x => new torneTo.Web.Common.Entities.ItemHierarchy { id = x.Id, title = x.Name, path = parentPath + "\\" + x.Name, parentId = parentId == null ? -1 : int.Parse(parentId), itemType = x.SuiteType })
+                .Select(h => { h.children = Children(h.id.ToString(), h.path); h.hasChildren = h.children.Count > 0; return h; }).ToList();
+            return Children(null, string.Empty);
+        }
         public TestRunInputParameter GetTestApiConfigurationofOrganization() => throw new NotSupportedException(CONST_NOT_ON_REST);
         public OperationResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam) => throw new NotSupportedException(CONST_NOT_ON_REST);
 

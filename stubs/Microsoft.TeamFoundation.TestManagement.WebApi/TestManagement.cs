@@ -88,7 +88,7 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
     public partial class TestPointsQuery { public string OrderBy { get; set; } public PointsFilter PointsFilter { get; set; } public List<TestPoint> Points { get; set; } public List<string> WitFields { get; set; } }
     public partial class QueryModel { public QueryModel(string query) { Query = query; } public string Query { get; set; } }
 
-    public partial class TestManagementHttpClient : VssHttpClientBase
+    public partial class TestManagementHttpClient : TestHttpClientBase
     {
         public TestManagementHttpClient(Uri baseUrl, VssCredentials credentials) : base(baseUrl, credentials) { }
         string Url(string path) => HostStore.BaseUrl + "_apis/test/" + path;
