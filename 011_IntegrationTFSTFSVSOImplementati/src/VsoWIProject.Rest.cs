@@ -50,13 +50,50 @@ namespace Integration.TFS.TFSVSO.Implementation
         public IList<IWorkItem> GetVirtuaItems(VirtualWorkItemDefinition virtualWorkItemDefinition, List<int> ids, bool isSkipTestCase = false, DateTimePatternInfo dateTimePatternInfo = null) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public bool ValidationForTestApi(List<VirtualWorkItemDefinition> virtualWorkItemDefinition) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public TestCaseDetailedInfo GetTestCaseStepsFromTestProjectWebAPI(string xml) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public IList<IWorkItemLinkDetail> GetWorkitemLinks(int[] ids, int[] revisions) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public OperationResult GetWorkItemLinksByAsOf(int[] ids, DateTime asof) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>The work item links of each item at the given revision (0: the latest).</summary>
+        public IList<IWorkItemLinkDetail> GetWorkitemLinks(int[] ids, int[] revisions) => ids.SelectMany((id, i) =>
+        {
+            var rev = revisions != null && i < revisions.Length ? revisions[i] : 0;
+            var workItem = rev > 0 ? WorkItemClient.GetRevisionAsync(id, rev, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemExpand.Relations).Result : WorkItemClient.GetWorkItemAsync(id, expand: Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemExpand.Relations).Result;
+            return LinkDetails(id, workItem);
+        }).ToList();
+        /// <summary>The work item links of the items as they stood at asof; the details are the result's Tag.</summary>
+        public OperationResult GetWorkItemLinksByAsOf(int[] ids, DateTime asof) =>
+            new OperationResult(OperationStatusTypes.Success, WorkItemClient.GetWorkItemsAsync(ids, null, asof, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemExpand.Relations, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemErrorPolicy.Omit).Result
+                .Where(w => w != null).SelectMany(w => LinkDetails(w.Id.Value, w)).ToList());
+        private IEnumerable<IWorkItemLinkDetail> LinkDetails(int id, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem workItem) =>
+            (workItem.Relations ?? new List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemRelation>()).Where(IsWorkItemLink).Select(r => (IWorkItemLinkDetail)new VsoWorkItemLinkDetail(
+                new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink { Source = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = id }, Target = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = r.GetWorkItemId(), Url = r.Url }, Rel = r.Rel },
+                r.Rel, RelationTypes.TryGetValue(r.Rel, out var t) ? t.Name : r.Rel, t?.Attributes["topology"]?.ToString()));
         public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public WorkItemLayoutInfo GetWorkItemLayoutInfo(string workItemType, bool withPagesInfo = false) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        private static WorkItemPropertiesCollection Properties(IEnumerable<WorkItemProperties> properties)
+        {
+            var collection = new WorkItemPropertiesCollection();
+            collection.AddRange(properties);
+            return collection;
+        }
+        /// <summary>The type's colour and state colours and, when asked, its form pages with their groups of fields.</summary>
+        public WorkItemLayoutInfo GetWorkItemLayoutInfo(string workItemType, bool withPagesInfo = false)
+        {
+            var type = FindType(workItemType);
+            var info = new WorkItemLayoutInfo { IconUrl = string.Empty, WorkItemTypeColor = type.Color, StateColors = type.States.Select(x => new WorkItemStatesColorInfo { Name = x.Name, Color = x.Color }).ToList() };
+            if (withPagesInfo)
+            {
+                info.Pages = Form(workItemType, null).SelectNodes("//Tab").Cast<XmlElement>().Select(tab => new WorkItemPageInfo
+                {
+                    Title = tab.GetAttribute("Label"),
+                    FieldGroups = tab.SelectNodes(".//Group").Cast<XmlElement>().Select(g => new WorkItemFieldsGroupInfo
+                    {
+                        Title = g.GetAttribute("Label"),
+                        Properties = Properties(g.SelectNodes(".//Control").Cast<XmlElement>().Select(c => new WorkItemProperties { ReferenceName = FieldNameOf(c), PropertyName = c.GetAttribute("Label") })),
+                    }).ToList(),
+                }).ToList();
+            }
+            return info;
+        }
         public List<string> GetMultiValueControlBindedFieldsName(string workItemName, Guid processTemplateGuid) => throw new NotSupportedException(CONST_NOT_ON_REST);
         /// <summary>The plan's suites as a tree: the root suite with its children under it.</summary>
         public List<torneTo.Web.Common.Entities.ItemHierarchy> GetSuitesAsTreeViewByPlanId(int planId)
