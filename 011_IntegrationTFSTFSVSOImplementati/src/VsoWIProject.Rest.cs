@@ -68,7 +68,27 @@ namespace Integration.TFS.TFSVSO.Implementation
         public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>Writes the listed fields of each item, as the items hold them, to the server with the token; one result per item.</summary>
+        public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate)
+        {
+            var client = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.WorkItemTrackingHttpClient(new Uri(serverUri), new Microsoft.VisualStudio.Services.Common.VssCredentials(new Microsoft.VisualStudio.Services.OAuth.VssOAuthAccessTokenCredential(oAuthAccessToken)));
+            return serverElements.Select(item =>
+            {
+                var document = new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchDocument();
+                foreach (var field in fieldsToUpdate.Where(f => item.Fields.Contains(f) && !string.IsNullOrEmpty(item.Fields[f].Value?.ToString())))
+                {
+                    document.Add(new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchOperation { Operation = Microsoft.VisualStudio.Services.WebApi.Patch.Operation.Add, Path = "/fields/" + field, Value = item.Fields[field].Value.ToString() });
+                }
+                try
+                {
+                    return new OperationResult(OperationStatusTypes.Success, client.UpdateWorkItemAsync(document, item.Id).Result);
+                }
+                catch (Exception ex)
+                {
+                    return new OperationResult(OperationStatusTypes.Failed, item.Id, ex.InnerException ?? ex);
+                }
+            }).ToList();
+        }
         private static WorkItemPropertiesCollection Properties(IEnumerable<WorkItemProperties> properties)
         {
             var collection = new WorkItemPropertiesCollection();
