@@ -66,7 +66,16 @@ namespace Integration.TFS.TFSVSO.Implementation
                 new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink { Source = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = id }, Target = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = r.GetWorkItemId(), Url = r.Url }, Rel = r.Rel },
                 r.Rel, RelationTypes.TryGetValue(r.Rel, out var t) ? t.Name : r.Rel, t?.Attributes["topology"]?.ToString()));
         public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>"columns:rows": the items of each stored query (a link query counts its distinct targets).</summary>
+        public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField)
+        {
+            int Count(Guid query)
+            {
+                var result = WorkItemClient.QueryByIdAsync(mTeamProject.Id, query).Result;
+                return result.WorkItems != null ? result.WorkItems.Select(w => w.Id).Distinct().Count() : result.WorkItemRelations.Where(l => l.Target != null).Select(l => l.Target.Id).Distinct().Count();
+            }
+            return Count(tmCustomField.ColumnQueryGuid) + ":" + Count(tmCustomField.RowQueryGuid);
+        }
         public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields) => throw new NotSupportedException(CONST_NOT_ON_REST);
         /// <summary>Writes the listed fields of each item, as the items hold them, to the server with the token; one result per item.</summary>
         public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate)
@@ -114,7 +123,9 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             return info;
         }
-        public List<string> GetMultiValueControlBindedFieldsName(string workItemName, Guid processTemplateGuid) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>The fields the type's form shows in multi-value controls.</summary>
+        public List<string> GetMultiValueControlBindedFieldsName(string workItemName, Guid processTemplateGuid) =>
+            Controls(workItemName, null).Where(c => c.GetAttribute("Type").IndexOf("MultiValue", StringComparison.OrdinalIgnoreCase) >= 0).Select(FieldNameOf).ToList();
         /// <summary>The plan's suites as a tree: the root suite with its children under it.</summary>
         public List<torneTo.Web.Common.Entities.ItemHierarchy> GetSuitesAsTreeViewByPlanId(int planId)
         {
