@@ -65,7 +65,30 @@ namespace Integration.TFS.TFSVSO.Implementation
             (workItem.Relations ?? new List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemRelation>()).Where(IsWorkItemLink).Select(r => (IWorkItemLinkDetail)new VsoWorkItemLinkDetail(
                 new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink { Source = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = id }, Target = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = r.GetWorkItemId(), Url = r.Url }, Rel = r.Rel },
                 r.Rel, RelationTypes.TryGetValue(r.Rel, out var t) ? t.Name : r.Rel, t?.Attributes["topology"]?.ToString()));
-        public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>Replaces the test case's steps with the given ones (action and expected result of each).</summary>
+        public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps)
+        {
+            var steps = new System.Text.StringBuilder("<steps id=\"0\" last=\"" + (testCasesSteps.Count + 1) + "\">");
+            for (int i = 0; i < testCasesSteps.Count; i++)
+            {
+                var step = testCasesSteps[i];
+                steps.Append("<step id=\"" + (i + 2) + "\" type=\"" + (string.IsNullOrEmpty(step.ExpectedResult) ? "ActionStep" : "ValidateStep") + "\">")
+                     .Append("<parameterizedString isformatted=\"true\">" + System.Security.SecurityElement.Escape(step.ActionInnerHtml ?? step.Action ?? "") + "</parameterizedString>")
+                     .Append("<parameterizedString isformatted=\"true\">" + System.Security.SecurityElement.Escape(step.ExpectedResultInnerHtml ?? step.ExpectedResult ?? "") + "</parameterizedString><description/></step>");
+            }
+            var document = new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchDocument
+            {
+                new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchOperation { Operation = Microsoft.VisualStudio.Services.WebApi.Patch.Operation.Add, Path = "/fields/Microsoft.VSTS.TCM.Steps", Value = steps.Append("</steps>").ToString() }
+            };
+            try
+            {
+                return new OperationResult(OperationStatusTypes.Success, WorkItemClient.UpdateWorkItemAsync(document, wiId).Result);
+            }
+            catch (Exception ex)
+            {
+                return new OperationResult(OperationStatusTypes.Failed, wiId, ex.InnerException ?? ex);
+            }
+        }
         /// <summary>"columns:rows": the items of each stored query (a link query counts its distinct targets).</summary>
         public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField)
         {
