@@ -272,7 +272,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                 if (lstCustomFields.Count > 2)
                                 {
                                     HorizontalMatrixWIModel level2Item = new HorizontalMatrixWIModel();
-                                    WorkItem level2oWorkItemLink = null;
+                                    Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem level2oWorkItemLink = null;
                                     HorizontalMatrixCustomField level2OWorkItemLink = null;
 
                                     if (lstCustomFields[2].WiType == "Test Plan")

@@ -36,7 +36,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     var wis = new List<Tuple<string, Int32>>();
                     if (wi.Relations != null)
                     {
-                        wi.Relations.ForEach(rel =>
+                        wi.Relations.ToList().ForEach(rel =>
                         {
                             // Every relation other than attachments and hyperlinks is taken to
                             // point at a work item. The target id is parsed from the last URL
