@@ -36,7 +36,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// Initializes a new instance of the <see cref="WorkItem"/> class.
         /// </summary>
         /// <param name="item">The item.</param>
-        internal WorkItem(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem item, WIProject wiProject, ICredentials credentials, int updateId, bool shouldGetUpdateID = true)
+        internal WorkItem(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem item, WIProject wiProject, ICredentials credentials, int updateId = -1, bool shouldGetUpdateID = true)
             : this(item, false, wiProject, credentials, updateId, shouldGetUpdateID)
         {
         }
@@ -50,7 +50,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         /// <param name="item">The item.</param>
         /// <param name="skipOfflineVersion">if set to <c>true</c> [skip offline version].</param>
-        internal WorkItem(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem item, bool skipOfflineVersion, WIProject wiProject, ICredentials credentials, int updateId, bool shouldGetUpdateID = true)
+        internal WorkItem(Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem item, bool skipOfflineVersion, WIProject wiProject, ICredentials credentials, int updateId = -1, bool shouldGetUpdateID = true)
         {
             // Store Local Work Item
             this.item = item;
