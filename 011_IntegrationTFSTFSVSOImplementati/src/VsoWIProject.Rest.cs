@@ -50,15 +50,115 @@ namespace Integration.TFS.TFSVSO.Implementation
         public IList<IWorkItem> GetVirtuaItems(VirtualWorkItemDefinition virtualWorkItemDefinition, List<int> ids, bool isSkipTestCase = false, DateTimePatternInfo dateTimePatternInfo = null) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public bool ValidationForTestApi(List<VirtualWorkItemDefinition> virtualWorkItemDefinition) => throw new NotSupportedException(CONST_NOT_ON_REST);
         public TestCaseDetailedInfo GetTestCaseStepsFromTestProjectWebAPI(string xml) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public IList<IWorkItemLinkDetail> GetWorkitemLinks(int[] ids, int[] revisions) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public OperationResult GetWorkItemLinksByAsOf(int[] ids, DateTime asof) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>The work item links of each item at the given revision (0: the latest).</summary>
+        public IList<IWorkItemLinkDetail> GetWorkitemLinks(int[] ids, int[] revisions) => ids.SelectMany((id, i) =>
+        {
+            var rev = revisions != null && i < revisions.Length ? revisions[i] : 0;
+            var workItem = rev > 0 ? WorkItemClient.GetRevisionAsync(id, rev, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemExpand.Relations).Result : WorkItemClient.GetWorkItemAsync(id, expand: Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemExpand.Relations).Result;
+            return LinkDetails(id, workItem);
+        }).ToList();
+        /// <summary>The work item links of the items as they stood at asof; the details are the result's Tag.</summary>
+        public OperationResult GetWorkItemLinksByAsOf(int[] ids, DateTime asof) =>
+            new OperationResult(OperationStatusTypes.Success, WorkItemClient.GetWorkItemsAsync(ids, null, asof, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemExpand.Relations, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemErrorPolicy.Omit).Result
+                .Where(w => w != null).SelectMany(w => LinkDetails(w.Id.Value, w)).ToList());
+        private IEnumerable<IWorkItemLinkDetail> LinkDetails(int id, Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem workItem) =>
+            (workItem.Relations ?? new List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemRelation>()).Where(IsWorkItemLink).Select(r => (IWorkItemLinkDetail)new VsoWorkItemLinkDetail(
+                new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink { Source = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = id }, Target = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemReference { Id = r.GetWorkItemId(), Url = r.Url }, Rel = r.Rel },
+                r.Rel, RelationTypes.TryGetValue(r.Rel, out var t) ? t.Name : r.Rel, t?.Attributes["topology"]?.ToString()));
+        /// <summary>Replaces the test case's steps with the given ones (action and expected result of each).</summary>
+        public OperationResult CreateTestCaseStep(int wiId, List<TestCasesStep> testCasesSteps)
+        {
+            var steps = new System.Text.StringBuilder("<steps id=\"0\" last=\"" + (testCasesSteps.Count + 1) + "\">");
+            for (int i = 0; i < testCasesSteps.Count; i++)
+            {
+                var step = testCasesSteps[i];
+                steps.Append("<step id=\"" + (i + 2) + "\" type=\"" + (string.IsNullOrEmpty(step.ExpectedResult) ? "ActionStep" : "ValidateStep") + "\">")
+                     .Append("<parameterizedString isformatted=\"true\">" + System.Security.SecurityElement.Escape(step.ActionInnerHtml ?? step.Action ?? "") + "</parameterizedString>")
+                     .Append("<parameterizedString isformatted=\"true\">" + System.Security.SecurityElement.Escape(step.ExpectedResultInnerHtml ?? step.ExpectedResult ?? "") + "</parameterizedString><description/></step>");
+            }
+            var document = new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchDocument
+            {
+                new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchOperation { Operation = Microsoft.VisualStudio.Services.WebApi.Patch.Operation.Add, Path = "/fields/Microsoft.VSTS.TCM.Steps", Value = steps.Append("</steps>").ToString() }
+            };
+            try
+            {
+                return new OperationResult(OperationStatusTypes.Success, WorkItemClient.UpdateWorkItemAsync(document, wiId).Result);
+            }
+            catch (Exception ex)
+            {
+                return new OperationResult(OperationStatusTypes.Failed, wiId, ex.InnerException ?? ex);
+            }
+        }
+        /// <summary>"columns:rows": the items of each stored query (a link query counts its distinct targets).</summary>
+        public string GetQueryCount(TraceabilityMatrixQueryTypeField tmCustomField)
+        {
+            int Count(Guid query)
+            {
+                var result = WorkItemClient.QueryByIdAsync(mTeamProject.Id, query).Result;
+                return result.WorkItems != null ? result.WorkItems.Select(w => w.Id).Distinct().Count() : result.WorkItemRelations.Where(l => l.Target != null).Select(l => l.Target.Id).Distinct().Count();
+            }
+            return Count(tmCustomField.ColumnQueryGuid) + ":" + Count(tmCustomField.RowQueryGuid);
+        }
         public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public WorkItemLayoutInfo GetWorkItemLayoutInfo(string workItemType, bool withPagesInfo = false) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public List<string> GetMultiValueControlBindedFieldsName(string workItemName, Guid processTemplateGuid) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public List<torneTo.Web.Common.Entities.ItemHierarchy> GetSuitesAsTreeViewByPlanId(int planId) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>Writes the listed fields of each item, as the items hold them, to the server with the token; one result per item.</summary>
+        public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate)
+        {
+            var client = new Microsoft.TeamFoundation.WorkItemTracking.WebApi.WorkItemTrackingHttpClient(new Uri(serverUri), new Microsoft.VisualStudio.Services.Common.VssCredentials(new Microsoft.VisualStudio.Services.OAuth.VssOAuthAccessTokenCredential(oAuthAccessToken)));
+            return serverElements.Select(item =>
+            {
+                var document = new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchDocument();
+                foreach (var field in fieldsToUpdate.Where(f => item.Fields.Contains(f) && !string.IsNullOrEmpty(item.Fields[f].Value?.ToString())))
+                {
+                    document.Add(new Microsoft.VisualStudio.Services.WebApi.Patch.Json.JsonPatchOperation { Operation = Microsoft.VisualStudio.Services.WebApi.Patch.Operation.Add, Path = "/fields/" + field, Value = item.Fields[field].Value.ToString() });
+                }
+                try
+                {
+                    return new OperationResult(OperationStatusTypes.Success, client.UpdateWorkItemAsync(document, item.Id).Result);
+                }
+                catch (Exception ex)
+                {
+                    return new OperationResult(OperationStatusTypes.Failed, item.Id, ex.InnerException ?? ex);
+                }
+            }).ToList();
+        }
+        private static WorkItemPropertiesCollection Properties(IEnumerable<WorkItemProperties> properties)
+        {
+            var collection = new WorkItemPropertiesCollection();
+            collection.AddRange(properties);
+            return collection;
+        }
+        /// <summary>The type's colour and state colours and, when asked, its form pages with their groups of fields.</summary>
+        public WorkItemLayoutInfo GetWorkItemLayoutInfo(string workItemType, bool withPagesInfo = false)
+        {
+            var type = FindType(workItemType);
+            var info = new WorkItemLayoutInfo { IconUrl = string.Empty, WorkItemTypeColor = type.Color, StateColors = type.States.Select(x => new WorkItemStatesColorInfo { Name = x.Name, Color = x.Color }).ToList() };
+            if (withPagesInfo)
+            {
+                info.Pages = Form(workItemType, null).SelectNodes("//Tab").Cast<XmlElement>().Select(tab => new WorkItemPageInfo
+                {
+                    Title = tab.GetAttribute("Label"),
+                    FieldGroups = tab.SelectNodes(".//Group").Cast<XmlElement>().Select(g => new WorkItemFieldsGroupInfo
+                    {
+                        Title = g.GetAttribute("Label"),
+                        Properties = Properties(g.SelectNodes(".//Control").Cast<XmlElement>().Select(c => new WorkItemProperties { ReferenceName = FieldNameOf(c), PropertyName = c.GetAttribute("Label") })),
+                    }).ToList(),
+                }).ToList();
+            }
+            return info;
+        }
+        /// <summary>The fields the type's form shows in multi-value controls.</summary>
+        public List<string> GetMultiValueControlBindedFieldsName(string workItemName, Guid processTemplateGuid) =>
+            Controls(workItemName, null).Where(c => c.GetAttribute("Type").IndexOf("MultiValue", StringComparison.OrdinalIgnoreCase) >= 0).Select(FieldNameOf).ToList();
+        /// <summary>The plan's suites as a tree: the root suite with its children under it.</summary>
+        public List<torneTo.Web.Common.Entities.ItemHierarchy> GetSuitesAsTreeViewByPlanId(int planId)
+        {
+            var suites = TestManagementClient.GetTestSuitesForPlanAsync(Id, planId).Result;
+            List<torneTo.Web.Common.Entities.ItemHierarchy> Children(string parentId, string parentPath) => suites
+                .Where(x => x.Parent?.Id == parentId)
+                .Select(x => new torneTo.Web.Common.Entities.ItemHierarchy { id = x.Id, title = x.Name, path = parentPath + "\\" + x.Name, parentId = parentId == null ? -1 : int.Parse(parentId), itemType = x.SuiteType })
+                .Select(h => { h.children = Children(h.id.ToString(), h.path); h.hasChildren = h.children.Count > 0; return h; }).ToList();
+            return Children(null, string.Empty);
+        }
         public TestRunInputParameter GetTestApiConfigurationofOrganization() => throw new NotSupportedException(CONST_NOT_ON_REST);
         public OperationResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam) => throw new NotSupportedException(CONST_NOT_ON_REST);
 

@@ -41,6 +41,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemCollection Query(string wiql) => new Query(this, wiql).RunQuery();
         public WorkItemCollection Query(string wiql, IDictionary context) => new Query(this, wiql, context).RunQuery();
         public WorkItemCollection Query(int[] ids, string wiql) => new Query(this, wiql, ids).RunQuery();
+        /// <summary>The work items at the given revisions (ids and revisions are parallel arrays).</summary>
+        public WorkItemCollection Query(int[] ids, int[] revisions, string wiql) => new WorkItemCollection(ids.Select((id, i) => GetWorkItem(id, revisions[i])));
         public WorkItemCollection Query(BatchReadParameterCollection batch, string wiql) => new Query(this, wiql, batch.Select(b => b.Id).ToArray()).RunQuery();
         public int QueryCount(string wiql) => new Query(this, wiql).RunCountQuery();
         public int QueryCount(string wiql, IDictionary context) => new Query(this, wiql, context).RunCountQuery();
@@ -58,7 +60,10 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public void RefreshCache(bool force) { }
         public void ResetCachedData() { }
         public void SyncToCache() { }
-        public string ExportGlobalLists() => "<gl:GLOBALLISTS xmlns:gl=\"http://schemas.microsoft.com/VisualStudio/2005/workitemtracking/globallists\" />";
+        /// <summary>The collection's global lists: the store keeps none, so the document holds an empty list set.</summary>
+        public System.Xml.XmlDocument ExportGlobalLists() { var d = new System.Xml.XmlDocument(); d.LoadXml("<gl:GLOBALLISTS xmlns:gl=\"http://schemas.microsoft.com/VisualStudio/2005/workitemtracking/globallists\" />"); return d; }
+        /// <summary>The work items of the ids as they were at asOf.</summary>
+        public WorkItemCollection Query(int[] ids, string wiql, DateTime asOf) => new WorkItemCollection(ids.Select(id => Backend.Load(this, id, asOf)).Where(w => w != null));
     }
     [Flags] public enum SaveFlags { None = 0, MergeLinks = 1, MergeAll = 3 }
     /// <summary>Counts the calls the store made to the host and the time they took (ms).</summary>
@@ -94,6 +99,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int Count => Items.Count;
         public T this[int i] => Items[i];
         public bool Contains(T t) => Items.Contains(t);
+        public int IndexOf(T t) => Items.IndexOf(t);
         public IEnumerator<T> GetEnumerator() => Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => Items.GetEnumerator();
     }
@@ -103,7 +109,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemCollection(IEnumerable<WorkItem> items, Query q = null) : base(items) { Query = q; }
         public Query Query { get; }
         public int PageSize { get; set; } = 50;
-        public int IndexOf(WorkItem w) => Items.IndexOf(w);
     }
 
     public class Project
@@ -217,6 +222,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public FieldDefinition TryGetByName(string name) => TryGet(name);
         FieldDefinition TryGet(string name) => Items.FirstOrDefault(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
         public bool Contains(string name) => TryGet(name) != null;
+        public bool Contains(int id) => Items.Any(f => f.Id == id);
         public FieldDefinition GetById(int id) => Items.FirstOrDefault(f => f.Id == id) ?? throw new FieldDefinitionNotExistException("TF26026: field " + id);
         public int IndexOf(FieldDefinition f) => Items.IndexOf(f);
     }

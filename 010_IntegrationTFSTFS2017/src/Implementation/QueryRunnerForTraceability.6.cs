@@ -22,7 +22,7 @@ namespace Integration.TFS.TFS2017.Implementation
             Stopwatch watchQuery = new Stopwatch();
             watchQuery.Start();
             Helper.IsNull(queryString);
-            List<WorkItem> wiCol = null;
+            List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> wiCol = null;
             List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem> workItemsPageWise = null;
             TraceabilityWIModelCollection wiModelCol = new TraceabilityWIModelCollection();
             List<WorkItemLinkInfo> matchingLinks = null;
@@ -48,7 +48,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         var wiCollection = queryEng.RunQuery();
                         if (wiCollection != null && wiCollection.Count > 0)
                         {
-                            wiCol = wiCollection.Cast<WorkItem>().ToList();
+                            wiCol = wiCollection.Cast<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>().ToList();
                             // wiIDs is filled only when the query returned items, so an empty
                             // result leaves it empty.
                             wiIDs = queryEng.RunRegularQuery().ToList();
@@ -277,7 +277,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             string ddddd = string.Format(@" AND [System.Id] IN ({0})", idStrligHere);
 
                             string newGeneratedQuery = query + ddddd;
-                            List<WorkItem> workItemsList = RunFlatQuery(newGeneratedQuery);
+                            List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> workItemsList = RunFlatQuery(newGeneratedQuery);
                             // If the narrowed query returns items, the found IDs are passed as the
                             // test case IDs. Otherwise the two ID lists are swapped in the call.
                             if (workItemsList != null && workItemsList.Count > 0)
@@ -421,12 +421,12 @@ namespace Integration.TFS.TFS2017.Implementation
          *  <param name="workItemIDs" type="List">IDs of the work items to get</param>
          *  <returns>List of work items</returns>
          */
-        private List<WorkItem> GetWorkItemsByID(List<int> workItemIDs, bool traverseLinks)
+        private List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> GetWorkItemsByID(List<int> workItemIDs, bool traverseLinks)
         {
             Helper.Log(LogLevel.Info, "GetWorkItemsByID Start");
             Stopwatch watchID = new Stopwatch();
             watchID.Start();
-            List<WorkItem> wiCol = new List<WorkItem>();
+            List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> wiCol = new List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>();
 
             if (workItemIDs == null || workItemIDs.Count == 0) {
                 Helper.Log(LogLevel.Info, "GetWorkItemsByID End");
@@ -479,15 +479,15 @@ namespace Integration.TFS.TFS2017.Implementation
             }
 
 
-            Task<List<WorkItem>> flatQueryWIColl = new List<Task<List<WorkItem>>>().FirstOrDefault();
+            Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>> flatQueryWIColl = new List<Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>>>().FirstOrDefault();
             List<Task<List<WorkItem>>> flatQueryWIList = new List<Task<List<WorkItem>>>();
             foreach (var queryStr in queryChunks)
             {
                 try
                 {
-                    flatQueryWIColl = new Task<List<WorkItem>>(() =>
+                    flatQueryWIColl = new Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>>(() =>
                     {
-                        List<WorkItem> wlist = RunFlatQuery(queryStr);
+                        List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> wlist = RunFlatQuery(queryStr);
                         return wlist;
                     });
                     // Each chunk's query starts as soon as its task is built, so all chunks run at
