@@ -293,12 +293,12 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult UpdateFileInfo(string serverPath, string description, string tags)
         {
-            return Run(() => Relocate(serverPath, serverPath, true, f => { f.Description = description; f.Tags = tags; }, null));
+            return Run(() => Relocate(serverPath, serverPath, false, f => { f.Description = description; f.Tags = tags; }, null));
         }
 
         public OperationResult UpdateFolderInfo(string serverPath, string description, string tags)
         {
-            return Run(() => Relocate(serverPath, serverPath, true, null, f => { f.Description = description; f.Tags = tags; }));
+            return Run(() => Relocate(serverPath, serverPath, false, null, f => { f.Description = description; f.Tags = tags; }));
         }
 
         public OperationResult DeleteFile(string serverPath)
