@@ -18,6 +18,12 @@ namespace torneTo.Web.Common
         [EnumMember]
         AzureMarketplace = 2,
         [EnumMember]
-        VSMarketplace = 3
+        VSMarketplace = 3,
+        [EnumMember]
+        EngineeringRequirements = 4,
+        [EnumMember]
+        ManufacturingRequirements = 5,
+        [EnumMember]
+        TransportationRequirements = 6
     }
 }

@@ -17,5 +17,7 @@ namespace torneTo.Web.Common
         public List<string> AllPasswords { get; set; }
         public EnumEncryptionMethods EncryptionMethod { get; set; }
         public DateTime CredentialsResetDate { get; set; }
+        public DateTime BlockingDateTime { get; set; }
+        public double BlockingDuration { get; set; }
     }
 }

@@ -31,5 +31,7 @@ namespace torneTo.Web.Common
 
         TablePropertiesConfigurations,
 
+        DisplaySetting,
+
     }
 }

@@ -254,7 +254,7 @@ namespace torneTo.Web.UI.Controllers
                     licenseObject.LicenseDomain = LicenseDomain.EngineeringRequirements;
                     break;
                 case 2:
-                    licenseObject.LicenseDomain = LicenseDomain.PeldaDex;
+                    licenseObject.LicenseDomain = LicenseDomain.MR4devOps;
                     break;
                 case 3:
                     licenseObject.LicenseDomain = LicenseDomain.ManufacturingRequirements;
@@ -283,7 +283,7 @@ namespace torneTo.Web.UI.Controllers
                     userLicense.LicenseStartDate = string.Empty; //Specified only at Create Time
                     userLicense.TrialDays = 30; // always set to 30 so that even if someone is hitting token service API directly the license will be set to 30 days trial.
                     userLicense.UniqueId = string.Empty; // No one should set this to anything apart from token service.
-                    if (!userLicense.IsStandalone && userLicense.LicenseDomain == LicenseDomain.PeldaDex)
+                    if (!userLicense.IsStandalone && userLicense.LicenseDomain == LicenseDomain.MR4devOps)
                     {
                         sourceFieldValue = CONST_MR_SOURCE_FIELD_VALUE;
                     }
