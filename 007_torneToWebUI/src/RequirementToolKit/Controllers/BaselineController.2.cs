@@ -456,7 +456,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                 string tokenKey = TokenKey;
                 string userName = UserName;
                 string tfsServerURL = TfsServerURL;
-                string recentProjects = RecentProjects;
+                var recentProjects = RecentProjects;
                 string userDomain = UserDomain;
 
                 HttpClientHandler handler = new HttpClientHandler();

@@ -1033,16 +1033,16 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                 {
                     DebugLogger.LogDebug("UserController.ConnectToTfsProject(): End");
                     // The flag starts as true here, unlike in the merge method. Both branches
-                    // return FRIENDLY_ERROR, so callers always see a friendly error type.
+                    // return Failed with the reported message.
                     bool isFriendlyMessage = true;
                     string message = ExceptionHelper.ReportException(ex, ref isFriendlyMessage);
                     if (isFriendlyMessage)
                     {
-                        response = new OperationResult(OperationStatusTypes.FRIENDLY_ERROR, message);
+                        response = new OperationResult(OperationStatusTypes.Failed, message);
                     }
                     else
                     {
-                        response = new OperationResult(OperationStatusTypes.FRIENDLY_ERROR, WAStatusCode.DefaultERROR) { Message = message };
+                        response = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.DefaultERROR) { Message = message };
                     }
                     return response;
                 }

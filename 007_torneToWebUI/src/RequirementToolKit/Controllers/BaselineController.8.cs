@@ -279,7 +279,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                 if (AllBaselines == null || !AllBaselines.ContainsKey(acctName) || !AllBaselines[acctName].ContainsKey(projectName))
                 {
                     FileManagementController controller = new FileManagementController();
-                    string fileType = FileType.bln.ToString();
+                    string fileType = FileType.Baselining.ToString();
                     controller.ControllerContext = ControllerContext;
                     if (!RedisHelper.KeyExist(this.TokenKey + ALL_BASELINES_JOB_ID))
                     {
@@ -581,7 +581,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                 DebugLogger.LogDebug("BaselineController.GetItemsCount() :: Start");
                 CountableComponentResult countableComponentResult = new CountableComponentResult();
                 ScItemCollection scItemCollection = FilesAndFolderCollection;
-                countableComponentResult.TotalCount = scItemCollection.Count;
+                countableComponentResult.Count = scItemCollection.Count;
                 DebugLogger.LogDebug("BaselineController.GetItemsCount() :: End");
                 return countableComponentResult;
             });

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
 using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using torneTo.Web.Common;
@@ -97,6 +100,38 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         public OperationResult AfterCopyWorkItem()
         {
             return new OperationResult(OperationStatusTypes.Success);
+        }
+            /// <summary>
+        /// Gets the smart report of the baseline work items (at their revisions, with their links)
+        /// from the baseline service; a failure is kept in mLastExceptionDetails.
+        /// </summary>
+        private async Task<ExportFileResult> GetHierarchyData(SmartReportParamCollection workItemInfos, string tokenKey, float timeZoneOffset)
+        {
+            DebugLogger.LogDebug("BaselineController.GetHierarchyData: Start");
+            string serviceAddress = System.Configuration.ConfigurationManager.AppSettings["ServiceAddress"];
+            ExportFileResult result = new ExportFileResult();
+            using (HttpClient client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                client.DefaultRequestHeaders.Add("tokenkey", tokenKey ?? TokenKey);
+                client.Timeout = new TimeSpan(2, 0, 0);
+                HttpResponseMessage response = await client.PostAsJsonAsync(serviceAddress + "/Services/BaselineService.svc/workitem/links?tzoffset=" + timeZoneOffset, workItemInfos);
+                if (response.IsSuccessStatusCode)
+                {
+                    result = await response.Content.ReadAsAsync<ExportFileResult>();
+                }
+                else
+                {
+                    mLastExceptionDetails = await response.Content.ReadAsAsync<ExceptionDetails>();
+                    if (mLastExceptionDetails == null)
+                    {
+                        response.EnsureSuccessStatusCode();
+                    }
+                    DebugLogger.LogError(mLastExceptionDetails.Details);
+                }
+            }
+            DebugLogger.LogDebug("BaselineController.GetHierarchyData: End");
+            return result;
         }
     }
 }
