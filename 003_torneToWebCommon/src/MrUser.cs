@@ -18,6 +18,6 @@ namespace torneTo.Web.Common
         public EnumEncryptionMethods EncryptionMethod { get; set; }
         public DateTime CredentialsResetDate { get; set; }
         public DateTime BlockingDateTime { get; set; }
-        public double BlockingDuration { get; set; }
+        public int BlockingDuration { get; set; }
     }
 }
