@@ -12,7 +12,7 @@ using torneTo.Web.UI.Models.JQX_QueryDropDown;
 
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 {
-    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, Models.Interfaces.IBaselineComponent, IVersionable
+    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, torneTo.Web.UI.Models.Interfaces.IBaselineComponent, IVersionable
     {
         public ActionResult ReviewMngtLeftPanel()
         {

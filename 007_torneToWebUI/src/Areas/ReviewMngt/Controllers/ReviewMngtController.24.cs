@@ -29,7 +29,7 @@ using TextBox = System.Web.UI.WebControls.TextBox;
 
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 {
-    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement,ISmartReportGenerator, Models.Interfaces.IBaselineComponent, IVersionable
+    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement,ISmartReportGenerator, torneTo.Web.UI.Models.Interfaces.IBaselineComponent, IVersionable
     {
         /// <summary>
         /// Returns the number of open reviews assigned to the current user still needing a

@@ -8,11 +8,10 @@ using System.Web.Services;
 using System.Web.UI;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI; 
-using BRName = torneTo.Web.UI.Models.BaselineReference;
 
 namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 {
-    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, Models.Interfaces.IBaselineComponent, IVersionable
+    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, torneTo.Web.UI.Models.Interfaces.IBaselineComponent, IVersionable
     {
     }
 }

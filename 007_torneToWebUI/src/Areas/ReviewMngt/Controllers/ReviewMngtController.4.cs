@@ -16,7 +16,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
     /// <summary>
     /// controller class for referencing and managing review search
     /// </summary>
-    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, Models.Interfaces.IBaselineComponent, IVersionable
+    public partial class ReviewMngtController : BaseController, IWIManagment, ICountableComponent, ISearchableComponent, IJobManagement, ISmartReportGenerator, torneTo.Web.UI.Models.Interfaces.IBaselineComponent, IVersionable
     {
 
         /// <summary>
