@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
+using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
 
@@ -128,6 +129,40 @@ namespace torneTo.Web.UI.Controllers
             string uiGuid = GetCurrentUiGuid(true);
             if (!string.IsNullOrEmpty(uiGuid) && !string.IsNullOrEmpty(tfsProjectId))
                 Session["ConnectionInfo_" + uiGuid] = tfsProjectId;
+        }
+            /// <summary>
+        /// Connects a second project (another team, collection or server) to the session beside the
+        /// current one; the result's Data is the TfsProjectInfo whose SecondaryProjectGuid names it.
+        /// </summary>
+        public JsonResult ConnectSecondaryProject(string projectUri, string serverUrl, string rootFolder, string collectionName,
+            string sourceServerUrl, string sourceTeamGuid, string teamName, string teamGuid)
+        {
+            DebugLogger.LogStart("UserController", "ConnectSecondaryProject");
+            TfsProjectInfo projectInfo = null;
+            string tokenKey = UserTokensWithTfsServer.ContainsKey(serverUrl) ? UserTokensWithTfsServer[serverUrl].TargteServerTokenKey : TokenKey;
+            using (HttpClient client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Add("tokenkey", tokenKey);
+                client.DefaultRequestHeaders.Add("SetServerUri", HttpUtility.UrlEncode(serverUrl));
+                client.DefaultRequestHeaders.Add("SetDefaultServerUri", HttpUtility.UrlEncode(serverUrl));
+                client.DefaultRequestHeaders.Add("SetSourceServerUri", HttpUtility.UrlEncode(sourceServerUrl));
+                client.DefaultRequestHeaders.Add("SetProjectUri", projectUri);
+                client.DefaultRequestHeaders.Add("ScRootFolder", HttpUtility.UrlEncode(rootFolder));
+                client.DefaultRequestHeaders.Add("collectionName", HttpUtility.UrlEncode(collectionName));
+                client.DefaultRequestHeaders.Add("connectedteamfolder", HttpUtility.UrlEncode(teamName ?? string.Empty));
+                client.DefaultRequestHeaders.Add("connectedteamguid", teamGuid ?? string.Empty);
+                HttpResponseMessage response = client.PostAsync(ServiceAddress + "/Services/AuthenticationService.svc/ConnectSecondaryProject", new StringContent(string.Empty)).Result;
+                if (response.IsSuccessStatusCode)
+                {
+                    projectInfo = response.Content.ReadAsAsync<TfsProjectInfo>().Result;
+                }
+                else
+                {
+                    DebugLogger.LogError(response.Content.ReadAsStringAsync().Result);
+                }
+            }
+            DebugLogger.LogEnd("UserController", "ConnectSecondaryProject");
+            return Json(projectInfo, JsonRequestBehavior.AllowGet);
         }
     }
 }
