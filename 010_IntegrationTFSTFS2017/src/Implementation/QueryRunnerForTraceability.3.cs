@@ -63,11 +63,11 @@ namespace Integration.TFS.TFS2017.Implementation
                     // built and dataSource stays null.
                     if (workItemTypes.Count > 1)
                     {
-                        List<WorkItem> allWorkItems = new List<WorkItem>();
+                        List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> allWorkItems = new List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>();
                         List<int> workItemIDs_TestPlan = new List<int>();
                         List<int> workItemIDs_TestSuite = new List<int>();
                         List<int> workItemIDs_TestCase = new List<int>();
-                        List<WorkItem> queryWorkItems = new List<WorkItem>();
+                        List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> queryWorkItems = new List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>();
                         List<int> workItemIDs = new List<int>();
                         foreach (HorizontalMatrixCustomField item in lstCustomFields)
                         {
@@ -114,7 +114,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             dataSource = new HorizontalMatrixDataSource();
                             foreach (TestPoint point in Points)
                             {
-                                WorkItem oWorkItem = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItem = null;
                                 int planId = 0, suiteId = 0, testcaseId = 0;
 
                                 // A point without plan data gets its plan ID from its URL. A point
@@ -237,7 +237,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                     item = ConvertToHorizontalMatrixWIModel(oWorkItem, OWorkItem);
                                 }
                                 HorizontalMatrixWIModel linkItem = new HorizontalMatrixWIModel();
-                                WorkItem oWorkItemLink = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItemLink = null;
                                 HorizontalMatrixCustomField OWorkItemLink = null;
 
                                 // The child level is chosen the same way from the second field and
@@ -272,7 +272,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                 if (lstCustomFields.Count > 2)
                                 {
                                     HorizontalMatrixWIModel level2Item = new HorizontalMatrixWIModel();
-                                    WorkItem level2oWorkItemLink = null;
+                                    Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem level2oWorkItemLink = null;
                                     HorizontalMatrixCustomField level2OWorkItemLink = null;
 
                                     if (lstCustomFields[2].WiType == "Test Plan")
@@ -333,7 +333,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             dataSource = new HorizontalMatrixDataSource();
                             foreach (TestSuite suite in Suites)
                             {
-                                WorkItem oWorkItem = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItem = null;
                                 // On this path the root is the suite's plan when the first level
                                 // is Test Plan, and otherwise the suite itself.
                                 if (lstCustomFields[0].WiType == "Test Plan")
@@ -362,7 +362,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                                 }
                                 HorizontalMatrixWIModel linkItem = new HorizontalMatrixWIModel();
-                                WorkItem oWorkItemLink = null;
+                                Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem oWorkItemLink = null;
                                 HorizontalMatrixCustomField OWorkItemLink = null;
 
                                 // The child is the plan or the suite, following the second level.
