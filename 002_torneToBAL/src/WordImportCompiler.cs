@@ -328,7 +328,7 @@ namespace torneTo.BAL
 
         private OperationResult GenerateTokens(Stream wordDocument)
         {
-            DebugLogger.LogStart(nameof(CommonService), nameof(this.GenerateTokens));
+            DebugLogger.LogStart("CommonService", nameof(this.GenerateTokens));
             long ticks = DateTime.Now.Ticks;
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             TokensFactory tokensFactory = new TokensFactory(this.mWordDocument);
@@ -336,7 +336,7 @@ namespace torneTo.BAL
             ticks = DateTime.Now.Ticks - ticks;
             DateTime lngTaskTimedifference = new DateTime(ticks);
             DebugLogger.LogInfo($"Time taken to {nameof(this.GenerateTokens)} is: " + lngTaskTimedifference.Minute + "mins and " + lngTaskTimedifference.Second + "secs.");
-            DebugLogger.LogEnd(nameof(CommonService), nameof(this.GenerateTokens));
+            DebugLogger.LogEnd("CommonService", nameof(this.GenerateTokens));
             return operationResult;
         }
 

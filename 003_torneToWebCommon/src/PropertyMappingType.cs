@@ -9,6 +9,10 @@ namespace torneTo.Web.Common
 
         Multiple,
 
-        Grouped
+        Grouped,
+
+        Forward,
+
+        Backward
     }
 }

@@ -157,7 +157,7 @@ namespace GemBox.Document
     }
 
     /// <summary>An inline picture read from a .docx (written to HTML as an embedded image).</summary>
-    class Picture : Inline
+    public class Picture : Inline
     {
         internal Picture(DocumentModel document, byte[] data, string contentType, double width, double height) : base(document) { Data = data; ContentType = contentType; Width = width; Height = height; }
         public override ElementType ElementType => ElementType.Picture;

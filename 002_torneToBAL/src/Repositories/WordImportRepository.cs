@@ -31,7 +31,7 @@ namespace torneTo.BAL.Repositories
         public WordImportRepository(IPersistenceServer persistenceServer)
         {
             mPersistenceServer = persistenceServer;
-            this.WIUtility = new WordImportUtility();
+            this.WIUtility = new WordImportUtility(persistenceServer);
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace torneTo.BAL.Repositories
                 var serverUrl = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
                 var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
 
-                string directoryPath = this.WIUtility.GetDirectoryPath(serverUrl, collectionName);
+                string directoryPath = this.WIUtility.GetDirectoryPath();
 
                 WISourceFilePath = GetPathInFolder(directoryPath, uploadfileinfo.FileName);
 
@@ -219,7 +219,7 @@ namespace torneTo.BAL.Repositories
                 var serverUrl = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
                 var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
 
-                string directoryPath = this.WIUtility.GetDirectoryPath(serverUrl, collectionName);
+                string directoryPath = this.WIUtility.GetDirectoryPath();
 
                 oldRulesetFilePath = GetPathInFolder(directoryPath, renamefileinfo.OldFileName);
                 newRulesetFilePath = GetPathInFolder(directoryPath, renamefileinfo.NewFileName);
@@ -270,7 +270,7 @@ namespace torneTo.BAL.Repositories
                 var serverUrl = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
                 var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
 
-                string directoryPath = this.WIUtility.GetDirectoryPath(serverUrl, collectionName);
+                string directoryPath = this.WIUtility.GetDirectoryPath();
                 DebugLogger.LogInfo("**docPath: " + directoryPath);
                 fileName = GetPathInFolder(directoryPath, uploadfileinfo.FileName);
                 byte[] bytes = uploadfileinfo.FileData;
@@ -314,7 +314,7 @@ namespace torneTo.BAL.Repositories
                 var serverUrl = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
                 var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
 
-                string directoryPath = this.WIUtility.GetDirectoryPath(serverUrl, collectionName);
+                string directoryPath = this.WIUtility.GetDirectoryPath();
                 outFilePath = GetPathInFolder(directoryPath, fileName);
             }
             catch (Exception exception)
@@ -336,7 +336,7 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart("CommonService", "CompileWord");
             var operationResult = new OperationResult(OperationStatusTypes.Failed);
-            var compiler = new torneTo.Web.WordImport.WordImportCompiler(wordDocument, ruleSet);
+            var compiler = new WordImportCompiler(wordDocument, ruleSet);
             operationResult = await compiler.Compile();
             DebugLogger.LogEnd("CommonService", "CompileWord");
 
