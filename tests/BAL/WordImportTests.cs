@@ -1,0 +1,64 @@
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using torneTo.BAL.Repositories;
+using torneTo.Web.Common;
+using Xunit;
+
+namespace torneTo.Tests.BAL
+{
+    public class WordImportTests
+    {
+        static Paragraph Para(string style, string text) => new Paragraph(
+            new ParagraphProperties(new ParagraphStyleId { Val = style }), new Run(new Text(text)));
+
+        static Style StyleOf(string id, string name) => new Style(new StyleName { Val = name }) { Type = StyleValues.Paragraph, StyleId = id };
+
+        static MemoryStream Docx()
+        {
+            var ms = new MemoryStream();
+            using (var doc = WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document, true))
+            {
+                var main = doc.AddMainDocumentPart();
+                main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(StyleOf("Normal", "Normal"), StyleOf("Heading1", "Heading 1"), StyleOf("Heading2", "Heading 2"));
+                main.Document = new Document(new Body(
+                    Para("Heading1", "Login"),
+                    Para("Heading2", "Password reset"),
+                    Para("Normal", "A user can reset the password."),
+                    new Table(new TableRow(new TableCell(Para("Normal", "Step")), new TableCell(Para("Normal", "Result")))),
+                    Para("Heading2", "Sign out"),
+                    Para("Normal", "A user can sign out.")));
+            }
+            return new MemoryStream(ms.ToArray());
+        }
+
+        [Fact]
+        public void PreviewBuildsTheWorkItemTreeFromHeadingsAndParagraphs()
+        {
+            const string ruleSet = "<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\">"
+                + "<Heading2 WiType=\"User Story\" Property=\"Title\" LinkType=\"Child\"><Paragraph Property=\"Description\"/></Heading2>"
+                + "</Heading1></RulesSets>";
+
+            OperationResult result = new WordImportRepository(null).CompileWord(Docx(), ruleSet).Result;
+
+            Assert.Equal(OperationStatusTypes.Success, result.OperationStatus);
+            WorkItemMetaInfo feature = Assert.Single(((PreviewOutput)result.Tag).WorkItemMetaInfoColl);
+            Assert.Equal("Feature", feature.WorkItemType.Value);
+            Assert.Equal("Login", feature.Properties.Single(p => p.Name == "Title").Value);
+            Assert.Equal(new[] { "Password reset|A user can reset the password.|Child", "Sign out|A user can sign out.|Child" },
+                feature.Childern.Select(c => c.Properties.Single(p => p.Name == "Title").Value + "|"
+                    + c.Properties.Single(p => p.Name == "Description").Value + "|" + c.LinkTypeWithParent.Linktype));
+        }
+
+        [Fact]
+        public void RuleSetWithoutRulesSetsRootFailsWithRootNodeMissing()
+        {
+            OperationResult result = new WordImportRepository(null).CompileWord(Docx(), "<Rules><Heading1 WiType=\"Feature\"/></Rules>").Result;
+
+            Assert.Equal(OperationStatusTypes.Failed, result.OperationStatus);
+            Assert.Equal(WAStatusCode.RootNodeMissing, result.Tag);
+        }
+    }
+}
