@@ -113,5 +113,13 @@ namespace Integration.TFS.TFSVSO.Implementation
             var customField = customFieldListForQuery?.FirstOrDefault(f => f.WorkItemIds != null && f.WorkItemIds.Contains(link.Target.Id)) ?? customFieldListForQuery?.FirstOrDefault();
             return ConvertToHorizontalMatrixWIModel(workItem, _wiProject.GetWorkItemFields(wiType), customField?.CustomFields, dateTimeFormat, tzoffset, isTimeStampShow);
         }
+
+        /// <summary>"columns:rows": how many items of the column and of the row type lie in the matrix's area and iteration.</summary>
+        internal string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields)
+        {
+            string areaIterationClause = GetTmAreaIterationClause(tmCustomFields);
+            int Count(string wiType) => NewClient().QueryByWiqlAsync(new Wiql { Query = CreateQueryString(false, null, wiType, string.Empty, null, areaIterationClause, true) }, _wiProject.TeamProjectInternal.Id).Result.WorkItems.Count();
+            return Count(tmCustomFields.colWIType) + ":" + Count(tmCustomFields.rowWIType);
+        }
     }
 }

@@ -99,7 +99,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             return Count(tmCustomField.ColumnQueryGuid) + ":" + Count(tmCustomField.RowQueryGuid);
         }
-        public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields) => TraceabilityRunner.GetQueryCountForWIType(tmCustomFields);
         /// <summary>Writes the listed fields of each item, as the items hold them, to the server with the token; one result per item.</summary>
         public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> serverElements, string oAuthAccessToken, string serverUri, List<string> fieldsToUpdate)
         {
