@@ -37,7 +37,7 @@ namespace Microsoft.TeamFoundation.SourceControl.WebApi
         public DateTime CreatedDate { get; set; }
         public string Comment { get; set; }
     }
-    public partial class TfvcChangeset : TfvcChangesetRef { public List<TfvcChange> Changes { get; set; } public List<AssociatedWorkItem> WorkItems { get; set; } }
+    public partial class TfvcChangeset : TfvcChangesetRef { public IEnumerable<TfvcChange> Changes { get; set; } public List<AssociatedWorkItem> WorkItems { get; set; } }
     public partial class GitRepository { public Guid Id { get; set; } public string Name { get; set; } public string DefaultBranch { get; set; } public string Url { get; set; } public TeamProjectReference ProjectReference { get; set; } }
 
     public partial class TfvcHttpClient : VssHttpClientBase

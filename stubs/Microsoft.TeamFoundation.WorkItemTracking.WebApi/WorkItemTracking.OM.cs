@@ -31,6 +31,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi
             GetWorkItemsAsync(ids, fields, asOf, expand, errorPolicy, userState);
         public Task<List<WorkItemUpdate>> GetUpdatesAsync(Guid project, int id, int? top = null, int? skip = null, object userState = null) => GetUpdatesAsync(id, top, skip, userState);
         public Task<WorkItemUpdate> GetUpdateAsync(Guid project, int id, int updateNumber, object userState = null) => GetUpdateAsync(id, updateNumber, userState);
+        public Task<WorkItemQueryResult> QueryByWiqlAsync(Wiql wiql, bool? timePrecision, int? top = null, object userState = null) => QueryByWiqlAsync(wiql, (string)null, timePrecision, top, userState);
 
         public WitBatchRequest CreateWorkItemBatchRequest(int id, JsonPatchDocument document, bool bypassRules, bool suppressNotifications) =>
             new WitBatchRequest { Method = "PATCH", Uri = "/_apis/wit/workItems/" + id + "?api-version=4.1", Headers = new Dictionary<string, string> { ["Content-Type"] = "application/json-patch+json" }, Body = Newtonsoft.Json.JsonConvert.SerializeObject(document), Id = id, Document = document, BypassRules = bypassRules };

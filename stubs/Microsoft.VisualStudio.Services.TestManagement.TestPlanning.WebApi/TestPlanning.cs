@@ -38,7 +38,8 @@ namespace Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi
     }
     public class SuiteEntry { public int Id { get; set; } public int SequenceNumber { get; set; } public SuiteEntryTypes SuiteEntryType { get; set; } public int SuiteId { get; set; } }
     public class NameValuePair { public string Name { get; set; } public string Value { get; set; } }
-    public class TestConfiguration { public int Id { get; set; } public string Name { get; set; } public string Description { get; set; } public string State { get; set; } = "Active"; public bool IsDefault { get; set; } public List<NameValuePair> Values { get; set; } = new List<NameValuePair>(); public ProjectReference Project { get; set; } }
+    public class TestConfiguration { public int Id { get; set; } public string Name { get; set; } public string Description { get; set; } public TestConfigurationState State { get; set; } = TestConfigurationState.Active; public bool IsDefault { get; set; } public List<NameValuePair> Values { get; set; } = new List<NameValuePair>(); public ProjectReference Project { get; set; } }
+    public enum TestConfigurationState { Active = 1, Inactive = 2 }
     public class LastResultDetails { public DateTime DateCompleted { get; set; } public long Duration { get; set; } public IdentityRef RunBy { get; set; } }
     public class TestPointResults
     {

@@ -242,7 +242,7 @@ namespace Integration.TFS.TFS2017.Classes
                 // Only items whose VType, with spaces removed, is not a virtualWiType name are
                 // filtered. Names that are defined pass through untouched, and their links are not
                 // filtered either.
-                if (!Enum.IsDefined(typeof(virtualWiType), item.VType.Replace(" ", string.Empty)))
+                if (!Enum.IsDefined(typeof(VType), item.VType.Replace(" ", string.Empty)))
                 {
                     if (listoFIds.Contains(Convert.ToInt32(item.Id)))
                     {

@@ -2057,7 +2057,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     return ((linkInfo.Source == null) || ((linkInfo.Source != null) && (linkInfo.Source.Id == currentId)));
                     // 0 case occurs for queries of type linksFromBeforeTomorrow or tree query types
                 }).Select<
-                WorkItemLink, WorkItem>((linkInfo) => dele(workItemLinksForChildren, linkInfo)).ToList();
+                Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemLink, WorkItem>((linkInfo) => dele(workItemLinksForChildren, linkInfo)).ToList();
 
             if (!shouldGetUpdateID)
             {

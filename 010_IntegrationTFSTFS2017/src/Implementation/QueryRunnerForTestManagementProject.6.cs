@@ -625,8 +625,8 @@ namespace Integration.TFS.TFS2017.Implementation
                     // Test the code execution time.
                     Stopwatch stopwatch = new Stopwatch();
                     stopwatch.Start();
-                    List<TestPoint> points = QueryTestPointsBySuiteIdPlanIdPointId(suiteIdsPlanIds, strPointIDs);
-                    if (points != null && points.Count > 0)
+                    List<TestPoint> detailedPoints = QueryTestPointsBySuiteIdPlanIdPointId(suiteIdsPlanIds, strPointIDs);
+                    if (detailedPoints != null && detailedPoints.Count > 0)
                     {
                         string tcID = string.Empty;
                         int pointID = -1;
@@ -641,7 +641,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                     if (linkedInfo != null && linkedInfo.TestSuiteId > 0 && linkedInfo.TestPointId > 0 && linkedInfo.TestPlanId > 0)
                                     {
                                         pointID = linkedInfo.TestPointId;
-                                        point = points.FirstOrDefault(x =>
+                                        point = detailedPoints.FirstOrDefault(x =>
                                             x != null
                                             && x.Id == pointID
                                             && x.TestCase != null && x.TestCase.Id == tcID);

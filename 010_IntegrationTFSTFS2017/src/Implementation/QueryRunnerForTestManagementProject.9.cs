@@ -183,7 +183,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     temp.Id = item.Id;
                     temp.Description = item.Description;
                     temp.IsDefault = item.IsDefault;
-                    temp.State = item.State;
+                    temp.State = (TestConfigState)item.State;
                     var tempValue = new List<KeyValuePair<string, string>>();
                     // Values is always an empty list rather than null when the configuration has
                     // no values.

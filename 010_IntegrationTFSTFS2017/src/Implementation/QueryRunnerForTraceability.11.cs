@@ -250,7 +250,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         }
 
                         queryResult = WalkLinksForHorizontalMatrixForQuerybased(queryOutput.WorkItemLinkInfos, queryOutput.HorizontalMatrixQueryBasedTypeFields,
-                            parentWIModel: null, results: queryResult, levelsToWalk: isFlatQuery ? -1 : 2, emailField: null, workItemCollection: wicol, dateTimeFormat: dateTimeFormat, tzoffset: tzoffset, isTimeStampShow: isTimeStampShow);
+                            current: null, wiCache: queryResult, level: isFlatQuery ? -1 : 2, collection: wicol, dateTimeFormat: dateTimeFormat, tzoffset: tzoffset, isTimeStampShow: isTimeStampShow);
                         queryOutput.LinkedMatrixDataSource = queryResult;
 
                         ProcessLinks(queryOutput.WorkItemTypes, queryOutputs, queryResult, workItemLinkTypes);
@@ -276,7 +276,7 @@ namespace Integration.TFS.TFS2017.Implementation
             Stopwatch ste = new Stopwatch();
             ste.Start();
             // This runs after an error too, in which case results may still be the empty source.
-            results = SetTestResultFieldInDataSourceForQueryBasedType(results, hmCustomFields);
+            results = SetTestResultFieldInDataSourceForQueryBasedType(results, hmCustomFields, 0);
             ste.Stop();
             Helper.Log(LogLevel.Debug, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", mTestCaseIDForTestResult.Count, ste.Elapsed.Minutes, ste.Elapsed.Seconds, ste.Elapsed.Milliseconds));
             DebugLogger.LogInfo("QueryRunnerForTraceability.RunQueryForHorizontalForQueryBased() End");
@@ -399,8 +399,8 @@ namespace Integration.TFS.TFS2017.Implementation
                     // The rows are stored before the walk because WalkLinksForHorizontalMatrix
                     // reads them from queryOutput.
                     queryOutput.LinkedMatrixDataSource = queryResult;
-                    queryResult = WalkLinksForHorizontalMatrix(queryOutput, parentWIModel: null, reccursiveParentMap: null,
-                        levelsToWalk: isFlatQuery ? -1 : 2, applyToAllWorkitems: applyToAllWorkitems);
+                    queryResult = WalkLinksForHorizontalMatrix(queryOutput, current: null, traversaDictionary: null,
+                        level: isFlatQuery ? -1 : 2, applyToAllWorkitems: applyToAllWorkitems);
 
                     queryOutput.LinkedMatrixDataSource = queryResult;
                     List<QueryOutput> qoCol = new List<QueryOutput>();
@@ -535,7 +535,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                 try
                 {
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.UseWebApiForTestManagement) &&
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Rest) &&
                         !CommonUtility.HasConfigurationState(ConfigurationStateFields.UseServerDataCollection))
                     {
                         mTestResultFetchedData = GetTestCaseModelFromWebApi(mTestCaseIDForTestResult);

@@ -480,7 +480,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
 
             Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>> flatQueryWIColl = new List<Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>>>().FirstOrDefault();
-            List<Task<List<WorkItem>>> flatQueryWIList = new List<Task<List<WorkItem>>>();
+            List<Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>>> flatQueryWIList = new List<Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>>>();
             foreach (var queryStr in queryChunks)
             {
                 try
@@ -501,11 +501,11 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
             }
             
-            foreach (Task<List<WorkItem>> task in flatQueryWIList)
+            foreach (Task<List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem>> task in flatQueryWIList)
             {
                 // Task.Result blocks until that chunk's query finishes. It is not inside a try, so
                 // an exception from any chunk leaves this method.
-                List<WorkItem> tempwiCol = task.Result;
+                List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> tempwiCol = task.Result;
                 if (tempwiCol != null && tempwiCol.Count > 0)
                 {
                     //Added Lock for bug 58994

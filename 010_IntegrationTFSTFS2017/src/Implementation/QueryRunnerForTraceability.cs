@@ -69,7 +69,7 @@ namespace Integration.TFS.TFS2017.Implementation
                  null,null,false,tmCustomeFields.ColumnQueryGuid.ToString()));
 
             // get column wi ids using query
-            List<int> columnWIIDs = GetWorkItemIDs(colQueryDef.QueryText, query_RunMode: true, isMaxParam: true, queryGuid: tmCustomeFields.ColumnQueryGuid.ToString());
+            List<int> columnWIIDs = GetWorkItemIDs(colQueryDef.QueryText, includeLinkedWI: true, includeTopLevelWI: true, queryGuid: tmCustomeFields.ColumnQueryGuid.ToString());
             // summing up both tasks
             Task<TraceabilityWIModelCollection> rowProcessing = Task.Factory.StartNew(() => GetWorkItemsByQuery(rowQueryDef.QueryText, true,
                 tmCustomeFields.LinkTypes,columnWIIDs,false,tmCustomeFields.RowQueryGuid.ToString()));
@@ -104,7 +104,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 tmCustomFields.linkTypes, null,true,null));
 
             // get column wi ids using query
-            List<int> columnWIIDs = GetWorkItemIDs(colQueryString, query_RunMode: true, isMaxParam: true);
+            List<int> columnWIIDs = GetWorkItemIDs(colQueryString, includeLinkedWI: true, includeTopLevelWI: true);
             // summing up both tasks
             Task<TraceabilityWIModelCollection> rowProcessing = Task.Factory.StartNew(
                 () => GetWorkItemsByQuery(queryString, true, tmCustomFields.linkTypes, columnWIIDs, true));

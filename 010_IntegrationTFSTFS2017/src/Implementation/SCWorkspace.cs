@@ -79,7 +79,7 @@ namespace Integration.TFS.TFS2017.Implementation
         int.TryParse(changeSetVersion, out csVersion);
 
         var vcs = mWorkspace.VersionControlServer;
-        var list = vcs.QueryHistory(itemPath, Microsoft.TeamFoundation.VersionControl.Client.RecursionType.Full).ToList();
+        var list = vcs.QueryHistory(itemPath, Microsoft.TeamFoundation.VersionControl.Client.RecursionType.Full).Cast<Microsoft.TeamFoundation.VersionControl.Client.Changeset>().ToList();
         foreach (Microsoft.TeamFoundation.VersionControl.Client.Changeset cs in list)
         {
           // Only the changeset whose id text equals the argument is used, e.g. "42" matches id 42,
@@ -840,10 +840,10 @@ namespace Integration.TFS.TFS2017.Implementation
 
       try
       {
-        Microsoft.TeamFoundation.VersionControl.Client.ItemSpec itemSpec = new Microsoft.TeamFoundation.VersionControl.Client.ItemSpec(serverFilePath, itemRecursionType);
+        Microsoft.TeamFoundation.VersionControl.Client.ItemSpec itemSpec = new Microsoft.TeamFoundation.VersionControl.Client.ItemSpec(serverFilePath, (Microsoft.TeamFoundation.VersionControl.Client.RecursionType)itemRecursionType);
         var extItemss = mWorkspace.GetExtendedItems(new Microsoft.TeamFoundation.VersionControl.Client.ItemSpec[] { itemSpec },
                                                     Microsoft.TeamFoundation.VersionControl.Client.DeletedState.NonDeleted,
-                                                    itemType);
+                                                    (Microsoft.TeamFoundation.VersionControl.Client.ItemType)itemType);
         foreach (Microsoft.TeamFoundation.VersionControl.Client.ExtendedItem ei in extItemss[0])
         {
           extItem = ei;

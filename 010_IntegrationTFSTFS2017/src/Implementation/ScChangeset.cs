@@ -133,14 +133,13 @@ namespace Integration.TFS.TFS2017.Implementation
 
                 // The indexer below requires this result to hold every work item id, or a
                 // KeyNotFoundException is thrown.
-                Dictionary<int, int> workItemUpdateIdDictionary = mWiProject.GetWorkItemsUpdateIds(items, IsCursorBasedHistory: true);
+                Dictionary<int, int> workItemUpdateIdDictionary = mWiProject.GetWorkItemsUpdateIds(items);
                 
                 IWorkItem[] wi = new IWorkItem[workItems.Length];
                 
                 for (int i = 0; i < workItems.Length; i++)
                 {
-                    // Pass TRUE in IsCursorBasedHistory
-                    wi[i] = new WorkItem(workItems[i], mWiProject, mCredentials, workItemUpdateIdDictionary[workItems[i].Id], IsCursorBasedHistory: true);
+                    wi[i] = new WorkItem(workItems[i], mWiProject, mCredentials, workItemUpdateIdDictionary[workItems[i].Id]);
                 }
                 return wi;
             }

@@ -174,7 +174,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     // the shared key list is only appended to under its own lock.
                     lock (mWiFieldTypeKeyForRedis)
                     {
-                        mWiFieldTypeKeyForRedis.Add(wiType, keyName);
+                        mWiFieldTypeKeyForRedis.Add(new KeyValuePair<string, string>(wiType, keyName));
                     }
                 }
                 catch (Exception ex)

@@ -257,7 +257,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     intWorkItemId = Convert.ToInt32(workItemRelation.Url.Substring(intIndex, workItemRelation.Url.Length - intIndex));
                 }
                 catch (Exception) { }
-                string linkType = null;
+                object linkType = null;
                 // A null Attributes dictionary throws here. The callers catch this per relation
                 // and skip it.
                 if (!workItemRelation.Attributes.TryGetValue("name", out linkType))
@@ -266,12 +266,12 @@ namespace Integration.TFS.TFS2017.Implementation
                     // name never matches a real link type when removing.
                     linkType = "Unknown";
                 }
-                string comments = null;
+                object comments = null;
                 if (!workItemRelation.Attributes.TryGetValue("comment", out comments))
                 {
                     comments = string.Empty;
                 }
-                return new Tuple<int, string,string>(intWorkItemId, linkType, comments);
+                return new Tuple<int, string,string>(intWorkItemId, (string)linkType, (string)comments);
             }
             return null;
         }

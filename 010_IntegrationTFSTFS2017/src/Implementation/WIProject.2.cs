@@ -717,7 +717,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 // object model. Otherwise they come from the REST list, which blocks until it
                 // loads. The result is an empty list when neither source is available.
                 if ((String.Compare(CommonUtility.MR4DevOpsApplicationMode, CONST_STRING_MR4DEVOPSAPI_MODE, StringComparison.CurrentCultureIgnoreCase) == 0)
-                        && CommonUtility.HasConfigurationState(ConfigurationStateFields.TFS2015Impl))
+                        && CommonUtility.HasConfigurationState(ConfigurationStateFields.OM))
                 {
                     if (_project.WorkItemTypes != null)
                     {

@@ -556,7 +556,7 @@ namespace Integration.TFS.TFS2017.Implementation
             detailedCollection = runner.GetTestCaseDetails(testCaseIds, revIds, fetchTestResults, fetchTestCaseSteps, fetchSubSharedSteps, fetchParameterValues, fetchDetailedResult);
 
             //in case of Web Client call, we need to get Test Steps needed in TestCaseDetailedInfo Model from another source.
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.WebClient) && !CommonUtility.HasConfigurationState(ConfigurationStateFields.TestCaseCopyStepsRequired))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Rest) && !CommonUtility.HasConfigurationState(ConfigurationStateFields.TestCaseCopyStepsRequired))
             {
                 detailedCollection = GetTestStepsAndUpdateModel(testCaseIds, detailedCollection, fetchSubSharedSteps,
                     fetchParameterValues, revIds);

@@ -27,7 +27,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             QueryRunnerForTraceability runner = new QueryRunnerForTraceability(this._project.Store.TeamProjectCollection, this._project.Name, this, this._teamProjectCollection.Credentials);
             HorizontalMatrixDataSource ds = new HorizontalMatrixDataSource();
-            if (hmQuertyTyeField != null && hmQuertyTyeField.QueryType == FileType.VPMQueryType.ToString())
+            if (hmQuertyTyeField != null && hmQuertyTyeField.QueryType == FileType.VariantManagement.ToString())
             {
                 ds = GetHorizontalMatrixDataSourceFromVpm(hmQuertyTyeField, dateTimeFormat, tzoffset, isTimeStampShow);
                 return ds;
@@ -442,7 +442,7 @@ namespace Integration.TFS.TFS2017.Implementation
             DebugLogger.LogStart("WIProject", "GetHorizontalMatrixDataSource SmartDocs");
 
             HorizontalMatrixDataSource ds = new HorizontalMatrixDataSource();
-            if (hmQueryTypeField == null || hmQueryTypeField.CustomRows == null || hmQueryTypeField.CustomRows.Count == 0 || hmQueryTypeField.QueryType != FileType.SmartDocumentType.ToString())
+            if (hmQueryTypeField == null || hmQueryTypeField.CustomRows == null || hmQueryTypeField.CustomRows.Count == 0 || hmQueryTypeField.QueryType != FileType.SmartDocs.ToString())
             {
                 DebugLogger.LogDebug("parameters are empty");
                 DebugLogger.LogEnd("WIProject", "GetHorizontalMatrixDataSource  SmartDocs");
@@ -475,7 +475,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             DebugLogger.LogStart("WIProject", "GetHorizontalMatrixDataSourceFromVpm");
             HorizontalMatrixDataSource ds = new HorizontalMatrixDataSource();
-            if (hmVpmQueryTypeField == null || hmVpmQueryTypeField.CustomRows == null || hmVpmQueryTypeField.CustomRows.Count == 0 || hmVpmQueryTypeField.QueryType != FileType.VPMQueryType.ToString())
+            if (hmVpmQueryTypeField == null || hmVpmQueryTypeField.CustomRows == null || hmVpmQueryTypeField.CustomRows.Count == 0 || hmVpmQueryTypeField.QueryType != FileType.VariantManagement.ToString())
             {
                 DebugLogger.LogDebug("parameters are empty");
                 DebugLogger.LogEnd("WIProject", "GetHorizontalMatrixDataSourceFromVpm");

@@ -397,7 +397,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     Dictionary<int, int> workItemsUpdateIDDict = new Dictionary<int, int>();
                     // In the API application mode, with the SkipUpdateIds configuration state set,
                     // update ids are not fetched, whatever the caller passed.
-                    if (string.Compare(CommonUtility.DalvoRoApplicationMode, CONST_STRING_DALVOROAPI_MODE, StringComparison.CurrentCultureIgnoreCase) == 0
+                    if (string.Compare(CommonUtility.DalvoRoApplicationMode, CONST_STRING_MR4DEVOPSAPI_MODE, StringComparison.CurrentCultureIgnoreCase) == 0
                         && CommonUtility.HasConfigurationState(ConfigurationStateFields.SkipUpdateIds))
                     {
                         shouldGetUpdateID = false;
