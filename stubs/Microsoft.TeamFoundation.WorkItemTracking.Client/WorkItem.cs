@@ -35,7 +35,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public object this[string field] { get => Values.TryGetValue(field, out var v) ? v : Values.TryGetValue(RefName(field), out v) ? v : null; set => Values[RefName(field)] = value; }
         public object this[CoreField field] { get => this[CoreRef(field)]; set => this[CoreRef(field)] = value; }
         internal string RefName(string f) => Type?.FieldDefinitions.TryGetByName(f)?.ReferenceName ?? f;
-        static string CoreRef(CoreField f) => f switch
+        internal static string CoreRef(CoreField f) => f switch
         {
             CoreField.Id => CoreFieldReferenceNames.Id, CoreField.Title => CoreFieldReferenceNames.Title, CoreField.State => CoreFieldReferenceNames.State,
             CoreField.ChangedDate => CoreFieldReferenceNames.ChangedDate, CoreField.ChangedBy => CoreFieldReferenceNames.ChangedBy, CoreField.History => CoreFieldReferenceNames.History,
@@ -169,7 +169,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int Count => list.Count;
         public Field this[int i] => list[i];
         public Field this[string name] => list.FirstOrDefault(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)) ?? throw new FieldDefinitionNotExistException("TF26026: " + name);
-        public Field this[CoreField f] => this[wi.RefName(f.ToString())] ;
+        public Field this[CoreField f] => this[WorkItem.CoreRef(f)];
         public bool Contains(string name) => list.Any(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
         public Field GetById(int id) => list.FirstOrDefault(x => x.Id == id) ?? throw new FieldDefinitionNotExistException("TF26026: field " + id);
         public Field TryGetById(int id) => list.FirstOrDefault(x => x.Id == id);

@@ -1,0 +1,41 @@
+using System.Linq;
+using System.Net;
+using Integration.TFS.Common;
+using torneTo.Tests.Vso;
+using torneTo.Web.Common;
+using Torrarix.TfsClients.Api;
+using Xunit;
+
+namespace torneTo.Tests.Tfs2017
+{
+    /// <summary>010's object-model client over the Azure DevOps stand-in, signed in as the sample user.</summary>
+    public class Tfs2017ClientTests
+    {
+        internal static ITFSClient Connect(out OperationResult result, string password = "alice-pass")
+        {
+            var store = VsoStandIn.Store;
+            var client = TFSFactory.GetTFSClient();
+            client.ActiveCredentials = new NetworkCredential("alice", password, "SAMPLE");
+            result = client.Connect(VsoStandIn.Collection.ToString(), VsoStandIn.Project, store.FindProject(VsoStandIn.Project).Id.ToString(), VsoStandIn.Project + " Team", null, false, false);
+            return client;
+        }
+        internal static int Id(string title) => VsoStandIn.Store.WorkItems.First(w => (string)w.Revisions[0]["System.Title"] == title).Id;
+
+        [Fact]
+        public void ConnectsAndReadsAWorkItemWithItsLinksAndRevisions()
+        {
+            var client = Connect(out var ok);
+            Assert.Equal(OperationStatusTypes.Success, ok.OperationStatus);
+            Assert.IsType<Integration.TFS.TFS2017.Implementation.TFSClient>(client);
+
+            int id = Id("User signs in with a password"), rev = VsoStandIn.Store.WorkItems.First(w => w.Id == id).Revisions.Count;
+            var item = client.Project.GetItem(id, rev);
+            Assert.Equal("User signs in with a password", item.Title);
+            Assert.Equal(4, item.Links.Count);
+            Assert.Equal(rev, item.Revisions.Count);
+
+            Connect(out var refused, "wrong");
+            Assert.Equal(OperationStatusTypes.Failed, refused.OperationStatus);
+        }
+    }
+}
