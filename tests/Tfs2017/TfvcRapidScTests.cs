@@ -1,0 +1,35 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Integration.TFS.Common;
+using Microsoft.TeamFoundation.Client;
+using Microsoft.TeamFoundation.SourceControl.WebApi;
+using Microsoft.TeamFoundation.VersionControl.Client;
+using torneTo.Tests.Vso;
+using torneTo.Web.Common;
+using Xunit;
+
+namespace torneTo.Tests.Tfs2017
+{
+    /// <summary>010's TFVC handler checking in to the stand-in; the object model's history shows the changeset.</summary>
+    public class TfvcRapidScTests
+    {
+        [Fact]
+        public void AddFileMakesAChangesetTheHistoryShows()
+        {
+            var store = VsoStandIn.Store;
+            var credential = new NetworkCredential("alice", "alice-pass", "SAMPLE");
+            string path = "$/" + VsoStandIn.Project + "/src/Logout" + store.Changesets.Count + ".cs";
+            var sc = RapidSourceControlFactory.GetInstance(RapidSourceControlTypes.Tfvc);
+            var added = sc.AddFile(new RapidScData { BaseUri = VsoStandIn.Collection, Credential = credential, ProjectId = store.FindProject(VsoStandIn.Project).Id, ProjectName = VsoStandIn.Project, ServerPath = path, Comments = "Sign-out", Content = new MemoryStream(Encoding.UTF8.GetBytes("class Logout { }")) });
+            Assert.Equal(OperationStatusTypes.Success, added.OperationStatus);
+            int id = ((TfvcChangesetRef)added.Tag).ChangesetId;
+
+            var vcs = new TfsTeamProjectCollection(VsoStandIn.Collection, credential).GetService<VersionControlServer>();
+            var history = vcs.QueryHistory(path, RecursionType.Full).Cast<Changeset>().ToList();
+            Assert.Equal(new[] { id }, history.Select(c => c.ChangesetId));
+            Assert.Equal("Sign-out", history[0].Comment);
+        }
+    }
+}
