@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Linq;
+using torneTo.Tests.Vso;
+using torneTo.Web.Common;
+using Xunit;
+
+namespace torneTo.Tests.Tfs2017
+{
+    /// <summary>010's link queries (QueryRunnerForTraceability) over the stand-in's sample tree.</summary>
+    public class TraceabilityTests
+    {
+        [Fact]
+        public void TreeQueryReturnsTheSampleTree()
+        {
+            var project = Tfs2017ClientTests.Connect(out _).Project;
+            var query = VsoStandIn.Store.Queries.First(q => q.Path == "Shared Queries/Backlog Tree");
+            var tree = project.GetHorizontalMatrixDataSource(new HorizontalMatrixQueryTypeField { QueryGuid = query.Id, ApplyToAllLinks = true, CustomRows = new[] { "Feature", "User Story", "Task" }.Select(t => new HorizontalMatrixCustomField { WiType = t, LinkTypes = new List<string> { "System.LinkTypes.Hierarchy-Forward" }, CustomFields = new List<string>() }).ToList() });
+            var feature = Assert.Single(tree);
+            Assert.Equal(new[] { "User signs in with a password", "User resets the password" }, feature.links.Select(l => l.title));
+            Assert.Equal("Build the sign-in form", Assert.Single(feature.links[0].links).title);
+        }
+    }
+}
