@@ -160,7 +160,7 @@ namespace AzureDevOpsStandIn
             var segs = uri == null ? new string[0] : uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             return Collections.FirstOrDefault(c => segs.Any(s => Eq(Uri.UnescapeDataString(s), c.Name))) ?? Collections.FirstOrDefault();
         }
-        public ProjectRecord FindProject(string nameOrId) => Projects.FirstOrDefault(p => Eq(p.Name, nameOrId) || p.Id.ToString() == nameOrId);
+        public ProjectRecord FindProject(string nameOrId) => Projects.FirstOrDefault(p => Eq(p.Name, nameOrId) || Guid.TryParse(nameOrId, out Guid id) && p.Id == id);
         public IEnumerable<ProjectRecord> ProjectsOf(string collection) => Projects.Where(p => collection == null || Eq(p.Collection, collection));
         public FieldRecord FindField(string refOrName) => Fields.FirstOrDefault(f => Eq(f.ReferenceName, refOrName) || Eq(f.Name, refOrName));
         public WorkItemTypeRecord FindType(string project, string name) => WorkItemTypes.FirstOrDefault(t => Eq(t.Name, name) && (project == null || Eq(t.Project, project)));
