@@ -1,4 +1,3 @@
-// Not compiled yet (.pending): PersistenceServerFactory waits for 009's TFSFactory. Rename to .cs when 005 builds it.
 using System;
 using System.Collections.Generic;
 using System.IO;
