@@ -6,7 +6,6 @@ using Integration.Mongo;
 using torneTo.BAL.Repositories;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using Torrarix.LM;
 using System.Threading.Tasks;
 
 namespace torneTo.Web.Services
