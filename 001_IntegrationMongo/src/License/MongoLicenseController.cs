@@ -39,7 +39,7 @@ namespace Integration.Mongo.License
         /// </summary>
         public OperationResult AddLicenseInfo(LicenseType licenseType, object licenseInfos, string collectionName)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (licenseInfos is NodeLockFloatingInfoCollection seats)
                 {
@@ -58,7 +58,7 @@ namespace Integration.Mongo.License
         /// </summary>
         public OperationResult GetLicenseInfo(LicenseType licenseType, string userName, string encryptedKey)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (licenseType == LicenseType.NODELOCK_FLOATING)
                 {
@@ -76,7 +76,7 @@ namespace Integration.Mongo.License
         /// </summary>
         public OperationResult RemoveLicenseInfo(LicenseType licenseType, string userName)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (licenseType == LicenseType.NODELOCK_FLOATING)
                 {
@@ -95,7 +95,7 @@ namespace Integration.Mongo.License
         /// </summary>
         public OperationResult UpdateNLFloatingLicenseInfo(LicenseType licenseType, NodeLockFloatingInfo floatingInfo, string collectionName)
         {
-            return Run(() => mFloatingSeats.UpdateOne(s => s.UserName == floatingInfo.UserName, Builders<NodeLockFloatingInfo>.Update
+            return MongoUtility.Run(() => mFloatingSeats.UpdateOne(s => s.UserName == floatingInfo.UserName, Builders<NodeLockFloatingInfo>.Update
                     .Set(s => s.UserInstances, floatingInfo.UserInstances).Set(s => s.LastAccessDateTime, floatingInfo.LastAccessDateTime)).MatchedCount > 0
                 ? new OperationResult(OperationStatusTypes.Success) : new OperationResult(OperationStatusTypes.Failed, "No seat for the user."));
         }
@@ -105,7 +105,7 @@ namespace Integration.Mongo.License
         /// </summary>
         public OperationResult CheckOutNodeLockFloatingUser(string userName)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 string name = userName.ToLower();
                 NodeLockFloatingInfo seat = mFloatingSeats.Find(s => s.UserName == name).FirstOrDefault();
@@ -130,7 +130,7 @@ namespace Integration.Mongo.License
         /// </summary>
         public OperationResult RemoveUsersFromNLFloatingList(string timeOut)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 DateTime limit = DateTime.UtcNow.AddMinutes(-Convert.ToDouble(timeOut));
                 List<string> userNames = mFloatingSeats.Find(s => s.LastAccessDateTime < limit).ToList().Select(s => s.UserName).ToList();
@@ -144,17 +144,5 @@ namespace Integration.Mongo.License
             return GetLicenseInfo(LicenseType.NODELOCK_FLOATING, string.Empty, string.Empty);
         }
 
-        private static OperationResult Run(Func<OperationResult> action)
-        {
-            try
-            {
-                return action();
-            }
-            catch (Exception ex)
-            {
-                DebugLogger.LogError(ex);
-                return new OperationResult(OperationStatusTypes.Failed, null, ex);
-            }
-        }
     }
 }

@@ -30,7 +30,7 @@ namespace Integration.Mongo.MongoMeta
         /// </summary>
         public OperationResult AddMetaFile(T metaFile, bool replaceExisting)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 BsonDocument document = metaFile.ToBsonDocument();
                 if (replaceExisting)
@@ -47,7 +47,7 @@ namespace Integration.Mongo.MongoMeta
 
         public OperationResult GetMetaFile(Guid projectId, Guid fileId)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 BsonDocument document = mCollection.Find(Key(projectId, fileId)).FirstOrDefault();
                 return document == null ? new OperationResult(OperationStatusTypes.Failed, "Meta file not found.")
@@ -60,7 +60,7 @@ namespace Integration.Mongo.MongoMeta
         /// </summary>
         public OperationResult UpdateMetaFile(Guid projectId, Guid fileId, T meta, FilterDefinition<T> filter)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 BsonDocument query = Key(projectId, fileId);
                 if (filter != null)
@@ -77,7 +77,7 @@ namespace Integration.Mongo.MongoMeta
         /// </summary>
         public OperationResult DeleteMetaFile(Guid projectId, List<Guid> fileIds, bool isSoftDelete)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 var ids = new BsonArray();
                 foreach (Guid fileId in fileIds)
@@ -123,17 +123,5 @@ namespace Integration.Mongo.MongoMeta
             return document["v"];
         }
 
-        private static OperationResult Run(Func<OperationResult> action)
-        {
-            try
-            {
-                return action();
-            }
-            catch (Exception ex)
-            {
-                DebugLogger.LogError(ex);
-                return new OperationResult(OperationStatusTypes.Failed, null, ex);
-            }
-        }
     }
 }

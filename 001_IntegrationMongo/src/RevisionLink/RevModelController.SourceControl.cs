@@ -48,7 +48,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult CreateRootFolders(string projectName, string teamName, string workingFolderName)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 IMongoModelSCFolder folder = GetProjectFolder() ?? AddFolder(projectName, null, f => f.IsProjectRoot = true);
                 if (!string.IsNullOrEmpty(teamName))
@@ -65,12 +65,12 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult CreateTeamFolder(IMongoModelSCFolder projectFolder)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)AddFolder(mTeamName, projectFolder, f => f.IsTeamRoot = true)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)AddFolder(mTeamName, projectFolder, f => f.IsTeamRoot = true)));
         }
 
         public OperationResult CreateWorkingFolder(IMongoModelSCFolder parentFolder)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)AddFolder(mWorkingFolderName, parentFolder, f => f.IsWorkingFolderRoot = true)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)AddFolder(mWorkingFolderName, parentFolder, f => f.IsWorkingFolderRoot = true)));
         }
 
         #endregion
@@ -138,7 +138,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult CreateFolder(string folderName, IMongoModelSCFolder parentFolder)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (parentFolder == null)
                 {
@@ -164,7 +164,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult AddFile(Stream stream, string serverPath, string template, string description, string tags, SmartDocsTemplate smartDocsTemplate)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (FindFile(serverPath, false) != null)
                 {
@@ -183,7 +183,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult AddScFile(Guid contentId, string serverPath, string template, string description, string tags)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackageFolder parent = FindFolder(ParentPath(serverPath));
                 if (parent == null)
@@ -212,7 +212,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult CopyFile(string sourcePath, string targetFolderPath, string name)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackageFile source = FindFile(sourcePath, false);
                 RevVersionPackageFolder target = FindFolder(targetFolderPath);
@@ -229,7 +229,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult CopyFolder(string sourcePath, string targetFolderPath)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 IMongoModelSCFolder source = GetFolderByServerPath(sourcePath);
                 IMongoModelSCFolder target = GetFolderByServerPath(targetFolderPath);
@@ -248,7 +248,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult MoveFile(string sourcePath, string targetFolderPath)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackageFile file = FindFile(sourcePath, false);
                 RevVersionPackageFolder target = FindFolder(targetFolderPath);
@@ -262,7 +262,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult MoveFolder(string sourcePath, string targetFolderPath)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackageFolder folder = FindFolder(sourcePath);
                 RevVersionPackageFolder target = FindFolder(targetFolderPath);
@@ -279,7 +279,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult RenameFile(string oldPath, string oldRelPath, string newRelPath, bool isCaseSensitive)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 string name = newRelPath.Substring(newRelPath.LastIndexOf('/') + 1);
                 return Relocate(oldPath, ParentPath(oldPath) + "/" + name, isCaseSensitive, f => { f.Name = name; f.FileType = Path.GetExtension(name); }, null);
@@ -288,22 +288,22 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult RenameFolder(string oldPath, string newFolderName, string oldRelPath, bool isCaseSensitive)
         {
-            return Run(() => Relocate(oldPath, ParentPath(oldPath) + "/" + newFolderName, isCaseSensitive, null, f => f.Name = newFolderName));
+            return MongoUtility.Run(() => Relocate(oldPath, ParentPath(oldPath) + "/" + newFolderName, isCaseSensitive, null, f => f.Name = newFolderName));
         }
 
         public OperationResult UpdateFileInfo(string serverPath, string description, string tags)
         {
-            return Run(() => Relocate(serverPath, serverPath, false, f => { f.Description = description; f.Tags = tags; }, null));
+            return MongoUtility.Run(() => Relocate(serverPath, serverPath, false, f => { f.Description = description; f.Tags = tags; }, null));
         }
 
         public OperationResult UpdateFolderInfo(string serverPath, string description, string tags)
         {
-            return Run(() => Relocate(serverPath, serverPath, false, null, f => { f.Description = description; f.Tags = tags; }));
+            return MongoUtility.Run(() => Relocate(serverPath, serverPath, false, null, f => { f.Description = description; f.Tags = tags; }));
         }
 
         public OperationResult DeleteFile(string serverPath)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackageFile file = FindFile(serverPath, false);
                 if (file == null)
@@ -320,7 +320,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult DeleteFolder(string serverPath)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (FindFolder(serverPath) == null)
                 {

@@ -55,7 +55,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult GetVersionPackage(string projectId = null, string workspaceId = null, string versionPackageId = null)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackage package = !string.IsNullOrEmpty(versionPackageId)
                     ? FindPackage(versionPackageId)
@@ -74,7 +74,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult UpdatePackage(RevVersionPackage versionPackage)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 Stamp(versionPackage);
                 mPackages.ReplaceOne(p => p.Id == versionPackage.Id, versionPackage, new ReplaceOptions { IsUpsert = true });
@@ -87,7 +87,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult UpdateVersionPackage(RevVersionPackage versionPackage)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 Stamp(versionPackage);
                 return mPackages.ReplaceOne(p => p.Id == versionPackage.Id, versionPackage).MatchedCount > 0
@@ -100,7 +100,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult SaveAsVersionPackage(string sourcePackageId, string packageName, string folder, RevWorkItemInfo packageRoot)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackage source = FindPackage(sourcePackageId);
                 if (source == null)
@@ -143,7 +143,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult GetVersionPackageTemplate(string packageId)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevVersionPackageTemplate template = Templates().Find(t => t.PackageId == packageId).FirstOrDefault();
                 return template == null ? new OperationResult(OperationStatusTypes.Failed, "Template not found.") : new OperationResult(OperationStatusTypes.Success, (object)template);
@@ -152,7 +152,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult AddVersionPackageTemplateContent(RevVersionPackageTemplate template)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 template.LastUpdateDateUtc = DateTime.UtcNow;
                 Templates().ReplaceOne(t => t.PackageId == template.PackageId, template, new ReplaceOptions { IsUpsert = true });
@@ -166,7 +166,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult CreateLinkFromPackageToPackage(string fromPackageId, string toPackageId, string linkType, string comments = "", RevPropagationType propagationType = RevPropagationType.Direct)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (FindPackageLink(fromPackageId, toPackageId, linkType) != null)
                 {
@@ -193,7 +193,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult UpdateLinkFromPackageToPackage(string fromPackageId, string toPackageId, string linkType, string comments = "", RevPropagationType propagationType = RevPropagationType.Direct)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 RevPackageToPackageLink link = FindPackageLink(fromPackageId, toPackageId, linkType);
                 if (link == null)
@@ -212,7 +212,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult RemoveLinkFromPackageToPackage(string fromPackageId, string toPackageId, string linkType)
         {
-            return Run(() => mPackageLinks.DeleteMany(l => l.FromPackageId == fromPackageId && l.ToPackageId == toPackageId && l.LinkType == linkType).DeletedCount > 0
+            return MongoUtility.Run(() => mPackageLinks.DeleteMany(l => l.FromPackageId == fromPackageId && l.ToPackageId == toPackageId && l.LinkType == linkType).DeletedCount > 0
                 ? new OperationResult(OperationStatusTypes.Success) : new OperationResult(OperationStatusTypes.Failed, "The packages are not linked."));
         }
 
@@ -221,7 +221,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult GetAllLinkedPackages(string packageId)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)mPackageLinks.Find(l => l.FromPackageId == packageId).ToList()));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)mPackageLinks.Find(l => l.FromPackageId == packageId).ToList()));
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult GetLinkedPackages(string packageId, string linkType, bool isIncludedAs = false, string versionId = "")
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 var filter = Builders<RevPackageToPackageLink>.Filter;
                 FilterDefinition<RevPackageToPackageLink> query = (isIncludedAs ? filter.Eq(l => l.ToPackageId, packageId) : filter.Eq(l => l.FromPackageId, packageId)) & filter.Eq(l => l.LinkType, linkType);
@@ -257,7 +257,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult AddVersionIdInLinkedAndSubPackages(string sourcePackageId, string versionId)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 mPackageLinks.UpdateMany(l => l.FromPackageId == sourcePackageId, Builders<RevPackageToPackageLink>.Update.AddToSet(VERSION_IDS, versionId));
                 return new OperationResult(OperationStatusTypes.Success);
@@ -270,7 +270,7 @@ namespace Integration.Mongo.RevisionLink
 
         public OperationResult CreateLink(RevWorkItemInfo from, RevWorkItemInfo to, string linkType)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 var link = new RevLink
                 {
@@ -294,7 +294,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult GetLinks(int fromWorkItemId, int toWorkItemId)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)mLinks.Find(l => l.CollectionId == mCollectionId && !l.ToBeDeleted
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)mLinks.Find(l => l.CollectionId == mCollectionId && !l.ToBeDeleted
                 && l.FromWorkItem.WorkItemId == fromWorkItemId && l.ToWorkItem.WorkItemId == toWorkItemId).ToList()));
         }
 
@@ -365,19 +365,6 @@ namespace Integration.Mongo.RevisionLink
                 });
             }
             return infos;
-        }
-
-        private static OperationResult Run(Func<OperationResult> action)
-        {
-            try
-            {
-                return action();
-            }
-            catch (Exception ex)
-            {
-                DebugLogger.LogError(ex);
-                return new OperationResult(OperationStatusTypes.Failed, null, ex);
-            }
         }
 
         #endregion

@@ -29,7 +29,7 @@ namespace Integration.Mongo.Security
 
         public OperationResult AddGroup(string name, GroupAssociation association, Guid associationId, bool isAdminGroup, string fileVersion, bool isAadGroup)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 var group = new Group
                 {
@@ -52,7 +52,7 @@ namespace Integration.Mongo.Security
 
         public OperationResult GetGroups(GroupAssociation association, Guid associationId)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)FindGroups(association, associationId)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)FindGroups(association, associationId)));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Integration.Mongo.Security
         /// </summary>
         public OperationResult GetGroupByTfsGroupId(Guid tfsGroupId, Guid projectId)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success,
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success,
                 (object)FindGroups(GroupAssociation.TfsProject, projectId).FirstOrDefault(g => g.MemberTfsGroups != null && g.MemberTfsGroups.Count > 0 && g.MemberTfsGroups[0] == tfsGroupId)));
         }
 
@@ -69,7 +69,7 @@ namespace Integration.Mongo.Security
         /// </summary>
         public OperationResult GetParentGroups(Group group)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)ParentGroups(group)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)ParentGroups(group)));
         }
 
         public OperationResult UpdateGroup(Guid groupId, string fileVersion, bool isAadGroup)
@@ -79,7 +79,7 @@ namespace Integration.Mongo.Security
 
         public OperationResult DeleteGroup(Group group)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 mGroups.DeleteOne(g => g.Id == group.Id);
                 mGroups.UpdateMany(g => g.MemberGroups.Contains(group.Id), Builders<Group>.Update.Pull(g => g.MemberGroups, group.Id));
@@ -140,7 +140,7 @@ namespace Integration.Mongo.Security
         /// </summary>
         public OperationResult GetTfsGroupEffectivePermissions(TfsGroup tfsGroup)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 Group group = (Group)GetGroupByTfsGroupId(tfsGroup.GroupGuid, tfsGroup.ProjectGuid).Tag;
                 if (group == null)
@@ -157,7 +157,7 @@ namespace Integration.Mongo.Security
         /// </summary>
         public OperationResult GetTfsUserEffectivePermissions(Guid userId, Guid projectId)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success,
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success,
                 (object)EffectivePermissions(FindGroups(GroupAssociation.TfsProject, projectId).Where(g => g.MemberTfsUsers != null && g.MemberTfsUsers.Contains(userId)))));
         }
 
@@ -166,7 +166,7 @@ namespace Integration.Mongo.Security
         /// </summary>
         public OperationResult UpdateAllGroupsOnServer(GroupAssociation association, Guid associationId)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 var permissions = MongoUtility.GetDatabase().GetCollection<Permission>(PERMISSIONS_COLLECTION_NAME);
                 foreach (Permission permission in FindGroups(association, associationId).Where(g => g.Permissions != null).SelectMany(g => g.Permissions))
@@ -231,7 +231,7 @@ namespace Integration.Mongo.Security
 
         private OperationResult Update(Guid groupId, Action<Group> change)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 Group group = mGroups.Find(g => g.Id == groupId).FirstOrDefault();
                 if (group == null)
@@ -244,19 +244,6 @@ namespace Integration.Mongo.Security
                 mGroups.ReplaceOne(g => g.Id == groupId, group);
                 return new OperationResult(OperationStatusTypes.Success, (object)group);
             });
-        }
-
-        private static OperationResult Run(Func<OperationResult> action)
-        {
-            try
-            {
-                return action();
-            }
-            catch (Exception ex)
-            {
-                DebugLogger.LogError(ex);
-                return new OperationResult(OperationStatusTypes.Failed, null, ex);
-            }
         }
 
         #endregion

@@ -189,7 +189,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult CreateFolder(string name, Folder parent)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (FindByName(GetSubFolders(parent), f => f.Name, name, false) != null)
                 {
@@ -213,7 +213,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult AddFile(string name, byte[] contents, Folder parent)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (FindByName(GetChildFiles(parent), f => f.Name, name, false) != null)
                 {
@@ -239,7 +239,7 @@ namespace Integration.Mongo.SourceControl
         /// </summary>
         public OperationResult UpdateFileContents(File file, byte[] contents)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 file.FileContentId = StoreContent(contents);
                 file.CurrentChangesetId = AddChangeset(file, FileChangeTypes.Edit);
@@ -250,7 +250,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult RenameFile(string newName, File file, bool isCaseSensitive)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 File other = FindByName(GetChildFiles(GetFolderById(file.ParentFolderId)), f => f.Name, newName, isCaseSensitive);
                 if (other != null && other.FileId != file.FileId)
@@ -265,7 +265,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult RenameFolder(string newName, Folder folder, bool isCaseSensitive)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 Folder parent = folder.ParentFolderId == Guid.Empty ? null : GetFolderById(folder.ParentFolderId);
                 Folder other = FindByName(GetSubFolders(parent), f => f.Name, newName, isCaseSensitive);
@@ -280,7 +280,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult DeleteFile(File file)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 file.IsDeleted = true;
                 file.CurrentChangesetId = AddChangeset(file, FileChangeTypes.Delete);
@@ -293,7 +293,7 @@ namespace Integration.Mongo.SourceControl
         /// </summary>
         public OperationResult DeleteFolder(Folder folder)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 foreach (Folder subFolder in GetSubFolders(folder))
                 {
@@ -310,7 +310,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult MoveFile(File file, Folder targetFolder)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 if (FindByName(GetChildFiles(targetFolder), f => f.Name, file.Name, false) != null)
                 {
@@ -324,7 +324,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult MoveFolder(Folder folder, Folder targetFolder)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 for (Folder f = targetFolder; f != null; f = f.ParentFolderId == Guid.Empty ? null : GetFolderById(f.ParentFolderId))
                 {
@@ -348,7 +348,7 @@ namespace Integration.Mongo.SourceControl
         /// </summary>
         public OperationResult CopyFile(File sourceFile, Folder destination, string newFileName = null)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 var copy = (File)sourceFile.Clone();
                 copy.ParentFolderId = destination.FolderId;
@@ -365,7 +365,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult CopyFolder(Folder sourceFolder, Folder destination)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 OperationResult result = CreateFolder(sourceFolder.Name, destination);
                 if (result.OperationStatus != OperationStatusTypes.Success)
@@ -387,13 +387,13 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult UpdateFileInfoCore(Guid fileId, string description, string tags)
         {
-            return Run(() => Updated(mFiles.UpdateOne(f => f.FileId == fileId,
+            return MongoUtility.Run(() => Updated(mFiles.UpdateOne(f => f.FileId == fileId,
                 Builders<File>.Update.Set(f => f.Description, description).Set(f => f.Tags, tags).Set(f => f.Timestamp, DateTime.UtcNow))));
         }
 
         public OperationResult UpdateFolderInfoCore(Guid folderId, string description, string tags)
         {
-            return Run(() => Updated(mFolders.UpdateOne(f => f.FolderId == folderId,
+            return MongoUtility.Run(() => Updated(mFolders.UpdateOne(f => f.FolderId == folderId,
                 Builders<Folder>.Update.Set(f => f.Description, description).Set(f => f.Tags, tags).Set(f => f.Timestamp, DateTime.UtcNow))));
         }
 
@@ -402,7 +402,7 @@ namespace Integration.Mongo.SourceControl
         /// </summary>
         public OperationResult StoreUnCommitedFileContents(File file, byte[] contents)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 Guid userId = GetCurrentUserId();
                 mUnCommitedContents.DeleteMany(c => c.FileId == file.FileId && c.UserId == userId);
@@ -425,7 +425,7 @@ namespace Integration.Mongo.SourceControl
 
         public OperationResult GetUnCommitedFileContents(File file)
         {
-            return Run(() =>
+            return MongoUtility.Run(() =>
             {
                 Guid userId = GetCurrentUserId();
                 UnCommitedFileContent content = mUnCommitedContents.Find(c => c.FileId == file.FileId && c.UserId == userId).FirstOrDefault();
@@ -436,19 +436,6 @@ namespace Integration.Mongo.SourceControl
         #endregion
 
         #region Private Methods
-
-        private static OperationResult Run(Func<OperationResult> action)
-        {
-            try
-            {
-                return action();
-            }
-            catch (Exception ex)
-            {
-                DebugLogger.LogError(ex);
-                return new OperationResult(OperationStatusTypes.Failed, null, ex);
-            }
-        }
 
         private static OperationResult Updated(UpdateResult result)
         {

@@ -7,6 +7,7 @@ using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
 using MongoDB.Bson.Serialization.Serializers;
 using MongoDB.Driver;
+using torneTo.Web.Common;
 
 namespace Integration.Mongo.Utility
 {
@@ -98,6 +99,22 @@ namespace Integration.Mongo.Utility
                 folderId = folder.ParentFolderId;
             }
             return "$/" + string.Join("/", names);
+        }
+
+        /// <summary>
+        /// Runs a controller operation; an exception is logged and answered as a failed result that carries it.
+        /// </summary>
+        internal static OperationResult Run(Func<OperationResult> action)
+        {
+            try
+            {
+                return action();
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
         }
     }
 
