@@ -17,5 +17,13 @@ namespace torneTo.Web.Common
         CreateReviewWithWorkItemLatestRevisionNotApprovedOrReject,
 
         CreateReviewWithExistingRevision,
+
+        None,
+
+        WorkItemRevisionChanged,
+
+        PreviousBaselineMissing,
+
+        WorkItemIndexUpdated,
     }
 }

@@ -24,6 +24,14 @@ namespace torneTo.Web.Common
         [EnumMember]
         ManufacturingRequirements = 5,
         [EnumMember]
-        TransportationRequirements = 6
+        TransportationRequirements = 6,
+        [EnumMember]
+        GMAIL = 7,
+        [EnumMember]
+        EXTERNAL_ACADEMIC = 8,
+        [EnumMember]
+        EXTERNAL_BUSINESS = 9,
+        [EnumMember]
+        INTERNAL = 10
     }
 }

@@ -9,6 +9,8 @@ namespace torneTo.Web.Common
 
         Alphabetic,
 
-        Roman
+        Roman,
+
+        MultiLine
     }
 }

@@ -356,7 +356,7 @@ namespace torneTo.Web.UI.Controllers
                 DebugLogger.LogDebug("collectionName: " + collectionName);
                 DebugLogger.LogDebug("collectionId: " + collectionId);
 
-                ModuleType moduleType = torneTo.Web.Common.ModuleType.Generic;
+                ModuleType moduleType = torneTo.Web.Common.ModuleType.GeneralSettings;
                 string moduleTypeStr = moduleType.ToString();
                 string collectionSettingsJson = RedisHelper.LoadFromCache(collectionId);
                 if (!string.IsNullOrEmpty(collectionSettingsJson))
@@ -1081,7 +1081,7 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogStart("AdminPanelController", "SaveVersionPackageSettings");
             MvcApplication.AppInsights.TrackEvent("Save Admin Panel Version Package Settings", new Dictionary<string, string> { { "Module", "Version Package" } });
-            ModuleType moduleType = torneTo.Web.Common.ModuleType.VersionPackage;
+            ModuleType moduleType = torneTo.Web.Common.ModuleType.VersionPackageSettings;
             string moduleTypeStr = moduleType.ToString();
             CollectionSettings collectionSetting = JsonConvert.DeserializeObject<CollectionSettings>(RedisHelper.LoadFromCache(collectionId), new ModuleConverter());
             Module module = collectionSetting.UserSettings.VersionPackageSettings;

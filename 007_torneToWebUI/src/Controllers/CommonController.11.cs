@@ -543,7 +543,7 @@ namespace torneTo.Web.UI.Controllers
         private SelectFilePluginConfig ParseSelectFilePluginConfigValue(string value)
         {
             DebugLogger.LogStart("CommonController", "ParseSelectFilePluginConfigValue");
-            SelectFilePluginConfig selectFilePluginConfig = SelectFilePluginConfig.None;
+            SelectFilePluginConfig selectFilePluginConfig = SelectFilePluginConfig.Default;
             if (Enum.TryParse<SelectFilePluginConfig>(value, out SelectFilePluginConfig _selectFilePluginConfig))
             {
                 selectFilePluginConfig = _selectFilePluginConfig;

@@ -148,7 +148,7 @@ namespace torneTo.Web.UI.Controllers
             #region SmartReport Config Reading Logic
             bool success = true;
             string statusMessage = "unable to read file.";
-            FileType fileType = FileType.SmartReport;
+            FileType fileType = FileType.Reporting;
             string jsonFileContent = string.Empty;
             if (string.IsNullOrEmpty(fileName))
             {

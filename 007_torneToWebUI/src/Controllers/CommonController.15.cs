@@ -5,6 +5,7 @@ using System.Net;
 using System.Text;
 using System.Web.Script.Serialization;
 using System.Web.Mvc;
+using System.Net.Http;
 using System.Configuration;
 using System.Web;
 

@@ -206,7 +206,7 @@ namespace torneTo.Web.UI.Controllers
 
                 // SmartDoc folders without conversion are returned bare, with no children filled
                 // in.
-                if (fileType == FileType.SmartDoc && !(isScItemConversionApply))
+                if (fileType == FileType.SmartDocs && !(isScItemConversionApply))
                 {
                     jsonResult = Json(templateFolders, JsonRequestBehavior.AllowGet);
                 }
@@ -244,7 +244,7 @@ namespace torneTo.Web.UI.Controllers
                             templateFiles.Add(new TemplateFile() { FileContent = string.Empty, TemplateGuidId = CONST_DOCUMENT_TEMPLATES + "_dummyNode", Name = "No items in this folder." });
                         }
 
-                        if (fileType == FileType.SmartDoc)
+                        if (fileType == FileType.SmartDocs)
                         {
                             for (int counter = 0; counter < templateFiles.Count; counter++)
                             {

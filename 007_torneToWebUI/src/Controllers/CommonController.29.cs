@@ -17,7 +17,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Alice;
 using common = torneTo.Web.Common;
 using System.Web.WebPages;
-using ArtifactNode = torneTo.Web.UI.Models.ArtifactNode;
 using System.Threading.Tasks;
 using torneTo.Web.Common.Entities;
 

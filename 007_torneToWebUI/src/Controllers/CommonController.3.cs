@@ -301,9 +301,9 @@ namespace torneTo.Web.UI.Controllers
             {
                 // The hierarchy loads start before the query service call, so they run alongside
                 // it. They are awaited only through Result further down.
-                vpmTask = Task.Run(() => GetModuleSpecificHierarchy(FileType.VPM));
+                vpmTask = Task.Run(() => GetModuleSpecificHierarchy(FileType.VariantManagement));
             }
-            Task<ScItemCollection> smTask = Task.Run(() => GetModuleSpecificHierarchy(FileType.SmartDoc));
+            Task<ScItemCollection> smTask = Task.Run(() => GetModuleSpecificHierarchy(FileType.SmartDocs));
 
             JsonResult result = null;
             var wiItemFolderCollection = GetAllQueriesFromService().Result;
@@ -325,7 +325,7 @@ namespace torneTo.Web.UI.Controllers
                 // One id is skipped before the VPM root is numbered. Because the counter carries
                 // on from the query tree, the new ids cannot collide with the query nodes.
                 counter += 1;
-                string rootName = FileType.VPM.ToString();
+                string rootName = FileType.VariantManagement.ToString();
 
                 DebugLogger.LogStart("CommonController", "GetQueryFolderEjTreeGridViewItemCollection");
                 vpmQueryFolders = GetQueryFolderEjTreeGridViewItemCollection(vpmItems, ref counter, -1, rootName, "Version Packages");
@@ -336,7 +336,7 @@ namespace torneTo.Web.UI.Controllers
             {
                 counter += 1;
                 ScItemCollection smItems = smTask.Result;
-                string rootName = FileType.SmartDoc.ToString();
+                string rootName = FileType.SmartDocs.ToString();
                 List<ComboTreeQueryFolderTreeViewItem> smQueryFolders = GetQueryFolderEjTreeGridViewItemCollection(smItems, ref counter, -1, rootName, "Smart Docs");
                 if (smQueryFolders != null && smQueryFolders.Count > 0)
                 {
@@ -363,7 +363,7 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogStart("CommonController", "GetModuleSpecificHierarchy");
             ScItemCollection items = null;
-            // The enum name is used as the explorer root name, for example FileType.VPM gives
+            // The enum name is used as the explorer root name, for example FileType.VariantManagement gives
             // "VPM".
             var rootName = fileType.ToString();
 

@@ -140,7 +140,7 @@ namespace torneTo.Web.UI.Controllers
 
                 if (useCaseVisibilityValue == "true" && CheckUseCaseLicenseStatus())
                 {
-                    allowedFileTypes += "," + FileType.UseCase.ToString();
+                    allowedFileTypes += "," + FileType.Usecase.ToString();
                 }
 
                 configData.FileTypes = allowedFileTypes;

@@ -620,7 +620,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 Name = CONST_SIMULATION_PINNED_TILE_NAME,
                                 Color = @"#009ccc",
-                                ComponentName = ComponentName.torneToWebSimulation + @";" + FileType.JSON
+                                ComponentName = ComponentName.torneToWebSimulation + @";" + FileType.Simulation
                             });
                             if (showScenario == "true")
                             {
@@ -628,7 +628,7 @@ namespace torneTo.Web.UI.Controllers
                                 {
                                     Name = CONST_SIMULATION_SCENARIO_PINNED_TILE_NAME,
                                     Color = @"#009ccc",
-                                    ComponentName = ComponentName.torneToWebSimulation + @";" + FileType.SCENARIO
+                                    ComponentName = ComponentName.torneToWebSimulation + @";" + FileType.Scenario
                                 });
                             }
                             if (showUsecase == "true" && CheckUseCaseLicenseStatus())
@@ -637,7 +637,7 @@ namespace torneTo.Web.UI.Controllers
                                 {
                                     Name = CONST_SIMULATION_USECASE_PINNED_TILE_NAME,
                                     Color = @"#009ccc",
-                                    ComponentName = ComponentName.torneToWebSimulation + @";" + FileType.USECASE
+                                    ComponentName = ComponentName.torneToWebSimulation + @";" + FileType.Usecase
                                 });
                             }
                             break;
@@ -770,7 +770,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 Name = CONST_DIAGRAM_PINNED_TILE_NAME,
                                 Color = @"#009ccc",
-                                ComponentName = ComponentName.torneToWebModel + @";" + FileType.SCENARIO
+                                ComponentName = ComponentName.torneToWebModel + @";" + FileType.Scenario
                             });
                             break;
                         }
@@ -808,7 +808,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 Name = CONST_SMARTDOCS_PINNED_TILE_NAME,
                                 Color = @"#009ccc",
-                                ComponentName = ComponentName.torneToWebSmartDocs + @";" + FileType.WORDDOC
+                                ComponentName = ComponentName.torneToWebSmartDocs + @";" + FileType.SmartDocs
                             });
                             break;
                         }
@@ -844,7 +844,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 Name = CONST_SMARTNOTE_PINNED_TILE_NAME,
                                 Color = @"#009ccc",
-                                ComponentName = ComponentName.torneToWebSmartNote + @";" + FileType.WSD
+                                ComponentName = ComponentName.torneToWebSmartNote + @";" + FileType.SmartNote
                             });
                             break;
                         }
@@ -880,7 +880,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 Name = CONST_QWIZARD_PINNED_TILE_NAME,
                                 Color = @"#009ccc",
-                                ComponentName = ComponentName.torneToWebQWizard + @";" + FileType.QWIZ
+                                ComponentName = ComponentName.torneToWebQWizard + @";" + FileType.QWizard
                             });
                             break;
                         }
@@ -917,7 +917,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 Name = CONST_ALICEBOT_PINNED_TILE_NAME,
                                 Color = @"#009ccc",
-                                ComponentName = ComponentName.torneToWebAliceBot + @";" + FileType.BOT
+                                ComponentName = ComponentName.torneToWebAliceBot + @";" + FileType.AliceBot
                             });
                             break;
                         }
@@ -938,7 +938,7 @@ namespace torneTo.Web.UI.Controllers
                             {
                                 Name = CONST_REPORTING_PINNED_TILE_NAME,
                                 Color = @"#009ccc",
-                                ComponentName = ComponentName.torneToWebReporting + @";" + FileType.REPORT
+                                ComponentName = ComponentName.torneToWebReporting + @";" + FileType.Reporting
                             });
                             break;
                         }

@@ -340,7 +340,7 @@ namespace torneTo.Web.UI.Controllers
 
         public ActionResult Index()
         {
-            WebTask[] allTasks = Utilities.JobManager.GetAllWebTasks();
+            var allTasks = Utilities.JobManager.GetAllWebTasks();
             return View(allTasks);
         }
 

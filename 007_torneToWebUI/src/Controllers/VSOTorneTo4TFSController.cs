@@ -12,8 +12,6 @@ using System.Security.Cryptography;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
-using TestPlanViewModel = torneTo.Web.UI.Models.TestPlanViewModel;
-using TestSuiteViewModel = torneTo.Web.UI.Models.TestSuiteViewModel;
 using Syncfusion.HtmlConverter;
 
 namespace torneTo.Web.UI.Controllers

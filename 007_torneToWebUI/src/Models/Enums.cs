@@ -13,7 +13,8 @@ namespace torneTo.Web.UI.Models
         Kendo = 2,
         EjTreeGrid = 3,
         JQxTreeGrid = 4,
-        TreeGrid = 5
+        TreeGrid = 5,
+        ComboTree = 6
     }
 
     public enum ComponentName

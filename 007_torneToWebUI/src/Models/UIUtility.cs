@@ -13,7 +13,7 @@ namespace torneTo.Web.UI.Models
     /// Finds the module controller behind a component name (the ComponentName values) so that one module can
     /// call another's hooks in-process, and holds the small helpers the pages share.
     /// </summary>
-    public static class UIUtility
+    public static partial class UIUtility
     {
         private const int RECENT_PROJECTS_COUNT = 10;
 

@@ -6,5 +6,8 @@ namespace torneTo.Web.UI.Resources
     public class Common
     {
         public static string ProductName => "torneTo";
+        public static string ProductShortName => "torneTo";
+        public static string LabelWelcome => "Welcome";
+        public static string LabelUser => "User";
     }
 }

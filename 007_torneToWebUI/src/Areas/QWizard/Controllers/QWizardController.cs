@@ -13,7 +13,6 @@ using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using FileInformation = torneTo.Web.UI.Models.FileInformation;
 using System.Web.Script.Serialization;
 
 namespace torneTo.Web.UI.Areas.QWizard.Controllers

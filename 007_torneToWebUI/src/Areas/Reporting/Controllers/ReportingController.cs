@@ -251,8 +251,8 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
             {
                 // These paths are decoded before the session is checked, so a malformed Base64URL
                 // value throws FormatException here, outside the try block below.
-                smartSection.CssPath = CommonUtility.DecryptString(FromBase64UrlDecode(smartSection.CssPath));
-                smartSection.ReportPath = CommonUtility.DecryptString(FromBase64UrlDecode(smartSection.ReportPath));
+                smartSection.CssPath = CommonUtility.DecryptString(FromBase64UrlDecode(smartSection.CssPath), "<passphrase>", "<salt>", "MD5", 3, "<initial-vector>", 256);
+                smartSection.ReportPath = CommonUtility.DecryptString(FromBase64UrlDecode(smartSection.ReportPath), "<passphrase>", "<salt>", "MD5", 3, "<initial-vector>", 256);
             }
 
             DebugLogger.LogDebug("ReportingController.GetSmartSectionsHtmlFromTask() : START");
@@ -346,10 +346,10 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                         else
                         {
                             string exceptionMessage = ExceptionHelper.ReportException(result.WaStatusCode);
-                            // Only PartialContent messages get the part name formatted in. Other
+                            // Only InvalidReportPath messages get the part name formatted in. Other
                             // status codes use the message text unchanged, so their text must hold
                             // no format placeholders.
-                            var exceptionMessageNew = result.WaStatusCode == System.Net.HttpStatusCode.PartialContent ? string.Format(exceptionMessage, result.SmartPartName) : exceptionMessage;
+                            var exceptionMessageNew = result.WaStatusCode == WAStatusCode.InvalidReportPath ? string.Format(exceptionMessage, result.SmartPartName) : exceptionMessage;
 
                             taskResultHTMLList.Add(exceptionMessageNew);
                         }

@@ -1,6 +1,7 @@
 using HtmlAgilityPack;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JobManagement;
+using torneTo.Web.Common.Interfaces;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;

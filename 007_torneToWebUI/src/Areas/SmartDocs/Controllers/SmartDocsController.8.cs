@@ -8,7 +8,6 @@ using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SFUtility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -119,7 +119,7 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
         {
             DebugLogger.LogDebug("SmartNoteController.SmartNoteLeftPanel() :: Start");
 
-            string fileTypes = Common.FileType.smartnote.ToString();
+            string fileTypes = Common.FileType.SmartNote.ToString();
             ViewData["filetypes"] = fileTypes;
 
             ViewBag.New = true;
@@ -781,7 +781,7 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
                 var fileManagementController = new FileManagementController();
                 fileManagementController.ControllerContext = this.ControllerContext;
                 ScItemCollection FolderFileCollection = null;
-                FolderFileCollection = fileManagementController.GetAllFolderExplorerHierarchyTask(Common.FileType.smartnote.ToString(), tokenKey, false, true, false, false, "").Result;
+                FolderFileCollection = fileManagementController.GetAllFolderExplorerHierarchyTask(Common.FileType.SmartNote.ToString(), tokenKey, false, true, false, false, "").Result;
                 if (FolderFileCollection != null)
                 {
                     DebugLogger.LogDebug("SmartNoteController FolderFileCollection.Count" + FolderFileCollection.Count.ToString());
@@ -816,7 +816,7 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
             {
                 var fileManagementController = new FileManagementController();
                 fileManagementController.ControllerContext = this.ControllerContext;
-                this.SmartNoteFolderAndFileCollection = fileManagementController.GetAllFolderExplorerHierarchyTask(Common.FileType.smartnote.ToString(), this.TokenKey, false, false, false, false, "").Result;
+                this.SmartNoteFolderAndFileCollection = fileManagementController.GetAllFolderExplorerHierarchyTask(Common.FileType.SmartNote.ToString(), this.TokenKey, false, false, false, false, "").Result;
             }
             else
             {

@@ -13,7 +13,6 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
     using System.Web.Mvc;
     using System.Web.UI;
     using System.Web.UI.WebControls;
-    using SFUtility;
     using System.IO;
     using System.Net.Http;
     using System.Web;

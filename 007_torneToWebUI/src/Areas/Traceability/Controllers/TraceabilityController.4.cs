@@ -18,7 +18,6 @@ using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
 using torneTo.Web.UI.Models.Interfaces;
 
-using SFUtility;
 
 using HtmlAgilityPack;
 

@@ -10,7 +10,6 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
 using Common = torneTo.Web.Common;
-using TraceabilityTFS = torneTo.Web.Common.TraceabilityTFS;
 
 namespace torneTo.Web.UI.Areas.Traceability.Controllers
 {

@@ -19,7 +19,6 @@ using SmartDocsSection = torneTo.Web.Common.SmartDocsSection;
 using SmartDocsSectionCollection = torneTo.Web.Common.SmartDocsSectionCollection;
 using SmartDocsTemplate = torneTo.Web.Common.SmartDocsTemplate;
 using SmartDocsWITypeModel = torneTo.Web.Common.SmartDocsWITypeModel;
-using UIStringConstants = torneTo.Web.UI.Helpers.StringConstants;
 
 namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 {
@@ -606,7 +605,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                 fileManagement.ControllerContext = this.ControllerContext;
                 // Stores the loaded hierarchy in the shared property. Callers read that property
                 // rather than the return value.
-                VersionPackagesFolderAndFileCollection = fileManagement.GetAllFolderExplorerHierarchyTask(FileType.VarianPackages.ToString(), TokenKey).Result;
+                VersionPackagesFolderAndFileCollection = fileManagement.GetAllFolderExplorerHierarchyTask(FileType.VariantManagement.ToString(), TokenKey).Result;
             }
             else
             {

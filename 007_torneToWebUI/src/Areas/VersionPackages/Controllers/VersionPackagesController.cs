@@ -3,7 +3,6 @@ using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models.Interfaces;
-using Record = torneTo.Web.UI.Models.Record;
 using System.Linq;
 using Newtonsoft.Json;
 using Syncfusion.XlsIO;
