@@ -4,6 +4,7 @@ namespace torneTo.Web.UI.Controllers
     using torneTo.Web.Common.Entities.Audit;
     using torneTo.Web.Common.Entities.DateTime;
     using torneTo.Web.UI.Models;
+    using torneTo.Web.UI.Helpers;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;

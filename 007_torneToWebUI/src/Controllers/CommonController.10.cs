@@ -1,6 +1,7 @@
 using HtmlAgilityPack;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using Kendo.Mvc.Extensions;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,7 @@
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.ProjecBasedDataInfo;
 using Kendo.Mvc.Extensions;
 using Newtonsoft.Json;

@@ -1,5 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.RequirementToolKit.Controllers;
 using torneTo.Web.UI.RequirementToolKit.Models;

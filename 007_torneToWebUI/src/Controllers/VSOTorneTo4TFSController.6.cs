@@ -9,6 +9,7 @@ using System.Web.Mvc;
 using System.Reflection;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.Interfaces;
 using Microsoft.Azure;
 using Newtonsoft.Json;

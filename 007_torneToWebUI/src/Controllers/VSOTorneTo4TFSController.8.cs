@@ -7,28 +7,16 @@ using System.Web.Mvc;
 using torneTo.Web.UI.Models;
 using System.Collections.Generic;
 using torneTo.Web.Common;
-using Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web.Configuration;
 using System.Configuration;
-using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.Models;
 using System.Net.Http;
-using Microsoft.VisualStudio.Services.Graph.Client;
-using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
-using Microsoft.VisualStudio.Services.WebApi;
-using Microsoft.WindowsAzure.Storage;
-using Microsoft.WindowsAzure.Storage.Blob;
-using Microsoft.TeamFoundation.Core.WebApi.Types;
-using Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi;
 using torneTo.Web.UI.Areas.ReviewMngt.Controllers;
-using Microsoft.Extensions.Logging;
-using torneTo.TFS.Framework.TFSClient;
-using torneTo.TFS.Framework.TFSClient.Extention;
 
 namespace torneTo.Web.UI.Controllers
 {
-    public partial class VSOTorneTo4TFSController : BaseController, ISmartReportGenerator, IWIManagment, Interfaces.ICopyWorkItem, Interfaces.ICopyTestPlan, IJobManagement
+    public partial class VSOTorneTo4TFSController : BaseController, ISmartReportGenerator, IWIManagment, Models.Interfaces.ICopyWorkItem, Models.Interfaces.ICopyTestPlan, IJobManagement
     {
         #region Diagram & Review & Macro
 

@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
 using Newtonsoft.Json;

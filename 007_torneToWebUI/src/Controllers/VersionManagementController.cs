@@ -6,6 +6,7 @@ using System.Linq;
 using System.Configuration;
 using System.Net.Http;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using Microsoft.ApplicationInsights.DataContracts;
 using System.Text.RegularExpressions;
 using Kendo.Mvc.Extensions;

@@ -29,6 +29,9 @@ namespace torneTo.Web.UI.Models
             { ComponentName.torneToWebVersionPackages.ToString(), FileType.VariantManagement }
         };
 
+        /// <summary>The component's work-item hooks; null when it has none.</summary>
+        public static IWIManagment GetWIManagementComponent(string componentName, ControllerContext controllerContext) => GetComponent<IWIManagment>(componentName, controllerContext);
+
         /// <summary>The FileType name of the component's files; empty for an unknown component.</summary>
         public static string GetFileTypesByComponent(string componentName)
         {

@@ -6,6 +6,7 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.Interfaces;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -5,6 +5,7 @@ using torneTo.Web.Common;
 using torneTo.Web.UI.Utilities;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using System.Web;
 using System;
 using System.Threading.Tasks;

@@ -2,6 +2,7 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using Kendo.Mvc.Extensions;

@@ -7,6 +7,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Syncfusion.XlsIO;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using System.Web;
 
 namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
