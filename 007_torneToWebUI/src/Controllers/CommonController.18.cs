@@ -51,7 +51,7 @@ namespace torneTo.Web.UI.Controllers
 
             // The pre-create hook gets the label before trimming, so it sees the text exactly as
             // the user entered it, after sanitizing.
-            baselineComponent.BeforeCreateBaseline(label, "Baselining");
+            baselineComponent.BeforeCreateBaseline(label, "Baselining", param.relServerPath);
             
             label = label.Trim();
             List<int> ids = param.selectedWorkItems;

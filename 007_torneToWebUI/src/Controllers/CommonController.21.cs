@@ -111,7 +111,7 @@ namespace torneTo.Web.UI.Controllers
             // supplies one; an unknown name depends on what GetCopyWorkItemComponent returns.
             if (copyParams.sourceBaseline == null)
             {
-                IAdvancedOptionsComponent advancedOptionComponent = Models.UIUtility.GetCopyWorkItemComponent(componentName, this.ControllerContext);
+                Models.Interfaces.ICopyWorkItem advancedOptionComponent = Models.UIUtility.GetCopyWorkItemComponent(componentName, this.ControllerContext);
                 Baseline sourceItem = advancedOptionComponent.BeforeCopyWorkItem();
                 copyParams.sourceBaseline = sourceItem;
             }

@@ -573,7 +573,7 @@ namespace torneTo.Web.UI.Controllers
             projTeamController.ControllerContext = ControllerContext;
             ProjectNodeCollection projCollection = new ProjectNodeCollection();
             
-            projCollection = projTeamController.TeamCollection(collectionGuid, projectUri, "", expandNode, null, null, null, false, null, false, null);
+            projCollection = projTeamController.TeamCollection(collectionGuid, projectUri);
 
             var jqxNodeColl = new JqxProjectNodeCollection();
             foreach (ProjectNode pNode in projCollection)

@@ -321,7 +321,7 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogStart("CommonController", "RemoveNotificaton");
 
-            bool result = Global.NotifyMediator.RemoveNotification(notificationId);
+            bool result = NotifyHelper.Helper.RemoveNotification(notificationId);
 
             DebugLogger.LogEnd("CommonController", "RemoveNotificaton");
             return Json(new

@@ -389,7 +389,7 @@ namespace torneTo.Web.UI.Controllers
             DebugLogger.LogDebug("CommonController.GetWorkItemStates(): Start");
 
             // Retrive states from store
-            List<ServerElementStates> states = GetWorkItemStatesInfoCore(true, getAllProjectWiTypeAndStates, forceToRefresh).Result;
+            List<ServerElementStates> states = GetWorkItemStateInfoCore(getAllProjectWiTypeAndStates, forceToRefresh, true).Result;
 
             List<string> stateStrings = new List<string>();
 
