@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json;
@@ -84,6 +85,18 @@ namespace torneTo.Web.UI.Controllers
                     : match.Groups[1].Value + "DownloadResource?filePath=" + HttpUtility.UrlEncode(source) + match.Groups[3].Value;
             }, RegexOptions.IgnoreCase);
             return imagePaths;
+        }
+
+        /// <summary>
+        /// The project's link types, one entry per type with its forward and reverse names (from the
+        /// forward ends the project lists); empty when the project is not connected.
+        /// </summary>
+        protected List<LinkMappingDetails> GetLinkDetailsCore()
+        {
+            var linkTypes = TfsProjectInfo?.LinkTypes ?? new List<LinkTypeInfo>();
+            return linkTypes.Where(x => x != null && x.IsForwardLink)
+                .Select(x => new LinkMappingDetails { ReferenceName = x.ReferenceName, ForwardName = x.Name, ReverseName = string.IsNullOrEmpty(x.OppositeLinkName) ? x.Name : x.OppositeLinkName })
+                .OrderBy(x => x.ForwardName).ToList();
         }
     }
 }

@@ -168,7 +168,7 @@ namespace torneTo.Web.UI.Controllers
                         if (resultReport?.Data != null)
                         {
                             var itemList = resultReport.Data.GetType().GetProperty("itemList")?.GetValue(resultReport.Data)
-                                as List<ProjecBasedDataInfo.JQXItemInfoReuseBaseline>;
+                                as List<Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline>;
 
                             if (itemList != null)
                             {
@@ -227,7 +227,7 @@ namespace torneTo.Web.UI.Controllers
 
             try
             {
-                SmartReportConfiguration templateDetails = GetReportConfigurationData(fileType, ConfigurationItem.Body).Result;
+                SmartReportConfiguration templateDetails = GetReportConfigurationData(fileType, ConfigurationItem.Xml).Result;
 
                 JsonResult jsonResult = GetAllJQXModelForXmlReportParts(templateDetails, fileType);
 

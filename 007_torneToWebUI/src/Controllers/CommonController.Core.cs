@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
 
@@ -16,11 +17,10 @@ namespace torneTo.Web.UI.Controllers
     /// </summary>
     public partial class CommonController
     {
-        /// <summary>The project's link types by name, without repeats, for the link type pickers.</summary>
-        private List<LinkTypeInfo> SortWorkItemLinkTypes(List<string> linkTypes)
+        /// <summary>The project's link types ordered by name, for the link type pickers.</summary>
+        private List<LinkTypeInfo> SortWorkItemLinkTypes(List<LinkTypeInfo> linkTypes)
         {
-            return linkTypes.Where(x => !string.IsNullOrEmpty(x)).Distinct().OrderBy(x => x, StringComparer.OrdinalIgnoreCase)
-                .Select((name, index) => new LinkTypeInfo { Id = index + 1, Name = name, LinkType = name }).ToList();
+            return linkTypes.Where(x => x != null).OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase).ToList();
         }
 
         /// <summary>The value of the first attribute of that name in the HTML; empty when there is none.</summary>
@@ -95,6 +95,81 @@ namespace torneTo.Web.UI.Controllers
         {
             string currentId = RedisHelper.KeyExist(signalrKey) ? RedisHelper.LoadFromCache(signalrKey) : null;
             return string.IsNullOrEmpty(currentId) ? signalrKey.Substring(SIGNALR_CLIENT_KEY_PREFIX.Length) : currentId;
+        }
+
+        private const string SESSION_SMART_REPORT_CONFIGURATION = "SmartReportConfigurationInfo";
+
+        /// <summary>The smart report configuration (report and style files with their dependencies) last read on this page.</summary>
+        private SmartReportConfiguration CachedSmartReportConfigurationInfo
+        {
+            get { return Session[SESSION_SMART_REPORT_CONFIGURATION + GetCurrentUiGuid(true)] as SmartReportConfiguration; }
+            set { Session[SESSION_SMART_REPORT_CONFIGURATION + GetCurrentUiGuid(true)] = value; }
+        }
+
+        /// <summary>The module's smart report files of one kind (CommonService report/configuration); null when the call fails.</summary>
+        private async Task<SmartReportConfiguration> GetReportConfigurationData(FileType fileType, ConfigurationItem configurationItem)
+        {
+            try
+            {
+                using (HttpClient client = new HttpClient())
+                {
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
+                    HttpResponseMessage response = await client.PostAsJsonAsync(ServiceAddress + SERVICE_COMMON_PATH + "/report/configuration?configurationItem=" + configurationItem, fileType);
+                    response.EnsureSuccessStatusCode();
+                    return await response.Content.ReadAsAsync<SmartReportConfiguration>();
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The report parts (the configuration's report files) as the parts tree lists them: one
+        /// item per file, named by the file, its id the file path.
+        /// </summary>
+        private JsonResult GetAllJQXModelForXmlReportParts(SmartReportConfiguration templateDetails, FileType fileType)
+        {
+            string componentName = UIUtility.GetComponentNameByFileType(fileType);
+            var itemList = new List<Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline>();
+            foreach (string file in (templateDetails?.XmlFiles ?? new List<string>()).Concat(templateDetails?.OtherXmlFiles ?? new List<string>()))
+            {
+                itemList.Add(new Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline { id = file, text = System.IO.Path.GetFileNameWithoutExtension(file), value = file, componentName = componentName });
+            }
+            return Json(new { itemList }, JsonRequestBehavior.AllowGet);
+        }
+
+        /// <summary>The Word import rule set files, the default ones and the users' (CommonService report/wordimport/rulesets).</summary>
+        private async Task<WordImportRuleset> GetWordImportRuleSetsFromService(FileType fileType)
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
+                HttpResponseMessage response = await client.PostAsJsonAsync(ServiceAddress + SERVICE_COMMON_PATH + "/report/wordimport/rulesets", fileType);
+                response.EnsureSuccessStatusCode();
+                return await response.Content.ReadAsAsync<WordImportRuleset>() ?? new WordImportRuleset();
+            }
+        }
+
+        /// <summary>
+        /// A rule set folder of the tree (id, name) with the files of the list that lie under its
+        /// path; nothing when the folder holds none of them.
+        /// </summary>
+        private List<Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline> CreateJqxItemForWordImportRuleSetFolder(string folderId, string folderName, string folderPath, string componentName, List<string> files)
+        {
+            var items = new List<Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline>();
+            if (string.IsNullOrEmpty(folderPath) || files == null)
+                return items;
+            string prefix = folderPath.TrimEnd('\\', '/');
+            foreach (string file in files.Where(f => !string.IsNullOrEmpty(f) && f.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
+                items.Add(new Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline { id = file, text = System.IO.Path.GetFileNameWithoutExtension(file), value = file, parentid = folderId, componentName = componentName });
+            if (items.Count > 0)
+                items.Insert(0, new Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline { id = folderId, text = folderName, value = folderPath, isFolder = true, componentName = componentName });
+            return items;
         }
     }
 }
