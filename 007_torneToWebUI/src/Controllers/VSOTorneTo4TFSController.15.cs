@@ -96,27 +96,27 @@ namespace torneTo.Web.UI.Controllers
             {
                 SearchClause searchClause1 = new SearchClause
                 {
-                    FileType = FileType.BaseLine,
+                    FileType = FileType.Baselining,
                     Criteria = SearchCriteria.ArtifactsUsingWorkItem,
                     Data = workItemId.ToString()
                 };
                 return SearchArtifacts(searchClause1).Result;
             });
             task1.Start();
-            fileTypeArtifactInfoCollectionTask.Add(FileType.BaseLine, task1);
+            fileTypeArtifactInfoCollectionTask.Add(FileType.Baselining, task1);
 
             Task<ArtifactsInfoCollection> task2 = new Task<ArtifactsInfoCollection>(() =>
             {
                 SearchClause searchClause2 = new SearchClause
                 {
-                    FileType = FileType.Review,
+                    FileType = FileType.ReviewManagement,
                     Criteria = SearchCriteria.ArtifactsUsingWorkItem,
                     Data = workItemId.ToString()
                 };
                 return SearchArtifacts(searchClause2).Result;
             });
             task2.Start();
-            fileTypeArtifactInfoCollectionTask.Add(FileType.Review, task2);
+            fileTypeArtifactInfoCollectionTask.Add(FileType.ReviewManagement, task2);
 
             foreach (var item in fileTypeArtifactInfoCollectionTask)
             {
@@ -131,13 +131,13 @@ namespace torneTo.Web.UI.Controllers
                     case FileType.iRise:
                         ArtifactFileFolderName = "Smart Docs";
                         break;
-                    case FileType.BaseLine:
+                    case FileType.Baselining:
                         ArtifactFileFolderName = "Baseline";
                         break;
-                    case FileType.Review:
+                    case FileType.ReviewManagement:
                         ArtifactFileFolderName = "Review";
                         break;
-                    case FileType.BA4Word:
+                    case FileType.AliceBot:
                         ArtifactFileFolderName = "Alice (BA assistant)";
                         break;
                     case FileType.SmartNote:
@@ -152,7 +152,7 @@ namespace torneTo.Web.UI.Controllers
                     case FileType.Simulation:
                         ArtifactFileFolderName = "Simulation";
                         break;
-                    case FileType.UseCase:
+                    case FileType.Usecase:
                         ArtifactFileFolderName = "Use Case";
                         break;
                 }
@@ -183,7 +183,7 @@ namespace torneTo.Web.UI.Controllers
                     ArtifactInfo nodeArtifactInfo = new ArtifactInfo()
                     {
                         Name = ArtifactFileFolderName,
-                        FileType = FileType.NA.ToString(),
+                        FileType = FileType.None.ToString(),
                         LastModifiedBy = "",
                         LastModifiedDate = new DateTime(),
                         LastModifiedDateString = "",
@@ -227,11 +227,11 @@ namespace torneTo.Web.UI.Controllers
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/smartdocs.ico";
                 }
-                if (artifactinfo.FileType == FileType.BaseLine.ToString())
+                if (artifactinfo.FileType == FileType.Baselining.ToString())
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/baselining.ico";
                 }
-                if (artifactinfo.FileType == FileType.BA4Word.ToString())
+                if (artifactinfo.FileType == FileType.AliceBot.ToString())
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/alicebot.ico";
                 }
@@ -239,11 +239,11 @@ namespace torneTo.Web.UI.Controllers
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/SmartNote.ico";
                 }
-                if (artifactinfo.FileType == FileType.UseCase.ToString())
+                if (artifactinfo.FileType == FileType.Usecase.ToString())
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/usecase.ico";
                 }
-                if (artifactinfo.FileType == FileType.UseCase.ToString())
+                if (artifactinfo.FileType == FileType.Usecase.ToString())
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/usecase.ico";
                 }
@@ -251,7 +251,7 @@ namespace torneTo.Web.UI.Controllers
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/simulation.ico";
                 }
-                if (artifactinfo.FileType == FileType.Review.ToString())
+                if (artifactinfo.FileType == FileType.ReviewManagement.ToString())
                 {
                     artifactinfo.FileIcon = "../../../Content/Icons/requestreview.ico";
                 }
