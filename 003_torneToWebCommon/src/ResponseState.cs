@@ -16,6 +16,11 @@ namespace torneTo.Web.Common
         TextComment = 4,
         // Accepted, Approve -> Approved; Reject -> Rejected; NoResponse, NotResponded -> NotRated.
         ChangeRequested = 5,
-        Removed = 6
+        Removed = 6,
+        Incomplete = 7,
+        Completed = 8,
+        ApprovedIterationStatement = 9,
+        ModificationRequestIterationStatement = 10,
+        RemovedIterationStatement = 11
     }
 }

@@ -9,6 +9,8 @@ namespace torneTo.Web.Common
 
         StakeHolder = 1,
 
-        Initiator = 2
+        Initiator = 2,
+
+        WorkItem = 3
     }
 }

@@ -2,6 +2,7 @@ using torneTo.Web.Common;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.Interfaces;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;
@@ -86,7 +87,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     // string is shown as received.
                     if (DateTime.TryParse(item.CreatedDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime createdDateX))
                     {
-                        createdDate = CommonUtility.GetFormattedDateTimePattern(createdDateX, dateTimePatternString, clientTimeZone, withCreated: false, showTime);
+                        createdDate = CommonUtility.GetFormattedDateTimePattern(createdDateX, dateTimePatternString, clientTimeZone, false, showTime);
                     }
 
                     index++;
@@ -112,7 +113,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 string createdDate = sourceReviewInfo.CreatedDate;
                 if (DateTime.TryParse(sourceReviewInfo.CreatedDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime createdDateX))
                 {
-                    createdDate = CommonUtility.GetFormattedDateTimePattern(createdDateX, dateTimePatternString, clientTimeZone, withCreated: false, showTime);
+                    createdDate = CommonUtility.GetFormattedDateTimePattern(createdDateX, dateTimePatternString, clientTimeZone, false, showTime);
                 }
 
                 sourceReviewInfo.CreatedDate = createdDate;
@@ -219,7 +220,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 
             if (responseInfo.ResponseItem != null)
             {
-                WAStatusCode respondState = responseInfo.ResponseItem.ResponseState;
+                ResponseState respondState = responseInfo.ResponseItem.ResponseState;
             }
             else
             {
@@ -261,7 +262,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             var showTime = GetTimeStampShowSetting();
             float clientTimeZone = GetTimeZoneOffsetByUtcSetting(null, null);
             string dateTimePatternString = GetDateTimePattern(null);
-            var responseTooltip = CommonUtility.GetFormattedDateTimePattern(DateTime.UtcNow, dateTimePatternString, clientTimeZone, withCreated: false, showTime: showTime);
+            var responseTooltip = CommonUtility.GetFormattedDateTimePattern(DateTime.UtcNow, dateTimePatternString, clientTimeZone, isDateToUTCApplied: false, isTimeStampShow: showTime);
             string responderName = string.Empty;
             var responses = new List<ReviewRespondedItems>();
             // WorkItemAlreadyExists is handled like a success, so the responses are still
@@ -558,7 +559,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             DebugLogger.LogDebug("ReviewMngtController.SetReviewActionStateInEmailContent(): Start");
             if (reviewResponseAction.EmailContent.Contains(CONST_REVIEWER_ACTION))
             {
-                if (reviewResponseAction.ReviewResponserAction == ReviewResponserAction.UpdatedWorkItem)
+                if (reviewResponseAction.ReviewResponserAction == ReviewResponserAction.UpdateWiLink)
                 {
                     reviewResponseAction.EmailContent = reviewResponseAction.EmailContent.Replace(CONST_REVIEWER_ACTION, CONST_ADDED_WI_UPDATED);
                 }
@@ -566,7 +567,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 {
                     reviewResponseAction.EmailContent = reviewResponseAction.EmailContent.Replace(CONST_REVIEWER_ACTION, CONST_ADDED_COMMENT);
                 }
-                else if (reviewResponseAction.ReviewResponserAction == ReviewResponserAction.DecisionPerformed)
+                else if (reviewResponseAction.ReviewResponserAction == ReviewResponserAction.DecisionOnReviewAction)
                 {
                     reviewResponseAction.EmailContent = reviewResponseAction.EmailContent.Replace(CONST_REVIEWER_ACTION, CONST_DECISION_PERFORMED_REVIEW_ACTION);
                 }

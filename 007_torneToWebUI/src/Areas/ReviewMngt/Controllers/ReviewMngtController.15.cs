@@ -299,7 +299,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                         {
                             reqReviewInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<ReviewRequestResult>(jbStatus.Result);
                         }
-                        if (jbStatus.Status == JobStatusTypes.Failure && jbStatus.Result != null)
+                        if (jbStatus.Status == JobStatusTypes.Failed && jbStatus.Result != null)
                         {
                             mLastExceptionOccured = Newtonsoft.Json.JsonConvert.DeserializeObject<ExceptionDetails>(jbStatus.Result);
                         }
@@ -364,7 +364,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     dueDate = reviewRequestdata.DueDate,
                     currentUserIsInitiator = true,
                     errorMessage = "",
-                    ReviewState = ReviewStates.Submitted,
+                    ReviewState = ReviewStates.Openned,
                     RelServerPath = reviewRequestdata.BaselineRelServerPath,
                     AreaPth = reviewRequestdata.AreaPath,
                     StakeHolders = GetStackHolders(reviewRequestdata.StakeHolders),
@@ -398,7 +398,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     CreatedDate = createdDate,
                     DueDate = reviewRequestdata.DueDate,
                     CurrentUserIsInitiator = true,
-                    ReviewState = ReviewStates.Submitted,
+                    ReviewState = ReviewStates.Openned,
                     RelServerPath = reqReviewInfo.RelServerPath,
                     AreaPath = reviewRequestdata.AreaPath,
                     Stakeholders = reviewRequestdata.StakeHolders,

@@ -2,6 +2,7 @@ using torneTo.Web.Common;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.Interfaces;
 using Newtonsoft.Json;
 using System;
@@ -230,7 +231,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 // falls back to the raw string from the service.
                 if (DateTime.TryParse(cDate, out dateValue))
                 {
-                    createdDate = CommonUtility.GetFormattedDateTimePattern(dateValue, dateTimePattern, timeOffset, showAsFullDateTime: showAsFullDateTime);
+                    createdDate = CommonUtility.GetFormattedDateTimePattern(dateValue, dateTimePattern, timeOffset, isTimeStampShow: showAsFullDateTime);
                 }
 
                 reviewItemResponse.ApproveAsPackage = reviewRequestdata.ApproveAsPackage;
@@ -481,7 +482,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 // user's pattern and time offset. An unparseable value is left as it came.
                 if (DateTime.TryParse(reviewResponseData.ModifiedDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                 {
-                    reviewResponseData.ModifiedDate = CommonUtility.GetFormattedDateTimePattern(result, dateTimePattern, timeOffset, showAsFullDateTime: showAsFullDateTime);
+                    reviewResponseData.ModifiedDate = CommonUtility.GetFormattedDateTimePattern(result, dateTimePattern, timeOffset, isTimeStampShow: showAsFullDateTime);
                 }
             }
 

@@ -305,7 +305,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                         {
                             if (reviewRequestInfo.ReviewState == ReviewStates.Closed)
                             {
-                                reviewRequestInfo.ReviewState = ReviewStates.Open;
+                                reviewRequestInfo.ReviewState = ReviewStates.Openned;
                                 reviewRequestInfo.CloseReviewStatus = ClosedReviewStatus.None;
                             }
                             reviewRequestInfo.DueDate = reviewRequest.DueDate;
@@ -324,7 +324,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                         {
                             if (reviewRequestInfo.ReviewState == ReviewStates.Closed)
                             {
-                                reviewRequestInfo.ReviewState = ReviewStates.Open;
+                                reviewRequestInfo.ReviewState = ReviewStates.Openned;
                                 reviewRequestInfo.CloseReviewStatus = ClosedReviewStatus.None;
                             }
                             reviewRequestInfo.DueDate = reviewRequest.DueDate;
@@ -346,7 +346,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 
             ChangeReviewStateInfo res = new ChangeReviewStateInfo();
             res.StatusCode = WAStatusCode.EVENT_UNKNOWN;
-            ReviewStates reviewExpertState = ReviewStates.Open;
+            ReviewStates reviewExpertState = ReviewStates.Openned;
             bool result = true;
 
             if (reqWorkItemId>0)
@@ -357,7 +357,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 }
                 else if(reviewState=="2") // Discussion
                 {
-                    reviewExpertState = ReviewStates.InDraft;
+                    reviewExpertState = ReviewStates.Draft;
                 }
                 ReviewResponseAction reviewResponseAction = new ReviewResponseAction()
                 {
@@ -406,7 +406,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                                 // discussion, the cache marks it Closed instead. The state
                                 // variable is changed here, so the second list below sees the
                                 // already-changed value.
-                                if(res.ReviewExpired && reviewExpertState==ReviewStates.InDraft)
+                                if(res.ReviewExpired && reviewExpertState==ReviewStates.Draft)
                                 {
                                     reviewExpertState = ReviewStates.Closed;
                                  }
@@ -434,7 +434,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                             ReviewRequestInfo reviewRequestInfo = tempReqReviewRequestInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
                             if (reviewRequestInfo != null)
                             {
-                                if (res.ReviewExpired && reviewExpertState == ReviewStates.InDraft)
+                                if (res.ReviewExpired && reviewExpertState == ReviewStates.Draft)
                                 {
                                     reviewExpertState = ReviewStates.Closed;
                                 }

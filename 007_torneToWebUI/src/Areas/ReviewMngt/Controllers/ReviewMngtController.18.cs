@@ -431,7 +431,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 List<string> emailIDs = null;
                 // Only e-signature approval produces an e-mail; every other operation returns
                 // null.
-                if (operationForReauthentication == OperationsForReauthentication.Work_item_approval_by_e_signature)
+                if (operationForReauthentication == OperationsForReauthentication.SendReviewResponse)
                 {
                     emailIDs = GetReauthenticationInvalidAttemptsReportingEmailAddresses();
                     if (emailIDs != null && emailIDs.Count > 0)

@@ -49,7 +49,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 // the user has responded to everything, so an active review with approvals still
                 // pending goes to GetActiveApprovals instead. The two filters are exact
                 // complements, so every active review lands in one list and never both.
-                if (reviewInfoData.ReviewState == ReviewStates.Active && approvalStatusCheck)
+                if (reviewInfoData.ReviewState == ReviewStates.Openned && approvalStatusCheck)
                 {
                     var reviewIdData = reviewInfoData.ReviewId.ToString();
                     var reviewText = reviewInfoData.ReviewTitle;
@@ -100,7 +100,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                         formattedCreatedDate = formattedcreateDate,
                         dueDate = dueDate,
                         ReviewState = reviewInfoData.ReviewState,
-                        spriteCssClass = (reviewInfoData.CurrentUserRespondedAll || (reviewInfoData.ReviewState == ReviewStates.Complete)) ? "rvm-review-responded-icon-pos" : "rvm-review-default-icon-pos",
+                        spriteCssClass = (reviewInfoData.CurrentUserRespondedAll || (reviewInfoData.ReviewState == ReviewStates.Completed)) ? "rvm-review-responded-icon-pos" : "rvm-review-default-icon-pos",
                         currentUserIsInitiator = reviewInfoData.CurrentUserIsInitiator,
                         errorMessage = errorMessage,
                         RelServerPath = reviewInfoData.RelServerPath,
@@ -143,7 +143,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 // Unlike the other filters, this one ignores approver and response status. Every
                 // active or complete review is listed, including ones that also appear in the
                 // approvals list.
-                if (reviewInfoData.ReviewState == ReviewStates.Active || reviewInfoData.ReviewState == ReviewStates.Complete)
+                if (reviewInfoData.ReviewState == ReviewStates.Openned || reviewInfoData.ReviewState == ReviewStates.Completed)
                 {
                     var reviewIdData = reviewInfoData.ReviewId.ToString();
                     var reviewText = reviewInfoData.ReviewTitle;
@@ -190,7 +190,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                         formattedCreatedDate = formattedcreateDate,
                         dueDate = dueDate,
                         ReviewState = reviewInfoData.ReviewState,
-                        spriteCssClass = (reviewInfoData.CurrentUserRespondedAll || (reviewInfoData.ReviewState == ReviewStates.Complete)) ? "rvm-review-responded-icon-pos" : "rvm-review-default-icon-pos",
+                        spriteCssClass = (reviewInfoData.CurrentUserRespondedAll || (reviewInfoData.ReviewState == ReviewStates.Completed)) ? "rvm-review-responded-icon-pos" : "rvm-review-default-icon-pos",
                         currentUserIsInitiator = reviewInfoData.CurrentUserIsInitiator,
                         errorMessage = responseMessage,
                         RelServerPath = reviewInfoData.RelServerPath,
@@ -325,7 +325,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 
                 // Complete reviews always get the responded icon, whatever the user's own response
                 // status.
-                if (reviewInfoData.ReviewState == ReviewStates.Complete)
+                if (reviewInfoData.ReviewState == ReviewStates.Completed)
                 {
                     var reviewIdData = reviewInfoData.ReviewId.ToString();
                     var reviewText = reviewInfoData.ReviewTitle;
@@ -417,7 +417,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 // where the current user is an approver and has not yet responded to everything.
                 // Keep the two conditions in step, or a review will show twice or vanish from both
                 // lists.
-                if (reviewInfoData.ReviewState == ReviewStates.Active && reviewInfoData.CurrentUserIsApprover && !reviewInfoData.CurrentUserRespondedAll)
+                if (reviewInfoData.ReviewState == ReviewStates.Openned && reviewInfoData.CurrentUserIsApprover && !reviewInfoData.CurrentUserRespondedAll)
                 {
                     var reviewIdData = reviewInfoData.ReviewId.ToString();
                     var reviewText = reviewInfoData.ReviewTitle;

@@ -88,7 +88,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 
             DebugLogger.LogDebug("ReviewMngtController.SaveReviewSettings(): Start");
             MvcApplication.AppInsights.TrackEvent("Save Admin Panel Review Settings", new Dictionary<string, string> { { "Module", "AdminPanel" } }, null);
-            string reviewManagement = ModuleType.Review.ToString();
+            string reviewManagement = ModuleType.ReviewManagementSettings.ToString();
 
             // The cached JSON for the collection must be read with ModuleConverter so that
             // UserSettings.ReviewManagementSettings comes back as the concrete

@@ -112,7 +112,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     }
                     else
                     {
-                        spriteCssClass = rrInfo.CurrentUserRespondedAll || rrInfo.ReviewState == ReviewStates.Responded ? "rvm-review-responded-icon-pos" : "rvm-review-default-icon-pos";
+                        spriteCssClass = rrInfo.CurrentUserRespondedAll || rrInfo.ReviewState == ReviewStates.Completed ? "rvm-review-responded-icon-pos" : "rvm-review-default-icon-pos";
                     }
 
                     string id1 = rrInfo.ReviewId.ToString();

@@ -2,6 +2,7 @@ using torneTo.Web.Common;
 using torneTo.Web.UI.Areas.ReviewMngt.Models;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;
@@ -107,7 +108,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 								// does not parse still gets a tooltip from the raw text.
 								if (DateTime.TryParse(commentResponseItem.ResponseTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out responseTime))
 								{
-									singleResponse.TimePhraseTootip = CommonUtility.GetFormattedDateTimePattern(responseTime, formatExpression, timeZoneOffsetByUtcSetting, false, isTimeStampShown: isTimeStampShown);
+									singleResponse.TimePhraseTootip = CommonUtility.GetFormattedDateTimePattern(responseTime, formatExpression, timeZoneOffsetByUtcSetting, false, isTimeStampShow: isTimeStampShown);
 								}
 								else
 								{
@@ -134,7 +135,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 							DateTime responseTime;
 							if (DateTime.TryParse(response.ResponseTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out responseTime))
 							{
-								response.TimePhraseTootip = CommonUtility.GetFormattedDateTimePattern(responseTime, formatExpression, timeZoneOffsetByUtcSetting, false, isTimeStampShown: isTimeStampShown);
+								response.TimePhraseTootip = CommonUtility.GetFormattedDateTimePattern(responseTime, formatExpression, timeZoneOffsetByUtcSetting, false, isTimeStampShow: isTimeStampShown);
 							}
 							else
 							{
@@ -158,7 +159,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 						DateTime responseTime;
 						if (DateTime.TryParse(response.ResponseTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out responseTime))
 						{
-							response.TimePhraseTootip = CommonUtility.GetFormattedDateTimePattern(responseTime, formatExpression, timeZoneOffsetByUtcSetting, false, isTimeStampShown: isTimeStampShown);
+							response.TimePhraseTootip = CommonUtility.GetFormattedDateTimePattern(responseTime, formatExpression, timeZoneOffsetByUtcSetting, false, isTimeStampShow: isTimeStampShown);
 						}
 						else
 						{

@@ -51,7 +51,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                                 }
                                 else
                                 {
-                                    this.AddUserImageUrlAndEmptyFolder(folder.Children, withUserImageUrl);
+                                    this.AddUserImageUrlAndEmptyFolder(folder.Children, withUserImageUrl, timeZoneOffset, isTimeStampShow, dateFormat);
                                 }
                             }
                             else
