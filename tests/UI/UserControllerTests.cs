@@ -1,0 +1,89 @@
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web.Mvc;
+using Kendo.Mvc.UI;
+using torneTo.Web.UI.Controllers;
+using torneTo.Web.UI.Models;
+using Xunit;
+
+namespace torneTo.Tests.UI
+{
+    public class UserControllerTests
+    {
+        /// <summary>A services app that only answers the diagnostic call: services, Redis and Mongo up.</summary>
+        private static HttpListener StartDiagnosticService()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (HttpListenerException) { return; }
+                    byte[] body = Encoding.UTF8.GetBytes("{\"isServiceRunning\":true,\"isRedisRunning\":true,\"isMongoDbServiceRunning\":true}");
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+            settings["ServiceAddress"] = "http://127.0.0.1:" + port;
+            return listener;
+        }
+
+        [Fact]
+        public void SignInWithoutUserNameAsksForIt()
+        {
+            using (StartDiagnosticService() as System.IDisposable)
+            {
+                var controller = UiTestContext.WithRequest(new UserController(), "/User/SignIn");
+                var form = new FormCollection { { "EmailAddress", "" }, { "TFSServerURL", "http://127.0.0.1/tfs" } };
+                var binding = new ModelBindingContext
+                {
+                    ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, typeof(UserModels)),
+                    ModelState = controller.ModelState,
+                    ValueProvider = form.ToValueProvider()
+                };
+                var model = (UserModels)new DefaultModelBinder().BindModel(controller.ControllerContext, binding);
+
+                var result = Assert.IsType<ViewResult>(controller.SignIn(model, null));
+
+                Assert.Null(controller.ViewBag.ErrorMessage);
+                Assert.Equal(torneTo.Web.UI.Resources.User.ValidationMsgEmail, controller.ModelState["EmailAddress"].Errors.Single().ErrorMessage);
+            }
+        }
+
+        [Fact]
+        public void RecentProjectsGridPagesAndSorts()
+        {
+            var controller = UiTestContext.WithRequest(new UserController(), "/User/GetRecentProjects");
+            controller.RecentProjects = new RecentProjectCollection
+            {
+                new RecentProject { ProjectName = "Beta", ProjectConnectDateTime = System.DateTime.Now },
+                new RecentProject { ProjectName = "Alpha", ProjectConnectDateTime = System.DateTime.Now },
+                new RecentProject { ProjectName = "Gamma", ProjectConnectDateTime = System.DateTime.Now }
+            };
+            var form = new FormCollection { { "page", "2" }, { "pageSize", "2" }, { "sort", "ProjectName-desc" } };
+            var request = (DataSourceRequest)new DataSourceRequestModelBinder().BindModel(controller.ControllerContext,
+                new ModelBindingContext { ValueProvider = form.ToValueProvider() });
+
+            var result = (DataSourceResult)Assert.IsType<JsonResult>(controller.GetRecentProjects(request)).Data;
+
+            Assert.Equal(3, result.Total);
+            Assert.Equal(new[] { "Alpha" }, result.Data.Cast<RecentProject>().Select(p => p.ProjectName));
+        }
+    }
+}
