@@ -23,6 +23,11 @@ namespace torneTo.Tests.UI
         public override System.Uri Url => new System.Uri("http://127.0.0.1" + path);
     }
 
+    internal class FakeResponse : HttpResponseBase
+    {
+        public override HttpCookieCollection Cookies { get; } = new HttpCookieCollection();
+    }
+
     internal class FakeSession : HttpSessionStateBase
     {
         private readonly Dictionary<string, object> items = new Dictionary<string, object>();
@@ -34,10 +39,12 @@ namespace torneTo.Tests.UI
     {
         private readonly FakeRequest request;
         private readonly HttpSessionStateBase session = new FakeSession();
+        private readonly HttpResponseBase response = new FakeResponse();
         private readonly IDictionary items = new Hashtable();
         public FakeHttpContext(string path) { request = new FakeRequest(path); }
         public override HttpRequestBase Request => request;
         public override HttpSessionStateBase Session => session;
+        public override HttpResponseBase Response => response;
         public override IDictionary Items => items;
     }
 

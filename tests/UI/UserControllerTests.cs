@@ -16,13 +16,39 @@ namespace torneTo.Tests.UI
 {
     public class UserControllerTests
     {
-        /// <summary>A services app that only answers the diagnostic call: services, Redis and Mongo up.</summary>
-        private static HttpListener StartDiagnosticService()
+        private static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        private static void PointServiceAddressAt(int port)
+        {
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+            settings["ServiceAddress"] = "http://127.0.0.1:" + port;
+        }
+
+        private static ViewResult SignIn(UserController controller, string userName)
+        {
+            var form = new FormCollection { { "EmailAddress", userName }, { "TFSServerURL", "http://127.0.0.1/tfs" } };
+            var binding = new ModelBindingContext
+            {
+                ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, typeof(UserModels)),
+                ModelState = controller.ModelState,
+                ValueProvider = form.ToValueProvider()
+            };
+            var model = (UserModels)new DefaultModelBinder().BindModel(controller.ControllerContext, binding);
+            return Assert.IsType<ViewResult>(controller.SignIn(model, null));
+        }
+
+        /// <summary>A services app that only answers the diagnostic call: services, Redis and Mongo up.</summary>
+        private static HttpListener StartDiagnosticService()
+        {
+            int port = FreePort();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
@@ -38,9 +64,7 @@ namespace torneTo.Tests.UI
                     context.Response.Close();
                 }
             });
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
-            settings["ServiceAddress"] = "http://127.0.0.1:" + port;
+            PointServiceAddressAt(port);
             return listener;
         }
 
@@ -50,20 +74,24 @@ namespace torneTo.Tests.UI
             using (StartDiagnosticService() as System.IDisposable)
             {
                 var controller = UiTestContext.WithRequest(new UserController(), "/User/SignIn");
-                var form = new FormCollection { { "EmailAddress", "" }, { "TFSServerURL", "http://127.0.0.1/tfs" } };
-                var binding = new ModelBindingContext
-                {
-                    ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, typeof(UserModels)),
-                    ModelState = controller.ModelState,
-                    ValueProvider = form.ToValueProvider()
-                };
-                var model = (UserModels)new DefaultModelBinder().BindModel(controller.ControllerContext, binding);
 
-                var result = Assert.IsType<ViewResult>(controller.SignIn(model, null));
+                SignIn(controller, "");
 
                 Assert.Null(controller.ViewBag.ErrorMessage);
                 Assert.Equal(torneTo.Web.UI.Resources.User.ValidationMsgEmail, controller.ModelState["EmailAddress"].Errors.Single().ErrorMessage);
             }
+        }
+
+        [Fact]
+        public void SignInWhileTheServicesAreDownSaysSo()
+        {
+            PointServiceAddressAt(FreePort());
+            var controller = UiTestContext.WithRequest(new UserController(), "/User/SignIn");
+
+            ViewResult result = SignIn(controller, "user@example.com");
+
+            Assert.Equal("SignIn", result.ViewName);
+            Assert.Equal("Application service is not running.", controller.ViewBag.ErrorMessage);
         }
 
         [Fact]
