@@ -2,6 +2,8 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.IgPlugin;
 using torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
+using JQX_FoldersAndFilesTreeDropDown = torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
+using Integration.Mongo.ArtifactProperties;
 using torneTo.Web.Persistence;
 using System;
 using System.Collections.Generic;

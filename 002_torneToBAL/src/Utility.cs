@@ -222,14 +222,14 @@ namespace torneTo.BAL
                 {
                     Name = ((IVirtualFile)item).DisplayName,
                     FileType = ((IVirtualFile)item).FileType,
-                    IsCheckedOut = item.Status == ItemStatuses.Modified || item.Status == ItemStatuses.CheckedOut,
+                    IsCheckedOut = item.Status == ItemStatuses.CheckedOut || item.Status == ItemStatuses.CheckedOutToOther,
                     RelServerPath = item.ServerPath,
                     FileId = ((IVirtualFile)item).Id,
                     Status = new ScItemStatus()
                     {
-                        IsCheckedOut = item.Status == ItemStatuses.Modified,
+                        IsCheckedOut = item.Status == ItemStatuses.CheckedOut,
                         CheckedoutBy = item.CheckedOutBy,
-                        IsCheckedByOther = item.Status == ItemStatuses.CheckedOut,
+                        IsCheckedByOther = item.Status == ItemStatuses.CheckedOutToOther,
                         
                     },  
                 };
@@ -249,7 +249,7 @@ namespace torneTo.BAL
                 var objScFolder = new ScFolderItem()
                 {
                     Name = item.Name,
-                    IsCheckedOut = item.Status == ItemStatuses.Modified || item.Status == ItemStatuses.CheckedOut,
+                    IsCheckedOut = item.Status == ItemStatuses.CheckedOut || item.Status == ItemStatuses.CheckedOutToOther,
                     RelServerPath = item.ServerPath,
                     Children = lstSbItems
                 };
@@ -423,7 +423,7 @@ namespace torneTo.BAL
                 {
                     // In system mode the field visibility comes from the system-wide general
                     // settings. Otherwise it comes from the user's own general settings.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.SystemMode))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Standalone))
                     {
                         // Missing system settings leave generalSettings null, so the method
                         // returns an empty string instead of reading the user settings.

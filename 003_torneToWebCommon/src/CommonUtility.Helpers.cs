@@ -26,7 +26,7 @@ namespace torneTo.Web.Common
         public const string CONST_ALICEBOT_FILE_EXTENSION = ".abt";
         public const string CONST_VERSION_MANAGEMENT_FILE_EXTENSION = ".vaf";
         public const string CONST_MONGO_COL_NAME_CONFIG_PARAM = "ProjectConfigureParams";
-        public const string CONST_GIT_CREDENTIALS_GUID = "GitCredentials";
+        public const string CONST_GIT_CREDENTIALS_GUID = "5d1e7c0a-3b9f-4e21-9a6d-2f8c4b7e1a90";
         private const string CONST_TEMPLATES_FOLDER = "Templates";
         private const string CONST_MY_TEMPLATES_FOLDER = "My Templates";
 

@@ -1,4 +1,5 @@
 using Integration.Mongo.DataTree;
+using Integration.Mongo.Audit;
 using torneTo.BAL.Repositories;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Audit;
@@ -221,7 +222,7 @@ namespace torneTo.BAL.Repositories
                     "IV_PLACEHOLDER16",
                     256);
 
-            DataTreeManager dataTreeManager = new DataTreeManager(CommonUtility.CONST_GIT_CREDENTIALS_GUID);
+            DataTreeManager dataTreeManager = new DataTreeManager(new Guid(CommonUtility.CONST_GIT_CREDENTIALS_GUID));
 
             var result = dataTreeManager.RootNodes.AsQueryable<MongoTreeNode>().Where(c => c.Name == collectionId);
 
@@ -260,7 +261,7 @@ namespace torneTo.BAL.Repositories
                     "IV_PLACEHOLDER16",
                     256);
 
-            DataTreeManager dataTreeManager = new DataTreeManager(CommonUtility.CONST_GIT_CREDENTIALS_GUID);
+            DataTreeManager dataTreeManager = new DataTreeManager(new Guid(CommonUtility.CONST_GIT_CREDENTIALS_GUID));
             var result = dataTreeManager.RootNodes.AsQueryable<MongoTreeNode>().Where(c => c.Name == collectionId);
 
             if (result.Any())
@@ -361,7 +362,7 @@ namespace torneTo.BAL.Repositories
                         {
                             if (collectionSetting.Id == collectionId)
                             {
-                                if (HasConfigurationState(ConfigurationStateFields.IsCollectionEmailSet))
+                                if (HasConfigurationState(ConfigurationStateFields.EmailCredentialsFromAdminPanel))
                                 {
                                     if (collectionSetting.UserSettings != null)
                                     {
@@ -475,10 +476,10 @@ namespace torneTo.BAL.Repositories
                                             configField.Value,
                                             "PASSPHRASE_PLACEHOLDER",
                                             "SALT_PLACEHOLDER",
-                                            alg: "MD5",
-                                            iter: 3,
-                                            vi: "IV_PLACEHOLDER16",
-                                            keySize: 256
+                                            "MD5",
+                                            3,
+                                            "IV_PLACEHOLDER16",
+                                            256
                                         );
 
                                     configField.Value = decryptedPassword;
@@ -511,10 +512,10 @@ namespace torneTo.BAL.Repositories
                                 configField.Value,
                                 "PASSPHRASE_PLACEHOLDER",
                                 "SALT_PLACEHOLDER",
-                                alg: "MD5",
-                                iter: 3,
-                                vi: "IV_PLACEHOLDER16",
-                                keySize: 256
+                                "MD5",
+                                3,
+                                "IV_PLACEHOLDER16",
+                                256
                             );
 
                         configField.Value = encryptedPassword;

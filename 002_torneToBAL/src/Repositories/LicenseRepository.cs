@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using torneTo.Web.Common;
 using Newtonsoft.Json;
+using Integration.Mongo.License;
 
 namespace torneTo.BAL.Repositories
 {
@@ -354,7 +355,7 @@ namespace torneTo.BAL.Repositories
                     // comma-separated entitled features, 5 license type ("UserBased" or
                     // "Floating"). Fewer than six fields throws IndexOutOfRangeException, which
                     // the catch below turns into an ERROR result.
-                    string[] userLicenseInfo = Encryption.DecryptIt(nodeLockLicenseFile.EncryptedKey, CONST_PRODUCT_ID, Convert.ToInt16(masterKey)).Split(';');
+                    string[] userLicenseInfo = Torrarix.LM.Encryption.DecryptIt(nodeLockLicenseFile.EncryptedKey, CONST_PRODUCT_ID, Convert.ToInt16(masterKey)).Split(';');
                     nodeLockLicenseInfo.OrganizationName = userLicenseInfo[0];
                     nodeLockLicenseInfo.MotherBoardId = userLicenseInfo[1];
                     nodeLockLicenseInfo.ProfileCount = (int)Convert.ToInt16(userLicenseInfo[2]);

@@ -118,7 +118,7 @@ namespace torneTo.BAL.Repositories
             var collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
             var collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
 
-            var applyPermission = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.User, collectionName, collectionId);
+            var applyPermission = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.PermissionsSettings, collectionName, collectionId);
             DebugLogger.LogInfo("collectionName:"+ collectionName + " applyPermission: "+ applyPermission);
             // A missing or unparsable setting parses as false, which turns enforcement off and
             // allows every feature.
