@@ -58,6 +58,22 @@ namespace torneTo.BAL
         }
 
         /// <summary>
+        /// ctor of a placeholder holding only the id (no steps or results fetched)
+        /// </summary>
+        public SmartReportTestCaseFormat(int testCaseID)
+        {
+            this.ID = testCaseID;
+        }
+
+        /// <summary>
+        /// ctor of a shared step: sub shared steps are not expanded
+        /// </summary>
+        public SmartReportTestCaseFormat(int testCaseID, List<TestCasesStep> testSteps, List<TestCaseResultInfo> testResults, bool includePreviewAttachment)
+            : this(testCaseID, testSteps, testResults, includePreviewAttachment, false)
+        {
+        }
+
+        /// <summary>
         /// ctor with new data parameter 
         /// </summary>
         /// <param name="testCaseID"></param>

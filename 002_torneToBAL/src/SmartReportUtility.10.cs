@@ -20,7 +20,6 @@ namespace torneTo.BAL
     using static SFUtility.SmartReport;
     using System.Collections.Concurrent;
     using Newtonsoft.Json;
-    using static torneTo.Web.Common.CommonConstants;
     using Integration.Mongo;
 
     /// <summary>

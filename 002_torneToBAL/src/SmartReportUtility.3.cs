@@ -258,7 +258,7 @@ namespace torneTo.BAL
             }
             #endregion
             #region For Common css files
-            else if (item == ConfigurationItem.SmartReportCSS)
+            else if (item == ConfigurationItem.Css)
             {
                 string folderPath = GetCssCentralFolderPath;
                 List<string> files = GetFilesPath(folderPath);
@@ -288,7 +288,7 @@ namespace torneTo.BAL
             }
             #endregion
             #region For CSS
-            else if (item == ConfigurationItem.SmartReportCSS)
+            else if (item == ConfigurationItem.Css)
             {
                 string folderPath = GetCssCentralFolderPath;
                 List<string> files = GetFilesPath(folderPath);

@@ -477,7 +477,7 @@ namespace torneTo.BAL
                     serverElement = serverElementBase as IServerElement;
                     if (serverElement != null)
                     {
-                        if (Enum.IsDefined(typeof(virtualWiType), serverElement.Type.Replace(" ", string.Empty)))
+                        if (Enum.IsDefined(typeof(VType), serverElement.Type.Replace(" ", string.Empty)))
                         {
                             param = new SmartReportParam();
                             // The TemporaryId is used as the id, which is why lookups also fall
@@ -533,7 +533,7 @@ namespace torneTo.BAL
                 mIsVirtualEntityLinkedWITypeRevBased = true;
                 bool lIsConfigLinkType = xmlHierarchy[0].isConfigLinkType;
                 List<LinkTypeInfo> linkInfos = mPersistenceServer.ServerElements.GetAllLinkTypesDefinition();
-                mSmartReportServerElements = new SmartReportServerElementHierarchy(xmlHierarchy, serverElements, mWiLinkTypeInfoDic, linkInfos, isConfigLinkType: lIsConfigLinkType, usedForWorkitemRevPages: true, isVirtualEntityLinkedWITypeRevBased: mIsVirtualEntityLinkedWITypeRevBased);
+                mSmartReportServerElements = new SmartReportServerElementHierarchy(xmlHierarchy, serverElements, mWiLinkTypeInfoDic, linkInfos, applyLinkTypeFIlter: lIsConfigLinkType, isLinkedWITypeRevisionBased: mIsVirtualEntityLinkedWITypeRevBased);
                 mApplyLinkTypeFilter = false;
                 // In revision mode, update ids for the items are collected into wiUpdateIdDic,
                 // which the revision-based linked-item query started below reads.
@@ -550,11 +550,11 @@ namespace torneTo.BAL
                         List<int> lworkItemIds = serverElements.Select(wi => wi.Id).ToList();
                         mWiServerElementLinkCol = QueryForLinkTypeFilter(lworkItemIds);
                     }
-                    mSmartReportServerElements = new SmartReportServerElementHierarchy(xmlHierarchy, serverElements, workItemInfos, mWiServerElementLinkCol, isReturnDefinedLink, sortingAsPerXml: sortingAsPerXml, isVirtualEntityLinkedWITypeRevBased: mIsVirtualEntityLinkedWITypeRevBased);
+                    mSmartReportServerElements = new SmartReportServerElementHierarchy(xmlHierarchy, serverElements, workItemInfos, mWiServerElementLinkCol, isReturnDefinedLink, sortingAsPerXml: sortingAsPerXml, isLinkedWITypeRevisionBased: mIsVirtualEntityLinkedWITypeRevBased);
                 }
                 else
                 {
-                    mSmartReportServerElements = new SmartReportServerElementHierarchy(xmlHierarchy, serverElements, isReturnDefinedLink, sortingAsPerXml: sortingAsPerXml, isVirtualEntityLinkedWITypeRevBased: mIsVirtualEntityLinkedWITypeRevBased);
+                    mSmartReportServerElements = new SmartReportServerElementHierarchy(xmlHierarchy, serverElements, isReturnDefinedLink, sortingAsPerXml: sortingAsPerXml, isLinkedWITypeRevisionBased: mIsVirtualEntityLinkedWITypeRevBased);
                     if ((mSmartReportServerElements != null) && (mSmartReportServerElements.SmartReportServerElements != null) && (mSmartReportServerElements.SmartReportServerElements.Count > 0) && (mSmartReportServerElements.WorkitemIDsLinked != null) && (mSmartReportServerElements.WorkitemIDsLinked.Count > 0))
                     {
                         if (!mSmartReportServerElements.IsLinkTypeFilterApplied && xmlHierarchy[0].isConfigLinkType && !isDefaultLinkType)

@@ -165,7 +165,7 @@ namespace torneTo.BAL
 
             string location = string.Empty;
             List<string> defaultFilePath = new List<string>();
-            if (item == ConfigurationItem.XmlTemplates)
+            if (item == ConfigurationItem.Xml)
             {
                 location = GetXmlFolderPath(module, true);
             }
@@ -176,7 +176,7 @@ namespace torneTo.BAL
                 defaultFilePath.Sort();
             }
 
-            if (item == ConfigurationItem.XmlTemplates)
+            if (item == ConfigurationItem.Xml)
             {
                 location = GetXmlFolderPath(module, false);
                 List<string> filesPath = GetFilesPath(location);
@@ -201,7 +201,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogDebug("SmartReportUtility.GetAllOtherSmartReportFiles: Start");
             List<string> allOtherFilePath = new List<string>();
-            if (item == ConfigurationItem.XmlTemplates)
+            if (item == ConfigurationItem.Xml)
             {
                 //fetch all directories in configuration folder as we need to get all files other than current module
                 IEnumerable<string> directories = Directory.EnumerateDirectories(GetRootConfigurationFolder);
@@ -284,7 +284,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogDebug("SmartReportUtility.GetAllFiles: Start");
             string itemConfiguration = "";
-            if (item == ConfigurationItem.XmlTemplates)
+            if (item == ConfigurationItem.Xml)
             {
                 itemConfiguration = CONST_SMART_REPORT_CONFIGURATION_XML_FOLDER;
             }
@@ -330,7 +330,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogDebug("SmartReportUtility.GetAllFiles: Start");
             string itemConfiguration = "";
-            if (item == ConfigurationItem.XmlTemplates)
+            if (item == ConfigurationItem.Xml)
             {
                 itemConfiguration = CONST_SMART_REPORT_CONFIGURATION_XML_FOLDER;
             }

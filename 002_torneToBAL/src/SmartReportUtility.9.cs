@@ -200,8 +200,8 @@ namespace torneTo.BAL
             // Ids and revisions are chunked separately with the same size of 10, so chunk i of
             // each stays aligned only while both arrays have equal length; a shorter revisions
             // array makes revisionsList[i] throw.
-            List<List<int>> workitemsList = ids.ToList().SplitCollectionIntoChunks(10);
-            List<List<int>> revisionsList = revisions.ToList().SplitCollectionIntoChunks(10);
+            List<List<int>> workitemsList = Utility.SplitCollectionIntoChunks(ids.ToList(), 10);
+            List<List<int>> revisionsList = Utility.SplitCollectionIntoChunks(revisions.ToList(), 10);
             List<Task<IDictionary<string,List<IServerElement>>>> retrieveTasks = new List<Task<IDictionary<string, List<IServerElement>>>>();
             for (int i = 0; i < workitemsList.Count; i++)
             {
@@ -327,9 +327,9 @@ namespace torneTo.BAL
             st.Start();
 
             List<string> allReportTemplates = GetAllOtherSmartReportFiles(module,
-                                                                ConfigurationItem.Template);
+                                                                ConfigurationItem.Xml);
 
-            allReportTemplates.AddRange(GetSmartReportFilesPath(module, ConfigurationItem.Template));
+            allReportTemplates.AddRange(GetSmartReportFilesPath(module, ConfigurationItem.Xml));
 
             string templatePath = string.Empty;
             List<string> xmlClasses = null;

@@ -445,7 +445,7 @@ namespace torneTo.BAL
         /// <param name="sortingAsPerXML">sorting as per xml hirarchy</param>
         /// <param name="isVirtualEntityLinkedWITypeRevBased">is virtual entity linked wi is rev based</param>
         /// <returns>datasource of type SmartReportDataSource</returns>
-        public SmartReportDataSource GenerateSmartReportDatasource(List<IServerElement> serverElements, List<SmartReportParam> workItemInfos, string defaultWorkItemURL, string reportFilePath, bool isApplySorting, torneTo.Web.Common.ConfigureParameterField configField = null, float tzoffset = 0, Dictionary<int, Dictionary<string, string>> versionProperties = null, FileType fileType = FileType.Docx, bool sortingAsPerXML = true, bool isVirtualEntityLinkedWITypeRevBased = false)
+        public SmartReportDataSource GenerateSmartReportDatasource(List<IServerElement> serverElements, List<SmartReportParam> workItemInfos, string defaultWorkItemURL, string reportFilePath, bool isApplySorting, torneTo.Web.Common.ConfigureParameterField configField = null, float tzoffset = 0, Dictionary<int, Dictionary<string, string>> versionProperties = null, FileType fileType = FileType.Word, bool sortingAsPerXML = true, bool isVirtualEntityLinkedWITypeRevBased = false)
         {
             DebugLogger.LogStart("SmartReportUtility", "GenerateSmartReportDatasource");
             if (serverElements == null || serverElements.Count == 0)

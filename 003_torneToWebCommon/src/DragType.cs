@@ -11,6 +11,18 @@ namespace torneTo.Web.Common
 
         AddChild = 3,
 
-        AddChildAndOrderChange = 4
+        AddChildAndOrderChange = 4,
+
+        SECTION = 5,
+
+        WORKITEM = 6,
+
+        SECTIONBEFORE = 7,
+
+        SECTIONAFTER = 8,
+
+        INSIDE = 9,
+
+        BEFORE = 10
     }
 }

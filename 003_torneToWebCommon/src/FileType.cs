@@ -39,6 +39,13 @@ namespace torneTo.Web.Common
         FAQ = 27,
         Attachment = 28,
         Folder = 29,
-        PORTFOLIO_GENERICDOCUMENT = 30
+        PORTFOLIO_GENERICDOCUMENT = 30,
+        SmartReport = 31,
+        Default = 32,
+        ExploratoryReview = 33,
+        MDRAssetDocs = 34,
+        SMARTDOCSVERSION = 35,
+        FlatDocument = 36,
+        AdvanceDocument = 37
     }
 }

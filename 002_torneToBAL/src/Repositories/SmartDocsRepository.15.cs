@@ -58,9 +58,9 @@ namespace torneTo.BAL.Repositories
                                    }
                                    else if (reviewMetaInfo.State == (ReviewStates)ReviewStates.Closed)
                                    {
-                                      // All four rejection variants, including the timeout and
-                                      // unresponsive ones, map to the single "Rejected" status.
-                                      if (reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.Rejected || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.RejectedWithTimeout || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.RejectedUnresponsive || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.RejectedWithTimeoutAndUnresponsive)
+                                      // Both rejection variants, including the one with
+                                      // unresponsive reviewers, map to the single "Rejected" status.
+                                      if (reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.AllRejected || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.SomeRejectedSomeNotRespondd)
                                       {
                                          versionMeta.Status = "Rejected";
                                       }

@@ -13,7 +13,6 @@ using System.Net.Http;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using System.Xml;
-using static torneTo.Web.Common.BALConstants;
 namespace torneTo.BAL.Repositories
 {
     public partial class SmartDocsRepository : IDisposable, ISaveAsTemplateComponent, IVersionManagement, ICopyFile, IRollback, IIndexableMongoMeta

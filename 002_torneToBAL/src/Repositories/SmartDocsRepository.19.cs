@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Mongo;
+using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 
 namespace torneTo.BAL.Repositories

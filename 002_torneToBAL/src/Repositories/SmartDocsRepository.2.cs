@@ -11,12 +11,11 @@ using HtmlAgilityPack;
 using Integration.Mongo;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
+using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using SFUtility;
-using static torneTo.Web.Common.CommonEnums;
-using static torneTo.Web.Common.SmartDocsFieldHelper;
 using File = System.IO.File;
 
 namespace torneTo.BAL.Repositories

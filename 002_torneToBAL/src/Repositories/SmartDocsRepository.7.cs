@@ -16,7 +16,6 @@ using Aspose.Words.Tables;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using torneTo.Web.Common.Interfaces;
-using static torneTo.Web.Common.Constants;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace torneTo.BAL.Repositories

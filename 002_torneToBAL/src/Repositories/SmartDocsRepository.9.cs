@@ -9,10 +9,8 @@ namespace torneTo.BAL.Repositories
     using Aspose.Words;
     using Aspose.Words.Reporting;
     using Aspose.Words.Tables;
-    using static torneTo.Web.Common.ExenstionMethods;
     using Newtonsoft.Json;
     using System.IO;
-    using static torneTo.BAL.SmartDocumentConstant;
     using torneTo.Web.Common.Interfaces.Mongo;
     using Newtonsoft.Json.Linq;
 
