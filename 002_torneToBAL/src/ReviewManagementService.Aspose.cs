@@ -562,11 +562,11 @@ namespace torneTo.BAL
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Normal;
             // For report types other than Approval and Review, no purpose sentence is written, but
             // the heading below still says "Review Details".
-            if (reportType == ReviewReportType.Approval)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.Write("The purpose of Approval Audit report is to provide details of all the work items in a Review. It provides complete status regarding who has approved or rejected the review work items along with the comments and decisions.");
             }
-            else if (reportType == ReviewReportType.Review)
+            else if (reportType == ReviewReportType.ReviewAuditReport)
             {
                 builder.Write("The purpose of Review Results report is to provide details of all the work items in a Review. It provides complete status regarding who has reviewed the work items along with the comments and decisions.");
             }
@@ -577,7 +577,7 @@ namespace torneTo.BAL
             builder.InsertBreak(BreakType.PageBreak);  //Aspose#636385
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Title;
 
-            if (reportType == ReviewReportType.Approval)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.Write(@"Approval Details");
             }
@@ -637,7 +637,7 @@ namespace torneTo.BAL
             builder.Font.Bold = true;
 
 
-            if (reportType == ReviewReportType.Approval)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.Writeln("Approval: ");
             }
@@ -713,7 +713,7 @@ namespace torneTo.BAL
             builder.InsertBreak(BreakType.LineBreak);  //Aspose#636385
 
             //Source Review Details if it is an Approval Audit report
-            if (reportType == ReviewReportType.Approval)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.Font.Bold = true;
                 var srcInfo = auditReportMetaData.SourceReviewInfo;

@@ -32,7 +32,7 @@ namespace torneTo.BAL
             List<Tuple<int, string, ReviewMetaInfo>> reviewMetaInfoTuple = new List<Tuple<int, string, ReviewMetaInfo>>();
             if (requestId > 0 && workItemId > 0 && responseItem != null)
             {
-                if (responseItem.ResponseState != ResponseState.Available)
+                if (responseItem.ResponseState != ResponseState.NotRated)
                 {
                     // The request id goes in first. The code later treats element 0 as the request
                     // and every element after it as a reviewed item.
@@ -140,7 +140,7 @@ namespace torneTo.BAL
                         GetReviewResponseMetaInfosOfAllItems(reviewMetaInfo: reviewMetaInfo);
 
                     Dictionary<ReviewItemInfo, List<ReviewResponseMetaInfo>> itemResponsesAgainstAllVersions =
-                        GetReviewResponseMetaInfosOfAllItems(reviewMetaInfo: reviewMetaInfo, shouldConsiderApprovers: true);
+                        GetReviewResponseMetaInfosOfAllItems(reviewMetaInfo: reviewMetaInfo, isWorkItemFieldsResponseMetaInfo: true);
 
 
                     bool responseTypeIsSameAsExisting = false;
@@ -178,14 +178,14 @@ namespace torneTo.BAL
                                     if (!responseTypeIsSameAsExisting || !isApprover)
                                     {
                                         KeyValuePair<ReviewItemInfo, ReviewResponseMetaInfo> reviewResponseMetaPair = new KeyValuePair<ReviewItemInfo, ReviewResponseMetaInfo>(reviewItem, existingResponse);
-                                        operationResult = CreateUpdateResponseForReviewItemInfo(reviewMetaInfo: reviewMetaInfo, responseItem: responseItem, keyValuePair: reviewResponseMetaPair, reviewResource: reviewItemResource);
+                                        operationResult = CreateUpdateResponseForReviewItemInfo(reviewMetaInfo: reviewMetaInfo, responseItem: responseItem, reviewItemResponseMapping: reviewResponseMetaPair, reviewItemServerElement: reviewItemResource);
                                     }
                                 }
                                 else
                                 {
                                     ReviewResponseMetaInfo existingResponse = GetCurrentUserResponse(reviewResponseMetaInfos: itemResponsesAgainstAllVersionsMeta);
                                     KeyValuePair<ReviewItemInfo, ReviewResponseMetaInfo> reviewResponseMetaPair = new KeyValuePair<ReviewItemInfo, ReviewResponseMetaInfo>(reviewItem, existingResponse);
-                                    operationResult = CreateUpdateResponseForReviewItemInfo(reviewMetaInfo: reviewMetaInfo, responseItem: responseItem, keyValuePair: reviewResponseMetaPair, reviewResource: reviewItemResource);
+                                    operationResult = CreateUpdateResponseForReviewItemInfo(reviewMetaInfo: reviewMetaInfo, responseItem: responseItem, reviewItemResponseMapping: reviewResponseMetaPair, reviewItemServerElement: reviewItemResource);
                                 }
 
                                 if (operationResult.OperationStatus == OperationStatusTypes.Success && operationResult.Tag is ReviewResponseMetaInfo reviewMeta)
@@ -221,14 +221,14 @@ namespace torneTo.BAL
                                             itemResponsesAgainstAllVersionsMeta.Add(reviewMeta);
                                         }
                                     }
-                                    WorkItemReviewersSummary workItemReviewersSummary = GetWorkItemReviewedStatusSummary(reviewMetaInfo: reviewMetaInfo, itemResponsesMappings: itemResponsesAgainstSelectedVersionsMeta, itemResponsesWithoutVersion: itemResponsesAgainstAllVersionsMeta);
+                                    WorkItemReviewersSummary workItemReviewersSummary = GetWorkItemReviewedStatusSummary(reviewMetaInfo: reviewMetaInfo, reviewResponseMetaInfos: itemResponsesAgainstSelectedVersionsMeta, reviewTextResponseMetaInfos: itemResponsesAgainstAllVersionsMeta);
                                     resposeItems.Add(new ReviewResponseItem
                                     {
                                         ResponseItemId = reviewMeta.ResponseId,
                                         Responder = mPersistenceServer.TfsLoggedInUserInfo.DisplayName,
                                         ResponseContent = responseItem.ResponseContent,
-                                        ResponseState = reviewMeta.ResponderRating == ResponseState.Approved || reviewMeta.ResponderRating == ResponseState.UnApproved ?
-                                                        reviewMeta.ResponderRating : ResponseState.Available,
+                                        ResponseState = reviewMeta.ResponderRating == ResponseState.Approved || reviewMeta.ResponderRating == ResponseState.Rejected ?
+                                                        reviewMeta.ResponderRating : ResponseState.NotRated,
                                         ResponderIsApprover = responseItem.ResponderIsApprover,
                                         ResponseTime = reviewResponseTime,
                                         ResponseCustomState = "",
@@ -247,8 +247,8 @@ namespace torneTo.BAL
                                     if (responseItem.ResponseState != ResponseState.Removed && responseItem.ResponseState != ResponseState.Comment)
                                     {
                                         // Update history attribute...
-                                        SetCommentsOnHistory(reviewMetaInfo: reviewMetaInfo, request: reviewRequest, reviewedItem: reviewItemResource, responseItem: responseItem,
-                                            accessTokenKey: accessTokenKey, authenticationType: authenticationType, commentsListLength: 0);
+                                        SetCommentsOnHistory(reviewMetaInfo: reviewMetaInfo, requestElement: reviewRequest, reviewingItem: reviewItemResource, responseItem: responseItem,
+                                            accessTokenKey: accessTokenKey, authenticationType: authenticationType);
                                         //Save history attribute
                                         var fieldsToUpdate = new List<string>() { "System.History" };
 
@@ -267,9 +267,9 @@ namespace torneTo.BAL
                                         }
                                     }
 
-                                    if (responseItem.ResponseState == ResponseState.UnApproved)
+                                    if (responseItem.ResponseState == ResponseState.Rejected)
                                     {
-                                        SendEmailOnRejectingReview(responseItem: responseItem, smtpSection: smtpSection, reviewMetaInfo: reviewMetaInfo, reviewResource: reviewRequest);
+                                        SendEmailOnRejectingReview(responseItem: responseItem, smtpSection: smtpSection, reviewMetaInfo: reviewMetaInfo, reviewRequestItem: reviewRequest);
                                     }
                                     else if (responseItem.ResponseState == ResponseState.Approved)
                                     {
@@ -277,8 +277,8 @@ namespace torneTo.BAL
                                         // item, so post-state rules can consider every item in the
                                         // review.
                                         SetPoststateReviewingElementsIds(reviewMetaInfo: reviewMetaInfo, itemResponsesMappings: itemResponsesAgainstSelectedVersion,
-                                            shouldApplyForAllItems: false, reviewResource: reviewRequest,
-                                            smtpSection: smtpSection, sendResponseResult: sendResponseResult, workItemId: workItemId);
+                                            isSendAllResponse: false, requestSeverElement: reviewRequest,
+                                            smtpSection: smtpSection, sendAllResponseResult: sendResponseResult, workItemId: workItemId);
                                     }
                                     // The same list is reassigned on each item, so the result
                                     // always holds every response built so far.
@@ -288,7 +288,7 @@ namespace torneTo.BAL
                                     // explicit false disables the expiry check.
                                     if (!reviewMetaInfo.AutoCloseRuleApplied.HasValue || (reviewMetaInfo.AutoCloseRuleApplied.HasValue && reviewMetaInfo.AutoCloseRuleApplied.GetValueOrDefault()))
                                     {
-                                        if (responseItem.ResponseState == ResponseState.UnApproved || responseItem.ResponseState == ResponseState.Approved)
+                                        if (responseItem.ResponseState == ResponseState.Rejected || responseItem.ResponseState == ResponseState.Approved)
                                         {
                                             // The non-short-circuit | evaluates both checks even
                                             // when the due date has already passed.
@@ -305,7 +305,7 @@ namespace torneTo.BAL
                                     // exceptions are never observed by this method.
                                     Task.Run(() =>
                                     {
-                                        UpdateAutoEmailInfoInRedis(reviewInfoMeta: reviewMetaInfoTuple);
+                                        UpdateAutoEmailInfoInRedis(reviewMetaInfoTupleColl: reviewMetaInfoTuple);
                                     });
                                 }
                                 else if (!responseTypeIsSameAsExisting)

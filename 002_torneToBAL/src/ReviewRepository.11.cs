@@ -71,7 +71,7 @@ namespace torneTo.BAL
             DebugLogger.LogStart(nameof(ReviewRepository), nameof(SendEmailOnRejectingReview));
             // When the SMTP configuration state is set, the admin-panel settings for this
             // collection replace the section passed in.
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.SmtpSection))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.EmailCredentialsFromAdminPanel))
             {
                 var collectionId = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionId"] as string;
                 var collectionName = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionName"] as string;

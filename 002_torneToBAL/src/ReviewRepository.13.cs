@@ -35,7 +35,7 @@ namespace torneTo.BAL
                 int responseId = mPersistenceServer.ReviewPersistence.GetNewResponseId();
 
                 ReviewResponseMetaInfo responseMeta = new ReviewResponseMetaInfo
-                    (reviewMetaInfo.ReviewId, reviewingItemServerElement.Id, ResponseState.Pending);
+                    (reviewMetaInfo.ReviewId, reviewingItemServerElement.Id, ResponseState.NotRated);
                 responseMeta.ResponseId = responseId;
 
                 // The request revision and update id are copied only when the reviewed item is
@@ -436,9 +436,9 @@ namespace torneTo.BAL
                                 Id = user.Id,
                                 Name = user.Name,
                                 EmailAddress = user.EmailId,
-                                ReviewerType = ReviewerType.Reviewer,
+                                ReviewerType = ReviewerType.StakeHolder,
                                 TotalCount = reviewMetaInfo.Items.Count,
-                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Reviewed),
+                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Completed),
                                 IsDeletedUser = false
                             }
                             );
@@ -453,9 +453,9 @@ namespace torneTo.BAL
                                 Id = user.Id,
                                 Name = user.Name,
                                 EmailAddress = user.EmailId,
-                                ReviewerType = ReviewerType.Reviewer,
+                                ReviewerType = ReviewerType.StakeHolder,
                                 TotalCount = reviewMetaInfo.Items.Count,
-                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Reviewed),
+                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Completed),
                                 IsDeletedUser = true
                             }
                             );
@@ -472,7 +472,7 @@ namespace torneTo.BAL
                                 EmailAddress = user.EmailId,
                                 ReviewerType = ReviewerType.Approver,
                                 TotalCount = reviewMetaInfo.Items.Count,
-                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Reviewed),
+                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Completed),
                                 IsDeletedUser = true
                             }
                             );
@@ -489,7 +489,7 @@ namespace torneTo.BAL
                                 EmailAddress = user.EmailId,
                                 ReviewerType = ReviewerType.Approver,
                                 TotalCount = reviewMetaInfo.Items.Count,
-                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Reviewed),
+                                ReviewCompleted = reviewMetaInfo.UserBasedStateInfo == null ? false : reviewMetaInfo.UserBasedStateInfo.Exists(reviewer => reviewer.ReviewerId == user.Id && reviewer.State == ReviewStates.Completed),
                                 IsDeletedUser = false
                             }
                             );
@@ -651,7 +651,7 @@ namespace torneTo.BAL
                         noOfApproversRejectedCount = noOfApproversRejectedCount + reviwerInfo.RejectedCount;
                         noOfApproversNotRatedCount = noOfApproversNotRatedCount + reviwerInfo.NotRatedCount;
                     }
-                    else if (reviwerInfo.ReviewerType == ReviewerType.Reviewer)
+                    else if (reviwerInfo.ReviewerType == ReviewerType.StakeHolder)
                     {
                         noOfStakeHoldersItemcount = noOfStakeHoldersItemcount + reviwerInfo.TotalCount;
                         noOfStakeHoldersApprovedCount = noOfStakeHoldersApprovedCount + reviwerInfo.ApprovedCount;

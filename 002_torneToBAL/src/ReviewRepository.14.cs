@@ -233,7 +233,7 @@ namespace torneTo.BAL
                     
                     // When admin settings exist, the SMTP section from the admin panel replaces
                     // the one passed in, keyed by the stored collection name and id.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.SettingsExist))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Configured))
                     {
                         string collectionId = this.mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
                         string collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
@@ -404,7 +404,7 @@ namespace torneTo.BAL
                         // When the user setting names a field that holds HTML, the meta JSON is
                         // read from it. In every other case the standard feedback
                         // launch-instructions field is used.
-                        var applicationUrl = this.GetReviewUserSettings(CONST_MR_DATA, SettingsType.RepositoryTfs);
+                        var applicationUrl = this.GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
                         if (!string.IsNullOrEmpty(applicationUrl))
                         {
                             var element = feedbackRequest.Properties[applicationUrl];
@@ -474,7 +474,7 @@ namespace torneTo.BAL
             var reviewRequests = new List<ReviewRequestInfo>();
             try
             {
-                var applicationUrl = this.GetReviewUserSettings(CONST_MR_DATA, SettingsType.RepositoryTfs);
+                var applicationUrl = this.GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
                 string applicationUrlField;
                 // The configured field name is put into the query. Without a setting, the query
                 // uses the standard launch-instructions field.

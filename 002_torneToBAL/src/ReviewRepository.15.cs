@@ -89,7 +89,7 @@ namespace torneTo.BAL
                             Dictionary<string, Dictionary<string, string>> userObjects = new Dictionary<string, Dictionary<string, string>>();
 
                             string launchInstructions;
-                            string mrDataField = GetReviewUserSettings(ReviewRepository.CONST_MR_DATA, SettingsType.Review);
+                            string mrDataField = GetReviewUserSettings(ReviewRepository.CONST_MR_DATA, SettingsType.ConfigField);
                             if (!string.IsNullOrEmpty(mrDataField))
                             {
                                 IServerElementProperty mrDataFieldProperty = reqElement.Properties[mrDataField];
@@ -172,7 +172,7 @@ namespace torneTo.BAL
                                 Items = itemInfos
                             };
 
-                            string metaInfoField = GetReviewUserSettings(ReviewRepository.CONST_MR_DATA, SettingsType.Review);
+                            string metaInfoField = GetReviewUserSettings(ReviewRepository.CONST_MR_DATA, SettingsType.ConfigField);
                             if (!string.IsNullOrEmpty(metaInfoField))
                             {
                                 IServerElementProperty metaInfoProperty = reqElement.Properties[metaInfoField];
@@ -249,7 +249,7 @@ namespace torneTo.BAL
                     {
                         if (persmission.Permission.FeatureId == featureId)
                         {
-                            if (persmission.Permission.State == PermissionState.Allow || persmission.Permission.State == PermissionState.Inherit)
+                            if (persmission.Permission.State == PermissionState.Allow || persmission.Permission.State == PermissionState.NotSet)
                             {
                                 result = true;
                                 break;

@@ -199,7 +199,7 @@ namespace torneTo.BAL
                 // would still report its earlier close outcome.
                 if (previousReviewState == ReviewStates.Closed)
                 {
-                    reviewMetaInfo.CloseReviewStatus = ClosedReviewStatus.Open;
+                    reviewMetaInfo.CloseReviewStatus = ClosedReviewStatus.None;
                     reviewMetaInfo.State = ReviewStates.Openned;
                 }
 
@@ -438,7 +438,7 @@ namespace torneTo.BAL
                                 // if that succeeds. A failed close therefore leaves Mongo showing
                                 // the review as still open. The result of SaveReviewMetaInfo here
                                 // is ignored, so OK is returned even if the Mongo write fails.
-                                if (UpdateReviewElementStateToCloseWithComment(feedbackRequest))
+                                if (UpdateReviewElementStateToCloseWithComment(feedbackRequest, true))
                                 {
                                     mPersistenceServer.ReviewPersistence.SaveReviewMetaInfo(reviewMetaInfo);
                                     returnValue.StatusCode = WAStatusCode.OK;

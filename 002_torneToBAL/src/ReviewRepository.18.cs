@@ -77,7 +77,7 @@ namespace torneTo.BAL
 
                 // A review that is already Closed keeps its state; only an open review is moved to
                 // the failed state used to mark cancellation.
-                if (reviewRequest.State!=ChangeSetState.Closed.ToString())
+                if (reviewRequest.State!=CONST_REVIEW_CLOSED_STATE_VALUE)
                 {
                     reviewRequest.Properties["System.State"].Value = CONST_REVIEW_FAILED_STATE_VALUE;
                 }
@@ -123,7 +123,7 @@ namespace torneTo.BAL
                             }
                             // After post configuration, SMTP settings from the admin panel for
                             // this collection replace the section passed in.
-                            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.PostConfiguration))
+                            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Configured))
                             {
                                 string collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
                                 string collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
@@ -226,7 +226,7 @@ namespace torneTo.BAL
                 string userId = mPersistenceServer.TfsLoggedInUserInfo.Id;
 
                 //Get the request server element
-                IServerElementBase[] serverElement = mPersistenceServer.ServerElements.Get(new[] { requestId }, true, true, true, serverQuery: null, showChildElements: true, showParentElements: true);
+                IServerElementBase[] serverElement = mPersistenceServer.ServerElements.Get(new[] { requestId }, true, true, true, queryString: null, shouldGetUpdateID: true, useCacheUpdates: true);
                 if (serverElement != null && serverElement.Length > 0 && serverElement[0] is IServerElement)
                 {
                     IServerElement reviewRequest = serverElement[0] as IServerElement;
@@ -244,7 +244,7 @@ namespace torneTo.BAL
                     }
 
                     bool validReviewMetaInfoExists;
-                    string vsoCustomReviewUserSettings = GetReviewUserSettings(CONST_MR_DATA, SettingsType.Vso);
+                    string vsoCustomReviewUserSettings = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
                     reviewMetaInfo = GetReviewMetaInfo(reviewRequest, vsoCustomReviewUserSettings, out validReviewMetaInfoExists);
                     //Check if review is legacy review
                     if (!validReviewMetaInfoExists)
@@ -373,7 +373,7 @@ namespace torneTo.BAL
             if (!string.Equals(reviewElement.State, CONST_REVIEW_FAILED_STATE_VALUE))
             {
                 reviewElement.PartialOpen();
-                reviewElement.Properties["System.State"].Value = ChangeSetState.Closed.ToString();
+                reviewElement.Properties["System.State"].Value = CONST_REVIEW_CLOSED_STATE_VALUE;
                 // A failed state save is only logged; the comment is still added, and the return
                 // value reflects only the comment.
                 OperationResult updateReviewStatusResult = reviewElement.Save();
@@ -428,7 +428,7 @@ namespace torneTo.BAL
             }
             else
             {
-                IDiscussionCollection reviewdiscussionsCollection = ReviewServerElement.Discussions.AddComment(comment);
+                IServerElementDiscussion reviewdiscussionsCollection = ReviewServerElement.Discussions.AddComment(comment);
                 if (reviewdiscussionsCollection == null)
                 {
                     DebugLogger.LogInfo("ReviewServerElement discussion not updated.");
@@ -586,7 +586,7 @@ namespace torneTo.BAL
             DebugLogger.LogDebug("ReviewRepository.GetClosedReviewStatus::Start");
             // With no reviewer entries at all, or only entries of another reviewer type, the
             // result stays NotRated.
-            ClosedReviewStatus closedReviewStatus = ClosedReviewStatus.NotRated;
+            ClosedReviewStatus closedReviewStatus = ClosedReviewStatus.AllNotResponded;
             //Using the Reviewers Info list to get Reviewers count, approved count, rejected count and not rated on basis on discussion
             List<ReviewersInfo> reviewersInfoList = GetReviwersInfo(reviewMetaInfo);
             int stakeHoldersTotalCount = 0;
@@ -625,37 +625,37 @@ namespace torneTo.BAL
                         if (stakeHoldersApprovedCount > 0 && stakeHoldersApprovedCount == stakeHoldersTotalCount && stakeHoldersRejectedCount == 0 && stakeHoldersNotRatedCount == 0)
                         {
                             //if all stake holder gives approval the review is approved
-                            closedReviewStatus = ClosedReviewStatus.Approved;
+                            closedReviewStatus = ClosedReviewStatus.AllApproved;
                         }
                         else if (stakeHoldersRejectedCount > 0 && stakeHoldersRejectedCount == stakeHoldersTotalCount && stakeHoldersApprovedCount == 0 && stakeHoldersNotRatedCount == 0)
                         {
                             //if all stakeholder gives rejection the review is rejected
-                            closedReviewStatus = ClosedReviewStatus.Rejected;
+                            closedReviewStatus = ClosedReviewStatus.AllRejected;
                         }
                         else if (stakeHoldersNotRatedCount > 0 && stakeHoldersNotRatedCount == stakeHoldersTotalCount && stakeHoldersApprovedCount == 0 && stakeHoldersRejectedCount == 0)
                         {
                             //if there is no stack holder who given approval or rejection then review is not rated
-                            closedReviewStatus = ClosedReviewStatus.NotRated;
+                            closedReviewStatus = ClosedReviewStatus.StakeHolderAllNotResponded;
                         }
                         else if (stakeHoldersApprovedCount > 0 && stakeHoldersRejectedCount > 0 && stakeHoldersNotRatedCount == 0)
                         {
                             //some stake holders approved and the others rejected
-                            closedReviewStatus = ClosedReviewStatus.ApprovedWithComments;
+                            closedReviewStatus = ClosedReviewStatus.SomeApprovedSomeRejected;
                         }
                         else if (stakeHoldersApprovedCount > 0 && stakeHoldersRejectedCount > 0 && stakeHoldersNotRatedCount > 0)
                         {
                             //some stake holders approved, some rejected and the others have given no comment
-                            closedReviewStatus = ClosedReviewStatus.ApprovedWithCommentsAndNotRated;
+                            closedReviewStatus = ClosedReviewStatus.SomeApprovedSomeRejectedSomeNotResponded;
                         }
                         else if (stakeHoldersApprovedCount > 0 && stakeHoldersRejectedCount == 0 && stakeHoldersNotRatedCount > 0)
                         {
                             //review which is approved by some stakeholders and others have given no comment
-                            closedReviewStatus = ClosedReviewStatus.PartiallyApproved;
+                            closedReviewStatus = ClosedReviewStatus.SomeApprovedSomeNotRespondd;
                         }
                         else if (stakeHoldersApprovedCount == 0 && stakeHoldersRejectedCount > 0 && stakeHoldersNotRatedCount > 0)
                         {
                             //this case is considered as there is rejected comment then review is changes required
-                            closedReviewStatus = ClosedReviewStatus.ChangesRequired;
+                            closedReviewStatus = ClosedReviewStatus.SomeRejectedSomeNotRespondd;
                         }
                     }
                     //if not there is no stack holders review then checks review status in acoius cases on basis of aprovers
@@ -664,17 +664,17 @@ namespace torneTo.BAL
                         if (approversApprovedCount > 0 && approversApprovedCount == approversTotalCount && approversNotRatedCount == 0)
                         {
                             //if all approver gives approval the review is approved
-                            closedReviewStatus = ClosedReviewStatus.ApprovedByApprovers;
+                            closedReviewStatus = ClosedReviewStatus.AllApproved;
                         }
                         else if (approversNotRatedCount > 0 && approversNotRatedCount == approversTotalCount && approversApprovedCount == 0)
                         {
                             //if there is no approver who given approval or rejection then review is not rated
-                            closedReviewStatus = ClosedReviewStatus.NotRatedByApprovers;
+                            closedReviewStatus = ClosedReviewStatus.AllNotResponded;
                         }
                         else if (approversApprovedCount > 0 && approversNotRatedCount > 0)
                         {
                             //review which is approved by some approver and others have given no comment
-                            closedReviewStatus = ClosedReviewStatus.PartiallyApprovedByApprovers;
+                            closedReviewStatus = ClosedReviewStatus.SomeApprovedSomeNotRespondd;
                         }
                     }
                 }

@@ -219,7 +219,7 @@ namespace torneTo.BAL
 		private List<IServerElement> UpdateResponseItems(List<IServerElement> lstElementsToSave, List<Int32> lstResponsesIds, ReviewResponseItem responseItem, Int32 requestId)
 		{
 			DebugLogger.LogDebug("ReviewRepository.UpdateResponseItems::Start");
-			IServerElement[] existingResponses = mPersistenceServer.ServerElements.Get(lstResponsesIds.ToArray(), true, true, true, null, true, true);
+			IServerElementBase[] existingResponses = mPersistenceServer.ServerElements.Get(lstResponsesIds.ToArray(), true, true, true, null, true, true);
 			String currentResponseState;
 
 			foreach (IServerElement existingResponse in existingResponses)
@@ -531,10 +531,10 @@ namespace torneTo.BAL
 			DebugLogger.LogDebug("ReviewRepository.GetResponseDataObjectValues::Start");
 			responseData = responseData ?? new ReviewResponseData();
 
-			if (responseItem.ResponseState == ResponseState.Excepted)
+			if (responseItem.ResponseState == ResponseState.Comment)
 			{
 				responseData.Comments = responseData.Comments ?? new List<ReviewResponseItem>();
-				responseData.Comments.Add(new ReviewResponseItem() { Responder = mPersistenceServer.TfsLoggedInUserInfo.DisplayName, ResponseContent = responseItem.ResponseContent, ResponseState = ResponseState.Excepted, ResponderIsApprover = responseItem.ResponderIsApprover, ResponseTime = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture) });
+				responseData.Comments.Add(new ReviewResponseItem() { Responder = mPersistenceServer.TfsLoggedInUserInfo.DisplayName, ResponseContent = responseItem.ResponseContent, ResponseState = ResponseState.Comment, ResponderIsApprover = responseItem.ResponderIsApprover, ResponseTime = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture) });
 			}
 			else
 			{

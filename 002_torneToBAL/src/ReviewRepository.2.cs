@@ -388,9 +388,9 @@ namespace torneTo.BAL
             try
             {
                 var reviewMetaInfoTuple = new List<Tuple<int, string, ReviewMetaInfo>>();
-                int connectedUserId = this.mPersistenceServer.TfsLoggedInUserInfo.Id;
+                string connectedUserId = this.mPersistenceServer.TfsLoggedInUserInfo.Id;
 
-                string tagField = this.GetReviewUserSettings(ReviewRepository.CONST_MR_DATA, SettingsType.Global);
+                string tagField = this.GetReviewUserSettings(ReviewRepository.CONST_MR_DATA, SettingsType.ConfigField);
                 string applicationLaunchInstructions;
 
                 // Without a configured value, the query falls back to the standard feedback

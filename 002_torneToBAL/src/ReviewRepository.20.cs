@@ -421,7 +421,7 @@ namespace torneTo.BAL
 							reviewMetaInfo.Url = reviewMetaInfo.Url.Replace("[reviewId]", serverElement.Id.ToString());
 							var collectionId = this.mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
 							var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
-							var projectId = this.mPersistenceServer.ConnectedProjectId();
+							var projectId = this.mPersistenceServer.ConnectedProjectId(null);
 							var projectName = this.mPersistenceServer.ServerSettings.Settings["SetProjectName"].ToString();
 							var testTeamName = (this.mPersistenceServer.ServerSettings.Settings["connectedteamfolder"] ?? "").ToString();
 							Guid teamGuid = Guid.Empty;

@@ -9,7 +9,6 @@ using System.Web;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Report;
 using torneTo.Web.Common.Interfaces.Mongo;
-using torneTo.Web.Common.ReviewReport;
 using torneTo.Web.Persistence;
 using torneTo.Web.Persistence.Implementation.TFS;
 using Newtonsoft.Json;
@@ -308,15 +307,15 @@ namespace torneTo.BAL
                 // Parse string value to Enum
                 if (Enum.TryParse(authenticationType, out authType))
                 {
-                    if (authType == AuthenticationType.TFS_ADMIN)
+                    if (authType == AuthenticationType.AzureCrendentials)
                     {
                         ViaMessage = string.Format(CONST_Via, " via Azure DevOps Credentials");
                     }
-                    else if (authType == AuthenticationType.MR_ADMIN)
+                    else if (authType == AuthenticationType.PeldaDexCrendentials)
                     {
                         ViaMessage = string.Format(CONST_Via, " via ReviewDesk Credentials");
                     }
-                    else if (authType == AuthenticationType.TFS_PAT)
+                    else if (authType == AuthenticationType.PersonalAccessTokenCrendentials)
                     {
                         ViaMessage = string.Format(CONST_Via, " via Personal Access Token (PAT)");
                     }
@@ -372,7 +371,7 @@ namespace torneTo.BAL
                                     bool responded = responseRating == CONST_RESP_ACCEPTED_VALUE ||
                                                      responseRating == CONST_RESP_REJECTED_VALUE;
 
-                                    ResponseState respState = ResponseState.IN_PROGRESS;
+                                    ResponseState respState = ResponseState.NotRated;
                                     if (responseRating == CONST_RESP_ACCEPTED_VALUE)
                                     {
                                         respState = ResponseState.Approved;
@@ -503,7 +502,7 @@ namespace torneTo.BAL
             string mrData;
             // The configured field is used only when it exists on the item and holds HTML.
             // Otherwise the review data is read from the feedback launch-instructions field.
-            string mrDataFieldName = GetReviewUserSettings(CONST_MR_DATA, SettingsType.PERSISTED_SERVERSETTINGS);
+            string mrDataFieldName = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
             if (!string.IsNullOrEmpty(mrDataFieldName))
             {
                 IServerElementProperty mrDataField = requestSeverElement.Properties[mrDataFieldName];
@@ -672,7 +671,7 @@ namespace torneTo.BAL
             // If no data source is produced, the method returns null HTML.
             if (smartReportDataSource != null)
             {
-                outputHTML = smartReportUtility.GetSmartReportHtmlFormat(smartReportDataSource, FileType.HTML_PREVIEW_REVIEW, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,
+                outputHTML = smartReportUtility.GetSmartReportHtmlFormat(smartReportDataSource, FileType.Html, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,
                                 onlyBodyHtml);
             }
             DebugLogger.LogEnd("ReviewRepository", "GenerateSmartReportDatasource()");

@@ -44,7 +44,7 @@ namespace torneTo.BAL
             if (serverElements != null && serverElements.Count > 0)
             {
                 smartReportDataSource = helper.GenerateSmartReportDatasource(serverElements, auditSmartReportParam, workItemInfos.DefaultWorkItemURL, workItemInfos.ReportFilePath, true, null, 0.0f, null,
-                    FileType.AuditReport, true, true);
+                    FileType.ReviewManagement, true, true);
             }
             return helper.GetSmartReportHtmlFormat(smartReportDataSource, fileType: FileType.Html, defaultPath: workItemInfos.ReportFilePath, defaultCssPath: workItemInfos.CssFilePath);
         }
@@ -171,7 +171,7 @@ namespace torneTo.BAL
             ReviewManagementSettings reviewManagementSettings = new ReviewManagementSettings();
             // ISSPECIFIC selects per-collection settings matched by the current collectionId;
             // otherwise the global user settings apply.
-            bool hasConfigurationStatus = CommonUtility.HasConfigurationState(ConfigurationStateFields.ISSPECIFIC);
+            bool hasConfigurationStatus = CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection);
             RootSettings settings = SettingsHelper.iG4TFSSettings;
 
             if (settings != null)
@@ -238,7 +238,7 @@ namespace torneTo.BAL
                     // The same collection-or-global resolution as in the email settings lookup,
                     // except that the settings start as null and a missing collection is guarded
                     // by the check below.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ISSPECIFIC))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection))
                     {
                         string collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
                         CollectionSettings collectionSettings = settings.CollectionSettings.Find(delegate (CollectionSettings cs) { return string.Compare(cs.Id, collectionId, StringComparison.CurrentCulture) == 0; });
@@ -263,7 +263,7 @@ namespace torneTo.BAL
                         // config fields by name, RELATIONLINK searches relation link types by
                         // name, and SECURITYSETTINGS ignores the key and returns the first audit
                         // report extension field.
-                        if (constant == SettingsType.CONFIGFIELD)
+                        if (constant == SettingsType.ConfigField)
                         {
 
                             if (featureList != null && featureList.Count > 0)
@@ -286,7 +286,7 @@ namespace torneTo.BAL
                                 }
                             }
                         }
-                        else if (constant == SettingsType.RELATIONLINK)
+                        else if (constant == SettingsType.CompareLinksConfigurations)
                         {
                             if (featureList != null && featureList.Count > 0)
                             {
@@ -305,7 +305,7 @@ namespace torneTo.BAL
                                 }
                             }
                         }
-                        else if (constant == SettingsType.SECURITYSETTINGS)
+                        else if (constant == SettingsType.PermissionsSettings)
                         {
 
                             // ConfigField is read without a null check here, unlike the feature
@@ -398,7 +398,7 @@ namespace torneTo.BAL
                 if (settings != null)
                 {
                     ReviewManagementSettings reviewManagementSettings = null;
-                    bool hasConfigurationStatus = CommonUtility.HasConfigurationState(ConfigurationStateFields.ISSPECIFIC);
+                    bool hasConfigurationStatus = CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection);
                     if (hasConfigurationStatus)
                     {
                         string collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;

@@ -325,7 +325,7 @@ namespace torneTo.BAL
                             // Approved and rejected counts rise only for approvers, so a
                             // stakeholder's approval shows in the row without adding to the
                             // totals.
-                            if (responseMetaInfo.ResponderRating == ResponseState.APPROVED)
+                            if (responseMetaInfo.ResponderRating == ResponseState.Approved)
                             {
                                 // use the below logic for calculating the not rated count properly. earlier though we have all approvers' participation listed in the
                                 // approvers node, we have only those user's review responses(a single respond) which has been already finalized and that makes, the above
@@ -516,7 +516,7 @@ namespace torneTo.BAL
                 // Only the approved, rejected and additional-information-requested ratings are
                 // collected. Responses with any other rating are fetched but not added to any
                 // list.
-                if (responseMetaInfo.ResponderRating is ResponseState.APPROVED)
+                if (responseMetaInfo.ResponderRating is ResponseState.Approved)
                 {
                     var response = new List<string>();
                     foreach (var reviewResponseItem in ls)
@@ -550,7 +550,7 @@ namespace torneTo.BAL
                         rejectionList[responseMetaInfo.ResponderInfo.DisplayName].AddRange(response);
                     }
                 }
-                else if (responseMetaInfo.ResponderRating is ResponseState.ADDITIONAL_INFORMATION_REQUESTED)
+                else if (responseMetaInfo.ResponderRating is ResponseState.ChangeRequested)
                 {
                     var response = new List<string>();
                     foreach (var reviewResponseItem in ls)

@@ -381,7 +381,7 @@ namespace torneTo.BAL
                 reviewData = mPersistenceServer.ReviewPersistence.GetReviewDataForReport(reviewId);
                 List<ReviewReportResponsesMetaData> reportResponsesMetaData;
 
-                if (reportType == ReviewReportType.FullAuditReport)
+                if (reportType == ReviewReportType.ReviewAuditReport)
                 {
                     reportResponsesMetaData = mPersistenceServer.ReviewPersistence.GetReviewResponsesDataForReport(reviewId, true);
                 }
@@ -394,7 +394,7 @@ namespace torneTo.BAL
 
                 // Source review details appear only in full audit reports. Mongo is tried first,
                 // and the request work item is read only when the source review is not in Mongo.
-                if (reviewData.SourceReviewFromMeta != null && reportType == ReviewReportType.FullAuditReport)
+                if (reviewData.SourceReviewFromMeta != null && reportType == ReviewReportType.ReviewAuditReport)
                 {
                     int sourceReviewId = reviewData.SourceReviewFromMeta.ReviewId;
                     ReviewAuditReportApprovalAndReviewalMetaData sourceReviewInfo = mPersistenceServer.ReviewPersistence.GetReviewDataForReport(sourceReviewId);

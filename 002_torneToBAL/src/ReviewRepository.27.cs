@@ -291,7 +291,7 @@ namespace torneTo.BAL
             {
                 // A null setting falls back to ".docx". Any other value is used as given for the
                 // file extension and the output type.
-                String format = this.GetReviewUserSettings("AuditReportExtension", SettingsType.Admin);
+                String format = this.GetReviewUserSettings("AuditReportExtension", SettingsType.PermissionsSettings);
                 if (format == null)
                     format = ".docx";
                 string filepathWithExtension = Path.Combine(Path.GetTempPath(), (reportName + format));
@@ -405,7 +405,7 @@ namespace torneTo.BAL
                 var resultTuple = this.GenerateReportsForReviewReportsZip(ProjectId, fromDate, toDate, tzOffset);
                 List<ReportResult> reportResultList = resultTuple.Item1;
                 result = resultTuple.Item2;
-                string format = this.GetReviewUserSettings("AuditReportExtension", SettingsType.Admin);
+                string format = this.GetReviewUserSettings("AuditReportExtension", SettingsType.PermissionsSettings);
                 if (format == null)
                     format = ".docx";
                 // The report file paths are rebuilt here from each ReportName plus the format.

@@ -31,7 +31,7 @@ namespace torneTo.BAL
             this.GetCustomAuditReportBodySectionComments(builder, reportType,
                 auditReportMetaData.ReviewDetailDiscussions, false, true, dateTimeFormat, tzoffset, isTimeStampShow);
 
-            if (reportType == ReviewReportType.CloseoutApproval)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 // Gets list of reviewers and in case of closeout approval if review and confirm is completed
                 this.GenerateCustomAuditReportBodySectionReviewCompleted(builder, auditReportMetaData.Reviewers);
@@ -126,7 +126,7 @@ namespace torneTo.BAL
             builder.Write("Name");
 
             // If the report is for an approval, then the review result column header should say appoval state instead
-            if (reportType == ReviewReportType.ElectronicSignature)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.InsertCell();
                 builder.Write("Action");
@@ -136,7 +136,7 @@ namespace torneTo.BAL
             builder.Write("Response Date & Time");
 
             // If the report is for an approval, then the review result column header should say appoval state instead.
-            if (reportType == ReviewReportType.ElectronicSignature)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.InsertCell();
                 builder.Write("Approval Remarks");
@@ -162,7 +162,7 @@ namespace torneTo.BAL
             builder.Write(resName);
 
             // If the report is for an approval, then the review result column header should say appoval state instead.
-            if (reportType == ReviewReportType.ElectronicSignature)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.InsertCell();
                 builder.Write(response.RevWiActionState.ToString());
@@ -432,7 +432,7 @@ namespace torneTo.BAL
             builder.Write("Name");
 
             // If the report is for an approval, then the review result column header should say appoval state instead
-            if (reportType == ReviewReportType.ElectronicSignature)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.InsertCell();
                 builder.Write("Action");
@@ -442,7 +442,7 @@ namespace torneTo.BAL
             builder.Write("Response Date & Time");
 
             builder.InsertCell();
-            if (reportType == ReviewReportType.ElectronicSignature)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.Write("Approval Remarks");
             }
@@ -471,7 +471,7 @@ namespace torneTo.BAL
             builder.Write(CONST_NOT_APPLICABLE);
 
             // If the report is for an approval, then the review result column header should say appoval state instead
-            if (reportType == ReviewReportType.ElectronicSignature)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.InsertCell();
                 builder.Write(CONST_NOT_APPLICABLE);
@@ -497,7 +497,7 @@ namespace torneTo.BAL
         public void GetCustomAuditReportBodySectionItemInfo(DocumentBuilder builder, ReviewReportType reportType, ReviewReportWorkItemsMetaData item)
         {
             // Write the link to each item subheaders
-            if (reportType == ReviewReportType.ElectronicSignature)
+            if (reportType == ReviewReportType.ApprovalAuditReport)
             {
                 builder.Write("Approval Item : ");
             }
@@ -821,7 +821,7 @@ namespace torneTo.BAL
                             {
                                 if (string.Compare(actionOperation, "FileBind", StringComparison.CurrentCulture) == 0)
                                 {
-                                    var smartDocRepository = new Repositories.SmartDocsRepository(mPersistenceServer, FileType.SMART_DOC_TYPE.ToString());
+                                    var smartDocRepository = new Repositories.SmartDocsRepository(mPersistenceServer, FileType.SmartDocs.ToString());
                                     // The review title is reformatted before the version is
                                     // created, so the new version and the binding both use the
                                     // formatted title.

@@ -69,13 +69,13 @@ namespace torneTo.BAL
                     string userConfiguredMRDataColumn = String.Empty;
                     // An empty setting means the metadata lives in the standard application launch
                     // instructions field, and the default query is used.
-                    userConfiguredMRDataColumn = GetReviewUserSettings(CONST_MR_DATA, SettingsType.MRMetadata);
+                    userConfiguredMRDataColumn = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
 
                     /// Set default query to get feedback id and feedback response
                     string getWorkItemQuery = String.IsNullOrEmpty(userConfiguredMRDataColumn) ? CONST_VSTS_FEEDBACK_APP_LAUNCH_QUERY : string.Format(CONST_GET_WI_WITH_CUSTOM_FIELD, userConfiguredMRDataColumn);
 
                     /// Gets the server element information.
-                    IEnumerable<IServerElement> feedbackResponse = (mPersistenceServer.ServerElements.Get(reviewIds.ToArray(), true, true, true, getWorkItemQuery, true, true));
+                    IEnumerable<IServerElementBase> feedbackResponse = (mPersistenceServer.ServerElements.Get(reviewIds.ToArray(), true, true, true, getWorkItemQuery, true, true));
 
                     /// Iterate the response elements
                     foreach (IServerElement feedbackResponsesJson in feedbackResponse)
@@ -265,7 +265,7 @@ namespace torneTo.BAL
             {
                 /// If configuration-state flag is ON, then we will access the admin panel DB as well.
                 /// This is for those Azure/Enterprise customers for whom email service needs to be configured globally from admin panel.
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ADMIN_PANEL_CONFIGURATION))
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection))
                 {
                     ///Get collectionId and collectionName from ServerSettings
                     string sCollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
@@ -593,7 +593,7 @@ namespace torneTo.BAL
                 {
                     /// If configuration-state flag is ON, then we will access the admin panel DB as well.
                     /// This is for those Azure/Enterprise customers for whom email service needs to be configured globally from admin panel.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ADMIN_PANEL_CONFIGURATION))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection))
                     {
                         ///Get collectionId and collectionName from ServerSettings
                         string sCollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
@@ -673,7 +673,7 @@ namespace torneTo.BAL
                 {
                     /// If configuration-state flag is ON, then we will access the admin panel DB as well.
                     /// This is for those Azure/Enterprise customers for whom email service needs to be configured globally from admin panel.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.ADMIN_PANEL_CONFIGURATION))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection))
                     {
                         ///Get collectionId and collectionName from ServerSettings
                         string sCollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;

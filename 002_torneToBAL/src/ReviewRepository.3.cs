@@ -38,7 +38,7 @@ namespace torneTo.BAL
             {
                 string loggedInUserId = mPersistenceServer.TfsLoggedInUserInfo.Id;
 
-                string review_Data_Field = GetReviewUserSettings(CONST_MR_DATA, SettingsType.DataField);
+                string review_Data_Field = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
 
                 IServerElementBase[] lstFeedbackDetails =
                     mPersistenceServer.ServerElements.Get(new[] { reviewId}, true, true, true, null, true,true);
@@ -124,7 +124,7 @@ namespace torneTo.BAL
 
                 var details = new ExceptionDetails
                 {
-                    Status = ResponseStatus.FAILURE,
+                    Status = (int)WAStatusCode.Failure,
                     Details = exception.Message
                 };
 
@@ -151,7 +151,7 @@ namespace torneTo.BAL
             List<IServerElement> lstLegacyExpiredReviews;
             List<IServerElement> lstGenerateAndAttachAuditReport;
 
-            string review_Data_Field = GetReviewUserSettings(CONST_MR_DATA, SettingsType.DataField);
+            string review_Data_Field = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
             // With no custom data field configured, the default launch instructions query is used;
             // otherwise the configured field name is put into the query with its closing brackets
             // removed.

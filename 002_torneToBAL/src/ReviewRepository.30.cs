@@ -21,7 +21,7 @@ namespace torneTo.BAL
             DebugLogger.LogStart("ReviewRepository", "SendReviewEmailReminder");
             try
             {
-                bool isConfiguration = CommonUtility.HasConfigurationState(ConfigurationStateFields.Web);
+                bool isConfiguration = CommonUtility.HasConfigurationState(ConfigurationStateFields.Standalone);
                 RootSettings rootSettings = SettingsHelper.iG4TFSSettings;
                 if (isConfiguration)
                 {
@@ -133,7 +133,7 @@ namespace torneTo.BAL
             DebugLogger.LogStart("ReviewRepository", "CheckDueDateOfReviews");
             try
             {
-                bool isConfiguration = CommonUtility.HasConfigurationState(ConfigurationStateFields.Web);
+                bool isConfiguration = CommonUtility.HasConfigurationState(ConfigurationStateFields.Standalone);
 
                 for (int itr = 0; itr < reviewAutoEmailInfoCollection.Count; itr++)
                 {
@@ -311,7 +311,7 @@ namespace torneTo.BAL
                 
                 var tfsServerUrl = ((IReadOnlyDictionary<string, object>)this.mPersistenceServer.ServerSettings.Settings)["SetServerUri"].ToString();
                 var projectName = ((IReadOnlyDictionary<string, object>)this.mPersistenceServer.ServerSettings.Settings)["SetProjectName"].ToString();
-                bool isConfiguration = CommonUtility.HasConfigurationState(ConfigurationStateFields.Web);
+                bool isConfiguration = CommonUtility.HasConfigurationState(ConfigurationStateFields.Standalone);
                 string reviewAutoEmailInfoJSON = string.Empty;
                 var reviewAutoEmailInfoRedisKey = string.Empty;
                 if (isConfiguration)

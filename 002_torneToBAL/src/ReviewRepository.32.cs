@@ -282,7 +282,7 @@ namespace torneTo.BAL
                         {
                             // Only reviewers whose state is Approved count as responded. Other
                             // states add nothing.
-                            if (user.ReviewerId != null && user.State == ReviewStates.Approved)
+                            if (user.ReviewerId != null && user.State == ReviewStates.Completed)
                             {
                                 AddReviewUsersIdToList(user.ReviewerId);
                             }

@@ -128,7 +128,7 @@ namespace torneTo.BAL
                                                 // Only reached when ExceptionCode is empty. Each
                                                 // LinkExceptionType maps to a WAStatusCode, and
                                                 // unlisted types leave Status at its default.
-                                                case LinkExceptionType.LINK_RELATIONSHIP_NOT_AVILABLE_ON_SERVER:
+                                                case LinkExceptionType.LinkTypeNotFound:
                                                     exceptionDetails.Status = (int)WAStatusCode.LINK_RELATIONSHIP_NOT_AVILABLE_ON_SERVER;
                                                     break;
 
@@ -332,7 +332,7 @@ namespace torneTo.BAL
                                     // LINK_DOESNOT_EXIST_INHISTORY.
                                     switch (webServiceException.ExceptionType)
                                     {
-                                        case LinkExceptionType.LINK_RELATIONSHIP_NOT_AVILABLE_ON_SERVER:
+                                        case LinkExceptionType.LinkTypeNotFound:
                                             exceptionDetails.Status = (int)WAStatusCode.LINK_RELATIONSHIP_NOT_AVILABLE_ON_SERVER;
                                             break;
 
@@ -356,7 +356,7 @@ namespace torneTo.BAL
                                             exceptionDetails.Status = (int)WAStatusCode.LINK_TO_BRANCH;
                                             break;
 
-                                        case LinkExceptionType.LINK_DOESNOT_EXIST_INHISTORY:
+                                        case LinkExceptionType.LinkNotFound:
                                             exceptionDetails.Status = (int)WAStatusCode.LINK_DOESNOT_EXIST_INHISTORY;
                                             break;
 
@@ -419,7 +419,7 @@ namespace torneTo.BAL
                         var workItemInfoCollection = new WorkItemInfoCollection();
                         // Only the newly recorded work items are converted. An all-duplicate
                         // request returns Success with an empty collection.
-                        BalCommonUtility.ConvertToWorkItemInfo(serverElemnets, workItemInfoCollection, null, null, ServerElementFetchLevel.AssociatedWorkItems, false, null, false, true);
+                        BalCommonUtility.ConvertToWorkItemInfo(serverElemnets, workItemInfoCollection, null, null, ServerElementFetchLevel.Links, false, null, false, true);
                         #endregion
                         operationResult = new OperationResult(OperationStatusTypes.Success, workItemInfoCollection);
                     }
@@ -734,7 +734,7 @@ namespace torneTo.BAL
 
             // When SMTP settings are configured in the admin panel, they replace the smtpSection
             // passed in for this collection.
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.SmtpSettings))
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.EmailCredentialsFromAdminPanel))
             {
                 var collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
                 var collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;

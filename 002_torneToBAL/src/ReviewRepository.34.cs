@@ -441,7 +441,7 @@ namespace torneTo.BAL
 
             if (lastApproved.ResponderType == ResponderType.Conflict)
                 isConflictExists = true;
-            else if (lastApproved.ResponderType == ResponderType.Approved)
+            else if (lastApproved.ResponderType == ResponderType.Approver)
                 isApprovedAlready = true;
             else if (lastApproved.ResponderType == ResponderType.Reject)
                 isRejectedAlready = true;
@@ -464,7 +464,7 @@ namespace torneTo.BAL
                 ReviewerApprovedRevision lastApprovedIteration = lstSameRevisionReviews[count];
                 if (lastApprovedIteration.ResponderType == ResponderType.Conflict)
                     isConflictExists = true;
-                else if (lastApprovedIteration.ResponderType == ResponderType.Approved)
+                else if (lastApprovedIteration.ResponderType == ResponderType.Approver)
                     isApprovedAlready = true;
                 else if (lastApprovedIteration.ResponderType == ResponderType.Reject)
                     isRejectedAlready = true;

@@ -202,7 +202,7 @@ namespace torneTo.BAL
                                 reviewerApprovedRevisionCollection.Add(new ReviewerApprovedRevision()
                                 {
                                     ReviewStatus = new List<ReviewStatus>() { new ReviewStatus() { ReviewId = reviewMetaInfo.ReviewId, ClosedType = rsStatus, ReviewUrl = url } },
-                                    ResponderType = ResponderType.Stakeholder,
+                                    ResponderType = ResponderType.Reviewer,
                                     ItemRequestRevision = itemReviewRev,
                                     ItemRequestUpdateId = itemReviewUpdateId,
                                     ItemCloseRevision = maxRevNumber,

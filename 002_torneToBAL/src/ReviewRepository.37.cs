@@ -135,13 +135,13 @@ namespace torneTo.BAL
                         // ESigned is true only for an approver whose rating is Accepted or
                         // NeedsChange and whose response asked for re-authentication; every other
                         // response stays unsigned.
-                        if (responseMetaInfo.ReviewResponseData.ResponderIsApprover && (responseMetaInfo.ResponderRating == ResponseState.Approved || responseMetaInfo.ResponderRating == ResponseState.NeedsChange))
+                        if (responseMetaInfo.ReviewResponseData.ResponderIsApprover && (responseMetaInfo.ResponderRating == ResponseState.Approved || responseMetaInfo.ResponderRating == ResponseState.ChangeRequested))
                         {
                             response.ESigned = responseMetaInfo.ReviewResponseData.ReAuthenticationRequired;
                         }
 
                         //Review Action
-                        if (responseMetaInfo.ResponderRating != ResponseState.Unreviewed)
+                        if (responseMetaInfo.ResponderRating != ResponseState.NotRated)
                         {
                             ResponseCustomStateInfo customStateInfo = responseMetaInfo.ReviewResponseData.ResponseCustomStateInfos;
                             if (customStateInfo != null)
@@ -387,7 +387,7 @@ namespace torneTo.BAL
                     var requestWorkItem = wis.FirstOrDefault() as IServerElement;
                     if (requestWorkItem != null)
                     {
-                        var reportData = GetDataForReviewAuditReport(requestWorkItem, ReviewReportType.Feedback, tzoffset);
+                        var reportData = GetDataForReviewAuditReport(requestWorkItem, ReviewReportType.ReviewAuditReport, tzoffset);
                         // A stored report is returned only for a closed review; for any other
                         // state, or on any failure, the result is null.
                         if (reportData.ReviewState == ReviewStates.Closed)
@@ -495,7 +495,7 @@ namespace torneTo.BAL
                 string projectName = mPersistenceServer.GetConnectedProjectName("");
                 // The field that marks feedback requests comes from global review settings when
                 // set; otherwise the standard feedback launch-instructions field is used.
-                string appLaunchIns = GetReviewUserSettings(CONST_MR_DATA, SettingsType.GlobalSettings);
+                string appLaunchIns = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
                 string appLaunchInsField = string.Empty;
                 if (!string.IsNullOrEmpty(appLaunchIns))
                 {

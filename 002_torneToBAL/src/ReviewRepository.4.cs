@@ -37,7 +37,7 @@ namespace torneTo.BAL
             {
                 var currentUserId = mPersistenceServer.TfsLoggedInUserInfo.Id;
                 var currentUserName = mPersistenceServer.TfsLoggedInUserInfo.DisplayName;
-                var referencePath = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ProjectSettings);
+                var referencePath = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
                 string refrenceField = string.Empty;
                 if (!string.IsNullOrEmpty(referencePath))
                 {

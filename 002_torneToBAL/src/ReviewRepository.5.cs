@@ -49,7 +49,7 @@ namespace torneTo.BAL
                         // Only the first rated response of each approver counts. A response whose
                         // rating is still Default counts as no response, and the approver falls
                         // through to the not-responded branch.
-                        ReviewResponseMetaInfo approverResponseMetaInfo = reviewResponseMetaInfos == null ? null : reviewResponseMetaInfos.FirstOrDefault(response => response.Responded && response.ResponderId == approver.Id && response.ResponderRating != ResponseState.Default);
+                        ReviewResponseMetaInfo approverResponseMetaInfo = reviewResponseMetaInfos == null ? null : reviewResponseMetaInfos.FirstOrDefault(response => response.Responded && response.ResponderId == approver.Id && response.ResponderRating != ResponseState.NotRated);
 
                         ReviewerSummary approverInfo = new ReviewerSummary() { IsUserApprover = true };
                         string accountNameSuffix = " (" + ResponderRoles.Approver.ToString() + ")";
@@ -106,7 +106,7 @@ namespace torneTo.BAL
                         // Reviewers take every rated response, not just the first. Each matching
                         // response adds an entry, so a reviewer with two rated responses can
                         // appear twice across the lists.
-                        List<ReviewResponseMetaInfo> reviewerResponseMetaInfo = reviewResponseMetaInfos == null ? null : reviewResponseMetaInfos.Where(response => response.Responded && response.ResponderId == reviewer.Id && response.ResponderRating != ResponseState.Default).ToList();
+                        List<ReviewResponseMetaInfo> reviewerResponseMetaInfo = reviewResponseMetaInfos == null ? null : reviewResponseMetaInfos.Where(response => response.Responded && response.ResponderId == reviewer.Id && response.ResponderRating != ResponseState.NotRated).ToList();
                         ReviewerSummary reviewerInfo = new ReviewerSummary() { IsUserApprover = false };
                         string accountNameSuffix = " (" + ResponderRoles.Reviewer.ToString() + ")";
 
@@ -490,7 +490,7 @@ namespace torneTo.BAL
         private ResponderRoles GetRespondersRole(ReviewMetaInfo reviewMetaInfo, TfsUserInfo responderInfo)
         {
             DebugLogger.LogStart("ReviewRepository", "GetRespondersRole");
-            ResponderRoles responderRole = ResponderRoles.Other;
+            ResponderRoles responderRole = ResponderRoles.NotAPartOfReview;
 
             // Initiator is only an intermediate value here. It is combined with an approver or
             // reviewer role below, or returned as is if the responder holds neither role.

@@ -142,7 +142,7 @@ namespace torneTo.BAL
                 int[] workitemRevisions = reviewMetaInfo.Items.Where(meta => meta.ItemRevisionNumber > 0).Select(meta => meta.ItemRevisionNumber).ToArray();
                 var reviewItems = reviewMetaInfo.Items;
                 IServerElementBase[] dseList = smartDocsRepository.GetMetaInfoToServerElementBase(workitemIds, false, workitemRevisions, false);
-                var workItemTypeMetaData = mPersistenceServer.GetWorkitemTypes();
+                var workItemTypeMetaData = mPersistenceServer.GetWorkitemTypes(null);
                 // Sections from every document are appended in document order into one flat
                 // collection.
                 foreach (SmartDocsMetaInfo metaInfo in smartdocsMetaInfos)
@@ -413,7 +413,7 @@ namespace torneTo.BAL
             DebugLogger.LogDebug("ReviewRepository.SaveReviewMetaInfo::Start");
             // The item is partially opened before its properties are written and saved.
             requestServerElement.PartialOpen();
-            var metaFieldOpt = GetReviewUserSettings(CONST_MR_DATA, SettingsType.SpecialField);
+            var metaFieldOpt = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
             if (!string.IsNullOrEmpty(metaFieldOpt))
             {
                 IServerElementProperty prop = requestServerElement.Properties[metaFieldOpt];
@@ -464,7 +464,7 @@ namespace torneTo.BAL
 
                 #region Get info about feedback request
 
-                var metaFieldOpt = GetReviewUserSettings(CONST_MR_DATA, SettingsType.SpecialField);
+                var metaFieldOpt = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
                 // Only the field that holds the meta info is fetched, either the configured
                 // special field or the default launch-instructions query.
                 var fieldsToBeFetched = string.IsNullOrEmpty(metaFieldOpt) ? CONST_VSTS_FEEDBACK_APP_LAUNCH_QUERY : "SELECT [System.Id], " + metaFieldOpt + " FROM WorkItems";
@@ -535,7 +535,7 @@ namespace torneTo.BAL
 
                     ResponseCustomStateInfo responseCustomStateInfo = new ResponseCustomStateInfo();
                     bool responderIsApprover = false;
-                    List<ReviewResponseComment> comments = null;
+                    List<ReviewResponseItem> comments = null;
 
                     // System info is optional; when it is missing or does not parse, the defaults
                     // are kept: not an approver, no comments, an empty custom state.
@@ -560,7 +560,7 @@ namespace torneTo.BAL
                         ResponseState = contentRating == CONST_RESP_ACCEPTED_VALUE ?
                                             ResponseState.Approved :
                                             contentRating == CONST_RESP_REJECTED_VALUE ?
-                                            ResponseState.Rejected : ResponseState.ChangesRequested,
+                                            ResponseState.Rejected : ResponseState.ChangeRequested,
                         ResponderIsApprover = responderIsApprover,
                         ResponseTime = systemInfoFieldValue,
                         ResponseCustomState = responseCustomStateInfo != null ? responseCustomStateInfo.ResponseCustomState : string.Empty,

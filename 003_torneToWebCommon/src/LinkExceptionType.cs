@@ -32,7 +32,12 @@ namespace torneTo.Web.Common
 
 		LinkTypeNotFound = 11,
 
-		AddLinkLimitExceeded = 12
+		AddLinkLimitExceeded = 12,
+		LINK_TO_ARTIFACT_PROJECT_DELETED = 13,
+		LINK_TO_WI_PROJECT_DELETED = 14,
+		LINK_TO_COMMENT_OR_TASK = 15,
+		PROJECT_NOT_LINKED = 16,
+		LINK_TO_BRANCH = 17
 
 		#endregion
 	}

@@ -12,6 +12,8 @@ namespace torneTo.Web.Common
         /// ApproverAndReviewer is 3, equal to Approver | Reviewer bitwise, though the enum is not
         /// Flags.
         /// </summary>
-        ApproverAndReviewer = 3
+        ApproverAndReviewer = 3,
+        Conflict = 4,
+        Reject = 5
     }
 }

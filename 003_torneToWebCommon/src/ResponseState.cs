@@ -16,6 +16,7 @@ namespace torneTo.Web.Common
         TextComment = 4,
         // Accepted, Approve -> Approved; Reject -> Rejected; NoResponse, NotResponded -> NotRated.
         ChangeRequested = 5,
-        Removed = 6
+        Removed = 6,
+        UnRelease = 7
     }
 }

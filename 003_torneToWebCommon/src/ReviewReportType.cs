@@ -8,6 +8,7 @@ namespace torneTo.Web.Common
         /// </summary>
         ReviewAuditReport = 1,
         ApprovalAuditReport = 2,
-        ReviewResultsReport = 3
+        ReviewResultsReport = 3,
+        LegacyReport = 4
     }
 }

@@ -11,6 +11,7 @@ namespace torneTo.Web.Common
 
         Completed = 2,
         // Open, Active -> Openned; Close -> Closed; Complete -> Completed.
-        Draft = 3
+        Draft = 3,
+        Discarded = 4
     }
 }

@@ -9,6 +9,7 @@ namespace torneTo.Web.Common
 
         StakeHolder = 1,
 
-        Initiator = 2
+        Initiator = 2,
+        Unknown = 3
     }
 }

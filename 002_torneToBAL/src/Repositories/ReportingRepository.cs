@@ -223,13 +223,13 @@ namespace torneTo.BAL.Repositories
                 IServerElementBase[] workItemCollection;
                 if (Guid.TryParse(queryGuid, out var queryId))
                 {
-                    workItemCollection = mPersistenceServer.ServerElements.Get(queryId, withAttributes: false, withLinks: true, recycleLevel: null, withBrokenAttributes: true, withBrokenLinks: true);
+                    workItemCollection = mPersistenceServer.ServerElements.Get(queryId, true);
                 }
                 else
                 {
                     queryGuid = HttpUtility.UrlDecode(queryGuid);
                     queryGuid = SetQueryProjectName(queryGuid);
-                    workItemCollection = mPersistenceServer.ServerElements.GetByQuery(queryGuid, withAttributes: false, withLinks: true, timeWarpOrigin: 0, withBrokenAttributes: true, withBrokenLinks: true);
+                    workItemCollection = mPersistenceServer.ServerElements.GetByQuery(queryGuid);
                 }
 
                 if (workItemCollection == null || workItemCollection.Length == 0)
@@ -247,7 +247,7 @@ namespace torneTo.BAL.Repositories
             catch (Exception exception)
             {
                 DebugLogger.LogError(exception);
-                ExceptionDetails exceptionDetails = new ExceptionDetails() { Status = (int)ExceptionTypes.GetSmartReportHtmlByQueryString_Failed };
+                ExceptionDetails exceptionDetails = new ExceptionDetails() { Status = (int)WAStatusCode.Failure };
                 DebugLogger.LogDebug("ReportingRepository.GetSmartReportHtmlByQueryString::End");
                 throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.InternalServerError);
             }
