@@ -21,6 +21,7 @@ namespace torneTo.Web.Common
         Completed = 8,
         ApprovedIterationStatement = 9,
         ModificationRequestIterationStatement = 10,
-        RemovedIterationStatement = 11
+        RemovedIterationStatement = 11,
+        UnRelease = 12
     }
 }

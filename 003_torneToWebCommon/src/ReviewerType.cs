@@ -11,6 +11,7 @@ namespace torneTo.Web.Common
 
         Initiator = 2,
 
-        WorkItem = 3
+        WorkItem = 3,
+        Unknown = 4
     }
 }
