@@ -429,7 +429,7 @@ namespace torneTo.BAL
       }
 
       var task = torneTo.BAL.BalCommonUtility.GetServerElementsLinksInfo(lstServerElements, creationDateTime, 
-                                includeOnlyChildLinks: !includeOnlyChildLinks, null, false, workItemInfos.AllWorkItemIDs);
+                                includeAllLinks: !includeOnlyChildLinks, null, false, workItemInfos.AllWorkItemIDs);
 
       DebugLogger.LogEnd(nameof(SmartReportUtility), nameof(GetLinksStructureInfo));
 

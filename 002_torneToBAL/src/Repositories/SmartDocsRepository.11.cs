@@ -271,14 +271,14 @@ namespace torneTo.BAL.Repositories
                             if (count == CONST_DISPLAY_PROP_FETCH_FROM_REDIS_LIMIT)
                             {
                                 count = 0;
-                                RedisHelper.SaveInCache(key, updatedList.Serialize());
+                                RedisHelper.SaveInCache(key, CommonUtility.Serialize(updatedList));
                             }
                         }
                     }
                 }
                 // The final save always runs and sets a three-hour lifetime, which replaces any
                 // interim value.
-                RedisHelper.SaveInCache(key, updatedList.Serialize(), TimeSpan.FromHours(3));
+                RedisHelper.SaveInCache(key, CommonUtility.Serialize(updatedList), TimeSpan.FromHours(3));
                 var elapsedTicks = DateTime.Now.Ticks - start;
                 DebugLogger.LogInfo("***Time taken to GetDisplayProperties: " + new System.DateTime(elapsedTicks).Minute + "mins and " + new System.DateTime(elapsedTicks).Second + "secs and " + new System.DateTime(elapsedTicks).Millisecond + " milliseconds. and Total Properties:" + updatedList.Count);
             }
@@ -415,7 +415,7 @@ namespace torneTo.BAL.Repositories
                                     }
                                     // The raw Steps, Parameters and LocalDataSource values are
                                     // kept in TestCaseFields alongside the rendered HTML.
-                                    propertyValue = workitemTestCaseInfo.GenerateHtmlOfTestCaseParameterField();
+                                    propertyValue = CommonUtility.GenerateHtmlOfTestCaseParameterField(workitemTestCaseInfo);
                                 }
                             }
                         }
@@ -432,7 +432,7 @@ namespace torneTo.BAL.Repositories
                                     }
                                     else
                                     {
-                                        propertyValue = workitemTestCaseInfo.GetHtmlOfTestCaseField();
+                                        propertyValue = CommonUtility.GetHtmlOfTestCaseField(workitemTestCaseInfo);
                                         // For the Steps field, TestCaseFields.Steps holds the
                                         // whole test-case info as indented JSON, not the raw Steps
                                         // value.

@@ -314,7 +314,7 @@ namespace torneTo.BAL.Repositories
                                 .ToList();
                             // Work item types are read from the same server the items were created
                             // on, whether that is the current project or the target one.
-                            ICollection<string> workItemTypes = isChangeProject ? mSecondaryPersistenceServer.GetWorkitemTypes() : mPersistenceServer.GetWorkitemTypes();
+                            ICollection<string> workItemTypes = isChangeProject ? mSecondaryPersistenceServer.GetWorkitemTypes(null) : mPersistenceServer.GetWorkitemTypes(null);
                             var firstServerElementInfo = serverElements.FirstOrDefault();
                             if (firstServerElementInfo != null)
                             {

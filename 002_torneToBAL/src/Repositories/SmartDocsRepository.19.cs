@@ -412,7 +412,7 @@ namespace torneTo.BAL.Repositories
                             int rootId = rootMetaInfo.Id;
                             string rootname = string.Empty;
                             string roottype = string.Empty;
-                            var sourceProjectWorkItemTypeCollection = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).GetWorkitemTypes();
+                            var sourceProjectWorkItemTypeCollection = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).GetWorkitemTypes(null);
                             // The first created element is taken as the copy of the root, so the
                             // root must be first in the flat section order. It is removed from the
                             // list so that the children match only the remaining elements.

@@ -311,7 +311,7 @@ namespace torneTo.BAL.Repositories
                         {
                             // The work item types and the server elements are fetched in parallel,
                             // and both are awaited before any section is moved.
-                            var itemTypesTask = Task.Run(() => { return mPersistenceServer.GetWorkitemTypes(); });
+                            var itemTypesTask = Task.Run(() => { return mPersistenceServer.GetWorkitemTypes(null); });
                             List<SmartDocsMetaInfo> metaInfos = new List<SmartDocsMetaInfo>();
                             // This snapshot of all meta infos is taken before the moves. Moving
                             // sections changes their order but not their ids, so the elements

@@ -227,7 +227,7 @@ namespace torneTo.BAL.Repositories
                                     // empty. The team lookup is then skipped and the value comes
                                     // from a new, empty TfsTeam.
                                     Guid.TryParse(mPersistenceServer.ServerSettings.Settings["connectedteamguid"] as string, out teamGuid);
-                                    var projectId = mPersistenceServer.ConnectedProjectId();
+                                    var projectId = mPersistenceServer.ConnectedProjectId(null);
                                     var projectName = mPersistenceServer.ServerSettings.Settings["SetProjectName"].ToString();
                                     var teamName = string.Empty;
                                     // Guid.Parse throws if the collectionId setting is not a GUID,

@@ -317,7 +317,7 @@ namespace torneTo.BAL.Repositories
                 if (smartDocsSection.IsNew)
                 {
                     IServerElementBase[] parentChildElement = null;
-                    SmartDocsTemplateDataItem templateItem = GetChildrenHierarchy(smartDocsMetaInfo.ParentTypePath, template, null, "", mPersistenceServer.GetWorkitemTypes());
+                    SmartDocsTemplateDataItem templateItem = GetChildrenHierarchy(smartDocsMetaInfo.ParentTypePath, template, null, "", mPersistenceServer.GetWorkitemTypes(null));
                     bool isUpdated = false;
                     // With a basic template the work item is created under the section's own
                     // ParentId. Other templates link to the nearest parent that is not a ghost
@@ -545,7 +545,7 @@ namespace torneTo.BAL.Repositories
                 {
                     // The work item types are fetched from the server only when the caller did not
                     // supply them.
-                    workitemTypes = mPersistenceServer.GetWorkitemTypes();
+                    workitemTypes = mPersistenceServer.GetWorkitemTypes(null);
                 }
                 childTemplateItem = GetChildrenHierarchy(smartDocsSection.ParentTypePath, template, null, smartDocsSection.TypeGuid, workitemTypes);
                 isUpdated = CreateLinkBetweenParentChild(template, newChild, childTemplateItem, parentElement, childElement, isUpdated);

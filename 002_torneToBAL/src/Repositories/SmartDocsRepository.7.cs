@@ -48,7 +48,7 @@ namespace torneTo.BAL.Repositories
                 {
                     workitemType = GetDiagramMappingWorkItemType(smartDocsSection.RefName, smartDocsSection.Type);
                 }
-                ICollection<string> validWorkItemPropertieList = mPersistenceServer.GetWorkitemTypes();
+                ICollection<string> validWorkItemPropertieList = mPersistenceServer.GetWorkitemTypes(null);
                 if (validWorkItemPropertieList != null && validWorkItemPropertieList.Count > 0)
                 {
                     try
@@ -608,7 +608,7 @@ namespace torneTo.BAL.Repositories
                         {
                             workItemTypesTask = new Task<ICollection<string>>(() =>
                             {
-                                return isChangeProject ? mSecondaryPersistenceServer.GetWorkitemTypes() : mPersistenceServer.GetWorkitemTypes();
+                                return isChangeProject ? mSecondaryPersistenceServer.GetWorkitemTypes(null) : mPersistenceServer.GetWorkitemTypes(null);
                             });
                             workItemTypesTask.Start();
                         }
@@ -712,7 +712,7 @@ namespace torneTo.BAL.Repositories
                     {
                         if (workItemTypes == null)//-- To Avoid the extra DB fetching when calling from Save as method
                         {
-                            workItemTypes = mPersistenceServer.GetWorkitemTypes();
+                            workItemTypes = mPersistenceServer.GetWorkitemTypes(null);
                         }
 
 

@@ -39,7 +39,7 @@ namespace torneTo.BAL.Repositories
             try
             {
                 // get all the availble workitem types
-                ICollection<string> workitemTypes = mPersistenceServer.GetWorkitemTypes();
+                ICollection<string> workitemTypes = mPersistenceServer.GetWorkitemTypes(null);
                 // get the smartdocs section collection
                 smartDocsSectionCollection = GenerateSmartDocsSectionCollection(metaInfos, serverElementBases, smartDocsTemplate, workitemTypes, isReadOnly, getDisplayFields, testCaseDetailedCollection, setConfigureFields);
             }
