@@ -86,6 +86,12 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         /// </summary>
         [DataMember(Name = "toBeDeleted")]
         public bool ToBeDeleted { get; set; }
+
+        [DataMember(Name = "iterationPath")]
+        public string IterationPath { get; set; }
+
+        [DataMember(Name = "parameterValues")]
+        public System.Collections.Generic.List<RevParameterValue> ParameterValues { get; set; }
     }
     #endregion "+ Public Properties +"
 }

@@ -28,6 +28,27 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         }
 
         /// <summary>
+        /// A copy of the info: its values, its own field values and its own list of shared steps.
+        /// </summary>
+        public RevWorkItemInfo(RevWorkItemInfo source)
+        {
+            WorkItemUpdateId = source.WorkItemUpdateId;
+            SmartDocsIndex = source.SmartDocsIndex;
+            WorkItemTypeExistInTemplate = source.WorkItemTypeExistInTemplate;
+            WorkItemId = source.WorkItemId;
+            WorkItemRev = source.WorkItemRev;
+            IsLive = source.IsLive;
+            Type = source.Type;
+            FieldValues = (RevWorkItemFieldValues)source.FieldValues?.Clone();
+            ParentPath = source.ParentPath;
+            ToBeDeleted = source.ToBeDeleted;
+            IsWiTypeChange = source.IsWiTypeChange;
+            IterationPath = source.IterationPath;
+            SmartDocsSeqId = source.SmartDocsSeqId;
+            SharedStepsRevInfo = source.SharedStepsRevInfo == null ? null : new System.Collections.Generic.List<RevSharedStepsInfo>(source.SharedStepsRevInfo);
+        }
+
+        /// <summary>
         /// Live items always use -1 as the update part, so all live references to one work item
         /// share a key. For example, id 12 live gives "12_-1_True", and id 12 with update 5 gives
         /// "12_5_False".
@@ -76,6 +97,16 @@ namespace torneTo.Web.Common.Entities.RevisionLink
 
         [DataMember(Name = "isWiTypeChange")]
         public bool IsWiTypeChange { get; set; }
+
+        [DataMember(Name = "iterationPath")]
+        public string IterationPath { get; set; }
+
+        [DataMember(Name = "smartDocsSeqId")]
+        public int SmartDocsSeqId { get; set; }
+
+        /// <summary>The shared steps a test case uses.</summary>
+        [DataMember(Name = "sharedStepsRevInfo")]
+        public System.Collections.Generic.List<RevSharedStepsInfo> SharedStepsRevInfo { get; set; }
 
         #endregion
 
