@@ -13,7 +13,6 @@ using System.Net;
 using System.ServiceModel.Web;
 using System.Text;
 using torneTo.Web.Common.Entities.JobManagement;
-using Resource = torneTo.BAL.Properties.Resources;
 
 namespace torneTo.BAL
 {

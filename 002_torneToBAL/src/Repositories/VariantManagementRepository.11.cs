@@ -1,6 +1,7 @@
 using torneTo.BAL.Models.SmartDocs;
 using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;

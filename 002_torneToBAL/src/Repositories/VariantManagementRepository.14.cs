@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Persistence;
@@ -14,7 +15,6 @@ using System.Runtime.Remoting.Contexts;
 using System.Runtime.Remoting.Messaging;
 using System.Web;
 using System.Runtime.ExceptionServices;
-using static torneTo.BAL.Constants.Constants;
 #endregion RevisionManagement added
 
 namespace torneTo.BAL.Repositories

@@ -1,5 +1,6 @@
 using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;

@@ -2,6 +2,7 @@ using HtmlAgilityPack;
 using torneTo.BAL;
 using torneTo.BAL.Repositories;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Interfaces;
@@ -20,7 +21,6 @@ using System.Security.Cryptography;
 using System.ServiceModel.Web;
 using System.Web;
 using torneTo.BAL.Models.VariantManagement;
-using static torneTo.BAL.DamCommonUtility;
 using torneTo.Web.Persistence;
 
 namespace torneTo.BAL.Repositories

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using torneTo.Web.Persistence;
 using Integration.Mongo;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Interfaces;
 using RevLink = torneTo.Web.Common.Entities.RevisionLink.RevLink;
@@ -16,7 +17,6 @@ using Newtonsoft.Json.Linq;
 using torneTo.BAL.Models.VariantManagement;
 using System.Linq;
 using torneTo.BAL.Models;
-using torneTo.BAL.Utility;
 namespace torneTo.BAL.Repositories
 {
     public partial class VariantManagementRepository : IContentModel, ISaveAsTemplateComponent, IVersionManagement, IRollback, Web.Common.Interfaces.Mongo.IIndexableMongoMeta, ISyncToSourceControl

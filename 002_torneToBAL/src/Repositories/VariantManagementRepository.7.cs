@@ -8,6 +8,7 @@ using System.Data;
 using Integration.Mongo.RevisionLink;
 
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Entities.RevisionLink;
 

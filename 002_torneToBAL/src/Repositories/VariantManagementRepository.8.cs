@@ -5,6 +5,7 @@ using System.Web;
 using Integration.Mongo.RevisionLink;
 using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Interfaces.Mongo;

@@ -6,6 +6,7 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.BAL.Models.VariantManagement;

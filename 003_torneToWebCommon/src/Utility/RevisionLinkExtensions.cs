@@ -11,9 +11,9 @@ namespace torneTo.Web.Common.Utility
     public static class RevisionLinkExtensions
     {
         /// <summary>The package's links from the given work item to its children.</summary>
-        public static IEnumerable<RevLink> GetLinksTo(this RevVersionPackage package, RevWorkItemInfo fromWorkItem)
+        public static RevLink[] GetLinksTo(this RevVersionPackage package, RevWorkItemInfo fromWorkItem)
         {
-            return (package.Items ?? new List<RevLink>()).Where(link => link.FromWorkItem == fromWorkItem);
+            return (package.Items ?? new List<RevLink>()).Where(link => link.FromWorkItem == fromWorkItem).ToArray();
         }
 
         public static RevLink GetRevLink(this RevVersionPackage package, string revLinkId)

@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Persistence;
 using Integration.Mongo;
@@ -212,7 +213,7 @@ namespace torneTo.BAL.Models.VariantManagement
                     ParentId = 0,
                     TagSection = new RevSmartSectionTag { IsPackageRoot = true,WorkItemInfo = mVersionPackage.PackageRoot, PackageId = mVersionPackage.Id, IsLockedPackage = mVersionPackage.Locked },
                     IndentString = null,
-                    SectionHierarchy = GetChildrenHierarchy("/", mSmartDocsTemplate, null, string.Empty, mPersistenceServer.GetWorkitemTypes()),
+                    SectionHierarchy = GetChildrenHierarchy("/", mSmartDocsTemplate, null, string.Empty, mPersistenceServer.GetWorkitemTypes(null)),
                     IsWiTypeChangeExistInTemplate = true,
                 };
 

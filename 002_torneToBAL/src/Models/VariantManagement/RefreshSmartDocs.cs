@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Persistence;
@@ -639,7 +640,7 @@ namespace torneTo.BAL.Models.VariantManagement
                     continue;
 
                 string linkType = dsu.Item2;
-                RevLink linkFromPrevUpdationIfAny = linksTo.Find((link) =>
+                RevLink linkFromPrevUpdationIfAny = Array.Find(linksTo, (link) =>
                 {
                     return link.FromWorkItem.WorkItemId == serverElement.Id &&
                       link.ToWorkItem.WorkItemId == childServerElement.Id;

@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Persistence;
@@ -467,7 +468,7 @@ namespace torneTo.BAL.Models.VariantManagement
                                     CurrentSmartDocsTemplateItem = childSmartDocsTemplateItem,
                                     Index = i++,
                                     ParentRevLink = link,
-                                    RequireToRefresh = link.ToWorkItem.IsLive && parentOCCLinks.Find(revLink => revLink.Id == link.Id) == null
+                                    RequireToRefresh = link.ToWorkItem.IsLive && Array.Find(parentOCCLinks, revLink => revLink.Id == link.Id) == null
                                 });
                             }
                         }
@@ -591,7 +592,7 @@ namespace torneTo.BAL.Models.VariantManagement
                             DataType = prop.Type,
                             PropertyName = prop.Name,
                             PropertyValue = prop.Value,
-                            Numbering = displayPropsNumbering == Numbering.Inherit ? mRootDisplayPropsNumbering : displayPropsNumbering
+                            Numbering = displayPropsNumbering == Numbering.None ? mRootDisplayPropsNumbering : displayPropsNumbering
                         };
                         // Date and time values are reformatted with this generator's format,
                         // time-stamp flag and time zone offset before being added.

@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.RevisionLink;
 using System;
@@ -256,7 +257,7 @@ namespace torneTo.BAL.Models.VariantManagement
 
                     // Here revInfo exists but its RevisedDate is not usable, so the date comes
                     // from the work item revision itself.
-                    IServerElementBase[] wis = persistenceServer.ServerElements.GetItems(new int[1] { workItemId }, new int[1] { revisionId }, true);
+                    IServerElementBase[] wis = persistenceServer.ServerElements.GetItems(new int[1] { workItemId }, new int[1] { revisionId }, true, false);
 
                     if (wis.Length > 0 && wis[0] != null)
                     {
@@ -527,7 +528,7 @@ namespace torneTo.BAL.Models.VariantManagement
                             {
                                 throw new Exception(string.Format("Invalid Update ID '{0}' for Work Item ID '{1}'", wiInfo.WorkItemUpdateId, wiInfo.WorkItemId));
                             }
-                            return persistenceServer.ServerElements.Get(wiInfo.WorkItemId, uinfo.Rev, true);
+                            return (IServerElement)persistenceServer.ServerElements.Get(wiInfo.WorkItemId, uinfo.Rev, true, false);
 
                         }));
 
@@ -590,7 +591,7 @@ namespace torneTo.BAL.Models.VariantManagement
                         }
                     });
 
-                    IServerElementBase[] iservers = persistenceServer.ServerElements.GetItems(ids, revs, true);
+                    IServerElementBase[] iservers = persistenceServer.ServerElements.GetItems(ids, revs, true, false);
 
                     TestCaseDetailedCollection testCaseDetailedInfoCollection = persistenceServer.ServerElements.GetTestCaseCollection(testCaseWiIds, testCaseWiRevs, true);
 
@@ -641,7 +642,7 @@ namespace torneTo.BAL.Models.VariantManagement
             if (newLiveWorkItemInfos.Count > 0)
             {
                 var ids = new List<int>(newLiveWorkItemInfos.Keys);
-                var servElements = persistenceServer.ServerElements.Get(ids.ToArray(), true);
+                var servElements = persistenceServer.ServerElements.Get(ids.ToArray(), true, false, false);
 
                 int index = 0;
                 foreach (var item in servElements)
@@ -889,7 +890,7 @@ namespace torneTo.BAL.Models.VariantManagement
                         // leaves a non-empty value unchanged.
                         if (DateTime.TryParse(prop.PropertyValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
                         {
-                            prop.PropertyValue = dateValue.GetFormattedDateTimePattern(dateTimeFormat, tzOffset, false, isTimeStampShow);
+                            prop.PropertyValue = CommonUtility.GetFormattedDateTimePattern(dateValue, dateTimeFormat, tzOffset, false, isTimeStampShow);
                         }
                     }
                     else if (string.IsNullOrEmpty(prop.PropertyValue))
