@@ -13,6 +13,9 @@ namespace torneTo.Web.Common
 
         PersonalAccessTokenCrendentials = 3,
 
-        OnPremiseCrendentials = 4
+        OnPremiseCrendentials = 4,
+        MrUser = 5,
+        TfsUser = 6,
+        TfsUserWithoutServerAccess = 7
     }
 }

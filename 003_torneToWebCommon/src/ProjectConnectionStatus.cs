@@ -8,6 +8,7 @@ namespace torneTo.Web.Common
         NotConnected = 0,
         Connected = 1,
         NoPermission = 2,
-        NoDefaultRepoFound = 3
+        NoDefaultRepoFound = 3,
+        ConnectedToGit = 4
     }
 }

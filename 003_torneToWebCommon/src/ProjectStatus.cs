@@ -12,5 +12,6 @@ namespace torneTo.Web.Common
     ConnectionInProgress = 2,
 
     Disconnected = 3,
+    Unknown = 4,
   }
 }

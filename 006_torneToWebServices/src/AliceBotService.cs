@@ -23,7 +23,7 @@ namespace torneTo.Web.Services
             try
             {
                 IPersistenceServer persistServer = BALCommon.GetPersistenceServer(workspaceType: null, providerIdentifier: null);
-                AliceBotRepository _publishBacklogProvider = new AliceBotRepository(persistServer, FileType.BacklogItem.ToString());
+                AliceBotRepository _publishBacklogProvider = new AliceBotRepository(persistServer, FileType.AliceBot.ToString());
                 publishBacklogWorkItemsResponse = _publishBacklogProvider.PublishBacklogWorkItems(publishBacklogJsonData);
             }
             catch(Exception error)

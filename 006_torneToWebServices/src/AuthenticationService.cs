@@ -80,7 +80,7 @@ namespace torneTo.Web.Services
             projectSettings.Add("collectionId", collectionId);
             projectSettings.Add("isTfsUserStakeholder", isTfsUserStakeholder);
 
-            editableAttributes = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.Extension, collectionName, collectionId);
+            editableAttributes = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.PermissionsSettings, collectionName, collectionId);
             bool.TryParse(editableAttributes, out isApplyPermissions);
 
             // Validate whether the connection is created or not.
@@ -158,7 +158,7 @@ namespace torneTo.Web.Services
                                         ProjectId = projectId,
                                         UserId = userId,
                                         Type = NotificationType.Info,
-                                        NotificationDisplayScope = NotificationDisplayScope.ShowNotification,
+                                        NotificationDisplayScope = NotificationDisplayScope.ProjectIdWithUserId,
                                         Message = "Project connected successfully.",
                                         ExpireTime = 10
                                     };

@@ -1,7 +1,6 @@
 using Aspose.Words;
 using GemBox.Document;
 using torneTo.BAL;
-using torneTo.BAL.Entities;
 using torneTo.BAL.Repositories;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
@@ -19,14 +18,9 @@ using System.Security.Cryptography;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Controllers;
-using WorkItemRelationService;
 using Microsoft.ApplicationInsights;
-using torneTo.BAL.BaslinesWorkItemsCache;
-using torneTo.BAL.Entities.Static;
 using Microsoft.WindowsAzure.Storage.Blob;
 using torneTo.Web.Common.Entities.RevisionLink;
-using torneTo.Web.Common.Entities.Baselines;
-using TorneTo.Utility;
 using Integration.Mongo;
 
 namespace torneTo.Web.Services

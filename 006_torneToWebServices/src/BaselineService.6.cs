@@ -1,8 +1,6 @@
 using Integration.Mongo;
 using torneTo.BAL;
-using torneTo.Common;
 using torneTo.Web.Common;
-using torneTo.Web.Common.ConstantValues;
 using torneTo.Web.Persistence;
 using Newtonsoft.Json;
 using System;
@@ -15,7 +13,6 @@ using System.Security.Cryptography;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.Web;
-using TFSApi;
 namespace torneTo.Web.Services
 {
     public partial class BaselineService : IBaselineService

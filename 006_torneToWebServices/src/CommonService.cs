@@ -18,14 +18,10 @@ namespace torneTo.Web.Services
     using Aspose.Words.Loading;
     using Aspose.Words.Properties;
     using torneTo.BAL;
-    using torneTo.BAL.Entities;
-    using torneTo.BAL.Entities.JQX_FoldersAndFilesTreeDropDown;
-    using torneTo.Common.Features;
-    using torneTo.Heavy.Cloning;
     using torneTo.Web.Common;
     using torneTo.Web.Common.Entities;
     using torneTo.Web.Common.Entities.IgPlugin;
-    using torneTo.Web.Common.ExportReportingUtils;
+    using torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
     using torneTo.Web.Persistence;
     using torneTo.Web.Services.OAuth;
     using Newtonsoft.Json;

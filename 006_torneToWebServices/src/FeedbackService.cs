@@ -9,9 +9,6 @@ using System.Net;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Persistence;
-using torneTo.Web.Persistence.TfsImplementation;
-using torneTo.Web.Common.UtilityClasses;
-using torneTo.Web.Common.Html2Pdf;
 
 namespace torneTo.Web.Services
 {

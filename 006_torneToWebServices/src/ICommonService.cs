@@ -11,9 +11,6 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.IgPlugin;
 using torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
-using torneTo.Web.Common.Extensions;
-using torneTo.Web.Common.Logging;
-using torneTo.Web.Common.MessageBoxAppService;
 using torneTo.Web.Persistence;
 
 namespace torneTo.Web.Services
@@ -59,7 +56,7 @@ namespace torneTo.Web.Services
                   RequestFormat = WebMessageFormat.Json,
                   UriTemplate = "/common/uploadfiletodocumentmanagement"
         )]
-        DocumentManagementResponse UploadFileToDocumentManagement(Common.Entities.UploadFile uploadFile);
+        DocumentManagementResponse UploadFileToDocumentManagement(Web.Common.Entities.UploadFile uploadFile);
 
         /// <summary>
         /// Gets configuration file stored in DMS. 

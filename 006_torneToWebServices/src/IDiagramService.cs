@@ -6,7 +6,6 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using torneTo.BAL;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Logging;
 using torneTo.Web.Persistence;
 
 namespace torneTo.Web.Services

@@ -7,7 +7,6 @@ using torneTo.BAL;
 using torneTo.BAL.Models.ExternalService;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.IgPlugin;
-using torneTo.Web.Common.Logging;
 using torneTo.Web.Persistence;
 
 namespace torneTo.Web.Services

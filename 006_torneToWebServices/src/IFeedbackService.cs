@@ -5,7 +5,6 @@ using System.ServiceModel.Web;
 using System.Web.Http;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.Logging;
 using torneTo.Web.Persistence;
 
 namespace torneTo.Web.Services

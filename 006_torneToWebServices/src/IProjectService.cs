@@ -1,7 +1,6 @@
 using torneTo.BAL;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
-using torneTo.Web.Common.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,11 +8,7 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Web.UI;
 using System.Web;
-using torneTo.Web.Characteristics;
-using torneTo.Web.Data.Mongo;
-using torneTo.Web.Persistence.Views;
 using System.Web.Http;
-using Torrarix.LM.ExternalService;
 
 namespace torneTo.Web.Services
 {

@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
-using torneTo.Web.BAL.Enums.Common;
 using System.Web.Http;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;

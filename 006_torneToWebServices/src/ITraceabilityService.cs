@@ -63,7 +63,7 @@ namespace torneTo.Web.Services
 
         [OperationContract]
         [WebInvoke(UriTemplate = "/GetTestResultAttachmentContent", Method = "POST")]
-        Common.Entities.AttachmentInfo GetTestResultAttachmentContent(Common.Entities.AttachmentInfo attachmentInfos);
+        Web.Common.Entities.AttachmentInfo GetTestResultAttachmentContent(Web.Common.Entities.AttachmentInfo attachmentInfos);
 
         /// <summary>
         /// GET with no parameters; the project comes from outside the message.

@@ -25,7 +25,7 @@ namespace torneTo.Web.Services
             SmartReportResultCollection smartReportResults = new SmartReportResultCollection();
             // Unlike the other two methods, a null server is not checked here and is passed
             // straight to the repository.
-            IPersistenceServer persistanceServer = torneTo.BAL.BALCommon.GetPersistenceServer(null, null, null);
+            IPersistenceServer persistanceServer = BALCommon.GetPersistenceServer(null, null, null);
             ReportingRepository reportingRepository = new ReportingRepository(persistanceServer);
             // The empty collection created above is replaced by whatever the repository returns,
             // so the caller may get a different instance.
@@ -45,7 +45,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("ReportingService", "GenerateSmartSectionOfBaselines");
             SmartReportResultCollection smartReportResults = new SmartReportResultCollection();
-            IPersistenceServer persistanceServer = torneTo.BAL.BALCommon.GetPersistenceServer(null, null, null);
+            IPersistenceServer persistanceServer = BALCommon.GetPersistenceServer(null, null, null);
             // Baselines also need the server's baseline persistence, so either one being null
             // skips the query.
             if (persistanceServer == null || persistanceServer.BaselinePersistance == null)
@@ -75,7 +75,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("ReportingService", "GenerateSmartSectionOfReviews");
             SmartReportResultCollection smartReportResults = new SmartReportResultCollection();
-            IPersistenceServer persistanceServer = torneTo.BAL.BALCommon.GetPersistenceServer(null, null, null);
+            IPersistenceServer persistanceServer = BALCommon.GetPersistenceServer(null, null, null);
             // Only the server itself is checked; a missing review persistence is left to the
             // repository.
             if (persistanceServer == null)

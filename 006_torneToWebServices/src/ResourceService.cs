@@ -14,13 +14,8 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using torneTo.BAL;
-using torneTo.BAL.Interfaces;
 using torneTo.BAL.Models;
-using torneTo.BAL.Models.SourceControlFileCollection;
-using torneTo.DataCryptographer;
 using torneTo.Web.Common;
-using torneTo.Web.Common.Configuration;
-using torneTo.Web.Common.CustomException;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.Common.Entities.SmartDocs;
@@ -28,11 +23,8 @@ using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Persistence;
 using torneTo.Web.Services.OAuth;
 using System.Configuration;
-using torneTo.Web.Common.Enums;
 using static torneTo.Web.Common.Entities.ProjectSettings;
 using torneTo.Web.Common.Mongo;
-using torneTo.Framework.Core;
-using torneTo.Web.Persistence.TfsImplementation;
 
 namespace torneTo.Web.Services
 {

@@ -61,17 +61,17 @@ namespace torneTo.Web.Services
                     }
 
                     excepDetails.Details = "Query doesnot exist on server.";
-                    excepDetails.Status = WAStatusCode.ActivatorResourceNotFound;
+                    excepDetails.Status = (int)WAStatusCode.ActivatorResourceNotFound;
                 }
                 else
                 {
                     excepDetails.Details = "Internal Error.";
-                    excepDetails.Status = WAStatusCode.DatabaseLayerGenericError;
+                    excepDetails.Status = (int)WAStatusCode.DatabaseLayerGenericError;
                 }
 
                 // Errors are cached in the same envelope as success, so the poller must check
                 // Status before reading Result as a grid.
-                result = GetJobResultData(string.Empty, JobStatusTypes.Error, excepDetails);
+                result = GetJobResultData(string.Empty, JobStatusTypes.Failed, excepDetails);
                 DebugLogger.LogDebug(excepDetails);
             }
 
@@ -120,12 +120,12 @@ namespace torneTo.Web.Services
                     }
 
                     excepDetails.Details = "Query doesnot exist on server.";
-                    excepDetails.Status = WAStatusCode.ActivatorResourceNotFound;
+                    excepDetails.Status = (int)WAStatusCode.ActivatorResourceNotFound;
                 }
                 else
                 {
                     excepDetails.Details = "Internal Error.";
-                    excepDetails.Status = WAStatusCode.DatabaseLayerGenericError;
+                    excepDetails.Status = (int)WAStatusCode.DatabaseLayerGenericError;
                 }
 
                 DebugLogger.LogDebug(excepDetails);
@@ -169,10 +169,10 @@ namespace torneTo.Web.Services
                 {
                     ExceptionDetails exDetails = new ExceptionDetails();
                     exDetails.Details = "Invalid Parameters";
-                    exDetails.Status = WAStatusCode.InvalidParameter;
+                    exDetails.Status = (int)WAStatusCode.InvalidParameter;
                     // The invalid-parameter result falls through to the shared cache write below,
                     // like the other outcomes.
-                    result = GetJobResultData(string.Empty, JobStatusTypes.Error, exDetails);
+                    result = GetJobResultData(string.Empty, JobStatusTypes.Failed, exDetails);
                     DebugLogger.LogEnd("TraceabilityService", "GetWIQueryDataSourceJob");
                 }
                 else
@@ -194,16 +194,16 @@ namespace torneTo.Web.Services
                     }
 
                     excepDetails.Details = "Query doesnot exist on server.";
-                    excepDetails.Status = WAStatusCode.ActivatorResourceNotFound;
+                    excepDetails.Status = (int)WAStatusCode.ActivatorResourceNotFound;
                 }
                 else
                 {
                     excepDetails.Details = "Internal Error.";
-                    excepDetails.Status = WAStatusCode.DatabaseLayerGenericError;
+                    excepDetails.Status = (int)WAStatusCode.DatabaseLayerGenericError;
                 }
 
                 DebugLogger.LogDebug(excepDetails);
-                result = GetJobResultData(string.Empty, JobStatusTypes.Error, excepDetails);
+                result = GetJobResultData(string.Empty, JobStatusTypes.Failed, excepDetails);
             }
 
             long end = DateTime.Now.Ticks - start;
@@ -253,12 +253,12 @@ namespace torneTo.Web.Services
                     }
 
                     excepDetails.Details = "Query doesnot exist on server.";
-                    excepDetails.Status = WAStatusCode.ActivatorResourceNotFound;
+                    excepDetails.Status = (int)WAStatusCode.ActivatorResourceNotFound;
                 }
                 else
                 {
                     excepDetails.Details = "Internal Error.";
-                    excepDetails.Status = WAStatusCode.DatabaseLayerGenericError;
+                    excepDetails.Status = (int)WAStatusCode.DatabaseLayerGenericError;
                 }
 
                 DebugLogger.LogDebug(excepDetails);
@@ -299,8 +299,8 @@ namespace torneTo.Web.Services
                     DebugLogger.LogError("Invalid Parameters");
                     ExceptionDetails exDetails = new ExceptionDetails();
                     exDetails.Details = "Invalid Parameters";
-                    exDetails.Status = WAStatusCode.InvalidParameter;
-                    result = GetJobResultData(string.Empty, JobStatusTypes.Error, exDetails);
+                    exDetails.Status = (int)WAStatusCode.InvalidParameter;
+                    result = GetJobResultData(string.Empty, JobStatusTypes.Failed, exDetails);
                 }
                 else
                 {
@@ -317,12 +317,12 @@ namespace torneTo.Web.Services
                 // The details of a WebFaultException are dropped here. GetJobResultData then
                 // substitutes a generic DatabaseLayerGenericError, so the cached Status cannot
                 // tell this case apart from other failures.
-                result = GetJobResultData(string.Empty, JobStatusTypes.Error, null);
+                result = GetJobResultData(string.Empty, JobStatusTypes.Failed, null);
             }
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = GetJobResultData(string.Empty, JobStatusTypes.Error, null);
+                result = GetJobResultData(string.Empty, JobStatusTypes.Failed, null);
             }
 
             stopwatch.Stop();
@@ -360,7 +360,7 @@ namespace torneTo.Web.Services
                         DebugLogger.LogError("Invalid Parameters");
                         var excepDetails = new ExceptionDetails();
                         excepDetails.Details = "Invalid Parameters";
-                        excepDetails.Status = WAStatusCode.InvalidParameter;
+                        excepDetails.Status = (int)WAStatusCode.InvalidParameter;
                         throw new WebFaultException<ExceptionDetails>(excepDetails, System.Net.HttpStatusCode.InternalServerError);
                     }
 
@@ -414,7 +414,7 @@ namespace torneTo.Web.Services
                     DebugLogger.LogError("Invalid Parameters");
                     var excepDetails = new ExceptionDetails();
                     excepDetails.Details = "Invalid Parameters";
-                    excepDetails.Status = WAStatusCode.InvalidParameter;
+                    excepDetails.Status = (int)WAStatusCode.InvalidParameter;
                     throw new WebFaultException<ExceptionDetails>(excepDetails, System.Net.HttpStatusCode.InternalServerError);
                 }
                 else
@@ -464,8 +464,8 @@ namespace torneTo.Web.Services
                     DebugLogger.LogError("Invalid Parameters");
                     ExceptionDetails exDetails = new ExceptionDetails();
                     exDetails.Details = "Invalid Parameters";
-                    exDetails.Status = WAStatusCode.InvalidParameter;
-                    result = GetJobResultData(string.Empty, JobStatusTypes.Error, exDetails);
+                    exDetails.Status = (int)WAStatusCode.InvalidParameter;
+                    result = GetJobResultData(string.Empty, JobStatusTypes.Failed, exDetails);
                 }
                 else
                 {
@@ -480,12 +480,12 @@ namespace torneTo.Web.Services
             }
             catch (WebFaultException<ExceptionDetails>)
             {
-                result = GetJobResultData(string.Empty, JobStatusTypes.Error, null);
+                result = GetJobResultData(string.Empty, JobStatusTypes.Failed, null);
             }
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                result = GetJobResultData(string.Empty, JobStatusTypes.Error, null);
+                result = GetJobResultData(string.Empty, JobStatusTypes.Failed, null);
             }
 
             stopwatch.Stop();
@@ -693,7 +693,7 @@ namespace torneTo.Web.Services
             else if (exceptionDetails == null)
             {
                 ExceptionDetails exDetails = new ExceptionDetails();
-                exDetails.Status = WAStatusCode.DatabaseLayerGenericError;
+                exDetails.Status = (int)WAStatusCode.DatabaseLayerGenericError;
                 jobResult.Result = CommonUtility.Serialize<ExceptionDetails>(exDetails);
             }
             else

@@ -122,7 +122,7 @@ namespace torneTo.Web.Services
         public RulesetDeleteFileInfo DeleteRulesetFile(UploadFile uploadfileinfo)
         {
             RulesetDeleteFileInfo document = new RulesetDeleteFileInfo();
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogStart("WordImportService", "DeleteRulesetFile");
             try
             {
@@ -174,7 +174,7 @@ namespace torneTo.Web.Services
         public RulesetRenameFileInfo RenameRulesetFile(RenameFile renamefileinfo)
         {
             RulesetRenameFileInfo document = new RulesetRenameFileInfo();
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogStart("WordImportService", "RenameRulesetFile");
             try
             {
@@ -228,7 +228,7 @@ namespace torneTo.Web.Services
         public RulesetUploadFileInfo UploadRulesetFile(UploadFile uploadfileinfo)
         {
             RulesetUploadFileInfo document = new RulesetUploadFileInfo();
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogStart("WordImportService", "UploadRulesetFile");
             try
             {
