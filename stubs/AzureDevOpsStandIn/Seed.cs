@@ -50,6 +50,8 @@ namespace AzureDevOpsStandIn
             T("Task", "Microsoft.TaskCategory", new[] { "New", "Active", "Closed" }, "Microsoft.VSTS.Scheduling.RemainingWork");
             T("Bug", "Microsoft.BugCategory", new[] { "New", "Active", "Resolved", "Closed" }, "Microsoft.VSTS.TCM.ReproSteps");
             T("Test Case", "Microsoft.TestCaseCategory", new[] { "Design", "Ready", "Closed" }, "Microsoft.VSTS.TCM.Steps");
+            T("Test Plan", "Microsoft.TestPlanCategory", new[] { "Active", "Inactive" });
+            T("Test Suite", "Microsoft.TestSuiteCategory", new[] { "In Planning", "In Progress", "Completed" });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "System.LinkTypes.Hierarchy", Name = "Child", OppositeName = "Parent", Topology = "Tree", Directional = true });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "System.LinkTypes.Related", Name = "Related", OppositeName = "Related" });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "Microsoft.VSTS.Common.TestedBy", Name = "Tested By", OppositeName = "Tests", Topology = "Dependency", Directional = true });
@@ -89,17 +91,21 @@ namespace AzureDevOpsStandIn
             Queries.Add(new QueryRecord { Id = Guid.NewGuid(), Project = P, Path = "Shared Queries/Stories and Tests", QueryType = "oneHop", Wiql = "SELECT [System.Id], [System.Title] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] IN GROUP 'Microsoft.RequirementCategory' AND [System.Links.LinkType] = 'Microsoft.VSTS.Common.TestedBy-Forward' ORDER BY [System.Id] MODE (MayContain)" });
             Queries.Add(new QueryRecord { Id = Guid.NewGuid(), Project = P, Path = "Shared Queries/Backlog Tree", QueryType = "tree", Wiql = "SELECT [System.Id], [System.Title] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] = 'Feature' AND [System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward' ORDER BY [System.Id] MODE (Recursive)" });
 
-            TestConfigurations.Add(new TestConfigurationRecord { Id = 1, Project = P, Name = "Windows 10", IsDefault = true });
-            TestPlans.Add(new TestPlanRecord { Id = 1, Project = P, Name = "Sign-in plan", RootSuiteId = 10, AreaPath = P + "\\Web", Iteration = P + "\\Sprint 1", Owner = alice });
-            TestSuites.Add(new TestSuiteRecord { Id = 10, PlanId = 1, Name = "Sign-in plan" });
-            TestSuites.Add(new TestSuiteRecord { Id = 11, PlanId = 1, ParentId = 10, Name = story + " : User signs in with a password", SuiteType = "RequirementTestSuite", RequirementId = story, TestCaseIds = { tc1, tc2 } });
-            TestSuites.Add(new TestSuiteRecord { Id = 12, PlanId = 1, ParentId = 10, Name = "Regression", TestCaseIds = { tc2 } });
-            TestRuns.Add(new TestRunRecord { Id = 1, Project = P, Name = "Sign-in run", PlanId = 1, Owner = bob, StartedDate = SampleStart.AddDays(3), CompletedDate = SampleStart.AddDays(3).AddHours(1), BuildNumber = "20260108.1" });
-            TestPoints.Add(new TestPointRecord { Id = 1, PlanId = 1, SuiteId = 11, TestCaseId = tc1, ConfigurationId = 1, Outcome = "Passed", State = "Completed", LastRunId = 1, LastResultId = 100000, Tester = bob });
-            TestPoints.Add(new TestPointRecord { Id = 2, PlanId = 1, SuiteId = 11, TestCaseId = tc2, ConfigurationId = 1, Outcome = "Failed", State = "Completed", LastRunId = 1, LastResultId = 100001, Tester = bob });
-            TestPoints.Add(new TestPointRecord { Id = 3, PlanId = 1, SuiteId = 12, TestCaseId = tc2, ConfigurationId = 1, Tester = bob });
-            TestResults.Add(new TestResultRecord { Id = 100000, RunId = 1, TestCaseId = tc1, PointId = 1, SuiteId = 11, ConfigurationId = 1, Outcome = "Passed", Owner = bob, CompletedDate = SampleStart.AddDays(3).AddMinutes(20), StepOutcomes = { "Passed", "Passed" } });
-            TestResults.Add(new TestResultRecord { Id = 100001, RunId = 1, TestCaseId = tc2, PointId = 2, SuiteId = 11, ConfigurationId = 1, Outcome = "Failed", Owner = bob, Comment = "Wrong password was accepted", CompletedDate = SampleStart.AddDays(3).AddMinutes(40), AssociatedBugs = { bug }, StepOutcomes = { "Failed" } });
+            TestConfigurations.Add(new TestConfigurationRecord { Id = 1, Project = P, Name = "Windows 10", IsDefault = true, Description = "Default operating system", Values = { ["Operating System"] = "Windows 10" } });
+            TestConfigurations.Add(new TestConfigurationRecord { Id = 2, Project = P, Name = "Ubuntu 24.04", State = "Inactive", Values = { ["Operating System"] = "Ubuntu 24.04" } });
+            // Test plans and suites are work items of their own types; the records share the work items' ids.
+            int plan = New("Test Plan", "Sign-in plan", P, P + "\\Sprint 1", alice), root = New("Test Suite", "Sign-in plan", P, P + "\\Sprint 1", alice);
+            int reqSuite = New("Test Suite", story + " : User signs in with a password", P, P + "\\Sprint 1", alice), regression = New("Test Suite", "Regression", P, P + "\\Sprint 1", alice);
+            TestPlans.Add(new TestPlanRecord { Id = plan, Project = P, Name = "Sign-in plan", RootSuiteId = root, AreaPath = P, Iteration = P + "\\Sprint 1", Owner = alice });
+            TestSuites.Add(new TestSuiteRecord { Id = root, PlanId = plan, Name = "Sign-in plan" });
+            TestSuites.Add(new TestSuiteRecord { Id = reqSuite, PlanId = plan, ParentId = root, Name = story + " : User signs in with a password", SuiteType = "RequirementTestSuite", RequirementId = story, TestCaseIds = { tc1, tc2 } });
+            TestSuites.Add(new TestSuiteRecord { Id = regression, PlanId = plan, ParentId = root, Name = "Regression", TestCaseIds = { tc2 } });
+            TestRuns.Add(new TestRunRecord { Id = 1, Project = P, Name = "Sign-in run", PlanId = plan, Owner = bob, StartedDate = SampleStart.AddDays(3), CompletedDate = SampleStart.AddDays(3).AddHours(1), BuildNumber = "20260108.1" });
+            TestPoints.Add(new TestPointRecord { Id = 1, PlanId = plan, SuiteId = reqSuite, TestCaseId = tc1, ConfigurationId = 1, Outcome = "Passed", State = "Completed", LastRunId = 1, LastResultId = 100000, Tester = bob });
+            TestPoints.Add(new TestPointRecord { Id = 2, PlanId = plan, SuiteId = reqSuite, TestCaseId = tc2, ConfigurationId = 1, Outcome = "Failed", State = "Completed", LastRunId = 1, LastResultId = 100001, Tester = bob });
+            TestPoints.Add(new TestPointRecord { Id = 3, PlanId = plan, SuiteId = regression, TestCaseId = tc2, ConfigurationId = 1, Tester = bob });
+            TestResults.Add(new TestResultRecord { Id = 100000, RunId = 1, TestCaseId = tc1, PointId = 1, SuiteId = reqSuite, ConfigurationId = 1, Outcome = "Passed", Owner = bob, CompletedDate = SampleStart.AddDays(3).AddMinutes(20), StepOutcomes = { "Passed", "Passed" } });
+            TestResults.Add(new TestResultRecord { Id = 100001, RunId = 1, TestCaseId = tc2, PointId = 2, SuiteId = reqSuite, ConfigurationId = 1, Outcome = "Failed", Owner = bob, Comment = "Wrong password was accepted", CompletedDate = SampleStart.AddDays(3).AddMinutes(40), AssociatedBugs = { bug }, StepOutcomes = { "Failed" } });
 
             string B(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
             TfvcItems.Add(new TfvcItemRecord { Path = "$/" + P, IsFolder = true, ChangesetId = 1 });

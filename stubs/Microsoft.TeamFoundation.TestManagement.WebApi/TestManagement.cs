@@ -170,7 +170,7 @@ namespace Microsoft.TeamFoundation.TestManagement.WebApi
         public Task<List<TestConfiguration>> GetTestConfigurationsAsync(string project, int? skip = null, int? top = null, string continuationToken = null, bool? includeAllProperties = null, object userState = null) => Call(_ =>
         {
             var p = Project(project);
-            return Store.TestConfigurations.Where(c => c.Project == p.Name).Skip(skip ?? 0).Take(top ?? int.MaxValue).Select(c => new TestConfiguration { Id = c.Id, Name = c.Name, IsDefault = c.IsDefault, Project = new ShallowReference(p.Id, p.Name, null) }).ToList();
+            return Store.TestConfigurations.Where(c => c.Project == p.Name).Skip(skip ?? 0).Take(top ?? int.MaxValue).Select(c => new TestConfiguration { Id = c.Id, Name = c.Name, Description = c.Description, IsDefault = c.IsDefault, Project = new ShallowReference(p.Id, p.Name, null) }).ToList();
         });
         public Task<List<TestConfiguration>> GetTestConfigurationsAsync(Guid project, int? skip = null, int? top = null, string continuationToken = null, bool? includeAllProperties = null, object userState = null) =>
             GetTestConfigurationsAsync(project.ToString(), skip, top, continuationToken, includeAllProperties, userState);

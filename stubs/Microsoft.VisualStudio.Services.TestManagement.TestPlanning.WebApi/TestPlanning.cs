@@ -160,26 +160,33 @@ namespace Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi
         public Task<List<TestConfiguration>> GetTestConfigurationsAsync(string project, string continuationToken = null, object userState = null) => Call(_ =>
         {
             var p = Project(project);
-            return Store.TestConfigurations.Where(c => c.Project == p.Name).Select(c => new TestConfiguration { Id = c.Id, Name = c.Name, IsDefault = c.IsDefault, Project = new ProjectReference { Id = p.Id, Name = p.Name } }).ToList();
+            return Store.TestConfigurations.Where(c => c.Project == p.Name).Select(c => new TestConfiguration
+            {
+                Id = c.Id, Name = c.Name, Description = c.Description, IsDefault = c.IsDefault, State = Enum.TryParse<TestConfigurationState>(c.State, out var st) ? st : TestConfigurationState.Active,
+                Values = c.Values.Select(v => new NameValuePair { Name = v.Key, Value = v.Value }).ToList(), Project = new ProjectReference { Id = p.Id, Name = p.Name }
+            }).ToList();
         });
-        /// <summary>Copies the source plan (all suites, or the given ones, with their test cases and points) into a new plan.</summary>
-        public Task<CloneTestPlanOperationInformation> CloneTestPlanAsync(CloneTestPlanParams cloneRequestBody, string project, bool? deepClone = null, object userState = null) => Call(_ =>
+        /// <summary>Copies the source plan (all suites, or the given ones, with their test cases and points) into a new plan; the plan and its suites are new work items.</summary>
+        public Task<CloneTestPlanOperationInformation> CloneTestPlanAsync(CloneTestPlanParams cloneRequestBody, string project, bool? deepClone = null, object userState = null) => Call(u =>
         {
             var src = Plan(project, cloneRequestBody.sourceTestPlan.id); var d = cloneRequestBody.destinationTestPlan;
-            int planId = Store.TestPlans.Max(p => p.Id) + 1, suiteId = Store.TestSuites.Max(s => s.Id) + 1, pointId = Store.TestPoints.Select(p => p.Id).DefaultIfEmpty(0).Max() + 1;
+            string proj = d.Project ?? src.Project, area = d.AreaPath ?? src.AreaPath, iteration = d.Iteration ?? src.Iteration;
+            int Item(string type, string title) => Store.Update(0, type, proj, new Dictionary<string, object> { ["System.Title"] = title, ["System.AreaPath"] = area, ["System.IterationPath"] = iteration }, null, null, u.IdentityName, false).Id;
+            int pointId = Store.TestPoints.Select(p => p.Id).DefaultIfEmpty(0).Max() + 1;
+            var plan = new TestPlanRecord { Id = Item("Test Plan", d.Name), Project = proj, Name = d.Name, AreaPath = area, Iteration = iteration, Owner = src.Owner };
             var map = new Dictionary<int, int>();
             var chosen = cloneRequestBody.sourceTestPlan.suiteIds;
             foreach (var s in Store.TestSuites.Where(s => s.PlanId == src.Id && (chosen == null || chosen.Count == 0 || chosen.Contains(s.Id) || s.Id == src.RootSuiteId)).OrderBy(s => s.ParentId).ToList())
             {
-                map[s.Id] = suiteId;
-                Store.TestSuites.Add(new TestSuiteRecord { Id = suiteId, PlanId = planId, ParentId = map.TryGetValue(s.ParentId, out var np) ? np : 0, Name = s.ParentId == 0 ? d.Name : s.Name, SuiteType = s.SuiteType, RequirementId = s.RequirementId, QueryString = s.QueryString, TestCaseIds = s.TestCaseIds.ToList() });
+                var name = s.ParentId == 0 ? d.Name : s.Name;
+                map[s.Id] = Item("Test Suite", name);
+                Store.TestSuites.Add(new TestSuiteRecord { Id = map[s.Id], PlanId = plan.Id, ParentId = map.TryGetValue(s.ParentId, out var np) ? np : 0, Name = name, SuiteType = s.SuiteType, RequirementId = s.RequirementId, QueryString = s.QueryString, TestCaseIds = s.TestCaseIds.ToList() });
                 foreach (var p in Store.TestPoints.Where(p => p.SuiteId == s.Id).ToList())
-                    Store.TestPoints.Add(new TestPointRecord { Id = pointId++, PlanId = planId, SuiteId = suiteId, TestCaseId = p.TestCaseId, ConfigurationId = p.ConfigurationId, Tester = p.Tester });
-                suiteId++;
+                    Store.TestPoints.Add(new TestPointRecord { Id = pointId++, PlanId = plan.Id, SuiteId = map[s.Id], TestCaseId = p.TestCaseId, ConfigurationId = p.ConfigurationId, Tester = p.Tester });
             }
-            var plan = new TestPlanRecord { Id = planId, Project = d.Project ?? src.Project, Name = d.Name, AreaPath = d.AreaPath ?? src.AreaPath, Iteration = d.Iteration ?? src.Iteration, Owner = src.Owner, RootSuiteId = map[src.RootSuiteId] };
+            plan.RootSuiteId = map[src.RootSuiteId];
             Store.TestPlans.Add(plan); Store.Save();
-            return new CloneTestPlanOperationInformation { CloneOperationResponse = new CloneOperationCommonResponse { OpId = planId, State = "succeeded", CreationDate = DateTime.UtcNow, CompletionDate = DateTime.UtcNow }, SourceTestPlan = ToPlan(src), DestinationTestPlan = ToPlan(plan), CloneOptions = cloneRequestBody.cloneOptions };
+            return new CloneTestPlanOperationInformation { CloneOperationResponse = new CloneOperationCommonResponse { OpId = plan.Id, State = "succeeded", CreationDate = DateTime.UtcNow, CompletionDate = DateTime.UtcNow }, SourceTestPlan = ToPlan(src), DestinationTestPlan = ToPlan(plan), CloneOptions = cloneRequestBody.cloneOptions };
         });
     }
 

@@ -27,8 +27,8 @@ namespace Integration.TFS.TFS2017.Classes
         }
 
         /// <summary>
-        /// Under a plan fetcher each run is linked below its plan and the plans are returned;
-        /// otherwise the runs are returned flat. Errors are logged and an empty list is returned.
+        /// Under a plan fetcher each run is linked below its plan and the plans are returned; under
+        /// another fetcher the runs follow its items; otherwise the runs are returned flat. Errors are logged and an empty list is returned.
         /// </summary>
         public List<VirtualWorkItem> Fetch(VirtualDataCache virtualData, IVirtualWorkItemFetcher parentFetcher, List<IVirtualWorkItemFetcher> childernFetcher, object parentData, object childData, Random random, DateTimePatternInfo dateTimePatternInfo = null)
         {
@@ -54,6 +54,12 @@ namespace Integration.TFS.TFS2017.Classes
                         plan.Links.AddRange(testRuns.Where(run => run.Plan != null && run.Plan.Id == plan.Id).Select(ToVirtualWorkItem));
                     }
                     virtualItems = plans;
+                }
+                else if (plans != null && ParentFetcher != null)
+                {
+                    // Below a suite the runs follow the parent's items in one list; the results
+                    // fetcher splits them again and hangs each run under its suite.
+                    virtualItems = plans.Concat(testRuns.Select(ToVirtualWorkItem)).ToList();
                 }
                 else
                 {
