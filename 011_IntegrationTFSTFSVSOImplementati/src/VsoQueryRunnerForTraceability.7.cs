@@ -511,7 +511,9 @@ namespace Integration.TFS.TFSVSO.Implementation
         /// fetchSubSharedSteps is set, and only one level deep. Any error is logged and ends the
         /// method, so it may return partial or empty data with TestCaseID set to 0.
         /// </summary>
-        private TestCaseDetailedInfo GetTestStep(int testcaseId, bool fetchSubSharedSteps)
+        internal TestCaseDetailedInfo GetTestStepsOfXml(string stepsXml) => GetTestStep(0, true, new WorkItem { Id = 0, Fields = new Dictionary<string, object> { [CONST_VSTS_TCM_STEPS] = stepsXml } });
+
+        private TestCaseDetailedInfo GetTestStep(int testcaseId, bool fetchSubSharedSteps, WorkItem workItem = null)
         {
             TestCaseDetailedInfo testcaseData = new TestCaseDetailedInfo();
             try
@@ -522,7 +524,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 WorkItemTrackingHttpClient witClient = new WorkItemTrackingHttpClient(mWiTrackingHttpClientParam.BaseUri, TFSUtility.GetVssCredentials(mWiTrackingHttpClientParam));
                 // The call blocks on .Result. Errors arrive as AggregateException and are caught
                 // below.
-                WorkItem theItem = witClient.GetWorkItemAsync(WiProject.Id, testcaseId, expand: WorkItemExpand.All).Result;
+                WorkItem theItem = workItem ?? witClient.GetWorkItemAsync(WiProject.Id, testcaseId, expand: WorkItemExpand.All).Result;
 
                 if (theItem != null)
                 {

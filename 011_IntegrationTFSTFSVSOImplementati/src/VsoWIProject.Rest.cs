@@ -9,9 +9,8 @@ using Torrarix.TfsClients.Api;
 namespace Integration.TFS.TFSVSO.Implementation
 {
     /// <summary>
-    /// The IWIProject members that the REST project answers from the work item forms, and those it
-    /// does not carry (virtual items, test plan cloning, ...): these throw NotSupportedException. Updates and
-    /// their links come from the work item's update history.
+    /// The IWIProject members that the REST project answers from the work item forms and the test
+    /// plan client. Updates and their links come from the work item's update history.
     /// </summary>
     internal partial class VsoWIProject
     {
@@ -44,12 +43,18 @@ namespace Integration.TFS.TFSVSO.Implementation
         }
         /// <summary>Global lists belong to the on-premises process; the REST project has none.</summary>
         public WrapperCollection<string> GetGlobalList(string listName) => new WrapperCollection<string>(new List<string>());
+        /// <summary>The project's test configurations with their state and values, from the test plan client (as 010 reads them).</summary>
         public List<TestConfigModel> GetTestConfigurationModels() =>
-            TestManagementClient.GetTestConfigurationsAsync(mTeamProject.Id).Result.Select(c => new TestConfigModel { Id = c.Id, Name = c.Name, Description = c.Description, IsDefault = c.IsDefault, Values = new List<KeyValuePair<string, string>>() }).ToList();
+            PlanClient.GetTestConfigurationsAsync(Id).Result.Select(c => new TestConfigModel { Id = c.Id, Name = c.Name, Description = c.Description, IsDefault = c.IsDefault, State = (TestConfigState)c.State, Values = (c.Values ?? new List<Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.NameValuePair>()).Select(v => new KeyValuePair<string, string>(v.Name, v.Value)).ToList() }).ToList();
 
-        public IList<IWorkItem> GetVirtuaItems(VirtualWorkItemDefinition virtualWorkItemDefinition, List<int> ids, bool isSkipTestCase = false, DateTimePatternInfo dateTimePatternInfo = null) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public bool ValidationForTestApi(List<VirtualWorkItemDefinition> virtualWorkItemDefinition) => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public TestCaseDetailedInfo GetTestCaseStepsFromTestProjectWebAPI(string xml) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>
+        /// Whether the test API serves the definition tree. 010's WIProject.CheckTestValidation compares its allowed
+        /// shapes with the tree by their roots: one tree, under the project or under a shared-steps suite.
+        /// </summary>
+        public bool ValidationForTestApi(List<VirtualWorkItemDefinition> virtualWorkItemDefinition) =>
+            virtualWorkItemDefinition?.Count == 1 && (virtualWorkItemDefinition[0].VType == VType.Project || virtualWorkItemDefinition[0].VType == VType.SSuite);
+        /// <summary>The steps of a test case's steps XML, with the sub-steps of its shared steps.</summary>
+        public TestCaseDetailedInfo GetTestCaseStepsFromTestProjectWebAPI(string xml) => TraceabilityRunner.GetTestStepsOfXml(xml);
         /// <summary>The work item links of each item at the given revision (0: the latest).</summary>
         public IList<IWorkItemLinkDetail> GetWorkitemLinks(int[] ids, int[] revisions) => ids.SelectMany((id, i) =>
         {
@@ -159,8 +164,43 @@ namespace Integration.TFS.TFSVSO.Implementation
                 .Select(h => { h.children = Children(h.id.ToString(), h.path); h.hasChildren = h.children.Count > 0; return h; }).ToList();
             return Children(null, string.Empty);
         }
-        public TestRunInputParameter GetTestApiConfigurationofOrganization() => throw new NotSupportedException(CONST_NOT_ON_REST);
-        public OperationResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam) => throw new NotSupportedException(CONST_NOT_ON_REST);
+        /// <summary>
+        /// The entry of TestApiConfiguration.json in the WorksapceFolder setting's folder whose organization URL and
+        /// the client's address contain one another (as 010); null when there is none or on any error.
+        /// </summary>
+        public TestRunInputParameter GetTestApiConfigurationofOrganization()
+        {
+            try
+            {
+                var path = Environment.ExpandEnvironmentVariables(System.Configuration.ConfigurationManager.AppSettings["WorksapceFolder"]) + "/TestApiConfiguration.json";
+                var organization = mBaseUri.ToString();
+                return System.IO.File.Exists(path) ? CommonUtility.Deserialize<TestRunInputParaCollection>(System.IO.File.ReadAllBytes(path)).FirstOrDefault(p => p.OrganizationUrl.Contains(organization) || organization.Contains(p.OrganizationUrl)) : null;
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                return null;
+            }
+        }
+        /// <summary>Clones the test plan through the test plan client (as 010): Success once the clone returns, else Failed.</summary>
+        public OperationResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam)
+        {
+            try
+            {
+                PlanClient.CloneTestPlanAsync(new Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.CloneTestPlanParams
+                {
+                    sourceTestPlan = new Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.SourceTestPlanInfo { id = copyTestPlanParam.SourceTestPlanId, suiteIds = copyTestPlanParam.SuiteIds },
+                    destinationTestPlan = new Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.DestinationTestPlanCloneParams { Name = copyTestPlanParam.TestPlanName, AreaPath = copyTestPlanParam.AreaPath, Iteration = copyTestPlanParam.Iteration },
+                    cloneOptions = new Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.CloneOptions { CopyAllSuites = copyTestPlanParam.CopyAllSuites, CopyAncestorHierarchy = copyTestPlanParam.CopyAncestorHierarchy, CloneRequirements = copyTestPlanParam.CloneRequirements },
+                }, Id, copyTestPlanParam.DeepClone).Wait();
+                return new OperationResult(OperationStatusTypes.Success);
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                return new OperationResult(OperationStatusTypes.Failed);
+            }
+        }
 
         /// <summary>The updates (revisions) of a work item, oldest first.</summary>
         private List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemUpdate> Updates(int workItemId) => WorkItemClient.GetUpdatesAsync(workItemId).Result;

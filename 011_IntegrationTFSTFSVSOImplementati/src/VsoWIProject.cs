@@ -21,7 +21,6 @@ namespace Integration.TFS.TFSVSO.Implementation
     /// </summary>
     internal partial class VsoWIProject : IWIProject
     {
-        private const string CONST_NOT_ON_REST = "This operation is not available on the Azure DevOps REST client.";
         private readonly WITrackingHttpClientParam mWiTrackingHttpClientParam;
         private readonly Uri mBaseUri;
         private VssCredentials mVssCredentials;
@@ -51,6 +50,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         internal TeamProject TeamProjectInternal => mTeamProject;
         internal WorkItemTrackingHttpClient WorkItemClient => new WorkItemTrackingHttpClient(mBaseUri, mVssCredentials);
         internal TestManagementHttpClient TestManagementClient => new TestManagementHttpClient(mBaseUri, mVssCredentials);
+        internal Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.TestPlanHttpClient PlanClient => new Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.TestPlanHttpClient(mBaseUri, mVssCredentials);
 
         internal void UpdateVssCredentials(VssCredentials vssCredentials, NetworkCredential networkCredential)
         {
@@ -66,13 +66,14 @@ namespace Integration.TFS.TFSVSO.Implementation
         private List<WorkItemField> AllFields => mAllFields ?? (mAllFields = WorkItemClient.GetFieldsAsync().Result);
 
         private WorkItemType FindType(string workItemType) =>
-            Types.FirstOrDefault(t => string.Equals(t.Name, workItemType, StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("Unknown work item type: " + workItemType);
+            Types.FirstOrDefault(t => string.Equals(t.Name, workItemType, StringComparison.OrdinalIgnoreCase)) ?? (mVirtualTypes.TryGetValue(workItemType, out var v) ? v : null) ?? throw new ArgumentException("Unknown work item type: " + workItemType);
 
         /// <summary>The field definitions of a work item type.</summary>
         internal List<WorkItemField> GetWorkItemFields(string workItemType)
         {
-            var names = new HashSet<string>(FindType(workItemType).Fields.Select(f => f.ReferenceName), StringComparer.OrdinalIgnoreCase);
-            return AllFields.Where(f => names.Contains(f.ReferenceName)).ToList();
+            var type = FindType(workItemType);
+            var names = new HashSet<string>(type.Fields.Select(f => f.ReferenceName), StringComparer.OrdinalIgnoreCase);
+            return FieldsFor(type).Where(f => names.Contains(f.ReferenceName)).ToList();
         }
 
         private VsoWorkItem Wrap(WorkItem workItem) =>
@@ -135,7 +136,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         public IWorkItemDefinition GetWorkItemDefinition(string workItemType)
         {
             var type = FindType(workItemType);
-            return new VsoWorkItemDefinition(mWiTrackingHttpClientParam, type, type.Fields.ToList(), AllFields);
+            return new VsoWorkItemDefinition(mWiTrackingHttpClientParam, type, type.Fields.ToList(), FieldsFor(type));
         }
 
         private List<LinkTypeInfo> LinkTypeInfos(bool ends) =>

@@ -17,7 +17,9 @@ namespace torneTo.Tests.Tfs2017
         public void TestPointsAndResultsComeBackThroughTheFetchers()
         {
             var project = Tfs2017ClientTests.Connect(out _).Project;
-            var items = project.GetVirtuaItems(Def(VType.Plan, Def(VType.Suite, Def(VType.Point), Def(VType.Run, Def(VType.TestResults)))), new List<int>());
+            var plan = VsoStandIn.Store.TestPlans.First();
+            var ids = VsoStandIn.Store.TestSuites.Where(x => x.PlanId == plan.Id).Select(x => x.Id).Concat(new[] { plan.Id }).ToList();
+            var items = project.GetVirtuaItems(Def(VType.Plan, Def(VType.Suite, Def(VType.Point), Def(VType.Run, Def(VType.TestResults)))), ids);
             string Outcome(IWorkItem i) => i.Fields["Outcome"].Value.ToString();
             var points = items.Where(i => i.Type == "Test Point").ToList();
             Assert.Equal(new[] { (1, "Passed"), (2, "Failed"), (3, "Active") }, points.Select(p => (p.Id, Outcome(p))));
