@@ -41,8 +41,21 @@ namespace Integration.TFS.TFSVSO.Implementation
             var label = control?.GetAttribute("Label");
             return string.IsNullOrEmpty(label) ? AllFields.FirstOrDefault(f => string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase))?.Name ?? name : label;
         }
-        /// <summary>Global lists belong to the on-premises process; the REST project has none.</summary>
-        public WrapperCollection<string> GetGlobalList(string listName) => new WrapperCollection<string>(new List<string>());
+        /// <summary>The items of the collection's list of that name (the process client's lists); empty for an unknown name or on error.</summary>
+        public WrapperCollection<string> GetGlobalList(string listName)
+        {
+            try
+            {
+                var client = new Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.WorkItemTrackingProcessHttpClient(mBaseUri, mVssCredentials);
+                var list = client.GetListsMetadataAsync().Result.FirstOrDefault(l => l.Name == listName);
+                return new WrapperCollection<string>(list == null ? new List<string>() : client.GetListAsync(list.Id).Result.Items.ToList());
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                return new WrapperCollection<string>(new List<string>());
+            }
+        }
         /// <summary>The project's test configurations with their state and values, from the test plan client (as 010 reads them).</summary>
         public List<TestConfigModel> GetTestConfigurationModels() =>
             PlanClient.GetTestConfigurationsAsync(Id).Result.Select(c => new TestConfigModel { Id = c.Id, Name = c.Name, Description = c.Description, IsDefault = c.IsDefault, State = (TestConfigState)c.State, Values = (c.Values ?? new List<Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.NameValuePair>()).Select(v => new KeyValuePair<string, string>(v.Name, v.Value)).ToList() }).ToList();

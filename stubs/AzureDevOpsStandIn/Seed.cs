@@ -117,6 +117,7 @@ namespace AzureDevOpsStandIn
             Changesets.Add(new ChangesetRecord { Id = 2, Author = bob, Comment = "Password check", CreatedDate = SampleStart.AddDays(2), Changes = { new TfvcChangeRecord { Path = "$/" + P + "/src/Login.cs", ChangeType = "edit" } }, WorkItems = { task } });
             Labels.Add(new LabelRecord { Id = 1, Name = "v1.0", Scope = "$/" + P, Comment = "First release", Owner = alice, Modified = SampleStart.AddDays(2), Items = { "$/" + P + "/README.md", "$/" + P + "/src/Login.cs" }, ChangesetId = 2 });
             GitRepositories.Add(new GitRepositoryRecord { Id = new Guid("5a1e0000-0000-0000-0000-000000000004"), Project = P, Name = P });
+            GlobalLists.Add(new GlobalListRecord { Id = new Guid("5a1e0000-0000-0000-0000-000000000005"), Name = "Builds - " + P, Items = { "20260108.1" } });
             seedClock = null;
         }
 

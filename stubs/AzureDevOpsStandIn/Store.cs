@@ -62,6 +62,8 @@ namespace AzureDevOpsStandIn
     public partial class TfvcChangeRecord { public string Path; public string ChangeType; }
     public partial class ChangesetRecord { public int Id; public string Author; public string Comment; public DateTime CreatedDate; public List<TfvcChangeRecord> Changes = new List<TfvcChangeRecord>(); public List<int> WorkItems = new List<int>(); }
     public partial class GitRepositoryRecord { public Guid Id; public string Project; public string Name; public string DefaultBranch = "refs/heads/main"; }
+    /// <summary>A named list of values (a global list of the collection; a picklist to the REST process client).</summary>
+    public partial class GlobalListRecord { public Guid Id; public string Name; public List<string> Items = new List<string>(); }
     public partial class LabelRecord { public int Id; public string Name; public string Scope; public string Comment; public string Owner; public DateTime Modified; public List<string> Items = new List<string>(); public int ChangesetId; }
 
     /// <summary>
@@ -96,6 +98,7 @@ namespace AzureDevOpsStandIn
         public List<ChangesetRecord> Changesets = new List<ChangesetRecord>();
         public List<LabelRecord> Labels = new List<LabelRecord>();
         public List<GitRepositoryRecord> GitRepositories = new List<GitRepositoryRecord>();
+        public List<GlobalListRecord> GlobalLists = new List<GlobalListRecord>();
 
         /// <summary>The folder the setting names (app setting, else environment variable of the same name), else a folder in the temp directory.</summary>
         public static string DefaultFolder =>

@@ -60,8 +60,19 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public void RefreshCache(bool force) { }
         public void ResetCachedData() { }
         public void SyncToCache() { }
-        /// <summary>The collection's global lists: the store keeps none, so the document holds an empty list set.</summary>
-        public System.Xml.XmlDocument ExportGlobalLists() { var d = new System.Xml.XmlDocument(); d.LoadXml("<gl:GLOBALLISTS xmlns:gl=\"http://schemas.microsoft.com/VisualStudio/2005/workitemtracking/globallists\" />"); return d; }
+        /// <summary>The collection's global lists: a GLOBALLIST element (name) of LISTITEM elements (value) for each.</summary>
+        public System.Xml.XmlDocument ExportGlobalLists()
+        {
+            var d = new System.Xml.XmlDocument();
+            d.LoadXml("<gl:GLOBALLISTS xmlns:gl=\"http://schemas.microsoft.com/VisualStudio/2005/workitemtracking/globallists\" />");
+            foreach (var list in Backend.S.GlobalLists)
+            {
+                var e = (System.Xml.XmlElement)d.DocumentElement.AppendChild(d.CreateElement("GLOBALLIST"));
+                e.SetAttribute("name", list.Name);
+                foreach (var item in list.Items) ((System.Xml.XmlElement)e.AppendChild(d.CreateElement("LISTITEM"))).SetAttribute("value", item);
+            }
+            return d;
+        }
         /// <summary>The work items of the ids as they were at asOf.</summary>
         public WorkItemCollection Query(int[] ids, string wiql, DateTime asOf) => new WorkItemCollection(ids.Select(id => Backend.Load(this, id, asOf)).Where(w => w != null));
     }

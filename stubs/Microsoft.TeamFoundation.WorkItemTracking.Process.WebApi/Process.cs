@@ -23,6 +23,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi.Models
     public class Section { public string Id { get; set; } public List<Group> Groups { get; set; } }
     public class Page { public string Id { get; set; } public string Label { get; set; } public bool? Visible { get; set; } public List<Section> Sections { get; set; } public bool IsContribution { get; set; } }
     public class FormLayout { public List<Page> Pages { get; set; } public List<Control> SystemControls { get; set; } }
+    public class PickListMetadata { public Guid Id { get; set; } public string Name { get; set; } public string Type { get; set; } public bool IsSuggested { get; set; } public string Url { get; set; } }
+    public class PickList : PickListMetadata { public IList<string> Items { get; set; } }
     public class ProcessWorkItemType
     {
         public string Name { get; set; } public string ReferenceName { get; set; } public string Description { get; set; } public string Color { get; set; }
@@ -64,6 +66,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Process.WebApi
             }).ToList()
         };
 
+        /// <summary>The collection's lists of values (the store's global lists), without their items.</summary>
+        public Task<List<PickListMetadata>> GetListsMetadataAsync(object userState = null) =>
+            Call(_ => Store.GlobalLists.Select(l => new PickListMetadata { Id = l.Id, Name = l.Name, Type = "String", IsSuggested = false, Url = HostStore.BaseUrl + "_apis/work/processes/lists/" + l.Id }).ToList());
+        public Task<PickList> GetListAsync(Guid listId, object userState = null) => Call(_ =>
+        {
+            var l = Store.GlobalLists.FirstOrDefault(x => x.Id == listId) ?? throw new VssServiceException("VS402484: The list " + listId + " does not exist.");
+            return new PickList { Id = l.Id, Name = l.Name, Type = "String", Url = HostStore.BaseUrl + "_apis/work/processes/lists/" + l.Id, Items = l.Items.ToList() };
+        });
         public Task<List<ProcessWorkItemType>> GetProcessWorkItemTypesAsync(Guid processId, GetWorkItemTypeExpand? expand = null, object userState = null) =>
             Call(_ => TypesOf(processId).Select(t => new ProcessWorkItemType { Name = t.Name, ReferenceName = RefName(t), Description = t.Description, Color = t.Color, Customization = CustomizationType.System, Layout = expand == GetWorkItemTypeExpand.Layout ? Layout(t) : null }).ToList());
 

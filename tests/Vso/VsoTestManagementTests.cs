@@ -6,7 +6,7 @@ using Xunit;
 
 namespace torneTo.Tests.Vso
 {
-    /// <summary>011's test management over the REST test plan client: virtual items, plan copies, steps.</summary>
+    /// <summary>011's VsoWIProject over the REST test plan and process clients: virtual items, plan copies, steps, global lists.</summary>
     public class VsoTestManagementTests
     {
         static VsoWIProject Project()
@@ -53,6 +53,13 @@ namespace torneTo.Tests.Vso
         {
             var steps = Project().GetTestCaseStepsFromTestProjectWebAPI((string)VsoStandIn.Store.WorkItems.First(w => (string)w.Revisions[0]["System.Title"] == "Sign in with a valid password").Current["Microsoft.VSTS.TCM.Steps"]).Steps;
             Assert.Equal(new[] { ("Open the sign-in page", "The page shows"), ("Enter alice / valid password", "The workspace opens") }, steps.Select(x => (x.Action, x.ExpectedResult)));
+        }
+
+        [Fact]
+        public void GlobalListGivesTheItemsOfTheNamedList()
+        {
+            Assert.Equal(new[] { "20260108.1" }, Project().GetGlobalList("Builds - " + VsoStandIn.Project));
+            Assert.Empty(Project().GetGlobalList("No such list"));
         }
     }
 }
