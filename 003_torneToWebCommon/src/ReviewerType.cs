@@ -9,6 +9,9 @@ namespace torneTo.Web.Common
 
         StakeHolder = 1,
 
-        Initiator = 2
+        Initiator = 2,
+
+        WorkItem = 3,
+        Unknown = 4
     }
 }

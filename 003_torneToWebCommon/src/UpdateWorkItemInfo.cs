@@ -4,31 +4,43 @@ namespace torneTo.Web.Common
     using System.Collections.Generic;
     using System.Runtime.Serialization;
 
-    /// <summary>
-    /// A work item's fields to read or write in one batch: its id (or ids), type, revision, the fields
-    /// with their values, the extra grid columns, and what an edit changed.
-    /// </summary>
-    [DataContract(Namespace = "")]
+    /// <summary>One work item's fields to show or update: its id (or ids), type, the revision they were read at,
+    /// the fields, any extra columns, and what an edit changed.</summary>
+    [DataContract(Name = "updateWorkItemInfo", Namespace = "")]
     [Serializable]
     public class UpdateWorkItemInfo
     {
-        [DataMember]
+        [DataMember(Name = "workItemId")]
         public int WorkItemId { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "workItemIds")]
         public List<int> WorkItemIds { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "uniqueId")]
         public string UniqueId { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "workItemType")]
         public string WorkItemType { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "workItemRev")]
         public int WorkItemRev { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "workItemProperty")]
         public WorkItemPropertiesCollection WorkItemProperty { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "columns")]
         public WorkItemPropertiesCollection Columns { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "updatedWorkItemProperties")]
         public WorkItemPropertiesCollection UpdatedWorkItemProperties { get; set; }
-        [DataMember]
+
+        [DataMember(Name = "anyWorkItemFieldValueUpdated")]
         public bool AnyWorkItemFieldValueUpdated { get; set; }
+    }
+
+    [CollectionDataContract(Name = "updateWorkItemCollection", Namespace = "")]
+    [Serializable]
+    public class UpdateWorkItemCollection : List<UpdateWorkItemInfo>
+    {
     }
 }

@@ -13,7 +13,6 @@ using System.Net.Http;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using System.Xml;
-using static torneTo.Web.Common.BALConstants;
 namespace torneTo.BAL.Repositories
 {
     public partial class SmartDocsRepository : IDisposable, ISaveAsTemplateComponent, IVersionManagement, ICopyFile, IRollback, IIndexableMongoMeta
@@ -315,7 +314,7 @@ namespace torneTo.BAL.Repositories
                                 .ToList();
                             // Work item types are read from the same server the items were created
                             // on, whether that is the current project or the target one.
-                            ICollection<string> workItemTypes = isChangeProject ? mSecondaryPersistenceServer.GetWorkitemTypes() : mPersistenceServer.GetWorkitemTypes();
+                            ICollection<string> workItemTypes = isChangeProject ? mSecondaryPersistenceServer.GetWorkitemTypes(null) : mPersistenceServer.GetWorkitemTypes(null);
                             var firstServerElementInfo = serverElements.FirstOrDefault();
                             if (firstServerElementInfo != null)
                             {
