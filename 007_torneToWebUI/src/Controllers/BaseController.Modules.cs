@@ -19,6 +19,9 @@ namespace torneTo.Web.UI.Controllers
         /// <summary>Licence key of the tree grid widget the pages use; none here, so the grid runs unlicensed.</summary>
         protected const string CONST_TREEGRID_SERIAL_CODE = "";
 
+        /// <summary>Path of the Copilot module page under the Copilot application's address (setting Copilot.ApplicationUrl).</summary>
+        protected const string COPILOT_MODULE_BASE_URL = "module";
+
         /// <summary>Redis keys (after the token key) of the modules' folder tree jobs.</summary>
         protected const string ALL_FOLDER_EXPLORER_HIERARCHY_QWIZARD_JOB = "_AllFolderExplorerHierarchyQWizardJob";
         protected const string ALL_FOLDER_EXPLORER_HIERARCHY_QWIZARD_JOB_ID = "_AllFolderExplorerHierarchyQWizardJobId";
