@@ -38,7 +38,7 @@ namespace torneTo.Tests.Vso
             var store = VsoStandIn.Store;
             var source = store.TestPlans.First();
             var regression = store.TestSuites.First(x => x.PlanId == source.Id && x.Name == "Regression");
-            var result = Project().CopyTestPlan(new CopyTestPlanParam { SourceTestPlanId = source.Id, SuiteIds = new List<int> { regression.Id }, TestPlanName = "Sign-in plan copy", AreaPath = VsoStandIn.Project + "\\Web" });
+            var result = Project().CopyTestPlan(new CopyTestPlanParam { SourceTestPlanId = source.Id, SuiteIds = new List<int> { regression.Id }, TestPlanName = "Sign-in plan copy" });
             Assert.Equal(OperationStatusTypes.Success, result.OperationStatus);
             var copy = store.TestPlans.Single(p => p.Name == "Sign-in plan copy");
             Assert.Equal("Test Plan", store.GetWorkItem(copy.Id).Current["System.WorkItemType"]);
