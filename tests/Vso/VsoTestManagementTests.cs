@@ -56,6 +56,15 @@ namespace torneTo.Tests.Vso
         }
 
         [Fact]
+        public void TestApiValidationAcceptsTheSameTreesAsTheOnPremiseClient()
+        {
+            var trees = new[] { Def(VType.Project, Def(VType.TFolder, Def(VType.TCase))), Def(VType.SSuite), Def(VType.Plan, Def(VType.Suite)) };
+            var onPremise = Tfs2017.Tfs2017ClientTests.Connect(out _).Project;
+            Assert.Equal(new[] { true, true, false }, trees.Select(t => onPremise.ValidationForTestApi(new List<VirtualWorkItemDefinition> { t })));
+            Assert.Equal(new[] { true, true, false }, trees.Select(t => Project().ValidationForTestApi(new List<VirtualWorkItemDefinition> { t })));
+        }
+
+        [Fact]
         public void GlobalListGivesTheItemsOfTheNamedList()
         {
             Assert.Equal(new[] { "20260108.1" }, Project().GetGlobalList("Builds - " + VsoStandIn.Project));
