@@ -505,14 +505,15 @@ namespace Integration.TFS.TFSVSO.Implementation
             return testBase;
         }
 
+        /// <summary>The steps of a steps XML as GetTestStep gives a test case's, with the sub-steps of its shared steps.</summary>
+        internal TestCaseDetailedInfo GetTestStepsOfXml(string stepsXml) => GetTestStep(0, true, new WorkItem { Id = 0, Fields = new Dictionary<string, object> { [CONST_VSTS_TCM_STEPS] = stepsXml } });
+
         /// <summary>
         /// Loads a test case and turns its steps into a flat list. Each shared step becomes one
         /// entry titled with the shared item's title. The sub-steps are filled in only when
         /// fetchSubSharedSteps is set, and only one level deep. Any error is logged and ends the
         /// method, so it may return partial or empty data with TestCaseID set to 0.
         /// </summary>
-        internal TestCaseDetailedInfo GetTestStepsOfXml(string stepsXml) => GetTestStep(0, true, new WorkItem { Id = 0, Fields = new Dictionary<string, object> { [CONST_VSTS_TCM_STEPS] = stepsXml } });
-
         private TestCaseDetailedInfo GetTestStep(int testcaseId, bool fetchSubSharedSteps, WorkItem workItem = null)
         {
             TestCaseDetailedInfo testcaseData = new TestCaseDetailedInfo();

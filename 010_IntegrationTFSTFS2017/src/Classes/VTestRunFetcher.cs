@@ -28,7 +28,8 @@ namespace Integration.TFS.TFS2017.Classes
 
         /// <summary>
         /// Under a plan fetcher each run is linked below its plan and the plans are returned; under
-        /// another fetcher the runs follow its items; otherwise the runs are returned flat. Errors are logged and an empty list is returned.
+        /// another fetcher the runs follow its items; otherwise the runs are returned flat. Errors
+        /// are logged and an empty list is returned.
         /// </summary>
         public List<VirtualWorkItem> Fetch(VirtualDataCache virtualData, IVirtualWorkItemFetcher parentFetcher, List<IVirtualWorkItemFetcher> childernFetcher, object parentData, object childData, Random random, DateTimePatternInfo dateTimePatternInfo = null)
         {
