@@ -4,6 +4,7 @@ namespace torneTo.Web.UI.Controllers
     using torneTo.Web.Common.Entities.Audit;
     using torneTo.Web.Common.Entities.DateTime;
     using torneTo.Web.UI.Models;
+    using torneTo.Web.UI.Helpers;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
@@ -356,7 +357,7 @@ namespace torneTo.Web.UI.Controllers
                 DebugLogger.LogDebug("collectionName: " + collectionName);
                 DebugLogger.LogDebug("collectionId: " + collectionId);
 
-                ModuleType moduleType = torneTo.Web.Common.ModuleType.Generic;
+                ModuleType moduleType = torneTo.Web.Common.ModuleType.GeneralSettings;
                 string moduleTypeStr = moduleType.ToString();
                 string collectionSettingsJson = RedisHelper.LoadFromCache(collectionId);
                 if (!string.IsNullOrEmpty(collectionSettingsJson))
@@ -1081,7 +1082,7 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogStart("AdminPanelController", "SaveVersionPackageSettings");
             MvcApplication.AppInsights.TrackEvent("Save Admin Panel Version Package Settings", new Dictionary<string, string> { { "Module", "Version Package" } });
-            ModuleType moduleType = torneTo.Web.Common.ModuleType.VersionPackage;
+            ModuleType moduleType = torneTo.Web.Common.ModuleType.VersionPackageSettings;
             string moduleTypeStr = moduleType.ToString();
             CollectionSettings collectionSetting = JsonConvert.DeserializeObject<CollectionSettings>(RedisHelper.LoadFromCache(collectionId), new ModuleConverter());
             Module module = collectionSetting.UserSettings.VersionPackageSettings;

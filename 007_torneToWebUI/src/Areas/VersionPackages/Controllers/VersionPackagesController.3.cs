@@ -2,6 +2,7 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using torneTo.Web.UI.Models.Interfaces;
 using torneTo.Web.UI.RequirementToolKit.Models;
 using Kendo.Mvc.Extensions;
@@ -19,7 +20,6 @@ using SmartDocsSection = torneTo.Web.Common.SmartDocsSection;
 using SmartDocsSectionCollection = torneTo.Web.Common.SmartDocsSectionCollection;
 using SmartDocsTemplate = torneTo.Web.Common.SmartDocsTemplate;
 using SmartDocsWITypeModel = torneTo.Web.Common.SmartDocsWITypeModel;
-using UIStringConstants = torneTo.Web.UI.Helpers.StringConstants;
 
 namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 {
@@ -606,7 +606,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                 fileManagement.ControllerContext = this.ControllerContext;
                 // Stores the loaded hierarchy in the shared property. Callers read that property
                 // rather than the return value.
-                VersionPackagesFolderAndFileCollection = fileManagement.GetAllFolderExplorerHierarchyTask(FileType.VarianPackages.ToString(), TokenKey).Result;
+                VersionPackagesFolderAndFileCollection = fileManagement.GetAllFolderExplorerHierarchyTask(FileType.VariantManagement.ToString(), TokenKey).Result;
             }
             else
             {
