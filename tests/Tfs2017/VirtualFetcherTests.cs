@@ -28,5 +28,22 @@ namespace torneTo.Tests.Tfs2017
             Assert.Equal("Sign-in run / Sign in with a wrong password", results[1].Title);
             Assert.Contains(items, i => i.Type == "Test Plan" && i.Title == "Sign-in plan");
         }
+
+        [Fact]
+        public void PointsOfOtherConfigurationsAreLeftOut()
+        {
+            var project = Tfs2017ClientTests.Connect(out _).Project;
+            var plan = VsoStandIn.Store.TestPlans.First();
+            var ids = VsoStandIn.Store.TestSuites.Where(x => x.PlanId == plan.Id).Select(x => x.Id).Concat(new[] { plan.Id }).ToList();
+            int Points(params int[] configs)
+            {
+                var point = Def(VType.Point);
+                point.TestConfigs = configs.ToList();
+                return project.GetVirtuaItems(Def(VType.Plan, Def(VType.Suite, point)), ids).Count(i => i.Type == "Test Point");
+            }
+            Assert.Equal(3, Points(2, 1));
+            Assert.Equal(0, Points(2));
+            Assert.Equal(3, Points(1));
+        }
     }
 }
