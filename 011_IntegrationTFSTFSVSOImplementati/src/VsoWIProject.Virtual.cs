@@ -48,7 +48,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
         private void AddVirtualItems(VirtualWorkItemDefinition definition, VScope scope, List<int> ids, List<IWorkItem> items)
         {
-            foreach (var level in VirtualLevel(definition.VType, scope, ids))
+            foreach (var level in VirtualLevel(definition, scope, ids))
             {
                 foreach (var child in definition.Children ?? new List<VirtualWorkItemDefinition>())
                 {
@@ -69,10 +69,14 @@ namespace Integration.TFS.TFSVSO.Implementation
                 .SelectMany(r => TestManagementClient.GetTestResultsAsync(Id, r).Result)
                 .Where(r => (s.Suite == 0 || r.TestSuite?.Id == s.Suite.ToString()) && (s.Point == 0 || r.TestPoint?.Id == s.Point.ToString()) && (s.TestCase == 0 || r.TestCase?.Id == s.TestCase.ToString()));
 
-        /// <summary>The items of one level of the tree within the scope, each with the scope of its children.</summary>
-        private IEnumerable<Tuple<IWorkItem, VScope>> VirtualLevel(VType type, VScope s, List<int> ids)
+        /// <summary>
+        /// The items of one level of the tree within the scope, each with the scope of its children; points and
+        /// results only of the definition's test configurations, when it names some.
+        /// </summary>
+        private IEnumerable<Tuple<IWorkItem, VScope>> VirtualLevel(VirtualWorkItemDefinition definition, VScope s, List<int> ids)
         {
-            switch (type)
+            bool Chosen(int configuration) => definition.TestConfigs == null || definition.TestConfigs.Count == 0 || definition.TestConfigs.Contains(configuration);
+            switch (definition.VType)
             {
                 case VType.TestPlan:
                     return PlanClient.GetTestPlansAsync(Id).Result.Where(p => (s.Plan == 0 || p.Id == s.Plan) && (ids.Count == 0 || ids.Contains(p.Id)))
@@ -82,7 +86,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 case VType.TestCase:
                     return ScopeSuites(s, ids).SelectMany(x => PlanClient.GetTestCaseListAsync(Id, x.Plan.Id, x.Id).Result.Select(c => Tuple.Create(WorkItemById(c.WorkItem.Id), s.With(v => { v.Plan = x.Plan.Id; v.Suite = x.Id; v.TestCase = c.WorkItem.Id; })))).ToList();
                 case VType.TestPoints:
-                    return ScopeSuites(s, ids).SelectMany(x => PlanClient.GetPointsListAsync(Id, x.Plan.Id, x.Id).Result).Where(p => s.TestCase == 0 || p.testCaseReference.Id == s.TestCase)
+                    return ScopeSuites(s, ids).SelectMany(x => PlanClient.GetPointsListAsync(Id, x.Plan.Id, x.Id).Result).Where(p => (s.TestCase == 0 || p.testCaseReference.Id == s.TestCase) && Chosen(p.Configuration.Id))
                         .Select(p => Tuple.Create(Virtual("Test Point", p.Id, p.testCaseReference.Name, p.Results.State.ToString(), ("Outcome", p.Results.Outcome.ToString()), ("Tester", p.Tester?.DisplayName), ("Config Name", p.Configuration.Name),
                             ("Plan Id", p.TestPlan.Id), ("Suite Id", p.TestSuite.Id), ("Test Case Id", p.testCaseReference.Id), ("Build Number", p.Results.LastRunBuildNumber)),
                             s.With(v => { v.Plan = p.TestPlan.Id; v.Suite = p.TestSuite.Id; v.TestCase = p.testCaseReference.Id; v.Point = p.Id; }))).ToList();
@@ -91,7 +95,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         .Select(r => Tuple.Create(Virtual("Test Run", r.Id, r.Name, r.State, ("Start Date", r.StartedDate), ("Completed Date", r.CompletedDate), ("Total Test", r.TotalTests), ("Pass Test", r.PassedTests), ("Owner", r.Owner?.DisplayName), ("Build Number", r.BuildNumber)),
                             s.With(v => v.Run = r.Id))).ToList();
                 case VType.TestResults:
-                    return ScopeResults(s).Select(r => Tuple.Create(Virtual("Test Results", r.Id, r.TestRun.Name + " / " + r.TestCaseTitle, r.State, ("Outcome", r.Outcome), ("Owner", r.Owner?.DisplayName), ("Run By", r.RunBy?.DisplayName), ("Comment", r.Comment),
+                    return ScopeResults(s).Where(r => r.Configuration == null || Chosen(int.Parse(r.Configuration.Id))).Select(r => Tuple.Create(Virtual("Test Results", r.Id, r.TestRun.Name + " / " + r.TestCaseTitle, r.State, ("Outcome", r.Outcome), ("Owner", r.Owner?.DisplayName), ("Run By", r.RunBy?.DisplayName), ("Comment", r.Comment),
                         ("Config Name", r.Configuration?.Name), ("Completed Date", r.CompletedDate), ("Plan Id", r.TestPlan?.Id), ("Suite Id", r.TestSuite?.Id), ("Test Case Id", r.TestCase?.Id), ("Test Point Id", r.TestPoint?.Id)), s)).ToList();
                 default:
                     return Enumerable.Empty<Tuple<IWorkItem, VScope>>();
