@@ -14,6 +14,7 @@ namespace torneTo.Tests.BAL
         {
             // The repository reads WorkspaceFolder + "\" + the file name, as written.
             string file = CommonUtility.WorkspaceFolder + "\\nodelocklicense.txt";
+            Directory.CreateDirectory(CommonUtility.WorkspaceFolder);
             File.WriteAllLines(file, new[] { "SOME-ENCRYPTED-KEY", "alice", "$$sep$$" });
             try
             {
