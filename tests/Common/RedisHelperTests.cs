@@ -13,10 +13,10 @@ namespace torneTo.Tests.Common
         {
             public string SaveLoadExpire(string key)
             {
-                RedisHelper.SaveInCache(key, "value", TimeSpan.FromSeconds(3));
+                RedisHelper.SaveInCache(key, "value", TimeSpan.FromSeconds(6));
                 string loaded = RedisHelper.LoadFromCache(key);
                 bool existed = RedisHelper.KeyExist(key);
-                Thread.Sleep(3500);
+                Thread.Sleep(6500);
                 return loaded + "|" + existed + "|" + RedisHelper.KeyExist(key) + "|" + (RedisHelper.LoadFromCache(key) == null);
             }
 
