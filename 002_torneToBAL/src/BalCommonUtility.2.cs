@@ -509,7 +509,7 @@ namespace torneTo.BAL
                     // catch logs as its inner exception.
                     Task t = new Task(() =>
                     {
-                        IServerElementBase[] elements = persistenceServer.ServerElements.Get(serverElementsToGet, returnSaveErrors: true, includeReports: true, partialOpen: true, queryName: null, loadLinks: true, loadDocuments: true);
+                        IServerElementBase[] elements = persistenceServer.ServerElements.Get(serverElementsToGet, true, true, true, null, true, true);
 
                         if (elements == null || elements.Length < 1)
                         {
@@ -576,7 +576,7 @@ namespace torneTo.BAL
         /// <param name="checkAdminSettingLinkTypes">to check whether to check link type</param>
         /// <param name="linkedWIIds">List of Work item ids</param>
         /// <returns>Links collection</returns>
-        public static async Task<Dictionary<int, List<LinkInfo>>> GetServerElementsLinksInfo(List<IServerElement> lstServerElements, DateTime fileCreationTime, bool includeAllLinks = false, List<string> mutlipleLinkTypeList = null, bool checkAdminSettingLinkTypes = false, List<int> linkedWIIds = null)
+        public static async Task<Dictionary<int, List<LinkInfo>>> GetServerElementsLinksInfo(this List<IServerElement> lstServerElements, DateTime fileCreationTime, bool includeAllLinks = false, List<string> mutlipleLinkTypeList = null, bool checkAdminSettingLinkTypes = false, List<int> linkedWIIds = null)
         {
             DebugLogger.LogDebug("BalCommonUtility.GetServerElementsLinksInfo: Start");
 
@@ -878,7 +878,7 @@ namespace torneTo.BAL
             try
             {
                 // A missing or non-boolean "IsEnable" setting leaves the result false.
-                bool.TryParse(SettingsHelper.GetGeneralUserSettings("IsEnable", SettingsType.Configuration, collectionName, collectionId), out isEnable);
+                bool.TryParse(SettingsHelper.GetGeneralUserSettings("IsEnable", SettingsType.ConfigParamsDefaultField, collectionName, collectionId), out isEnable);
             }
             catch (Exception ex)
             {

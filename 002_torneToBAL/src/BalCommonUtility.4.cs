@@ -114,7 +114,7 @@ namespace torneTo.BAL
                                 if (table.PreviousSibling as Paragraph != null)
                                 {
                                     tableSiblingCaptionParagraph = table.PreviousSibling as Paragraph;
-                                    if (!(IsCaptoinParagraph(tableSiblingCaptionParagraph)))
+                                    if (!(IsCaptoinParagraph(tableSiblingCaptionParagraph, false)))
                                     {
                                         // This branch also treats a paragraph as a caption when
                                         // its first field displays "caption" in any letter case.
@@ -137,7 +137,7 @@ namespace torneTo.BAL
                                 if (!isCaption && table.NextSibling as Paragraph != null)
                                 {
                                     tableSiblingCaptionParagraph = table.NextSibling as Paragraph;
-                                    if (!(IsCaptoinParagraph(tableSiblingCaptionParagraph, isBottomCaption: true)))
+                                    if (!(IsCaptoinParagraph(tableSiblingCaptionParagraph, true)))
                                     {
                                         if (tableSiblingCaptionParagraph.Range.Fields != null && tableSiblingCaptionParagraph.Range.Fields.Count > 0 && tableSiblingCaptionParagraph.Range.Fields[0].DisplayResult.ToLower() == "caption")
                                         {
@@ -469,10 +469,10 @@ namespace torneTo.BAL
             var serverCollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
             var serverCollectionName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
 
-            rowBreakAcrossPages = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("RowBreakAcrossPages", SettingsType.UserGeneralSettings, serverCollectionName, serverCollectionId));
-            repeatHeaderRows = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("RepeatHeaderRow", SettingsType.UserGeneralSettings, serverCollectionName, serverCollectionId));
-            autoFitContent = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("AutoFitContent", SettingsType.UserGeneralSettings, serverCollectionName, serverCollectionId));
-            autoFitWindow = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("AutoFitWindow", SettingsType.UserGeneralSettings, serverCollectionName, serverCollectionId));
+            rowBreakAcrossPages = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("RowBreakAcrossPages", SettingsType.TablePropertiesConfigurations, serverCollectionName, serverCollectionId));
+            repeatHeaderRows = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("RepeatHeaderRow", SettingsType.TablePropertiesConfigurations, serverCollectionName, serverCollectionId));
+            autoFitContent = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("AutoFitContent", SettingsType.TablePropertiesConfigurations, serverCollectionName, serverCollectionId));
+            autoFitWindow = Convert.ToBoolean(SettingsHelper.GetGeneralUserSettings("AutoFitWindow", SettingsType.TablePropertiesConfigurations, serverCollectionName, serverCollectionId));
 
             // Difference reports always allow rows to break across pages and never repeat the
             // header row, whatever the user has set.
@@ -627,7 +627,7 @@ namespace torneTo.BAL
 
             ExportFileResult exportFileResult = null;
             string fileName = null;
-            ExportFiletOutputType fileType = ExportFiletOutputType.Docx;
+            ExportFiletOutputType fileType = ExportFiletOutputType.docx;
             string templatePath = null;
             string destinationPath = null;
 

@@ -610,7 +610,7 @@ namespace torneTo.BAL
                 Utility.Log(LogLevel.Info, string.Format("Time taken From appendDocument is: {0}min:{1}sec:{2}mil", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));
 
                 var tempPath = Path.GetTempPath();
-                var pfdFilePath = Path.Combine(tempPath, string.Format("{0}.{1}", CONST_TEMP_SMART_REPORT_NAME, ExportFiletOutputType.Pdf));
+                var pfdFilePath = Path.Combine(tempPath, string.Format("{0}.{1}", CONST_TEMP_SMART_REPORT_NAME, ExportFiletOutputType.pdf));
                 stopWatch.Restart();
 
                 // The PDF is written to a fixed file name in the temp folder, so concurrent
@@ -648,10 +648,10 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(e);
                 ExceptionDetails exDetails = new ExceptionDetails();
-                exDetails.Status = ExceptionStatus.CouldNotExportDocument;
+                exDetails.Status = (int)WAStatusCode.Failed;
                 DebugLogger.LogEnd("BalCommonUtility", "GenerateDocumentFromChunksHtml");
                 // Any failure, including a bad chunk cast or a missing first chunk, is logged and
-                // surfaced to the web caller as HTTP 500 with the status CouldNotExportDocument.
+                // surfaced to the web caller as HTTP 500 with the status Failed.
                 throw new WebFaultException<ExceptionDetails>(exDetails,
                     System.Net.HttpStatusCode.InternalServerError);
             }

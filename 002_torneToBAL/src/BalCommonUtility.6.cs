@@ -137,13 +137,13 @@ namespace torneTo.BAL
                 builder.CellFormat.Width = 160;
 
                 //Get reviewer
-                GetReviewersSection(ref responseSignature, ref serverElements, ref builder);
+                AddDocumnentApprovel(builder, responseSignature, serverElements);
 
                 //Get approval signature
-                GetApprovalSignatureSection(ref responseSignature, ref serverElements, ref reviewReportApprovalSignatureSummary, ref builder);
+                AddApproversSignatures(builder, responseSignature, serverElements);
 
                 //Get Report Repository 
-                GetReportRepositorySection(smartReportDataSource,true, ref serverElements, ref builder);
+                WorkItemSignature(smartReportDataSource, true, builder, responseSignature, serverElements);
 
                 
             }
@@ -186,11 +186,11 @@ namespace torneTo.BAL
                         // chunks use the default conversion.
                         if (tpl.Item1 == CONST_HTML_TABLE)
                         {
-                            return new KeyValuePair<string, Document>(tpl.Item1, HTMLToWordConverter.ConvertHtmlToDoc(chunkString, mPersistenceServer.ServerSettings.Name, ConvertHtmlToDocOutputType.Docx, true));
+                            return new KeyValuePair<string, Document>(tpl.Item1, HTMLToWordConverter.ConvertHtmlToDoc(chunkString, Convert.ToString(mPersistenceServer.ServerSettings.Settings["SetServerUri"]), ConvertHtmlToDocOutputType.Docx, true));
                         }
                         else
                         {
-                            return new KeyValuePair<string, Document>(tpl.Item1, HTMLToWordConverter.ConvertHtmlToDoc(chunkString, mPersistenceServer.ServerSettings.Name, ConvertHtmlToDocOutputType.Docx));
+                            return new KeyValuePair<string, Document>(tpl.Item1, HTMLToWordConverter.ConvertHtmlToDoc(chunkString, Convert.ToString(mPersistenceServer.ServerSettings.Settings["SetServerUri"]), ConvertHtmlToDocOutputType.Docx));
 
                         }
                     });

@@ -78,7 +78,7 @@ namespace torneTo.BAL
         public static ConfigureParameterField GetConfigureParamProjectField(string projectId, string collectionId, string collectionName)
         {
             DebugLogger.LogStart("BalCommonUtility", "GetConfigureParamProjectField");
-            var field = SettingsHelper.GetGeneralUserSettings("WorkItemField", SettingsType.Database, collectionName, collectionId);
+            var field = SettingsHelper.GetGeneralUserSettings("WorkItemField", SettingsType.ConfigParamsDefaultField, collectionName, collectionId);
             var configureField = new ConfigureParameterField();
             // projectId is searched as a Guid, so a non-GUID string throws a FormatException that
             // this method does not catch. Only the first matching document is used.

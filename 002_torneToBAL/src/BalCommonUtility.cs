@@ -308,7 +308,7 @@ namespace torneTo.BAL
                         {
                             if (savedWorkItemViewInfo.WorkItemId == serverElement.Id)
                             {
-                                SetWorkItemPropertiesInWorkItemInfo(serverElement, savedWorkItemViewInfo, workItemInfo, ServerElementFetchLevel.Properties);
+                                SetWorkItemPropertiesInWorkItemInfo(serverElement, savedWorkItemViewInfo, workItemInfo, ServerElementFetchLevel.AllProps);
                             }
                         }
                     }
@@ -356,7 +356,7 @@ namespace torneTo.BAL
         /// </summary>
         /// <param name="serverElementUpdateInfo">The update information of the server elements.</param>
         /// <returns>The link infos per work item id.</returns>
-        public static Dictionary<int, List<LinkInfo>> ConvertWorkItemLinkUpdateIdInfoIntoLinkInfo(List<WorkItemUpdateIdCollection> serverElementUpdateInfo)
+        public static Dictionary<int, List<LinkInfo>> ConvertWorkItemLinkUpdateIdInfoIntoLinkInfo(this List<WorkItemUpdateIdCollection> serverElementUpdateInfo)
         {
             Dictionary<int, List<LinkInfo>> linkCollectionPerWorkitem = new Dictionary<int, List<LinkInfo>>();
             List<LinkInfo> linkCollection = null;
@@ -394,13 +394,13 @@ namespace torneTo.BAL
         /// <param name="oldWorkItemInfo">The old work item information.</param>
         /// <param name="newWorkItemInfo">The new work item information.</param>
         /// <param name="fetchLevel">The fetch level.</param>
-        public static void SetWorkItemPropertiesInWorkItemInfo(IServerElement serverElement, WorkItemInfo oldWorkItemInfo, WorkItemInfo newWorkItemInfo, ServerElementFetchLevel fetchLevel = ServerElementFetchLevel.Properties)
+        public static void SetWorkItemPropertiesInWorkItemInfo(IServerElement serverElement, WorkItemInfo oldWorkItemInfo, WorkItemInfo newWorkItemInfo, ServerElementFetchLevel fetchLevel = ServerElementFetchLevel.AllProps)
         {
             WorkItemPropertiesCollection modifiedProperties = new WorkItemPropertiesCollection();
             WorkItemPropertiesCollection requestedProperties = new WorkItemPropertiesCollection();
             try
             {
-                if ((fetchLevel & ServerElementFetchLevel.Properties) == ServerElementFetchLevel.Properties)
+                if ((fetchLevel & ServerElementFetchLevel.AllProps) == ServerElementFetchLevel.AllProps)
                 {
                     // With the Properties flag, the requested entries are those of
                     // oldWorkItemInfo. Values read below are written into those same entries,

@@ -107,7 +107,7 @@ namespace torneTo.BAL
                             {
                                 fBaselineCreationTime = DateTime.MaxValue;
                             }
-                            taskInfoNext = compareBaselineModel.LstServerElementsOfNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, types: types, setDirection: true);
+                            taskInfoNext = compareBaselineModel.LstServerElementsOfNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, mutlipleLinkTypeList: types);
                         }
                     }
                 }
@@ -155,7 +155,7 @@ namespace torneTo.BAL
                 {
                     if (compareBaselineModel.FirstWorkItemInfos.Any(x => x.WorkItemUpdateId == 0)) //only if updateId is not exists 
                     {
-                        revTaskInfoNext = serverElementList.GetServerElementsLinksInfo(sBaselineCreationTime, true, types: types, setDirection: true);
+                        revTaskInfoNext = serverElementList.GetServerElementsLinksInfo(sBaselineCreationTime, true, mutlipleLinkTypeList: types);
                     }
                 }
 
@@ -379,7 +379,7 @@ namespace torneTo.BAL
 
                                         if (revTaskInfoNext != null)
                                         {
-                                            linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, revTaskInfoNext.Result[secondWorkItemOfNextRev.Id], true, types: null, workItemIds: null, includeChangesOnly: false);
+                                            linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, revTaskInfoNext.Result[secondWorkItemOfNextRev.Id], true, mutlipleLinkTypeList: null, baselineAllWorkItemIds: null);
                                         }
 
                                         if (linkComparisonResultCollection != null && linkComparisonResultCollection.Count > 0)
@@ -530,8 +530,8 @@ namespace torneTo.BAL
                 if (isConsiderLinks)
                 {
                     List<string> types = SettingsHelper.GetMultipleLinkTypes(collectionName, collectionId);
-                    taskInfoNext = lstServerElementsOfNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, types: types, setDirection: true);
-                    revTaskInfoNext = serverElementList.GetServerElementsLinksInfo(sBaselineCreationTime, true, types: types, setDirection: true);
+                    taskInfoNext = lstServerElementsOfNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, mutlipleLinkTypeList: types);
+                    revTaskInfoNext = serverElementList.GetServerElementsLinksInfo(sBaselineCreationTime, true, mutlipleLinkTypeList: types);
                 }
 
                 if ((gridData == null || gridData.Count == 0))
@@ -730,8 +730,8 @@ namespace torneTo.BAL
                 if (isConsiderLinks)
                 {
                     List<string> types = SettingsHelper.GetMultipleLinkTypes(collectionName, collectionId);
-                    taskInfoNext = lstServerElementsOfFirstNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, types: types, setDirection: true);
-                    revTaskInfoNext = lstServerElementsOfSecondNextRev.GetServerElementsLinksInfo(sBaselineCreationTime, true, types: types, setDirection: true);
+                    taskInfoNext = lstServerElementsOfFirstNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, mutlipleLinkTypeList: types);
+                    revTaskInfoNext = lstServerElementsOfSecondNextRev.GetServerElementsLinksInfo(sBaselineCreationTime, true, mutlipleLinkTypeList: types);
                 }
 
                 int firstworkItemsLength = firstWorkItems.Length;
@@ -951,7 +951,7 @@ namespace torneTo.BAL
             {
                 IServerElementPropertyCollection FirstWIProp = FirstWorkItem.Properties;
                 IServerElementPropertyCollection SecondWIProp = SecondWorkItem.Properties;
-                Dictionary<string, List<string>> adminPanelProperties = SettingsHelper.GetPropertiesFromAdminPanel(SettingsType.Baseline, collectionName, collectionId, "WorkItemDisplayPropertiesForCompare");
+                Dictionary<string, List<string>> adminPanelProperties = SettingsHelper.GetPropertiesFromAdminPanel(SettingsType.WorkItemProperty, collectionName, collectionId, "WorkItemDisplayPropertiesForCompare");
 
                 List<string> linkTypes = SettingsHelper.GetMultipleLinkTypes(collectionName, collectionId);
                 bool considerLinksAsChange = SettingsHelper.ConsiderLinkAsChange(collectionName, collectionId);
@@ -1040,7 +1040,7 @@ namespace torneTo.BAL
                 if (considerLinksAsChange)
                 {
                     WorkItemComparer wiComparer = new WorkItemComparer(persistenceServer);
-                    LinkComparisonResultCollection linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, secondWorkItemLinks, updateRevisedDate, types: linkTypes, workItemIds, isContextualComparison);
+                    LinkComparisonResultCollection linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, secondWorkItemLinks, updateRevisedDate, mutlipleLinkTypeList: linkTypes, baselineAllWorkItemIds: workItemIds, isContextualLinkComparison: isContextualComparison);
 
                     var intWorkItemIds = workItemIds != null ? new HashSet<int>(workItemIds) : null;
 
@@ -1241,7 +1241,7 @@ namespace torneTo.BAL
                                 fBaselineCreationTime = DateTime.MaxValue;
                             }
 
-                            taskInfoNext = lstServerElementsOfFirstNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, types: types, setDirection: true);
+                            taskInfoNext = lstServerElementsOfFirstNextRev.GetServerElementsLinksInfo(fBaselineCreationTime, true, mutlipleLinkTypeList: types);
                         }
                     }
                     // Links for the second side are always fetched by creation time when links
@@ -1253,7 +1253,7 @@ namespace torneTo.BAL
                         if (lstServerElementsOfSecondNextRev.Count > 0)
                         {
                             DebugLogger.LogInfo("lstServerElementsOfSecondNextRev = " + lstServerElementsOfSecondNextRev.Count + " count");
-                            revTaskInfoNext = lstServerElementsOfSecondNextRev.GetServerElementsLinksInfo(sBaselineCreationTime, true, types: types, setDirection: true);
+                            revTaskInfoNext = lstServerElementsOfSecondNextRev.GetServerElementsLinksInfo(sBaselineCreationTime, true, mutlipleLinkTypeList: types);
                         }
                     }
                 }
@@ -1439,7 +1439,7 @@ namespace torneTo.BAL
                                         {
                                             secondWorkItemLinksNext = new List<LinkInfo>();
                                         }
-                                        LinkComparisonResultCollection linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, secondWorkItemLinksNext, true, types: null, workItemIds: null, includeChangesOnly: false);
+                                        LinkComparisonResultCollection linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, secondWorkItemLinksNext, true, mutlipleLinkTypeList: null, baselineAllWorkItemIds: null);
 
                                         if (linkComparisonResultCollection != null && linkComparisonResultCollection.Count > 0)
                                         {
@@ -1573,7 +1573,7 @@ namespace torneTo.BAL
                                     {
                                         DebugLogger.LogInfo("BaselineComparer ExecuteBaselineComparisonToBaseLine : WokitemId " + secondWorkItemOfNextRev.Id + " No Chnage Detected");
 
-                                        LinkComparisonResultCollection linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, secondWorkItemLinks, true, types: null, workItemIds: null, includeChangesOnly: false);
+                                        LinkComparisonResultCollection linkComparisonResultCollection = wiComparer.CompareLinks(firstWorkItemLinks, secondWorkItemLinks, true, mutlipleLinkTypeList: null, baselineAllWorkItemIds: null);
 
                                         if (linkComparisonResultCollection != null && linkComparisonResultCollection.Count > 0)
                                         {

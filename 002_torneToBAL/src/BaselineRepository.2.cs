@@ -252,7 +252,7 @@ namespace torneTo.BAL
         private Baseline GetBaselineCore(string label, double tzOffset = double.NaN)
         {
             Baseline baseline = null;
-            ResourceRepository resourceRepo = new ResourceRepository(mPersistenceServer, FileType.Baseline.ToString(), null, null);
+            ResourceRepository resourceRepo = new ResourceRepository(mPersistenceServer, FileType.Baselining.ToString(), null, null);
 
             ISourceControlFile sourceControlFile = resourceRepo.GetFileWithoutId(label);
             if (sourceControlFile != null && sourceControlFile.IsFile)

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 
 using torneTo.Web.Persistence;
 using torneTo.Web.Persistence.Implementation;
+using TFS = torneTo.Web.Persistence.Implementation.TFS;
 using torneTo.Web.Common;
 using System.Globalization;
 
@@ -33,7 +34,7 @@ namespace torneTo.BAL
             IDictionary<int, int> workItemInfoCollection = copyBaselineParams["WorkItemInfoCollection"] as IDictionary<int, int>;
             string linkedItemTypeToCopy = Convert.ToString(copyBaselineParams["LinkedItemTypeToCopy"]);
             string linkToSourceItemTypeToCopy = linkedItemTypeToCopy;
-            string linkToSourceTypeConfig = GetBaselineUserSettings("LinkToSourceRelation", SettingsType.BaselineMetadata);
+            string linkToSourceTypeConfig = GetBaselineUserSettings("LinkToSourceRelation", SettingsType.Field);
             if (!string.IsNullOrEmpty(linkToSourceTypeConfig))
             {
                 linkToSourceItemTypeToCopy = linkToSourceTypeConfig;
@@ -127,7 +128,7 @@ namespace torneTo.BAL
                     getAreaIterationNodesTask.Start();
                     #endregion
 
-                    ServerCredential serverCred = mPersistenceServer.ServerSettings.ServerCredential;
+                    IPersistenceServerCredential serverCred = mPersistenceServer.ServerSettings.ServerCredential;
                     bool isVso = serverCred.Items.ContainsKey("CreoAuthAccessToken");
                     int rtcountBeforeGetOperation = 0;
                     if (!isVso)
@@ -192,7 +193,7 @@ namespace torneTo.BAL
                         foreach (var serverElement in workItems)
                         {
                             if (serverElement != null)
-                                lstServerElementsNextRevAlongWithIds[serverElement.Id] = serverElement;
+                                lstServerElementsNextRevAlongWithIds[serverElement.Id] = serverElement as IServerElement;
                         }
                     }
 
@@ -546,7 +547,7 @@ namespace torneTo.BAL
                                   // The exception text and the collection's general settings
                                   // decide which read-only fields are listed in the summary for
                                   // this item.
-                                  List<string> readOnlyFields = CheckReadOnlyFieldsForMessage(this.GetGeneralSettings(mPersistenceServer.ServerSettings.Settings["collectionId"] as string), exceptionMessage, sourceElement);
+                                  List<string> readOnlyFields = CheckReadOnlyFieldsForMessage(GetGeneralSettings(mPersistenceServer.ServerSettings.Settings["collectionId"] as string), exceptionMessage, sourceElement);
                                   if (readOnlyFields.Count > 0)
                                   {
                                       for (int j = 0; j < readOnlyFields.Count; j++)

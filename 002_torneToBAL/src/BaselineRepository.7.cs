@@ -17,8 +17,6 @@ using System.Text;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Xml.XPath;
-using static torneTo.Web.WordImport.BAL.Converters.InitializeWordConverter;
-using static torneTo.Web.WordImport.Database.Mongo.Frontend;
 namespace torneTo.BAL
 {
     public partial class BaselineRepository : IBaselineRepository, IDisposable, IIndexableMongoMeta
@@ -480,7 +478,7 @@ namespace torneTo.BAL
             // The title is set after the loop, so prefix and postfix override any title value
             // copied as a field.
             string srcTitle = defaultWorkItem.Title;
-            newWorkItem.Title = DecideWorkItemTitle(prefix, postfix, srcTitle);
+            newWorkItem.Title = BalCommonUtility.DecideWorkItemTitle(prefix, postfix, srcTitle);
             DebugLogger.LogDebug("BaselineRepository.CopyFields::End");
         }
 
@@ -584,7 +582,7 @@ namespace torneTo.BAL
             {
                 if (iG4TFSSettings != null)
                 {
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.CollectionSpecific))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection))
                     {
                         CollectionSettings collectionSettings = iG4TFSSettings.CollectionSettings.Find(cs => String.Compare(cs.Id, collectionId, StringComparison.CurrentCulture) == 0);
 

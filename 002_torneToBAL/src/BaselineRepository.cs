@@ -555,7 +555,7 @@ namespace torneTo.BAL
                     // In collection-level mode, settings come from the CollectionSettings entry
                     // whose Id matches the server's collectionId. Otherwise they come from the
                     // root UserSettings.
-                    bool hasConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.AdminCollectionLevel);
+                    bool hasConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection);
                     BaselineSettings baselineSettings = null;
                     if (hasConfigurationState)
                     {
@@ -586,7 +586,7 @@ namespace torneTo.BAL
 
                     if (baselineSettings != null)
                     {
-                        if (constant == SettingsType.DefaultValue)
+                        if (constant == SettingsType.ConfigField)
                         {
                             if (hasConfigurationState)
                             {
@@ -659,7 +659,7 @@ namespace torneTo.BAL
                                 }
                             }
                         }
-                        else if (constant == SettingsType.RelationName)
+                        else if (constant == SettingsType.Field)
                         {
                             // In collection-level mode the relation name comes from
                             // GeneralSettings.LinkWithSourceWorkItem. Otherwise it comes from
@@ -717,7 +717,7 @@ namespace torneTo.BAL
                 RootSettings rootSettings = SettingsHelper.iG4TFSSettings;
                 if (rootSettings != null)
                 {
-                    bool hasConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.AdminCollectionLevel);
+                    bool hasConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection);
                     BaselineSettings baselineSettings = null;
                     if (hasConfigurationState)
                     {

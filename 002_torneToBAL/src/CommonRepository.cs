@@ -381,10 +381,10 @@ namespace torneTo.BAL
             WordImportRuleset wordImportRuleset = null;
             try
             {
-                WordImportUtility wordImportUtility = new WordImportUtility();
+                WordImportUtility wordImportUtility = new WordImportUtility(this.mPersistenceServer);
                 var fullServerUri = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
                 var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
-                wordImportRuleset = wordImportUtility.GetRulesetFiles(module, uniqueFolderName, fullServerUri, collectionName);
+                wordImportRuleset = wordImportUtility.GetRulesetFiles(module, uniqueFolderName);
             }
             catch (Exception ex)
             {
@@ -528,7 +528,7 @@ namespace torneTo.BAL
             if (iG4TFSSettings != null)
             {
                 GeneralSettings generalSettings = null;
-                bool hasConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.CollectionBaseline);
+                bool hasConfigurationState = CommonUtility.HasConfigurationState(ConfigurationStateFields.BaselineSettings);
                 List<string> displayProperties = new List<string>();
                 if (hasConfigurationState)
                 {
@@ -784,7 +784,7 @@ namespace torneTo.BAL
                 if (mrUser != null)
                 {
                     CredentialsExpiryDuration crediantlsExpiry = BalCommonUtility.GetMrCredentialsExpiryDuration(mPersistenceServer);
-                    if (crediantlsExpiry == CredentialsExpiryDuration.Lifetime)
+                    if (crediantlsExpiry == CredentialsExpiryDuration.Never)
                     {
                         validateStatusCode = WAStatusCode.Success;
                     }
@@ -995,15 +995,15 @@ namespace torneTo.BAL
             {
                 return rootFolder;
             }
-            else if (selectFilePluginConfig == SelectFilePluginConfig.GenerateAuditReport)
+            else if (selectFilePluginConfig == SelectFilePluginConfig.ReviewAuditReport)
             {
                 rootFolder = string.Format("{0}\\{1}\\{2}", rootFolder, "Review Reports Default", "Legacy Audit Report");
             }
-            else if (selectFilePluginConfig == SelectFilePluginConfig.GenerateReviewReport)
+            else if (selectFilePluginConfig == SelectFilePluginConfig.ReviewResultsReport)
             {
                 rootFolder = string.Format("{0}\\{1}\\{2}", rootFolder, "Review Reports Default", "Review Results Report");
             }
-            else if (selectFilePluginConfig == SelectFilePluginConfig.GenerateStatusReport)
+            else if (selectFilePluginConfig == SelectFilePluginConfig.ApprovalAuditReport)
             {
                 rootFolder = string.Format("{0}\\{1}\\{2}", rootFolder, "Review Reports Default", "Approval Audit Report");
             }
@@ -1023,9 +1023,9 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("CommonRepository", "GetUploadedTemplatePathBySelectFilePluginConfig");
             string rootFolder = string.Empty;
-            if (selectFilePluginConfig == SelectFilePluginConfig.GenerateAuditReport ||
-                selectFilePluginConfig == SelectFilePluginConfig.GenerateStatusReport ||
-                selectFilePluginConfig == SelectFilePluginConfig.GenerateReviewReport)
+            if (selectFilePluginConfig == SelectFilePluginConfig.ReviewAuditReport ||
+                selectFilePluginConfig == SelectFilePluginConfig.ApprovalAuditReport ||
+                selectFilePluginConfig == SelectFilePluginConfig.ReviewResultsReport)
             {
                 rootFolder = Path.Combine(templatesPath, rootFolderName, "Review Reports");
             }

@@ -33,11 +33,11 @@ namespace torneTo.BAL
             var wiIDs = fieldWiIds.ToList();
             var revs = workItemWithRev.Values.ToArray();
             IServerElementBase[] targetWorkItems = null;
-            var currentHistoryServerElements = this.mPersistenceServer.ServerElements.Get(fieldWiIds, true);
+            var currentHistoryServerElements = this.mPersistenceServer.ServerElements.Get(fieldWiIds, true, false, false);
             // The result is read by position, as targetWorkItems[wiIDs.IndexOf(id)], so this
             // method must return items in the same order as fieldWiIds, or a work item gets
             // another item's old revision.
-            targetWorkItems = this.mPersistenceServer.ServerElements.GetItems(fieldWiIds, revs);
+            targetWorkItems = this.mPersistenceServer.ServerElements.GetItems(fieldWiIds, revs, true, true);
             WAStatusCode additionalResults = WAStatusCode.Success;
             //contains "document" current work item, "element" revision work items
             var workItemsByRevisionLookup = currentHistoryServerElements.Cast<IServerElement>().
@@ -433,7 +433,7 @@ namespace torneTo.BAL
                     }
                 }
                 CommonUtility.RunTaskPool(taskListRelations, 20).Wait();
-                htmlResult = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, serverElements, workItemUrl, FileType.html, false, false, tzoffset);
+                htmlResult = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, serverElements, workItemUrl, FileType.Html, false, false, tzoffset);
             }
             catch (WebFaultException<ExceptionDetails> ExceptionDetails)
             {
@@ -560,13 +560,13 @@ namespace torneTo.BAL
             // An empty id list returns an empty string without calling the server.
             if (workItemIds.Count > 0)
             {
-                var serverElements = this.mPersistenceServer.ServerElements.Get(workItemIds.ToArray(), true, true);
+                var serverElements = this.mPersistenceServer.ServerElements.Get(workItemIds.ToArray(), true, true, false);
                 foreach (var serverElement in serverElements)
                 {
                     (serverElement as IServerElement).AddWorkItemChildren(true, true);
                 }
                 var smartReportUtility = new SmartReportUtility(mPersistenceServer);
-                smartResult = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, serverElements, workItemUrl, FileType.WORKITEM, true);
+                smartResult = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, serverElements, workItemUrl, FileType.Default, true);
             }
             DebugLogger.LogDebug("ProjectRepository.GetSmartReportHtmlByWorkItemId:: End");
             return smartResult;
@@ -589,7 +589,7 @@ namespace torneTo.BAL
             WorkItemInfoCollection serverElementInfo = null;
             try
             {
-                var serverElements = mPersistenceServer.ServerElements.Get(workItemIds.ToArray(), true, true);
+                var serverElements = mPersistenceServer.ServerElements.Get(workItemIds.ToArray(), true, true, false);
 
                 if (serverElements == null || serverElements.Length <= 0)
                 {

@@ -551,7 +551,7 @@ namespace torneTo.BAL
                                         {
                                             throw new WebFaultException<ExceptionDetails>(new ExceptionDetails
                                             {
-                                                Status = (int)ExceptionStatusCode.RevismatchForAutoSave
+                                                Status = (int)WAStatusCode.E_WorkItemConflict
                                             }, System.Net.HttpStatusCode.InternalServerError);
                                         }
                                     }
@@ -596,7 +596,7 @@ namespace torneTo.BAL
                                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails
                                         {
                                             Details = "A work item cannot be created/updated because it has required field(s) where default values are not allowed.",
-                                            Status = (int)ExceptionStatusCode.PartialUpdationSuccessDueToRequiredFields
+                                            Status = (int)WAStatusCode.ProcessTemplateMandatoryWorkItemFields
                                         }, System.Net.HttpStatusCode.InternalServerError);
                                     }
                                 }

@@ -131,7 +131,7 @@ namespace torneTo.BAL
                                         else
                                         {
                                             ExceptionDetails exceptionDetails = new ExceptionDetails();
-                                            exceptionDetails.Status = (Int32)ExceptionCodeType.ItemsOutOfSync;
+                                            exceptionDetails.Status = (Int32)WAStatusCode.WorkItemIsOutOfSync;
                                             // Rethrown unchanged by the first catch below so the
                                             // client receives the ItemsOutOfSync status instead of
                                             // a silently empty result.
@@ -328,7 +328,7 @@ namespace torneTo.BAL
                 {
                     ExceptionDetails exceptionDetails = new ExceptionDetails();
                     exceptionDetails.Details = "Workitem doesnot exist on server";
-                    exceptionDetails.Status = (int)ExceptionCodeType.WorkitemDoesnotExist;
+                    exceptionDetails.Status = (int)WAStatusCode.ItemDoesnotExists;
                     operationResult = new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                     DebugLogger.LogError("this.mPersistenceServer.ServerElements.GetByQuery returns null or empty value");
                 }

@@ -292,7 +292,7 @@ namespace torneTo.BAL
                 string defaultWorkItemUrl = VstsHandler.GetServerCompatibleWorkItemUrl(smartReportExternalParam.ServerUrl, smartReportExternalParam.CollectionName, smartReportExternalParam.ProjectName, "openedWorkItemId");
                 string smartPartPath = string.Empty;
                 string cssPath = string.Empty;
-                FileType smartPartModuleFiletype = FileType.Requirement;
+                FileType smartPartModuleFiletype = FileType.Default;
 
                 SmartReportUtility smartReportUtility = new SmartReportUtility(mPersistenceServer);
 
@@ -318,7 +318,7 @@ namespace torneTo.BAL
                 else
                 {
                     smartPartModuleFiletype = (FileType)Enum.Parse(typeof(FileType), smartReportExternalParam.SmartPartModuleName, true);
-                    SmartReportsConfigurationContent smartReportsConfigurationContent = smartReportUtility.GetSmartReportConfigurationFiles(smartPartModuleFiletype);
+                    SmartReportConfiguration smartReportsConfigurationContent = smartReportUtility.GetSmartReportConfigurationFiles(smartPartModuleFiletype, ConfigurationItem.Xml);
                     foreach (string filePath in smartReportsConfigurationContent.XmlFiles)
                     {
                         if (string.Compare(new FileInfo(filePath).Name.ToLower(), smartReportExternalParam.SmartPartName.ToLower()) == 0)
@@ -329,7 +329,7 @@ namespace torneTo.BAL
                     }
                 }
 
-                SmartReportsConfigurationContent smartReportsConfigurationCssContent = smartReportUtility.GetSmartReportConfigurationFiles(FileType.Css, ConfigurationItem.Css);
+                SmartReportConfiguration smartReportsConfigurationCssContent = smartReportUtility.GetSmartReportConfigurationFiles(FileType.Css, ConfigurationItem.Css);
                 foreach (string filePath in smartReportsConfigurationCssContent.CssFiles)
                 {
                     if (string.Compare(new FileInfo(filePath).Name.ToLower(), smartReportExternalParam.CssName.ToLower()) == 0)
@@ -413,7 +413,7 @@ namespace torneTo.BAL
                 }
 
                 SmartReportUtility smartUtility = new SmartReportUtility(mPersistenceServer);
-                var SmartSectionHtml = smartUtility.GetSmartSectionHtml(smartUtility, reportFilePath, cssFilePath, elements, defaultWorkItemUrl, FileType.Fsd, true, false, tzoffset);
+                var SmartSectionHtml = smartUtility.GetSmartSectionHtml(smartUtility, reportFilePath, cssFilePath, elements, defaultWorkItemUrl, FileType.Document, true, false, tzoffset);
                 // When only HTML is requested, the document is not generated and no temporary
                 // images are created.
                 if (workItemInfos.GetHtml)
@@ -525,7 +525,7 @@ namespace torneTo.BAL
                     // An unparsable module name throws. The catch logs it, and the method then
                     // returns an empty dictionary because no path was found.
                     smartPartModuleFiletype = (FileType)Enum.Parse(typeof(FileType), smartPartModuleName, true);
-                    SmartReportsConfigurationContent smartReportsConfigurationContent = smartReportUtility.GetSmartReportConfigurationFiles(smartPartModuleFiletype);
+                    SmartReportConfiguration smartReportsConfigurationContent = smartReportUtility.GetSmartReportConfigurationFiles(smartPartModuleFiletype, ConfigurationItem.Xml);
                     foreach (string filePath in smartReportsConfigurationContent.XmlFiles)
                     {
                         if (string.Compare(new FileInfo(filePath).Name.ToLower(), smartPartName.ToLower()) == 0)
@@ -535,7 +535,7 @@ namespace torneTo.BAL
                         }
                     }
                 }
-                SmartReportsConfigurationContent smartReportsConfigurationCssContent = smartReportUtility.GetSmartReportConfigurationFiles(FileType.Css, ConfigurationItem.Css);
+                SmartReportConfiguration smartReportsConfigurationCssContent = smartReportUtility.GetSmartReportConfigurationFiles(FileType.Css, ConfigurationItem.Css);
                 foreach (string filePath in smartReportsConfigurationCssContent.CssFiles)
                 {
                     if (string.Compare(new FileInfo(filePath).Name.ToLower(), cssFileName.ToLower()) == 0)

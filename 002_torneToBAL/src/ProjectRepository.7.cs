@@ -67,7 +67,7 @@ namespace torneTo.BAL
             GetWorkItemParameters childWorkItemParam = null;
             // The fetch is blocked on with .Result, so this call waits synchronously and any fault
             // in the fetch surfaces as an AggregateException.
-            IServerElementBase[] tmpWorkItemDetailsColl = GetWorkItemsTask(linkedIds, linkedRevisions).Result;
+            IServerElementBase[] tmpWorkItemDetailsColl = GetWorkItemsTask(linkedIds, linkedRevisions).Result.Cast<IServerElementBase>().ToArray();
 
             foreach (IServerElement tempWorkItem in tmpWorkItemDetailsColl)
             {

@@ -236,7 +236,7 @@ namespace torneTo.BAL
                     // no virtual info is necesaary
                     rootWorkItems = mPersistenceServer.ServerElements.GetByQuery(queryText, false, true);
                 }
-                reportHtml = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, rootWorkItems, workItemUrl, FileType.MsWordOpenXml, false, false, tzoffset);
+                reportHtml = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, rootWorkItems, workItemUrl, FileType.Word, false, false, tzoffset);
                 // HTML-only callers return before any document generation or image handling.
                 if (getHtml)
                 {
@@ -262,7 +262,7 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(exception);
                 ExceptionDetails exceptionDetails = new ExceptionDetails();
-                exceptionDetails.Status = (int)ApplicationErrorNumbers.SERVER_EXCEPTION;
+                exceptionDetails.Status = (int)WAStatusCode.InternalError;
                 DebugLogger.LogDebug($"{nameof(ProjectRepository)}.{nameof(GetSmartReportHtmlByQueryString)}::End");
                 // It consists of code which is sent as http repsonse in case of exception  to client
                 throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.InternalServerError);
@@ -467,7 +467,7 @@ namespace torneTo.BAL
                         currChunk.Select(n => n.ToString()).ToArray());
                     string serversideItemQry = CONST_GET_WORKITEMINFO_COLLECTION_QRYSTR.Replace("@wIDs", $"{ids}");
 
-                    iworkItems = this.mPersistenceServer.ServerElements.GetByQuery(serversideItemQry, true, true, shouldGetUpdateId: shouldGetUpdateId, useCacheUpdates: useCacheUpdates);
+                    iworkItems = this.mPersistenceServer.ServerElements.GetByQuery(serversideItemQry, true, true, shouldGetUpdateID: shouldGetUpdateId, useCacheUpdates: useCacheUpdates);
                     if (iworkItems == null || iworkItems.Length == 0)
                     {
                         DebugLogger.LogError("Server element is Null");

@@ -197,10 +197,10 @@ namespace torneTo.BAL {
 			// HTML.
 			if (serverElements != null && serverElements.Count > 0) {
 				dataSource = _smartReportUtility.GenerateSmartReportDatasource(serverElements, workItemInfos.WorkItemList, workItemInfos.DefaultWorkItemURL, workItemInfos.ReportFilePath, false,
-					null, tzoffset, null, FileType.HorizontalMatrix, true, workItemInfos.isRevisionedBasedReport);
+					null, tzoffset, null, FileType.Traceability, true, workItemInfos.isRevisionedBasedReport);
 			}
 
-			string html = _smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.DocFile, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,false);
+			string html = _smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Word, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,false);
 			// When only HTML is requested, the function returns before the image rewrite and the
 			// Word generation, so no temporary images are created.
 			if(workItemInfos.GetHtml) {

@@ -410,22 +410,22 @@ namespace torneTo.BAL
             // Each MatchLinkTimeToFileCreationTime value maps to one pair of flags: "AsOf" for a
             // side sets its flag to true, and "Before" sets it to false. Other values leave both
             // flags as they were.
-            if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.FirstTimeAsOfAndSecondTimeAfterAndBefore)
+            if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.CompareBoth)
             {
                 WorkItemComparerParams.CompareFirstWiLinksWithCreationTime = true;
                 WorkItemComparerParams.CompareSecondWiLinksWithCreationTime = true;
             }
-            else if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.FirstTimeAsOfAndSecondTimeBefore)
+            else if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.ComapareFirst)
             {
                 WorkItemComparerParams.CompareFirstWiLinksWithCreationTime = true;
                 WorkItemComparerParams.CompareSecondWiLinksWithCreationTime = false;
             }
-            else if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.SecondTimeAsOfAndFirstTimeBefore)
+            else if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.CompareSecond)
             {
                 WorkItemComparerParams.CompareFirstWiLinksWithCreationTime = false;
                 WorkItemComparerParams.CompareSecondWiLinksWithCreationTime = true;
             }
-            else if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.BothTimeBefore)
+            else if (WorkItemComparerParams.MatchLinkTimeToFileCreationTime == MatchLinkTimeToFileCreationTime.DonotCompareBoth)
             {
                 WorkItemComparerParams.CompareFirstWiLinksWithCreationTime = false;
                 WorkItemComparerParams.CompareSecondWiLinksWithCreationTime = false;
@@ -3010,7 +3010,7 @@ namespace torneTo.BAL
                 }
                 string collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
                 string collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"]  as string;
-                Dictionary<string, List<string>> workItemPropertiesCollection = SettingsHelper.GetPropertiesFromAdminPanel(SettingsType.BaselinePanel, collectionName, collectionId, "WorkItemDisplayPropertiesForCompare");
+                Dictionary<string, List<string>> workItemPropertiesCollection = SettingsHelper.GetPropertiesFromAdminPanel(SettingsType.WorkItemProperty, collectionName, collectionId, "WorkItemDisplayPropertiesForCompare");
                 List<string> mutlipleLinkTypeList = SettingsHelper.GetMultipleLinkTypes(collectionName, collectionId);
                 baselineWorkItemComparisonResult.BasicComparisonResult = CompareBasicsForReport(wiFieldsTypeDict,workItemPropertiesCollection);
                 // The branch order matters. The one-sided case must be checked before the plain

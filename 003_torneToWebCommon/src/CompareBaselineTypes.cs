@@ -11,6 +11,8 @@ namespace torneTo.Web.Common
 
         Baseline = 1,
 
-        Query = 2
+        Query = 2,
+
+        Full = 3
     }
 }

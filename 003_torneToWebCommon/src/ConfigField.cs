@@ -18,5 +18,11 @@ namespace torneTo.Web.Common
         /// </summary>
         [JsonProperty("Others")]
         public List<Others> Others { get; set; }
+
+        /// <summary>
+        /// Nested fields, e.g. the per work item type settings of a field configuration.
+        /// </summary>
+        [JsonProperty("Items")]
+        public List<ConfigField> Items { get; set; }
     }
 }

@@ -19,6 +19,12 @@ namespace torneTo.Web.Common
 
         Attachments = 0x10,
 
-        LayoutInfo = 0x20
+        LayoutInfo = 0x20,
+
+        Full = 0x40,
+
+        Tags = 0x80,
+
+        RequiredInfoAndCustomFields = 0x100
     }
 }

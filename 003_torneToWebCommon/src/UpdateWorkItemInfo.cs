@@ -21,6 +21,8 @@ namespace torneTo.Web.Common
         public WorkItemPropertiesCollection WorkItemProperty { get; set; }
         [DataMember(Name = "columns")]
         public WorkItemPropertiesCollection Columns { get; set; }
+        [DataMember(Name = "workItemIds")]
+        public List<int> WorkItemIds { get; set; }
     }
 
     [CollectionDataContract(Name = "updateWorkItemCollection", Namespace = "")]

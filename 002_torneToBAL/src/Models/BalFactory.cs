@@ -135,7 +135,7 @@ namespace torneTo.BAL.Models
                     indexableMongoMeta = new SmartDocsRepository(persistenceServer);
                     break;
 
-                case FileType.Baseline:
+                case FileType.Baselining:
                     indexableMongoMeta = new BaselineRepository(persistenceServer);
                     break;
                     
