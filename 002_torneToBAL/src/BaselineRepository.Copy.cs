@@ -1,5 +1,6 @@
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
+using torneTo.Web.Common.Entities.Report;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -176,20 +177,7 @@ namespace torneTo.BAL
                     sourceBaseline.TargetBaselines = sourceBaseline.TargetBaselines ?? new BaselineInfoCollection();
                     sourceBaseline.TargetBaselines.Add(targetBaselineInfo);
                 }
-                ISourceControlFile file = mResourceRepository.GetFileWithoutId(sourceBaseline.RelServerPath);
-                if (file != null)
-                {
-                    Dictionary<string, object> parameters = new Dictionary<string, object>();
-                    result = file.CheckOut(parameters);
-                    if (result.OperationStatus == OperationStatusTypes.Success)
-                    {
-                        using (MemoryStream stream = new MemoryStream(CommonUtility.Zip(sourceBaseline.GenerateXml())))
-                        {
-                            result = file.UpdateFile(stream);
-                        }
-                        result = result.OperationStatus == OperationStatusTypes.Success ? file.CheckIn(parameters) : file.DiscardCheckOut(parameters);
-                    }
-                }
+                result = WriteBaselineFile(sourceBaseline);
             }
             catch (Exception ex)
             {
@@ -198,6 +186,91 @@ namespace torneTo.BAL
             }
             DebugLogger.LogEnd("BaselineRepository", "BindBaselineWithBaseline");
             return result;
+        }
+
+        /// <summary>
+        /// Binds the baseline stored at baselineRelServerPath to a review (or, with reviewId -1 and
+        /// bindWithReview false, unbinds it) and writes the baseline's file back.
+        /// </summary>
+        public OperationResult BindReviewWithBaseline(string baselineRelServerPath, int reviewId, string reviewItemUrl, bool bindWithReview)
+        {
+            DebugLogger.LogStart("BaselineRepository", "BindReviewWithBaseline");
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed);
+            try
+            {
+                Baseline baseline = GetBaselineCore(baselineRelServerPath);
+                if (baseline != null)
+                {
+                    baseline.ReviewId = reviewId;
+                    baseline.ReviewItemUrl = reviewItemUrl;
+                    baseline.BindWithReview = bindWithReview;
+                    if (!bindWithReview)
+                    {
+                        baseline.ReviewTitle = string.Empty;
+                    }
+                    baseline.RelServerPath = baselineRelServerPath;
+                    result = WriteBaselineFile(baseline);
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+            DebugLogger.LogEnd("BaselineRepository", "BindReviewWithBaseline");
+            return result;
+        }
+
+        /// <summary>Writes the baseline, zipped as CreateBaseLine stores it, over its file (baseline.RelServerPath): check out, update, check in.</summary>
+        private OperationResult WriteBaselineFile(Baseline baseline)
+        {
+            ISourceControlFile file = mResourceRepository.GetFileWithoutId(baseline.RelServerPath);
+            if (file == null)
+            {
+                return new OperationResult(OperationStatusTypes.Failed, "The baseline file was not found.");
+            }
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            OperationResult result = file.CheckOut(parameters);
+            if (result.OperationStatus == OperationStatusTypes.Success)
+            {
+                using (MemoryStream stream = new MemoryStream(CommonUtility.Zip(baseline.GenerateXml())))
+                {
+                    result = file.UpdateFile(stream);
+                }
+                result = result.OperationStatus == OperationStatusTypes.Success ? file.CheckIn(parameters) : file.DiscardCheckOut(parameters);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The HTML of a smart section over a baseline (the section's QueryGuid names the baseline):
+        /// its work items at the revisions the baseline holds, through the section's report and CSS.
+        /// </summary>
+        public string GetReportHtmlOfBaselineTypeSmartSection(IBaselineRepository baselineRepository, SmartSection smartSection, float tzOffset = 0)
+        {
+            DebugLogger.LogStart("BaselineRepository", "GetReportHtmlOfBaselineTypeSmartSection");
+            Baseline baseline = baselineRepository.GetBaseline(smartSection.QueryGuid);
+            if (baseline?.WorkItemInfos == null || baseline.WorkItemInfos.Count == 0)
+            {
+                return null;
+            }
+            List<int> workItemIds = baseline.WorkItemInfos.Select(wi => wi.WorkItemId).ToList();
+            List<int> revisions = baseline.WorkItemInfos.Select(wi => wi.RevisionNumber).ToList();
+            SmartReportParamCollection parameters = new SmartReportParamCollection()
+            {
+                AllWorkItemIDs = workItemIds,
+                AllWorkItemRevisions = revisions,
+                CssFilePath = smartSection.CssPath,
+                ReportFilePath = smartSection.ReportPath,
+                DefaultWorkItemURL = smartSection.WorkItemUrl,
+                WorkItemList = baseline.WorkItemInfos.Select(wi => new SmartReportParam() { WorkItemId = wi.WorkItemId, WorkItemRevisionId = wi.RevisionNumber }).ToList(),
+                FileCreationDateTime = baseline.FileCreationDateTime
+            };
+            SmartReportUtility smartReportUtility = new SmartReportUtility(mPersistenceServer);
+            List<IServerElement> workItems = mPersistenceServer.ServerElements.GetItemsInBatchAsync(workItemIds.ToArray(), revisions.ToArray(), true, true, true).Result;
+            SmartReportDataSource dataSource = smartReportUtility.GenerateSmartReportDatasourceOnRevisionId(workItems, parameters, true, tzOffset);
+            DebugLogger.LogEnd("BaselineRepository", "GetReportHtmlOfBaselineTypeSmartSection");
+            return dataSource == null ? null : smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Html, parameters.ReportFilePath, parameters.CssFilePath, true);
         }
     }
 }

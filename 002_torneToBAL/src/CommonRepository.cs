@@ -613,11 +613,11 @@ namespace torneTo.BAL
                                         if (sourceElement.Properties[property].Value.Equals(targetElement.Properties[property].Value))
                                         {
 
-                                            weModel.StatusCode = WAStatusCode.WorkItemIsOutOfSync;
+                                            weModel.StatusCode = WAStatusCode.WorkItemIsInSync;
                                         }
                                         else
                                         {
-                                            weModel.StatusCode = WAStatusCode.WorkItemIsInSync;
+                                            weModel.StatusCode = WAStatusCode.WorkItemIsOutOfSync;
                                             break;
                                         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
+using torneTo.Web.Common.Entities.Report;
 
 namespace torneTo.BAL
 {
@@ -54,5 +55,7 @@ namespace torneTo.BAL
         Task<OperationResult> CopyBaseline(IDictionary<string, Object> copyBaselineParams, IPersistenceServer targetProjectPersistenceServer, string accessTokenKey, bool isReuseBaseline = false);
 
         bool IsFileExistsOnServer(string fileName);
+
+        string GetReportHtmlOfBaselineTypeSmartSection(IBaselineRepository baselineRepository, SmartSection smartSection, float tzOffset = 0);
     }
 }

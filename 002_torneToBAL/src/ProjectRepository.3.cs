@@ -479,7 +479,7 @@ namespace torneTo.BAL
                     serverElements = mPersistenceServer.ServerElements.GetByQuery(queryText, workItemIds, false);
                 }
                 var smartReportUtility = new SmartReportUtility(mPersistenceServer);
-                htmlResult = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, serverElements, workItemUrl);
+                htmlResult = smartReportUtility.GetSmartSectionHtml(smartReportUtility, reportPath, cssPath, serverElements, workItemUrl, FileType.Html, false);
             }
             catch (WebFaultException<ExceptionDetails>)
             {

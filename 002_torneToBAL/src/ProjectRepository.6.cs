@@ -303,7 +303,7 @@ namespace torneTo.BAL
                 if (string.IsNullOrEmpty(smartReportExternalParam.SmartPartModuleName))
                 {
                     List<string> files = new List<string>();
-                    files = smartReportUtility.GetDefaultSmartReportFiles();
+                    files = smartReportUtility.GetDefaultSmartReportFiles(ConfigurationItem.Xml);
                     foreach (string filePath in files)
                     {
                         // Matches on file name only, ignoring directory and case, and takes the
@@ -354,7 +354,7 @@ namespace torneTo.BAL
                 List<SmartReportParam> smartReportParamCollection = smartReportExternalParam.WorkItemDetails;
 
                 SmartReportDataSource smartReportParam = null;
-                smartReportParam = smartReportUtility.GenerateSmartReportDatasource(query, smartReportParamCollection, defaultWorkItemUrl, smartPartPath);
+                smartReportParam = smartReportUtility.GenerateSmartReportDatasource(query, smartReportParamCollection, defaultWorkItemUrl, smartPartPath, false);
                 string htmlContent = smartReportUtility.GetSmartReportHtmlFormat(smartReportParam, FileType.Css, smartPartPath, cssPath, false);
 
                 // A null HTML string from the formatter is the only failure signal checked here.
@@ -510,7 +510,7 @@ namespace torneTo.BAL
                 if (string.IsNullOrEmpty(smartPartModuleName))
                 {
                     List<string> files = new List<string>();
-                    files = smartReportUtility.GetDefaultSmartReportFiles();
+                    files = smartReportUtility.GetDefaultSmartReportFiles(ConfigurationItem.Xml);
                     foreach (string filePath in files)
                     {
                         if (string.Compare(new FileInfo(filePath).Name.ToLower(), smartPartName.ToLower()) == 0)
