@@ -77,7 +77,7 @@ namespace torneTo.BAL
 			// Add review Id at the start
 			workItemIds.Insert(0, reviewItemUpdationInfo.RequestId);
 
-			List<IServerElement> serverElements = BalCommonUtility.GetWorktItemsInChunks(workItemIds, this.mPersistenceServer, filterOutEmptyOrNullWiId: false, throwOriginalException: true, forceUpdate: false).Where(element => element != null && element is IServerElement).Select(element => element as IServerElement).ToList();
+			List<IServerElement> serverElements = BalCommonUtility.GetWorktItemsInChunks(workItemIds, this.mPersistenceServer, skipWiOfflineVersion: true, anyProject: true, getAllLatest: true).Where(element => element != null && element is IServerElement).Select(element => element as IServerElement).ToList();
 			IServerElement requestElement = serverElements.Find(se => se.Id == reviewItemUpdationInfo.RequestId);
 
 			if (isHistoryUpdationRequired)

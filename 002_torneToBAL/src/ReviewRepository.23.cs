@@ -46,7 +46,7 @@ namespace torneTo.BAL
                 smartReportDataSource = helper.GenerateSmartReportDatasource(serverElements, auditSmartReportParam, workItemInfos.DefaultWorkItemURL, workItemInfos.ReportFilePath, true, null, 0.0f, null,
                     FileType.ReviewManagement, true, true);
             }
-            return helper.GetSmartReportHtmlFormat(smartReportDataSource, fileType: FileType.Html, defaultPath: workItemInfos.ReportFilePath, defaultCssPath: workItemInfos.CssFilePath);
+            return helper.GetSmartReportHtmlFormat(smartReportDataSource, module: FileType.Html, reportPath: workItemInfos.ReportFilePath, cssPath: workItemInfos.CssFilePath);
         }
 
         /// <summary>
@@ -110,8 +110,8 @@ namespace torneTo.BAL
                 // Restart resets the stopwatch to zero so the logged time covers only HTML
                 // generation, not the earlier batch load.
                 myStopWatch.Restart();
-                smartReportHtml = helper.GetSmartReportHtmlFormat(smartReportDataSource, fileType: FileType.ReviewManagement, defaultPath: workItemInfos.ReportFilePath,
-                    defaultCssPath: workItemInfos.CssFilePath, onlyBodyHtml: onlyBodyHtml, approvalSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature),
+                smartReportHtml = helper.GetSmartReportHtmlFormat(smartReportDataSource, module: FileType.ReviewManagement, reportPath: workItemInfos.ReportFilePath,
+                    cssPath: workItemInfos.CssFilePath, onlyBodyHtml: onlyBodyHtml, responseSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature),
                     serverElements: serverElements);
 
                 myStopWatch.Stop();
