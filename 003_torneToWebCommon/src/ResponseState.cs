@@ -17,6 +17,11 @@ namespace torneTo.Web.Common
         // Accepted, Approve -> Approved; Reject -> Rejected; NoResponse, NotResponded -> NotRated.
         ChangeRequested = 5,
         Removed = 6,
-        UnRelease = 7
+        Incomplete = 7,
+        Completed = 8,
+        ApprovedIterationStatement = 9,
+        ModificationRequestIterationStatement = 10,
+        RemovedIterationStatement = 11,
+        UnRelease = 12
     }
 }

@@ -10,6 +10,8 @@ namespace torneTo.Web.Common
         StakeHolder = 1,
 
         Initiator = 2,
-        Unknown = 3
+
+        WorkItem = 3,
+        Unknown = 4
     }
 }

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Common.Mongo;
+using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 
 namespace torneTo.BAL.Repositories
@@ -411,7 +412,7 @@ namespace torneTo.BAL.Repositories
                             int rootId = rootMetaInfo.Id;
                             string rootname = string.Empty;
                             string roottype = string.Empty;
-                            var sourceProjectWorkItemTypeCollection = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).GetWorkitemTypes();
+                            var sourceProjectWorkItemTypeCollection = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).GetWorkitemTypes(null);
                             // The first created element is taken as the copy of the root, so the
                             // root must be first in the flat section order. It is removed from the
                             // list so that the children match only the remaining elements.

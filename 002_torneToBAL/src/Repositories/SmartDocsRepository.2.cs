@@ -11,12 +11,11 @@ using HtmlAgilityPack;
 using Integration.Mongo;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Interfaces;
+using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using SFUtility;
-using static torneTo.Web.Common.CommonEnums;
-using static torneTo.Web.Common.SmartDocsFieldHelper;
 using File = System.IO.File;
 
 namespace torneTo.BAL.Repositories
@@ -312,7 +311,7 @@ namespace torneTo.BAL.Repositories
                         {
                             // The work item types and the server elements are fetched in parallel,
                             // and both are awaited before any section is moved.
-                            var itemTypesTask = Task.Run(() => { return mPersistenceServer.GetWorkitemTypes(); });
+                            var itemTypesTask = Task.Run(() => { return mPersistenceServer.GetWorkitemTypes(null); });
                             List<SmartDocsMetaInfo> metaInfos = new List<SmartDocsMetaInfo>();
                             // This snapshot of all meta infos is taken before the moves. Moving
                             // sections changes their order but not their ids, so the elements
