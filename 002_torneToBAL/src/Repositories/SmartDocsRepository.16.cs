@@ -549,7 +549,7 @@ namespace torneTo.BAL.Repositories
                     {
                         // If FileVersions or its version list is null, no fault is raised and null
                         // is returned.
-                        throw new WebFaultException<ExceptionDetails>(new ExceptionDetails() { Status = (int)ExceptionStatus.StscLegacyVersionVersionNotFound, Details = CONST_VERSION_NOT_FOUND_OR_DELETED }, HttpStatusCode.InternalServerError);
+                        throw new WebFaultException<ExceptionDetails>(new ExceptionDetails() { Status = (int)WAStatusCode.VersionNotFound, Details = CONST_VERSION_NOT_FOUND_OR_DELETED }, HttpStatusCode.InternalServerError);
                     }
                 }
             }
@@ -592,7 +592,7 @@ namespace torneTo.BAL.Repositories
                     // If the file already exists and source control reports a changeset for it,
                     // the existing path is treated as stored. Without a changeset, an empty path
                     // is returned.
-                    if ((int)ExceptionStatus.TfsFileAlreadyExist == exe.Detail.Status)
+                    if (torneTo.Web.WordImport.ErrorCodes.FileAlreadyExists == exe.Detail.Status)
                     {
                         string filePath = $"{parentPath}/{fileName}{CommonUtility.CONST_VERSION_MANAGEMENT_FILE_EXTENSION}";
                         string latestChangesetId = string.Empty;

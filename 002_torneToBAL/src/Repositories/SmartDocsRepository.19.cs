@@ -288,7 +288,7 @@ namespace torneTo.BAL.Repositories
                                 // When only fields are being copied, the values come from the
                                 // document section. Otherwise all field values are copied from the
                                 // source work item.
-                                SetWorkItemValues(smartDocsSectionFlat, smartDocsFile.Template, null, serverElement);
+                                SetWorkItemValues(smartDocsSectionFlat, smartDocsFile.Template, null, serverElement, null);
                                 var oldServerElement = GetOldServerElement(wisFromTFS, smartDocsSectionFlat);
                                 SetDisplayFieldsValue(smartDocsSectionFlat, serverElement, oldServerElement);
                                 // The description is copied directly only when the section has no

@@ -39,7 +39,7 @@ namespace torneTo.BAL.Repositories
                 {
                     // The result stays null when no test case sections exist, so callers must
                     // handle null.
-                    testCaseDetailedCollection = mPersistenceServer.ServerElements.GetTestCaseCollection(workItemIds, revisionIds, getSteps: true);
+                    testCaseDetailedCollection = mPersistenceServer.ServerElements.GetTestCaseCollection(workItemIds, revisionIds);
                 }
             }
             DebugLogger.LogEnd("SmartDocsRepository", "GetTestCaseDetailCollectionFromSectionCollection");
@@ -67,7 +67,7 @@ namespace torneTo.BAL.Repositories
                 List<int> revisionIds = lstTestCases.Where(meta => meta.RevisionId > 0).Select(meta => meta.RevisionId).ToList();
                 if (workItemIds != null && workItemIds.Count > 0)
                 {
-                    testCaseDetailedCollection = mPersistenceServer.ServerElements.GetTestCaseCollection(workItemIds,revisionIds, getSteps:true);
+                    testCaseDetailedCollection = mPersistenceServer.ServerElements.GetTestCaseCollection(workItemIds,revisionIds);
                 }
             }
             DebugLogger.LogEnd("SmartDocsRepository", "GetTestCaseDetailCollectionFromMetaInfosCollection");

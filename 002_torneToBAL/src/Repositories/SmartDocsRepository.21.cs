@@ -56,7 +56,7 @@ namespace torneTo.BAL.Repositories
                 // Templates are searched in a fixed order: "My Meta Templates", then the basic
                 // category, then "Document Templates". The first name match wins, so a same-named
                 // template in an earlier category hides the later ones.
-                TemplateFileCollection smartDocsTemplateSubCategoryFile = mResourceRepository.GetTemplateFiles(FileType.SmartDocs, "My Meta Templates", enableIgnoreUnknownDataType: true);
+                TemplateFileCollection smartDocsTemplateSubCategoryFile = mResourceRepository.GetTemplateFiles(FileType.SmartDocs, "My Meta Templates");
 
                 #region My Meta Templates
                 if (smartDocsTemplateSubCategoryFile != null && smartDocsTemplateSubCategoryFile.Count > 0)
@@ -69,7 +69,7 @@ namespace torneTo.BAL.Repositories
                 #region Basic SmartDocs Template
                 if (smartTemplateFile == null)
                 {
-                    smartDocsTemplateSubCategoryFile = mResourceRepository.GetTemplateFiles(FileType.SmartDocs, CONST_TEMPLATE_BASIC_TYPE, enableIgnoreUnknownDataType: true);
+                    smartDocsTemplateSubCategoryFile = mResourceRepository.GetTemplateFiles(FileType.SmartDocs, CONST_TEMPLATE_BASIC_TYPE);
                     if (smartDocsTemplateSubCategoryFile != null && smartDocsTemplateSubCategoryFile.Count > 0)
                     {
                         smartTemplateFile = smartDocsTemplateSubCategoryFile.Find(file => string.Compare(file.Name, documentDetails.TemplateName, StringComparison.CurrentCulture) == 0);
@@ -79,7 +79,7 @@ namespace torneTo.BAL.Repositories
                 #region Document Templates
                 if (smartTemplateFile == null)
                 {
-                    smartDocsTemplateSubCategoryFile = mResourceRepository.GetTemplateFiles(FileType.SmartDocs, "Document Templates", enableIgnoreUnknownDataType: true);
+                    smartDocsTemplateSubCategoryFile = mResourceRepository.GetTemplateFiles(FileType.SmartDocs, "Document Templates");
                     if (smartDocsTemplateSubCategoryFile != null && smartDocsTemplateSubCategoryFile.Count > 0)
                     {
                         smartTemplateFile = smartDocsTemplateSubCategoryFile.Find(file => string.Compare(file.Name, documentDetails.TemplateName, StringComparison.CurrentCulture) == 0);
@@ -428,7 +428,7 @@ namespace torneTo.BAL.Repositories
                 // generated meta tree.
                 using (MemoryStream input = new MemoryStream(Encoding.UTF8.GetBytes(jsonSerialize)))
                 {
-                    var scFileItem = mResourceRepository.AddFile(documentDetails.DocName, documentDetails.Folder, FileType.SmartDocs.ToString(), input, enableTrimComponentLoading: true);
+                    var scFileItem = mResourceRepository.AddFile(documentDetails.DocName, documentDetails.Folder, FileType.SmartDocs.ToString(), input);
                     if (scFileItem != null)
                     {
                         if (documentDetails.AutoRootCreation)

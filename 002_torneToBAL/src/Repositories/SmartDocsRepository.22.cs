@@ -166,7 +166,7 @@ namespace torneTo.BAL.Repositories
                         FolderPath = string.Format(@"/{0}/{1}{2}", documentDetails.Folder, documentDetails.DocName, CONST_SMART_DOC_EXTENSION);
                     }
 
-                    Resource folderResource = mResourceRepository.GetFileWithoutId(FolderPath);
+                    ISourceControlFile folderResource = mResourceRepository.GetFileWithoutId(FolderPath);
                     if (folderResource != null) //It means folder already exist.
                     {
                         Done = true;

@@ -86,7 +86,7 @@ namespace torneTo.BAL.Repositories
                 // Guid.Empty is passed together with an explicit id list, so the delete is driven
                 // by fileIds and not by one file. If an exception is thrown before this call, the
                 // initial Success result is returned and the error is only logged.
-                result = DeleteIndexableMongoMeta(Guid.Empty, fileIds);
+                result = DeleteIndexableMongoMeta(Guid.Empty, fileIds, false);
             }
             catch(Exception ex)
             {
@@ -123,7 +123,7 @@ namespace torneTo.BAL.Repositories
                             int[] elemIds = { metaInfo.Id };
                             // ignoreCache makes sure the values set below start from the stored
                             // state and not from a cached copy.
-                            IServerElementBase[] elements = mPersistenceServer.ServerElements.Get(elemIds, true, true, true, partialOpen: false, ignoreCache: true);
+                            IServerElementBase[] elements = mPersistenceServer.ServerElements.Get(elemIds, true, true, true, useCacheUpdates: false);
                             if (elements != null && elements.Length > 0)
                             {
                                 IServerElement childServerElement = elements[0] as IServerElement;

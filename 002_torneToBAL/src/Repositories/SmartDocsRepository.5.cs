@@ -35,7 +35,7 @@ namespace torneTo.BAL.Repositories
                     // is empty the exception is caught below and the whole result stays as built
                     // so far. The "as" cast can leave rootWorkItem null, which the cases below
                     // turn into "N/A".
-                    var rootWorkItem = mPersistenceServer.ServerElements.Get(new int[] { documentDefinedPropertiesRequestModel.RootWorkItemId }, includeProperties: true, includeAttributes: true, isFull: true, userIdentity: null, fetchChildren: false, prefetchTrackingMapData: true)[0] as IServerElement;
+                    var rootWorkItem = mPersistenceServer.ServerElements.Get(new int[] { documentDefinedPropertiesRequestModel.RootWorkItemId }, true, true, true)[0] as IServerElement;
 
                     // The request's "tokenkey" header is handed to ReviewRepository. This line
                     // needs a live HttpContext, so calling it outside a web request throws and

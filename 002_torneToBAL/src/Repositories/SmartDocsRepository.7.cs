@@ -35,7 +35,7 @@ namespace torneTo.BAL.Repositories
             SmartDocsMetaInfo newChild,
             bool isNonGhostParentExist,
             string areaPath,
-            bool isBasicTemplate)
+            bool isBasicTemplate = false)
         {
             bool isLinked = false;
             try
@@ -373,7 +373,7 @@ namespace torneTo.BAL.Repositories
         private OperationResult AddLinkedWorkItem(IServerElement serverElement, IServerElement createdServerElement, string linkType)
         {
             int[] linkIds = new int[] { createdServerElement.Id };
-            OperationResult opResult = serverElement.CreateLinkToExistingWorkItem(linkIds, linkType);
+            OperationResult opResult = serverElement.CreateLinkToExistingWorkItem(linkIds, linkType, null);
             if (opResult.OperationStatus == OperationStatusTypes.Success)
             {
                 opResult = serverElement.Save();
@@ -419,14 +419,14 @@ namespace torneTo.BAL.Repositories
                                 && string.Compare(serverElement.WorkItemLinks[i].RemovedBy, "TFS Everyone", StringComparison.InvariantCulture) == 0
                                 )
                             {
-                                opResut = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, workItemLinkName);
+                                opResut = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, workItemLinkName, null);
 
                                 // If a child link is rejected, a related link to the same target
                                 // is tried instead, so the item still ends up connected.
                                 if (opResut.OperationStatus == OperationStatusTypes.Failed
                                     && string.Compare(workItemLinkName, CONST_CHILD_WI_LINK_TYPE, StringComparison.InvariantCulture) == 0)
                                 {
-                                    opResut = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, CONST_RELATED_WI_LINK_TYPE);
+                                    opResut = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, CONST_RELATED_WI_LINK_TYPE, null);
                                 }
                             }
                         }

@@ -404,7 +404,7 @@ namespace torneTo.BAL.Repositories
                                 // value gives DateTime.MinValue. Dates are reformatted only when a
                                 // pattern is supplied.
                                 DateTime d = Convert.ToDateTime(item.PropertyValue);
-                                item.PropertyValue = CommonUtility.GetFormattedDateTimePattern(d, dateTimeFormat, tzoffset, isShowAsFullDate:true,isTimeStampShow);
+                                item.PropertyValue = CommonUtility.GetFormattedDateTimePattern(d, dateTimeFormat, tzoffset, true, isTimeStampShow);
                             }
                         }
                        else if (item.DataType == "Html" || item.DataType == "History")

@@ -385,7 +385,7 @@ namespace torneTo.BAL.Repositories
             {
                 // With revisions given, items are fetched at those revisions in one batch call
                 // instead of the parallel chunks below.
-                elements = persistenceServer.ServerElements.GetItemsInBatchAsync(allWorkitems.ToArray(), workItemReportRevisions.ToArray()).Result;
+                elements = persistenceServer.ServerElements.GetItemsInBatchAsync(allWorkitems.ToArray(), workItemReportRevisions.ToArray(), true, true, true).Result;
             }
             else
             {
@@ -496,7 +496,7 @@ namespace torneTo.BAL.Repositories
                 responseSignature = approvalSignatureTask.Result;
             }
 
-            string html = smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Html, workItemInfos.ReportFilePath, workItemInfos.CssFilePath,addHeaderFooter: false, reviewReportApprovalSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature), elements:elements);
+            string html = smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Html, workItemInfos.ReportFilePath, workItemInfos.CssFilePath, responseSignature: responseSignature, addSignature: Convert.ToBoolean(workItemInfos.AddSignature), serverElements: elements);
             stopWatch.Stop();
 
             Utility.Log(LogLevel.Info, String.Format("Time taken From sfHtml is: {0}min:{1}sec:{2}mil", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));
@@ -641,7 +641,7 @@ namespace torneTo.BAL.Repositories
                         // and its key is returned so the client can read the refreshed display
                         // properties.
                         SmartDocsSectionCollection smartDocsSectionCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref redisId, ref convertToSmartDocsFlatCollection,
-                            ref useSection, getAllChildElements: true, useWITypeExistInTemplate: false, saveToRedis: true, tzoffset: tzoffset);
+                            ref useSection, cacheDisplayProperties: true, tzoffset: tzoffset);
 
                         smartDocsResult.SmartDocsSectionCollection = smartDocsSectionCollection;
                         smartDocsResult.SmartdocDisplayPropertiesRedisKey = redisId;

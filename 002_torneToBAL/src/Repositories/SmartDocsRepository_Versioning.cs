@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities;
 using System.ServiceModel.Web;
 using System.Net;
 using System.Text;
