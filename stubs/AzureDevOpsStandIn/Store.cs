@@ -54,7 +54,7 @@ namespace AzureDevOpsStandIn
     public partial class QueryRecord { public Guid Id; public string Project; public string Path; public bool IsFolder; public string Wiql; public string QueryType = "flat"; public bool IsPublic = true; }
     public partial class TestPlanRecord { public int Id; public string Project; public string Name; public int RootSuiteId; public string AreaPath; public string Iteration; public string State = "Active"; public string Owner; }
     public partial class TestSuiteRecord { public int Id; public int PlanId; public int ParentId; public string Name; public string SuiteType = "StaticTestSuite"; public int RequirementId; public string QueryString; public List<int> TestCaseIds = new List<int>(); }
-    public partial class TestConfigurationRecord { public int Id; public string Project; public string Name; public bool IsDefault; }
+    public partial class TestConfigurationRecord { public int Id; public string Project; public string Name; public bool IsDefault; public string Description; public string State = "Active"; public Dictionary<string, string> Values = new Dictionary<string, string>(); }
     public partial class TestPointRecord { public int Id; public int PlanId; public int SuiteId; public int TestCaseId; public int ConfigurationId; public string Outcome = "Unspecified"; public string State = "Ready"; public int LastRunId; public int LastResultId; public string Tester; }
     public partial class TestRunRecord { public int Id; public string Project; public string Name; public int PlanId; public string State = "Completed"; public string Owner; public DateTime StartedDate; public DateTime CompletedDate; public string BuildNumber; }
     public partial class TestResultRecord { public int Id; public int RunId; public int TestCaseId; public int TestCaseRevision = 1; public int PointId; public int SuiteId; public int ConfigurationId; public string Outcome; public string Comment; public string Owner; public DateTime CompletedDate; public List<int> AssociatedBugs = new List<int>(); public List<string> StepOutcomes = new List<string>(); }
@@ -62,6 +62,8 @@ namespace AzureDevOpsStandIn
     public partial class TfvcChangeRecord { public string Path; public string ChangeType; }
     public partial class ChangesetRecord { public int Id; public string Author; public string Comment; public DateTime CreatedDate; public List<TfvcChangeRecord> Changes = new List<TfvcChangeRecord>(); public List<int> WorkItems = new List<int>(); }
     public partial class GitRepositoryRecord { public Guid Id; public string Project; public string Name; public string DefaultBranch = "refs/heads/main"; }
+    /// <summary>A named list of values (a global list of the collection; a picklist to the REST process client).</summary>
+    public partial class GlobalListRecord { public Guid Id; public string Name; public List<string> Items = new List<string>(); }
     public partial class LabelRecord { public int Id; public string Name; public string Scope; public string Comment; public string Owner; public DateTime Modified; public List<string> Items = new List<string>(); public int ChangesetId; }
 
     /// <summary>
@@ -96,6 +98,7 @@ namespace AzureDevOpsStandIn
         public List<ChangesetRecord> Changesets = new List<ChangesetRecord>();
         public List<LabelRecord> Labels = new List<LabelRecord>();
         public List<GitRepositoryRecord> GitRepositories = new List<GitRepositoryRecord>();
+        public List<GlobalListRecord> GlobalLists = new List<GlobalListRecord>();
 
         /// <summary>The folder the setting names (app setting, else environment variable of the same name), else a folder in the temp directory.</summary>
         public static string DefaultFolder =>

@@ -3,11 +3,11 @@ using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models.Interfaces;
-using Record = torneTo.Web.UI.Models.Record;
 using System.Linq;
 using Newtonsoft.Json;
 using Syncfusion.XlsIO;
 using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Helpers;
 using System.Web;
 
 namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
