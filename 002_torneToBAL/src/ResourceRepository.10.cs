@@ -77,7 +77,7 @@ namespace torneTo.BAL
                     ParentServerPath = copyJobResult.ParentFolderPath,
                     ScFolderName = mSourceControl.ActiveRootDirectory.Name
                 };
-                OperationResult copyOperationResult = mSourceControl.UpdateScItemDirectory(copyModel, ScItemDirectoryUpdationAction.Clone);
+                OperationResult copyOperationResult = mSourceControl.UpdateScItemDirectory(copyModel, ScItemDirectoryUpdationAction.Copy);
                 if (copyOperationResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // Only a successful clone replaces the result. On any other status the caller
@@ -214,7 +214,7 @@ namespace torneTo.BAL
                     #region Check User Rights
                     var collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
                     var collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
-                    var isUserRightFromCloudPlm = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.System, collectionName, collectionId);
+                    var isUserRightFromCloudPlm = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.PermissionsSettings, collectionName, collectionId);
                     DebugLogger.LogInfo("collectionName:" + collectionName + " applyPermission: " + isUserRightFromCloudPlm);
                     bool prevUserRight;
                     // A missing or unparsable ApplyPermissions setting leaves prevUserRight false,

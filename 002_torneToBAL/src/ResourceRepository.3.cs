@@ -38,7 +38,7 @@ namespace torneTo.BAL
                     scItemDirectoryUpdationModel.ScItemMetaFileInfo.IsCheckedOut = true;
                     // The checkout has already succeeded when this runs. A failed meta update
                     // still raises a 500 MetaUpdateFailed.
-                    var updateResult = mSourceControl.UpdateScItemDirectory(scItemDirectoryUpdationModel, ScItemDirectoryUpdationAction.UpdateMetaFile);   
+                    var updateResult = mSourceControl.UpdateScItemDirectory(scItemDirectoryUpdationModel, ScItemDirectoryUpdationAction.Update);   
                     if (updateResult.OperationStatus != OperationStatusTypes.Success)
                     {
                         Utility.Log(LogLevel.Error, string.Format("Failed to update meta file for {0}", scItemDirectoryUpdationModel.ScItemMetaFileInfo.Name));
@@ -153,7 +153,7 @@ namespace torneTo.BAL
                             Utility.Log(LogLevel.Debug, "ResourceRepository.CheckInFile::End");
                             throw ex;
                         }
-                        else if (controlFile.Status.ItemStatus == ItemStatuses.ReadOnly)
+                        else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedIn)
                         {
                             // A failed GetLatest is only logged, and the checkout is still
                             // attempted.
@@ -286,7 +286,7 @@ namespace torneTo.BAL
                             }
 
                         }
-                        else if (controlFile.Status.ItemStatus == ItemStatuses.ReadOnly)
+                        else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedIn)
                         {
                             Utility.Log(LogLevel.Error, "File is in read only mode.");
                         }
@@ -448,7 +448,7 @@ namespace torneTo.BAL
         /// Resolves the local folder for a template type and returns its file extension through
         /// fileExt. An unknown template type returns an empty path.
         /// </summary>
-        private string GetServerFolderPath(string strFileType, TemplateType templateType, bool isMetaTemplate, out string fileExt, bool recycleBinTemplate = false)
+        private string GetServerFolderPath(string strFileType, TemplateType templateType, bool isMetaTemplate, out string fileExt, bool recycleBinTemplate = false, bool restrictToRootFolder = false)
         {
             // The file type must name a FileType member, or Enum.Parse throws.
             FileType fileType = (FileType)Enum.Parse(typeof(FileType), strFileType);
@@ -491,7 +491,8 @@ namespace torneTo.BAL
                     templateFilePath1 = recycleBinTemplatePath;
                 }
                 serverFolder = CommonUtility.GetServerCompatibleFolderName(tfsUrl, tfsProjectName, templateFilePath1, true);
-                templateFilePath = string.Format(@"{0}\{1}", templateFilePath1, serverFolder);
+                // Restricted to the root folder, the path stops above the server's own folder.
+                templateFilePath = restrictToRootFolder ? templateFilePath1 : string.Format(@"{0}\{1}", templateFilePath1, serverFolder);
                 fileExt = CommonUtility.GetFileExtension(fileType.ToString());
                 return templateFilePath;
             }

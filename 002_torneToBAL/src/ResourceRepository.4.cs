@@ -408,7 +408,7 @@ namespace torneTo.BAL
                 FileType type = (FileType)Enum.Parse(typeof(FileType), fileType);
                 // smd and vaf files are always looked up in the root folder as non-meta. Other
                 // types may be narrowed to a component subfolder.
-                if (type == FileType.SmartDocs || type == FileType.vaf)
+                if (type == FileType.SmartDocs || type == FileType.VariantManagement)
                 {
                     ServerFolderPath = GetServerFolderPath(fileType, templateType, false, out Extension, restrictToRootFolder: true);
                 }
@@ -647,7 +647,7 @@ namespace torneTo.BAL
                 string templatePath = string.Empty;
                 string Extension = string.Empty;
 
-                ServerFolderPath = GetServerFolderPath(fileType, templateType, isMetaTemplate, out Extension, restrictToRootFolder);
+                ServerFolderPath = GetServerFolderPath(fileType, templateType, isMetaTemplate, out Extension, restrictToRootFolder: restrictToRootFolder);
 
                 templatePath = string.Format("{0}\\{1}", ServerFolderPath, fileName + Extension);
 

@@ -254,7 +254,7 @@ namespace torneTo.BAL
                                 DebugLogger.LogDebug("ResourceRepository.AddFile:: controlFile is null");
                             }
                             
-                            var tfsProjectId = mPersistenceServer.ConnectedProjectId();
+                            var tfsProjectId = mPersistenceServer.ConnectedProjectId(accessTokenKey);
 
                             IIndexableMongoMeta repo = BalFactory.GetIndexableRepo(mPersistenceServer, fileType);
                             if (repo != null)
@@ -308,12 +308,12 @@ namespace torneTo.BAL
                             {
                                 Name = name,
                                 FileType = type,
-                                IsCheckedOut = controlFile.Status.ItemStatus == ItemStatuses.Editable || controlFile.Status.ItemStatus == ItemStatuses.CheckedOut,
+                                IsCheckedOut = controlFile.Status.ItemStatus == ItemStatuses.CheckedOut || controlFile.Status.ItemStatus == ItemStatuses.CheckedOut,
                                 RelServerPath = GetRelativePath(controlFile.Path, true),
                                 FileId = Convert.ToUInt32(serverElement.Id),
                                 Status = new ScItemStatus
                                 {
-                                    IsCheckedOut = controlFile.Status.ItemStatus == ItemStatuses.Editable,
+                                    IsCheckedOut = controlFile.Status.ItemStatus == ItemStatuses.CheckedOut,
                                     CheckedoutBy = controlFile.Status.CheckedOutBy,
                                     IsCheckedByOther = controlFile.Status.ItemStatus == ItemStatuses.CheckedOut
                                 },
@@ -439,7 +439,7 @@ namespace torneTo.BAL
                         var myDateTimeUpdate = diagramControlFile.LatestUpdateDateTime;
                         var modifiedDate = myDateTimeUpdate.ToString(CultureInfo.InvariantCulture);
 
-                        var tfsProjectId = mPersistenceServer.ConnectedProjectId();
+                        var tfsProjectId = mPersistenceServer.ConnectedProjectId(accessTokenKey);
 
                         IIndexableMongoMeta repo = BalFactory.GetIndexableRepo(mPersistenceServer, fileType);
                         if (repo != null)
@@ -473,12 +473,12 @@ namespace torneTo.BAL
                             FileType = type,
                             FileGuid = diagramControlFile.FileGuid,
                             FileContentGuid = diagramControlFile.FileContentGuid,
-                            IsCheckedOut = diagramControlFile.Status.ItemStatus == ItemStatuses.Editable || diagramControlFile.Status.ItemStatus == ItemStatuses.CheckedOut,
+                            IsCheckedOut = diagramControlFile.Status.ItemStatus == ItemStatuses.CheckedOut || diagramControlFile.Status.ItemStatus == ItemStatuses.CheckedOut,
                             RelServerPath = GetRelativePath(diagramControlFile.Path, true),
                             FileId = Convert.ToUInt32(0),
                             Status = new ScItemStatus
                             {
-                                IsCheckedOut = diagramControlFile.Status.ItemStatus == ItemStatuses.Editable,
+                                IsCheckedOut = diagramControlFile.Status.ItemStatus == ItemStatuses.CheckedOut,
                                 CheckedoutBy = diagramControlFile.Status.CheckedOutBy,
                                 IsCheckedByOther = diagramControlFile.Status.ItemStatus == ItemStatuses.CheckedOut
                             },
@@ -515,7 +515,7 @@ namespace torneTo.BAL
                             // In API application mode with the configured state flag set, a failed
                             // listing update for diagrams is only logged and the add is reported
                             // as successful. In every other case it throws.
-                            if (fileType == FileType.DIAGRAM && scItemDirectoryUpdationModel != null && scItemDirectoryUpdationModel.ScItemMetaFileInfo != null && string.Compare(CommonUtility.MR4DevOpsApplicationMode, APPLICATIONMODE.API.ToString(), StringComparison.CurrentCultureIgnoreCase) == 0 && CommonUtility.HasConfigurationState(ConfigurationStateFields.CONTAINS_DIAGRAM_REDIS_ADD_EXCEPTION))
+                            if (fileType == FileType.Diagram && scItemDirectoryUpdationModel != null && scItemDirectoryUpdationModel.ScItemMetaFileInfo != null && string.Compare(CommonUtility.MR4DevOpsApplicationMode, APPLICATIONMODE.API.ToString(), StringComparison.CurrentCultureIgnoreCase) == 0 && CommonUtility.HasConfigurationState(ConfigurationStateFields.CONTAINS_DIAGRAM_REDIS_ADD_EXCEPTION))
                             {
                                 Utility.Log(LogLevel.Error, string.Format("Unable to add ScItem in redis. : ", name));
                             }

@@ -263,7 +263,7 @@ namespace torneTo.BAL
                         scFolder = new ScFolderItem
                         {
                             Name = folder.Name,
-                            RelServerPath = GetRelativePath(folder.Path),
+                            RelServerPath = GetRelativePath(folder.Path, false),
                             Description = folder.Description,
                             Tags = folder.Tags,
                             CreatedBy = tfsUserInfo.AccountName,
@@ -273,7 +273,7 @@ namespace torneTo.BAL
 
                         metaFileInfo.ScItemMetaFileInfo = scFolder;
 
-                        if (mSourceControl.UpdateScItemDirectory(metaFileInfo, ScItemDirectoryUpdationAction.NewFolder).OperationStatus != OperationStatusTypes.Success)
+                        if (mSourceControl.UpdateScItemDirectory(metaFileInfo, ScItemDirectoryUpdationAction.Add).OperationStatus != OperationStatusTypes.Success)
                         {
                             Utility.Log(LogLevel.Warn, string.Format("Failed to update meta file for {0}", folderName));
                             throw new WebFaultException<ExceptionDetails>(
@@ -621,7 +621,7 @@ namespace torneTo.BAL
                                 }
                                 else
                                 {
-                                    newDescription = CommonUtility.GenerateWiDescriptionWithSnapshotAndDesc(fileName, imageStream, imageDescription,startTag,endTag);
+                                    newDescription = CommonUtility.GenerateWiDescriptionWithSnapshotAndDesc(fileName, imageStream, imageDescription,startTag,endTag, false, false, null);
                                 }
                                 if (!string.IsNullOrEmpty(newDescription))
                                 {

@@ -217,7 +217,7 @@ namespace torneTo.BAL
                     // call. A key that is none of these three types keeps the previous one.
                     if (fileType == FileType.Model)
                         this.mSourceControl = persistenceServer.ModelPersistance as ISourceControl;
-                    else if (fileType == FileType.Use_Case)
+                    else if (fileType == FileType.Usecase)
                         this.mSourceControl = persistenceServer.Persistence as ISourceControl;
                     else if (fileType == FileType.Template)
                         this.mSourceControl = persistenceServer.UsecasePersistence as ISourceControl;

@@ -134,7 +134,7 @@ namespace torneTo.BAL
                                 {
                                     string name = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
                                     string id = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
-                                    string projectId = mPersistenceServer.ConnectedProjectId();
+                                    string projectId = mPersistenceServer.ConnectedProjectId(null);
                                     string projectName = mPersistenceServer.ServerSettings.Settings["SetProjectName"].ToString();
                                     string connectedteamfolder = (mPersistenceServer.ServerSettings.Settings["connectedteamfolder"] ?? string.Empty).ToString();
                                     string projectUri = (mPersistenceServer.ServerSettings.Settings["SetProjectUri"] ?? string.Empty).ToString();

@@ -534,7 +534,7 @@ namespace torneTo.BAL
             NameValueCollection queryParameters = null;
             try
             {
-                string tfsprojectGuid = mPersistenceServer.ConnectedProjectId();
+                string tfsprojectGuid = mPersistenceServer.ConnectedProjectId(null);
                 if (!string.IsNullOrEmpty(tfsprojectGuid))
                 {
                     // Strips braces so "{ab12-...}" is sent as "ab12-...". A null or empty id is

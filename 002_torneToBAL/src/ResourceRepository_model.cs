@@ -683,7 +683,7 @@ namespace torneTo.BAL
                             // Enum.Parse throws on a type name that is not a FileType member,
                             // after the item has already been deleted.
                             var fileType = (Web.Common.FileType)Enum.Parse(typeof(Web.Common.FileType), deleteJobData.Type);
-                            string projectId = mPersistenceServer.ConnectedProjectId();
+                            string projectId = mPersistenceServer.ConnectedProjectId(null);
                             IIndexableMongoMeta indexableRepo = BalFactory.GetIndexableRepo(mPersistenceServer, fileType);
                             if (indexableRepo != null)
                             {
@@ -779,8 +779,7 @@ namespace torneTo.BAL
                         // The status is refreshed before it is read, so a cached value does not
                         // hide a checkout made elsewhere.
                         scFile.Status.Refresh();
-                        // Pending adds count as checked out as well as ordinary checkouts.
-                        if (scFile.Status.ItemStatus == ItemStatuses.CheckedOut || scFile.Status.ItemStatus == ItemStatuses.CheckedOutForAdd)
+                        if (scFile.Status.ItemStatus == ItemStatuses.CheckedOut)
                         {
                             isCheckOut = true;
                             break;

@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Common.Interfaces;
@@ -308,9 +309,9 @@ namespace torneTo.BAL.Repositories
             {
                 replacementRevWorkItemInfo.ParentPath = parentPath;
                 // this is a non cloneable variant...
-                if (replacementRevWorkItemInfo.FieldValues.Fields["System.WorkItemType"] == null)
+                if (replacementRevWorkItemInfo.Type == null)
                 {
-                    replacementRevWorkItemInfo.FieldValues.Fields["System.WorkItemType"] = contextRevWorkItemInfo.FieldValues.Fields["System.WorkItemType"];
+                    replacementRevWorkItemInfo.Type = contextRevWorkItemInfo.Type;
                 }
             }
 
@@ -322,7 +323,7 @@ namespace torneTo.BAL.Repositories
             var linkInfos = package.Items.FindAll(info => info.ToWorkItem.Path == replacementRevWorkItemInfo.Path);
             // replace if the workitem in path is linked to multiple workitems like shared steps, for the first time fetch the linked work item's info
             // then subsequently update the latest links
-            XmlLinkInfo linkInfo = null;
+            RevLink linkInfo = null;
             RevWorkItemInfo parentWorkItemInfo = null;
             if (linkInfos.Count >= 1)
             {
@@ -332,12 +333,12 @@ namespace torneTo.BAL.Repositories
                     linkInfos[1].FromWorkItem.Type;
 
                 int[] linkedWorkItemIds = linkInfos.Where(info => info.FromWorkItem.Type != "Test Case").Select(info => info.FromWorkItem.WorkItemId).Distinct().ToArray();
-                SmartDocsTemplateCollection fetchedTemplate = default;
+                SmartDocsTemplateItemCollection fetchedTemplate = default;
                 // The template lookup runs in parallel with the server fetch of the linked items
                 // and is awaited before either is used.
                 System.Threading.Tasks.Task templateTask = System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
-                    fetchedTemplate = this.mPersistenceServer.Template.GetByType(linkedWorkItemType.ToString());
+                    fetchedTemplate = this.GetTemplateItemsByType(package, linkedWorkItemType.ToString());
                 });
 
                 IServerElementBase[] linkedWorkItems = mPersistenceServer.ServerElements.Get(linkedWorkItemIds, true, true, true);
@@ -350,7 +351,7 @@ namespace torneTo.BAL.Repositories
 
                 foreach (IServerElement linkedWorkItem in linkedWorkItems)
                 {
-                    var templateInfo = fetchedTemplate.FirstOrDefault(info => info.Type == linkedWorkItem.Type);
+                    var templateInfo = fetchedTemplate.FirstOrDefault(info => info.wiType == linkedWorkItem.Type);
                     var newRevWorkItemInfo = new RevWorkItemInfo
                     {
                         WorkItemId = linkedWorkItem.Id,
@@ -359,7 +360,7 @@ namespace torneTo.BAL.Repositories
                         IsLive = true,
                         FieldValues = new RevWorkItemFieldValues { Fields = VariantManagementUtility.GetWorkItemFieldsToSave(mRevWiFieldsDetailMode, linkedWorkItem, templateInfo.displayProps) },
                         SmartDocsIndex = contextRevWorkItemInfo.SmartDocsIndex,
-                        IterationPath = linkedWorkItem.Iteration.FullPath
+                        IterationPath = linkedWorkItem.IterationPath
                     };
 
                     revCtrl.AddWorkItemInfo(packageId, ReferenceName.Locked, newRevWorkItemInfo);
@@ -513,9 +514,9 @@ namespace torneTo.BAL.Repositories
                 // For non-Test Case items siblings under the old parent path move to the
                 // replacement's parent path; a new top-level item also resets the package's
                 // context fields from its type template unless the field mode is Variant.
-                if (replacementRevWorkItemInfo.FieldValues.Fields["System.WorkItemType"].ToString() != "Test Case")
+                if (replacementRevWorkItemInfo.Type != "Test Case")
                 {
-                    package.FindAll(info => info.ParentPath == contextRevWorkItemInfo.ParentPath)
+                    package.Items.ConvertAll(link => link.ToWorkItem).FindAll(info => info.ParentPath == contextRevWorkItemInfo.ParentPath)
                         .ForEach(info => info.ParentPath = replacementRevWorkItemInfo.ParentPath);
 
                     if (string.IsNullOrEmpty(replacementRevWorkItemInfo.ParentPath) &&
@@ -533,7 +534,7 @@ namespace torneTo.BAL.Repositories
                     variantToDelete: contextRevWorkItemInfo.WorkItemId, rplacementVariantInfo: replacementRevWorkItemInfo);
                 if (!success)
                 {
-                    throw new Exception($"Unable to update compared variant's ID on a MongoDB collection of variants, {VariantInfo.COLLECTION_NAME}.");
+                    throw new Exception($"Unable to update compared variant's ID on a MongoDB collection of variants, {Variant.COLLECTION_NAME}.");
                 }
             }
 
@@ -577,7 +578,7 @@ namespace torneTo.BAL.Repositories
                 // FirstOrDefault followed by .ToWorkItem throws if no link in the package targets
                 // this child path.
                 await this.PerformAddPropagation(packageId, contextRevWorkItemInfo.ParentPath == string.Empty ? string.Empty :
-                    replacementRevWorkItemInfo.Path, package.FirstOrDefault(info => info.ToWorkItem.Path == childPath).ToWorkItem, ReferenceName.LinkTypeForwardShort);
+                    replacementRevWorkItemInfo.Path, package.Items.FirstOrDefault(info => info.ToWorkItem.Path == childPath).ToWorkItem, ReferenceName.LinkTypeForwardShort);
             }
         }
         
@@ -626,8 +627,7 @@ namespace torneTo.BAL.Repositories
             this.ChangeParentInfoIfLastLiveExists(package, package.RootItems, parentPath, replacementRevWorkItemInfo);
 
             // Only Test Cases carry shared-steps info, so it is removed before the item itself.
-            if (contextRevWorkItemInfo.FieldValues.Fields["System.WorkItemType"] != null &&
-                contextRevWorkItemInfo.FieldValues.Fields["System.WorkItemType"].ToString() == "Test Case")
+            if (contextRevWorkItemInfo.Type == "Test Case")
             {
                 revCtrl.RemoveSharedStepsInfo(new RevSharedStepParam
                 {
@@ -686,7 +686,7 @@ namespace torneTo.BAL.Repositories
                 string newPath = numOfParentSplits > 0 ? (string.Join("/", childPath.Split('\\').Skip(numOfParentSplits).Take(numOfParentSplits)).Trim('/')) : "";
 
                 await this.PerformAddPropagation(packageId, contextRevWorkItemInfo.ParentPath == string.Empty ? string.Empty :
-                    replacementRevWorkItemInfo.Path, package.FirstOrDefault(info => info.ToWorkItem.Path == childPath).ToWorkItem, ReferenceName.LinkTypeForwardShort);
+                    replacementRevWorkItemInfo.Path, package.Items.FirstOrDefault(info => info.ToWorkItem.Path == childPath).ToWorkItem, ReferenceName.LinkTypeForwardShort);
             }
         }
 
