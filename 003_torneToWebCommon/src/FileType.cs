@@ -46,6 +46,11 @@ namespace torneTo.Web.Common
         MDRAssetDocs = 34,
         SMARTDOCSVERSION = 35,
         FlatDocument = 36,
-        AdvanceDocument = 37
+        AdvanceDocument = 37,
+        baf = 38,
+        PDOC = 39,
+        Model = 40,
+        SDTMMLSchema = 41,
+        VaraintsSmartReport = 42
     }
 }

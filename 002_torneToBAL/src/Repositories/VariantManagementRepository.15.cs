@@ -36,7 +36,7 @@ namespace torneTo.BAL.Repositories
             {
                 string strTargetProjectName = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
                 string strSourceProjectGuid = mPersistenceServer.ConnectedProjectId("");
-                string strTargetProjectGuid = CommonUtility.GetMongoCompatibleId(createVariantInfos.TargetProjectGuid);
+                string strTargetProjectGuid = CommonUtility.GetMongoCompatibleId(createVariantInfos.TargetProjectGuid.ToString());
 
                 foreach (CreateVariantInfo createVariantInfo in createVariantInfos.VariantInfoCollection)
                 {

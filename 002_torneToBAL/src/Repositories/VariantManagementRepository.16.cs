@@ -47,7 +47,7 @@ namespace torneTo.BAL.Repositories
 
                 string collectionId = CommonUtility.GetMongoCompatibleId(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString());
                 string sourceProjectGuid = mPersistenceServer.ConnectedProjectId("");
-                string targetProjectGuid = CommonUtility.GetMongoCompatibleId(createVariantWithExistingInfo.TargetProjectGuid);
+                string targetProjectGuid = CommonUtility.GetMongoCompatibleId(createVariantWithExistingInfo.TargetProjectGuid.ToString());
 
                 List<int> targetWorkItemIds = createVariantWithExistingInfo.TargetWorkItems.Select(x => x.WorkItemId).ToList();
                 // Ids that cannot be loaded come back as null entries and are filtered out below;

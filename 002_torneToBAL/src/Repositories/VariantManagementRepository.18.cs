@@ -180,10 +180,7 @@ namespace torneTo.BAL.Repositories {
                             DebugLogger.LogError("No template files found for SearchByTemplateGuid.");
                         }
                         break;
-                    // This criterion comes from SmartdocsSearchCriteira and is cast into
-                    // SearchCriteria, so its numeric value must not collide with a SearchCriteria
-                    // member, or that case would be taken instead.
-                    case (SearchCriteria)SmartdocsSearchCriteira.SearchByVersionId:
+                    case SearchCriteria.VersionId:
                         searchClauseRevVersionPackageFile = new List<ISearchPart> {
                             new SearchParam { Name = "FileVersions.Versions.VersionId", Value = searchClause.Data, Operator = OperatorInParam.Equals, TypeofValue = typeof(string) }
                         };
@@ -268,7 +265,7 @@ namespace torneTo.BAL.Repositories {
                     // PropagationType is a bit set. A variant is updated when it has the Add flag,
                     // or when it has SourceNodeDeleted. For example, a value with both bits set
                     // still triggers a single add.
-                    if ((packageLink.PropagationType & (short)PropagationType.Add) == (int)PropagationType.Add || (packageLink.PropagationType & (short)PropagationType.SourceNodeDeleted) == (int)PropagationType.SourceNodeDeleted) {
+                    if ((packageLink.PropagationType & RevPropagationType.Add) == RevPropagationType.Add || (packageLink.PropagationType & RevPropagationType.SourceNodeDeleted) == RevPropagationType.SourceNodeDeleted) {
                         var pm = new Models.VariantManagement.PropagationManager(mRevWiFieldsDetailMode, mPersistenceServer, packageLink.Id, contextRevWorkItemInfo, packageLink.PropagationType, parentPath, linkType);
                         pm.PerformAdd();
                     }
@@ -287,7 +284,7 @@ namespace torneTo.BAL.Repositories {
                 foreach (var packageLink in packageLinks) {
                     // A variant with the SourceNodeDeleted flag gets both adds and deletes, while
                     // one with only Add or only Delete gets one kind.
-                    if ((packageLink.PropagationType & (short)PropagationType.Delete) == (int)PropagationType.Delete || (packageLink.PropagationType & (short)PropagationType.SourceNodeDeleted) == (int)PropagationType.SourceNodeDeleted) {
+                    if ((packageLink.PropagationType & RevPropagationType.Delete) == RevPropagationType.Delete || (packageLink.PropagationType & RevPropagationType.SourceNodeDeleted) == RevPropagationType.SourceNodeDeleted) {
                         // The link type is passed as null, because a delete does not create a
                         // link.
                         var pm = new Models.VariantManagement.PropagationManager(mRevWiFieldsDetailMode, mPersistenceServer, packageLink.Id, contextRevWorkItemInfo, packageLink.PropagationType, parentPath, null);

@@ -705,7 +705,7 @@ namespace torneTo.BAL.Models.VariantManagement
 
                     // File names are compared case-insensitively, using ToLower with the current
                     // culture.
-                    retVal = resourceRepository.GetTemplateFiles(FileType.SmartReport, parentFolder, true, true, false, true).Find(file => file.Name.ToLower() == nameOftemplate.ToLower()).FileContent.Deserialize<SmartDocsFile>().Template;
+                    retVal = CommonUtility.Deserialize<SmartDocsFile>(resourceRepository.GetTemplateFiles(FileType.SmartReport, parentFolder, true, true, false, true).Find(file => file.Name.ToLower() == nameOftemplate.ToLower()).FileContent).Template;
 
                     // The template loaded from file is stored against the package, so later calls
                     // for this package read that stored copy instead of the file.

@@ -17,6 +17,7 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         InstanceCreated = 128,
         Live = 256,
         SingleCommit = 512,
-        Manual = 1024
+        Manual = 1024,
+        SourceNodeDeleted = 2048
     }
 }
