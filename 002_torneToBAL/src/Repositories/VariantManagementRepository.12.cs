@@ -140,7 +140,7 @@ namespace torneTo.BAL.Repositories
                 // copy. That same object is what gets put back into RootItems or onto the link
                 // below.
                 RevisionLink.RevWorkItemInfo lockedWorkItemInfo = LockWorkItem(versionPackage, contextSectionTag.WorkItemInfo, parentSectionTag.WorkItemInfo);
-                SmartDocsGeneratorLive sdGenerator = new SmartDocsGeneratorLive(versionPackage, template.Numbering, contextSmartDocsSection: contextSmartDocsSection);
+                SmartDocsGeneratorLive sdGenerator = new SmartDocsGeneratorLive(versionPackage, template.Numbering, packageRootSection: contextSmartDocsSection);
                 List<SmartDocsGeneratorItem> sdItemsList = new List<SmartDocsGeneratorItem>();
                 // The link is looked up for both branches because it is also passed as
                 // ParentRevLink to the generator. For a root item it may be null.
@@ -273,9 +273,9 @@ namespace torneTo.BAL.Repositories
                 // Remove SmartDoc Section
                 int index = contextSmartDocsSection.Index;
                 bool isLast = parentSmartDocsSection.LastChildId == contextSmartDocsSection.UniqueId;
-                // isReInsert true marks this removal as the first half of a re-insert, not a
-                // delete or a move.
-                if (!RemoveWorkItemCore(parentSmartDocsSection, contextSmartDocsSection, isDelete: false, isMove: false, isReInsert: true))
+                // The removal is the first half of a re-insert: indexes stay and the item is not
+                // excluded from the package.
+                if (!RemoveWorkItemCore(parentSmartDocsSection, contextSmartDocsSection, adjustIndex: false, excludeFromPackage: false))
                 {
                     throw new Exception("Failed to remove Work Item from Package");
                 }
@@ -291,7 +291,7 @@ namespace torneTo.BAL.Repositories
                 };
                 // The item is reinserted at the saved index and keeps its last-child position. A
                 // null result is treated as failure.
-                addContextSDCol = AddExistingWorkItemCore(parentSmartDocsSection, new RevisionLink.RevWorkItemInfo[] { workItemInfo }, columns, index: index, isLast: isLast, reInsert: true, tzOffset: tzOffset);
+                addContextSDCol = AddExistingWorkItemCore(parentSmartDocsSection, new RevisionLink.RevWorkItemInfo[] { workItemInfo }, columns, lastContextIndex: index, wasContextLastChildOfParent: isLast, tzOffset: tzOffset);
                 if (addContextSDCol == null)
                 {
                     throw new Exception("Failed to add Work Item in Package");
@@ -361,7 +361,7 @@ namespace torneTo.BAL.Repositories
                 // Remove SmartDoc Section
                 int index = contextSmartDocsSection.Index;
                 bool isLast = parentSmartDocsSection.LastChildId == contextSmartDocsSection.UniqueId;
-                if (!RemoveWorkItemCore(parentSmartDocsSection, contextSmartDocsSection, isDelete: false, isMove: false, isReInsert: true))
+                if (!RemoveWorkItemCore(parentSmartDocsSection, contextSmartDocsSection, adjustIndex: false, excludeFromPackage: false))
                 {
                     throw new Exception("Failed to remove Work Item from Package");
                 }
@@ -375,7 +375,7 @@ namespace torneTo.BAL.Repositories
                     Type = contextSmartDocsSection.Type,
                     IsLive = isLive
                 };
-                addContextSDCol = AddExistingWorkItemCore(parentSmartDocsSection, new RevisionLink.RevWorkItemInfo[] { workItemInfo }, columns, index: index, isLast: isLast, reInsert: true, tzOffset: tzOffset);
+                addContextSDCol = AddExistingWorkItemCore(parentSmartDocsSection, new RevisionLink.RevWorkItemInfo[] { workItemInfo }, columns, lastContextIndex: index, wasContextLastChildOfParent: isLast, tzOffset: tzOffset);
                 if (addContextSDCol == null)
                 {
                     throw new Exception("Failed to add Work Item in Package");

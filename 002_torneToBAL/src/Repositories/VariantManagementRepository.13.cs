@@ -47,16 +47,14 @@ namespace torneTo.BAL.Repositories
                 int indexOfSwitchElement = vpSmDto[0].ContextSmartDocsSection.Index;
                 bool isLastElement = vpSmDto[0].ParentSmartDocsSection.LastChildId == vpSmDto[0].ContextSmartDocsSection.UniqueId;
 
-                // Only the selected element is removed (removeAll false) and it stays linked in
-                // the source (unlink false), but its reference in the package is dropped; if
-                // removal fails nothing else has run yet, so the fault leaves the package
-                // untouched.
+                // Only the selected element is removed, keeping the indexes for the target that
+                // takes its slot, and it is excluded from the package; if removal fails nothing
+                // else has run yet, so the fault leaves the package untouched.
                 if (!this.RemoveWorkItemCore(
                     vpSmDto[0].ParentSmartDocsSection,
                     vpSmDto[0].ContextSmartDocsSection,
-                    unlink: false,
-                    removeReference: true,
-                    removeAll: false))
+                    adjustIndex: false,
+                    excludeFromPackage: true))
                 {
                     var details = $"Unable to remove selected workitem.";
                     throw new WebFaultException<ExceptionDetails>(

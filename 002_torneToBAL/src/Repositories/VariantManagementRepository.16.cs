@@ -383,7 +383,7 @@ namespace torneTo.BAL.Repositories
                         IsLive = true,
                     };
 
-                    updatedParentSection = AddExistingWorkItemCore(createReplaceVariantInfo.ParentSmartDocsSection, new RevWorkItemInfo[] { wiInfoTobeInserted }, createReplaceVariantInfo.Columns, isPopulateChildrenWithTopLevelFilter: null, insertIdx: idx, isInsertAfter: insertAfter, hasFilters: false, variantCreatedFromRev: 0);
+                    updatedParentSection = AddExistingWorkItemCore(createReplaceVariantInfo.ParentSmartDocsSection, new RevWorkItemInfo[] { wiInfoTobeInserted }, createReplaceVariantInfo.Columns, lastContextIndex: idx, wasContextLastChildOfParent: insertAfter);
 
                     if (updatedParentSection != null)
                     {

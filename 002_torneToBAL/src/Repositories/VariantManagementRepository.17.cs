@@ -442,10 +442,10 @@ namespace torneTo.BAL.Repositories
             SmartDocsSection smartDocVersionContent = null;
 
             SmartDocsFile smartDocsFileModel = smartDocsFile ?? GetSmartDocFileModel(filePath, false);
-            if (smartDocsFileModel != null && smartDocsFileModel.FileVersions is VersionCollection versionCollection && versionCollection.Versions != null)
+            if (smartDocsFileModel != null && smartDocsFileModel.FileVersions is FileVersion versionCollection && versionCollection.Versions != null)
             {
                 // Only a non-deleted VersionMeta with a matching id is loaded. Anything else
-                // raises a fault with status VersionDoesNotExist. If the file or its version
+                // raises a fault with status VersionNotFound. If the file or its version
                 // collection is missing, null is returned instead.
                 if (versionCollection.Versions.Find(ver => ver is VersionMeta && ver.VersionId == versionId && !ver.IsDeleted) is VersionMeta)
                 {
@@ -454,7 +454,7 @@ namespace torneTo.BAL.Repositories
                 }
                 else
                 {
-                    throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)StatusCode.VersionDoesNotExist, Details = CONST_VERSION_NOT_FOUND_OR_DELETED }, HttpStatusCode.InternalServerError);
+                    throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)WAStatusCode.VersionNotFound, Details = CONST_VERSION_NOT_FOUND_OR_DELETED }, HttpStatusCode.InternalServerError);
                 }
             }
 

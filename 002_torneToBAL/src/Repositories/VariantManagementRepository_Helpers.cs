@@ -8,6 +8,7 @@ using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.Common.Entities.RevisionLink;
+using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Persistence;
 
 namespace torneTo.BAL.Repositories
@@ -76,9 +77,18 @@ namespace torneTo.BAL.Repositories
                 return null;
             }
             docTemplate = docTemplate ?? version.Template;
-            using (Stream stream = mResourceRepository.GetPreviousVersionFile(versionPackage.FileVersions.FileName, FileType.VariantManagement.ToString(), false, versionId))
+            return GetPreviousSmartDocFileModel<RevVersionPackage>(versionPackage.FileVersions.FileName, versionId, FileType.VariantManagement.ToString(), mResourceRepository);
+        }
+
+        /// <summary>
+        /// The JSON model of the file at the version (a changeset id); a new T when nothing is read.
+        /// </summary>
+        private T GetPreviousSmartDocFileModel<T>(string filePath, string version, string fileType, ResourceRepository repository)
+        {
+            using (Stream contentStream = repository.GetPreviousVersionFile(filePath, fileType, false, version))
             {
-                return stream == null ? null : JsonConvert.DeserializeObject<RevVersionPackage>(new StreamReader(stream).ReadToEnd());
+                string data = contentStream == null ? string.Empty : new StreamReader(contentStream).ReadToEnd();
+                return string.IsNullOrEmpty(data) ? Activator.CreateInstance<T>() : JsonConvert.DeserializeObject<T>(data);
             }
         }
 
@@ -118,6 +128,93 @@ namespace torneTo.BAL.Repositories
         public void AfterDeletedFile(string relServerPath, bool isFile, DeleteJobData deleteJobData)
         {
             mPersistenceServer.VariantManagementPersistence.DeletePackage(relServerPath, isFile, deleteJobData);
+        }
+
+        /// <summary>
+        /// Appends the param and, depth first, every param linked below it.
+        /// </summary>
+        private void GetSmartReportParamFlatListFromHirarchy(SmartReportParam hirarchyParam, ref List<SmartReportParam> flatLstParam)
+        {
+            if (hirarchyParam != null)
+            {
+                flatLstParam.Add(hirarchyParam);
+                foreach (SmartReportParam linkParam in hirarchyParam.Links ?? new List<SmartReportParam>())
+                {
+                    GetSmartReportParamFlatListFromHirarchy(linkParam, ref flatLstParam);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The variant group of each work item that has variants: the group of its first variant
+        /// as source, else of its first variant as target.
+        /// </summary>
+        private Dictionary<int, string> GetWorkItemVariantGroupsCore(List<int> workItemIds)
+        {
+            var variantGroups = new Dictionary<int, string>();
+            foreach (int workItemId in workItemIds.Distinct())
+            {
+                var variants = mVariantMongoController.GetVariantInfo(workItemId, Variant.COLLECTION_NAME).Tag as VariantCollection;
+                Variant variant = variants?.TargetVariantCollection.FirstOrDefault() ?? variants?.SourceVariantCollection.FirstOrDefault();
+                if (variant != null)
+                {
+                    variantGroups[workItemId] = variant.VariantGroup;
+                }
+            }
+            return variantGroups;
+        }
+
+        /// <summary>
+        /// The variants of the variant group.
+        /// </summary>
+        private List<Variant> GetWorkItemVariantsOfSameGroupCore(string variantGroup)
+        {
+            var groups = mVariantMongoController.GetVariantsByGroupName(new List<string> { variantGroup }).Tag as Dictionary<string, List<Variant>>;
+            return groups != null && groups.ContainsKey(variantGroup) ? groups[variantGroup] : new List<Variant>();
+        }
+
+        /// <summary>
+        /// The date (a DateTime string) in the collection's date pattern; the string as given when
+        /// it is not a date.
+        /// </summary>
+        private string GetGeneralSettingDate(string date)
+        {
+            DateTime dateTime;
+            if (!DateTime.TryParse(date, out dateTime))
+            {
+                return date;
+            }
+            string datePattern = CommonUtility.GetDatePatternFromSettings(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString(), mPersistenceServer.ServerSettings.Settings["collectionName"].ToString());
+            return CommonUtility.GetFormattedDateTimePattern(dateTime, datePattern, 0, false, false);
+        }
+
+        /// <summary>
+        /// The whole smart document of a package, named by its file or else by folder and name or
+        /// id; the Tag is a SmartDocsResult.
+        /// </summary>
+        private OperationResult GetSmartDocsOnVersionPackageUnPaged(string filePath, string folder, string packageName, string packageId, float tzOffset = 0)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(filePath))
+                {
+                    RevVersionPackage package = GetVersionPackageContentFromRepository(filePath, mResourceRepository);
+                    if (package == null)
+                    {
+                        return new OperationResult(OperationStatusTypes.Failed, "Version package not found.");
+                    }
+                    folder = package.Folder;
+                    packageName = package.VersionPackageName;
+                    packageId = package.Id;
+                }
+                SmartDocsResult result = GetSmartDocsOnVersionPackageCoreUnPaged(folder, packageName, packageId, tzOffset);
+                return result == null ? new OperationResult(OperationStatusTypes.Failed, "Version package not found.") : new OperationResult(OperationStatusTypes.Success, result);
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
         }
     }
 }
