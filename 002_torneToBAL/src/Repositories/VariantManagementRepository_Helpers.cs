@@ -216,5 +216,126 @@ namespace torneTo.BAL.Repositories
                 return new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
         }
+
+        /// <summary>
+        /// Splits the revisions into lists in which each work item appears once, in order: the
+        /// first revision of every work item in the first list, a second revision in the second...
+        /// </summary>
+        private void DistintWorkItemWithRev(List<List<RevWorkItemInfo>> distinctRevInfoLists, List<RevWorkItemInfo> revInfos)
+        {
+            foreach (RevWorkItemInfo revInfo in revInfos)
+            {
+                List<RevWorkItemInfo> list = distinctRevInfoLists.FirstOrDefault(infos => !infos.Any(info => info.WorkItemId == revInfo.WorkItemId));
+                if (list == null)
+                {
+                    list = new List<RevWorkItemInfo>();
+                    distinctRevInfoLists.Add(list);
+                }
+                list.Add(revInfo);
+            }
+        }
+
+        /// <summary>
+        /// The ids of the source and target work items of the variants, each once.
+        /// </summary>
+        private int[] GetDistinctWorkItemIds(VariantCollection variantCollection)
+        {
+            return variantCollection.SourceVariantCollection.Concat(variantCollection.TargetVariantCollection)
+                .SelectMany(variant => new[] { variant.SourceWorkItem, variant.TargetWorkItem }).Where(info => info != null)
+                .Select(info => info.WorkItemId).Distinct().ToArray();
+        }
+
+        /// <summary>
+        /// Fills what the variants show but do not store: titles and assignees of their work
+        /// items, the target's layout and the creation date in the collection's pattern.
+        /// </summary>
+        private void UpdateVariantCollectionForGet(List<IServerElement> workItems, List<Variant> variants)
+        {
+            foreach (Variant variant in variants)
+            {
+                foreach (VariantWorkItemInfo info in new[] { variant.SourceWorkItem, variant.TargetWorkItem }.Where(info => info != null))
+                {
+                    IServerElement workItem = workItems.Find(element => element.Id == info.WorkItemId);
+                    if (workItem != null)
+                    {
+                        info.WorkItemTitle = workItem.Title;
+                        info.AssignedTo = workItem.Properties.Contains("System.AssignedTo") ? workItem.Properties["System.AssignedTo"].Value?.ToString() : null;
+                    }
+                }
+                IServerElement target = variant.TargetWorkItem == null ? null : workItems.Find(element => element.Id == variant.TargetWorkItem.WorkItemId);
+                variant.WorkItemLayout = target?.GetWorkItemLayoutInfo(false);
+                variant.CreatedDateAsString = GetGeneralSettingDate(variant.CreatedDate.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Copies the values of the copy's editable fields onto the variant in the same project.
+        /// </summary>
+        private void CopyFieldsToSameProject(IServerElement copyServerElement, ref IServerElement targetServerElement, CreateVariantInfo createVariantInfo)
+        {
+            CopyFieldValues(copyServerElement, targetServerElement, new string[0]);
+        }
+
+        /// <summary>
+        /// Copies the source's field values onto the variant in the target project, where it has
+        /// the field and can edit it; project, area and iteration stay the target project's.
+        /// </summary>
+        private void CopyFields(string targetProjectName, IServerElement sourceServerElement, IServerElement targetServerElement, CreateVariantInfo createVariantInfo, IPersistenceServer secondaryPersistenceServer)
+        {
+            CopyFieldValues(sourceServerElement, targetServerElement, new[] { "System.TeamProject", "System.AreaPath", "System.IterationPath", "System.AreaId", "System.IterationId" });
+        }
+
+        private static void CopyFieldValues(IServerElement source, IServerElement target, string[] skippedFields)
+        {
+            for (int index = 0; index < source.Properties.Count; index++)
+            {
+                IServerElementProperty field = source.Properties[index];
+                if (field == null || skippedFields.Contains(field.ReferenceName) || !target.Properties.Contains(field.ReferenceName))
+                {
+                    continue;
+                }
+                IServerElementProperty targetField = target.Properties[field.ReferenceName];
+                if (targetField.IsEditable && !targetField.IsComputed)
+                {
+                    targetField.Value = field.Value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies every attachment of the source onto the variant; a failed copy is logged.
+        /// </summary>
+        private void CopyAttachments(IServerElement sourceServerElement, IServerElement targetServerElement)
+        {
+            for (int index = 0; index < sourceServerElement.Attachments.Count; index++)
+            {
+                IServerElementAttachment attachment = sourceServerElement.Attachments[index];
+                OperationResult result = attachment == null ? null : sourceServerElement.CopyAttachmentTo(attachment.Id, targetServerElement);
+                if (result != null && result.OperationStatus != OperationStatusTypes.Success)
+                {
+                    DebugLogger.LogError(string.Format("Failed to copy attachment {0} of work item {1}: {2}", attachment.Id, sourceServerElement.Id, result.Message));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Links the variant to the work items the request names, with their link types.
+        /// </summary>
+        private void CopyLinks(CreateVariantInfo createVariantInfo, IServerElement sourceServerElement, IServerElement targetServerElement)
+        {
+            WorkItemInfoWithLinks links = createVariantInfo.WorkItemLinksInfo;
+            if (links == null || links.LinkWId == null || links.LinkType == null)
+            {
+                return;
+            }
+            for (int index = 0; index < links.LinkWId.Count && index < links.LinkType.Count; index++)
+            {
+                OperationResult result = targetServerElement.CreateLinkToExistingWorkItem(new[] { links.LinkWId[index] }, links.LinkType[index], createVariantInfo.LinkComment);
+                if (result.OperationStatus != OperationStatusTypes.Success)
+                {
+                    DebugLogger.LogError(string.Format("Failed to link variant {0} to work item {1}: {2}", targetServerElement.Id, links.LinkWId[index], result.Message));
+                }
+            }
+        }
     }
 }
