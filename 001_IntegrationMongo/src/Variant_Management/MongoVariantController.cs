@@ -1,4 +1,5 @@
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
 using Integration.Mongo.Utility;
 using MongoDB.Bson;
@@ -6,6 +7,7 @@ using MongoDB.Driver;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Integration.Mongo.Variant_Management
 {
@@ -412,6 +414,34 @@ namespace Integration.Mongo.Variant_Management
             }
             DebugLogger.LogEnd(nameof(MongoVariantController), nameof(UpdateVariantInfo));
             return result;
+        }
+
+        /// <summary>
+        /// After a variant switch, the collection's live variant records of the switched-out work
+        /// item name the replacement instead, as source and as target; false when the store did
+        /// not take the change.
+        /// </summary>
+        public async Task<bool> UpdateContextWorkItemIdOnSwitch(TfsUserInfo userInfo, int variantToDelete, RevWorkItemInfo rplacementVariantInfo)
+        {
+            DebugLogger.LogStart(nameof(MongoVariantController), nameof(UpdateContextWorkItemIdOnSwitch));
+            bool updated = false;
+            try
+            {
+                var variantCollection = mMongoClient.GetDatabase(mDbName).GetCollection<Variant>(Variant.COLLECTION_NAME);
+                UpdateResult asSource = await variantCollection.UpdateManyAsync(GetSourceVariantFilter(variantToDelete, false), Builders<Variant>.Update
+                    .Set(x => x.SourceWorkItem.WorkItemId, rplacementVariantInfo.WorkItemId).Set(x => x.SourceWorkItem.WorkItemRev, rplacementVariantInfo.WorkItemRev)
+                    .Set(x => x.SourceWorkItem.WorkItemUpdateId, rplacementVariantInfo.WorkItemUpdateId));
+                UpdateResult asTarget = await variantCollection.UpdateManyAsync(GetTargetVariantFilter(variantToDelete, false), Builders<Variant>.Update
+                    .Set(x => x.TargetWorkItem.WorkItemId, rplacementVariantInfo.WorkItemId).Set(x => x.TargetWorkItem.WorkItemRev, rplacementVariantInfo.WorkItemRev)
+                    .Set(x => x.TargetWorkItem.WorkItemUpdateId, rplacementVariantInfo.WorkItemUpdateId));
+                updated = asSource.IsAcknowledged && asTarget.IsAcknowledged;
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+            }
+            DebugLogger.LogEnd(nameof(MongoVariantController), nameof(UpdateContextWorkItemIdOnSwitch));
+            return updated;
         }
 		#endregion
 

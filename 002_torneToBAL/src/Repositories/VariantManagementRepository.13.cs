@@ -511,17 +511,15 @@ namespace torneTo.BAL.Repositories
 
                 // For non-Test Case items siblings under the old parent path move to the
                 // replacement's parent path; a new top-level item also resets the package's
-                // context fields from its type template unless the field mode is Variant.
+                // context fields from its type template.
                 if (replacementRevWorkItemInfo.Type != "Test Case")
                 {
                     package.Items.ConvertAll(link => link.ToWorkItem).FindAll(info => info.ParentPath == contextRevWorkItemInfo.ParentPath)
                         .ForEach(info => info.ParentPath = replacementRevWorkItemInfo.ParentPath);
 
-                    if (string.IsNullOrEmpty(replacementRevWorkItemInfo.ParentPath) &&
-                        this.mRevWiFieldsDetailMode.Type != RevSrWiFieldsDetailType.Variant)
+                    if (string.IsNullOrEmpty(replacementRevWorkItemInfo.ParentPath))
                     {
-                        package.FieldSelectionDetail.ContextFields = this.mPersistenceServer.Template.GetByType(
-                            replacementRevWorkItemInfo.FieldValues.Fields["System.WorkItemType"].ToString()).First().displayProps;
+                        package.FieldSelectionDetail.ContextFields = this.GetTemplateItemsByType(package, replacementRevWorkItemInfo.Type).First().displayProps;
                     }
                 }
                 revCtrl.UpdateVersionPackage(package);

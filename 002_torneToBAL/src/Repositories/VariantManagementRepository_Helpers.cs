@@ -337,5 +337,55 @@ namespace torneTo.BAL.Repositories
                 }
             }
         }
+
+        /// <summary>
+        /// When the work item's parent path names no item of the package (the parent was
+        /// switched), the work item moves under the last live item of the parent's work item.
+        /// </summary>
+        private void ChangeParentInfoIfLastLiveExists(RevVersionPackage package, List<RevWorkItemInfo> rootItems, string parentPath, RevWorkItemInfo workItemInfo)
+        {
+            if (string.IsNullOrEmpty(parentPath) || string.IsNullOrEmpty(workItemInfo.ParentPath))
+            {
+                return;
+            }
+            List<RevWorkItemInfo> items = (rootItems ?? new List<RevWorkItemInfo>()).Concat((package.Items ?? new List<RevLink>()).Select(link => link.ToWorkItem)).ToList();
+            if (items.Any(item => item.Path == workItemInfo.ParentPath))
+            {
+                return;
+            }
+            // The last segment of a path is the parent's key, "id_updateId_isLive".
+            string parentKey = workItemInfo.ParentPath.Substring(workItemInfo.ParentPath.LastIndexOf('\\') + 1);
+            int parentId;
+            if (int.TryParse(parentKey.Split('_')[0], out parentId))
+            {
+                RevWorkItemInfo lastLive = items.LastOrDefault(item => item.IsLive && item.WorkItemId == parentId);
+                if (lastLive != null)
+                {
+                    workItemInfo.ParentPath = lastLive.Path;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Puts the work item where its context says: a top-level item among the root items, any
+        /// other one linked from the item at its parent path with the link type, unless it is already.
+        /// </summary>
+        private void UpdateLinkInfoAsPerContext(RevVersionPackage package, string parentPath, RevWorkItemInfo workItemInfo, string linkType)
+        {
+            package.Items = package.Items ?? new List<RevLink>();
+            if (string.IsNullOrEmpty(workItemInfo.ParentPath))
+            {
+                if (!package.RootItems.Any(item => item.Path == workItemInfo.Path))
+                {
+                    package.RootItems.Add(workItemInfo);
+                }
+                return;
+            }
+            RevWorkItemInfo parent = package.RootItems.Concat(package.Items.Select(link => link.ToWorkItem)).FirstOrDefault(item => item.Path == workItemInfo.ParentPath);
+            if (parent != null && !package.Items.Any(link => link.FromWorkItem.Path == parent.Path && link.ToWorkItem.Path == workItemInfo.Path))
+            {
+                package.Items.Add(new RevLink { Id = Guid.NewGuid().ToString(), FromWorkItem = parent, ToWorkItem = workItemInfo, LinkType = linkType });
+            }
+        }
     }
 }

@@ -77,6 +77,9 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         [DataMember(Name = "packageVariants")]
         public RevVariantInfoCollection PackageVariants { get; set; } = new RevVariantInfoCollection();
 
+        [DataMember(Name = "fieldSelectionDetail")]
+        public RevFieldSelectionDetail FieldSelectionDetail { get; set; } = new RevFieldSelectionDetail();
+
 
         /// <summary>
         /// Produces a new package with a fresh Id and only the structural members copied. Name,
