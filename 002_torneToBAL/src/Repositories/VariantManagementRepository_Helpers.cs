@@ -20,6 +20,7 @@ namespace torneTo.BAL.Repositories
     /// </summary>
     public partial class VariantManagementRepository
     {
+        private const string CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME = "PackageManagement";
         /// <summary>
         /// The items of the package's template for the work item type, at any level of the template.
         /// </summary>
@@ -385,6 +386,52 @@ namespace torneTo.BAL.Repositories
             if (parent != null && !package.Items.Any(link => link.FromWorkItem.Path == parent.Path && link.ToWorkItem.Path == workItemInfo.Path))
             {
                 package.Items.Add(new RevLink { Id = Guid.NewGuid().ToString(), FromWorkItem = parent, ToWorkItem = workItemInfo, LinkType = linkType });
+            }
+        }
+
+        /// <summary>
+        /// A package file's content is given by the caller: a package is kept in the package store
+        /// and its file names it by content id, so the content is taken as it is; none is made
+        /// without one.
+        /// </summary>
+        public Stream GetContentModel(string name, string parentFolder, string templateName, Stream content)
+        {
+            return content;
+        }
+
+        /// <summary>
+        /// Writes the package, its live work items fixed at the given update ids, as the next
+        /// version of its version file (a new file in the PackageManagement folder the first time,
+        /// and for a copy to another team); the version file's path, empty when it was not written.
+        /// </summary>
+        private string CreateVersionCore(RevVersionPackage versionPackage, ResourceRepository resourceRepository, string accessTokenKey, ResourceRepository secondaryResourceRepository, bool isSameProjectDifferentTeam, Dictionary<int, int> liveWorkItemUpdateIds)
+        {
+            ResourceRepository repository = isSameProjectDifferentTeam ? secondaryResourceRepository : resourceRepository;
+            var version = JsonConvert.DeserializeObject<RevVersionPackage>(JsonConvert.SerializeObject(versionPackage));
+            if (liveWorkItemUpdateIds != null)
+            {
+                foreach (RevWorkItemInfo info in (version.RootItems ?? new List<RevWorkItemInfo>()).Concat((version.Items ?? new List<RevLink>()).SelectMany(link => new[] { link.FromWorkItem, link.ToWorkItem })))
+                {
+                    if (info != null && info.IsLive && liveWorkItemUpdateIds.ContainsKey(info.WorkItemId))
+                    {
+                        info.WorkItemUpdateId = liveWorkItemUpdateIds[info.WorkItemId];
+                    }
+                }
+            }
+            using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(version))))
+            {
+                string versionFileName = versionPackage.FileVersions?.FileName;
+                if (!isSameProjectDifferentTeam && !string.IsNullOrEmpty(versionFileName))
+                {
+                    repository.CheckInFile(versionFileName, stream, FileType.VariantManagement.ToString());
+                    return versionFileName;
+                }
+                string folderPath = "/" + CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME;
+                if (!repository.CheckFolderAlreadyExist(CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME, "/", FileType.VariantManagement.ToString()))
+                {
+                    folderPath = repository.AddFolder(CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME, "/", FileType.VariantManagement.ToString())?.RelServerPath;
+                }
+                return folderPath == null ? string.Empty : repository.AddFile(Guid.NewGuid().ToString(), folderPath, FileType.VariantManagement.ToString(), stream, accessTokenKey: accessTokenKey)?.RelServerPath ?? string.Empty;
             }
         }
     }
