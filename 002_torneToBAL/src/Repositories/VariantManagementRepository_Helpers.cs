@@ -8,6 +8,7 @@ using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.Common.Entities.RevisionLink;
+using torneTo.Web.Common.Entities.SmartDocs;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Persistence;
 
@@ -433,6 +434,105 @@ namespace torneTo.BAL.Repositories
                 }
                 return folderPath == null ? string.Empty : repository.AddFile(Guid.NewGuid().ToString(), folderPath, FileType.VariantManagement.ToString(), stream, accessTokenKey: accessTokenKey)?.RelServerPath ?? string.Empty;
             }
+        }
+
+        /// <summary>
+        /// Gives the package the structure it had at the version (root, root items, links,
+        /// excluded items and variants); the VersionContent is the package as restored.
+        /// </summary>
+        public RollbackVersionResult RollbackVersion(RollbackVersionParam rollbackParam, float tzoffset = 0)
+        {
+            var result = new RollbackVersionResult { WaStatusCode = WAStatusCode.Rollback_Not_Posssible };
+            try
+            {
+                RevVersionPackage package = GetVersionPackageContentFromRepository(rollbackParam.FilePath, mResourceRepository);
+                SmartDocsTemplate template = null;
+                RevVersionPackage version = string.IsNullOrEmpty(rollbackParam.VersionId) ? null : GetPackageVersionContent(rollbackParam.VersionId, package, ref template);
+                if (package == null || version == null || version.PackageRoot == null)
+                {
+                    result.WaStatusCode = WAStatusCode.Rollback_File_Not_Found;
+                    return result;
+                }
+                package.PackageRoot = version.PackageRoot;
+                package.RootItems = version.RootItems;
+                package.Items = version.Items;
+                package.ExcludedWorkItems = version.ExcludedWorkItems;
+                package.PackageVariants = version.PackageVariants;
+                result.OperationStatus = mPersistenceServer.VariantManagementPersistence.UpdatePackage(package).OperationStatus == OperationStatusTypes.Success;
+                result.WaStatusCode = result.OperationStatus ? WAStatusCode.Rollback_Successfull : WAStatusCode.RollbackFailed;
+                result.VersionContent = result.OperationStatus ? CommonUtility.Serialize(package) : null;
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+                result.WaStatusCode = WAStatusCode.RollbackFailed;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A package template is a smart document file whose template is used as it is.
+        /// </summary>
+        public string BeforAddTemplateFile(string fileContent, bool isCalledFromTemplateDesigner, bool withContent, ref string tempGuidId, ref bool isMetaTemplate, bool loadDocumentTemplateFiles)
+        {
+            return fileContent;
+        }
+
+        /// <summary>
+        /// The template fits the project when the project has every work item type it maps, at any level.
+        /// </summary>
+        public OperationResult CheckTemplateCompatiblity(string fileContent, IList<string> persistenceWorkItemList)
+        {
+            SmartDocsTemplate template = string.IsNullOrEmpty(fileContent) ? null : CommonUtility.Deserialize<SmartDocsFile>(fileContent)?.Template;
+            var pending = new Stack<SmartDocsTemplateItem>(template?.WIMappings ?? new List<SmartDocsTemplateItem>());
+            var visited = new HashSet<SmartDocsTemplateItem>();
+            while (pending.Count > 0)
+            {
+                SmartDocsTemplateItem item = pending.Pop();
+                if (!visited.Add(item))
+                {
+                    continue;
+                }
+                if (!persistenceWorkItemList.Contains(item.wiType))
+                {
+                    return new OperationResult(OperationStatusTypes.Failed, string.Format("Work item type {0} is not in the project.", item.wiType));
+                }
+                (item.links ?? new SmartDocsTemplateItemCollection()).ForEach(pending.Push);
+            }
+            return new OperationResult(template == null ? OperationStatusTypes.Failed : OperationStatusTypes.Success);
+        }
+
+        /// <summary>
+        /// A package file has no content of its own to give: its package is in the package store.
+        /// </summary>
+        public string GetFileContent(string newFileName, string fileServerPath, bool excludeDeletedWIType)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Packages keep no template stream of their own.
+        /// </summary>
+        public Stream GetTemplateFileContent(string templateName, string areaPath = null, string templateGuid = null, bool isCalledFromTemplateDesigner = false)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Packages index no template copies in Mongo.
+        /// </summary>
+        public void AddTemplateFileCopiesInBulkToMongo(ScItemCollection scItems)
+        {
+        }
+
+        public List<SmartDoctemplateInfo> GetTemplatesInfo(List<string> filePaths)
+        {
+            return new List<SmartDoctemplateInfo>();
+        }
+
+        public List<UpdateTemplateStatus> UpdateAllTemplate(List<string> filePaths)
+        {
+            return new List<UpdateTemplateStatus>();
         }
     }
 }
