@@ -11,8 +11,7 @@ using System.Web;
 
 namespace torneTo.Web.Services
 {
-    [ErrorBehavior(EnforceFaultContract = false, ErrorHandlerType = typeof(ErrorHandler))]
-    public class BaselineService : IBaselineService
+    public partial class BaselineService : IBaselineService
     {
         /// <summary>
         /// Gets all queries that are accessbile to the user either personally or they are shared.

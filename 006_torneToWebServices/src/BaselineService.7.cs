@@ -17,8 +17,7 @@ using Newtonsoft.Json;
 
 namespace torneTo.Web.Services
 {
-    [ErrorBehavior(EnforceFaultContract = false, ErrorHandlerType = typeof(ErrorHandler))]
-    public class BaselineService : IBaselineService
+    public partial class BaselineService : IBaselineService
     {
         #region IBaselineService Members
 

@@ -256,16 +256,16 @@ namespace torneTo.Web.Services
                 var baselineRepository = new BaselineRepository(persistenceServer);
                 var result = baselineRepository.GenerateSmartReportDatasource(workItemInfosList);
 
-                jobResult = BALCommon.GetJobResultData(result, JobStatusTypes.Success, null);
+                jobResult = new TraceabilityService().GetJobResultData(result, JobStatusTypes.Success, null);
             }
             catch (WebFaultException<ExceptionDetails> webFaultException)
             {
-                jobResult = BALCommon.GetJobResultData(string.Empty, JobStatusTypes.Failed, webFaultException.Detail);
+                jobResult = new TraceabilityService().GetJobResultData(string.Empty, JobStatusTypes.Failed, webFaultException.Detail);
                 DebugLogger.LogError(webFaultException);
             }
             catch (Exception ex)
             {
-                jobResult = BALCommon.GetJobResultData(string.Empty, JobStatusTypes.Error, null);
+                jobResult = new TraceabilityService().GetJobResultData(string.Empty, JobStatusTypes.Failed, null);
                 DebugLogger.LogError(ex);
             }
 

@@ -2224,7 +2224,7 @@ namespace torneTo.Web.Services
                 // given by the caller are considered.
                 projectRepository.SetWorkItemTypeAndFileType(workItemInfoCollection, isCheckForModules, supportedfiletypes);
 
-                BALCommon.CacheWorkItemInfos(workItemInfoCollection);
+                new BaselineService().CacheWorkItemInfos(workItemInfoCollection);
             }
 
             DebugLogger.LogEnd(nameof(ProjectService), nameof(GetWorkItemsInfoCollection));
@@ -2780,7 +2780,7 @@ namespace torneTo.Web.Services
 
                     // The finished collection is cached, including any display names resolved
                     // above.
-                    BALCommon.CacheWorkItemInfos(workItemInfoCollection);
+                    new BaselineService().CacheWorkItemInfos(workItemInfoCollection);
                 }
             }
             catch (Exception exception)
@@ -2825,7 +2825,7 @@ namespace torneTo.Web.Services
                     workItemInfoCollection = projectRepository.GetWorkItems(queryString, useCacheUpdates);
                     projectRepository.SetWorkItemTypeAndFileType(workItemInfoCollection, isCheckForModules, supportedfiletypes);
 
-                    BALCommon.CacheWorkItemInfos(workItemInfoCollection);
+                    new BaselineService().CacheWorkItemInfos(workItemInfoCollection);
                 }
             }
             catch (Exception ex)
@@ -2874,7 +2874,7 @@ namespace torneTo.Web.Services
                         workItemInfoCollection = projectRepository.GetWorkItems(queryId, transformToList, getAssignedToDisplayNames, shouldGetUpdateId, useCacheUpdates);
                         projectRepository.SetWorkItemTypeAndFileType(workItemInfoCollection, isCheckForModules, supportedfiletypes);
 
-                        BALCommon.CacheWorkItemInfos(workItemInfoCollection);
+                        new BaselineService().CacheWorkItemInfos(workItemInfoCollection);
                     }
                 }
             }
@@ -2968,7 +2968,7 @@ namespace torneTo.Web.Services
                     workItemInfoCollection = projectRepository.GetWorkItems(queryString);
                     projectRepository.SetWorkItemTypeAndFileType(workItemInfoCollection, isCheckForModules, supportedfiletypes);
 
-                    BALCommon.CacheWorkItemInfos(workItemInfoCollection);
+                    new BaselineService().CacheWorkItemInfos(workItemInfoCollection);
                 }
             }
             catch (Exception ex)
@@ -3575,7 +3575,7 @@ namespace torneTo.Web.Services
                 // OperationCompletedWithError.
                 if (wiInfoCollection != null && wiInfoCollection.Count > 0)
                 {
-                    BALCommon.CacheWorkItemInfos(wiInfoCollection);
+                    new BaselineService().CacheWorkItemInfos(wiInfoCollection);
                     DebugLogger.LogEnd(nameof(ProjectService), nameof(SetWorkItemExistingRevInfoInCache));
                     return WAStatusCode.Success;
                 }

@@ -90,5 +90,13 @@ namespace torneTo.Web.Services
             DebugLogger.LogEnd("ReportingService", "GenerateSmartSectionOfReviews");
             return smartReportResults;
         }
+
+        /// <summary>
+        /// Traceability smart sections: the reporting repository has no traceability section type.
+        /// </summary>
+        public SmartReportResultCollection GenerateSmartSectionOfTraceabilities(SmartSectionCollection smartSectionCollection)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -1855,7 +1855,7 @@ namespace torneTo.Web.Services
                                     ResourceRepository secondaryRepository = new ResourceRepository(persistenceServer, fileType.ToString());
                                     versionManagementResult = secondaryRepository.CompareVerions(versionComparision, fileType, tzoffset);
 
-                                    tokenManager.ClearPersistanceServer(secondaryServerGuid);
+                                    tokenManager.ClearPersistanceServer(secondaryServerGuid, false);
                                 }
                             }
                         }
@@ -1984,7 +1984,7 @@ namespace torneTo.Web.Services
                         copyResult = repository.CopyFileWithNewWorkItems(copyFileParams, fileType, tzoffset);
                         if (tokenManager != null && copyFileParams.IsSameProject && !copyFileParams.IsDifferentTeamSelected && !string.IsNullOrEmpty(opServerId))
                         {
-                            tokenManager.ClearPersistanceServer(opServerId);
+                            tokenManager.ClearPersistanceServer(opServerId, false);
                         }
                     }
                 }
@@ -2204,7 +2204,7 @@ namespace torneTo.Web.Services
                     projectBasedData.ScItems = scItemCollection == null ? null : scItemCollection;
                     if (tokenManager != null && !string.IsNullOrEmpty(projectInfo.ProjectGuid) && !string.IsNullOrEmpty(opSrvId))
                     {
-                        tokenManager.ClearPersistanceServer(opSrvId);
+                        tokenManager.ClearPersistanceServer(opSrvId, false);
                     }
                 }
             }

@@ -529,12 +529,12 @@ namespace torneTo.Web.Services {
             {
                 // A fault raised on purpose is stored as a Fail result that carries its details,
                 // while any other exception below is stored as an Error with no details.
-                workResult = BALCommon.GetJobResultData(string.Empty, JobStatusTypes.Fail, webFaultError.Detail);
+                workResult = new TraceabilityService().GetJobResultData(string.Empty, JobStatusTypes.Failed, webFaultError.Detail);
                 DebugLogger.LogError(webFaultError);
             }
             catch (Exception error)
             {
-                workResult = BALCommon.GetJobResultData(string.Empty, JobStatusTypes.Error, null);
+                workResult = new TraceabilityService().GetJobResultData(string.Empty, JobStatusTypes.Failed, null);
                 DebugLogger.LogError(error);
             }
 

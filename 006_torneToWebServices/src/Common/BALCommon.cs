@@ -75,7 +75,7 @@ namespace torneTo.Web.Services
         }
 
         /// <summary>Creates the persistence server of a project connection; Tag holds the IPersistenceServer.</summary>
-        public static OperationResult CreatePersistanceServer(IDictionary<string, object> projectSettings, Dictionary<string, object> credentials, string accessTokenKey, bool useCredentialsForChangeServer)
+        public static OperationResult CreatePersistanceServer(IDictionary<string, object> projectSettings, Dictionary<string, object> credentials, string accessTokenKey, bool useCredentialsForChangeServer = false)
         {
             return PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, projectSettings, credentials, WorkspaceFolder, accessTokenKey, Global.EnableLoadBalancer, useCredentialsForChangeServer);
         }
