@@ -2,6 +2,7 @@ namespace torneTo.Web.Services
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Configuration;
     using System.Net.Configuration;
     using System.Web;
@@ -78,6 +79,66 @@ namespace torneTo.Web.Services
         public static OperationResult CreatePersistanceServer(IDictionary<string, object> projectSettings, Dictionary<string, object> credentials, string accessTokenKey, bool useCredentialsForChangeServer = false)
         {
             return PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, projectSettings, credentials, WorkspaceFolder, accessTokenKey, Global.EnableLoadBalancer, useCredentialsForChangeServer);
+        }
+
+        private static WorkItemMappingReader mWorkItemMappingReader;
+
+        /// <summary>The work item types each file type is stored as (~/App_Data/WorkItemMapping.xml; empty when the file is missing).</summary>
+        internal static WorkItemMappingReader WorkItemMappingReader
+        {
+            get { return mWorkItemMappingReader ?? (mWorkItemMappingReader = new WorkItemMappingReader(HttpContext.Current == null ? "WorkItemMapping.xml" : HttpContext.Current.Server.MapPath("~/App_Data/WorkItemMapping.xml"))); }
+        }
+
+        /// <summary>The work item type of diagrams.</summary>
+        public static string WorkItemType
+        {
+            get { return CommonUtility.GetWorkItemTypeByFileType(FileType.Scenario.ToString()); }
+        }
+
+        /// <summary>The prefix of a diagram work item's name.</summary>
+        public static string GetDiagramPrefix()
+        {
+            return "[Model]";
+        }
+
+        /// <summary>The work item type a file type is stored as: the first mapped type the project has, else defaultType.</summary>
+        public static string GetWorkItemForType(string fileType, IPersistenceServer persistenceServer, string tokenKey = null, string defaultType = "")
+        {
+            IList<string> mapped = WorkItemMappingReader.Mapping.Get(fileType) ?? new List<string>();
+            ICollection<string> projectTypes = persistenceServer == null ? new List<string>() : persistenceServer.GetWorkitemTypes(tokenKey);
+            return mapped.FirstOrDefault(type => projectTypes.Any(projectType => string.Equals(projectType, type, StringComparison.OrdinalIgnoreCase))) ?? defaultType;
+        }
+
+        /// <summary>The names of the work item fields of the caller's project.</summary>
+        public static IList<string> AllWorkItemProperties()
+        {
+            IPersistenceServer server = GetPersistenceServer();
+            return server == null ? new List<string>() : server.GetWorkitemFields(HttpContext.Current.Request.Headers["tokenkey"]).Select(field => field.Name).ToList();
+        }
+
+        /// <summary>The file of that name in the source control's root folder, or null.</summary>
+        public static ISourceControlFile IsFileExists(ISourceControl sourceControl, string fileName)
+        {
+            return sourceControl.ActiveRootDirectory.Find(fileName).OfType<ISourceControlFile>().FirstOrDefault();
+        }
+
+        /// <summary>The project settings of the caller's connection, from the request headers as Connect arranges them.</summary>
+        public static IDictionary<string, object> GetProjectSettings()
+        {
+            HttpRequest request = HttpContext.Current.Request;
+            return new Dictionary<string, object>
+            {
+                { "SetServerUri", HttpUtility.UrlDecode(request.Headers["SetServerUri"]) },
+                { "SetServerUriId", HttpUtility.UrlDecode(request.Headers["SetServerUriId"] ?? string.Empty) },
+                { "SetProjectUri", request.Headers["SetProjectUri"] },
+                { "ScRootFolder", HttpUtility.UrlDecode(GetRootFolder(request.Headers["ScRootFolder"])) },
+                { "SetProjectName", HttpUtility.UrlDecode(request.Headers["ScRootFolder"]) },
+                { "applicationfolder", CONST_WEBACCESS_FOLDER },
+                { "connectedteamfolder", HttpUtility.UrlDecode(request.Headers["connectedteamfolder"]) },
+                { "connectedteamguid", request.Headers["connectedteamguid"] },
+                { "collectionName", HttpUtility.UrlDecode(request.Headers["SetCollectionName"]) },
+                { "collectionId", HttpUtility.UrlDecode(request.Headers["collectionId"] ?? string.Empty) }
+            };
         }
 
         /// <summary>
