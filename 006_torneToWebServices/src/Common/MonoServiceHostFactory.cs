@@ -2,6 +2,7 @@ namespace torneTo.Web.Services.Common
 {
     using System;
     using System.Collections.ObjectModel;
+    using System.Net;
     using System.Reflection;
     using System.ServiceModel;
     using System.ServiceModel.Activation;
@@ -9,13 +10,15 @@ namespace torneTo.Web.Services.Common
     using System.ServiceModel.Description;
     using System.ServiceModel.Dispatcher;
     using System.ServiceModel.Web;
+    using System.Runtime.Serialization.Json;
     using System.Web;
     using System.Xml;
 
     /// <summary>
     /// The factory that the Services/*.svc files name. Mono's ServiceHostFactory.CreateServiceHost(string, Uri[])
     /// is not implemented, so the host is built here from the service's type name; and since HttpContext.Current
-    /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call.
+    /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call; and since Mono's
+    /// webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status.
     /// </summary>
     public class MonoServiceHostFactory : WebServiceHostFactory
     {
@@ -50,9 +53,33 @@ namespace torneTo.Web.Services.Common
             public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
             {
                 foreach (ChannelDispatcher channel in serviceHostBase.ChannelDispatchers)
+                {
                     foreach (EndpointDispatcher endpoint in channel.Endpoints)
                         foreach (DispatchOperation operation in endpoint.DispatchRuntime.Operations)
                             operation.CallContextInitializers.Add(new HttpContextInitializer());
+                    channel.ErrorHandlers.Add(new WebFaultHandler());
+                }
+            }
+        }
+
+        private class WebFaultHandler : IErrorHandler
+        {
+            public bool HandleError(Exception error)
+            {
+                return false;
+            }
+
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                Type type = error.GetType();
+                if (!type.IsGenericType || type.GetGenericTypeDefinition() != typeof(WebFaultException<>))
+                    return;
+                object detail = type.GetProperty("Detail").GetValue(error);
+                fault = Message.CreateMessage(version, null, detail, new DataContractJsonSerializer(type.GetGenericArguments()[0]));
+                fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+                HttpResponseMessageProperty response = new HttpResponseMessageProperty { StatusCode = (HttpStatusCode)type.GetProperty("StatusCode").GetValue(error) };
+                response.Headers[HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
+                fault.Properties.Add(HttpResponseMessageProperty.Name, response);
             }
         }
 
