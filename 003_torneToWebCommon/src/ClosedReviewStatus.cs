@@ -28,5 +28,22 @@ namespace torneTo.Web.Common
     StakeHolderAllNotResponded = 10,
 
     StakeHolderSomeRespondedSomeNot = 11,
+
+    // Closing outcomes that reject the review as a whole, whatever the single responses were.
+    Rejected = 12,
+
+    ForcedRejectedPartialResponse = 13,
+
+    ForcedRejectedOfflineMode = 14,
+
+    ForcedRejectedEditorsPickDyet = 15,
+
+    ApproversUnVoted = 16,
+
+    ApproversVotingIncomplete = 17,
+
+    ApproversRejected = 18,
+
+    RejectWithOneNo = 19,
   }
 }
