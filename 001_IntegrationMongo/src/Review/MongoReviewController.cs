@@ -12,8 +12,8 @@ using torneTo.Web.Common.Mongo;
 namespace Integration.Mongo.Review
 {
     /// <summary>
-    /// Reviews of one project and their responses. A review is kept as the MetaFile of its meta
-    /// info in the ReviewMetaInfos collection (as the review repository's meta search reads it);
+    /// Reviews of one project and their responses. A review's meta info is kept as it is in the
+    /// ReviewMetaInfos collection (as the review repository's meta search reads it);
     /// responses are kept in ResponseMetaInfos, or WorkItemFieldsResponseMetaInfos for responses to
     /// work item fields. Response ids count up across all reviews.
     /// </summary>
@@ -26,13 +26,13 @@ namespace Integration.Mongo.Review
 
         private readonly Guid mProjectId;
         private readonly IMongoDatabase mDatabase;
-        private readonly IMongoCollection<MetaFile<ReviewMetaInfo>> mReviews;
+        private readonly IMongoCollection<ReviewMetaInfo> mReviews;
 
         public MongoReviewController(Guid projectId)
         {
             mProjectId = projectId;
             mDatabase = MongoUtility.GetDatabase();
-            mReviews = mDatabase.GetCollection<MetaFile<ReviewMetaInfo>>(ReviewMetaInfo.ReviewCollectionName);
+            mReviews = mDatabase.GetCollection<ReviewMetaInfo>(ReviewMetaInfo.ReviewCollectionName);
         }
 
         #region Reviews
@@ -42,20 +42,11 @@ namespace Integration.Mongo.Review
             isUpdate = false;
             try
             {
-                MetaFile<ReviewMetaInfo> existing = FindReview(reviewMetaInfo.ReviewId);
+                ReviewMetaInfo existing = FindReview(reviewMetaInfo.ReviewId);
                 isUpdate = existing != null;
-                var file = new MetaFile<ReviewMetaInfo>
-                {
-                    FileId = existing != null ? existing.FileId : (reviewMetaInfo.Id != Guid.Empty ? reviewMetaInfo.Id : Guid.NewGuid()),
-                    CollectionId = reviewMetaInfo.CollectionId,
-                    CollectionName = reviewMetaInfo.CollectionName,
-                    ProjectId = mProjectId,
-                    ProjectName = reviewMetaInfo.ProjectName,
-                    TeamId = reviewMetaInfo.TeamId,
-                    TeamName = reviewMetaInfo.TeamName,
-                    MetaModel = reviewMetaInfo
-                };
-                mReviews.ReplaceOne(f => f.FileId == file.FileId, file, new ReplaceOptions { IsUpsert = true });
+                reviewMetaInfo.Id = existing != null ? existing.Id : (reviewMetaInfo.Id != Guid.Empty ? reviewMetaInfo.Id : Guid.NewGuid());
+                reviewMetaInfo.ProjectId = mProjectId;
+                mReviews.ReplaceOne(r => r.Id == reviewMetaInfo.Id, reviewMetaInfo, new ReplaceOptions { IsUpsert = true });
                 return new OperationResult(OperationStatusTypes.Success, (object)reviewMetaInfo);
             }
             catch (Exception ex)
@@ -66,8 +57,7 @@ namespace Integration.Mongo.Review
 
         public ReviewMetaInfo GetReviewMetaInfo(int reviewId)
         {
-            MetaFile<ReviewMetaInfo> file = FindReview(reviewId);
-            return file == null ? null : file.MetaModel;
+            return FindReview(reviewId);
         }
 
         public bool CheckIfReviewMetaInfoExists(int reviewId)
@@ -82,7 +72,7 @@ namespace Integration.Mongo.Review
         {
             return Run(() =>
             {
-                UpdateResult result = mReviews.UpdateOne(ReviewFilter(reviewId), Builders<MetaFile<ReviewMetaInfo>>.Update.Set("MetaModel." + propertyName, BsonValue.Create(value)));
+                UpdateResult result = mReviews.UpdateOne(ReviewFilter(reviewId), Builders<ReviewMetaInfo>.Update.Set(propertyName, BsonValue.Create(value)));
                 return result.MatchedCount > 0 ? new OperationResult(OperationStatusTypes.Success) : new OperationResult(OperationStatusTypes.Failed, "Review not found.");
             });
         }
@@ -101,7 +91,7 @@ namespace Integration.Mongo.Review
         /// </summary>
         public List<int> GetAllReviewsFromMongo(Guid projectId, DateTime fromDate, DateTime toDate)
         {
-            return mReviews.Find(f => f.ProjectId == projectId && !f.isDeleted).ToList().Select(f => f.MetaModel)
+            return mReviews.Find(r => r.ProjectId == projectId).ToList()
                 .Where(r => r.StartDate >= fromDate && r.StartDate <= toDate).Select(r => r.ReviewId).ToList();
         }
 
@@ -113,9 +103,9 @@ namespace Integration.Mongo.Review
         {
             return Run(() =>
             {
-                var filter = projectId == null ? Builders<MetaFile<ReviewMetaInfo>>.Filter.Where(f => !f.isDeleted)
-                    : Builders<MetaFile<ReviewMetaInfo>>.Filter.Where(f => !f.isDeleted && f.ProjectId == new Guid(projectId));
-                List<int> reviewIds = mReviews.Find(filter).ToList().Select(f => f.MetaModel)
+                var filter = projectId == null ? Builders<ReviewMetaInfo>.Filter.Empty
+                    : Builders<ReviewMetaInfo>.Filter.Where(r => r.ProjectId == new Guid(projectId));
+                List<int> reviewIds = mReviews.Find(filter).ToList()
                     .Where(r => r.Items != null && r.Items.Any(i => workItemWithStartToEndRevs.Any(w => w.WorkItemId == i.ItemId && w.StartToEndRev != null && w.StartToEndRev.Contains(i.ItemRevisionNumber))))
                     .Select(r => r.ReviewId).Distinct().ToList();
                 return new OperationResult(OperationStatusTypes.Success, (object)reviewIds);
@@ -347,19 +337,19 @@ namespace Integration.Mongo.Review
 
         #region Private Methods
 
-        private FilterDefinition<MetaFile<ReviewMetaInfo>> ReviewFilter(int reviewId)
+        private FilterDefinition<ReviewMetaInfo> ReviewFilter(int reviewId)
         {
-            return Builders<MetaFile<ReviewMetaInfo>>.Filter.Where(f => f.ProjectId == mProjectId && !f.isDeleted && f.MetaModel.ReviewId == reviewId);
+            return Builders<ReviewMetaInfo>.Filter.Where(r => r.ProjectId == mProjectId && r.ReviewId == reviewId);
         }
 
-        private MetaFile<ReviewMetaInfo> FindReview(int reviewId)
+        private ReviewMetaInfo FindReview(int reviewId)
         {
             return mReviews.Find(ReviewFilter(reviewId)).FirstOrDefault();
         }
 
         private List<ReviewMetaInfo> AllReviews()
         {
-            return mReviews.Find(f => f.ProjectId == mProjectId && !f.isDeleted).ToList().Select(f => f.MetaModel).ToList();
+            return mReviews.Find(r => r.ProjectId == mProjectId).ToList();
         }
 
         private HashSet<string> Approvers(int reviewId)

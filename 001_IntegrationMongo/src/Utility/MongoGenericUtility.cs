@@ -27,6 +27,13 @@ namespace Integration.Mongo.Utility
                 if ((cNowSearchPart is SearchParam) == true)
                 {
                     SearchParam cNowSearchParam = (SearchParam)cNowSearchPart;
+                    // A Guid member searched with its text (the repositories pass project ids as
+                    // strings) is compared as that Guid.
+                    Guid guidValue;
+                    if (cNowSearchParam.Value is string && typeof(T).GetProperty(cNowSearchParam.Name)?.PropertyType == typeof(Guid) && Guid.TryParse((string)cNowSearchParam.Value, out guidValue))
+                    {
+                        cNowSearchParam = new SearchParam { Name = cNowSearchParam.Name, Value = guidValue, Operator = cNowSearchParam.Operator, TypeofValue = typeof(Guid) };
+                    }
 
                     // Check Operator
                     switch (cNowSearchParam.Operator)
