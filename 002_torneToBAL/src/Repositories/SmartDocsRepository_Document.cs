@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.ServiceModel.Web;
+using torneTo.Web.Common;
+
+namespace torneTo.BAL.Repositories
+{
+    /// <summary>
+    /// The document operations SmartDocsService calls: open a document, update its sections and
+    /// take over changed work item types, built on the flat-collection and meta-info pieces.
+    /// </summary>
+    public partial class SmartDocsRepository
+    {
+        /// <summary>
+        /// Opens a document: its sections as a flat collection (display properties of the columns
+        /// asked for, cached under a new key) with the file's template and versions. Meta info the
+        /// reading brought up to date (changed work item types) is checked in.
+        /// </summary>
+        public SmartDocsResult GetSmartDocsDocument(string filePath, string columnsRefNames, string displayPropertiesKey, string versionId, string asOfDate, IList<string> mappedFields, bool updateFileToUniqueId, float tzoffset)
+        {
+            DebugLogger.LogStart("SmartDocsRepository", "GetSmartDocsDocument");
+            SmartDocsFile smartDocsFile = GetSmartDocFileModel(filePath, false);
+            if (smartDocsFile == null || smartDocsFile.SmartDocsMetaInfo == null)
+            {
+                throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)ErrorType.Smartdoc_RootWorkitemNotFound, Details = CONST_FILE_PATH_EPMTY_OR_NULL }, HttpStatusCode.InternalServerError);
+            }
+            SmartDocDisplayPropsCollection columns = string.IsNullOrEmpty(columnsRefNames) ? null : CommonUtility.Deserialize<SmartDocDisplayPropsCollection>(columnsRefNames);
+            string redisKey = string.Empty;
+            bool metaInfoUpdated = false;
+            bool isWiTypeChanged = false;
+            SmartDocsSectionCollection sections = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref redisKey, ref metaInfoUpdated, ref isWiTypeChanged,
+                cacheDisplayProperties: true, workItemTypes: mPersistenceServer.GetWorkitemTypes(null), checkWiTypeChange: true, tzoffset: tzoffset, listcolumnRefNames: columns);
+            if (metaInfoUpdated)
+            {
+                CheckInSmartDocsFile(smartDocsFile, filePath, false);
+            }
+            removeDisplayPropFromRedis(displayPropertiesKey);
+            DebugLogger.LogEnd("SmartDocsRepository", "GetSmartDocsDocument");
+            return new SmartDocsResult
+            {
+                SmartDocsFile = smartDocsFile,
+                SmartDocsSectionCollection = sections,
+                SmartdocDisplayPropertiesRedisKey = redisKey,
+                IsWiTypeChanged = isWiTypeChanged
+            };
+        }
+
+        /// <summary>
+        /// Writes sections (new or edited; isReArrange: their order changed) into the document
+        /// named by the first section's FilePath and gives back the sections it added or changed.
+        /// </summary>
+        public SmartDocsResult UpdateSection(SmartDocsSectionCollection smartDocsSectionCollection, bool isReArrange, string displayPropertiesKey, float tzoffset)
+        {
+            DebugLogger.LogStart("SmartDocsRepository", "UpdateSection");
+            SmartDocsResult smartDocsResult = new SmartDocsResult();
+            string filePath = smartDocsSectionCollection?.FirstOrDefault(x => x != null && !string.IsNullOrEmpty(x.FilePath))?.FilePath;
+            SmartDocsFile smartDocsFile = string.IsNullOrEmpty(filePath) ? null : GetSmartDocFileModel(filePath, false);
+            if (smartDocsFile != null)
+            {
+                SmartDocsSectionCollection updated = UpdateSectionIntoDocument(smartDocsFile, smartDocsSectionCollection, mPersistenceServer.GetWorkitemTypes(null), isReArrange, null);
+                smartDocsResult.SmartDocsFile = smartDocsFile;
+                smartDocsResult.SmartDocsSectionCollection = updated;
+                removeDisplayPropFromRedis(displayPropertiesKey);
+            }
+            DebugLogger.LogEnd("SmartDocsRepository", "UpdateSection");
+            return smartDocsResult;
+        }
+
+        /// <summary>
+        /// Takes over the work item type a work item of the document was changed to: the meta info
+        /// of the item and its subtree is mapped onto the template, the file checked in and the
+        /// document given back.
+        /// </summary>
+        public SmartDocsResult UpdateChangeWiTypeInMetaInfo(string filePath, int workItemId)
+        {
+            DebugLogger.LogStart("SmartDocsRepository", "UpdateChangeWiTypeInMetaInfo");
+            SmartDocsResult smartDocsResult = new SmartDocsResult();
+            SmartDocsFile smartDocsFile = GetSmartDocFileModel(filePath, false);
+            if (smartDocsFile != null && smartDocsFile.SmartDocsMetaInfo != null)
+            {
+                List<SmartDocsMetaInfo> metaInfos = new List<SmartDocsMetaInfo>();
+                SmartDocRepoUtility.GetSmartDocsMetaInfoCollectionRecursively(smartDocsFile.SmartDocsMetaInfo, ref metaInfos);
+                List<SmartDocsMetaInfo> changed = metaInfos.FindAll(x => x.Id == workItemId);
+                Web.Persistence.IServerElementBase[] serverElements = mPersistenceServer.ServerElements.Get(new[] { workItemId }, true, true, true);
+                List<SmartDocsMetaInfo> updated = changed.Count == 0 ? null : CheckWorkItemTypeChangeAndGetUpdateMetaInfoList(changed, serverElements, smartDocsFile.Template);
+                if (updated != null && updated.Count > 0)
+                {
+                    CheckInSmartDocsFile(smartDocsFile, filePath, false);
+                }
+                string redisKey = string.Empty;
+                bool metaInfoUpdated = false;
+                bool isWiTypeChanged = false;
+                smartDocsResult.SmartDocsSectionCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref redisKey, ref metaInfoUpdated, ref isWiTypeChanged, cacheDisplayProperties: true);
+                smartDocsResult.SmartdocDisplayPropertiesRedisKey = redisKey;
+                smartDocsResult.SmartDocsFile = smartDocsFile;
+            }
+            DebugLogger.LogEnd("SmartDocsRepository", "UpdateChangeWiTypeInMetaInfo");
+            return smartDocsResult;
+        }
+    }
+}
