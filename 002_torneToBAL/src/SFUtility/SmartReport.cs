@@ -11,7 +11,7 @@ namespace SFUtility
     /// <summary>
     /// The smart-report engine: reads an XML report template and renders report data (the JSON of a
     /// SmartReportDataSource: work items with workItemType, properties {name, value, isHtml} and
-    /// links) as HTML. Template:
+    /// links) as HTML; the class attributes of levels and properties go onto their HTML. Template:
     /// &lt;SmartReport isConfigLinkType="false"&gt;
     ///   &lt;WorkItem type="Requirement" linkTypes="Child,Related" testRunConfiguration="1,2" class="req"&gt;
     ///     &lt;Property refName="System.Title" label="Title" class="title"/&gt;
@@ -96,10 +96,13 @@ namespace SFUtility
         public string GetHTML(string xmlContent, string smartReportData, string cssContent, bool onlyBodyHtml)
         {
             mError = string.Empty;
-            List<XMLStrct> levels = getXMLWorkitems(xmlContent).ToList();
+            XElement root = Load(xmlContent);
+            Dictionary<XMLStrct, string[]> classes = new Dictionary<XMLStrct, string[]>();
+            bool isConfigLinkType = string.Equals((string)root.Attribute("isConfigLinkType"), "true", StringComparison.OrdinalIgnoreCase);
+            List<XMLStrct> levels = root.Elements(CONST_WORKITEM).Select(x => ToStruct(x, isConfigLinkType, classes)).ToList();
             JArray data = string.IsNullOrEmpty(smartReportData) ? new JArray() : JArray.Parse(smartReportData);
             StringBuilder body = new StringBuilder();
-            RenderItems(body, data, levels, 1);
+            RenderItems(body, data, levels, 1, classes);
             if (onlyBodyHtml)
             {
                 return body.ToString();
@@ -120,7 +123,8 @@ namespace SFUtility
             }
         }
 
-        private static XMLStrct ToStruct(XElement level, bool isConfigLinkType)
+        /// <summary>classes (when given) gets the CSS classes of the level and of each of its properties, in order.</summary>
+        private static XMLStrct ToStruct(XElement level, bool isConfigLinkType, Dictionary<XMLStrct, string[]> classes = null)
         {
             XMLStrct item = new XMLStrct
             {
@@ -152,7 +156,11 @@ namespace SFUtility
                     propertyValue = (string)filter.Attribute("value") ?? string.Empty
                 });
             }
-            item.links = level.Elements(CONST_WORKITEM).Select(x => ToStruct(x, isConfigLinkType)).ToList();
+            item.links = level.Elements(CONST_WORKITEM).Select(x => ToStruct(x, isConfigLinkType, classes)).ToList();
+            if (classes != null)
+            {
+                classes[item] = new[] { (string)level.Attribute("class") }.Concat(level.Elements(CONST_PROPERTY).Select(x => (string)x.Attribute("class"))).ToArray();
+            }
             return item;
         }
 
@@ -190,7 +198,7 @@ namespace SFUtility
         }
 
         /// <summary>Each data item is rendered with the template level of its type (or [Any]); its links with that level's child levels.</summary>
-        private static void RenderItems(StringBuilder html, JArray items, List<XMLStrct> levels, int depth)
+        private static void RenderItems(StringBuilder html, JArray items, List<XMLStrct> levels, int depth, Dictionary<XMLStrct, string[]> classes)
         {
             foreach (JObject item in items.OfType<JObject>())
             {
@@ -201,10 +209,12 @@ namespace SFUtility
                 {
                     continue;
                 }
-                html.AppendFormat("<div class=\"sr-workitem sr-level{0}\" data-type=\"{1}\" data-id=\"{2}\">", depth, WebUtility.HtmlEncode(type), (int?)Get(item, "workItemId") ?? 0);
+                string[] levelClasses = classes[level];
+                html.AppendFormat("<div class=\"sr-workitem sr-level{0} {3}\" data-type=\"{1}\" data-id=\"{2}\">", depth, WebUtility.HtmlEncode(type), (int?)Get(item, "workItemId") ?? 0, WebUtility.HtmlEncode(levelClasses[0]));
                 JArray properties = Get(item, "properties") as JArray ?? new JArray();
-                foreach (Tuple<string, object> property in level.properties)
+                for (int index = 0; index < level.properties.Count; index++)
                 {
+                    Tuple<string, object> property = level.properties[index];
                     JObject pair = properties.OfType<JObject>().FirstOrDefault(x => string.Equals((string)Get(x, "name"), property.Item1, StringComparison.OrdinalIgnoreCase));
                     if (pair == null)
                     {
@@ -213,12 +223,12 @@ namespace SFUtility
                     string value = (string)Get(pair, "value") ?? string.Empty;
                     bool isHtml = (bool?)Get(pair, "isHtml") ?? false;
                     string label = property.Item2 as string ?? property.Item1;
-                    html.AppendFormat("<div class=\"sr-property\" data-ref=\"{0}\"><span class=\"sr-label\">{1}</span><div class=\"sr-value\">{2}</div></div>",
-                        WebUtility.HtmlEncode(property.Item1), WebUtility.HtmlEncode(label), isHtml ? value : WebUtility.HtmlEncode(value));
+                    html.AppendFormat("<div class=\"sr-property {3}\" data-ref=\"{0}\"><span class=\"sr-label\">{1}</span><div class=\"sr-value\">{2}</div></div>",
+                        WebUtility.HtmlEncode(property.Item1), WebUtility.HtmlEncode(label), isHtml ? value : WebUtility.HtmlEncode(value), WebUtility.HtmlEncode(levelClasses[index + 1]));
                 }
                 if (Get(item, "links") is JArray links && links.Count > 0)
                 {
-                    RenderItems(html, links, level.links, depth + 1);
+                    RenderItems(html, links, level.links, depth + 1, classes);
                 }
                 html.Append("</div>");
             }
