@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Net;
 using System.ServiceModel.Web;
+using Newtonsoft.Json;
 using torneTo.Web.Common;
 
 namespace torneTo.BAL.Repositories
@@ -98,6 +100,52 @@ namespace torneTo.BAL.Repositories
             }
             DebugLogger.LogEnd("SmartDocsRepository", "UpdateChangeWiTypeInMetaInfo");
             return smartDocsResult;
+        }
+        /// <summary>
+        /// Exports the sections as a Word document: one heading per section (its numbering, the id
+        /// when asked for, the title) with its display properties (cached under
+        /// displayPropertiesKey) below it, styled by the export's CSS rules; the server images are
+        /// downloaded for the conversion and removed after it.
+        /// </summary>
+        public ExportFileResult GenerateDocument(SmartDocExportFileInfo smartDocExportFileInfo, string displayPropertiesKey)
+        {
+            DebugLogger.LogStart("SmartDocsRepository", "GenerateDocument");
+            SmartDocsSectionCollection sections = smartDocExportFileInfo.SmartDocsSectionCollection ?? new SmartDocsSectionCollection();
+            UpdateWorkItemCollection displayProperties = GetSectionsDisplayProperties(JsonConvert.SerializeObject(sections.Select(x => x.UniqueId).ToArray()), displayPropertiesKey);
+            StringBuilder html = new StringBuilder("<html><head><meta charset=\"utf-8\"/><style>");
+            foreach (CssClassRules rule in smartDocExportFileInfo.CssClassRulesCollection ?? new CssClassRulesCollection())
+            {
+                html.Append(".").Append(rule.ClassName).Append("{").Append(rule.ClassValue).Append("}");
+            }
+            html.Append("</style></head><body>");
+            foreach (SmartDocsSection section in sections.Where(x => x != null && !x.IsDeleted))
+            {
+                int headingLevel = Math.Max(1, Math.Min(section.Level + 1, 9));
+                string id = smartDocExportFileInfo.ShowId ? section.Id + " " : string.Empty;
+                html.AppendFormat("<h{0} class=\"{1}\">{2} {3}{4}</h{0}>", headingLevel, section.HeadingLevelClass, section.IndentString, id, System.Net.WebUtility.HtmlEncode(section.Title));
+                UpdateWorkItemInfo properties = displayProperties.Find(x => x.UniqueId == section.UniqueId);
+                foreach (WorkItemProperties property in properties?.WorkItemProperty ?? section.Properties ?? new WorkItemPropertiesCollection())
+                {
+                    html.AppendFormat("<p><b>{0}</b></p><div>{1}</div>", System.Net.WebUtility.HtmlEncode(property.PropertyName), property.PropertyValue);
+                }
+            }
+            html.Append("</body></html>");
+
+            ExportFilePathResult filePathResult = new ExportFilePathResult();
+            ImageHandler imageHandler = new ImageHandler(mPersistenceServer);
+            string imagesFolderId = Guid.NewGuid().ToString();
+            byte[] documentBytes = BalCommonUtility.GenerateDocumentFromChunksHtml(imageHandler.EditWorkItemImageHtml(html.ToString(), false, true, imagesFolderId, false, ""), filePathResult, mPersistenceServer);
+            imageHandler.RemoveTempImages(imagesFolderId);
+            DebugLogger.LogEnd("SmartDocsRepository", "GenerateDocument");
+            return new ExportFileResult
+            {
+                Success = documentBytes != null,
+                FileBytes = documentBytes,
+                FilesPath = filePathResult,
+                FileName = smartDocExportFileInfo.DocName + "." + smartDocExportFileInfo.DocType,
+                ReportOutputType = smartDocExportFileInfo.DocType,
+                Html = html.ToString()
+            };
         }
     }
 }
