@@ -534,5 +534,26 @@ namespace torneTo.BAL.Repositories
         {
             return new List<UpdateTemplateStatus>();
         }
+
+        /// <summary>
+        /// The packages the package is a variant of (UpLinks) and its own variants (DownLinks);
+        /// the Tag is a RevVersionPackageLinkInfoDual.
+        /// </summary>
+        public OperationResult GetVariantPackages(string fromPackageId)
+        {
+            try
+            {
+                return new OperationResult(OperationStatusTypes.Success, new RevVersionPackageLinkInfoDual
+                {
+                    UpLinks = GetPackageVariantsReversedCore(fromPackageId) ?? new List<RevVersionPackageLinkInfo>(),
+                    DownLinks = GetPackageVariantsCore(fromPackageId) ?? new List<RevVersionPackageLinkInfo>()
+                });
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+        }
     }
 }
