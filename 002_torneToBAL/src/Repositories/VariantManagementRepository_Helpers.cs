@@ -6,6 +6,7 @@ using Integration.Mongo.RevisionLink;
 using Newtonsoft.Json;
 using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.SmartDocs;
@@ -554,6 +555,53 @@ namespace torneTo.BAL.Repositories
                 DebugLogger.LogDebug(ex);
                 return new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
+        }
+
+        /// <summary>
+        /// Adds a new work item of the type (and title) under the context section and puts its
+        /// sections in the cached page in document order; the Tag is a SmartDocsResult with the
+        /// context section first, the new sections after it and where the first one is on the page.
+        /// </summary>
+        public OperationResult AddNewWorkItem(SmartDocsSection contextSmartDocsSection, SmartDocDisplayPropsCollection columns, string workItemType, string pagingUniqueId, string workItemTitle = null, float tzOffset = 0)
+        {
+            DebugLogger.LogStart("VariantManagementRepository", "AddNewWorkItem");
+            OperationResult opResult;
+            try
+            {
+                // As when adding existing work items, the cached page must exist before anything is created.
+                if (!RedisHelper.KeyExist(pagingUniqueId))
+                {
+                    throw new Exception("Paging Unique ID not found.");
+                }
+                RevSmartDocsPagingCache pagingCache = RedisHelper.Get<RevSmartDocsPagingCache>(pagingUniqueId);
+                SmartDocsSectionCollection generated = AddNewWorkItemCore(contextSmartDocsSection, columns, workItemType, workItemTitle, true, tzOffset);
+                List<SmartDocsSection> newSections = generated.FindAll(section => section.UniqueId != contextSmartDocsSection.UniqueId);
+                if (newSections.Count == 0)
+                {
+                    opResult = new OperationResult(OperationStatusTypes.Failed);
+                }
+                else
+                {
+                    int contextIndex = pagingCache.SmartDocsSections.FindIndex(section => section.UniqueId == contextSmartDocsSection.UniqueId);
+                    if (contextIndex >= 0)
+                    {
+                        pagingCache.SmartDocsSections[contextIndex] = contextSmartDocsSection;
+                    }
+                    pagingCache.SmartDocsSections.AddRange(newSections);
+                    pagingCache.SmartDocsSections.SortEx();
+                    RedisHelper.Set(pagingUniqueId, pagingCache, TimeSpan.FromHours(3));
+                    var sections = new SmartDocsSectionCollection { contextSmartDocsSection };
+                    sections.AddRange(newSections);
+                    opResult = new OperationResult(OperationStatusTypes.Success, new SmartDocsResult { SmartDocsSectionCollection = sections, ApproximateIndex = pagingCache.SmartDocsSections.IndexOf(newSections.First()) });
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+            DebugLogger.LogEnd("VariantManagementRepository", "AddNewWorkItem");
+            return opResult;
         }
     }
 }
