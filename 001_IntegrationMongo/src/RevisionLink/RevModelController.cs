@@ -51,7 +51,8 @@ namespace Integration.Mongo.RevisionLink
 
         /// <summary>
         /// The package with the id, or, without an id, the one named workspaceId in folder
-        /// projectId.
+        /// projectId; no package is a successful answer with a null Tag, which callers use to
+        /// see that a name is still free.
         /// </summary>
         public OperationResult GetVersionPackage(string projectId = null, string workspaceId = null, string versionPackageId = null)
         {
@@ -60,7 +61,7 @@ namespace Integration.Mongo.RevisionLink
                 RevVersionPackage package = !string.IsNullOrEmpty(versionPackageId)
                     ? FindPackage(versionPackageId)
                     : mPackages.Find(p => p.CollectionId == mCollectionId && p.Folder == projectId && p.VersionPackageName == workspaceId).FirstOrDefault();
-                return package == null ? new OperationResult(OperationStatusTypes.Failed, "Version package not found.") : new OperationResult(OperationStatusTypes.Success, (object)package);
+                return new OperationResult(OperationStatusTypes.Success, (object)package);
             });
         }
 

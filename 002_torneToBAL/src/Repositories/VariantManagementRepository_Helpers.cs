@@ -603,5 +603,56 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogEnd("VariantManagementRepository", "AddNewWorkItem");
             return opResult;
         }
+
+        /// <summary>
+        /// A new package named packageName in the folder, on the template, with the root
+        /// elements, stored and added as a package file (its content id the package id); the Tag
+        /// is the package. A name already used in the folder fails.
+        /// </summary>
+        public OperationResult CreateVersionPackage(string packageName, string folder, string template, List<RevWorkItemInfo> rootElements, string description = "", List<string> tags = null)
+        {
+            DebugLogger.LogStart("VariantManagementRepository", "CreateVersionPackage");
+            OperationResult opResult;
+            try
+            {
+                var controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
+                if (controller.GetVersionPackage(folder, packageName).Tag != null)
+                {
+                    throw new Exception("Error: Package with this name already exists in current folder.");
+                }
+                SmartDocsTemplate smartDocsTemplate = VariantManagementUtility.GetSmartDocsTemplate(mPersistenceServer, template);
+                if (smartDocsTemplate == null)
+                {
+                    throw new Exception("Error: Failed to get Smart Docs Template '" + template + "'.");
+                }
+                var package = new RevVersionPackage
+                {
+                    Id = Guid.NewGuid().ToString(),
+                    CollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString(),
+                    VersionPackageName = packageName,
+                    Folder = folder,
+                    Template = template,
+                    PackageRoot = CreatePackageRoot(packageName, smartDocsTemplate),
+                    RootItems = rootElements ?? new List<RevWorkItemInfo>(),
+                    Items = new List<RevLink>(),
+                    AddedBy = mPersistenceServer.DisplayName,
+                    AddedDateUtc = DateTime.UtcNow
+                };
+                opResult = mPersistenceServer.VariantManagementPersistence.UpdatePackage(package);
+                if (opResult.OperationStatus == OperationStatusTypes.Success)
+                {
+                    mResourceRepository.AddFile(packageName, folder, FileType.VariantManagement.ToString(), null, templateName: template, description: description,
+                        tags: tags == null ? string.Empty : string.Join("|", tags), createContent: false, contentId: Guid.Parse(package.Id));
+                    opResult = new OperationResult(OperationStatusTypes.Success, package);
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+            DebugLogger.LogEnd("VariantManagementRepository", "CreateVersionPackage");
+            return opResult;
+        }
     }
 }
