@@ -654,5 +654,62 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogEnd("VariantManagementRepository", "CreateVersionPackage");
             return opResult;
         }
+
+        /// <summary>
+        /// A page of the package's smart document, the package named by its file or else by
+        /// folder and name or id. The whole document is generated for the first page and kept
+        /// three hours under the page's unique id, later pages are cut from it and refreshed
+        /// against the work items; without paging info the whole document is given. The Tag is a
+        /// SmartDocsResult.
+        /// </summary>
+        public OperationResult GetSmartDocsOnVersionPackage(string filePath, SmartDocDisplayPropsCollection columns, string folder, string packageName, string packageId, RevPagingInfo pagingInfo, float tzOffset = 0)
+        {
+            DebugLogger.LogStart("VariantManagementRepository", "GetSmartDocsOnVersionPackage");
+            OperationResult opResult;
+            try
+            {
+                if (pagingInfo == null)
+                {
+                    opResult = GetSmartDocsOnVersionPackageUnPaged(filePath, folder, packageName, packageId, tzOffset);
+                }
+                else
+                {
+                    var controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
+                    RevVersionPackage package = !string.IsNullOrEmpty(filePath) ? GetVersionPackageContentFromRepository(filePath, mResourceRepository)
+                        : controller.GetVersionPackage(folder, packageName, packageId).Tag as RevVersionPackage;
+                    if (package == null)
+                    {
+                        throw new Exception("Failed to get version package with name: " + packageName + " & ID: " + packageId);
+                    }
+                    SmartDocsTemplate template = VariantManagementUtility.GetSmartDocsTemplate(mPersistenceServer, package.Template, package.Id, controller);
+                    bool isCached = !string.IsNullOrEmpty(pagingInfo.UniqueId) && RedisHelper.KeyExist(pagingInfo.UniqueId);
+                    RevSmartDocsPagingCache pagingCache = isCached ? RedisHelper.Get<RevSmartDocsPagingCache>(pagingInfo.UniqueId) : null;
+                    if (pagingCache == null)
+                    {
+                        var generator = new FullSmartDocsGeneratorOffline(package, template, mRevWiFieldsDetailMode, mPersistenceServer, 0);
+                        pagingCache = new RevSmartDocsPagingCache { SmartDocsSections = generator.Generate(), TraversedItems = generator.TraversedLiveIds.ToList(), DeletedItems = new List<string>() };
+                    }
+                    var testCases = new TestCaseDetailedCollection();
+                    Dictionary<int, IServerElement> workItems = CollectAndGetAllWIsFromPackage(pagingCache.SmartDocsSections, ref testCases, pagingInfo);
+                    SmartDocsSectionCollection page = GetSmartDocsSectionCollection(pagingCache.SmartDocsSections, package, template, workItems, pagingInfo, pagingCache.TraversedItems, pagingCache.DeletedItems, tzOffset, testCases);
+                    if (columns != null && columns.Count > 0 && page.Count > 0)
+                    {
+                        SetColumnsDataInSmartDocsSections(ref page, workItems.Values.ToList(), testCases, null, null, "", tzOffset, columns);
+                    }
+                    if (!string.IsNullOrEmpty(pagingInfo.UniqueId))
+                    {
+                        RedisHelper.Set(pagingInfo.UniqueId, pagingCache, TimeSpan.FromHours(3));
+                    }
+                    opResult = new OperationResult(OperationStatusTypes.Success, new SmartDocsResult { SmartDocsSectionCollection = page, SmartDocsFile = new SmartDocsFile { Template = template } });
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+            DebugLogger.LogEnd("VariantManagementRepository", "GetSmartDocsOnVersionPackage");
+            return opResult;
+        }
     }
 }
