@@ -6,6 +6,7 @@ using Integration.Mongo.RevisionLink;
 using Newtonsoft.Json;
 using torneTo.BAL.Models.VariantManagement;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Utility;
 using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.SmartDocs;
@@ -533,6 +534,182 @@ namespace torneTo.BAL.Repositories
         public List<UpdateTemplateStatus> UpdateAllTemplate(List<string> filePaths)
         {
             return new List<UpdateTemplateStatus>();
+        }
+
+        /// <summary>
+        /// The packages the package is a variant of (UpLinks) and its own variants (DownLinks);
+        /// the Tag is a RevVersionPackageLinkInfoDual.
+        /// </summary>
+        public OperationResult GetVariantPackages(string fromPackageId)
+        {
+            try
+            {
+                return new OperationResult(OperationStatusTypes.Success, new RevVersionPackageLinkInfoDual
+                {
+                    UpLinks = GetPackageVariantsReversedCore(fromPackageId) ?? new List<RevVersionPackageLinkInfo>(),
+                    DownLinks = GetPackageVariantsCore(fromPackageId) ?? new List<RevVersionPackageLinkInfo>()
+                });
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                return new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+        }
+
+        /// <summary>
+        /// Adds a new work item of the type (and title) under the context section and puts its
+        /// sections in the cached page in document order; the Tag is a SmartDocsResult with the
+        /// context section first, the new sections after it and where the first one is on the page.
+        /// </summary>
+        public OperationResult AddNewWorkItem(SmartDocsSection contextSmartDocsSection, SmartDocDisplayPropsCollection columns, string workItemType, string pagingUniqueId, string workItemTitle = null, float tzOffset = 0)
+        {
+            DebugLogger.LogStart("VariantManagementRepository", "AddNewWorkItem");
+            OperationResult opResult;
+            try
+            {
+                // As when adding existing work items, the cached page must exist before anything is created.
+                if (!RedisHelper.KeyExist(pagingUniqueId))
+                {
+                    throw new Exception("Paging Unique ID not found.");
+                }
+                RevSmartDocsPagingCache pagingCache = RedisHelper.Get<RevSmartDocsPagingCache>(pagingUniqueId);
+                SmartDocsSectionCollection generated = AddNewWorkItemCore(contextSmartDocsSection, columns, workItemType, workItemTitle, true, tzOffset);
+                List<SmartDocsSection> newSections = generated.FindAll(section => section.UniqueId != contextSmartDocsSection.UniqueId);
+                if (newSections.Count == 0)
+                {
+                    opResult = new OperationResult(OperationStatusTypes.Failed);
+                }
+                else
+                {
+                    int contextIndex = pagingCache.SmartDocsSections.FindIndex(section => section.UniqueId == contextSmartDocsSection.UniqueId);
+                    if (contextIndex >= 0)
+                    {
+                        pagingCache.SmartDocsSections[contextIndex] = contextSmartDocsSection;
+                    }
+                    pagingCache.SmartDocsSections.AddRange(newSections);
+                    pagingCache.SmartDocsSections.SortEx();
+                    RedisHelper.Set(pagingUniqueId, pagingCache, TimeSpan.FromHours(3));
+                    var sections = new SmartDocsSectionCollection { contextSmartDocsSection };
+                    sections.AddRange(newSections);
+                    opResult = new OperationResult(OperationStatusTypes.Success, new SmartDocsResult { SmartDocsSectionCollection = sections, ApproximateIndex = pagingCache.SmartDocsSections.IndexOf(newSections.First()) });
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+            DebugLogger.LogEnd("VariantManagementRepository", "AddNewWorkItem");
+            return opResult;
+        }
+
+        /// <summary>
+        /// A new package named packageName in the folder, on the template, with the root
+        /// elements, stored and added as a package file (its content id the package id); the Tag
+        /// is the package. A name already used in the folder fails.
+        /// </summary>
+        public OperationResult CreateVersionPackage(string packageName, string folder, string template, List<RevWorkItemInfo> rootElements, string description = "", List<string> tags = null)
+        {
+            DebugLogger.LogStart("VariantManagementRepository", "CreateVersionPackage");
+            OperationResult opResult;
+            try
+            {
+                var controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
+                if (controller.GetVersionPackage(folder, packageName).Tag != null)
+                {
+                    throw new Exception("Error: Package with this name already exists in current folder.");
+                }
+                SmartDocsTemplate smartDocsTemplate = VariantManagementUtility.GetSmartDocsTemplate(mPersistenceServer, template);
+                if (smartDocsTemplate == null)
+                {
+                    throw new Exception("Error: Failed to get Smart Docs Template '" + template + "'.");
+                }
+                var package = new RevVersionPackage
+                {
+                    Id = Guid.NewGuid().ToString(),
+                    CollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString(),
+                    VersionPackageName = packageName,
+                    Folder = folder,
+                    Template = template,
+                    PackageRoot = CreatePackageRoot(packageName, smartDocsTemplate),
+                    RootItems = rootElements ?? new List<RevWorkItemInfo>(),
+                    Items = new List<RevLink>(),
+                    AddedBy = mPersistenceServer.DisplayName,
+                    AddedDateUtc = DateTime.UtcNow
+                };
+                opResult = mPersistenceServer.VariantManagementPersistence.UpdatePackage(package);
+                if (opResult.OperationStatus == OperationStatusTypes.Success)
+                {
+                    mResourceRepository.AddFile(packageName, folder, FileType.VariantManagement.ToString(), null, templateName: template, description: description,
+                        tags: tags == null ? string.Empty : string.Join("|", tags), createContent: false, contentId: Guid.Parse(package.Id));
+                    opResult = new OperationResult(OperationStatusTypes.Success, package);
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+            DebugLogger.LogEnd("VariantManagementRepository", "CreateVersionPackage");
+            return opResult;
+        }
+
+        /// <summary>
+        /// A page of the package's smart document, the package named by its file or else by
+        /// folder and name or id. The whole document is generated for the first page and kept
+        /// three hours under the page's unique id, later pages are cut from it and refreshed
+        /// against the work items; without paging info the whole document is given. The Tag is a
+        /// SmartDocsResult.
+        /// </summary>
+        public OperationResult GetSmartDocsOnVersionPackage(string filePath, SmartDocDisplayPropsCollection columns, string folder, string packageName, string packageId, RevPagingInfo pagingInfo, float tzOffset = 0)
+        {
+            DebugLogger.LogStart("VariantManagementRepository", "GetSmartDocsOnVersionPackage");
+            OperationResult opResult;
+            try
+            {
+                if (pagingInfo == null)
+                {
+                    opResult = GetSmartDocsOnVersionPackageUnPaged(filePath, folder, packageName, packageId, tzOffset);
+                }
+                else
+                {
+                    var controller = new RevModelController(mPersistenceServer.TfsLoggedInUserInfo, Guid.Parse(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString()));
+                    RevVersionPackage package = !string.IsNullOrEmpty(filePath) ? GetVersionPackageContentFromRepository(filePath, mResourceRepository)
+                        : controller.GetVersionPackage(folder, packageName, packageId).Tag as RevVersionPackage;
+                    if (package == null)
+                    {
+                        throw new Exception("Failed to get version package with name: " + packageName + " & ID: " + packageId);
+                    }
+                    SmartDocsTemplate template = VariantManagementUtility.GetSmartDocsTemplate(mPersistenceServer, package.Template, package.Id, controller);
+                    bool isCached = !string.IsNullOrEmpty(pagingInfo.UniqueId) && RedisHelper.KeyExist(pagingInfo.UniqueId);
+                    RevSmartDocsPagingCache pagingCache = isCached ? RedisHelper.Get<RevSmartDocsPagingCache>(pagingInfo.UniqueId) : null;
+                    if (pagingCache == null)
+                    {
+                        var generator = new FullSmartDocsGeneratorOffline(package, template, mRevWiFieldsDetailMode, mPersistenceServer, 0);
+                        pagingCache = new RevSmartDocsPagingCache { SmartDocsSections = generator.Generate(), TraversedItems = generator.TraversedLiveIds.ToList(), DeletedItems = new List<string>() };
+                    }
+                    var testCases = new TestCaseDetailedCollection();
+                    Dictionary<int, IServerElement> workItems = CollectAndGetAllWIsFromPackage(pagingCache.SmartDocsSections, ref testCases, pagingInfo);
+                    SmartDocsSectionCollection page = GetSmartDocsSectionCollection(pagingCache.SmartDocsSections, package, template, workItems, pagingInfo, pagingCache.TraversedItems, pagingCache.DeletedItems, tzOffset, testCases);
+                    if (columns != null && columns.Count > 0 && page.Count > 0)
+                    {
+                        SetColumnsDataInSmartDocsSections(ref page, workItems.Values.ToList(), testCases, null, null, "", tzOffset, columns);
+                    }
+                    if (!string.IsNullOrEmpty(pagingInfo.UniqueId))
+                    {
+                        RedisHelper.Set(pagingInfo.UniqueId, pagingCache, TimeSpan.FromHours(3));
+                    }
+                    opResult = new OperationResult(OperationStatusTypes.Success, new SmartDocsResult { SmartDocsSectionCollection = page, SmartDocsFile = new SmartDocsFile { Template = template } });
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogDebug(ex);
+                opResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
+            }
+            DebugLogger.LogEnd("VariantManagementRepository", "GetSmartDocsOnVersionPackage");
+            return opResult;
         }
     }
 }
