@@ -1590,7 +1590,7 @@ namespace torneTo.Web.Services
 
         private string GetStringFromStatusEnum(WorkItemComparisonResultEnum workItemComparisonResultEnum)
         {
-            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.Changed)
+            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.Change)
             {
                 return VAL_CHANGED;
             }

@@ -233,7 +233,7 @@ namespace torneTo.Web.Services
                         throw new CustomWebServiceException(WAStatusCode.RESOURCE_NOT_FOUND_IN_CACHE, error);
                     }
 
-                    OperationResult opResult = new OperationResult(OperationStatusTypes.Failure);
+                    OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
                     lock (typeof(BaselineService))
                     {
                         DebugLogger.LogInfo("Baseline: " + newBaseline.BaselineLabel + " - Entered in the lock.");

@@ -266,7 +266,7 @@ namespace torneTo.Web.Services
 
                         // Error is the starting status, so any path that does not copy falls into
                         // the failure branch below.
-                        OperationResult CopyBaselineResultFromTFS = new OperationResult(OperationStatusTypes.Error);
+                        OperationResult CopyBaselineResultFromTFS = new OperationResult(OperationStatusTypes.Failed);
                         if (targetPersistenceSrver.BaselinePersistance != null)
                         {
                             // The copy runs through the source repository, which is handed the
@@ -278,7 +278,7 @@ namespace torneTo.Web.Services
                         else
                         {
                             CopyResult baselineResult = new CopyResult(new List<int>(), "", "Baseline Persistence is null");
-                            CopyBaselineResultFromTFS = new OperationResult(OperationStatusTypes.Error, baselineResult);
+                            CopyBaselineResultFromTFS = new OperationResult(OperationStatusTypes.Failed, baselineResult);
                         }
 
                         // Success alone is not enough. The tag must be a CopyResult and the

@@ -447,7 +447,7 @@ namespace torneTo.Web.Services
                             detail.Details = status.ExceptionObject == null ? status.Message : status.ExceptionObject.Message;
 
                             var detailsJson = JsonConvert.SerializeObject(detail);
-                            SetJobResultInRedis(jobGuid, JobStatusTypes.Exception, detailsJson);
+                            SetJobResultInRedis(jobGuid, JobStatusTypes.Failed, detailsJson);
                         }
                         else if (status.ExceptionObject == null)
                         {
@@ -474,7 +474,7 @@ namespace torneTo.Web.Services
             catch (WebFaultException<ExceptionDetails> faultException)
             {
                 var detailsJson = JsonConvert.SerializeObject(faultException.Detail);
-                SetJobResultInRedis(jobGuid, JobStatusTypes.Exception, detailsJson);
+                SetJobResultInRedis(jobGuid, JobStatusTypes.Failed, detailsJson);
                 DebugLogger.LogError(faultException);
                 return;
             }

@@ -234,7 +234,7 @@ namespace torneTo.Web.Services
                     var baselineComparePairOperationResult = repository.ExecuteBaselineComparisonForReport(fb, sb, issumarize, showallworkitems,
                                                                                                            new List<int>(), new WorkItemInfoCollection(), userToken, new WorkItemComparisionResultForRedis(),
                                                                                                            ref maxComparedResults, false, null);
-                    if (baselineComparePairOperationResult.OperationStatus == OperationStatusTypes.Complete)
+                    if (baselineComparePairOperationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         baselineComparisions = (BaselineComparisonResult)baselineComparePairOperationResult.Tag;
                     }
@@ -282,7 +282,7 @@ namespace torneTo.Web.Services
                     IBaselineRepository repository = new BaselineRepository(pServer);
                     var downloadFileOperationResult = repository.DownloadFileFromTfsServerAsStream(downloadFileUrl);
 
-                    if (downloadFileOperationResult.OperationStatus == OperationStatusTypes.Complete)
+                    if (downloadFileOperationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         var downloadedFile = downloadFileOperationResult.Tag as IDownloadedFile;
                         downloadedStreamData = downloadedFile.FileData;

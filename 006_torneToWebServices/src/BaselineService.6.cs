@@ -221,7 +221,7 @@ namespace torneTo.Web.Services
             // same .html file is the fallback output when no document is built.
             string anotherCompleteFilePath = GetTempFilePath(reportGenerationParameters.ReportName + ".html");
 
-            if (reportGenerationParameters.Operation == DifferenceReportOperation.PopulatingWorkItems)
+            if (reportGenerationParameters.Operation == DifferenceReportOperation.ComparisionModelPopulation)
             {
                 try
                 {
@@ -408,7 +408,7 @@ namespace torneTo.Web.Services
 
             DifferenceReportOutput anotherDifferenceReportOutput = new DifferenceReportOutput();
             anotherDifferenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.Html;
+            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.html;
             anotherDifferenceReportOutput.Success = true;
             anotherDifferenceReportOutput.FileBytes = bytes;
 
@@ -516,7 +516,7 @@ namespace torneTo.Web.Services
                             }
                             if (operationResult.OperationStatus == OperationStatusTypes.Success)
                             {
-                                reportGenerationParameters.Operation = DifferenceReportOperation.PopulatingWorkItems;
+                                reportGenerationParameters.Operation = DifferenceReportOperation.ComparisionModelPopulation;
                                 reportGenerationParameters.OperationState = DifferenceReportOperationState.InProgress;
                                 // The page count reported by the comparison is added to the
                                 // running total, so a later GenerateDifferenceReport call reads
@@ -663,7 +663,7 @@ namespace torneTo.Web.Services
 
             DifferenceReportOutput anotherDifferenceReportOutput = new DifferenceReportOutput();
             anotherDifferenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.Html;
+            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.html;
             anotherDifferenceReportOutput.Success = true;
             anotherDifferenceReportOutput.FileBytes = bytes;
 

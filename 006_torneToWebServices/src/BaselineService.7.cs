@@ -315,7 +315,7 @@ namespace torneTo.Web.Services
                         copyParams.Add("ParentId", copyParam.ParentId);
 
                         OperationResult operationResult =
-                            new OperationResult(OperationStatusTypes.Error);
+                            new OperationResult(OperationStatusTypes.Failed);
 
                         if (targetPersistenceSrver.BaselinePersistance != null)
                         {
@@ -326,7 +326,7 @@ namespace torneTo.Web.Services
                         else
                         {
                             var copyResult = new CopyResult(new List<int>(), "", "Baseline Persistence is null");
-                            operationResult = new OperationResult(OperationStatusTypes.Error, copyResult);
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, copyResult);
                         }
 
                         // The copy only counts as complete when all three checks pass: a Success

@@ -252,7 +252,7 @@ namespace torneTo.Web.Services {
                                         // again on each later call. The flags reflect only the
                                         // latest batch.
                                         operationResults = targetPS.ServerElements.BatchSave(targetWIList, true);
-                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Error);
+                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Failed);
                                         hasSuccess = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Success);
                                     }
                                     else if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.ExcludeLinksAndAttachments.ToString(), StringComparison.CurrentCulture) == 0) {
@@ -275,7 +275,7 @@ namespace torneTo.Web.Services {
 
                                         DebugLogger.LogDebug(string.Format("WI List is null: {0}, count: {1}", targetWIList == null, targetWIList.Count));
                                         operationResults = targetPS.ServerElements.BatchSave(targetWIList, true);
-                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Error);
+                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Failed);
                                         hasSuccess = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Success);
                                     }
                                 }
@@ -290,7 +290,7 @@ namespace torneTo.Web.Services {
                                             operationResults = partialResults.ToArray();
                                         }
                                         else {
-                                            List<OperationResult> failedResults = new List<OperationResult> { new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateFailureDueToReadOnlyError.ToString(), null) };
+                                            List<OperationResult> failedResults = new List<OperationResult> { new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateFailureDueToReadOnlyError.ToString(), null) };
                                             operationResults = failedResults.ToArray();
                                         }
                                     }
@@ -371,7 +371,7 @@ namespace torneTo.Web.Services {
                                         }
                                         DebugLogger.LogDebug(string.Format("WI List is null: {0}, count: {1}", sourceWIList == null, sourceWIList.Count));
                                         operationResults = sourcePS.ServerElements.BatchSave(sourceWIList, true);
-                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Error);
+                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Failed);
                                         hasSuccess = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Success);
                                     }
                                     else if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.ExcludeLinksAndAttachments.ToString(), StringComparison.CurrentCulture) == 0) {
@@ -391,7 +391,7 @@ namespace torneTo.Web.Services {
                                         }
                                         DebugLogger.LogDebug(string.Format("WI List is null: {0}, count: {1}", sourceWIList == null, sourceWIList.Count));
                                         operationResults = sourcePS.ServerElements.BatchSave(sourceWIList, true);
-                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Error);
+                                        hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Failed);
                                         hasSuccess = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Success);
                                     }
                                 }
@@ -402,7 +402,7 @@ namespace torneTo.Web.Services {
                                             operationResults = partialResults.ToArray();
                                         }
                                         else {
-                                            List<OperationResult> failedResults = new List<OperationResult> { new OperationResult(OperationStatusTypes.Error, WAStatusCode.UpdateFailureDueToReadOnlyError.ToString(), null) };
+                                            List<OperationResult> failedResults = new List<OperationResult> { new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UpdateFailureDueToReadOnlyError.ToString(), null) };
                                             // Unlike SourceToTarget, this direction also records
                                             // the failure in SuccessReturnStatus. The returned
                                             // message is driven only by operationResults.
@@ -478,7 +478,7 @@ namespace torneTo.Web.Services {
             // current request. Missing inputs come back as an Error result carrying an exception,
             // not as a thrown exception.
             DebugLogger.LogStart("BaselineService", "ExternalGetBaselineInfo");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Error);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try {
                 // All four fields are required. Whitespace-only values pass this check. A null
                 // baselineExternalParam throws inside the try and is logged and rethrown.
@@ -488,7 +488,7 @@ namespace torneTo.Web.Services {
                     string.IsNullOrEmpty(baselineExternalParam.Folder)) {
                     DebugLogger.LogInfo("Required parameters is/are null/empty.");
                     Exception ex = new Exception("Required parameters are not specified.Value cannot be null/empty.");
-                    operationResult = new OperationResult(OperationStatusTypes.Error, null, ex);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 }
                 else {
                     // If no persistence server can be resolved, the default Error result with no

@@ -86,10 +86,10 @@ namespace torneTo.Web.Services
         private OperationResult ReSendEmail(SmtpSection smtpSection, List<string> lstStakeHolders, string emailContent, string emailSubject)
         {
             DebugLogger.LogDebug("CommonService.ReSendEmail::Start");
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             if (lstStakeHolders == null || smtpSection == null)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, WAStatusCode.MandatoryParameterNull);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.MandatoryParameterNull);
             }
             else if (smtpSection.DeliveryMethod == SmtpDeliveryMethod.Network)
             {
@@ -100,13 +100,13 @@ namespace torneTo.Web.Services
                 catch (System.Exception error)
                 {
                     DebugLogger.LogError(error);
-                    operationResult = new OperationResult(OperationStatusTypes.Exception, WAStatusCode.SendEmailFailed);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.SendEmailFailed);
                 }
             }
             else
             {
                 DebugLogger.LogError("SMTP delivery method is not network.");
-                operationResult = new OperationResult(OperationStatusTypes.Failure, WAStatusCode.SendEmailFailed);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.SendEmailFailed);
             }
 
             DebugLogger.LogDebug("CommonService.ReSendEmail::End");
@@ -254,7 +254,7 @@ namespace torneTo.Web.Services
             DifferenceReportOutput differenceReportOutput = new DifferenceReportOutput();
             try
             {
-                if (string.Compare(reportGenerationParameters.ReportOutputType.ToString(), ReportOutputType.DOCX.ToString(), StringComparison.CurrentCulture) == 0 && File.Exists(reportGenerationParameters.TemplatePath))
+                if (string.Compare(reportGenerationParameters.ReportOutputType.ToString(), ReportOutputType.docx.ToString(), StringComparison.CurrentCulture) == 0 && File.Exists(reportGenerationParameters.TemplatePath))
                 {
                     Aspose.Words.Document templateDocument = new Aspose.Words.Document(reportGenerationParameters.TemplatePath);
                     var guid = reportGenerationParameters.DocGuid;
@@ -293,10 +293,10 @@ namespace torneTo.Web.Services
                         }
                     }
                 }
-                else if (reportGenerationParameters.ReportOutputType == ReportOutputType.HTML)
+                else if (reportGenerationParameters.ReportOutputType == ReportOutputType.html)
                 {
                     var data = string.Empty;
-                    var guid = string.Format("{0}{1}", reportGenerationParameters.DocGuid, ExportFiletOutputType.HTML);
+                    var guid = string.Format("{0}{1}", reportGenerationParameters.DocGuid, ExportFiletOutputType.html);
                     var redisRegister = RedisHelper.LoadFromCache(guid);
                     IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
                     ImageHandler handler = new ImageHandler(persistenceServer);
@@ -306,13 +306,13 @@ namespace torneTo.Web.Services
                     {
                         if (redisRegister == BalCommonUtility.TaskResult.success.ToString())
                         {
-                            var serverFilePath = GetTempFilePath(string.Format("{0}.{1}", guid, ExportFiletOutputType.HTML));
+                            var serverFilePath = GetTempFilePath(string.Format("{0}.{1}", guid, ExportFiletOutputType.html));
                             data = File.ReadAllText(serverFilePath);
                             data = handler.EditWorkItemImageHtml(data, true, true, string.Empty, false, string.Empty);
                         }
                     }
 
-                    var finalPath = GetTempFilePath(string.Format("{0}.{1}", fileName, ReportOutputType.HTML));
+                    var finalPath = GetTempFilePath(string.Format("{0}.{1}", fileName, ReportOutputType.html));
 
                     if (File.Exists(finalPath))
                     {
@@ -335,7 +335,7 @@ namespace torneTo.Web.Services
 
                     differenceReportOutput = new DifferenceReportOutput();
                     differenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-                    differenceReportOutput.ReportOutputType = ReportOutputType.HTML;
+                    differenceReportOutput.ReportOutputType = ReportOutputType.html;
                     differenceReportOutput.Success = true;
                     differenceReportOutput.FileBytes = documentAsFileBytes;
 
@@ -512,7 +512,7 @@ namespace torneTo.Web.Services
             #region image-logic
 
             string tempImagesGuid = Guid.NewGuid().ToString();
-            var data = handler.EditWorkItemImageHtml(reportGenerationParameters.Data, reportGenerationParameters.ReportOutputType == ReportOutputType.HTML, asposeFlag, tempImagesGuid, reportGenerationParameters.ReportOutputType == ReportOutputType.DOCX, reportGenerationParameters.TemplateName);
+            var data = handler.EditWorkItemImageHtml(reportGenerationParameters.Data, reportGenerationParameters.ReportOutputType == ReportOutputType.html, asposeFlag, tempImagesGuid, reportGenerationParameters.ReportOutputType == ReportOutputType.docx, reportGenerationParameters.TemplateName);
             data = TableHandler.ValidateTableCaptionHtml(data);
             #endregion
 
@@ -533,7 +533,7 @@ namespace torneTo.Web.Services
 
             DifferenceReportOutput differenceReportOutput = null;
             byte[] documentAsFileBytes = null;
-            if (reportGenerationParameters.ReportOutputType != ReportOutputType.HTML)
+            if (reportGenerationParameters.ReportOutputType != ReportOutputType.html)
             {
                 try
                 {
@@ -546,7 +546,7 @@ namespace torneTo.Web.Services
 
                         var filePath = GetTempFilePath(reportGenerationParameters.ReportName + "." + reportGenerationParameters.ReportOutputType.ToString());
 
-                        if ((reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.PDF.ToString() || reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.DOCX.ToString()) && File.Exists(reportGenerationParameters.TemplatePath))
+                        if ((reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.PDF.ToString() || reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.docx.ToString()) && File.Exists(reportGenerationParameters.TemplatePath))
                         {
                             this.SetWordTemplateSettingsInDocument(reportGenerationParameters, filePath, serverFilePath);
                         }
@@ -620,7 +620,7 @@ namespace torneTo.Web.Services
                         GemBox.Document.ComponentInfo.SetLicense("GEMBOX-LICENSE-KEY-PLACEHOLDER");
                         GemBox.Document.ComponentInfo.FreeLimitReached += (sender, e) => e.FreeLimitReachedAction = GemBox.Document.FreeLimitReachedAction.ContinueAsTrial;
                         GemBox.Document.DocumentModel document = null;
-                        if (string.Compare(reportGenerationParameters.ReportOutputType.ToString(), ReportOutputType.DOCX.ToString(), StringComparison.CurrentCulture) == 0 && File.Exists(reportGenerationParameters.TemplatePath))
+                        if (string.Compare(reportGenerationParameters.ReportOutputType.ToString(), ReportOutputType.docx.ToString(), StringComparison.CurrentCulture) == 0 && File.Exists(reportGenerationParameters.TemplatePath))
                         {
                             document = GemBox.Document.DocumentModel.Load(reportGenerationParameters.TemplatePath);
                             var lastSectionIndex = document.Sections.Count - 1;
@@ -687,7 +687,7 @@ namespace torneTo.Web.Services
 
             differenceReportOutput = new DifferenceReportOutput();
             differenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-            differenceReportOutput.ReportOutputType = ReportOutputType.HTML;
+            differenceReportOutput.ReportOutputType = ReportOutputType.html;
             differenceReportOutput.Success = true;
             differenceReportOutput.FileBytes = documentAsFileBytes;
 
@@ -706,7 +706,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart(nameof(CommonService), nameof(this.UploadFileToDocumentManagement));
             DocumentManagementResponse documentManagementResponse = null;
-            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+            OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
 
             try
             {
@@ -715,12 +715,12 @@ namespace torneTo.Web.Services
 
                 if (persistenceServer == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Exception, WAStatusCode.FALURE_UPLOAD_DMS);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.FALURE_UPLOAD_DMS);
                     DebugLogger.LogInfo("Persistance Server is Null.orRequired Parameter(s) {0} is/are NULL");
                 }
                 else if (uploadFile == null)
                 {
-                    operationResult = new OperationResult(OperationStatusTypes.Exception, WAStatusCode.MandatoryParameterNull);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.MandatoryParameterNull);
                     DebugLogger.LogInfo("Persistance Server is Null.orRequired Parameter(s) {0} is/are NULL");
                 }
                 else
@@ -742,7 +742,7 @@ namespace torneTo.Web.Services
                             }
                             else
                             {
-                                operationResult = new OperationResult(OperationStatusTypes.Exception, WAStatusCode.InvalidSession);
+                                operationResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.InvalidSession);
                                 DebugLogger.LogDebug("session is null");
                             }
                         }
@@ -770,7 +770,7 @@ namespace torneTo.Web.Services
             }
             catch (Exception ex)
             {
-                operationResult = new OperationResult(OperationStatusTypes.Failure, null, ex);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                 DebugLogger.LogError(ex);
                 ExceptionDetails exceptionDetails = new ExceptionDetails();
                 exceptionDetails.Details = "Internal Error.";
@@ -978,7 +978,7 @@ namespace torneTo.Web.Services
             if (persistenceServer == null)
             {
                 DebugLogger.LogInfo("Persistance Server is Null.orRequired Parameter(s) {0} is/are NULL");
-                operationResult = new OperationResult(OperationStatusTypes.Exception, "parameter is not valid");
+                operationResult = new OperationResult(OperationStatusTypes.Failed, "parameter is not valid");
             }
             else
             {
@@ -995,7 +995,7 @@ namespace torneTo.Web.Services
                 catch (Exception exception)
                 {
                     DebugLogger.LogError(exception);
-                    operationResult = new OperationResult(OperationStatusTypes.Failure, (object)exception);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, (object)exception);
                     operationResult.Message = "Unable to read the file.";
                 }
             }

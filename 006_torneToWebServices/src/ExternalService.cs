@@ -986,7 +986,7 @@ namespace torneTo.Web.Services
                             reportGenParam.ReportOutputType = ReportOutputType.Word;
                             break;
                         case "html":
-                            reportGenParam.ReportOutputType = ReportOutputType.HTML;
+                            reportGenParam.ReportOutputType = ReportOutputType.html;
                             break;
                         case "docm":
                             reportGenParam.ReportOutputType = ReportOutputType.WordOfficeOpenXml;
@@ -3390,7 +3390,7 @@ namespace torneTo.Web.Services
                                 reportGenParam.ReportOutputType = ReportOutputType.Word;
                                 break;
                             case "html":
-                                reportGenParam.ReportOutputType = ReportOutputType.HTML;
+                                reportGenParam.ReportOutputType = ReportOutputType.html;
                                 break;
                         }
                         reportGenParam.ReportName = fileId;

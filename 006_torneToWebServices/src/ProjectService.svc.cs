@@ -244,7 +244,7 @@ namespace torneTo.Web.Services
 
                 // An Error result returns an empty collection. Any other non-Success status
                 // returns null.
-                if (result.OperationStatus.Equals(OperationStatusTypes.Error))
+                if (result.OperationStatus.Equals(OperationStatusTypes.Failed))
                 {
                     discussionCollection = new DiscussionModelCollection();
                 }
@@ -346,7 +346,7 @@ namespace torneTo.Web.Services
 
                 // An Error result returns a model with Exists set to false, so the client can tell
                 // a failure from a missing result, which is null.
-                if (result.OperationStatus.Equals(OperationStatusTypes.Error))
+                if (result.OperationStatus.Equals(OperationStatusTypes.Failed))
                 {
                     //// Error occured 
                     discussion = new DiscussionModel();
@@ -820,7 +820,7 @@ namespace torneTo.Web.Services
             else
             {
                 var projectRepository = new ProjectRepository(persistenceServer);
-                var result = new OperationResult(OperationStatusTypes.Error);
+                var result = new OperationResult(OperationStatusTypes.Failed);
                 // The lock is on the ProjectService type object, so publishes are serialized
                 // across all requests in the process, not just this instance.
                 lock (typeof(ProjectService))
@@ -873,7 +873,7 @@ namespace torneTo.Web.Services
             else
             {
                 var projectRepository = new ProjectRepository(persistenceServer);
-                var result = new OperationResult(OperationStatusTypes.Error);
+                var result = new OperationResult(OperationStatusTypes.Failed);
 
                 lock (typeof(ProjectService))
                 {
@@ -936,7 +936,7 @@ namespace torneTo.Web.Services
             else
             {
                 var projectRepository = new ProjectRepository(persistenceServer);
-                var result = new OperationResult(OperationStatusTypes.Error);
+                var result = new OperationResult(OperationStatusTypes.Failed);
                 // The same process-wide lock used by the publish methods serializes test case
                 // creation too.
                 lock (typeof(ProjectService))
@@ -1506,7 +1506,7 @@ namespace torneTo.Web.Services
             {
                 var tokenKey = HttpContext.Current.Request.Headers["tokenkey"];
                 var workItemType = BALCommon.GetWorkItemForType(workItemInfo.WorkItemType, persistenceServer, tokenKey);
-                var result = new OperationResult(OperationStatusTypes.Error);
+                var result = new OperationResult(OperationStatusTypes.Failed);
 
                 // An unmapped or empty type leaves the result as Error, so the else branch below
                 // reports the failure.
@@ -3119,7 +3119,7 @@ namespace torneTo.Web.Services
 
             Common.Entities.AttachmentInfo attachmentInfoOperationResult = null;
 
-            OperationResult result = new OperationResult(OperationStatusTypes.Error, null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
 
             var persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
             if (persistenceServer == null)
@@ -3475,7 +3475,7 @@ namespace torneTo.Web.Services
 
             // Error and GeneralException results become 404 faults when the tag holds
             // ExceptionDetails or an Exception. A tag of any other kind returns null.
-            if (result.OperationStatus == OperationStatusTypes.Error || result.OperationStatus == OperationStatusTypes.GeneralException)
+            if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.GeneralException)
             {
                 if (result.Tag is ExceptionDetails)
                 {
@@ -3526,7 +3526,7 @@ namespace torneTo.Web.Services
                     result = projectRepository.GetWorkItemFieldsByWorkItemIds(requestData, getConfigureParam, tzoffset);
                 }
                 
-                if (result.OperationStatus == OperationStatusTypes.Error || result.OperationStatus == OperationStatusTypes.GeneralException)
+                if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.GeneralException)
                 {
                     if (result.Tag is ExceptionDetails)
                     {

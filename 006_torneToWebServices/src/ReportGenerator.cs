@@ -519,7 +519,7 @@ namespace torneTo.Web.Services
                     BaselineWorkItemComparisonResult baselineWorkItemComparisonResult = workItemCollections[i];
                     if (baselineWorkItemComparisonResult != null)
                     {
-                        if (this.ReportGenerationParametersProp.SummarizeReport || this.ReportGenerationParametersProp.ShowAllWorkItems || baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValuesChanged)
+                        if (this.ReportGenerationParametersProp.SummarizeReport || this.ReportGenerationParametersProp.ShowAllWorkItems || baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change)
                         {
                             builder.InsertCell();
                             builder.CellFormat.Width = 30;
@@ -550,7 +550,7 @@ namespace torneTo.Web.Services
                             builder.InsertCell();
                             builder.CellFormat.Width = 30;
 
-                            bool isWork = baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueRemoved;
+                            bool isWork = baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Removed;
 
                             if (isWork)
                             {
@@ -668,7 +668,7 @@ namespace torneTo.Web.Services
                             builder.Write(baselineWorkItemInfo.SecondRevisionId);
 
                             builder.InsertCell();
-                            if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueDeleted)
+                            if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Deleted)
                             {
                                 font.Color = Color.Red;
                             }
@@ -694,7 +694,7 @@ namespace torneTo.Web.Services
                 Font font = builder.Font;
                 var workItemCollections = this.ReportGenerationParametersProp.BaselineComparisonResultProp.BaselineWorkItemComparisonResultList;
                 var totalWorkItems = workItemCollections.Count;
-                var displayWorkItems = workItemCollections.FindAll(b => b.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValuesChanged);
+                var displayWorkItems = workItemCollections.FindAll(b => b.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change);
                 var countOfNochange = 0;
                 var countOfSummarize = 0;
 
@@ -724,7 +724,7 @@ namespace torneTo.Web.Services
                             break;
                         }
 
-                        if (this.ReportGenerationParametersProp.SummarizeReport || this.ReportGenerationParametersProp.ShowAllWorkItems || workItemCollections[i].BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValuesChanged)
+                        if (this.ReportGenerationParametersProp.SummarizeReport || this.ReportGenerationParametersProp.ShowAllWorkItems || workItemCollections[i].BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change)
                         {
                             this.GenerateWorkItemComparisonHtmlAspose(workItemCollections[i], persistenceServer, builder, list, dateTimeFormat, tzOffset, isTimeStampShow);
                         }
@@ -756,7 +756,7 @@ namespace torneTo.Web.Services
         {
             if (this.ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline == null)
             {
-                if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.BaselineWithCurrent.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+                if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.Current.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
                 {
                     secondBaseline = "Current Version";
                     secondBaselineCreatedBy = "  -   ";
@@ -768,7 +768,7 @@ namespace torneTo.Web.Services
 
             if (this.ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline == null)
             {
-                if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.BaselineWithQuery.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+                if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.Query.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
                 {
                     secondBaseline = this.ReportGenerationParametersProp.QueryName;
                     secondBaselineCreatedBy = "  -   ";
@@ -809,7 +809,7 @@ namespace torneTo.Web.Services
             this.GenerateWorkItemComparisonHeadingHtmlAspose(baselineWorkItemComparisonResult, isSame, builder, isUpdateIdWork);
             builder.CurrentParagraph.ListFormat.RemoveNumbers();
 
-            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.ValueDeleted)
+            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.Deleted)
             {
                 this.GenerateWorkItemTitleComparisonHtmlAspose(baselineWorkItemComparisonResult, isSame, builder);
 
@@ -845,7 +845,7 @@ namespace torneTo.Web.Services
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Heading4;
             builder.StartBookmark("WI" + baselineWorkItemComparisonResult.FirstWorkItemId.ToString());
 
-            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueAdded)
+            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Added)
             {
                 if (updateIdWork)
                 {
@@ -856,11 +856,11 @@ namespace torneTo.Web.Services
                     builder.Writeln(". " + baselineWorkItemComparisonResult.FirstWorkItemType + " " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + ": Revision " + baselineWorkItemComparisonResult.FirstRevisionId + " (Added in Baseline: " + System.IO.Path.GetFileNameWithoutExtension(HttpUtility.UrlDecode(this.ReportGenerationParametersProp.FirstBaselineLabel)) + ")");
                 }
             }
-            else if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueRemoved)
+            else if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Removed)
             {
                 if (updateIdWork)
                 {
-                    if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.BaselineWithQuery.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+                    if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.Query.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
                     {
                         builder.Writeln(". " + baselineWorkItemComparisonResult.FirstWorkItemType + " " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + ": Version " + baselineWorkItemComparisonResult.FirstWorkItemUpdateId + " (Removed from Query: " + HttpUtility.UrlDecode(this.ReportGenerationParametersProp.QueryName) + ")");
                     }
@@ -871,7 +871,7 @@ namespace torneTo.Web.Services
                 }
                 else
                 {
-                    if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.BaselineWithQuery.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+                    if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.Query.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
                     {
                         builder.Writeln(". " + baselineWorkItemComparisonResult.FirstWorkItemType + " " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + ": Revision " + baselineWorkItemComparisonResult.FirstRevisionId + " (Removed from Query: " + HttpUtility.UrlDecode(this.ReportGenerationParametersProp.QueryName) + ")");
                     }
@@ -885,7 +885,7 @@ namespace torneTo.Web.Services
             {
                 if (isSame)
                 {
-                    if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValuesChanged)
+                    if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change)
                     {
                         builder.Writeln(". " + baselineWorkItemComparisonResult.FirstWorkItemType + " " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + ": Version " + baselineWorkItemComparisonResult.FirstWorkItemUpdateId);
                     }
@@ -903,7 +903,7 @@ namespace torneTo.Web.Services
             {
                 if (isSame)
                 {
-                    if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValuesChanged)
+                    if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change)
                     {
                         builder.Writeln(". " + baselineWorkItemComparisonResult.FirstWorkItemType + " " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + ": Revision " + baselineWorkItemComparisonResult.FirstRevisionId);
                     }
@@ -942,7 +942,7 @@ namespace torneTo.Web.Services
                 return;
             }
 
-            if (baselineWorkItemComparisonResult.BasicComparisonResult.TitleFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+            if (baselineWorkItemComparisonResult.BasicComparisonResult.TitleFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
             {
                 builder.Write("Title: ");
                 font.Bold = false;
@@ -991,7 +991,7 @@ namespace torneTo.Web.Services
                     value = string.IsNullOrEmpty(baselineWorkItemComparisonResult.BasicComparisonResult.DescriptionFieldComparisonResult.FieldFirstValue.ToString()) ? this.NO_DESCRIPTION : baselineWorkItemComparisonResult.BasicComparisonResult.DescriptionFieldComparisonResult.FieldFirstValue.ToString();
                 }
             }
-            else if (baselineWorkItemComparisonResult.BasicComparisonResult.DescriptionFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+            else if (baselineWorkItemComparisonResult.BasicComparisonResult.DescriptionFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
             {
                 if (!this.ReportGenerationParametersProp.SummarizeReport)
                 {
@@ -1110,7 +1110,7 @@ namespace torneTo.Web.Services
 
             if (this.ReportGenerationParametersProp.SummarizeReport)
             {
-                var fieldListToBeChecked = fieldComparisonResultCollection.FindAll(f => f.FieldComparisonStatus != ComparisonResultEnum.Same && f.FieldComparisonStatus != ComparisonResultEnum.NotCompared && (f.FieldReferenceName != "System.Title" && f.FieldReferenceName != "System.Id" && f.FieldReferenceName != "System.History" && f.FieldReferenceName != "System.Description" && f.FieldReferenceName != "Microsoft.VSTS.TCM.Steps"));
+                var fieldListToBeChecked = fieldComparisonResultCollection.FindAll(f => f.FieldComparisonStatus != ComparisonResultEnum.None && f.FieldComparisonStatus != ComparisonResultEnum.NotApplicable && (f.FieldReferenceName != "System.Title" && f.FieldReferenceName != "System.Id" && f.FieldReferenceName != "System.History" && f.FieldReferenceName != "System.Description" && f.FieldReferenceName != "Microsoft.VSTS.TCM.Steps"));
 
                 if (fieldListToBeChecked.Count <= 0)
                 {
@@ -1144,7 +1144,7 @@ namespace torneTo.Web.Services
                     builder.Write(fieldComparisonResult.FieldName + ": ");
 
                     // If field values are equal
-                    if (fieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+                    if (fieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
                     {
                         if (fieldComparisonResult.FieldFirstValue != null && !string.IsNullOrEmpty(fieldComparisonResult.FieldFirstValue.ToString().Trim()))
                         {
@@ -1249,7 +1249,7 @@ namespace torneTo.Web.Services
                         }
                     }
                 }
-                else if (baselineWorkItemComparisonResult.BasicComparisonResult.TestCaseStepsFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+                else if (baselineWorkItemComparisonResult.BasicComparisonResult.TestCaseStepsFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
                 {
                     if (!this.ReportGenerationParametersProp.SummarizeReport)
                     {
@@ -1328,7 +1328,7 @@ namespace torneTo.Web.Services
                         }
                     }
                 }
-                else if (baselineWorkItemComparisonResult.BasicComparisonResult.TestCaseParameterFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+                else if (baselineWorkItemComparisonResult.BasicComparisonResult.TestCaseParameterFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
                 {
                     if (!this.ReportGenerationParametersProp.SummarizeReport)
                     {
@@ -1444,12 +1444,12 @@ namespace torneTo.Web.Services
                         font.StrikeThrough = false;
                         font.Bold = false;
 
-                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.ValueAdded)
+                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.Added)
                         {
                             valueColor = isSame ? Color.Blue : Color.Red;
                         }
 
-                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.ValueRemoved)
+                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.Deleted)
                         {
                             valueColor = isSame ? Color.Blue : Color.Red;
                             canStrikeThrough = true;
@@ -1558,12 +1558,12 @@ namespace torneTo.Web.Services
                         Color valueColor = Color.Black;
                         bool canStrikeThrough = false;
 
-                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.ValueAdded)
+                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.Added)
                         {
                             valueColor = Color.Red;
                         }
 
-                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.ValueRemoved)
+                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.Deleted)
                         {
                             valueColor = Color.Red;
                             canStrikeThrough = true;
@@ -1628,38 +1628,38 @@ namespace torneTo.Web.Services
             // If update id is there
             if (isUpdateIdWork)
             {
-                if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueDeleted)
+                if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Deleted)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Version " + workItemInfo.WorkItemUpdateId.ToString() + ")" + ControlChar.LineBreak);
                 }
-                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Unchanged)
+                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.NoChange)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Version " + workItemInfo.WorkItemUpdateId.ToString() + " (No Change Found))" + ControlChar.LineBreak);
                 }
-                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueAdded)
+                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Added)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Version " + workItemInfo.WorkItemUpdateId.ToString() + "  (Added in Baseline: " + System.IO.Path.GetFileNameWithoutExtension(HttpUtility.UrlDecode(this.ReportGenerationParametersProp.FirstBaselineLabel)) + "))" + ControlChar.LineBreak);
                 }
-                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueRemoved)
+                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Removed)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Version " + workItemInfo.WorkItemUpdateId.ToString() + " (Removed from Baseline: " + System.IO.Path.GetFileNameWithoutExtension(HttpUtility.UrlDecode(this.ReportGenerationParametersProp.SecondBaselineLabel)) + " ))" + ControlChar.LineBreak);
                 }
             }
             else
             {
-                if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueDeleted)
+                if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Deleted)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Revision " + workItemInfo.RevisionNumber.ToString() + ")" + ControlChar.LineBreak);
                 }
-                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Unchanged)
+                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.NoChange)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Revision " + workItemInfo.RevisionNumber.ToString() + " (No Change Found))" + ControlChar.LineBreak);
                 }
-                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueAdded)
+                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Added)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Revision " + workItemInfo.RevisionNumber.ToString() + "  (Added in Baseline: " + System.IO.Path.GetFileNameWithoutExtension(HttpUtility.UrlDecode(this.ReportGenerationParametersProp.FirstBaselineLabel)) + "))" + ControlChar.LineBreak);
                 }
-                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueRemoved)
+                else if (baselineWorkItemInfo.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Removed)
                 {
                     builder.Write(". " + workItemInfo.WorkItemType + " " + workItemInfo.WorkItemId.ToString() + ":  (Revision " + workItemInfo.RevisionNumber.ToString() + " (Removed from Baseline: " + System.IO.Path.GetFileNameWithoutExtension(HttpUtility.UrlDecode(this.ReportGenerationParametersProp.SecondBaselineLabel)) + " ))" + ControlChar.LineBreak);
                 }
@@ -1930,14 +1930,14 @@ namespace torneTo.Web.Services
             string secondBaselineCreatedOn = string.Empty;
             string secondBaselineCount = string.Empty;
 
-            if (this.ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline == null && string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.BaselineWithCurrent.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+            if (this.ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline == null && string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.Current.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
             {
                 secondBaseline = "Current Version";
                 secondBaselineCreatedBy = "  -   ";
                 secondBaselineCreatedOn = "  -   ";
                 secondBaselineCount = this.ReportGenerationParametersProp.BaselineComparisonResultProp.FirstBaseline.WorkItemInfos.Count.ToString();
             }
-            else if (this.ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline == null && string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.BaselineWithQuery.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+            else if (this.ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline == null && string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.Query.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
             {
                 secondBaseline = this.ReportGenerationParametersProp.QueryName;
                 secondBaselineCreatedBy = "  -   ";
@@ -2408,7 +2408,7 @@ namespace torneTo.Web.Services
             HtmlTextWriter writer = new HtmlTextWriter(stringWriter);
             var workItemCollections = this.ReportGenerationParametersProp.BaselineComparisonResultProp.BaselineWorkItemComparisonResultList;
             var totalWorkItems = workItemCollections.Count;
-            var displayWorkItems = workItemCollections.FindAll(b => b.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValuesChanged);
+            var displayWorkItems = workItemCollections.FindAll(b => b.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change);
             var countOfNoChange = 0;
             var countOfSummarize = 0;
 
@@ -2432,7 +2432,7 @@ namespace torneTo.Web.Services
                 int paraCount = 1;
                 for (int i = 0; i < totalWorkItems; i++)
                 {
-                    if (workItemCollections[i].BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.ValuesChanged && !this.ReportGenerationParametersProp.ShowAllWorkItems && countOfNoChange <= 0 && countOfSummarize == 0)
+                    if (workItemCollections[i].BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.Change && !this.ReportGenerationParametersProp.ShowAllWorkItems && countOfNoChange <= 0 && countOfSummarize == 0)
                     {
                         writer.RenderBeginTag("h3");
                         writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, "15px");
@@ -2502,7 +2502,7 @@ namespace torneTo.Web.Services
             string heading = this.GenerateWorkItemComparisonHeadingHtml(baselineWorkItemComparisonResult, paraNum, index, isSame);
             writer.Write(heading);
 
-            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.ValueDeleted)
+            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus != WorkItemComparisonResultEnum.Deleted)
             {
                 string titleComparison = this.GenerateWorkItemTitleComparisonHtml(baselineWorkItemComparisonResult, paraNum, index, isSame);
                 writer.Write(titleComparison);
@@ -2541,7 +2541,7 @@ namespace torneTo.Web.Services
             writer.RenderBeginTag(HtmlTextWriterTag.A);
             writer.RenderEndTag();
 
-            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueAdded)
+            if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Added)
             {
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Color, this.colorB);
                 writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, "15px");
@@ -2550,13 +2550,13 @@ namespace torneTo.Web.Services
                 writer.Write(paraNum.ToString() + "." + index.ToString() + ". Work Item " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + ": Revision " + baselineWorkItemComparisonResult.FirstRevisionNumber.ToString() + " (Added in Baseline: " + System.IO.Path.GetFileNameWithoutExtension(HttpUtility.UrlDecode(this.ReportGenerationParametersProp.FirstBaselineLabel)) + ")");
                 writer.RenderEndTag();
             }
-            else if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValueRemoved)
+            else if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Removed)
             {
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Color, this.colorB);
                 writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, "15px");
                 writer.AddStyleAttribute(HtmlTextWriterStyle.TextDecoration, "italic");
                 writer.RenderBeginTag(HtmlTextWriterTag.H4);
-                if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.BaselineWithQuery.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+                if (string.Compare(this.ReportGenerationParametersProp.CompareType.ToString().ToLower(), CompareBaselineTypes.Query.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
                 {
                     writer.Write(paraNum.ToString() + "." + index.ToString() + ". Work Item " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + ": Revision " + baselineWorkItemComparisonResult.FirstRevisionNumber.ToString() + " (Removed from Query: " + HttpUtility.UrlDecode(this.ReportGenerationParametersProp.QueryName) + ")");
                 }
@@ -2568,7 +2568,7 @@ namespace torneTo.Web.Services
             }
             else if (isSame)
             {
-                if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.ValuesChanged)
+                if (baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus == WorkItemComparisonResultEnum.Change)
                 {
                     writer.AddStyleAttribute(HtmlTextWriterStyle.Color, this.colorB);
                     writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, "15px");
@@ -2626,7 +2626,7 @@ namespace torneTo.Web.Services
 
                 writer.RenderEndTag();
             }
-            else if (baselineWorkItemComparisonResult.BasicComparisonResult.TitleFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+            else if (baselineWorkItemComparisonResult.BasicComparisonResult.TitleFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
             {
                 writer.RenderBeginTag(HtmlTextWriterTag.Div);
 
@@ -2716,7 +2716,7 @@ namespace torneTo.Web.Services
                     writer.RenderEndTag();
                 }
             }
-            else if (baselineWorkItemComparisonResult.BasicComparisonResult.DescriptionFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+            else if (baselineWorkItemComparisonResult.BasicComparisonResult.DescriptionFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
             {
                 if (!this.ReportGenerationParametersProp.SummarizeReport)
                 {
@@ -3065,7 +3065,7 @@ namespace torneTo.Web.Services
             // if summarize is true then check if the work item have any fields updated
             if (this.ReportGenerationParametersProp.SummarizeReport)
             {
-                List<FieldComparisonResult> fieldListToBeChecked = fieldComparisonResultCollection.FindAll(f => f.FieldComparisonStatus != ComparisonResultEnum.Same && f.FieldComparisonStatus != ComparisonResultEnum.NotCompared && (f.FieldReferenceName != "System.Title" && f.FieldReferenceName != "System.Id" && f.FieldReferenceName != "System.History" && f.FieldReferenceName != "System.Description" && f.FieldReferenceName != "Microsoft.VSTS.TCM.Steps"));
+                List<FieldComparisonResult> fieldListToBeChecked = fieldComparisonResultCollection.FindAll(f => f.FieldComparisonStatus != ComparisonResultEnum.None && f.FieldComparisonStatus != ComparisonResultEnum.NotApplicable && (f.FieldReferenceName != "System.Title" && f.FieldReferenceName != "System.Id" && f.FieldReferenceName != "System.History" && f.FieldReferenceName != "System.Description" && f.FieldReferenceName != "Microsoft.VSTS.TCM.Steps"));
                 
                 if (fieldListToBeChecked != null && fieldListToBeChecked.Count <= 0)
                 {
@@ -3108,7 +3108,7 @@ namespace torneTo.Web.Services
                     writer.RenderEndTag();
 
                     // If field values are equal
-                    if (fieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+                    if (fieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
                     {
                         if (fieldComparisonResult.FieldFirstValue != null && !string.IsNullOrEmpty(fieldComparisonResult.FieldFirstValue.ToString().Trim()))
                         {
@@ -3196,7 +3196,7 @@ namespace torneTo.Web.Services
                         writer.RenderEndTag();
                     }
                 }
-                else if (baselineWorkItemComparisonResult.BasicComparisonResult.TestCaseStepsFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.Same)
+                else if (baselineWorkItemComparisonResult.BasicComparisonResult.TestCaseStepsFieldComparisonResult.FieldComparisonStatus == ComparisonResultEnum.None)
                 {
                     if (!this.ReportGenerationParametersProp.SummarizeReport)
                     {
@@ -3428,12 +3428,12 @@ namespace torneTo.Web.Services
                         #region Set value attribute
                         string valueColor = "Black";
                         bool canStrikeThrough = false;
-                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.ValueAdded)
+                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.Added)
                         {
                             valueColor = isSame ? "Blue" : "Red";
                         }
 
-                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.ValueRemoved)
+                        if (linkComparisonResult.LinkComparisonStatus == LinkComparisonResultEnum.Deleted)
                         {
                             valueColor = isSame ? "Blue" : "Red";
                             canStrikeThrough = true;
@@ -3628,12 +3628,12 @@ namespace torneTo.Web.Services
                         #region Set value attribute
                         string valueColor = "Black";
                         bool canStrikeThrough = false;
-                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.ValueAdded)
+                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.Added)
                         {
                             valueColor = "Red";
                         }
 
-                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.ValueRemoved)
+                        if (attachmentComparisonResult.AttachmentComparisonStatus == AttachmentComparisonResultEnum.Deleted)
                         {
                             valueColor = "Red";
                             canStrikeThrough = true;
@@ -3777,27 +3777,27 @@ namespace torneTo.Web.Services
         /// <returns></returns>
         private string GetStringFromComparisonStatusEnum(WorkItemComparisonResultEnum workItemComparisonResultEnum)
         {
-            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.ValuesChanged)
+            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.Change)
             {
                 return VAL_CHANGED;
             }
 
-            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.Unchanged)
+            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.NoChange)
             {
                 return VAL_NO_CHANGE;
             }
 
-            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.ValueDeleted)
+            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.Deleted)
             {
                 return VAL_DELETED;
             }
 
-            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.ValueAdded)
+            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.Added)
             {
                 return VAL_ADDED;
             }
 
-            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.ValueRemoved)
+            if (workItemComparisonResultEnum == WorkItemComparisonResultEnum.Removed)
             {
                 return VAL_REMOVED;
             }

@@ -23,7 +23,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "CreateRevVersionPackage");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             // Tags arrive as one '|'-separated string, e.g. "a|b|c" becomes ["a","b","c"]; null
             // tags pass null, and an empty string gives a list holding one empty string.
@@ -97,7 +97,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "GetSmartDocsOnRevVersionPackage");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             SmartDocsResult smartDocsResult = null;
 
@@ -138,7 +138,7 @@ namespace torneTo.Web.Services
             // The "targtoken" header is read only to open a server for another project when
             // projectGuid is given; otherwise the connected server is used.
             string targetToken = HttpContext.Current.Request.Headers["targtoken"];
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
 
             VariantManagementRepository repository = null;
             IPersistenceServer persistenceServer = null;
@@ -183,7 +183,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "GetVariantPackages");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             RevVersionPackageLinkInfoDual variantPackages = null;
             OperationResult operationResult = repository.GetVariantPackages(fromPackageId);
@@ -205,7 +205,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "AddNewWorkItem");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             SmartDocsResult smartDocsResult = null;
             OperationResult operationResult = repository.AddNewWorkItem(addNewWorkItemDto.ContextSmartDocsSection, addNewWorkItemDto.Columns, workItemType, addNewWorkItemDto.PagingUniqueId, workItemTitle, tzOffset);
@@ -238,7 +238,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "AddExistingWorkItem");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             SmartDocsResult smartDocsResult = null;
             OperationResult operationResult = repository.AddExistingWorkItem(addExistingWorkItemDto, tzOffset);
@@ -260,7 +260,7 @@ namespace torneTo.Web.Services
              DebugLogger.LogStart("VariantManagementService", "RemoveWorkItem");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             // Starts as an empty array so a success whose Tag is not a bool[] still returns an
             // empty list instead of null.
@@ -285,7 +285,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "BreakWorkItemLink");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool[] result = Array.Empty<bool>();
             OperationResult operationResult = repository.BreakWorkItemLink(vpSmDto);
@@ -309,7 +309,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "LockVersionPackage");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool result = false;
             OperationResult operationResult = repository.LockVersionPackage(versionPackageId);
@@ -332,7 +332,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "UnLockVersionPackage");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool result = false;
             OperationResult operationResult = repository.UnLockVersionPackage(versionPackageId);
@@ -355,7 +355,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "UpdateChangeWorkItemType");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             List<SmartDocsResult> smartDocsResult = new List<SmartDocsResult>();
             // Entries are processed in order; the first failure throws, and entries already
@@ -382,7 +382,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "SetWorkItemVersion");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             SmartDocsResult smartDocsResult = null;
             OperationResult operationResult = repository.SetWorkItemVersion(vpSmDto.ParentSmartDocsSection, vpSmDto.ContextSmartDocsSection, vpSmDto.Columns, vpSmDto.PagingUniqueId, updateId, revId, isLive, tzOffset);
@@ -405,7 +405,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "LockHierarchy");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             SmartDocsResult smartDocsResult = null;
             OperationResult operationResult = repository.LockHierarchy(vpSmDto.ParentSmartDocsSection, vpSmDto.ContextSmartDocsSection, vpSmDto.PagingUniqueId, tzOffset);
@@ -427,7 +427,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "CreateLinkedPackageLink");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool isCreated = false;
             OperationResult operationResult = repository.CreateLinkedPackageLink(fromPackageId, toPackageId, comments, upLink, (RevPropagationType)propagationType);
@@ -450,7 +450,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "UpdateLinkedPackageLink");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool isUpdated = false;
             OperationResult operationResult = repository.UpdateLinkedPackageLink(fromPackageId, toPackageId, linkType, comments, (RevPropagationType)propagationType);
@@ -471,7 +471,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "GetLinkedPackages");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             RevVersionPackageLinkInfoDual linkInfoPair = null;
             OperationResult operationResult = repository.GetLinkedPackages(fromPackageId, versionId);
@@ -492,7 +492,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "RemoveLinkedPackageLink");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool isDeleted = false;
             OperationResult operationResult = repository.RemoveLinkedPackageLink(fromPackageId,toPackageId, upLink);
@@ -513,7 +513,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "CreateSubPackageLink");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool isCreated = false;
             OperationResult operationResult = repository.CreateSubPackageLink(fromPackageId, toPackageId, comments, (RevPropagationType)propagationType);
@@ -534,7 +534,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "GetSubPackages");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             List<RevVersionPackageLinkInfo> subpackages = null;
             OperationResult operationResult = repository.GetSubPackages(fromPackageId, isIncludedAs, versionId);
@@ -556,7 +556,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "RemoveSubPackageLink");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool isDeleted = false;
             OperationResult operationResult = repository.RemoveSubPackageLink(fromPackageId, toPackageId);
@@ -578,7 +578,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "AddVersionIDInLinkedAndSubPackages");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool isDeleted = false;
             OperationResult operationResult = repository.AddVersionIDInLinkedAndSubPackages(sourcePackageId, versionId);
@@ -602,7 +602,7 @@ namespace torneTo.Web.Services
         {
             DebugLogger.LogStart("VariantManagementService", "RemovePackageVariantLink");
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             bool isDeleted = false;
             OperationResult operationResult = repository.RemovePackageVariantLink(fromPackageId, toPackageId);
@@ -626,7 +626,7 @@ namespace torneTo.Web.Services
             try
             {
                 IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-                IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+                IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
                 VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
                 // A failed result does not throw; null is returned.
                 OperationResult operationResult = repository.SwitchVariant(vpSmDto, targetWorkItemId);
@@ -660,10 +660,10 @@ namespace torneTo.Web.Services
             try
             {
                 IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-                IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+                IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
                 // Starts as Failure so that if nothing below sets it, the result is treated as not
                 // successful.
-                OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+                OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
                 //Checking if we are importing from different project 
                 IPersistenceServer targetPersistanceServer = null;
                 
@@ -749,7 +749,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "GetLinkedWorkItemsInPackage");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             RevLinksDTO linksDTO;
             OperationResult operationResult = repository.GetLinkedWorkItemsInPackage(contextSmartDocsSection);
@@ -772,7 +772,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("VariantManagementService", "RefreshPackageModel");
 
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+            IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
             VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
             SmartDocsSectionCollection result;
             OperationResult operationResult = repository.RefreshPackageModel(refreshPackageModelDTO.ContextSmartDocsSections, refreshPackageModelDTO.Columns);
@@ -796,7 +796,7 @@ namespace torneTo.Web.Services
             VariantCollection variantCollection = new VariantCollection();
             try
             {
-                OperationResult operationResult = new OperationResult(OperationStatusTypes.Failure);
+                OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
                 IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
 
                 //Checking if we are importing from different project 
@@ -1233,8 +1233,8 @@ namespace torneTo.Web.Services
                     IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
                     // This repository is created, which attaches the type handler, but the report
                     // itself comes from the variant repository.
-                    SmartDocsRepository repository = SmartDocsRepositoryFactory(persistenceServer, FileType.SMARTDOCS.ToString());
-                    IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+                    SmartDocsRepository repository = SmartDocsRepositoryFactory(persistenceServer, FileType.SmartDocs.ToString());
+                    IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
                     VariantManagementRepository RevVerRepository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
                     
                     returnValue = RevVerRepository.GetSmartDocsReport(smartDocsfile, isVersionOpened, openedversionId);
@@ -1259,7 +1259,7 @@ namespace torneTo.Web.Services
                 BALCommon.LogRequestInfo();
 
                 IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
-                IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SMARTDOCS.ToString());
+                IList<string> workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.SmartDocs.ToString());
                 VariantManagementRepository repository = new VariantManagementRepository(persistenceServer, workItemMapping, RevWIFieldsDetailMode.Complete);
 
                 // The repository is built before this null check, so its constructor receives the
