@@ -273,7 +273,7 @@ namespace torneTo.Web.Services
                                     }
                                 }
                                 if (sourceBaseline.IsDirectLinksExists == false
-                                    && newBaseline.BaselineCreationRevisionState == Common.BaselineCreationRevisionState.The_source_baseline_state)
+                                    && newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.The_source_baseline_state)
                                 {
                                     isGetLatestLinks = false;
                                     isGetLatestWorkItems = false;
@@ -386,7 +386,7 @@ namespace torneTo.Web.Services
                     else
                     {
                         DebugLogger.LogInfo("Baseline: " + newBaseline.BaselineLabel + " - is failed to create.");
-                        if (opResult.OperationStatus == OperationStatusTypes.AuthenticationFaliure)
+                        if (opResult.OperationStatus == OperationStatusTypes.Denied)
                         {
                             ExceptionDetails details = new ExceptionDetails();
                             details.Status = 19;
@@ -524,8 +524,8 @@ namespace torneTo.Web.Services
             }
             else
             {
-                bool filterByLatestRevision = Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Common.BaselineCreationRevisionState.The_present_state));
-                bool filterByCurrentRevision = !Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Common.BaselineCreationRevisionState.The_present_state));
+                bool filterByLatestRevision = Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.The_present_state));
+                bool filterByCurrentRevision = !Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.The_present_state));
                 collection = baselineRepository.GetWorkItems(newBaseline.SelectedWisIds, filterByLatestRevision, filterByCurrentRevision);
             }
             cache = new WorkItemInfosCache()

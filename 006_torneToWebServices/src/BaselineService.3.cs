@@ -290,7 +290,7 @@ namespace torneTo.Web.Services
                                         GetDirectLinksFromSourceBaseline(sourceBaseline, selectedWorkItemsCache);
                                     }
                                 }
-                                if (!sourceBaseline.IsDirectLinksExists && newBaseline.BaselineCreationRevisionState == BaselineCreationRevisionState.Latest)
+                                if (!sourceBaseline.IsDirectLinksExists && newBaseline.BaselineCreationRevisionState == BaselineCreationRevisionState.CreateBaselineWithLatestRevision)
                                 {
                                     shouldGenerateLinks = false;
                                     shouldCalculateMd5hash = false;
@@ -440,7 +440,7 @@ namespace torneTo.Web.Services
                         DebugLogger.LogInfo("Baseline: " + newBaseline.BaselineLabel + " - is failed to create.");
                         // A taken revision number is reported with its own status code, using the
                         // exception message when there is one and the status message otherwise.
-                        if (status.OperationStatus == OperationStatusTypes.RevisonNumberAlreadyTaken)
+                        if (status.OperationStatus == OperationStatusTypes.Conflict)
                         {
                             var detail = new ExceptionDetails();
                             detail.Status = (int)WAStatusCode.REVISION_NUMBER_ALREADY_TAKEN;
@@ -503,7 +503,7 @@ namespace torneTo.Web.Services
             // creation reaches this line.
             var resultJson = JsonConvert.SerializeObject(result);
 
-            SetJobResultInRedis(jobGuid, JobStatusTypes.Completed, resultJson);
+            SetJobResultInRedis(jobGuid, JobStatusTypes.Success, resultJson);
         }
 
         /// <summary>

@@ -465,7 +465,7 @@ namespace torneTo.Web.Services
                 long time = DateTime.Now.Ticks;
 
                 BALCommon.LogRequestInfo();
-                IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(accessToken: accessToken);
+                IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(tokenKey: accessToken);
 
                 IBaselineRepository baselineRepository = new BaselineRepository(persistenceServer, reportGenerationParameters.UserInterfaceRandomNumber, reportGenerationParameters.RedisPageSize);
                 WorkItemInfoCollection workItemInfoCollection = new WorkItemInfoCollection();
@@ -517,7 +517,7 @@ namespace torneTo.Web.Services
                             if (operationResult.OperationStatus == OperationStatusTypes.Success)
                             {
                                 reportGenerationParameters.Operation = DifferenceReportOperation.ComparisionModelPopulation;
-                                reportGenerationParameters.OperationState = DifferenceReportOperationState.InProgress;
+                                reportGenerationParameters.OperationState = DifferenceReportOperationState.Continue;
                                 // The page count reported by the comparison is added to the
                                 // running total, so a later GenerateDifferenceReport call reads
                                 // every page written. For example, 0 + 3 gives 3, and pages 1..3
@@ -637,7 +637,7 @@ namespace torneTo.Web.Services
 
                         DifferenceReportOutput differenceReportOutput = new DifferenceReportOutput();
                         differenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-                        differenceReportOutput.ReportOutputType = Web.Common.ReportOutputType.Docx;
+                        differenceReportOutput.ReportOutputType = Web.Common.ReportOutputType.docx;
                         differenceReportOutput.Success = true;
                         differenceReportOutput.FileBytes = bytes;
 

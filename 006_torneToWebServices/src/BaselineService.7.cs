@@ -123,7 +123,7 @@ namespace torneTo.Web.Services
                             DebugLogger.LogError(operationResult.ExceptionObject);
                         }
                     }
-                    else if (operationResult.OperationStatus == OperationStatusTypes.BaselineAlreadyExist)
+                    else if (operationResult.OperationStatus == OperationStatusTypes.Conflict)
                     {
                         status = WAStatusCode.BaselineAlreadyExists;
                     }
@@ -426,7 +426,7 @@ namespace torneTo.Web.Services
                                 {
                                     createdBaseline = operationResult2.Tag as BAL.Baseline;
                                     copyBaselineResult.CreatedBaseline = createdBaseline;
-                                    Common.BaselineInfo newBaselineInfo = new Common.BaselineInfo();
+                                    Web.Common.BaselineInfo newBaselineInfo = new Web.Common.BaselineInfo();
                                     newBaselineInfo.BaselineLabel = createdBaseline.BaselineLabel;
                                     newBaselineInfo.RelServerPath = createdBaseline.SourceControlFileItem.RelServerPath;
                                     newBaselineInfo.CreatedDate = createdBaseline.FileCreationDateTime;

@@ -70,13 +70,13 @@ namespace torneTo.Web.Services
                                 returnDirectLinksInfo.FirstWorkItemRevisionNumber = hierarchyInfo.RevisionId;
                                 if (hierarchyInfo.Links != null && hierarchyInfo.Links.Count > 0)
                                 {
-                                    LinkInfo workItemLink = null;
+                                    BAL.LinkInfo workItemLink = null;
                                     // Any earlier list of first-item links is replaced, not
                                     // appended to.
-                                    returnDirectLinksInfo.FirstWorkItemsDirectLinkInfos = new List<LinkInfo>();
+                                    returnDirectLinksInfo.FirstWorkItemsDirectLinkInfos = new List<BAL.LinkInfo>();
                                     foreach (WorkItemHierarchyInfo linkHierarchyInfo in hierarchyInfo.Links)
                                     {
-                                        workItemLink = new LinkInfo()
+                                        workItemLink = new BAL.LinkInfo()
                                         {
                                             RelatedWorkItemId = linkHierarchyInfo.Id,
                                             LinkType = linkHierarchyInfo.LinkType

@@ -262,29 +262,29 @@ namespace torneTo.Web.Services
 
                     if (!string.IsNullOrEmpty(redisRegister))
                     {
-                        if (redisRegister == BalCommonUtility.TaskResult.success.ToString())
+                        if (redisRegister == BalCommonUtility.TaskResult.Complete.ToString())
                         {
                             return this.CreateDocFromTemp(reportGenerationParameters, guid, templateDocument);
                         }
 
-                        if (redisRegister == BalCommonUtility.TaskResult.error.ToString())
+                        if (redisRegister == BalCommonUtility.TaskResult.Fail.ToString())
                         {
                             return new DifferenceReportOutput() { Success = false };
                         }
 
-                        if (redisRegister == BalCommonUtility.TaskResult.processing.ToString())
+                        if (redisRegister == BalCommonUtility.TaskResult.Running.ToString())
                         {
-                            while (redisRegister != BalCommonUtility.TaskResult.success.ToString())
+                            while (redisRegister != BalCommonUtility.TaskResult.Complete.ToString())
                             {
                                 System.Threading.Thread.Sleep(500);
                                 redisRegister = RedisHelper.LoadFromCache(guid);
-                                if (redisRegister == BalCommonUtility.TaskResult.success.ToString())
+                                if (redisRegister == BalCommonUtility.TaskResult.Complete.ToString())
                                 {
                                     differenceReportOutput = this.CreateDocFromTemp(reportGenerationParameters, guid, templateDocument);
                                     return differenceReportOutput;
                                 }
 
-                                if (redisRegister == BalCommonUtility.TaskResult.error.ToString())
+                                if (redisRegister == BalCommonUtility.TaskResult.Fail.ToString())
                                 {
                                     differenceReportOutput = new DifferenceReportOutput() { Success = false };
                                     return differenceReportOutput;
@@ -304,7 +304,7 @@ namespace torneTo.Web.Services
 
                     if (!string.IsNullOrEmpty(redisRegister))
                     {
-                        if (redisRegister == BalCommonUtility.TaskResult.success.ToString())
+                        if (redisRegister == BalCommonUtility.TaskResult.Complete.ToString())
                         {
                             var serverFilePath = GetTempFilePath(string.Format("{0}.{1}", guid, ExportFiletOutputType.html));
                             data = File.ReadAllText(serverFilePath);
@@ -366,7 +366,7 @@ namespace torneTo.Web.Services
             DifferenceReportOutput differenceReportOutput = new DifferenceReportOutput();
             try
             {
-                var serverFilePath = GetTempFilePath(string.Format("{0}.{1}", guid, ExportFiletOutputType.DOCX));
+                var serverFilePath = GetTempFilePath(string.Format("{0}.{1}", guid, ExportFiletOutputType.docx));
                 Aspose.Words.Document document = new Aspose.Words.Document(serverFilePath);
                 document.FirstSection.PageSetup.LeftMargin = templateDocument.FirstSection.PageSetup.LeftMargin;
                 document.FirstSection.PageSetup.RightMargin = templateDocument.FirstSection.PageSetup.RightMargin;
@@ -546,7 +546,7 @@ namespace torneTo.Web.Services
 
                         var filePath = GetTempFilePath(reportGenerationParameters.ReportName + "." + reportGenerationParameters.ReportOutputType.ToString());
 
-                        if ((reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.PDF.ToString() || reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.docx.ToString()) && File.Exists(reportGenerationParameters.TemplatePath))
+                        if ((reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.pdf.ToString() || reportGenerationParameters.ReportOutputType.ToString() == ReportOutputType.docx.ToString()) && File.Exists(reportGenerationParameters.TemplatePath))
                         {
                             this.SetWordTemplateSettingsInDocument(reportGenerationParameters, filePath, serverFilePath);
                         }

@@ -379,7 +379,7 @@ namespace torneTo.Web.Services
                                 DebugLogger.LogDebug("Already checkedout");
                                 isCheckOut = true;
                             }
-                            else if (controlFile.Status.ItemStatus == ItemStatuses.NotCheckedOut)
+                            else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedIn)
                             {
                                 //get latest from the serve
                                 OperationResult operationResult = controlFile.GetLatest();

@@ -980,7 +980,7 @@ namespace torneTo.Web.Services
                     switch (smartReportParam.OutputFormat.ToLower())
                     {
                         case "pdf":
-                            reportGenParam.ReportOutputType = ReportOutputType.PDF;
+                            reportGenParam.ReportOutputType = ReportOutputType.pdf;
                             break;
                         case "docx":
                             reportGenParam.ReportOutputType = ReportOutputType.Word;
@@ -3384,7 +3384,7 @@ namespace torneTo.Web.Services
                         switch (smartReportParam.OutputFormat.ToLower())
                         {
                             case "pdf":
-                                reportGenParam.ReportOutputType = ReportOutputType.PDF;
+                                reportGenParam.ReportOutputType = ReportOutputType.pdf;
                                 break;
                             case "docx":
                                 reportGenParam.ReportOutputType = ReportOutputType.Word;

@@ -3539,7 +3539,7 @@ namespace torneTo.Web.Services
             for (int index = 0; index < linkComparisonResultCollection.Count; index++)
             {
                 LinkComparisonResult linkComparisonResult = linkComparisonResultCollection[index];
-                if (linkComparisonResult.LinkComparisonStatus != LinkComparisonResultEnum.Unchanged)
+                if (linkComparisonResult.LinkComparisonStatus != LinkComparisonResultEnum.None)
                 {
                     summarizeLinkCollection.Add(linkComparisonResult);
                 }
@@ -3706,7 +3706,7 @@ namespace torneTo.Web.Services
             for (int index = 0; index < attachmentComparisonResultCollection.Count; index++)
             {
                 AttachmentComparisonResult attachmentComparisonResult = attachmentComparisonResultCollection[index];
-                if (attachmentComparisonResult.AttachmentComparisonStatus != AttachmentComparisonResultEnum.Unchanged)
+                if (attachmentComparisonResult.AttachmentComparisonStatus != AttachmentComparisonResultEnum.None)
                 {
                     summarizeAttachmentCollection.Add(attachmentComparisonResult);
                 }
