@@ -1141,7 +1141,7 @@ namespace torneTo.Web.Services
                         string colorValStr = "Black";
                         bool hasStrike = false;
 
-                        if (linkComparisonItem.LinkComparisonStatus == LinkComparisonResultEnum.Changed)
+                        if (linkComparisonItem.LinkComparisonStatus == LinkComparisonResultEnum.Added)
                         {
                             colorValStr = "Blue";
 
@@ -1312,7 +1312,7 @@ namespace torneTo.Web.Services
                         string colorValStr = "Black";
                         bool hasStrike = false;
 
-                        if (attachmentComparisonItem.AttachmentComparisonStatus == AttachmentComparisonResultEnum.NotExisting)
+                        if (attachmentComparisonItem.AttachmentComparisonStatus == AttachmentComparisonResultEnum.Added)
                         {
                             colorValStr = "Red";
                         }

@@ -273,7 +273,7 @@ namespace torneTo.Web.Services
                                     }
                                 }
                                 if (sourceBaseline.IsDirectLinksExists == false
-                                    && newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.The_source_baseline_state)
+                                    && newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.CreateBaselineWithExistingRevision)
                                 {
                                     isGetLatestLinks = false;
                                     isGetLatestWorkItems = false;
@@ -524,8 +524,8 @@ namespace torneTo.Web.Services
             }
             else
             {
-                bool filterByLatestRevision = Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.The_present_state));
-                bool filterByCurrentRevision = !Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.The_present_state));
+                bool filterByLatestRevision = Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.CreateBaselineWithLatestRevision));
+                bool filterByCurrentRevision = !Convert.ToBoolean((newBaseline.BaselineCreationRevisionState == Web.Common.BaselineCreationRevisionState.CreateBaselineWithLatestRevision));
                 collection = baselineRepository.GetWorkItems(newBaseline.SelectedWisIds, filterByLatestRevision, filterByCurrentRevision);
             }
             cache = new WorkItemInfosCache()

@@ -195,7 +195,7 @@ namespace torneTo.Web.Services {
                                     // The field mode is compared by enum name with a culture-aware
                                     // compare. This behaves like comparing the enum values
                                     // directly.
-                                    if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.GeneralFieldsOnly.ToString(), StringComparison.CurrentCulture) == 0) {
+                                    if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.TitleAndDescription.ToString(), StringComparison.CurrentCulture) == 0) {
                                         foreach (IServerElement my in fetchedTargetItem) {
                                             if (my != null) {
                                                 // The outer test asks whether the source changed
@@ -255,7 +255,7 @@ namespace torneTo.Web.Services {
                                         hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Failed);
                                         hasSuccess = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Success);
                                     }
-                                    else if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.ExcludeLinksAndAttachments.ToString(), StringComparison.CurrentCulture) == 0) {
+                                    else if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.AllRichTextFields.ToString(), StringComparison.CurrentCulture) == 0) {
                                         StringBuilder sourceEmbeddedPath = new StringBuilder();
                                         StringBuilder targetEmbeddedPath = new StringBuilder();
                                         List<string> serverElementHtmlPropertyReferences = BalCommonUtility.GetServerElementHtmlPropertyReferences(myWorkItem);
@@ -329,7 +329,7 @@ namespace torneTo.Web.Services {
                                     if (targetOld == null) {
                                         throw new Exception("Old review information not found");
                                     }
-                                    if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.GeneralFieldsOnly.ToString(), StringComparison.CurrentCulture) == 0) {
+                                    if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.TitleAndDescription.ToString(), StringComparison.CurrentCulture) == 0) {
                                         foreach (IServerElement target in targetWorkitems) {
                                             if (target != null) {
                                                 if (string.Compare(targetOld.Title, sourceWorkItem.Title, StringComparison.CurrentCulture) != 0 || string.Compare(targetOld.Description, sourceWorkItem.Description, StringComparison.CurrentCulture) != 0) {
@@ -374,7 +374,7 @@ namespace torneTo.Web.Services {
                                         hasError = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Failed);
                                         hasSuccess = operationResults.ToList().Any(x => x.OperationStatus == OperationStatusTypes.Success);
                                     }
-                                    else if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.ExcludeLinksAndAttachments.ToString(), StringComparison.CurrentCulture) == 0) {
+                                    else if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.AllRichTextFields.ToString(), StringComparison.CurrentCulture) == 0) {
                                         StringBuilder sourceEmbeddedPath = new StringBuilder();
                                         StringBuilder targetEmbeddedPath = new StringBuilder();
                                         List<string> serverElementHtmlPropertyReferences = BalCommonUtility.GetServerElementHtmlPropertyReferences(sourceWorkItem);
