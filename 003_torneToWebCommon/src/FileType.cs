@@ -51,6 +51,7 @@ namespace torneTo.Web.Common
         PDOC = 39,
         Model = 40,
         SDTMMLSchema = 41,
-        VaraintsSmartReport = 42
+        VaraintsSmartReport = 42,
+        ConfigFile = 43
     }
 }

@@ -683,7 +683,7 @@ namespace torneTo.Web.Services
 
                     // When requested and caching is enabled, the cached entries for the second
                     // item are removed, both at the compared revision and at the next revision.
-                    if (workItemsToCompare.RemoveCurrentVersion && !CommonUtility.HasConfigurationState(ConfigurationStateFields.DisableCache))
+                    if (workItemsToCompare.RemoveCurrentVersion && !CommonUtility.HasConfigurationState(ConfigurationStateFields.NoCache))
                     {
                         var objCache = new TfsDataRetrievalManager();
                         objCache.RemoveWorkItemFromCache(tfsCompositeInfo, tfsCompositeInfo.SecondWorkItemId, tfsCompositeInfo.SecondRevisionId, false, false);

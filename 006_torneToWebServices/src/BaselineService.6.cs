@@ -491,7 +491,7 @@ namespace torneTo.Web.Services
                     }
                 }
                 DebugLogger.LogInfo("reportGenerationParameters.Operation: " + reportGenerationParameters.Operation.ToString());
-                if (reportGenerationParameters.Operation == DifferenceReportOperation.ComparingBaselines)
+                if (reportGenerationParameters.Operation == DifferenceReportOperation.ComparisionModelPopulation)
                 {
                     try
                     {
@@ -506,7 +506,7 @@ namespace torneTo.Web.Services
                             // Both enum names are lowered before comparing, so only
                             // ContextualDifference selects the query-based comparison. Every other
                             // compare type uses the plain comparison.
-                            if (string.Compare(reportGenerationParameters.CompareType.ToString().ToLower(), CompareBaselineTypes.ContextualDifference.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+                            if (string.Compare(reportGenerationParameters.CompareType.ToString().ToLower(), CompareBaselineTypes.Query.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
                             {
                                 operationResult = baselineRepository.ExecuteQueryBaselineComparisonForReport(reportGenerationParameters.FirstBaselineLabel, reportGenerationParameters.SecondBaselineLabel, reportGenerationParameters.SummarizeReport, reportGenerationParameters.ShowAllWorkItems, deletedWorkItemIdCollection, workItemInfoCollection, accessToken, workItemComparisionModelFromRedis, ref pageCount, reportGenerationParameters.IsContextualComparison, reportGenerationParameters.FilteredData);
                             }

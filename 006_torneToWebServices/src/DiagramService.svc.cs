@@ -1,5 +1,6 @@
 using torneTo.BAL;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 using Newtonsoft.Json;
 using System;
