@@ -151,6 +151,9 @@ namespace Microsoft.SharePoint.Client
 
         private bool Exists { get { return Directory.Exists(LocalPath); } }
 
+        /// <summary>The files and subfolders the folder holds.</summary>
+        public int ItemCount { get { return Folders.Count + Files.Count; } }
+
         public bool IsPropertyAvailable(string propertyName) { return Exists; }
 
         internal Folder AddFolder(string name)
@@ -202,6 +205,23 @@ namespace Microsoft.SharePoint.Client
 
         public bool IsPropertyAvailable(string propertyName) { return System.IO.File.Exists(LocalPath); }
 
+        /// <summary>A user property is there when the file is (the checking-out user only while it is checked out).</summary>
+        public bool IsObjectPropertyInstantiated(string propertyName)
+        {
+            return System.IO.File.Exists(LocalPath) && (propertyName != "CheckedOutByUser" || IsCheckedOut);
+        }
+
+        public string Title { get { return Path.GetFileNameWithoutExtension(Name); } }
+        public long Length { get { return new FileInfo(LocalPath).Length; } }
+        public DateTime TimeCreated { get { return System.IO.File.GetCreationTimeUtc(LocalPath); } }
+        public DateTime TimeLastModified { get { return System.IO.File.GetLastWriteTimeUtc(LocalPath); } }
+        /// <summary>The stand-in keeps no versions: every file is at its first major version.</summary>
+        public string UIVersionLabel { get { return "1.0"; } }
+        /// <summary>The stand-in's users are the account the folder belongs to.</summary>
+        public User Author { get { return new User(Environment.UserName); } }
+        public User ModifiedBy { get { return Author; } }
+        public User CheckedOutByUser { get { return IsCheckedOut ? Author : null; } }
+
         public void CheckOut()
         {
             if (!System.IO.File.Exists(LocalPath)) throw ServerException.NotFound(ServerRelativeUrl);
@@ -235,5 +255,14 @@ namespace Microsoft.SharePoint.Client
             if (System.IO.File.Exists(path) && !overwriteIfExists) throw new ServerException("The file " + serverRelativeUrl + " already exists.", -2130575257, "Microsoft.SharePoint.SPFileExistsException");
             using (FileStream target = System.IO.File.Create(path)) stream.CopyTo(target);
         }
+    }
+
+    public class User
+    {
+        internal User(string name) { Title = name; LoginName = name; }
+        public string Title { get; private set; }
+        public string LoginName { get; private set; }
+        public bool IsPropertyAvailable(string propertyName) { return true; }
+        public override string ToString() { return Title; }
     }
 }

@@ -319,6 +319,61 @@ namespace torneTo.Web.Services.Common
             return operationResult;
         }
 
+        /// <summary>The files of a library.</summary>
+        internal static OperationResult GetFileCollection(ModernLibraries library)
+        {
+            return GetFileCollection(GetLibraryUrl(library), false);
+        }
+
+        /// <summary>The files of a server-relative folder URL, loaded from the server.</summary>
+        internal static OperationResult GetFileCollection(string folderUri, bool refreshFromServer)
+        {
+            return LoadFolder(folderUri, folder => folder.Files);
+        }
+
+        /// <summary>The root folder of a library with its files and subfolders.</summary>
+        internal static OperationResult GetLibrary(ModernLibraries library)
+        {
+            return LoadFolder(GetLibraryUrl(library), folder => folder);
+        }
+
+        /// <summary>A folder with its files and subfolders.</summary>
+        internal static OperationResult GetFolderWithItems(string folderUri)
+        {
+            return LoadFolder(folderUri, folder => folder);
+        }
+
+        /// <summary>A folder with its files and subfolders, read again from the server.</summary>
+        internal static OperationResult RefreshFolderWithItemsFromServer(string folderUri)
+        {
+            return LoadFolder(folderUri, folder => folder);
+        }
+
+        /// <summary>Loads a folder with its files and subfolders; the result's Tag is what tag gives of it.</summary>
+        private static OperationResult LoadFolder(string folderUri, Func<Folder, object> tag)
+        {
+            OperationResult operationResult = Connect();
+            if (operationResult.OperationStatus != OperationStatusTypes.Success || !connectionTried.Item2)
+            {
+                DebugLogger.LogInfo("SharepointManager is not connected");
+                return operationResult;
+            }
+            try
+            {
+                Folder folder = ClientContext.Web.GetFolderByServerRelativeUrl(folderUri);
+                ClientContext.Load(folder, a => a.Files, a => a.Folders);
+                ClientContext.ExecuteQuery();
+                operationResult = new OperationResult(OperationStatusTypes.Success, tag(folder));
+            }
+            catch (ServerException ex)
+            {
+                DebugLogger.LogError(ex, CONST_FOLDER_NOTFOUND + folderUri);
+                operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
+                operationResult.Message = ex.Message;
+            }
+            return operationResult;
+        }
+
         /// <summary>
         /// Creates folderName under a parent folder. The parent must already be in the session
         /// folder cache, because the method never looks it up on the server. On success the new
@@ -1192,7 +1247,7 @@ namespace torneTo.Web.Services.Common
         /// Loads the file from the server rather than the session cache, so its check-out state is current.
         /// The Tag of a successful result holds the File.
         /// </summary>
-        private static OperationResult GetFileFromServer(string fileUri, string parentFolderUri)
+        internal static OperationResult GetFileFromServer(string fileUri, string parentFolderUri)
         {
             DebugLogger.LogDebug("SharepointManager.GetFileFromServer: Start");
             OperationResult operationResult = null;
