@@ -405,7 +405,7 @@ namespace torneTo.Web.Services
         /// <returns>updated WorkItemCollection</returns>
         [OperationContract]
         [WebInvoke(UriTemplate = "/GetWorkItemsInfoCollectionByRevisions?fetchLevel={fetchLevel}&doNotGetAssignedToDetails={doNotGetAssignedToDetails}&withPagesInfo={withPagesInfo}&setWorkItemUpdateIdProp={setWorkItemUpdateIdProp}&setUpdateIdRevisedDate={setUpdateIdRevisedDate}", Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-        WorkItemInfoCollection GetWorkItemsInfoCollectionByRevisions(WorkItemInfoCollection collection, ServerElementFetchLevel fetchLevel = ServerElementFetchLevel.WorkItemAndParentIds,
+        WorkItemInfoCollection GetWorkItemsInfoCollectionByRevisions(WorkItemInfoCollection collection, ServerElementFetchLevel fetchLevel = ServerElementFetchLevel.BasicProps,
             bool doNotGetAssignedToDetails = false, bool withPagesInfo = false, bool setWorkItemUpdateIdProp = true, bool setUpdateIdRevisedDate = false);
 
         /// <summary>

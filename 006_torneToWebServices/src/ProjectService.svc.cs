@@ -1193,18 +1193,18 @@ namespace torneTo.Web.Services
                 var projectRepository = new ProjectRepository(persistenceServer);
                 var html = projectRepository.GetSmartReportHtmlByWorkItemId(details.AllWorkItemIDs, details.ReportFilePath, details.CssFilePath, details.DefaultWorkItemURL);
 
-                resultData = BALCommon.GetJobResultData(html, JobStatusTypes.Success);
+                resultData = new TraceabilityService().GetJobResultData(html, JobStatusTypes.Success, null);
             }
             catch (WebFaultException<ExceptionDetails> wexp)
             {
                 // A fault keeps its details in the job result as a Custom status. Any other
                 // exception is stored as a plain Error.
-                resultData = BALCommon.GetJobResultData(string.Empty, JobStatusTypes.Custom, wexp.Detail);
+                resultData = new TraceabilityService().GetJobResultData(string.Empty, JobStatusTypes.Failed, wexp.Detail);
                 DebugLogger.LogError(wexp);
             }
             catch (Exception e)
             {
-                resultData = BALCommon.GetJobResultData(string.Empty, JobStatusTypes.Error);
+                resultData = new TraceabilityService().GetJobResultData(string.Empty, JobStatusTypes.Failed, null);
                 DebugLogger.LogError(e);
             }
 
@@ -1704,7 +1704,7 @@ namespace torneTo.Web.Services
                                 linkInfoCollection.Add(linkinfo);
                             }
                         }
-                        else if (result.OperationStatus == OperationStatusTypes.GeneralException)
+                        else if (result.OperationStatus == OperationStatusTypes.Failed)
                         {
                             DebugLogger.LogError(result.Tag as string);
                             exceptionDetails = new ExceptionDetails()
@@ -1740,7 +1740,7 @@ namespace torneTo.Web.Services
                                 {
                                     switch (exception.ExceptionType)
                                     {
-                                        case LinkExceptionType.DuplicationNotAllowedLinkException:
+                                        case LinkExceptionType.AddLinkAlreadyExists:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
                                         case LinkExceptionType.ReadOnlyDestinationLinkException:
@@ -1749,7 +1749,7 @@ namespace torneTo.Web.Services
                                         case LinkExceptionType.ImportNotAllowedLinkException:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
-                                        case LinkExceptionType.LinkTypeNotFoundLinkException:
+                                        case LinkExceptionType.LinkTypeNotFound:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedLinkTypeNotFound;
                                             break;
                                         case LinkExceptionType.InvalidLinkTypeLinkException:
@@ -1758,7 +1758,7 @@ namespace torneTo.Web.Services
                                         case LinkExceptionType.InvalidLinkPairLinkException:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkPair;
                                             break;
-                                        case LinkExceptionType.CyclicLinkException:
+                                        case LinkExceptionType.AddLinkCircularity:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedNotSupported;
                                             break;
                                     }
@@ -1885,7 +1885,7 @@ namespace torneTo.Web.Services
                                 {
                                     switch (exception.ExceptionType)
                                     {
-                                        case LinkExceptionType.DuplicationNotAllowedLinkException:
+                                        case LinkExceptionType.AddLinkAlreadyExists:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
                                         case LinkExceptionType.ReadOnlyDestinationLinkException:
@@ -1894,7 +1894,7 @@ namespace torneTo.Web.Services
                                         case LinkExceptionType.ImportNotAllowedLinkException:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
-                                        case LinkExceptionType.LinkTypeNotFoundLinkException:
+                                        case LinkExceptionType.LinkTypeNotFound:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedLinkTypeNotFound;
                                             break;
                                         case LinkExceptionType.InvalidLinkTypeLinkException:
@@ -1903,7 +1903,7 @@ namespace torneTo.Web.Services
                                         case LinkExceptionType.InvalidLinkPairLinkException:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkPair;
                                             break;
-                                        case LinkExceptionType.CyclicLinkException:
+                                        case LinkExceptionType.AddLinkCircularity:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedNotSupported;
                                             break;
                                     }
@@ -2027,7 +2027,7 @@ namespace torneTo.Web.Services
                                     updateWorkItemCollection.Add(updateWorkItem);
                                 }
                             }
-                            else if (result.OperationStatus == OperationStatusTypes.GeneralException)
+                            else if (result.OperationStatus == OperationStatusTypes.Failed)
                             {
                                 DebugLogger.LogError(result.Tag as string);
                                 exceptionDetails = new ExceptionDetails()
@@ -2060,7 +2060,7 @@ namespace torneTo.Web.Services
                                     {
                                         switch (exception.ExceptionType)
                                         {
-                                            case LinkExceptionType.DuplicationNotAllowedLinkException:
+                                            case LinkExceptionType.AddLinkAlreadyExists:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                                 break;
                                             case LinkExceptionType.ReadOnlyDestinationLinkException:
@@ -2069,7 +2069,7 @@ namespace torneTo.Web.Services
                                             case LinkExceptionType.ImportNotAllowedLinkException:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                                 break;
-                                            case LinkExceptionType.LinkTypeNotFoundLinkException:
+                                            case LinkExceptionType.LinkTypeNotFound:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedLinkTypeNotFound;
                                                 break;
                                             case LinkExceptionType.InvalidLinkTypeLinkException:
@@ -2273,7 +2273,7 @@ namespace torneTo.Web.Services
             return result;
         }
 
-        public WorkItemInfoCollection GetWorkItemsInfoCollectionByRevisions(WorkItemInfoCollection collection, ServerElementFetchLevel fetchLevel = ServerElementFetchLevel.Properties, 
+        public WorkItemInfoCollection GetWorkItemsInfoCollectionByRevisions(WorkItemInfoCollection collection, ServerElementFetchLevel fetchLevel = ServerElementFetchLevel.AllProps, 
             bool doNotGetAssignedToDetails = false, 
             bool withPagesInfo = false, 
             bool setWorkItemUpdateIdProp = true,
@@ -2333,7 +2333,7 @@ namespace torneTo.Web.Services
                     var workItemsLayoutInfos = GetWorkItemsLayoutInfos(listWorkItemType, withPagesInfo);
 
                     var workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.Data.ToString());
-                    var varManagementRepo = new VariantManagementRepository(persistenceServer, workItemMapping, Common.Entities.RevisionLink.RevWIFieldsDetailMode.VersionedList);
+                    var varManagementRepo = new VariantManagementRepository(persistenceServer, workItemMapping, Web.Common.Entities.RevisionLink.RevWIFieldsDetailMode.VersionedList);
 
                     // Links for all items with update ids are fetched in one call before the loop,
                     // so the loop only looks them up.
@@ -2399,7 +2399,7 @@ namespace torneTo.Web.Services
                             // This is a flag test: layout info is rebuilt from the element only
                             // when the WorkItemLayout bit is set in fetchLevel. Otherwise the
                             // per-type layout assigned above is kept.
-                            if ((fetchLevel & ServerElementFetchLevel.WorkItemLayout) == ServerElementFetchLevel.WorkItemLayout)
+                            if ((fetchLevel & ServerElementFetchLevel.LayoutInfo) == ServerElementFetchLevel.LayoutInfo)
                             {
                                 workItemInfo.WorkItemLayoutInfo = serverElement.GetWorkItemLayoutInfo(true);
                             }
@@ -2551,12 +2551,12 @@ namespace torneTo.Web.Services
                                 // Size is formatted by SizeSuffix, and the owning work item id is
                                 // stamped on each entry.
                                 var attachmentOption = serverElement.Attachments.Count;
-                                var attachmentInfos = new List<Common.Entities.AttachmentInfo>();
+                                var attachmentInfos = new List<Web.Common.Entities.AttachmentInfo>();
 
                                 for (var attachmentIndex = 0; attachmentIndex < attachmentOption; attachmentIndex++)
                                 {
                                     var attachment = serverElement.Attachments[attachmentIndex];
-                                    var attachmentInfo = new Common.Entities.AttachmentInfo
+                                    var attachmentInfo = new Web.Common.Entities.AttachmentInfo
                                     {
                                         FileName = attachment.Name,
                                         Uri = attachment.Uri,
@@ -3113,11 +3113,11 @@ namespace torneTo.Web.Services
         /// </summary>
         /// <returns>The <see cref="AttachmentInfo"/>.</returns>
         #region work item info
-        public Common.Entities.AttachmentInfo AddAttachmentToTheServer(Common.Entities.AttachmentInfo attachmentInfo)
+        public Web.Common.Entities.AttachmentInfo AddAttachmentToTheServer(Web.Common.Entities.AttachmentInfo attachmentInfo)
         {
             DebugLogger.LogDebug("ProjectService.AddAttachmentsInworkitem::Start");
 
-            Common.Entities.AttachmentInfo attachmentInfoOperationResult = null;
+            Web.Common.Entities.AttachmentInfo attachmentInfoOperationResult = null;
 
             OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
 
@@ -3139,7 +3139,7 @@ namespace torneTo.Web.Services
 
             if (result.OperationStatus == OperationStatusTypes.Success)
             {
-                attachmentInfoOperationResult = (Common.Entities.AttachmentInfo)result.Tag;
+                attachmentInfoOperationResult = (Web.Common.Entities.AttachmentInfo)result.Tag;
                 DebugLogger.LogDebug("ProjectService.AddAttachmentsInworkitem::End");
                 return attachmentInfoOperationResult;
             }
@@ -3157,7 +3157,7 @@ namespace torneTo.Web.Services
         /// </summary>
         /// <param name="attachmentInfos">Attachment paths</param>
         /// <returns>confirmation status</returns>
-        public int DeleteAttachmentInWorkitem(List<Common.Entities.AttachmentInfo> attachmentInfos)
+        public int DeleteAttachmentInWorkitem(List<Web.Common.Entities.AttachmentInfo> attachmentInfos)
         {
             //// ref: http://msdn.microsoft.com/en-us/library/system.net.httpstatuscode.aspx for error status codes
             //// Default status code
@@ -3246,11 +3246,11 @@ namespace torneTo.Web.Services
         /// </summary>
         /// <param name="wiId">The id</param>
         /// <returns>list of attachment info </returns>
-        public List<Common.Entities.AttachmentInfo> GetAttachments(string wiId)
+        public List<Web.Common.Entities.AttachmentInfo> GetAttachments(string wiId)
         {
             DebugLogger.LogDebug("ProjectService.GetAttachments()::Start");
 
-            List<Common.Entities.AttachmentInfo> ret = null;
+            List<Web.Common.Entities.AttachmentInfo> ret = null;
 
             var persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
             if (persistenceServer == null)
@@ -3282,7 +3282,7 @@ namespace torneTo.Web.Services
 
         #region get attachment content
 
-        public Common.Entities.AttachmentInfo GetAttachmentContent(Common.Entities.AttachmentInfo attachmentInfos)
+        public Web.Common.Entities.AttachmentInfo GetAttachmentContent(Web.Common.Entities.AttachmentInfo attachmentInfos)
         {
             DebugLogger.LogDebug("ProjectService.GetAttachmentContent()::Start");
 
@@ -3301,7 +3301,7 @@ namespace torneTo.Web.Services
             if (result.OperationStatus == OperationStatusTypes.Success)
             {
                 DebugLogger.LogDebug("ProjectService.GetAttachmentContent()::End");
-                var attachment = (Common.Entities.AttachmentInfo)result.Tag;
+                var attachment = (Web.Common.Entities.AttachmentInfo)result.Tag;
                 return attachment;
             }
 
@@ -3475,7 +3475,7 @@ namespace torneTo.Web.Services
 
             // Error and GeneralException results become 404 faults when the tag holds
             // ExceptionDetails or an Exception. A tag of any other kind returns null.
-            if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.GeneralException)
+            if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.Failed)
             {
                 if (result.Tag is ExceptionDetails)
                 {
@@ -3526,7 +3526,7 @@ namespace torneTo.Web.Services
                     result = projectRepository.GetWorkItemFieldsByWorkItemIds(requestData, getConfigureParam, tzoffset);
                 }
                 
-                if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.GeneralException)
+                if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.Failed)
                 {
                     if (result.Tag is ExceptionDetails)
                     {
