@@ -1,5 +1,6 @@
 using torneTo.BAL;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Interfaces.Mongo;
 using torneTo.Web.Persistence;
 using Newtonsoft.Json;
 using System;
@@ -379,7 +380,7 @@ namespace torneTo.Web.Services
                                 DebugLogger.LogDebug("Already checkedout");
                                 isCheckOut = true;
                             }
-                            else if (controlFile.Status.ItemStatus == ItemStatuses.NotCheckedOut)
+                            else if (controlFile.Status.ItemStatus == ItemStatuses.CheckedIn)
                             {
                                 //get latest from the serve
                                 OperationResult operationResult = controlFile.GetLatest();
