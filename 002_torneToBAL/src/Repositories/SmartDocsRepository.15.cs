@@ -58,9 +58,9 @@ namespace torneTo.BAL.Repositories
                                    }
                                    else if (reviewMetaInfo.State == (ReviewStates)ReviewStates.Closed)
                                    {
-                                      // Both rejection variants, including the one with
-                                      // unresponsive reviewers, map to the single "Rejected" status.
-                                      if (reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.AllRejected || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.SomeRejectedSomeNotRespondd)
+                                      // All four rejection variants, including the forced
+                                      // ones, map to the single "Rejected" status.
+                                      if (reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.Rejected || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.ForcedRejectedPartialResponse || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.ForcedRejectedOfflineMode || reviewMetaInfo.CloseReviewStatus == ClosedReviewStatus.ForcedRejectedEditorsPickDyet)
                                       {
                                          versionMeta.Status = "Rejected";
                                       }
