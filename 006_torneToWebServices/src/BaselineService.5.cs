@@ -11,8 +11,7 @@ using System.Web;
 
 namespace torneTo.Web.Services
 {
-    [ErrorBehavior(EnforceFaultContract = false, ErrorHandlerType = typeof(ErrorHandler))]
-    public class BaselineService : IBaselineService
+    public partial class BaselineService : IBaselineService
     {
         /// <summary>
         /// Gets all queries that are accessbile to the user either personally or they are shared.
@@ -235,7 +234,7 @@ namespace torneTo.Web.Services
                     var baselineComparePairOperationResult = repository.ExecuteBaselineComparisonForReport(fb, sb, issumarize, showallworkitems,
                                                                                                            new List<int>(), new WorkItemInfoCollection(), userToken, new WorkItemComparisionResultForRedis(),
                                                                                                            ref maxComparedResults, false, null);
-                    if (baselineComparePairOperationResult.OperationStatus == OperationStatusTypes.Complete)
+                    if (baselineComparePairOperationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         baselineComparisions = (BaselineComparisonResult)baselineComparePairOperationResult.Tag;
                     }
@@ -283,7 +282,7 @@ namespace torneTo.Web.Services
                     IBaselineRepository repository = new BaselineRepository(pServer);
                     var downloadFileOperationResult = repository.DownloadFileFromTfsServerAsStream(downloadFileUrl);
 
-                    if (downloadFileOperationResult.OperationStatus == OperationStatusTypes.Complete)
+                    if (downloadFileOperationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         var downloadedFile = downloadFileOperationResult.Tag as IDownloadedFile;
                         downloadedStreamData = downloadedFile.FileData;

@@ -221,7 +221,7 @@ namespace torneTo.Web.Services
             // same .html file is the fallback output when no document is built.
             string anotherCompleteFilePath = GetTempFilePath(reportGenerationParameters.ReportName + ".html");
 
-            if (reportGenerationParameters.Operation == DifferenceReportOperation.PopulatingWorkItems)
+            if (reportGenerationParameters.Operation == DifferenceReportOperation.ComparisionModelPopulation)
             {
                 try
                 {
@@ -408,7 +408,7 @@ namespace torneTo.Web.Services
 
             DifferenceReportOutput anotherDifferenceReportOutput = new DifferenceReportOutput();
             anotherDifferenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.Html;
+            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.html;
             anotherDifferenceReportOutput.Success = true;
             anotherDifferenceReportOutput.FileBytes = bytes;
 
@@ -465,7 +465,7 @@ namespace torneTo.Web.Services
                 long time = DateTime.Now.Ticks;
 
                 BALCommon.LogRequestInfo();
-                IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(accessToken: accessToken);
+                IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(tokenKey: accessToken);
 
                 IBaselineRepository baselineRepository = new BaselineRepository(persistenceServer, reportGenerationParameters.UserInterfaceRandomNumber, reportGenerationParameters.RedisPageSize);
                 WorkItemInfoCollection workItemInfoCollection = new WorkItemInfoCollection();
@@ -491,7 +491,7 @@ namespace torneTo.Web.Services
                     }
                 }
                 DebugLogger.LogInfo("reportGenerationParameters.Operation: " + reportGenerationParameters.Operation.ToString());
-                if (reportGenerationParameters.Operation == DifferenceReportOperation.ComparingBaselines)
+                if (reportGenerationParameters.Operation == DifferenceReportOperation.ComparisionModelPopulation)
                 {
                     try
                     {
@@ -506,7 +506,7 @@ namespace torneTo.Web.Services
                             // Both enum names are lowered before comparing, so only
                             // ContextualDifference selects the query-based comparison. Every other
                             // compare type uses the plain comparison.
-                            if (string.Compare(reportGenerationParameters.CompareType.ToString().ToLower(), CompareBaselineTypes.ContextualDifference.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
+                            if (string.Compare(reportGenerationParameters.CompareType.ToString().ToLower(), CompareBaselineTypes.Query.ToString().ToLower(), StringComparison.CurrentCulture) == 0)
                             {
                                 operationResult = baselineRepository.ExecuteQueryBaselineComparisonForReport(reportGenerationParameters.FirstBaselineLabel, reportGenerationParameters.SecondBaselineLabel, reportGenerationParameters.SummarizeReport, reportGenerationParameters.ShowAllWorkItems, deletedWorkItemIdCollection, workItemInfoCollection, accessToken, workItemComparisionModelFromRedis, ref pageCount, reportGenerationParameters.IsContextualComparison, reportGenerationParameters.FilteredData);
                             }
@@ -516,8 +516,8 @@ namespace torneTo.Web.Services
                             }
                             if (operationResult.OperationStatus == OperationStatusTypes.Success)
                             {
-                                reportGenerationParameters.Operation = DifferenceReportOperation.PopulatingWorkItems;
-                                reportGenerationParameters.OperationState = DifferenceReportOperationState.InProgress;
+                                reportGenerationParameters.Operation = DifferenceReportOperation.ComparisionModelPopulation;
+                                reportGenerationParameters.OperationState = DifferenceReportOperationState.Continue;
                                 // The page count reported by the comparison is added to the
                                 // running total, so a later GenerateDifferenceReport call reads
                                 // every page written. For example, 0 + 3 gives 3, and pages 1..3
@@ -637,7 +637,7 @@ namespace torneTo.Web.Services
 
                         DifferenceReportOutput differenceReportOutput = new DifferenceReportOutput();
                         differenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-                        differenceReportOutput.ReportOutputType = Web.Common.ReportOutputType.Docx;
+                        differenceReportOutput.ReportOutputType = Web.Common.ReportOutputType.docx;
                         differenceReportOutput.Success = true;
                         differenceReportOutput.FileBytes = bytes;
 
@@ -663,7 +663,7 @@ namespace torneTo.Web.Services
 
             DifferenceReportOutput anotherDifferenceReportOutput = new DifferenceReportOutput();
             anotherDifferenceReportOutput.ReportName = reportGenerationParameters.ReportName;
-            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.Html;
+            anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.html;
             anotherDifferenceReportOutput.Success = true;
             anotherDifferenceReportOutput.FileBytes = bytes;
 

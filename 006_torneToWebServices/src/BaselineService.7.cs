@@ -17,8 +17,7 @@ using Newtonsoft.Json;
 
 namespace torneTo.Web.Services
 {
-    [ErrorBehavior(EnforceFaultContract = false, ErrorHandlerType = typeof(ErrorHandler))]
-    public class BaselineService : IBaselineService
+    public partial class BaselineService : IBaselineService
     {
         #region IBaselineService Members
 
@@ -124,7 +123,7 @@ namespace torneTo.Web.Services
                             DebugLogger.LogError(operationResult.ExceptionObject);
                         }
                     }
-                    else if (operationResult.OperationStatus == OperationStatusTypes.BaselineAlreadyExist)
+                    else if (operationResult.OperationStatus == OperationStatusTypes.Conflict)
                     {
                         status = WAStatusCode.BaselineAlreadyExists;
                     }
@@ -316,7 +315,7 @@ namespace torneTo.Web.Services
                         copyParams.Add("ParentId", copyParam.ParentId);
 
                         OperationResult operationResult =
-                            new OperationResult(OperationStatusTypes.Error);
+                            new OperationResult(OperationStatusTypes.Failed);
 
                         if (targetPersistenceSrver.BaselinePersistance != null)
                         {
@@ -327,7 +326,7 @@ namespace torneTo.Web.Services
                         else
                         {
                             var copyResult = new CopyResult(new List<int>(), "", "Baseline Persistence is null");
-                            operationResult = new OperationResult(OperationStatusTypes.Error, copyResult);
+                            operationResult = new OperationResult(OperationStatusTypes.Failed, copyResult);
                         }
 
                         // The copy only counts as complete when all three checks pass: a Success
@@ -427,7 +426,7 @@ namespace torneTo.Web.Services
                                 {
                                     createdBaseline = operationResult2.Tag as BAL.Baseline;
                                     copyBaselineResult.CreatedBaseline = createdBaseline;
-                                    Common.BaselineInfo newBaselineInfo = new Common.BaselineInfo();
+                                    Web.Common.BaselineInfo newBaselineInfo = new Web.Common.BaselineInfo();
                                     newBaselineInfo.BaselineLabel = createdBaseline.BaselineLabel;
                                     newBaselineInfo.RelServerPath = createdBaseline.SourceControlFileItem.RelServerPath;
                                     newBaselineInfo.CreatedDate = createdBaseline.FileCreationDateTime;

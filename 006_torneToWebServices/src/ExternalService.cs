@@ -980,13 +980,13 @@ namespace torneTo.Web.Services
                     switch (smartReportParam.OutputFormat.ToLower())
                     {
                         case "pdf":
-                            reportGenParam.ReportOutputType = ReportOutputType.PDF;
+                            reportGenParam.ReportOutputType = ReportOutputType.pdf;
                             break;
                         case "docx":
                             reportGenParam.ReportOutputType = ReportOutputType.Word;
                             break;
                         case "html":
-                            reportGenParam.ReportOutputType = ReportOutputType.HTML;
+                            reportGenParam.ReportOutputType = ReportOutputType.html;
                             break;
                         case "docm":
                             reportGenParam.ReportOutputType = ReportOutputType.WordOfficeOpenXml;
@@ -3384,13 +3384,13 @@ namespace torneTo.Web.Services
                         switch (smartReportParam.OutputFormat.ToLower())
                         {
                             case "pdf":
-                                reportGenParam.ReportOutputType = ReportOutputType.PDF;
+                                reportGenParam.ReportOutputType = ReportOutputType.pdf;
                                 break;
                             case "docx":
                                 reportGenParam.ReportOutputType = ReportOutputType.Word;
                                 break;
                             case "html":
-                                reportGenParam.ReportOutputType = ReportOutputType.HTML;
+                                reportGenParam.ReportOutputType = ReportOutputType.html;
                                 break;
                         }
                         reportGenParam.ReportName = fileId;

@@ -38,7 +38,7 @@ namespace torneTo.Tests.Vso
             var store = VsoStandIn.Store;
             var source = store.TestPlans.First();
             var regression = store.TestSuites.First(x => x.PlanId == source.Id && x.Name == "Regression");
-            var result = Project().CopyTestPlan(new CopyTestPlanParam { SourceTestPlanId = source.Id, SuiteIds = new List<int> { regression.Id }, TestPlanName = "Sign-in plan copy", AreaPath = VsoStandIn.Project + "\\Web" });
+            var result = Project().CopyTestPlan(new CopyTestPlanParam { SourceTestPlanId = source.Id, SuiteIds = new List<int> { regression.Id }, TestPlanName = "Sign-in plan copy" });
             Assert.Equal(OperationStatusTypes.Success, result.OperationStatus);
             var copy = store.TestPlans.Single(p => p.Name == "Sign-in plan copy");
             Assert.Equal("Test Plan", store.GetWorkItem(copy.Id).Current["System.WorkItemType"]);
@@ -53,6 +53,15 @@ namespace torneTo.Tests.Vso
         {
             var steps = Project().GetTestCaseStepsFromTestProjectWebAPI((string)VsoStandIn.Store.WorkItems.First(w => (string)w.Revisions[0]["System.Title"] == "Sign in with a valid password").Current["Microsoft.VSTS.TCM.Steps"]).Steps;
             Assert.Equal(new[] { ("Open the sign-in page", "The page shows"), ("Enter alice / valid password", "The workspace opens") }, steps.Select(x => (x.Action, x.ExpectedResult)));
+        }
+
+        [Fact]
+        public void TestApiValidationAcceptsTheSameTreesAsTheOnPremiseClient()
+        {
+            var trees = new[] { Def(VType.Project, Def(VType.TFolder, Def(VType.TCase))), Def(VType.SSuite), Def(VType.Plan, Def(VType.Suite)) };
+            var onPremise = Tfs2017.Tfs2017ClientTests.Connect(out _).Project;
+            Assert.Equal(new[] { true, true, false }, trees.Select(t => onPremise.ValidationForTestApi(new List<VirtualWorkItemDefinition> { t })));
+            Assert.Equal(new[] { true, true, false }, trees.Select(t => Project().ValidationForTestApi(new List<VirtualWorkItemDefinition> { t })));
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace torneTo.BAL.Repositories
 
                 string collectionId = CommonUtility.GetMongoCompatibleId(mPersistenceServer.ServerSettings.Settings["collectionId"].ToString());
                 string sourceProjectGuid = mPersistenceServer.ConnectedProjectId("");
-                string targetProjectGuid = CommonUtility.GetMongoCompatibleId(createVariantWithExistingInfo.TargetProjectGuid);
+                string targetProjectGuid = CommonUtility.GetMongoCompatibleId(createVariantWithExistingInfo.TargetProjectGuid.ToString());
 
                 List<int> targetWorkItemIds = createVariantWithExistingInfo.TargetWorkItems.Select(x => x.WorkItemId).ToList();
                 // Ids that cannot be loaded come back as null entries and are filtered out below;
@@ -383,7 +383,7 @@ namespace torneTo.BAL.Repositories
                         IsLive = true,
                     };
 
-                    updatedParentSection = AddExistingWorkItemCore(createReplaceVariantInfo.ParentSmartDocsSection, new RevWorkItemInfo[] { wiInfoTobeInserted }, createReplaceVariantInfo.Columns, isPopulateChildrenWithTopLevelFilter: null, insertIdx: idx, isInsertAfter: insertAfter, hasFilters: false, variantCreatedFromRev: 0);
+                    updatedParentSection = AddExistingWorkItemCore(createReplaceVariantInfo.ParentSmartDocsSection, new RevWorkItemInfo[] { wiInfoTobeInserted }, createReplaceVariantInfo.Columns, lastContextIndex: idx, wasContextLastChildOfParent: insertAfter);
 
                     if (updatedParentSection != null)
                     {
