@@ -7,7 +7,7 @@ using Microsoft.TeamFoundation.Client;
 
 namespace Microsoft.TeamFoundation.ProcessConfiguration.Client
 {
-    public class TeamSettings { public string[] IterationPaths { get; internal set; } public string BacklogIterationPath { get; internal set; } }
+    public class TeamSettings { public string[] IterationPaths { get; internal set; } public string BacklogIterationPath { get; internal set; } public string CurrentIterationPath { get; internal set; } }
     public class TeamConfiguration
     {
         public Guid TeamId { get; internal set; } public string TeamName { get; internal set; } public Guid ProjectUri { get; internal set; }
@@ -23,7 +23,13 @@ namespace Microsoft.TeamFoundation.ProcessConfiguration.Client
             {
                 TeamId = t.Id, TeamName = t.Name, ProjectUri = tpc.Store.FindProject(t.Project)?.Id ?? Guid.Empty,
                 IsDefaultTeam = tpc.Store.Teams.First(x => x.Project == t.Project) == t,
-                TeamSettings = new TeamSettings { IterationPaths = t.Iterations.ToArray(), BacklogIterationPath = t.Project }
+                TeamSettings = new TeamSettings
+                {
+                    IterationPaths = t.Iterations.ToArray(), BacklogIterationPath = t.Project,
+                    // The team's iteration whose dates include today.
+                    CurrentIterationPath = tpc.Store.Nodes.FirstOrDefault(n => n.StructureType == "Iteration" && t.Iterations.Contains(n.Path)
+                        && n.StartDate <= DateTime.Now && DateTime.Now <= n.FinishDate)?.Path
+                }
             }).ToList();
     }
 }

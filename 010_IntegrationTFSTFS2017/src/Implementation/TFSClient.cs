@@ -608,9 +608,19 @@ namespace Integration.TFS.TFS2017.Implementation
             return infos;
         }
 
+        /// <summary>
+        /// The path of the team's current iteration (the team settings' current iteration); teamId is tried first,
+        /// then mTeamName, each only when it is a team id. Null when neither is one or the team has none.
+        /// </summary>
         public string GetCurrentIterationPath(string teamId = null)
         {
-            return mWiProject?.GetCurrentIterationPath(teamId ?? mTeamName);
+            Guid teamGuid;
+            if (!Guid.TryParse(teamId, out teamGuid) && !Guid.TryParse(mTeamName, out teamGuid))
+            {
+                return null;
+            }
+            TeamConfiguration configuration = mTeamProjectCollection.GetService<TeamSettingsConfigurationService>().GetTeamConfigurations(new[] { teamGuid }).FirstOrDefault();
+            return configuration?.TeamSettings.CurrentIterationPath;
         }
 
         public void Dispose()
