@@ -117,7 +117,7 @@ namespace torneTo.BAL
     /// Shared literals compared against stored field reference names and report keys. Changing a
     /// value breaks matching against data already saved under the old string.
     /// </summary>
-    public class Constants
+    public partial class Constants
     {
         /// <summary>
         /// Work item field reference names. These must match the tracking system's reference names

@@ -10,7 +10,7 @@ namespace torneTo.BAL
     /// <summary>
     /// The baseline operations that the services call on BaselineRepository.
     /// </summary>
-    public interface IBaselineRepository
+    public partial interface IBaselineRepository
     {
         Task<OperationResult> CreateBaseLine(string baseLineLabel, string parentFolderPath, string serverUrl, string collectionName, string projectUri, string rootFolder, string teamName, string teamGuid, string projectName, WorkItemInfoCollection workItemInfos, WorkItemRevisionRelationCollection selectSourceWids, BaselineProperties properties, double tzOffset, bool bindWithReview, int reviewId, string reviewItemUrl, string reviewTitle, Baseline sourceBaseline, Baseline sourceBaselineGet, bool addHyperLink = false, string hyperLinkForBaselineWorkItems = null, bool isCopiedBaseline = false, bool isGetLatestLinks = false, bool isDirectLinksExistsPropertyValueInMongoDB = false, bool isLinksStoreInMongo = true);
 

@@ -4,6 +4,7 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using torneTo.BAL;
+using torneTo.BAL.Models;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Persistence;

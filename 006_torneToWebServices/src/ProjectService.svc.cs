@@ -720,7 +720,7 @@ namespace torneTo.Web.Services
             var workItems = new AllLinkedWorkItems();
 
             // All links of the given item are read as a Data file type in one call.
-            var linkAllLinkInfoParam = diagramService.GetAllLinks(workitemid, true, FileType.Data, true);
+            var linkAllLinkInfoParam = diagramService.GetAllLinks(workitemid, true, FileType.Default, true);
 
             // When the item itself is not found, the returned object keeps its default fields, but
             // links may still be filled below.
@@ -1743,19 +1743,19 @@ namespace torneTo.Web.Services
                                         case LinkExceptionType.AddLinkAlreadyExists:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
-                                        case LinkExceptionType.ReadOnlyDestinationLinkException:
+                                        case LinkExceptionType.Unauthorized:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedReadonly;
                                             break;
-                                        case LinkExceptionType.ImportNotAllowedLinkException:
+                                        case LinkExceptionType.AddLinkExtraParent:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
                                         case LinkExceptionType.LinkTypeNotFound:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedLinkTypeNotFound;
                                             break;
-                                        case LinkExceptionType.InvalidLinkTypeLinkException:
+                                        case LinkExceptionType.AddLinkDisabledType:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkType;
                                             break;
-                                        case LinkExceptionType.InvalidLinkPairLinkException:
+                                        case LinkExceptionType.AddLinkCannotLinkToSelf:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkPair;
                                             break;
                                         case LinkExceptionType.AddLinkCircularity:
@@ -1888,19 +1888,19 @@ namespace torneTo.Web.Services
                                         case LinkExceptionType.AddLinkAlreadyExists:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
-                                        case LinkExceptionType.ReadOnlyDestinationLinkException:
+                                        case LinkExceptionType.Unauthorized:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedReadonly;
                                             break;
-                                        case LinkExceptionType.ImportNotAllowedLinkException:
+                                        case LinkExceptionType.AddLinkExtraParent:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                             break;
                                         case LinkExceptionType.LinkTypeNotFound:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedLinkTypeNotFound;
                                             break;
-                                        case LinkExceptionType.InvalidLinkTypeLinkException:
+                                        case LinkExceptionType.AddLinkDisabledType:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkType;
                                             break;
-                                        case LinkExceptionType.InvalidLinkPairLinkException:
+                                        case LinkExceptionType.AddLinkCannotLinkToSelf:
                                             exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkPair;
                                             break;
                                         case LinkExceptionType.AddLinkCircularity:
@@ -2063,19 +2063,19 @@ namespace torneTo.Web.Services
                                             case LinkExceptionType.AddLinkAlreadyExists:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                                 break;
-                                            case LinkExceptionType.ReadOnlyDestinationLinkException:
+                                            case LinkExceptionType.Unauthorized:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedReadonly;
                                                 break;
-                                            case LinkExceptionType.ImportNotAllowedLinkException:
+                                            case LinkExceptionType.AddLinkExtraParent:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedDuplicationNotAllowed;
                                                 break;
                                             case LinkExceptionType.LinkTypeNotFound:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedLinkTypeNotFound;
                                                 break;
-                                            case LinkExceptionType.InvalidLinkTypeLinkException:
+                                            case LinkExceptionType.AddLinkDisabledType:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkType;
                                                 break;
-                                            case LinkExceptionType.InvalidLinkPairLinkException:
+                                            case LinkExceptionType.AddLinkCannotLinkToSelf:
                                                 exceptionDetails.Status = (int)WAStatusCode.LinkingFailedInvalidLinkPair;
                                                 break;
                                         }
@@ -2332,7 +2332,7 @@ namespace torneTo.Web.Services
                     listWorkItemType = serverElements.Select(t => t.Type).Distinct().ToList();
                     var workItemsLayoutInfos = GetWorkItemsLayoutInfos(listWorkItemType, withPagesInfo);
 
-                    var workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.Data.ToString());
+                    var workItemMapping = BALCommon.WorkItemMappingReader.Mapping.Get(FileType.Default.ToString());
                     var varManagementRepo = new VariantManagementRepository(persistenceServer, workItemMapping, Web.Common.Entities.RevisionLink.RevWIFieldsDetailMode.VersionedList);
 
                     // Links for all items with update ids are fetched in one call before the loop,

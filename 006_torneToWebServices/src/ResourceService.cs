@@ -23,7 +23,6 @@ using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Persistence;
 using torneTo.Web.Services.OAuth;
 using System.Configuration;
-using static torneTo.Web.Common.Entities.ProjectSettings;
 using torneTo.Web.Common.Mongo;
 
 namespace torneTo.Web.Services
