@@ -109,7 +109,7 @@ namespace torneTo.Web.Services
             {
                 pagingInfo = new RevPagingInfo() { UniqueId = pagingUniqueId, StartIndex = pagingStartIndex, NumberOfItems = pagingNumberOfItems };
             }
-            OperationResult operationResult = repository.GetSmartDocsOnVersionPackage(filePath, columns, null, null, null, pagingInfo, tzOffset);
+            OperationResult operationResult = repository.GetSmartDocsOnVersionPackage(filePath, string.IsNullOrEmpty(columns) ? null : CommonUtility.Deserialize<SmartDocDisplayPropsCollection>(columns), null, null, null, pagingInfo, tzOffset);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 smartDocsResult = operationResult.Tag as SmartDocsResult;
@@ -667,11 +667,11 @@ namespace torneTo.Web.Services
                 //Checking if we are importing from different project 
                 IPersistenceServer targetPersistanceServer = null;
                 
-                string connectedguid = persistenceServer.ConnectedProjectId();
+                string connectedguid = CommonUtility.GetMongoCompatibleId(persistenceServer.ConnectedProjectId(string.Empty));
                 // The target guid is normalised with GetMongoCompatibleId before the comparison,
                 // because the connected project id is compared in that form; the raw
                 // TargetProjectGuid is still what goes into the project URI.
-                string targetguid = CommonUtility.GetMongoCompatibleId(createReplaceVariantInfoCollection.TargetProjectGuid); 
+                string targetguid = CommonUtility.GetMongoCompatibleId(createReplaceVariantInfoCollection.TargetProjectGuid.ToString()); 
 
                 
                 var tokenheader = HttpContext.Current.Request.Headers["tokenkey"];
@@ -802,8 +802,8 @@ namespace torneTo.Web.Services
                 //Checking if we are importing from different project 
                 IPersistenceServer targetPersistanceServer = null;
                 
-                string connectedguid = persistenceServer.ConnectedProjectId();
-                string targetguid = CommonUtility.GetMongoCompatibleId(createVariantInfo.TargetProjectGuid); 
+                string connectedguid = CommonUtility.GetMongoCompatibleId(persistenceServer.ConnectedProjectId(string.Empty));
+                string targetguid = CommonUtility.GetMongoCompatibleId(createVariantInfo.TargetProjectGuid.ToString()); 
 
                 
                 var tokenheader = HttpContext.Current.Request.Headers["tokenkey"];
