@@ -60,11 +60,11 @@ namespace torneTo.BAL
         }
 
         /// <summary>
-        /// All baseline files of the project, with their created info.
+        /// All baseline files and folders of the project, with their created info (baselines carry no work item).
         /// </summary>
         public ScItemCollection GetAllBaselinesInfo(double tzoffset)
         {
-            return mResourceRepository.GetScItemCollection(FileType.Baselining.ToString(), true);
+            return mResourceRepository.GetScItemCollection(FileType.Baselining.ToString(), true, false);
         }
 
         /// <summary>

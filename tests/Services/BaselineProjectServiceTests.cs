@@ -54,5 +54,21 @@ namespace torneTo.Tests.Services
                 HttpContext.Current = null;
             }
         }
+
+        [Fact]
+        public void ExternalBaselineLookupOfAMissingBaselineIsAFault()
+        {
+            Connected();
+            try
+            {
+                var query = new BaselineExternalParam { BaselineLabel = "Missing", ProjectUri = "5a1e0000-0000-0000-0000-000000000002", CollectionId = "5a1e0000-0000-0000-0000-000000000001", Folder = "/" };
+                var fault = Assert.Throws<CustomWebServiceException>(() => new BaselineService().ExternalGetBaselineInfo(query));
+                Assert.Contains("/WI Baseline/Missing not found", fault.Message);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
     }
 }
