@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Web;
 using System.Web;
 using torneTo.BAL;
 using torneTo.Web.Common;
-using torneTo.Web.Persistence;
 using torneTo.Web.Services;
 using Xunit;
 
@@ -39,23 +44,6 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
-        public void BaselineServiceListsTheBaselineFoldersOfTheProject()
-        {
-            string token = Connected();
-            try
-            {
-                var store = (ISourceControl)BALCommon.GetPersistenceServer(tokenKey: token).BaselinePersistance;
-                Assert.Equal(OperationStatusTypes.Success, store.ActiveRootDirectory.CreateFolder("Release 1").OperationStatus);
-                ScItemCollection baselines = new BaselineService().GetAllBaselines(0);
-                Assert.Equal("Release 1", Assert.Single(baselines).Name);
-            }
-            finally
-            {
-                HttpContext.Current = null;
-            }
-        }
-
-        [Fact]
         public void ExternalBaselineLookupOfAMissingBaselineIsAFault()
         {
             Connected();
@@ -67,6 +55,34 @@ namespace torneTo.Tests.Services
             }
             finally
             {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void BaselineServiceCreatesABaselineOfTheSampleProjectAndReadsItBack()
+        {
+            Connected();
+            // The WCF request around the call, as the services app has it: CreateBaseline reads its hyperlink headers from it.
+            var channel = (IContextChannel)new WebChannelFactory<IBaselineService>(new WebHttpBinding(), new Uri("http://127.0.0.1/Services/BaselineService.svc")).CreateChannel();
+            try
+            {
+                using (new OperationContextScope(channel))
+                {
+                    var message = Message.CreateMessage(MessageVersion.None, "CreateBaseline");
+                    message.Properties[HttpRequestMessageProperty.Name] = new HttpRequestMessageProperty();
+                    typeof(OperationContext).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).First(f => f.FieldType == typeof(Message)).SetValue(OperationContext.Current, message);
+                    var service = new BaselineService();
+                    var baseline = new Baseline { BaselineLabel = "Release 1", RelServerPath = "/", SelectedWisIds = new List<int> { 1, 2 }, Properties = new BaselineProperties { Description = "first" } };
+                    Assert.NotNull(service.CreateBaseline(baseline, 0));
+                    ScItem item = Assert.Single(service.GetAllBaselines(0));
+                    Baseline read = service.GetBaseline(item.RelServerPath, 0);
+                    Assert.Equal(new[] { 1, 2 }, read.WorkItemInfos.Select(info => info.WorkItemId).OrderBy(id => id).ToArray());
+                }
+            }
+            finally
+            {
+                channel.Abort();
                 HttpContext.Current = null;
             }
         }
