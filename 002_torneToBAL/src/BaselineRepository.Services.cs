@@ -60,11 +60,11 @@ namespace torneTo.BAL
         }
 
         /// <summary>
-        /// All baseline files and folders of the project, with their created info (baselines carry no work item).
+        /// All baseline files and folders of the project as the server holds them, with their created info (baselines carry no work item).
         /// </summary>
         public ScItemCollection GetAllBaselinesInfo(double tzoffset)
         {
-            return mResourceRepository.GetScItemCollection(FileType.Baselining.ToString(), true, false);
+            return mResourceRepository.GetScItemCollection(FileType.Baselining.ToString(), true, false, true);
         }
 
         /// <summary>

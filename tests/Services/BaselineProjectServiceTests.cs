@@ -60,7 +60,7 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
-        public void BaselineServiceCreatesABaselineOfTheSampleProjectAndReadsItBack()
+        public void BaselineServiceCreatesABaselineOfTheSampleProjectReadsItBackAndRenamesIt()
         {
             Connected();
             // The WCF request around the call, as the services app has it: CreateBaseline reads its hyperlink headers from it.
@@ -78,6 +78,8 @@ namespace torneTo.Tests.Services
                     ScItem item = Assert.Single(service.GetAllBaselines(0));
                     Baseline read = service.GetBaseline(item.RelServerPath, 0);
                     Assert.Equal(new[] { 1, 2 }, read.WorkItemInfos.Select(info => info.WorkItemId).OrderBy(id => id).ToArray());
+                    Assert.Equal(WAStatusCode.Success, service.RenameBaseline(item.RelServerPath, new Baseline { BaselineLabel = "Release 2" }));
+                    Assert.EndsWith("Release 2", Assert.Single(service.GetAllBaselines(0)).Name);
                 }
             }
             finally
