@@ -17,7 +17,7 @@ namespace torneTo.Tests.Services
     public class BaselineProjectServiceTests
     {
         /// <summary>A signed-in session connected to the sample project (its own team, so its baselines are its own); the request stays current.</summary>
-        private static string Connected()
+        internal static string Connected()
         {
             string token = ServicesStartTests.SignIn();
             ServicesStartTests.Request("tokenkey", token, "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection", "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002",
