@@ -176,10 +176,10 @@ namespace Microsoft.TeamFoundation.Client
     {
         readonly TfsTeamProjectCollection tpc;
         public TfsTeamService(TfsTeamProjectCollection c) { tpc = c; }
-        /// <summary>The teams of the project whose vstfs URI or name is given.</summary>
+        /// <summary>The teams of the project whose vstfs URI, id (in any Guid format) or name is given.</summary>
         public IEnumerable<TeamFoundationTeam> QueryTeams(string projectUri)
         {
-            var p = tpc.Store.Projects.FirstOrDefault(x => projectUri.EndsWith(x.Id.ToString(), StringComparison.OrdinalIgnoreCase) || x.Name == projectUri);
+            var p = tpc.Store.FindProject(projectUri.Substring(projectUri.LastIndexOf('/') + 1));
             return tpc.Store.Teams.Where(t => p != null && t.Project == p.Name).Select(t => new TeamFoundationTeam(t, tpc.Store)).ToList();
         }
     }
