@@ -64,5 +64,31 @@ namespace torneTo.Tests.Services
                 HttpContext.Current = null;
             }
         }
+    
+        [Fact]
+        public void ASavedReviewMacroIsListedForTheCollection()
+        {
+            ConnectAlice();
+            try
+            {
+                string title = "Macro " + Guid.NewGuid().ToString("N").Substring(0, 8);
+                var service = new ReviewManagementService();
+                Assert.True(service.RequestMacroReview(new ReviewMacroRequest { MacroTitle = title, Subject = "Spec review", DefaultDueDateValue = "5" }).Result);
+                ReviewMacroResult macros = service.GetAllReviewMacroInfo();
+                Assert.True(macros.IsSuccess);
+                Assert.Equal("5", macros.ReviewMacroData.Single(m => m.MacroTitle == title).DefaultDueDateValue);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>GET and POST share /reviews/response: the contract's routes must still open together under webHttp.</summary>
+        [Fact]
+        public void TheContractOpensUnderWebHttp()
+        {
+            Assert.Equal("null", ServiceHttpTests.Get<ReviewManagementService, IReviewManagementService>("/reviews/getallreviewmacroinfo"));
+        }
     }
 }
