@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using torneTo.BAL;
+using torneTo.Web.Persistence;
+using Xunit;
+
+namespace torneTo.Tests.BAL
+{
+    /// <summary>Work items of the Azure DevOps stand-in's sample project through the baseline repository.</summary>
+    public class BaselineRepositoryTests
+    {
+        private static IPersistenceServer Connect()
+        {
+            var settings = new Dictionary<string, object>
+            {
+                { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002" },
+                { "SetProjectName", "SampleProject" }, { "ScRootFolder", "$/SampleProject" }, { "applicationfolder", "torneTo" },
+                { "connectedteamfolder", "SampleProject Team" }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
+                { "collectionName", "DefaultCollection" }, { "collectionId", "5a1e0000-0000-0000-0000-000000000001" }
+            };
+            var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" } };
+            return (IPersistenceServer)PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, settings, credentials, Path.GetTempPath(), null, false, false).Tag;
+        }
+
+        [Fact]
+        public void WorkItemToBaselineIsReadAtItsLatestRevisionWithItsHistory()
+        {
+            var repository = new BaselineRepository(Connect());
+
+            WorkItemInfo story = repository.GetWorkItems(new List<int> { 2 }).Single();
+            RevisionInfoCollection history = repository.GetAllRevisionInfo(2);
+
+            Assert.Equal(2, story.WorkItemId);
+            Assert.Equal(Enumerable.Range(1, history.Count), history.Select(revision => revision.Id));
+            Assert.Equal(story.RevisionNumber, history.Last().RevisionNumber);
+            Assert.All(history, revision => Assert.False(string.IsNullOrEmpty(revision.LastChangedBy)));
+        }
+    }
+}
