@@ -179,7 +179,7 @@ namespace Microsoft.TeamFoundation.Client
         /// <summary>The teams of the project whose vstfs URI or name is given.</summary>
         public IEnumerable<TeamFoundationTeam> QueryTeams(string projectUri)
         {
-            var p = tpc.Store.Projects.FirstOrDefault(x => projectUri.EndsWith(x.Id.ToString(), StringComparison.OrdinalIgnoreCase) || x.Name == projectUri);
+            var p = tpc.Store.Projects.FirstOrDefault(x => projectUri.TrimEnd('}').EndsWith(x.Id.ToString(), StringComparison.OrdinalIgnoreCase) || x.Name == projectUri);
             return tpc.Store.Teams.Where(t => p != null && t.Project == p.Name).Select(t => new TeamFoundationTeam(t, tpc.Store)).ToList();
         }
     }

@@ -38,7 +38,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             if (IsLinkQuery) throw new InvalidOperationException("TF248021: You have specified a query string that is not valid when you use the query method for a flat list of work items.");
             var asOf = parsed.AsOf;
-            return new WorkItemCollection(Run().Ids.Select(i => Store.Backend.Load(Store, i, asOf)).Where(w => w != null), this);
+            return new WorkItemCollection((ids == null ? Run().Ids.AsEnumerable() : Run().Ids.OrderBy(i => Array.IndexOf(ids, i))).Select(i => Store.Backend.Load(Store, i, asOf)).Where(w => w != null), this);
         }
         public WorkItemLinkInfo[] RunLinkQuery()
         {

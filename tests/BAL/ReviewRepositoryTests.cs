@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AzureDevOpsStandIn;
+using torneTo.BAL;
+using torneTo.Web.Common;
+using torneTo.Web.Persistence;
+using torneTo.Tests.Vso;
+using Xunit;
+
+namespace torneTo.Tests.BAL
+{
+    public class ReviewRepositoryTests
+    {
+        static IPersistenceServer Connect()
+        {
+            HostStore store = VsoStandIn.Store;
+            // The sample process has no feedback types; a review is a Feedback Request work item.
+            if (!store.WorkItemTypes.Any(t => t.Name == "Feedback Request"))
+            {
+                store.Fields.Add(new FieldRecord { ReferenceName = "Microsoft.VSTS.Feedback.ApplicationType", Name = "Application Type" });
+                var common = store.WorkItemTypes.First(t => t.Name == "Task").Fields.Where(f => !f.StartsWith("Microsoft."));
+                store.WorkItemTypes.Add(new WorkItemTypeRecord { Project = HostStore.SampleProject, Name = "Feedback Request", Category = "Microsoft.FeedbackRequestCategory", Fields = common.Concat(new[] { "Microsoft.VSTS.Feedback.ApplicationType" }).ToList(), Required = { "System.Title" }, States = { "Active", "Closed", "Removed" } });
+                store.Save();
+            }
+            var settings = new Dictionary<string, object>
+            {
+                { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002" },
+                { "SetProjectName", "SampleProject" }, { "ScRootFolder", "$/SampleProject" }, { "applicationfolder", "torneTo" },
+                { "connectedteamfolder", "SampleProject Team" }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
+                { "collectionName", "DefaultCollection" }, { "collectionId", "5a1e0000-0000-0000-0000-000000000001" }
+            };
+            var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" }, { "CreoAuthAccessToken", "" } };
+            return (IPersistenceServer)PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, settings, credentials, Path.GetTempPath(), null, false, false).Tag;
+        }
+
+        [Fact]
+        public void AReviewRequestIsApprovedAndItsResponseIsReadBackFromMongo()
+        {
+            IPersistenceServer server = Connect();
+            var repository = new ReviewRepository(server, null);
+            var alice = new UserInfo { Id = server.TfsLoggedInUserInfo.Id, Name = "Alice Admin", EmailId = "alice@sample.test" };
+            var request = new ReviewRequest
+            {
+                Subject = "Review the sign-in story", InitiatedBy = alice, Approvers = new List<UserInfo> { alice },
+                ReviewItems = new List<ReviewItemInfo> { new ReviewItemInfo { ItemId = 2, ItemRevisionNumber = 1, ItemType = "User Story" } },
+                DueDate = "2099-12-31", Url = "http://127.0.0.1/review/[reviewId]"
+            };
+            OperationResult created = repository.RequestReview(request, null).Result.Item1;
+            Assert.Equal(OperationStatusTypes.Success, created.OperationStatus);
+            int reviewId = ((ReviewRequestResult)created.Tag).ReviewId;
+
+            var response = new ReviewResponseItem { ResponseState = ResponseState.Approved, ResponseContent = "Looks right", ResponderIsApprover = true };
+            ReviewResponseResult sent = repository.SendResponse(reviewId, 2, null, "AzureCrendentials", response, null, null).Result;
+            Assert.Equal(WAStatusCode.Success, sent.ResponseStatus);
+
+            ReviewMetaInfo stored = repository.GetReviewMetaInfoFromMongo(reviewId);
+            Assert.Equal("http://127.0.0.1/review/" + reviewId, stored.Url);
+            ReviewResponseItem read = Assert.Single(repository.GetResponsesFromMongo(reviewId, 2, false).Result);
+            Assert.Equal(ResponseState.Approved, read.ResponseState);
+        }
+    }
+}
