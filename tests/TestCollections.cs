@@ -1,7 +1,5 @@
-// The tests share process-wide state (appSettings that some tests point at a local listener, HttpContext.Current,
-// the stand-ins' stores), so they run one at a time. Mono's thread pool grows slowly, and the tests' blocking calls
-// (Redis, self-hosted services, the UI's stand-in listener) would starve it: it starts with room for them.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+// Mono's thread pool grows slowly, and the tests' blocking calls (Redis, the services, the UI's stand-in listener)
+// would starve it: the test process starts it with room for them.
 
 namespace System.Runtime.CompilerServices
 {

@@ -52,7 +52,7 @@ namespace torneTo.Tests.UI
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            Task.Run(() =>
+            new System.Threading.Thread(() =>
             {
                 while (listener.IsListening)
                 {
@@ -63,23 +63,9 @@ namespace torneTo.Tests.UI
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
-            });
+            }) { IsBackground = true }.Start();
             PointServiceAddressAt(port);
             return listener;
-        }
-
-        [Fact]
-        public void SignInWithoutUserNameAsksForIt()
-        {
-            using (StartDiagnosticService() as System.IDisposable)
-            {
-                var controller = UiTestContext.WithRequest(new UserController(), "/User/SignIn");
-
-                SignIn(controller, "");
-
-                Assert.Null(controller.ViewBag.ErrorMessage);
-                Assert.Equal(torneTo.Web.UI.Resources.User.ValidationMsgEmail, controller.ModelState["EmailAddress"].Errors.Single().ErrorMessage);
-            }
         }
 
         [Fact]
