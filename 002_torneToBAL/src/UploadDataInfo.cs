@@ -69,5 +69,26 @@ namespace torneTo.BAL
             set;
             get;
         }
+
+        [DataMember]
+        public string AreaPath
+        {
+            set;
+            get;
+        }
+
+        [DataMember]
+        public string Description
+        {
+            set;
+            get;
+        }
+
+        [DataMember]
+        public string Tags
+        {
+            set;
+            get;
+        }
     }
 }

@@ -52,6 +52,8 @@ namespace torneTo.Web.Common
         Model = 40,
         SDTMMLSchema = 41,
         VaraintsSmartReport = 42,
-        ConfigFile = 43
+        ConfigFile = 43,
+        // A profile artifact: its work item mapping is the "Profile" mapping section, and adding one fills it from its template.
+        Profile = 44
     }
 }

@@ -571,7 +571,7 @@ namespace torneTo.Web.Services
                 DebugLogger.LogInfo("ResourceService.AddFile :: workItemType" + workItemType);
             }
 
-            FileType type = FileType.txt;
+            FileType type = FileType.Text;
             typeMapping = null;
             Enum.TryParse<FileType>(fileType, out type);
             getTemplateFileContent = false;
@@ -737,7 +737,7 @@ namespace torneTo.Web.Services
                 result = repository.SoftDelete(deleteJobData.Name, deleteJobData.RelServerPath, deleteJobData.Type, deleteJobData.IsFolder, deleteJobData.WithWorkItemId);
                 if (result == WAStatusCode.HardDeleteReady.ToString())
                 {
-                    if (deleteJobData.Type == FileType.Scenario.ToString() && !string.IsNullOrEmpty(deleteJobData.CustomData))
+                    if (deleteJobData.Type == FileType.Baselining.ToString() && !string.IsNullOrEmpty(deleteJobData.CustomData))
                     {
                         BaselineRepository baselineRepository = new BaselineRepository(persistenceServer);
                         deleteJobResult.CustomData = baselineRepository.GetReviewIdsBindedWithBaselines(deleteJobData.CustomData);
