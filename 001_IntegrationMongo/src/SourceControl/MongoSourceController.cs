@@ -122,20 +122,33 @@ namespace Integration.Mongo.SourceControl
 
         /// <summary>
         /// The folders under parent (the project's root folders when parent is null) whose deleted
-        /// flag equals isDeleted.
+        /// flag equals isDeleted; with recursive, those of the whole subtree too, each after its parent
+        /// (the tree listing links items to their folders by path).
         /// </summary>
-        public Folder[] GetSubFolders(Folder parent, bool isDeleted = false, bool sortByName = false)
+        public Folder[] GetSubFolders(Folder parent, bool isDeleted = false, bool recursive = false)
         {
-            Guid parentId = parent == null ? Guid.Empty : parent.FolderId;
-            var folders = mFolders.Find(f => f.ProjectId == mProjectId && f.ParentFolderId == parentId && f.IsDeleted == isDeleted).ToList();
-            return (sortByName ? folders.OrderBy(f => f.Name, StringComparer.OrdinalIgnoreCase).ToList() : folders).ToArray();
+            List<Guid> parentIds = recursive ? SubtreeFolderIds(parent) : new List<Guid> { parent == null ? Guid.Empty : parent.FolderId };
+            var folders = mFolders.Find(f => f.ProjectId == mProjectId && parentIds.Contains(f.ParentFolderId) && f.IsDeleted == isDeleted).ToList();
+            return folders.OrderBy(f => parentIds.IndexOf(f.ParentFolderId)).ToArray();
         }
 
-        public File[] GetChildFiles(Folder parent, bool isDeleted = false, bool sortByName = false)
+        /// <summary>The files in parent (whose deleted flag equals isDeleted); with recursive, those of the whole subtree.</summary>
+        public File[] GetChildFiles(Folder parent, bool isDeleted = false, bool recursive = false)
         {
-            Guid parentId = parent == null ? Guid.Empty : parent.FolderId;
-            var files = mFiles.Find(f => f.ProjectId == mProjectId && f.ParentFolderId == parentId && f.IsDeleted == isDeleted).ToList();
-            return (sortByName ? files.OrderBy(f => f.Name, StringComparer.OrdinalIgnoreCase).ToList() : files).ToArray();
+            List<Guid> parentIds = recursive ? SubtreeFolderIds(parent) : new List<Guid> { parent == null ? Guid.Empty : parent.FolderId };
+            return mFiles.Find(f => f.ProjectId == mProjectId && parentIds.Contains(f.ParentFolderId) && f.IsDeleted == isDeleted).ToList().ToArray();
+        }
+
+        /// <summary>The ids of parent and of every folder under it, each after its parent.</summary>
+        private List<Guid> SubtreeFolderIds(Folder parent)
+        {
+            List<Guid> ids = new List<Guid> { parent == null ? Guid.Empty : parent.FolderId };
+            for (int i = 0; i < ids.Count; i++)
+            {
+                Guid id = ids[i];
+                ids.AddRange(mFolders.Find(f => f.ProjectId == mProjectId && f.ParentFolderId == id).ToList().Select(f => f.FolderId));
+            }
+            return ids;
         }
 
         public string GetServerFolderPath(Folder folder)
