@@ -49,7 +49,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
             // path.
             string templatePath = CommonUtility.DecryptString(CommonController.FromBase64UrlDecode(traceabilityOperationsModel.TemplatePath), DBHelper.ConnectionVector.Key, DBHelper.ConnectionVector.SaltValue, DBHelper.ConnectionVector.Algorithm, DBHelper.ConnectionVector.PasswordIterations, DBHelper.ConnectionVector.InitVector, DBHelper.ConnectionVector.KeySize);
 
-            if (dataModelType == DataModelType.Hierarchy)
+            if (dataModelType == DataModelType.Queries)
             {
                 TraceabilityMatrixQueryTypeField traceabilityMatrixQueryTypeFieldData = JsonConvert.DeserializeObject<TraceabilityMatrixQueryTypeField>(traceabilityOperationsModel.TraceabilityMatrixQueryTypeFieldData);
                 // The lambda captures traceabilityOperationsModel itself, so RelServerPath,
@@ -58,7 +58,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
                 JobManager.Add(() => GetTraceabilityGridDataSourceOnServer(traceabilityMatrixQueryTypeFieldData, genGuid, applicationUrl, traceabilityOperationsModel.RelServerPath, traceabilityOperationsModel.FileName,
                     traceabilityOperationsModel.ExportToExcelFieldData, exportToExcel, sendTraceabilityEmail, tokenKey, loginUserEmailAddress, templatePath));
             }
-            else if (dataModelType == DataModelType.Query)
+            else if (dataModelType == DataModelType.WorkitemType)
             {
                 TraceabilityMatrixCustomeFields traceabilityMatrixQueryTypeFieldData = JsonConvert.DeserializeObject<TraceabilityMatrixCustomeFields>(traceabilityOperationsModel.TraceabilityMatrixQueryTypeFieldData);
                 JobManager.Add(() => GetWIQueryGridDataSourceOnServer(traceabilityMatrixQueryTypeFieldData, genGuid, applicationUrl, traceabilityOperationsModel.RelServerPath, traceabilityOperationsModel.FileName,
@@ -93,7 +93,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
             // the service call having set it on this controller.
             if (mLastExceptionOccured != null)
             {
-                if (mLastExceptionOccured.Status == System.Net.WebExceptionStatus.UnknownError)
+                if (mLastExceptionOccured.Status == (int)WAStatusCode.UnknownError)
                 {
                     // UnknownError maps to a generic message; other statuses get the text returned
                     // by ExceptionHelper.ReportException.
@@ -151,7 +151,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
             // recorded on the controller.
             if (mLastExceptionOccured != null)
             {
-                if (mLastExceptionOccured.Status == System.Net.WebExceptionStatus.UnknownError)
+                if (mLastExceptionOccured.Status == (int)WAStatusCode.UnknownError)
                 {
                     errorMessage = CONST_GRIDLOADING_SOME_ERROR;
                 }
@@ -207,7 +207,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
             // all, and any failure skips caching, emails and export.
             if (mLastExceptionOccured != null)
             {
-                if (mLastExceptionOccured.Status != System.Net.WebExceptionStatus.UnknownError)
+                if (mLastExceptionOccured.Status != (int)WAStatusCode.UnknownError)
                 {
                     ExceptionHelper.ReportException(mLastExceptionOccured);
                 }
@@ -276,7 +276,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
 
             if (mLastExceptionOccured != null)
             {
-                if (mLastExceptionOccured.Status == System.Net.WebExceptionStatus.UnknownError)
+                if (mLastExceptionOccured.Status == (int)WAStatusCode.UnknownError)
                 {
                     errorMessage = CONST_GRIDLOADING_SOME_ERROR;
                 }

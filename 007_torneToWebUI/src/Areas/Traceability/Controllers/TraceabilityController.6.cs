@@ -616,7 +616,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
                             if (exceptionDetails != null)
                             {
                                 //Check if service did not return any application specific error messsage, then show a generic error message
-                                if (exceptionDetails.Status == (Int32)StatusTypes.UnHandledException)
+                                if (exceptionDetails.Status == (Int32)WAStatusCode.WAUnhandledException)
                                     errorMessage = CONST_GRIDLOADING_SOME_ERROR;
                                 else
                                     errorMessage = ExceptionHelper.ReportException(exceptionDetails);
@@ -687,7 +687,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
                             if (exceptionDetails != null)
                             {
                                 //Check if service did not return any application specific error messsage, then show a generic error message
-                                if (exceptionDetails.Status == (Int32)StatusTypes.UnHandledException)
+                                if (exceptionDetails.Status == (Int32)WAStatusCode.WAUnhandledException)
                                     errorMessage = CONST_GRIDLOADING_SOME_ERROR;
                                 else
                                     errorMessage = ExceptionHelper.ReportException(exceptionDetails);
@@ -807,7 +807,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         {
             DebugLogger.LogDebug("TraceabilityController.GetItemsCount: Passthrough");
             // Traceability reports all seven counts as zero and never does asynchronous work.
-            return Task.FromResult<CountableComponentResult>(new CountableComponentResult(0, 0, 0, 0, 0, 0, 0));
+            return Task.FromResult<CountableComponentResult>(new CountableComponentResult());
         }
 
         #region Private Methods

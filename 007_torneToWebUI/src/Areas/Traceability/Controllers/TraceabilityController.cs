@@ -5,6 +5,7 @@ using torneTo.Web.UI.Models.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
@@ -161,7 +162,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         /// <returns>This returns the ActionResult.</returns>
         public ActionResult TraceabilityLeftPanel()
         {
-            string tempFileType = Common.FileType.TraceabilityFile.ToString();
+            string tempFileType = Common.FileType.Traceability.ToString();
             // Limits the left panel's file list to traceability files by passing the enum name as
             // a string.
             ViewData["filetypes"] = tempFileType;
