@@ -131,7 +131,7 @@ namespace torneTo.Web.UI.Controllers
             }
             else
             {
-                reportResult = GetSmartReportDataByWorkItemIds(dictParameters, tokenKey, isGetHtml, timeZoneOffset, licInfo).Result;
+                reportResult = GetSmartReportDataByWorkItemIds(licInfo, tokenKey, dictParameters, isGetHtml, timeZoneOffset).Result;
             }
             // The failure message comes from the exception recorded in mLastExceptionOccured;
             // otherwise the report result is returned as a success.

@@ -26,6 +26,9 @@ namespace torneTo.Web.UI.Controllers
         /// </summary>
         const string SESSION_VSOWORKITEM_INFO_COLLECTION = "VSOWorkItemInfoCollection";        
         ExceptionDetails mLastExceptionOccured;
+
+        /// <summary>Path of the AI edit page under the Copilot application's address (setting Copilot.ApplicationUrl).</summary>
+        const string COPILOT_AI_EDIT_URL = "aiedit";
         #endregion
 
         #region "Properties"
