@@ -420,11 +420,7 @@ namespace torneTo.Web.UI.Controllers
             // this copy.
             this.mLastExceptionOccured = null;
 
-            float timeZoneOffset = GetTimeZoneOffsetByUtcSetting();
-            // The offset comes from the user's UTC setting and is formatted with the current
-            // culture. For example, 5.5 gives "tzoffset=5.5", or "tzoffset=5,5" under a
-            // comma-decimal culture.
-            string queryString = string.Format("/Horizontal/GetHorizontalMatrixQueryTypeDataSource?tzoffset=" + timeZoneOffset.ToString());
+            string queryString = "/CopyTestPlan";
 
             var serviceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
             var CopyTestPlanServiceUrl = string.Format("{0}{1}{2}", serviceAddress, SERVICE_PROJECT_DATA_INFO_PATH, queryString);

@@ -60,7 +60,7 @@ namespace torneTo.Web.UI.Controllers
 		public ActionResult Copilot4DevOpsButton(string Copilot4DevOpsButtonId, string Copilot4DevOpsDialogId, string loginDialogContributerId)
 		{
 			return RedirectToAction("AliceGPTButton", "VSOTorneTo4TFS",
-				new { aliceGPTButtonId = Copilot4DevOpsButtonId, aliceGPTDialogId = Copilot4DevOpsDialogId, loginDialogContributerId = loginDialogContributerId });
+				new { aliceButtonId = Copilot4DevOpsButtonId, aliceDialogId = Copilot4DevOpsDialogId, loginDialogContributerId = loginDialogContributerId });
 		}
 
 		public ActionResult Copilot4DevOpsDialog(string Copilot4DevOpsDialogId)
