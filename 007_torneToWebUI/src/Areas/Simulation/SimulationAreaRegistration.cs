@@ -14,6 +14,13 @@ namespace torneTo.Web.UI.Areas.Simulation
 
         public override void RegisterArea(AreaRegistrationContext context)
         {
+            // The extension host opens the module at /Simulation/Simulation/Simulation (VSOTorneTo4TFSController.14).
+            context.MapRoute(
+                "Simulation_module",
+                "Simulation/Simulation/Simulation",
+                new { area = "Simulation", controller = "FormJS", action = "Index" },
+                new string[] { "torneTo.Web.UI.Simulation.Controllers" }
+            );
             // The simulation module is FormJS (views under ~/Areas/Simulation/Views/FormJS); only its namespace is matched.
             context.MapRoute(
                 "Simulation_default",
