@@ -43,7 +43,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
 
             // Backlog is always listed; Scenario and Use_Cases are appended as a comma-separated
             // list, e.g. "Backlog,Scenario,Use_Cases" when both are on.
-            string filetypes = FileType.Backlog.ToString();
+            string filetypes = FileType.Simulation.ToString();
             // Only the exact string "true" enables this; "True" or any other value leaves Scenario
             // out.
             if (showScenario == "true")
@@ -54,7 +54,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
             // when the setting is "true".
             if (showUsecase == "true" && CheckUseCaseLicenseStatus())
             {
-                filetypes = filetypes + "," + FileType.Use_Cases;
+                filetypes = filetypes + "," + FileType.Usecase;
             }
             ViewData["filetypes"] = filetypes;
 

@@ -40,7 +40,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                         ScFileItem scFileItem = scItemInfo as ScFileItem;
                         if (scFileItem != null)
                         {
-                            int fileId = scFileItem.FileId;
+                            long fileId = scFileItem.FileId;
                             bool isCheckedOut = scFileItem.Status.IsCheckedOut;
                             if (isCheckedOut)
                             {

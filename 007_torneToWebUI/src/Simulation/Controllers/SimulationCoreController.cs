@@ -79,7 +79,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
         /// <summary>
         /// Method to create data collection with Root Folder according to Syncfusion Tree View
         /// </summary>
-        private ScItemCollection ConvertFolderExplorerCollectionForSyncfusion(ScItemCollection tempScItemCollection)
+        internal ScItemCollection ConvertFolderExplorerCollectionForSyncfusion(ScItemCollection tempScItemCollection)
         {
             // Wraps the whole stored tree in a single root folder, which is the form the tree view
             // layout takes. An empty or missing tree still gives a root with no children.
