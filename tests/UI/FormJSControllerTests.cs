@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web.Mvc;
+using Newtonsoft.Json.Linq;
+using torneTo.Web.Common;
+using torneTo.Web.UI.Models;
+using torneTo.Web.UI.Simulation.Controllers;
+using Xunit;
+
+namespace torneTo.Tests.UI
+{
+    public class FormJSControllerTests
+    {
+        private static FormJSController Controller()
+        {
+            return UiTestContext.WithRequest(new FormJSController(), "/Simulation/FormJS/Index");
+        }
+
+        private static JObject Data(ActionResult result)
+        {
+            return JObject.FromObject(Assert.IsType<JsonResult>(result).Data);
+        }
+
+        [Fact]
+        public void SavedControlJoinsItsGroupAndIsNotReplacedUnasked()
+        {
+            string xmlPath = Path.Combine(Path.GetTempPath(), "formjs-controls-" + System.Guid.NewGuid() + ".xml");
+            File.WriteAllText(xmlPath, "<Controls><ControlGroup name=\"Buttons\"/></Controls>");
+            FormJSController controller = Controller();
+            try
+            {
+                JObject saved = Data(controller.SaveAsControl(new[] { xmlPath }, "Buttons", "ok", "OK", "<Control id=\"ok\" icon=\"\">v1</Control>", false));
+                JObject again = Data(controller.SaveAsControl(new[] { xmlPath }, "Buttons", "ok", "OK", "<Control id=\"ok\" icon=\"\">v2</Control>", false));
+
+                Assert.True((bool)saved["success"]);
+                Assert.False((bool)again["success"]);
+                Assert.True((bool)Data(controller.CheckControlExist(xmlPath, "Buttons", "ok"))["exist"]);
+                Assert.Contains(">v1<", File.ReadAllText(xmlPath));
+            }
+            finally
+            {
+                File.Delete(xmlPath);
+            }
+        }
+
+        [Fact]
+        public void PageCountIsOfTheKindAskedForInEveryFolder()
+        {
+            FormJSController controller = Controller();
+            var folder = new ScFolderItem { Name = "Flows", RelServerPath = "/Flows", Children = new ScItemCollection
+            {
+                new ScFileItem { Name = "Login", RelServerPath = "/Flows/Login.html", FileId = 2, FileType = "Simulation" },
+                new ScFileItem { Name = "Checkout", RelServerPath = "/Flows/Checkout.htm", FileId = 3, FileType = "Scenario" }
+            } };
+            controller.AfterPopulateFolderExplorer(new ScItemCollection { folder, new ScFileItem { Name = "Home", RelServerPath = "/Home.html", FileId = 1, FileType = "Simulation" } });
+
+            Assert.Equal(1, controller.GetItemsCount("Scenario").Result.Count);
+            Assert.Equal(2, controller.GetItemsCount("Simulation").Result.Count);
+            Assert.Equal(3, controller.GetItemsCount("").Result.Count);
+        }
+
+        [Fact]
+        public void UnlinkingOneWorkItemOfAControlKeepsItsOtherLinks()
+        {
+            FormJSController controller = Controller();
+            var links = new LinkedWorkItemCollectionModel { new LinkedWorkItemModel { WorkItemId = 7 }, new LinkedWorkItemModel { WorkItemId = 8 } };
+            controller.ControlsCollection = new Dictionary<string, Dictionary<string, LinkedWorkItemCollectionModel>>
+            {
+                { "10button1", new Dictionary<string, LinkedWorkItemCollectionModel> { { "button1", links } } }
+            };
+
+            Assert.True((bool)controller.UpdateSessionOfControlCollection("button1", "10", "7").Data);
+            Assert.Equal(new[] { 8 }, controller.ControlsCollection["10button1"]["button1"].Select(link => link.WorkItemId));
+
+            Assert.True((bool)controller.UpdateSessionOfControlCollection("button1", "10", "0").Data);
+            Assert.Empty(controller.ControlsCollection);
+        }
+
+        [Fact]
+        public void SmartReportJobNamesTheItemsAtTheirRevisions()
+        {
+            OperationResult result = Controller().BeforeStartJob("{\"workitemIds\":\"5-2,7-3\",\"reportPath\":\"r.html\"}", "smartReport");
+
+            var job = Assert.IsType<JobEventResult>(result.Tag);
+            Assert.Equal(OperationStatusTypes.Success, result.OperationStatus);
+            Assert.EndsWith("/Services/ProjectService.svc/workitem/smartreportbyworkitem", job.JobUri);
+            SmartReportParamCollection reportParams = CommonUtility.Deserialize<SmartReportParamCollection>(job.JobData);
+            Assert.Equal(new[] { 5, 7 }, reportParams.AllWorkItemIDs);
+            Assert.Equal(new[] { 2, 3 }, reportParams.AllWorkItemRevisions);
+            Assert.Equal("r.html", reportParams.ReportFilePath);
+        }
+
+        [Fact]
+        public void DeleteThatTheServiceDidNotDoIsReportedAsFailed()
+        {
+            JObject answer = Data(Controller().DeleteFileFromServer("/Flows/Login.html"));
+
+            Assert.False((bool)answer["Success"]);
+            Assert.False(string.IsNullOrEmpty((string)answer["ExceptionMessage"]));
+        }
+    }
+}
