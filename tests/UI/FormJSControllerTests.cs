@@ -92,6 +92,19 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void DesignerOfAFullLicenceOffersEveryToolIncludingTheSmartReport()
+        {
+            FormJSController controller = Controller();
+
+            controller.SyncfusionDesignerPartialView();
+
+            string[] features = ((string)controller.ViewBag.SimLicensedFeatures).Split(',');
+            Assert.Equal(20, features.Length);
+            Assert.Contains("simTBSmartReport", features);
+            Assert.False((bool)controller.ViewBag.IsStakeHolder);
+        }
+
+        [Fact]
         public void DeleteThatTheServiceDidNotDoIsReportedAsFailed()
         {
             JObject answer = Data(Controller().DeleteFileFromServer("/Flows/Login.html"));

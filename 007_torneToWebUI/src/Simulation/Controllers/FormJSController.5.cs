@@ -139,7 +139,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
             DebugLogger.LogDebug("FormJSController.SyncfusionDesignerPartialView() :: Start");
 
             // Non-stakeholder users get this full default feature list.
-            ViewBag.SimLicensedFeatures = "simTBSave,simTBCut,simTBCopy,simTBPaste,simTBDelete,simTBUndo,simTBRedo,simTBZoom,simTBPreview,simTBTable,simTBAnalyze,simTBMedia,simTBAnnotation,simTBSettings,simTBDownload,simRPControls,simRPAllLinks,simRPComments,simRPFeedback,simTBSmartReport’ ";
+            ViewBag.SimLicensedFeatures = "simTBSave,simTBCut,simTBCopy,simTBPaste,simTBDelete,simTBUndo,simTBRedo,simTBZoom,simTBPreview,simTBTable,simTBAnalyze,simTBMedia,simTBAnnotation,simTBSettings,simTBDownload,simRPControls,simRPAllLinks,simRPComments,simRPFeedback,simTBSmartReport";
             string[] bingCredentials = { WebConfigurationManager.AppSettings["BingAPIServiceEndpoint"], WebConfigurationManager.AppSettings["BingAPIKey"] };
             ViewBag.bingCredentials = bingCredentials;
 

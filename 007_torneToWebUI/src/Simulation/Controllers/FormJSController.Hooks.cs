@@ -33,7 +33,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
         private static string GetFolderFileFromServer => ConfigurationManager.AppSettings["GetFolderFileFromServer"];
 
         /// <summary>The simulation core controller over this request (its session tree of the pages).</summary>
-        private SimulationCoreController SimulationCore => new SimulationCoreController { ControllerContext = ControllerContext };
+        private SimulationCoreController SimulationCore => new SimulationCoreController { ControllerContext = ControllerContext, TempData = TempData };
 
         /// <summary>Links of each control of a page: ProjectName + page id + control id, then control id.</summary>
         public Dictionary<string, Dictionary<string, LinkedWorkItemCollectionModel>> ControlsCollection
@@ -261,8 +261,17 @@ namespace torneTo.Web.UI.Simulation.Controllers
         /// <summary>The number of pages of the kind customData names (Simulation, Scenario, Usecase); all pages when empty.</summary>
         public async Task<CountableComponentResult> GetItemsCount(string customData)
         {
-            ScItemCollection folderAndFileCollection = await GetFoldersAndFilesCollection();
-            return new CountableComponentResult { Count = GetFileCollection(folderAndFileCollection, string.IsNullOrEmpty(customData) ? "All" : customData).Count };
+            try
+            {
+                ScItemCollection folderAndFileCollection = await GetFoldersAndFilesCollection();
+                return new CountableComponentResult { Count = GetFileCollection(folderAndFileCollection, string.IsNullOrEmpty(customData) ? "All" : customData).Count };
+            }
+            catch (Exception ex)
+            {
+                // No tree (the resource service did not answer): nothing to count.
+                DebugLogger.LogError(ex);
+                return new CountableComponentResult();
+            }
         }
         #endregion
 

@@ -429,12 +429,12 @@ namespace torneTo.Web.UI.Simulation.Controllers
 
         public ActionResult PlaceHolderTop()
         {
-            return PartialView("~/Areas/Simulation/Views/FormJs/PlaceHolderTop.cshtml");
+            return PartialView("~/Areas/Simulation/Views/FormJS/PlaceHolderTop.cshtml");
         }
 
         public ActionResult PlaceHolderBottom()
         {
-            return PartialView("~/Areas/Simulation/Views/FormJs/PlaceHolderBottom.cshtml");
+            return PartialView("~/Areas/Simulation/Views/FormJS/PlaceHolderBottom.cshtml");
         }
 
         [HttpPost]
