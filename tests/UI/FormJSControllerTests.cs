@@ -23,6 +23,20 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void SimulationTabUrlReachesFormJS()
+        {
+            var routes = new System.Web.Routing.RouteCollection();
+            var area = new torneTo.Web.UI.Areas.Simulation.SimulationAreaRegistration();
+            area.RegisterArea(new AreaRegistrationContext(area.AreaName, routes));
+
+            System.Web.Routing.RouteData data = routes.GetRouteData(new FakeHttpContext("/Simulation/FormJS/Index"));
+
+            Assert.Equal("Simulation", data.DataTokens["area"]);
+            Assert.Equal("FormJS", data.Values["controller"]);
+            Assert.Contains(typeof(FormJSController).Namespace, (string[])data.DataTokens["Namespaces"]);
+        }
+
+        [Fact]
         public void SavedControlJoinsItsGroupAndIsNotReplacedUnasked()
         {
             string xmlPath = Path.Combine(Path.GetTempPath(), "formjs-controls-" + System.Guid.NewGuid() + ".xml");
