@@ -11,6 +11,8 @@ namespace torneTo.Web.Common
 
         html,
 
-        docm
+        docm,
+
+        rtf
     }
 }

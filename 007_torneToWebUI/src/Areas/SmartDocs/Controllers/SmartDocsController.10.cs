@@ -478,7 +478,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 						{
 							DebugLogger.LogDebug("(SmartDocsController) Service Response str : " + strData);
 							smartDocsReport = CommonUtility.Deserialize<SmartDocsReport>(strData);
-							jsonResult = Json(new ec<SmartDocsReport, bool>(smartDocsReport, true), JsonRequestBehavior.AllowGet);
+							jsonResult = Json(new CustomJSonClass<bool, SmartDocsReport>(success: true, result: smartDocsReport), JsonRequestBehavior.AllowGet);
 
 						}
 					}
@@ -572,7 +572,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 				}
 
 				SmartDocExportFileInfo smartDocExportFileInfo = JsonConvert.DeserializeObject<SmartDocExportFileInfo>(encodedHtml, jsonSerializerSettings);
-				if (string.Compare(parameters.DocFormat, ExportFiletOutputType.docx.ToString(), StringComparison.CurrentCulture) == 0 || string.Compare(parameters.DocFormat, ExportFiletOutputType.rtf.ToString(), StringComparison.CurrentCulture) == 0 || string.Compare(parameters.DocFormat, ExportFiletOutputType.PDF.ToString(), StringComparison.CurrentCulture) == 0)
+				if (string.Compare(parameters.DocFormat, ExportFiletOutputType.docx.ToString(), StringComparison.CurrentCulture) == 0 || string.Compare(parameters.DocFormat, ExportFiletOutputType.rtf.ToString(), StringComparison.CurrentCulture) == 0 || string.Compare(parameters.DocFormat, ExportFiletOutputType.pdf.ToString(), StringComparison.CurrentCulture) == 0)
 				{
 					if (parameters.TemplateName != null)
 					{

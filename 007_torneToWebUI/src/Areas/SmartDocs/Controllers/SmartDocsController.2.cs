@@ -23,7 +23,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         [System.Web.Http.HttpGet]
         public ActionResult SmartDocsLeftPanel()
         {
-            string filetypes = FileType.Smd.ToString();
+            string filetypes = FileType.SmartDocs.ToString();
 
             ViewBag.filetypes = filetypes;
             ViewBag.New = true;

@@ -181,7 +181,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 
             // A WINotExist status produces no error message, but the response still reports error
             // = true, because that flag only checks that an exception was recorded.
-            if (this.mLastExceptionOccured != null && this.mLastExceptionOccured.Status != WAStatusCode.WINotExist)
+            if (this.mLastExceptionOccured != null && (WAStatusCode)this.mLastExceptionOccured.Status != WAStatusCode.WINotExist)
             {
                 errorMessage = Models.ExceptionHelper.ReportException(this.mLastExceptionOccured);
             }
@@ -217,7 +217,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             // Any recorded exception, whatever its status, makes status false.
             if (mLastExceptionOccured != null)
             {
-                if (mLastExceptionOccured.Status == WAStatusCode.WINotExist)
+                if ((WAStatusCode)mLastExceptionOccured.Status == WAStatusCode.WINotExist)
                 {
                     isTaskUnLinked = false;
                 }
@@ -380,7 +380,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             // Any recorded exception, whatever its status, makes the indent result false.
             if (mLastExceptionOccured != null)
             {
-                if (mLastExceptionOccured.Status == WAStatusCode.WINotExist)
+                if ((WAStatusCode)mLastExceptionOccured.Status == WAStatusCode.WINotExist)
                 {
                     isIndentSuccessful = false;
                 }
@@ -425,7 +425,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             // Any recorded exception, whatever its status, makes the outdent result false.
             if (mLastExceptionOccured != null)
             {
-                if (mLastExceptionOccured.Status == WAStatusCode.WINotExist)
+                if ((WAStatusCode)mLastExceptionOccured.Status == WAStatusCode.WINotExist)
                 {
                     isOutdentSuccessful = false;
                 }
