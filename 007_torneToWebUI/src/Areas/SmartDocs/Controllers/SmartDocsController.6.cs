@@ -661,7 +661,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
                     // result be read.
                     if (JobManager.WaitWhileSucceeded(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB_ID)) == JobStates.Succeeded)
                     {
-                        tempItemCollection = (JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB_ID)));
+                        tempItemCollection = (JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All }));
                         // The cache entry is removed once it has been read, so the next call with
                         // no collection loaded takes the fresh-load path.
                         RedisHelper.RemoveFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB_ID);

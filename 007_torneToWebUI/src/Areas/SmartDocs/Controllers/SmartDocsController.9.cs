@@ -473,7 +473,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
                         // SmartDocsFolderAndFileCollection holds, possibly nothing.
                         if (JobManager.WaitWhileSucceeded(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB_ID)) == JobStates.Succeeded)
                         {
-                            cacheData = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB_ID));
+                            cacheData = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All });
                             // The cache entry is removed once read, so a later search in this
                             // session relies on SmartDocsFolderAndFileCollection rather than
                             // Redis.
