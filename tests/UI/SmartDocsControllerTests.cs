@@ -31,6 +31,20 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void UnentitledUserIsSentToTheErrorPageOutsideTheArea()
+        {
+            SmartDocsController controller = Controller();
+
+            // The error page is a root controller: a redirect that kept the SmartDocs area found nothing.
+            var refused = Assert.IsType<RedirectToRouteResult>(controller.SmartDocs());
+            Assert.Equal("ErrorPage", refused.RouteValues["controller"]);
+            Assert.Equal(string.Empty, refused.RouteValues["area"]);
+
+            controller.AllowedFeatures = new List<string> { "torneTo.Web.SmartDocs" };
+            Assert.IsType<ViewResult>(controller.SmartDocs(true));
+        }
+
+        [Fact]
         public void OpenedVersionIsTheAnswerOfVersionManagement()
         {
             SmartDocsController controller = Controller();
