@@ -26,8 +26,6 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         protected const string ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB = "_AllFolderExplorerHierarchySmartDocsJob";
         protected const string ALL_FOLDER_EXPLORER_HIERARCHY_SMARTDOCS_JOB_ID = "_AllFolderExplorerHierarchySmartDocsJobId";
 
-        private const string SERVICE_RESOURCE = "/Services/ResourceService.svc/resources/";
-
         #region IVersionable
         public OperationResult BeforeGetVersionCollection() { return new OperationResult(OperationStatusTypes.Success); }
         public OperationResult AfterGetVersionCollection() { return new OperationResult(OperationStatusTypes.Success); }
@@ -189,7 +187,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         /// <summary>The content of the SmartDocs template named templateName (or with the guid templateGuid), from the resource service.</summary>
         public Stream GetTemplateFileContent(string templateName, string areaPath = null, string templateGuid = null, bool isCalledFromTemplateDesigner = false)
         {
-            string content = PostToService<string>(SERVICE_RESOURCE + "getTemplateFileContent?fileType=" + FileType.SmartDocs + "&areaPath=" + Uri.EscapeDataString(areaPath ?? string.Empty) + "&templateGuid=" + Uri.EscapeDataString(templateGuid ?? string.Empty), templateName);
+            string content = PostToService<string>(SERVICE_RESOURCE_PATH + "/resources/getTemplateFileContent?fileType=" + FileType.SmartDocs + "&areaPath=" + Uri.EscapeDataString(areaPath ?? string.Empty) + "&templateGuid=" + Uri.EscapeDataString(templateGuid ?? string.Empty), templateName);
             return string.IsNullOrEmpty(content) ? null : new MemoryStream(Encoding.UTF8.GetBytes(content));
         }
 
@@ -205,12 +203,12 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 
         public List<SmartDoctemplateInfo> GetTemplatesInfo(List<string> filePaths)
         {
-            return PostToService<List<SmartDoctemplateInfo>>(SERVICE_RESOURCE + "getTemplatesInfo?fileType=" + FileType.SmartDocs, filePaths);
+            return PostToService<List<SmartDoctemplateInfo>>(SERVICE_RESOURCE_PATH + "/resources/getTemplatesInfo?fileType=" + FileType.SmartDocs, filePaths);
         }
 
         public List<UpdateTemplateStatus> UpdateAllTemplate(List<string> filePaths)
         {
-            return PostToService<List<UpdateTemplateStatus>>(SERVICE_RESOURCE + "updateAllTemplates?fileType=" + FileType.SmartDocs, filePaths);
+            return PostToService<List<UpdateTemplateStatus>>(SERVICE_RESOURCE_PATH + "/resources/updateAllTemplates?fileType=" + FileType.SmartDocs, filePaths);
         }
         #endregion
 
