@@ -488,8 +488,8 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             DebugLogger.LogStart("ReviewMngtController", "BeforeVersionComparision");
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             // Failure is returned for empty content, for content that does not deserialize, or for
-            // an empty section collection. Success is reported only when at least one section is
-            // present.
+            // an empty section collection. CancelledByUser, which hands this response to the
+            // caller, is reported only when at least one section is present.
             if (!string.IsNullOrEmpty(contentData))
             {
                 var sectionsCollection = CommonUtility.Deserialize<SmartDocsSectionCollection>(contentData);
@@ -512,7 +512,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     // beyond the default JSON serializer limit.
                     jsonResult.MaxJsonLength = int.MaxValue;
 
-                    operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.CancelledByUser, jsonResult);
                 }
             }
             DebugLogger.LogEnd("ReviewMngtController", "BeforeVersionComparision");

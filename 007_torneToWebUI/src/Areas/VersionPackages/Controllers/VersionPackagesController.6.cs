@@ -542,7 +542,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                     // The default JsonResult length limit would make large documents fail to
                     // serialize, so it is raised to the maximum.
                     jsonResult.MaxJsonLength = Int32.MaxValue;
-                    operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.CancelledByUser, jsonResult);
                 }
             }
             DebugLogger.LogEnd("VersionPackagesController", "AfterVersionComparision");
@@ -575,7 +575,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                 {
                     JsonResult jsonResult = this.Json(new { success = true, data = smartDocsResult }, JsonRequestBehavior.AllowGet);
                     jsonResult.MaxJsonLength = Int32.MaxValue;
-                    operationResult = new OperationResult(OperationStatusTypes.Success, jsonResult);
+                    operationResult = new OperationResult(OperationStatusTypes.CancelledByUser, jsonResult);
                 }
             }
             DebugLogger.LogEnd("VersionPackagesController", "AfterOpenVersion");
