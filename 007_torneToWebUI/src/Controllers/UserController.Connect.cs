@@ -30,6 +30,7 @@ namespace torneTo.Web.UI.Controllers
                 using (HttpClient client = CreateAuthenticatorClient(TokenKey))
                 {
                     client.DefaultRequestHeaders.Add("SetServerUri", HttpUtility.UrlEncode(tfsServerUrl));
+                    client.DefaultRequestHeaders.Add("ServerUriWithCollection", HttpUtility.UrlEncode(tfsServerUrl.TrimEnd('/') + "/" + collectionName));
                     client.DefaultRequestHeaders.Add("SetServerUriId", HttpUtility.UrlEncode(GetServerUriId()));
                     client.DefaultRequestHeaders.Add("SetCollectionName", HttpUtility.UrlEncode(collectionName));
                     client.DefaultRequestHeaders.Add("SetProjectUri", projectUri ?? string.Empty);
