@@ -379,6 +379,9 @@ namespace torneTo.Web.Services
         protected void Application_BeginRequest(Object sender, EventArgs e)
         {
             this.InitLog();
+            // Mono's webHttp reads an empty JSON body as a JSON document and fails outside any operation, which ends the
+            // whole process; the UI's connection requests (POST /Connect) are such. An empty body is taken as an empty raw body.
+            if (Request.ContentLength == 0) Request.ContentType = "application/octet-stream";
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ namespace torneTo.Web.Services.Common
 {
     using System;
     using System.Collections.ObjectModel;
+    using System.Linq;
     using System.Net;
     using System.Reflection;
     using System.ServiceModel;
@@ -18,7 +19,8 @@ namespace torneTo.Web.Services.Common
     /// The factory that the Services/*.svc files name. Mono's ServiceHostFactory.CreateServiceHost(string, Uri[])
     /// is not implemented, so the host is built here from the service's type name; and since HttpContext.Current
     /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call; and since Mono's
-    /// webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status.
+    /// webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status;
+    /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET.
     /// </summary>
     public class MonoServiceHostFactory : WebServiceHostFactory
     {
@@ -34,7 +36,7 @@ namespace torneTo.Web.Services.Common
                 WebHttpBinding binding = new WebHttpBinding { MaxReceivedMessageSize = int.MaxValue, MaxBufferPoolSize = int.MaxValue, TransferMode = TransferMode.Buffered };
                 binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
                 ServiceEndpoint endpoint = host.AddServiceEndpoint(contract, binding, string.Empty);
-                endpoint.Behaviors.Add(new WebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
+                endpoint.Behaviors.Add(new TemplateWebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
             }
             // Service behaviours given as attributes of the class ([ErrorBehavior]): Mono's host does not take them up itself.
             foreach (IServiceBehavior behavior in serviceType.GetCustomAttributes(typeof(IServiceBehavior), true))
@@ -59,6 +61,54 @@ namespace torneTo.Web.Services.Common
                             operation.CallContextInitializers.Add(new HttpContextInitializer());
                     channel.ErrorHandlers.Add(new WebFaultHandler());
                 }
+            }
+        }
+
+        private class TemplateWebHttpBehavior : WebHttpBehavior
+        {
+            protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
+            {
+                return new TemplateFormatter(base.GetRequestDispatchFormatter(operationDescription, endpoint), operationDescription);
+            }
+        }
+
+        /// <summary>An operation whose parameters all stand in its UriTemplate takes the ones the request leaves out as null or default.</summary>
+        private class TemplateFormatter : IDispatchMessageFormatter
+        {
+            private readonly IDispatchMessageFormatter inner;
+            private readonly OperationDescription operation;
+
+            public TemplateFormatter(IDispatchMessageFormatter inner, OperationDescription operation)
+            {
+                this.inner = inner;
+                this.operation = operation;
+            }
+
+            public void DeserializeRequest(Message message, object[] parameters)
+            {
+                try
+                {
+                    inner.DeserializeRequest(message, parameters);
+                }
+                catch (Exception) when (WebOperationContext.Current?.IncomingRequest.UriTemplateMatch != null)
+                {
+                    UriTemplateMatch match = WebOperationContext.Current.IncomingRequest.UriTemplateMatch;
+                    var names = match.Template.PathSegmentVariableNames.Concat(match.Template.QueryValueVariableNames);
+                    MessagePartDescriptionCollection parts = operation.Messages[0].Body.Parts;
+                    if (!parts.All(p => names.Contains(p.Name, StringComparer.OrdinalIgnoreCase)))
+                        throw;
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        string value = match.BoundVariables[parts[i].Name];
+                        Type type = parts[i].Type;
+                        parameters[i] = value != null ? new QueryStringConverter().ConvertStringToValue(value, type) : type.IsValueType ? Activator.CreateInstance(type) : null;
+                    }
+                }
+            }
+
+            public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+            {
+                return inner.SerializeReply(messageVersion, parameters, result);
             }
         }
 
