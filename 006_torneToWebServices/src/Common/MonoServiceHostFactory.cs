@@ -19,7 +19,8 @@ namespace torneTo.Web.Services.Common
     /// The factory that the Services/*.svc files name. Mono's ServiceHostFactory.CreateServiceHost(string, Uri[])
     /// is not implemented, so the host is built here from the service's type name; and since HttpContext.Current
     /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call; and since Mono's
-    /// webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status;
+    /// webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status
+    /// (any other error as the program's ErrorHandler answers it);
     /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET.
     /// </summary>
     public class MonoServiceHostFactory : WebServiceHostFactory
@@ -122,8 +123,14 @@ namespace torneTo.Web.Services.Common
             public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
             {
                 Type type = error.GetType();
+                // Any other error of a service without [ErrorBehavior] is answered as those with it are: Mono's own fault
+                // message can't be written by webHttp, and the failure ends the process.
                 if (!type.IsGenericType || type.GetGenericTypeDefinition() != typeof(WebFaultException<>))
+                {
+                    if (fault == null)
+                        new torneTo.Web.Common.ErrorHandler().ProvideFault(error, version, ref fault);
                     return;
+                }
                 object detail = type.GetProperty("Detail").GetValue(error);
                 fault = Message.CreateMessage(version, null, detail, new DataContractJsonSerializer(type.GetGenericArguments()[0]));
                 fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
