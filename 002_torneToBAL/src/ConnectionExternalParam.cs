@@ -45,6 +45,9 @@ namespace torneTo.BAL
 
         [DataMember(Name = "oAuthAccessToken")]
         public string OAuthAccessToken { get; set; }
+
+        [DataMember(Name = "rootFolder")]
+        public string RootFolder { get; set; }
     }
 
     /// <summary>

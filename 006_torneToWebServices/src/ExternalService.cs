@@ -16,6 +16,7 @@ using torneTo.BAL.Repositories;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Common.Entities.JobManagement;
+using JQX_FoldersAndFilesTreeDropDown = torneTo.Web.Common.Entities.JQX_FoldersAndFilesTreeDropDown;
 using torneTo.Web.Common.Entities.ReviewManagement;
 using torneTo.Web.Persistence;
 using Newtonsoft.Json;
@@ -279,12 +280,12 @@ namespace torneTo.Web.Services
                     }
                 }
 
-                var resourceRepository = new ResourceRepository(persistenceServer, FileType.BaseLine.ToString(),
+                var resourceRepository = new ResourceRepository(persistenceServer, FileType.Baselining.ToString(),
                                                                 null, null);
 
                 // Folders in the path are created before the baseline is written into them.
                 var folderCreationResult = resourceRepository.CreateNestedFolders(newBaselineParam.Folder,
-                                                                                  FileType.BaseLine.ToString());
+                                                                                  FileType.Baselining.ToString());
                 //call old create Baseline
 
 
@@ -559,11 +560,11 @@ namespace torneTo.Web.Services
                     }
                 }
 
-                var resourceRepository = new ResourceRepository(persistenceServer, FileType.BaseLine.ToString(),
+                var resourceRepository = new ResourceRepository(persistenceServer, FileType.Baselining.ToString(),
                                                                 null, null);
 
                 var folderCreationResult = resourceRepository.CreateNestedFolders(newBaselineParam.Folder,
-                                                                                  FileType.BaseLine.ToString());
+                                                                                  FileType.Baselining.ToString());
                 //call old create Baseline
                 BaselineService baselineService = new BaselineService();
 
@@ -724,7 +725,7 @@ namespace torneTo.Web.Services
 
                     reqeust = baselineService.ExternalGetBaselineInfo(baselineExternalParam);
 
-                    if (reqeust.OperationStatus == OperationStatusTypes.Succeeded && reqeust.Tag != null)
+                    if (reqeust.OperationStatus == OperationStatusTypes.Success && reqeust.Tag != null)
                     {
                         response.Result = (List<WebApiBaselineInfo>)(reqeust.Tag);
                     }
@@ -834,7 +835,7 @@ namespace torneTo.Web.Services
                 ExportFileResult exportFileResult = new ExportFileResult();
                 SmartReportParamCollection reportParam = new SmartReportParamCollection();
                 reqeust = baselineService.ExternalGetBaselineInfo(paramObjAsConnPoco1);
-                if (reqeust.OperationStatus == OperationStatusTypes.Succeeded && reqeust.Tag != null)
+                if (reqeust.OperationStatus == OperationStatusTypes.Success && reqeust.Tag != null)
                 {
                     response1.Result = (List<WebApiBaselineInfo>)(reqeust.Tag);
                 }
@@ -983,13 +984,13 @@ namespace torneTo.Web.Services
                             reportGenParam.ReportOutputType = ReportOutputType.pdf;
                             break;
                         case "docx":
-                            reportGenParam.ReportOutputType = ReportOutputType.Word;
+                            reportGenParam.ReportOutputType = ReportOutputType.docx;
                             break;
                         case "html":
                             reportGenParam.ReportOutputType = ReportOutputType.html;
                             break;
                         case "docm":
-                            reportGenParam.ReportOutputType = ReportOutputType.WordOfficeOpenXml;
+                            reportGenParam.ReportOutputType = ReportOutputType.docm;
                             break;
                     }
                     reportGenParam.ReportName = fileId;
@@ -1032,7 +1033,7 @@ namespace torneTo.Web.Services
                         // ReportName must not contain '|'.
                         val = fileId + "." + diffReportOutput.ReportOutputType.ToString() + "|" + smartReportParam.ReportName + "." + diffReportOutput.ReportOutputType.ToString();
                         OperationResult redisOperationResult = SaveKeyInRedis(fileId, val);
-                        if (redisOperationResult.OperationStatus == OperationStatusTypes.Succeeded)
+                        if (redisOperationResult.OperationStatus == OperationStatusTypes.Success)
                         {
                             // Only non-html outputs remove the intermediate fileId.html from the
                             // temp folder. For html outputs that file is the deliverable.
@@ -1345,12 +1346,12 @@ namespace torneTo.Web.Services
                         else
                         {
                             ResourceRepository resourceRepository = new ResourceRepository(persistenceServer,
-                                                                                            FileType.BaseLine
+                                                                                            FileType.Baselining
                                                                                                 .ToString(),
                                                                                             null,
                                                                                             null);
                             var scItemCollection =
-                                resourceRepository.GetScItemCollection(FileType.BaseLine.ToString(),
+                                resourceRepository.GetScItemCollection(FileType.Baselining.ToString(),
                                                                        true, false,
                                                                        true,
                                                                        baselineExternalParam.IncludeDeleted, false);
@@ -1923,7 +1924,7 @@ namespace torneTo.Web.Services
                     }
                     HttpContext.Current.Request.Headers.Add("connectedteamguid", model.TeamGuid);
                     // The collection name header is only added in on-premise configuration.
-                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.OnPremise))
+                    if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                     {
                         HttpContext.Current.Request.Headers.Add("SetCollectionName", model.CollectionName);
                     }
@@ -2131,7 +2132,7 @@ namespace torneTo.Web.Services
 
             // In on-premise mode a token is rejected outright. The password is only required when
             // no token was sent.
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.On_Premise)
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs)
                 && !string.IsNullOrEmpty(model.OAuthAccessToken))
             {
                 builder.Append(",");
@@ -2139,7 +2140,7 @@ namespace torneTo.Web.Services
             }
             else
             {
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.On_Premise)
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs)
                     && string.IsNullOrEmpty(model.UserPassword))
                 {
                     builder.Append(",");
@@ -2149,7 +2150,7 @@ namespace torneTo.Web.Services
 
             // The VsOnline mode mirrors this: a password is rejected, and a token is required only
             // when no password was sent.
-            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VsOnline)
+            if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso)
                 && !string.IsNullOrEmpty(model.UserPassword))
             {
                 builder.Append(",");
@@ -2157,7 +2158,7 @@ namespace torneTo.Web.Services
             }
             else
             {
-                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.VsOnline)
+                if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso)
                     && string.IsNullOrEmpty(model.OAuthAccessToken))
                 {
                     builder.Append(",");
@@ -2798,8 +2799,8 @@ namespace torneTo.Web.Services
                         try
                         {
                             persistence = BALCommon.GetPersistenceServer(null, null, null);
-                            smartdocsRepository = new SmartDocsRepository(persistence, FileType.SmartDocument.ToString(), null);
-                            workItemId = BALCommon.GetWorkItemForType(FileType.SmartDocument.ToString(), persistence, null, "");
+                            smartdocsRepository = new SmartDocsRepository(persistence, FileType.SmartDocs.ToString(), null);
+                            workItemId = BALCommon.GetWorkItemForType(FileType.SmartDocs.ToString(), persistence, null, "");
                             result = smartdocsRepository.UpdateSmartDocsDocument(smartDocsRestApiParam, workItemId);
                         }
                         catch (WebFaultException<ExceptionDetails> ex)
@@ -2816,7 +2817,7 @@ namespace torneTo.Web.Services
                             {
                                 if (persistence != null && smartdocsRepository != null)
                                 {
-                                    workItemId = BALCommon.GetWorkItemForType(FileType.SmartDocument.ToString(), persistence, null, "");
+                                    workItemId = BALCommon.GetWorkItemForType(FileType.SmartDocs.ToString(), persistence, null, "");
                                     result = smartdocsRepository.UpdateSmartDocsDocument(smartDocsRestApiParam, workItemId);
                                 }
                             }
@@ -2995,12 +2996,12 @@ namespace torneTo.Web.Services
                         else
                         {
                             ResourceRepository resourceRepository = new ResourceRepository(persistenceServer,
-                                                                                            FileType.SmartDocument
+                                                                                            FileType.SmartDocs
                                                                                                 .ToString(),
                                                                                             null,
                                                                                             null);
                             var scItemCollection =
-                                resourceRepository.GetScItemCollection(FileType.SmartDocument.ToString(),
+                                resourceRepository.GetScItemCollection(FileType.SmartDocs.ToString(),
                                                                        true, false,
                                                                        true,
                                                                        smartDocsExternalParam.IncludeDeleted, false);
@@ -3371,7 +3372,7 @@ namespace torneTo.Web.Services
                     // The HTML comes back in Message, so a succeeded result with an empty Message
                     // is treated as a failure.
                     OperationResult reqeust = projectRepo.GenerateSmartReportHtmlExternalService(smartReportParam);
-                    if (reqeust.OperationStatus == OperationStatusTypes.Succeeded && !string.IsNullOrEmpty(reqeust.Message))
+                    if (reqeust.OperationStatus == OperationStatusTypes.Success && !string.IsNullOrEmpty(reqeust.Message))
                     {
                         //Save the output & the mapping against Key in Redis.
                         String fileId = Guid.NewGuid().ToString();
@@ -3387,7 +3388,7 @@ namespace torneTo.Web.Services
                                 reportGenParam.ReportOutputType = ReportOutputType.pdf;
                                 break;
                             case "docx":
-                                reportGenParam.ReportOutputType = ReportOutputType.Word;
+                                reportGenParam.ReportOutputType = ReportOutputType.docx;
                                 break;
                             case "html":
                                 reportGenParam.ReportOutputType = ReportOutputType.html;
@@ -3427,7 +3428,7 @@ namespace torneTo.Web.Services
                             string val = string.Empty;
                             val = fileId + "." + diffReportOutput.ReportOutputType.ToString() + "|" + smartReportParam.ReportName + "." + diffReportOutput.ReportOutputType.ToString();
                             OperationResult redisOperationResult = SaveKeyInRedis(fileId, val);
-                            if (redisOperationResult.OperationStatus == OperationStatusTypes.Succeeded)
+                            if (redisOperationResult.OperationStatus == OperationStatusTypes.Success)
                             {
                                 // Non-html outputs remove the intermediate html file, and html
                                 // output keeps it for download.
@@ -3518,7 +3519,7 @@ namespace torneTo.Web.Services
             String val = String.Empty;
             OperationResult redisOperationResult = ReadKeyInRedis(guid, out val);
             // A cache miss, an expired key or an empty value all give the same 404 text.
-            if (redisOperationResult.OperationStatus == OperationStatusTypes.Succeeded && !string.IsNullOrEmpty(val))
+            if (redisOperationResult.OperationStatus == OperationStatusTypes.Success && !string.IsNullOrEmpty(val))
             {
                 try
                 {
@@ -3620,7 +3621,7 @@ namespace torneTo.Web.Services
                     OperationResult operationResult =
                         ReviewManagementService.ExternalGetReviewIds(workItemCollection, searchAcrossProject, tfsToken);
 
-                    if (operationResult.OperationStatus == OperationStatusTypes.Succeeded)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         response.Result = (List<int>)operationResult.Tag;
                     }
@@ -3703,7 +3704,7 @@ namespace torneTo.Web.Services
                     OperationResult operationResult =
                         ReviewManagementService.ExternalGetReviewDetails(reviewMngtParam.ReviewIds[0], reviewMngtParam.SearchAcrossProject, tfsToken);
 
-                    if (operationResult.OperationStatus == OperationStatusTypes.Succeeded)
+                    if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         response.Result = (List<ReviewRequestDetails>)operationResult.Tag;
                     }
@@ -3791,7 +3792,7 @@ namespace torneTo.Web.Services
 
                     reqeust = ReviewManagementService.ExternalGetReviewDetailsInBatch(reviewMngtParam.ReviewIds, reviewMngtParam.SearchAcrossProject, reviewMngtParam.ProjectUri);
 
-                    if (reqeust.OperationStatus == OperationStatusTypes.Succeeded && reqeust.Tag != null)
+                    if (reqeust.OperationStatus == OperationStatusTypes.Success && reqeust.Tag != null)
                     {
                         response.Result = (List<ReviewRequestDetails>)(reqeust.Tag);
                     }
@@ -3885,7 +3886,7 @@ namespace torneTo.Web.Services
                 if (result)
                 {
                     string message = String.Format("key Value: {0} ; key Data: {1} is saved in redis.", apiKey, value);
-                    operationResult = new OperationResult(OperationStatusTypes.Succeeded, message);
+                    operationResult = new OperationResult(OperationStatusTypes.Success, message);
                 }
             }
             catch (Exception ex)
@@ -3917,7 +3918,7 @@ namespace torneTo.Web.Services
                     }
                     else
                     {
-                        operationResult = new OperationResult(OperationStatusTypes.Succeeded) { Message = val };
+                        operationResult = new OperationResult(OperationStatusTypes.Success) { Message = val };
                     }
                     // value is set even when empty, so callers must check the status as well as
                     // the string.
