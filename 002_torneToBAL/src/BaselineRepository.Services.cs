@@ -106,12 +106,24 @@ namespace torneTo.BAL
         public OperationResult ExternalGetBaselineInfo(BaselineExternalParam baselineExternalParam)
         {
             string folder = baselineExternalParam.Folder.TrimEnd('/');
-            Baseline baseline = GetBaseline(folder + "/" + baselineExternalParam.BaselineLabel);
+            Baseline baseline = GetBaseline(folder + "/" + baselineExternalParam.BaselineLabel + ".baseline");
             if (baseline == null)
             {
                 return new OperationResult(OperationStatusTypes.Failed, null, new Exception("Baseline " + baselineExternalParam.BaselineLabel + " does not exist."));
             }
-            return new OperationResult(OperationStatusTypes.Success, baseline);
+            // The external service reads a list of baseline summaries; with Expand, each carries its work items.
+            var info = new WebApiBaselineInfo
+            {
+                BaselineLabel = baselineExternalParam.BaselineLabel,
+                CreatedDate = baseline.Properties?.CreatedDate ?? baseline.FileCreationDateTime,
+                CreatedBy = new UserInformation { DisplayName = baseline.Properties?.CreatedBy },
+                Description = baseline.Properties?.Description,
+                FolderName = baselineExternalParam.Folder,
+                WorkItemsCount = baseline.WorkItemInfos?.Count ?? 0,
+                workItemsInfo = baselineExternalParam.Expand && baseline.WorkItemInfos != null
+                    ? baseline.WorkItemInfos.Select(item => new WebApiBaselineWorkItemInfo { WorkItemId = item.WorkItemId, RevisionId = item.RevisionNumber }).ToList() : null
+            };
+            return new OperationResult(OperationStatusTypes.Success, new List<WebApiBaselineInfo> { info });
         }
 
         /// <summary>

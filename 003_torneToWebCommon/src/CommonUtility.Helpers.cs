@@ -19,7 +19,7 @@ namespace torneTo.Web.Common
     public static partial class CommonUtility
     {
         public const string CONST_SMARTDOCS_FILE_EXTENSION = ".smd";
-        public const string CONST_BASELINING_FILE_EXTENSION = ".bln";
+        public const string CONST_BASELINING_FILE_EXTENSION = ".baseline";
         public const string CONST_REVIEW_MANAGEMENT_FILE_EXTENSION = ".rvw";
         public const string CONST_SMARTNOTE_FILE_EXTENSION = ".snt";
         public const string CONST_QWIZARD_FILE_EXTENSION = ".qwz";

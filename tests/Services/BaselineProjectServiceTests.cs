@@ -51,7 +51,7 @@ namespace torneTo.Tests.Services
             {
                 var query = new BaselineExternalParam { BaselineLabel = "Missing", ProjectUri = "5a1e0000-0000-0000-0000-000000000002", CollectionId = "5a1e0000-0000-0000-0000-000000000001", Folder = "/" };
                 var fault = Assert.Throws<CustomWebServiceException>(() => new BaselineService().ExternalGetBaselineInfo(query));
-                Assert.Contains("/WI Baseline/Missing not found", fault.Message);
+                Assert.Contains("/WI Baseline/Missing.baseline not found", fault.Message);
             }
             finally
             {
