@@ -17,8 +17,8 @@ namespace torneTo.Web.Services.Common
     /// <summary>
     /// The factory that the Services/*.svc files name. Mono's ServiceHostFactory.CreateServiceHost(string, Uri[])
     /// is not implemented, so the host is built here from the service's type name; and since HttpContext.Current
-    /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call; and since Mono's
-    /// webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status.
+    /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call, with its headers
+    /// writable as under IIS; and since Mono's webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status.
     /// </summary>
     public class MonoServiceHostFactory : WebServiceHostFactory
     {
@@ -96,6 +96,11 @@ namespace torneTo.Web.Services.Common
                     PropertyInfo source = context == null ? null : context.GetType().GetProperty("Source");
                     HttpContext.Current = source == null ? null : source.GetValue(context) as HttpContext;
                 }
+                // The services add headers to the request they serve, as IIS's integrated pipeline lets them;
+                // Mono's request headers are read-only.
+                if (HttpContext.Current != null)
+                    typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .SetValue(HttpContext.Current.Request.Headers, false);
                 return previous;
             }
 
