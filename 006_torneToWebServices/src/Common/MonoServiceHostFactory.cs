@@ -145,14 +145,14 @@ namespace torneTo.Web.Services.Common
             public object BeforeInvoke(InstanceContext instanceContext, IClientChannel channel, Message message)
             {
                 HttpContext previous = HttpContext.Current;
-                if (previous == null && OperationContext.Current != null && OperationContext.Current.RequestContext != null)
-                {
-                    object request = OperationContext.Current.RequestContext;
-                    FieldInfo field = request.GetType().GetField("context", BindingFlags.Instance | BindingFlags.NonPublic);
-                    object context = field == null ? null : field.GetValue(request);
-                    PropertyInfo source = context == null ? null : context.GetType().GetProperty("Source");
-                    HttpContext.Current = source == null ? null : source.GetValue(context) as HttpContext;
-                }
+                // The request's own context, even where the thread still holds an earlier request's.
+                object request = OperationContext.Current == null ? null : OperationContext.Current.RequestContext;
+                FieldInfo field = request == null ? null : request.GetType().GetField("context", BindingFlags.Instance | BindingFlags.NonPublic);
+                object context = field == null ? null : field.GetValue(request);
+                PropertyInfo source = context == null ? null : context.GetType().GetProperty("Source");
+                HttpContext current = source == null ? null : source.GetValue(context) as HttpContext;
+                if (current != null)
+                    HttpContext.Current = current;
                 // The services add headers to the request they serve, as IIS's integrated pipeline lets them;
                 // Mono's request headers are read-only.
                 if (HttpContext.Current != null)
