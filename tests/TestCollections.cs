@@ -1,5 +1,9 @@
 // Mono's thread pool grows slowly, and the tests' blocking calls (Redis, the services, the UI's stand-in listener)
 // would starve it: the test process starts it with room for them.
+// The UI's HtmlSanitizer (AngleSharp) registers the Windows build of CodePagesEncodingProvider, whose code page 0
+// calls kernel32 and throws under Mono; Mono's HttpListener (the tests' self-hosted services and stand-in listener)
+// asks for code page 0 when it reads a request, fails and never answers. The test process answers code page 0
+// first, as Mono does without providers.
 
 namespace System.Runtime.CompilerServices
 {
@@ -12,6 +16,16 @@ namespace torneTo.Tests
     internal static class TestProcess
     {
         [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Start() => System.Threading.ThreadPool.SetMinThreads(64, 64);
+        internal static void Start()
+        {
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
+            System.Text.Encoding.RegisterProvider(new DefaultCodePage());
+        }
+
+        private sealed class DefaultCodePage : System.Text.EncodingProvider
+        {
+            public override System.Text.Encoding GetEncoding(int codepage) => codepage == 0 ? System.Text.Encoding.Default : null;
+            public override System.Text.Encoding GetEncoding(string name) => null;
+        }
     }
 }

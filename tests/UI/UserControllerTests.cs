@@ -69,6 +69,20 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void SignInWithoutUserNameAsksForIt()
+        {
+            using (StartDiagnosticService() as System.IDisposable)
+            {
+                var controller = UiTestContext.WithRequest(new UserController(), "/User/SignIn");
+
+                SignIn(controller, "");
+
+                Assert.Null(controller.ViewBag.ErrorMessage);
+                Assert.Equal(torneTo.Web.UI.Resources.User.ValidationMsgEmail, controller.ModelState["EmailAddress"].Errors.Single().ErrorMessage);
+            }
+        }
+
+        [Fact]
         public void SignInWhileTheServicesAreDownSaysSo()
         {
             PointServiceAddressAt(FreePort());
