@@ -20,6 +20,9 @@ namespace torneTo.Tests
         {
             System.Threading.ThreadPool.SetMinThreads(64, 64);
             System.Text.Encoding.RegisterProvider(new DefaultCodePage());
+            // Every test works on this run's own Azure DevOps stand-in store, whichever test reaches the stand-in first.
+            if (System.Environment.GetEnvironmentVariable(AzureDevOpsStandIn.HostStore.FolderSetting) == null)
+                System.Environment.SetEnvironmentVariable(AzureDevOpsStandIn.HostStore.FolderSetting, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "azdo-standin-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id));
         }
 
         private sealed class DefaultCodePage : System.Text.EncodingProvider

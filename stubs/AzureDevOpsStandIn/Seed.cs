@@ -37,6 +37,8 @@ namespace AzureDevOpsStandIn
             F("Microsoft.VSTS.Common.Priority", "Priority", "Integer", false, "1", "2", "3", "4");
             F("Microsoft.VSTS.Scheduling.RemainingWork", "Remaining Work", "Double"); F("Microsoft.VSTS.TCM.Steps", "Steps", "Html");
             F("Microsoft.VSTS.TCM.ReproSteps", "Repro Steps", "Html"); F("Microsoft.VSTS.Common.AcceptanceCriteria", "Acceptance Criteria", "Html");
+            F("Microsoft.VSTS.Feedback.ApplicationType", "Application Type", "String"); F("Microsoft.VSTS.Feedback.ApplicationLaunchInstructions", "Application Launch Instructions", "Html");
+            F("Microsoft.VSTS.Common.Rating", "Rating", "String"); F("Microsoft.VSTS.TCM.SystemInfo", "System Info", "Html"); F("Microsoft.VSTS.Common.ClosedBy", "Closed By", "String");
             string[] common = { "System.Id", "System.Rev", "System.Title", "System.State", "System.Reason", "System.AssignedTo", "System.AreaPath", "System.IterationPath", "System.WorkItemType", "System.TeamProject", "System.Description", "System.History", "System.Tags", "System.CreatedDate", "System.CreatedBy", "System.ChangedDate", "System.ChangedBy", "Microsoft.VSTS.Common.Priority" };
             void T(string n, string cat, string[] states, params string[] extra)
             {
@@ -52,6 +54,9 @@ namespace AzureDevOpsStandIn
             T("Test Case", "Microsoft.TestCaseCategory", new[] { "Design", "Ready", "Closed" }, "Microsoft.VSTS.TCM.Steps");
             T("Test Plan", "Microsoft.TestPlanCategory", new[] { "Active", "Inactive" });
             T("Test Suite", "Microsoft.TestSuiteCategory", new[] { "In Planning", "In Progress", "Completed" });
+            // The review work items: the Agile process's hidden feedback types.
+            T("Feedback Request", "Microsoft.FeedbackRequestCategory", new[] { "Active", "Closed", "Removed" }, "Microsoft.VSTS.Feedback.ApplicationType", "Microsoft.VSTS.Feedback.ApplicationLaunchInstructions", "Microsoft.VSTS.Common.ClosedBy");
+            T("Feedback Response", "Microsoft.FeedbackResponseCategory", new[] { "Active", "Closed" }, "Microsoft.VSTS.Common.Rating", "Microsoft.VSTS.TCM.SystemInfo", "Microsoft.VSTS.Common.ClosedBy");
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "System.LinkTypes.Hierarchy", Name = "Child", OppositeName = "Parent", Topology = "Tree", Directional = true });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "System.LinkTypes.Related", Name = "Related", OppositeName = "Related" });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "Microsoft.VSTS.Common.TestedBy", Name = "Tested By", OppositeName = "Tests", Topology = "Dependency", Directional = true });

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using AzureDevOpsStandIn;
 using torneTo.Web.Common;
 using torneTo.Web.Services;
 using Xunit;
@@ -15,21 +14,6 @@ namespace torneTo.Tests.Services
         /// <summary>A request of alice's session connected to the sample project, as Connect leaves it.</summary>
         internal static string ConnectAlice()
         {
-            // The review work items are the Agile process's hidden feedback types, which the stand-in's sample lacks.
-            HostStore store = torneTo.Tests.Vso.VsoStandIn.Store;
-            lock (store)
-            {
-                if (!store.WorkItemTypes.Any(t => t.Name == "Feedback Request"))
-                {
-                    foreach (var f in new[] { "Microsoft.VSTS.Feedback.ApplicationType", "Microsoft.VSTS.Feedback.ApplicationLaunchInstructions", "Microsoft.VSTS.Common.Rating", "Microsoft.VSTS.TCM.SystemInfo", "Microsoft.VSTS.Common.ClosedBy" })
-                        if (!store.Fields.Any(x => x.ReferenceName == f)) store.Fields.Add(new FieldRecord { ReferenceName = f, Name = f.Substring(f.LastIndexOf('.') + 1), Type = f.EndsWith("Instructions") || f.EndsWith("SystemInfo") ? "Html" : "String" });
-                    var common = store.WorkItemTypes.First(t => t.Name == "Task").Fields;
-                    store.WorkItemTypes.Add(new WorkItemTypeRecord { Project = HostStore.SampleProject, Name = "Feedback Request", Category = "Microsoft.FeedbackRequestCategory", Fields = common.Concat(new[] { "Microsoft.VSTS.Feedback.ApplicationType", "Microsoft.VSTS.Feedback.ApplicationLaunchInstructions", "Microsoft.VSTS.Common.ClosedBy" }).ToList(), Required = { "System.Title" }, States = { "Active", "Closed", "Removed" } });
-                    store.WorkItemTypes.Add(new WorkItemTypeRecord { Project = HostStore.SampleProject, Name = "Feedback Response", Category = "Microsoft.FeedbackResponseCategory", Fields = common.Concat(new[] { "Microsoft.VSTS.Common.Rating", "Microsoft.VSTS.TCM.SystemInfo", "Microsoft.VSTS.Common.ClosedBy" }).ToList(), Required = { "System.Title" }, States = { "Active", "Closed" } });
-                    store.Save();
-                }
-            }
-
             string token = ServicesStartTests.SignIn();
             ServicesStartTests.Request("tokenkey", token, "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection", "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002",
                 "ScRootFolder", "SampleProject", "connectedteamfolder", "5a1e0000-0000-0000-0000-000000000003", "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003",

@@ -37,8 +37,11 @@ namespace torneTo.Tests.Services
         internal static string SignIn(string login = "alice", string password = "alice-pass")
         {
             string token = Guid.NewGuid().ToString();
-            if (Global.TokenManager == null) Global.TokenManager = new OAuthConsumerTokenManager("key1", "secret1");
-            Global.TokenManager.AddSession(token, new WorkSpaceSession { ServerUrl = ServerUri, User = new User { Login = login, Password = password, Domain = "SAMPLE" } });
+            lock (typeof(ServicesStartTests)) // test classes sign in at once: one token manager, one add at a time
+            {
+                if (Global.TokenManager == null) Global.TokenManager = new OAuthConsumerTokenManager("key1", "secret1");
+                Global.TokenManager.AddSession(token, new WorkSpaceSession { ServerUrl = ServerUri, User = new User { Login = login, Password = password, Domain = "SAMPLE" } });
+            }
             return token;
         }
 
