@@ -20,9 +20,14 @@ namespace torneTo.Tests
         {
             System.Threading.ThreadPool.SetMinThreads(64, 64);
             System.Text.Encoding.RegisterProvider(new DefaultCodePage());
-            // Every test works on this run's own Azure DevOps stand-in store, whichever test reaches the stand-in first.
+            // Every test works on this run's own Azure DevOps stand-in store, whichever test reaches the stand-in first,
+            // freshly seeded: a folder left by an earlier process of the same id is removed.
             if (System.Environment.GetEnvironmentVariable(AzureDevOpsStandIn.HostStore.FolderSetting) == null)
-                System.Environment.SetEnvironmentVariable(AzureDevOpsStandIn.HostStore.FolderSetting, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "azdo-standin-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id));
+            {
+                string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "azdo-standin-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+                if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
+                System.Environment.SetEnvironmentVariable(AzureDevOpsStandIn.HostStore.FolderSetting, folder);
+            }
         }
 
         private sealed class DefaultCodePage : System.Text.EncodingProvider
