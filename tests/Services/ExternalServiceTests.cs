@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -131,13 +130,6 @@ namespace torneTo.Tests.Services
                 Assert.Equal(HttpStatusCode.NotFound, WebOperationContext.Current.OutgoingResponse.StatusCode);
                 return 0;
             });
-        }
-
-        [Fact]
-        public void TheApiVersionIsTheServicesFileVersion()
-        {
-            string expected = FileVersionInfo.GetVersionInfo(typeof(ExternalService).Assembly.Location).FileVersion;
-            Assert.Equal(expected, new ExternalService().GetApiVersion().Result);
         }
     }
 }

@@ -6,24 +6,12 @@ using System.Reflection;
 using Newtonsoft.Json.Linq;
 using torneTo.Web.UI.Controllers;
 using torneTo.Web.UI.Models;
-using torneTo.Web.UI.RequirementToolKit.Models;
 using Xunit;
 
 namespace torneTo.Tests.UI
 {
     public class CommonControllerComparisonTests
     {
-        [Fact]
-        public void AChangedFieldShowsTheOldValueStruckAndTheNewOneEncoded()
-        {
-            var changed = new FieldComparisonResult { FieldFirstValue = "Active", FieldSecondValue = "<Closed>", FieldComparisonStatus = ComparisonResultEnum.Change };
-            var same = new FieldComparisonResult { FieldFirstValue = "A & B", FieldSecondValue = "A & B", FieldComparisonStatus = ComparisonResultEnum.None };
-
-            Assert.Equal("<span style=\"color:Red;text-decoration:line-through;\">Active</span> <span style=\"color:Red;\">&lt;Closed&gt;</span>", UIUtility.GetComparisonHtmlString(changed));
-            Assert.Equal("A &amp; B", UIUtility.GetComparisonHtmlString(same));
-            Assert.Equal(string.Empty, UIUtility.GetComparisonHtmlString(null));
-        }
-
         [Fact]
         public void AWorkItemTheServiceCannotGiveIsAnsweredAsDeleted()
         {

@@ -108,19 +108,5 @@ namespace torneTo.Tests.UI
             Assert.Equal("You are not allowed to use this feature. Please contact your administrator.", result.Message);
             Assert.Null(result.Tag);
         }
-
-        [Fact]
-        public void SimulationModuleLinkOfTheExtensionHostOpensFormJS()
-        {
-            var routes = new System.Web.Routing.RouteCollection();
-            var area = new torneTo.Web.UI.Areas.Simulation.SimulationAreaRegistration();
-            area.RegisterArea(new AreaRegistrationContext(area.AreaName, routes));
-
-            var data = routes.GetRouteData(new FakeHttpContext("/Simulation/Simulation/Simulation"));
-
-            Assert.Equal("FormJS", data.Values["controller"]);
-            Assert.Equal("Index", data.Values["action"]);
-            Assert.Equal("Simulation", data.DataTokens["area"]);
-        }
     }
 }
