@@ -10,7 +10,7 @@ namespace torneTo.Tests.BAL
     /// <summary>Work items of the Azure DevOps stand-in's sample project through the baseline repository.</summary>
     public class BaselineRepositoryTests
     {
-        private static IPersistenceServer Connect()
+        internal static IPersistenceServer Connect()
         {
             var settings = new Dictionary<string, object>
             {

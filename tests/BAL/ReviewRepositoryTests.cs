@@ -1,28 +1,16 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using AzureDevOpsStandIn;
 using torneTo.BAL;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
-using torneTo.Tests.Vso;
 using Xunit;
 
 namespace torneTo.Tests.BAL
 {
     public class ReviewRepositoryTests
     {
-        static IPersistenceServer Connect()
+        internal static IPersistenceServer Connect()
         {
-            HostStore store = VsoStandIn.Store;
-            // The sample process has no feedback types; a review is a Feedback Request work item.
-            if (!store.WorkItemTypes.Any(t => t.Name == "Feedback Request"))
-            {
-                store.Fields.Add(new FieldRecord { ReferenceName = "Microsoft.VSTS.Feedback.ApplicationType", Name = "Application Type" });
-                var common = store.WorkItemTypes.First(t => t.Name == "Task").Fields.Where(f => !f.StartsWith("Microsoft."));
-                store.WorkItemTypes.Add(new WorkItemTypeRecord { Project = HostStore.SampleProject, Name = "Feedback Request", Category = "Microsoft.FeedbackRequestCategory", Fields = common.Concat(new[] { "Microsoft.VSTS.Feedback.ApplicationType" }).ToList(), Required = { "System.Title" }, States = { "Active", "Closed", "Removed" } });
-                store.Save();
-            }
             var settings = new Dictionary<string, object>
             {
                 { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002" },

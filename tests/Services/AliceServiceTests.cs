@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using torneTo.BAL.Repositories;
 using torneTo.Tests.Vso;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Alice;
-using torneTo.Web.Persistence;
 using Xunit;
 
 namespace torneTo.Tests.Services
@@ -14,24 +12,10 @@ namespace torneTo.Tests.Services
     /// <summary>The repository behind AliceService, on the Azure DevOps stand-in and the Mongo stand-in.</summary>
     public class AliceServiceTests
     {
-        static IPersistenceServer Connect()
-        {
-            var store = VsoStandIn.Store;
-            var settings = new Dictionary<string, object>
-            {
-                { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002" },
-                { "SetProjectName", "SampleProject" }, { "ScRootFolder", "$/SampleProject" }, { "applicationfolder", "torneTo" },
-                { "connectedteamfolder", "SampleProject Team" }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
-                { "collectionName", "DefaultCollection" }, { "collectionId", "5a1e0000-0000-0000-0000-000000000001" }
-            };
-            var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" }, { "CreoAuthAccessToken", "" } };
-            return (IPersistenceServer)PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, settings, credentials, Path.GetTempPath(), null, false, false).Tag;
-        }
-
         [Fact]
         public void CustomInstructionsAreSavedOncePerUserAndReadBack()
         {
-            var repository = new AliceRepository(Connect());
+            var repository = new AliceRepository(torneTo.Tests.BAL.ReviewRepositoryTests.Connect());
             string project = Guid.NewGuid().ToString();
             var user = new TfsUserInfo { Id = "alice-id" };
             Func<string, CopilotCustomInstructions> instructions = text => new CopilotCustomInstructions { CollectionId = "c1", ProjectId = project, User = user, Instructions = text, Temperature = 0.3 };
@@ -48,7 +32,7 @@ namespace torneTo.Tests.Services
         [Fact]
         public void APromptOfTheSameNameIsReplacedOnlyWhenOverwriteIsAsked()
         {
-            var repository = new AliceRepository(Connect());
+            var repository = new AliceRepository(torneTo.Tests.BAL.ReviewRepositoryTests.Connect());
             string project = Guid.NewGuid().ToString();
             Func<string, SaveDPInfo> prompt = text => new SaveDPInfo { PromptName = "Summary", Prompt = text, CollectionId = "c1", ProjectId = project };
 
@@ -63,7 +47,7 @@ namespace torneTo.Tests.Services
         public void APromptQueryGivesItsItemsWithTheAskedFieldsAndAFlatType()
         {
             var query = VsoStandIn.Store.Queries.First(q => q.Path == "Shared Queries/Active Stories");
-            var repository = new AliceRepository(Connect());
+            var repository = new AliceRepository(torneTo.Tests.BAL.ReviewRepositoryTests.Connect());
 
             WorkitemInfowithQueryType result = repository.GetWorkItemswithFieldsDP(query.Id, query.Wiql, "[{\"referenceName\":\"System.Title\"}]", true, false);
 
