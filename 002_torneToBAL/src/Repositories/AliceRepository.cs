@@ -20,8 +20,8 @@ namespace torneTo.BAL.Repositories
     /// <summary>
     /// The AI assistant: chat over OpenAI or Azure OpenAI (endpoint, key and, for OpenAI, nothing else
     /// from the settings; the Azure deployment is the message's model), the dynamic prompts, custom
-    /// instructions and standalone admin settings kept through the Copilot persistence, the work items
-    /// of a prompt's query, and the standalone licences of the Copilot licence token service.
+    /// instructions and standalone admin settings kept through the persistence server, the work items
+    /// of a prompt's query, and the standalone licences of the licence token service.
     /// A streamed answer is written to Redis under the message's stream id as it grows, ending in
     /// "$eos$" ("$length$" when cut at the length limit), with the tokens used under ":tokenConsumed".
     /// </summary>
@@ -193,7 +193,7 @@ namespace torneTo.BAL.Repositories
         #endregion
 
         #region Standalone licence
-        /// <summary>Registers the user with the Copilot licence token service; null when it refuses or can't be reached.</summary>
+        /// <summary>Registers the user with the licence token service; null when it refuses or can't be reached.</summary>
         public StandaloneLicense AddStandaloneLicense(string firstName, string lastName, string emailAddress, string organizationName, LicenseDomain licenseDomain, string serverUrl, bool isStandalone)
         {
             StandaloneLicense license = new StandaloneLicense
@@ -204,7 +204,7 @@ namespace torneTo.BAL.Repositories
             return CallLicenseTokenService(client => client.PostAsJsonAsync(ConfigurationManager.AppSettings[CONST_LICENSE_TOKEN_SERVICE] + "/tokens/addStandaloneLicense", license).Result);
         }
 
-        /// <summary>The user's licence from the Copilot licence token service; null when it has none or can't be reached.</summary>
+        /// <summary>The user's licence from the licence token service; null when it has none or can't be reached.</summary>
         public StandaloneLicense GetStandaloneLicense(string emailAddress)
         {
             return CallLicenseTokenService(client => client.GetAsync(ConfigurationManager.AppSettings[CONST_LICENSE_TOKEN_SERVICE] + "/tokens/getStandaloneLicense?emailAddress=" + Uri.EscapeDataString(emailAddress)).Result);
@@ -222,7 +222,7 @@ namespace torneTo.BAL.Repositories
                     {
                         return response.Content.ReadAsAsync<StandaloneLicense>().Result;
                     }
-                    DebugLogger.LogInfo("Copilot licence token service answered " + response.StatusCode);
+                    DebugLogger.LogInfo("Licence token service answered " + response.StatusCode);
                 }
             }
             catch (Exception ex)

@@ -27,7 +27,7 @@ namespace torneTo.Web.UI.Controllers
         const string SESSION_VSOWORKITEM_INFO_COLLECTION = "VSOWorkItemInfoCollection";        
         ExceptionDetails mLastExceptionOccured;
 
-        /// <summary>Path of the AI edit page under the Copilot application's address (setting Copilot.ApplicationUrl).</summary>
+        /// <summary>Path of the AI edit page under the AI application's address (setting COPILOT_APPLICATION_URL names).</summary>
         const string COPILOT_AI_EDIT_URL = "aiedit";
         #endregion
 
