@@ -41,8 +41,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
             ViewData["RecentPagesLimit"] = SimulationCoreController.RecentPagesLimit;
 
 
-            // Backlog is always listed; Scenario and Use_Cases are appended as a comma-separated
-            // list, e.g. "Backlog,Scenario,Use_Cases" when both are on.
+            // Simulation is always listed; Scenario and Usecase are appended as a comma-separated
+            // list, e.g. "Simulation,Scenario,Usecase" when both are on.
             string filetypes = FileType.Simulation.ToString();
             // Only the exact string "true" enables this; "True" or any other value leaves Scenario
             // out.
