@@ -112,14 +112,14 @@ namespace torneTo.Web.UI.Controllers
         }
 
         /// <summary>The links part of the panel's comparison; null when the call fails.</summary>
-        public WorkItemPartsComparisonResult WorkItemPanelLinksPane(WorkItemPanelItemsInfo workItemPanelItemsInfo)
+        private WorkItemPartsComparisonResult WorkItemPanelLinksPane(WorkItemPanelItemsInfo workItemPanelItemsInfo)
         {
             WorkItemComparisonResult linksResult = GetWorkItemPanelComparisonByParts(workItemPanelItemsInfo, CONST_LINKS_PART).Result;
             return linksResult == null ? null : new WorkItemPartsComparisonResult { LinkComparisonResultViewList = linksResult.LinkComparisonResultViewList, IsWorkItemDeleted = linksResult.IsWorkItemDeleted };
         }
 
         /// <summary>The attachments part: the cached one when there is one, else from the service (null when that fails).</summary>
-        public WorkItemPartsComparisonResult WorkItemPanelAttachmentsPane(WorkItemPanelItemsInfo workItemPanelItemsInfo, WorkItemPartsComparisonResult workItemPartsComparison = null)
+        private WorkItemPartsComparisonResult WorkItemPanelAttachmentsPane(WorkItemPanelItemsInfo workItemPanelItemsInfo, WorkItemPartsComparisonResult workItemPartsComparison = null)
         {
             if (workItemPartsComparison != null && workItemPartsComparison.AttachmentComparisonResultList != null)
             {
