@@ -22,77 +22,41 @@ namespace torneTo.BAL.Models.ExternalService
     }
 
     /// <summary>
+    /// The answer of an external-service call: its result, or an error.
+    /// </summary>
+    [DataContract(Namespace = "")]
+    public class ExternalServiceResult<T>
+    {
+        [DataMember(Name = "result")]
+        public T Result { get; set; }
+
+        [DataMember(Name = "error")]
+        public ResponseError Error { get; set; }
+    }
+
+    /// <summary>
     /// The answer of an external-service call: a text result, or an error.
     /// </summary>
     [DataContract(Name = "ExternalServiceResponse", Namespace = "")]
-    public class ExternalServiceResponse
-    {
-        [DataMember(Name = "result")]
-        public string Result { get; set; }
-
-        [DataMember(Name = "error")]
-        public ResponseError Error { get; set; }
-    }
+    public class ExternalServiceResponse : ExternalServiceResult<string> { }
 
     [DataContract(Name = "ExternalServiceBaselineInfos", Namespace = "")]
-    public class ExternalServiceBaselineInfos
-    {
-        [DataMember(Name = "result")]
-        public List<WebApiBaselineInfo> Result { get; set; }
-
-        [DataMember(Name = "error")]
-        public ResponseError Error { get; set; }
-    }
+    public class ExternalServiceBaselineInfos : ExternalServiceResult<List<WebApiBaselineInfo>> { }
 
     [DataContract(Name = "ExternalServiceGetAllBaselines", Namespace = "")]
-    public class ExternalServiceGetAllBaselines
-    {
-        [DataMember(Name = "result")]
-        public List<BaseLineResponse> Result { get; set; }
-
-        [DataMember(Name = "error")]
-        public ResponseError Error { get; set; }
-    }
+    public class ExternalServiceGetAllBaselines : ExternalServiceResult<List<BaseLineResponse>> { }
 
     [DataContract(Name = "ExternalServiceGetAllSmartDocs", Namespace = "")]
-    public class ExternalServiceGetAllSmartDocs
-    {
-        [DataMember(Name = "result")]
-        public List<SmartDocsResponse> Result { get; set; }
-
-        [DataMember(Name = "error")]
-        public ResponseError Error { get; set; }
-    }
+    public class ExternalServiceGetAllSmartDocs : ExternalServiceResult<List<SmartDocsResponse>> { }
 
     [DataContract(Name = "ExternalServiceCopiedWorkItems", Namespace = "")]
-    public class ExternalServiceCopiedWorkItems
-    {
-        [DataMember(Name = "result")]
-        public List<WebApiBaselineWorkItemInfo> Result { get; set; }
-
-        [DataMember(Name = "error")]
-        public ResponseError Error { get; set; }
-    }
+    public class ExternalServiceCopiedWorkItems : ExternalServiceResult<List<WebApiBaselineWorkItemInfo>> { }
 
     [DataContract(Name = "ExternalServiceReviewIds", Namespace = "")]
-    public class ExternalServiceReviewIds
-    {
-        [DataMember(Name = "result")]
-        public List<int> Result { get; set; }
-
-        [DataMember(Name = "error")]
-        public ResponseError Error { get; set; }
-    }
+    public class ExternalServiceReviewIds : ExternalServiceResult<List<int>> { }
 
     [DataContract(Name = "ExternalServiceReviewDetails", Namespace = "")]
-    public class ExternalServiceReviewDetails
-    {
-        [DataMember(Name = "result")]
-        public List<ReviewRequestDetails> Result { get; set; }
-
-        [DataMember(Name = "error")]
-        public ResponseError Error { get; set; }
-    }
+    public class ExternalServiceReviewDetails : ExternalServiceResult<List<ReviewRequestDetails>> { }
 
     /// <summary>
     /// One baseline file of a folder listing.
