@@ -42,8 +42,7 @@ namespace torneTo.BAL
                     try
                     {
                         Uri uri;
-                        string src = System.Net.WebUtility.HtmlDecode(imgNode.GetAttributeValue("src", string.Empty));
-                        if (!Uri.TryCreate(src, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+                        if (!TryGetServerImageUri(imgNode, out uri))
                         {
                             continue;
                         }
@@ -80,6 +79,13 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
             }
+        }
+
+        /// <summary>The address of an img node whose (HTML-decoded) src is an absolute http(s) address.</summary>
+        internal static bool TryGetServerImageUri(HtmlNode imgNode, out Uri uri)
+        {
+            string src = System.Net.WebUtility.HtmlDecode(imgNode.GetAttributeValue("src", string.Empty));
+            return Uri.TryCreate(src, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
         }
 
         private static string GetTempFolder(string tempFolderId)

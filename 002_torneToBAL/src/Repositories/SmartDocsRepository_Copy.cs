@@ -83,8 +83,7 @@ namespace torneTo.BAL.Repositories
                 try
                 {
                     Uri uri;
-                    string src = System.Net.WebUtility.HtmlDecode(imgNode.GetAttributeValue("src", string.Empty));
-                    if (!Uri.TryCreate(src, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+                    if (!ImageHandler.TryGetServerImageUri(imgNode, out uri))
                     {
                         continue;
                     }
