@@ -23,6 +23,14 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void SimulationHooksComeFromTheControllerThatHasThem()
+        {
+            string simulation = ComponentName.torneToWebSimulation.ToString();
+            Assert.IsType<FormJSController>(UIUtility.GetModuleController(simulation, null));
+            Assert.IsType<SimulationCoreController>(UIUtility.GetWIManagementComponent(simulation, null));
+        }
+
+        [Fact]
         public void SimulationTabUrlReachesFormJS()
         {
             var routes = new System.Web.Routing.RouteCollection();

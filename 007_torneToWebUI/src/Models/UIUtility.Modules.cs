@@ -32,11 +32,8 @@ namespace torneTo.Web.UI.Models
             { ComponentName.torneToWebVersionPackages.ToString(), FileType.VariantManagement }
         };
 
-        /// <summary>The component's work-item hooks (the simulation's are on its SimulationCoreController); null when it has none.</summary>
-        public static IWIManagment GetWIManagementComponent(string componentName, ControllerContext controllerContext) =>
-            string.Equals(componentName, ComponentName.torneToWebSimulation.ToString(), System.StringComparison.OrdinalIgnoreCase)
-                ? new torneTo.Web.UI.Simulation.Controllers.SimulationCoreController { ControllerContext = controllerContext }
-                : GetComponent<IWIManagment>(componentName, controllerContext);
+        /// <summary>The component's work-item hooks; null when it has none.</summary>
+        public static IWIManagment GetWIManagementComponent(string componentName, ControllerContext controllerContext) => GetComponent<IWIManagment>(componentName, controllerContext);
 
         /// <summary>The FileType name of the component's files; empty for an unknown component.</summary>
         public static string GetFileTypesByComponent(string componentName)

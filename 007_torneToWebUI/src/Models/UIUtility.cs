@@ -17,11 +17,12 @@ namespace torneTo.Web.UI.Models
     {
         private const int RECENT_PROJECTS_COUNT = 10;
 
-        /// <summary>The controller class of each component.</summary>
+        /// <summary>The controller class of each component; where a component's hooks stand in several controllers, they are
+        /// named one after another, separated by commas, and the first that does an interface's work serves it.</summary>
         private static readonly Dictionary<string, string> ComponentControllers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { ComponentName.torneToWebBaseline.ToString(), "torneTo.Web.UI.RequirementToolKit.Controllers.BaselineController" },
-            { ComponentName.torneToWebSimulation.ToString(), "torneTo.Web.UI.Simulation.Controllers.FormJSController" },
+            { ComponentName.torneToWebSimulation.ToString(), "torneTo.Web.UI.Simulation.Controllers.FormJSController,torneTo.Web.UI.Simulation.Controllers.SimulationCoreController" },
             { ComponentName.torneToWebTraceability.ToString(), "torneTo.Web.UI.Areas.Traceability.Controllers.TraceabilityController" },
             { ComponentName.torneToWebReviewManagement.ToString(), "torneTo.Web.UI.Areas.ReviewMngt.Controllers.ReviewMngtController" },
             { ComponentName.torneToWebModel.ToString(), "torneTo.Web.UI.Controllers.ModelController" },
@@ -46,8 +47,8 @@ namespace torneTo.Web.UI.Models
             string typeName;
             if (string.IsNullOrEmpty(componentName) || !ComponentControllers.TryGetValue(componentName, out typeName))
                 return null;
-            Type type = typeof(UIUtility).Assembly.GetType(typeName);
-            if (type == null || !typeof(T).IsAssignableFrom(type))
+            Type type = typeName.Split(',').Select(name => typeof(UIUtility).Assembly.GetType(name)).FirstOrDefault(t => t != null && typeof(T).IsAssignableFrom(t));
+            if (type == null)
                 return null;
             var controller = (Controller)Activator.CreateInstance(type);
             controller.ControllerContext = controllerContext;
