@@ -736,7 +736,7 @@ namespace torneTo.BAL
                 if (mrUser != null)
                 {
                     string decryptedString = CommonUtility.DecryptString(mrUser.Password ?? string.Empty, "<legacy-passphrase>", "<legacy-salt>", "MD5", 3, "<legacy-iv>", 256);
-                    mrUser.Password = CommonUtility.EncryptStringAES256(decryptedString, "<aes-256-key>", "<aes-256-iv>");
+                    mrUser.Password = CommonUtility.EncryptStringAES256(decryptedString, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
                     mrUser.EncryptionMethod = EnumEncryptionMethods.AES256;
                     if (mrUser.AllPasswords != null && mrUser.AllPasswords.Count > 0)
                     {
@@ -744,7 +744,7 @@ namespace torneTo.BAL
                         foreach (string item in mrUser.AllPasswords)
                         {
                             decryptedString = CommonUtility.DecryptString(item ?? string.Empty, "<legacy-passphrase>", "<legacy-salt>", "MD5", 3, "<legacy-iv>", 256);
-                            string encryptedString = CommonUtility.EncryptStringAES256(decryptedString, "<aes-256-key>", "<aes-256-iv>");
+                            string encryptedString = CommonUtility.EncryptStringAES256(decryptedString, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
                             allPasswords.Add(encryptedString);
                         }
 
@@ -752,7 +752,7 @@ namespace torneTo.BAL
                         mrUser.AllPasswords = allPasswords;
                     }
 
-                    mrUser.AccountName = CommonUtility.EncryptStringAES256(mrUser.AccountName, "<aes-256-key>", "<aes-256-iv>");
+                    mrUser.AccountName = CommonUtility.EncryptStringAES256(mrUser.AccountName, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
                     mPersistenceServer.UsersManagementPersistence.SaveUser(mrUser);
                 }
             }

@@ -70,7 +70,7 @@ namespace torneTo.BAL
 					data = WebUtility.HtmlDecode(data);
 					// The same passphrase, salt, hash name, iteration count, vector and key size
 					// must be used wherever this data is encrypted, or decryption fails.
-					data = CommonUtility.DecryptString(data, "<passphrase>", "<salt-value>", "MD5", 3, "<init-vector>", 256);
+					data = CommonUtility.DecryptString(data, "<pass-phrase>", "<salt-value>", "MD5", 3, "<init-vector-16>", 256);
 					responseData = JsonConvert.DeserializeObject<ReviewResponseData>(data); //NOSONAR : JsonConvert.DeserializeObject used to deserialize object ResponseData is safe in this case.
 				}
 			}

@@ -45,6 +45,8 @@ namespace torneTo.Web.Common
         public const string CONST_DEFAULT_JSON_STRUCTURE_FILE_PATH = "~/App_Data/DefaultSettings/iG4TFSSystemSettings.json";
         public const string CONST_DEFAULT_TIME_PATTERN = "hh:mm tt";
         public const string CONST_EMAIL_ADDRESS = "EmailAddress";
+        public const string CONST_AES256_IV = "AES256IVPlaceholderAAA==";
+        public const string CONST_AES256_KEY = "AES256KeyPlaceholderAES256KeyPlaceholderAAA=";
         public const string CONST_ENC_HASH_ALGO = "MD5";
         public const string CONST_ENC_INIT_VECTOR = "<init-vector-16>";
         private const int CONST_ENC_KEY_SIZE = 256;

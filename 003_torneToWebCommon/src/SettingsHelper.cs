@@ -1067,7 +1067,7 @@ namespace torneTo.Web.Common
                     smtpSection.Network.Port = System.Convert.ToInt32(outGoingServer);
                     // The stored password is kept encrypted and is decrypted here with fixed
                     // parameters. It is decrypted only after all fields have been validated.
-                    password = Common.CommonUtility.DecryptString(password, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "MD5", 3, "INIT_VECTOR_PLACEHOLDER", 256);
+                    password = Common.CommonUtility.DecryptString(password, Common.CommonUtility.CONST_ENC_PASSPHRASE, Common.CommonUtility.CONST_ENC_SALT_VALUE, "MD5", 3, Common.CommonUtility.CONST_ENC_INIT_VECTOR, 256);
                     smtpSection.Network.Password = password;
                     // The EnableSsl flag mirrors the parsed value that decided which fields were
                     // required.

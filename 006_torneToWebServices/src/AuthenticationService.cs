@@ -470,7 +470,7 @@ namespace torneTo.Web.Services
                 oAuthAccessToken = WebOperationContext.Current.IncomingRequest.Headers["oauthtoken"];
                 if (string.IsNullOrEmpty(oAuthAccessToken))
                 {
-                    password = CommonUtility.DecryptString(password, "<pass-phrase>", "<salt-value>", "MD5", 3, "<init-vector>", 256);
+                    password = CommonUtility.DecryptString(password, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256);
                 }
             }
             else
@@ -883,14 +883,14 @@ namespace torneTo.Web.Services
             {
                 try
                 {
-                    password = CommonUtility.DecryptString(password, "<pass-phrase>", "<salt-value>", "MD5", 3, "<init-vector>", 256);
+                    password = CommonUtility.DecryptString(password, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256);
                     ICredentials credentials = new NetworkCredential(userId, password, domain);
                     result = server.ValidateCredential(credentials);
                 }
                 catch (Exception)
                 {
                     byte[] cipherText = Convert.FromBase64String(password);
-                    password = CommonUtility.DescryptCipherTextAES256(cipherText, "<aes-key-base64>", "<aes-iv-base64>");
+                    password = CommonUtility.DescryptCipherTextAES256(cipherText, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
                     ICredentials credentials = new NetworkCredential(userId, password, domain);
                     result = server.ValidateCredential(credentials);
                 }
@@ -1717,7 +1717,7 @@ namespace torneTo.Web.Services
 
                 if (!string.IsNullOrEmpty(password))
                 {
-                    password = CommonUtility.DecryptString(password, "<pass-phrase>", "<salt-value>", "MD5", 3, "<init-vector>", 256);
+                    password = CommonUtility.DecryptString(password, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256);
                 }
 
                 var user = new User { Login = userId, Password = password, Domain = domain, OAuthAccessToken = oAuthAccessToken };

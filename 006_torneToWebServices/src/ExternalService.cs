@@ -1834,11 +1834,11 @@ namespace torneTo.Web.Services
             {
                 WebOperationContext.Current.IncomingRequest.Headers.Add("pwd",
                                                                         HttpUtility.UrlEncode(CommonUtility.EncryptString(model.UserPassword,
-                                                                                                                          "<pass-phrase>",
-                                                                                                                          "<salt-value>",
+                                                                                                                          "YOUR_PASSPHRASE",
+                                                                                                                          "YOUR_SALT",
                                                                                                                           "MD5",
                                                                                                                           3,
-                                                                                                                          "<init-vector>",
+                                                                                                                          "YOUR_INIT_VECTOR",
                                                                                                                           256)));
 
             }

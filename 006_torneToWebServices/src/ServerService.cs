@@ -240,7 +240,7 @@ namespace torneTo.Web.Services
                 var oAuthAccessToken = WebOperationContext.Current.IncomingRequest.Headers["oauthtoken"];
                 if (!string.IsNullOrEmpty(decryptedKey))
                 {
-                    decryptedKey = CommonUtility.DecryptString(decryptedKey, "<passphrase>", "<salt>", "MD5", 3, "<init-vector>", 256);
+                    decryptedKey = CommonUtility.DecryptString(decryptedKey, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256);
                 }
 
                 var userDetails = new User

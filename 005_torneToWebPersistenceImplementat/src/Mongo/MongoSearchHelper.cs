@@ -399,7 +399,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         // that already end with the domain are kept as plain text.
                         if(!user.AccountName.Contains(domain) || !user.AccountName.EndsWith(domain))
                         {
-                            string account = CommonUtility.DescryptCipherTextAES256(Convert.FromBase64String(user.AccountName), "CIPHER_KEY_PLACEHOLDER", "CIPHER_IV_PLACEHOLDER");
+                            string account = CommonUtility.DescryptCipherTextAES256(Convert.FromBase64String(user.AccountName), CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
                             user.AccountName = account;
                         }
                     }
@@ -463,7 +463,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     {
                         if (dupUserList.Contains(user))
                         {
-                            string cipherText = CommonUtility.EncryptStringAES256(user, "CIPHER_KEY_PLACEHOLDER", "CIPHER_IV_PLACEHOLDER");
+                            string cipherText = CommonUtility.EncryptStringAES256(user, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
                             cipherTextList.Add(cipherText);
                         }
                         else

@@ -75,7 +75,7 @@ namespace torneTo.Web.UI.Controllers
                 request.Headers.Add("callback", callBackUrlSuffix);
                 request.Headers.Add("SetServerUri", HttpUtility.UrlEncode(serverUrl));
                 request.Headers.Add("id", emailAddress);
-                request.Headers.Add("pwd", HttpUtility.UrlEncode(CommonUtility.EncryptString(password, "PLACEHOLDER_PASSPHRASE", "PLACEHOLDER_SALT", "MD5", 3, "PLACEHOLDER_IV16", 256)));
+                request.Headers.Add("pwd", HttpUtility.UrlEncode(CommonUtility.EncryptString(password, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256)));
                 request.Headers.Add("domain", domain);
                 request.Headers.Add("oauthtoken", oAuthAccessToken);
 

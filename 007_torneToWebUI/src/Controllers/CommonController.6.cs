@@ -67,9 +67,9 @@ namespace torneTo.Web.UI.Controllers
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
 
-                    mrRegisterationUserInfo.Password = CommonUtility.EncryptStringAES256(mrRegisterationUserInfo.Password, "<aes256-key-base64>", "<aes256-iv-base64>");
-                    mrRegisterationUserInfo.ConfirmPassword = CommonUtility.EncryptStringAES256(mrRegisterationUserInfo.ConfirmPassword, "<aes256-key-base64>", "<aes256-iv-base64>");
-                    mrRegisterationUserInfo.UserName = CommonUtility.EncryptStringAES256(mrRegisterationUserInfo.UserName, "<aes256-key-base64>", "<aes256-iv-base64>");
+                    mrRegisterationUserInfo.Password = CommonUtility.EncryptStringAES256(mrRegisterationUserInfo.Password, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
+                    mrRegisterationUserInfo.ConfirmPassword = CommonUtility.EncryptStringAES256(mrRegisterationUserInfo.ConfirmPassword, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
+                    mrRegisterationUserInfo.UserName = CommonUtility.EncryptStringAES256(mrRegisterationUserInfo.UserName, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV);
                     mrRegisterationUserInfo.EmailAddress = LoginUserInfo.EmailAddress;
                     mrRegisterationUserInfo.Id = LoginUserInfo.Id;
                     mrRegisterationUserInfo.DomainName = LoginUserInfo.DomainName;

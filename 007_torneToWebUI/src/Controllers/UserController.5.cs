@@ -209,7 +209,7 @@ namespace torneTo.Web.UI.Controllers
 
                     client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
                     client.DefaultRequestHeaders.Add("id", System.Web.HttpUtility.UrlEncode(UserName));
-                    client.DefaultRequestHeaders.Add("pwd", System.Web.HttpUtility.UrlEncode(CommonUtility.EncryptStringAES256(userPassword, "<AES256_KEY>", "<AES256_IV>")));
+                    client.DefaultRequestHeaders.Add("pwd", System.Web.HttpUtility.UrlEncode(CommonUtility.EncryptStringAES256(userPassword, CommonUtility.CONST_AES256_KEY, CommonUtility.CONST_AES256_IV)));
                     client.DefaultRequestHeaders.Add("domain", UserDomain);
                     client.DefaultRequestHeaders.Add("oauthtoken", "");
                     client.Timeout = new TimeSpan(0, 10, 0);
@@ -274,7 +274,7 @@ namespace torneTo.Web.UI.Controllers
 
                     client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
                     client.DefaultRequestHeaders.Add("id", System.Web.HttpUtility.UrlEncode(UserName));
-                    client.DefaultRequestHeaders.Add("pwd", System.Web.HttpUtility.UrlEncode(CommonUtility.EncryptString(userPassword?? string.Empty, "<PASSPHRASE>", "<SALT>", "MD5", 3, "<INIT_VECTOR>", 256)));
+                    client.DefaultRequestHeaders.Add("pwd", System.Web.HttpUtility.UrlEncode(CommonUtility.EncryptString(userPassword?? string.Empty, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256)));
                     client.DefaultRequestHeaders.Add("domain", UserDomain);
                     client.DefaultRequestHeaders.Add("oauthtoken", "");
                     client.Timeout = new TimeSpan(0, 10, 0);
