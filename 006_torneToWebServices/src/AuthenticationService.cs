@@ -586,6 +586,7 @@ namespace torneTo.Web.Services
                 catch (Exception ex)
                 {
                     DebugLogger.LogError(ex);
+                    throw new CustomWebServiceException(WAStatusCode.InvalidCredentials, ex.Message);
                 }
             }
 

@@ -1,9 +1,14 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
+using System.Web;
+using torneTo.Web.Common;
 using torneTo.Web.Services;
 using Xunit;
 
@@ -14,6 +19,12 @@ namespace torneTo.Tests.Services
     {
         internal static string Get<TService, TContract>(string path, params string[] headers)
         {
+            return Call<TService, TContract>("GET", path, headers);
+        }
+
+        /// <summary>An operation called over HTTP; as under the services app, HttpContext.Current holds the request's headers during the call.</summary>
+        internal static string Call<TService, TContract>(string method, string path, params string[] headers)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -21,13 +32,45 @@ namespace torneTo.Tests.Services
             var baseAddress = new Uri("http://127.0.0.1:" + port + "/Services/" + typeof(TService).Name + ".svc");
             using (var host = new WebServiceHost(typeof(TService), baseAddress))
             {
-                host.AddServiceEndpoint(typeof(TContract), new WebHttpBinding(), string.Empty).Behaviors.Add(new WebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
+                ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(TContract), new WebHttpBinding(), string.Empty);
+                endpoint.Behaviors.Add(new WebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
+                endpoint.Behaviors.Add(new RequestContextBehavior());
+                // Errors answered as the services app answers them: the program's ErrorHandler writes the JSON ExceptionDetails.
+                if (host.Description.Behaviors.Find<ErrorBehaviorAttribute>() == null)
+                    host.Description.Behaviors.Add(new ErrorBehaviorAttribute { ErrorHandlerType = typeof(ErrorHandler) });
                 host.Open();
                 using (var client = new WebClient())
                 {
                     for (int i = 0; i < headers.Length; i += 2) client.Headers[headers[i]] = headers[i + 1];
-                    return client.DownloadString(baseAddress + path);
+                    if (method == "GET") return client.DownloadString(baseAddress + path);
+                    client.Headers["Content-Type"] = "application/octet-stream"; // an empty body, taken as raw as the services' Global.asax takes it
+                    return client.UploadString(baseAddress + path, method, string.Empty);
                 }
+            }
+        }
+
+        /// <summary>Sets HttpContext.Current to a request with the call's headers for each operation, and clears it after.</summary>
+        private class RequestContextBehavior : IEndpointBehavior, ICallContextInitializer
+        {
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+            public void Validate(ServiceEndpoint endpoint) { }
+
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                foreach (DispatchOperation operation in endpointDispatcher.DispatchRuntime.Operations) operation.CallContextInitializers.Add(this);
+            }
+
+            public object BeforeInvoke(InstanceContext instanceContext, IClientChannel channel, Message message)
+            {
+                WebHeaderCollection incoming = WebOperationContext.Current.IncomingRequest.Headers;
+                ServicesStartTests.Request(incoming.AllKeys.SelectMany(key => new[] { key, incoming[key] }).ToArray());
+                return null;
+            }
+
+            public void AfterInvoke(object correlationState)
+            {
+                HttpContext.Current = null;
             }
         }
 

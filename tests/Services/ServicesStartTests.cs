@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.ServiceModel.Web;
 using System.Web;
+using Newtonsoft.Json.Linq;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
 using torneTo.Web.Services;
-using torneTo.Web.Services.OAuth;
 using Xunit;
 
 namespace torneTo.Tests.Services
@@ -33,16 +35,32 @@ namespace torneTo.Tests.Services
             HttpContext.Current = new HttpContext(request, new HttpResponse(new StringWriter()));
         }
 
-        /// <summary>A session as BeginAuthenticate leaves it: the user's credentials under a new token.</summary>
+        /// <summary>A password sign-in through AuthenticateAndConnect, the pwd header encrypted as the UI encrypts it; the session's token key.</summary>
         internal static string SignIn(string login = "alice", string password = "alice-pass")
         {
-            string token = Guid.NewGuid().ToString();
-            lock (typeof(ServicesStartTests)) // test classes sign in at once: one token manager, one add at a time
+            lock (typeof(ServicesStartTests)) // test classes sign in at once: the first sign-in makes the one token manager
             {
-                if (Global.TokenManager == null) Global.TokenManager = new OAuthConsumerTokenManager("key1", "secret1");
-                Global.TokenManager.AddSession(token, new WorkSpaceSession { ServerUrl = ServerUri, User = new User { Login = login, Password = password, Domain = "SAMPLE" } });
+                string json = ServiceHttpTests.Call<AuthenticationService, IAuthenticationService>("POST", "/AuthenticateAndConnect?flagType=1", "id", login, "domain", "SAMPLE",
+                    "pwd", HttpUtility.UrlEncode(CommonUtility.EncryptString(password, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256)), "SetServerUri", HttpUtility.UrlEncode(ServerUri));
+                return (string)JObject.Parse(json)["TokenKey"];
             }
-            return token;
+        }
+
+        [Fact]
+        public void APasswordSignInConnectsTheSampleProjectAndAWrongPasswordIsRefused()
+        {
+            string[] headers = { "id", "alice", "domain", "SAMPLE", "SetServerUri", HttpUtility.UrlEncode(ServerUri), "ServerUriWithCollection", HttpUtility.UrlEncode(ServerUri),
+                "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002", "ScRootFolder", "SampleProject", "connectedteamfolder", "SampleProject Team",
+                "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003", "SetCollectionName", "DefaultCollection", "collectionId", "5a1e0000-0000-0000-0000-000000000001" };
+            Func<string, string[]> withPassword = password => headers.Concat(new[] { "pwd", HttpUtility.UrlEncode(CommonUtility.EncryptString(password, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256)) }).ToArray();
+
+            string token = (string)JObject.Parse(ServiceHttpTests.Call<AuthenticationService, IAuthenticationService>("POST", "/AuthenticateAndConnect?flagType=3", withPassword("alice-pass")))["TokenKey"];
+            Assert.False(string.IsNullOrEmpty(token));
+            Assert.Equal("SampleProject", BALCommon.GetPersistenceServer(tokenKey: token).GetConnectedProjectName(token));
+
+            var refusal = Assert.Throws<WebException>(() => ServiceHttpTests.Call<AuthenticationService, IAuthenticationService>("POST", "/AuthenticateAndConnect?flagType=3", withPassword("wrong-pass")));
+            using (var reader = new StreamReader(refusal.Response.GetResponseStream()))
+                Assert.Equal((int)WAStatusCode.InvalidCredentials, CommonUtility.Deserialize<ExceptionDetails>(reader.ReadToEnd()).Status);
         }
 
         [Fact]
