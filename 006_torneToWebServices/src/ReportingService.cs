@@ -92,11 +92,26 @@ namespace torneTo.Web.Services
         }
 
         /// <summary>
-        /// Traceability smart sections: the reporting repository has no traceability section type.
+        /// Generate the Smart Section Using the Traceability Section Type
         /// </summary>
+        /// <param name="smartSectionCollection"></param>
+        /// <returns>
+        /// Smart Report Results
+        /// </returns>
         public SmartReportResultCollection GenerateSmartSectionOfTraceabilities(SmartSectionCollection smartSectionCollection)
         {
-            throw new NotSupportedException();
+            DebugLogger.LogStart("ReportingService", "GenerateSmartSectionOfTraceabilities");
+            SmartReportResultCollection smartReportResults = new SmartReportResultCollection();
+            IPersistenceServer persistanceServer = BALCommon.GetPersistenceServer(null, null, null);
+            if (persistanceServer == null)
+                DebugLogger.LogInfo("Persistance Server is Null.");
+            else
+            {
+                ReportingRepository reportingRepository = new ReportingRepository(persistanceServer);
+                smartReportResults = reportingRepository.GetSmartSectionOfTraceabilityType(smartSectionCollection);
+            }
+            DebugLogger.LogEnd("ReportingService", "GenerateSmartSectionOfTraceabilities");
+            return smartReportResults;
         }
     }
 }

@@ -456,5 +456,88 @@ namespace torneTo.BAL.Repositories
             }
             return smartReportResultCollection;
         }
+
+        /// <summary>
+        /// Method to get smart section of traceability type: the horizontal matrix of the section's query, its rows
+        /// with their linked work items, reported through the section's report and css
+        /// </summary>
+        /// <param name="smartSectionCollection">Smart section collection</param>
+        /// <returns>return smart report result collection</returns>
+        public SmartReportResultCollection GetSmartSectionOfTraceabilityType(SmartSectionCollection smartSectionCollection, float tzOffset = 0)
+        {
+            SmartReportResultCollection smartReportResultCollection = new SmartReportResultCollection();
+            SmartReportUtility smartReportUtility = new SmartReportUtility(mPersistenceServer);
+
+            foreach (var smartSection in smartSectionCollection)
+            {
+                string htmlContent = string.Empty;
+                bool isSuccess = false;
+                WAStatusCode waStatusCode = WAStatusCode.NoResultFound;
+                string smartPartName = Path.GetFileNameWithoutExtension(smartSection.ReportPath);
+                if (string.IsNullOrEmpty(smartReportUtility.GetValidExtentionedFilePath(smartSection.ReportPath)))
+                {
+                    waStatusCode = WAStatusCode.InvalidReportPath;
+                }
+                else
+                {
+                    HorizontalMatrixDataSource matrix = Guid.TryParse(smartSection.QueryGuid, out var queryId)
+                        ? TraceabilityRepository.GetHorizontalMatrixDataSource(mPersistenceServer, new HorizontalMatrixQueryTypeField { QueryGuid = queryId }, tzOffset)
+                        : null;
+                    List<SmartReportParam> workItems = ToSmartReportParams(matrix);
+                    if (workItems.Count > 0)
+                    {
+                        SmartReportParamCollection workItemInfos = new SmartReportParamCollection
+                        {
+                            WorkItemList = workItems,
+                            AllWorkItemIDs = new List<int>(),
+                            DefaultWorkItemURL = smartSection.WorkItemUrl,
+                            ReportFilePath = smartSection.ReportPath,
+                            CssFilePath = smartSection.CssPath,
+                            GetHtml = true
+                        };
+                        CollectWorkItemIds(workItems, workItemInfos.AllWorkItemIDs);
+                        htmlContent = TraceabilityRepository.GenerateHMSmartReportDatasource(mPersistenceServer, workItemInfos, tzOffset).Html;
+                    }
+                    if (string.IsNullOrEmpty(htmlContent))
+                    {
+                        htmlContent = ReportingRepository.CONST_NO_RESULT_FOUND_HTML;
+                    }
+                    else
+                    {
+                        isSuccess = true;
+                        waStatusCode = WAStatusCode.Success;
+                    }
+                }
+
+                smartReportResultCollection.Add(new SmartReportResult()
+                {
+                    IsSuccess = isSuccess,
+                    SmartReportHtml = htmlContent,
+                    WaStatusCode = waStatusCode,
+                    SmartPartName = smartPartName
+                });
+            }
+            return smartReportResultCollection;
+        }
+
+        /// <summary>The matrix rows as report parameters, each with its linked work items.</summary>
+        private static List<SmartReportParam> ToSmartReportParams(HorizontalMatrixDataSource matrix)
+        {
+            return (matrix ?? new HorizontalMatrixDataSource()).Where(item => item != null && item.id > 0)
+                .Select(item => new SmartReportParam { WorkItemId = item.id, WorkItemRevisionId = item.revisionId, WorkItemUpdateId = item.updateId, IsLive = true, Links = ToSmartReportParams(item.links) })
+                .ToList();
+        }
+
+        private static void CollectWorkItemIds(List<SmartReportParam> workItems, List<int> ids)
+        {
+            foreach (SmartReportParam workItem in workItems)
+            {
+                if (!ids.Contains(workItem.WorkItemId))
+                {
+                    ids.Add(workItem.WorkItemId);
+                }
+                CollectWorkItemIds(workItem.Links, ids);
+            }
+        }
     }
 }

@@ -117,19 +117,23 @@ namespace torneTo.BAL.Repositories
             {
                 html.Append(".").Append(rule.ClassName).Append("{").Append(rule.ClassValue).Append("}");
             }
-            html.Append("</style></head><body>");
+            // The sections sit in one div under the body, each between the div.wiStart and div.wiEnd
+            // markers that the Word export cuts its chunks at.
+            html.Append("</style></head><body><div>");
             foreach (SmartDocsSection section in sections.Where(x => x != null && !x.IsDeleted))
             {
                 int headingLevel = Math.Max(1, Math.Min(section.Level + 1, 9));
                 string id = smartDocExportFileInfo.ShowId ? section.Id + " " : string.Empty;
+                html.Append("<div class=\"wiStart\"></div>");
                 html.AppendFormat("<h{0} class=\"{1}\">{2} {3}{4}</h{0}>", headingLevel, section.HeadingLevelClass, section.IndentString, id, System.Net.WebUtility.HtmlEncode(section.Title));
                 UpdateWorkItemInfo properties = displayProperties.Find(x => x.UniqueId == section.UniqueId);
                 foreach (WorkItemProperties property in properties?.WorkItemProperty ?? section.Properties ?? new WorkItemPropertiesCollection())
                 {
                     html.AppendFormat("<p><b>{0}</b></p><div>{1}</div>", System.Net.WebUtility.HtmlEncode(property.PropertyName), property.PropertyValue);
                 }
+                html.Append("<div class=\"wiEnd\"></div>");
             }
-            html.Append("</body></html>");
+            html.Append("</div></body></html>");
 
             ExportFilePathResult filePathResult = new ExportFilePathResult();
             ImageHandler imageHandler = new ImageHandler(mPersistenceServer);

@@ -107,7 +107,8 @@ namespace SFUtility
             {
                 return body.ToString();
             }
-            return "<html><head><meta charset=\"utf-8\"/><style>" + cssContent + "</style></head><body>" + body + "</body></html>";
+            // The work items sit in one div under the body, as the Word export's chunker reads them.
+            return "<html><head><meta charset=\"utf-8\"/><style>" + cssContent + "</style></head><body><div>" + body + "</div></body></html>";
         }
 
         private XElement Load(string xmlContent)
@@ -197,7 +198,8 @@ namespace SFUtility
             return (string)property.Attribute("label") ?? refName;
         }
 
-        /// <summary>Each data item is rendered with the template level of its type (or [Any]); its links with that level's child levels.</summary>
+        /// <summary>Each data item is rendered with the template level of its type (or [Any]); its links with that level's child levels.
+        /// Each item stands between an empty div.wiStart and div.wiEnd, the markers the Word export cuts its chunks at.</summary>
         private static void RenderItems(StringBuilder html, JArray items, List<XMLStrct> levels, int depth, Dictionary<XMLStrct, string[]> classes)
         {
             foreach (JObject item in items.OfType<JObject>())
@@ -210,7 +212,7 @@ namespace SFUtility
                     continue;
                 }
                 string[] levelClasses = classes[level];
-                html.AppendFormat("<div class=\"sr-workitem sr-level{0} {3}\" data-type=\"{1}\" data-id=\"{2}\">", depth, WebUtility.HtmlEncode(type), (int?)Get(item, "workItemId") ?? 0, WebUtility.HtmlEncode(levelClasses[0]));
+                html.AppendFormat("<div class=\"wiStart\"></div><div class=\"sr-workitem sr-level{0} {3}\" data-type=\"{1}\" data-id=\"{2}\">", depth, WebUtility.HtmlEncode(type), (int?)Get(item, "workItemId") ?? 0, WebUtility.HtmlEncode(levelClasses[0]));
                 JArray properties = Get(item, "properties") as JArray ?? new JArray();
                 for (int index = 0; index < level.properties.Count; index++)
                 {
@@ -230,7 +232,7 @@ namespace SFUtility
                 {
                     RenderItems(html, links, level.links, depth + 1, classes);
                 }
-                html.Append("</div>");
+                html.Append("</div><div class=\"wiEnd\"></div>");
             }
         }
 
