@@ -25,6 +25,11 @@ namespace torneTo.BAL.Repositories
         /// </summary>
         private const string CONST_NO_RESULT_FOUND_HTML = "<span style='font-size: small; color: rgb(140, 140, 140); '>&lt;No Result Found&gt;</span>";
 
+        /// <summary>
+        /// Link type filter of a matrix row that follows every link
+        /// </summary>
+        private const string CONST_ANY_LINK_TYPE = "[Any]";
+
         private string[] CONST_SYSTEM_AREA_PATH_QUERY = new[] { "[System.AreaPath] = '", "[System.AreaPath] <> '", "[System.AreaPath] under '", "[System.AreaPath] in ('", "@teamAreas('" };
         private string[] CONST_SYSTEM_ITERATION_PATH_QUERY = new[] { "[System.IterationPath] = '", "[System.IterationPath] <> '", "[System.IterationPath] under '", "[System.IterationPath] in ('" };
 
@@ -480,23 +485,24 @@ namespace torneTo.BAL.Repositories
                 }
                 else
                 {
-                    HorizontalMatrixDataSource matrix = Guid.TryParse(smartSection.QueryGuid, out var queryId)
-                        ? TraceabilityRepository.GetHorizontalMatrixDataSource(mPersistenceServer, new HorizontalMatrixQueryTypeField { QueryGuid = queryId }, tzOffset)
+                    // The matrix's rows are the report's levels, from its first work item level down its first links.
+                    List<HorizontalMatrixCustomField> customRows = new List<HorizontalMatrixCustomField>();
+                    SFUtility.XMLStrct level = new SFUtility.SmartReport().getXMLWorkitems(File.ReadAllText(smartReportUtility.GetValidExtentionedFilePath(smartSection.ReportPath))).FirstOrDefault();
+                    for (; level != null; level = level.links?.FirstOrDefault())
+                    {
+                        customRows.Add(new HorizontalMatrixCustomField { WiType = level.workItemType, LinkTypes = new List<string> { CONST_ANY_LINK_TYPE }, LinkTypesAsName = new List<string> { CONST_ANY_LINK_TYPE }, IsAllLinksAllowed = true, CustomFields = new List<string>() });
+                    }
+                    HorizontalMatrixDataSource matrix = Guid.TryParse(smartSection.QueryGuid, out var queryId) && customRows.Count > 0
+                        ? TraceabilityRepository.GetHorizontalMatrixDataSource(mPersistenceServer, new HorizontalMatrixQueryTypeField { QueryGuid = queryId, CustomRows = customRows }, tzOffset)
                         : null;
                     List<SmartReportParam> workItems = ToSmartReportParams(matrix);
-                    if (workItems.Count > 0)
+                    List<int> workItemIds = new List<int>();
+                    CollectWorkItemIds(workItems, workItemIds);
+                    if (workItemIds.Count > 0)
                     {
-                        SmartReportParamCollection workItemInfos = new SmartReportParamCollection
-                        {
-                            WorkItemList = workItems,
-                            AllWorkItemIDs = new List<int>(),
-                            DefaultWorkItemURL = smartSection.WorkItemUrl,
-                            ReportFilePath = smartSection.ReportPath,
-                            CssFilePath = smartSection.CssPath,
-                            GetHtml = true
-                        };
-                        CollectWorkItemIds(workItems, workItemInfos.AllWorkItemIDs);
-                        htmlContent = TraceabilityRepository.GenerateHMSmartReportDatasource(mPersistenceServer, workItemInfos, tzOffset).Html;
+                        List<IServerElement> elements = mPersistenceServer.ServerElements.Get(workItemIds.ToArray()).OfType<IServerElement>().ToList();
+                        SmartReportDataSource dataSource = smartReportUtility.GenerateSmartReportDatasource(elements, workItems, smartSection.WorkItemUrl, smartSection.ReportPath, false, null, tzOffset, null, FileType.Traceability);
+                        htmlContent = dataSource == null || dataSource.Count == 0 ? string.Empty : smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Html, smartSection.ReportPath, smartSection.CssPath, true);
                     }
                     if (string.IsNullOrEmpty(htmlContent))
                     {
