@@ -493,7 +493,7 @@ namespace torneTo.BAL.Repositories
                         customRows.Add(new HorizontalMatrixCustomField { WiType = level.workItemType, LinkTypes = new List<string> { CONST_ANY_LINK_TYPE }, LinkTypesAsName = new List<string> { CONST_ANY_LINK_TYPE }, IsAllLinksAllowed = true, CustomFields = new List<string>() });
                     }
                     HorizontalMatrixDataSource matrix = Guid.TryParse(smartSection.QueryGuid, out var queryId) && customRows.Count > 0
-                        ? TraceabilityRepository.GetHorizontalMatrixDataSource(mPersistenceServer, new HorizontalMatrixQueryTypeField { QueryGuid = queryId, CustomRows = customRows }, tzOffset)
+                        ? TraceabilityRepository.GetHorizontalMatrixDataSource(mPersistenceServer, new HorizontalMatrixQueryTypeField { QueryGuid = queryId, CustomRows = customRows, ApplyToAllLinks = true }, tzOffset)
                         : null;
                     List<SmartReportParam> workItems = ToSmartReportParams(matrix);
                     List<int> workItemIds = new List<int>();
