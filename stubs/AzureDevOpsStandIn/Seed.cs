@@ -8,7 +8,7 @@ namespace AzureDevOpsStandIn
 {
     public partial class HostStore
     {
-        public const string SampleCollection = "DefaultCollection", SampleProject = "SampleProject";
+        public const string SampleCollection = "DefaultCollection", SampleProject = "SampleProject", SecondProject = "SecondProject";
         /// <summary>The sample's start: its changes are dated an hour apart from here on.</summary>
         public static readonly DateTime SampleStart = new DateTime(2026, 1, 5, 8, 0, 0, DateTimeKind.Utc);
 
@@ -17,15 +17,20 @@ namespace AzureDevOpsStandIn
             const string P = SampleProject;
             Collections.Add(new CollectionRecord { Id = new Guid("5a1e0000-0000-0000-0000-000000000001"), Name = SampleCollection });
             Projects.Add(new ProjectRecord { Id = new Guid("5a1e0000-0000-0000-0000-000000000002"), Collection = SampleCollection, Name = P, Description = "Sample project of the stand-in" });
-            Users.Add(new UserRecord { Id = new Guid("5a1e0000-0000-0000-0000-0000000000a1"), Account = "alice", Domain = "SAMPLE", DisplayName = "Alice Admin", Email = "alice@sample.local", Password = "alice-pass", Tokens = { "alice-token" }, Groups = { "Project Collection Administrators", "Project Collection Valid Users", "[SampleProject]\\Contributors" } });
-            Users.Add(new UserRecord { Id = new Guid("5a1e0000-0000-0000-0000-0000000000b2"), Account = "bob", Domain = "SAMPLE", DisplayName = "Bob Tester", Email = "bob@sample.local", Password = "bob-pass", Tokens = { "bob-token" }, Groups = { "Project Collection Valid Users", "[SampleProject]\\Contributors" } });
-            foreach (var g in new[] { "Project Collection Administrators", "Project Collection Valid Users", "[SampleProject]\\Contributors" })
+            Projects.Add(new ProjectRecord { Id = new Guid("5a1e0000-0000-0000-0000-000000000006"), Collection = SampleCollection, Name = SecondProject, Description = "Second project of the stand-in, on the same process" });
+            Users.Add(new UserRecord { Id = new Guid("5a1e0000-0000-0000-0000-0000000000a1"), Account = "alice", Domain = "SAMPLE", DisplayName = "Alice Admin", Email = "alice@sample.local", Password = "alice-pass", Tokens = { "alice-token" }, Groups = { "Project Collection Administrators", "Project Collection Valid Users", "[SampleProject]\\Contributors", "[SecondProject]\\Contributors" } });
+            Users.Add(new UserRecord { Id = new Guid("5a1e0000-0000-0000-0000-0000000000b2"), Account = "bob", Domain = "SAMPLE", DisplayName = "Bob Tester", Email = "bob@sample.local", Password = "bob-pass", Tokens = { "bob-token" }, Groups = { "Project Collection Valid Users", "[SampleProject]\\Contributors", "[SecondProject]\\Contributors" } });
+            foreach (var g in new[] { "Project Collection Administrators", "Project Collection Valid Users", "[SampleProject]\\Contributors", "[SecondProject]\\Contributors" })
                 Users.Add(new UserRecord { Id = Guid.NewGuid(), Account = g, DisplayName = g, Email = g, IsGroup = true });
             int node = 1;
-            foreach (var a in new[] { P, P + "\\Web", P + "\\Api" }) Nodes.Add(new NodeRecord { Id = node++, Identifier = Guid.NewGuid(), Project = P, StructureType = "Area", Path = a });
-            Nodes.Add(new NodeRecord { Id = node++, Identifier = Guid.NewGuid(), Project = P, StructureType = "Iteration", Path = P });
-            for (int i = 1; i <= 2; i++) Nodes.Add(new NodeRecord { Id = node++, Identifier = Guid.NewGuid(), Project = P, StructureType = "Iteration", Path = P + "\\Sprint " + i, StartDate = SampleStart.AddDays(14 * (i - 1)), FinishDate = SampleStart.AddDays(14 * i - 1) });
-            Teams.Add(new TeamRecord { Id = new Guid("5a1e0000-0000-0000-0000-000000000003"), Project = P, Name = P + " Team", DefaultArea = P, Members = { "alice", "bob" }, Iterations = { P + "\\Sprint 1", P + "\\Sprint 2" } });
+            // Both projects get the same areas, iterations and team; the sample's work items are in the first.
+            foreach (var (p, team) in new[] { (P, "5a1e0000-0000-0000-0000-000000000003"), (SecondProject, "5a1e0000-0000-0000-0000-000000000007") })
+            {
+                foreach (var a in new[] { p, p + "\\Web", p + "\\Api" }) Nodes.Add(new NodeRecord { Id = node++, Identifier = Guid.NewGuid(), Project = p, StructureType = "Area", Path = a });
+                Nodes.Add(new NodeRecord { Id = node++, Identifier = Guid.NewGuid(), Project = p, StructureType = "Iteration", Path = p });
+                for (int i = 1; i <= 2; i++) Nodes.Add(new NodeRecord { Id = node++, Identifier = Guid.NewGuid(), Project = p, StructureType = "Iteration", Path = p + "\\Sprint " + i, StartDate = SampleStart.AddDays(14 * (i - 1)), FinishDate = SampleStart.AddDays(14 * i - 1) });
+                Teams.Add(new TeamRecord { Id = new Guid(team), Project = p, Name = p + " Team", DefaultArea = p, Members = { "alice", "bob" }, Iterations = { p + "\\Sprint 1", p + "\\Sprint 2" } });
+            }
 
             void F(string r, string n, string t, bool ro = false, params string[] allowed) => Fields.Add(new FieldRecord { ReferenceName = r, Name = n, Type = t, ReadOnly = ro, AllowedValues = allowed.ToList() });
             F("System.Id", "ID", "Integer", true); F("System.Rev", "Rev", "Integer", true); F("System.Title", "Title", "String");
@@ -38,14 +43,20 @@ namespace AzureDevOpsStandIn
             F("Microsoft.VSTS.Scheduling.RemainingWork", "Remaining Work", "Double"); F("Microsoft.VSTS.TCM.Steps", "Steps", "Html");
             F("Microsoft.VSTS.TCM.ReproSteps", "Repro Steps", "Html"); F("Microsoft.VSTS.Common.AcceptanceCriteria", "Acceptance Criteria", "Html");
             F("Microsoft.VSTS.Feedback.ApplicationType", "Application Type", "String"); F("Microsoft.VSTS.Feedback.ApplicationLaunchInstructions", "Application Launch Instructions", "Html");
+            F("Microsoft.VSTS.Feedback.ApplicationStartInformation", "Application Start Information", "String");
             F("Microsoft.VSTS.Common.Rating", "Rating", "String"); F("Microsoft.VSTS.TCM.SystemInfo", "System Info", "Html"); F("Microsoft.VSTS.Common.ClosedBy", "Closed By", "String");
             string[] common = { "System.Id", "System.Rev", "System.Title", "System.State", "System.Reason", "System.AssignedTo", "System.AreaPath", "System.IterationPath", "System.WorkItemType", "System.TeamProject", "System.Description", "System.History", "System.Tags", "System.CreatedDate", "System.CreatedBy", "System.ChangedDate", "System.ChangedBy", "Microsoft.VSTS.Common.Priority" };
             void T(string n, string cat, string[] states, params string[] extra)
             {
-                var t = new WorkItemTypeRecord { Project = P, Name = n, Category = cat, Description = n + " of the sample process", Fields = common.Concat(extra).ToList(), Required = { "System.Title" }, States = states.ToList() };
-                t.Layout["Details/Details"] = new List<string> { "System.Title", "System.State", "System.Reason", "System.AssignedTo", "System.AreaPath", "System.IterationPath", "Microsoft.VSTS.Common.Priority" };
-                t.Layout["Details/Description"] = new List<string> { "System.Description" }.Concat(extra).ToList();
-                WorkItemTypes.Add(t);
+                foreach (var p in new[] { P, SecondProject })
+                {
+                    var t = new WorkItemTypeRecord { Project = p, Name = n, Category = cat, Description = n + " of the sample process", Fields = common.Concat(extra).ToList(), Required = { "System.Title" }, States = states.ToList() };
+                    t.Layout["Details/Details"] = new List<string> { "System.Title", "System.State", "System.Reason", "System.AssignedTo", "System.AreaPath", "System.IterationPath", "Microsoft.VSTS.Common.Priority" };
+                    t.Layout["Details/Description"] = new List<string> { "System.Description" }.Concat(extra).ToList();
+                    // A feedback request is assigned to the user who asks for the feedback.
+                    if (cat == "Microsoft.FeedbackRequestCategory") t.CreatorDefaults.Add("System.AssignedTo");
+                    WorkItemTypes.Add(t);
+                }
             }
             T("Feature", "Microsoft.FeatureCategory", new[] { "New", "Active", "Resolved", "Closed" });
             T("User Story", "Microsoft.RequirementCategory", new[] { "New", "Active", "Resolved", "Closed" }, "Microsoft.VSTS.Common.AcceptanceCriteria");
@@ -55,8 +66,10 @@ namespace AzureDevOpsStandIn
             T("Test Plan", "Microsoft.TestPlanCategory", new[] { "Active", "Inactive" });
             T("Test Suite", "Microsoft.TestSuiteCategory", new[] { "In Planning", "In Progress", "Completed" });
             // The review work items: the Agile process's hidden feedback types.
-            T("Feedback Request", "Microsoft.FeedbackRequestCategory", new[] { "Active", "Closed", "Removed" }, "Microsoft.VSTS.Feedback.ApplicationType", "Microsoft.VSTS.Feedback.ApplicationLaunchInstructions", "Microsoft.VSTS.Common.ClosedBy");
+            T("Feedback Request", "Microsoft.FeedbackRequestCategory", new[] { "Active", "Closed", "Removed" }, "Microsoft.VSTS.Feedback.ApplicationType", "Microsoft.VSTS.Feedback.ApplicationLaunchInstructions", "Microsoft.VSTS.Feedback.ApplicationStartInformation", "Microsoft.VSTS.Common.ClosedBy");
             T("Feedback Response", "Microsoft.FeedbackResponseCategory", new[] { "Active", "Closed" }, "Microsoft.VSTS.Common.Rating", "Microsoft.VSTS.TCM.SystemInfo", "Microsoft.VSTS.Common.ClosedBy");
+            // The diagrams' work items (003 CommonUtility.GetWorkItemTypeByFileType).
+            T("[Model]Diagram", null, new[] { "New", "Active", "Closed" });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "System.LinkTypes.Hierarchy", Name = "Child", OppositeName = "Parent", Topology = "Tree", Directional = true });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "System.LinkTypes.Related", Name = "Related", OppositeName = "Related" });
             LinkTypes.Add(new LinkTypeRecord { ReferenceName = "Microsoft.VSTS.Common.TestedBy", Name = "Tested By", OppositeName = "Tests", Topology = "Dependency", Directional = true });

@@ -25,6 +25,8 @@ namespace AzureDevOpsStandIn
     {
         public string Project; public string Name; public string Description; public string Category; public string Color = "009CCC";
         public List<string> Fields = new List<string>(); public List<string> Required = new List<string>(); public List<string> States = new List<string>();
+        /// <summary>Fields a new work item of the type gets its creator in when they are left empty (a default rule of the type).</summary>
+        public List<string> CreatorDefaults = new List<string>();
         /// <summary>Form layout: pages of groups of field reference names, "Page/Group" => fields.</summary>
         public Dictionary<string, List<string>> Layout = new Dictionary<string, List<string>>();
     }
@@ -188,11 +190,11 @@ namespace AzureDevOpsStandIn
                 var now = NextChangeDate();
                 var w = id > 0 ? GetWorkItem(id) : null;
                 if (id > 0 && w == null) throw new KeyNotFoundException("TF401232: Work item " + id + " does not exist, or you do not have permissions to read it.");
-                var rev = new RevisionRecord();
+                var rev = new RevisionRecord(); WorkItemTypeRecord t = null;
                 if (w == null)
                 {
                     w = new WorkItemRecord { Id = WorkItems.Count == 0 ? 1 : WorkItems.Max(x => x.Id) + 1 };
-                    var t = FindType(project, type) ?? throw new ArgumentException("TF401326: Invalid work item type " + type);
+                    t = FindType(project, type) ?? throw new ArgumentException("TF401326: Invalid work item type " + type);
                     rev.Fields["System.Id"] = (long)w.Id; rev.Fields["System.WorkItemType"] = t.Name; rev.Fields["System.TeamProject"] = project;
                     rev.Fields["System.State"] = t.States.FirstOrDefault(); rev.Fields["System.AreaPath"] = project; rev.Fields["System.IterationPath"] = project;
                     rev.Fields["System.CreatedDate"] = now; rev.Fields["System.CreatedBy"] = changedBy; rev.Fields["System.Reason"] = "New";
@@ -203,18 +205,25 @@ namespace AzureDevOpsStandIn
                     foreach (var kv in w.Current.Fields) if (!Eq(kv.Key, "System.History")) rev.Fields[kv.Key] = kv.Value;
                     rev.Relations = w.Current.Relations.Select(r => r.Clone()).ToList();
                 }
-                if (fields != null) foreach (var kv in fields) { if (kv.Value == null) rev.Fields.Remove(kv.Key); else rev.Fields[kv.Key] = kv.Value; }
+                // An existing item gets a revision only for a field that changes (an empty comment is none) or a link added or removed.
+                var changed = t != null;
+                if (fields != null) foreach (var kv in fields) { changed |= !Same(rev[kv.Key], kv.Value); if (kv.Value == null) rev.Fields.Remove(kv.Key); else rev.Fields[kv.Key] = kv.Value; }
+                foreach (var f in t?.CreatorDefaults ?? new List<string>()) if (string.IsNullOrEmpty(Convert.ToString(rev[f]))) rev.Fields[f] = changedBy;
                 foreach (var r in removeRelations ?? new RelationRecord[0])
                 {
-                    rev.Relations.RemoveAll(x => Eq(x.Rel, r.Rel) && (r.TargetId != 0 ? x.TargetId == r.TargetId : Eq(x.Url, r.Url)));
+                    if (rev.Relations.RemoveAll(x => SameRelation(x, r)) == 0) continue;
+                    changed = true;
                     if (r.TargetId != 0 && r.TargetId != w.Id) Mirror(r.TargetId, ReverseEnd(r.Rel), w.Id, false, changedBy, now);
                 }
                 foreach (var r in addRelations ?? new RelationRecord[0])
                 {
                     if (r.TargetId != 0 && GetWorkItem(r.TargetId) == null) throw new KeyNotFoundException("TF201063: Work item " + r.TargetId + " does not exist.");
+                    if (rev.Relations.Any(x => SameRelation(x, r))) continue;
+                    changed = true;
                     rev.Relations.Add(r.Clone());
                     if (r.TargetId != 0) Mirror(r.TargetId, ReverseEnd(r.Rel), w.Id, true, changedBy, now);
                 }
+                if (!changed) return w;
                 rev.Rev = w.Revisions.Count + 1;
                 rev.Fields["System.Rev"] = (long)rev.Rev; rev.Fields["System.ChangedDate"] = now; rev.Fields["System.ChangedBy"] = changedBy;
                 rev.Fields["System.AuthorizedAs"] = changedBy; rev.Fields["System.Watermark"] = (long)(WorkItems.Sum(x => x.Revisions.Count) + 1);
@@ -223,6 +232,11 @@ namespace AzureDevOpsStandIn
                 return w;
             }
         }
+
+        static bool SameRelation(RelationRecord a, RelationRecord b) => Eq(a.Rel, b.Rel) && (b.TargetId != 0 ? a.TargetId == b.TargetId : Eq(a.Url, b.Url));
+        /// <summary>Field values compare as the host stores them: null and empty alike, numbers and dates by value.</summary>
+        static bool Same(object a, object b) => Equals(a, b) || (a is DateTime x && b is DateTime y ? x.ToUniversalTime() == y.ToUniversalTime()
+            : Convert.ToString(a ?? "", System.Globalization.CultureInfo.InvariantCulture) == Convert.ToString(b ?? "", System.Globalization.CultureInfo.InvariantCulture));
 
         void Mirror(int id, string rel, int target, bool add, string by, DateTime now)
         {

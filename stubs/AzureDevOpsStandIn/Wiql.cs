@@ -40,7 +40,7 @@ namespace AzureDevOpsStandIn
         public static WiqlQuery Parse(string wiql, IDictionary<string, object> macros = null)
         {
             var q = new WiqlQuery { Text = wiql, tok = Tokenize(wiql) };
-            q.macros = macros ?? new Dictionary<string, object>();
+            q.macros = new Dictionary<string, object>(macros ?? new Dictionary<string, object>(), StringComparer.OrdinalIgnoreCase);
             q.ParseQuery();
             return q;
         }
@@ -134,8 +134,8 @@ namespace AzureDevOpsStandIn
             if (t.StartsWith("'")) v = t.Substring(1);
             else if (t.StartsWith("@"))
             {
-                var name = t.Substring(1).ToLowerInvariant();
-                v = macros.TryGetValue(name, out var m) ? m : name == "today" ? (object)DateTime.UtcNow.Date : throw new WiqlException("Unknown macro " + t);
+                var name = t.Substring(1);
+                v = macros.TryGetValue(name, out var m) ? m : name.Equals("today", StringComparison.OrdinalIgnoreCase) ? (object)DateTime.UtcNow.Date : throw new WiqlException("Unknown macro " + t);
                 if ((Is("+") || Is("-")) && Peek(1) != null && double.TryParse(Peek(1), NumberStyles.Any, CultureInfo.InvariantCulture, out var n))
                 { var sign = Next() == "-" ? -1 : 1; Next(); v = v is DateTime dt ? (object)dt.AddDays(sign * n) : Convert.ToDouble(v) + sign * n; }
             }

@@ -130,7 +130,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         /// <summary>Writes the changed fields, the added and removed links and attachments as one new revision, then reloads the item.</summary>
         public void Save(WorkItem w)
         {
-            var changed = w.Values.Where(kv => !w.Saved.TryGetValue(kv.Key, out var o) || !Equals(o, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
+            if (!w.IsNew && S.GetWorkItem(w.Id)?.Current.Rev > w.Rev)
+                throw new ValidationException("TF237079: The work item has been changed by someone else since revision " + w.Rev + ". Refresh it and make your changes again.");
+            var changed = w.Values.Where(kv => w.IsChanged(kv.Key, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
             var add = w.Links.All.Where(l => l.IsNew && l.RemovedDate == DateTime.MaxValue).Select(ToRelation).ToList();
             var remove = w.Links.All.Where(l => !l.IsNew && l.RemovedDate == DateTime.MinValue).Select(ToRelation).ToList();
             foreach (var a in w.Attachments.Where(a => !a.IsSaved))
@@ -157,11 +159,16 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public IEnumerable<RelatedLink> LinkHistory(WorkItem w) => (Load(w.Store, w.Id, null)?.Links.All ?? new Link[0]).OfType<RelatedLink>();
 
         // ---- queries ----
-        public WiqlResult Run(WorkItemStore store, string wiql, IDictionary<string, object> context, int[] ids)
+        /// <summary>The macros a query resolves: the caller's context over @me and @project.</summary>
+        public IDictionary<string, object> Macros(IDictionary<string, object> context)
         {
             var macros = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase) { ["me"] = tpc.User.IdentityName, ["project"] = "" };
             if (context != null) foreach (var kv in context) macros[kv.Key] = kv.Value;
-            var res = WiqlQuery.Parse(wiql, macros).Run(S);
+            return macros;
+        }
+        public WiqlResult Run(WorkItemStore store, string wiql, IDictionary<string, object> context, int[] ids)
+        {
+            var res = WiqlQuery.Parse(wiql, Macros(context)).Run(S);
             if (ids != null && !res.IsLinkQuery) res.Ids = res.Ids.Where(ids.Contains).ToList();
             return res;
         }

@@ -15,7 +15,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             Store = store; QueryString = wiql;
             this.context = context?.Keys.Cast<object>().ToDictionary(k => k.ToString(), k => context[k]);
-            parsed = AzureDevOpsStandIn.WiqlQuery.Parse(wiql, this.context);
+            parsed = AzureDevOpsStandIn.WiqlQuery.Parse(wiql, store.Backend.Macros(this.context));
         }
         public Query(WorkItemStore store, string wiql, int[] ids) : this(store, wiql) { this.ids = ids; }
         public Query(WorkItemStore store, string wiql, BatchReadParameterCollection batch) : this(store, wiql, batch.Select(b => b.Id).ToArray()) { }

@@ -32,9 +32,17 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemStore Store { get; }
         public WorkItemType Type { get; private set; }
         public Project Project => Type.Project;
-        public object this[string field] { get => Values.TryGetValue(field, out var v) ? v : Values.TryGetValue(RefName(field), out v) ? v : null; set => Values[RefName(field)] = value; }
+        public object this[string field] { get => Values.TryGetValue(field, out var v) ? v : Values.TryGetValue(RefName(field), out v) ? v : Unset(field); set => Values[RefName(field)] = value; }
         public object this[CoreField field] { get => this[CoreRef(field)]; set => this[CoreRef(field)] = value; }
         internal string RefName(string f) => Type?.FieldDefinitions.TryGetByName(f)?.ReferenceName ?? f;
+        /// <summary>What a field that was never set answers: an empty string for a text field of the type, else null.</summary>
+        internal object Unset(string f)
+        {
+            var t = Type?.FieldDefinitions.TryGetByName(f)?.FieldType;
+            return t == FieldType.String || t == FieldType.PlainText || t == FieldType.Html || t == FieldType.TreePath || t == FieldType.History ? "" : null;
+        }
+        /// <summary>Whether a value differs from the saved one (a field never saved is unchanged while it answers its unset value).</summary>
+        internal bool IsChanged(string field, object value) => Saved.TryGetValue(field, out var o) ? !Equals(o, value) : value != null && !Equals(value, Unset(field));
         internal static string CoreRef(CoreField f) => f switch
         {
             CoreField.Id => CoreFieldReferenceNames.Id, CoreField.Title => CoreFieldReferenceNames.Title, CoreField.State => CoreFieldReferenceNames.State,
@@ -79,7 +87,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int AttachedFileCount => Attachments.Count;
 
         public bool IsNew => Id <= 0;
-        public bool IsDirty => IsNew || Values.Any(kv => !Saved.TryGetValue(kv.Key, out var o) || !Equals(o, kv.Value)) || Links.Dirty || Attachments.Dirty;
+        public bool IsDirty => IsNew || Values.Any(kv => IsChanged(kv.Key, kv.Value)) || Links.Dirty || Attachments.Dirty;
         public bool IsOpen { get; private set; }
         public bool IsPartialOpen { get; private set; }
         public bool IsReadOnlyOpen => false;
@@ -140,8 +148,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public string ReferenceName => FieldDefinition.ReferenceName;
         public int Id => FieldDefinition.Id;
         public object Value { get => WorkItem[ReferenceName]; set => WorkItem[ReferenceName] = value; }
-        public object OriginalValue => WorkItem.Saved.TryGetValue(ReferenceName, out var v) ? v : null;
-        public bool IsChangedByUser => !Equals(Value, OriginalValue);
+        public object OriginalValue => WorkItem.Saved.TryGetValue(ReferenceName, out var v) ? v : WorkItem.Unset(ReferenceName);
+        public bool IsChangedByUser => WorkItem.IsChanged(ReferenceName, Value);
         public bool IsDirty => IsChangedByUser;
         public bool IsEditable => FieldDefinition.IsEditable;
         public bool IsRequired => WorkItem.Store.Backend.IsRequired(WorkItem, ReferenceName);
@@ -194,7 +202,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         internal WorkItem AsWorkItem()
         {
             var w = new WorkItem(WorkItem.Store, WorkItem.Type) { Values = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase) };
-            w.Saved = w.Values; w.RevisionValues = WorkItem.RevisionValues.Take(Index + 1).ToList();
+            w.Saved = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase); w.RevisionValues = WorkItem.RevisionValues.Take(Index + 1).ToList();
             var at = (DateTime?)this[CoreFieldReferenceNames.ChangedDate];
             w.Links.Set(WorkItem.Links.Cast<Link>().Where(l => l.AddedDate <= at && l.RemovedDate > at), w);
             w.Attachments.Set(WorkItem.Attachments.Cast<Attachment>().Where(a => a.AttachedTimeUtc <= at.Value.ToUniversalTime()));

@@ -36,7 +36,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemStoreDiagnostics Diagnostics { get; } = new WorkItemStoreDiagnostics();
         public string UserDisplayName => TeamProjectCollection.AuthorizedIdentity?.DisplayName;
         public WorkItem GetWorkItem(int id) => Backend.Load(this, id, null) ?? throw new DeniedOrNotExistException("TF26198: The work item does not exist, or you do not have permission to access it.");
-        public WorkItem GetWorkItem(int id, int revision) { var w = GetWorkItem(id); return w.Revisions[revision - 1].AsWorkItem(); }
+        public WorkItem GetWorkItem(int id, int revision)
+        {
+            var w = GetWorkItem(id);
+            if (revision < 1 || revision > w.Revisions.Count) throw new DeniedOrNotExistException("TF26198: The work item does not exist, or you do not have permission to access it.");
+            return w.Revisions[revision - 1].AsWorkItem();
+        }
         public WorkItem GetWorkItem(int id, DateTime asOf) => Backend.Load(this, id, asOf) ?? throw new DeniedOrNotExistException("TF26198");
         public WorkItemCollection Query(string wiql) => new Query(this, wiql).RunQuery();
         public WorkItemCollection Query(string wiql, IDictionary context) => new Query(this, wiql, context).RunQuery();

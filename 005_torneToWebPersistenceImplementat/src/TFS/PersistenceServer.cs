@@ -216,7 +216,16 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public OperationResult DownloadFileFromTfsServer(Uri fileUri, string downloadPath) { return mTfsClient.DownloadFile(fileUri, downloadPath); }
         public OperationResult UploadFileToTfsServer(Stream fileStream, string filename) { return mTfsClient.UploadFileToTfsServer(fileStream, filename); }
         public OperationResult UploadFileToTfsServer(Stream fileStream, string filename, bool withCredentials) { return mTfsClient.UploadFileToTfsServer(fileStream, filename, withCredentials); }
-        public OperationResult DownloadFileFromTfsServerAsStream(Uri fileUri) { return mTfsClient.DownloadFileAsStream(fileUri); }
+        /// <summary>The attachment as a downloaded file (004's IDownloadedFile), from the stream or file the client hands on.</summary>
+        public OperationResult DownloadFileFromTfsServerAsStream(Uri fileUri)
+        {
+            OperationResult result = mTfsClient.DownloadFileAsStream(fileUri);
+            var file = result.Tag as Torrarix.TfsClients.Api.IDownloadedFile;
+            var stream = file != null ? file.FileData : result.Tag as Stream;
+            if (stream != null)
+                result.Tag = new DownloadedFile { FileData = stream, FileName = string.IsNullOrEmpty(file?.FileName) ? CommonUtility.GetParameterValueFromUri(fileUri.AbsoluteUri, "FileName") ?? Uri.UnescapeDataString(fileUri.Segments.Last()) : file.FileName };
+            return result;
+        }
         public WrapperCollection<ISCNode> GetAreaRootNodes(string accessTokenKey) { return new WrapperCollection<ISCNode>(Project.AreaRootNodes.Select(node => (ISCNode)new SCNode(node))); }
         public WrapperCollection<ISCNode> GetIterationRootNodes(string accessTokenKey) { return new WrapperCollection<ISCNode>(Project.IterationRootNodes.Select(node => (ISCNode)new SCNode(node))); }
         public void RefreshWorkItemStore(string accessTokenKey) { Project.RefreshWorkItemStore(); }

@@ -34,6 +34,7 @@ namespace Integration.TFS.TFS2017.Implementation
         private const string CONST_PROJECT_COLLECTION_ADMINISTRATORS = "Project Collection Administrators";
         private const string CONST_PROCESS_TEMPLATE = "Process Template";
         private const string CONST_HIDDEN_CATEGORY = "Microsoft.HiddenCategory";
+        private const string CONST_FILE_NAME_GUID = "FileNameGuid";
 
         private Uri mServerUri;
         private ICredentials mActiveCredentials;
@@ -297,13 +298,17 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// The content of a work item attachment, addressed by its URL (the id is its last segment).
+        /// The content of a work item attachment, addressed by its URL (the id is its FileNameGuid query value, else its last segment).
         /// </summary>
         public OperationResult DownloadFileAsStream(Uri fileUri)
         {
             try
             {
-                string id = fileUri.Segments.Last().Trim('/');
+                string id = CommonUtility.GetParameterValueFromUri(fileUri.AbsoluteUri, CONST_FILE_NAME_GUID);
+                if (string.IsNullOrEmpty(id))
+                {
+                    id = fileUri.Segments.Last().Trim('/');
+                }
                 Stream stream = WorkItemTrackingWebApiClient.GetAttachmentContentAsync(new Guid(id)).Result;
                 return new OperationResult(OperationStatusTypes.Success, stream);
             }
@@ -325,14 +330,20 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// Uploads a work item attachment; the result's Tag is its URL.
+        /// Uploads a work item attachment from the stream's start; the result's Tag is its URL on the
+        /// collection's attachment handler, whose FileNameGuid and FileName query values name the file.
         /// </summary>
         public OperationResult UploadFileToTfsServer(Stream fileStream, string filename, bool withCredentials)
         {
             try
             {
+                if (fileStream.CanSeek)
+                {
+                    fileStream.Position = 0;
+                }
                 var reference = WorkItemTrackingWebApiClient.CreateAttachmentAsync(fileStream, fileName: filename).Result;
-                return new OperationResult(OperationStatusTypes.Success, reference.Url);
+                string url = mTeamProjectCollection.Uri.AbsoluteUri.TrimEnd('/') + "/WorkItemTracking/v1.0/AttachFileHandler.ashx?" + CONST_FILE_NAME_GUID + "=" + reference.Id + "&FileName=" + Uri.EscapeDataString(filename);
+                return new OperationResult(OperationStatusTypes.Success, url);
             }
             catch (Exception ex)
             {
