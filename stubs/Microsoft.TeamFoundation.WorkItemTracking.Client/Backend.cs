@@ -101,12 +101,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             }
         }
         static DateTime ToLocal(DateTime d) => d.Kind == DateTimeKind.Utc ? d.ToLocalTime() : d;
-        static Dictionary<string, object> Values(RevisionRecord r)
+        /// <summary>A revision's values as the object model answers them: identity fields hold the user's display name.</summary>
+        Dictionary<string, object> Values(RevisionRecord r)
         {
             var d = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (var kv in r.Fields) d[kv.Key] = kv.Value is long l && l <= int.MaxValue && l >= int.MinValue ? (int)l : kv.Value is DateTime t ? ToLocal(t) : kv.Value;
+            foreach (var kv in r.Fields) d[kv.Key] = kv.Value is long l && l <= int.MaxValue && l >= int.MinValue ? (int)l : kv.Value is DateTime t ? ToLocal(t) : IsIdentity(kv.Key) ? S.FindUser(kv.Value as string)?.DisplayName ?? kv.Value : kv.Value;
             return d;
         }
+        bool IsIdentity(string field) => S.FindField(field)?.Type == "Identity";
         static string Attr(RelationRecord r, string k) => r.Attributes.TryGetValue(k, out var v) ? v?.ToString() : null;
         static Link ToLink(RelationRecord rel, WorkItemLinkTypeEndCollection ends, int id)
         {
@@ -144,6 +146,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             if (w.IsNew)
                 foreach (var kv in w.Values) changed[kv.Key] = kv.Value;
             changed.Remove("System.Id"); changed.Remove("System.Rev");
+            // The store keeps identities as "Display Name <email>".
+            foreach (var k in changed.Keys.Where(IsIdentity).ToList()) changed[k] = S.FindUser(changed[k] as string)?.IdentityName ?? changed[k];
             try
             {
                 var rec = S.Update(w.IsNew ? 0 : w.Id, w.Type.Name, w.Project.Name, changed, add, remove, ChangedBy);

@@ -53,7 +53,10 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         T Get<T>(string f) { var v = this[f]; return v == null ? default(T) : v is T t ? t : (T)Convert.ChangeType(v, typeof(T)); }
 
         public int Id => Get<int>(CoreFieldReferenceNames.Id);
-        public int TemporaryId => -1;
+        /// <summary>A saved item's id; a new item's own negative number until it is saved.</summary>
+        public int TemporaryId => IsNew ? tempId : Id;
+        readonly int tempId = System.Threading.Interlocked.Decrement(ref lastTempId);
+        static int lastTempId;
         public int Rev => Get<int>(CoreFieldReferenceNames.Rev);
         public int Revision => Rev;
         public string Title { get => Get<string>(CoreFieldReferenceNames.Title); set => this[CoreFieldReferenceNames.Title] = value; }
