@@ -1,10 +1,12 @@
 namespace torneTo.Web.Services.Common
 {
     using System;
+    using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Net;
     using System.Reflection;
+    using System.Text.RegularExpressions;
     using System.ServiceModel;
     using System.ServiceModel.Activation;
     using System.ServiceModel.Channels;
@@ -12,6 +14,7 @@ namespace torneTo.Web.Services.Common
     using System.ServiceModel.Dispatcher;
     using System.ServiceModel.Web;
     using System.Runtime.Serialization.Json;
+    using System.Threading.Tasks;
     using System.Web;
     using System.Xml;
 
@@ -21,7 +24,10 @@ namespace torneTo.Web.Services.Common
     /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call, with its headers
     /// writable as under IIS; and since Mono's webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status
     /// (any other error as the program's ErrorHandler answers it);
-    /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET.
+    /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET;
+    /// and as on .NET, a Task&lt;T&gt; operation answers the task's result or fault once it ends (Mono serialized the Task itself),
+    /// a literal segment of a template is preferred over a variable one (Mono took the first template that matched),
+    /// and a path that no template matches answers 404.
     /// </summary>
     public class MonoServiceHostFactory : WebServiceHostFactory
     {
@@ -38,6 +44,13 @@ namespace torneTo.Web.Services.Common
                 binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
                 ServiceEndpoint endpoint = host.AddServiceEndpoint(contract, binding, string.Empty);
                 endpoint.Behaviors.Add(new TemplateWebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
+                // A Task<T> operation's answer is written as a T (TaskInvoker hands on the task's result).
+                foreach (OperationDescription operation in endpoint.Contract.Operations)
+                {
+                    MessagePartDescription result = operation.Messages[1].Body.ReturnValue;
+                    if (result != null && result.Type.IsGenericType && result.Type.GetGenericTypeDefinition() == typeof(Task<>))
+                        result.Type = result.Type.GetGenericArguments()[0];
+                }
             }
             // Service behaviours given as attributes of the class ([ErrorBehavior]): Mono's host does not take them up itself.
             foreach (IServiceBehavior behavior in serviceType.GetCustomAttributes(typeof(IServiceBehavior), true))
@@ -59,7 +72,10 @@ namespace torneTo.Web.Services.Common
                 {
                     foreach (EndpointDispatcher endpoint in channel.Endpoints)
                         foreach (DispatchOperation operation in endpoint.DispatchRuntime.Operations)
+                        {
                             operation.CallContextInitializers.Add(new HttpContextInitializer());
+                            operation.Invoker = new TaskInvoker(operation.Invoker);
+                        }
                     channel.ErrorHandlers.Add(new WebFaultHandler());
                 }
             }
@@ -70,6 +86,107 @@ namespace torneTo.Web.Services.Common
             protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operationDescription, ServiceEndpoint endpoint)
             {
                 return new TemplateFormatter(base.GetRequestDispatchFormatter(operationDescription, endpoint), operationDescription);
+            }
+
+            public override void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                base.ApplyDispatchBehavior(endpoint, endpointDispatcher);
+                // The unhandled operation's EndpointNotFoundException reaches the error handlers (404).
+                DispatchOperation unhandled = endpointDispatcher.DispatchRuntime.UnhandledDispatchOperation;
+                unhandled.Invoker = new TaskInvoker(unhandled.Invoker);
+            }
+
+            // Mono's own handler would answer an unknown path after WebFaultHandler, with an XML body.
+            protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+            }
+
+            protected override WebHttpDispatchOperationSelector GetOperationSelector(ServiceEndpoint endpoint)
+            {
+                return new TemplateOperationSelector(endpoint);
+            }
+        }
+
+        /// <summary>
+        /// Chooses the operation as .NET's UriTemplateTable does: among the templates of the request's method that match,
+        /// the one with a literal where the others have a variable, segment by segment from the left. No match: no operation (404).
+        /// </summary>
+        private class TemplateOperationSelector : WebHttpDispatchOperationSelector
+        {
+            private readonly Dictionary<string, UriTemplateTable> tables;
+
+            public TemplateOperationSelector(ServiceEndpoint endpoint) : base(endpoint)
+            {
+                // Mono's own tables, one per HTTP method, with the templates as webHttp builds them.
+                tables = (Dictionary<string, UriTemplateTable>)typeof(WebHttpDispatchOperationSelector).GetField("tables", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this);
+            }
+
+            protected override string SelectOperation(ref Message message, out bool uriMatched)
+            {
+                Uri to = message.Headers.To;
+                object property;
+                HttpRequestMessageProperty request = message.Properties.TryGetValue(HttpRequestMessageProperty.Name, out property) ? property as HttpRequestMessageProperty : null;
+                UriTemplateTable table;
+                UriTemplateMatch match = to == null || request == null || !tables.TryGetValue(request.Method, out table) ? null
+                    : table.Match(to).OrderBy(m => Rank(m.Template), StringComparer.Ordinal).FirstOrDefault();
+                uriMatched = match != null;
+                return match == null ? string.Empty : ((OperationDescription)tables[request.Method].KeyValuePairs.First(p => p.Key == match.Template).Value).Name;
+            }
+
+            /// <summary>One character a path segment: literal 0, variable 1, wildcard 2.</summary>
+            private static string Rank(UriTemplate template)
+            {
+                return new string(template.ToString().Split('?')[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(s => s == "*" ? '2' : s.Contains("{") ? '1' : '0').ToArray());
+            }
+        }
+
+        /// <summary>A Task&lt;T&gt; operation answers once its task ends: the task's result, or its own fault; every error reaches the error handlers.</summary>
+        private class TaskInvoker : IOperationInvoker
+        {
+            private readonly IOperationInvoker inner;
+
+            public TaskInvoker(IOperationInvoker inner)
+            {
+                this.inner = inner;
+            }
+
+            public bool IsSynchronous
+            {
+                get { return true; }
+            }
+
+            public object[] AllocateInputs()
+            {
+                return inner.AllocateInputs();
+            }
+
+            public object Invoke(object instance, object[] inputs, out object[] outputs)
+            {
+                try
+                {
+                    object result = inner.Invoke(instance, inputs, out outputs);
+                    Task task = result as Task;
+                    if (task == null)
+                        return result;
+                    task.Wait();
+                    return task.GetType().GetProperty("Result").GetValue(task);
+                }
+                catch (Exception e) when (!(e is TargetInvocationException))
+                {
+                    // Mono hands only a TargetInvocationException's inner error to the error handlers; any other ends the reply empty.
+                    throw new TargetInvocationException(e is AggregateException ? e.InnerException : e);
+                }
+            }
+
+            public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state)
+            {
+                throw new NotSupportedException();
+            }
+
+            public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result)
+            {
+                throw new NotSupportedException();
             }
         }
 
@@ -123,18 +240,24 @@ namespace torneTo.Web.Services.Common
             public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
             {
                 Type type = error.GetType();
+                bool webFault = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(WebFaultException<>);
                 // Any other error of a service without [ErrorBehavior] is answered as those with it are: Mono's own fault
                 // message can't be written by webHttp, and the failure ends the process.
-                if (!type.IsGenericType || type.GetGenericTypeDefinition() != typeof(WebFaultException<>))
+                if (!webFault && !(error is EndpointNotFoundException))
                 {
                     if (fault == null)
                         new torneTo.Web.Common.ErrorHandler().ProvideFault(error, version, ref fault);
+                    // The status line stays one line (Mono writes it as given, and nginx refuses a line break); the detail is in the body.
+                    object property;
+                    if (fault != null && fault.Properties.TryGetValue(HttpResponseMessageProperty.Name, out property) && ((HttpResponseMessageProperty)property).StatusDescription != null)
+                        ((HttpResponseMessageProperty)property).StatusDescription = Regex.Replace(((HttpResponseMessageProperty)property).StatusDescription, @"[\r\n]+", " ");
                     return;
                 }
-                object detail = type.GetProperty("Detail").GetValue(error);
-                fault = Message.CreateMessage(version, null, detail, new DataContractJsonSerializer(type.GetGenericArguments()[0]));
+                // A path that no template matches (the unhandled operation's error) answers 404, as on .NET.
+                object detail = webFault ? type.GetProperty("Detail").GetValue(error) : "Endpoint not found.";
+                fault = Message.CreateMessage(version, null, detail, new DataContractJsonSerializer(webFault ? type.GetGenericArguments()[0] : typeof(string)));
                 fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
-                HttpResponseMessageProperty response = new HttpResponseMessageProperty { StatusCode = (HttpStatusCode)type.GetProperty("StatusCode").GetValue(error) };
+                HttpResponseMessageProperty response = new HttpResponseMessageProperty { StatusCode = webFault ? (HttpStatusCode)type.GetProperty("StatusCode").GetValue(error) : HttpStatusCode.NotFound };
                 response.Headers[HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
                 fault.Properties.Add(HttpResponseMessageProperty.Name, response);
             }
