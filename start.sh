@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the program on this machine: redis-server, the MongoDB stand-in, the services web app (006) and the UI web app (007),
+# Starts the program on this machine: redis-server, the MongoDB stand-in, an SMTP sink, the services web app (006) and the UI web app (007),
 # each under fastcgi-mono-server4 behind nginx on 127.0.0.1. `./start.sh stop` stops what it started.
 # Build first (see README.md). Logs and pid files go to .run/.
 set -u
@@ -16,7 +16,9 @@ stop() {
   [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null
   for p in "$RUN"/*.pid; do
     [ -f "$p" ] || continue
-    case "$p" in *nginx.pid) ;; *) kill "$(cat "$p")" 2>/dev/null ;; esac
+    # Each one ends before the next start takes its port (up to 10 s).
+    case "$p" in *nginx.pid) ;; *) pid=$(cat "$p"); kill "$pid" 2>/dev/null
+      for i in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.2; done ;; esac
     rm -f "$p"
   done
 }
@@ -33,6 +35,10 @@ MONGO_EXE="$ROOT/stubs/MongoStandIn/bin/Debug/MongoStandIn.exe"
 [ -f "$MONGO_EXE" ] || dotnet build "$ROOT/stubs/MongoStandIn/MongoStandIn.csproj" > "$RUN/mongo-build.log" 2>&1
 nohup mono "$MONGO_EXE" "$RUN/mongo-data" > "$RUN/mongo.log" 2>&1 & echo $! > "$RUN/mongo.pid"
 export MONGODB_CONNECTION_STRING=${MONGODB_CONNECTION_STRING:-mongodb://127.0.0.1:27017}
+
+# SMTP sink (Debian's python3-aiosmtpd) on 127.0.0.1:1025, where 006's mail settings send: each mail it receives
+# is kept as a file in .run/mail/new.
+nohup aiosmtpd -n -l 127.0.0.1:1025 -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/smtp.log" 2>&1 & echo $! > "$RUN/smtp.pid"
 
 start_app() { # name webroot fastcgi-port
   cd "$2"
