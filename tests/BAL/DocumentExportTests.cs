@@ -66,8 +66,8 @@ namespace torneTo.Tests.BAL
                 .GenerateDocument(new SmartDocExportFileInfo { SmartDocsSectionCollection = sections, DocName = "Spec", DocType = ExportFiletOutputType.docx }, "no-such-key");
 
             Assert.True(result.Success);
-            Assert.Equal("Spec.docx", result.FileName);
-            string text = WordText(result.FilesPath.DocsStream);
+            Assert.Equal("Spec", result.FileName);
+            string text = WordText(result.FileBytes);
             Assert.Contains("Sign-in", text);
             Assert.Contains("Users sign in.", text);
             Assert.Contains("User resets the password", text);

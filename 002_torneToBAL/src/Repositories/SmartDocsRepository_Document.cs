@@ -51,7 +51,8 @@ namespace torneTo.BAL.Repositories
 
         /// <summary>
         /// Writes sections (new or edited; isReArrange: their order changed) into the document
-        /// named by the first section's FilePath and gives back the sections it added or changed.
+        /// named by the first section's FilePath, checks the document in when any was placed, and
+        /// gives back the sections it added or changed.
         /// </summary>
         public SmartDocsResult UpdateSection(SmartDocsSectionCollection smartDocsSectionCollection, bool isReArrange, string displayPropertiesKey, float tzoffset)
         {
@@ -62,6 +63,10 @@ namespace torneTo.BAL.Repositories
             if (smartDocsFile != null)
             {
                 SmartDocsSectionCollection updated = UpdateSectionIntoDocument(smartDocsFile, smartDocsSectionCollection, mPersistenceServer.GetWorkitemTypes(null), isReArrange, null);
+                if (updated.Count > 0)
+                {
+                    CheckInSmartDocsFile(smartDocsFile, filePath, false);
+                }
                 smartDocsResult.SmartDocsFile = smartDocsFile;
                 smartDocsResult.SmartDocsSectionCollection = updated;
                 removeDisplayPropFromRedis(displayPropertiesKey);
@@ -144,9 +149,11 @@ namespace torneTo.BAL.Repositories
             return new ExportFileResult
             {
                 Success = documentBytes != null,
-                FileBytes = documentBytes,
+                // The chunked export answers the PDF and keeps the Word document in DocsStream; the UI
+                // saves FileBytes as FileName.ReportOutputType.
+                FileBytes = smartDocExportFileInfo.DocType == ExportFiletOutputType.pdf ? documentBytes : filePathResult.DocsStream,
                 FilesPath = filePathResult,
-                FileName = smartDocExportFileInfo.DocName + "." + smartDocExportFileInfo.DocType,
+                FileName = smartDocExportFileInfo.DocName,
                 ReportOutputType = smartDocExportFileInfo.DocType,
                 Html = html.ToString()
             };

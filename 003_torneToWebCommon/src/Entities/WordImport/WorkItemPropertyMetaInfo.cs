@@ -6,6 +6,11 @@ namespace torneTo.Web.Common
     /// </summary>
     public class WorkItemPropertyMetaInfo
     {
+        /// <summary>For the serializers that answer the preview.</summary>
+        public WorkItemPropertyMetaInfo()
+        {
+        }
+
         public WorkItemPropertyMetaInfo(string id, string name, string value, string htmlValue, string propertytype, string tagName, PropertyMappingType propertyMappingType)
         {
             this.Id = id;
