@@ -271,7 +271,6 @@ namespace torneTo.Web.Persistence.Implementation
 
                 string authAccessToken = string.Empty;
                 // Without credentials, the OAuth access token is read here and passed to Connect.
-                // These indexers throw if CreUserName or CreoAuthAccessToken is missing.
                 if (credentialsObject == null)
                 {
                     string userName = (persistenceServerSettings.ServerCredential.Items["CreUserName"] ?? string.Empty).ToString();

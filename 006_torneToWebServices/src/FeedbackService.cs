@@ -32,7 +32,7 @@ namespace torneTo.Web.Services
             var tfsUsers = new Dictionary<string, Dictionary<string, string>>();
             BALCommon.LogRequestInfo();
 
-            IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
+            IPersistenceServer persistenceServer = BALCommon.GetSessionPersistenceServer();
 
             if (persistenceServer == null)
             {
@@ -67,7 +67,7 @@ namespace torneTo.Web.Services
 
             BALCommon.LogRequestInfo();
 
-            IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
+            IPersistenceServer persistenceServer = BALCommon.GetSessionPersistenceServer();
 
             if (persistenceServer == null)
             {
@@ -98,7 +98,7 @@ namespace torneTo.Web.Services
 
             BALCommon.LogRequestInfo();
 
-            IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
+            IPersistenceServer persistenceServer = BALCommon.GetSessionPersistenceServer();
 
             if (persistenceServer == null)
             {
@@ -127,7 +127,7 @@ namespace torneTo.Web.Services
             string accountName = WebUtility.UrlDecode(userAccountName);
             // Unlike the other operations, this one does no null check and takes no timing. The
             // server is passed on as returned.
-            IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
+            IPersistenceServer persistenceServer = BALCommon.GetSessionPersistenceServer();
             // The end is logged before the repository call runs, so that call's time and any
             // failure in it fall after the end entry.
             DebugLogger.LogEnd(this.GetType().Name, System.Reflection.MethodInfo.GetCurrentMethod().Name);

@@ -94,6 +94,13 @@ namespace torneTo.Web.Services
 		Task<List<ReviewResponseItem>> GetAllReviewResponsesAgainstWorkItem(int workItemId);
 
 		/// <summary>
+		/// Returns the responses given to every work item of one review.
+		/// </summary>
+		[OperationContract(Name = "GetAllReviewResponses")]
+		[WebInvoke(UriTemplate = "/reviews/allreviewresponses?reviewId={reviewId}", Method = "GET")]
+		List<ReviewResponseItem> GetAllReviewResponses(int reviewId);
+
+		/// <summary>
 		/// Uses POST so the filter object can travel in the body, even though the call only reads
 		/// data.
 		/// </summary>

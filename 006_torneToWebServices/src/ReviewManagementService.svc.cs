@@ -3,6 +3,7 @@ namespace torneTo.Web.Services
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Net;
     using System.ServiceModel.Web;
     using System.Threading.Tasks;
     using System.Web;
@@ -31,9 +32,9 @@ namespace torneTo.Web.Services
         }
 
         /// <summary>
-        /// Runs one job against the repository of the caller's connection. With no persistence server
-        /// the job is not run and the default result goes back, as in the sibling services. Faults pass
-        /// through as they are; any other error becomes a CustomWebServiceException (HTTP 500).
+        /// Runs one job against the repository of the caller's connection. A missing or unknown token is
+        /// answered with its status (BALCommon.GetSessionPersistenceServer). Faults pass through as they
+        /// are; any other error becomes a CustomWebServiceException (HTTP 500).
         /// </summary>
         private static T Run<T>(string methodName, Func<ReviewRepository, T> job, string tokenKey = null)
         {
@@ -42,15 +43,8 @@ namespace torneTo.Web.Services
             try
             {
                 tokenKey = tokenKey ?? TokenKey;
-                IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer(null, null, tokenKey);
-                if (persistenceServer == null)
-                {
-                    DebugLogger.LogInfo("Persistance Server is Null.");
-                }
-                else
-                {
-                    result = job(new ReviewRepository(persistenceServer, tokenKey));
-                }
+                IPersistenceServer persistenceServer = BALCommon.GetSessionPersistenceServer(tokenKey);
+                result = job(new ReviewRepository(persistenceServer, tokenKey));
             }
             catch (WebFaultException<ExceptionDetails>)
             {
@@ -164,6 +158,23 @@ namespace torneTo.Web.Services
         public Task<List<ReviewResponseItem>> GetAllReviewResponsesAgainstWorkItem(int workItemId)
         {
             return Task.FromResult(Run("GetAllReviewResponsesAgainstWorkItem", repository => repository.GetAllReviewResponsesAgainstWorkitem(workItemId).Result));
+        }
+
+        /// <summary>
+        /// The responses to each work item of the review, item by item as the review lists them.
+        /// </summary>
+        public List<ReviewResponseItem> GetAllReviewResponses(int reviewId)
+        {
+            return Run("GetAllReviewResponses", repository =>
+            {
+                ReviewMetaInfo reviewMetaInfo = repository.GetReviewMetaInfoFromMongo(reviewId);
+                if (reviewMetaInfo == null || reviewMetaInfo.Items == null)
+                {
+                    throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)WorkflowState.MetaInfoNotFound, Details = "Feedback Request with id: " + reviewId + " did not have valid meta info" }, HttpStatusCode.InternalServerError);
+                }
+
+                return reviewMetaInfo.Items.SelectMany(item => repository.GetReviewResponseItemsOfReviewingItem(reviewId, item.ItemId, false)).ToList();
+            });
         }
 
         public ReviewResponseItemFilteredCollection GetAllFilteredReviewResponses(ResponseMetaInfoFilterParam responseParam)

@@ -66,13 +66,13 @@ namespace Integration.Mongo.Review
         }
 
         /// <summary>
-        /// Sets one property of the review's meta info.
+        /// Sets one property of the review's meta info, written as that member of ReviewMetaInfo is written.
         /// </summary>
         public OperationResult UpdateReviewProperties(int reviewId, string propertyName, object value)
         {
             return Run(() =>
             {
-                UpdateResult result = mReviews.UpdateOne(ReviewFilter(reviewId), Builders<ReviewMetaInfo>.Update.Set(propertyName, BsonValue.Create(value)));
+                UpdateResult result = mReviews.UpdateOne(ReviewFilter(reviewId), Builders<ReviewMetaInfo>.Update.Set(propertyName, value));
                 return result.MatchedCount > 0 ? new OperationResult(OperationStatusTypes.Success) : new OperationResult(OperationStatusTypes.Failed, "Review not found.");
             });
         }
@@ -151,7 +151,21 @@ namespace Integration.Mongo.Review
                 Reviewers = withState(review.StakeHolders),
                 SourceReviewFromMeta = review.SorurceReviewInfo,
                 ReviewDetailDiscussions = review.Discussions,
-                UsersReviewStateInfo = review.UserBasedStateInfo
+                UsersReviewStateInfo = review.UserBasedStateInfo,
+                WorkItems = (review.Items ?? new List<ReviewItemInfo>()).Select(i => new ReviewReportWorkItemsMetaData
+                {
+                    ItemId = i.ItemId,
+                    ItemTitle = i.ItemTitle,
+                    ItemType = i.ItemType,
+                    ItemRevisionNumber = i.ItemRevisionNumber,
+                    ItemRevisionDateTime = i.ItemRevisionDateTime,
+                    ItemUpdateId = i.ItemUpdateId,
+                    ItemAssignedTo = i.ItemAssignedTo,
+                    ItemAccountName = i.ItemAccountName,
+                    ItemAccountEmailAddress = i.ItemAccountEmailAddress,
+                    ItemProperties = i.ItemProperties,
+                    IsRoot = i.IsRoot
+                }).ToList()
             };
         }
 

@@ -12,13 +12,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
     /// </summary>
     internal class PersistenceServerCredential : IPersistenceServerCredential
     {
-        private Dictionary<String, object> mItems = null;
+        private CredentialItems mItems = null;
         private ICredentials mCredentialsObject = null;
 
         internal PersistenceServerCredential(IDictionary<String, object> credentialItems)
         {
             // Copies the items; a null argument throws.
-            mItems = new Dictionary<string, object>(credentialItems);
+            mItems = new CredentialItems(credentialItems);
         }
 
         internal PersistenceServerCredential(ICredentials credentialsObject)

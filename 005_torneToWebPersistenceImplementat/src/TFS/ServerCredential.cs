@@ -11,14 +11,14 @@ namespace torneTo.Web.Persistence.Implementation.TFS
     /// </summary>
     internal class ServerCredential : IServerCredential
     {
-        private Dictionary<String, object> mItems = null;
+        private CredentialItems mItems = null;
         private ICredentials mCredentialsObject = null;
 
         internal ServerCredential(IDictionary<String, object> credentialItems)
         {
             // Copies the dictionary, so the caller's later edits do not show here. A null argument
             // throws ArgumentNullException.
-            mItems = new Dictionary<string, object>(credentialItems);
+            mItems = new CredentialItems(credentialItems);
         }
 
         internal ServerCredential(ICredentials credentialsObject)
@@ -64,5 +64,26 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             }
         }
 
+    }
+
+    /// <summary>
+    /// The credential items. Read through IReadOnlyDictionary, a key that is not there answers null
+    /// (as the callers read an item that a session may lack, such as "CreoAuthAccessToken" of a
+    /// password session); ContainsKey still tells whether the item is there.
+    /// </summary>
+    internal class CredentialItems : Dictionary<String, object>, IReadOnlyDictionary<String, object>
+    {
+        internal CredentialItems(IDictionary<String, object> credentialItems) : base(credentialItems)
+        {
+        }
+
+        object IReadOnlyDictionary<String, object>.this[String key]
+        {
+            get
+            {
+                object value;
+                return TryGetValue(key, out value) ? value : null;
+            }
+        }
     }
 }

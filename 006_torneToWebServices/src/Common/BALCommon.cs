@@ -167,5 +167,24 @@ namespace torneTo.Web.Services
             }
             return server;
         }
+
+        /// <summary>
+        /// The persistence server of the caller's session (the tokenKey given, else the tokenkey header); a missing
+        /// tokenkey, or one that names no connected session, is answered with the status ServerService answers it with.
+        /// </summary>
+        public static IPersistenceServer GetSessionPersistenceServer(string tokenKey = null)
+        {
+            string token = tokenKey ?? (HttpContext.Current == null ? null : HttpContext.Current.Request.Headers["tokenkey"]);
+            if (string.IsNullOrEmpty(token))
+            {
+                throw new CustomWebServiceException(WAStatusCode.BadRequest_MissingRequiredParameters, string.Format("Required Parameter(s) {0} is/are NULL", "tokenkey"));
+            }
+            IPersistenceServer server = GetPersistenceServer(null, null, token);
+            if (server == null)
+            {
+                throw new CustomWebServiceException(WAStatusCode.Fail_Unauthroized, string.Format("Access TokenKey:{0} is  not authroized", token));
+            }
+            return server;
+        }
     }
 }

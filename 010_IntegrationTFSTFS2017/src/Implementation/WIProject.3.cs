@@ -421,7 +421,8 @@ namespace Integration.TFS.TFS2017.Implementation
             int operationalLevel = CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL;
             List<OperationResult> operationResults = new List<OperationResult>();
             List<WitBatchRequest> workItemBatchRequest = new List<WitBatchRequest>();
-            VssCredentials credential = new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
+            // Without a token (a password session) the update goes with the connection's own credentials.
+            VssCredentials credential = string.IsNullOrEmpty(oAuthAccessToken) ? TfsClient.GetVssCredentials() : new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
             // Create the client
             WorkItemTrackingHttpClient witClient = new WorkItemTrackingHttpClient(
                     new Uri(serverUri), credential);
