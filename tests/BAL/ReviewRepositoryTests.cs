@@ -18,7 +18,7 @@ namespace torneTo.Tests.BAL
                 { "connectedteamfolder", "SampleProject Team" }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
                 { "collectionName", "DefaultCollection" }, { "collectionId", "5a1e0000-0000-0000-0000-000000000001" }
             };
-            var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" }, { "CreoAuthAccessToken", "" } };
+            var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" } };
             return (IPersistenceServer)PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, settings, credentials, Path.GetTempPath(), null, false, false).Tag;
         }
 

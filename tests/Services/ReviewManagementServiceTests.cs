@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Web;
 using torneTo.Web.Common;
 using torneTo.Web.Services;
@@ -11,10 +14,10 @@ namespace torneTo.Tests.Services
     /// <summary>ReviewManagementService as the UI calls it, on the sample project of the Azure DevOps stand-in.</summary>
     public class ReviewManagementServiceTests
     {
-        /// <summary>A request of alice's session connected to the sample project, as Connect leaves it.</summary>
-        internal static string ConnectAlice()
+        /// <summary>A request of the user's password session connected to the sample project, as Connect leaves it.</summary>
+        internal static string Connect(string login = "alice", string password = "alice-pass")
         {
-            string token = ServicesStartTests.SignIn();
+            string token = ServicesStartTests.SignIn(login, password);
             ServicesStartTests.Request("tokenkey", token, "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection", "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002",
                 "ScRootFolder", "SampleProject", "connectedteamfolder", "5a1e0000-0000-0000-0000-000000000003", "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003",
                 "SetCollectionName", "DefaultCollection", "SetProjectName", "SampleProject", "collectionId", "5a1e0000-0000-0000-0000-000000000001");
@@ -22,10 +25,14 @@ namespace torneTo.Tests.Services
             return token;
         }
 
+        /// <summary>
+        /// A review on two items with two approvers, answered by one of them on a password session (the credentials
+        /// carry no access token) and read back as the UI reads it, then its audit report.
+        /// </summary>
         [Fact]
-        public void ARequestedReviewIsReadBack()
+        public void AReviewIsRequestedAnsweredByOneApproverAndReported()
         {
-            ConnectAlice();
+            Connect();
             try
             {
                 var alice = new UserInfo { Id = "5a1e0000-0000-0000-0000-0000000000a1", Name = "Alice Admin", EmailId = "alice@sample.local", AccountName = "alice" };
@@ -33,15 +40,39 @@ namespace torneTo.Tests.Services
                 string subject = "Review " + Guid.NewGuid().ToString("N").Substring(0, 8);
                 var request = new ReviewRequest
                 {
-                    InitiatedBy = alice, Approvers = new List<UserInfo> { bob }, StakeHolders = new List<UserInfo>(), Subject = subject, Description = "Please review",
+                    InitiatedBy = alice, Approvers = new List<UserInfo> { alice, bob }, StakeHolders = new List<UserInfo>(), Subject = subject, Description = "Please review",
                     DueDate = DateTime.UtcNow.AddDays(7).ToString("MM/dd/yyyy"), AreaPath = "SampleProject", Url = "http://127.0.0.1/ReviewMngt?reviewId=[reviewId]", EmailSubject = subject, EmailContent = "Please review",
-                    ReviewItems = new List<ReviewItemInfo> { new ReviewItemInfo { ItemId = 2, ItemTitle = "User signs in with a password", ItemType = "User Story", ItemRevisionNumber = 1 } }
+                    ReviewItems = new List<ReviewItemInfo>
+                    {
+                        new ReviewItemInfo { ItemId = 2, ItemTitle = "User signs in with a password", ItemType = "User Story", ItemRevisionNumber = 1 },
+                        new ReviewItemInfo { ItemId = 3, ItemTitle = "User resets the password", ItemType = "User Story", ItemRevisionNumber = 1 }
+                    }
                 };
                 var service = new ReviewManagementService();
-                ReviewRequestResult result = service.RequestReview(request).Result;
-                Assert.True(result.ReviewId > 0);
-                ReviewRequestInfo info = service.GetReviewRequestInfo(result.ReviewId);
-                Assert.Equal(subject, info.ReviewTitle);
+                int reviewId = service.RequestReview(request).Result.ReviewId;
+                Assert.True(reviewId > 0);
+                Assert.Equal(subject, service.GetReviewRequestInfo(reviewId).ReviewTitle);
+
+                Connect("bob", "bob-pass");
+                Assert.Contains(service.GetAssignedToMeReviews(null, null), review => review.ReviewId == reviewId);
+                Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 2, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Approved, ResponseContent = "Right", ResponderIsApprover = true }).Result.ResponseStatus);
+                Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 3, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Rejected, ResponseContent = "Needs a limit", ResponderIsApprover = true }).Result.ResponseStatus);
+                ReviewersInfo bobsCounts = service.GetReviwersInfo(reviewId).ReviewersInfo.Single(reviewer => reviewer.Id == bob.Id);
+                Assert.Equal(new[] { 1, 1 }, new[] { bobsCounts.ApprovedCount, bobsCounts.RejectedCount });
+                List<ReviewResponseItem> responses = service.GetAllReviewResponses(reviewId);
+                Assert.Equal(new[] { "2 Approved Bob Tester", "3 Rejected Bob Tester" }, responses.Select(r => r.ReviewingWorkItemId + " " + r.ResponseState + " " + r.Responder).OrderBy(r => r));
+
+                Connect();
+                string template = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+                new Aspose.Words.Document().Save(template);
+                ReportResult report = service.GenerateCustomAuditReport(new CustomReportGenerationParamters { AllWorkItemIDs = new List<int> { reviewId }, ReportName = "Audit " + reviewId, TemplatePath = template }, ReviewReportType.ReviewAuditReport).Result;
+                using (var docx = new ZipArchive(new MemoryStream(report.FileBytes)))
+                using (var reader = new StreamReader(docx.GetEntry("word/document.xml").Open()))
+                {
+                    string body = reader.ReadToEnd();
+                    Assert.Contains("User signs in with a password", body);
+                    Assert.Contains("User resets the password", body);
+                }
             }
             finally
             {
@@ -52,7 +83,7 @@ namespace torneTo.Tests.Services
         [Fact]
         public void ASavedReviewMacroIsListedForTheCollection()
         {
-            ConnectAlice();
+            Connect();
             try
             {
                 string title = "Macro " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -72,7 +103,25 @@ namespace torneTo.Tests.Services
         [Fact]
         public void TheContractOpensUnderWebHttp()
         {
-            Assert.Equal("null", ServiceHttpTests.Get<ReviewManagementService, IReviewManagementService>("/reviews/getallreviewmacroinfo"));
+            var refused = Assert.Throws<WebException>(() => ServiceHttpTests.Get<ReviewManagementService, IReviewManagementService>("/reviews/getallreviewmacroinfo"));
+            Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)refused.Response).StatusCode);
+        }
+
+        /// <summary>A call without a tokenkey, or with one of no session, is refused with ServerService's statuses, as the feedback service's.</summary>
+        [Fact]
+        public void ACallWithoutASessionIsRefused()
+        {
+            try
+            {
+                ServicesStartTests.Request();
+                Assert.Equal((int)WAStatusCode.BadRequest_MissingRequiredParameters, Assert.Throws<CustomWebServiceException>(() => new ReviewManagementService().GetAllReviewMacroInfo()).ExceptionDetail.Status);
+                ServicesStartTests.Request("tokenkey", "no-such-session");
+                Assert.Equal((int)WAStatusCode.Fail_Unauthroized, Assert.Throws<CustomWebServiceException>(() => new FeedbackService().GetUsers()).ExceptionDetail.Status);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
     }
 }
