@@ -112,6 +112,24 @@ namespace torneTo.Tests.Services
             Assert.Equal(new[] { 1, 2 }, info.workItemsInfo.Select(item => item.WorkItemId).OrderBy(id => id));
         }
 
+        /// <summary>The API as a client calls it with a user name and password: a baseline is made of two work items, and its info answers it.</summary>
+        [Fact]
+        public void ABaselineIsCreatedAndReadBackWithAPassword()
+        {
+            string label = "API" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Func<BaselineExternalParam, BaselineExternalParam> withPassword = param =>
+            {
+                Connection(param).OAuthAccessToken = null;
+                param.UserPassword = "alice-pass";
+                return param;
+            };
+            ExternalServiceResponse created = InRequest(() => new ExternalService().CreateBaseline(withPassword(new BaselineExternalParam { BaselineLabel = label, Folder = "/", WorkItemIds = new[] { 2, 3 }, RevisionIds = new[] { 1, 1 }, Description = "by the API" })));
+            Assert.Null(created.Error);
+            ExternalServiceBaselineInfos infos = InRequest(() => new ExternalService().GetBaselineInfo(withPassword(new BaselineExternalParam { BaselineLabel = label, Folder = "/" })));
+            Assert.Null(infos.Error);
+            Assert.Equal(new[] { label + " 2 by the API" }, infos.Result.Select(info => info.BaselineLabel + " " + info.WorkItemsCount + " " + info.Description));
+        }
+
         [Fact]
         public void AReportIsDownloadedByItsIdUnderItsReportName()
         {
