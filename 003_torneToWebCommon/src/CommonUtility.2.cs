@@ -393,6 +393,11 @@ namespace torneTo.Web.Common
                             UpdateContentInCollectionFileAndRedis(collectionSettingsFilePath, serializeObject, workspacePath);
                         }
                     }
+                    else if (!File.Exists(Path.Combine(workspacePath, "IG4TFSUserSettingCollection.json")))
+                    {
+                        // First start: the collection settings are made from the shipped default.
+                        File.Copy(HttpContext.Current.Server.MapPath(CONST_USER_SETTINGS_COLLECTION_FILE_PATH), Path.Combine(workspacePath, "IG4TFSUserSettingCollection.json"));
+                    }
                 }
             }
             catch (Exception ex)

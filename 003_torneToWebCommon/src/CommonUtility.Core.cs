@@ -127,14 +127,14 @@ namespace torneTo.Web.Common
 
         /// <summary>
         /// The folder where the program keeps its settings, templates and working files: the
-        /// WorkspaceFolder setting, else the Workspace folder under the application's base folder.
+        /// WorkspaceFolder setting, else the Workspace folder under the application's base folder; made when missing.
         /// </summary>
         public static string WorkspaceFolder
         {
             get
             {
                 string folder = System.Configuration.ConfigurationManager.AppSettings[CONFIG_WORKSPACE_FOLDER];
-                return string.IsNullOrEmpty(folder) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workspace") : folder;
+                return Directory.CreateDirectory(string.IsNullOrEmpty(folder) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workspace") : folder).FullName;
             }
         }
 
