@@ -1,7 +1,8 @@
 // Stands in for the SharePoint client object model (CSOM), which holds the reference documents: a plain stand-in over a
 // local folder. The folder is the SharePoint.StandIn.Folder app setting (else the environment variable of that name, else
 // a folder in the temp directory); a server-relative URL "/Lib/Sub/a.docx" is the path Lib/Sub/a.docx under it.
-// Changes apply at once (ExecuteQuery only confirms them); a file is checked out while a "<name>.checkout" file lies beside it.
+// Changes apply at once (ExecuteQuery confirms them, and refuses a loaded folder that is not there); a file is checked out
+// while a "<name>.checkout" file lies beside it. A web's libraries are the folders under the web's own path.
 namespace Microsoft.SharePoint.Client
 {
     using System;
@@ -45,6 +46,14 @@ namespace Microsoft.SharePoint.Client
         public string Name { get; set; }
     }
 
+    public enum ListTemplateType { DocumentLibrary = 101 }
+
+    public class ListCreationInformation
+    {
+        public string Title { get; set; }
+        public int TemplateType { get; set; }
+    }
+
     public class ClientContext
     {
         public const string FolderSetting = "SharePoint.StandIn.Folder";
@@ -70,9 +79,19 @@ namespace Microsoft.SharePoint.Client
             return Path.Combine(Root, Uri.UnescapeDataString(serverRelativeUrl ?? string.Empty).Trim('/').Replace('/', Path.DirectorySeparatorChar));
         }
 
-        public void Load<T>(T clientObject, params Expression<Func<T, object>>[] retrievals) { }
+        private readonly List<Folder> mLoadedFolders = new List<Folder>();
 
-        public void ExecuteQuery() { }
+        public void Load<T>(T clientObject, params Expression<Func<T, object>>[] retrievals)
+        {
+            if (clientObject is Folder folder) mLoadedFolders.Add(folder);
+        }
+
+        public void ExecuteQuery()
+        {
+            Folder missing = mLoadedFolders.FirstOrDefault(folder => !folder.Exists);
+            mLoadedFolders.Clear();
+            if (missing != null) throw ServerException.NotFound(missing.ServerRelativeUrl);
+        }
     }
 
     public class Web
@@ -82,12 +101,12 @@ namespace Microsoft.SharePoint.Client
         internal Web(ClientContext context) { mContext = context; }
 
         public string Title { get { return Path.GetFileName(mContext.Root); } }
-        public string ServerRelativeUrl { get { return "/"; } }
+        public string ServerRelativeUrl { get { return "/" + new Uri(mContext.Url).AbsolutePath.Trim('/'); } }
 
-        /// <summary>The libraries: the folders at the top of the stand-in folder.</summary>
+        /// <summary>The libraries: the folders under the web's path.</summary>
         public ListCollection Lists
         {
-            get { return new ListCollection(Directory.GetDirectories(mContext.Root).Select(d => new List(new Folder(mContext, "/" + Path.GetFileName(d))))); }
+            get { return new ListCollection(mContext, GetFolderByServerRelativeUrl(ServerRelativeUrl).Folders.Select(folder => new List(folder))); }
         }
 
         public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl)
@@ -105,7 +124,17 @@ namespace Microsoft.SharePoint.Client
 
     public class ListCollection : ClientObjectCollection<List>
     {
-        internal ListCollection(IEnumerable<List> items) : base(items) { }
+        private readonly ClientContext mContext;
+
+        internal ListCollection(ClientContext context, IEnumerable<List> items) : base(items) { mContext = context; }
+
+        /// <summary>Makes a library: a folder of that title under the web's path.</summary>
+        public List Add(ListCreationInformation parameters)
+        {
+            Folder folder = mContext.Web.GetFolderByServerRelativeUrl(mContext.Web.ServerRelativeUrl + "/" + parameters.Title);
+            Directory.CreateDirectory(mContext.LocalPath(folder.ServerRelativeUrl));
+            return new List(folder);
+        }
     }
 
     public abstract class ClientObjectCollection<T> : IEnumerable<T>
@@ -149,7 +178,7 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
-        private bool Exists { get { return Directory.Exists(LocalPath); } }
+        internal bool Exists { get { return Directory.Exists(LocalPath); } }
 
         /// <summary>The files and subfolders the folder holds.</summary>
         public int ItemCount { get { return Folders.Count + Files.Count; } }

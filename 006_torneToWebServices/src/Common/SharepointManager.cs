@@ -322,7 +322,7 @@ namespace torneTo.Web.Services.Common
         /// <summary>The files of a library.</summary>
         internal static OperationResult GetFileCollection(ModernLibraries library)
         {
-            return GetFileCollection(GetLibraryUrl(library), false);
+            return LoadLibrary(library, folder => folder.Files);
         }
 
         /// <summary>The files of a server-relative folder URL, loaded from the server.</summary>
@@ -334,7 +334,29 @@ namespace torneTo.Web.Services.Common
         /// <summary>The root folder of a library with its files and subfolders.</summary>
         internal static OperationResult GetLibrary(ModernLibraries library)
         {
-            return LoadFolder(GetLibraryUrl(library), folder => folder);
+            return LoadLibrary(library, folder => folder);
+        }
+
+        /// <summary>Loads a library's root folder; a library not on the site is made first when mCreateLibraryFolderIfNotExist says so.</summary>
+        private static OperationResult LoadLibrary(ModernLibraries library, Func<Folder, object> tag)
+        {
+            OperationResult operationResult = LoadFolder(GetLibraryUrl(library), tag);
+            if (mCreateLibraryFolderIfNotExist && operationResult.ExceptionObject is ServerException && ((ServerException)operationResult.ExceptionObject).ServerErrorCode == CONST_STATUSCODE_FILE_NOT_FOUND)
+            {
+                try
+                {
+                    ClientContext.Web.Lists.Add(new ListCreationInformation { Title = GetEnumDescription(library), TemplateType = (int)ListTemplateType.DocumentLibrary });
+                    ClientContext.ExecuteQuery();
+                    operationResult = LoadFolder(GetLibraryUrl(library), tag);
+                }
+                catch (ServerException ex)
+                {
+                    DebugLogger.LogError(ex, CONST_FAILED_TO_CREATELIBRARY);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, ex);
+                    operationResult.Message = CONST_FAILED_TO_CREATELIBRARY;
+                }
+            }
+            return operationResult;
         }
 
         /// <summary>A folder with its files and subfolders.</summary>
@@ -363,6 +385,7 @@ namespace torneTo.Web.Services.Common
                 Folder folder = ClientContext.Web.GetFolderByServerRelativeUrl(folderUri);
                 ClientContext.Load(folder, a => a.Files, a => a.Folders);
                 ClientContext.ExecuteQuery();
+                SetCachedLibrary(folder);
                 operationResult = new OperationResult(OperationStatusTypes.Success, tag(folder));
             }
             catch (ServerException ex)
@@ -1250,7 +1273,12 @@ namespace torneTo.Web.Services.Common
         internal static OperationResult GetFileFromServer(string fileUri, string parentFolderUri)
         {
             DebugLogger.LogDebug("SharepointManager.GetFileFromServer: Start");
-            OperationResult operationResult = null;
+            OperationResult operationResult = Connect();
+            if (operationResult.OperationStatus != OperationStatusTypes.Success || !connectionTried.Item2)
+            {
+                DebugLogger.LogInfo("SharepointManager is not connected");
+                return operationResult;
+            }
             try
             {
                 ClientContext clientContext = ClientContext;
