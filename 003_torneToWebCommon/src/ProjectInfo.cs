@@ -5,7 +5,6 @@ namespace torneTo.Web.Common
     using torneTo.Web.Common.Entities;
 
     /// <summary>A team project: its name and id with its area and iteration trees.</summary>
-    [Serializable]
     public class ProjectInfo
     {
         public string ProjectName { get; set; }
