@@ -100,6 +100,13 @@ namespace torneTo.Web.Services
                     diagnosticsInfo.ProjectConnectionInfo = persistance.ProjectConnectionInfo;
 
                 }
+
+                // The server that the session signed in to, as its own check finds it.
+                var session = Global.TokenManager.GetSession(tokenKey);
+                if (session != null && session.Server != null)
+                {
+                    diagnosticsInfo.IsTfsServerAccessible = session.Server.CheckTfsServerAccessible();
+                }
             }
             
             bool IsMongoDbServiceRunning = MongoUtility.CheckMongoDbServiceRuning();
