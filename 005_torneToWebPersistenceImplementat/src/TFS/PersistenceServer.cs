@@ -296,7 +296,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// </summary>
         public OperationResult CopyContentsToSecondaryPersistence(IDictionary<string, object> projectSettings, IDictionary<string, object> credentials, string accessTokenKey)
         {
-            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, projectSettings, credentials, mWorkingFolder, accessTokenKey, false, false);
+            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, WithOwnSettings(projectSettings), credentials, mWorkingFolder, accessTokenKey, false, false);
             if (result.OperationStatus != OperationStatusTypes.Success)
                 return result;
             mSecondaryPersistence = (PersistenceServer)result.Tag;
@@ -308,11 +308,23 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// </summary>
         public OperationResult CopyContentsToPrimaryPersistence(IDictionary<string, object> projectSettings, IDictionary<string, object> credentials, string accessTokenKey)
         {
-            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, projectSettings, credentials, mWorkingFolder, accessTokenKey, false, false);
+            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, WithOwnSettings(projectSettings), credentials, mWorkingFolder, accessTokenKey, false, false);
             if (result.OperationStatus != OperationStatusTypes.Success)
                 return result;
             using (PersistenceServer source = (PersistenceServer)result.Tag)
                 return CopyContents(source, this);
+        }
+
+        /// <summary>
+        /// The given project settings, completed with this connection's own for the keys the caller leaves out
+        /// (the admin panel names the project by its name and folders only, the client also needs its URI, team and collection).
+        /// </summary>
+        private IDictionary<string, object> WithOwnSettings(IDictionary<string, object> projectSettings)
+        {
+            var settings = mServerSettings.Settings.ToDictionary(setting => setting.Key, setting => setting.Value);
+            foreach (var setting in projectSettings)
+                settings[setting.Key] = setting.Value;
+            return settings;
         }
 
         private static OperationResult CopyContents(PersistenceServer from, PersistenceServer to)
@@ -322,7 +334,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             for (int i = 0; i < fromStores.Length && result.OperationStatus == OperationStatusTypes.Success; i++)
             {
                 if (fromStores[i] is ISourceControl && toStores[i] is ISourceControl)
-                    result = new SourceControlToMongoImport((ISourceControl)fromStores[i], (ISourceControl)toStores[i]).Import();
+                    result = new SourceControlToMongoImport((ISourceControl)fromStores[i], (ISourceControl)toStores[i]).Import() ?? result; // null: the store had nothing to copy
             }
             return result;
         }
