@@ -321,7 +321,7 @@ namespace torneTo.Web.Services
         }
 
         /// <summary>
-        /// Always returns null; only the timing is logged.
+        /// Returns the diagram's layout file that SaveDiagramFile keeps; null when it has none.
         /// </summary>
         public Stream GetDiagramFile(string dwid)
         {
@@ -330,6 +330,27 @@ namespace torneTo.Web.Services
             BALCommon.LogRequestInfo();
 
             Stream contentStream = null;
+            try
+            {
+                // The layout file that SaveDiagramFile keeps, "<dwid>.xml".
+                IPersistenceServer presistenceServer = BALCommon.GetPersistenceServer(null, null, null);
+                if (presistenceServer != null && presistenceServer.Persistence.IsSourceControl)
+                {
+                    ISourceControlFile controlFile = BALCommon.IsFileExists(presistenceServer.Persistence as ISourceControl, dwid + CONST_DIAGRAMLAYOUT_FILE_EXTENSION);
+                    if (controlFile != null)
+                    {
+                        OperationResult operationResult = controlFile.GetFileStream();
+                        if (operationResult.OperationStatus == OperationStatusTypes.Success)
+                        {
+                            contentStream = operationResult.Tag as Stream;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+            }
 
             ticks = DateTime.Now.Ticks - ticks;
             DebugLogger.LogInfo("Time take to get all diagrams is " + new DateTime(ticks).Second + "secs.");
