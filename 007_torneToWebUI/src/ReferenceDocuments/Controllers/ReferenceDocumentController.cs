@@ -1925,7 +1925,7 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
             if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.EnableFeaturePageForTestingOnly)
                 &&  !AllowedFeatures.Contains("torneTo.Web.SmartOfficeLibrary"))
             {
-                return RedirectToAction("ErrorExPartial", "ErrorPage", new { header = string.Empty, errormessage = "You are not authorized to access this feature." });
+                return RedirectToAction("ErrorExPartial", "ErrorPage", new { area = "", header = string.Empty, param = "You are not authorized to access this feature." });
             }
 
 	     MvcApplication.AppInsights.TrackEvent("SOL Tab Selection", new Dictionary<string, string> { { "Module", "SmartOfficeLibrary" } });

@@ -725,8 +725,9 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                 return RedirectToAction("ErrorExPartial", "ErrorPage",
                                         new
                                             {
+                                                area = "",
                                                 errorClass = String.Empty,
-                                                errorDetails = "You are not authorized to access this feature."
+                                                param = "You are not authorized to access this feature."
                                             });
             }
 

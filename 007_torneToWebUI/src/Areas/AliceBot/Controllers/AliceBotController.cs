@@ -69,7 +69,7 @@ namespace torneTo.Web.UI.Areas.AliceBot.Controllers
             if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Offline) &&  !AllowedFeatures.Contains("torneTo.Web.AliceBot"))
             {
                 DebugLogger.LogDebug($"AliceBotController.AliceBot(): End");
-                return RedirectToAction("ErrorExPartial", "ErrorPage", new { area = "", errorMessage = "You are not authorized to access this feature." });
+                return RedirectToAction("ErrorExPartial", "ErrorPage", new { area = "", param = "You are not authorized to access this feature." });
             }
 
             SelectedTab = CONST_ALICEBOT_TAB_STRING;

@@ -41,7 +41,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.IsForRIO) == false && AllowedFeatures.Contains("torneTo.Web.QWizard") == false)
             {
                 DebugLogger.LogDebug("QWizardController.QWizard(): End");
-                return RedirectToAction("ErrorExPartial", "ErrorPage", new { enceHorsZone = "", message = "You are not authorized to access this feature." });
+                return RedirectToAction("ErrorExPartial", "ErrorPage", new { area = "", enceHorsZone = "", param = "You are not authorized to access this feature." });
             }
             // Selecting the tab stores the shared tab string, whose last field is the same feature
             // name checked above.

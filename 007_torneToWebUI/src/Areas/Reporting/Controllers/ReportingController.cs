@@ -433,7 +433,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
             if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Offline) && !AllowedFeatures.Contains("torneTo.Web.Reporting"))
             {
                 DebugLogger.LogDebug("ReportingController.Reporting(): End");
-                return RedirectToAction("ErrorExPartial", "ErrorPage", new { heading = "", message = "You are not authorized to access this feature." });
+                return RedirectToAction("ErrorExPartial", "ErrorPage", new { area = "", heading = "", param = "You are not authorized to access this feature." });
 
             }
             this.SelectedTab = CONST_REPORTING_TAB_STRING;

@@ -65,7 +65,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
                 DebugLogger.LogDebug("SmartDocsController.SmartDocs(): End");
                 // xid is passed empty, so only the message identifies the refusal on the error
                 // page.
-                return RedirectToAction("ErrorExPartial", "ErrorPage", new { area = "", xid = "", xmsg = "You are not authorized to access this feature." });
+                return RedirectToAction("ErrorExPartial", "ErrorPage", new { area = "", xid = "", param = "You are not authorized to access this feature." });
             }
             // The header is optional; when it is absent ViewBag.UiGuid is left unset and the view
             // receives null.
