@@ -106,6 +106,10 @@ namespace torneTo.Web.UI.Utilities
             JobStates jobState = GetJobState(jobId);
             try
             {
+                if (jobState != JobStates.NotFound)
+                {
+                    isJobDeleted = WebTask.RemoveJobFromPool(jobId);
+                }
             }
             catch (Exception ex)
             {
@@ -137,7 +141,7 @@ namespace torneTo.Web.UI.Utilities
                         do
                         {
                             jobStatus = GetJobState(jobId);
-                            if (jobStatus == JobStates.Error)
+                            if (jobStatus == JobStates.Error || jobStatus == JobStates.NotFound)
                             {
                                 DebugLogger.LogDebug("WaitWhileSucceeded-JobID : " + jobId + " JobState : " + jobStatus.ToString());
                                 return jobStatus;
