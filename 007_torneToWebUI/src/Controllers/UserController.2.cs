@@ -145,7 +145,7 @@ namespace torneTo.Web.UI.Controllers
             {
                 #region OnPremise mode
                 DebugLogger.LogWarn("Application is not working in VSO mode, exiting from OAuth Call Handle");
-                return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.WAErrorSeatAvailabilityIssue);
+                return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.UrlNotInVsoMode);
                 #endregion
             }
             else
@@ -209,7 +209,7 @@ namespace torneTo.Web.UI.Controllers
                     if ((string.IsNullOrEmpty(tfsServer) || (string.IsNullOrEmpty(tfsCollection) && !CommonUtility.HasConfigurationState(ConfigurationStateFields.CONTAINER_CONTROLLER_MODE)) || string.IsNullOrEmpty(tfsProjectId) || string.IsNullOrEmpty(tfsProject) || string.IsNullOrEmpty(email)) || addToRequestHeader)
                     {
                         DebugLogger.LogError(string.Format("One or more parameters missing:  tfsServer({0}),tfsCollection({1}),tfsProjectId({2}),tfsProject({3}), email({4})", tfsServer, tfsCollection, tfsProjectId, tfsProject, email));
-                        return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.WAErrorNotPermitted);
+                        return new OperationResult(OperationStatusTypes.Failed, WAStatusCode.ParameterMissing);
                     }
                 }
 
