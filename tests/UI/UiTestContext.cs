@@ -26,6 +26,7 @@ namespace torneTo.Tests.UI
     internal class FakeResponse : HttpResponseBase
     {
         public override HttpCookieCollection Cookies { get; } = new HttpCookieCollection();
+        public override void AppendCookie(HttpCookie cookie) { Cookies.Add(cookie); }
     }
 
     internal class FakeSession : HttpSessionStateBase
@@ -33,6 +34,17 @@ namespace torneTo.Tests.UI
         private readonly Dictionary<string, object> items = new Dictionary<string, object>();
         public override object this[string name] { get { object v; return items.TryGetValue(name, out v) ? v : null; } set { items[name] = value; } }
         public override void Clear() { items.Clear(); }
+    }
+
+    /// <summary>Maps an app path to the UI's web root, 007_torneToWebUI beside tests/.</summary>
+    internal class FakeServer : HttpServerUtilityBase
+    {
+        public override string MapPath(string path)
+        {
+            var folder = new System.IO.DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(folder.FullName, "007_torneToWebUI"))) folder = folder.Parent;
+            return System.IO.Path.Combine(folder.FullName, "007_torneToWebUI", path.TrimStart('~', '/'));
+        }
     }
 
     internal class FakeHttpContext : HttpContextBase
@@ -46,6 +58,7 @@ namespace torneTo.Tests.UI
         public override HttpSessionStateBase Session => session;
         public override HttpResponseBase Response => response;
         public override IDictionary Items => items;
+        public override HttpServerUtilityBase Server { get; } = new FakeServer();
     }
 
     internal static class UiTestContext

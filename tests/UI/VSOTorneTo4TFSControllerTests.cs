@@ -27,6 +27,112 @@ namespace torneTo.Tests.UI
             }
         }
 
+        /// <summary>The extension's frame entering in the extension's mode (ShowLoginDialog), then its index.</summary>
+        public class ExtensionProbe : System.MarshalByRefObject
+        {
+            public string[] EnterAndOpenIndex(bool withFrameHeaders)
+            {
+                // Outside a web host, Mono's System.Web turns to the web configuration at the first cookie: the probe's
+                // settings are set on it again.
+                var settings = new System.Collections.Specialized.NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
+                new System.Web.HttpCookie("probe");
+                foreach (var target in new[] { System.Configuration.ConfigurationManager.AppSettings, System.Web.Configuration.WebConfigurationManager.AppSettings })
+                {
+                    typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, false);
+                    foreach (string key in settings) target[key] = settings[key];
+                }
+                var http = new FakeHttpContext("/User/OAuthForExtensions");
+                var route = new System.Web.Routing.RouteData();
+                route.Values["controller"] = "User";
+                route.Values["action"] = "OAuthForExtensions";
+                if (withFrameHeaders)
+                {
+                    foreach (var header in new[] { "tfsServer", "http://127.0.0.1/tfs/DefaultCollection", "tfsCollection", "DefaultCollection", "tfsCollectionId", "c1",
+                        "tfsProjectId", "p1", "tfsProject", "SampleProject", "userName", "SAMPLE%5Calice", "localVsoAccessToken", "alice-token", "teamId", "t1", "teamName", "SampleProject%20Team" }
+                        .Select((v, i) => new { v, i }).GroupBy(x => x.i / 2, x => x.v))
+                        http.Request.Headers[header.First()] = header.Last();
+                }
+                http.Request.Cookies.Add(new System.Web.HttpCookie(BaseController.UI_GUID, "tab-1"));
+                http.Request.Cookies.Add(new System.Web.HttpCookie("embedCredentialCache",
+                    "[{\"EmailAddress\":\"alice\",\"Password\":\"alice-pass\",\"UserDomain\":\"SAMPLE\",\"TFSServerURL\":\"http://127.0.0.1/tfs/DefaultCollection\"}]"));
+                var user = new UserController();
+                user.ControllerContext = new ControllerContext(http, route, user);
+                user.Url = new UrlHelper(new System.Web.Routing.RequestContext(http, route), new System.Web.Routing.RouteCollection(null));
+                if (!withFrameHeaders)
+                    return new[] { ((RedirectToRouteResult)user.EmbedHomePage()).RouteValues["action"].ToString() };
+                JObject entry = JObject.FromObject(user.OAuthForExtensions().Data);
+
+                // The licence server always refuses: the session is set as a licensed sign-in sets it.
+                user.LicenseInformation = new LicenseInfo { LicenseType = LicenseType.MonthlySubscription, AllowedFeatures = new List<string> { "torneTo.Web.Baseline" } };
+                var extension = new VSOTorneTo4TFSController();
+                extension.ControllerContext = new ControllerContext(http, new System.Web.Routing.RouteData(), extension);
+                Assert.IsType<ViewResult>(extension.Index("baseline", null, null, null, null, null, null, null, "SAMPLE\\alice"));
+                return new string[] { entry.ToString(Newtonsoft.Json.Formatting.None), user.TokenKey, user.ProjectName, extension.ViewBag.LicensedActivatedUser,
+                    extension.ViewBag.AllowedFeatureForCurrentUser, extension.ViewBag.SelectedModuleUrl };
+            }
+        }
+
+        /// <summary>The services as the extension's entry calls them: sign-in, disconnect, connect, diagnostics.</summary>
+        private static System.Net.HttpListener StartServices(int port, System.Collections.Concurrent.ConcurrentQueue<string> calls)
+        {
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    System.Net.HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (System.Net.HttpListenerException) { return; }
+                    string path = context.Request.Url.AbsolutePath;
+                    calls.Enqueue(path.Substring(path.LastIndexOf('/') + 1) + " " + context.Request.Headers["id"] + " " + (context.Request.Headers["pwd"] != null));
+                    string body = path.EndsWith("/BeginAuthenticate") ? "\"tok-1\"" : path.EndsWith("/Connect") ? "{\"ProjectName\":\"SampleProject\",\"ProjectUri\":\"p1\"}"
+                        : path.EndsWith("/diagnostic") ? "{\"isServiceRunning\":true,\"isRedisRunning\":true,\"isMongoDbServiceRunning\":true}" : "";
+                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void TheExtensionsEntryInItsModeSignsInConnectsAndReachesTheIndex()
+        {
+            int port = FreePort();
+            var calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using (StartServices(port, calls))
+            {
+                var probe = Common.SettingsDomain.Create<ExtensionProbe>("ConfigurationStateFields", "Standalone, Tfs, Rest, ShowLoginDialog",
+                    "ServiceAddress", "http://127.0.0.1:" + port, "MRIsSecureSite", "false", "RedisConnectionString", "127.0.0.1:6379");
+
+                string[] answer = probe.EnterAndOpenIndex(true);
+
+                Assert.Equal(new[] { "{\"success\":true,\"uiGuid\":\"tab-1\"}", "tok-1", "SampleProject", "True", "True", "/RequirementToolkit/Baseline/ViewBaselines" }, answer);
+                Assert.Contains("BeginAuthenticate alice True", calls);
+                Assert.Contains(calls, c => c.StartsWith("Connect "));
+                Assert.Equal(new[] { "EmbedOMInstructions" }, probe.EnterAndOpenIndex(false));
+            }
+        }
+
+        [Fact]
+        public void OutsideTheExtensionsModeTheEntrySaysSo()
+        {
+            var user = UiTestContext.WithRequest(new UserController(), "/User/OAuthForExtensions");
+
+            Assert.Equal("Application is not working in VSO mode.", (string)JObject.FromObject(user.OAuthForExtensions().Data)["msg"]);
+        }
+
         private static WorkItemInfoCollection Items(params int[] ids)
         {
             var items = new WorkItemInfoCollection();
