@@ -292,7 +292,7 @@ namespace torneTo.BAL
         public string LinkComments { get; set; }
     }
 
-    [DataContract(Name = @"LinkInfo", Namespace = "")]
+    [Serializable, DataContract(Name = @"LinkInfo", Namespace = "")]
     public class LinkInfo
     {
         [DataMember(Name = @"RelatedWorkItemId")]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -6,7 +7,7 @@ namespace torneTo.BAL
     /// <summary>
     /// Links of one work item, serialized with an empty namespace under the given element names.
     /// </summary>
-    [DataContract(Name = "WorkItemDirectLinksInfo", Namespace = "")]
+    [Serializable, DataContract(Name = "WorkItemDirectLinksInfo", Namespace = "")]
     public class WorkItemDirectLinksInfo
     {
         [DataMember(Name = "WorkItemId")]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
@@ -237,11 +238,23 @@ namespace torneTo.Web.Common
             }
         }
 
+        /// <summary>The object kept in the file, or the default when the file isn't there yet or can't be read.</summary>
         public static T ReadFromBinaryFile<T>(string filePath)
         {
+            if (!File.Exists(filePath))
+            {
+                return default(T);
+            }
             using (Stream stream = File.Open(filePath, FileMode.Open))
             {
-                return (T)new BinaryFormatter().Deserialize(stream);
+                try
+                {
+                    return (T)new BinaryFormatter().Deserialize(stream);
+                }
+                catch (SerializationException)
+                {
+                    return default(T);
+                }
             }
         }
 
