@@ -35,11 +35,18 @@ namespace torneTo.BAL
         }
 
         /// <summary>
-        /// Renames the baseline file at the label (its server path); the result's Tag is the RenameJobResult.
+        /// Renames the baseline named by its label, or by its server path ("/A/B.baseline"); the result's Tag is
+        /// the RenameJobResult. A label that names no baseline is a Warning.
         /// </summary>
         public OperationResult RenameBaseline(string label, string newLabel)
         {
-            RenameJobResult renameJobResult = mResourceRepository.RenameScItem(newLabel, label, false);
+            string relServerPath = label.StartsWith("/") ? label
+                : GetAllBaselinesInfo(0).GetFlatCollection().Find(item => item.Name == label)?.RelServerPath;
+            if (relServerPath == null)
+            {
+                return new OperationResult(OperationStatusTypes.Warning);
+            }
+            RenameJobResult renameJobResult = mResourceRepository.RenameScItem(newLabel, relServerPath, false);
             return string.IsNullOrEmpty(renameJobResult.RelServerPath)
                 ? new OperationResult(OperationStatusTypes.Failed)
                 : new OperationResult(OperationStatusTypes.Success, renameJobResult);

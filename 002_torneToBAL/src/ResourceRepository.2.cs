@@ -60,7 +60,7 @@ namespace torneTo.BAL
             else
             {
                 /* This is used File.Rename() */
-                newFileServerName = this.GetFileName(newName, fileExtension, "0");
+                newFileServerName = this.GetFileName(newName, fileExtension, "0", false);
 
                 /* This is used in SourceControl.Get() */
                 if (withWorkItemId)
