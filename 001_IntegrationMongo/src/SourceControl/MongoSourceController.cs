@@ -291,33 +291,40 @@ namespace Integration.Mongo.SourceControl
             });
         }
 
+        /// <summary>
+        /// Marks the file deleted; the result's Tag is the file's id, whose indexed metadata the caller removes.
+        /// </summary>
         public OperationResult DeleteFile(File file)
         {
             return MongoUtility.Run(() =>
             {
                 file.IsDeleted = true;
                 file.CurrentChangesetId = AddChangeset(file, FileChangeTypes.Delete);
-                return Save(file);
+                Save(file);
+                return new OperationResult(OperationStatusTypes.Success, (object)file.FileId);
             });
         }
 
         /// <summary>
-        /// Marks the folder and everything under it deleted.
+        /// Marks the folder and everything under it deleted; the result's Tag lists the ids of the files deleted.
         /// </summary>
         public OperationResult DeleteFolder(Folder folder)
         {
             return MongoUtility.Run(() =>
             {
+                var fileIds = new List<Guid>();
                 foreach (Folder subFolder in GetSubFolders(folder))
                 {
-                    DeleteFolder(subFolder);
+                    fileIds.AddRange((List<Guid>)DeleteFolder(subFolder).Tag);
                 }
                 foreach (File file in GetChildFiles(folder))
                 {
                     DeleteFile(file);
+                    fileIds.Add(file.FileId);
                 }
                 folder.IsDeleted = true;
-                return Save(folder);
+                Save(folder);
+                return new OperationResult(OperationStatusTypes.Success, (object)fileIds);
             });
         }
 
