@@ -91,8 +91,8 @@ namespace torneTo.BAL
 
                 mFileType = enumFileType;
 
-                // A file type not listed below leaves mSourceControl null. Document and
-                // Text share the general Persistence store.
+                // A file type not listed below leaves mSourceControl null. Document, Text
+                // and the simulation's files share the general Persistence store ("Requirements Definition").
                 switch (enumFileType)
                 {                    
                     case FileType.Diagram:
@@ -100,6 +100,8 @@ namespace torneTo.BAL
                         break;
                     case FileType.Document:
                     case FileType.Text:
+                    case FileType.Simulation:
+                    case FileType.Scenario:
                         mSourceControl = persistenceServer.Persistence as ISourceControl;
                         break;
                     case FileType.Usecase:
