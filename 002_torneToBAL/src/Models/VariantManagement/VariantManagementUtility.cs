@@ -697,15 +697,15 @@ namespace torneTo.BAL.Models.VariantManagement
                 {
                     if (resourceRepository == null)
                     {
-                        resourceRepository = new ResourceRepository(persistenceServer, FileType.SDTMMLSchema.ToString());
+                        resourceRepository = new ResourceRepository(persistenceServer, FileType.SmartDocs.ToString());
                     }
 
                     string nameOftemplate = Path.GetFileName(templateName);
                     string parentFolder = Path.GetDirectoryName(templateName);
 
-                    // File names are compared case-insensitively, using ToLower with the current
-                    // culture.
-                    retVal = CommonUtility.Deserialize<SmartDocsFile>(resourceRepository.GetTemplateFiles(FileType.SmartReport, parentFolder, true, true, false, true).Find(file => file.Name.ToLower() == nameOftemplate.ToLower()).FileContent).Template;
+                    // A package's template is a Smart Docs template ("My Templates\Name"). File names
+                    // are compared case-insensitively, using ToLower with the current culture.
+                    retVal = CommonUtility.Deserialize<SmartDocsFile>(resourceRepository.GetTemplateFiles(FileType.SmartDocs, parentFolder, true, true, false, true).Find(file => file.Name.ToLower() == nameOftemplate.ToLower()).FileContent).Template;
 
                     // The template loaded from file is stored against the package, so later calls
                     // for this package read that stored copy instead of the file.
