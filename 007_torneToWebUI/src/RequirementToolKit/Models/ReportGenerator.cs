@@ -838,9 +838,12 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     httpClient.DefaultRequestHeaders.Add("tokenkey", ReportGenerationParametersProp.UserTokenKey);
                     httpClient.Timeout = new TimeSpan(0, 10, 0);
+                    // The service reads the file's address from this header and answers the file's content.
+                    httpClient.DefaultRequestHeaders.Add("downloadFileUrl", HttpUtility.UrlEncode(url2));
 
-                    HttpResponseMessage response = httpClient.GetAsync(serviceAddress + "/Services/BaselineService.svc/tfsbaselines/downloadfile?fileurl=" + url2 + "&downloadpath=" + imagePath).Result;
+                    HttpResponseMessage response = httpClient.GetAsync(serviceAddress + "/Services/BaselineService.svc/tfsbaselines/downloadfiles").Result;
                     response.EnsureSuccessStatusCode();
+                    File.WriteAllBytes(imagePath, response.Content.ReadAsByteArrayAsync().Result);
                 }
                 IsValidImage(imagePath);
             }
