@@ -641,7 +641,7 @@ namespace torneTo.BAL.Repositories
                 opResult = mPersistenceServer.VariantManagementPersistence.UpdatePackage(package);
                 if (opResult.OperationStatus == OperationStatusTypes.Success)
                 {
-                    mResourceRepository.AddFile(packageName, folder, FileType.VariantManagement.ToString(), null, templateName: template, description: description,
+                    mResourceRepository.AddFile(packageName, folder, FileType.VariantManagement.ToString(), new MemoryStream(), templateName: template, description: description,
                         tags: tags == null ? string.Empty : string.Join("|", tags), createContent: false, contentId: Guid.Parse(package.Id));
                     opResult = new OperationResult(OperationStatusTypes.Success, package);
                 }
