@@ -247,7 +247,7 @@ namespace AzureDevOpsStandIn
 
         bool Test(Cond c, WorkItemRecord w, RevisionRecord rev)
         {
-            var f = c.Field;
+            var f = store.FindField(c.Field)?.ReferenceName ?? c.Field; // a field's name stands for it, as on the host
             switch (c.Op)
             {
                 case "EVER": return w.Revisions.Where(r => asOf == null || r.ChangedDate <= asOf).Any(r => Compare(r[f], "=", c.Values[0]));

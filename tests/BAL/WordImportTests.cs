@@ -16,7 +16,7 @@ namespace torneTo.Tests.BAL
 
         static Style StyleOf(string id, string name) => new Style(new StyleName { Val = name }) { Type = StyleValues.Paragraph, StyleId = id };
 
-        static MemoryStream Docx()
+        internal static MemoryStream Docx()
         {
             var ms = new MemoryStream();
             using (var doc = WordprocessingDocument.Create(ms, WordprocessingDocumentType.Document, true))

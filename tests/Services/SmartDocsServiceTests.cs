@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using DocumentFormat.OpenXml.Packaging;
+using Newtonsoft.Json;
+using torneTo.BAL;
+using torneTo.Tests.BAL;
+using torneTo.Tests.Vso;
+using torneTo.Web.Common;
+using torneTo.Web.Common.Entities;
+using torneTo.Web.Services;
+using Xunit;
+
+namespace torneTo.Tests.Services
+{
+    /// <summary>Smart Docs documents, their Word import and the smart report as the UI asks the services for them, on the sample project.</summary>
+    public class SmartDocsServiceTests
+    {
+        private const string Hierarchy = "System.LinkTypes.Hierarchy-Forward";
+
+        private static string WordText(byte[] docx)
+        {
+            using (var document = WordprocessingDocument.Open(new MemoryStream(docx), false))
+            {
+                return document.MainDocumentPart.Document.Body.InnerText;
+            }
+        }
+
+        /// <summary>A document of Feature 1 made with a template saved through the services: features hold their user stories.</summary>
+        private static string NewDocument()
+        {
+            var story = new SmartDocsTemplateItem { wiType = "User Story", linkTypes = new List<string> { Hierarchy }, links = new SmartDocsTemplateItemCollection() };
+            var template = new SmartDocsTemplate { TemplateGuid = Guid.NewGuid().ToString(), RootWI = "Feature", WIMappings = new List<SmartDocsTemplateItem>
+            {
+                story, new SmartDocsTemplateItem { wiType = "Feature", linkTypes = new List<string> { Hierarchy }, links = new SmartDocsTemplateItemCollection { story } }
+            } };
+            string templateName = "Features " + Guid.NewGuid().ToString("N");
+            new ResourceService().SaveAsTemplate(new TemplateFile { Name = templateName, FileType = FileType.SmartDocs, IsMetaTemplate = true, FileContent = JsonConvert.SerializeObject(new SmartDocsFile { Template = template }) });
+
+            var document = new SmartDocsFile { DocumentGuid = Guid.NewGuid().ToString(), Template = template,
+                SmartDocsMetaInfo = new SmartDocsMetaInfo { UniqueId = Guid.NewGuid().ToString(), Id = 1, Type = "Feature", ParentPath = string.Empty, ParentTypePath = "/", Children = new List<SmartDocsMetaInfo>() } };
+            ScFileItem file = new ResourceService().AddFile(new UploadDataInfo { FileName = "Spec " + Guid.NewGuid().ToString("N"), ParentFolder = "/", Type = FileType.SmartDocs.ToString(),
+                FileData = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(document)), WithWorkItem = true, WorkItemId = "1", TemplateName = templateName }).Result;
+            Assert.Equal(1u, file.FileId);
+            return file.RelServerPath;
+        }
+
+        /// <summary>A new section under parentId (at parentIndex among its siblings), whose path from the root (ids and types) is given as the client keeps it.</summary>
+        private static SmartDocsSection NewSection(string path, int parentId, string parentPath, int parentIndex, string parentTypePath, string type, string title, string description = null)
+        {
+            return new SmartDocsSection { FilePath = path, IsNew = true, ParentId = parentId, ParentPath = parentPath, ParentIndex = parentIndex, Type = type, Title = title, Description = description, ParentTypePath = parentTypePath + "/" + type };
+        }
+
+        private static bool Links(int parentId, int childId)
+        {
+            return VsoStandIn.Store.GetWorkItem(parentId).Current.Relations.Any(r => r.Rel == Hierarchy && r.TargetId == childId);
+        }
+
+        [Fact]
+        public void SectionAddedToADocumentOfFeature1IsANewWorkItemAndTheDocumentComesOutAsWord()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                string path = NewDocument();
+                var service = new SmartDocsService();
+
+                SmartDocsResult added = service.UpdateSection(new SmartDocsSectionCollection { NewSection(path, 1, "/1", 0, string.Empty, "User Story", "User pays by card") }, false, string.Empty, 0).Result;
+
+                int id = Assert.Single(added.SmartDocsSectionCollection).Id;
+                Assert.Equal("User pays by card", VsoStandIn.Store.GetWorkItem(id).Current["System.Title"]);
+                Assert.True(Links(1, id));
+                SmartDocsResult document = service.GetSmartDocsDocument(path, string.Empty, string.Empty, false, 0);
+                Assert.Equal(new[] { 1, id }, document.SmartDocsSectionCollection.Select(section => section.Id));
+                ExportFileResult word = service.GenerateDocument(new SmartDocExportFileInfo { DocName = "Spec", DocType = ExportFiletOutputType.docx, SmartDocsSectionCollection = document.SmartDocsSectionCollection }, document.SmartdocDisplayPropertiesRedisKey);
+                Assert.True(word.Success);
+                string text = WordText(word.FileBytes);
+                Assert.Contains("Sign-in", text);
+                Assert.Contains("User pays by card", text);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void WordDocumentIsPreviewedWithItsRuleSetAndImportedAsLinkedWorkItems()
+        {
+            BaselineProjectServiceTests.Connected();
+            string docx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+            try
+            {
+                File.WriteAllBytes(docx, WordImportTests.Docx().ToArray());
+                const string ruleSet = "<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\">"
+                    + "<Heading2 WiType=\"User Story\" Property=\"Title\" LinkType=\"Child\"><Paragraph Property=\"Description\"/></Heading2></Heading1></RulesSets>";
+                PreviewOutput preview = new WordImportService().GetPreviewHTML(new PreviewParam { FilePath = docx, RuleSet = ruleSet }).Result;
+                Assert.NotNull(preview.RedisGuidId);
+
+                // The Smart Docs client adds the previewed items to the document level by level: each level under the work items made by the one above.
+                string path = NewDocument();
+                var service = new SmartDocsService();
+                WorkItemMetaInfo feature = Assert.Single(preview.WorkItemMetaInfoColl);
+                Func<WorkItemMetaInfo, string, string> property = (item, name) => item.Properties.SingleOrDefault(p => p.Name == name)?.Value;
+                int featureId = Assert.Single(service.UpdateSection(new SmartDocsSectionCollection { NewSection(path, 1, "/1", 0, string.Empty, feature.WorkItemType.Value, property(feature, "Title")) }, false, string.Empty, 0).Result.SmartDocsSectionCollection).Id;
+                var stories = new SmartDocsSectionCollection();
+                stories.AddRange(feature.Childern.Select(story => NewSection(path, featureId, "/1/" + featureId, 1, "/Feature", story.WorkItemType.Value, property(story, "Title"), property(story, "Description"))));
+                int[] storyIds = service.UpdateSection(stories, false, string.Empty, 0).Result.SmartDocsSectionCollection.Select(section => section.Id).ToArray();
+
+                Assert.Equal(new[] { 0, 1, 2, 2 }, service.GetSmartDocsDocument(path, string.Empty, string.Empty, false, 0).SmartDocsSectionCollection.Select(section => section.Level));
+                Assert.Equal("Login", VsoStandIn.Store.GetWorkItem(featureId).Current["System.Title"]);
+                Assert.Equal(new[] { "Password reset", "Sign out" }, storyIds.Select(id => VsoStandIn.Store.GetWorkItem(id).Current["System.Title"]));
+                Assert.Contains("A user can sign out.", Convert.ToString(VsoStandIn.Store.GetWorkItem(storyIds[1]).Current["System.Description"]));
+                Assert.True(Links(1, featureId));
+                Assert.All(storyIds, id => Assert.True(Links(featureId, id)));
+            }
+            finally
+            {
+                File.Delete(docx);
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void SmartReportOfWorkItemIdsComesBackAsAWordDocument()
+        {
+            BaselineProjectServiceTests.Connected();
+            string report = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                const string title = "<Property refName=\"System.Title\" label=\"Title\"/>";
+                File.WriteAllText(report, "<SmartReport><WorkItem type=\"User Story\">" + title + "</WorkItem></SmartReport>");
+                File.WriteAllText(Path.ChangeExtension(report, ".css"), "div { color: black; }");
+
+                ExportFileResult result = new ProjectService().GetSmartReportByWorkItemIds(new List<int> { 2, 3 }, report, Path.ChangeExtension(report, ".css"), "http://127.0.0.1/wi/", string.Empty, false, false, true, string.Empty, string.Empty, 0);
+
+                Assert.True(result.Success);
+                string text = WordText(result.FilesPath.DocsStream);
+                Assert.Contains("User signs in with a password", text);
+                Assert.Contains("User resets the password", text);
+            }
+            finally
+            {
+                File.Delete(report);
+                File.Delete(Path.ChangeExtension(report, ".css"));
+                HttpContext.Current = null;
+            }
+        }
+    }
+}
