@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Web;
+using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using Newtonsoft.Json;
 using torneTo.BAL;
@@ -20,6 +22,17 @@ namespace torneTo.Tests.Services
     public class SmartDocsServiceTests
     {
         private const string Hierarchy = "System.LinkTypes.Hierarchy-Forward";
+
+        /// <summary>
+        /// The work item colours as the services app caches them from its App_Data at the first lookup
+        /// (through the request's MapPath, which a request made outside the host can't do).
+        /// </summary>
+        private static void ColoursCached()
+        {
+            var colours = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "006_torneToWebServices", "App_Data", "ColorCodeMapping.xml"))
+                .Descendants("WorkItemColor").ToDictionary(c => (string)c.Attribute("wiName"), c => (string)c.Attribute("wiColorCode"));
+            RedisHelper.SaveInCache("SmartDocsColorCodeMapping", JsonConvert.SerializeObject(colours));
+        }
 
         private static string WordText(byte[] docx)
         {
@@ -54,15 +67,16 @@ namespace torneTo.Tests.Services
             return new SmartDocsSection { FilePath = path, IsNew = true, ParentId = parentId, ParentPath = parentPath, ParentIndex = parentIndex, Type = type, Title = title, Description = description, ParentTypePath = parentTypePath + "/" + type };
         }
 
-        private static bool Links(int parentId, int childId)
+        private static void AssertLinked(int parentId, int childId)
         {
-            return VsoStandIn.Store.GetWorkItem(parentId).Current.Relations.Any(r => r.Rel == Hierarchy && r.TargetId == childId);
+            Assert.Contains(Hierarchy + " " + childId, VsoStandIn.Store.GetWorkItem(parentId).Current.Relations.Select(r => r.Rel + " " + r.TargetId));
         }
 
         [Fact]
         public void SectionAddedToADocumentOfFeature1IsANewWorkItemAndTheDocumentComesOutAsWord()
         {
             BaselineProjectServiceTests.Connected();
+            ColoursCached();
             try
             {
                 string path = NewDocument();
@@ -72,7 +86,7 @@ namespace torneTo.Tests.Services
 
                 int id = Assert.Single(added.SmartDocsSectionCollection).Id;
                 Assert.Equal("User pays by card", VsoStandIn.Store.GetWorkItem(id).Current["System.Title"]);
-                Assert.True(Links(1, id));
+                AssertLinked(1, id);
                 SmartDocsResult document = service.GetSmartDocsDocument(path, string.Empty, string.Empty, false, 0);
                 Assert.Equal(new[] { 1, id }, document.SmartDocsSectionCollection.Select(section => section.Id));
                 ExportFileResult word = service.GenerateDocument(new SmartDocExportFileInfo { DocName = "Spec", DocType = ExportFiletOutputType.docx, SmartDocsSectionCollection = document.SmartDocsSectionCollection }, document.SmartdocDisplayPropertiesRedisKey);
@@ -91,6 +105,7 @@ namespace torneTo.Tests.Services
         public void WordDocumentIsPreviewedWithItsRuleSetAndImportedAsLinkedWorkItems()
         {
             BaselineProjectServiceTests.Connected();
+            ColoursCached();
             string docx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
             try
             {
@@ -99,6 +114,8 @@ namespace torneTo.Tests.Services
                     + "<Heading2 WiType=\"User Story\" Property=\"Title\" LinkType=\"Child\"><Paragraph Property=\"Description\"/></Heading2></Heading1></RulesSets>";
                 PreviewOutput preview = new WordImportService().GetPreviewHTML(new PreviewParam { FilePath = docx, RuleSet = ruleSet }).Result;
                 Assert.NotNull(preview.RedisGuidId);
+                // The services app answers the preview in JSON as WCF writes it.
+                new DataContractJsonSerializer(typeof(PreviewOutput)).WriteObject(new MemoryStream(), preview);
 
                 // The Smart Docs client adds the previewed items to the document level by level: each level under the work items made by the one above.
                 string path = NewDocument();
@@ -114,8 +131,8 @@ namespace torneTo.Tests.Services
                 Assert.Equal("Login", VsoStandIn.Store.GetWorkItem(featureId).Current["System.Title"]);
                 Assert.Equal(new[] { "Password reset", "Sign out" }, storyIds.Select(id => VsoStandIn.Store.GetWorkItem(id).Current["System.Title"]));
                 Assert.Contains("A user can sign out.", Convert.ToString(VsoStandIn.Store.GetWorkItem(storyIds[1]).Current["System.Description"]));
-                Assert.True(Links(1, featureId));
-                Assert.All(storyIds, id => Assert.True(Links(featureId, id)));
+                AssertLinked(1, featureId);
+                Assert.All(storyIds, id => AssertLinked(featureId, id));
             }
             finally
             {
