@@ -101,6 +101,12 @@ namespace torneTo.Web.Services
 
         protected void Application_Start()
         {
+            // As many pool threads at once as the synchronous waits of a few users need (MinWorkerThreads): the pool
+            // grows slowly past its minimum, and StackExchange.Redis calls time out meanwhile.
+            int minWorkerThreads;
+            if (int.TryParse(WebConfigurationManager.AppSettings["MinWorkerThreads"], out minWorkerThreads))
+                System.Threading.ThreadPool.SetMinThreads(minWorkerThreads, minWorkerThreads);
+
             // The [BsonId] Guid classes need the Guid serializer registered before any Mongo access.
             Integration.Mongo.Utility.MongoUtility.RegisterGuidSerializer();
 
