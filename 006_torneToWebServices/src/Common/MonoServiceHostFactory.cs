@@ -33,8 +33,12 @@ namespace torneTo.Web.Services.Common
     {
         public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
         {
-            Type serviceType = System.Web.Compilation.BuildManager.GetType(constructorString, true);
-            ServiceHost host = CreateServiceHost(serviceType, baseAddresses);
+            return CreateServiceHost(System.Web.Compilation.BuildManager.GetType(constructorString, true), baseAddresses);
+        }
+
+        protected override ServiceHost CreateServiceHost(Type serviceType, Uri[] baseAddresses)
+        {
+            ServiceHost host = base.CreateServiceHost(serviceType, baseAddresses);
             // One webHttp endpoint per contract: JSON unless an operation says otherwise, and large messages (file uploads).
             foreach (Type contract in serviceType.GetInterfaces())
             {

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using torneTo.Web.Services;
+using torneTo.Web.Services.Common;
+using Xunit;
+
+namespace torneTo.Tests.Services
+{
+    /// <summary>Calls over HTTP of services hosted as the services app hosts them, through its MonoServiceHostFactory.</summary>
+    public class MonoServiceHostFactoryTests
+    {
+        /// <summary>The status and body of one call of the service.</summary>
+        private static Tuple<HttpStatusCode, string> Call<TService>(string method, string path, string body = null)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var baseAddress = new Uri("http://127.0.0.1:" + port + "/Services/" + typeof(TService).Name + ".svc");
+            ServiceHost host = new Factory().Create(typeof(TService), baseAddress);
+            host.Open();
+            try
+            {
+                var request = (HttpWebRequest)WebRequest.Create(baseAddress + path);
+                request.Method = method;
+                if (body != null)
+                {
+                    request.ContentType = "application/json";
+                    using (var writer = new StreamWriter(request.GetRequestStream())) writer.Write(body);
+                }
+                HttpWebResponse response;
+                try
+                {
+                    response = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException e) when (e.Response != null)
+                {
+                    response = (HttpWebResponse)e.Response;
+                }
+                using (response)
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+            }
+            finally
+            {
+                host.Close();
+            }
+        }
+
+        /// <summary>The factory as the .svc files use it, given the service type that ASP.NET's BuildManager finds there.</summary>
+        private class Factory : MonoServiceHostFactory
+        {
+            public ServiceHost Create(Type serviceType, Uri baseAddress)
+            {
+                return CreateServiceHost(serviceType, new[] { baseAddress });
+            }
+        }
+
+        [Fact]
+        public void TaskOperationAnswersItsResultAndItsFaultWithItsStatus()
+        {
+            // Without a session the preview is empty: the answer is the PreviewOutput itself, not the Task around it.
+            var result = Call<WordImportService>("POST", "/getpreviewhtml", "{}");
+            Assert.Equal(HttpStatusCode.OK, result.Item1);
+            Assert.Contains("\"RedisGuidId\"", result.Item2);
+            Assert.DoesNotContain("\"Result\"", result.Item2);
+
+            // AddFile's task faults (no request context here): its error is answered as the program's ErrorHandler answers it.
+            var fault = Call<ResourceService>("POST", "/resources/addfile", "{}");
+            Assert.Equal(HttpStatusCode.InternalServerError, fault.Item1);
+            Assert.Contains("\"status\":16", fault.Item2);
+        }
+
+        [Fact]
+        public void LiteralTemplateIsChosenOverVariableOne()
+        {
+            // "/tfsbaselines/ReuseBaseline" also matches RenameBaseline's "/tfsbaselines/{label}", which answers a status code.
+            var answer = Call<BaselineService>("POST", "/tfsbaselines/ReuseBaseline", "{}");
+            Assert.Equal(HttpStatusCode.OK, answer.Item1);
+            Assert.Contains("\"IsBaselineNameExists\"", answer.Item2);
+        }
+
+        [Fact]
+        public void UnknownPathAnswersNotFound()
+        {
+            Assert.Equal(HttpStatusCode.NotFound, Call<ServerService>("GET", "/reviews/nosuchthing").Item1);
+        }
+    }
+}
