@@ -101,12 +101,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             }
         }
         static DateTime ToLocal(DateTime d) => d.Kind == DateTimeKind.Utc ? d.ToLocalTime() : d;
-        static Dictionary<string, object> Values(RevisionRecord r)
+        /// <summary>A revision's values as the object model answers them: identity fields hold the user's display name.</summary>
+        Dictionary<string, object> Values(RevisionRecord r)
         {
             var d = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (var kv in r.Fields) d[kv.Key] = kv.Value is long l && l <= int.MaxValue && l >= int.MinValue ? (int)l : kv.Value is DateTime t ? ToLocal(t) : kv.Value;
+            foreach (var kv in r.Fields) d[kv.Key] = kv.Value is long l && l <= int.MaxValue && l >= int.MinValue ? (int)l : kv.Value is DateTime t ? ToLocal(t) : IsIdentity(kv.Key) ? S.FindUser(kv.Value as string)?.DisplayName ?? kv.Value : kv.Value;
             return d;
         }
+        bool IsIdentity(string field) => S.FindField(field)?.Type == "Identity";
         static string Attr(RelationRecord r, string k) => r.Attributes.TryGetValue(k, out var v) ? v?.ToString() : null;
         static Link ToLink(RelationRecord rel, WorkItemLinkTypeEndCollection ends, int id)
         {
@@ -130,7 +132,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         /// <summary>Writes the changed fields, the added and removed links and attachments as one new revision, then reloads the item.</summary>
         public void Save(WorkItem w)
         {
-            var changed = w.Values.Where(kv => !w.Saved.TryGetValue(kv.Key, out var o) || !Equals(o, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
+            if (!w.IsNew && S.GetWorkItem(w.Id)?.Current.Rev > w.Rev)
+                throw new ValidationException("TF237079: The work item has been changed by someone else since revision " + w.Rev + ". Refresh it and make your changes again.");
+            var changed = w.Values.Where(kv => w.IsChanged(kv.Key, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
             var add = w.Links.All.Where(l => l.IsNew && l.RemovedDate == DateTime.MaxValue).Select(ToRelation).ToList();
             var remove = w.Links.All.Where(l => !l.IsNew && l.RemovedDate == DateTime.MinValue).Select(ToRelation).ToList();
             foreach (var a in w.Attachments.Where(a => !a.IsSaved))
@@ -142,6 +146,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             if (w.IsNew)
                 foreach (var kv in w.Values) changed[kv.Key] = kv.Value;
             changed.Remove("System.Id"); changed.Remove("System.Rev");
+            // The store keeps identities as "Display Name <email>".
+            foreach (var k in changed.Keys.Where(IsIdentity).ToList()) changed[k] = S.FindUser(changed[k] as string)?.IdentityName ?? changed[k];
             try
             {
                 var rec = S.Update(w.IsNew ? 0 : w.Id, w.Type.Name, w.Project.Name, changed, add, remove, ChangedBy);
@@ -157,11 +163,16 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public IEnumerable<RelatedLink> LinkHistory(WorkItem w) => (Load(w.Store, w.Id, null)?.Links.All ?? new Link[0]).OfType<RelatedLink>();
 
         // ---- queries ----
-        public WiqlResult Run(WorkItemStore store, string wiql, IDictionary<string, object> context, int[] ids)
+        /// <summary>The macros a query resolves: the caller's context over @me and @project.</summary>
+        public IDictionary<string, object> Macros(IDictionary<string, object> context)
         {
             var macros = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase) { ["me"] = tpc.User.IdentityName, ["project"] = "" };
             if (context != null) foreach (var kv in context) macros[kv.Key] = kv.Value;
-            var res = WiqlQuery.Parse(wiql, macros).Run(S);
+            return macros;
+        }
+        public WiqlResult Run(WorkItemStore store, string wiql, IDictionary<string, object> context, int[] ids)
+        {
+            var res = WiqlQuery.Parse(wiql, Macros(context)).Run(S);
             if (ids != null && !res.IsLinkQuery) res.Ids = res.Ids.Where(ids.Contains).ToList();
             return res;
         }

@@ -25,6 +25,11 @@ namespace torneTo.BAL.Repositories
         /// </summary>
         private const string CONST_NO_RESULT_FOUND_HTML = "<span style='font-size: small; color: rgb(140, 140, 140); '>&lt;No Result Found&gt;</span>";
 
+        /// <summary>
+        /// Link type filter of a matrix row that follows every link
+        /// </summary>
+        private const string CONST_ANY_LINK_TYPE = "[Any]";
+
         private string[] CONST_SYSTEM_AREA_PATH_QUERY = new[] { "[System.AreaPath] = '", "[System.AreaPath] <> '", "[System.AreaPath] under '", "[System.AreaPath] in ('", "@teamAreas('" };
         private string[] CONST_SYSTEM_ITERATION_PATH_QUERY = new[] { "[System.IterationPath] = '", "[System.IterationPath] <> '", "[System.IterationPath] under '", "[System.IterationPath] in ('" };
 
@@ -455,6 +460,90 @@ namespace torneTo.BAL.Repositories
                 smartReportResultCollection.Add(smartReportResult);
             }
             return smartReportResultCollection;
+        }
+
+        /// <summary>
+        /// Method to get smart section of traceability type: the horizontal matrix of the section's query, its rows
+        /// with their linked work items, reported through the section's report and css
+        /// </summary>
+        /// <param name="smartSectionCollection">Smart section collection</param>
+        /// <returns>return smart report result collection</returns>
+        public SmartReportResultCollection GetSmartSectionOfTraceabilityType(SmartSectionCollection smartSectionCollection, float tzOffset = 0)
+        {
+            SmartReportResultCollection smartReportResultCollection = new SmartReportResultCollection();
+            SmartReportUtility smartReportUtility = new SmartReportUtility(mPersistenceServer);
+
+            foreach (var smartSection in smartSectionCollection)
+            {
+                string htmlContent = string.Empty;
+                bool isSuccess = false;
+                WAStatusCode waStatusCode = WAStatusCode.NoResultFound;
+                string smartPartName = Path.GetFileNameWithoutExtension(smartSection.ReportPath);
+                if (string.IsNullOrEmpty(smartReportUtility.GetValidExtentionedFilePath(smartSection.ReportPath)))
+                {
+                    waStatusCode = WAStatusCode.InvalidReportPath;
+                }
+                else
+                {
+                    // The matrix's rows are the report's levels, from its first work item level down its first links.
+                    List<HorizontalMatrixCustomField> customRows = new List<HorizontalMatrixCustomField>();
+                    SFUtility.XMLStrct level = new SFUtility.SmartReport().getXMLWorkitems(File.ReadAllText(smartReportUtility.GetValidExtentionedFilePath(smartSection.ReportPath))).FirstOrDefault();
+                    for (; level != null; level = level.links?.FirstOrDefault())
+                    {
+                        customRows.Add(new HorizontalMatrixCustomField { WiType = level.workItemType, LinkTypes = new List<string> { CONST_ANY_LINK_TYPE }, LinkTypesAsName = new List<string> { CONST_ANY_LINK_TYPE }, IsAllLinksAllowed = true, CustomFields = new List<string>() });
+                    }
+                    HorizontalMatrixDataSource matrix = Guid.TryParse(smartSection.QueryGuid, out var queryId) && customRows.Count > 0
+                        ? TraceabilityRepository.GetHorizontalMatrixDataSource(mPersistenceServer, new HorizontalMatrixQueryTypeField { QueryGuid = queryId, CustomRows = customRows, ApplyToAllLinks = true }, tzOffset)
+                        : null;
+                    List<SmartReportParam> workItems = ToSmartReportParams(matrix);
+                    List<int> workItemIds = new List<int>();
+                    CollectWorkItemIds(workItems, workItemIds);
+                    if (workItemIds.Count > 0)
+                    {
+                        List<IServerElement> elements = mPersistenceServer.ServerElements.Get(workItemIds.ToArray()).OfType<IServerElement>().ToList();
+                        SmartReportDataSource dataSource = smartReportUtility.GenerateSmartReportDatasource(elements, workItems, smartSection.WorkItemUrl, smartSection.ReportPath, false, null, tzOffset, null, FileType.Traceability);
+                        htmlContent = dataSource == null || dataSource.Count == 0 ? string.Empty : smartReportUtility.GetSmartReportHtmlFormat(dataSource, FileType.Html, smartSection.ReportPath, smartSection.CssPath, true);
+                    }
+                    if (string.IsNullOrEmpty(htmlContent))
+                    {
+                        htmlContent = ReportingRepository.CONST_NO_RESULT_FOUND_HTML;
+                    }
+                    else
+                    {
+                        isSuccess = true;
+                        waStatusCode = WAStatusCode.Success;
+                    }
+                }
+
+                smartReportResultCollection.Add(new SmartReportResult()
+                {
+                    IsSuccess = isSuccess,
+                    SmartReportHtml = htmlContent,
+                    WaStatusCode = waStatusCode,
+                    SmartPartName = smartPartName
+                });
+            }
+            return smartReportResultCollection;
+        }
+
+        /// <summary>The matrix rows as report parameters, each with its linked work items.</summary>
+        private static List<SmartReportParam> ToSmartReportParams(HorizontalMatrixDataSource matrix)
+        {
+            return (matrix ?? new HorizontalMatrixDataSource()).Where(item => item != null && item.id > 0)
+                .Select(item => new SmartReportParam { WorkItemId = item.id, WorkItemRevisionId = item.revisionId, WorkItemUpdateId = item.updateId, IsLive = true, Links = ToSmartReportParams(item.links) })
+                .ToList();
+        }
+
+        private static void CollectWorkItemIds(List<SmartReportParam> workItems, List<int> ids)
+        {
+            foreach (SmartReportParam workItem in workItems)
+            {
+                if (!ids.Contains(workItem.WorkItemId))
+                {
+                    ids.Add(workItem.WorkItemId);
+                }
+                CollectWorkItemIds(workItem.Links, ids);
+            }
         }
     }
 }

@@ -216,7 +216,16 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public OperationResult DownloadFileFromTfsServer(Uri fileUri, string downloadPath) { return mTfsClient.DownloadFile(fileUri, downloadPath); }
         public OperationResult UploadFileToTfsServer(Stream fileStream, string filename) { return mTfsClient.UploadFileToTfsServer(fileStream, filename); }
         public OperationResult UploadFileToTfsServer(Stream fileStream, string filename, bool withCredentials) { return mTfsClient.UploadFileToTfsServer(fileStream, filename, withCredentials); }
-        public OperationResult DownloadFileFromTfsServerAsStream(Uri fileUri) { return mTfsClient.DownloadFileAsStream(fileUri); }
+        /// <summary>The attachment as a downloaded file (004's IDownloadedFile), from the stream or file the client hands on.</summary>
+        public OperationResult DownloadFileFromTfsServerAsStream(Uri fileUri)
+        {
+            OperationResult result = mTfsClient.DownloadFileAsStream(fileUri);
+            var file = result.Tag as Torrarix.TfsClients.Api.IDownloadedFile;
+            var stream = file != null ? file.FileData : result.Tag as Stream;
+            if (stream != null)
+                result.Tag = new DownloadedFile { FileData = stream, FileName = string.IsNullOrEmpty(file?.FileName) ? CommonUtility.GetParameterValueFromUri(fileUri.AbsoluteUri, "FileName") ?? Uri.UnescapeDataString(fileUri.Segments.Last()) : file.FileName };
+            return result;
+        }
         public WrapperCollection<ISCNode> GetAreaRootNodes(string accessTokenKey) { return new WrapperCollection<ISCNode>(Project.AreaRootNodes.Select(node => (ISCNode)new SCNode(node))); }
         public WrapperCollection<ISCNode> GetIterationRootNodes(string accessTokenKey) { return new WrapperCollection<ISCNode>(Project.IterationRootNodes.Select(node => (ISCNode)new SCNode(node))); }
         public void RefreshWorkItemStore(string accessTokenKey) { Project.RefreshWorkItemStore(); }
@@ -296,7 +305,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// </summary>
         public OperationResult CopyContentsToSecondaryPersistence(IDictionary<string, object> projectSettings, IDictionary<string, object> credentials, string accessTokenKey)
         {
-            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, projectSettings, credentials, mWorkingFolder, accessTokenKey, false, false);
+            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, WithOwnSettings(projectSettings), credentials, mWorkingFolder, accessTokenKey, false, false);
             if (result.OperationStatus != OperationStatusTypes.Success)
                 return result;
             mSecondaryPersistence = (PersistenceServer)result.Tag;
@@ -308,11 +317,23 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// </summary>
         public OperationResult CopyContentsToPrimaryPersistence(IDictionary<string, object> projectSettings, IDictionary<string, object> credentials, string accessTokenKey)
         {
-            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, projectSettings, credentials, mWorkingFolder, accessTokenKey, false, false);
+            OperationResult result = PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, WithOwnSettings(projectSettings), credentials, mWorkingFolder, accessTokenKey, false, false);
             if (result.OperationStatus != OperationStatusTypes.Success)
                 return result;
             using (PersistenceServer source = (PersistenceServer)result.Tag)
                 return CopyContents(source, this);
+        }
+
+        /// <summary>
+        /// The given project settings, completed with this connection's own for the keys the caller leaves out
+        /// (the admin panel names the project by its name and folders only, the client also needs its URI, team and collection).
+        /// </summary>
+        private IDictionary<string, object> WithOwnSettings(IDictionary<string, object> projectSettings)
+        {
+            var settings = mServerSettings.Settings.ToDictionary(setting => setting.Key, setting => setting.Value);
+            foreach (var setting in projectSettings)
+                settings[setting.Key] = setting.Value;
+            return settings;
         }
 
         private static OperationResult CopyContents(PersistenceServer from, PersistenceServer to)
@@ -322,7 +343,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             for (int i = 0; i < fromStores.Length && result.OperationStatus == OperationStatusTypes.Success; i++)
             {
                 if (fromStores[i] is ISourceControl && toStores[i] is ISourceControl)
-                    result = new SourceControlToMongoImport((ISourceControl)fromStores[i], (ISourceControl)toStores[i]).Import();
+                    result = new SourceControlToMongoImport((ISourceControl)fromStores[i], (ISourceControl)toStores[i]).Import() ?? result; // null: the store had nothing to copy
             }
             return result;
         }
