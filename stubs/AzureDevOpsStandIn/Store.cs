@@ -17,6 +17,8 @@ namespace AzureDevOpsStandIn
     {
         public Guid Id; public string Account; public string DisplayName; public string Email; public string Domain; public string Password;
         public List<string> Tokens = new List<string>(); public List<string> Groups = new List<string>(); public bool IsGroup;
+        /// <summary>The profile image and its content type; null when the user has none.</summary>
+        public byte[] Image; public string ImageType;
         /// <summary>The form identity fields hold: "Display Name &lt;email&gt;".</summary>
         public string IdentityName => DisplayName + " <" + Email + ">";
     }
@@ -160,6 +162,15 @@ namespace AzureDevOpsStandIn
         static bool Eq(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
         // ---- projects ----
+        /// <summary>Whether the address is this host's: its server address (BaseUrl less the collection), alone or followed by one of its collections.</summary>
+        public bool Serves(Uri uri)
+        {
+            var server = new Uri(BaseUrl.Substring(0, BaseUrl.TrimEnd('/').LastIndexOf('/') + 1));
+            if (uri == null || !uri.IsAbsoluteUri || !Eq(uri.GetLeftPart(UriPartial.Authority), server.GetLeftPart(UriPartial.Authority))) return false;
+            var segs = uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var root = server.AbsolutePath.Trim('/');
+            return segs.Length > 0 && Eq(segs[0], root) && (segs.Length == 1 || Collections.Any(c => Eq(Uri.UnescapeDataString(segs[1]), c.Name)));
+        }
         public CollectionRecord FindCollection(Uri uri)
         {
             var segs = uri == null ? new string[0] : uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);

@@ -42,6 +42,7 @@ namespace Microsoft.TeamFoundation.Client
         public void EnsureAuthenticated()
         {
             if (user != null) return;
+            if (!Store.Serves(Uri)) throw new TeamFoundationServiceUnavailableException("TF400324: Team Foundation services are not available from server " + Uri + ".");
             UserRecord u = null;
             if (ClientCredentials != null) try { u = ClientCredentials.Authenticate(Store, Uri); } catch (VssUnauthorizedException) { }
             else { var c = credentials?.GetCredential(Uri, "Basic"); u = c == null ? null : Store.Authenticate(c.UserName, c.Password, c.Domain); }
@@ -198,7 +199,8 @@ namespace Microsoft.TeamFoundation.Framework.Client
         public bool IsContainer => User.IsGroup;
         public IdentityDescriptor Descriptor => new IdentityDescriptor(User.IsGroup ? "Microsoft.TeamFoundation.Identity" : "System.Security.Principal.WindowsIdentity", User.Id.ToString());
         public int UniqueUserId => 0;
-        public object GetProperty(string name) => name == "Mail" ? User.Email : name == "Account" ? User.Account : name == "Domain" ? User.Domain : (object)null;
+        public object GetProperty(string name) => name == "Mail" ? User.Email : name == "Account" ? User.Account : name == "Domain" ? User.Domain
+            : name == "Microsoft.TeamFoundation.Identity.Image.Data" ? User.Image : name == "Microsoft.TeamFoundation.Identity.Image.Type" ? User.ImageType : (object)null;
         public bool TryGetProperty(string name, out object value) { value = name == "ConfirmedNotificationAddress" ? User.Email : GetProperty(name); return value != null; }
         public string GetAttribute(string name, string defaultValue) => name == "Domain" ? User.Domain ?? defaultValue : name == "Account" ? User.Account : name == "Mail" ? User.Email ?? defaultValue : defaultValue;
         /// <summary>A group's members: the users of the store in that group.</summary>
@@ -215,6 +217,7 @@ namespace Microsoft.TeamFoundation.Framework.Client
         TeamFoundationIdentity ReadIdentity(IdentitySearchFactor factor, string value, MembershipQuery membership, ReadIdentityOptions options);
         TeamFoundationIdentity[][] ReadIdentities(IdentitySearchFactor factor, string[] values, MembershipQuery membership, ReadIdentityOptions options);
         TeamFoundationIdentity[] ReadIdentities(IdentityDescriptor[] descriptors, MembershipQuery membership, ReadIdentityOptions options);
+        TeamFoundationIdentity[] ListApplicationGroups(string scopeId, ReadIdentityOptions options);
     }
     class OmIdentityManagementService : IIdentityManagementService
     {
@@ -229,6 +232,14 @@ namespace Microsoft.TeamFoundation.Framework.Client
             values.Select(v => ReadIdentity(factor, v, membership, options)).Select(i => i == null ? new TeamFoundationIdentity[0] : new[] { i }).ToArray();
         public TeamFoundationIdentity[] ReadIdentities(IdentityDescriptor[] descriptors, MembershipQuery membership, ReadIdentityOptions options) =>
             descriptors.Select(d => c.Store.FindUser(d.Identifier)).Select(u => u == null ? null : new TeamFoundationIdentity(u)).ToArray();
+        /// <summary>The collection's groups (scope null), or the groups of the project whose URI or id is the scope ("[Project]\Group").</summary>
+        public TeamFoundationIdentity[] ListApplicationGroups(string scopeId, ReadIdentityOptions options)
+        {
+            var p = scopeId == null ? null : c.Store.FindProject(scopeId.Substring(scopeId.LastIndexOf('/') + 1));
+            if (scopeId != null && p == null) throw new ArgumentException("TF50309: scope " + scopeId + " not found.");
+            return c.Store.Users.Where(u => u.IsGroup && (p == null ? !u.Account.StartsWith("[") : u.Account.StartsWith("[" + p.Name + "]\\", StringComparison.OrdinalIgnoreCase)))
+                .Select(u => new TeamFoundationIdentity(u)).ToArray();
+        }
     }
 
     /// <summary>A node of the configuration server's catalog: the root, or one project collection.</summary>

@@ -54,6 +54,7 @@ namespace Microsoft.VisualStudio.Services.Common
         /// <summary>The user of the store these credentials sign in as; throws VssUnauthorizedException as the real client does.</summary>
         public UserRecord Authenticate(HostStore store, Uri uri)
         {
+            if (!store.Serves(uri)) throw new VssServiceException("TF400324: Team Foundation services are not available from server " + uri + ".");
             var u = Federated?.Authenticate(store) ?? Windows?.Authenticate(store);
             if (u == null) throw new VssUnauthorizedException("VS30063: You are not authorized to access " + uri + ".");
             return u;

@@ -35,6 +35,8 @@ namespace Integration.TFS.TFS2017.Implementation
         private const string CONST_PROCESS_TEMPLATE = "Process Template";
         private const string CONST_HIDDEN_CATEGORY = "Microsoft.HiddenCategory";
         private const string CONST_FILE_NAME_GUID = "FileNameGuid";
+        private const string CONST_IDENTITY_IMAGE_DATA = "Microsoft.TeamFoundation.Identity.Image.Data";
+        private const string CONST_IDENTITY_IMAGE_TYPE = "Microsoft.TeamFoundation.Identity.Image.Type";
 
         private Uri mServerUri;
         private ICredentials mActiveCredentials;
@@ -382,7 +384,8 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// The groups of the collection and of the project, from the identity service.
+        /// The groups of the collection and of the project, from the identity service, each with its
+        /// member groups (Children), the groups it is a member of and its member users.
         /// </summary>
         public List<TfsGroup> GetTfsGroups(string projectUri, string collectionId, string oauthAccessToken)
         {
@@ -390,12 +393,38 @@ namespace Integration.TFS.TFS2017.Implementation
             try
             {
                 IIdentityManagementService ims = mTeamProjectCollection.GetService<IIdentityManagementService>();
-                foreach (string group in new[] { CONST_PROJECT_COLLECTION_ADMINISTRATORS, CONST_PROJECT_COLLECTION_VALID_USERS })
+                var identities = ims.ListApplicationGroups(null, ReadIdentityOptions.None).Select(i => Tuple.Create(i, GroupAssociation.Collection))
+                    .Concat(ims.ListApplicationGroups(projectUri, ReadIdentityOptions.None).Select(i => Tuple.Create(i, GroupAssociation.Project))).ToList();
+                foreach (var identity in identities)
                 {
-                    TeamFoundationIdentity identity = ims.ReadIdentity(IdentitySearchFactor.AccountName, group, MembershipQuery.None, ReadIdentityOptions.None);
-                    if (identity != null)
+                    groups.Add(new TfsGroup
                     {
-                        groups.Add(new TfsGroup { Name = identity.DisplayName, GroupGuid = identity.TeamFoundationId, IsAdminGroup = group == CONST_PROJECT_COLLECTION_ADMINISTRATORS });
+                        Name = identity.Item1.DisplayName,
+                        Association = identity.Item2,
+                        ProjectGuid = identity.Item2 == GroupAssociation.Project ? new Guid(mWiProject.Id) : Guid.Empty,
+                        GroupGuid = identity.Item1.TeamFoundationId,
+                        IsAdminGroup = identity.Item1.UniqueName == CONST_PROJECT_COLLECTION_ADMINISTRATORS,
+                        Children = new TfsGroupCollection(),
+                        MemberOfGroups = new TfsGroupCollection(),
+                        MemberTfsUsers = new List<TfsUserInfo>()
+                    });
+                }
+                foreach (var identity in identities)
+                {
+                    TfsGroup group = groups.First(g => g.GroupGuid == identity.Item1.TeamFoundationId);
+                    foreach (TeamFoundationIdentity member in ims.ReadIdentities(identity.Item1.Members, MembershipQuery.None, ReadIdentityOptions.ExtendedProperties).Where(i => i != null))
+                    {
+                        TfsGroup child = groups.FirstOrDefault(g => g.GroupGuid == member.TeamFoundationId);
+                        // Children and parents are named by reference (name and guid); the caller links the children to the full groups.
+                        if (child != null)
+                        {
+                            group.Children.Add(new TfsGroup { Name = child.Name, GroupGuid = child.GroupGuid, Association = child.Association, Children = new TfsGroupCollection() });
+                            child.MemberOfGroups.Add(new TfsGroup { Name = group.Name, GroupGuid = group.GroupGuid, Association = group.Association });
+                        }
+                        else if (!member.IsContainer)
+                        {
+                            group.MemberTfsUsers.Add(ToUserInfo(member));
+                        }
                     }
                 }
             }
@@ -527,11 +556,18 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// The on-premise server keeps no profile images: none is returned.
+        /// The user's profile image, from the identity's image properties; null when the user has none.
         /// </summary>
         public UserProfileImageInfo GetTfsUserProfileImage(string userAccountName)
         {
-            return null;
+            TeamFoundationIdentity identity = string.IsNullOrEmpty(userAccountName) ? null : mTeamProjectCollection.GetService<IIdentityManagementService>().ReadIdentity(IdentitySearchFactor.AccountName, userAccountName, MembershipQuery.None, ReadIdentityOptions.ExtendedProperties);
+            object data, type;
+            if (identity == null || !identity.TryGetProperty(CONST_IDENTITY_IMAGE_DATA, out data))
+            {
+                return null;
+            }
+            identity.TryGetProperty(CONST_IDENTITY_IMAGE_TYPE, out type);
+            return new UserProfileImageInfo { ImageData = (byte[])data, ImageType = type as string };
         }
 
         /// <summary>
