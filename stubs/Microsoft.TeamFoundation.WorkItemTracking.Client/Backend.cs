@@ -132,6 +132,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         /// <summary>Writes the changed fields, the added and removed links and attachments as one new revision, then reloads the item.</summary>
         public void Save(WorkItem w)
         {
+            if (!w.IsDirty) return;
             if (!w.IsNew && S.GetWorkItem(w.Id)?.Current.Rev > w.Rev)
                 throw new ValidationException("TF237079: The work item has been changed by someone else since revision " + w.Rev + ". Refresh it and make your changes again.");
             var changed = w.Values.Where(kv => w.IsChanged(kv.Key, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Linq;
+using torneTo.Tests.Vso;
+using torneTo.Web.Common;
+using Torrarix.TfsClients.Api;
+using Xunit;
+
+namespace torneTo.Tests.Tfs2017
+{
+    /// <summary>The host's rules for saves, revisions, queries and traceability, through 010's client over the stand-in.</summary>
+    public class WorkItemRulesTests
+    {
+        [Fact]
+        public void AStaleRevisionIsRefusedAndASaveWithoutChangeWritesNoRevision()
+        {
+            IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
+            IWorkItem task = project.CreateNewWorkItem("Task");
+            task.Title = "Rules task";
+            Assert.Equal(OperationStatusTypes.Success, task.Save(true).OperationStatus);
+            int id = task.Id;
+            task.History = "Started.";
+            Assert.Equal(OperationStatusTypes.Success, task.Save(true).OperationStatus);
+
+            IWorkItem stale = project.GetItem(id, 1);
+            Assert.Equal("", stale["System.Description"]);
+            stale.Title = "Edited from revision 1";
+            Assert.Equal(OperationStatusTypes.Failed, stale.Save(true).OperationStatus);
+
+            IWorkItem latest = project.GetItem(id, 2);
+            latest.History = "";
+            latest.Title = "Rules task";
+            latest.Save(true);
+            Assert.Null(project.GetItem(id, 3));
+            latest.Title = "Rules task, renamed";
+            Assert.Equal(OperationStatusTypes.Success, latest.Save(true).OperationStatus);
+            Assert.Equal(3, VsoStandIn.Store.GetWorkItem(id).Revisions.Count);
+            Assert.Equal("Rules task, renamed", project.GetItem(id, 3).Title);
+        }
+
+        [Fact]
+        public void QueriesResolveMeAndMacrosOfAnyCase()
+        {
+            IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
+            Assert.Equal(new[] { "Sign in with a valid password", "Sign in with a wrong password" }, project.GetItems("Test Case").Select(w => w.Title));
+            IList<IWorkItem> mine = project.GetWorkItemsByQuery("SELECT [System.Id] FROM WorkItems WHERE [System.TeamProject] = @Project AND [System.CreatedBy] = @Me AND [System.WorkItemType] = 'Feature'");
+            Assert.Equal("Sign-in", Assert.Single(mine).Title);
+            Assert.Equal("Alice Admin", mine[0]["System.AssignedTo"]);
+        }
+
+        [Fact]
+        public void TheTypedHorizontalMatrixListsEachRowsLinks()
+        {
+            IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
+            var rows = new[] { ("Feature", ""), ("User Story", "System.LinkTypes.Hierarchy-Forward"), ("Test Case", "Microsoft.VSTS.Common.TestedBy-Forward") }
+                .Select(r => new HorizontalMatrixCustomField { WiType = r.Item1, LinkTypes = r.Item2 == "" ? new List<string>() : new List<string> { r.Item2 }, CustomFields = new List<string>(), IsDefaultAreaIteration = true }).ToList();
+            HorizontalMatrixWIModel feature = Assert.Single(project.GetHorizontalMatrixDataSource(rows));
+            Assert.Equal(new[] { "User signs in with a password", "User resets the password" }, feature.links.Select(l => l.title));
+            Assert.Equal(new[] { "Sign in with a valid password", "Sign in with a wrong password" }, feature.links[0].links.Select(l => l.title));
+        }
+    }
+}
