@@ -8,6 +8,7 @@ using System.ServiceModel.Web;
 using System.Web;
 using torneTo.BAL;
 using torneTo.Web.Common;
+using torneTo.Web.Persistence;
 using torneTo.Web.Services;
 using Xunit;
 
@@ -59,11 +60,13 @@ namespace torneTo.Tests.Services
             }
         }
 
-        [Fact]
-        public void BaselineServiceCreatesABaselineOfTheSampleProjectReadsItBackAndRenamesIt()
+        /// <summary>
+        /// Runs the call inside the WCF request of a connected session, as the services app has it: CreateBaseline reads
+        /// its hyperlink headers from it.
+        /// </summary>
+        private static void InCall(Action<BaselineService> call)
         {
             Connected();
-            // The WCF request around the call, as the services app has it: CreateBaseline reads its hyperlink headers from it.
             var channel = (IContextChannel)new WebChannelFactory<IBaselineService>(new WebHttpBinding(), new Uri("http://127.0.0.1/Services/BaselineService.svc")).CreateChannel();
             try
             {
@@ -72,14 +75,7 @@ namespace torneTo.Tests.Services
                     var message = Message.CreateMessage(MessageVersion.None, "CreateBaseline");
                     message.Properties[HttpRequestMessageProperty.Name] = new HttpRequestMessageProperty();
                     typeof(OperationContext).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).First(f => f.FieldType == typeof(Message)).SetValue(OperationContext.Current, message);
-                    var service = new BaselineService();
-                    var baseline = new Baseline { BaselineLabel = "Release 1", RelServerPath = "/", SelectedWisIds = new List<int> { 1, 2 }, Properties = new BaselineProperties { Description = "first" } };
-                    Assert.NotNull(service.CreateBaseline(baseline, 0));
-                    ScItem item = Assert.Single(service.GetAllBaselines(0));
-                    Baseline read = service.GetBaseline(item.RelServerPath, 0);
-                    Assert.Equal(new[] { 1, 2 }, read.WorkItemInfos.Select(info => info.WorkItemId).OrderBy(id => id).ToArray());
-                    Assert.Equal(WAStatusCode.Success, service.RenameBaseline(item.RelServerPath, new Baseline { BaselineLabel = "Release 2" }));
-                    Assert.EndsWith("Release 2", Assert.Single(service.GetAllBaselines(0)).Name);
+                    call(new BaselineService());
                 }
             }
             finally
@@ -87,6 +83,57 @@ namespace torneTo.Tests.Services
                 channel.Abort();
                 HttpContext.Current = null;
             }
+        }
+
+        /// <summary>A baseline of the given work items under a label of its own (the comparison caches baselines by label).</summary>
+        private static string Create(BaselineService service, params int[] ids)
+        {
+            string label = "B" + Guid.NewGuid().ToString("N");
+            Assert.NotNull(service.CreateBaseline(new Baseline { BaselineLabel = label, RelServerPath = "/", SelectedWisIds = ids.ToList(), Properties = new BaselineProperties() }, 0));
+            return label;
+        }
+
+        [Fact]
+        public void BaselineServiceCreatesABaselineOfTheSampleProjectReadsItBackAndRenamesIt()
+        {
+            InCall(service =>
+            {
+                var baseline = new Baseline { BaselineLabel = "Release 1", RelServerPath = "/", SelectedWisIds = new List<int> { 1, 2 }, Properties = new BaselineProperties { Description = "first" } };
+                Assert.NotNull(service.CreateBaseline(baseline, 0));
+                ScItem item = Assert.Single(service.GetAllBaselines(0));
+                Baseline read = service.GetBaseline(item.RelServerPath, 0);
+                Assert.Equal(new[] { 1, 2 }, read.WorkItemInfos.Select(info => info.WorkItemId).OrderBy(id => id).ToArray());
+                Assert.Equal(WAStatusCode.Success, service.RenameBaseline(item.RelServerPath, new Baseline { BaselineLabel = "Release 2" }));
+                Assert.EndsWith("Release 2", Assert.Single(service.GetAllBaselines(0)).Name);
+            });
+        }
+
+        [Fact]
+        public void ABaselineIsRenamedByItsLabelAsTheUiNamesIt()
+        {
+            InCall(service =>
+            {
+                string label = Create(service, 1);
+                Assert.Equal(WAStatusCode.Success, service.RenameBaseline(label, new Baseline { BaselineLabel = label + "x" }));
+                Assert.Equal("/" + label + "x.baseline", Assert.Single(service.GetAllBaselines(0)).RelServerPath);
+                Assert.Equal(WAStatusCode.BaselineDoesNotExist, service.RenameBaseline(label, new Baseline { BaselineLabel = "other" }));
+            });
+        }
+
+        [Fact]
+        public void TwoBaselinesAreComparedPageByPageWithTheirStatuses()
+        {
+            InCall(service =>
+            {
+                string first = "/" + Create(service, 1, 2, 3) + ".baseline", second = "/" + Create(service, 1, 2, 4) + ".baseline";
+                var expected = new[] { Tuple.Create(1, WorkItemComparisonResultEnum.NoChange), Tuple.Create(2, WorkItemComparisonResultEnum.NoChange),
+                    Tuple.Create(3, WorkItemComparisonResultEnum.Added), Tuple.Create(4, WorkItemComparisonResultEnum.Removed) };
+                // As the UI pages: the count first, then the pages; the count finds no comparison cache file and writes
+                // one, the pages read it.
+                Assert.Equal(4, service.GetBaselineComparisonCount(first, second));
+                Assert.Equal(expected, service.GetBaselineComparisonResult(first, second, 1, 10, false)
+                    .Select(result => Tuple.Create(result.FirstWorkItemId, result.BaselineWorkItemComparisonStatus)).OrderBy(result => result.Item1));
+            });
         }
     }
 }

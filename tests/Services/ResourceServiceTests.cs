@@ -25,8 +25,11 @@ namespace torneTo.Tests.Services
     {
         private const string Type = "SmartNote";
 
-        /// <summary>Runs the call inside a WCF operation of a connected session, the tree loaded as the UI loads it.</summary>
-        private static void InCall(Action<ResourceService, ResourceRepository> call)
+        /// <summary>
+        /// Runs the call inside a WCF operation of a connected session, the tree loaded as the UI loads it; the files
+        /// are of the given type, and the request names the resource path "/Docs/a" with the type's extension.
+        /// </summary>
+        private static void InCall(Action<ResourceService, ResourceRepository> call, string type = Type, string content = "note")
         {
             BaselineProjectServiceTests.Connected();
             var channel = (IContextChannel)new WebChannelFactory<IResourceService>(new WebHttpBinding(), new Uri("http://127.0.0.1/Services/ResourceService.svc")).CreateChannel();
@@ -35,13 +38,15 @@ namespace torneTo.Tests.Services
                 using (new OperationContextScope(channel))
                 {
                     var message = Message.CreateMessage(MessageVersion.None, "Resource");
-                    message.Properties[HttpRequestMessageProperty.Name] = new HttpRequestMessageProperty();
+                    var request = new HttpRequestMessageProperty();
+                    request.Headers["resourcePath"] = "/Docs/a" + CommonUtility.GetFileExtension(type);
+                    message.Properties[HttpRequestMessageProperty.Name] = request;
                     typeof(OperationContext).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).First(f => f.FieldType == typeof(Message)).SetValue(OperationContext.Current, message);
-                    var repository = new ResourceRepository(BALCommon.GetPersistenceServer(), Type);
-                    Assert.NotNull(repository.AddFolder("Docs", "/", Type));
-                    Assert.NotNull(repository.AddFolder("Other", "/", Type));
-                    Assert.NotNull(repository.AddFile("a", "/Docs", Type, new MemoryStream(Encoding.UTF8.GetBytes("note"))));
-                    repository.GetScItemCollection(Type, false, false, true);
+                    var repository = new ResourceRepository(BALCommon.GetPersistenceServer(), type);
+                    Assert.NotNull(repository.AddFolder("Docs", "/", type));
+                    Assert.NotNull(repository.AddFolder("Other", "/", type));
+                    Assert.NotNull(repository.AddFile("a", "/Docs", type, new MemoryStream(Encoding.UTF8.GetBytes(content))));
+                    repository.GetScItemCollection(type, false, false, true);
                     call(new ResourceService(), repository);
                 }
             }
@@ -67,6 +72,42 @@ namespace torneTo.Tests.Services
                 Assert.Null(Find(repository, "/Docs/a.snt", false));
                 Assert.Null(Find(repository, "/Docs/a.snt", true));
             });
+        }
+
+        [Fact]
+        public void DeleteOfAnIndexedFileRemovesItAndItsIndex()
+        {
+            InCall((service, repository) =>
+            {
+                string result = service.Delete(true, JsonConvert.SerializeObject(new DeleteJobData { Name = "a", RelServerPath = "/Docs/a.smd", Type = "SmartDocs" }));
+                Assert.Equal(WAStatusCode.HardDeleteCompleteWithoutWorkItems, JsonConvert.DeserializeObject<DeleteJobResult>(result).WaStatusCode);
+                Assert.Null(repository.GetScItemCollection("SmartDocs", false, false, true).FindScItemUsingServerPath("/Docs/a.smd"));
+            }, "SmartDocs", "{}");
+        }
+
+        [Fact]
+        public void RenameKeepsTheFileNameWithoutAWorkItemPrefix()
+        {
+            InCall((service, repository) =>
+            {
+                string result = service.Rename(false, JsonConvert.SerializeObject(new RenameJobData { Type = Type, RelServerPath = "/Docs/a.snt", ParentFolderPath = "/Docs", OldValue = "a", NewValue = "b" }));
+                Assert.Equal("/Docs/b.snt", JsonConvert.DeserializeObject<RenameJobResult>(result).RelServerPath);
+                Assert.NotNull(Find(repository, "/Docs/b.snt", true));
+            });
+        }
+
+        [Fact]
+        public void ASimulationFileIsSavedAndLoadedFromTheRequirementsDefinitionStore()
+        {
+            InCall((service, repository) =>
+            {
+                Assert.True(repository.CheckOutFile("/Docs/a", "Simulation", false));
+                service.Save(new ServiceDataParam { Type = "Simulation", ServerPath = "/Docs/a", FileData = Encoding.UTF8.GetBytes("<form>saved</form>") });
+                using (var reader = new StreamReader(service.GetFile("Simulation", false)))
+                {
+                    Assert.Equal("<form>saved</form>", reader.ReadToEnd());
+                }
+            }, "Simulation", "<form/>");
         }
 
         [Fact]

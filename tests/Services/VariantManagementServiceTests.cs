@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel.Web;
 using System.Web;
+using Newtonsoft.Json;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities.RevisionLink;
+using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Services;
 using Xunit;
 
@@ -10,6 +14,30 @@ namespace torneTo.Tests.Services
     /// <summary>Version-package operations of the services app on the sample project, as the UI calls them.</summary>
     public class VariantManagementServiceTests
     {
+        [Fact]
+        public void ATemplateIsSavedAndAVersionPackageIsMadeFromIt()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                string name = "T" + Guid.NewGuid().ToString("N");
+                var template = new SmartDocsTemplate { TemplateGuid = name, RootWI = "Feature", AlternateLinkType = "", WIMappings = new List<SmartDocsTemplateItem> { new SmartDocsTemplateItem { wiType = "Feature" } } };
+                new ResourceService().SaveAsTemplate(new TemplateFile { Name = name, FileType = FileType.SmartDocs, FileServerPath = "/" + name + ".smd", FileContent = JsonConvert.SerializeObject(new SmartDocsFile { Template = template }) });
+
+                var info = new CreateVersionPackageInfo { RootElements = new List<RevWorkItemInfo> { new RevWorkItemInfo { WorkItemId = 1, IsLive = true } } };
+                RevVersionPackage package = new VariantManagementService().CreateRevVersionPackage("P" + name, "/", "My Templates/" + name, "d", "a|b", info);
+
+                Assert.Equal("Feature", package.PackageRoot.Type);
+                Assert.Equal(1, Assert.Single(package.RootItems).WorkItemId);
+                var missing = Assert.Throws<WebFaultException<ExceptionDetails>>(() => new VariantManagementService().CreateRevVersionPackage("Q" + name, "/", "My Templates/none", "d", null, info));
+                Assert.Equal((int)SmartDocsExceptionCodes.FailedToCreatePackage, missing.Detail.Status);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
         [Fact]
         public void AVariantOfAMissingPackageIsRefusedWithTheSaveAsCode()
         {
