@@ -42,7 +42,9 @@ namespace torneTo.Tests.Vso
 
             var tree = Run("SELECT [System.Id] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] = 'Feature' AND [System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward' ORDER BY [System.Id] MODE (Recursive)");
             Assert.Equal(QueryType.Tree, tree.QueryType);
-            Assert.Equal(new[] { (0, feature), (feature, story), (story, task), (feature, reset) }, tree.WorkItemRelations.Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
+            // Other tests of the run add children to the sample's items in the same store: the sample's own tree is read.
+            int[] sample = { feature, story, task, reset };
+            Assert.Equal(new[] { (0, feature), (feature, story), (story, task), (feature, reset) }, tree.WorkItemRelations.Where(l => sample.Contains(l.Target.Id)).Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
 
             const string stories = "SELECT [System.Id] FROM WorkItemLinks WHERE ([Source].[System.WorkItemType] = 'User Story' AND [Source].[System.TeamProject] = @project) AND ([System.Links.LinkType] = 'Microsoft.VSTS.Common.TestedBy-Forward') ORDER BY [Source].[System.Id] ";
             Assert.Equal(new[] { story, reset }, Run(stories + "mode(MayContain)").WorkItemRelations.Where(l => l.Source == null).Select(l => l.Target.Id));
