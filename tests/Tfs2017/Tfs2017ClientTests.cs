@@ -31,7 +31,8 @@ namespace torneTo.Tests.Tfs2017
             int id = Id("User signs in with a password"), rev = VsoStandIn.Store.WorkItems.First(w => w.Id == id).Revisions.Count;
             var item = client.Project.GetItem(id, rev);
             Assert.Equal("User signs in with a password", item.Title);
-            Assert.Equal(4, item.Links.Count);
+            // Other tests may link items to the story (feedback requests, reviews): the links of the revision read.
+            Assert.Equal(VsoStandIn.Store.WorkItems.First(w => w.Id == id).Revisions[rev - 1].Relations.Count, item.Links.Count);
             Assert.Equal(rev, item.Revisions.Count);
 
             Connect(out var refused, "wrong");

@@ -40,7 +40,7 @@ namespace torneTo.Tests.Vso
             Assert.Equal(new[] { (0, tc1), (tc1, story), (0, tc2), (tc2, story) }, tested.WorkItemRelations.Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
             Assert.Equal("Microsoft.VSTS.Common.TestedBy-Reverse", tested.WorkItemRelations.ElementAt(1).Rel);
 
-            var tree = Run("SELECT [System.Id] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] = 'Feature' AND [System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward' ORDER BY [System.Id] MODE (Recursive)");
+            var tree = Run("SELECT [System.Id] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] = 'Feature' AND [System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward' AND [Target].[System.WorkItemType] <> 'Feedback Request' ORDER BY [System.Id] MODE (Recursive)");
             Assert.Equal(QueryType.Tree, tree.QueryType);
             Assert.Equal(new[] { (0, feature), (feature, story), (story, task), (feature, reset) }, tree.WorkItemRelations.Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
 
