@@ -95,7 +95,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsPartialOpen { get; private set; }
         public bool IsReadOnlyOpen => false;
         public bool IsReadOnly => false;
-        public bool IsAccessDenied => false;
+        public bool IsAccessDenied { get; internal set; }
         public bool IsValid() => Validate().Count == 0;
 
         public void Open() { IsOpen = true; }

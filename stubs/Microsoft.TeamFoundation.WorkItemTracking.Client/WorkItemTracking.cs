@@ -46,8 +46,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemCollection Query(string wiql) => new Query(this, wiql).RunQuery();
         public WorkItemCollection Query(string wiql, IDictionary context) => new Query(this, wiql, context).RunQuery();
         public WorkItemCollection Query(int[] ids, string wiql) => new Query(this, wiql, ids).RunQuery();
-        /// <summary>The work items at the given revisions (ids and revisions are parallel arrays).</summary>
-        public WorkItemCollection Query(int[] ids, int[] revisions, string wiql) => new WorkItemCollection(ids.Select((id, i) => GetWorkItem(id, revisions[i])));
+        /// <summary>The work items at the given revisions (ids and revisions are parallel arrays); one the host refuses (no such item or revision) stands as an access-denied item, so the answer stays parallel.</summary>
+        public WorkItemCollection Query(int[] ids, int[] revisions, string wiql) => new WorkItemCollection(ids.Select((id, i) =>
+        {
+            try { return GetWorkItem(id, revisions[i]); }
+            catch (DeniedOrNotExistException) { return new WorkItem(this, null) { IsAccessDenied = true }; }
+        }));
         public WorkItemCollection Query(BatchReadParameterCollection batch, string wiql) => new Query(this, wiql, batch.Select(b => b.Id).ToArray()).RunQuery();
         public int QueryCount(string wiql) => new Query(this, wiql).RunCountQuery();
         public int QueryCount(string wiql, IDictionary context) => new Query(this, wiql, context).RunCountQuery();

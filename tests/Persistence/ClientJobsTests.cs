@@ -25,6 +25,14 @@ namespace torneTo.Tests.Persistence
         }
 
         [Fact]
+        public void ABatchReadAnswersTheRevisionsThatExistAndNullForOneThatDoesNot()
+        {
+            IServerElementBase[] items = ReviewRepositoryTests.Connect().ServerElements.GetItems(new[] { 1, 5 }, new[] { 1, 99 }, true, true, false);
+            Assert.Equal(1, ((IServerElement)items[0]).Revision);
+            Assert.Null(items[1]);
+        }
+
+        [Fact]
         public void AnAddedAttachmentIsReadBackWithItsBytes()
         {
             var repository = new ProjectRepository(ReviewRepositoryTests.Connect());
