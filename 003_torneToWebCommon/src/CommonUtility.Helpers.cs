@@ -133,6 +133,9 @@ namespace torneTo.Web.Common
             {
                 case FileType.SmartDocs: return CONST_SMARTDOCS_FILE_EXTENSION;
                 case FileType.Baselining: return CONST_BASELINING_FILE_EXTENSION;
+                // The simulation's pages and scenarios, as its tree (FormJS) names them.
+                case FileType.Simulation: return ".html";
+                case FileType.Scenario: return ".htm";
                 case FileType.ReviewManagement: return CONST_REVIEW_MANAGEMENT_FILE_EXTENSION;
                 case FileType.SmartNote: return CONST_SMARTNOTE_FILE_EXTENSION;
                 case FileType.QWizard: return CONST_QWIZARD_FILE_EXTENSION;

@@ -97,16 +97,19 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
-        public void ASimulationFileIsSavedAndLoadedFromTheRequirementsDefinitionStore()
+        public void ASimulationPageIsSavedLoadedAndMovedInTheRequirementsDefinitionStore()
         {
             InCall((service, repository) =>
             {
-                Assert.True(repository.CheckOutFile("/Docs/a", "Simulation", false));
-                service.Save(new ServiceDataParam { Type = "Simulation", ServerPath = "/Docs/a", FileData = Encoding.UTF8.GetBytes("<form>saved</form>") });
+                Assert.True(repository.CheckOutFile("/Docs/a.html", "Simulation", false));
+                service.Save(new ServiceDataParam { Type = "Simulation", ServerPath = "/Docs/a.html", FileData = Encoding.UTF8.GetBytes("<form>saved</form>") });
                 using (var reader = new StreamReader(service.GetFile("Simulation", false)))
                 {
                     Assert.Equal("<form>saved</form>", reader.ReadToEnd());
                 }
+                Assert.True(repository.DiscardCheckout("/Docs/a.html", "Simulation", false));
+                string result = service.MoveItem(true, JsonConvert.SerializeObject(new MoveJobData { Name = "a", RelServerPath = "/Docs/a.html", ParentFolderPath = "/Other", Type = "Simulation" }));
+                Assert.Equal("/Other/a.html", JsonConvert.DeserializeObject<MoveJobResult>(result).RelServerPath);
             }, "Simulation", "<form/>");
         }
 
