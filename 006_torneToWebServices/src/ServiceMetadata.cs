@@ -101,11 +101,19 @@ namespace torneTo.Web.Services
 
                 }
 
-                // The server that the session signed in to, as its own check finds it.
+                // The server that the session signed in to (made as the server operations make it), as its own check finds it.
                 var session = Global.TokenManager.GetSession(tokenKey);
-                if (session != null && session.Server != null)
+                if (session != null)
                 {
-                    diagnosticsInfo.IsTfsServerAccessible = session.Server.CheckTfsServerAccessible();
+                    if (session.Server == null)
+                    {
+                        OperationResult serverResult = BALCommon.CreateServer(session.ServerUrl, session.User, false);
+                        if (serverResult.OperationStatus == OperationStatusTypes.Success)
+                        {
+                            session.Server = serverResult.Tag as IServer;
+                        }
+                    }
+                    diagnosticsInfo.IsTfsServerAccessible = session.Server != null && session.Server.CheckTfsServerAccessible();
                 }
             }
             
