@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Web;
+using Newtonsoft.Json;
+using torneTo.Web.Common;
+using torneTo.Web.Services;
+using Xunit;
+
+namespace torneTo.Tests.Services
+{
+    /// <summary>The admin panel's jobs as the UI calls them: collection settings, the signed-in user's effective rights, and the diagnostic.</summary>
+    public class AdminPanelServiceTests
+    {
+        static AdminPanelServiceTests()
+        {
+            // The default settings structure, which the services read through MapPath on first use (the tests' requests map no path).
+            typeof(CommonUtility).GetField("defaultJsonRootSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null,
+                JsonConvert.DeserializeObject<RootSettings>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "DefaultSettings", "iG4TFSSystemSettings.json")), new ModuleConverter()));
+        }
+
+        private static CollectionSettings Read(AdminPanelService service)
+        {
+            return JsonConvert.DeserializeObject<CollectionSettings>(service.GetCollectionSettingsByName(), new ModuleConverter());
+        }
+
+        [Fact]
+        public void CollectionSettingsAreSavedAndReadBack()
+        {
+            // A collection of its own: its settings start as the shipped defaults' DummyCollection.
+            ServicesStartTests.Request("tokenkey", ServicesStartTests.SignIn(), "CollectionId", Guid.NewGuid().ToString(), "CollectionName", "DefaultCollection", "ModuleType", "GeneralSettings");
+            try
+            {
+                var service = new AdminPanelService();
+                var general = (GeneralSettings)Read(service).UserSettings.GeneralSettings;
+                Assert.Equal("dd-MMM-yyyy", general.DatePattern.ConfigField.Single(field => field.Name == "DatePattern").Value);
+                general.DatePattern.ConfigField.Single(field => field.Name == "DatePattern").Value = "yyyy-MM-dd";
+                Assert.True(service.UpdateCollectionSettings(JsonConvert.SerializeObject(general)));
+                general = (GeneralSettings)Read(service).UserSettings.GeneralSettings;
+                Assert.Equal("yyyy-MM-dd", general.DatePattern.ConfigField.Single(field => field.Name == "DatePattern").Value);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void TheSignedInUsersEffectiveRightsNameTheShippedFeatures()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                EffectivePersmission[] rights = new RightManagementService().GetTfsUserEffectiveRights();
+                // Permissions are not applied in the shipped settings, so every feature is allowed.
+                Assert.Contains(rights, right => right.Permission.FeatureId == "torneTo.Web.Review.Permissions.Toolbar.AuditReportGeneration" && right.Permission.State == PermissionState.Allow);
+                Assert.Contains(rights, right => right.Permission.FeatureId == "torneTo-Web-SmartDocs");
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void TheDiagnosticFindsTheSignedInServerReachableWhenItAnswers()
+        {
+            BaselineProjectServiceTests.Connected();
+            // The sample's server address (the stand-in answers the client in process): here something answers there over HTTP.
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add("http://127.0.0.1:80/tfs/");
+                server.Start();
+                Task answer = server.GetContextAsync().ContinueWith(request => request.Result.Response.Close());
+                try
+                {
+                    DiagnosticsInfo diagnostics = new ServiceMetadata().Diagnostics();
+                    Assert.True(diagnostics.IsTfsServerAccessible);
+                    Assert.True(diagnostics.IsRedisRunning);
+                }
+                finally
+                {
+                    HttpContext.Current = null;
+                }
+            }
+        }
+    }
+}
