@@ -85,9 +85,8 @@ namespace torneTo.Tests.UI
         /// <summary>The site's start: the UI's areas and routes, its settings, and its views through the engine below.</summary>
         static RazorViews()
         {
-            // The site's application path: "/" on the UI's folder.
+            // The site's virtual application path, "/", which the pages resolve their paths against.
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", Root + Path.DirectorySeparatorChar);
             UseUiSettings();
             lock (RouteTable.Routes)
                 if (RouteTable.Routes.Count == 0)
