@@ -72,7 +72,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                 var project = new Project(store, (string)cur["System.TeamProject"]);
                 var w = new WorkItem(store, new WorkItemType(project, (string)cur["System.WorkItemType"]));
                 var revs = rec.Revisions.TakeWhile(r => r.Rev <= cur.Rev).ToList();
-                w.Values = Values(cur); w.Saved = Values(cur);
+                // History is the comment a save adds: a loaded item starts with none (its revisions keep theirs).
+                w.Values = Values(cur); w.Saved = Values(cur); w.Values.Remove("System.History"); w.Saved.Remove("System.History");
                 w.RevisionValues = revs.Select(Values).ToList();
                 var ends = store.WorkItemLinkTypes.LinkTypeEnds;
                 // Walk the revisions: a relation present from one revision on is a link added then; gone later, removed then.
