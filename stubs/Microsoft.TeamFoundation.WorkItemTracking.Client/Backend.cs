@@ -72,7 +72,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                 var project = new Project(store, (string)cur["System.TeamProject"]);
                 var w = new WorkItem(store, new WorkItemType(project, (string)cur["System.WorkItemType"]));
                 var revs = rec.Revisions.TakeWhile(r => r.Rev <= cur.Rev).ToList();
-                w.Values = Values(cur); w.Saved = Values(cur);
+                // History is the comment a save adds: a loaded item starts with none (its revisions keep theirs).
+                w.Values = Values(cur); w.Saved = Values(cur); w.Values.Remove("System.History"); w.Saved.Remove("System.History");
                 w.RevisionValues = revs.Select(Values).ToList();
                 var ends = store.WorkItemLinkTypes.LinkTypeEnds;
                 // Walk the revisions: a relation present from one revision on is a link added then; gone later, removed then.
@@ -132,6 +133,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         /// <summary>Writes the changed fields, the added and removed links and attachments as one new revision, then reloads the item.</summary>
         public void Save(WorkItem w)
         {
+            if (!w.IsDirty) return;
             if (!w.IsNew && S.GetWorkItem(w.Id)?.Current.Rev > w.Rev)
                 throw new ValidationException("TF237079: The work item has been changed by someone else since revision " + w.Rev + ". Refresh it and make your changes again.");
             var changed = w.Values.Where(kv => w.IsChanged(kv.Key, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);

@@ -40,9 +40,11 @@ namespace torneTo.Tests.Vso
             Assert.Equal(new[] { (0, tc1), (tc1, story), (0, tc2), (tc2, story) }, tested.WorkItemRelations.Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
             Assert.Equal("Microsoft.VSTS.Common.TestedBy-Reverse", tested.WorkItemRelations.ElementAt(1).Rel);
 
-            var tree = Run("SELECT [System.Id] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] = 'Feature' AND [System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward' ORDER BY [System.Id] MODE (Recursive)");
+            var tree = Run("SELECT [System.Id] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] = 'Feature' AND [System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward' AND [Target].[System.WorkItemType] <> 'Feedback Request' ORDER BY [System.Id] MODE (Recursive)");
             Assert.Equal(QueryType.Tree, tree.QueryType);
-            Assert.Equal(new[] { (0, feature), (feature, story), (story, task), (feature, reset) }, tree.WorkItemRelations.Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
+            // Other tests of the run add children to the sample's items in the same store: the sample's own tree is read.
+            int[] sample = { feature, story, task, reset };
+            Assert.Equal(new[] { (0, feature), (feature, story), (story, task), (feature, reset) }, tree.WorkItemRelations.Where(l => sample.Contains(l.Target.Id)).Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
 
             const string stories = "SELECT [System.Id] FROM WorkItemLinks WHERE ([Source].[System.WorkItemType] = 'User Story' AND [Source].[System.TeamProject] = @project) AND ([System.Links.LinkType] = 'Microsoft.VSTS.Common.TestedBy-Forward') ORDER BY [Source].[System.Id] ";
             Assert.Equal(new[] { story, reset }, Run(stories + "mode(MayContain)").WorkItemRelations.Where(l => l.Source == null).Select(l => l.Target.Id));
