@@ -54,6 +54,25 @@ namespace torneTo.Tests.BAL
         }
 
         [Fact]
+        public void HorizontalMatrixSmartReportOfItsRowsComesBackAsAWordDocument()
+        {
+            string template = Template();
+            var rows = new SmartReportParamCollection
+            {
+                WorkItemList = new List<SmartReportParam> { new SmartReportParam { WorkItemId = 2 }, new SmartReportParam { WorkItemId = 3 } },
+                AllWorkItemIDs = new List<int> { 2, 3 }, ReportFilePath = template, CssFilePath = Path.ChangeExtension(template, ".css"), DefaultWorkItemURL = "http://127.0.0.1/wi/"
+            };
+
+            // The rows are fetched by a WIQL that names the id field without brackets.
+            ExportFileResult result = TraceabilityRepository.GenerateHMSmartReportDatasource(BaselineRepositoryTests.Connect(), rows, 0);
+
+            Assert.True(result.Success);
+            string text = WordText(result.FilesPath.DocsStream);
+            Assert.Contains("User signs in with a password", text);
+            Assert.Contains("User resets the password", text);
+        }
+
+        [Fact]
         public void SmartDocsDocumentHoldsEachSectionWithItsProperties()
         {
             var sections = new SmartDocsSectionCollection
