@@ -88,7 +88,7 @@ namespace torneTo.BAL.Repositories
                         continue;
                     }
                     OperationResult result = mPersistenceServer.DownloadFileFromTfsServerAsStream(uri);
-                    Stream stream = result != null && result.OperationStatus == OperationStatusTypes.Success ? result.Tag as Stream : null;
+                    Stream stream = result != null && result.OperationStatus == OperationStatusTypes.Success ? (result.Tag as torneTo.Web.Persistence.Interfaces.IDownloadedFile)?.FileData : null;
                     if (stream != null)
                     {
                         using (stream)
