@@ -102,6 +102,7 @@ namespace Aspose.Words
         public Table StartTable()
         {
             if (before == null && para.HasChildNodes) InsertParagraph();
+            CellFormat = CellFormat.Copy();
             var table = new Table(Document);
             table.SetBorders(LineStyle.Single, 0.5, System.Drawing.Color.Black);
             para.ParentNode.InsertBefore(table, para);
@@ -114,7 +115,9 @@ namespace Aspose.Words
             var (table, row, ended) = tables.Pop();
             if (ended) row = (Row)table.AppendChild(new Row(Document) { RowFormat = (RowFormat)RowFormat.MemberwiseCopy() });
             tables.Push((table, row, false));
-            var cell = (Cell)row.AppendChild(new Cell(Document) { CellFormat = CellFormat.Copy() });
+            // The builder's cell format is the current cell's until the next cell, row end or nested table:
+            // what is set after InsertCell applies to that cell and carries over to the cells after it.
+            var cell = (Cell)row.AppendChild(new Cell(Document) { CellFormat = CellFormat = CellFormat.Copy() });
             var p = (Paragraph)para.Clone(false);
             p.ListFormat.RemoveNumbers();
             para = (Paragraph)cell.AppendChild(p);
@@ -126,6 +129,7 @@ namespace Aspose.Words
         {
             var (table, row, _) = tables.Pop();
             tables.Push((table, row, true));
+            CellFormat = CellFormat.Copy();
             row.RowFormat = (RowFormat)RowFormat.MemberwiseCopy();
             return row;
         }

@@ -277,16 +277,11 @@ namespace Aspose.Words
                 if (r.RowFormat.Height > 0) trPr.Append(new W.TableRowHeight { Val = (uint)Math.Round(r.RowFormat.Height * 20), HeightType = r.RowFormat.HeightRule == HeightRule.Exactly ? W.HeightRuleValues.Exact : W.HeightRuleValues.AtLeast });
                 if (r.RowFormat.HeadingFormat) trPr.Append(new W.TableHeader());
                 var tr = new W.TableRow(trPr);
-                var cells = r.Cells.ToList();
-                for (int i = 0; i < cells.Count; i++)
+                foreach (var c in r.Cells)
                 {
-                    var c = cells[i];
-                    if (c.CellFormat.HorizontalMerge == CellMerge.Previous) continue;
-                    int span = 1;
-                    while (i + span < cells.Count && cells[i + span].CellFormat.HorizontalMerge == CellMerge.Previous) span++;
                     var cf = c.CellFormat;
-                    var tcPr = new W.TableCellProperties { TableCellWidth = new W.TableCellWidth { Type = cf.Width > 0 ? W.TableWidthUnitValues.Dxa : W.TableWidthUnitValues.Auto, Width = Twips(cells.Skip(i).Take(span).Sum(x => x.CellFormat.Width)) } };
-                    if (span > 1) tcPr.GridSpan = new W.GridSpan { Val = span };
+                    var tcPr = new W.TableCellProperties { TableCellWidth = new W.TableCellWidth { Type = cf.Width > 0 ? W.TableWidthUnitValues.Dxa : W.TableWidthUnitValues.Auto, Width = Twips(cf.Width) } };
+                    if (cf.HorizontalMerge != CellMerge.None) tcPr.HorizontalMerge = new W.HorizontalMerge { Val = cf.HorizontalMerge == CellMerge.First ? W.MergedCellValues.Restart : W.MergedCellValues.Continue };
                     if (cf.VerticalMerge != CellMerge.None) tcPr.VerticalMerge = new W.VerticalMerge { Val = cf.VerticalMerge == CellMerge.First ? W.MergedCellValues.Restart : W.MergedCellValues.Continue };
                     var b = cf.Borders;
                     if (b.Any(x => x.LineStyle != LineStyle.None)) tcPr.TableCellBorders = new W.TableCellBorders(Border<W.TopBorder>(b.Top), Border<W.LeftBorder>(b.Left), Border<W.BottomBorder>(b.Bottom), Border<W.RightBorder>(b.Right));

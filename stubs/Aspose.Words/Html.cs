@@ -126,18 +126,18 @@ namespace Aspose.Words
                 foreach (var td in tr.ChildNodes.Where(c => c.Name == "td" || c.Name == "th"))
                 {
                     int span = Math.Max(1, td.GetAttributeValue("colspan", 1));
+                    b.InsertCell();
                     b.CellFormat.ClearFormatting();
                     var bg = Css(td, "background-color") ?? td.GetAttributeValue("bgcolor", null);
                     b.CellFormat.Shading.BackgroundPatternColor = ColorOf(bg);
                     b.CellFormat.HorizontalMerge = span > 1 ? CellMerge.First : CellMerge.None;
-                    b.InsertCell();
                     b.ParagraphFormat.ClearFormatting();
                     blocks.Push(("Normal", null, 0));
                     var cf = f.Copy(); if (td.Name == "th") cf.Bold = true;
                     Children(td, Style(td, cf));
                     blocks.Pop();
                     pendingBreak = false;
-                    for (int i = 1; i < span; i++) { b.CellFormat.HorizontalMerge = CellMerge.Previous; b.InsertCell(); }
+                    for (int i = 1; i < span; i++) { b.InsertCell(); b.CellFormat.HorizontalMerge = CellMerge.Previous; }
                 }
                 b.EndRow();
             }

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Web;
 using torneTo.Web.Common;
 using torneTo.Web.Services;
@@ -69,9 +70,9 @@ namespace torneTo.Tests.Services
                 using (var docx = new ZipArchive(new MemoryStream(report.FileBytes)))
                 using (var reader = new StreamReader(docx.GetEntry("word/document.xml").Open()))
                 {
-                    string body = reader.ReadToEnd();
-                    Assert.Contains("User signs in with a password", body);
-                    Assert.Contains("User resets the password", body);
+                    // Each item is followed by its response table, which names bob's response to it.
+                    string text = Regex.Replace(reader.ReadToEnd(), "<[^>]+>", " ");
+                    Assert.Matches(@"User signs in with a password.*Bob Tester \(SAMPLE\\bob\).*User resets the password.*Bob Tester \(SAMPLE\\bob\)", text);
                 }
             }
             finally

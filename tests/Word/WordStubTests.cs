@@ -22,11 +22,11 @@ namespace torneTo.Tests.Word
             builder.Writeln("Review report");
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Normal;
             builder.StartTable();
+            builder.InsertCell();
             builder.CellFormat.HorizontalMerge = CellMerge.First;
-            builder.InsertCell();
             builder.Write("Approvals");
-            builder.CellFormat.HorizontalMerge = CellMerge.Previous;
             builder.InsertCell();
+            builder.CellFormat.HorizontalMerge = CellMerge.Previous;
             builder.EndRow();
             builder.CellFormat.HorizontalMerge = CellMerge.None;
             builder.InsertCell();
@@ -47,9 +47,9 @@ namespace torneTo.Tests.Word
                 Assert.Equal("Heading1", heading.ParagraphProperties.ParagraphStyleId.Val.Value);
                 Assert.Equal("Review report", heading.InnerText);
                 var rows = body.Elements<W.Table>().Single().Elements<W.TableRow>().ToList();
-                var merged = rows[0].Elements<W.TableCell>().Single();
-                Assert.Equal(2, merged.TableCellProperties.GridSpan.Val.Value);
-                Assert.Equal("Approvals", merged.InnerText);
+                var merged = rows[0].Elements<W.TableCell>().ToList();
+                Assert.Equal(new[] { W.MergedCellValues.Restart, W.MergedCellValues.Continue }, merged.Select(c => c.TableCellProperties.HorizontalMerge.Val.Value));
+                Assert.Equal("Approvals", merged[0].InnerText);
                 Assert.Equal(new[] { "Ann", "Approved" }, rows[1].Elements<W.TableCell>().Select(c => c.InnerText));
                 Assert.Equal("Audit", pkg.PackageProperties.Title);
                 var prop = pkg.CustomFilePropertiesPart.Properties.Elements<CP.CustomDocumentProperty>().Single();
