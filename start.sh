@@ -73,6 +73,12 @@ http {
   client_max_body_size 100m;
 $(server_block $UI_PORT "$ROOT/007_torneToWebUI" $UI_FCGI)
 $(server_block $SERVICES_PORT "$ROOT/006_torneToWebServices" $SERVICES_FCGI)
+  # The Azure DevOps stand-in's server address (http://127.0.0.1/tfs/...): its clients work on the store in process,
+  # and this answers the address over HTTP, as the services' server check (005 Server.CheckTfsServerAccessible) asks it.
+  server {
+    listen 127.0.0.1:80;
+    location / { return 200 "Azure DevOps stand-in\n"; }
+  }
 }
 CONF
 nginx -c "$RUN/nginx.conf"

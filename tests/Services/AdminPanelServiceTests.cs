@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json;
 using torneTo.Web.Common;
@@ -69,22 +67,16 @@ namespace torneTo.Tests.Services
         public void TheDiagnosticFindsTheSignedInServerReachableWhenItAnswers()
         {
             BaselineProjectServiceTests.Connected();
-            // The sample's server address (the stand-in answers the client in process): here something answers there over HTTP.
-            using (var server = new HttpListener())
+            // The sample's server address answers over HTTP where ./start.sh runs (the stand-in's address in its nginx).
+            try
             {
-                server.Prefixes.Add("http://127.0.0.1:80/tfs/");
-                server.Start();
-                Task answer = server.GetContextAsync().ContinueWith(request => request.Result.Response.Close());
-                try
-                {
-                    DiagnosticsInfo diagnostics = new ServiceMetadata().Diagnostics();
-                    Assert.True(diagnostics.IsTfsServerAccessible);
-                    Assert.True(diagnostics.IsRedisRunning);
-                }
-                finally
-                {
-                    HttpContext.Current = null;
-                }
+                DiagnosticsInfo diagnostics = new ServiceMetadata().Diagnostics();
+                Assert.True(diagnostics.IsTfsServerAccessible);
+                Assert.True(diagnostics.IsRedisRunning);
+            }
+            finally
+            {
+                HttpContext.Current = null;
             }
         }
     }
