@@ -32,9 +32,17 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi
             if (fields == null) f["System.RevisedDate"] = next?.ChangedDate ?? MaxRevised;
             var wi = new WorkItem { Id = w.Id, Rev = r.Rev, Fields = f, Url = HostStore.WorkItemUrl(w.Id) };
             if (expand == WorkItemExpand.Relations || expand == WorkItemExpand.All)
-                wi.Relations = r.Relations.Select(x => new WorkItemRelation { Rel = x.Rel, Url = x.Url ?? HostStore.WorkItemUrl(x.TargetId), Attributes = new Dictionary<string, object>(x.Attributes) }).ToList();
+                wi.Relations = r.Relations.Select(ToRelation).ToList();
             wi.Links = new ReferenceLinks(); wi.Links.AddLink("self", wi.Url); wi.Links.AddLink("html", HostStore.BaseUrl + "_workitems/edit/" + w.Id);
             return wi;
+        }
+        /// <summary>A relation as the service returns it: a work item link's attributes name its link end ("Child", "Tested By").</summary>
+        static WorkItemRelation ToRelation(RelationRecord x)
+        {
+            var a = new Dictionary<string, object>(x.Attributes);
+            var l = x.TargetId == 0 ? null : HostStore.Current.FindLinkType(x.Rel.Replace("-Forward", "").Replace("-Reverse", ""));
+            if (l != null && !a.ContainsKey("name")) a["name"] = x.Rel.EndsWith("-Reverse") ? l.OppositeName : l.Name;
+            return new WorkItemRelation { Rel = x.Rel, Url = x.Url ?? HostStore.WorkItemUrl(x.TargetId), Attributes = a };
         }
         WorkItemRecord Get(int id) => Store.GetWorkItem(id) ?? throw NotFound(id);
         static RevisionRecord At(WorkItemRecord w, DateTime? asOf) => w.AsOf(asOf) ?? throw NotFound(w.Id);
@@ -70,10 +78,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi
                 if (!Equals(o, n) || k == "System.History" && n != null) u.Fields[k] = new WorkItemFieldUpdate { OldValue = o, NewValue = n };
             }
             bool Same(RelationRecord a, RelationRecord b) => a.Rel == b.Rel && a.TargetId == b.TargetId && a.Url == b.Url;
-            WorkItemRelation Rel(RelationRecord x) => new WorkItemRelation { Rel = x.Rel, Url = x.Url ?? HostStore.WorkItemUrl(x.TargetId), Attributes = new Dictionary<string, object>(x.Attributes) };
             var before = prev?.Relations ?? new List<RelationRecord>();
-            var added = r.Relations.Where(x => !before.Any(y => Same(x, y))).Select(Rel).ToList();
-            var removed = before.Where(x => !r.Relations.Any(y => Same(x, y))).Select(Rel).ToList();
+            var added = r.Relations.Where(x => !before.Any(y => Same(x, y))).Select(ToRelation).ToList();
+            var removed = before.Where(x => !r.Relations.Any(y => Same(x, y))).Select(ToRelation).ToList();
             if (added.Count + removed.Count > 0) u.Relations = new WorkItemRelationUpdates { Added = added.Count > 0 ? added : null, Removed = removed.Count > 0 ? removed : null };
             return u;
         }

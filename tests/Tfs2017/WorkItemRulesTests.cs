@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using torneTo.Tests.Vso;
@@ -35,6 +36,16 @@ namespace torneTo.Tests.Tfs2017
             Assert.Equal(OperationStatusTypes.Success, latest.Save(true).OperationStatus);
             Assert.Equal(3, VsoStandIn.Store.GetWorkItem(id).Revisions.Count);
             Assert.Equal("Rules task, renamed", project.GetItem(id, 3).Title);
+        }
+
+        [Fact]
+        public void AnUpdatesLinksAreNamedByTheirLinkTypeEnd()
+        {
+            IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
+            int story = Tfs2017ClientTests.Id("User signs in with a password");
+            // As the baseline difference report reads them: the links of the story up to its third update.
+            WorkItemUpdateIdCollection links = Assert.Single(project.GetWorkItemLinksByUpdateId(new List<Tuple<int, int>> { Tuple.Create(story, 3) }));
+            Assert.Equal(new[] { "Parent", "Child", "Tested By", "Tested By" }, links.WorkItemUpdateIdLinkCollection.Select(l => l.LinkType));
         }
 
         [Fact]
