@@ -46,10 +46,10 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemCollection Query(string wiql) => new Query(this, wiql).RunQuery();
         public WorkItemCollection Query(string wiql, IDictionary context) => new Query(this, wiql, context).RunQuery();
         public WorkItemCollection Query(int[] ids, string wiql) => new Query(this, wiql, ids).RunQuery();
-        /// <summary>The work items at the given revisions (ids and revisions are parallel arrays); one the host refuses (no such item or revision) stands as an access-denied item, so the answer stays parallel.</summary>
+        /// <summary>The work items at the given revisions (ids and revisions are parallel arrays; revision -1 is the latest); one the host refuses (no such item or revision) stands as an access-denied item, so the answer stays parallel.</summary>
         public WorkItemCollection Query(int[] ids, int[] revisions, string wiql) => new WorkItemCollection(ids.Select((id, i) =>
         {
-            try { return GetWorkItem(id, revisions[i]); }
+            try { return revisions[i] == -1 ? GetWorkItem(id) : GetWorkItem(id, revisions[i]); }
             catch (DeniedOrNotExistException) { return new WorkItem(this, null) { IsAccessDenied = true }; }
         }));
         public WorkItemCollection Query(BatchReadParameterCollection batch, string wiql) => new Query(this, wiql, batch.Select(b => b.Id).ToArray()).RunQuery();

@@ -45,6 +45,14 @@ namespace torneTo.Tests.Persistence
         }
 
         [Fact]
+        public void ItemsAskedAtRevisionMinusOneAreReadAtTheirLatest()
+        {
+            // As a baseline made without revisions (the API's create) reads its work items.
+            var item = (IServerElement)Assert.Single(Connect().ServerElements.GetItems(new[] { 2 }, new[] { -1 }, true, true));
+            Assert.Equal(torneTo.Tests.Vso.VsoStandIn.Store.GetWorkItem(2).Revisions.Count, item.Revision);
+        }
+
+        [Fact]
         public void ProjectSettingsWithoutTheProjectUriAreRefused()
         {
             var settings = new Dictionary<string, object> { { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectName", "SampleProject" } };
