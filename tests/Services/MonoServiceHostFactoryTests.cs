@@ -81,6 +81,8 @@ namespace torneTo.Tests.Services
             var answer = Call<BaselineService>("POST", "/tfsbaselines/ReuseBaseline", "{}");
             Assert.Equal(HttpStatusCode.OK, answer.Item1);
             Assert.Contains("\"IsBaselineNameExists\"", answer.Item2);
+            // "/Diagram" without its query is AddDiagramWithoutParam's, not AddDiagram's "/Diagram?prop={prop}".
+            Assert.Equal("null", Call<DiagramService>("POST", "/Diagram", "{\"Name\":\"D\"}").Item2);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace torneTo.Web.Services.Common
     /// (any other error as the program's ErrorHandler answers it);
     /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET;
     /// and as on .NET, a Task&lt;T&gt; operation answers the task's result or fault once it ends (Mono serialized the Task itself),
-    /// a literal segment of a template is preferred over a variable one (Mono took the first template that matched),
+    /// a literal segment of a template is preferred over a variable one, and a template without query variables that the request lacks over one with them (Mono took the first template that matched),
     /// and a path that no template matches answers 404.
     /// </summary>
     public class MonoServiceHostFactory : WebServiceHostFactory
@@ -113,7 +113,8 @@ namespace torneTo.Web.Services.Common
 
         /// <summary>
         /// Chooses the operation as .NET's UriTemplateTable does: among the templates of the request's method that match,
-        /// the one with a literal where the others have a variable, segment by segment from the left. No match: no operation (404).
+        /// the one with a literal where the others have a variable, segment by segment from the left, then one whose query variables
+        /// the request all brings over one that names some it doesn't. No match: no operation (404).
         /// </summary>
         private class TemplateOperationSelector : WebHttpDispatchOperationSelector
         {
@@ -132,7 +133,8 @@ namespace torneTo.Web.Services.Common
                 HttpRequestMessageProperty request = message.Properties.TryGetValue(HttpRequestMessageProperty.Name, out property) ? property as HttpRequestMessageProperty : null;
                 UriTemplateTable table;
                 UriTemplateMatch match = to == null || request == null || !tables.TryGetValue(request.Method, out table) ? null
-                    : table.Match(to).OrderBy(m => Rank(m.Template), StringComparer.Ordinal).FirstOrDefault();
+                    : table.Match(to).OrderBy(m => Rank(m.Template), StringComparer.Ordinal)
+                        .ThenBy(m => m.Template.QueryValueVariableNames.Any(n => m.QueryParameters[n] == null)).FirstOrDefault();
                 uriMatched = match != null;
                 return match == null ? string.Empty : ((OperationDescription)tables[request.Method].KeyValuePairs.First(p => p.Key == match.Template).Value).Name;
             }
