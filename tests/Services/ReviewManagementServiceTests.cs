@@ -70,9 +70,9 @@ namespace torneTo.Tests.Services
                 using (var docx = new ZipArchive(new MemoryStream(report.FileBytes)))
                 using (var reader = new StreamReader(docx.GetEntry("word/document.xml").Open()))
                 {
-                    // Each item is followed by its response table, which names bob's response to it.
+                    // Each item is followed by its response table, which names bob's response to it and its remark.
                     string text = Regex.Replace(reader.ReadToEnd(), "<[^>]+>", " ");
-                    Assert.Matches(@"User signs in with a password.*Bob Tester \(SAMPLE\\bob\).*User resets the password.*Bob Tester \(SAMPLE\\bob\)", text);
+                    Assert.Matches(@"User signs in with a password.*Bob Tester \(SAMPLE\\bob\).*Right.*User resets the password.*Bob Tester \(SAMPLE\\bob\).*Needs a limit", text);
                 }
             }
             finally

@@ -338,6 +338,7 @@ namespace Integration.Mongo.Review
                 ReviewId = r.ReviewId,
                 ResponseId = r.ResponseId,
                 WorkItemId = r.ReviewingWorkItemId,
+                RevWiActionRemarks = r.Description,
                 RevWiActionComments = r.Discussions,
                 RevWiActionState = r.ResponderRating,
                 ResponderInfo = r.ResponderInfo,
