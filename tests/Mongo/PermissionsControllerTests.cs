@@ -14,8 +14,8 @@ namespace torneTo.Tests.Mongo
         {
             var controller = new PermissionsController("server", Guid.NewGuid().ToString());
             Guid project = Guid.NewGuid(), user = Guid.NewGuid(), tfsGroup = Guid.NewGuid();
-            var parent = (Group)controller.AddGroup("Parent", GroupAssociation.TfsProject, project, false, "1", false).Tag;
-            var child = (Group)controller.AddGroup("Child", GroupAssociation.TfsProject, project, false, "1", false).Tag;
+            var parent = (Group)controller.AddGroup("Parent", GroupAssociation.Project, project, false, "1", false).Tag;
+            var child = (Group)controller.AddGroup("Child", GroupAssociation.Project, project, false, "1", false).Tag;
             controller.AssignMemberGroups(parent.Id, new GuidCollection { child.Id }, true);
             controller.AssignMemberTfsGroups(child.Id, new GuidCollection { tfsGroup }, true);
             controller.AssignMemberTfsUsers(child.Id, new GuidCollection { user }, true);

@@ -65,6 +65,26 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>The sample's groups, then one group's features and permissions, as stored for it on first use.</summary>
+        [Fact]
+        public void AGroupsFeaturesAndPermissionsAreAnswered()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                var service = new RightManagementService();
+                TfsGroup admins = service.GetTfsGroupsAndTeams().First(group => group.Name == "Project Collection Administrators");
+                TfsGroup group = service.GetFeaturesAndPermissions(admins.GroupGuid.ToString()).RightManagementDefaultFeatures.TfsGroupCollection.Single();
+                // An admin group is stored with every default right allowed.
+                FeaturesGroups newFile = group.ModulesGroups.Single(module => module.SectionId == "torneTo-Web-SmartDocs").FeaturesGroups.First(features => features.Name == "New file");
+                Assert.Equal(PermissionState.Allow.ToString(), newFile.Value);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
         [Fact]
         public void TheDiagnosticFindsTheSignedInServerReachableWhenItAnswers()
         {

@@ -6,7 +6,6 @@ namespace Integration.Mongo.Security
     public enum GroupAssociation
     {
         Collection = 1,
-        Project = 2,
-        TfsProject = 3
+        Project = 2
     }
 }

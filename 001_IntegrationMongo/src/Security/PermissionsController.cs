@@ -61,7 +61,7 @@ namespace Integration.Mongo.Security
         public OperationResult GetGroupByTfsGroupId(Guid tfsGroupId, Guid projectId)
         {
             return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success,
-                (object)FindGroups(GroupAssociation.TfsProject, projectId).FirstOrDefault(g => g.MemberTfsGroups != null && g.MemberTfsGroups.Count > 0 && g.MemberTfsGroups[0] == tfsGroupId)));
+                (object)FindGroups(GroupAssociation.Project, projectId).FirstOrDefault(g => g.MemberTfsGroups != null && g.MemberTfsGroups.Count > 0 && g.MemberTfsGroups[0] == tfsGroupId)));
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Integration.Mongo.Security
         public OperationResult GetTfsUserEffectivePermissions(Guid userId, Guid projectId)
         {
             return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success,
-                (object)EffectivePermissions(FindGroups(GroupAssociation.TfsProject, projectId).Where(g => g.MemberTfsUsers != null && g.MemberTfsUsers.Contains(userId)))));
+                (object)EffectivePermissions(FindGroups(GroupAssociation.Project, projectId).Where(g => g.MemberTfsUsers != null && g.MemberTfsUsers.Contains(userId)))));
         }
 
         /// <summary>
