@@ -381,7 +381,7 @@ namespace torneTo.BAL
                 reviewData = mPersistenceServer.ReviewPersistence.GetReviewDataForReport(reviewId);
                 List<ReviewReportResponsesMetaData> reportResponsesMetaData;
 
-                if (reportType == ReviewReportType.ReviewAuditReport)
+                if (reportType == ReviewReportType.ApprovalAuditReport)
                 {
                     reportResponsesMetaData = mPersistenceServer.ReviewPersistence.GetReviewResponsesDataForReport(reviewId, true);
                 }

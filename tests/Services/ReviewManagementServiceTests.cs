@@ -66,13 +66,13 @@ namespace torneTo.Tests.Services
                 Connect();
                 string template = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
                 new Aspose.Words.Document().Save(template);
-                ReportResult report = service.GenerateCustomAuditReport(new CustomReportGenerationParamters { AllWorkItemIDs = new List<int> { reviewId }, ReportName = "Audit " + reviewId, TemplatePath = template }, ReviewReportType.ReviewAuditReport).Result;
+                ReportResult report = service.GenerateCustomAuditReport(new CustomReportGenerationParamters { AllWorkItemIDs = new List<int> { reviewId }, ReportName = "Audit " + reviewId, TemplatePath = template }, ReviewReportType.ApprovalAuditReport).Result;
                 using (var docx = new ZipArchive(new MemoryStream(report.FileBytes)))
                 using (var reader = new StreamReader(docx.GetEntry("word/document.xml").Open()))
                 {
-                    // Each item is followed by its response table, which names bob's response to it and its remark.
+                    // Each item is followed by its approval table, which names bob's action on it and his remark.
                     string text = Regex.Replace(reader.ReadToEnd(), "<[^>]+>", " ");
-                    Assert.Matches(@"User signs in with a password.*Bob Tester \(SAMPLE\\bob\).*Right.*User resets the password.*Bob Tester \(SAMPLE\\bob\).*Needs a limit", text);
+                    Assert.Matches(@"User signs in with a password.*Bob Tester \(SAMPLE\\bob\)\s+Approved\s.*Right.*User resets the password.*Bob Tester \(SAMPLE\\bob\)\s+Rejected\s.*Needs a limit", text);
                 }
             }
             finally
