@@ -15,10 +15,8 @@ namespace torneTo.Tests.Tfs2017
             var project = Tfs2017ClientTests.Connect(out _).Project;
             var query = VsoStandIn.Store.Queries.First(q => q.Path == "Shared Queries/Backlog Tree");
             var tree = project.GetHorizontalMatrixDataSource(new HorizontalMatrixQueryTypeField { QueryGuid = query.Id, ApplyToAllLinks = true, CustomRows = new[] { "Feature", "User Story", "Task" }.Select(t => new HorizontalMatrixCustomField { WiType = t, LinkTypes = new List<string> { "System.LinkTypes.Hierarchy-Forward" }, CustomFields = new List<string>() }).ToList() });
-            var feature = Assert.Single(tree);
-            // Other tests of the run add stories to the sample's feature in the same store: the sample's own stories are read.
-            string[] stories = { "User signs in with a password", "User resets the password" };
-            Assert.Equal(stories, feature.links.Select(l => l.title).Where(stories.Contains));
+            var feature = Assert.Single(tree, row => VsoStandIn.InSample(row.id));
+            Assert.Equal(new[] { "User signs in with a password", "User resets the password" }, feature.links.Where(l => VsoStandIn.InSample(l.id)).Select(l => l.title));
             Assert.Equal("Build the sign-in form", Assert.Single(feature.links[0].links).title);
         }
     }

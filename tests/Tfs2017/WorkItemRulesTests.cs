@@ -64,8 +64,8 @@ namespace torneTo.Tests.Tfs2017
             IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
             var rows = new[] { ("Feature", ""), ("User Story", "System.LinkTypes.Hierarchy-Forward"), ("Test Case", "Microsoft.VSTS.Common.TestedBy-Forward") }
                 .Select(r => new HorizontalMatrixCustomField { WiType = r.Item1, LinkTypes = r.Item2 == "" ? new List<string>() : new List<string> { r.Item2 }, CustomFields = new List<string>(), IsDefaultAreaIteration = true }).ToList();
-            HorizontalMatrixWIModel feature = Assert.Single(project.GetHorizontalMatrixDataSource(rows));
-            Assert.Equal(new[] { "User signs in with a password", "User resets the password" }, feature.links.Select(l => l.title));
+            HorizontalMatrixWIModel feature = Assert.Single(project.GetHorizontalMatrixDataSource(rows), row => VsoStandIn.InSample(row.id));
+            Assert.Equal(new[] { "User signs in with a password", "User resets the password" }, feature.links.Where(l => VsoStandIn.InSample(l.id)).Select(l => l.title));
             Assert.Equal(new[] { "Sign in with a valid password", "Sign in with a wrong password" }, feature.links[0].links.Select(l => l.title));
         }
     }

@@ -19,5 +19,12 @@ namespace torneTo.Tests.Vso
                 return HostStore.Current;
             }
         }
+
+        /// <summary>Whether the work item is one of the sample's own: other tests of the run add theirs to the same store, dated now.</summary>
+        internal static bool InSample(int id)
+        {
+            var item = Store.GetWorkItem(id);
+            return item != null && item.Revisions[0].ChangedDate < HostStore.SampleStart.AddDays(30);
+        }
     }
 }

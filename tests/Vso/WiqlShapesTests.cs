@@ -23,9 +23,9 @@ namespace torneTo.Tests.Vso
         {
             int feature = Id("Sign-in"), story = Id("User signs in with a password"), reset = Id("User resets the password");
             Assert.Equal(new[] { feature, story }, Run($"SELECT [System.Id], [System.Title] FROM WorkItem WHERE ([System.Id] In ({story},{feature})) ORDER BY [System.Id]").WorkItems.Select(w => w.Id));
-            var web = Run("SELECT [System.Id] FROM WorkItems WHERE [System.TeamProject] = @project AND [System.AreaPath] UNDER 'SampleProject\\Web' AND NOT [System.WorkItemType] IN ('Task', 'Test Case')").WorkItems.Select(w => w.Id);
+            var web = Run("SELECT [System.Id] FROM WorkItems WHERE [System.TeamProject] = @project AND [System.AreaPath] UNDER 'SampleProject\\Web' AND NOT [System.WorkItemType] IN ('Task', 'Test Case')").WorkItems.Select(w => w.Id).Where(VsoStandIn.InSample);
             Assert.Equal(new[] { story, reset }, web);
-            Assert.Equal(new[] { story, reset }, Run("SELECT [System.Id] FROM workitems WHERE [System.WorkItemType] IN GROUP 'Microsoft.RequirementCategory' AND [System.State] EVER 'New' ORDER BY [System.Title] DESC").WorkItems.Select(w => w.Id));
+            Assert.Equal(new[] { story, reset }, Run("SELECT [System.Id] FROM workitems WHERE [System.WorkItemType] IN GROUP 'Microsoft.RequirementCategory' AND [System.State] EVER 'New' ORDER BY [System.Title] DESC").WorkItems.Select(w => w.Id).Where(VsoStandIn.InSample));
             const string active = "SELECT [System.Id] FROM WorkItems WHERE [System.WorkItemType] = 'User Story' AND [System.State] = 'Active'";
             Assert.Contains(story, Run(active).WorkItems.Select(w => w.Id));
             Assert.Empty(Run(active + " ASOF '2026-01-05T16:30:00Z'").WorkItems);
@@ -42,12 +42,10 @@ namespace torneTo.Tests.Vso
 
             var tree = Run("SELECT [System.Id] FROM WorkItemLinks WHERE [Source].[System.TeamProject] = @project AND [Source].[System.WorkItemType] = 'Feature' AND [System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward' AND [Target].[System.WorkItemType] <> 'Feedback Request' ORDER BY [System.Id] MODE (Recursive)");
             Assert.Equal(QueryType.Tree, tree.QueryType);
-            // Other tests of the run add children to the sample's items in the same store: the sample's own tree is read.
-            int[] sample = { feature, story, task, reset };
-            Assert.Equal(new[] { (0, feature), (feature, story), (story, task), (feature, reset) }, tree.WorkItemRelations.Where(l => sample.Contains(l.Target.Id)).Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
+            Assert.Equal(new[] { (0, feature), (feature, story), (story, task), (feature, reset) }, tree.WorkItemRelations.Where(l => VsoStandIn.InSample(l.Target.Id)).Select(l => (l.Source?.Id ?? 0, l.Target.Id)));
 
             const string stories = "SELECT [System.Id] FROM WorkItemLinks WHERE ([Source].[System.WorkItemType] = 'User Story' AND [Source].[System.TeamProject] = @project) AND ([System.Links.LinkType] = 'Microsoft.VSTS.Common.TestedBy-Forward') ORDER BY [Source].[System.Id] ";
-            Assert.Equal(new[] { story, reset }, Run(stories + "mode(MayContain)").WorkItemRelations.Where(l => l.Source == null).Select(l => l.Target.Id));
+            Assert.Equal(new[] { story, reset }, Run(stories + "mode(MayContain)").WorkItemRelations.Where(l => l.Source == null).Select(l => l.Target.Id).Where(VsoStandIn.InSample));
             Assert.Equal(new[] { reset }, Run(stories + "MODE (DoesNotContain)").WorkItemRelations.Select(l => l.Target.Id));
         }
     }
