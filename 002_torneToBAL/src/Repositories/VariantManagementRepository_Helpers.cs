@@ -11,6 +11,7 @@ using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.SmartDocs;
 using torneTo.Web.Common.Entities.Variant_Management;
+using torneTo.Web.Common.Interfaces;
 using torneTo.Web.Persistence;
 
 namespace torneTo.BAL.Repositories
@@ -96,14 +97,24 @@ namespace torneTo.BAL.Repositories
         }
 
         /// <summary>
-        /// The root of a new package: a work item info of the template's top type titled with the
-        /// package name, not yet bound to a work item.
+        /// The root of a new package: a new work item of the template's top type titled with the
+        /// package name (the context that items are added under and that new items inherit from).
         /// </summary>
         private RevWorkItemInfo CreatePackageRoot(string packageName, SmartDocsTemplate template)
         {
+            string type = string.IsNullOrEmpty(template.RootWI) ? template.WIMappings?.FirstOrDefault()?.wiType : template.RootWI;
+            OperationResult result = mPersistenceServer.ServerElements.Create(type, new Dictionary<string, string> { { "System.Title", packageName } });
+            IServerElement root = result.OperationStatus == OperationStatusTypes.Success ? (IServerElement)result.Tag : null;
+            if (root == null || root.Save(true).OperationStatus != OperationStatusTypes.Success)
+            {
+                throw new Exception("Failed to create the package root work item of type: " + type + ", message: '" + result.Message + "'");
+            }
             return new RevWorkItemInfo
             {
-                Type = template.WIMappings?.FirstOrDefault()?.wiType,
+                WorkItemId = root.Id,
+                Type = type,
+                WorkItemRev = root.Rev,
+                WorkItemUpdateId = root.UpdateId,
                 IsLive = true,
                 ParentPath = string.Empty,
                 FieldValues = new RevWorkItemFieldValues { Fields = new List<RevDisplayProp> { new RevDisplayProp { Name = "Title", Value = packageName } } }
