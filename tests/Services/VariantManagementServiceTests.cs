@@ -25,11 +25,13 @@ namespace torneTo.Tests.Services
                 var template = new SmartDocsTemplate { TemplateGuid = name, RootWI = "Feature", AlternateLinkType = "", WIMappings = new List<SmartDocsTemplateItem> { new SmartDocsTemplateItem { wiType = "Feature" } } };
                 new ResourceService().SaveAsTemplate(new TemplateFile { Name = name, FileType = FileType.SmartDocs, FileServerPath = "/" + name + ".smd", FileContent = JsonConvert.SerializeObject(new SmartDocsFile { Template = template }) });
 
-                var info = new CreateVersionPackageInfo { RootElements = new List<RevWorkItemInfo> { new RevWorkItemInfo { WorkItemId = 1, IsLive = true } } };
+                var info = new CreateVersionPackageInfo { RootElements = new List<RevWorkItemInfo> { new RevWorkItemInfo { WorkItemId = 1, IsLive = true, WorkItemRev = -1 } } };
                 RevVersionPackage package = new VariantManagementService().CreateRevVersionPackage("P" + name, "/", "My Templates/" + name, "d", "a|b", info);
 
                 Assert.Equal("Feature", package.PackageRoot.Type);
                 Assert.Equal(1, Assert.Single(package.RootItems).WorkItemId);
+                var listed = new VariantManagementService().GetSmartDocsOnRevVersionPackage("/P" + name + ".vaf", null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection;
+                Assert.Equal("Sign-in", listed.Single(s => s.Id == 1).Title);
                 var missing = Assert.Throws<WebFaultException<ExceptionDetails>>(() => new VariantManagementService().CreateRevVersionPackage("Q" + name, "/", "My Templates/none", "d", null, info));
                 Assert.Equal((int)SmartDocsExceptionCodes.FailedToCreatePackage, missing.Detail.Status);
             }

@@ -644,7 +644,7 @@ namespace torneTo.BAL.Repositories
                     Folder = folder,
                     Template = template,
                     PackageRoot = CreatePackageRoot(packageName, smartDocsTemplate),
-                    RootItems = rootElements ?? new List<RevWorkItemInfo>(),
+                    RootItems = new List<RevWorkItemInfo>(),
                     Items = new List<RevLink>(),
                     AddedBy = mPersistenceServer.DisplayName,
                     AddedDateUtc = DateTime.UtcNow
@@ -652,6 +652,13 @@ namespace torneTo.BAL.Repositories
                 opResult = mPersistenceServer.VariantManagementPersistence.UpdatePackage(package);
                 if (opResult.OperationStatus == OperationStatusTypes.Success)
                 {
+                    // The root elements are added under the package root as the UI adds existing items, so they are locked with their fields and links.
+                    if (rootElements != null && rootElements.Count > 0)
+                    {
+                        SmartDocsSection rootSection = new FullSmartDocsGeneratorOffline(package, smartDocsTemplate, mRevWiFieldsDetailMode, mPersistenceServer, 0).Generate()[0];
+                        AddExistingWorkItemCore(rootSection, rootElements.ToArray(), null);
+                        package = controller.GetVersionPackage(null, null, package.Id).Tag as RevVersionPackage;
+                    }
                     mResourceRepository.AddFile(packageName, folder, FileType.VariantManagement.ToString(), new MemoryStream(), templateName: template, description: description,
                         tags: tags == null ? string.Empty : string.Join("|", tags), createContent: false, contentId: Guid.Parse(package.Id));
                     opResult = new OperationResult(OperationStatusTypes.Success, package);
