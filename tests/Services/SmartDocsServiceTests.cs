@@ -88,6 +88,40 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AnOlderVersionOfADocumentIsOpenedComparedAndRolledBack()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                string path = NewDocument();
+                var service = new SmartDocsService();
+                var resources = new ResourceService();
+                Func<string, bool> version = name => resources.CreateVersion(JsonConvert.SerializeObject(new CreateVersion { FilePath = path, VersionName = name, VersionComment = name }), FileType.SmartDocs).OperationStatus;
+                Assert.True(version("v1"));
+                int id = Assert.Single(service.UpdateSection(new SmartDocsSectionCollection { NewSection(path, 1, "/1", 0, string.Empty, "User Story", "User pays by card") }, false, string.Empty, 0).Result.SmartDocsSectionCollection).Id;
+                Assert.True(version("v2"));
+
+                FileVersionCollection versions = resources.GetVersionCollection(path, FileType.SmartDocs);
+                Assert.Equal(new[] { "v1", "v2" }, versions.Select(v => v.Name));
+                Assert.NotEqual(versions[0].VersionId, versions[1].VersionId);
+                VersionManagementResult first = resources.OpenVersion(path, versions[0].VersionId, null, FileType.SmartDocs);
+                Assert.True(first.OperationStatus);
+                Assert.Contains("Sign-in", first.VersionContent);
+                Assert.DoesNotContain("User pays by card", first.VersionContent);
+                VersionManagementResult compared = resources.CompareVersion(JsonConvert.SerializeObject(new VersionComparision { VersionFilePath = path, OldVersionId = versions[0].VersionId, NewVersionId = versions[1].VersionId }), FileType.SmartDocs);
+                Assert.Contains("User pays by card", compared.VersionContent);
+
+                RollbackVersionResult rolledBack = resources.RollbackVersion(JsonConvert.SerializeObject(new RollbackVersionParam { FilePath = path, VersionId = versions[0].VersionId, RollbackStructureChecked = true }), FileType.SmartDocs);
+                Assert.Equal(WAStatusCode.Rollback_Successfull, rolledBack.WaStatusCode);
+                Assert.Equal(new[] { 1 }, service.GetSmartDocsDocument(path, string.Empty, string.Empty, false, 0).SmartDocsSectionCollection.Select(section => section.Id));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void WordDocumentIsPreviewedWithItsRuleSetAndImportedAsLinkedWorkItems()
         {
             BaselineProjectServiceTests.Connected();

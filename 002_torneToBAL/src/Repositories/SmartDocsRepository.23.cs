@@ -394,12 +394,14 @@ namespace torneTo.BAL.Repositories
 				}
 				break;
 			case SearchCriteria.IsTeamIndexed:
+			case SearchCriteria.VersionId:
 				list = new List<ISearchPart>();
-				// Finds the team that owns the file holding the given version id. Only the first
-				// match is used.
+				// Finds the team that owns the file holding the given version id (as
+				// ResourceRepository.GetVersionFileTeamGuid asks for it), under the element names the
+				// index is stored with. Only the first match is used.
 				list.Add(new SearchParam
 				{
-					Name = "metaModel.FileVersions.Versions.VersionId",
+					Name = "MetaModel.FileVersions.Versions.VersionId",
 					Value = searchClause.Data,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(string)
@@ -415,7 +417,7 @@ namespace torneTo.BAL.Repositories
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(bool)
 				});
-				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "teamId" });
+				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "TeamId" });
 				if (list2 != null && list2.Count > 0)
 				{
 					// TeamId is returned as a string, not as a Guid.
