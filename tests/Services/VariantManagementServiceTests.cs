@@ -42,7 +42,7 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
-        public void AVersionPackageGetsTwoItemsUnderItsRootAndTwoOfItsVersionsAreCompared()
+        public void AVersionPackageGetsTwoItemsUnderItsRootAndListsThem()
         {
             BaselineProjectServiceTests.Connected();
             try

@@ -15,7 +15,7 @@ namespace torneTo.Tests.Tfs2017
             var project = Tfs2017ClientTests.Connect(out _).Project;
             var query = VsoStandIn.Store.Queries.First(q => q.Path == "Shared Queries/Backlog Tree");
             var tree = project.GetHorizontalMatrixDataSource(new HorizontalMatrixQueryTypeField { QueryGuid = query.Id, ApplyToAllLinks = true, CustomRows = new[] { "Feature", "User Story", "Task" }.Select(t => new HorizontalMatrixCustomField { WiType = t, LinkTypes = new List<string> { "System.LinkTypes.Hierarchy-Forward" }, CustomFields = new List<string>() }).ToList() });
-            var feature = Assert.Single(tree);
+            var feature = tree.Single(item => item.id == 1); // other tests of the run add features of their own (a version package's root)
             Assert.Equal(new[] { "User signs in with a password", "User resets the password" }, feature.links.Select(l => l.title));
             Assert.Equal("Build the sign-in form", Assert.Single(feature.links[0].links).title);
         }
