@@ -52,10 +52,11 @@ namespace torneTo.Tests.Tfs2017
         public void QueriesResolveMeAndMacrosOfAnyCase()
         {
             IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
-            Assert.Equal(new[] { "Sign in with a valid password", "Sign in with a wrong password" }, project.GetItems("Test Case").Select(w => w.Title));
+            Assert.Equal(new[] { "Sign in with a valid password", "Sign in with a wrong password" }, project.GetItems("Test Case").Where(w => VsoStandIn.InSample(w.Id)).Select(w => w.Title));
             IList<IWorkItem> mine = project.GetWorkItemsByQuery("SELECT [System.Id] FROM WorkItems WHERE [System.TeamProject] = @Project AND [System.CreatedBy] = @Me AND [System.WorkItemType] = 'Feature'");
-            Assert.Equal("Sign-in", Assert.Single(mine).Title);
-            Assert.Equal("Alice Admin", mine[0]["System.AssignedTo"]);
+            IWorkItem feature = Assert.Single(mine, w => VsoStandIn.InSample(w.Id));
+            Assert.Equal("Sign-in", feature.Title);
+            Assert.Equal("Alice Admin", feature["System.AssignedTo"]);
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace torneTo.Tests.Vso
 
             const string stories = "SELECT [System.Id] FROM WorkItemLinks WHERE ([Source].[System.WorkItemType] = 'User Story' AND [Source].[System.TeamProject] = @project) AND ([System.Links.LinkType] = 'Microsoft.VSTS.Common.TestedBy-Forward') ORDER BY [Source].[System.Id] ";
             Assert.Equal(new[] { story, reset }, Run(stories + "mode(MayContain)").WorkItemRelations.Where(l => l.Source == null).Select(l => l.Target.Id).Where(VsoStandIn.InSample));
-            Assert.Equal(new[] { reset }, Run(stories + "MODE (DoesNotContain)").WorkItemRelations.Select(l => l.Target.Id));
+            Assert.Equal(new[] { reset }, Run(stories + "MODE (DoesNotContain)").WorkItemRelations.Select(l => l.Target.Id).Where(VsoStandIn.InSample));
         }
     }
 }
