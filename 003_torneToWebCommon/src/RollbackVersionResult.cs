@@ -5,6 +5,7 @@ namespace torneTo.Web.Common
     /// <summary>
     /// Outcome of a rollback.
     /// </summary>
+    [DataContract]
     public class RollbackVersionResult
     {
         [DataMember(Name = "waStatusCode")]

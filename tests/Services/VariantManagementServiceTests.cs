@@ -41,29 +41,70 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>A package made from a new template whose stories hang under the root; its path, and its root section as listed under the paging id that items are added on.</summary>
+        private static SmartDocsSection NewPackage(out string path, out RevVersionPackage package, out string paging)
+        {
+            string name = "T" + Guid.NewGuid().ToString("N");
+            var story = new SmartDocsTemplateItem { wiType = "User Story", linkTypes = new List<string> { "System.LinkTypes.Hierarchy-Forward" }, links = new SmartDocsTemplateItemCollection() };
+            var template = new SmartDocsTemplate { TemplateGuid = name, RootWI = "Feature", AlternateLinkType = "", WIMappings = new List<SmartDocsTemplateItem> { story } };
+            new ResourceService().SaveAsTemplate(new TemplateFile { Name = name, FileType = FileType.SmartDocs, FileServerPath = "/" + name + ".smd", FileContent = JsonConvert.SerializeObject(new SmartDocsFile { Template = template }) });
+            package = new VariantManagementService().CreateRevVersionPackage("P" + name, "/", "My Templates/" + name, "d", null, new CreateVersionPackageInfo());
+            path = "/P" + name + ".vaf";
+            paging = Guid.NewGuid().ToString();
+            return Assert.Single(new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, paging, 0, 50).SmartDocsSectionCollection);
+        }
+
+        private static void AddStories(SmartDocsSection root, string paging, params int[] ids)
+        {
+            new VariantManagementService().AddExistingWorkItem(new AddExistingWorkItemDTO { ContextSmartDocsSection = root, PagingUniqueId = paging,
+                WorkItemsToAdd = ids.Select(id => new RevWorkItemInfo { WorkItemId = id, Type = "User Story", IsLive = true, WorkItemRev = -1, WorkItemUpdateId = -1 }).ToArray() });
+        }
+
         [Fact]
         public void AVersionPackageGetsTwoItemsUnderItsRootAndListsThem()
         {
             BaselineProjectServiceTests.Connected();
             try
             {
-                string name = "T" + Guid.NewGuid().ToString("N");
-                var story = new SmartDocsTemplateItem { wiType = "User Story", linkTypes = new List<string> { "System.LinkTypes.Hierarchy-Forward" }, links = new SmartDocsTemplateItemCollection() };
-                var template = new SmartDocsTemplate { TemplateGuid = name, RootWI = "Feature", AlternateLinkType = "", WIMappings = new List<SmartDocsTemplateItem> { story } };
-                new ResourceService().SaveAsTemplate(new TemplateFile { Name = name, FileType = FileType.SmartDocs, FileServerPath = "/" + name + ".smd", FileContent = JsonConvert.SerializeObject(new SmartDocsFile { Template = template }) });
-                var service = new VariantManagementService();
-                RevVersionPackage package = service.CreateRevVersionPackage("P" + name, "/", "My Templates/" + name, "d", null, new CreateVersionPackageInfo());
+                SmartDocsSection root = NewPackage(out string path, out RevVersionPackage package, out string paging);
                 Assert.True(package.PackageRoot.WorkItemId > 0);
-                string path = "/P" + name + ".vaf", paging = Guid.NewGuid().ToString();
+                Assert.StartsWith("PT", root.Title);
+                AddStories(root, paging, 2, 3);
 
-                SmartDocsSection root = Assert.Single(service.GetSmartDocsOnRevVersionPackage(path, null, paging, 0, 50).SmartDocsSectionCollection);
-                Assert.Equal("P" + name, root.Title);
-                service.AddExistingWorkItem(new AddExistingWorkItemDTO { ContextSmartDocsSection = root, PagingUniqueId = paging,
-                    WorkItemsToAdd = new[] { new RevWorkItemInfo { WorkItemId = 2, Type = "User Story", IsLive = true, WorkItemRev = -1, WorkItemUpdateId = -1 }, new RevWorkItemInfo { WorkItemId = 3, Type = "User Story", IsLive = true, WorkItemRev = -1, WorkItemUpdateId = -1 } } });
-
-                var sections = service.GetSmartDocsOnRevVersionPackage(path, null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection;
+                var sections = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection;
                 Assert.Equal(new[] { package.PackageRoot.WorkItemId, 2, 3 }, sections.Select(s => s.Id));
                 Assert.Equal("User signs in with a password", sections[1].Title);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void TwoVersionsOfAPackageCompareAndThePackageRollsBackToTheFirst()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                SmartDocsSection root = NewPackage(out string path, out RevVersionPackage package, out string paging);
+                var resources = new ResourceService();
+                string Version(string name) => JsonConvert.SerializeObject(new CreateVersion { FilePath = path, VersionName = name });
+                AddStories(root, paging, 2);
+                resources.CreateVersion(Version("V1"), FileType.VariantManagement);
+                AddStories(root, paging, 3);
+                resources.CreateVersion(Version("V2"), FileType.VariantManagement);
+                string[] ids = resources.GetVersionCollection(path, FileType.VariantManagement).Select(v => v.VersionId).ToArray();
+                Assert.Equal(2, ids.Distinct().Count());
+
+                var compared = JsonConvert.DeserializeObject<List<SmartDocsSection>>(resources.CompareVersion(JsonConvert.SerializeObject(new VersionComparision { OldVersionId = ids[0], NewVersionId = ids[1], VersionFilePath = path }), FileType.VariantManagement).VersionContent);
+                Assert.Equal(new[] { package.PackageRoot.WorkItemId, 2, 3 }, compared.Select(s => s.Id));
+                Assert.Contains("smd-grid-row-data-add", compared[2].HeadingLevelClass);
+                Assert.DoesNotContain("smd-grid-row-data-add", compared[1].HeadingLevelClass);
+
+                Assert.True(resources.RollbackVersion(JsonConvert.SerializeObject(new RollbackVersionParam { FilePath = path, VersionId = ids[0] }), FileType.VariantManagement).OperationStatus);
+                var sections = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection;
+                Assert.Equal(new[] { package.PackageRoot.WorkItemId, 2 }, sections.Select(s => s.Id));
             }
             finally
             {

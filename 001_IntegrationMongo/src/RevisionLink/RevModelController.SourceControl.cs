@@ -14,7 +14,8 @@ namespace Integration.Mongo.RevisionLink
     /// <summary>
     /// The model source control of the version packages: folders and files of one project in the
     /// RevVersionPackageFF collection ("$/" + project + "/team/working folder/..."), file contents in
-    /// GridFS under the file's content id. Deleting removes the items; a content goes with its last file.
+    /// GridFS under the file's content id. A check-in gives the file a new content id and keeps the earlier
+    /// contents as its versions. Deleting removes the items; a content goes with its last file.
     /// </summary>
     public partial class RevModelController : IMongoModelSourceController
     {
@@ -116,6 +117,22 @@ namespace Integration.Mongo.RevisionLink
         {
             RevVersionPackageFile file = FindFile(serverPath, false);
             return file == null ? null : new MemoryStream(Contents().GetFile(file.FileContentId));
+        }
+
+        /// <summary>
+        /// The content stored under the id (a version of a file); null when there is none.
+        /// </summary>
+        public Stream GetFileContent(Guid contentId)
+        {
+            try
+            {
+                return new MemoryStream(Contents().GetFile(contentId));
+            }
+            catch (GridFSFileNotFoundException ex)
+            {
+                DebugLogger.LogError(ex);
+                return null;
+            }
         }
 
         public bool IsFileExist(string serverPath, bool isCaseSensitive)
@@ -289,6 +306,22 @@ namespace Integration.Mongo.RevisionLink
         public OperationResult RenameFolder(string oldPath, string newFolderName, string oldRelPath, bool isCaseSensitive)
         {
             return MongoUtility.Run(() => Relocate(oldPath, ParentPath(oldPath) + "/" + newFolderName, isCaseSensitive, null, f => f.Name = newFolderName));
+        }
+
+        /// <summary>
+        /// Stores the stream as the file's new content under a new content id; the earlier content
+        /// stays in GridFS as the file's previous version.
+        /// </summary>
+        public OperationResult UpdateFileContent(string serverPath, Stream stream)
+        {
+            return MongoUtility.Run(() =>
+            {
+                var bytes = new MemoryStream();
+                stream.CopyTo(bytes);
+                Guid contentId = Guid.NewGuid();
+                Contents().AddFile(bytes.ToArray(), contentId, Path.GetFileName(serverPath));
+                return Relocate(serverPath, serverPath, false, f => f.FileContentId = contentId, null);
+            });
         }
 
         public OperationResult UpdateFileInfo(string serverPath, string description, string tags)

@@ -36,6 +36,8 @@ namespace torneTo.Web.Common.Interfaces.Mongo
 
         Stream GetFileStream(string serverPath);
 
+        Stream GetFileContent(Guid contentId);
+
         bool IsFileExist(string serverPath, bool isCaseSensitive);
 
         bool IsFolderExist(string serverPath, bool isCaseSensitive);
@@ -55,6 +57,8 @@ namespace torneTo.Web.Common.Interfaces.Mongo
         OperationResult RenameFile(string oldPath, string oldRelPath, string newRelPath, bool isCaseSensitive);
 
         OperationResult RenameFolder(string oldPath, string newFolderName, string oldRelPath, bool isCaseSensitive);
+
+        OperationResult UpdateFileContent(string serverPath, Stream stream);
 
         OperationResult UpdateFileInfo(string serverPath, string description, string tags);
 

@@ -8,8 +8,8 @@ using System.IO;
 namespace torneTo.Web.Persistence.Implementation.Mongo
 {
     /// <summary>
-    /// Adapts a file record from the document store to ISourceControlFile; change-set members
-    /// return fixed values because nothing here tracks change sets.
+    /// Adapts a file record from the document store to ISourceControlFile; the change-set id is
+    /// fixed, and the change-set guid is the file's content id, which each check-in renews.
     /// </summary>
     internal class MongoModelSourceControlFile : ISourceControlFile
     {
@@ -62,7 +62,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         public int LatestChangeSetID { get { return 0; } }
 
-        public string LatestChangeSetGuid { get { var x = Guid.Empty; return x.ToString(); } }
+        public string LatestChangeSetGuid { get { return mFile.FileContentId.ToString(); } }
 
         public DateTime FileCreationDateTime { get { return mFile.CreatedDate; } }
 
@@ -204,11 +204,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         #region - ISourceControlFile check-out and check-in
 
         /// <summary>
-        /// Model files keep no versions, so no earlier version can be read.
+        /// The file's content at the version, a content id that LatestChangeSetGuid gave.
         /// </summary>
         public OperationResult GetSpecificVersion(string version)
         {
-            return new OperationResult(OperationStatusTypes.Failed, $"No versions are kept for file: '{mServerPath}'");
+            Guid contentId;
+            Stream content = Guid.TryParse(version, out contentId) ? mSourceController.GetFileContent(contentId) : null;
+            return content == null ? new OperationResult(OperationStatusTypes.Failed, $"No version '{version}' of file: '{mServerPath}'") : new OperationResult(OperationStatusTypes.Success, content);
         }
 
         public OperationResult CheckOut(IDictionary<string, object> parameters)
@@ -234,8 +236,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         }
 
         /// <summary>
-        /// The controller stores model file content only when a file is added, so the staged content
-        /// replaces the file: it is deleted and added again with the same path and details.
+        /// The staged content becomes the file's next version.
         /// </summary>
         public OperationResult CheckIn(IDictionary<string, object> parameters)
         {
@@ -243,17 +244,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 return new OperationResult(OperationStatusTypes.Conflict, "File not checked out to current user.");
             if (mFileStream == null)
                 return new OperationResult(OperationStatusTypes.Conflict, "No changes detected.");
-            OperationResult operationResult = mSourceController.DeleteFile(mServerPath);
+            mFileStream.Position = 0;
+            OperationResult operationResult = mSourceController.UpdateFileContent(mServerPath, mFileStream);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
-                mFileStream.Position = 0;
-                operationResult = mSourceController.AddFile(mFileStream, mServerPath, mFile.Template, mFile.Description, mFile.Tags, null);
-                if (operationResult.OperationStatus == OperationStatusTypes.Success)
-                {
-                    mFile = operationResult.Tag as IMongoModelSCFile ?? mFile;
-                    mFileStream = null;
-                    mFileCommonLockingManager.ReleaseFile(mServerPath);
-                }
+                mFile = operationResult.Tag as IMongoModelSCFile ?? mFile;
+                mFileStream = null;
+                mFileCommonLockingManager.ReleaseFile(mServerPath);
             }
             return operationResult;
         }

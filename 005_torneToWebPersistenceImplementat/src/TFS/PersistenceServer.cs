@@ -124,7 +124,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public string ProcessTemplate { get; private set; }
         public Uri PortalUri { get { return mTfsClient.PortalUri; } }
         public ProjectConnectionInfo ProjectConnectionInfo { get { return mTfsClient.ProjectConnectionInfo; } }
-        public string DisplayName { get { return Project.Name; } }
+        public string DisplayName { get { return mLoggedInUser.DisplayName; } }
         public TfsUserInfo TfsLoggedInUserInfo { get { return mLoggedInUser; } }
         public Dictionary<string, List<string>> TeamFieldInfo { get { return mTeamField; } }
         public bool FeedbackAvailable { get { return Project.WorkItemTypes.Contains("Feedback Request"); } }
