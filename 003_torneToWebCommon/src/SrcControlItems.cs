@@ -88,9 +88,10 @@ namespace torneTo.Web.Common
                 // Only the key's copy is replaced. The stored FileType is left unchanged.
                 string runtimeFileType = mFileType;
                 // FileType must be set before this key is read, because Contains is called on it
-                // and a null value throws. Any type containing Simulation or Usecase shares the
-                // "ReqDef" key, so those item lists are cached together.
+                // and a null value throws. Any type containing Simulation, Scenario or Usecase
+                // shares the "ReqDef" key, so those item lists (the simulation's tree) are cached together.
                 if(mFileType.Contains(Common.FileType.Simulation.ToString())
+                    || mFileType.Contains(Common.FileType.Scenario.ToString())
                     || mFileType.Contains(Common.FileType.Usecase.ToString()))
                 {
                     runtimeFileType = "ReqDef";
