@@ -26,7 +26,8 @@ namespace Integration.Mongo.MongoMeta
         }
 
         /// <summary>
-        /// Inserts the meta file; with replaceExisting a stored one with the same id is replaced.
+        /// Inserts the meta file; with replaceExisting a stored one with the same id is replaced. Tag: true once stored,
+        /// as the resource copy reads it.
         /// </summary>
         public OperationResult AddMetaFile(T metaFile, bool replaceExisting)
         {
@@ -41,7 +42,7 @@ namespace Integration.Mongo.MongoMeta
                 {
                     mCollection.InsertOne(document);
                 }
-                return new OperationResult(OperationStatusTypes.Success, (object)metaFile);
+                return new OperationResult(OperationStatusTypes.Success, true);
             });
         }
 
