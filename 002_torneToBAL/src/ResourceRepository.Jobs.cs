@@ -132,9 +132,13 @@ namespace torneTo.BAL
             return copyJobResult;
         }
 
-        /// <summary>True when the file, or a file under the folder, is checked out by anyone.</summary>
+        /// <summary>True when the file, or a file under the folder, is checked out by anyone; a file no longer stored is not.</summary>
         private bool IsJobItemCheckedOut(string relServerPath, string type, bool isFolder)
         {
+            if (!isFolder && !mSourceControl.ActiveRootDirectory.IsServerItem(mSourceControl.ServerPath + relServerPath, true))
+            {
+                return false;
+            }
             if (isFolder)
             {
                 ScFolderItem folderItem = GetScItemCollection(type).FindScItemUsingServerPath(relServerPath) as ScFolderItem;

@@ -1471,10 +1471,11 @@ namespace torneTo.Web.Services
             else
             {
                 ResourceRepository repository = new ResourceRepository(persistenceServer, moveJobData.Type);
-                moveJobResult = repository.SoftMoveItem(moveJobData.Name, moveJobData.RelServerPath, moveJobData.ParentFolderPath, moveJobData.Type, moveJobData.IsFolder, moveJobData.WithWorkItemId);
+                // The UI moves the cached tree first (softMove) and the stored item in the job that follows (BaseController.MoveItem).
+                moveJobResult = softMove ? repository.SoftMoveItem(moveJobData.Name, moveJobData.RelServerPath, moveJobData.ParentFolderPath, moveJobData.Type, moveJobData.IsFolder, moveJobData.WithWorkItemId)
+                    : repository.HardMove(moveJobData.ParentFolderPath, moveJobData.RelServerPath, moveJobData.Type, moveJobData.WithWorkItemId, moveJobData.IsFolder);
                 if (moveJobResult.IsOperationSuccess)
                 {
-                    moveJobResult = repository.HardMove(moveJobData.ParentFolderPath, moveJobData.RelServerPath, moveJobData.Type, moveJobData.WithWorkItemId, moveJobData.IsFolder);
                     result = JsonConvert.SerializeObject(moveJobResult);
                 }
             }

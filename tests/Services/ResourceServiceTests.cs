@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,6 +12,7 @@ using Newtonsoft.Json;
 using torneTo.BAL;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JobManagement;
+using torneTo.Web.Common.Mongo;
 using torneTo.Web.Persistence;
 using torneTo.Web.Services;
 using Xunit;
@@ -62,6 +64,17 @@ namespace torneTo.Tests.Services
             return repository.GetScItemCollection(Type, false, false, fromServer).FindScItemUsingServerPath(path);
         }
 
+        /// <summary>
+        /// Moves as the UI does (BaseController.MoveItem): the cached tree on the soft call, then the stored item in the
+        /// job that follows it; the job's answer.
+        /// </summary>
+        private static MoveJobResult Move(ResourceService service, MoveJobData move)
+        {
+            string data = JsonConvert.SerializeObject(move);
+            Assert.True(JsonConvert.DeserializeObject<MoveJobResult>(service.MoveItem(true, data)).IsOperationSuccess);
+            return JsonConvert.DeserializeObject<MoveJobResult>(service.MoveItem(false, data));
+        }
+
         [Fact]
         public void DeleteRemovesTheFileFromTheStoreAndTheTree()
         {
@@ -83,6 +96,57 @@ namespace torneTo.Tests.Services
                 Assert.Equal(WAStatusCode.HardDeleteCompleteWithoutWorkItems, JsonConvert.DeserializeObject<DeleteJobResult>(result).WaStatusCode);
                 Assert.Null(repository.GetScItemCollection("SmartDocs", false, false, true).FindScItemUsingServerPath("/Docs/a.smd"));
             }, "SmartDocs", "{}");
+        }
+
+        [Fact]
+        public void TheDeleteJobAfterTheDeleteAnswersTheSoftDeleteFailed()
+        {
+            InCall((service, repository) =>
+            {
+                string data = JsonConvert.SerializeObject(new DeleteJobData { Name = "a", RelServerPath = "/Docs/a.snt", Type = Type });
+                service.Delete(true, data);
+                Assert.Equal(WAStatusCode.ResourceSoftDeleteFailed.ToString(), service.Delete(false, data));
+            });
+        }
+
+        [Fact]
+        public void ACheckedOutSimulationPageIsCheckedInWithItsNewContent()
+        {
+            InCall((service, repository) =>
+            {
+                Assert.True(repository.CheckOutFile("/Docs/a.html", "Simulation", false));
+                Assert.True(service.CheckInFile(new ServiceDataParam { Type = "Simulation", ServerPath = "/Docs/a.html", FileData = Encoding.UTF8.GetBytes("<form>in</form>") }) > 0);
+                Assert.False(repository.GetFileStatus("/Docs/a.html", "Simulation", false).IsCheckedOut);
+                using (var reader = new StreamReader(repository.GetFile("/Docs/a.html", "Simulation", false)))
+                {
+                    Assert.Equal("<form>in</form>", reader.ReadToEnd());
+                }
+            }, "Simulation", "<form/>");
+        }
+
+        [Fact]
+        public void AScenarioAddedToASimulationFolderIsListedInTheSimulationTree()
+        {
+            InCall((service, repository) =>
+            {
+                var scenarios = new ResourceRepository(BALCommon.GetPersistenceServer(), "Scenario");
+                Assert.NotNull(scenarios.AddFile("s", "/Docs", "Scenario", new MemoryStream(Encoding.UTF8.GetBytes("<div/>"))));
+                Assert.NotNull(repository.GetScItemCollection("Simulation,Scenario,Usecase", false, false, false).FindScItemUsingServerPath("/Docs/s.htm"));
+            }, "Simulation", "<form/>");
+        }
+
+        [Fact]
+        public void ABaselineIsCopiedAndBothAreFoundByTheirWorkItem()
+        {
+            InCall((service, repository) =>
+            {
+                string label = "B" + Guid.NewGuid().ToString("N");
+                Assert.NotNull(new BaselineService().CreateBaseline(new Baseline { BaselineLabel = label, RelServerPath = "/Docs", SelectedWisIds = new List<int> { 2 }, Properties = new BaselineProperties() }, 0));
+                string result = service.CopyItem(JsonConvert.SerializeObject(new CopyJobData { Name = label, RelServerPath = "/Docs/" + label + ".baseline", TargetRelServerPath = "/Other", Type = "Baselining" }), false);
+                Assert.Equal("/Other/" + label + ".baseline", JsonConvert.DeserializeObject<CopyJobResult>(result).RelServerPath);
+                ArtifactsInfoCollection found = service.SearchArtifacts(new SearchClause { Criteria = SearchCriteria.ArtifactsUsingWorkItem, Data = "2", FileType = FileType.Baselining });
+                Assert.Equal(2, found.Count(artifact => artifact.Name == label + ".baseline"));
+            }, "Baselining", "<Baseline/>");
         }
 
         [Fact]
@@ -108,8 +172,7 @@ namespace torneTo.Tests.Services
                     Assert.Equal("<form>saved</form>", reader.ReadToEnd());
                 }
                 Assert.True(repository.DiscardCheckout("/Docs/a.html", "Simulation", false));
-                string result = service.MoveItem(true, JsonConvert.SerializeObject(new MoveJobData { Name = "a", RelServerPath = "/Docs/a.html", ParentFolderPath = "/Other", Type = "Simulation" }));
-                Assert.Equal("/Other/a.html", JsonConvert.DeserializeObject<MoveJobResult>(result).RelServerPath);
+                Assert.Equal("/Other/a.html", Move(service, new MoveJobData { Name = "a", RelServerPath = "/Docs/a.html", ParentFolderPath = "/Other", Type = "Simulation" }).RelServerPath);
             }, "Simulation", "<form/>");
         }
 
@@ -118,8 +181,7 @@ namespace torneTo.Tests.Services
         {
             InCall((service, repository) =>
             {
-                string result = service.MoveItem(true, JsonConvert.SerializeObject(new MoveJobData { Name = "a", RelServerPath = "/Docs/a.snt", ParentFolderPath = "/Other", Type = Type }));
-                MoveJobResult moved = JsonConvert.DeserializeObject<MoveJobResult>(result);
+                MoveJobResult moved = Move(service, new MoveJobData { Name = "a", RelServerPath = "/Docs/a.snt", ParentFolderPath = "/Other", Type = Type });
                 Assert.Equal("/Docs/a.snt", moved.OldRelServerPath);
                 Assert.Equal("/Other/a.snt", moved.RelServerPath);
                 Assert.NotNull(Find(repository, "/Other/a.snt", false));
