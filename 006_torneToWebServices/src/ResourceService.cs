@@ -689,10 +689,11 @@ namespace torneTo.Web.Services
             else
             {
                 ResourceRepository repository = new ResourceRepository(persistenceServer, renameJobData.Type);
-                renameJobResult = repository.SoftRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.ParentFolderPath, renameJobData.Type, renameJobData.IsFolder, renameJobData.WithWorkItemId);
+                // As with moves, the UI renames the cached tree first (softRename) and the stored item in the job that follows (BaseController.Rename).
+                renameJobResult = softRename ? repository.SoftRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.ParentFolderPath, renameJobData.Type, renameJobData.IsFolder, renameJobData.WithWorkItemId)
+                    : repository.HardRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.Type, renameJobData.WithWorkItemId, renameJobData.IsFolder);
                 if (renameJobResult.IsOperationSuccess)
                 {
-                    renameJobResult = repository.HardRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.Type, renameJobData.WithWorkItemId, renameJobData.IsFolder);
                     result = JsonConvert.SerializeObject(renameJobResult);
                 }
             }

@@ -154,8 +154,10 @@ namespace torneTo.Tests.Services
         {
             InCall((service, repository) =>
             {
-                string result = service.Rename(false, JsonConvert.SerializeObject(new RenameJobData { Type = Type, RelServerPath = "/Docs/a.snt", ParentFolderPath = "/Docs", OldValue = "a", NewValue = "b" }));
-                Assert.Equal("/Docs/b.snt", JsonConvert.DeserializeObject<RenameJobResult>(result).RelServerPath);
+                string data = JsonConvert.SerializeObject(new RenameJobData { Type = Type, RelServerPath = "/Docs/a.snt", ParentFolderPath = "/Docs", OldValue = "a", NewValue = "b" });
+                Assert.True(JsonConvert.DeserializeObject<RenameJobResult>(service.Rename(true, data)).IsOperationSuccess);
+                Assert.NotNull(Find(repository, "/Docs/b.snt", false));
+                Assert.Equal("/Docs/b.snt", JsonConvert.DeserializeObject<RenameJobResult>(service.Rename(false, data)).RelServerPath);
                 Assert.NotNull(Find(repository, "/Docs/b.snt", true));
             });
         }
