@@ -113,6 +113,27 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AVariantOfAPackageIsAddedAsAPackageFileAndListedAsItsVariant()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                NewPackage(out string path, out RevVersionPackage package, out string paging);
+                string name = "V" + Guid.NewGuid().ToString("N");
+                ScFileItem file = new VariantManagementService().CreatePackageVariant(package.Id, name, "/", package.Template);
+
+                Assert.Equal("/" + name + ".vaf", file.RelServerPath);
+                RevVersionPackageLinkInfo variant = Assert.Single(new VariantManagementService().GetVariantPackages(package.Id).DownLinks);
+                Assert.Equal(name, variant.VersionPackageName);
+                Assert.Equal(variant.Id, file.FileContentGuid.ToString());
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void AVariantOfAMissingPackageIsRefusedWithTheSaveAsCode()
         {
             BaselineProjectServiceTests.Connected();

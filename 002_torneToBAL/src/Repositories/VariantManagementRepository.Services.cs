@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.SmartDocs;
@@ -38,7 +39,7 @@ namespace torneTo.BAL.Repositories
             RevPropagationType propagationType, LinkSubPackageType linkSubPackageType, string prefix, string postfix, out ScFileItem fileItem)
         {
             RevVersionPackage newPackage = CreatePackageVariantCore(sourcePackageId, packageName, folder, comments, propagationType);
-            fileItem = mResourceRepository.AddFile(packageName, folder, FileType.VariantManagement.ToString(), null, templateName: template, description: description,
+            fileItem = mResourceRepository.AddFile(packageName, folder, FileType.VariantManagement.ToString(), new MemoryStream(), templateName: template, description: description,
                 tags: tags ?? string.Empty, createContent: false, contentId: Guid.Parse(newPackage.Id));
             if (linkSubPackageType == LinkSubPackageType.None)
             {
