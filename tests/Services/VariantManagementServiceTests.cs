@@ -133,6 +133,55 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>A new variant of the sample's work item, made in the connected project as the UI asks for it.</summary>
+        private static Variant NewVariant(int workItemId, int revision)
+        {
+            var info = new CreateVariantInfoCollection { TargetProjectGuid = new Guid("5a1e0000-0000-0000-0000-000000000002"), TargetProjectName = "SampleProject",
+                VariantInfoCollection = new List<CreateVariantInfo> { new CreateVariantInfo { WorkItemId = workItemId, WorkItemRev = revision, WorkItemUpdateId = revision, WorkItemType = "User Story", LinkComment = "v" } } };
+            return Assert.Single(new VariantManagementService().CreateNewVariant(info, true).TargetVariantCollection);
+        }
+
+        [Fact]
+        public void AWorkItemsVariantIsMadeAndGetVariantListsItOnBothSides()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                int variant = NewVariant(2, 1).TargetWorkItem.WorkItemId;
+
+                Assert.NotEqual(2, variant);
+                Assert.Contains(new VariantManagementService().GetVariant(2).TargetVariantCollection, v => v.TargetWorkItem.WorkItemId == variant);
+                Assert.Equal(2, Assert.Single(new VariantManagementService().GetVariant(variant).SourceVariantCollection).SourceWorkItem.WorkItemId);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void APackagesItemSwitchedToItsVariantIsReplacedByTheVariant()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                int variant = NewVariant(3, 1).TargetWorkItem.WorkItemId;
+                SmartDocsSection root = NewPackage(out string path, out RevVersionPackage package, out string paging);
+                AddStories(root, paging, 2, 3);
+                paging = Guid.NewGuid().ToString();
+                var sections = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, paging, 0, 50).SmartDocsSectionCollection;
+
+                new VariantManagementService().SwitchVariant(new[] { new VersionPackageSmartDocsDTO { ParentSmartDocsSection = sections[0], ContextSmartDocsSection = sections[2], PagingUniqueId = paging } }, variant);
+
+                sections = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection;
+                Assert.Equal(new[] { package.PackageRoot.WorkItemId, 2, variant }, sections.Select(s => s.Id));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
         [Fact]
         public void AVariantOfAMissingPackageIsRefusedWithTheSaveAsCode()
         {
