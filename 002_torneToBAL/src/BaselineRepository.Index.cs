@@ -97,13 +97,12 @@ namespace torneTo.BAL
             }
             List<ISearchPart> searchParts = new List<ISearchPart>
             {
-                new SearchParam { Name = "MetaModel.WorkItemIds", Value = Convert.ToInt32(searchClause.Data), Operator = OperatorInParam.Equals, TypeofValue = typeof(int) },
+                new SearchParam { Name = "metaModel.WorkItemIds", Value = Convert.ToInt32(searchClause.Data), Operator = OperatorInParam.Equals, TypeofValue = typeof(int) },
                 new SearchOperator { OperatorBtwClauses = OperatorBtwClause.And },
                 new SearchParam { Name = "isDeleted", Value = false, Operator = OperatorInParam.Equals, TypeofValue = typeof(bool) },
                 new SearchOperator { OperatorBtwClauses = OperatorBtwClause.And },
-                new SearchParam { Name = "CollectionId", Value = collectionId, Operator = OperatorInParam.Equals, TypeofValue = typeof(Guid) }
+                new SearchParam { Name = "collectionId", Value = collectionId, Operator = OperatorInParam.Equals, TypeofValue = typeof(Guid) }
             };
-            // The element names are MetaFile's as stored; the whole document is read, since its id is the file's.
             List<MetaFile<BaselineIndexInfo>> metaFiles = MongoSearchHelper.FindMetaFiles<MetaFile<BaselineIndexInfo>>(CONST_BASELINE_META_COLLECTION, searchParts);
             ArtifactsInfoCollection artifacts = metaFiles != null && metaFiles.Count > 0
                 ? MongoSearchHelper.SearchBy<BaselineIndexInfo>(mPersistenceServer, metaFiles, FileType.Baselining) : new ArtifactsInfoCollection();

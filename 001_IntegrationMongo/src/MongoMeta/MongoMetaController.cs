@@ -35,7 +35,7 @@ namespace Integration.Mongo.MongoMeta
                 BsonDocument document = metaFile.ToBsonDocument();
                 if (replaceExisting)
                 {
-                    mCollection.ReplaceOne(new BsonDocument("_id", document["_id"]), document, new ReplaceOptions { IsUpsert = true });
+                    mCollection.ReplaceOne(new BsonDocument(Element("FileId"), document[Element("FileId")]), document, new ReplaceOptions { IsUpsert = true });
                 }
                 else
                 {
@@ -84,7 +84,7 @@ namespace Integration.Mongo.MongoMeta
                 {
                     ids.Add(ToBsonValue(fileId));
                 }
-                var query = new BsonDocument { { "_id", new BsonDocument("$in", ids) }, { Element("ProjectId"), ToBsonValue(projectId) } };
+                var query = new BsonDocument { { Element("FileId"), new BsonDocument("$in", ids) }, { Element("ProjectId"), ToBsonValue(projectId) } };
                 if (isSoftDelete)
                 {
                     mCollection.UpdateMany(query, new BsonDocument("$set", new BsonDocument(Element("isDeleted"), true)));
@@ -99,7 +99,7 @@ namespace Integration.Mongo.MongoMeta
 
         private BsonDocument Key(Guid projectId, Guid fileId)
         {
-            return new BsonDocument { { "_id", ToBsonValue(fileId) }, { Element("ProjectId"), ToBsonValue(projectId) } };
+            return new BsonDocument { { Element("FileId"), ToBsonValue(fileId) }, { Element("ProjectId"), ToBsonValue(projectId) } };
         }
 
         private string Element(string memberName)

@@ -397,11 +397,10 @@ namespace torneTo.BAL.Repositories
 			case SearchCriteria.VersionId:
 				list = new List<ISearchPart>();
 				// Finds the team that owns the file holding the given version id (as
-				// ResourceRepository.GetVersionFileTeamGuid asks for it), under the element names the
-				// index is stored with. Only the first match is used.
+				// ResourceRepository.GetVersionFileTeamGuid asks for it). Only the first match is used.
 				list.Add(new SearchParam
 				{
-					Name = "MetaModel.FileVersions.Versions.VersionId",
+					Name = "metaModel.FileVersions.Versions.VersionId",
 					Value = searchClause.Data,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(string)
@@ -417,7 +416,7 @@ namespace torneTo.BAL.Repositories
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(bool)
 				});
-				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "TeamId" });
+				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "teamId" });
 				if (list2 != null && list2.Count > 0)
 				{
 					// TeamId is returned as a string, not as a Guid.

@@ -6,20 +6,28 @@ namespace torneTo.Web.Common.Mongo
 
     /// <summary>
     /// The meta data of a file kept in MongoDB: where the file belongs (collection, project, team),
-    /// whether it is deleted, and its model (MetaModel).
+    /// whether it is deleted, and its model (metaModel), under the element names the searches ask for
+    /// ("fileId", "teamId", "metaModel.…"); the document's own _id is the store's.
     /// </summary>
     [BsonIgnoreExtraElements]
     public class MetaFile<T>
     {
-        [BsonId]
+        [BsonElement("fileId")]
         public Guid FileId { get; set; }
+        [BsonElement("collectionId")]
         public Guid CollectionId { get; set; }
+        [BsonElement("collectionName")]
         public string CollectionName { get; set; }
+        [BsonElement("projectId")]
         public Guid ProjectId { get; set; }
+        [BsonElement("projectName")]
         public string ProjectName { get; set; }
+        [BsonElement("teamId")]
         public Guid TeamId { get; set; }
+        [BsonElement("teamName")]
         public string TeamName { get; set; }
         public bool isDeleted { get; set; }
+        [BsonElement("metaModel")]
         public T MetaModel { get; set; }
     }
 
