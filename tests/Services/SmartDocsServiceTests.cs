@@ -136,6 +136,33 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AnOlderVersionIsCopiedAsAVersionedDocumentOfNewWorkItems()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                string path = NewDocument();
+                var resources = new ResourceService();
+                Assert.True(resources.CreateVersion(JsonConvert.SerializeObject(new CreateVersion { FilePath = path, VersionName = "v1" }), FileType.SmartDocs).OperationStatus);
+                new SmartDocsService().UpdateSection(new SmartDocsSectionCollection { NewSection(path, 1, "/1", 0, string.Empty, "User Story", "User pays by card") }, false, string.Empty, 0).Wait();
+
+                // The copy's own first version is made once the versions' folder exists (made by v1 above).
+                CopyFileResult copy = resources.CopyVersion(new CopyFileParams { NewTitle = "Copy " + Guid.NewGuid().ToString("N"), FilePath = path, ParentFolderPath = "/", VersionId = resources.GetVersionCollection(path, FileType.SmartDocs)[0].VersionId,
+                    IsReadOnly = true, TypeOfCopy = "Smart Docs fields", CreateVersionOfCopiedFile = true, VersionTitleName = "copied", IsSameProject = true }, FileType.SmartDocs);
+
+                Assert.True(copy.IsSuccess);
+                int id = Assert.Single(new SmartDocsService().GetSmartDocsDocument(copy.ScFileItem.RelServerPath, string.Empty, string.Empty, false, 0).SmartDocsSectionCollection).Id;
+                Assert.NotEqual(1, id);
+                Assert.Equal("Sign-in", VsoStandIn.Store.GetWorkItem(id).Current["System.Title"]);
+                Assert.Equal(new[] { "copied" }, resources.GetVersionCollection(copy.ScFileItem.RelServerPath, FileType.SmartDocs).Select(v => v.Name));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void WordDocumentIsPreviewedWithItsRuleSetAndImportedAsLinkedWorkItems()
         {
             BaselineProjectServiceTests.Connected();

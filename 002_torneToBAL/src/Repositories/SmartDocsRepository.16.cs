@@ -570,7 +570,7 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogStart("SmartDocsRepository", nameof(GenerateAndAddVersionFileContent));
             using (MemoryStream stream = new MemoryStream(byteArray))
             {
-                string parentPath = "/SmartDocs";
+                string parentPath = "/" + CONST_VERSION_MANAGEMENT_SUBFOLDER_NAME;
                 // A new GUID names the version file. It is passed by ref so the already-exists
                 // handler below can rebuild the same path.
                 Guid fileName = Guid.NewGuid();
