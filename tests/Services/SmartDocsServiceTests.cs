@@ -9,10 +9,12 @@ using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using Newtonsoft.Json;
 using torneTo.BAL;
+using torneTo.BAL.Models;
 using torneTo.Tests.BAL;
 using torneTo.Tests.Vso;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
+using torneTo.Web.Common.Mongo;
 using torneTo.Web.Services;
 using Xunit;
 
@@ -42,15 +44,20 @@ namespace torneTo.Tests.Services
             }
         }
 
-        /// <summary>A document of Feature 1 made with a template saved through the services: features hold their user stories.</summary>
         private static string NewDocument()
         {
+            return NewDocument(out _, out _);
+        }
+
+        /// <summary>A document of Feature 1 made with a template saved through the services: features hold their user stories.</summary>
+        private static string NewDocument(out string templateName, out SmartDocsTemplate template)
+        {
             var story = new SmartDocsTemplateItem { wiType = "User Story", linkTypes = new List<string> { Hierarchy }, links = new SmartDocsTemplateItemCollection() };
-            var template = new SmartDocsTemplate { TemplateGuid = Guid.NewGuid().ToString(), RootWI = "Feature", WIMappings = new List<SmartDocsTemplateItem>
+            template = new SmartDocsTemplate { TemplateGuid = Guid.NewGuid().ToString(), RootWI = "Feature", WIMappings = new List<SmartDocsTemplateItem>
             {
                 story, new SmartDocsTemplateItem { wiType = "Feature", linkTypes = new List<string> { Hierarchy }, links = new SmartDocsTemplateItemCollection { story } }
             } };
-            string templateName = "Features " + Guid.NewGuid().ToString("N");
+            templateName = "Features " + Guid.NewGuid().ToString("N");
             new ResourceService().SaveAsTemplate(new TemplateFile { Name = templateName, FileType = FileType.SmartDocs, IsMetaTemplate = true, FileContent = JsonConvert.SerializeObject(new SmartDocsFile { Template = template }) });
 
             var document = new SmartDocsFile { DocumentGuid = Guid.NewGuid().ToString(), Template = template,
@@ -155,6 +162,26 @@ namespace torneTo.Tests.Services
                 Assert.NotEqual(1, id);
                 Assert.Equal("Sign-in", VsoStandIn.Store.GetWorkItem(id).Current["System.Title"]);
                 Assert.Equal(new[] { "copied" }, resources.GetVersionCollection(copy.ScFileItem.RelServerPath, FileType.SmartDocs).Select(v => v.Name));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void ADocumentIsFoundByItsWorkItemAndItsTemplateIsInUse()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                string path = NewDocument(out string templateName, out SmartDocsTemplate template);
+                int id = Assert.Single(new SmartDocsService().UpdateSection(new SmartDocsSectionCollection { NewSection(path, 1, "/1", 0, string.Empty, "User Story", "User pays by card") }, false, string.Empty, 0).Result.SmartDocsSectionCollection).Id;
+                var resources = new ResourceService();
+
+                ArtifactsInfoCollection found = resources.SearchArtifacts(new SearchClause { Criteria = SearchCriteria.ElementIdWithinSmartDocs, Data = id.ToString(), FileType = FileType.SmartDocs });
+                Assert.Contains(found, artifact => artifact.Name == path.TrimStart('/'));
+                Assert.Equal(WAStatusCode.TemplateIsAssociated, resources.CheckTemplateFileAssociation(new UpdateTemplateParam { FileName = templateName, FileType = FileType.SmartDocs.ToString(), IsMetaTemplate = true, TempFileGuid = template.TemplateGuid }));
             }
             finally
             {

@@ -425,6 +425,7 @@ namespace torneTo.BAL.Repositories
 				}
 				break;
 			case SearchCriteria.TemplateId:
+			case SearchCriteria.TemplateGuid:
 				list = new List<ISearchPart>();
 				// TemplateGuid is compared as a string, so Data must use the same text format as
 				// the stored value.
