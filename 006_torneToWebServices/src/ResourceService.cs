@@ -689,12 +689,10 @@ namespace torneTo.Web.Services
             else
             {
                 ResourceRepository repository = new ResourceRepository(persistenceServer, renameJobData.Type);
-                renameJobResult = repository.SoftRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.ParentFolderPath, renameJobData.Type, renameJobData.IsFolder, renameJobData.WithWorkItemId);
-                if (renameJobResult.IsOperationSuccess)
-                {
-                    renameJobResult = repository.HardRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.Type, renameJobData.WithWorkItemId, renameJobData.IsFolder);
-                    result = JsonConvert.SerializeObject(renameJobResult);
-                }
+                // The UI renames in two calls with the same data: the soft one (the cached tree), then the hard one as its job.
+                renameJobResult = softRename ? repository.SoftRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.ParentFolderPath, renameJobData.Type, renameJobData.IsFolder, renameJobData.WithWorkItemId)
+                    : repository.HardRename(renameJobData.NewValue, renameJobData.RelServerPath, renameJobData.Type, renameJobData.WithWorkItemId, renameJobData.IsFolder);
+                result = JsonConvert.SerializeObject(renameJobResult);
             }
 
             lngTicks = DateTime.Now.Ticks - lngTicks;

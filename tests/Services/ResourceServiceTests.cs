@@ -90,8 +90,11 @@ namespace torneTo.Tests.Services
         {
             InCall((service, repository) =>
             {
-                string result = service.Rename(false, JsonConvert.SerializeObject(new RenameJobData { Type = Type, RelServerPath = "/Docs/a.snt", ParentFolderPath = "/Docs", OldValue = "a", NewValue = "b" }));
-                Assert.Equal("/Docs/b.snt", JsonConvert.DeserializeObject<RenameJobResult>(result).RelServerPath);
+                // As the UI renames: the soft call with the data, then the hard one with the same data as its job.
+                string data = JsonConvert.SerializeObject(new RenameJobData { Type = Type, RelServerPath = "/Docs/a.snt", ParentFolderPath = "/Docs", OldValue = "a", NewValue = "b" });
+                Assert.True(JsonConvert.DeserializeObject<RenameJobResult>(service.Rename(true, data)).IsOperationSuccess);
+                Assert.Equal("/Docs/b.snt", JsonConvert.DeserializeObject<RenameJobResult>(service.Rename(false, data)).RelServerPath);
+                Assert.NotNull(Find(repository, "/Docs/b.snt", false));
                 Assert.NotNull(Find(repository, "/Docs/b.snt", true));
             });
         }
