@@ -363,6 +363,8 @@ namespace torneTo.Web.Services
                                 var workItemInfoResult = fetchWorkItemInfoTask.Result;
                                 workItemInfos.AddRange(workItemInfoResult);
                             }
+                            webapiworkItemInfos.AddRange(workItemInfos.Select(info => new WebApiBaselineWorkItemInfo { WorkItemId = info.WorkItemId, RevisionId = info.RevisionNumber, WorkItemTitle = info.WorkItemTitle,
+                                AreaPath = info.AreaPath, IterationPath = info.Iteration, WorkItemState = info.State, WorkItemType = info.WorkItemType }));
 
                             List<Task> fetchWorkItemRelationTaskList = new List<Task>();
                             foreach (var wiChunkslst in wiChunkslists)

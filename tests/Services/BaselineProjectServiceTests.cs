@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
@@ -117,6 +118,27 @@ namespace torneTo.Tests.Services
                 Assert.Equal(WAStatusCode.Success, service.RenameBaseline(label, new Baseline { BaselineLabel = label + "x" }));
                 Assert.Equal("/" + label + "x.baseline", Assert.Single(service.GetAllBaselines(0)).RelServerPath);
                 Assert.Equal(WAStatusCode.BaselineDoesNotExist, service.RenameBaseline(label, new Baseline { BaselineLabel = "other" }));
+            });
+        }
+
+        [Fact]
+        public void ABaselineIsCopiedAndTheAnswerNamesTheNewWorkItems()
+        {
+            InCall(service =>
+            {
+                string path = "/" + Create(service, 1, 2) + ".baseline", server = "http://127.0.0.1/tfs/DefaultCollection";
+                Baseline source = service.GetBaseline(path, 0);
+                NameValueCollection headers = HttpContext.Current.Request.Headers;
+                headers["targtoken"] = headers["tokenkey"];
+                var selected = source.WorkItemInfos.ToDictionary(info => info.WorkItemId.ToString(), info => info.RevisionNumber.ToString());
+                CopyBaselineResult result = service.CopyBaseline(new CopyParam { RelServerPath = "/", BaseLineComment = "Copy" + Guid.NewGuid().ToString("N"), ShouldCreateBaseline = true,
+                    SelectedWIs = selected, StrSelectedWIs = CommonUtility.Serialize(selected), sourceBaseline = source, OpennedBaselineLabel = path, SourceLabel = path, LinkedItemTypeToCopy = "Related",
+                    TargetServerUri = server, TargetServerUriCollectionName = server, TargetProjectUri = "5a1e0000-0000-0000-0000-000000000002", TargetProjectSrcFolder = "SampleProject", TargetProjectName = "SampleProject",
+                    TargetTeamName = headers["connectedteamfolder"], TargetTeamGuid = "5a1e0000-0000-0000-0000-000000000003", TargetCollectionName = "DefaultCollection", TargetCollectionId = "5a1e0000-0000-0000-0000-000000000001" }).Result;
+                int[] copies = result.CreatedBaseline.WorkItemInfos.Select(info => info.WorkItemId).OrderBy(id => id).ToArray();
+                Assert.Equal(2, copies.Length);
+                Assert.DoesNotContain(1, copies);
+                Assert.Equal(copies, result.WorkItemInfos.Select(info => info.WorkItemId).OrderBy(id => id).ToArray());
             });
         }
 
