@@ -62,11 +62,9 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         /// <summary>Compares one page of two baselines (container or query baselines) and caches it.</summary>
         public void GetComapreResultWorkItemByPageNumber(string fbl, string sbl, int pageSize, int page, BaselineWorkItemComparisonResultCollection collection, string tokenKey, string comparedBaselineType)
         {
-            int firstIndex = (page - 1) * pageSize;
-            int lastIndex = Math.Min(firstIndex + pageSize, collection.Count);
             BaselineWorkItemComparisonResultCollection pageResult = comparedBaselineType == "CompareQuery"
-                ? GetQueryBaselineComparisonWithCurrentStateByPageSize(fbl, sbl, new BaselineWorkItemComparisonResultCollection(), firstIndex, lastIndex, tokenKey).Result
-                : GetBaselineComparisonWithCurrentStateByPageSize(fbl, sbl, new BaselineWorkItemComparisonResultCollection(), firstIndex, lastIndex, tokenKey).Result;
+                ? GetBaselineQueryComparison(fbl, sbl, pageSize, page, tokenKey).Result
+                : GetBaselineComparison(fbl, sbl, pageSize, page, tokenKey).Result;
             if (pageResult != null)
             {
                 RedisHelper.SaveInCache(tokenKey + "BaselineComparePageId:" + fbl + sbl + page, JsonConvert.SerializeObject(pageResult), TimeSpan.FromHours(24));
@@ -76,9 +74,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         /// <summary>Compares one page of a baseline with the current work items and caches it.</summary>
         public void GetComapreResultWorkItemByPageNumber(string fbl, int pageSize, int page, BaselineWorkItemComparisonResultCollection collection, string tokenKey, bool isContextualComparison)
         {
-            int firstIndex = (page - 1) * pageSize;
-            int lastIndex = Math.Min(firstIndex + pageSize, collection.Count);
-            BaselineWorkItemComparisonResultCollection pageResult = GetBaselineComparisonWithCurrentStateByPageSize(fbl, new BaselineWorkItemComparisonResultCollection(), firstIndex, lastIndex, tokenKey).Result;
+            BaselineWorkItemComparisonResultCollection pageResult = GetBaselineComparisonWithCurrentState(fbl, pageSize, page, isContextualComparison, tokenKey).Result;
             if (pageResult != null)
             {
                 RedisHelper.SaveInCache(tokenKey + "BaselineComparePageId:" + fbl + page, JsonConvert.SerializeObject(pageResult), TimeSpan.FromHours(24));
