@@ -265,7 +265,7 @@ namespace GemBox.Document
                     {
                         var row = new TableRow(doc);
                         table.Rows.Add(row);
-                        foreach (var td in tr.ChildNodes.Where(c => c.Name == "td" || c.Name == "th"))
+                        foreach (var td in tr.Descendants().Where(c => (c.Name == "td" || c.Name == "th") && c.Ancestors("tr").First() == tr))
                         {
                             var cell = new TableCell(doc) { ColumnSpan = Math.Max(1, td.GetAttributeValue("colspan", 1)) };
                             var inner = new List<Block>();
@@ -275,6 +275,11 @@ namespace GemBox.Document
                         }
                     }
                     blocks.Add(table); p = null;
+                    // What a loose page leaves in the table outside its rows (as the parser keeps it) follows the table.
+                    var stray = HtmlNode.CreateNode("<div></div>");
+                    foreach (var c in n.ChildNodes.Where(x => x.NodeType == HtmlNodeType.Element && !Regex.IsMatch(x.Name, "^(tr|tbody|thead|tfoot|caption|colgroup|col)$"))) stray.AppendChild(c.Clone());
+                    Walk(doc, stray, blocks, cf, ref p);
+                    p = null;
                 }
                 else if (Regex.IsMatch(name, "^(p|div|h[1-6]|li|pre|blockquote|ul|ol)$"))
                 {
