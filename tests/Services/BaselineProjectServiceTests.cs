@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
 using System.Web;
+using AzureDevOpsStandIn;
 using torneTo.BAL;
+using torneTo.Tests.Vso;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
 using torneTo.Web.Services;
@@ -139,6 +142,67 @@ namespace torneTo.Tests.Services
                 Assert.Equal(2, copies.Length);
                 Assert.DoesNotContain(1, copies);
                 Assert.Equal(copies, result.WorkItemInfos.Select(info => info.WorkItemId).OrderBy(id => id).ToArray());
+            });
+        }
+
+        [Fact]
+        public void ABaselineIsReusedAsNewWorkItemsOfANewBaseline()
+        {
+            InCall(service =>
+            {
+                string path = "/" + Create(service, 1, 2) + ".baseline";
+                NameValueCollection headers = HttpContext.Current.Request.Headers;
+                headers["targtoken"] = headers["tokenkey"];
+                var infos = service.GetBaseline(path, 0).WorkItemInfos;
+                CopyBaselineResult result = service.ReuseBaseline(new CopyParam { RelServerPath = "/", BaseLineComment = "Reuse" + Guid.NewGuid().ToString("N"), ShouldCreateBaseline = true,
+                    SelectedWIs = infos.ToDictionary(info => info.WorkItemId.ToString(), info => info.RevisionNumber.ToString()), OpennedBaselineLabel = path, sourceBaseline = new Baseline { RelServerPath = path },
+                    SelectedWorkItemDetails = infos.Select(info => new WorkItemDetails { WorkItemId = info.WorkItemId.ToString(), WorkItemRevisionNumber = info.RevisionNumber.ToString() }).ToList(),
+                    LinkedItemTypeToCopy = "Related", TargetProjectUri = "5a1e0000-0000-0000-0000-000000000002", TargetProjectName = "SampleProject", TargetTeamName = headers["connectedteamfolder"] }).Result;
+                Assert.Equal(2, result.CreatedBaseline.WorkItemInfos.Count(info => info.WorkItemId > 2));
+            });
+        }
+
+        [Fact]
+        public void ABaselinesDetailedReportListsItsWorkItemsWithTheirLinkTypes()
+        {
+            InCall(service =>
+            {
+                string path = "/" + Create(service, 1, 2) + ".baseline";
+                DifferenceReportOutput report = service.GenerateBaselineDetailedReport(new ReportGenerationParameters { ReportName = "R" + Guid.NewGuid().ToString("N"), FirstBaselineLabel = path, ShowAllWorkItems = true });
+                using (var document = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(new MemoryStream(report.FileBytes), false))
+                {
+                    string text = document.MainDocumentPart.Document.Body.InnerText;
+                    Assert.Contains("Link Type", text);
+                    Assert.Contains("Tested By", text);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheReportsComparisonOfTwoBaselinesNamesTheLinkTypes()
+        {
+            InCall(service =>
+            {
+                string first = "/" + Create(service, 1, 2) + ".baseline", second = "/" + Create(service, 1, 2) + ".baseline";
+                BaselineComparisonResult result = service.GetBaselinesWorkItemComparisonForReport(first, second, false, true, 0);
+                var links = result.BaselineWorkItemComparisonResultList.Single(item => item.FirstWorkItemId == 2).LinkComparisonResultList.Select(link => link.LinkTypeName).ToList();
+                Assert.Contains("Parent", links);
+                Assert.Contains("Tested By", links);
+                Assert.DoesNotContain("Unknown", links);
+            });
+        }
+
+        [Fact]
+        public void TheReportGeneratorDownloadsAWorkItemsAttachment()
+        {
+            InCall(service =>
+            {
+                var attachment = VsoStandIn.Store.Attachments.First(a => a.FileName == "reset-log.txt");
+                HttpContext.Current.Request.Headers["downloadFileUrl"] = HttpUtility.UrlEncode(HostStore.AttachmentUrl(attachment.Id));
+                using (var reader = new StreamReader(service.DownloadFileFromTfsServer()))
+                {
+                    Assert.Equal("12:00 reset requested\n12:00 no mail queued\n", reader.ReadToEnd());
+                }
             });
         }
 
