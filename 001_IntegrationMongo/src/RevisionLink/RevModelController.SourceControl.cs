@@ -187,11 +187,7 @@ namespace Integration.Mongo.RevisionLink
                 {
                     return new OperationResult(OperationStatusTypes.Failed, "File already exists: " + serverPath);
                 }
-                var bytes = new MemoryStream();
-                stream.CopyTo(bytes);
-                Guid contentId = Guid.NewGuid();
-                Contents().AddFile(bytes.ToArray(), contentId, Path.GetFileName(serverPath));
-                return AddScFile(contentId, serverPath, template, description, tags);
+                return AddScFile(AddContent(stream, serverPath), serverPath, template, description, tags);
             });
         }
 
@@ -316,10 +312,7 @@ namespace Integration.Mongo.RevisionLink
         {
             return MongoUtility.Run(() =>
             {
-                var bytes = new MemoryStream();
-                stream.CopyTo(bytes);
-                Guid contentId = Guid.NewGuid();
-                Contents().AddFile(bytes.ToArray(), contentId, Path.GetFileName(serverPath));
+                Guid contentId = AddContent(stream, serverPath);
                 return Relocate(serverPath, serverPath, false, f => f.FileContentId = contentId, null);
             });
         }
@@ -383,6 +376,18 @@ namespace Integration.Mongo.RevisionLink
         private MongoGridFs<byte[]> Contents()
         {
             return new MongoGridFs<byte[]>(mDatabase);
+        }
+
+        /// <summary>
+        /// Uploads the stream to GridFS under a new content id, named as the file at the server path.
+        /// </summary>
+        private Guid AddContent(Stream stream, string serverPath)
+        {
+            var bytes = new MemoryStream();
+            stream.CopyTo(bytes);
+            Guid contentId = Guid.NewGuid();
+            Contents().AddFile(bytes.ToArray(), contentId, Path.GetFileName(serverPath));
+            return contentId;
         }
 
         private List<RevVersionPackageFolder> LoadFolders()

@@ -479,7 +479,8 @@ namespace torneTo.BAL.Repositories
                 bool isSuccess = false;
                 WAStatusCode waStatusCode = WAStatusCode.NoResultFound;
                 string smartPartName = Path.GetFileNameWithoutExtension(smartSection.ReportPath);
-                if (string.IsNullOrEmpty(smartReportUtility.GetValidExtentionedFilePath(smartSection.ReportPath)))
+                string reportPath = smartReportUtility.GetValidExtentionedFilePath(smartSection.ReportPath);
+                if (string.IsNullOrEmpty(reportPath))
                 {
                     waStatusCode = WAStatusCode.InvalidReportPath;
                 }
@@ -487,7 +488,7 @@ namespace torneTo.BAL.Repositories
                 {
                     // The matrix's rows are the report's levels, from its first work item level down its first links.
                     List<HorizontalMatrixCustomField> customRows = new List<HorizontalMatrixCustomField>();
-                    SFUtility.XMLStrct level = new SFUtility.SmartReport().getXMLWorkitems(File.ReadAllText(smartReportUtility.GetValidExtentionedFilePath(smartSection.ReportPath))).FirstOrDefault();
+                    SFUtility.XMLStrct level = new SFUtility.SmartReport().getXMLWorkitems(File.ReadAllText(reportPath)).FirstOrDefault();
                     for (; level != null; level = level.links?.FirstOrDefault())
                     {
                         customRows.Add(new HorizontalMatrixCustomField { WiType = level.workItemType, LinkTypes = new List<string> { CONST_ANY_LINK_TYPE }, LinkTypesAsName = new List<string> { CONST_ANY_LINK_TYPE }, IsAllLinksAllowed = true, CustomFields = new List<string>() });
