@@ -10,6 +10,7 @@ using System.Text;
 using System.Web;
 using Newtonsoft.Json;
 using torneTo.BAL;
+using torneTo.Tests.Vso;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.JobManagement;
 using torneTo.Web.Common.Mongo;
@@ -120,6 +121,24 @@ namespace torneTo.Tests.Services
                 using (var reader = new StreamReader(repository.GetFile("/Docs/a.html", "Simulation", false)))
                 {
                     Assert.Equal("<form>in</form>", reader.ReadToEnd());
+                }
+            }, "Simulation", "<form/>");
+        }
+
+        [Fact]
+        public void ASimulationPageIsSavedWithItsWorkItemAndLoadedByItAsTheSimulationScreenLoadsIt()
+        {
+            // The work item mapping as the services app reads it from its App_Data at the first lookup (through the request's MapPath, which the tests' requests can't do).
+            FieldInfo mapping = typeof(BALCommon).GetField("mWorkItemMappingReader", BindingFlags.NonPublic | BindingFlags.Static);
+            mapping.SetValue(null, Activator.CreateInstance(mapping.FieldType, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "006_torneToWebServices", "App_Data", "WorkItemMapping.xml")));
+            InCall((service, repository) =>
+            {
+                ScFileItem page = service.AddFile(new UploadDataInfo { FileName = "Login", ParentFolder = "/Docs", Type = "Simulation", FileData = Encoding.UTF8.GetBytes("<form>login</form>"), WithWorkItem = true }).Result;
+                Assert.Equal("[Model]Diagram", VsoStandIn.Store.GetWorkItem((int)page.FileId).Current["System.WorkItemType"]);
+                ((HttpRequestMessageProperty)OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name]).Headers["resourcePath"] = page.FileId.ToString();
+                using (var reader = new StreamReader(service.GetFile("Simulation", true)))
+                {
+                    Assert.Equal("<form>login</form>", reader.ReadToEnd());
                 }
             }, "Simulation", "<form/>");
         }
