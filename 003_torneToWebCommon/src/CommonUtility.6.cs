@@ -570,6 +570,34 @@ namespace torneTo.Web.Common
         }
 
         /// <summary>
+        /// Copies the shipped default files (App_Data/DefaultWorkspace: the review report templates, the Word import
+        /// rule sets and the smart report templates) into the same places of the workspace, where they are missing.
+        /// </summary>
+        public static void InitializeWorkspaceDefaults()
+        {
+            DebugLogger.LogStart("CommonUtility", "InitializeWorkspaceDefaults");
+            try
+            {
+                string defaultsFolder = HttpContext.Current.Server.MapPath(CONST_DEFAULT_WORKSPACE_FOLDER_PATH);
+                foreach (string defaultFile in System.IO.Directory.GetFiles(defaultsFolder, "*", System.IO.SearchOption.AllDirectories))
+                {
+                    string workspaceFile = System.IO.Path.Combine(WorkspaceFolder, defaultFile.Substring(defaultsFolder.Length).TrimStart('/', '\\'));
+                    if (!System.IO.File.Exists(workspaceFile))
+                    {
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(workspaceFile));
+                        System.IO.File.Copy(defaultFile, workspaceFile);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugLogger.LogError(ex);
+            }
+
+            DebugLogger.LogEnd("CommonUtility", "InitializeWorkspaceDefaults");
+        }
+
+        /// <summary>
         /// Method to get ConnectionConfigurationSetting
         /// </summary>
         /// <param name="tfsServerUrl">Tfs Server url.</param>

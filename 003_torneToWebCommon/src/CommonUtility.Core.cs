@@ -43,6 +43,7 @@ namespace torneTo.Web.Common
         public const string CONST_DEFAULT_DUE_DATE = "DefaultDueDate";
         public const string CONST_DEFAULT_DUE_DATE_VALUE = "DefaultDueDateValue";
         public const string CONST_DEFAULT_JSON_STRUCTURE_FILE_PATH = "~/App_Data/DefaultSettings/iG4TFSSystemSettings.json";
+        public const string CONST_DEFAULT_WORKSPACE_FOLDER_PATH = "~/App_Data/DefaultWorkspace";
         public const string CONST_DEFAULT_TIME_PATTERN = "hh:mm tt";
         public const string CONST_EMAIL_ADDRESS = "EmailAddress";
         public const string CONST_AES256_IV = "AES256IVPlaceholderAAA==";
@@ -61,7 +62,7 @@ namespace torneTo.Web.Common
         public const string CONST_MR_FILE_TYPE_SCENARIO = "Scenario";
         public const string CONST_MULTIPLE_LINK_TYPES = "MultipleLinkTypes";
         public const string CONST_MY_META_TEMPLATE_FOLDER = "My Meta Templates";
-        public const string CONST_MY_RULESET_FOLDER = "My Rulesets";
+        public const string CONST_MY_RULESET_FOLDER = "My Ruleset";
         public const string CONST_NOT_AVAILABLE = "N/A";
         public const string CONST_PROJECT_BASED_GIT_REPO_NAME = "ProjectBasedGitRepoName";
         public const string CONST_QWIZARD_SAVE_AS_TEMPLATE_FOLDER = "QWizard";
@@ -78,7 +79,7 @@ namespace torneTo.Web.Common
         public const string CONST_REVIEW_SETTINGS = "ReviewManagementSettings";
         public const string CONST_ROOT_SETTINGS_NULL = "Root settings are null.";
         public const string CONST_ROW_BREAK_ACROSS_PAGES = "RowBreakAcrossPages";
-        public const string CONST_RULESET = "Rulesets";
+        public const string CONST_RULESET = "Ruleset";
         public const string CONST_SHOW_APPROVE_AS_PACKAGE = "ShowApproveAsPackage";
         public const string CONST_SHOW_ASK_FOR_PWD = "ShowAskForPwd";
         public const string CONST_SHOW_ATTACHMENTS = "ShowAttachments";

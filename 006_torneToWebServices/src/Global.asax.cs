@@ -221,6 +221,8 @@ namespace torneTo.Web.Services
                     CommonUtility.InitializeUsersDefaultRoleFile();
 
                     CommonUtility.InitializeUserSettings();
+
+                    CommonUtility.InitializeWorkspaceDefaults();
                     // System settings are initialized only when no persistence layer is
                     // configured.
                     if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.ApplicationRepositoryPersistenceLayer))

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using torneTo.Web.Common;
+using torneTo.Web.Common.Entities;
+using torneTo.Web.Services;
+using Xunit;
+
+namespace torneTo.Tests.Services
+{
+    /// <summary>CommonService's listings of the workspace's default and saved files, on the sample project, as the UI reads them.</summary>
+    public class CommonServiceTests
+    {
+        [Fact]
+        public void TheWordImportRuleSetListingNamesTheDefaultAndTheUsersSavedRuleSet()
+        {
+            ReviewManagementServiceTests.Connect();
+            try
+            {
+                string saved = "Mine " + Guid.NewGuid().ToString("N").Substring(0, 8) + ".xml";
+                new WordImportService().UploadRulesetFile(new UploadFile { FileName = saved, FileData = Encoding.UTF8.GetBytes("<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\"/></RulesSets>") });
+
+                WordImportRuleset ruleSets = new CommonService().GetWordImportConfigurationData(FileType.SmartDocs);
+                Assert.Equal("Basic.xml", Path.GetFileName(Assert.Single(ruleSets.DefaultRulesetFile)));
+                Assert.Contains(ruleSets.RulesetFiles, file => Path.GetFileName(file) == saved);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>The SmartNote template listing offers the default template, and a SmartNote report of two items made with it holds their titles.</summary>
+        [Fact]
+        public void TheSmartNoteTemplateListingOffersATemplateThatReportsTheItems()
+        {
+            ReviewManagementServiceTests.Connect();
+            try
+            {
+                SmartReportConfiguration templates = new CommonService().GetSmartReportConfigurationData(FileType.SmartNote, "Xml");
+                string template = templates.XmlFiles.Concat(templates.OtherXmlFiles).Single();
+
+                ExportFileResult report = new ProjectService().GetSmartReportHtmlByWorkItemId(new SmartReportParamCollection
+                {
+                    WorkItemList = new List<SmartReportParam> { new SmartReportParam { WorkItemId = 2 }, new SmartReportParam { WorkItemId = 3 } },
+                    AllWorkItemIDs = new List<int> { 2, 3 }, ReportFilePath = template, CssFilePath = string.Empty, DefaultWorkItemURL = "http://127.0.0.1/wi/", FileCreationDateTime = "01/01/2026"
+                }, 0);
+                Assert.True(report.Success);
+                Assert.Contains("User signs in with a password", report.Html);
+                Assert.Contains("User resets the password", report.Html);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+    }
+}
