@@ -671,9 +671,11 @@ namespace torneTo.BAL
                     var attachmentId = attachment.Id;
                     Uri attachmentUri = attachment.Uri;
 
+                    // The caller's meta info keeps the list too, so a report attached next in the same flow, and
+                    // the attachment status read after, find this one.
+                    if (reviewMetaInfo.ReviewAttachment == null)
+                        reviewMetaInfo.ReviewAttachment = new List<ReviewAttachment>();
                     List<ReviewAttachment> _reviewAttachment = reviewMetaInfo.ReviewAttachment;
-                    if (_reviewAttachment == null)
-                        _reviewAttachment = new List<ReviewAttachment>();
 
                     _reviewAttachment.Add(
                         new ReviewAttachment()

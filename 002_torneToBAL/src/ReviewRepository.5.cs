@@ -358,7 +358,7 @@ namespace torneTo.BAL
                 templateDefaultPath = string.Format("{0}\\{1}\\{2}", templateDefaultPath,
                 "Review Reports Default", "Legacy Audit Report");
             }
-            else if(reportType == ReviewReportType.ReviewAuditReport)
+            else if(reportType == ReviewReportType.ReviewResultsReport)
             {
                 templateDefaultPath = string.Format("{0}\\{1}\\{2}", templateDefaultPath,
                 "Review Reports Default", "Review Results Report");

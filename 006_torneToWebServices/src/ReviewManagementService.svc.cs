@@ -262,7 +262,16 @@ namespace torneTo.Web.Services
 
         public ChangeReviewStateInfo UpdateReviewState(ReviewResponseAction reviewResponseAction, bool autoClose, bool reportGenerateInTask, float tzOffset = 0)
         {
-            return Run("UpdateReviewState", repository => repository.ChangeReviewState(reviewResponseAction, BALCommon.SMTPServerSettings, autoClose));
+            return Run("UpdateReviewState", repository =>
+            {
+                ChangeReviewStateInfo stateInfo = repository.ChangeReviewState(reviewResponseAction, BALCommon.SMTPServerSettings, autoClose);
+                if (stateInfo.StatusCode == WAStatusCode.Success && (reviewResponseAction.ReviewStates == ReviewStates.Closed || stateInfo.ReviewExpired))
+                {
+                    stateInfo.AuditReportsAttachedStatus = GenerateClosedReviewReports(repository, reviewResponseAction.ReviewId, reportGenerateInTask, tzOffset);
+                }
+
+                return stateInfo;
+            });
         }
 
         public WAStatusCode SendEmailOnResponserAction(ReviewResponseAction reviewResponseAction)
@@ -277,7 +286,41 @@ namespace torneTo.Web.Services
 
         public ChangeReviewStateInfo CloseReview(UpdateReviewParameters updateReviewParameters, float tzOffset = 0)
         {
-            return Run("CloseReview", repository => repository.CloseReviewIfExpired(updateReviewParameters.RequestId, updateReviewParameters.DueDate));
+            return Run("CloseReview", repository =>
+            {
+                ChangeReviewStateInfo stateInfo = repository.CloseReviewIfExpired(updateReviewParameters.RequestId, updateReviewParameters.DueDate);
+                if (stateInfo.StatusCode == WAStatusCode.OK)
+                {
+                    stateInfo.AuditReportsAttachedStatus = GenerateClosedReviewReports(repository, updateReviewParameters.RequestId, false, tzOffset);
+                }
+
+                return stateInfo;
+            });
+        }
+
+        /// <summary>
+        /// The audit reports of a review just closed, made from the last chosen or the default templates and attached to
+        /// the review (ReviewRepository.GenerateReport), as the review reports zip makes them. Made in a task, it answers
+        /// null; else the review's report attachment status.
+        /// </summary>
+        private static string GenerateClosedReviewReports(ReviewRepository repository, int reviewId, bool inTask, float tzOffset)
+        {
+            IServerElement review = GetRequestElement(reviewId);
+            string reportName = review.Title + " - " + reviewId;
+            var parameters = new CustomReportGenerationParamters
+            {
+                FileName = review.Title,
+                ReportName = reportName,
+                AllWorkItemIDs = new List<int> { reviewId },
+                BaselineServiceServerPath = AppDomain.CurrentDomain.BaseDirectory
+            };
+            if (inTask)
+            {
+                repository.GenerateReportInTask(review, parameters, reportName, true, tzOffset);
+                return null;
+            }
+
+            return repository.GenerateReport(review, parameters, reportName, true, tzOffset).ReportsAttachmentStatus;
         }
 
         public string UpdateReviewingItemsStates(string data)

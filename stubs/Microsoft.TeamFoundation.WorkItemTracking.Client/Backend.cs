@@ -139,9 +139,11 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             var changed = w.Values.Where(kv => w.IsChanged(kv.Key, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
             var add = w.Links.All.Where(l => l.IsNew && l.RemovedDate == DateTime.MaxValue).Select(ToRelation).ToList();
             var remove = w.Links.All.Where(l => !l.IsNew && l.RemovedDate == DateTime.MinValue).Select(ToRelation).ToList();
-            foreach (var a in w.Attachments.Where(a => !a.IsSaved))
+            var pending = w.Attachments.Where(a => !a.IsSaved).ToList();
+            foreach (var a in pending)
             {
                 var rec = S.AddAttachment(a.Name, a.Content);
+                a.FileGuid = rec.Id.ToString();
                 add.Add(new RelationRecord { Rel = "AttachedFile", Url = HostStore.AttachmentUrl(rec.Id), Attributes = { ["name"] = a.Name, ["comment"] = a.Comment, ["resourceSize"] = a.Length } });
             }
             foreach (var a in w.Attachments.Removed) remove.Add(new RelationRecord { Rel = "AttachedFile", Url = a.Uri.ToString() });
@@ -154,8 +156,16 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             {
                 var rec = S.Update(w.IsNew ? 0 : w.Id, w.Type.Name, w.Project.Name, changed, add, remove, ChangedBy);
                 w.CopyFrom(Load(w.Store, rec.Id, null));
+                // As on the host, an attachment just added stays the same object, now saved with its id and address.
+                w.Attachments.Set(w.Attachments.Select(saved => pending.FirstOrDefault(a => a.FileGuid == saved.FileGuid) is Attachment a
+                    ? Saved(a, saved) : saved).ToList());
             }
             catch (KeyNotFoundException e) { throw new ValidationException(e.Message); }
+        }
+        static Attachment Saved(Attachment a, Attachment saved)
+        {
+            a.Id = saved.Id; a.Uri = saved.Uri; a.AttachedTimeUtc = saved.AttachedTimeUtc; a.IsSaved = true;
+            return a;
         }
         public bool Destroy(int id)
         {

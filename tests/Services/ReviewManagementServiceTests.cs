@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
+using Newtonsoft.Json.Linq;
 using torneTo.Web.Common;
 using torneTo.Web.Services;
 using Xunit;
@@ -26,54 +27,93 @@ namespace torneTo.Tests.Services
             return token;
         }
 
+        /// <summary>The words of a Word report, its markup left out.</summary>
+        private static string TextOf(byte[] docx)
+        {
+            using (var archive = new ZipArchive(new MemoryStream(docx)))
+            using (var reader = new StreamReader(archive.GetEntry("word/document.xml").Open()))
+            {
+                return Regex.Replace(reader.ReadToEnd(), "<[^>]+>", " ");
+            }
+        }
+
+        /// <summary>Each item is followed by its approval table, which names bob's action on it and his remark.</summary>
+        private const string BobsAnswers = @"User signs in with a password.*Bob Tester \(SAMPLE\\bob\)\s+Approved\s.*Right.*User resets the password.*Bob Tester \(SAMPLE\\bob\)\s+Rejected\s.*Needs a limit";
+
         /// <summary>
-        /// A review on two items with two approvers, answered by one of them on a password session (the credentials
-        /// carry no access token) and read back as the UI reads it, then its audit report.
+        /// A review on two items with two approvers, requested by alice and answered by bob on a password session (the
+        /// credentials carry no access token), read back as the UI reads it; alice's session is connected again.
         /// </summary>
+        private static int RequestAReviewAnsweredByBob(ReviewManagementService service)
+        {
+            var alice = new UserInfo { Id = "5a1e0000-0000-0000-0000-0000000000a1", Name = "Alice Admin", EmailId = "alice@sample.local", AccountName = "alice" };
+            var bob = new UserInfo { Id = "5a1e0000-0000-0000-0000-0000000000b2", Name = "Bob Tester", EmailId = "bob@sample.local", AccountName = "bob" };
+            string subject = "Review " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var request = new ReviewRequest
+            {
+                InitiatedBy = alice, Approvers = new List<UserInfo> { alice, bob }, StakeHolders = new List<UserInfo>(), Subject = subject, Description = "Please review",
+                DueDate = DateTime.UtcNow.AddDays(7).ToString("MM/dd/yyyy"), AreaPath = "SampleProject", Url = "http://127.0.0.1/ReviewMngt?reviewId=[reviewId]", EmailSubject = subject, EmailContent = "Please review",
+                ReviewItems = new List<ReviewItemInfo>
+                {
+                    new ReviewItemInfo { ItemId = 2, ItemTitle = "User signs in with a password", ItemType = "User Story", ItemRevisionNumber = 1 },
+                    new ReviewItemInfo { ItemId = 3, ItemTitle = "User resets the password", ItemType = "User Story", ItemRevisionNumber = 1 }
+                }
+            };
+            int reviewId = service.RequestReview(request).Result.ReviewId;
+            Assert.True(reviewId > 0);
+            Assert.Equal(subject, service.GetReviewRequestInfo(reviewId).ReviewTitle);
+
+            Connect("bob", "bob-pass");
+            Assert.Contains(service.GetAssignedToMeReviews(null, null), review => review.ReviewId == reviewId);
+            Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 2, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Approved, ResponseContent = "Right", ResponderIsApprover = true }).Result.ResponseStatus);
+            Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 3, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Rejected, ResponseContent = "Needs a limit", ResponderIsApprover = true }).Result.ResponseStatus);
+            ReviewersInfo bobsCounts = service.GetReviwersInfo(reviewId).ReviewersInfo.Single(reviewer => reviewer.Id == bob.Id);
+            Assert.Equal(new[] { 1, 1 }, new[] { bobsCounts.ApprovedCount, bobsCounts.RejectedCount });
+            List<ReviewResponseItem> responses = service.GetAllReviewResponses(reviewId);
+            Assert.Equal(new[] { "2 Approved Bob Tester", "3 Rejected Bob Tester" }, responses.Select(r => r.ReviewingWorkItemId + " " + r.ResponseState + " " + r.Responder).OrderBy(r => r));
+            Connect();
+            return reviewId;
+        }
+
+        /// <summary>A review answered by an approver, then its audit report from a template of one's own.</summary>
         [Fact]
         public void AReviewIsRequestedAnsweredByOneApproverAndReported()
         {
             Connect();
             try
             {
-                var alice = new UserInfo { Id = "5a1e0000-0000-0000-0000-0000000000a1", Name = "Alice Admin", EmailId = "alice@sample.local", AccountName = "alice" };
-                var bob = new UserInfo { Id = "5a1e0000-0000-0000-0000-0000000000b2", Name = "Bob Tester", EmailId = "bob@sample.local", AccountName = "bob" };
-                string subject = "Review " + Guid.NewGuid().ToString("N").Substring(0, 8);
-                var request = new ReviewRequest
-                {
-                    InitiatedBy = alice, Approvers = new List<UserInfo> { alice, bob }, StakeHolders = new List<UserInfo>(), Subject = subject, Description = "Please review",
-                    DueDate = DateTime.UtcNow.AddDays(7).ToString("MM/dd/yyyy"), AreaPath = "SampleProject", Url = "http://127.0.0.1/ReviewMngt?reviewId=[reviewId]", EmailSubject = subject, EmailContent = "Please review",
-                    ReviewItems = new List<ReviewItemInfo>
-                    {
-                        new ReviewItemInfo { ItemId = 2, ItemTitle = "User signs in with a password", ItemType = "User Story", ItemRevisionNumber = 1 },
-                        new ReviewItemInfo { ItemId = 3, ItemTitle = "User resets the password", ItemType = "User Story", ItemRevisionNumber = 1 }
-                    }
-                };
                 var service = new ReviewManagementService();
-                int reviewId = service.RequestReview(request).Result.ReviewId;
-                Assert.True(reviewId > 0);
-                Assert.Equal(subject, service.GetReviewRequestInfo(reviewId).ReviewTitle);
-
-                Connect("bob", "bob-pass");
-                Assert.Contains(service.GetAssignedToMeReviews(null, null), review => review.ReviewId == reviewId);
-                Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 2, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Approved, ResponseContent = "Right", ResponderIsApprover = true }).Result.ResponseStatus);
-                Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 3, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Rejected, ResponseContent = "Needs a limit", ResponderIsApprover = true }).Result.ResponseStatus);
-                ReviewersInfo bobsCounts = service.GetReviwersInfo(reviewId).ReviewersInfo.Single(reviewer => reviewer.Id == bob.Id);
-                Assert.Equal(new[] { 1, 1 }, new[] { bobsCounts.ApprovedCount, bobsCounts.RejectedCount });
-                List<ReviewResponseItem> responses = service.GetAllReviewResponses(reviewId);
-                Assert.Equal(new[] { "2 Approved Bob Tester", "3 Rejected Bob Tester" }, responses.Select(r => r.ReviewingWorkItemId + " " + r.ResponseState + " " + r.Responder).OrderBy(r => r));
-
-                Connect();
+                int reviewId = RequestAReviewAnsweredByBob(service);
                 string template = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
                 new Aspose.Words.Document().Save(template);
                 ReportResult report = service.GenerateCustomAuditReport(new CustomReportGenerationParamters { AllWorkItemIDs = new List<int> { reviewId }, ReportName = "Audit " + reviewId, TemplatePath = template }, ReviewReportType.ApprovalAuditReport).Result;
-                using (var docx = new ZipArchive(new MemoryStream(report.FileBytes)))
-                using (var reader = new StreamReader(docx.GetEntry("word/document.xml").Open()))
-                {
-                    // Each item is followed by its approval table, which names bob's action on it and his remark.
-                    string text = Regex.Replace(reader.ReadToEnd(), "<[^>]+>", " ");
-                    Assert.Matches(@"User signs in with a password.*Bob Tester \(SAMPLE\\bob\)\s+Approved\s.*Right.*User resets the password.*Bob Tester \(SAMPLE\\bob\)\s+Rejected\s.*Needs a limit", text);
-                }
+                Assert.Matches(BobsAnswers, TextOf(report.FileBytes));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>
+        /// Closing a review with approvers makes its Approval Audit report from the workspace's default template and
+        /// attaches it to the review; the attached report is the one a closed review's report answers.
+        /// </summary>
+        [Fact]
+        public void ClosingAReviewAttachesItsApprovalAuditReport()
+        {
+            Connect();
+            try
+            {
+                var service = new ReviewManagementService();
+                int reviewId = RequestAReviewAnsweredByBob(service);
+                ChangeReviewStateInfo closed = service.UpdateReviewState(new ReviewResponseAction { ReviewId = reviewId, ReviewStates = ReviewStates.Closed, EmailSubject = "Closed", EmailContent = "Closed" }, false, false);
+                Assert.Equal(WAStatusCode.Success, closed.StatusCode);
+                Assert.True((bool)JObject.Parse(closed.AuditReportsAttachedStatus)["ApprovalAuditReport"]);
+
+                ReportResult attached = service.GenerateCustomAuditReport(new CustomReportGenerationParamters { AllWorkItemIDs = new List<int> { reviewId }, ReportName = "Attached " + reviewId }, ReviewReportType.ApprovalAuditReport).Result;
+                Assert.Equal(WAStatusCode.WA_STATUS_AUDITREPORT_EXPIRED, attached.Status);
+                Assert.Matches(BobsAnswers, TextOf(attached.FileBytes));
             }
             finally
             {
