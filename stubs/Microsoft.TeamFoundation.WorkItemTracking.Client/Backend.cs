@@ -137,7 +137,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             if (!w.IsNew && S.GetWorkItem(w.Id)?.Current.Rev > w.Rev)
                 throw new ValidationException("TF237079: The work item has been changed by someone else since revision " + w.Rev + ". Refresh it and make your changes again.");
             var changed = w.Values.Where(kv => w.IsChanged(kv.Key, kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
-            var add = w.Links.All.Where(l => l.IsNew && l.RemovedDate == DateTime.MaxValue).Select(ToRelation).ToList();
+            var add = w.Links.All.Where(l => l.IsNew && l.RemovedDate == Link.Active).Select(ToRelation).ToList();
             var remove = w.Links.All.Where(l => !l.IsNew && l.RemovedDate == DateTime.MinValue).Select(ToRelation).ToList();
             foreach (var a in w.Attachments.Where(a => !a.IsSaved))
             {

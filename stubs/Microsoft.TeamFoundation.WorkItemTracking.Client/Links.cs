@@ -17,7 +17,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsLocked { get; set; }
         public bool IsNew { get; internal set; } = true;
         public DateTime AddedDate { get; internal set; } = DateTime.MinValue;
-        public DateTime RemovedDate { get; internal set; } = DateTime.MaxValue;
+        /// <summary>The removal date that a link still in place answers, as the host gives it.</summary>
+        internal static readonly DateTime Active = new DateTime(9999, 1, 1);
+        public DateTime RemovedDate { get; internal set; } = Active;
         public abstract BaseLinkType BaseType { get; }
         public RegisteredLinkType ArtifactLinkType => new RegisteredLinkType(GetType().Name);
         internal abstract Link Clone();
@@ -59,9 +61,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         WorkItem owner; List<Link> all = new List<Link>(); List<Link> saved = new List<Link>();
         internal LinkCollection(WorkItem w) { owner = w; }
         public WorkItem WorkItem => owner;
-        IEnumerable<Link> Current => all.Where(l => l.RemovedDate == DateTime.MaxValue);
+        IEnumerable<Link> Current => all.Where(l => l.RemovedDate == Link.Active);
         internal IEnumerable<Link> All => all;
-        internal bool Dirty => all.Any(l => l.IsNew) || saved.Any(l => !all.Contains(l)) || all.Any(l => l.RemovedDate != DateTime.MaxValue && l.RemovedDate == DateTime.MinValue);
+        internal bool Dirty => all.Any(l => l.IsNew) || saved.Any(l => !all.Contains(l)) || all.Any(l => l.RemovedDate != Link.Active && l.RemovedDate == DateTime.MinValue);
         internal void Set(IEnumerable<Link> links, WorkItem w) { owner = w; all = links.ToList(); saved = all.ToList(); foreach (var l in all.OfType<RelatedLink>()) l.SourceId = w.Id; }
         internal void Reset() { all = saved.ToList(); }
         public int Count => Current.Count();
@@ -98,12 +100,13 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsLocked { get => Link.IsLocked; set => Link.IsLocked = value; }
         public DateTime AddedDate => Link.AddedDate;
         public DateTime RemovedDate => Link.RemovedDate;
-        public DateTime ChangedDate => RemovedDate != DateTime.MaxValue ? RemovedDate : AddedDate;
+        public DateTime ChangedDate => RemovedDate != Client.Link.Active ? RemovedDate : AddedDate;
         public DateTime AddedDateUtc => AddedDate.ToUniversalTime();
-        public DateTime RemovedDateUtc => RemovedDate == DateTime.MaxValue ? RemovedDate : RemovedDate.ToUniversalTime();
+        public DateTime RemovedDateUtc => RemovedDate == Client.Link.Active ? RemovedDate : RemovedDate.ToUniversalTime();
         public bool IsNew => Link.IsNew;
         public string AddedBy { get; internal set; }
-        public string RemovedBy { get; internal set; }
+        /// <summary>A link still in place answers the host's "TFS Everyone".</summary>
+        public string RemovedBy => RemovedDate == Client.Link.Active ? "TFS Everyone" : null;
     }
     public class WorkItemLinkCollection : ReadOnlyList<WorkItemLink>
     {

@@ -32,7 +32,17 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public WorkItemStore Store { get; }
         public WorkItemType Type { get; private set; }
         public Project Project => Type.Project;
-        public object this[string field] { get => Values.TryGetValue(field, out var v) ? v : Values.TryGetValue(RefName(field), out v) ? v : Unset(field); set => Values[RefName(field)] = value; }
+        public object this[string field]
+        {
+            get => Values.TryGetValue(field, out var v) ? v : Values.TryGetValue(RefName(field), out v) ? v : Unset(field);
+            // As on the host, a read-only or computed field (Id, Rev, the created and changed stamps) can't be set.
+            set
+            {
+                var fd = Type?.FieldDefinitions.TryGetByName(field);
+                if (fd != null && !fd.IsEditable) throw new ValidationException("The field '" + fd.Name + "' is read-only and can't be changed.");
+                Values[fd?.ReferenceName ?? field] = value;
+            }
+        }
         public object this[CoreField field] { get => this[CoreRef(field)]; set => this[CoreRef(field)] = value; }
         internal string RefName(string f) => Type?.FieldDefinitions.TryGetByName(f)?.ReferenceName ?? f;
         /// <summary>What a field that was never set answers: an empty string for a text field of the type, else null.</summary>

@@ -145,6 +145,65 @@ namespace torneTo.Tests.Services
             });
         }
 
+        /// <summary>A Task and a Bug of the sample project, the Bug the Task's child; their ids.</summary>
+        private static int[] TaskWithChildBug()
+        {
+            const string by = "Alice Admin <alice@sample.local>";
+            int bug = VsoStandIn.Store.Update(0, "Bug", VsoStandIn.Project, new Dictionary<string, object> { ["System.Title"] = "Child bug" }, null, null, by).Id;
+            int task = VsoStandIn.Store.Update(0, "Task", VsoStandIn.Project, new Dictionary<string, object> { ["System.Title"] = "Parent task" },
+                new[] { new RelationRecord { Rel = "System.LinkTypes.Hierarchy-Forward", TargetId = bug, Url = HostStore.WorkItemUrl(bug) } }, null, by).Id;
+            return new[] { task, bug };
+        }
+
+        [Fact]
+        public void CopiedWorkItemsKeepTheChildLinkBetweenThem()
+        {
+            InCall(service =>
+            {
+                int[] sources = TaskWithChildBug();
+                NameValueCollection headers = HttpContext.Current.Request.Headers;
+                headers["targtoken"] = headers["tokenkey"];
+                // As the UI's copy screen sends it: the selected items and their revisions, the opened label the new
+                // baseline's, which doesn't exist yet.
+                string label = "Copy" + Guid.NewGuid().ToString("N"), server = "http://127.0.0.1/tfs/DefaultCollection";
+                var infos = new WorkItemInfoCollection();
+                infos.AddRange(sources.Select(id => new WorkItemInfo { WorkItemId = id, RevisionNumber = VsoStandIn.Store.GetWorkItem(id).Current.Rev, WorkItemType = (string)VsoStandIn.Store.GetWorkItem(id).Current["System.WorkItemType"] }));
+                var selected = infos.ToDictionary(info => info.WorkItemId.ToString(), info => info.RevisionNumber.ToString());
+                CopyBaselineResult result = service.CopyBaseline(new CopyParam { RelServerPath = "/", BaseLineComment = label, ShouldCopyLinkedItem = true,
+                    SelectedWIs = selected, StrSelectedWIs = CommonUtility.Serialize(selected), sourceBaseline = new Baseline { WorkItemInfos = infos }, OpennedBaselineLabel = label, SourceLabel = label, LinkedItemTypeToCopy = "Related",
+                    TargetServerUri = server, TargetServerUriCollectionName = server, TargetProjectUri = "5a1e0000-0000-0000-0000-000000000002", TargetProjectSrcFolder = "SampleProject", TargetProjectName = "SampleProject", TargetTeamName = "5a1e0000-0000-0000-0000-000000000003",
+                    TargetTeamGuid = "5a1e0000-0000-0000-0000-000000000003", TargetCollectionName = "DefaultCollection", TargetCollectionId = "5a1e0000-0000-0000-0000-000000000001" }).Result;
+                var copies = result.WorkItemInfos.Select(info => VsoStandIn.Store.GetWorkItem(info.WorkItemId).Current).ToList();
+                RevisionRecord task = copies.Single(copy => (string)copy["System.WorkItemType"] == "Task"), bug = copies.Single(copy => (string)copy["System.WorkItemType"] == "Bug");
+                Assert.DoesNotContain((int)(long)task["System.Id"], sources);
+                Assert.Contains(task.Relations, link => link.Rel == "System.LinkTypes.Hierarchy-Forward" && link.TargetId == (int)(long)bug["System.Id"]);
+            });
+        }
+
+        [Fact]
+        public void AWorkItemEditedTwiceIsRolledBackWithAllFieldsToItsFirstRevision()
+        {
+            Connected();
+            try
+            {
+                const string by = "Alice Admin <alice@sample.local>";
+                int id = VsoStandIn.Store.Update(0, "Task", VsoStandIn.Project, new Dictionary<string, object> { ["System.Title"] = "Draft" }, null, null, by).Id;
+                VsoStandIn.Store.Update(id, null, null, new Dictionary<string, object> { ["System.Title"] = "Reviewed", ["System.State"] = "Active" }, null, null, by);
+                VsoStandIn.Store.Update(id, null, null, new Dictionary<string, object> { ["System.Title"] = "Done", ["System.State"] = "Closed" }, null, null, by);
+                var rollback = new RollbackWorkItem { TypeOfRollback = "All fields", ReasonForRollback = "back to the draft",
+                    WorkItemCollection = new List<RollbackWorkItemInfo> { new RollbackWorkItemInfo { WorkItemId = id, RevisionNumber = 1 } } };
+                Assert.Equal(WAStatusCode.Success, new ProjectService().RollbackWorkitem(rollback));
+                RevisionRecord current = VsoStandIn.Store.GetWorkItem(id).Current;
+                Assert.Equal(4, current.Rev);
+                Assert.Equal("Draft", current["System.Title"]);
+                Assert.Equal("New", current["System.State"]);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
         [Fact]
         public void ABaselineIsReusedAsNewWorkItemsOfANewBaseline()
         {
