@@ -25,20 +25,9 @@ namespace torneTo.Tests.Services
         /// <summary>An operation called over HTTP; as under the services app, HttpContext.Current holds the request's headers during the call.</summary>
         internal static string Call<TService, TContract>(string method, string path, params string[] headers)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var baseAddress = new Uri("http://127.0.0.1:" + port + "/Services/" + typeof(TService).Name + ".svc");
-            using (var host = new WebServiceHost(typeof(TService), baseAddress))
+            using (var host = Host<TService, TContract>())
             {
-                ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(TContract), new WebHttpBinding(), string.Empty);
-                endpoint.Behaviors.Add(new WebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
-                endpoint.Behaviors.Add(new RequestContextBehavior());
-                // Errors answered as the services app answers them: the program's ErrorHandler writes the JSON ExceptionDetails.
-                if (host.Description.Behaviors.Find<ErrorBehaviorAttribute>() == null)
-                    host.Description.Behaviors.Add(new ErrorBehaviorAttribute { ErrorHandlerType = typeof(ErrorHandler) });
-                host.Open();
+                Uri baseAddress = host.BaseAddresses[0];
                 using (var client = new WebClient())
                 {
                     for (int i = 0; i < headers.Length; i += 2) client.Headers[headers[i]] = headers[i + 1];
@@ -47,6 +36,24 @@ namespace torneTo.Tests.Services
                     return client.UploadString(baseAddress + path, method, string.Empty);
                 }
             }
+        }
+
+        /// <summary>The service opened at /Services/&lt;TService&gt;.svc of a free port, as the services app hosts it; the UI's ServiceAddress is its host's root.</summary>
+        internal static WebServiceHost Host<TService, TContract>()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var host = new WebServiceHost(typeof(TService), new Uri("http://127.0.0.1:" + port + "/Services/" + typeof(TService).Name + ".svc"));
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(TContract), new WebHttpBinding(), string.Empty);
+            endpoint.Behaviors.Add(new WebHttpBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
+            endpoint.Behaviors.Add(new RequestContextBehavior());
+            // Errors answered as the services app answers them: the program's ErrorHandler writes the JSON ExceptionDetails.
+            if (host.Description.Behaviors.Find<ErrorBehaviorAttribute>() == null)
+                host.Description.Behaviors.Add(new ErrorBehaviorAttribute { ErrorHandlerType = typeof(ErrorHandler) });
+            host.Open();
+            return host;
         }
 
         /// <summary>Sets HttpContext.Current to a request with the call's headers for each operation, and clears it after.</summary>

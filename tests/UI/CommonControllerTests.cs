@@ -1,6 +1,13 @@
+using System;
 using System.Collections.Specialized;
+using System.Linq;
+using System.Text;
+using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json.Linq;
+using torneTo.Tests.Services;
+using torneTo.Web.Common.Entities;
+using torneTo.Web.Services;
 using torneTo.Web.UI.Controllers;
 using Xunit;
 
@@ -31,6 +38,30 @@ namespace torneTo.Tests.UI
             Assert.False((bool)answer["success"]);
             Assert.False((bool)answer["baselineCreated"]);
             Assert.Contains("unsafe or malicious HTML", (string)answer["message"]);
+        }
+
+        /// <summary>The Word import dialog's rule-set tree, from CommonService's listing of the workspace's full paths: the default rule set and the user's own.</summary>
+        [Fact]
+        public void TheWordImportRuleSetTreeHoldsTheDefaultAndTheUsersRuleSets()
+        {
+            string token = ReviewManagementServiceTests.Connect();
+            string saved = "Mine " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                new WordImportService().UploadRulesetFile(new UploadFile { FileName = saved + ".xml", FileData = Encoding.UTF8.GetBytes("<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\"/></RulesSets>") });
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+            using (var services = ServiceHttpTests.Host<CommonService, ICommonService>())
+            {
+                JArray tree = JArray.Parse(UiOverServices.For(services).WordImportRuleSets(token, "torneToWebSmartDocs"));
+
+                Assert.Equal(new[] { "Default", "Smart Docs" }, tree.Select(folder => (string)folder["text"]));
+                Assert.Equal("Basic", (string)tree[0]["children"].Single()["text"]);
+                Assert.Contains(tree[1]["children"], ruleSet => (string)ruleSet["text"] == saved);
+            }
         }
 
         [Fact]

@@ -61,6 +61,34 @@ namespace torneTo.Tests.UI
         public override HttpServerUtilityBase Server { get; } = new FakeServer();
     }
 
+    /// <summary>
+    /// UI controllers on a connected tab, in an application domain whose ServiceAddress is the root of the services
+    /// that the test hosts (BaseController reads it once); each answer comes back as its JSON.
+    /// </summary>
+    public class UiOverServices : System.MarshalByRefObject
+    {
+        public static UiOverServices For(System.ServiceModel.ServiceHostBase services)
+        {
+            return Common.SettingsDomain.Create<UiOverServices>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(System.UriPartial.Authority));
+        }
+
+        private static T Tab<T>(T controller, string path, string token) where T : Web.UI.Controllers.BaseController
+        {
+            UiTestContext.WithRequest(controller, path).Url = new UrlHelper(new RequestContext(controller.HttpContext, new RouteData()), new RouteCollection());
+            controller.Request.Headers[Web.UI.Controllers.BaseController.UI_GUID] = "tab1";
+            controller.TokenKey = token;
+            controller.TfsServerURL = "http://127.0.0.1/tfs";
+            controller.ProjectCollectionName = "DefaultCollection";
+            controller.ProjectName = "SampleProject";
+            return controller;
+        }
+
+        public string WordImportRuleSets(string token, string component)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(Tab(new Web.UI.Controllers.CommonController(), "/Common/GetWordImportRuleSets", token).GetWordImportRuleSets(component).Data);
+        }
+    }
+
     internal static class UiTestContext
     {
         /// <summary>Gives the controller a request for path, with the route data the routes find for it.</summary>

@@ -164,11 +164,12 @@ namespace torneTo.Web.UI.Controllers
             var items = new List<Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline>();
             if (string.IsNullOrEmpty(folderPath) || files == null)
                 return items;
-            string prefix = folderPath.TrimEnd('\\', '/');
-            foreach (string file in files.Where(f => !string.IsNullOrEmpty(f) && f.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)))
-                items.Add(new Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline { id = file, text = System.IO.Path.GetFileNameWithoutExtension(file), value = file, parentid = folderId, componentName = componentName });
+            // The folder path is relative to the workspace (torneTo4TFS\Ruleset\Smart Docs) and the files are the services' full paths, with either slash.
+            string folder = "/" + folderPath.Replace('\\', '/').Trim('/') + "/";
+            foreach (string file in files.Where(f => !string.IsNullOrEmpty(f) && f.Replace('\\', '/').IndexOf(folder, StringComparison.OrdinalIgnoreCase) >= 0))
+                items.Add(new Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline { id = file, text = System.IO.Path.GetFileNameWithoutExtension(file), value = "IsFile", parentid = folderId, componentName = componentName });
             if (items.Count > 0)
-                items.Insert(0, new Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline { id = folderId, text = folderName, value = folderPath, isFolder = true, componentName = componentName });
+                items.Insert(0, new Models.ProjecBasedDataInfo.JQXItemInfoReuseBaseline { id = folderId, text = folderName, value = "IsFolder", isFolder = true, componentName = componentName });
             return items;
         }
     }
