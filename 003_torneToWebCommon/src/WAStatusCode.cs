@@ -11,7 +11,7 @@ namespace torneTo.Web.Common
         AccessDenied = 1,
         AccessDeniedToTFS = 2,
         AccessTokenValidationFail = 3,
-        ACTION_COMPLETED_SUCCESSFULLY = 4,
+        ACTION_COMPLETED_SUCCESSFULLY = Success,
         ActivatorResourceNotFound = 5,
         Additional_ReviewTypeIsFeedbackRequest = 6,
         AddParentLinkAlreadyExists = 7,

@@ -14,6 +14,7 @@ using Xunit;
 namespace torneTo.Tests.Services
 {
     /// <summary>ReviewManagementService as the UI calls it, on the sample project of the Azure DevOps stand-in.</summary>
+    [Collection("Reviews answered by bob")]
     public class ReviewManagementServiceTests
     {
         /// <summary>A request of the user's password session connected to the sample project, as Connect leaves it.</summary>
@@ -44,7 +45,7 @@ namespace torneTo.Tests.Services
         /// A review on two items with two approvers, requested by alice and answered by bob on a password session (the
         /// credentials carry no access token), read back as the UI reads it; alice's session is connected again.
         /// </summary>
-        private static int RequestAReviewAnsweredByBob(ReviewManagementService service)
+        internal static int RequestAReviewAnsweredByBob(ReviewManagementService service)
         {
             var alice = new UserInfo { Id = "5a1e0000-0000-0000-0000-0000000000a1", Name = "Alice Admin", EmailId = "alice@sample.local", AccountName = "alice" };
             var bob = new UserInfo { Id = "5a1e0000-0000-0000-0000-0000000000b2", Name = "Bob Tester", EmailId = "bob@sample.local", AccountName = "bob" };

@@ -87,6 +87,12 @@ namespace torneTo.Tests.UI
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(Tab(new Web.UI.Controllers.CommonController(), "/Common/GetWordImportRuleSets", token).GetWordImportRuleSets(component).Data);
         }
+
+        public string UpdateReview(string token, int reviewId, string reviewState)
+        {
+            var review = Tab(new Web.UI.Areas.ReviewMngt.Controllers.ReviewMngtController(), "/ReviewMngt/ReviewMngt/UpdateReview", token);
+            return Newtonsoft.Json.JsonConvert.SerializeObject(((JsonResult)review.UpdateReview(reviewId, reviewState, false, false)).Data);
+        }
     }
 
     internal static class UiTestContext
