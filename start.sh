@@ -75,9 +75,13 @@ $(server_block $UI_PORT "$ROOT/007_torneToWebUI" $UI_FCGI)
 $(server_block $SERVICES_PORT "$ROOT/006_torneToWebServices" $SERVICES_FCGI)
   # The Azure DevOps stand-in's server address (http://127.0.0.1/tfs/...): its clients work on the store in process,
   # and this answers the address over HTTP, as the services' server check (005 Server.CheckTfsServerAccessible) asks it.
+  # A reference document's Uri (that address and the file's server-relative URL) answers the file from the SharePoint
+  # stand-in's folder (006's SharePoint.StandIn.Folder setting).
   server {
     listen 127.0.0.1:80;
-    location / { return 200 "Azure DevOps stand-in\n"; }
+    root $ROOT/006_torneToWebServices/App_Data/sharepoint-standin;
+    location / { try_files \$uri @standin; }
+    location @standin { return 200 "Azure DevOps stand-in\n"; }
   }
 }
 CONF
