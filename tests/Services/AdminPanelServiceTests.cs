@@ -83,6 +83,33 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>A project group's members get the collection groups' rights through it, and a Deny saved for the group
+        /// (as the admin panel saves it) reaches them.</summary>
+        [Fact]
+        public void ADenySavedForAProjectGroupReachesItsMembersRights()
+        {
+            BaselineProjectServiceTests.Connected();
+            var service = new RightManagementService();
+            TfsGroup contributors = service.GetTfsGroupsAndTeams().First(group => group.Name == "[SampleProject]\\Contributors");
+            var project = new Guid("5a1e0000-0000-0000-0000-000000000002");
+            var featureGroups = new System.Collections.Generic.List<string> { "torneTo.Web.Review.Permissions.Toolbar" };
+            try
+            {
+                service.GetFeaturesAndPermissions(contributors.GroupGuid.ToString());
+                TfsUserInfo bob = contributors.MemberTfsUsers.Single(user => user.AccountName == "bob");
+                Func<PermissionState> auditReport = () => BALCommon.GetPersistenceServer().RightManagementPersistence.GetUserFeatureRights(bob, project.ToString())
+                    .Single(right => right.Permission.FeatureId == "torneTo.Web.Review.Permissions.Toolbar.AuditReportGeneration").Permission.State;
+                Assert.Equal(PermissionState.Allow, auditReport());
+                Assert.True(service.SetGroupPermissions(featureGroups, contributors.GroupGuid, "Deny", project));
+                Assert.Equal(PermissionState.Deny, auditReport());
+            }
+            finally
+            {
+                service.SetGroupPermissions(featureGroups, contributors.GroupGuid, "Allow", project);
+                HttpContext.Current = null;
+            }
+        }
+
         [Fact]
         public void TheDiagnosticFindsTheSignedInServerReachableWhenItAnswers()
         {

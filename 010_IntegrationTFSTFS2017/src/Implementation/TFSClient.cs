@@ -385,7 +385,8 @@ namespace Integration.TFS.TFS2017.Implementation
 
         /// <summary>
         /// The groups of the collection and of the project, from the identity service, each with its
-        /// member groups (Children), the groups it is a member of and its member users.
+        /// member groups (Children), the groups it is a member of and its member users; each carries the project's guid, under
+        /// which the rights are kept.
         /// </summary>
         public List<TfsGroup> GetTfsGroups(string projectUri, string collectionId, string oauthAccessToken)
         {
@@ -401,7 +402,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     {
                         Name = identity.Item1.DisplayName,
                         Association = identity.Item2,
-                        ProjectGuid = identity.Item2 == GroupAssociation.Project ? new Guid(mWiProject.Id) : Guid.Empty,
+                        ProjectGuid = new Guid(mWiProject.Id),
                         GroupGuid = identity.Item1.TeamFoundationId,
                         IsAdminGroup = identity.Item1.UniqueName == CONST_PROJECT_COLLECTION_ADMINISTRATORS,
                         Children = new TfsGroupCollection(),
