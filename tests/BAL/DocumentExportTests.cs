@@ -10,6 +10,7 @@ using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Report;
 using torneTo.Web.UI.Models;
 using Xunit;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace torneTo.Tests.BAL
 {
@@ -77,7 +78,7 @@ namespace torneTo.Tests.BAL
         {
             var sections = new SmartDocsSectionCollection
             {
-                new SmartDocsSection { UniqueId = "a", Title = "Sign-in", Level = 0, Properties = new WorkItemPropertiesCollection { new WorkItemProperties { PropertyName = "Description", PropertyValue = "<p>Users sign in.</p>" } } },
+                new SmartDocsSection { UniqueId = "a", Title = "Sign-in", Level = 0, Properties = new WorkItemPropertiesCollection { new WorkItemProperties { PropertyName = "Description", PropertyValue = "<p>Users sign in.</p><table><tr><td colspan=\"2\">Steps</td></tr><tr><td>Open</td><td>Sign in</td></tr></table>" } } },
                 new SmartDocsSection { UniqueId = "b", Title = "User resets the password", Level = 1 }
             };
 
@@ -90,6 +91,14 @@ namespace torneTo.Tests.BAL
             Assert.Contains("Sign-in", text);
             Assert.Contains("Users sign in.", text);
             Assert.Contains("User resets the password", text);
+            using (var document = WordprocessingDocument.Open(new MemoryStream(result.FileBytes), false))
+            {
+                // Each section is a heading of its level, each property named in bold, and a description's spanning cell stays merged.
+                var body = document.MainDocumentPart.Document.Body;
+                Assert.Equal("Heading1", body.Descendants<W.Paragraph>().First(p => p.InnerText.Contains("Sign-in")).ParagraphProperties.ParagraphStyleId.Val.Value);
+                Assert.NotNull(body.Descendants<W.Run>().First(r => r.InnerText == "Description").RunProperties.Bold);
+                Assert.Equal(W.MergedCellValues.Restart, body.Descendants<W.TableCell>().First(c => c.InnerText == "Steps").TableCellProperties.HorizontalMerge.Val.Value);
+            }
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace torneTo.Tests.BAL
         public void PreviewBuildsTheWorkItemTreeFromHeadingsAndParagraphs()
         {
             const string ruleSet = "<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\">"
-                + "<Heading2 WiType=\"User Story\" Property=\"Title\" LinkType=\"Child\"><Paragraph Property=\"Description\"/></Heading2>"
+                + "<Heading2 WiType=\"User Story\" Property=\"Title\" LinkType=\"Child\"><Paragraph Property=\"Description\"/><Table Property=\"Acceptance Criteria\"/></Heading2>"
                 + "</Heading1></RulesSets>";
 
             OperationResult result = new WordImportRepository(null).CompileWord(Docx(), ruleSet).Result;
@@ -50,6 +50,8 @@ namespace torneTo.Tests.BAL
             Assert.Equal(new[] { "Password reset|A user can reset the password.|Child", "Sign out|A user can sign out.|Child" },
                 feature.Childern.Select(c => c.Properties.Single(p => p.Name == "Title").Value + "|"
                     + c.Properties.Single(p => p.Name == "Description").Value + "|" + c.LinkTypeWithParent.Linktype));
+            // A table comes in as HTML, cut from the document at its bookmarks.
+            Assert.Contains("<p>Result</p>", feature.Childern[0].Properties.Single(p => p.Name == "Acceptance Criteria").HtmlValue);
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace torneTo.Tests.Mongo
                 new NodeLockFloatingInfo { UniqueId = Guid.NewGuid(), UserName = busy, UserInstances = 2, LastAccessDateTime = DateTime.UtcNow },
                 new NodeLockFloatingInfo { UniqueId = Guid.NewGuid(), UserName = idle, UserInstances = 1, LastAccessDateTime = DateTime.UtcNow.AddHours(-2) }
             }, NodeLockFloatingInfo.COLLECTION_NAME);
+            Assert.True(controller.IsLicenseModelExist(LicenseType.NODELOCK, NodeLockFloatingInfo.COLLECTION_NAME));
             Func<NodeLockFloatingInfo[]> seats = () => ((NodeLockFloatingInfoCollection)controller.GetNodeLockFloatingUsersList().Tag).Where(s => s.UserName == busy || s.UserName == idle).ToArray();
 
             Assert.Contains(idle, (System.Collections.Generic.List<string>)controller.RemoveUsersFromNLFloatingList("60").Tag);

@@ -31,5 +31,24 @@ namespace torneTo.Tests.Mongo
             Assert.Equal(child.Id, ((Group)controller.GetGroupByTfsGroupId(tfsGroup, project).Tag).Id);
             Assert.Equal(parent.Id, ((Group[])controller.GetParentGroups(child).Tag).Single().Id);
         }
+
+        [Fact]
+        public void ADeletedGroupLeavesTheMemberGroupsOfEveryParent()
+        {
+            var controller = new PermissionsController("server", Guid.NewGuid().ToString());
+            Guid project = Guid.NewGuid();
+            var deleted = (Group)controller.AddGroup("Deleted", GroupAssociation.Project, project, false, "1", false).Tag;
+            var kept = (Group)controller.AddGroup("Kept", GroupAssociation.Project, project, false, "1", false).Tag;
+            foreach (string name in new[] { "First", "Second" })
+            {
+                var parent = (Group)controller.AddGroup(name, GroupAssociation.Project, project, false, "1", false).Tag;
+                controller.AssignMemberGroups(parent.Id, new GuidCollection { deleted.Id, kept.Id }, true);
+            }
+
+            controller.DeleteGroup(deleted);
+
+            Assert.Empty((Group[])controller.GetParentGroups(deleted).Tag);
+            Assert.Equal(2, ((Group[])controller.GetParentGroups(kept).Tag).Length);
+        }
     }
 }

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Web;
 using Newtonsoft.Json;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities.Audit;
 using torneTo.Web.Services;
 using Xunit;
 
@@ -39,6 +41,27 @@ namespace torneTo.Tests.Services
                 Assert.True(service.UpdateCollectionSettings(JsonConvert.SerializeObject(general)));
                 general = (GeneralSettings)Read(service).UserSettings.GeneralSettings;
                 Assert.Equal("yyyy-MM-dd", general.DatePattern.ConfigField.Single(field => field.Name == "DatePattern").Value);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void AuditTrailEntriesAreAppendedInOrderAndReadBack()
+        {
+            string collectionId = Guid.NewGuid().ToString();
+            ServicesStartTests.Request("tokenkey", ServicesStartTests.SignIn(), "collectionId", collectionId, "collectionName", "DefaultCollection");
+            try
+            {
+                var service = new AdminPanelService();
+                foreach (string detail in new[] { "first", "second" })
+                {
+                    Assert.True(service.UpdateAuditTrail(collectionId, new List<AuditTrailInfo> { new AuditTrailInfo { Actor = "alice", Detail = detail } }));
+                }
+                AuditTrail trail = service.FetchAuditTrail(0);
+                Assert.Equal(new[] { "first", "second" }, trail.AuditTrailInfoList.Select(info => info.Detail));
             }
             finally
             {

@@ -49,6 +49,22 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AWorkItemsParentIsFoundThroughItsHierarchyLinkAlone()
+        {
+            Connected();
+            try
+            {
+                // The story is also linked to its task and its test cases.
+                WorkItemInfo story = new ProjectService().GetParentWiInfo(new List<int> { Tfs2017.Tfs2017ClientTests.Id("User signs in with a password") }).Single();
+                Assert.Equal(new[] { "Sign-in" }, story.Children.Select(parent => parent.WorkItemTitle));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void ExternalBaselineLookupOfAMissingBaselineIsAFault()
         {
             Connected();

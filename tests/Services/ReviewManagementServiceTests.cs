@@ -28,7 +28,7 @@ namespace torneTo.Tests.Services
 
         /// <summary>
         /// A review on two items with two approvers, answered by one of them on a password session (the credentials
-        /// carry no access token) and read back as the UI reads it, then its audit report.
+        /// carry no access token) and read back as the UI reads it, then its audit report; a second review is listed first.
         /// </summary>
         [Fact]
         public void AReviewIsRequestedAnsweredByOneApproverAndReported()
@@ -53,9 +53,11 @@ namespace torneTo.Tests.Services
                 int reviewId = service.RequestReview(request).Result.ReviewId;
                 Assert.True(reviewId > 0);
                 Assert.Equal(subject, service.GetReviewRequestInfo(reviewId).ReviewTitle);
+                int newer = service.RequestReview(request).Result.ReviewId;
 
                 Connect("bob", "bob-pass");
-                Assert.Contains(service.GetAssignedToMeReviews(null, null), review => review.ReviewId == reviewId);
+                // Newest first.
+                Assert.Equal(new[] { newer, reviewId }, service.GetAssignedToMeReviews(null, null).Select(review => review.ReviewId).Where(id => id == reviewId || id == newer));
                 Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 2, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Approved, ResponseContent = "Right", ResponderIsApprover = true }).Result.ResponseStatus);
                 Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 3, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Rejected, ResponseContent = "Needs a limit", ResponderIsApprover = true }).Result.ResponseStatus);
                 ReviewersInfo bobsCounts = service.GetReviwersInfo(reviewId).ReviewersInfo.Single(reviewer => reviewer.Id == bob.Id);

@@ -19,5 +19,19 @@ namespace torneTo.Tests.Tfs2017
             Assert.Equal(new[] { "User signs in with a password", "User resets the password" }, feature.links.Where(l => VsoStandIn.InSample(l.id)).Select(l => l.title));
             Assert.Equal("Build the sign-in form", Assert.Single(feature.links[0].links).title);
         }
+
+        [Fact]
+        public void TypeMatrixHoldsTheItemsUnderItsAreaAndIteration()
+        {
+            var project = Tfs2017ClientTests.Connect(out _).Project;
+            int story = Tfs2017ClientTests.Id("User signs in with a password"), tc1 = Tfs2017ClientTests.Id("Sign in with a valid password"), tc2 = Tfs2017ClientTests.Id("Sign in with a wrong password");
+            var grid = project.GetTraceabilityDataSource(new TraceabilityMatrixCustomeFields { rowWIType = "User Story", colWIType = "Test Case", linkTypes = new List<string> { "Microsoft.VSTS.Common.TestedBy-Forward" },
+                areaOperator = "Under", areaPath = "SampleProject\\Web", iterationOperator = "Under", iterationPath = "SampleProject\\Sprint 1" });
+            // The password reset story is of Sprint 2.
+            var row = Assert.Single(grid.rowDataSource, r => VsoStandIn.InSample(r.id));
+            Assert.Equal(story, row.id);
+            Assert.Equal(new[] { tc1, tc2 }, row.links.Select(l => l.id).OrderBy(i => i));
+            Assert.Equal(new[] { tc1, tc2 }, grid.columnDataSource.Select(c => c.id).Where(VsoStandIn.InSample).OrderBy(i => i));
+        }
     }
 }

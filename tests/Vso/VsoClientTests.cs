@@ -5,6 +5,7 @@ using System.Net;
 using Integration.TFS.TFSVSO.Classes;
 using Integration.TFS.TFSVSO.Implementation;
 using torneTo.Web.Common;
+using Torrarix.TfsClients.Api;
 using Xunit;
 
 namespace torneTo.Tests.Vso
@@ -57,6 +58,17 @@ namespace torneTo.Tests.Vso
             Assert.Equal("Active", history[1].Fields["System.State"].Value);
             Assert.Equal("Alice Admin <alice@sample.local>", history[1].Fields["System.ChangedBy"].Value);
             Assert.Equal(new[] { 1, 2 }, project.GetWorkItemUpdates(created.Id).Select(u => u.Rev));
+        }
+
+        [Fact]
+        public void AStoredTreeQueryKeepsItsHierarchy()
+        {
+            var project = Connect(VsoStandIn.Token, out _).Project;
+            IWIQueryResult tree = project.GetWorkItemsByQuery(VsoStandIn.Store.Queries.First(q => q.Path == "Shared Queries/Backlog Tree").Id, false);
+
+            Assert.True(tree.IsTree);
+            IWorkItem feature = Assert.Single(tree.WorkItems, w => VsoStandIn.InSample(w.Id));
+            Assert.Equal(new[] { Id("User signs in with a password"), Id("User resets the password") }, feature.Children.Select(w => w.Id).Where(VsoStandIn.InSample));
         }
 
         [Fact]
