@@ -43,7 +43,8 @@ namespace torneTo.Tests.Services
 
         /// <summary>
         /// A review on two items with two approvers, requested by alice and answered by bob on a password session (the
-        /// credentials carry no access token), read back as the UI reads it; alice's session is connected again.
+        /// credentials carry no access token), read back as the UI reads it (a second review is listed first); alice's session
+        /// is connected again.
         /// </summary>
         internal static int RequestAReviewAnsweredByBob(ReviewManagementService service)
         {
@@ -63,9 +64,11 @@ namespace torneTo.Tests.Services
             int reviewId = service.RequestReview(request).Result.ReviewId;
             Assert.True(reviewId > 0);
             Assert.Equal(subject, service.GetReviewRequestInfo(reviewId).ReviewTitle);
+            int newer = service.RequestReview(request).Result.ReviewId;
 
             Connect("bob", "bob-pass");
-            Assert.Contains(service.GetAssignedToMeReviews(null, null), review => review.ReviewId == reviewId);
+            // Newest first.
+            Assert.Equal(new[] { newer, reviewId }, service.GetAssignedToMeReviews(null, null).Select(review => review.ReviewId).Where(id => id == reviewId || id == newer));
             Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 2, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Approved, ResponseContent = "Right", ResponderIsApprover = true }).Result.ResponseStatus);
             Assert.Equal(WAStatusCode.Success, service.SendResponse(reviewId, 3, null, "Password", new ReviewResponseItem { ResponseState = ResponseState.Rejected, ResponseContent = "Needs a limit", ResponderIsApprover = true }).Result.ResponseStatus);
             ReviewersInfo bobsCounts = service.GetReviwersInfo(reviewId).ReviewersInfo.Single(reviewer => reviewer.Id == bob.Id);
