@@ -17,12 +17,7 @@ using Xunit;
 
 namespace torneTo.Tests.Services
 {
-    /// <summary>Sign-ins add sessions to the services' token manager, whose dictionary is not made for parallel writers: these tests run alone.</summary>
-    [CollectionDefinition("ExternalService", DisableParallelization = true)]
-    public class ExternalServiceCollection { }
-
     /// <summary>The public "api/..." operations of the services app: each call brings its own connection to the sample project.</summary>
-    [Collection("ExternalService")]
     public class ExternalServiceTests
     {
         /// <summary>Runs the call inside a WCF request of the services app (and an ASP.NET request), as the host runs an operation.</summary>

@@ -14,7 +14,6 @@ using Xunit;
 namespace torneTo.Tests.Services
 {
     /// <summary>ReviewManagementService as the UI calls it, on the sample project of the Azure DevOps stand-in.</summary>
-    [Collection("Reviews answered by bob")]
     public class ReviewManagementServiceTests
     {
         /// <summary>A request of the user's password session connected to the sample project, as Connect leaves it.</summary>

@@ -6,8 +6,6 @@ using Xunit;
 
 namespace torneTo.Tests.UI
 {
-    /// <summary>Both sign in as bob and as alice in turn to answer a review; run at once, an answer was taken as the other user's: one at a time.</summary>
-    [Collection("Reviews answered by bob")]
     public class ReviewMngtControllerTests
     {
         /// <summary>Completing a review on the review screen: ReviewManagementService closes it and attaches its reports, and the screen reads that as done.</summary>
