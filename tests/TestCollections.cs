@@ -20,6 +20,9 @@ namespace torneTo.Tests
         {
             System.Threading.ThreadPool.SetMinThreads(64, 64);
             System.Text.Encoding.RegisterProvider(new DefaultCodePage());
+            // The program reads its configuration state once a process: the test process reads its own (none) before a
+            // UI test puts the UI's settings beside it, so that every order of the tests runs in the same state.
+            _ = torneTo.Web.Common.CommonUtility.ConfigurationState;
             // Every test works on this run's own Azure DevOps stand-in store, whichever test reaches the stand-in first,
             // freshly seeded: a folder left by an earlier process of the same id is removed.
             if (System.Environment.GetEnvironmentVariable(AzureDevOpsStandIn.HostStore.FolderSetting) == null)

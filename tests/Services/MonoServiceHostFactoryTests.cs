@@ -1,8 +1,13 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Web;
 using torneTo.Web.Services;
 using torneTo.Web.Services.Common;
 using Xunit;
@@ -21,6 +26,7 @@ namespace torneTo.Tests.Services
             listener.Stop();
             var baseAddress = new Uri("http://127.0.0.1:" + port + "/Services/" + typeof(TService).Name + ".svc");
             ServiceHost host = new Factory().Create(typeof(TService), baseAddress);
+            host.Description.Behaviors.Add(new NoRequestContext());
             host.Open();
             try
             {
@@ -57,6 +63,31 @@ namespace torneTo.Tests.Services
             {
                 return CreateServiceHost(serviceType, new[] { baseAddress });
             }
+        }
+
+        /// <summary>
+        /// The calls run with no ASP.NET request, as a self-hosted service does: a request context that an earlier test left
+        /// on the pool thread that serves the call is cleared first.
+        /// </summary>
+        private class NoRequestContext : IServiceBehavior, ICallContextInitializer
+        {
+            public void AddBindingParameters(ServiceDescription description, ServiceHostBase host, Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters) { }
+            public void Validate(ServiceDescription description, ServiceHostBase host) { }
+
+            public void ApplyDispatchBehavior(ServiceDescription description, ServiceHostBase host)
+            {
+                foreach (ChannelDispatcher channel in host.ChannelDispatchers)
+                    foreach (EndpointDispatcher endpoint in channel.Endpoints)
+                        foreach (DispatchOperation operation in endpoint.DispatchRuntime.Operations) operation.CallContextInitializers.Insert(0, this);
+            }
+
+            public object BeforeInvoke(InstanceContext instanceContext, IClientChannel channel, Message message)
+            {
+                HttpContext.Current = null;
+                return null;
+            }
+
+            public void AfterInvoke(object correlationState) { }
         }
 
         [Fact]

@@ -56,8 +56,16 @@ namespace torneTo.Tests.Services
 
         private static void AddStories(SmartDocsSection root, string paging, params int[] ids)
         {
-            new VariantManagementService().AddExistingWorkItem(new AddExistingWorkItemDTO { ContextSmartDocsSection = root, PagingUniqueId = paging,
-                WorkItemsToAdd = ids.Select(id => new RevWorkItemInfo { WorkItemId = id, Type = "User Story", IsLive = true, WorkItemRev = -1, WorkItemUpdateId = -1 }).ToArray() });
+            try
+            {
+                new VariantManagementService().AddExistingWorkItem(new AddExistingWorkItemDTO { ContextSmartDocsSection = root, PagingUniqueId = paging,
+                    WorkItemsToAdd = ids.Select(id => new RevWorkItemInfo { WorkItemId = id, Type = "User Story", IsLive = true, WorkItemRev = -1, WorkItemUpdateId = -1 }).ToArray() });
+            }
+            catch (WebFaultException<ExceptionDetails> fault)
+            {
+                // Mono names the fault "Unspecified ServiceModel Fault": the failure names the service's own detail.
+                throw new Xunit.Sdk.XunitException("AddExistingWorkItem answered " + fault.Detail.Status + ": " + fault.Detail.Details);
+            }
         }
 
         [Fact]
