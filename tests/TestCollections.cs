@@ -5,6 +5,8 @@
 // asks for code page 0 when it reads a request, fails and never answers. The test process answers code page 0
 // first, as Mono does without providers.
 
+[assembly: torneTo.Tests.NoRequestContextLeftAttribute]
+
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Method)]
@@ -13,6 +15,16 @@ namespace System.Runtime.CompilerServices
 
 namespace torneTo.Tests
 {
+    /// <summary>
+    /// A request context (HttpContext.Current, one per thread) that a test leaves on its pool thread is not the next
+    /// test's: each test starts and ends on its thread with none.
+    /// </summary>
+    internal sealed class NoRequestContextLeftAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void Before(System.Reflection.MethodInfo methodUnderTest) => System.Web.HttpContext.Current = null;
+        public override void After(System.Reflection.MethodInfo methodUnderTest) => System.Web.HttpContext.Current = null;
+    }
+
     internal static class TestProcess
     {
         [System.Runtime.CompilerServices.ModuleInitializer]
