@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web.Mvc;
@@ -55,7 +56,8 @@ namespace torneTo.Web.UI.Controllers
                     DebugLogger.LogInfo("FileManagementController: resources of " + fileType + " answered " + response.StatusCode);
                     return null;
                 }
-                return await response.Content.ReadAsAsync<ScItemCollection>();
+                // The service writes each item with its data contract __type (folder or file), which only the data contract reader reads back.
+                return await response.Content.ReadAsAsync<ScItemCollection>(new[] { new JsonMediaTypeFormatter { UseDataContractJsonSerializer = true } });
             }
         }
     }
