@@ -624,10 +624,9 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
 
                     using (var reader = response.GetResponseStream())
                     {
-                        // This endpoint answers in XML, unlike the JSON endpoints, so the body is
-                        // parsed with CommonUtility.XmlDeserializeFromString.
-                        var xmlString = new StreamReader(reader).ReadToEnd();
-                        checkedinFile = CommonUtility.XmlDeserializeFromString<ReferenceDocumentFileInfo>(xmlString);
+                        // This endpoint names no response format and answers in the services' JSON.
+                        var jsonString = new StreamReader(reader).ReadToEnd();
+                        checkedinFile = CommonUtility.Deserialize<ReferenceDocumentFileInfo>(jsonString);
                         // Puts the new file at the front of the cached folder's file list and sets
                         // its icon.
                         this.CachedFileUpdate(checkedinFile, parentFolderId);
@@ -752,8 +751,8 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
                     
                     using (var reader = response.GetResponseStream())
                     {
-                        var xmlString = new StreamReader(reader).ReadToEnd();
-                        checkedinFile = CommonUtility.XmlDeserializeFromString<ReferenceDocumentFileInfo>(xmlString);
+                        var jsonString = new StreamReader(reader).ReadToEnd();
+                        checkedinFile = CommonUtility.Deserialize<ReferenceDocumentFileInfo>(jsonString);
                         this.CachedFileUpdate(checkedinFile, parentFolderId);
                     }
                 }
