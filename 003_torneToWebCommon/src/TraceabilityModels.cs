@@ -86,6 +86,10 @@ namespace torneTo.Web.Common
     [DataContract(Name = "TraceabilityTestResultInfo", Namespace = "")]
     public class TraceabilityTestResultInfo
     {
+        public TraceabilityTestResultInfo()
+        {
+        }
+
         public TraceabilityTestResultInfo(TestCaseResultInfo result)
         {
             TestPlanId = result.TestPlanId;
