@@ -53,7 +53,10 @@ namespace Integration.TFS.TFS2017.Implementation
                     {
                         links.Add(new LinkTypeInfo()
                         {
+                            Name = lt.ForwardEnd.Name,
                             ReferenceName = lt.ReferenceName,
+                            IsForwardLink = true,
+                            OppositeLinkName = lt.ReverseEnd.Name,
                         });
                     }
                 }
