@@ -144,7 +144,7 @@ namespace torneTo.Web.UI.Controllers
     public TfsProjectInfo TfsProjectInfo
     {
       get { return Session[Constants.SESSION_TFS_PROJECT_INFO] as TfsProjectInfo; }
-      set { Session[Constants.SESSION_TFS_PROJECT_INFO] = value; }
+      set { Session[Constants.SESSION_TFS_PROJECT_INFO] = value; LoginUserInfo = value?.LoggedInUserInfo; }
     }
 
     /// <summary>The external command (server url, collection, project, command, argument) waiting for sign-in.</summary>
@@ -444,7 +444,7 @@ namespace torneTo.Web.UI.Controllers
       return tokenInfo != null && !string.IsNullOrEmpty(tokenInfo.OAuthTokenKey) && tokenInfo.OAuthTokenExpireDateTime > DateTime.UtcNow;
     }
 
-    /// <summary>Whether the services hold the tab's project connected; Disconnected when they cannot say.</summary>
+    /// <summary>Whether the services hold the tab's project connected (Disconnected when they cannot say); once it is, the session lacking it takes their project info.</summary>
     protected async Task<ProjectStatus> GetTfsProjectConnectionStatus()
     {
       try
@@ -454,7 +454,10 @@ namespace torneTo.Web.UI.Controllers
           client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
           HttpResponseMessage response = await client.GetAsync(GetServiceURL(Service.Authenticator) + "/GetTfsProjectConnectionStatus");
           response.EnsureSuccessStatusCode();
-          return await response.Content.ReadAsAsync<ProjectStatus>();
+          ProjectStatus status = await response.Content.ReadAsAsync<ProjectStatus>();
+          if (status == ProjectStatus.Connected && TfsProjectInfo == null)
+            TfsProjectInfo = await (await client.PostAsync(GetServiceURL(Service.Authenticator) + "/GetTfsProjectInfo", new StringContent(string.Empty))).Content.ReadAsAsync<TfsProjectInfo>();
+          return status;
         }
       }
       catch (Exception ex)

@@ -135,12 +135,8 @@ namespace torneTo.Web.UI.Controllers
                                 connectRequest.Headers.Add("collectionId", collectionId);
                                 connectRequest.Headers.Add("isTfsUserStakeholder", Convert.ToString(IsTfsUserStakeHolder));
                                 connectRequest.Headers.Add("runConnectionTask", Convert.ToString(true));
-                                // The collection name is sent only for Azure auto-connect, using
-                                // the normalized value from above.
-                                if (torneTo.Web.Common.CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso))
-                                {
-                                    connectRequest.Headers.Add("SetCollectionName", System.Web.HttpUtility.UrlEncode(ProjectCollectionName));
-                                }
+                                // The collection name is sent as normalized above.
+                                connectRequest.Headers.Add("SetCollectionName", System.Web.HttpUtility.UrlEncode(ProjectCollectionName));
 
                                 // 600000 ms is 10 minutes. The connection task can run long, and
                                 // the default timeout of 100 seconds would cut it off.
