@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading.Tasks;
 using System.Web.Mvc;
 using Newtonsoft.Json;
 using torneTo.Web.Common;
@@ -14,9 +16,10 @@ namespace torneTo.Web.UI.Controllers
     /// <summary>
     /// Work-item searches (by query, title, ids, creation date) through the project service, run
     /// around the calling module's work-item hooks. The searches answer the found items as a JSON
-    /// string; the caller creates it with its own controller context.
+    /// string; the caller creates it with its own controller context. As the work-item component
+    /// it also serves the work-item suggestions and the workspace search.
     /// </summary>
-    public class WorkItemManagementController : BaseController
+    public class WorkItemManagementController : BaseController, ISearchableComponent, ISuggestionComponent
     {
         public string GetWorkItemsByQuery(string query, string componentName, bool isCheckForModules, string[] supportedFileTypes, bool transformToList = true,
             bool getAssignedToDisplayNames = true, bool shouldGetUpdateId = true, bool useCacheUpdates = true)
@@ -49,7 +52,12 @@ namespace torneTo.Web.UI.Controllers
                 component?.BeforeGetWorkItemByIds(workItemIds, customData);
             else
                 component?.BeforeGetWorkItemByRevisions(workItemIds, revisions, customData);
-            WorkItemInfoCollection workItems = Post<WorkItemInfoCollection>("/Services/BaselineService.svc/workitemsbyids?shouldGetUpdateID=false&useCacheUpdates=" + useCacheUpdates, workItemIds);
+            WorkItemInfoCollection workItems = revisions == null
+                ? Post<WorkItemInfoCollection>("/Services/ProjectService.svc/GetWorkItemInfoCollection?isCheckForModules=" + isCheckForModules + "&supportedfiletypes=" + FileTypesParam(supportedFileTypes)
+                    + "&withPagesInfo=false&shouldGetUpdateId=false&useCacheUpdates=" + useCacheUpdates + "&unsortedWorkItem=false", workItemIds.Select(id => new { WorkItemId = id }))
+                : Post<WorkItemInfoCollection>("/Services/ProjectService.svc/GetWorkItemsInfoCollectionByRevisions?fetchLevel=" + ServerElementFetchLevel.BasicProps
+                    + "&doNotGetAssignedToDetails=false&withPagesInfo=false&setWorkItemUpdateIdProp=true&setUpdateIdRevisedDate=false",
+                    workItemIds.Select((id, i) => new { WorkItemId = id, RevisionNumber = revisions[i] }));
             if (revisions == null)
                 component?.AfterGetWorkItemByIds(workItems, customData);
             else
@@ -127,6 +135,35 @@ namespace torneTo.Web.UI.Controllers
                 }
             }
             return Json(linkedWorkItems, JsonRequestBehavior.AllowGet);
+        }
+
+        /// <summary>The workspace search: the items whose title holds the text.</summary>
+        public Task<SearchItemCollection> SearchByTitle(string searchItem, string searchableComponemtName)
+        {
+            var found = new SearchItemCollection();
+            found.AddRange(SearchItems(GetWorkItemByTitle(searchItem, null, false, null)));
+            return Task.FromResult(found);
+        }
+
+        public Task<WorkItemSearchResultCollection> SuggestByTitle(string searchItem)
+        {
+            var found = new WorkItemSearchResultCollection();
+            found.AddRange(SearchItems(GetWorkItemByTitle(searchItem, null, false, null)));
+            return Task.FromResult(found);
+        }
+
+        public Task<WorkItemSearchResultCollection> SuggestById(string searchItem)
+        {
+            var found = new WorkItemSearchResultCollection();
+            found.AddRange(SearchItems(GetWorkItemByIds(new List<int> { int.Parse(searchItem) }, null)));
+            return Task.FromResult(found);
+        }
+
+        /// <summary>A found item as a search result: its id, title and type.</summary>
+        private static IEnumerable<SearchItem> SearchItems(string workItems)
+        {
+            return (JsonConvert.DeserializeObject<WorkItemInfoCollection>(workItems) ?? new WorkItemInfoCollection())
+                .Select(item => new SearchItem { Id = item.WorkItemId.ToString(), ItemUrl = item.WorkItemId.ToString(), Title = item.WorkItemTitle, SubTitle = item.WorkItemType });
         }
 
         private static string FileTypesParam(string[] supportedFileTypes)
