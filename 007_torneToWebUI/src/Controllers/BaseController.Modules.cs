@@ -23,8 +23,8 @@ namespace torneTo.Web.UI.Controllers
         protected const string COPILOT_MODULE_BASE_URL = "module";
 
         /// <summary>Redis keys (after the token key) of the modules' folder tree jobs.</summary>
-        protected const string ALL_FOLDER_EXPLORER_HIERARCHY_QWIZARD_JOB = "_AllFolderExplorerHierarchyQWizardJob";
-        protected const string ALL_FOLDER_EXPLORER_HIERARCHY_QWIZARD_JOB_ID = "_AllFolderExplorerHierarchyQWizardJobId";
+        protected const string ALL_FOLDER_EXPLORER_HIERARCHY_QWIZARD_JOB = " : GetAllFolderExplorerHierarchyQwizardJob";
+        protected const string ALL_FOLDER_EXPLORER_HIERARCHY_QWIZARD_JOB_ID = " : GetAllFolderExplorerHierarchyQwizardJobId";
         protected const string ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB = "_AllFolderExplorerHierarchyReportingJob";
         protected const string ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB_ID = "_AllFolderExplorerHierarchyReportingJobId";
         protected const string ALL_FOLDER_EXPLORER_HIERARCHY_SMARTNOTE_JOB = "_AllFolderExplorerHierarchySmartNoteJob";

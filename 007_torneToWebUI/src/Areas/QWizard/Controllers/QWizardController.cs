@@ -57,8 +57,8 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
         /// </summary>
         public ActionResult QWizardLeftPanel()
         {
-            // The view receives the FAQ file type so the explorer lists only FAQ items.
-            string fileTypes = FileType.FAQ.ToString();
+            // The view receives the QWizard file type so the explorer lists only QWizard (FAQ) items.
+            string fileTypes = FileType.QWizard.ToString();
             ViewData["filetypes"] = fileTypes;
             
             ViewBag.New = true;
@@ -368,7 +368,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                 ScItemCollection FolderFileCollection = null;
 
                 // Blocks on the task with .Result because this job method is synchronous.
-                FolderFileCollection = filemanagement.GetAllFolderExplorerHierarchyTask(FileType.FAQ.ToString(), tokenKey)
+                FolderFileCollection = filemanagement.GetAllFolderExplorerHierarchyTask(FileType.QWizard.ToString(), tokenKey)
                     .Result;
                 DebugLogger.LogDebug("QWizard FolderFileCollection.Count" + FolderFileCollection.Count.ToString());
                 // The entry expires after 24 hours. Readers remove it once they have copied it
@@ -408,7 +408,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                 FileManagementController filemanagement = new FileManagementController();
                 filemanagement.ControllerContext = this.ControllerContext;
                 QWizardFolderAndFileCollection =
-                    filemanagement.GetAllFolderExplorerHierarchyTask(FileType.FAQ.ToString(), TokenKey).Result;
+                    filemanagement.GetAllFolderExplorerHierarchyTask(FileType.QWizard.ToString(), TokenKey).Result;
             }
             else
             {
