@@ -81,7 +81,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
         private LinkedWorkItemCollectionModel GetLinkedWorkItemForPage(string workItemId)
         {
             WorkItemManagementController controller = new WorkItemManagementController { ControllerContext = ControllerContext };
-            return controller.GetAllLinkedWorkItems(workItemId, ComponentName.torneToWebSimulation.ToString(), false).Data as LinkedWorkItemCollectionModel
+            return controller.GetAllLinkedWorkItems(workItemId, ComponentName.torneToWebSimulation.ToString(), true).Data as LinkedWorkItemCollectionModel
                 ?? new LinkedWorkItemCollectionModel();
         }
 
