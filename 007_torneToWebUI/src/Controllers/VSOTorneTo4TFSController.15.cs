@@ -110,7 +110,7 @@ namespace torneTo.Web.UI.Controllers
                 SearchClause searchClause2 = new SearchClause
                 {
                     FileType = FileType.ReviewManagement,
-                    Criteria = SearchCriteria.ArtifactsUsingWorkItem,
+                    Criteria = SearchCriteria.ByWorkItemId,
                     Data = workItemId.ToString()
                 };
                 return SearchArtifacts(searchClause2).Result;
