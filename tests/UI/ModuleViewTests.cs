@@ -19,7 +19,7 @@ namespace torneTo.Tests.UI
         private static Controller opened;
 
         /// <summary>The controller of a request for path, in the session that CheckProductIsActivated and the project connection leave.</summary>
-        private static T SignedIn<T>(T controller, string path, string feature) where T : BaseController
+        internal static T SignedIn<T>(T controller, string path, string feature) where T : BaseController
         {
             RazorViews.Request(controller, path);
             controller.Request.Headers[BaseController.UI_GUID] = "tab1";

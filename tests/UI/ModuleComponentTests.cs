@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.ServiceModel;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Web.Mvc;
+using Kendo.Mvc.UI;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using torneTo.BAL;
+using torneTo.Tests.Services;
+using torneTo.Web.Common;
+using torneTo.Web.Services;
+using torneTo.Web.UI.Controllers;
+using Xunit;
+
+namespace torneTo.Tests.UI
+{
+    /// <summary>The modules' screens on a connected tab, each over the component or service their scripts reach.</summary>
+    public class ModuleComponentTests
+    {
+        /// <summary>The UI's actions on a connected tab, in a domain whose ServiceAddress is the hosted services' root.</summary>
+        public class ConnectedTab : UiOverServices
+        {
+            public static ConnectedTab Over(ServiceHostBase services)
+            {
+                return Common.SettingsDomain.Create<ConnectedTab>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(UriPartial.Authority));
+            }
+
+            private static string Json(object data) => JsonConvert.SerializeObject(data);
+
+            public string[] SearchWorkItems(string token, string id, string word)
+            {
+                var common = Tab(new CommonController(), "/Common/SearchForWorkItem", token);
+                var workspace = Tab(new PeldaDex4TFSController(), "/PeldaDex4TFS/SearchForTorneTo", token);
+                return new[] { Json(common.SearchForWorkItem(id).Result.Data), Json(common.SearchForWorkItem(word, false).Result.Data),
+                    Json(workspace.SearchForTorneTo(word, "torneToWebTfsWorkItem/torneToWebTfsWorkItem").Result.Data) };
+            }
+
+            public string WorkItemsAt(string token, int[] ids, int[] revisions)
+            {
+                return Tab(new WorkItemManagementController(), "/WorkItemManagement/GetWorkItemByIds", token).GetWorkItemByIds(ids.ToList(), null, revisions: revisions.ToList());
+            }
+
+            /// <summary>The dashboard's QWizard count, asked until its tree job has ended; then the workspace search of the tree.</summary>
+            public string[] QWizardCountAndSearch(string token, string name)
+            {
+                var common = Tab(new CommonController(), "/Common/GetCounts", token);
+                string count = null;
+                for (int i = 0; i < 100 && (count == null || count.Contains("\"IsPending\":true")); i++, Thread.Sleep(200))
+                    count = Json(common.GetCounts("torneToWebQWizard;QWizard").Result.Data);
+                var workspace = Tab(new PeldaDex4TFSController(), "/PeldaDex4TFS/SearchForTorneTo", token);
+                return new[] { count, Json(workspace.SearchForTorneTo(name, "torneToWebQWizard/QWIZARD").Result.Data) };
+            }
+
+            public string PageLinks(string token, string pageId)
+            {
+                var formJs = Tab(new Web.UI.Simulation.Controllers.FormJSController(), "/Simulation/FormJS/PopulateAllLinksListView", token);
+                return Json(((JsonResult)formJs.PopulateAllLinksListView(new DataSourceRequest(), pageId)).Data);
+            }
+
+            public string Artifacts(string token, int workItemId)
+            {
+                return Json(((JsonResult)Tab(new VSOTorneTo4TFSController(), "/VSOTorneTo4TFS/SearchMRArtifacts", token).SearchMRArtifacts(workItemId)).Data);
+            }
+        }
+
+        /// <summary>Calls the services in process on alice's connected session; answers her token.</summary>
+        private static string Connected(Action<string> withSession = null)
+        {
+            string token = ReviewManagementServiceTests.Connect();
+            try
+            {
+                withSession?.Invoke(token);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+            return token;
+        }
+
+        [Fact]
+        public void TheWorkItemSuggestionsAndTheWorkspaceSearchFindAWorkItemByItsIdAndAWordOfItsTitle()
+        {
+            string token = Connected();
+            using (var services = ServiceHttpTests.Host<ProjectService, IProjectService>())
+            {
+                string[] found = ConnectedTab.Over(services).SearchWorkItems(token, "2", "password");
+
+                Assert.Equal(new[] { "2" }, JArray.Parse(found[0]).Select(item => (string)item["itemUrl"]));
+                Assert.Contains("2", JArray.Parse(found[1]).Select(item => (string)item["itemUrl"]));
+                Assert.Contains("User signs in with a password", JArray.Parse(found[2]).Select(item => (string)item["title"]));
+            }
+        }
+
+        [Fact]
+        public void WorkItemsAskedAtRevisionsComeAtThoseRevisions()
+        {
+            string token = Connected();
+            using (var services = ServiceHttpTests.Host<ProjectService, IProjectService>())
+            {
+                JArray items = JArray.Parse(ConnectedTab.Over(services).WorkItemsAt(token, new[] { 1, 2 }, new[] { 1, 2 }));
+
+                Assert.Equal(new[] { "1-1", "2-2" }, items.Select(item => item["WorkItemId"] + "-" + item["RevisionNumber"]));
+            }
+        }
+
+        [Fact]
+        public void TheQWizardTreeListsASavedQWizardFileAndTheDashboardCountsIt()
+        {
+            string name = "Onboarding " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string token = Connected(session => Assert.NotNull(new ResourceService().AddFile(new UploadDataInfo { FileName = name, ParentFolder = "/", Type = FileType.QWizard.ToString(), FileData = Encoding.UTF8.GetBytes("<q/>") }).Result));
+            using (var services = ServiceHttpTests.Host<ResourceService, IResourceService>())
+            {
+                string[] answers = ConnectedTab.Over(services).QWizardCountAndSearch(token, name);
+
+                Assert.InRange((int)JObject.Parse(answers[0])["torneToWebQWizard;QWizard"]["Count"], 1, int.MaxValue);
+                Assert.Equal(new[] { "/" + name + ".qwz" }, JArray.Parse(answers[1]).Select(item => (string)item["itemUrl"]));
+            }
+        }
+
+        [Fact]
+        public void APageLinkedToAWorkItemListsThatLink()
+        {
+            int page = 0;
+            string token = Connected(session =>
+            {
+                page = new DiagramService().AddDiagram(new Diagram { Name = "Login " + Guid.NewGuid().ToString("N") }, null).Id;
+                new ProjectService().CreateLinksToExistingWorkItem(new LinkInfoParam { LinkType = "System.LinkTypes.Related", LinkIds = new List<int> { 2 } }, page.ToString(), FileType.Simulation, true, false);
+            });
+            using (var services = ServiceHttpTests.Host<DiagramService, IDiagramService>())
+            {
+                JObject links = JObject.Parse(ConnectedTab.Over(services).PageLinks(token, page.ToString()));
+
+                Assert.Equal(new[] { 2 }, links["Data"].Select(link => (int)link["WorkItemId"]));
+            }
+        }
+
+        [Fact]
+        public void TheExtensionsArtifactSearchListsAReviewHoldingTheWorkItem()
+        {
+            int reviewId = 0;
+            Connected(session => reviewId = ReviewManagementServiceTests.RequestAReviewAnsweredByBob(new ReviewManagementService()));
+            string token = Connected();
+            using (var services = ServiceHttpTests.Host<ResourceService, IResourceService>())
+            {
+                JArray folders = JArray.Parse(ConnectedTab.Over(services).Artifacts(token, 2));
+
+                Assert.Contains(reviewId.ToString(), folders.Single(folder => (string)folder["Name"] == "Review")["Children"].Select(review => (string)review["Path"]));
+            }
+        }
+
+        [Fact]
+        public void TheWorkspacePageOpenedFromAReviewLinkCarriesTheReviewsId()
+        {
+            using (var services = ServiceHttpTests.Host<ServiceMetadata, IServiceMetadata>())
+            {
+                RazorViews.UseUiSettings();
+                ConfigurationManager.AppSettings["ServiceAddress"] = services.BaseAddresses[0].GetLeftPart(UriPartial.Authority);
+                var workspace = ModuleViewTests.SignedIn(new PeldaDex4TFSController(), "/PeldaDex4TFS/Index", "torneTo.Web.ReviewManagement");
+                workspace.TfsProjectInfo = new Web.UI.Models.TfsProjectInfo();
+                // What PeldaDex4TFS/IgExternalCommand?sUrl=...&cName=...&pName=...&id=71 hands on.
+                workspace.TempData["sUrl"] = "http://127.0.0.1/tfs";
+                workspace.TempData["cName"] = "DefaultCollection";
+                workspace.TempData["pName"] = "SampleProject";
+                workspace.TempData["id"] = "71";
+
+                string page = RazorViews.Open(workspace, workspace.Index()).Item2;
+
+                Assert.Contains("data-external-command=\"True\" data-external-command-id=\"71\" data-project-connected=\"True\"", page);
+            }
+        }
+
+        [Fact]
+        public void TheSmartEditorDialogOpensThePluginWithItsContainerTypeAndTab()
+        {
+            var extension = ModuleViewTests.SignedIn(new VSOTorneTo4TFSController(), "/VSOTorneTo4TFS/SmartEditorDialog", "torneTo.Web.SmartDocs");
+
+            string page = RazorViews.Open(extension, extension.SmartEditorDialog("editor1", "Bug")).Item2;
+
+            Assert.Contains("/Common/SmartEditorPlugin?containerId=editor1&amp;workItemType=Bug&amp;uiguid=tab1\"", page);
+        }
+    }
+}
