@@ -896,6 +896,9 @@ namespace torneTo.Web.Common
                     applicationContentPath = Environment.ExpandEnvironmentVariables(applicationContentPath);
                 }
 
+                // A relative folder is the web app's own, as the workspace folder is.
+                applicationContentPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, applicationContentPath);
+
                 if (!Directory.Exists(applicationContentPath))
                 {
                     Directory.CreateDirectory(applicationContentPath);

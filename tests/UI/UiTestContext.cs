@@ -21,6 +21,8 @@ namespace torneTo.Tests.UI
         public override NameValueCollection Headers { get; } = new NameValueCollection();
         public override HttpCookieCollection Cookies { get; } = new HttpCookieCollection();
         public override System.Uri Url => new System.Uri("http://127.0.0.1" + path);
+        public HttpFileCollectionBase PostedFiles;
+        public override HttpFileCollectionBase Files => PostedFiles;
     }
 
     internal class FakeResponse : HttpResponseBase
@@ -72,7 +74,7 @@ namespace torneTo.Tests.UI
             return Common.SettingsDomain.Create<UiOverServices>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(System.UriPartial.Authority));
         }
 
-        private static T Tab<T>(T controller, string path, string token) where T : Web.UI.Controllers.BaseController
+        internal static T Tab<T>(T controller, string path, string token) where T : Web.UI.Controllers.BaseController
         {
             UiTestContext.WithRequest(controller, path).Url = new UrlHelper(new RequestContext(controller.HttpContext, new RouteData()), new RouteCollection());
             controller.Request.Headers[Web.UI.Controllers.BaseController.UI_GUID] = "tab1";

@@ -113,7 +113,7 @@ namespace torneTo.Tests.UI
             var calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
             using (StartServices(port, calls))
             {
-                var probe = Common.SettingsDomain.Create<ExtensionProbe>("ConfigurationStateFields", "Standalone, Tfs, Rest, ShowLoginDialog",
+                var probe = Common.SettingsDomain.Create<ExtensionProbe>("ConfigurationStateFields", "Standalone, Tfs, ShowLoginDialog",
                     "ServiceAddress", "http://127.0.0.1:" + port, "MRIsSecureSite", "false", "RedisConnectionString", "127.0.0.1:6379");
 
                 string[] answer = probe.EnterAndOpenIndex(true);

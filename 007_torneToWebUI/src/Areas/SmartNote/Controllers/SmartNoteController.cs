@@ -612,7 +612,8 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
                     DebugLogger.LogDebug($"Path traversal attempt detected in filename: {fileName}");
                     return Json(new { success = false, message = "Invalid file name" });
                 }
-                using (var img = System.Drawing.Image.FromFile(imageUri))
+                // Read through the file API: under Mono the media library's Windows-style path resolves there, not in GDI+.
+                using (var img = System.Drawing.Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(imageUri))))
                 {
                     using (var ms = new System.IO.MemoryStream())
                     {
