@@ -21,6 +21,8 @@ namespace torneTo.Tests.UI
         public override NameValueCollection Headers { get; } = new NameValueCollection();
         public override HttpCookieCollection Cookies { get; } = new HttpCookieCollection();
         public override System.Uri Url => new System.Uri("http://127.0.0.1" + path);
+        public HttpFileCollectionBase PostedFiles;
+        public override HttpFileCollectionBase Files => PostedFiles;
     }
 
     internal class FakeResponse : HttpResponseBase
