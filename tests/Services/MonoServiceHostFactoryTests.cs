@@ -57,7 +57,7 @@ namespace torneTo.Tests.Services
         }
 
         /// <summary>The factory as the .svc files use it, given the service type that ASP.NET's BuildManager finds there.</summary>
-        private class Factory : MonoServiceHostFactory
+        internal class Factory : MonoServiceHostFactory
         {
             public ServiceHost Create(Type serviceType, Uri baseAddress)
             {

@@ -44,7 +44,7 @@ namespace torneTo.Tests.Services
             }
         }
 
-        private static string NewDocument()
+        internal static string NewDocument()
         {
             return NewDocument(out _, out _);
         }

@@ -72,7 +72,7 @@ namespace torneTo.Tests.UI
             return Common.SettingsDomain.Create<UiOverServices>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(System.UriPartial.Authority));
         }
 
-        private static T Tab<T>(T controller, string path, string token) where T : Web.UI.Controllers.BaseController
+        internal static T Tab<T>(T controller, string path, string token) where T : Web.UI.Controllers.BaseController
         {
             UiTestContext.WithRequest(controller, path).Url = new UrlHelper(new RequestContext(controller.HttpContext, new RouteData()), new RouteCollection());
             controller.Request.Headers[Web.UI.Controllers.BaseController.UI_GUID] = "tab1";

@@ -24,7 +24,8 @@ namespace torneTo.Web.Services.Common
     /// is null inside an operation under Mono, every operation gets the request's HttpContext for its call, with its headers
     /// writable as under IIS; and since Mono's webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status
     /// (any other error as the program's ErrorHandler answers it);
-    /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET;
+    /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET,
+    /// and a query name is matched without regard to case as on .NET;
     /// and as on .NET, a Task&lt;T&gt; operation answers the task's result or fault once it ends (Mono serialized the Task itself),
     /// a literal segment of a template is preferred over a variable one, and a template without query variables that the request lacks over one with them (Mono took the first template that matched),
     /// and a path that no template matches answers 404.
@@ -196,20 +197,46 @@ namespace torneTo.Web.Services.Common
             }
         }
 
-        /// <summary>An operation whose parameters all stand in its UriTemplate takes the ones the request leaves out as null or default.</summary>
+        /// <summary>
+        /// Binds the query as .NET's UriTemplate does: its names without regard to case, and a value the request leaves out as null
+        /// or default. Mono's matches the names by case and reads a value it lacks from the body, which fails where the operation has
+        /// one; so such a value reaches Mono under the template's name (a missing one as its type's default, set to null or default after).
+        /// An operation whose parameters all stand in its UriTemplate and that Mono still fails to read takes them from the match.
+        /// </summary>
         private class TemplateFormatter : IDispatchMessageFormatter
         {
             private readonly IDispatchMessageFormatter inner;
             private readonly OperationDescription operation;
+            private readonly string template;
 
             public TemplateFormatter(IDispatchMessageFormatter inner, OperationDescription operation)
             {
                 this.inner = inner;
                 this.operation = operation;
+                // The template as Mono's formatter reads it (Mono's own for an operation that names none).
+                template = inner.GetType().GetProperty("UriTemplate").GetValue(inner).ToString();
             }
 
             public void DeserializeRequest(Message message, object[] parameters)
             {
+                Uri to = message.Headers.To;
+                MessagePartDescriptionCollection parts = operation.Messages[0].Body.Parts;
+                string[][] given = Uri.UnescapeDataString(to.Query.TrimStart('?')).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')).ToArray();
+                List<string> added = new List<string>();
+                List<int> missing = new List<int>();
+                foreach (string[] pair in template.Split('?').Skip(1).SelectMany(q => q.Split('&')).Select(p => p.Split('=')))
+                {
+                    int index = parts.IndexOf(parts.FirstOrDefault(p => pair.Length == 2 && string.Equals("{" + p.Name + "}", pair[1], StringComparison.OrdinalIgnoreCase)));
+                    if (index < 0 || given.Any(g => g[0] == pair[0]))
+                        continue;
+                    string[] other = given.FirstOrDefault(g => g.Length == 2 && string.Equals(g[0], pair[0], StringComparison.OrdinalIgnoreCase));
+                    Type type = parts[index].Type;
+                    if (other == null)
+                        missing.Add(index);
+                    added.Add(pair[0] + "=" + Uri.EscapeDataString(other != null ? other[1] : type.IsValueType ? new QueryStringConverter().ConvertValueToString(Activator.CreateInstance(type), type) : string.Empty));
+                }
+                if (added.Count > 0)
+                    message.Headers.To = new UriBuilder(to) { Query = string.Join("&", new[] { to.Query.TrimStart('?') }.Where(q => q.Length > 0).Concat(added)) }.Uri;
                 try
                 {
                     inner.DeserializeRequest(message, parameters);
@@ -218,7 +245,6 @@ namespace torneTo.Web.Services.Common
                 {
                     UriTemplateMatch match = WebOperationContext.Current.IncomingRequest.UriTemplateMatch;
                     var names = match.Template.PathSegmentVariableNames.Concat(match.Template.QueryValueVariableNames);
-                    MessagePartDescriptionCollection parts = operation.Messages[0].Body.Parts;
                     if (!parts.All(p => names.Contains(p.Name, StringComparer.OrdinalIgnoreCase)))
                         throw;
                     for (int i = 0; i < parameters.Length; i++)
@@ -228,6 +254,12 @@ namespace torneTo.Web.Services.Common
                         parameters[i] = value != null ? new QueryStringConverter().ConvertStringToValue(value, type) : type.IsValueType ? Activator.CreateInstance(type) : null;
                     }
                 }
+                finally
+                {
+                    message.Headers.To = to;
+                }
+                foreach (int i in missing)
+                    parameters[i] = parts[i].Type.IsValueType ? Activator.CreateInstance(parts[i].Type) : null;
             }
 
             public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)

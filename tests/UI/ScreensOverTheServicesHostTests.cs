@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Web;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using torneTo.Tests.Services;
+using torneTo.Web.Common;
+using torneTo.Web.Common.Entities.Variant_Management;
+using torneTo.Web.Services;
+using torneTo.Web.UI.Controllers;
+using Xunit;
+
+namespace torneTo.Tests.UI
+{
+    /// <summary>UI screens over services that the services app's host factory opens, as under ./start.sh.</summary>
+    public class ScreensOverTheServicesHostTests
+    {
+        /// <summary>The service opened through MonoServiceHostFactory at /Services/&lt;TService&gt;.svc of the port, each call in a request of its headers.</summary>
+        private static ServiceHost Host<TService>(int port)
+        {
+            ServiceHost host = new MonoServiceHostFactoryTests.Factory().Create(typeof(TService), new Uri("http://127.0.0.1:" + port + "/Services/" + typeof(TService).Name + ".svc"));
+            foreach (ServiceEndpoint endpoint in host.Description.Endpoints) endpoint.Behaviors.Add(new ServiceHttpTests.RequestContextBehavior());
+            host.Open();
+            return host;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The screens' actions, in an application domain whose ServiceAddress is the services' root.</summary>
+        public class Screens : MarshalByRefObject
+        {
+            public string CreateAndCommentVariant(string token, int workItemId, string type)
+            {
+                var variants = UiOverServices.Tab(new VariantManagementController(), "/VariantManagement/CreateNewVariants", token);
+                var info = new CreateVariantInfoCollection { TargetProjectGuid = new Guid("5a1e0000-0000-0000-0000-000000000002"), TargetProjectName = "SampleProject",
+                    VariantInfoCollection = new List<CreateVariantInfo> { new CreateVariantInfo { WorkItemId = workItemId, WorkItemRev = 1, WorkItemType = type, LinkComment = "first" } } };
+                JObject created = JObject.FromObject(variants.CreateNewVariants(info).Result.Data);
+                JToken variantId = created.SelectToken("newVaraints.targetVariantCollection[0].targetWorkItem.workItemId");
+                JObject commented = variantId == null ? null : JObject.FromObject(variants.UpdatedVariantComments((int)variantId, "reworded").Result.Data);
+                return JsonConvert.SerializeObject(new { created = created["success"], error = created["errorMessage"], commented = commented?["success"] });
+            }
+
+            public string CompareVersions(string token, string comparison)
+            {
+                var versions = UiOverServices.Tab(new VersionManagementController(), "/VersionManagement/CompareVersion", token);
+                versions.TeamGUID = "5a1e0000-0000-0000-0000-000000000003";
+                return JsonConvert.SerializeObject(versions.CompareVersion(comparison, FileType.SmartDocs, "torneToWebSmartDocs").Data);
+            }
+        }
+
+        /// <summary>
+        /// The variant screen leaves out onErrorRollBack and isLive, and the version screen names filetype "fileType": as .NET's
+        /// host does, the services take the missing values as their defaults and the query's names without regard to case.
+        /// </summary>
+        [Fact]
+        public void AVariantIsCreatedAndCommentedAndTwoVersionsCompareAsTheScreensAskIt()
+        {
+            string token = BaselineProjectServiceTests.Connected();
+            string comparison;
+            try
+            {
+                string path = SmartDocsServiceTests.NewDocument();
+                var resources = new ResourceService();
+                foreach (string name in new[] { "v1", "v2" })
+                    Assert.True(resources.CreateVersion(JsonConvert.SerializeObject(new CreateVersion { FilePath = path, VersionName = name }), FileType.SmartDocs).OperationStatus);
+                string[] ids = resources.GetVersionCollection(path, FileType.SmartDocs).Select(version => version.VersionId).ToArray();
+                comparison = JsonConvert.SerializeObject(new VersionComparision { VersionFilePath = path, OldVersionId = ids[0], NewVersionId = ids[1] });
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+            int port = FreePort();
+            using (Host<VariantManagementService>(port))
+            using (Host<ResourceService>(port))
+            {
+                var screens = Common.SettingsDomain.Create<Screens>("ServiceAddress", "http://127.0.0.1:" + port);
+
+                JObject variant = JObject.Parse(screens.CreateAndCommentVariant(token, 2, "User Story"));
+                Assert.True((bool)variant["created"], (string)variant["error"]);
+                Assert.True((bool)variant["commented"]);
+                JObject compared = JObject.Parse(screens.CompareVersions(token, comparison));
+                Assert.True((bool)compared["result"]);
+                Assert.Contains(compared["data"], section => (string)section["title"] == "Sign-in");
+            }
+        }
+    }
+}
