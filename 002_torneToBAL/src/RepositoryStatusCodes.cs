@@ -113,6 +113,7 @@ namespace torneTo.Web.WordImport
         internal const int OperationFailed = 1;
         internal const int ElementNotFoundInCurrentProject = 2;
         internal const int InvalidValueSpecified = 3;
-        internal const int FileAlreadyExists = 4;
+        // A file already stored under the name (ResourceRepository.AddFile): the status the baseline screen reads for a label taken.
+        internal const int FileAlreadyExists = (int)torneTo.Web.Common.WAStatusCode.BaselineAlreadyExist;
     }
 }

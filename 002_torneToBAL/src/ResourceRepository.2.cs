@@ -97,6 +97,8 @@ namespace torneTo.BAL
                 // the status is OK, or an InvalidCastException escapes. On failure an empty
                 // RenameJobResult is returned and no fault is raised.
                 renameJobResult = (RenameJobResult)operationResult.Tag;
+                // The persistence gives its own resource key (Mongo's RENAME_FILE); the callers read a WAStatusCode.
+                renameJobResult.Result = (int)WAStatusCode.ResourceRenameSuccess;
             }
 
             Utility.Log(LogLevel.Debug, "ResourceRepository.RenameScItem::End");

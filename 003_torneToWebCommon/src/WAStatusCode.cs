@@ -2,7 +2,7 @@ namespace torneTo.Web.Common
 {
     /// <summary>
     /// Status codes the services report (ExceptionDetails.Status carries them as int). Success is 0;
-    /// the plain synonyms of Success share its value. ItemNotFound is 13 and InternalError 16, the
+    /// the plain synonyms of Success share its value, as Failure shares Failed's. ItemNotFound is 13 and InternalError 16, the
     /// numbers code elsewhere writes directly.
     /// </summary>
     public enum WAStatusCode
@@ -94,7 +94,7 @@ namespace torneTo.Web.Common
         FailToUpdateResponseCustomState = 86,
         FailToUpdateReviewMetaData = 87,
         Failur_AnErrorInProcess = 88,
-        Failure = 89,
+        Failure = Failed,
         Failure_GetInitiatedByMeReview_Failure = 90,
         FALURE_UPLOAD_DMS = 91,
         FieldsNotNull = 92,

@@ -84,7 +84,7 @@ namespace torneTo.Tests.Services
         /// Runs the call inside the WCF request of a connected session, as the services app has it: CreateBaseline reads
         /// its hyperlink headers from it.
         /// </summary>
-        private static void InCall(Action<BaselineService> call)
+        internal static void InCall(Action<BaselineService> call)
         {
             Connected();
             var channel = (IContextChannel)new WebChannelFactory<IBaselineService>(new WebHttpBinding(), new Uri("http://127.0.0.1/Services/BaselineService.svc")).CreateChannel();
