@@ -5,14 +5,18 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Description;
+using System.Text;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using torneTo.BAL;
 using torneTo.Tests.Services;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Services;
+using torneTo.Web.UI.Areas.SmartNote.Controllers;
 using torneTo.Web.UI.Controllers;
+using torneTo.Web.UI.Models;
 using Xunit;
 
 namespace torneTo.Tests.UI
@@ -58,6 +62,19 @@ namespace torneTo.Tests.UI
                 versions.TeamGUID = "5a1e0000-0000-0000-0000-000000000003";
                 return JsonConvert.SerializeObject(versions.CompareVersion(comparison, FileType.SmartDocs, "torneToWebSmartDocs").Data);
             }
+
+            /// <summary>A delete on the SmartNote screen showing the file: the job the screen starts, run as JobController runs it, and the screen's reading of its answer.</summary>
+            public string[] Delete(string token, string data, string path)
+            {
+                var notes = UiOverServices.Tab(new SmartNoteController(), "/SmartNote/SmartNote/Index", token);
+                notes.SmartNoteFolderAndFileCollection = new ScItemCollection { new ScFileItem { Name = path.Trim('/'), RelServerPath = path, ParentFolderPath = "/" } };
+                var job = (JobEventResult)notes.BeforeStartJob(data, "Delete").Tag;
+                string jobGuid = Guid.NewGuid().ToString();
+                new JobController().StartJobProcess(job.JobData, job.JobUri, token, "torneToWebSmartNote", "Delete", jobGuid);
+                var answer = JsonConvert.DeserializeObject<Web.UI.Controllers.JobMessageResult>(RedisHelper.LoadFromCache(jobGuid + " : JobOperationResult"));
+                OperationResult read = notes.AfterJob(answer.Data, answer.Result, "Delete", string.Empty, data);
+                return new[] { read.OperationStatus.ToString(), read.Message, (notes.SmartNoteFolderAndFileCollection.FindScItemUsingServerPath(path) != null).ToString() };
+            }
         }
 
         /// <summary>
@@ -94,6 +111,32 @@ namespace torneTo.Tests.UI
                 JObject compared = JObject.Parse(screens.CompareVersions(token, comparison));
                 Assert.True((bool)compared["result"]);
                 Assert.Contains(compared["data"], section => (string)section["title"] == "Sign-in");
+            }
+        }
+
+        /// <summary>The screen's delete is the one job of ResourceService.Delete: its answer takes the file out of the screen's tree; a path no longer there answers failed.</summary>
+        [Fact]
+        public void ADeleteIsOneJobWhoseAnswerTakesTheFileOutOfTheTree()
+        {
+            string token = BaselineProjectServiceTests.Connected();
+            string name = "Note " + Guid.NewGuid().ToString("N");
+            try
+            {
+                new ResourceService().AddFile(new torneTo.BAL.UploadDataInfo { FileName = name, ParentFolder = "/", Type = "SmartNote", FileData = Encoding.UTF8.GetBytes("note") }).Wait();
+                new ResourceRepository(BALCommon.GetPersistenceServer(), "SmartNote").GetScItemCollection("SmartNote", false, false, true);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+            string path = "/" + name + ".snt";
+            string data = JsonConvert.SerializeObject(new Web.Common.Entities.JobManagement.DeleteJobData { Name = name, Type = "SmartNote", RelServerPath = path });
+            using (ServiceHost services = Host<ResourceService>(FreePort()))
+            {
+                var screens = Common.SettingsDomain.Create<Screens>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(UriPartial.Authority));
+
+                Assert.Equal(new[] { "Success", "Hard delete complete without work items", "False" }, screens.Delete(token, data, path));
+                Assert.Equal("Failed", screens.Delete(token, data, path)[0]);
             }
         }
     }

@@ -804,54 +804,15 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogDebug("BaseController.Delete(): Start");
             OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
-            // Empty data skips the service call entirely and returns a bare Error result.
+            // Empty data returns a bare Error result.
             if (!string.IsNullOrEmpty(data))
             {
-                try
-                {
-                    string baseAddress = ConfigurationManager.AppSettings["ServiceAddress"];
-                    using (var client = new HttpClient())
-                    {
-                        //Define the Client object
-                        client.BaseAddress = new Uri(baseAddress);
-                        client.DefaultRequestHeaders.Accept.Clear();
-                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                        client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
-                        //define timeout of our api request of 10 minutes
-                        client.Timeout = new TimeSpan(0, 10, 0);
-
-                        HttpContent content = new StringContent(CommonUtility.Serialize<string>(data), Encoding.UTF8);
-                        content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                        // A soft delete runs first; on success, the caller receives the hard
-                        // delete URI together with the same data as the follow-up job.
-                        string uri = baseAddress + ("/Services/" + "ResourceService.svc/" + "resources/delete" + "?softDelete=" + true);
-                        HttpResponseMessage response = client.PostAsync(uri, content).Result;
-                        if (response.IsSuccessStatusCode)
-                        {
-                            string nextJobUri = baseAddress + ("/Services/" + "ResourceService.svc/" + "resources/delete" + "?softDelete=" + false);
-                            // Unlike Rename, any successful status counts as success here, and the
-                            // response body is not read.
-                            opResult = new OperationResult(OperationStatusTypes.Success, new JobEventResult { JobUri = nextJobUri, JobData = data });
-                        }
-                        else
-                        {
-                            var result = response.Content.ReadAsAsync<ExceptionDetails>().Result;
-                            if (result == null)
-                                response.EnsureSuccessStatusCode();
-
-                            var error = ExceptionHelper.ReportException(result);
-                            opResult = new OperationResult(OperationStatusTypes.Failed, new JobEventResult { EventResult = error });
-                        }
-                    }
-                }
-                catch (AggregateException exc)
-                {
-                    DebugLogger.LogError(exc.InnerException ?? exc);
-                }
-                catch (Exception ex)
-                {
-                    DebugLogger.LogError(ex);
-                }
+                // ResourceService.Delete takes the item out of the cached tree and deletes the stored item in one call (as the
+                // external API and FormJS call it), so the delete is the job itself: its answer is what AfterDeleteOperation
+                // reads (a first call here deleted the item and left the job a path no longer there).
+                string baseAddress = ConfigurationManager.AppSettings["ServiceAddress"];
+                string jobUri = baseAddress + ("/Services/" + "ResourceService.svc/" + "resources/delete" + "?softDelete=" + false);
+                opResult = new OperationResult(OperationStatusTypes.Success, new JobEventResult { JobUri = jobUri, JobData = data });
             }
             DebugLogger.LogDebug("BaseController.Delete(): End");
             return opResult;
