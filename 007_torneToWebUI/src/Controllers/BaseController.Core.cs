@@ -336,10 +336,10 @@ namespace torneTo.Web.UI.Controllers
       set { Session["TfsServerInstanceId"] = value; }
     }
 
-    /// <summary>The user of an approval with his own (MR) credentials, while that flow runs.</summary>
+    /// <summary>The user's registration of his own (MR) approval credentials; looked up while the session lacks it.</summary>
     public MrUser MrUserInfo
     {
-      get { return Session[Constants.SESSION_MR_USER_INFO] as MrUser; }
+      get { return Session[Constants.SESSION_MR_USER_INFO] as MrUser ?? (MrUserInfo = GetRegisteredMrUser().Result); }
       set { Session[Constants.SESSION_MR_USER_INFO] = value; }
     }
 

@@ -76,6 +76,7 @@ namespace torneTo.Web.UI.Controllers
 
             UserName = model.EmailAddress;
             UserDomain = model.UserDomain;
+            RememberMe = model.RememberMe;
             IsUserLoggedIn = false;
             var task = new Task(delegate
             {
