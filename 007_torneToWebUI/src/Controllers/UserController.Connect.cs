@@ -33,6 +33,7 @@ namespace torneTo.Web.UI.Controllers
                     client.DefaultRequestHeaders.Add("ServerUriWithCollection", HttpUtility.UrlEncode(tfsServerUrl.TrimEnd('/') + "/" + collectionName));
                     client.DefaultRequestHeaders.Add("SetServerUriId", HttpUtility.UrlEncode(GetServerUriId()));
                     client.DefaultRequestHeaders.Add("SetCollectionName", HttpUtility.UrlEncode(collectionName));
+                    client.DefaultRequestHeaders.Add("collectionId", ProjectCollectionId ?? string.Empty);
                     client.DefaultRequestHeaders.Add("SetProjectUri", projectUri ?? string.Empty);
                     client.DefaultRequestHeaders.Add("ScRootFolder", HttpUtility.UrlEncode(ProjectName ?? string.Empty));
                     client.DefaultRequestHeaders.Add("connectedteamfolder", HttpUtility.UrlEncode(teamName ?? string.Empty));
