@@ -57,7 +57,7 @@ namespace torneTo.Tests.Services
         }
 
         /// <summary>Sets HttpContext.Current to a request with the call's headers for each operation, and clears it after.</summary>
-        private class RequestContextBehavior : IEndpointBehavior, ICallContextInitializer
+        internal class RequestContextBehavior : IEndpointBehavior, ICallContextInitializer
         {
             public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
             public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
