@@ -39,6 +39,11 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 {
                     operationResult = SendAllReviewResponse(JsonConvert.DeserializeObject<SendResponseInfo>(data));
                 }
+                // A response's InProgress carries the job that moves the items to the review's post state: JobController starts a Success result's job.
+                if (operation != "RequestReviewSend" && operationResult.OperationStatus == OperationStatusTypes.InProgress)
+                {
+                    operationResult.OperationStatus = OperationStatusTypes.Success;
+                }
             }
             catch (Exception ex)
             {
