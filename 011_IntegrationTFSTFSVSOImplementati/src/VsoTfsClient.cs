@@ -882,7 +882,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     // All members are read in a single batch request. The catch below falls back
                     // to one request per member when the server rejects the batch with error
                     // TF400815.
-                    var identities = identityHttpClient.ReadIdentitiesAsync(vssUsers, QueryMembership.None).Result;
+                    var identities = identityHttpClient.ReadIdentitiesAsync(vssUsers, QueryMembership.Direct).Result;
                     List<Identity> userIdentities = new List<Identity>();
 
                     Helper.Log(LogLevel.Debug, "##Total Identities count: " + identities.Count.ToString());
@@ -922,6 +922,9 @@ namespace Integration.TFS.TFSVSO.Implementation
                                 identitiesDictObj.Add("MailAddress", mailAddress);
                                 identitiesDictObj.Add("Domain", domain);
                                 identitiesDictObj.Add("Id", Id);
+                                identitiesDictObj.Add("UserStatus", identity.IsActive ? "Active" : "Inactive");
+                                identitiesDictObj.Add("IdentityAssociatedGroups", CommonUtility.Serialize(identityHttpClient.ReadIdentitiesAsync(identity.MemberOfIds.ToList(), QueryMembership.None).Result
+                                    .Where(g => g != null && g.IsContainer).Select(g => new IdentityAssociatedGroup { GroupId = g.Id.ToString(), GroupName = g.DisplayName }).ToList()));
                                 listIdentities.Add(accountName, identitiesDictObj);
                             }
                         }
@@ -940,7 +943,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                             // read before it are still returned.
                             for (int i = 0; i < vssUsers.Count; i++)
                             {
-                                identity = identityHttpClient.ReadIdentityAsync(vssUsers[i], QueryMembership.None).Result;
+                                identity = identityHttpClient.ReadIdentityAsync(vssUsers[i], QueryMembership.Direct).Result;
 
                                 if (identity.Properties["SchemaClassName"].ToString() == CONST_IDENTITY_TYPE_USER)
                                 {
@@ -961,6 +964,9 @@ namespace Integration.TFS.TFSVSO.Implementation
                                                 identitiesDictObj.Add("AccountName", accountName);
                                                 identitiesDictObj.Add("MailAddress", mailAddress);
                                                 identitiesDictObj.Add("Domain", domain);
+                                                identitiesDictObj.Add("UserStatus", identity.IsActive ? "Active" : "Inactive");
+                                                identitiesDictObj.Add("IdentityAssociatedGroups", CommonUtility.Serialize(identityHttpClient.ReadIdentitiesAsync(identity.MemberOfIds.ToList(), QueryMembership.None).Result
+                                                    .Where(g => g != null && g.IsContainer).Select(g => new IdentityAssociatedGroup { GroupId = g.Id.ToString(), GroupName = g.DisplayName }).ToList()));
                                                 listIdentities.Add(accountName, identitiesDictObj);
                                             }
                                         }

@@ -251,7 +251,7 @@ namespace Integration.TFS.TFS2017.Implementation
             {
                 return new List<TeamFoundationIdentity>();
             }
-            return ims.ReadIdentities(groupIdentity.Members, MembershipQuery.None, ReadIdentityOptions.ExtendedProperties).Where(i => i != null && !i.IsContainer).ToList();
+            return ims.ReadIdentities(groupIdentity.Members, MembershipQuery.Direct, ReadIdentityOptions.ExtendedProperties).Where(i => i != null && !i.IsContainer).ToList();
         }
 
         /// <summary>
@@ -437,13 +437,15 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// The collection's users by account name, each with DisplayName, AccountName, MailAddress, Domain and Id.
+        /// The collection's users by account name, each with DisplayName, AccountName, MailAddress, Domain, Id, UserStatus
+        /// and IdentityAssociatedGroups (the groups the user is a direct member of, as JSON).
         /// </summary>
         public Dictionary<string, Dictionary<string, string>> GetTfsIdentities(string projectName)
         {
             var identities = new Dictionary<string, Dictionary<string, string>>();
             try
             {
+                IIdentityManagementService ims = mTeamProjectCollection.GetService<IIdentityManagementService>();
                 foreach (TeamFoundationIdentity identity in ReadGroupMembers(mTeamProjectCollection, CONST_PROJECT_COLLECTION_VALID_USERS))
                 {
                     string account = (string)identity.GetProperty("Account");
@@ -455,7 +457,10 @@ namespace Integration.TFS.TFS2017.Implementation
                             { "AccountName", account },
                             { "MailAddress", (string)identity.GetProperty("Mail") },
                             { "Domain", (string)identity.GetProperty("Domain") },
-                            { "Id", identity.TeamFoundationId.ToString() }
+                            { "Id", identity.TeamFoundationId.ToString() },
+                            { "UserStatus", identity.IsActive ? "Active" : "Inactive" },
+                            { "IdentityAssociatedGroups", CommonUtility.Serialize(ims.ReadIdentities(identity.MemberOf, MembershipQuery.None, ReadIdentityOptions.None).Where(g => g != null && g.IsContainer)
+                                .Select(g => new IdentityAssociatedGroup { GroupId = g.TeamFoundationId.ToString(), GroupName = g.DisplayName }).ToList()) }
                         });
                     }
                 }
