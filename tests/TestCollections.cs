@@ -43,6 +43,10 @@ namespace torneTo.Tests
                 if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
                 System.Environment.SetEnvironmentVariable(AzureDevOpsStandIn.HostStore.FolderSetting, folder);
             }
+            // And on its own MongoDB database: the store's work item ids, reviews' among them, start again with each run, and
+            // an earlier run's documents of a review of the same id (its responses) were this run's.
+            if (System.Environment.GetEnvironmentVariable("MONGODB_DBNAME") == null)
+                System.Environment.SetEnvironmentVariable("MONGODB_DBNAME", "torneToTests" + System.Guid.NewGuid().ToString("N"));
         }
 
         private sealed class DefaultCodePage : System.Text.EncodingProvider

@@ -25,7 +25,7 @@ namespace torneTo.Tests.UI
     public class ScreensOverTheServicesHostTests
     {
         /// <summary>The service opened through MonoServiceHostFactory at /Services/&lt;TService&gt;.svc of the port, each call in a request of its headers.</summary>
-        private static ServiceHost Host<TService>(int port)
+        internal static ServiceHost Host<TService>(int port)
         {
             ServiceHost host = new MonoServiceHostFactoryTests.Factory().Create(typeof(TService), new Uri("http://127.0.0.1:" + port + "/Services/" + typeof(TService).Name + ".svc"));
             foreach (ServiceEndpoint endpoint in host.Description.Endpoints) endpoint.Behaviors.Add(new ServiceHttpTests.RequestContextBehavior());
@@ -33,7 +33,7 @@ namespace torneTo.Tests.UI
             return host;
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
