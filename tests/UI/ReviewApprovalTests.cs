@@ -26,15 +26,7 @@ namespace torneTo.Tests.UI
 
             public ReviewScreen()
             {
-                // Outside a web host, Mono's System.Web turns to the web configuration at the first cookie (the review
-                // screen's calls make one): the domain's settings are set on it again.
-                var settings = new System.Collections.Specialized.NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
-                new HttpCookie("settings");
-                foreach (var target in new[] { System.Configuration.ConfigurationManager.AppSettings, System.Web.Configuration.WebConfigurationManager.AppSettings })
-                {
-                    typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, false);
-                    foreach (string key in settings) target[key] = settings[key];
-                }
+                UiTestContext.KeepSettingsPastTheFirstCookie();
             }
 
             /// <summary>Job/StartJob as the review screen sends it; answers once the started job has ended.</summary>
@@ -88,7 +80,7 @@ namespace torneTo.Tests.UI
             }
             string bobsToken = ReviewManagementServiceTests.Connect("bob", "bob-pass");
             HttpContext.Current = null;
-            using (var services = ScreensOverTheServicesHostTests.Host<ReviewManagementService>(ScreensOverTheServicesHostTests.FreePort()))
+            using (var services = ScreensOverTheServicesHostTests.Host<ReviewManagementService>(UiTestContext.FreePort()))
             {
                 JObject answer = JObject.Parse(Over(services).StartJob(bobsToken, "bob", "SendReviewResponse",
                     "{\"reqReviewItemId\":\"" + reviewId + "\",\"reviewItemId\":\"" + itemId + "\",\"responseItem\":{\"responseContent\":\"ok\",\"responseState\":0}}"));

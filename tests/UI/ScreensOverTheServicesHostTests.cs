@@ -33,14 +33,6 @@ namespace torneTo.Tests.UI
             return host;
         }
 
-        internal static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>The screens' actions, in an application domain whose ServiceAddress is the services' root.</summary>
         public class Screens : MarshalByRefObject
@@ -99,7 +91,7 @@ namespace torneTo.Tests.UI
             {
                 HttpContext.Current = null;
             }
-            int port = FreePort();
+            int port = UiTestContext.FreePort();
             using (Host<VariantManagementService>(port))
             using (Host<ResourceService>(port))
             {
@@ -131,7 +123,7 @@ namespace torneTo.Tests.UI
             }
             string path = "/" + name + ".snt";
             string data = JsonConvert.SerializeObject(new Web.Common.Entities.JobManagement.DeleteJobData { Name = name, Type = "SmartNote", RelServerPath = path });
-            using (ServiceHost services = Host<ResourceService>(FreePort()))
+            using (ServiceHost services = Host<ResourceService>(UiTestContext.FreePort()))
             {
                 var screens = Common.SettingsDomain.Create<Screens>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(UriPartial.Authority));
 

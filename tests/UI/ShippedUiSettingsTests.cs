@@ -31,13 +31,7 @@ namespace torneTo.Tests.UI
             /// <summary>Outside a web host, Mono's System.Web turns to the web configuration at the first cookie: the probe's settings are set on it again (as VSOTorneTo4TFSControllerTests' probe does).</summary>
             public Probe()
             {
-                var settings = new System.Collections.Specialized.NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
-                new HttpCookie("probe");
-                foreach (var target in new[] { System.Configuration.ConfigurationManager.AppSettings, System.Web.Configuration.WebConfigurationManager.AppSettings })
-                {
-                    typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, false);
-                    foreach (string key in settings) target[key] = settings[key];
-                }
+                UiTestContext.KeepSettingsPastTheFirstCookie();
             }
 
             public string CopyWorkItem(string token, int id, int revision, string prefix)

@@ -30,14 +30,7 @@ namespace torneTo.Tests.UI
 
             public Tab()
             {
-                // Outside a web host, Mono's System.Web turns to the web configuration at the first cookie: the tab's settings are set on it again.
-                var settings = new System.Collections.Specialized.NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
-                new HttpCookie("probe");
-                foreach (var target in new[] { System.Configuration.ConfigurationManager.AppSettings, System.Web.Configuration.WebConfigurationManager.AppSettings })
-                {
-                    typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, false);
-                    foreach (string key in settings) target[key] = settings[key];
-                }
+                UiTestContext.KeepSettingsPastTheFirstCookie();
             }
 
             private T Controller<T>(T controller) where T : BaseController
@@ -123,25 +116,17 @@ namespace torneTo.Tests.UI
             private readonly HttpListener front = new HttpListener();
             public readonly string Address;
 
-            private static int FreePort()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                return port;
-            }
 
             public ServicesApp(params Type[] services)
             {
-                string root = "http://127.0.0.1:" + FreePort();
+                string root = "http://127.0.0.1:" + UiTestContext.FreePort();
                 hosts = services.Select(service => CreateServiceHost(service, new[] { new Uri(root + "/Services/" + service.Name + ".svc") })).ToArray();
                 foreach (ServiceHost host in hosts)
                 {
                     foreach (var endpoint in host.Description.Endpoints) endpoint.Behaviors.Add(new ServiceHttpTests.RequestContextBehavior());
                     host.Open();
                 }
-                Address = "http://127.0.0.1:" + FreePort();
+                Address = "http://127.0.0.1:" + UiTestContext.FreePort();
                 front.Prefixes.Add(Address + "/");
                 front.Start();
                 new Thread(() =>

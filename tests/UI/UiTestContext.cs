@@ -106,5 +106,26 @@ namespace torneTo.Tests.UI
             controller.ControllerContext = new ControllerContext(http, new RouteData(), controller);
             return controller;
         }
+
+        /// <summary>Outside a web host, Mono's System.Web turns to the web configuration at the first cookie: the domain's settings are set on it again.</summary>
+        public static void KeepSettingsPastTheFirstCookie()
+        {
+            var settings = new NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
+            new HttpCookie("probe");
+            foreach (var target in new[] { System.Configuration.ConfigurationManager.AppSettings, System.Web.Configuration.WebConfigurationManager.AppSettings })
+            {
+                typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, false);
+                foreach (string key in settings) target[key] = settings[key];
+            }
+        }
+
+        public static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
     }
 }

@@ -16,14 +16,6 @@ namespace torneTo.Tests.UI
 {
     public class UserControllerTests
     {
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
 
         private static void PointServiceAddressAt(int port)
         {
@@ -48,7 +40,7 @@ namespace torneTo.Tests.UI
         /// <summary>A services app that only answers the diagnostic call: services, Redis and Mongo up.</summary>
         private static HttpListener StartDiagnosticService()
         {
-            int port = FreePort();
+            int port = UiTestContext.FreePort();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
@@ -85,7 +77,7 @@ namespace torneTo.Tests.UI
         [Fact]
         public void SignInWhileTheServicesAreDownSaysSo()
         {
-            PointServiceAddressAt(FreePort());
+            PointServiceAddressAt(UiTestContext.FreePort());
             var controller = UiTestContext.WithRequest(new UserController(), "/User/SignIn");
 
             ViewResult result = SignIn(controller, "user@example.com");

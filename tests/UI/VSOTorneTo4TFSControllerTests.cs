@@ -32,15 +32,7 @@ namespace torneTo.Tests.UI
         {
             public string[] EnterAndOpenIndex(bool withFrameHeaders)
             {
-                // Outside a web host, Mono's System.Web turns to the web configuration at the first cookie: the probe's
-                // settings are set on it again.
-                var settings = new System.Collections.Specialized.NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
-                new System.Web.HttpCookie("probe");
-                foreach (var target in new[] { System.Configuration.ConfigurationManager.AppSettings, System.Web.Configuration.WebConfigurationManager.AppSettings })
-                {
-                    typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, false);
-                    foreach (string key in settings) target[key] = settings[key];
-                }
+                UiTestContext.KeepSettingsPastTheFirstCookie();
                 var http = new FakeHttpContext("/User/OAuthForExtensions");
                 var route = new System.Web.Routing.RouteData();
                 route.Values["controller"] = "User";
@@ -97,19 +89,11 @@ namespace torneTo.Tests.UI
             return listener;
         }
 
-        private static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
 
         [Fact]
         public void TheExtensionsEntryInItsModeSignsInConnectsAndReachesTheIndex()
         {
-            int port = FreePort();
+            int port = UiTestContext.FreePort();
             var calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
             using (StartServices(port, calls))
             {
