@@ -923,8 +923,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                                 identitiesDictObj.Add("Domain", domain);
                                 identitiesDictObj.Add("Id", Id);
                                 identitiesDictObj.Add("UserStatus", identity.IsActive ? "Active" : "Inactive");
-                                identitiesDictObj.Add("IdentityAssociatedGroups", CommonUtility.Serialize(identityHttpClient.ReadIdentitiesAsync(identity.MemberOfIds.ToList(), QueryMembership.None).Result
-                                    .Where(g => g != null && g.IsContainer).Select(g => new IdentityAssociatedGroup { GroupId = g.Id.ToString(), GroupName = g.DisplayName }).ToList()));
+                                identitiesDictObj.Add("IdentityAssociatedGroups", AssociatedGroups(identityHttpClient, identity));
                                 listIdentities.Add(accountName, identitiesDictObj);
                             }
                         }
@@ -965,8 +964,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                                                 identitiesDictObj.Add("MailAddress", mailAddress);
                                                 identitiesDictObj.Add("Domain", domain);
                                                 identitiesDictObj.Add("UserStatus", identity.IsActive ? "Active" : "Inactive");
-                                                identitiesDictObj.Add("IdentityAssociatedGroups", CommonUtility.Serialize(identityHttpClient.ReadIdentitiesAsync(identity.MemberOfIds.ToList(), QueryMembership.None).Result
-                                                    .Where(g => g != null && g.IsContainer).Select(g => new IdentityAssociatedGroup { GroupId = g.Id.ToString(), GroupName = g.DisplayName }).ToList()));
+                                                identitiesDictObj.Add("IdentityAssociatedGroups", AssociatedGroups(identityHttpClient, identity));
                                                 listIdentities.Add(accountName, identitiesDictObj);
                                             }
                                         }
@@ -993,6 +991,13 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
             Helper.Log(LogLevel.Debug, "End - VsoTfsClient.GetTfsIdentities()");
             return listIdentities;
+        }
+
+        /// <summary>The groups the identity is a direct member of, as JSON of IdentityAssociatedGroup (id and name).</summary>
+        private static string AssociatedGroups(IdentityHttpClient identityHttpClient, Microsoft.VisualStudio.Services.Identity.Identity identity)
+        {
+            return CommonUtility.Serialize(identityHttpClient.ReadIdentitiesAsync(identity.MemberOfIds.ToList(), QueryMembership.None).Result
+                .Where(g => g != null && g.IsContainer).Select(g => new IdentityAssociatedGroup { GroupId = g.Id.ToString(), GroupName = g.DisplayName }).ToList());
         }
 
         /// <summary>
