@@ -57,17 +57,19 @@ namespace torneTo.Tests.UI
             }
         }
 
-        private class PostedImage : HttpPostedFileBase
+        internal class PostedImage : HttpPostedFileBase
         {
             private readonly string name;
             private readonly byte[] bytes;
             public PostedImage(string name, byte[] bytes) { this.name = name; this.bytes = bytes; }
             public override string FileName => name;
             public override int ContentLength => bytes.Length;
+            public override string ContentType => MimeMapping.GetMimeMapping(name);
+            public override Stream InputStream => new MemoryStream(bytes);
             public override void SaveAs(string filename) { File.WriteAllBytes(filename, bytes); }
         }
 
-        private class PostedImages : HttpFileCollectionBase
+        internal class PostedImages : HttpFileCollectionBase
         {
             private readonly HttpPostedFileBase file;
             public PostedImages(HttpPostedFileBase file) { this.file = file; }
