@@ -60,6 +60,7 @@ namespace torneTo.BAL.Repositories
         private const string CONST_VERSION_UPDATED_OR_DELETED = "Versions updated or deleted by someone else. ";
         private const string CONST_COPY_FILE_CREATION_FAILED = "Copy of the document could not be created.";
         private const string CONST_FILE_PATH_EPMTY_OR_NULL = "File path is empty or null.";
+        private const string CONST_FILE_UPDATING_FAILED = "The document could not be given its unique ids.";
         private const string CONST_DUPLICATE_WI_ITSELF_MSG = "A work item can not be added under itself.";
         private const string CONST_DUPLICATE_WI_SIBLING_MSG = "The work item already exists at this level.";
         private const string CONST_WORKITEM_DELETE_OR_MOVED_MSG = "Work item {0} is deleted or moved to another project.";

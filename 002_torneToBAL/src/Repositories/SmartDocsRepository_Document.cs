@@ -18,7 +18,9 @@ namespace torneTo.BAL.Repositories
         /// <summary>
         /// Opens a document: its sections as a flat collection (display properties of the columns
         /// asked for, cached under a new key) with the file's template and versions. Meta info the
-        /// reading brought up to date (changed work item types) is checked in.
+        /// reading brought up to date (changed work item types) is checked in. Asked to
+        /// (updateFileToUniqueId), a file without unique ids is given them, with its versions, and
+        /// is checked in marked as containing them; a failed update answers FileUpdatingFailed.
         /// </summary>
         public SmartDocsResult GetSmartDocsDocument(string filePath, string columnsRefNames, string displayPropertiesKey, string versionId, string asOfDate, IList<string> mappedFields, bool updateFileToUniqueId, float tzoffset)
         {
@@ -32,6 +34,14 @@ namespace torneTo.BAL.Repositories
             string redisKey = string.Empty;
             bool metaInfoUpdated = false;
             bool isWiTypeChanged = false;
+            if (updateFileToUniqueId && !smartDocsFile.FileContainsUniqueId)
+            {
+                if (!UpdateDocumentAndThierVersions(smartDocsFile))
+                {
+                    throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)WAStatusCode.FileUpdatingFailed, Details = CONST_FILE_UPDATING_FAILED }, HttpStatusCode.InternalServerError);
+                }
+                smartDocsFile.FileContainsUniqueId = metaInfoUpdated = true;
+            }
             SmartDocsSectionCollection sections = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref redisKey, ref metaInfoUpdated, ref isWiTypeChanged,
                 cacheDisplayProperties: true, workItemTypes: mPersistenceServer.GetWorkitemTypes(null), checkWiTypeChange: true, tzoffset: tzoffset, listcolumnRefNames: columns);
             if (metaInfoUpdated)
