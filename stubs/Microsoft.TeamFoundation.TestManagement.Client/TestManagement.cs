@@ -167,12 +167,13 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         internal OmTestBase Base(WorkItem w) => new OmTestBase(w, this);
     }
 
-    /// <summary>The WHERE clause of a test management query: conditions "Field IN (..)" or "Field = v" joined by AND.</summary>
+    /// <summary>The WHERE clause of a test management query: conditions "Field IN (..)" or "Field = v" joined by AND,
+    /// ended by GROUP BY or ORDER BY; GroupBy names the field of "GROUP BY [Field]" (lower case), or null.</summary>
     static class TcmQuery
     {
         public static bool Match(string query, Func<string, object> field)
         {
-            var m = Regex.Match(query, @"\bwhere\b(.*?)(\border\s+by\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            var m = Regex.Match(query, @"\bwhere\b(.*?)(\b(group|order)\s+by\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (!m.Success) return true;
             foreach (var cond in Regex.Split(m.Groups[1].Value, @"\band\b", RegexOptions.IgnoreCase))
             {
@@ -185,6 +186,7 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
             }
             return true;
         }
+        public static string GroupBy(string query) => Regex.Match(query, @"\bgroup\s+by\s+\[?(\w+)\]?", RegexOptions.IgnoreCase) is var m && m.Success ? m.Groups[1].Value.ToLowerInvariant() : null;
     }
     public abstract class HelperBase { internal OmTestManagementTeamProject P; }
     public class TestCaseHelper : HelperBase
@@ -310,12 +312,14 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     public class TestResultHelper : HelperBase
     {
         internal TestResultHelper(OmTestManagementTeamProject p) { P = p; }
+        /// <summary>Results newest first; with GROUP BY [Field], the newest of each value of the field.</summary>
         public ITestCaseResultCollection Query(string q)
         {
             var runs = new HashSet<int>(P.S.TestRuns.Where(r => r.Project == P.TeamProjectName).Select(r => r.Id));
-            var c = new ITestCaseResultCollection();
-            c.AddRange(P.S.TestResults.Where(r => runs.Contains(r.RunId) && TcmQuery.Match(q, f => f == "testcaseid" ? r.TestCaseId : f == "testrunid" ? r.RunId : f == "testpointid" ? r.PointId : f == "outcome" ? (object)r.Outcome : null))
-                .OrderByDescending(r => r.CompletedDate).Select(r => (ITestCaseResult)new OmTestCaseResult { P = P, R = r }));
+            var c = new ITestCaseResultCollection(); var g = TcmQuery.GroupBy(q);
+            Func<TestResultRecord, string, object> field = (r, f) => f == "testcaseid" ? r.TestCaseId : f == "testrunid" ? r.RunId : f == "testpointid" ? r.PointId : f == "outcome" ? (object)r.Outcome : null;
+            c.AddRange(P.S.TestResults.Where(r => runs.Contains(r.RunId) && TcmQuery.Match(q, f => field(r, f)))
+                .OrderByDescending(r => r.CompletedDate).GroupBy(r => g == null ? r.Id : field(r, g)).Select(x => x.First()).Select(r => (ITestCaseResult)new OmTestCaseResult { P = P, R = r }));
             return c;
         }
     }
