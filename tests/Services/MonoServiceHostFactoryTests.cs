@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
@@ -8,6 +9,8 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Web;
+using Newtonsoft.Json.Linq;
+using torneTo.Tests.UI;
 using torneTo.Web.Services;
 using torneTo.Web.Services.Common;
 using Xunit;
@@ -114,6 +117,32 @@ namespace torneTo.Tests.Services
             Assert.Contains("\"IsBaselineNameExists\"", answer.Item2);
             // "/Diagram" without its query is AddDiagramWithoutParam's, not AddDiagram's "/Diagram?prop={prop}".
             Assert.Equal("null", Call<DiagramService>("POST", "/Diagram", "{\"Name\":\"D\"}").Item2);
+        }
+
+        [Fact]
+        public void AnOperationWhoseContractNamesNoTemplateTakesItsParameterFromTheBody()
+        {
+            // Shape 1 to 2, then to 3 or to 4: one test case a path.
+            string connects = string.Join(",", new[] { "10,1,2", "11,2,3", "12,2,4" }.Select(c => c.Split(',')).Select(c =>
+                "{\"id\":" + c[0] + ",\"sourceShape\":{\"id\":" + c[1] + "},\"destinationShape\":{\"id\":" + c[2] + "},\"connectionDirection\":1,\"arrowAssociation\":1}"));
+            string page = "{\"id\":7,\"name\":\"Order\",\"shapes\":[{\"id\":1},{\"id\":2},{\"id\":3},{\"id\":4}],\"connects\":[" + connects + "]}";
+            var answer = Call<DiagramScenarioService>("POST", "/GenerateTestCases", page);
+            Assert.Equal(HttpStatusCode.OK, answer.Item1);
+            Assert.Equal(new[] { "1->10->2->11->3->", "1->10->2->12->4->" }, JArray.Parse(answer.Item2).Select(c => (string)c["scenarioString"]));
+        }
+
+        [Fact]
+        public void APlusInAQueryValueReadsAsASpace()
+        {
+            string token = BaselineProjectServiceTests.Connected();
+            HttpContext.Current = null;
+            using (ServiceHost host = ScreensOverTheServicesHostTests.Host<DiagramService>(UiTestContext.FreePort()))
+            using (var client = new WebClient())
+            {
+                client.Headers["tokenkey"] = token;
+                JToken type = JArray.Parse(client.DownloadString(host.BaseAddresses[0] + "/Diagram/GetDefaultWorkItemType?fileType=Sce+nario&featureName=a%2Bb"))[0];
+                Assert.Equal(new[] { "Sce nario", "a+b" }, new[] { (string)type["fileType"], (string)type["defaultWorkItemType"] });
+            }
         }
 
         [Fact]

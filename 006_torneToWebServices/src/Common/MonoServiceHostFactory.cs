@@ -25,7 +25,7 @@ namespace torneTo.Web.Services.Common
     /// writable as under IIS; and since Mono's webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status
     /// (any other error as the program's ErrorHandler answers it);
     /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET,
-    /// and a query name is matched without regard to case as on .NET;
+    /// and a query name is matched without regard to case, and a query value's '+' read as a space, as on .NET;
     /// and as on .NET, a Task&lt;T&gt; operation answers the task's result or fault once it ends (Mono serialized the Task itself),
     /// a literal segment of a template is preferred over a variable one, and a template without query variables that the request lacks over one with them (Mono took the first template that matched),
     /// and a path that no template matches answers 404.
@@ -198,8 +198,9 @@ namespace torneTo.Web.Services.Common
         }
 
         /// <summary>
-        /// Binds the query as .NET's UriTemplate does: its names without regard to case, and a value the request leaves out as null
-        /// or default. Mono's matches the names by case and reads a value it lacks from the body, which fails where the operation has
+        /// Binds the query as .NET's UriTemplate does: a value form-encoded ('+' a space), and where the contract names the template,
+        /// its names without regard to case and a value the request leaves out as null or default. Mono's matches the names by case and
+        /// reads a value it lacks from the body, which fails where the operation has
         /// one; so such a value reaches Mono under the template's name (a missing one as its type's default, set to null or default after).
         /// An operation whose parameters all stand in its UriTemplate and that Mono still fails to read takes them from the match.
         /// </summary>
@@ -213,13 +214,14 @@ namespace torneTo.Web.Services.Common
             {
                 this.inner = inner;
                 this.operation = operation;
-                // The template as Mono's formatter reads it (Mono's own for an operation that names none).
-                template = inner.GetType().GetProperty("UriTemplate").GetValue(inner).ToString();
+                // The template that the contract names: an operation that names none keeps Mono's binding (its parameter from the body, as on .NET).
+                template = operation.Behaviors.Find<WebGetAttribute>()?.UriTemplate ?? operation.Behaviors.Find<WebInvokeAttribute>()?.UriTemplate ?? string.Empty;
             }
 
             public void DeserializeRequest(Message message, object[] parameters)
             {
-                Uri to = message.Headers.To;
+                Uri original = message.Headers.To;
+                Uri to = message.Headers.To = new UriBuilder(original) { Query = original.Query.TrimStart('?').Replace("+", "%20") }.Uri;
                 MessagePartDescriptionCollection parts = operation.Messages[0].Body.Parts;
                 string[][] given = Uri.UnescapeDataString(to.Query.TrimStart('?')).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')).ToArray();
                 List<string> added = new List<string>();
@@ -256,7 +258,7 @@ namespace torneTo.Web.Services.Common
                 }
                 finally
                 {
-                    message.Headers.To = to;
+                    message.Headers.To = original;
                 }
                 foreach (int i in missing)
                     parameters[i] = parts[i].Type.IsValueType ? Activator.CreateInstance(parts[i].Type) : null;
