@@ -104,9 +104,9 @@ namespace torneTo.Tests.UI
 
                 Assert.False((bool)answer["error"], (string)answer["errorDetail"]);
                 JToken[] stakeholders = answer["stakeholdersInfo"].ToArray();
-                Assert.Equal(new[] { "alice", "bob" }, stakeholders.Where(s => !(bool)s["IsGroup"]).Select(s => (string)s["AccountName"]).OrderBy(a => a));
-                Assert.Equal(new[] { "alice", "bob" }, stakeholders.Single(s => (string)s["DisplayName"] == "[SampleProject]\\Contributors")["SubStakeHolders"].Select(s => (string)s["AccountName"]).OrderBy(a => a));
-                Assert.Equal(new[] { "alice" }, stakeholders.Single(s => (string)s["DisplayName"] == "Project Collection Administrators")["SubStakeHolders"].Select(s => (string)s["AccountName"]));
+                Assert.Equal(new[] { "SAMPLE\\alice", "SAMPLE\\bob" }, stakeholders.Where(s => !(bool)s["IsGroup"]).Select(s => (string)s["AccountName"]).OrderBy(a => a));
+                Assert.Equal(new[] { "SAMPLE\\alice", "SAMPLE\\bob" }, stakeholders.Single(s => (string)s["DisplayName"] == "[SampleProject]\\Contributors")["SubStakeHolders"].Select(s => (string)s["AccountName"]).OrderBy(a => a));
+                Assert.Equal(new[] { "SAMPLE\\alice" }, stakeholders.Single(s => (string)s["DisplayName"] == "Project Collection Administrators")["SubStakeHolders"].Select(s => (string)s["AccountName"]));
             }
         }
     }

@@ -80,6 +80,16 @@ namespace torneTo.Tests.UI
                 return new[] { user.TokenKey, user.LoginUserInfo?.AccountName, string.Join(",", user.TfsProjectInfo?.WorkItemTypes ?? new string[0]) };
             }
 
+            /// <summary>The extension's entry, then the approver picker's list twice (its first call starts the users' job); the users flagged as the current one.</summary>
+            public string[] EnterAndListTheStakeholders()
+            {
+                EnterAsTheExtension();
+                CommonController common = Controller(new CommonController());
+                common.Stackholders(false).Wait();
+                JObject answer = JObject.FromObject(((JsonResult)common.Stackholders(false).Result).Data);
+                return answer["stakeholdersInfo"].Where(s => !(bool)s["IsGroup"] && (bool)s["IsCurrentUser"]).Select(s => (string)s["AccountName"]).ToArray();
+            }
+
             /// <summary>The user's registration asked before and after registering on this tab, and on a new tab of his next sign-in.</summary>
             public bool[] RegisterAndLookUp(string token, string userId)
             {
@@ -207,6 +217,17 @@ namespace torneTo.Tests.UI
             Assert.Equal("DefaultCollection", BALCommon.GetPersistenceServer(tokenKey: answer[0]).ServerSettings.Settings["collectionName"]);
             Assert.Equal("SAMPLE\\alice", answer[1]);
             Assert.Contains("User Story", answer[2].Split(','));
+        }
+
+        /// <summary>The approver picker's list after the extension's entry flags the signed-in user, and only her, as the current user.</summary>
+        [Fact]
+        public void TheStakeholdersFlagTheSignedInUser()
+        {
+            string[] current;
+            using (var services = new ServicesApp(typeof(AuthenticationService), typeof(FeedbackService)))
+                current = TabOver(services, "ConfigurationStateFields", "Standalone, Tfs, Rest, ShowLoginDialog", "MRIsSecureSite", "false").EnterAndListTheStakeholders();
+
+            Assert.Equal(new[] { "SAMPLE\\alice" }, current);
         }
 
         /// <summary>The user's registration of his approval credentials is looked up: none before he registers, his after, and again at his next sign-in.</summary>

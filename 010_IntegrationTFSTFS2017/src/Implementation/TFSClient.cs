@@ -437,7 +437,8 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// The collection's users by account name, each with DisplayName, AccountName, MailAddress, Domain, Id, UserStatus
+        /// The collection's users by account name, each with DisplayName, AccountName (the unique name, DOMAIN\account, as the
+        /// signed-in user's LoggedInUserInfo gives it), MailAddress, Domain, Id, UserStatus
         /// and IdentityAssociatedGroups (the groups the user is a direct member of, as JSON).
         /// </summary>
         public Dictionary<string, Dictionary<string, string>> GetTfsIdentities(string projectName)
@@ -454,7 +455,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         identities.Add(account, new Dictionary<string, string>
                         {
                             { "DisplayName", identity.DisplayName },
-                            { "AccountName", account },
+                            { "AccountName", identity.UniqueName },
                             { "MailAddress", (string)identity.GetProperty("Mail") },
                             { "Domain", (string)identity.GetProperty("Domain") },
                             { "Id", identity.TeamFoundationId.ToString() },
