@@ -109,5 +109,21 @@ namespace torneTo.Tests.UI
                 Assert.Equal(new[] { "SAMPLE\\alice" }, stakeholders.Single(s => (string)s["DisplayName"] == "Project Collection Administrators")["SubStakeHolders"].Select(s => (string)s["AccountName"]));
             }
         }
+
+        /// <summary>A users' job that ended without the users (the services not answering yet) is not read again: once they answer, the list comes.</summary>
+        [Fact]
+        public void AUsersJobWithoutTheUsersIsStartedAgain()
+        {
+            string token = ReviewManagementServiceTests.Connect();
+            HttpContext.Current = null;
+            int port = UiTestContext.FreePort();
+            ReviewScreen screen = Common.SettingsDomain.Create<ReviewScreen>("ServiceAddress", "http://127.0.0.1:" + port);
+            Assert.True((bool)JObject.Parse(screen.Stakeholders(token, "alice"))["error"]);
+            using (ScreensOverTheServicesHostTests.Host<FeedbackService>(port))
+            {
+                JObject answer = JObject.Parse(screen.Stakeholders(token, "alice"));
+                Assert.False((bool)answer["error"], (string)answer["errorDetail"]);
+            }
+        }
     }
 }

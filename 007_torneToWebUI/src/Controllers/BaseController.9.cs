@@ -299,17 +299,18 @@ namespace torneTo.Web.UI.Controllers
 
                     Dictionary<string, Dictionary<string, string>> usersInfo = null;
 
-                    // If the job does not succeed, usersInfo stays null and is still passed on,
-                    // and the cache keys are removed either way.
+                    // If the job does not succeed, or ends without a result, usersInfo stays null
+                    // and is still passed on; the cache keys are removed before, so the next call
+                    // starts a new job.
                     if (JobManager.WaitWhileSucceeded(jobId) == JobStates.Succeeded)
                     {
-                        usersInfo = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(RedisHelper.LoadFromCache(TokenKey + TFS_USERS_INFO_JOB));
+                        usersInfo = RedisHelper.Get<Dictionary<string, Dictionary<string, string>>>(TokenKey + TFS_USERS_INFO_JOB);
                     }
-
-                    PopulateStakeHoldersListAndSetSession(usersInfo);
 
                     RedisHelper.RemoveFromCache(TokenKey + TFS_USERS_INFO_JOB_ID);
                     RedisHelper.RemoveFromCache(TokenKey + TFS_USERS_INFO_JOB);
+
+                    PopulateStakeHoldersListAndSetSession(usersInfo);
                 }
             }
             catch (Exception ex)
