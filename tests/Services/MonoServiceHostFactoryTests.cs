@@ -3,11 +3,13 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using torneTo.Tests.UI;
@@ -142,6 +144,23 @@ namespace torneTo.Tests.Services
                 client.Headers["tokenkey"] = token;
                 JToken type = JArray.Parse(client.DownloadString(host.BaseAddresses[0] + "/Diagram/GetDefaultWorkItemType?fileType=Sce+nario&featureName=a%2Bb"))[0];
                 Assert.Equal(new[] { "Sce nario", "a+b" }, new[] { (string)type["fileType"], (string)type["defaultWorkItemType"] });
+            }
+        }
+
+        [Fact]
+        public void AnEncodedAmpersandStaysInItsQueryValue()
+        {
+            // The prompts screen deletes a prompt by its name as HttpUtility.UrlEncode writes it: 'R&D prompt' as 'R%26D+prompt'.
+            string token = BaselineProjectServiceTests.Connected();
+            string project = "\"" + Guid.NewGuid() + "\"";
+            HttpContext.Current = null;
+            using (ServiceHost host = ScreensOverTheServicesHostTests.Host<AliceService>(UiTestContext.FreePort()))
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Add("tokenkey", token);
+                Func<string, string, string> post = (path, body) => client.PostAsync(host.BaseAddresses[0] + path, new StringContent(body, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+                Assert.Equal("0", post("/SaveDynamicPrompt?isoverwrite=false", "{\"PromptName\":\"R&D prompt\",\"projectId\":" + project + "}"));
+                Assert.Equal("0", post("/DeleteDynamicPrompt?PromptName=" + HttpUtility.UrlEncode("R&D prompt"), project));
             }
         }
 

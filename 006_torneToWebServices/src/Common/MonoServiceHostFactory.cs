@@ -25,7 +25,7 @@ namespace torneTo.Web.Services.Common
     /// writable as under IIS; and since Mono's webHttp does not know WebFaultException&lt;T&gt;, such a fault is answered as .NET answers it: its detail as JSON with its status
     /// (any other error as the program's ErrorHandler answers it);
     /// and since Mono reads a query variable that the request leaves out from the body (which fails), such a variable is null (or default) as on .NET,
-    /// and a query name is matched without regard to case, and a query value's '+' read as a space, as on .NET;
+    /// and a query name is matched without regard to case, and a query value's '+' read as a space and its encoded '&amp;' kept, as on .NET;
     /// and as on .NET, a Task&lt;T&gt; operation answers the task's result or fault once it ends (Mono serialized the Task itself),
     /// a literal segment of a template is preferred over a variable one, and a template without query variables that the request lacks over one with them (Mono took the first template that matched),
     /// and a path that no template matches answers 404.
@@ -198,7 +198,8 @@ namespace torneTo.Web.Services.Common
         }
 
         /// <summary>
-        /// Binds the query as .NET's UriTemplate does: a value form-encoded ('+' a space), and where the contract names the template,
+        /// Binds the query as .NET's UriTemplate does: a value form-encoded ('+' a space) and decoded once the query is split on '&amp;' and '='
+        /// (Mono splits the decoded query and cut a value at an encoded '&amp;', so each value the request brings is set after Mono's reading), and where the contract names the template,
         /// its names without regard to case and a value the request leaves out as null or default. Mono's matches the names by case and
         /// reads a value it lacks from the body, which fails where the operation has
         /// one; so such a value reaches Mono under the template's name (a missing one as its type's default, set to null or default after).
@@ -223,15 +224,18 @@ namespace torneTo.Web.Services.Common
                 Uri original = message.Headers.To;
                 Uri to = message.Headers.To = new UriBuilder(original) { Query = original.Query.TrimStart('?').Replace("+", "%20") }.Uri;
                 MessagePartDescriptionCollection parts = operation.Messages[0].Body.Parts;
-                string[][] given = Uri.UnescapeDataString(to.Query.TrimStart('?')).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')).ToArray();
+                string[][] given = to.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=').Select(Uri.UnescapeDataString).ToArray()).ToArray();
                 List<string> added = new List<string>();
                 List<int> missing = new List<int>();
+                Dictionary<int, string> values = new Dictionary<int, string>();
                 foreach (string[] pair in template.Split('?').Skip(1).SelectMany(q => q.Split('&')).Select(p => p.Split('=')))
                 {
                     int index = parts.IndexOf(parts.FirstOrDefault(p => pair.Length == 2 && string.Equals("{" + p.Name + "}", pair[1], StringComparison.OrdinalIgnoreCase)));
+                    string[] other = given.FirstOrDefault(g => g.Length == 2 && string.Equals(g[0], pair[0], StringComparison.OrdinalIgnoreCase));
+                    if (index >= 0 && other != null)
+                        values[index] = other[1];
                     if (index < 0 || given.Any(g => g[0] == pair[0]))
                         continue;
-                    string[] other = given.FirstOrDefault(g => g.Length == 2 && string.Equals(g[0], pair[0], StringComparison.OrdinalIgnoreCase));
                     Type type = parts[index].Type;
                     if (other == null)
                         missing.Add(index);
@@ -262,6 +266,8 @@ namespace torneTo.Web.Services.Common
                 }
                 foreach (int i in missing)
                     parameters[i] = parts[i].Type.IsValueType ? Activator.CreateInstance(parts[i].Type) : null;
+                foreach (KeyValuePair<int, string> value in values)
+                    parameters[value.Key] = new QueryStringConverter().ConvertStringToValue(value.Value, parts[value.Key].Type);
             }
 
             public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
