@@ -170,6 +170,28 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AfterTheFolderTreesCacheIsEmptiedADocumentGetsAVersionAndTheTreeListsEveryItem()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                var resources = new ResourceService();
+                Func<string, bool> version = path => resources.CreateVersion(JsonConvert.SerializeObject(new CreateVersion { FilePath = path, VersionName = "v1" }), FileType.SmartDocs).OperationStatus;
+                Assert.True(version(NewDocument()));
+                // Redis restarted empty (start.sh keeps no dump); the documents and the versions' folder stay in the store.
+                var headers = HttpContext.Current.Request.Headers;
+                Assert.True(RedisHelper.RemoveFromCache(new ScItemDirectoryUpdationModel { TFSProjectUri = headers["SetProjectUri"], TeamName = headers["connectedteamfolder"], ScFolderName = "SmartDocs", FileType = "SmartDocs" }.RedisScItemsKey));
+
+                Assert.True(version(NewDocument()));
+                Assert.Equal(3, resources.GetScItemCollection(FileType.SmartDocs.ToString(), true, true, false).Count); // both documents and the versions' folder
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void ADocumentIsFoundByItsWorkItemAndItsTemplateIsInUse()
         {
             BaselineProjectServiceTests.Connected();

@@ -885,6 +885,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult IsScItemAlreadyExist(ScItemDirectoryUpdationModel scItemDirectoryUpdationModel)
         {
             DebugLogger.LogInfo("SourceControl.IsScItemAlreadyExist::Start");
+            // The listing reads the tree from the server into the cache when Redis holds none (as after its restart), so the
+            // add that follows this check finds its parent there and the cache is not begun anew with the new item alone.
+            GetScItemCollection(scItemDirectoryUpdationModel, true, true, false, false, false);
             DebugLogger.LogInfo("SourceControl.IsScItemAlreadyExist::End");
             return RedisMediatorForScItem.IsRedisScItemAlreadyExist(scItemDirectoryUpdationModel);
         }
