@@ -32,6 +32,9 @@ namespace torneTo.Tests.Tfs2017
             Assert.Equal(story, row.id);
             Assert.Equal(new[] { tc1, tc2 }, row.links.Select(l => l.id).OrderBy(i => i));
             Assert.Equal(new[] { tc1, tc2 }, grid.columnDataSource.Select(c => c.id).Where(VsoStandIn.InSample).OrderBy(i => i));
+            // Each test case's result, keyed by test case: the order of the ids in the results' query makes no difference.
+            var results = grid.testResults.Where(r => r.LinkedWorkItemId == story).ToDictionary(r => r.TestCaseID, r => string.Join(",", r.TestResults.Select(t => t.Outcome)));
+            Assert.Equal(new Dictionary<int, string> { [tc1] = "Passed", [tc2] = "Failed" }, results);
         }
     }
 }
