@@ -1,6 +1,6 @@
 namespace torneTo.Web.Common
 {
-    // Other names callers use: GeneralSettings -> WorkItemProperty (the work item display fields); UserGeneralSettings -> TablePropertiesConfigurations (its keys are the table properties); DatePattern -> DatePatternField; TimePattern -> TimePatternField; CONFIGFIELD -> ConfigField.
+    // Other names callers use: GeneralSettings -> WorkItemProperty (the work item display fields); UserGeneralSettings -> TablePropertiesConfigurations (its keys are the table properties); DatePattern -> DatePatternField; TimePattern -> TimePatternField; CONFIGFIELD -> ConfigField; DisplaySetting -> DateTimePatternConfigurations (IsUtcApply, IsTimeStampShow).
     public enum SettingsType
     {
         /// <summary>
@@ -30,8 +30,6 @@ namespace torneTo.Web.Common
         DateTimePatternConfigurations,
 
         TablePropertiesConfigurations,
-
-        DisplaySetting,
 
     }
 }

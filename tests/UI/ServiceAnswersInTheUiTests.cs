@@ -56,6 +56,12 @@ namespace torneTo.Tests.UI
             var field = new TraceabilityMatrixQueryTypeField { RowQueryGuid = rows, ColumnQueryGuid = columns, LinkTypes = new System.Collections.Generic.List<string> { linkType } };
             return JsonConvert.SerializeObject(traceability.GetTraceabilityGridDataSource(field).Data);
         }
+
+        /// <summary>Whether the UI's dates show their time stamp, as it reads the admin panel's setting.</summary>
+        public bool TimeStampShown(string token)
+        {
+            return UiOverServices.Tab(new AdminPanelController(), "/AdminPanel/GetDateTimePatternValues", token).GetTimeStampShowSetting();
+        }
     }
 
     /// <summary>The UI's reading of the services' answers, each as the services give it.</summary>
@@ -119,6 +125,25 @@ namespace torneTo.Tests.UI
 
                 Assert.False((bool)answer["IsError"]);
                 Assert.Equal("Passed", (string)answer["data"]["testResults"][0]["testResults"][0]["outcome"]);
+            }
+        }
+
+        /// <summary>The admin panel's time stamp option (IsTimeStampShow of the date-time settings) turned off reaches the UI.</summary>
+        [Fact]
+        public void TheTimeStampOptionReachesTheUi()
+        {
+            string token = ServicesStartTests.SignIn();
+            ConfigField shown = ((GeneralSettings)SettingsHelper.iG4TFSSettings.UserSettings.GeneralSettings).DateTimePatternConfigurations.ConfigField.Single(field => field.Name == "IsTimeStampShow");
+            string shipped = shown.Value;
+            shown.Value = "false";
+            try
+            {
+                using (var services = ServiceHttpTests.Host<AdminPanelService, IAdminPanelService>())
+                    Assert.False(Ui(services).TimeStampShown(token));
+            }
+            finally
+            {
+                shown.Value = shipped;
             }
         }
 

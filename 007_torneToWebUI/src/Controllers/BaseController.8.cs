@@ -308,7 +308,7 @@ namespace torneTo.Web.UI.Controllers
             try
             {
                 // get utc as on setting
-                string isUtcApply = GetGeneralSettings("IsUtcApply", SettingsType.DisplaySetting, string.IsNullOrWhiteSpace(collectionName) ? this.ProjectCollectionName : collectionName, string.IsNullOrWhiteSpace(collectionId) ? this.ProjectCollectionId : collectionId);
+                string isUtcApply = GetGeneralSettings("IsUtcApply", SettingsType.DateTimePatternConfigurations, string.IsNullOrWhiteSpace(collectionName) ? this.ProjectCollectionName : collectionName, string.IsNullOrWhiteSpace(collectionId) ? this.ProjectCollectionId : collectionId);
 
                 if (!string.IsNullOrWhiteSpace(isUtcApply))
                 {
@@ -374,7 +374,7 @@ namespace torneTo.Web.UI.Controllers
 
             try
             {
-                string isTimeStamp = GetGeneralSettings("IsTimeStampShow", SettingsType.DisplaySetting, this.ProjectCollectionName, this.ProjectCollectionId);
+                string isTimeStamp = GetGeneralSettings("IsTimeStampShow", SettingsType.DateTimePatternConfigurations, this.ProjectCollectionName, this.ProjectCollectionId);
 
                 if (!string.IsNullOrEmpty(isTimeStamp))
                 {
