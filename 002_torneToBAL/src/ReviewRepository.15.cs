@@ -235,7 +235,7 @@ namespace torneTo.BAL
             {
                 string collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
                 string collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
-                string applyPermission = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.Field, collectionName, collectionId);
+                string applyPermission = SettingsHelper.GetGeneralUserSettings("ApplyPermissions", SettingsType.PermissionsSettings, collectionName, collectionId);
 
                 bool.TryParse(applyPermission, out bool apply);
 

@@ -98,6 +98,36 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>With the admin panel's permissions applied, a user whose project group is denied the review toolbar gets no audit report.</summary>
+        [Fact]
+        public void AppliedPermissionsRefuseTheAuditReportToADeniedUser()
+        {
+            Connect();
+            var rights = new RightManagementService();
+            TfsGroup contributors = rights.GetTfsGroupsAndTeams().First(group => group.Name == "[SampleProject]\\Contributors");
+            var project = new Guid("5a1e0000-0000-0000-0000-000000000002");
+            var toolbar = new List<string> { "torneTo.Web.Review.Permissions.Toolbar" };
+            ConfigField apply = ((GeneralSettings)SettingsHelper.iG4TFSSettings.UserSettings.GeneralSettings).PermissionsSettings.ConfigField.Single(field => field.Name == "ApplyPermissions");
+            try
+            {
+                var service = new ReviewManagementService();
+                int reviewId = RequestAReviewAnsweredByBob(service);
+                rights.GetFeaturesAndPermissions(contributors.GroupGuid.ToString());
+                Assert.True(rights.SetGroupPermissions(toolbar, contributors.GroupGuid, "Deny", project));
+                string template = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+                new Aspose.Words.Document().Save(template);
+                Connect("bob", "bob-pass");
+                apply.Value = "true";
+                Assert.False(service.GenerateCustomAuditReport(new CustomReportGenerationParamters { AllWorkItemIDs = new List<int> { reviewId }, ReportName = "Audit " + reviewId, TemplatePath = template }, ReviewReportType.ApprovalAuditReport).Result.Success);
+            }
+            finally
+            {
+                apply.Value = "false";
+                rights.SetGroupPermissions(toolbar, contributors.GroupGuid, "Allow", project);
+                HttpContext.Current = null;
+            }
+        }
+
         /// <summary>
         /// Closing a review with approvers makes its Approval Audit report from the workspace's default template and
         /// attaches it to the review; the attached report is the one a closed review's report answers.
