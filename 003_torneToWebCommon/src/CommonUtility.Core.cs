@@ -36,7 +36,7 @@ namespace torneTo.Web.Common
         public const string CONST_CONTEXTUAL_TOGGLE_BUTTON_VISIBLITY = "ContextualToggleButtonVisibility";
         public const string CONST_DATE_PATTERN_FIELD = "DatePatternField";
         private const string CONST_DATE_TIME_CONFIG_TIME_STAMP_SHOW = "IsTimeStampShow";
-        public const string CONST_DATE_TIME_CONFIG_UTC = "UTC";
+        public const string CONST_DATE_TIME_CONFIG_UTC = "IsUtcApply";
         public const string CONST_DEFAULT_COLLECTION_SETTINGS = "DefaultCollectionSettings";
         public const string CONST_DEFAULT_CONNECTION_CONFIG_FILE_PATH = "~/App_Data/DefaultSettings/ConnectionConfiguration.json";
         public const string CONST_DEFAULT_DATE_PATTERN = "MM/dd/yyyy";

@@ -48,6 +48,24 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>The admin panel's UTC option (IsUtcApply of the date-time settings, shipped off) is the one the services' dates take.</summary>
+        [Fact]
+        public void TheUtcOptionReachesTheServicesDates()
+        {
+            ConfigField utc = ((GeneralSettings)SettingsHelper.iG4TFSSettings.UserSettings.GeneralSettings).DateTimePatternConfigurations.ConfigField.Single(field => field.Name == "IsUtcApply");
+            string shipped = utc.Value;
+            Assert.False(CommonUtility.GetUtcApplySetting(string.Empty, "DefaultCollection"));
+            utc.Value = "true";
+            try
+            {
+                Assert.True(CommonUtility.GetUtcApplySetting(string.Empty, "DefaultCollection"));
+            }
+            finally
+            {
+                utc.Value = shipped;
+            }
+        }
+
         [Fact]
         public void AuditTrailEntriesAreAppendedInOrderAndReadBack()
         {
