@@ -885,9 +885,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult IsScItemAlreadyExist(ScItemDirectoryUpdationModel scItemDirectoryUpdationModel)
         {
             DebugLogger.LogInfo("SourceControl.IsScItemAlreadyExist::Start");
-            // The listing reads the tree from the server into the cache when Redis holds none (as after its restart), so the
+            // When Redis holds no tree (as after its restart), the listing reads it from the server into the cache, so the
             // add that follows this check finds its parent there and the cache is not begun anew with the new item alone.
-            GetScItemCollection(scItemDirectoryUpdationModel, true, true, false, false, false);
+            if (!RedisHelper.KeyExist(scItemDirectoryUpdationModel.RedisScItemsKey))
+            {
+                GetScItemCollection(scItemDirectoryUpdationModel, true, true, false, false, false);
+            }
             DebugLogger.LogInfo("SourceControl.IsScItemAlreadyExist::End");
             return RedisMediatorForScItem.IsRedisScItemAlreadyExist(scItemDirectoryUpdationModel);
         }
