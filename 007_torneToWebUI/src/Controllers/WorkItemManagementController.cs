@@ -140,30 +140,26 @@ namespace torneTo.Web.UI.Controllers
         /// <summary>The workspace search: the items whose title holds the text.</summary>
         public Task<SearchItemCollection> SearchByTitle(string searchItem, string searchableComponemtName)
         {
-            var found = new SearchItemCollection();
-            found.AddRange(SearchItems(GetWorkItemByTitle(searchItem, null, false, null)));
-            return Task.FromResult(found);
+            return Found<SearchItemCollection>(GetWorkItemByTitle(searchItem, null, false, null));
         }
 
         public Task<WorkItemSearchResultCollection> SuggestByTitle(string searchItem)
         {
-            var found = new WorkItemSearchResultCollection();
-            found.AddRange(SearchItems(GetWorkItemByTitle(searchItem, null, false, null)));
-            return Task.FromResult(found);
+            return Found<WorkItemSearchResultCollection>(GetWorkItemByTitle(searchItem, null, false, null));
         }
 
         public Task<WorkItemSearchResultCollection> SuggestById(string searchItem)
         {
-            var found = new WorkItemSearchResultCollection();
-            found.AddRange(SearchItems(GetWorkItemByIds(new List<int> { int.Parse(searchItem) }, null)));
-            return Task.FromResult(found);
+            return Found<WorkItemSearchResultCollection>(GetWorkItemByIds(new List<int> { int.Parse(searchItem) }, null));
         }
 
-        /// <summary>A found item as a search result: its id, title and type.</summary>
-        private static IEnumerable<SearchItem> SearchItems(string workItems)
+        /// <summary>The found items as search results (each its id, title and type), in the collection the caller answers.</summary>
+        private static Task<T> Found<T>(string workItems) where T : List<SearchItem>, new()
         {
-            return (JsonConvert.DeserializeObject<WorkItemInfoCollection>(workItems) ?? new WorkItemInfoCollection())
-                .Select(item => new SearchItem { Id = item.WorkItemId.ToString(), ItemUrl = item.WorkItemId.ToString(), Title = item.WorkItemTitle, SubTitle = item.WorkItemType });
+            var found = new T();
+            found.AddRange((JsonConvert.DeserializeObject<WorkItemInfoCollection>(workItems) ?? new WorkItemInfoCollection())
+                .Select(item => new SearchItem { Id = item.WorkItemId.ToString(), ItemUrl = item.WorkItemId.ToString(), Title = item.WorkItemTitle, SubTitle = item.WorkItemType }));
+            return Task.FromResult(found);
         }
 
         private static string FileTypesParam(string[] supportedFileTypes)
