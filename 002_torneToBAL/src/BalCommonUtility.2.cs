@@ -99,7 +99,7 @@ namespace torneTo.BAL
                     // When a reference name list was given, the source list was built from exactly
                     // those names, so this check keeps only fields whose ReferenceName matches an
                     // entry exactly (case-sensitive).
-                    if (referenceNamesList != null && !referenceNamesList.Any(x => x.Equals(srcField.ReferenceName)))
+                    if (referenceNamesList != null && referenceNamesList.Count > 0 && !referenceNamesList.Any(x => x.Equals(srcField.ReferenceName)))
                     {
                         continue;
                     }
@@ -299,8 +299,8 @@ namespace torneTo.BAL
                         string.Compare(srcField.ReferenceName, "System.CreatedDate", StringComparison.CurrentCulture) != 0 &&
                         string.Compare(srcField.ReferenceName, "System.ChangedDate", StringComparison.CurrentCulture) != 0 &&
                         string.Compare(srcField.ReferenceName, "System.ChangedBy", StringComparison.CurrentCulture) != 0 &&
-                        string.Compare(srcField.Value.ToString(), srcOldField.Value.ToString(), StringComparison.CurrentCulture) != 0 &&
-                        string.Compare(newWorkItem.Properties[srcField.ReferenceName].Value.ToString(), srcField.Value.ToString(), StringComparison.CurrentCulture) != 0)
+                        string.Compare(Convert.ToString(srcField.Value), Convert.ToString(srcOldField.Value), StringComparison.CurrentCulture) != 0 &&
+                        string.Compare(Convert.ToString(newWorkItem.Properties[srcField.ReferenceName].Value), Convert.ToString(srcField.Value), StringComparison.CurrentCulture) != 0)
                     {
                         isChanged = true;
                         newWorkItem.Properties[srcField.ReferenceName].Value = srcField.Value;
