@@ -160,10 +160,11 @@ namespace torneTo.BAL
                                     if ((isCaptionPresent && foundTopStart))
                                     {
                                         // This requires the paragraph two above the table to be a
-                                        // Paragraph with at least one run. Otherwise the cast or
-                                        // the index throws, and the outer catch ends the whole
-                                        // method.
-                                        captionText = ( tableSiblingCaptionParagraph.PreviousSibling as Paragraph ).Runs[0].Text;
+                                        // Paragraph with at least one run. Otherwise the caption
+                                        // of this table is left as it is.
+                                        if (!(tableSiblingCaptionParagraph.PreviousSibling is Paragraph previousParagraph) || previousParagraph.Runs.Count == 0)
+                                            continue;
+                                        captionText = previousParagraph.Runs[0].Text;
                                         if (tableSiblingCaptionParagraph.PreviousSibling.Range != null && tableSiblingCaptionParagraph.PreviousSibling.Range.Fields != null && tableSiblingCaptionParagraph.PreviousSibling.Range.Fields.Count > 0)
                                         {
                                             var tempFont = (tableSiblingCaptionParagraph.PreviousSibling as Paragraph).Runs[0].Font;
@@ -271,7 +272,7 @@ namespace torneTo.BAL
                             // If the next paragraph already holds the alternative text as its
                             // first run, that text is cleared and its font is reused. This stops
                             // the caption from appearing twice.
-                            Paragraph siblingPara = (Paragraph)(shape.ParentNode.NextSibling);
+                            Paragraph siblingPara = shape.ParentNode.NextSibling as Paragraph;
                             Font bottomFont = null;
                             if (siblingPara != null && siblingPara.NodeType == NodeType.Paragraph && siblingPara.Runs.Count > 0 && siblingPara.Runs[0].Text == shape.AlternativeText)
                             {
