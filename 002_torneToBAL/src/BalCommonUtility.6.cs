@@ -392,10 +392,9 @@ namespace torneTo.BAL
         /// <param name="tbl">tbl</param>
         private static void SetTableWidth(Table tbl)
         {
-            // The first row sets how many columns get a width. Each column then takes the widest
+            // Every column seen in any row gets a width. Each column then takes the widest
             // width seen in any row, and the second pass applies it to every cell so the columns
             // line up.
-            int maxCellCount = tbl.Rows[0].Cells.Count;
             List<double> widths = new List<double>();
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
@@ -404,7 +403,7 @@ namespace torneTo.BAL
                     // For example, if column 0 is 80 wide in row 1 and 120 wide in row 2, every
                     // cell in column 0 becomes 120.
                     var iCellWidth = tbl.Rows[i].Cells[j].CellFormat.Width;
-                    if (widths.Count < maxCellCount)
+                    if (widths.Count <= j)
                     {
                         widths.Add(iCellWidth);
                     }
@@ -480,7 +479,6 @@ namespace torneTo.BAL
             int len = workItemsIds.Count;
             List<int[]> chunks = new List<int[]>();
 
-            IServerElementBase[] serverElementGet = null;
             // Ids are split into slices of 50; for example, 120 ids make three slices of 50, 50
             // and 20. An empty list makes no tasks and gives an empty array.
             for (int i = 0; i < len; i += chunkFrequency)
@@ -498,8 +496,11 @@ namespace torneTo.BAL
                 {
                     // Each slice is fetched with the caller's flags, plus fixed values for the
                     // remaining arguments.
-                    serverElementGet = persistenceServer.ServerElements.Get(serverElementsToGet, skipWiOfflineVersion, anyProject, getAllLatest, null, true, true);
-                    serverElementGetList.Add(serverElementGet);
+                    var fetchedElements = persistenceServer.ServerElements.Get(serverElementsToGet, skipWiOfflineVersion, anyProject, getAllLatest, null, true, true);
+                    lock (serverElementGetList)
+                    {
+                        serverElementGetList.Add(fetchedElements);
+                    }
                 });
                 serverElementGetTasks.Add(serverElementGetTask);
             }
