@@ -465,6 +465,7 @@ namespace torneTo.BAL
                     builder.CellFormat.HorizontalMerge = CellMerge.Previous;
                     builder.InsertCell();
                     builder.EndRow();
+                    if (responseSignature.Approvers != null)
                     foreach (UserInfo user in responseSignature.Approvers)
                     {
                         // Merging must be reset before each approver row, otherwise the merge
@@ -504,6 +505,7 @@ namespace torneTo.BAL
                     builder.CellFormat.HorizontalMerge = CellMerge.Previous;
                     builder.InsertCell();
                     builder.EndRow();
+                    if (responseSignature.Approvers != null)
                     foreach (UserInfo user in responseSignature.Approvers)
                     {
                         builder.CellFormat.HorizontalMerge = CellMerge.None;
