@@ -339,7 +339,7 @@ namespace torneTo.BAL
                             workItemInfo.Children = new WorkItemInfoCollection();
                         }
 
-                        ConvertToWorkItemInfo(serverElement.Children, workItemInfo.Children, assignedToUserInfos, inputWorkItemInfoCollection, fetchLevel, withPagesInfo, persistenceServer, isChangeRevisionRevisedDateToUpdateIdRevisedDate);
+                        ConvertToWorkItemInfo(serverElement.Children, workItemInfo.Children, assignedToUserInfos, inputWorkItemInfoCollection, fetchLevel, withPagesInfo, persistenceServer, isChangeRevisionRevisedDateToUpdateIdRevisedDate, updateRevisedDate);
                     }
                 }
             }
@@ -765,7 +765,7 @@ namespace torneTo.BAL
                                     }
                                 }
 
-                                serverElement.Save(true);
+                                saveResult = serverElement.Save(true);
 
                                 wiInfo.WorkItemId = serverElement.Id;
                                 wiInfo.RevisionNumber = serverElement.Revision;
@@ -778,7 +778,7 @@ namespace torneTo.BAL
                                 wiInfo.AreaPath = serverElement.AreaPath;
                                 wiInfo.Iteration = serverElement.IterationPath;
 
-                                operationResult = new OperationResult(OperationStatusTypes.Success, wiInfo);
+                                operationResult = new OperationResult(saveResult.OperationStatus == OperationStatusTypes.Success ? OperationStatusTypes.Success : OperationStatusTypes.Failed, wiInfo);
                             }
                         }
                     }
