@@ -356,7 +356,11 @@ namespace torneTo.BAL
                                     {
                                         // Items without an update id take their first-side links
                                         // from the revision-time fetch started earlier.
-                                        firstWorkItemLinks = taskInfoNext.Result[firstWorkItemInfo.WorkItemId];
+                                        taskInfoNext.Result.TryGetValue(firstWorkItemInfo.WorkItemId, out firstWorkItemLinks);
+                                        if (firstWorkItemLinks == null)
+                                        {
+                                            firstWorkItemLinks = new List<LinkInfo>();
+                                        }
                                     }
                                 }
                                 List<int> workItemIds = compareBaselineModel.Baseline.WorkItemInfos?.Select(wi => wi.WorkItemId).ToList() ?? new List<int>();
@@ -517,7 +521,7 @@ namespace torneTo.BAL
                     fBaselineCreationTime = DateTime.MaxValue;
                 }
 
-                if (!DateTime.TryParse(baseline.Properties.CreatedDate,
+                if (!DateTime.TryParse(this.BaselineComparerParams.SecondBaselineCreationDate,
                     System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime sBaselineCreationTime))
                 {
                     sBaselineCreationTime = DateTime.MaxValue;
@@ -993,8 +997,7 @@ namespace torneTo.BAL
                             foreach (string propertyKey in properties)
                             {
                                 // A field is compared only when both items have it. Both values
-                                // null counts as equal, and so does a value on the first side with
-                                // a null on the second.
+                                // null counts as equal.
                                 if (FirstWIProp.Contains(propertyKey) && SecondWIProp.Contains(propertyKey))
                                 {
                                     if (FirstWorkItem.Properties[propertyKey].Value != null
@@ -1009,8 +1012,8 @@ namespace torneTo.BAL
                                             return WorkItemComparisonResultEnum.Change;
                                         }
                                     }
-                                    else if (FirstWorkItem.Properties[propertyKey].Value == null
-                                        && SecondWorkItem.Properties[propertyKey].Value != null)
+                                    else if (FirstWorkItem.Properties[propertyKey].Value != null
+                                        || SecondWorkItem.Properties[propertyKey].Value != null)
                                     {
                                         return WorkItemComparisonResultEnum.Change;
                                     }
@@ -1209,8 +1212,8 @@ namespace torneTo.BAL
                         }
                         if (secondWorkItemInfos != null && secondWorkItemInfos.Count > 0)
                         {
-                            serverElementUpdateInfoExists = secondWorkItemInfos.Any(x => x.WorkItemUpdateId > 0);
-                            if (serverElementUpdateInfoExists)
+                            bool secondServerElementUpdateInfoExists = secondWorkItemInfos.Any(x => x.WorkItemUpdateId > 0);
+                            if (secondServerElementUpdateInfoExists)
                             {
                                 revTaskInfoNextSecondWorkItemWithUpdateId = new Task(() =>
                                 {
@@ -1229,9 +1232,8 @@ namespace torneTo.BAL
                                 revTaskInfoNextSecondWorkItemWithUpdateId.Start();
                             }
                         }
-                        // This flag holds the check made on the second baseline when that baseline
-                        // has items, or else the check made on the first. The revision-time link
-                        // fetch starts only when that flag shows no update ids.
+                        // This flag holds the check made on the first baseline. The revision-time
+                        // link fetch starts only when that flag shows no update ids.
                         if (!serverElementUpdateInfoExists)
                         {
 
@@ -1917,7 +1919,7 @@ namespace torneTo.BAL
                                 if (secondWorkItemDict.ContainsKey(key))
                                 {
                                     sWI = secondWorkItemDict[key];
-                                    secondWorkItemOfNextRev = secondwithNextWorkItemDict[key];
+                                    secondwithNextWorkItemDict.TryGetValue(key, out secondWorkItemOfNextRev);
 
                                     // Matched ids are removed, so whatever is left after this loop
                                     // is the set of items found only in the second baseline.
@@ -2373,14 +2375,14 @@ namespace torneTo.BAL
                                 bool comparingWithCurrentVersion = (secondBaselineCreationTime == DateTime.MaxValue);
 
                                 workItemComparer.WorkItemComparerParams.IsDirectLinksExists = isDirectLinksExistsInMetaFile;
-                                workItemComparer.WorkItemComparerParams.FirstWorkItemDirectLinkInfoCollection = fWI_DirectLinkInfoCollection;
-                                if (fWI_LinkInfoCollection != null)
-                                {
-                                    workItemComparer.WorkItemComparerParams.FirstWorkItemLinkInfoCollection = fWI_LinkInfoCollection;
-                                }
+                                workItemComparer.WorkItemComparerParams.FirstWorkItemDirectLinkInfoCollection = sWI_DirectLinkInfoCollection;
                                 if (sWI_LinkInfoCollection != null)
                                 {
-                                    workItemComparer.WorkItemComparerParams.SecondWorkItemLinkInfoCollection = sWI_LinkInfoCollection;
+                                    workItemComparer.WorkItemComparerParams.FirstWorkItemLinkInfoCollection = sWI_LinkInfoCollection;
+                                }
+                                if (fWI_LinkInfoCollection != null)
+                                {
+                                    workItemComparer.WorkItemComparerParams.SecondWorkItemLinkInfoCollection = fWI_LinkInfoCollection;
                                 }
                                 workItemComparer.WorkItemComparerParams.ComparingWithCurrentVersion = comparingWithCurrentVersion;
                                 workItemComparer.WorkItemComparerParams.IsSummarize = isSumarize;
