@@ -93,9 +93,9 @@ namespace torneTo.BAL
                         }
 
                         int firstRevisionNumber = fWI.Revision;
-                        // With sWI null this throws, and the catch turns the whole run into an
-                        // Error result rather than skipping the item.
-                        int secondRevisionNumber = sWI.Revision;
+                        // With sWI null the second revision number stays 0 and the item is
+                        // still compared.
+                        int secondRevisionNumber = sWI != null ? sWI.Revision : 0;
                         // A fresh logic object per item keeps comparer parameters from leaking
                         // between items.
                         WorkItemReportLogic logic = new WorkItemReportLogic(mPersistenceServer);
