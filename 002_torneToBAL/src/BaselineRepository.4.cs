@@ -243,7 +243,7 @@ namespace torneTo.BAL
                         //this code fetch second workitems that was deleted between second and current baseline
                         if (secondWorkItemIds.Length != 0 && secondWorkItemIds.Length == secondWorkItemRevisions.Length)
                         {
-                            secondWorkItemsFromServerList = mPersistenceServer.ServerElements.GetItemsInBatchAsync(secondWorkItemIds, secondWorkItemRevisions, true, true, true).Result;
+                            secondWorkItemsFromServerList = mPersistenceServer.ServerElements.GetItemsInBatchAsync(firstWorkItemIds, secondWorkItemRevisions, true, true, true).Result;
                             List<int> workItemIdsOfSWIS = new List<int>();
                             for (var idx = 0; idx < secondWorkItemsFromServerList.Count; idx++)
                             {
@@ -397,7 +397,7 @@ namespace torneTo.BAL
                         //this code fetch second workitems that was deleted between second and current query baseline
                         if (secondWorkItemIds.Length != 0 && secondWorkItemIds.Length == secondWorkItemRevisions.Length)
                         {
-                            secondWorkItemsFromServerList = mPersistenceServer.ServerElements.GetItemsInBatchAsync(secondWorkItemIds, secondWorkItemRevisions, true, true, true).Result;
+                            secondWorkItemsFromServerList = mPersistenceServer.ServerElements.GetItemsInBatchAsync(firstWorkItemIds, secondWorkItemRevisions, true, true, true).Result;
                             List<int> workItemIdsOfSWIS = new List<int>();
                             for (var idx = 0; idx < secondWorkItemsFromServerList.Count; idx++)
                             {
