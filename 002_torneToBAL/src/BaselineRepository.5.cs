@@ -672,7 +672,7 @@ namespace torneTo.BAL
                 }
                 // Counted after filtering but before cached ids are skipped.
                 queryCount = secondWorkItems.Length;
-                // The second list is filled only when a cached id list exists, null or not.
+                // Without a cached id list, every query item is kept.
                 if (dbWorkitemResult != null)
                 {
 
@@ -693,6 +693,10 @@ namespace torneTo.BAL
                             secondWorkItemsList.Add(null);
                         }
                     }
+                }
+                else
+                {
+                    secondWorkItemsList = secondWorkItems.Select(x => x as IServerElement).ToList();
                 }
 
                 // The query items serve as both the compared list and their "next" list. Both
@@ -738,6 +742,9 @@ namespace torneTo.BAL
                 deletedWorkItemIds.Add(iterateId);
             }
             
+            // Waits for the field and definition dictionaries before the comparer reads them.
+            scaffoldDictionary.Wait();
+
             // The model is cached before the comparison runs, without any per-item result.
             BalCommonUtility.SaveWorkItemComparisionModelToRedis(redisResult, null, accessTokenKey, userInterfaceReportGenerationId, 0, false);
 
