@@ -281,6 +281,7 @@ namespace torneTo.BAL
 
                     List<Task<Dictionary<int, IServerElement>>> lstCopyWorkItemTasks =
                         new List<Task<Dictionary<int, IServerElement>>>();
+                    object chunkSync = new object();
                     #endregion
                     foreach (var wiChunksListItem in wiChunks)
                     {
@@ -295,6 +296,8 @@ namespace torneTo.BAL
               {
                   for (int i = 0; i < wiChunksListItem.Count; i++)
                   {
+                      lock (chunkSync)
+                      {
                       IServerElement srcWorkItem = wiChunksListItem[i];
                       DebugLogger.LogDebug("Entered copySourceWorkItemsTask");
                       // Reset to 0 for every item, so a missing source item is always reported
@@ -374,6 +377,7 @@ namespace torneTo.BAL
                               copyWorkItemsSumary.AppendLine("Unable to create Work Item Id: " + srcWorkItem.Id + ", Revision: " + srcWorkItem.Rev + ", Work Item Type: " + srcWorkItem.Type);
                           }
                       }
+                      }
                   }
                   DebugLogger.LogDebug("lstSourceVsTargetWorkItems:Count=" + lstSourceVsTargetWorkItemsChunks.Count);
                   foreach (KeyValuePair<int, IServerElement> sourceVsTargetWorkItemEntry in lstSourceVsTargetWorkItemsChunks)
@@ -388,9 +392,12 @@ namespace torneTo.BAL
                   OperationResult[] batchSaveResults = targetProjectPersistenceServer.ServerElements.BatchSave(lstSrcServerElementsToSave, true);
 
                   List<int> workItemsSkipped = new List<int>();
+                  bool chunkIgnoreFurtherExecution = false;
                   int counterExit = batchSaveResults.Length;
                   for (int i = 0; i < batchSaveResults.Length; i++)
                   {
+                      lock (chunkSync)
+                      {
                       if (counterExit == 0)
                           break;
 
@@ -447,6 +454,7 @@ namespace torneTo.BAL
                                                   onylErrorLog.AppendLine("Unable to Copy: The current user does not have permissions to the defined area-path.");
                                                   copyWorkItemsSumary.AppendLine("Unable to Copy: The current user does not have permissions to the defined area-path.");
                                               }
+                                              chunkIgnoreFurtherExecution = true;
                                               ignoreFurtherExecution = true;
                                               break;
                                           }
@@ -482,13 +490,13 @@ namespace torneTo.BAL
                                                       onylErrorLog.AppendLine(errorAsString);
                                                       copyWorkItemsSumary.AppendLine(errorAsString);
                                                   }
-                                                  ignoreFurtherExecution = false;
+                                                  chunkIgnoreFurtherExecution = false;
                                               }
                                               else
                                               {
                                                   onylErrorLog.AppendLine(" ReadOnly, InvalidNotOldValue.");
                                                   copyWorkItemsSumary.AppendLine(" ReadOnly, InvalidNotOldValue.");
-                                                  ignoreFurtherExecution = false;
+                                                  chunkIgnoreFurtherExecution = false;
                                               }
                                           }
                                           else
@@ -541,7 +549,7 @@ namespace torneTo.BAL
                                   }
                               }
 
-                              if (!ignoreFurtherExecution)
+                              if (!chunkIgnoreFurtherExecution)
                               {
                                   StringBuilder builder = new StringBuilder();
                                   // The exception text and the collection's general settings
@@ -627,8 +635,9 @@ namespace torneTo.BAL
                       {
                           DebugLogger.LogDebug("Source work item with id:" + element.Key + "not found");
                       }
+                      }
                   }
-                  if (!ignoreFurtherExecution)
+                  if (!chunkIgnoreFurtherExecution)
                   {
                       // Second save persists the configurable fields set on the already created
                       // items.
