@@ -102,7 +102,7 @@ namespace torneTo.BAL
             this.startNodes = new ShapeDefList();
             foreach (ShapeDef def in this.Shapes)
             {
-                if (def.IncomingPoints == null)
+                if (def.IncomingPoints == null || def.IncomingPoints.Length == 0)
                 {
                     foreach (ConnectDef def2 in this.Connects)
                     {
