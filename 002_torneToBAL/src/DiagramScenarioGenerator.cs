@@ -336,6 +336,8 @@ namespace torneTo.BAL
                         {
                             // A bidirectional revisit is followed once per branch. After that, the
                             // destination is a terminal only if it has no outgoing connectors.
+                            cloneTotalNodeCollection = CloneTotalCollection(totalNodeCollection);
+                            cloneTotalRelationCollection = CloneTotalCollection(totalRelationCollection);
                             if (!cyclicPoints.Contains(connect.DestinationShape.ID))
                             {
                                 cyclicPoints.Add(connect.DestinationShape.ID);
@@ -394,6 +396,8 @@ namespace torneTo.BAL
                         {
                             // A unidirectional revisit is followed once per branch and then
                             // treated like the bidirectional case.
+                            cloneTotalNodeCollection = CloneTotalCollection(totalNodeCollection);
+                            cloneTotalRelationCollection = CloneTotalCollection(totalRelationCollection);
                             if (!cyclicPoints.Contains(connect.DestinationShape.ID))
                             {
                                 cyclicPoints.Add(connect.DestinationShape.ID);
@@ -614,6 +618,11 @@ namespace torneTo.BAL
                     scDef.Steps.Add(stepDef);
                     // A revisit appends the connector and the repeated shape, then leaves the
                     // method, so the remaining sibling connectors of this shape are not walked.
+                    if (_gotInto)
+                    {
+                        scDef.CreateScenarioStepString();
+                        sc.Add(scDef);
+                    }
                     return;//Cyclic situation- break the loop
                 }
                 // Only the scenarios opened here are added to sc here. The first branch's scenario
