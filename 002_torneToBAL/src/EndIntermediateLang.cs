@@ -108,13 +108,17 @@ namespace torneTo.BAL
                         string strFirstPart = string.Empty;
 
                         string strText = paresTreeItem.Value;
-                        // When the count is zero, negative or not shorter than the text, the plain
-                        // text part stays empty. For example, with 100 characters and End 40, the
-                        // cut moves to the whole-word index nearest 40.
+                        // When the count is zero or negative, the plain text part stays empty; when
+                        // it is not shorter than the text, the whole text is kept. For example, with
+                        // 100 characters and End 40, the cut moves to the whole-word index nearest 40.
                         if ((iEndValue > 0) && (strText.Length > iEndValue))
                         {
                             iEndValue = CommonUtility.GetCompleteWordIndexForEndIndex(strText, iEndValue);
                             strFirstPart = strText.Substring(0, iEndValue);
+                        }
+                        else if (iEndValue >= strText.Length)
+                        {
+                            strFirstPart = strText;
                         }
 
                         string strValue = string.Empty;
