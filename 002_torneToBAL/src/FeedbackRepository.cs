@@ -361,16 +361,15 @@ namespace torneTo.BAL
                                         // to fix that issue - we fetch server element again and get the latest copy of feedback response 
                                         feedbackResponseWorkItem.SyncToLatest();
                                         FeedbackResponse record = new FeedbackResponse();
-                                        // Each field's Value is converted with ToString, so a null
-                                        // value in any of them aborts the whole call and not just
-                                        // this response.
-                                        record.AssignedTo = feedbackResponseWorkItem.Properties["System.AssignedTo"].Value.ToString();
-                                        record.CreatedBy = feedbackResponseWorkItem.Properties["System.CreatedBy"].Value.ToString();
-                                        record.Ratings = feedbackResponseWorkItem.Properties["Microsoft.VSTS.Common.Rating"].Value.ToString();
+                                        // Each field's Value is converted with Convert.ToString, so
+                                        // a null value in any of them gives an empty string.
+                                        record.AssignedTo = Convert.ToString(feedbackResponseWorkItem.Properties["System.AssignedTo"].Value);
+                                        record.CreatedBy = Convert.ToString(feedbackResponseWorkItem.Properties["System.CreatedBy"].Value);
+                                        record.Ratings = Convert.ToString(feedbackResponseWorkItem.Properties["Microsoft.VSTS.Common.Rating"].Value);
                                         record.RequestTitle = requestWorkItem.Title;
                                         record.RequestId = requestWorkItem.Id.ToString();
-                                        record.StakeholderComments = feedbackResponseWorkItem.Properties["System.Description"].Value.ToString();
-                                        record.State = feedbackResponseWorkItem.Properties["System.State"].Value.ToString();
+                                        record.StakeholderComments = Convert.ToString(feedbackResponseWorkItem.Properties["System.Description"].Value);
+                                        record.State = Convert.ToString(feedbackResponseWorkItem.Properties["System.State"].Value);
                                         record.ResponseId = feedbackResponseWorkItem.Id.ToString();
                                         object creationDate = feedbackResponseWorkItem.Properties["System.CreatedDate"].Value ?? string.Empty;
 
