@@ -434,18 +434,21 @@ namespace torneTo.BAL.Models.VariantManagement
                 // Live items are recorded by id alone, and saved revisions as id and revision
                 // joined by an underscore, for example "42_7". The same item at two revisions
                 // therefore counts twice, but a repeat visit of either adds nothing.
-                if (currentRevWiInfo.IsLive)
+                lock (mTraversedLiveIds)
                 {
-                    if (!mTraversedLiveIds.Contains(currentRevWiInfo.WorkItemId.ToString()))
+                    if (currentRevWiInfo.IsLive)
                     {
-                        mTraversedLiveIds.Add(currentRevWiInfo.WorkItemId.ToString());
+                        if (!mTraversedLiveIds.Contains(currentRevWiInfo.WorkItemId.ToString()))
+                        {
+                            mTraversedLiveIds.Add(currentRevWiInfo.WorkItemId.ToString());
+                        }
                     }
-                }
-                else
-                {
-                    if (!mTraversedLiveIds.Contains(string.Format("{0}_{1}", currentRevWiInfo.WorkItemId, currentRevWiInfo.WorkItemRev)))
+                    else
                     {
-                        mTraversedLiveIds.Add(string.Format("{0}_{1}", currentRevWiInfo.WorkItemId, currentRevWiInfo.WorkItemRev));
+                        if (!mTraversedLiveIds.Contains(string.Format("{0}_{1}", currentRevWiInfo.WorkItemId, currentRevWiInfo.WorkItemRev)))
+                        {
+                            mTraversedLiveIds.Add(string.Format("{0}_{1}", currentRevWiInfo.WorkItemId, currentRevWiInfo.WorkItemRev));
+                        }
                     }
                 }
 
@@ -464,7 +467,11 @@ namespace torneTo.BAL.Models.VariantManagement
 
                 var linksToRemove = new List<RevLink>();
 
-                var parentLinks = mVersionPackage.GetLinksTo(currentRevWiInfo);
+                IEnumerable<RevLink> parentLinks;
+                lock (mVersionPackage.Items)
+                {
+                    parentLinks = mVersionPackage.GetLinksTo(currentRevWiInfo).ToList();
+                }
                 // Children are followed only when the item's type exists in the template.
                 // Otherwise the section is a leaf and ChildCount stays 0.
                 if (currentRevWiInfo.WorkItemTypeExistInTemplate)
@@ -534,7 +541,10 @@ namespace torneTo.BAL.Models.VariantManagement
 
                 // This changes the package itself: links rejected by the template disappear from
                 // Items for later readers of the same package.
-                mVersionPackage.Items.RemoveAll(link => linksToRemove.Contains(link));
+                lock (mVersionPackage.Items)
+                {
+                    mVersionPackage.Items.RemoveAll(link => linksToRemove.Contains(link));
+                }
 
                 // ChildCount is the number of accepted child links, for example three accepted out
                 // of five gives tempIndex 4 and a count of 3.
