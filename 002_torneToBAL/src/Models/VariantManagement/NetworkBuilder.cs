@@ -60,6 +60,7 @@ namespace torneTo.BAL.Models.VariantManagement
         public RevLink[] Execute()
         {
             mPackageVariants.Clear();
+            mProcessedItems = new BlockingCollection<string>();
             // The traversed set is copied from traversedLiveIds into a new collection, so items
             // added during the walk stay out of the caller's list. Live items are keyed by id
             // alone ("42"). Revision items are keyed as id_rev ("42_3"), so one id can be visited
@@ -148,16 +149,18 @@ namespace torneTo.BAL.Models.VariantManagement
             {
                 // The element is cached once per id. For test cases, their details are cached too,
                 // and a live item asks for revision -1.
-                if (mServerElemntsCache != null && !mServerElemntsCache.ContainsKey(serverElement.Id))
+                if (TryAddToCache(serverElement))
                 {
-                    mServerElemntsCache.Add(serverElement.Id, serverElement);
                     if (mTestCaseDetailedInfosCache != null && serverElement.Type == "Test Case")
                     {
                         var revision = isLive ? -1 : serverElement.Revision;
                         TestCaseDetailedCollection testCaseDetailedInfos =
                             mPersistenceServer.ServerElements.GetTestCaseCollection(new List<int>() { serverElement.Id },
                                 new List<int>() { revision }, true);
-                        mTestCaseDetailedInfosCache.AddRange(testCaseDetailedInfos);
+                        lock (mTestCaseDetailedInfosCache)
+                        {
+                            mTestCaseDetailedInfosCache.AddRange(testCaseDetailedInfos);
+                        }
                     }
                 }
 
@@ -356,13 +359,9 @@ namespace torneTo.BAL.Models.VariantManagement
                                 {
                                     // This is checked again because another task may have marked
                                     // the child since the check above.
-                                    if (!mTravesedItems.Contains(childServerElement.Id.ToString()))
+                                    if (TryMarkTraversed(childServerElement.Id.ToString()))
                                     {
-                                        mTravesedItems.Add(childServerElement.Id.ToString());
-                                        if (mServerElemntsCache != null && !mServerElemntsCache.ContainsKey(childServerElement.Id))
-                                        {
-                                            mServerElemntsCache.Add(childServerElement.Id, childServerElement);
-                                        }
+                                        TryAddToCache(childServerElement);
 
                                         TestCaseDetailedInfo testCaseDetailedInfo = null;
                                         if (testCaseDetailedInfos != null && testCaseDetailedInfos.Count > 0)
@@ -371,7 +370,10 @@ namespace torneTo.BAL.Models.VariantManagement
                                                 testCaseDetailedInfos.Find(x => x.TestCaseID == childServerElement.Id);
                                             if (mTestCaseDetailedInfosCache != null && testCaseDetailedInfo != null)
                                             {
-                                                mTestCaseDetailedInfosCache.Add(testCaseDetailedInfo);
+                                                lock (mTestCaseDetailedInfosCache)
+                                                {
+                                                    mTestCaseDetailedInfosCache.Add(testCaseDetailedInfo);
+                                                }
                                             }
                                         }
                                         
@@ -392,7 +394,6 @@ namespace torneTo.BAL.Models.VariantManagement
                                         if (variantToAdd != null)
                                         {
                                             variantToAdd.WorkItem = toWokWorkItem;
-                                            mPackageVariants.Add(variantToAdd);
                                         }
 
                                         var revLink = new RevLink
@@ -416,7 +417,10 @@ namespace torneTo.BAL.Models.VariantManagement
                                 }
                                 if (variantToAdd != null && variantToAdd.WorkItem != null)
                                 {
-                                    mPackageVariants.Add(variantToAdd);
+                                    lock (mPackageVariants)
+                                    {
+                                        mPackageVariants.Add(variantToAdd);
+                                    }
                                 }
                             }
                         }
@@ -652,7 +656,10 @@ namespace torneTo.BAL.Models.VariantManagement
                                 // The child is marked as traversed before the link type check, so
                                 // a child rejected here is not tried again through another parent
                                 // at the same revision.
-                                mTravesedItems.Add(child.Id + "_" + child.Rev);
+                                if (!TryMarkTraversed(child.Id + "_" + child.Rev))
+                                {
+                                    continue;
+                                }
                                 // If the template item lists no link types, the alternate link
                                 // types decide. Otherwise only the template item's own types do.
                                 if (!((templateItem.linkTypes == null || templateItem.linkTypes.Count == 0)
@@ -662,10 +669,7 @@ namespace torneTo.BAL.Models.VariantManagement
                                     continue;
                                 }
 
-                                if (mServerElemntsCache != null && !mServerElemntsCache.ContainsKey(child.Id))
-                                {
-                                    mServerElemntsCache.Add(child.Id, child);
-                                }
+                                TryAddToCache(child);
 
                                 TestCaseDetailedInfo testCaseDetailedInfo = null;
                                 if (testCaseDetailedInfos != null && testCaseDetailedInfos.Count > 0)
@@ -674,7 +678,10 @@ namespace torneTo.BAL.Models.VariantManagement
                                         testCaseDetailedInfos.Find(x => x.TestCaseID == child.Id);
                                     if (mTestCaseDetailedInfosCache != null && testCaseDetailedInfo != null)
                                     {
-                                        mTestCaseDetailedInfosCache.Add(testCaseDetailedInfo);
+                                        lock (mTestCaseDetailedInfosCache)
+                                        {
+                                            mTestCaseDetailedInfosCache.Add(testCaseDetailedInfo);
+                                        }
                                     }
                                 }
 
@@ -738,6 +745,36 @@ namespace torneTo.BAL.Models.VariantManagement
         }
 
 
+
+        private bool TryAddToCache(IServerElement element)
+        {
+            if (mServerElemntsCache == null)
+            {
+                return false;
+            }
+            lock (mServerElemntsCache)
+            {
+                if (mServerElemntsCache.ContainsKey(element.Id))
+                {
+                    return false;
+                }
+                mServerElemntsCache.Add(element.Id, element);
+                return true;
+            }
+        }
+
+        private bool TryMarkTraversed(string key)
+        {
+            lock (mTravesedItems)
+            {
+                if (mTravesedItems.Contains(key))
+                {
+                    return false;
+                }
+                mTravesedItems.Add(key);
+                return true;
+            }
+        }
 
         /// <summary>
         /// Compares two parent paths by the part of each segment before its first underscore,
