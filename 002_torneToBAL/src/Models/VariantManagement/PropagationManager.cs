@@ -142,8 +142,8 @@ namespace torneTo.BAL.Models.VariantManagement
 				else
 				{
 					RevWorkItemInfo parentWorkItem = null;
-					// The parent is looked up among root items first, then among link sources. If
-					// neither matches, nothing is added and false is returned.
+					// The parent is looked up among root items first, then among link sources, then
+					// among link targets. If none matches, nothing is added and false is returned.
 					RevWorkItemInfo matchingWorkItem = versionPackage.RootItems.Find(rt => rt.Path == parentPath);
 					if (matchingWorkItem == null)
 					{
@@ -151,6 +151,14 @@ namespace torneTo.BAL.Models.VariantManagement
 						if (matchingLink != null)
 						{
 							parentWorkItem = matchingLink.FromWorkItem;
+						}
+						else
+						{
+							RevLink matchingTargetLink = versionPackage.Items.ToList().Find(link => link.ToWorkItem.Path == parentPath);
+							if (matchingTargetLink != null)
+							{
+								parentWorkItem = matchingTargetLink.ToWorkItem;
+							}
 						}
 					}
 					else
