@@ -65,9 +65,19 @@ namespace torneTo.BAL.Models.VariantManagement
             // added during the walk stay out of the caller's list. Live items are keyed by id
             // alone ("42"). Revision items are keyed as id_rev ("42_3"), so one id can be visited
             // once per revision.
-            mTravesedItems = mTraversedLiveIds == null
-                ? new BlockingCollection<string>()
-                : new BlockingCollection<string>(new ConcurrentBag<string>(mTraversedLiveIds));
+            // The caller's list is shared with its other tasks, which add to it under a lock on
+            // the list, so it is copied under the same lock.
+            if (mTraversedLiveIds == null)
+            {
+                mTravesedItems = new BlockingCollection<string>();
+            }
+            else
+            {
+                lock (mTraversedLiveIds)
+                {
+                    mTravesedItems = new BlockingCollection<string>(new ConcurrentBag<string>(mTraversedLiveIds));
+                }
+            }
             var tasks = new List<Task<List<RevLink>>>();
             var revLinks = new List<RevLink>();
             // This is the most tasks kept in flight at once. Each pass dequeues until 50 tasks

@@ -193,7 +193,10 @@ namespace torneTo.BAL.Models.VariantManagement
                         // The children returned by a task are appended to the same collection that
                         // Execute returns. They are not enqueued again, so newly loaded sections
                         // are not refreshed a second time in this run.
-                        mPagedSmartDocsSectionCollection.AddRange(nearestCompletedTask.Result);
+                        lock (mPagedSmartDocsSectionCollection)
+                        {
+                            mPagedSmartDocsSectionCollection.AddRange(nearestCompletedTask.Result);
+                        }
                     }
                 }
                 // exit loop when no tasks remain
@@ -315,7 +318,10 @@ namespace torneTo.BAL.Models.VariantManagement
                     if (currentRevWiInfo.ToBeDeleted)
                     {
                         smartDocsSection.IsDeleted = true;
-                        mDeletedItems.Add(smartDocsSection.TagSection.WorkItemInfo.Path);
+                        lock (mDeletedItems)
+                        {
+                            mDeletedItems.Add(smartDocsSection.TagSection.WorkItemInfo.Path);
+                        }
                         smartDocsSection.IsReadOnly = true;
                         smartDocsSection.Title += " (This workitem has been moved or deleted)";
                     }
@@ -372,7 +378,10 @@ namespace torneTo.BAL.Models.VariantManagement
 
                     if (smartDocsSection.IsDeleted)
                     {
-                        mDeletedItems.Add(smartDocsSection.TagSection.WorkItemInfo.Path);
+                        lock (mDeletedItems)
+                        {
+                            mDeletedItems.Add(smartDocsSection.TagSection.WorkItemInfo.Path);
+                        }
                         smartDocsSection.IsReadOnly= true;
                         smartDocsSection.Title += " (This workitem has been moved or deleted)";
                     }
@@ -509,11 +518,15 @@ namespace torneTo.BAL.Models.VariantManagement
                     foreach (IServerElement element in mPersistenceServer.ServerElements.GetByQuery(iDsAsString, true, true, 0, true, false))
                     {
                         IServerElement serverElementfromCache = element as IServerElement;
-                        mWisCache[element.Id] = serverElementfromCache;
+                        lock (mWisCache)
+                        {
+                            mWisCache[element.Id] = serverElementfromCache;
+                        }
                         // Test cases that have no detailed info yet are collected so their details
                         // can be fetched in a single call. A -1 is added in step with each
                         // collected id.
                         if (serverElementfromCache.Type == "Test Case"
+                            && mTestCaseDetailedCollectionCache != null
                             && mTestCaseDetailedCollectionCache.Exists(x => x.TestCaseID == serverElementfromCache.Id) == false)
                         {
                             workItemIdsToGetType30.Add(serverElementfromCache.Id);
@@ -527,7 +540,10 @@ namespace torneTo.BAL.Models.VariantManagement
                     {
                         foreach (var testCase in testCaseDetailedInfos)
                         {
-                            mTestCaseDetailedCollectionCache.Add(testCase);
+                            lock (mTestCaseDetailedCollectionCache)
+                            {
+                                mTestCaseDetailedCollectionCache.Add(testCase);
+                            }
                         }
                     }
                     
@@ -738,9 +754,17 @@ namespace torneTo.BAL.Models.VariantManagement
                             //check whether or not a work item is already traversed - met explictly via mAlternateLinkTypes
                             //(i.e. the implementation/query being used depends on the pulicly accessible property)
                             //Alternative way of checking, however will increase the execution time to be non linear from linear.
-                            if (!mTraversedLiveIds.Contains(childServerElement.Id.ToString()))
+                            bool isNewlyTraversed;
+                            lock (mTraversedLiveIds)
                             {
-                                mTraversedLiveIds.Add(childServerElement.Id.ToString());
+                                isNewlyTraversed = !mTraversedLiveIds.Contains(childServerElement.Id.ToString());
+                                if (isNewlyTraversed)
+                                {
+                                    mTraversedLiveIds.Add(childServerElement.Id.ToString());
+                                }
+                            }
+                            if (isNewlyTraversed)
+                            {
 
                                 //Hence, the load stopper just checks for the ref to package stopper only as the load never goes outside this stopper.
                                 NetworkBuilder networkBuilder = new NetworkBuilder(mRevWiFieldsDetailMode, mPersistenceServer, mAlternateLinkTypes, mVersionPackage.PackageVariants,
@@ -779,16 +803,25 @@ namespace torneTo.BAL.Models.VariantManagement
                                 };
 
 
-                                if (!mWisCache.ContainsKey(childServerElement.Id))
+                                lock (mWisCache)
                                 {
-                                    mWisCache.Add(childServerElement.Id, childServerElement);
+                                    if (!mWisCache.ContainsKey(childServerElement.Id))
+                                    {
+                                        mWisCache.Add(childServerElement.Id, childServerElement);
+                                    }
                                 }
 
-                                mVersionPackage.Items.Add(currentRevLink);
+                                lock (mVersionPackage.Items)
+                                {
+                                    mVersionPackage.Items.Add(currentRevLink);
+                                }
                                 if (revVariantInfo != null)
                                 {
                                     revVariantInfo.WorkItem = workItemInfo;
-                                    mVersionPackage.PackageVariants.Add(revVariantInfo);
+                                    lock (mVersionPackage.PackageVariants)
+                                    {
+                                        mVersionPackage.PackageVariants.Add(revVariantInfo);
+                                    }
                                 }
 
                                 networkBuilder.ProcessingQueue.Enqueue(new NetworkBuildItem()
@@ -804,7 +837,10 @@ namespace torneTo.BAL.Models.VariantManagement
                                 // targets are marked as traversed.
                                 RevLink[] childrenFromNetworkBuilder = networkBuilder.Execute();
 
-                                mVersionPackage.PackageVariants.AddRange(networkBuilder.PackageVariants);
+                                lock (mVersionPackage.PackageVariants)
+                                {
+                                    mVersionPackage.PackageVariants.AddRange(networkBuilder.PackageVariants);
+                                }
 
                                 if (childrenFromNetworkBuilder != null && childrenFromNetworkBuilder.Length > 0)
                                 {
@@ -816,11 +852,17 @@ namespace torneTo.BAL.Models.VariantManagement
                                         }
                                     }
 
-                                    mVersionPackage.Items.AddRange(childrenFromNetworkBuilder);
-
-                                    foreach (RevLink link in childrenFromNetworkBuilder)
+                                    lock (mVersionPackage.Items)
                                     {
-                                        mTraversedLiveIds.Add(link.ToWorkItem.WorkItemId.ToString());
+                                        mVersionPackage.Items.AddRange(childrenFromNetworkBuilder);
+                                    }
+
+                                    lock (mTraversedLiveIds)
+                                    {
+                                        foreach (RevLink link in childrenFromNetworkBuilder)
+                                        {
+                                            mTraversedLiveIds.Add(link.ToWorkItem.WorkItemId.ToString());
+                                        }
                                     }
                                 }
 
@@ -860,7 +902,10 @@ namespace torneTo.BAL.Models.VariantManagement
 
             // New sections are added to the master collection here. Ancestor checks search the
             // master collection, so they can then find these sections as parents.
-            mMasterSmartDocsSectionCollection.AddRange(smartDocsSectionCollection);
+            lock (mMasterSmartDocsSectionCollection)
+            {
+                mMasterSmartDocsSectionCollection.AddRange(smartDocsSectionCollection);
+            }
 
             // Links are marked for deletion only after the children have been processed, so a link
             // the server still has is never marked.
@@ -919,8 +964,12 @@ namespace torneTo.BAL.Models.VariantManagement
 
             List<string> linkIDs = new List<string>();
 
-            SmartDocsSection sectionToBeDeleted = mPagedSmartDocsSectionCollection.Find((section) => !string.IsNullOrEmpty(section.TagSection.RevLinkId)
-                    && section.TagSection.RevLinkId == tbdRevLink.Id);
+            SmartDocsSection sectionToBeDeleted;
+            lock (mPagedSmartDocsSectionCollection)
+            {
+                sectionToBeDeleted = mPagedSmartDocsSectionCollection.Find((section) => !string.IsNullOrEmpty(section.TagSection.RevLinkId)
+                        && section.TagSection.RevLinkId == tbdRevLink.Id);
+            }
 
             // A section is labelled only once, so repeated refreshes do not append the label
             // again.
@@ -940,8 +989,11 @@ namespace torneTo.BAL.Models.VariantManagement
             {
                 mVersionPackage.GetRevLink(revLinkID).ToBeDeleted = true;
 
-                sectionToBeDeleted = mPagedSmartDocsSectionCollection.Find((section) => !string.IsNullOrEmpty(section.TagSection.RevLinkId)
-                    && section.TagSection.RevLinkId == revLinkID);
+                lock (mPagedSmartDocsSectionCollection)
+                {
+                    sectionToBeDeleted = mPagedSmartDocsSectionCollection.Find((section) => !string.IsNullOrEmpty(section.TagSection.RevLinkId)
+                        && section.TagSection.RevLinkId == revLinkID);
+                }
                 // Sections under a deleted link become read-only, so they cannot be selected or
                 // edited.
                 if (sectionToBeDeleted != null && !sectionToBeDeleted.IsReadOnly)
@@ -1133,13 +1185,23 @@ namespace torneTo.BAL.Models.VariantManagement
             {
                 // Children are matched on both parent id and parent index, because the same work
                 // item can appear more than once under different parents.
-                List<SmartDocsSection> childrens = mPagedSmartDocsSectionCollection.Where((section) => section.ParentId == smartDocsSection.Id &&
-                    section.ParentIndex == smartDocsSection.Index).ToList();
+                List<SmartDocsSection> childrens;
+                lock (mPagedSmartDocsSectionCollection)
+                {
+                    childrens = mPagedSmartDocsSectionCollection.Where((section) => section.ParentId == smartDocsSection.Id &&
+                        section.ParentIndex == smartDocsSection.Index).ToList();
+                }
 
                 if (childrens != null && childrens.Count > 0)
                 {
-                    mPagedSmartDocsSectionCollection.RemoveAll((section) => childrens.Contains(section));
-                    mMasterSmartDocsSectionCollection.RemoveAll((section) => childrens.Contains(section));
+                    lock (mPagedSmartDocsSectionCollection)
+                    {
+                        mPagedSmartDocsSectionCollection.RemoveAll((section) => childrens.Contains(section));
+                    }
+                    lock (mMasterSmartDocsSectionCollection)
+                    {
+                        mMasterSmartDocsSectionCollection.RemoveAll((section) => childrens.Contains(section));
+                    }
                     foreach (SmartDocsSection child in childrens)
                     {
                         RemoveLinksFromSmartDocsSection(child);
@@ -1162,7 +1224,10 @@ namespace torneTo.BAL.Models.VariantManagement
                             // The recursion assumes the link graph from this item has no cycles.
                             // With a cycle, it would not terminate.
                             RemoveAllLinksFromRevWorkItem(revLink.ToWorkItem);
-                            mVersionPackage.Items.Remove(revLink);
+                            lock (mVersionPackage.Items)
+                            {
+                                mVersionPackage.Items.Remove(revLink);
+                            }
                         }
                     }
                 }
@@ -1182,8 +1247,12 @@ namespace torneTo.BAL.Models.VariantManagement
             bool templateItemExists = true;
             SmartDocsTemplateItem templateItem = null;
 
-            SmartDocsSection parentSmartDocsSection = (mPagedSmartDocsSectionCollection.Where((section) => section.Id == smartDocsSection.ParentId
-                                            && section.Index == smartDocsSection.ParentIndex)).FirstOrDefault();
+            SmartDocsSection parentSmartDocsSection;
+            lock (mPagedSmartDocsSectionCollection)
+            {
+                parentSmartDocsSection = (mPagedSmartDocsSectionCollection.Where((section) => section.Id == smartDocsSection.ParentId
+                                                && section.Index == smartDocsSection.ParentIndex)).FirstOrDefault();
+            }
 
             // Without a parent section on the current page, nothing is changed and the type-change
             // state is left as it was.
