@@ -410,12 +410,15 @@ namespace torneTo.BAL.Models.VariantManagement
                 // queued for it.
                 if (currentRevWiInfo.IsLive)
                 {
-                    if (mTravesedItems.Contains(currentRevWiInfo.WorkItemId))
+                    lock (mTravesedItems)
                     {
-                        return newNetworkSmartDocsSection;
-                    }
+                        if (mTravesedItems.Contains(currentRevWiInfo.WorkItemId))
+                        {
+                            return newNetworkSmartDocsSection;
+                        }
 
-                    mTravesedItems.Add(currentRevWiInfo.WorkItemId);
+                        mTravesedItems.Add(currentRevWiInfo.WorkItemId);
+                    }
                 }
 
                 int i = 1;
@@ -449,7 +452,13 @@ namespace torneTo.BAL.Models.VariantManagement
 
                         if (childSmartDocsTemplateItem != null)
                         {
-                            mTraversedLinks.Add(link.Id);
+                            lock (mTraversedLinks)
+                            {
+                                if (mTraversedLinks.Contains(link.Id))
+                                    continue;
+
+                                mTraversedLinks.Add(link.Id);
+                            }
 
                             if (isBuildFromSource)
                             {
