@@ -536,10 +536,10 @@ namespace torneTo.BAL.Models.VariantManagement
                         {
                             testCaseWiGet.Add(wiInfo.WorkItemId);
 
-                            // The snapshot's update ID is not turned into a revision here, so a
-                            // test case with no stored revision is asked for with -1, the same
-                            // value live items use.
-                            int rev = wiInfo.WorkItemRev <= 0 ? -1 : wiInfo.WorkItemRev;
+                            // The snapshot's update ID is turned into a revision here, so the
+                            // test case details match the snapshot revision.
+                            UpdateInfo testCaseUpdate = persistenceServer.ServerElements.GetUpdate(wiInfo.WorkItemId, wiInfo.WorkItemUpdateId);
+                            int rev = testCaseUpdate == null ? -1 : testCaseUpdate.Rev;
 
                             testCaseRevGet.Add(rev);
                         }
