@@ -256,7 +256,7 @@ namespace torneTo.BAL
                             RevisionNumber = createdWorkItem.Revision,
                             StatusCode = waStatusCode,
                             Tags = createdWorkItem.Properties[CONST_REF_NAME_TAG].Value.ToString(),
-                            Estimation = createdWorkItem.Properties[CONST_REF_NAME_REMAINING_WORK].Value.ToString()
+                            Estimation = createdWorkItem.Properties.Contains(CONST_REF_NAME_REMAINING_WORK) ? createdWorkItem.Properties[CONST_REF_NAME_REMAINING_WORK].Value?.ToString() ?? string.Empty : string.Empty
                         };
 
                         List<int> workItemIds = new List<int>() { workItemInfoWithLinks.Wid };
@@ -272,7 +272,7 @@ namespace torneTo.BAL
 
 			    parentWorkItem.PartialOpen();
 
-                            string value = parentWorkItem.Properties[CONST_REF_NAME_TAG].Value.ToString();
+                            string value = parentWorkItem.Properties[CONST_REF_NAME_TAG].Value?.ToString();
 
                             bool isAlreadyPresent = false;
                             if (!string.IsNullOrEmpty(value))
@@ -518,12 +518,12 @@ namespace torneTo.BAL
                     var operationResultArr = outcomes.ToArray();
                     if (operationResultArr != null && operationResultArr.Length > 0)
                     {
-                        // Only the first collected result sets the returned status and tag.
-                        // Because completion order varies, a failure in another batch does not
-                        // change the returned status.
-                        if (operationResultArr[0] != null)
+                        // The first failed result, if any, sets the returned status and tag;
+                        // otherwise the first collected result does.
+                        var chosenResult = operationResultArr.FirstOrDefault(r => r != null && r.OperationStatus != torneTo.Web.Common.OperationStatusTypes.Success) ?? operationResultArr[0];
+                        if (chosenResult != null)
                         {
-                            operationResult = new torneTo.Web.Common.OperationResult(operationResultArr[0].OperationStatus, operationResultArr[0].Tag);
+                            operationResult = new torneTo.Web.Common.OperationResult(chosenResult.OperationStatus, chosenResult.Tag);
                         }
                     }
                 }
