@@ -176,6 +176,7 @@ namespace torneTo.BAL
         {
             List<IServerElement> workItemCollection = new List<IServerElement>();
             WorkItemInfoCollection workItemsforConvertion = new WorkItemInfoCollection();
+            List<WorkItemInfo> committedWitInfos = new List<WorkItemInfo>();
 
             //1. Go through each work item info to create server elements in following steps.
             foreach (var witInfo in workItemInfoCollection)
@@ -197,9 +198,8 @@ namespace torneTo.BAL
                         witInfo.StatusCode = WAStatusCode.WorkItemTypeNotFoundOnServer;
                         workItemsforConvertion.Add(witInfo);
 
-                        // Skipping here leaves this entry without a matching entry in
-                        // workItemCollection. The positional pairing in step 14 relies on the two
-                        // lists lining up one to one.
+                        // Skipping here leaves this entry out of both workItemCollection and
+                        // committedWitInfos, so the positional pairing in step 14 still lines up.
                         continue;
                     }
 
@@ -234,6 +234,7 @@ namespace torneTo.BAL
 
                     //12. Add the server element to a collection for commit.
                     workItemCollection.Add(workItem);
+                    committedWitInfos.Add(witInfo);
                 }
                 else
                 {
@@ -249,13 +250,12 @@ namespace torneTo.BAL
             List<OperationResult> workItemsSaved = SaveBatchInChunks(workItemCollection, true);
 
             //14. Re-feed work item ids and titles from commited server element
-            using (List<WorkItemInfo>.Enumerator witInfoEnumerator = workItemInfoCollection.GetEnumerator())
+            using (List<WorkItemInfo>.Enumerator witInfoEnumerator = committedWitInfos.GetEnumerator())
             using (List<OperationResult>.Enumerator saveResultEnumerator = workItemsSaved.GetEnumerator())
             {
-                // Pairs input entries with save results purely by position and stops at the
-                // shorter list. If any earlier entry was skipped, later results attach to the
-                // wrong entry. For example, if entry 2 of 3 failed to create, result 2 belongs to
-                // entry 3 but is written onto entry 2.
+                // Pairs committed entries with save results by position and stops at the
+                // shorter list. Entries that failed to create are not in the committed list,
+                // so each result attaches to the entry whose element was committed.
                 while (witInfoEnumerator.MoveNext() && saveResultEnumerator.MoveNext())
                 {
                     WorkItemInfo witInfo = witInfoEnumerator.Current;
@@ -615,7 +615,7 @@ namespace torneTo.BAL
                                 }
                                 else
                                 {
-                                    List<IServerElement> results = batchSaveResults.Select(x => x.Tag as IServerElement).ToList();
+                                    List<IServerElement> results = batchSaveResults.Select(x => x.Tag as IServerElement).Where(x => x != null).ToList();
 
                                     if (results == null || results.Count == 0)
                                     {
@@ -623,9 +623,8 @@ namespace torneTo.BAL
                                     }
                                     else
                                     {
-                                        // A null Tag, from a failed item in the batch, throws
-                                        // here. It is then rethrown as a plain Exception carrying
-                                        // only the message.
+                                        // Results with a null Tag, from a failed item in the
+                                        // batch, were left out above.
                                         List<int> resultsIds = results.Select(x => x.Id).ToList();
 
                                         if (resultsIds == null || resultsIds.Count == 0)
