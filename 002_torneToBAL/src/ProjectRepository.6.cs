@@ -87,6 +87,7 @@ namespace torneTo.BAL
                         stream.CopyTo(fileStream);
                     }
 
+                    stream.Seek(0, SeekOrigin.Begin);
                     operationResultTfs = mPersistenceServer.UploadFileToTfsServer(stream, name);
                     if (operationResultTfs.OperationStatus == OperationStatusTypes.Success)
                     {
