@@ -171,7 +171,7 @@ namespace torneTo.BAL.Repositories
                             if (endProjectName > 0)
                             {
                                 queryGuid = queryGuid.Remove(startProjectName, endProjectName - startProjectName);
-                                if (areaPath.Contains("[System.AreaPath] = @teamAreas"))
+                                if (areaPath.Contains("@teamAreas"))
                                 {
                                     queryGuid = queryGuid.Insert(startProjectName, "'[" + projectName + "]");
                                 }
