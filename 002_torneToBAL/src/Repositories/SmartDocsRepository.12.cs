@@ -60,7 +60,7 @@ namespace torneTo.BAL.Repositories
                         }
                     }
 
-                    if (groupedList.Count > 0)
+                    if (groupedList.Count > 0 && groupedList.Count < smartDocsSections.Count)
                     {
                         // The next pass reloads the cache and handles only the sections still
                         // without properties.
