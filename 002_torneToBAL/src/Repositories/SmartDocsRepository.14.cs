@@ -653,7 +653,7 @@ namespace torneTo.BAL.Repositories
                                     if (!serverElementProperty.IsEditable)
                                     {
                                         DebugLogger.LogInfo("SetDisplayFieldsValue Continue : new WorkItemId = " + childServerElement.Id.ToString() + " Property Name = " + property.ReferenceName + "Is not editable");
-                                        return;
+                                        continue;
                                     }
 
                                     if (serverElementProperty != null)
