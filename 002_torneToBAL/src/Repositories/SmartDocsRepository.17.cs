@@ -262,6 +262,7 @@ namespace torneTo.BAL.Repositories
 									// exception in this retry is thrown to the outer catch.
 									DebugLogger.LogError(ex);
 									var newDiagramName = string.Format(CONST_DIAGRAM_NAME_FORMAT, copyFileParams.NewTitle, newSmartDocsMetaInfo.Id);
+									memoryStream.Position = 0;
 									if (isTargetedToSecondaryProject)
 										scFile = mSecondaryResourceRepository.AddFile(newDiagramName, copyFileParams.ParentFolderPath, FileType.SmartDocs.ToString(), memoryStream, string.Empty, string.Empty, false, false);
 									else
