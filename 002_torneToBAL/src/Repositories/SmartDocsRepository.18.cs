@@ -257,12 +257,14 @@ namespace torneTo.BAL.Repositories
                             }
                         }
                         OperationResult[] workItemSaveResult;
+                        List<int> savedIndexes = null;
                         if (hasDuplicateEntries)
                         {
                             // Only elements whose title is not string.Empty are saved, which
                             // leaves out the later duplicate occurrences skipped in the loop
                             // above.
-                            var duplicateRemovedServerElements = serverElements.FindAll(ele => ele.Title != string.Empty);
+                            savedIndexes = Enumerable.Range(0, serverElements.Count).Where(i => serverElements[i].Title != string.Empty).ToList();
+                            var duplicateRemovedServerElements = savedIndexes.Select(i => serverElements[i]).ToList();
                             workItemSaveResult = !isChangeProject ? mPersistenceServer.ServerElements.BatchSave(duplicateRemovedServerElements, false) :
                             mSecondaryPersistenceServer.ServerElements.BatchSave(duplicateRemovedServerElements, false);
                         }
@@ -276,7 +278,21 @@ namespace torneTo.BAL.Repositories
                         // retry throws.
                         if (workItemSaveResult.Any(op=>op.OperationStatus == OperationStatusTypes.Failed))
                         {
-                            SetMandatoryFieldsAndSave(workItemSaveResult, serverElements, workItemsCreated, isChangeProject, copyFileParams);
+                            if (savedIndexes == null)
+                            {
+                                SetMandatoryFieldsAndSave(workItemSaveResult, serverElements, workItemsCreated, isChangeProject, copyFileParams);
+                            }
+                            else
+                            {
+                                var savedElements = savedIndexes.Select(i => serverElements[i]).ToList();
+                                var savedBases = savedIndexes.Select(i => workItemsCreated[i]).ToList();
+                                SetMandatoryFieldsAndSave(workItemSaveResult, savedElements, savedBases, isChangeProject, copyFileParams);
+                                for (int k = 0; k < savedIndexes.Count; k++)
+                                {
+                                    serverElements[savedIndexes[k]] = savedElements[k];
+                                    workItemsCreated[savedIndexes[k]] = savedBases[k];
+                                }
+                            }
                         }
 
                         // After the save, each later duplicate position is pointed at the element
