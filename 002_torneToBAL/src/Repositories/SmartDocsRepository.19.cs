@@ -89,8 +89,8 @@ namespace torneTo.BAL.Repositories
                             rootMetaInfo.Children = new List<SmartDocsMetaInfo>();
                         }
                         // The path extends the parent's path. For example, parent path "/10" and
-                        // id 42 give "/10/42".
-                        node.ParentPath = string.Format("{0}/{1}", rootMetaInfo.ParentPath, workItemId);
+                        // parent id 42 give "/10/42".
+                        node.ParentPath = string.Format("{0}/{1}", rootMetaInfo.ParentPath, rootMetaInfo.Id);
                         rootMetaInfo.Children.Add(node);
                         // The element is removed so that a later section of the same type cannot
                         // claim it again.
@@ -230,7 +230,7 @@ namespace torneTo.BAL.Repositories
                             }
                         }
                     }
-                    if (targetServerElements != null && targetServerElements.Count > 0)
+                    if (targetServerElements != null && (targetServerElements.Count > 0 || sourceWorkItemTypes.Count() > 0))
                     {
                         List<IServerElement> targetServerElemensList = targetServerElements.Cast<IServerElement>().ToList();
                         // If even one creation fails, the copy is aborted, because the later step
