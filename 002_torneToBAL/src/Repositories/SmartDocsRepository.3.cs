@@ -54,9 +54,8 @@ namespace torneTo.BAL.Repositories
 						foundItem.ParentTypePath = targetSection.ParentTypePath + "/" + dragableSection.Type;
 						foundItem.WorkItemTypeExistInTemplate = true;
 
-						// With no work item mappings, only a basic template changes anything. For
-						// any other template type the node has already left its old parent's list
-						// but is never added to the target.
+						// With no work item mappings, only a basic template changes server links. For
+						// any other template type the node is only moved in the metadata.
 						if ((smartDocsTemplate.WIMappings == null) || (smartDocsTemplate.WIMappings.Count == 0))
 						{
 							var childrenHereachy = GetChildrenHierarchy(foundItem.ParentTypePath, smartDocsTemplate, null, "", workItemTypes);
@@ -101,6 +100,21 @@ namespace torneTo.BAL.Repositories
 											// child count.
 											targetItem.Children.Insert(targetSection.Index, foundItem);
 										}
+										break;
+								}
+
+								UpdateSiblingsMetaInfo(parentItem, ref tfsLinksMetaInfo);
+								UpdateSiblingsMetaInfo(targetItem, ref tfsLinksMetaInfo);
+							}
+							else
+							{
+								switch (dragType)
+								{
+									case DragType.INSIDE:
+										targetItem.Children.Add(foundItem);
+										break;
+									case DragType.BEFORE:
+										targetItem.Children.Insert(targetSection.Index, foundItem);
 										break;
 								}
 
