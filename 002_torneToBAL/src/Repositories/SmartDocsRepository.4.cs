@@ -74,7 +74,7 @@ namespace torneTo.BAL.Repositories
                             for (int currentIndex = 0; currentIndex < paths.Length; currentIndex++)
                             {
                                 var filePath = paths[currentIndex];
-                                var templateGuid = GetSmartDocFileModel(filePath, false).Template.TemplateGuid;
+                                var templateGuid = GetSmartDocFileModel(filePath, false)?.Template?.TemplateGuid;
                                 // A file whose model has no template guid adds nothing, so the
                                 // returned list can be shorter than filePaths.
                                 if (!string.IsNullOrEmpty(templateGuid))
