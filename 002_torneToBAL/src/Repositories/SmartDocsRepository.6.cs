@@ -136,6 +136,7 @@ namespace torneTo.BAL.Repositories
                                 parentMetaInfo = FindParent(newEntry, rootMetaInfo);
                             }
 
+                            status = false;
                             if (parentMetaInfo != null)
                             {
                                 // update the Meta under the found parent if the node is added newly
@@ -432,7 +433,7 @@ namespace torneTo.BAL.Repositories
                     nonGhostParent = parentMetaInfo;
                 }
             }
-            if (nonGhostParent == null)
+            if (nonGhostParent == null && parentMetaInfo != null)
             {
                 // The root of the document counts as a non-ghost parent only when its
                 // ParentTypePath is "/", its ParentId is 0 and the template itself is not
@@ -465,7 +466,7 @@ namespace torneTo.BAL.Repositories
                                 // The node is fetched again from the flat list by Id and
                                 // ParentPath, so the TypeGuid read below comes from the current
                                 // tree and not from the object that was passed in.
-                                parentMetaInfo = smartDocMetaInfoFlatList.Find(meta => (meta.Id == parentMetaInfo.Id && meta.ParentPath == parentMetaInfo.ParentPath));
+                                parentMetaInfo = smartDocMetaInfoFlatList.Find(meta => (meta.Id == parentMetaInfo.Id && meta.ParentPath == parentMetaInfo.ParentPath)) ?? parentMetaInfo;
                                 // FindTemplateItemByTypeGuid returns null when no mapping matches,
                                 // and then this step is skipped and the walk moves on to the next
                                 // ancestor.
