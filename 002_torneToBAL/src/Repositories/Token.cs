@@ -11,6 +11,7 @@ namespace torneTo.BAL.Repositories {
     /// A token carried with Id, text, HTML and type. The serialized names differ from the property
     /// names for TextValue and HTMLValue.
     /// </summary>
+    [DataContract]
     public class Token {
 
         [DataMember(Name="Id")]
