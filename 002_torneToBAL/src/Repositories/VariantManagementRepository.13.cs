@@ -328,7 +328,7 @@ namespace torneTo.BAL.Repositories
                 // linked workitem type should be same for all the links, except the nested tesecases...
                 var linkedWorkItemType = linkInfos.First().FromWorkItem.Type != "Test Case" ? 
                     linkInfos.First().FromWorkItem.Type : 
-                    linkInfos[1].FromWorkItem.Type;
+                    (linkInfos.Count > 1 ? linkInfos[1] : linkInfos.First()).FromWorkItem.Type;
 
                 int[] linkedWorkItemIds = linkInfos.Where(info => info.FromWorkItem.Type != "Test Case").Select(info => info.FromWorkItem.WorkItemId).Distinct().ToArray();
                 SmartDocsTemplateItemCollection fetchedTemplate = default;
@@ -372,7 +372,7 @@ namespace torneTo.BAL.Repositories
                     linkInfo = linkInfos[index];
                     if (linkInfo.FromWorkItem.Type != "Test Case")
                     {
-                        if (index == 0)
+                        if (parentWorkItemInfo == null)
                         {
                             parentWorkItemInfo = package.Items.Find(info => info.FromWorkItem.WorkItemId == linkInfo.FromWorkItem.WorkItemId &&
                                 info.FromWorkItem.ParentPath != contextRevWorkItemInfo.ParentPath).FromWorkItem;
