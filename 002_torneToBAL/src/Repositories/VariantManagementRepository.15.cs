@@ -156,9 +156,9 @@ namespace torneTo.BAL.Repositories
 
                         lstTargetElements[i] = targetServerElement;
 
-                        serverElementDic.Add(createVariantInfo.WorkItemId, new Tuple<CreateVariantInfo, IServerElement, IServerElement>(createVariantInfo, sourceServerElement, targetServerElement));
+                        serverElementDic.Add(i, new Tuple<CreateVariantInfo, IServerElement, IServerElement>(createVariantInfo, sourceServerElement, targetServerElement));
 
-                        createVariantInfos.VariantInfoCollection.Remove(createVariantInfos.VariantInfoCollection.Where(s => s.WorkItemId == createVariantInfo.WorkItemId).Single());
+                        createVariantInfos.VariantInfoCollection.Remove(createVariantInfo);
                     }
 
                     bool saveResult1 = mPersistenceServer.ServerElements.BatchSave(lstTargetElements, true).Any(op => op.OperationStatus == OperationStatusTypes.Failed);
@@ -177,6 +177,7 @@ namespace torneTo.BAL.Repositories
                     foreach (KeyValuePair<int, Tuple<CreateVariantInfo, IServerElement, IServerElement>> item in serverElementDic)
                     {
                         //Fetch already existing mongo info for Variant Group use
+                        strVariantGroupValue = string.Empty;
                         OperationResult opResultAlreadyExist = mVariantMongoController.GetVariantInfo(item.Value.Item2.Id, Variant_Management.Variant.COLLECTION_NAME);
                         if (opResultAlreadyExist.OperationStatus == OperationStatusTypes.Success)
                         {
@@ -293,7 +294,7 @@ namespace torneTo.BAL.Repositories
 
                     List<IServerElement> lstVariantWI = new List<IServerElement>();
 
-                    if ((lstOriginalServerElements == null) && lstOriginalServerElements.Length == 0)
+                    if ((lstOriginalServerElements == null) || lstOriginalServerElements.Length == 0)
                     {
                         string strDetails = CONST_WI_NOT_FOUND_ERR_MSG;
                         WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
