@@ -347,9 +347,9 @@ namespace torneTo.BAL.Repositories
                 foreach (var variant in CreateVariantCore(createVariantInfoCollection, isReplaced, secondaryPersistenceServer).TargetVariantCollection)
                 {
 
-                    // Every created variant is placed using the first replace-info entry, so
-                    // position, parent and cache id always come from that one entry.
-                    createReplaceVariantInfo = createReplaceVariantInfoCollection.VariantInfoCollection.FirstOrDefault();
+                    // Each created variant is placed using the replace-info entry of its source
+                    // item, which supplies position, parent and cache id.
+                    createReplaceVariantInfo = createReplaceVariantInfoCollection.VariantInfoCollection.FirstOrDefault(x => x.WorkItemId == variant.SourceWorkItem.WorkItemId);
                     if (createReplaceVariantInfo == null)
                     {
                         string errMsg = CONST_WI_NOT_FOUND_ERR_MSG;
