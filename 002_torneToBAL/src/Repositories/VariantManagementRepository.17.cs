@@ -168,9 +168,11 @@ namespace torneTo.BAL.Repositories
                 }
 
                 // serverElement keeps its value from the previous iteration if nothing is fetched
-                // here. On the first iteration an empty result leaves it null, and AddRange then
-                // throws.
-                lstWIModelAsFullServerElement.AddRange(serverElement);
+                // here. On the first iteration an empty result leaves it null, and nothing is added.
+                if (serverElement != null)
+                {
+                    lstWIModelAsFullServerElement.AddRange(serverElement);
+                }
             }
 
             SmartReportDataSource smartReportDataSource = null;
@@ -284,9 +286,8 @@ namespace torneTo.BAL.Repositories
                     }
 
                     // The method recurses on the unmatched sections while reading the same cache
-                    // entry. Because nothing changes between calls, a section that never finds a
-                    // match keeps it recursing.
-                    if (reAssignedSmartDocsSections.Count > 0)
+                    // entry. The recursion stops once a call leaves every given section unmatched.
+                    if (reAssignedSmartDocsSections.Count > 0 && reAssignedSmartDocsSections.Count < smartDocsSections.Count)
                     {
                         FillSectionsDisplayProperties(key, reAssignedSmartDocsSections);
                     }
