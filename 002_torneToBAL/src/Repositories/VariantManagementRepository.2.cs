@@ -684,7 +684,7 @@ namespace torneTo.BAL.Repositories
 
                     // The package is written back even when the review was already bound and
                     // nothing changed.
-                    this.mPersistenceServer.VariantManagementPersistence.UpdatePackage(versionPackageContent);
+                    result = this.mPersistenceServer.VariantManagementPersistence.UpdatePackage(versionPackageContent);
                 }
             }
             catch (Exception ex)
