@@ -282,10 +282,10 @@ namespace torneTo.BAL.Repositories
                 }
                 else
                 {
-                    // The link type is worked out again here rather than reusing the one found
-                    // above, so for non-root sections the stored link records the template's first
-                    // link type, not whichever alternate link actually succeeded.
-                    childWiLinkType = smartDocsTemplateItem.linkTypes == null || smartDocsTemplateItem.linkTypes.Count == 0 
+                    // The link type that actually succeeded above is reused here; it is worked out
+                    // from the template only when none was recorded.
+                    childWiLinkType = !string.IsNullOrEmpty(childWiLinkType) ? childWiLinkType
+                        : smartDocsTemplateItem.linkTypes == null || smartDocsTemplateItem.linkTypes.Count == 0 
                         ? string.Empty : smartDocsTemplateItem.linkTypes.FirstOrDefault();
 
                     // With no template link type, the stored relation falls back to the child link
