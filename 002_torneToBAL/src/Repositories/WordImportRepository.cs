@@ -89,6 +89,7 @@ namespace torneTo.BAL.Repositories
                 fileName = GetPathInFolder(Path.Combine(CommonUtility.WorkspaceFolder,
                     "torneTo4TFS", "My Ruleset", "Smart Docs",
                     uniqueFolderName), uploadfileinfo.FileName);
+                CommonUtility.CreateDirectory(Path.GetDirectoryName(fileName));
                 byte[] bytes = uploadfileinfo.FileData;
                 var str = Encoding.UTF8.GetString(bytes);
 
