@@ -237,7 +237,7 @@ namespace torneTo.BAL
                         {
                             var projectUri = "";
                             // The project GUID takes precedence over the team GUID. This value is
-                            // used only to decide whether the check runs at all.
+                            // the one the user's rights are checked against.
                             if (!string.IsNullOrEmpty(copyFileParams.TargetProjectGuid))
                             {
                                 projectUri = copyFileParams.TargetProjectGuid;
@@ -252,7 +252,7 @@ namespace torneTo.BAL
                             {
                                 DebugLogger.LogInfo("ResourceRepository -- CopyFileWithNewWorkItems : projectUri is empty");
                             }
-                            else if (rightManagementMongoObj.GetUserRightsOnCompatibleProjects(tfsUserInfo, copyFileParams.TargetProjectGuid))
+                            else if (rightManagementMongoObj.GetUserRightsOnCompatibleProjects(tfsUserInfo, projectUri))
                             {
                                 // The handler is attached on every call. If the same component
                                 // instance is returned again, each added subscription stays
