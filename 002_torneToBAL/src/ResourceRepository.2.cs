@@ -178,10 +178,15 @@ namespace torneTo.BAL
                         /* Getting SC item with TeamID, putting the relPath back into itemServerPath */
                         ScItemCollection scItemCollection = this.GetScItemCollection(type, true, true);
                         // The work item id is resolved to its relative path before the server name
-                        // is built. The lookup result is dereferenced directly, so an id with no
-                        // match throws a NullReferenceException here rather than an ItemNotFound
-                        // fault.
-                        itemServerPath = this.FindScItemByWorkItemId(itemServerPath, scItemCollection).RelServerPath;
+                        // is built. An id with no match raises an ItemNotFound fault.
+                        ScItem newScItem = this.FindScItemByWorkItemId(itemServerPath, scItemCollection);
+                        if (newScItem == null)
+                        {
+                            Utility.Log(LogLevel.Warn, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
+                            throw new CustomWebServiceException(WAStatusCode.ItemNotFound, string.Format("{0} not found.Either it is deleted or renamed", itemServerPath));
+                        }
+
+                        itemServerPath = newScItem.RelServerPath;
                     }
 
                     serverName = this.mSourceControl.ServerPath + itemServerPath;
