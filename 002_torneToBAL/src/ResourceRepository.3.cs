@@ -190,9 +190,10 @@ namespace torneTo.BAL
                             {
                                 Utility.Log(LogLevel.Info, "After Successful save, checkin in file");
                                 // The check-in happens only after the content was saved. The
-                                // changeset id is read right after the check-in call.
+                                // changeset id is read only after a successful check-in.
                                 checkInResult = controlFile.CheckIn(new Dictionary<string, object> { });
-                                changeSetId = controlFile.LatestChangeSetID;
+                                if (checkInResult.OperationStatus == OperationStatusTypes.Success)
+                                    changeSetId = controlFile.LatestChangeSetID;
                             }
                             if (checkInResult.OperationStatus != OperationStatusTypes.Success)
                             {
@@ -205,13 +206,13 @@ namespace torneTo.BAL
                                 // with the file released, so it is not left checked out.
                                 Dictionary<string, object> discardParameters = new Dictionary<string, object>();
                                 discardParameters.Add("ReleaseFile", true);
-                                checkInResult = controlFile.DiscardCheckOut(discardParameters);
-                                if (checkInResult.OperationStatus != OperationStatusTypes.Success)
+                                OperationResult discardResult = controlFile.DiscardCheckOut(discardParameters);
+                                if (discardResult.OperationStatus != OperationStatusTypes.Success)
                                 {
                                     Utility.Log(LogLevel.Info, "ControlFile.DiscardCheckOut::Failed");
-                                    if (checkInResult.ExceptionObject != null)
+                                    if (discardResult.ExceptionObject != null)
                                     {
-                                        Utility.Log(LogLevel.Error, checkInResult.ExceptionObject);
+                                        Utility.Log(LogLevel.Error, discardResult.ExceptionObject);
                                     }
                                 }
                             }
