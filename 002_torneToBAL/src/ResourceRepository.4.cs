@@ -788,6 +788,7 @@ namespace torneTo.BAL
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
+                throw;
             }
             return false;
         }
