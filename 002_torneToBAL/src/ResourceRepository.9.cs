@@ -340,7 +340,7 @@ namespace torneTo.BAL
                     {
                         if (sourceFolderItem.hasChildren && sourceFolderItem.Children != null && sourceFolderItem.Children.Count > 0)
                         {
-                            IsUpdateRecursiveChilds(sourceFolderItem.Children, sourceNode, targetNode, sourceUpdatedName, scItemCollection, ref relServerPathDictionary);
+                            isUpdated = IsUpdateRecursiveChilds(sourceFolderItem.Children, sourceNode, targetNode, sourceUpdatedName, scItemCollection, ref relServerPathDictionary) && isUpdated;
                         }
                     }
                 }
@@ -348,6 +348,7 @@ namespace torneTo.BAL
             catch (Exception)
             {
                 isUpdated = false;
+                throw;
             }
             Utility.Log(LogLevel.Debug, "ResourceRepository.IsUpdateRecursiveChilds::End");
             return isUpdated;
