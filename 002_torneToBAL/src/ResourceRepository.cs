@@ -687,12 +687,9 @@ namespace torneTo.BAL
             {
                 foreach (string relFilePath in relServerPath)
                 {
-                    // The underscore test covers the whole path, folders included. So a file with
-                    // no underscore under a folder whose name has one still reaches
-                    // Convert.ToInt32, and Convert.ToInt32 throws FormatException for a
-                    // non-numeric prefix. Nothing in this method catches it. Ids are not
-                    // de-duplicated.
-                    if (relFilePath.Split('_').Count() > 1)
+                    // The underscore test covers only the file name, not its folders. A file
+                    // name whose prefix is not numeric is skipped. Ids are not de-duplicated.
+                    if (relFilePath.Substring(relFilePath.LastIndexOf('/') + 1).Split('_').Count() > 1)
                     {
                         int i_idx = relFilePath.LastIndexOf('/');
                         // The work-item id is the part of the file name before the first
@@ -703,7 +700,11 @@ namespace torneTo.BAL
                         // everything.
                         string[] arr = relFilePath.Substring(i_idx + 1).Split(new char[] { '_' }, 2);
                         string fileName_wiid = arr[0];
-                        relWiids.Add(Convert.ToInt32(fileName_wiid));
+                        int parsedWiid;
+                        if (int.TryParse(fileName_wiid, out parsedWiid))
+                        {
+                            relWiids.Add(parsedWiid);
+                        }
                     }
                 }
             }
