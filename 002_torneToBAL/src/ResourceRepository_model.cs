@@ -111,10 +111,9 @@ namespace torneTo.BAL
                         }
                     }
 
-                    // In the basic-only mode, items are inserted at fixed indexes 1, 2 and 3,
-                    // which assumes "Basic" sits at index 0; without a Basic folder, index 1 is
-                    // past the end and Insert throws, and that exception is caught and logged
-                    // below.
+                    // In the basic-only mode, items are inserted at indexes 1, 2 and 3 after
+                    // "Basic" at index 0; without a Basic folder, each index is capped at the
+                    // list length so the items follow one another from the start.
                     if (loadOnlyBasicAndMyMetaTemplateFolder)
                     {
                         if (Directory.Exists(myMetaTemplateFolderPath))
@@ -122,11 +121,11 @@ namespace torneTo.BAL
                             string metaTemplateFolderName = CommonUtility.GetMetaTemplateFolderName(fileType);
                             if (fileType == FileType.SmartDocs)
                             {
-                                templateFolders.Insert(1, new TemplateFolder { Name = metaTemplateFolderName, Rightsmanagementfeature = CONST_SMARTDOC_TEMPLATE_META });
+                                templateFolders.Insert(Math.Min(1, templateFolders.Count), new TemplateFolder { Name = metaTemplateFolderName, Rightsmanagementfeature = CONST_SMARTDOC_TEMPLATE_META });
                             }
                             else
                             {
-                                templateFolders.Insert(1, new TemplateFolder { Name = metaTemplateFolderName });
+                                templateFolders.Insert(Math.Min(1, templateFolders.Count), new TemplateFolder { Name = metaTemplateFolderName });
                             }
                         }
                         else
@@ -138,11 +137,11 @@ namespace torneTo.BAL
                             string metaTemplateFolderName = CommonUtility.GetMetaTemplateFolderName(fileType);
                             if (fileType == FileType.SmartDocs)
                             {
-                                templateFolders.Insert(1, new TemplateFolder { Name = metaTemplateFolderName, Rightsmanagementfeature = CONST_SMARTDOC_TEMPLATE_META });
+                                templateFolders.Insert(Math.Min(1, templateFolders.Count), new TemplateFolder { Name = metaTemplateFolderName, Rightsmanagementfeature = CONST_SMARTDOC_TEMPLATE_META });
                             }
                             else
                             {
-                                templateFolders.Insert(1, new TemplateFolder { Name = metaTemplateFolderName });
+                                templateFolders.Insert(Math.Min(1, templateFolders.Count), new TemplateFolder { Name = metaTemplateFolderName });
                             }
 
                             if (Directory.Exists(myTemplateFolderPath))
@@ -159,13 +158,13 @@ namespace torneTo.BAL
                             if (Directory.Exists(myTemplateFolderPath))
                             {
                                 string myTemplateFolderName = CommonUtility.GetMyTemplateFolderName(fileType);
-                                templateFolders.Insert(2, new TemplateFolder { Name = myTemplateFolderName });
+                                templateFolders.Insert(Math.Min(2, templateFolders.Count), new TemplateFolder { Name = myTemplateFolderName });
                             }
                             else
                             {
                                 Directory.CreateDirectory(myTemplateFolderPath);
                                 string myTemplateFolderName = CommonUtility.GetMyTemplateFolderName(fileType);
-                                templateFolders.Insert(2, new TemplateFolder { Name = myTemplateFolderName });
+                                templateFolders.Insert(Math.Min(2, templateFolders.Count), new TemplateFolder { Name = myTemplateFolderName });
                             }
                         }
 
@@ -177,13 +176,13 @@ namespace torneTo.BAL
                             if (Directory.Exists(recycleBinTemplateFolderPath))
                             {
                                 string recycleBinTemplateFolderName = CommonUtility.GetRecycleBinTemplateFolderName(fileType);
-                                templateFolders.Insert(pos, new TemplateFolder { Name = recycleBinTemplateFolderName });
+                                templateFolders.Insert(Math.Min(pos, templateFolders.Count), new TemplateFolder { Name = recycleBinTemplateFolderName });
                             }
                             else
                             {
                                 Directory.CreateDirectory(recycleBinTemplateFolderPath);
                                 string recycleBinTemplateFolderName = CommonUtility.GetRecycleBinTemplateFolderName(fileType);
-                                templateFolders.Insert(pos, new TemplateFolder { Name = recycleBinTemplateFolderName });
+                                templateFolders.Insert(Math.Min(pos, templateFolders.Count), new TemplateFolder { Name = recycleBinTemplateFolderName });
                             }
                         }
                         return templateFolders;
@@ -255,17 +254,21 @@ namespace torneTo.BAL
                     Directory.CreateDirectory(newMyTemplateFolderPath);
                 }
 
-                // Only files one subfolder deep are moved; files directly in the old folder and
-                // deeper nested folders are removed by the recursive delete below without being
-                // moved.
-                var directories = Directory.GetDirectories(oldMyTemplateFolderPath).ToList();
+                // Files directly in the old folder are moved first, then every subfolder at any
+                // depth is recreated under the new folder and its files are moved into it.
+                foreach (string topLevelFile in Directory.GetFiles(oldMyTemplateFolderPath))
+                {
+                    var topLevelFileInfo = new FileInfo(topLevelFile);
+                    topLevelFileInfo.MoveTo(newMyTemplateFolderPath + @"\" + topLevelFileInfo.Name);
+                }
+                var directories = Directory.GetDirectories(oldMyTemplateFolderPath, "*", SearchOption.AllDirectories).ToList();
 
                 foreach (var directory in directories)
                 {
                     //move all files of the folder, same file name as it is
 
-                    string destinationDir = string.Format("{0}\\{1}", newMyTemplateFolderPath, Path.GetFileName(directory));
-                    string sourceDir = string.Format("{0}\\{1}", oldMyTemplateFolderPath, Path.GetFileName(directory));
+                    string destinationDir = newMyTemplateFolderPath + directory.Substring(oldMyTemplateFolderPath.Length);
+                    string sourceDir = directory;
                     if (!Directory.Exists(destinationDir))
                     {
                         Directory.CreateDirectory(destinationDir);
@@ -432,10 +435,9 @@ namespace torneTo.BAL
                     {
                         tempFolder += System.IO.Path.DirectorySeparatorChar;
                     }
-                    // The result keeps the caller's file name plus the Word extension, so two
-                    // conversions with the same name in the same temp folder write to the same
-                    // file.
-                    var tempLocation = System.IO.Path.GetFullPath(System.IO.Path.Combine(tempFolder, fileName + CONST_WORD_DOCUMENT));
+                    // The temp file keeps the caller's file name with a unique suffix plus the
+                    // Word extension, so conversions with the same name do not share a file.
+                    var tempLocation = System.IO.Path.GetFullPath(System.IO.Path.Combine(tempFolder, fileName + "_" + Guid.NewGuid().ToString("N") + CONST_WORD_DOCUMENT));
                     // GetFullPath resolves any ".." segments in the supplied file name, so a name
                     // that climbs out of the temp folder no longer starts with it and is refused
                     // before anything is written.
@@ -443,11 +445,22 @@ namespace torneTo.BAL
                     {
                         throw new ArgumentException("The file name must not point outside the temporary folder.", nameof(convertToWordParameters));
                     }
-                    document.Save(tempLocation);
+                    byte[] documentBytes;
+                    try
+                    {
+                        document.Save(tempLocation);
 
-                    // The bytes are read back from disk after saving; the temp file is left in
-                    // place afterwards.
-                    byte[] documentBytes = System.IO.File.ReadAllBytes(new FileInfo(tempLocation).FullName);
+                        // The bytes are read back from disk after saving; the temp file is
+                        // removed afterwards.
+                        documentBytes = System.IO.File.ReadAllBytes(new FileInfo(tempLocation).FullName);
+                    }
+                    finally
+                    {
+                        if (System.IO.File.Exists(tempLocation))
+                        {
+                            System.IO.File.Delete(tempLocation);
+                        }
+                    }
 
                     convertToWordResult.FileName = convertToWordParameters.FileName;
                     convertToWordResult.Success = true;
