@@ -590,13 +590,16 @@ namespace torneTo.BAL
             builder.InsertBreak(BreakType.LineBreak);  //Aspose#636385
 
             // An empty purpose skips the table. A null purpose is not equal to the empty string,
-            // so it enters the block, and anything thrown there is only logged.
+            // so it enters the block, and anything thrown there is logged and the open table is
+            // closed.
             if (purpose != string.Empty)
             {
+                bool tableOpen = false;
                 try
                 {
                     //Starting a new table inside existing table to show Purpose information  Start -Aspose#636385
                     Table table = builder.StartTable();//Aspose#636388 
+                    tableOpen = true;
                     builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Normal;
                     _ = builder.InsertCell();
                     builder.InsertHtml(purpose, true);
@@ -611,6 +614,7 @@ namespace torneTo.BAL
                     table.PreferredWidth = PreferredWidth.FromPercent(100);
                     table.SetBorders(LineStyle.None, 1.0, Color.White);
                     _ = builder.EndTable();
+                    tableOpen = false;
                     // The row and cell formatting are cleared so the next table does not inherit
                     // this table's settings.
                     builder.RowFormat.ClearFormatting();
@@ -620,6 +624,11 @@ namespace torneTo.BAL
                 catch (Exception ex)
                 {
                     Web.Common.DebugLogger.LogError("Error in Audit Report Purpose Field =" + ex);
+                    if (tableOpen)
+                    {
+                        _ = builder.EndRow();
+                        _ = builder.EndTable();
+                    }
                 }
             }
 
