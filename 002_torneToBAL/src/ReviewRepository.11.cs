@@ -174,7 +174,11 @@ namespace torneTo.BAL
                     else
                     {
                         reviewResponseData = new ReviewResponseData();
+                        responseCustomStateInfo.ResponseCustomStateUserInfo = tfsUserInfo;
+                        responseCustomStateInfo.ResponseCustomStateDatetime = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
+                        responseCustomStateInfo.ResponseCustomState = reviewResponseAction.CustomState;
                         reviewResponseData.ResponseCustomStateInfos = responseCustomStateInfo;
+                        reviewResponseMetaInfo.ReviewResponseData = reviewResponseData;
                     }
 
                     // The WebFaultException thrown for an unsuccessful status is also caught
