@@ -299,6 +299,9 @@ namespace torneTo.BAL
 
             TimeSpan lockTimeout = TimeSpan.FromMinutes(5);
             RedisHelper.ApplyKeyBasedLock("Review-Lock-Key", lockTimeout);
+            bool lockReleased = false;
+            try
+            {
 
             IServerElementBase[] reviewItemElement = mPersistenceServer.ServerElements.Get(new int[] { reviewResponseAction.ReviewId });
 
@@ -306,6 +309,7 @@ namespace torneTo.BAL
             {
                 //We need to release the key based lock before raising the exception
                 RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
+                lockReleased = true;
                 ExceptionDetails err2 = new ExceptionDetails();
                 err2.Status = (int)WAStatusCode.ReviewNotFound;
 
@@ -319,6 +323,7 @@ namespace torneTo.BAL
             {
                 //We need to release the key based lock before raising the exception
                 RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
+                lockReleased = true;
                 DebugLogger.LogDebug("Feedback Request with id: " + requestElement.Id + " did not have valid meta info");
                 ExceptionDetails err2 = new ExceptionDetails();
                 err2.Status = (int)WAStatusCode.ReviewMetaInfoNotValid;
@@ -328,8 +333,8 @@ namespace torneTo.BAL
                 throw new WebFaultException<ExceptionDetails>(err2, HttpStatusCode.InternalServerError);
             }
             //get the total number of stakeholders
-            int totalNumberOfApprovers = reviewMetaInfo.Approvers.Count;
-            int totalNumberOfStakeholders = reviewMetaInfo.StakeHolders.Count;
+            int totalNumberOfApprovers = reviewMetaInfo.Approvers?.Count ?? 0;
+            int totalNumberOfStakeholders = reviewMetaInfo.StakeHolders?.Count ?? 0;
 
             //get the reviewers ids, user ids and email ids
             List<ReviewersInfo> reviewersInfos = GetReviwersInfo(reviewMetaInfo);
@@ -499,6 +504,7 @@ namespace torneTo.BAL
                     OperationResult reviewItemSaveResult = mPersistenceServer.ReviewPersistence.SaveReviewMetaInfo(reviewMetaInfo, false);
 
                     RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
+                    lockReleased = true;
 
                     if (reviewItemSaveResult.OperationStatus == OperationStatusTypes.Success)
                     {
@@ -555,7 +561,14 @@ namespace torneTo.BAL
                     changeReviewStateInfo.StatusCode = WAStatusCode.SaveReviewFailed;
                 }
             }
-            RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
+            }
+            finally
+            {
+                if (!lockReleased)
+                {
+                    RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
+                }
+            }
             DebugLogger.LogDebug("ReviewRepository.ChangeReviewState::End");
             return changeReviewStateInfo;
         }
