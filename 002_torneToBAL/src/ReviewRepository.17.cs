@@ -122,7 +122,7 @@ namespace torneTo.BAL
 			if (reviewItemUpdationInfo.ReviewingItemsForStateUpdation != null && reviewItemUpdationInfo.ReviewingItemsForStateUpdation.Count > 0)
 			{
 				List<string> fields = new List<string> { "System.State" };
-				List<IServerElement> wItemsForStateChange = serverElements.FindAll(s => s.Id != reviewItemUpdationInfo.RequestId);
+				List<IServerElement> wItemsForStateChange = serverElements.FindAll(s => s.Id != reviewItemUpdationInfo.RequestId && reviewItemUpdationInfo.ReviewingItemsForStateUpdation.Contains(s.Id));
 				string serverUri = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
 				string patToken = (this.mPersistenceServer.ServerSettings.ServerCredential.Items["CreoAuthAccessToken"] ?? string.Empty).ToString();
 				// Each element's State is overwritten in memory with the review's PostState before
@@ -169,8 +169,9 @@ namespace torneTo.BAL
 							{
 								reviewMetaInfo.ItemsStateUpdationResults = new List<ReviewItemStateUpdationResult> { reviewItemStateUpdationResult };
 							}
-							else if (!reviewMetaInfo.ItemsStateUpdationResults.Exists(isur => isur.ItemId == savedElement.Id))
+							else
 							{
+								reviewMetaInfo.ItemsStateUpdationResults.RemoveAll(isur => isur.ItemId == savedElement.Id);
 								reviewMetaInfo.ItemsStateUpdationResults.Add(reviewItemStateUpdationResult);
 							}
 						}
@@ -257,12 +258,10 @@ namespace torneTo.BAL
 			}
 			else
 			{
-				// With no items to change state, the method returns from inside this branch. The
-				// lock release near the end of the method is skipped on this path.
+				// With no items to change state, the method returns from inside this branch.
 				return String.Empty;
 			}
 
-			RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
 			DebugLogger.LogDebug("ReviewRepository.UpdateReviewingItemsStatesAndHistory::End");
 			return stateUpdationResponse;
 		}
