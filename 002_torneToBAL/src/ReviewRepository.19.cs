@@ -283,7 +283,7 @@ namespace torneTo.BAL
 					else
 					{
 						responseId = dicCommentedReviewingItemsAndResponseId.FirstOrDefault(item => item.Value == notRespondedReviewItem).Key;
-						if (responseId > -1)
+						if (dicCommentedReviewingItemsAndResponseId.ContainsValue(notRespondedReviewItem))
 						{
 							// even if not of reponse element, it means commenting has been a prime driver to create response element
 							containsCommentedResponse = true;
@@ -404,8 +404,14 @@ namespace torneTo.BAL
 
 
 				List<String> UserIds = new List<String>();
-				UserIds.AddRange(reviewMetaInfo.StakeHolders.Where(user => user != null).Select(user => user.Id).ToList());
-				UserIds.AddRange(reviewMetaInfo.Approvers.Where(user => user != null).Select(user => user.Id).ToList());
+				if (reviewMetaInfo.StakeHolders != null)
+				{
+					UserIds.AddRange(reviewMetaInfo.StakeHolders.Where(user => user != null).Select(user => user.Id).ToList());
+				}
+				if (reviewMetaInfo.Approvers != null)
+				{
+					UserIds.AddRange(reviewMetaInfo.Approvers.Where(user => user != null).Select(user => user.Id).ToList());
+				}
 				metaInfoStr = CommonUtility.Serialize(new ReviewMainMetaInfo() { ReviewMetaInfo = metaInfoStr, UserIds = CommonUtility.Serialize(UserIds) });
 
 
