@@ -418,7 +418,7 @@ namespace torneTo.BAL
 							reviewMetaInfo.ReviewId = serverElement.Id;
 							// The request URL is expected to contain a "[reviewId]" placeholder,
 							// which is now filled with the new item's id.
-							reviewMetaInfo.Url = reviewMetaInfo.Url.Replace("[reviewId]", serverElement.Id.ToString());
+							reviewMetaInfo.Url = reviewMetaInfo.Url?.Replace("[reviewId]", serverElement.Id.ToString());
 							var collectionId = this.mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
 							var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
 							var projectId = this.mPersistenceServer.ConnectedProjectId(null);
