@@ -545,10 +545,12 @@ namespace torneTo.BAL
                         }
 
                         string comments = string.Empty;
-                        if ((serverElement.Properties.Contains("System.Description")))
+                        if ((serverElement.Properties.Contains("System.Description")) &&
+                            (serverElement.Properties["System.Description"] != null) &&
+                            (serverElement.Properties["System.Description"].Value != null))
                         {
                             // The description is read as the reviewer's comment; a present field
-                            // with a null value throws here.
+                            // with a null value leaves the comment empty.
                             comments = (serverElement.Properties["System.Description"]).Value.ToString();
                         }
                         if (reviewInfo.Approvers != null && reviewInfo.Approvers.Exists(user => user.Id == responseMetaInfo.ResponderId))
