@@ -116,6 +116,10 @@ namespace torneTo.BAL
                             foreach (var appr in responseRelatedLinks)
                             {
                                 var foundItem = workItemsList.Find(item => item.Id == appr.WorkItemTargetId);
+                                if (foundItem is null)
+                                {
+                                    continue;
+                                }
                                 appr.Title = foundItem.Title;
                                 appr.WorkItemType = foundItem.Type;
                             }
@@ -439,11 +443,11 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        // A pending response raises the per-review not-rated count, and its row
+                        // A pending response leaves both not-responded counts as they are: the
+                        // caller starts the item's count from every participant and the total
+                        // from every participant of every item, so it is already in both. Its row
                         // has empty name, status, revision, time and comment fields so the report
                         // still shows one row per response.
-                        notRatedCount = notRatedCount + 1;
-                        totalNotRespondedCount = totalNotRespondedCount - 1;
 
                         responserResponseInfo.ResponderName = "";
                         responserResponseInfo.Status = "";
@@ -568,9 +572,9 @@ namespace torneTo.BAL
                     }
                 }
 
-                reviewItemMetaInfo.Add("Response.State.Approved", approvalList);
-                reviewItemMetaInfo.Add("Response.State.Approved", rejectionList);
-                reviewItemMetaInfo.Add("Response.State.Approved", notOkMessageList);
+                reviewItemMetaInfo["Response.State.Approved"] = approvalList;
+                reviewItemMetaInfo["Response.State.Rejected"] = rejectionList;
+                reviewItemMetaInfo["Response.State.AdditionalInformationRequested"] = notOkMessageList;
             }
 
             return reviewItemMetaInfo;

@@ -11,14 +11,26 @@ namespace torneTo.Web.Common.Utility
     public static class RevisionLinkExtensions
     {
         /// <summary>The package's links from the given work item to its children.</summary>
+        /// <remarks>
+        /// The generators' parallel tasks change Items under a lock on the list, so it is read under
+        /// the same lock.
+        /// </remarks>
         public static RevLink[] GetLinksTo(this RevVersionPackage package, RevWorkItemInfo fromWorkItem)
         {
-            return (package.Items ?? new List<RevLink>()).Where(link => link.FromWorkItem == fromWorkItem).ToArray();
+            List<RevLink> items = package.Items ?? new List<RevLink>();
+            lock (items)
+            {
+                return items.Where(link => link.FromWorkItem == fromWorkItem).ToArray();
+            }
         }
 
         public static RevLink GetRevLink(this RevVersionPackage package, string revLinkId)
         {
-            return package.Items?.FirstOrDefault(link => link.Id == revLinkId);
+            List<RevLink> items = package.Items ?? new List<RevLink>();
+            lock (items)
+            {
+                return items.FirstOrDefault(link => link.Id == revLinkId);
+            }
         }
 
         /// <summary>Excludes the work item, at its place in the package tree (its Path), from the package.</summary>
