@@ -319,7 +319,7 @@ namespace torneTo.BAL
                     if (reportResultExisted != null)
                     {
                         // The cached attachment is reused only when its output type matches the
-                        // admin-configured extension. For example, Docx becomes ".Docx", which is
+                        // admin-configured extension. For example, docx becomes ".docx", which is
                         // compared case-sensitively against ".docx". Otherwise a new report is
                         // generated.
                         if ("." + reportResultExisted.ReportOutputType.ToString() == format)
@@ -337,7 +337,7 @@ namespace torneTo.BAL
                 {
                     auditReportGenerated = this.AttachAuditReportToRequestReviewWorkItem(filepathWithExtension, reviewMetaInfo, requestServerElement, reportType, reportGenerationParameters.TemplatePath);
                     // Bytes are read only after a successful generation. On failure FileBytes
-                    // stays null, yet Success below is still set to true.
+                    // stays null and Success below is set to false.
                     data = File.ReadAllBytes((new FileInfo(filepathWithExtension)).FullName);
                 }
                 else
@@ -357,7 +357,7 @@ namespace torneTo.BAL
                     reportResult.ReportOutputType = ReportOutputType.docx;
                 }
 
-                reportResult.Success = true;
+                reportResult.Success = isGenerationSuccess;
              
                 reportResult.FileBytes = data;
              
