@@ -239,6 +239,7 @@ namespace torneTo.BAL
 
             // Section 3 content "User's name,date & timestamp and decision"
             builder.CellFormat.Shading.BackgroundPatternColor = Color.White;
+            builder.CellFormat.HorizontalMerge = CellMerge.None;
             builder.InsertCell();
             builder.Write("Name");
 
@@ -583,6 +584,7 @@ namespace torneTo.BAL
 
             // Section 3 content "User's name,date & timestamp and decision"
             builder.CellFormat.Shading.BackgroundPatternColor = Color.White;
+            builder.CellFormat.HorizontalMerge = CellMerge.None;
             builder.InsertCell();
             builder.Write("Name (Reviewer)");
 
@@ -660,6 +662,7 @@ namespace torneTo.BAL
 
             // Section 3 content "User's name,date & timestamp and decision"
             builder.CellFormat.Shading.BackgroundPatternColor = Color.White;
+            builder.CellFormat.HorizontalMerge = CellMerge.None;
             if (numberedTableRows)
             {
                 builder.InsertCell();
