@@ -774,9 +774,8 @@ namespace torneTo.BAL
             DebugLogger.LogStart("ReviewRepository", "CurrentUserIsApproverOrStakeHolder");
             if (reviewMetaInfo != null)
             {
-                // Null lists are not guarded and throw. In GetEmailContent that is caught, and the
-                // whole body becomes empty.
-                foreach (UserInfo user in reviewMetaInfo.StakeHolders)
+                // A null stakeholder or approver list counts as empty.
+                foreach (UserInfo user in reviewMetaInfo.StakeHolders ?? new List<UserInfo>())
                 {
                     if (user.Id == userInfo.Id)
                     {
@@ -785,7 +784,7 @@ namespace torneTo.BAL
                     }
                 }
 
-                foreach (UserInfo user in reviewMetaInfo.Approvers)
+                foreach (UserInfo user in reviewMetaInfo.Approvers ?? new List<UserInfo>())
                 {
                     if (user.Id == userInfo.Id)
                     {
