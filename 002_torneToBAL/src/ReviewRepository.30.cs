@@ -38,8 +38,8 @@ namespace torneTo.BAL
                             bool isReminderSetting = CheckAutoEmailReminderSetting(reviewSettings, ref defaultReminderValue);
                             if (!isReminderSetting)
                             {
-                                //Auto Email reminder configuration is not enabled on collection level, then no need to check for other collections.
-                                break;
+                                //Auto Email reminder configuration is not enabled on this collection, then skip it and check the other collections.
+                                continue;
                             }
                             var reviewAutoEmailInfoJSON = RedisHelper.LoadFromCache(string.Format("{0}{1}", CONST_REVIEW_AUTO_EMAIL_CONST_KEY, collectionId));
                             if (string.IsNullOrEmpty(reviewAutoEmailInfoJSON))
@@ -63,7 +63,7 @@ namespace torneTo.BAL
                     {
                         DebugLogger.LogDebug(CONST_REVIEW_NOT_FOUND_REDIS);
                     }
-                    else
+                    else if (isReminderSetting)
                     {
                         var reviewAutoEmailInfoCollection = CommonUtility.Deserialize<ReviewAutoEmailInfoCollection>(reviewAutoEmailInfoJSON);
                         CheckDueDateOfReviews(reviewAutoEmailInfoCollection, null, smtpSection, defaultReminderValue);
