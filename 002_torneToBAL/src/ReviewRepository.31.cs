@@ -379,10 +379,9 @@ namespace torneTo.BAL
                                     reviewResponseMetaInfo.Description = responseWorkItem.Description;
                                     reviewResponseMetaInfo.Title = responseWorkItem.Title;
                                     reviewResponseMetaInfo.AreaPath = responseWorkItem.AreaPath;
-                                    // This assumes the System.AssignedTo field exists and has a
-                                    // non-null value. If it does not, the exception aborts the
-                                    // whole method and the review is not migrated.
-                                    reviewResponseMetaInfo.AssignedTo = responseWorkItem.Properties["System.AssignedTo"].Value.ToString();
+                                    // This assumes the System.AssignedTo field exists. A null
+                                    // value leaves AssignedTo null.
+                                    reviewResponseMetaInfo.AssignedTo = responseWorkItem.Properties["System.AssignedTo"].Value?.ToString();
                                     reviewResponseMetaInfo.CreatedBy = responseWorkItem.CreatedBy.ToString();
 
                                     // Parsing ReviewResponseData JSON from SystemInfo field
@@ -439,6 +438,10 @@ namespace torneTo.BAL
                                         {
                                             foreach (DiscussionModel discussionModel in discussions)
                                             {
+                                                if (discussionModel == null)
+                                                {
+                                                    continue;
+                                                }
                                                 TfsUserInfo userInfo = mPersistenceServer.GetTfsUserByDisplayName(discussionModel.Name);
                                                 // If user info not found from DisplayName, find it corresponding DisplayName in list of ReviewParticipants.
                                                 if (userInfo == null)
@@ -495,9 +498,13 @@ namespace torneTo.BAL
                     if (allResponseMetaInfos.Count > 0)
                     {
                         DebugLogger.LogInfo($@" **{{Review_Migration_Log}}** Adding responses in bulk in Mongo. **{{Review_Migration_Log}}** ");
-                        // The bulk insert result is not checked. Success is reported whenever no
-                        // exception occurs.
+                        // A failed bulk insert is raised as an exception, so the response
+                        // migration is reported as failed.
                         var result = mPersistenceServer.ReviewPersistence.AddResponseMetaInfosInBulk(reviewMetaInfo.ReviewId, allResponseMetaInfos);
+                        if (result.OperationStatus != OperationStatusTypes.Success)
+                        {
+                            throw new InvalidOperationException("Adding responses in bulk failed.");
+                        }
                     }
                     DebugLogger.LogInfo($@" **{{Review_Migration_Log}}** Successfully added found responses in mongo. **{{Review_Migration_Log}}** ");
                     operationResult = new OperationResult(OperationStatusTypes.Success);
