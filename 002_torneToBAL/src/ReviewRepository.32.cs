@@ -291,7 +291,10 @@ namespace torneTo.BAL
                 }
                 #endregion
 
-                respondedUsers = GetRespondedUsers(respondedUsers);
+                if (respondedUsers != null)
+                {
+                    respondedUsers = GetRespondedUsers(respondedUsers);
+                }
 
             }
 
