@@ -665,14 +665,24 @@ namespace torneTo.BAL
                 }
                 mPersistenceServer.ServerElements.BatchSave(saveServerElements, true);
             }
+            else
+            {
+                DebugLogger.LogError("Unable to get review work item.");
+                return new OperationResult(OperationStatusTypes.Failed, null);
+            }
 
             //update meta info - for due date , stake holders , appprovers
             operationResult = mPersistenceServer.ReviewPersistence.GetReviewMetaInfo(reviewId);
-            // reviewMetaInfo is only set on Success. The assignments below read it whether or not
-            // the fetch succeeded.
+            // reviewMetaInfo is only set on Success. Without it the method returns Failed before
+            // the assignments below.
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
                 reviewMetaInfo = operationResult.Tag as ReviewMetaInfo;
+            }
+            if (reviewMetaInfo == null)
+            {
+                DebugLogger.LogError("Unable to get review meta info.");
+                return new OperationResult(OperationStatusTypes.Failed, null);
             }
             reviewMetaInfo.DueDate = reviewRequest.DueDate;
             // Null participant lists are replaced with empty lists, so the saved meta info and the
