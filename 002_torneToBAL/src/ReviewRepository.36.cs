@@ -88,13 +88,14 @@ namespace torneTo.BAL
                         else
                         {
                             // notFoundRequestIds is appended from two tasks that may run at once,
-                            // and List is not thread-safe. The duplicate IDs this can produce are
-                            // removed with Distinct before the message is built.
+                            // and List is not thread-safe, so each append holds a lock on it. The
+                            // duplicate IDs both tasks can report are removed with Distinct before
+                            // the message is built.
                             notFoundRequestElementIds = reviewIds.Except(unorderedListItems.Select(mf => mf.Id).ToList()).ToList();
                             if (notFoundRequestElementIds.Count > 0)
                             {
                                 DebugLogger.LogInfo("Request Element not found for Ids: " + string.Join(",", notFoundRequestElementIds));
-                                notFoundRequestIds.AddRange(notFoundRequestElementIds);
+                                lock (notFoundRequestIds) { notFoundRequestIds.AddRange(notFoundRequestElementIds); }
                             }
                         }
     
@@ -137,7 +138,7 @@ namespace torneTo.BAL
                             if (notFoundReviewMetaInfoIds.Count > 0)
                             {
                                 DebugLogger.LogInfo("Review meta info not found for Ids: " + string.Join(",", notFoundReviewMetaInfoIds));
-                                notFoundRequestIds.AddRange(notFoundReviewMetaInfoIds);
+                                lock (notFoundRequestIds) { notFoundRequestIds.AddRange(notFoundReviewMetaInfoIds); }
                             }
                         }
     
@@ -145,10 +146,10 @@ namespace torneTo.BAL
                         Dictionary<int, ReviewMetaInfo> reviewmetoinfo = new Dictionary<int, ReviewMetaInfo>();
                         foreach (var metaInfo in reviewMetaInfoInMongo)
                         {
-                            // Add throws when the store holds two metadata documents with the same
-                            // ReviewId. The error is logged and the task returns null, which then
-                            // drops every review from the output.
-                            reviewmetoinfo.Add(metaInfo.ReviewId, metaInfo);
+                            // When the store holds two metadata documents with the same ReviewId,
+                            // the first one is kept.
+                            if (!reviewmetoinfo.ContainsKey(metaInfo.ReviewId))
+                                reviewmetoinfo.Add(metaInfo.ReviewId, metaInfo);
                         }
                         return reviewmetoinfo;
                         #endregion
@@ -157,6 +158,7 @@ namespace torneTo.BAL
                     catch (Exception e)
                     {
                         DebugLogger.LogError(e);
+                        lock (notFoundRequestIds) { notFoundRequestIds.AddRange(reviewIds); }
                     }
     
                     return null;
