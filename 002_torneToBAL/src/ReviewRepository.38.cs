@@ -156,9 +156,9 @@ namespace torneTo.BAL
                     smartdocsSection.Description = smartdocsSection.Description ?? string.Empty;
                 }
 
-                // The lookup reads smartdocsSection.Id even when the section is null, so a null
-                // entry in the section list would throw here.
-                var reviewResponseItemInfo = reviewResponseItemInfos.Find((reviewItem) => reviewItem.Id == smartdocsSection.Id);
+                // The lookup skips a null section, so a null entry in the section list matches no
+                // response item.
+                var reviewResponseItemInfo = reviewResponseItemInfos.Find((reviewItem) => smartdocsSection != null && reviewItem.Id == smartdocsSection.Id);
                 if (reviewResponseItemInfo != null)
                 {
                     // Clone so the section is attached to a copy, leaving the original response
@@ -211,8 +211,8 @@ namespace torneTo.BAL
                     smartdocsSection.Description = smartdocsSection.Description == null ? string.Empty : smartdocsSection.Description;
                 }
 
-                // As in LoadVPMView, a null section would throw here on its Id.
-                var reviewResponseItemInfo = reviewResponseItemInfos.Find((reviewItem) => reviewItem.Id == smartdocsSection.Id);
+                // As in LoadVPMView, a null section matches no response item here.
+                var reviewResponseItemInfo = reviewResponseItemInfos.Find((reviewItem) => smartdocsSection != null && reviewItem.Id == smartdocsSection.Id);
                 if (reviewResponseItemInfo != null)
                 {
                     var clonedInfo = CommonUtility.DeepClone(reviewResponseItemInfo);
