@@ -500,13 +500,13 @@ namespace torneTo.BAL
             }
 
             // Approver membership is checked before stakeholder membership, so someone on both
-            // lists is reported as an approver. Approvers and StakeHolders must be non-null, or
-            // Any throws.
-            if (reviewMetaInfo.Approvers.Any(a => a.Id == responderInfo.Id))
+            // lists is reported as an approver. A null Approvers or StakeHolders list counts as
+            // holding no one.
+            if (reviewMetaInfo.Approvers != null && reviewMetaInfo.Approvers.Any(a => a.Id == responderInfo.Id))
             {
                 responderRole = responderRole == ResponderRoles.Initiator ? ResponderRoles.InitiatorAndApprover : ResponderRoles.Approver;
             }
-            else if (reviewMetaInfo.StakeHolders.Any(a => a.Id == responderInfo.Id))
+            else if (reviewMetaInfo.StakeHolders != null && reviewMetaInfo.StakeHolders.Any(a => a.Id == responderInfo.Id))
             {
                 responderRole = responderRole == ResponderRoles.Initiator ? ResponderRoles.InitiatorAndReviewer : ResponderRoles.Reviewer;
             }
