@@ -72,8 +72,8 @@ namespace torneTo.BAL
                     requestSeverElement = requestElements[0] as IServerElement;
                     reviewMetaInfo = this.GetReviewMetaInfoFromMongo(requestId);
                     // Items and Approvers are dereferenced without further checks later on, so a
-                    // review missing either is rejected here. StakeHolders is not checked, and its
-                    // Count is read below.
+                    // review missing either is rejected here. StakeHolders is not checked; a missing
+                    // list counts as zero reviewers below.
                     if ((reviewMetaInfo == null || reviewMetaInfo.Items == null || reviewMetaInfo.Approvers == null))
                     {
                         DebugLogger.LogDebug("Feedback Request with id: " + requestSeverElement.Id + " did not have valid meta info");
@@ -103,7 +103,7 @@ namespace torneTo.BAL
                     reviewDetails.Reviewers = reviewMetaInfo.StakeHolders;
 
                     int approversCount = reviewMetaInfo.Approvers.Count;
-                    int reviewersCount = reviewMetaInfo.StakeHolders.Count;
+                    int reviewersCount = reviewMetaInfo.StakeHolders == null ? 0 : reviewMetaInfo.StakeHolders.Count;
                     List<ReviewersInfo> reviewersInfo = GetReviwersInfo(reviewMetaInfo);
                     // Two tallies are built. The second passes true as its third argument and
                     // feeds only the reviewers summary. Items are matched across the two by
@@ -125,6 +125,7 @@ namespace torneTo.BAL
                         {
                             ReviewResponseItemInfo reviewResponseItemInfo = new ReviewResponseItemInfo();
                             isReviewResponseRejected = false;
+                            isReviewResponseStateSet = false;
 
                             // Setting Review Response Item details
                             reviewResponseItemInfo.Id = reviewingItemInfo.ItemId;
@@ -176,10 +177,9 @@ namespace torneTo.BAL
                                 reviewResponseItemInfo.CurrentUserResponded = false;
                             }
 
-                            // Once any item has a Reject, isReviewResponseStateSet stays true for
-                            // the rest of the loop. That item gets the rejected state, and every
-                            // later item skips this block and keeps a default ReviewResponseState.
-                            // Earlier items keep the state computed from reviewersInfo.
+                            // isReviewResponseStateSet is reset for each item. An item with a Reject
+                            // gets the rejected state; any other item gets the state computed from
+                            // reviewersInfo.
                             if(isReviewResponseStateSet == false)
                             {
                                 // This loop has no null guard on the list, unlike the lookup of
