@@ -49,6 +49,7 @@ namespace torneTo.BAL {
             if (approvers != null && approvers.Count > 0) {
                 List<ReviewResponseMetaInfo> result = mPersistenceServer.ReviewPersistence.GetReviewApprovalSignatureForReport(reviewId);
                 int dataResultCount = result == null ? 0 : result.Count;
+                int releasedCount = 0;
                 ReviewResponseMetaInfo row = null;
                 List<ReviewReportWorkitemApproval> responses = new List<ReviewReportWorkitemApproval>();
 
@@ -78,8 +79,11 @@ namespace torneTo.BAL {
 
                         // do not consider un released changes for review
                         if (row == null || row.ResponderRating == ResponseState.UnRelease) continue;
+                        releasedCount++;
 
                         //get the values
+                        timeStr = string.Empty;
+                        approvedTime = DateTime.MinValue;
                         if (row.ReviewResponseData != null) {
                             timeStr = row.ReviewResponseData.ResponseTime;
                             
@@ -250,14 +254,14 @@ namespace torneTo.BAL {
                     if (approvers.Count() > 0 && reviewHeaderInfo.Items != null && reviewHeaderInfo.Items.Count() > 0) {
                         // The expected number of responses is approvers times items. For example,
                         // 3 approvers and 4 items give 12. If fewer rows came back, the closed
-                        // review is Pending. dataResultCount also counts unreleased and null rows
+                        // review is Pending. releasedCount leaves out unreleased and null rows
                         // that the loop skipped.
                         totalPendingChecks = approvers.Count() * reviewHeaderInfo.Items.Count();
                     }
 
                     // When the count check passes, an approval outranks any rejection for the
                     // overall status.
-                    if (totalPendingChecks > 0 && totalPendingChecks > dataResultCount) {
+                    if (totalPendingChecks > 0 && totalPendingChecks > releasedCount) {
                         latestApprovedTimeStr = noResponseTime;
                         lastestResponsestatus = "Pending";
                     } else if (hasApprovers) {
