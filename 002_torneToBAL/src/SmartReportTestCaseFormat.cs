@@ -120,9 +120,8 @@ namespace torneTo.BAL
             List<SmartReportMultipleFieldCollection> multipleFieldCollection = new List<SmartReportMultipleFieldCollection>();
             List<List<SmartReportMultipleFieldModel>> rowData = new List<List<SmartReportMultipleFieldModel>>();
             List<SmartReportMultipleFieldModel> rowValue = new List<SmartReportMultipleFieldModel>();
-            // ParamValues is read before its null check, so a non-null input with null ParamValues
-            // throws here rather than being skipped.
-            if (testCaseParameterValues != null && testCaseParameterValues.ParamValues.Count > 0)
+            // A non-null input with null ParamValues is skipped.
+            if (testCaseParameterValues != null && testCaseParameterValues.ParamValues?.Count > 0)
             {
                 var paramValues = testCaseParameterValues.ParamValues;
                 if (paramValues != null && paramValues.Count > 0)
@@ -202,14 +201,14 @@ namespace torneTo.BAL
             {
                 var sharedParameters = testCaseParameterValues.SharedParameters;
                 var paramValues = testCaseParameterValues.ParamValues;
-                // Names come from ParamValues, so that map must not be null here.
-                string sharedParamName = FormatSharedParametersName(paramValues.Keys.ToList());
+                // Names come from ParamValues; a null map gives no names.
+                string sharedParamName = FormatSharedParametersName(paramValues?.Keys.ToList() ?? new List<string>());
                 string uri = string.Empty;
                 if (mIsSharedParametersAllowedInSteps || mIsSharedParameterAllowedInParameterField)
                 {
                     // When both flags are set, the steps URI template wins over the
-                    // parameter-section one.
-                    if (mIsSharedParametersAllowedInSteps)
+                    // parameter-section one if it is supplied.
+                    if (mIsSharedParametersAllowedInSteps && testCaseStepsOutput?.SharedParamterUri != null)
                     {
                         if (testCaseStepsOutput?.SharedParamterUri != null)
                         {
@@ -226,11 +225,10 @@ namespace torneTo.BAL
                         }
                     }
 
-                    // If no template was supplied, uri stays empty and new Uri throws; that is not
-                    // caught here and leaves the constructor.
+                    // If no template was supplied, uri stays empty and the link gets no Uri.
                     SmartReportFieldValueModel value1 = new SmartReportFieldValueModel(sharedParameters.SharedParamId.ToString() + ": " + sharedParameters.SharedParamTitle, SmartReportFieldValueModel.FieldTypeEnum.Hyperlink)
                     {
-                        Uri = new Uri(uri),
+                        Uri = string.IsNullOrEmpty(uri) ? null : new Uri(uri),
                         AddClassAttribute = true,
                         ClassName = CONST_FILE_CLICKEVENT_CLASS
                     };
