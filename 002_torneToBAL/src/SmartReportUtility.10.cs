@@ -307,14 +307,13 @@ namespace torneTo.BAL
                         var childLink = workItemsDirectLinkInfoCollection.Find(i => i.WorkItemId == parentWorkItemHierarchyInfo.Id);
                         if (childLink.WorkItemUpdateIdLinkCollection != null && childLink.WorkItemUpdateIdLinkCollection.Count != 0)
                         {
-                            // level is a local that is never reset. Each sibling that expands
-                            // raises it again, so later siblings in the same loop start their
-                            // subtree at a higher depth and reach the limit of 8 sooner.
-                            level = level + 1;
+                            // The child depth is computed per sibling, so every sibling in the
+                            // same loop starts its subtree at the same depth.
+                            var childLevel = level + 1;
                             parentWorkItemHierarchyInfo.Links = new WorkItemHierarchyInfoCollection();
                             // Children go into a new collection attached to this node, not into
                             // the root collection.
-                            this.SetUpdateIdLinkStructureByDirectLinksHierarchyRecursively(childLink.WorkItemUpdateIdLinkCollection, workItemsDirectLinkInfoCollection, parentWorkItemHierarchyInfo.Links, cateredIds, level);
+                            this.SetUpdateIdLinkStructureByDirectLinksHierarchyRecursively(childLink.WorkItemUpdateIdLinkCollection, workItemsDirectLinkInfoCollection, parentWorkItemHierarchyInfo.Links, cateredIds, childLevel);
                         }
                     }
                 }
@@ -371,11 +370,11 @@ namespace torneTo.BAL
 
                             if (childLink.WorkItemUpdateIdLinkCollection != null && childLink.WorkItemUpdateIdLinkCollection.Count != 0)
                             {
-                                // Same depth handling as the top level. The incremented level
-                                // carries over to later siblings in this loop.
-                                level = level + 1;
+                                // Same depth handling as the top level. Each sibling's subtree
+                                // starts one level below this one.
+                                var childLevel = level + 1;
                                 childWorkItemHierarchyInfo.Links = new WorkItemHierarchyInfoCollection();
-                                this.SetUpdateIdLinkStructureByDirectLinksHierarchyRecursively(childLink.WorkItemUpdateIdLinkCollection, flatWorkItemsDirectLinkInfoCollection, childWorkItemHierarchyInfo.Links, cateredIds, level);
+                                this.SetUpdateIdLinkStructureByDirectLinksHierarchyRecursively(childLink.WorkItemUpdateIdLinkCollection, flatWorkItemsDirectLinkInfoCollection, childWorkItemHierarchyInfo.Links, cateredIds, childLevel);
                             }
                         }
                     }
@@ -422,13 +421,13 @@ namespace torneTo.BAL
                         var childLink = flatWorkItemsDirectLinkInfoCollection.Find(i => i.Id == parentWorkItemHierarchyInfo.Id);
                         // Items flagged AllLinkTypes are placed in the tree but never expanded
                         // into children.
-                        if (childLink.Links != null && childLink.Links.Count != 0 && !childLink.AllLinkTypes)
+                        if (childLink != null && childLink.Links != null && childLink.Links.Count != 0 && !childLink.AllLinkTypes)
                         {
-                            level = level + 1;
+                            var childLevel = level + 1;
                             // Children are resolved against the full flat collection, not the link
                             // entries, so a child's own links come from its flat entry.
                             parentWorkItemHierarchyInfo.Links = new WorkItemHierarchyInfoCollection();
-                            this.SetLinkStructureByDirectLinksHierarchy(childLink.Links, flatWorkItemsDirectLinkInfoCollection, parentWorkItemHierarchyInfo.Links, cateredIds, level);
+                            this.SetLinkStructureByDirectLinksHierarchy(childLink.Links, flatWorkItemsDirectLinkInfoCollection, parentWorkItemHierarchyInfo.Links, cateredIds, childLevel);
                         }
                     }
                 }
