@@ -394,9 +394,11 @@ namespace torneTo.BAL
                     }
                     else
                     {
+                        bool linksWalked = false;
                         if (!Enum.IsDefined(typeof(VType), serverElement.Type.Replace(" ", string.Empty)))
                         {
                             InsertVirualWiInWorkItemInfos(serverElements, param.Links);
+                            linksWalked = true;
                         }
 
                         #region Step 3: Test suite/Parameters
@@ -442,12 +444,15 @@ namespace torneTo.BAL
                                     param.Links.AddRange(lvirtualWorkItems);
                                 }
 
-                                InsertVirualWiInWorkItemInfos(serverElements, param.Links);
+                                InsertVirualWiInWorkItemInfos(serverElements, linksWalked ? lvirtualWorkItems : param.Links);
                             }
                             else
                             {
                                 // Other linked nodes are walked unchanged.
-                                InsertVirualWiInWorkItemInfos(serverElements, param.Links);
+                                if (!linksWalked)
+                                {
+                                    InsertVirualWiInWorkItemInfos(serverElements, param.Links);
+                                }
                             }
                         }
                         #endregion
@@ -628,14 +633,11 @@ namespace torneTo.BAL
             smartReportHierarchy = CreateHierarchyAccordingToRelationship(smartReportHierarchy);
 
             #region Step 4: Attachments/parameters/test run/related fields
-            if (smartReportHierarchy != null && smartReportHierarchy.Count > 0)
+            if (taskCol != null && taskCol.Count > 0)
             {
-                if (taskCol != null && taskCol.Count > 0)
-                {
-                    // The tasks are awaited only when the hierarchy has items. WaitAll rethrows a
-                    // failure from any task as an AggregateException.
-                    System.Threading.Tasks.Task.WaitAll(taskCol.ToArray());
-                }
+                // The tasks are awaited whether or not the hierarchy has items. WaitAll rethrows a
+                // failure from any task as an AggregateException.
+                System.Threading.Tasks.Task.WaitAll(taskCol.ToArray());
             }
             #endregion
 
