@@ -41,7 +41,7 @@ namespace torneTo.BAL
                 // This loop walks the original dataSource and not the copy, so removals from the
                 // copy never shift the index used here.
                 SmartReportData sourceData = dataSource[indexCounter];
-                if (sourceData.Links != null && sourceData.Links.Count > 0)
+                if (sourceData != null && sourceData.Links != null && sourceData.Links.Count > 0)
                 {
                     CreateHierarchyAccordingToRelationshipIteratively(sourceData.Links, smartReportDataSource, sourceData.WorkItemId);
                 }
