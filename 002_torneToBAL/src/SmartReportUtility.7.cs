@@ -168,6 +168,8 @@ namespace torneTo.BAL
             if (item == ConfigurationItem.Xml)
             {
                 location = GetXmlFolderPath(module, true);
+                defaultFilePath = GetFilesPath(location) ?? new List<string>();
+                defaultFilePath.Sort();
             }
             else if (item == ConfigurationItem.Css)
             {
