@@ -119,8 +119,8 @@ namespace torneTo.BAL
                 string workItemURL = string.Empty;
                 List<PropertyPair> innerlist = new List<PropertyPair>();
                 List<List<PropertyPair>> finalList = new List<List<PropertyPair>>();
-                // The type filters default to "any", but a split result replaces them and carries
-                // over to later properties in the same call that leave the field empty.
+                // The type filters default to "any", and a split result replaces them for that
+                // property only; properties that leave the field empty get "any" again.
                 List<string> wiTypes = new List<string>() { SmartReportServerElementHierarchy.CONST_TYPE_ANY };
                 List<string> linkTypes = new List<string>() { SmartReportServerElementHierarchy.CONST_TYPE_ANY };
                 List<LinkTypeInfo> linkDefs = mPersistenceServer.ServerElements.GetAllLinkTypesDefinition();
@@ -139,12 +139,14 @@ namespace torneTo.BAL
                             continue;
                         }
 
+                        wiTypes = new List<string>() { SmartReportServerElementHierarchy.CONST_TYPE_ANY };
                         if (!string.IsNullOrEmpty(values.workItemType))
                         {
                             wiTypes = values.workItemType.Split(',').ToList();
                         }
                         bool isAnyWIType = wiTypes.Contains(SmartReportServerElementHierarchy.CONST_TYPE_ANY);
 
+                        linkTypes = new List<string>() { SmartReportServerElementHierarchy.CONST_TYPE_ANY };
                         if (!string.IsNullOrEmpty(values.linkType))
                         {
                             linkTypes = values.linkType.Split(',').ToList();
@@ -466,9 +468,9 @@ namespace torneTo.BAL
 
                         // The parameters field always asks for values. Only the shared parameters
                         // flag comes from the stored request, and a null result from deserializing
-                        // throws here.
+                        // leaves that flag off.
                         isIncludeParameterValues = true;
-                        isIncludeSharedParameters = parameters.isIncludeSharedParameters;
+                        isIncludeSharedParameters = parameters != null && parameters.isIncludeSharedParameters;
 
                         List<SmartReportMultipleFieldCollection> smartReportTestCaseFormatParameters = smartReportTestCaseFormat.GetTestParameters(isIncludeSharedParameters, isIncludeParameterValues);
 
@@ -492,9 +494,8 @@ namespace torneTo.BAL
             /// <param name="cateredIds">The catered ids.</param>
             private void GetLinksStructureRecursive(int[] linkedIds, SmartReportParamCollection workItemInfos, SmartReportParam parentParam, ref int levelCount, int parentId, StringBuilder cateredIds, DateTime fileCreationTime, List<IServerElement> allworkitemsObjects)
             {
-                // The depth cap counts every recursive descent across the whole walk, not per
-                // branch, because levelCount is passed by ref and never decremented; once nine
-                // descents have happened anywhere, later siblings get no further links either.
+                // The depth cap counts descents along the current branch; levelCount is passed by
+                // ref and restored after each child call, so siblings start from the same depth.
                 if (levelCount > 8)
                 {
                     return;
@@ -559,6 +560,7 @@ namespace torneTo.BAL
 
                         levelCount = levelCount + 1;
                         GetLinksStructureRecursive(linkedWorkItemIds, workItemInfos, param, ref levelCount, workItem.Id, cateredIds, fileCreationTime, allworkitemsObjects);
+                        levelCount = levelCount - 1;
 
                     }
                 }
