@@ -287,6 +287,11 @@ namespace torneTo.BAL
             foreach (XMLStrct wi in mWiXmlHierarchy)
             {
                 VirtualWorkItemDefinition virtualWiDef = null;
+                maxDate = null;
+                minDate = null;
+                isAutomated = null;
+                count = 25;
+                runStates = new List<string>();
                 if (isRootCheck == false && isRoot != false)
                 {
                     List<VirtualWorkItemDefinition> manualChildWiDef = new List<VirtualWorkItemDefinition>();
@@ -799,7 +804,7 @@ namespace torneTo.BAL
                 };
 
                 DebugLogger.LogDebug(exceptionDetails);
-                throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.NoContent);
+                throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.BadRequest);
             }
 
             DebugLogger.LogDebug("SmartReportUtility.GetSmartReportHtmlFormat: End");
