@@ -19,6 +19,7 @@ namespace torneTo.BAL
         public string Value { get; set; }
     }
 
+    [System.Runtime.Serialization.DataContractAttribute]
     public class Token
     {
         /// <summary>
