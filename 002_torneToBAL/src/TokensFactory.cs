@@ -84,8 +84,9 @@ namespace torneTo.BAL
 
         /// <summary>
         /// Runs the whole pipeline: load, mark, convert to HTML, then tokenize. An exception
-        /// returns Failed with the exception attached. A conversion that does not succeed still
-        /// returns Success, but the meta info then carries no HTML and no token collection.
+        /// returns Failed with the exception attached, and so does a load that fails. A conversion
+        /// that does not succeed for another reason still returns Success, but the meta info then
+        /// carries no HTML and no token collection.
         /// </summary>
         public OperationResult GenerateTokens()
         {
@@ -104,6 +105,14 @@ namespace torneTo.BAL
                     tokensCollection = GenerateTokenCollection(convertToHtmlResult.Tag as string);
                     tokenMetaInfo.Html = convertToHtmlResult.Tag as string;
                     tokenMetaInfo.TokenCollection = tokensCollection;
+                }
+                else if (convertToHtmlResult.ExceptionObject != null)
+                {
+                    DebugLogger.LogError(convertToHtmlResult.ExceptionObject);
+                    return new OperationResult(
+                        OperationStatusTypes.Failed,
+                        WAStatusCode.ErrRetreivingRemoteRequirementsContent,
+                        convertToHtmlResult.ExceptionObject);
                 }
             }
             catch (Exception exception)
@@ -582,7 +591,8 @@ namespace torneTo.BAL
         /// <summary>
         /// Loads the model, marks every block of the first section, then saves it as one HTML
         /// string. The marking must happen before Save, because the bookmarks become the anchors
-        /// the XPath constants look for. Any exception returns Error with only the message.
+        /// the XPath constants look for. A failed load returns its Error result with the exception.
+        /// Any other exception returns Error with only the message.
         /// </summary>
         private OperationResult ConvertStreamIntoHtml()
         {
@@ -590,7 +600,12 @@ namespace torneTo.BAL
             var operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
-                this.ConvertStreamIntoDocumnetModel();
+                var loadResult = this.ConvertStreamIntoDocumnetModel();
+                if (loadResult.OperationStatus != OperationStatusTypes.Success)
+                {
+                    return loadResult;
+                }
+
                 this.documentGem = this.mDocumentModel;
 
                 // Only the first section is walked. Marking changes inlines and cell contents,
@@ -657,9 +672,9 @@ namespace torneTo.BAL
 
                 operationResult = new OperationResult(OperationStatusTypes.Success);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
-                return operationResult;
+                return new OperationResult(OperationStatusTypes.Failed, null, exception);
             }
 
             return operationResult;
