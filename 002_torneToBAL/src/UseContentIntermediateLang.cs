@@ -212,7 +212,7 @@ namespace torneTo.BAL
         /// </summary>
         public OperationResult GenerateILObject(WordParseTreeItem paresTreeItem, Dictionary<string, string> variables)
         {
-            OperationResult oprResult = new OperationResult(OperationStatusTypes.Failed);
+            OperationResult oprResult = null;
             if (paresTreeItem == null || paresTreeItem.Value == null)
             {
                 oprResult = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.NullWordParseTreeItem);
@@ -389,9 +389,11 @@ namespace torneTo.BAL
                         variables.Add(variableName, value);
                     }
                 }
-                // This overwrites any failure set above, so a missing or empty variable name still
-                // returns Success; only a missing Name attribute or a null item fails.
-                oprResult = new OperationResult(OperationStatusTypes.Success);
+                // Success is set only when no failure was recorded above.
+                if (oprResult == null)
+                {
+                    oprResult = new OperationResult(OperationStatusTypes.Success);
+                }
             }
             return oprResult;
         }
