@@ -243,9 +243,9 @@ namespace torneTo.BAL
 
             var folderName = mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
 
-            var path = Path.Combine(CommonUtility.WorkspaceFolder, "My Ruleset");
-            // The server-compatible name is computed against a base folder that differs from the
-            // one the result is combined with.
+            var path = Path.Combine(CommonUtility.WorkspaceFolder, "torneTo4TFS", "My Ruleset", "Smart Docs");
+            // The server-compatible name is computed against the same base folder that the result
+            // is combined with.
             var capturedPath = CommonUtility.GetServerCompatibleFolderName(folderName, mPersistenceServer.ServerSettings.Settings["collectionName"].ToString(), path, true);
             string directoryPath = Path.Combine(CommonUtility.WorkspaceFolder, "torneTo4TFS", "My Ruleset", "Smart Docs", (capturedPath));
             DebugLogger.LogDebug("WordImportUtility.GetDirectoryPath: End");
