@@ -1150,11 +1150,10 @@ namespace torneTo.BAL
                                     }
                                 }
                                 // Html fields show a merged diff in the first value and blank the
-                                // second. Both raw values must be non-null here, or ToString
-                                // throws.
+                                // second. A null raw value is diffed as empty text.
                                 if (string.Compare(comparisonResult.FieldType, ServerElementPropertyType.Html.ToString(), StringComparison.CurrentCulture) == 0)
                                 {
-                                    HtmlDiff diff = new HtmlDiff(tempFFieldInfo.Value.ToString(), tempSFieldInfo.Value.ToString());
+                                    HtmlDiff diff = new HtmlDiff(tempFFieldInfo.Value?.ToString() ?? string.Empty, tempSFieldInfo.Value?.ToString() ?? string.Empty);
                                     comparisonResult.FieldFirstValue = diff.getCompareString();
                                     comparisonResult.FieldSecondValue = string.Empty;
                                 }
@@ -1222,9 +1221,11 @@ namespace torneTo.BAL
                             }
                             else
                             {
-                                // Unlike the first-side loop, there is no null guard here; a null
-                                // second-only value throws.
-                                comparisonResult.FieldSecondValue = System.Net.WebUtility.HtmlEncode(tempSFieldInfo.Value.ToString());
+                                // A null second-only value leaves the second value unset.
+                                if (tempSFieldInfo.Value != null)
+                                {
+                                    comparisonResult.FieldSecondValue = System.Net.WebUtility.HtmlEncode(tempSFieldInfo.Value.ToString());
+                                }
                             }
                             comparisonResult.FieldName = tempSFieldInfo.Name;
                             comparisonResult.FieldReferenceName = tempSFieldInfo.ReferenceName;
@@ -1946,10 +1947,9 @@ namespace torneTo.BAL
 
                 workItemBasicsComparisonResult.WorkItemTypeComparisonResult = workItemTypeFieldComparisonResult;
 
-                // System.AssignedTo must exist with a non-null value on both items, or this
-                // throws.
-                string firstWIAssignedTo = tempF.Properties["System.AssignedTo"].Value.ToString();
-                string secondWIAssignedTo = tempS.Properties["System.AssignedTo"].Value.ToString();
+                // System.AssignedTo must exist on both items; a null value reads as empty text.
+                string firstWIAssignedTo = tempF.Properties["System.AssignedTo"].Value?.ToString() ?? string.Empty;
+                string secondWIAssignedTo = tempS.Properties["System.AssignedTo"].Value?.ToString() ?? string.Empty;
                 FieldComparisonResult assignedToFieldComparisonResult = new FieldComparisonResult()
                 {
                     FieldName = "Assigned To",
@@ -3040,8 +3040,7 @@ namespace torneTo.BAL
                 }
 
                 // The overall status starts as NoChange. It becomes Change if any basic field, any
-                // listed field or any link has a status other than None. Attachment results are
-                // not consulted.
+                // listed field, any attachment or any link has a status other than None.
                 bool isWorkItemChanged = false;
                 if (baselineWorkItemComparisonResult.BasicComparisonResult != null)
                 { 
@@ -3058,6 +3057,10 @@ namespace torneTo.BAL
                     if (baselineWorkItemComparisonResult.FieldComparisonResultList != null && baselineWorkItemComparisonResult.FieldComparisonResultList.Count > 0)
                     {
                         isWorkItemChanged = baselineWorkItemComparisonResult.FieldComparisonResultList.Exists(x => x.FieldComparisonStatus != ComparisonResultEnum.None);
+                    }
+                    if (!isWorkItemChanged && baselineWorkItemComparisonResult.AttachmentComparisonResultList != null && baselineWorkItemComparisonResult.AttachmentComparisonResultList.Count > 0)
+                    {
+                        isWorkItemChanged = baselineWorkItemComparisonResult.AttachmentComparisonResultList.Exists(x => x.AttachmentComparisonStatus != AttachmentComparisonResultEnum.None);
                     }
                     if (!isWorkItemChanged && baselineWorkItemComparisonResult.LinkComparisonResultList != null && baselineWorkItemComparisonResult.LinkComparisonResultList.Count > 0)
                     {
