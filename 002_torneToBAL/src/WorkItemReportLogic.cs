@@ -58,9 +58,12 @@ namespace torneTo.BAL
                 LinkInfo linkInfo = firstWILinks[i];
                 if (linkInfo != null)
                 {
-                    // The indexer throws KeyNotFoundException when the server did not return the
-                    // related item, so one missing target fails the item's whole report.
-                    WorkItemInfo workItemInfo = (WorkItemInfo)linkedWorkItemsHashTable[linkInfo.RelatedWorkItemId];
+                    // Links whose related item the server did not return are skipped.
+                    WorkItemInfo workItemInfo;
+                    if (!linkedWorkItemsHashTable.TryGetValue(linkInfo.RelatedWorkItemId, out workItemInfo))
+                    {
+                        continue;
+                    }
                     LinkComparisonResult linkCompareResult = new LinkComparisonResult();
                     linkCompareResult.LinkTypeName = linkInfo.LinkType;
                     linkCompareResult.TargetLinkWorkItemId = linkInfo.RelatedWorkItemId;
