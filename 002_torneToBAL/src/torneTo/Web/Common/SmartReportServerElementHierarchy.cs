@@ -160,9 +160,11 @@ namespace torneTo.Web.Common
 
         private IServerElement GetSpecficSeverElementforTestResult(List<IServerElement> serverElements, IServerElement serverElement, SmartReportParam info)
         {
-            // FirstOrDefault(...).Id throws a NullReferenceException if no element has the
-            // parent's TemporaryId. The caller's catch block then logs it and drops this item.
-            int ParentWorkTemporaryId = serverElements.FirstOrDefault(x => x != null && x.TemporaryId == mParentWorkItemId).Id;
+            // Returns null if no element has the parent's TemporaryId, so this item is dropped.
+            IServerElement parentElement = serverElements.FirstOrDefault(x => x != null && x.TemporaryId == mParentWorkItemId);
+            if (parentElement == null)
+                return null;
+            int ParentWorkTemporaryId = parentElement.Id;
             // Matches a result by its Title, which holds the IDs of the result and its parent work
             // item. This is a substring test, so parent 12 also matches a title that contains 123.
             serverElement = serverElements.FirstOrDefault(x => x != null && x.TemporaryId == info.WorkItemId && !string.IsNullOrEmpty(x.Title) && x.Title.Contains(ParentWorkTemporaryId.ToString())); //Title consists of work item id's of test result and its parent work item id.
@@ -535,8 +537,7 @@ namespace torneTo.Web.Common
 
         /// <summary>
         /// When the filter applies, a call with empty link data still builds a level, because the
-        /// link filter decides membership. With a null element or XML list, though,
-        /// xmlWIHierarchy.Count throws.
+        /// link filter decides membership. A null XML list is treated like an empty one.
         /// </summary>
         private SmartReportServerElementHierarchy CreateLinkHierarchy(List<IServerElement> serverElements, List<Sf.XMLStrct> xmlWIHierarchy, Dictionary<int, List<LinkInfo>> wiLinkInfoDic, List<LinkTypeInfo> linkTypeDefinition, int parentWIId, bool isLinkFilterApplicable=false, Sf.XMLStrct parenXmlWIHierarchy=null)
         {
@@ -546,7 +547,7 @@ namespace torneTo.Web.Common
                 if (!isLinkFilterApplicable)
                     return null;
             }
-            if (xmlWIHierarchy.Count > 0)
+            if (xmlWIHierarchy != null && xmlWIHierarchy.Count > 0)
             {
                 linkedHierarchy = new SmartReportServerElementHierarchy(xmlWIHierarchy, serverElements, wiLinkInfoDic, linkTypeDefinition, this.mApplyLinkFilter, parentWIId, this.SortingAsPerXML, mIsVELinkedWITypeRevBased);
             }
