@@ -39,9 +39,9 @@ namespace torneTo.Web.Common
 
         public override List<Feature> GetFeatureList()
         {
-            // CompareBaseline is not in this list, so its fields are never found by name lookup.
+            // CompareBaseline is listed last, so it wins no name clash over the other features.
             // Order sets which feature wins when two hold a field with the same name.
-            return Features ?? (Features = new List<Feature>() { CopyBaseline, FieldsConfigurations, HyperlinkInWorkitem, LinkTypeForCopyBaseline, SectionsConfigurations, WiFieldsForCompareBaseline, WorkitemDisplayFields });
+            return Features ?? (Features = new List<Feature>() { CopyBaseline, FieldsConfigurations, HyperlinkInWorkitem, LinkTypeForCopyBaseline, SectionsConfigurations, WiFieldsForCompareBaseline, WorkitemDisplayFields, CompareBaseline });
         }
     }
 }
