@@ -791,11 +791,10 @@ namespace torneTo.Web.Common
         {
             try
             {
-                // Compare fields are only moved when WorkitemDisplayFields is also present on the
-                // baseline.
-                if (baselineSettings != null && generalSettings != null && baselineSettings.WorkitemDisplayFields != null)
+                // Display and compare fields are each moved when present on the baseline.
+                if (baselineSettings != null && generalSettings != null)
                 {
-                    List<ConfigField> displayFields = baselineSettings.WorkitemDisplayFields.ConfigField;
+                    List<ConfigField> displayFields = baselineSettings.WorkitemDisplayFields?.ConfigField;
                     List<ConfigField> compareDisplayFields = baselineSettings.WiFieldsForCompareBaseline?.ConfigField;
                     if (displayFields != null && displayFields.Count > 0)
                     {
