@@ -971,10 +971,10 @@ namespace torneTo.Web.Common
                     }
                     else
                     {
-                        // The end falls inside this node only when endIndex is below the running
-                        // total. The local end is then endIndex - (total - length), so endIndex 14
-                        // gives 14 - 10 = 4.
-                        if (endIndex < catteredCharCount)
+                        // The end falls inside this node only when endIndex is at or below the
+                        // running total. The local end is then endIndex - (total - length), so
+                        // endIndex 14 gives 14 - 10 = 4.
+                        if (endIndex <= catteredCharCount)
                         {
                             srcEndIndex = endIndex - (catteredCharCount - node.InnerText.Length);
                             childEndIndexFound = true;
@@ -1117,7 +1117,7 @@ namespace torneTo.Web.Common
                 XmlNodeList comments = xmlDocument.SelectNodes("//comment()");
                 if (comments != null)
                 {
-                    foreach (XmlNode commentNode in comments)
+                    foreach (XmlNode commentNode in comments.Cast<XmlNode>().ToList())
                     {
                         // A comment with no parent is removed through the document.
                         if (commentNode.ParentNode == null)
