@@ -37,10 +37,9 @@ namespace torneTo.Web.Common
             else
             {
                 var parent = this.FindScItemUsingServerPath(parentRelServerPath);
-                // FindScItemUsingServerPath may return an ancestor or null for a path that does
-                // not exist; a null result throws here, and an ancestor folder would receive the
-                // new item.
-                if (parent.IsFolder)
+                // FindScItemUsingServerPath returns null for a path that does not exist, in which
+                // case nothing is added.
+                if (parent != null && parent.IsFolder)
                 {
                     if (parent is ScFolderItem parentFolder)
                     {
@@ -218,24 +217,20 @@ namespace torneTo.Web.Common
                 extension = Path.GetExtension(relServerPath);
                 var newFileName = item.Name + extension;
                 var newRelServerPath = string.Empty;
-                // If withWorkItemId is set but the path has no underscore, newRelServerPath stays
-                // empty; the collision search then runs by name, and the item's path is set to the
-                // empty string.
-                if (withWorkItemId)
+                // A work-item path whose last segment has no underscore is renamed as a plain
+                // path below; the collision search still runs by name for it.
+                // Only the last path segment is tested, so underscores in folder names do not
+                // pass this test.
+                if (withWorkItemId && relServerPath.Substring(relServerPath.LastIndexOf('/')).Split(new char[] { '_' }, 2).Length > 1)
                 {
-                    // This split runs over the whole path, so an underscore anywhere in a folder
-                    // name also passes this test even when the last segment has none.
-                    if (relServerPath.Split(new char[] { '_' }, 2).Length > 1)
-                    {
-                        var indexOfSlash = relServerPath.LastIndexOf('/');
-                        // The id prefix is kept and the new name is appended after it, e.g.
-                        // "/f/12_old.txt" renamed to "new" gives "/f/12_new.txt". The substring
-                        // still begins with "/", so the slash is carried into the new file name.
-                        newFileName = relServerPath.Substring(indexOfSlash).Split(new char[] { '_' }, 2)[0] + "_" + newFileName;
-                        // Remove cuts the path at the last slash, and the new name, which already
-                        // carries its own slash, is put back in its place.
-                        newRelServerPath = relServerPath.Remove(indexOfSlash).Insert(indexOfSlash, newFileName);
-                    }
+                    var indexOfSlash = relServerPath.LastIndexOf('/');
+                    // The id prefix is kept and the new name is appended after it, e.g.
+                    // "/f/12_old.txt" renamed to "new" gives "/f/12_new.txt". The substring
+                    // still begins with "/", so the slash is carried into the new file name.
+                    newFileName = relServerPath.Substring(indexOfSlash).Split(new char[] { '_' }, 2)[0] + "_" + newFileName;
+                    // Remove cuts the path at the last slash, and the new name, which already
+                    // carries its own slash, is put back in its place.
+                    newRelServerPath = relServerPath.Remove(indexOfSlash).Insert(indexOfSlash, newFileName);
                 }
                 else
                 {
@@ -397,10 +392,14 @@ namespace torneTo.Web.Common
                 {
                     foreach (var scItem in folderItem.Children)
                     {
+                        if (scItem.id == id)
+                        {
+                            return scItem;
+                        }
+
                         // The recursion test checks the outer item's hasChildren rather than the
-                        // child's; every child folder is descended into and never compared by id
-                        // itself, so a folder cannot be found by id at any depth below the top
-                        // level.
+                        // child's; every child folder is descended into after its own id has been
+                        // compared.
                         if (scItem.IsFolder && item.hasChildren)
                         {
                             var foundScItem = this.FindSubScItemByWorkItemId(id, scItem);
@@ -589,10 +588,11 @@ namespace torneTo.Web.Common
                 // Base for recursion
                 var scFileItemOldServerPath = scFileItemObj.RelServerPath;
                 // The substring keeps the leading "/", so only the last path segment is carried
-                // over. The item's ParentFolderPath is not changed here.
+                // over. The item's ParentFolderPath is set to the new parent path.
                 var baseNameWithoutBackSlash = scFileItemObj.RelServerPath.Substring(scFileItemObj.RelServerPath.LastIndexOf('/'));
                 var newRelServerPath = string.Format("{0}{1}", parentPath, baseNameWithoutBackSlash);
                 scFileItemObj.RelServerPath = newRelServerPath;
+                scFileItemObj.ParentFolderPath = parentPath;
                 // Dictionary.Add throws on a duplicate key, so a new path that is already
                 // recorded, for example from an earlier call that shared the same dictionary,
                 // aborts the update part way through.
@@ -605,6 +605,7 @@ namespace torneTo.Web.Common
                 var baseNameWithoutBackSlash = scFolderItemObj.RelServerPath.Substring(scFolderItemObj.RelServerPath.LastIndexOf('/'));
                 var newRelServerPath = string.Format("{0}{1}", parentPath, baseNameWithoutBackSlash);
                 scFolderItemObj.RelServerPath = newRelServerPath;
+                scFolderItemObj.ParentFolderPath = parentPath;
 
                 if (scFolderItemObj.hasChildren && scFolderItemObj.Children != null)
                 {
@@ -709,6 +710,11 @@ namespace torneTo.Web.Common
                 var targetScItem = this.FindScItemUsingServerPath(parentFolderPath);
                 if (targetScItem != null)
                 {
+                    if (!(targetScItem is ScFolderItem))
+                    {
+                        return result;
+                    }
+
                     // Same items exist in target and need to reject the move operation.
                     if (this.IsExistSourceItemName(sourceScItem, targetScItem))
                     {
@@ -798,8 +804,7 @@ namespace torneTo.Web.Common
                 // and the Failed result is returned, so the item is never linked in two places.
                 if (isChildRemoved)
                 {
-                    // When the target is not a folder and isRoot is false, the source has already
-                    // been detached but is attached nowhere, and the result stays Failed.
+                    // MoveScItem passes a folder target, or none with isRoot set.
                     if (targetScItem is ScFolderItem targetFolderItem)
                     {
                         var targetFolderPath = targetFolderItem.RelServerPath;
@@ -934,14 +939,24 @@ namespace torneTo.Web.Common
                     ScItem creatingScItem = null;
                     if (sourceScItem is ScFolderItem sourceFolder)
                     {
-                        // DeepClone copies the whole subtree, but only the clone's own path,
-                        // parent and name are replaced; the descendants keep the source's paths.
+                        // DeepClone copies the whole subtree; the clone's own path, parent and
+                        // name are replaced, and the descendants' paths are rewritten under it.
                         ScFolderItem clone = CommonUtility.DeepClone<ScItem>(sourceScItem) as ScFolderItem;
                         if (clone != null)
                         {
                             clone.RelServerPath = item.RelServerPath;
                             clone.ParentFolderPath = item.ParentFolderPath;
                             clone.Name = item.Name;
+                            if (clone.hasChildren && clone.Children != null)
+                            {
+                                // The copies' paths stay out of scItemFileCollection, whose
+                                // entries move check-outs from the old paths to the new ones.
+                                var clonedFileCollection = new Dictionary<string, string>();
+                                foreach (var childItem in clone.Children)
+                                {
+                                    this.UpdateSubItems(childItem, clone.RelServerPath, ref clonedFileCollection);
+                                }
+                            }
                         }
 
                         creatingScItem = clone;
@@ -1185,9 +1200,9 @@ namespace torneTo.Web.Common
                 }
             }
 
-            // Reaching here means no exact match was returned early; the value is whatever the
-            // last lookup produced, which may be an ancestor of the requested path or null.
-            return foundScItem;
+            // Reaching here means no exact match was returned early, except for "/", whose
+            // lookup above is already exact; any other path yields null.
+            return relServerPath == "/" ? foundScItem : null;
         }
 
         /// <summary>
