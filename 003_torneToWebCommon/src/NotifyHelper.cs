@@ -114,7 +114,8 @@ namespace torneTo.Web.Common
                                 item.Message = message;
                             }
                             string modifedValue = CommonUtility.Serialize<Notification>(item);
-                            result = database.HashSet(NOTIFICATION_IDS_HASH_KEY, id, modifedValue);
+                            database.HashSet(NOTIFICATION_IDS_HASH_KEY, id, modifedValue);
+                            result = true;
                         }
                     }
                 }
