@@ -8,11 +8,14 @@ namespace torneTo.Web.Common
     public class RedisMediatorForScItem
     {
         private static TimeSpan cacheDuration = TimeSpan.FromDays(7);
+        private static readonly object scItemCollectionLock = new object();
         public static OperationResult AddRedisScItemInfo(ScItemDirectoryUpdationModel scItemDirectoryUpdationModel)
         {
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
+                lock (scItemCollectionLock)
+                {
                 // Load ScItemCollection from Redis as a Json serialized string
                 ScItemCollection scItemCollection = new ScItemCollection();
                 string scItemCollectionAsJsonString = RedisHelper.LoadFromCache(scItemDirectoryUpdationModel.RedisScItemsKey);
@@ -36,6 +39,7 @@ namespace torneTo.Web.Common
                     RedisHelper.SaveInCache(scItemDirectoryUpdationModel.RedisScItemsKey, scItemCollectionAsJsonString, cacheDuration);
 
                     operationResult = new OperationResult(OperationStatusTypes.Success);
+                }
                 }
             }
             catch (Exception exc)
