@@ -8,7 +8,7 @@ namespace torneTo.Web.Common
     /// <summary>
     /// Represents the Collection of Report link parameters.
     /// </summary>
-    [CollectionDataContract(Name = "ReportWorkItemParametersCollection", Namespace = "")]
+    [CollectionDataContract(Name = "ReportLinkParametersCollection", Namespace = "")]
     [Serializable]
     public class ReportLinkParametersCollection : List<GetLinkParameters>
     {
