@@ -444,12 +444,12 @@ namespace torneTo.Web.Common
     }
 
     /// <summary>
-    /// This type carries DataContract rather than CollectionDataContract, even though it derives
-    /// from List. DataContractSerializer will not accept that combination for a collection type.
+    /// This type carries CollectionDataContract because it derives from List.
+    /// DataContractSerializer will not accept a plain DataContract for a collection type.
     /// Changing the attribute also changes the wire shape, so peers must be updated together with
     /// it.
     /// </summary>
-    [DataContract(Name = "ReviewAuditReportAssociatedLinksInfoCollection", Namespace = "")]
+    [CollectionDataContract(Name = "ReviewAuditReportAssociatedLinksInfoCollection", Namespace = "")]
     [Serializable]
     public class ReviewAuditReportAssociatedLinksInfoCollection : List<ReviewAuditReportAssociatedLinksInfo>
     {
