@@ -405,7 +405,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             try
             {
                 SetRootFolder();
-                opResult = new OperationResult(OperationStatusTypes.Success, mRootFolder);
+                opResult = new OperationResult(mRootFolder != null ? OperationStatusTypes.Success : OperationStatusTypes.Failed, mRootFolder);
             }
             catch (Exception e)
             {
