@@ -26,6 +26,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         private IsSyncToTFSAllowed mIsSyncToTFSAllowed;
         private ISourceControlItemStatus mStatus;
         private MemoryStream mFileStream;
+        private bool mRefreshFailed;
 
         #endregion
 
@@ -141,9 +142,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
             DebugLogger.LogEnd(GetType().Name, System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
-            // Reports success even when Refresh caught and logged a failure, so callers cannot
+            // Reports failure when Refresh caught and logged an error, so callers can
             // tell whether the record was reloaded.
-            return OperationResult.SuccessWithNoMessage;
+            return mRefreshFailed ? new OperationResult(OperationStatusTypes.Failed) : OperationResult.SuccessWithNoMessage;
         }
 
         public OperationResult GetLatest(bool rebuildItems)
@@ -155,7 +156,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
             DebugLogger.LogEnd(GetType().Name, System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
-            return OperationResult.SuccessWithNoMessage;
+            return mRefreshFailed ? new OperationResult(OperationStatusTypes.Failed) : OperationResult.SuccessWithNoMessage;
         }
 
         public void Refresh(bool refreshStatus)
@@ -190,9 +191,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             {
                 // wntitiy id is the same as the item id from the mongo store
                 mFile = mSourceController.GetFileById(mFile.ItemId);
+                mRefreshFailed = false;
             }
             catch (Exception error)
             {
+                mRefreshFailed = true;
                 DebugLogger.LogError(error);
             }
 
