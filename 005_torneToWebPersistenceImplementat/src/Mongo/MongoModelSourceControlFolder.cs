@@ -231,8 +231,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult AddFile(Stream stream, string fileName, bool shouldRefresh, string template, string description = "", string tags = "", SmartDocsTemplate smartDocsTemplate = null)
         {
             DebugLogger.LogStart(nameof(MongoModelSourceControlFolder), nameof(AddFile));
-            // This overload forwards to the stream overload with empty description and tags.
-            OperationResult operationResultOperationResult = this.AddFile(stream, fileName, template, string.Empty, string.Empty, smartDocsTemplate);
+            // This overload forwards to the stream overload with the given description and tags.
+            OperationResult operationResultOperationResult = this.AddFile(stream, fileName, template, description, tags, smartDocsTemplate);
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(AddFile));
             return operationResultOperationResult;
         }
