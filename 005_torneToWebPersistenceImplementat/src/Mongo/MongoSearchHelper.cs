@@ -432,9 +432,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             string jsonString = JsonConvert.SerializeObject(mrUserFromMongo);
             RedisHelper.SaveInCache("mrUsers", jsonString);
 
-            // If decryption fails this becomes null, and the Count check below then throws.
+            // If decryption fails this becomes null, and null is returned without sorting.
             mrUserFromMongo = DecryptUserAccountEmail(mrUserFromMongo, domain);
-            if (mrUserFromMongo.Count > 0)
+            if (mrUserFromMongo != null && mrUserFromMongo.Count > 0)
             {
                 mrUserFromMongo = mrUserFromMongo.OrderBy(user => user.AccountName).ToList();
             }
