@@ -138,8 +138,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     // FileGuid and IsDeleted. Apart from this, the two branches build the same
                     // entry.
                     File file = mSourceController.GetFileByServerPath(ServerPath + scItem.RelServerPath, false);
-                    ((ScFileItem)scItem).FileGuid = file.FileId;
-                    ((ScFileItem)scItem).IsDeleted = file.IsDeleted;
+                    if (file != null)
+                    {
+                        ((ScFileItem)scItem).FileGuid = file.FileId;
+                        ((ScFileItem)scItem).IsDeleted = file.IsDeleted;
+                    }
                 }
                 if (withCreatedInfo || withModifiedInfo)
                 {
@@ -302,10 +305,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
                     else
                     {
-                        // Returns without setting mRootFolder. GetSourceControlItems still reports
-                        // Success and hands back whatever mRootFolder already holds, which is null
-                        // on a first call.
-                        return;
+                        // Throws without setting mRootFolder. GetSourceControlItems turns that
+                        // into an Error result.
+                        throw new InvalidOperationException("Unable to create root folder.");
                     }
                 }
                 // The steps run in the order project, then team, then working folder. This matches
