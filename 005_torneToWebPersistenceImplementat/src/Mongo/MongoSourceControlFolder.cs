@@ -580,7 +580,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                         // Generate server path in TFVC source conytrol
                         mRapidScData.ServerPath = GetTfsVcCompatibleServerPath(serverPath);
-                        OperationResult result = rapidClient.DeleteFile(mRapidScData);
+                        OperationResult result = isFile ? rapidClient.DeleteFile(mRapidScData) : rapidClient.DeleteFolder(mRapidScData);
                         DebugLogger.LogDebug(String.Format("Rapid SC.UpdateFile Result: {0}", result.OperationStatus));
                     }, CancellationToken.None, TaskCreationOptions.None, mSourceControlTasksScheduler);
                 }
@@ -1032,11 +1032,22 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     result = mSourceController.UpdateFileInfoCore(file.FileId, description, tags);
                 }
+                else
+                {
+                    result = new OperationResult(OperationStatusTypes.Failed, string.Format("File not found on mentioned server path:'{0}'", serverPath));
+                }
             }
             else
             {
                 Folder folder = mSourceController.GetFolderByServerPath(serverPath, false);
-                result = mSourceController.UpdateFolderInfoCore(folder.FolderId, description, tags);
+                if (folder != null)
+                {
+                    result = mSourceController.UpdateFolderInfoCore(folder.FolderId, description, tags);
+                }
+                else
+                {
+                    result = new OperationResult(OperationStatusTypes.Failed, string.Format("Folder not found on mentioned server path:'{0}'", serverPath));
+                }
             }
 
             if (result.OperationStatus == OperationStatusTypes.Success)
