@@ -196,9 +196,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     operationResult = mMongoSc.UpdateFileContents(mongoFile, fileContents);
                 }
 
-                // Replaces the add or update result, so a failed store write is still reported as
-                // success. An existing file with overwriting off is skipped the same way.
-                operationResult = OperationResult.SuccessWithNoMessage;
+                // Keeps the add or update result. An existing file with overwriting off is skipped
+                // and reported as success.
+                operationResult = operationResult ?? OperationResult.SuccessWithNoMessage;
             }
             catch (Exception e)
             {
