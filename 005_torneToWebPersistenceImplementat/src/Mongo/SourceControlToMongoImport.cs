@@ -86,6 +86,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 ISourceControlFolder destNamespace = mToSourceControl.ActiveRootDirectory;
 
                 ISourceControlItem spItem = null;
+                OperationResult failedResult = null;
                 //directory from where object will be fetched
                 for (int i = 0; i < itemsToBeCopied.Count; i++)
                 {
@@ -95,14 +96,24 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     result = Copy(spItem, destNamespace, ref importItemInfos);
 
                     // Without abort-on-error, a failed item is skipped and the loop carries on;
-                    // the returned result then reflects only the last item copied.
+                    // the first failure is then returned in place of the last item's result.
                     if (result.OperationStatus != OperationStatusTypes.Success)
                     {
+                        if (failedResult == null)
+                        {
+                            failedResult = result;
+                        }
+
                         if (mAbortOnError)
                         {
                             break;
                         }
                     }
+                }
+
+                if (failedResult != null)
+                {
+                    result = failedResult;
                 }
             }
             catch (Exception e)
@@ -127,8 +138,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         /// <summary>
         /// Recursively copies a file or a folder tree into parentFolder. Existing files are
-        /// overwritten and existing folders are reused. The result of the last operation is
-        /// returned.
+        /// overwritten and existing folders are reused. The first failure under a folder is
+        /// returned, otherwise the result of the last operation.
         /// </summary>
         private OperationResult Copy(ISourceControlItem sourceControlItem
                                         , ISourceControlFolder parentFolder
@@ -238,20 +249,31 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                 ISourceControlItemCollection itemsToBeCopied = sourceSourceControlFolder.Items;
 
+                OperationResult failedResult = null;
                 //Calling copy recursively for all the items under this folder
                 for (int i = 0; i < itemsToBeCopied.Count; i++)
                 {
                     result = Copy(itemsToBeCopied[i], destSourceControlFolder, ref importItemInfos);
 
                     // This loop checks for Fail only, while the top-level loop stops on any
-                    // non-Success status.
+                    // non-Success status. The first failure is returned for the folder.
                     if (result.OperationStatus == OperationStatusTypes.Failed)
                     {
+                        if (failedResult == null)
+                        {
+                            failedResult = result;
+                        }
+
                         if (mAbortOnError)
                         {
                             break;
                         }
                     }
+                }
+
+                if (failedResult != null)
+                {
+                    result = failedResult;
                 }
             }
 
@@ -293,14 +315,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     DebugLogger.LogError("Failed to update file: " + destSourceControlFile.Path);
                     DebugLogger.LogError(result.Message);
 
-                    // The result of the discard replaces the update failure, so a successful
-                    // discard is returned as Success even though the file was not updated.
-                    result = destSourceControlFile.DiscardCheckOut(new Dictionary<string, object>());
+                    // The update failure is returned whatever the outcome of the discard.
+                    OperationResult discardResult = destSourceControlFile.DiscardCheckOut(new Dictionary<string, object>());
 
-                    if (result.OperationStatus != OperationStatusTypes.Success)
+                    if (discardResult.OperationStatus != OperationStatusTypes.Success)
                     {
                         DebugLogger.LogError("Failed to discard checkout file: " + destSourceControlFile.Path);
-                        DebugLogger.LogError(result.Message);
+                        DebugLogger.LogError(discardResult.Message);
                     }
                 }
             }
