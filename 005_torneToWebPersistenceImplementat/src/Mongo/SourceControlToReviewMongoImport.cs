@@ -84,8 +84,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         }
 
         /// <summary>
-        /// Reads one file as a serialized ReviewSourceControlFile. The result reflects only whether
-        /// the stream was read.
+        /// Reads one file as a serialized ReviewSourceControlFile. The result reflects whether
+        /// the stream was read and the record was saved.
         /// </summary>
         private OperationResult Copy(ISourceControlItem sourceControlItem)
         {
@@ -117,18 +117,30 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         {
                             OperationResult opMetaInfo = mReviewPersistence.SaveReviewMetaInfo(reviewFile.ReviewMetaInfo, true);
                             // Responses are saved only after their review meta info is saved;
-                            // their own save results are ignored.
-                            if (opMetaInfo != null && opMetaInfo.OperationStatus == OperationStatusTypes.Success)
+                            // a failed save is reported in the result.
+                            if (opMetaInfo == null || opMetaInfo.OperationStatus != OperationStatusTypes.Success)
+                            {
+                                operationResult = opMetaInfo ?? new OperationResult(OperationStatusTypes.Failed);
+                            }
+                            else
                             {
                                 List<ReviewResponseMetaInfo> responses = reviewFile.ReviewResponseMetaInfos;
                                 if (responses != null)
                                 {
                                     foreach (ReviewResponseMetaInfo response in responses)
                                     {
-                                        mReviewPersistence.SaveResponseMetaInfo(response, true, false);
+                                        OperationResult opResponse = mReviewPersistence.SaveResponseMetaInfo(response, true, false);
+                                        if (opResponse == null || opResponse.OperationStatus != OperationStatusTypes.Success)
+                                        {
+                                            operationResult = opResponse ?? new OperationResult(OperationStatusTypes.Failed);
+                                        }
                                     }
                                 }
                             }
+                        }
+                        else
+                        {
+                            operationResult = new OperationResult(OperationStatusTypes.Failed);
                         }
                     }
                 }
