@@ -203,7 +203,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
                                             DebugLogger.LogError(ex);
                                             oResult = new OperationResult(OperationStatusTypes.Failed, null, ex);
                                         }
-                                    }, CancellationToken.None, TaskCreationOptions.None, mSourceControlTasksScheduler);
+                                    }, CancellationToken.None, TaskCreationOptions.None, mSourceControlTasksScheduler).Wait();
                                 }
                             }
                         }
