@@ -264,8 +264,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                 var firstWorkItemsCount = firstWorkItems.Count;
 
-                // Declared outside the loop. sWorkItemOfNextRevision is assigned only when a match
-                // exists, so an unmatched item can carry over the value from an earlier iteration.
+                // Declared outside the loop. sWorkItemOfNextRevision is reset on each iteration and
+                // assigned only when a match exists.
                 IWorkItem fWorkItemOfNextRevision = null, sWorkItemOfNextRevision = null;
 
                 for (int i = 0; i < firstWorkItemsCount; i++)
@@ -275,6 +275,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     {
                         // List.Find is linear, so this step is O(n) per item.
                         fWorkItemOfNextRevision = firstWorkItemsWithNextRev.Find(wi => wi.Id == fWorkItem.Id);
+                        sWorkItemOfNextRevision = null;
 
                         IWorkItem sWorkItem = null;
                         string key = fWorkItem.Id.ToString();
