@@ -297,9 +297,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
         public IWIQueryFolder this[Guid id]
         {
-            // When no folder has the id, Find yields null and that null is passed into the
-            // WIQueryFolder constructor.
-            get { return new WIQueryFolder(mQueryFolders.Find(query => query.Id == id)); }
+            // When no folder has the id, Find yields null and null is returned.
+            get
+            {
+                var queryFolder = mQueryFolders.Find(query => query.Id == id);
+                return queryFolder == null ? null : new WIQueryFolder(queryFolder);
+            }
         }
 
         public IWIQueryFolder this[int index]
@@ -352,12 +355,15 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         }
 
         /// <summary>
-        /// The id lookup is reachable only through the interface, and a missing id passes null to
-        /// the WIQueryItem constructor.
+        /// The id lookup is reachable only through the interface, and a missing id returns null.
         /// </summary>
         IWIQueryItem IWIQueryItemCollection.this[Guid id]
         {
-            get { return new WIQueryItem( mQueryItems.Find(query => query.Id == id)); }
+            get
+            {
+                var queryItem = mQueryItems.Find(query => query.Id == id);
+                return queryItem == null ? null : new WIQueryItem(queryItem);
+            }
         }
 
         public IWIQueryItem this[int index]
