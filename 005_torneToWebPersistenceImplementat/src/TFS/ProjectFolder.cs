@@ -61,7 +61,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 ITFSProjectInfo[] projects = (ITFSProjectInfo[])result.Tag;
                 List<IProject> pList = new List<IProject>();
                 for (int i = 0; i < projects.Length; i++)
-                    pList.Add(new Project(0, projects[i].Name, new Uri(projects[i].Uri), projectCollection[i].ProecessTemplate, projectCollection[i].isGit));
+                    pList.Add(new Project(0, projects[i].Name, new Uri(projects[i].Uri), projects[i].ProcessTemplate, projects[i].isGit));
                 projectCollection = new ProjectCollection(pList);
             }
             else
