@@ -183,17 +183,15 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             ICredentials credentials = null;
             if (this.mServerSettings.ServerCredential.CredentialsObject == null)
             {
-                // The user name is read before the token check, so the "CreUserName" key must
-                // exist even when a token is present, or the dictionary indexer throws.
-                string username = Convert.ToString(this.mServerSettings.ServerCredential.Items["CreUserName"] ?? string.Empty);
-
                 // A null return tells the callers to authenticate with the access token instead of
                 // network credentials.
                 if (this.mServerSettings.ServerCredential.Items.ContainsKey(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN))
                     return null;
 
-                string password = Convert.ToString(this.mServerSettings.ServerCredential.Items["CrePassword"] ?? string.Empty);
-                string domain = Convert.ToString(this.mServerSettings.ServerCredential.Items["CreUserDomain"] ?? string.Empty);
+                // Missing user name, password or domain entries are treated as empty strings.
+                string username = Convert.ToString(this.mServerSettings.ServerCredential.Items.ContainsKey("CreUserName") ? (this.mServerSettings.ServerCredential.Items["CreUserName"] ?? string.Empty) : string.Empty);
+                string password = Convert.ToString(this.mServerSettings.ServerCredential.Items.ContainsKey("CrePassword") ? (this.mServerSettings.ServerCredential.Items["CrePassword"] ?? string.Empty) : string.Empty);
+                string domain = Convert.ToString(this.mServerSettings.ServerCredential.Items.ContainsKey("CreUserDomain") ? (this.mServerSettings.ServerCredential.Items["CreUserDomain"] ?? string.Empty) : string.Empty);
 
                 credentials = new NetworkCredential(username, password, domain);
             }
