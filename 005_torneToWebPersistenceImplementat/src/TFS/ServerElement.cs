@@ -332,6 +332,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             {
                                 List<string> tfsDescriptionUri = GetUriFromTfsDescription(wi.Description);
                                 listOfAttachment = ListOfAttachment(wi.Attachments);
+                                estimation = string.Empty;
+                                tags = string.Empty;
                                 // Estimations
                                 if (wi.Fields.Contains(CONST_REF_NAME_REMAINING_WORK))
                                 {
@@ -1258,7 +1260,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             if (addSpecificLinkTypeChildrens == null || addSpecificLinkTypeChildrens.Contains((linkRelatedWi as ILink).Name))
                             {
                                 // This writes into the field wiDictionary, which is never cleared
-                                // here, so names add up across repeated calls; Children reads this
+                                // here, so entries from earlier calls are kept, but a name already
+                                // listed for an item is not added again; Children reads this
                                 // map to decide how to build its result.
                                 if (!wiDictionary.ContainsKey(linkRelatedWi.RelatedWorkItemId))
                                 {
@@ -1269,7 +1272,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                 {
                                     linkWorkItemtypes.Add((linkRelatedWi as ILink).Name);
                                     List<string> existingList = wiDictionary[linkRelatedWi.RelatedWorkItemId];
-                                    existingList.Add(linkWorkItemtypes[0]);
+                                    if (!existingList.Contains(linkWorkItemtypes[0]))
+                                    {
+                                        existingList.Add(linkWorkItemtypes[0]);
+                                    }
                                     wiDictionary[linkRelatedWi.RelatedWorkItemId] = existingList;
                                 }
                             }
@@ -1280,6 +1286,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     // entries.
                     linkWorkItems = mWiProject.GetItems(wiDictionary.Keys.ToArray(), true, true, null, shouldGetUpdateID, useCacheUpdates);
                 }
+                result = new OperationResult(OperationStatusTypes.Success);
             }
             catch (Exception ex)
             {
@@ -1287,8 +1294,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 result.Message = ex.Message;
                 PersistenceUtility.Log(LogLevel.Error, ex);
             }
-            // The result is never set to Success, so callers cannot use it to tell success from
-            // failure.
+            // The result is Success once the links are read; an exception gives Failure with its
+            // message.
             return result;
         }
 
