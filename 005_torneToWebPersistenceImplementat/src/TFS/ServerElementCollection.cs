@@ -721,7 +721,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                     // Tag holds the item list. If Tag is not a List<IWorkItem>, the as cast gives
                     // null and only cached hits are returned.
-                    List<IWorkItem> wis = mWiProject.GetWorkItemsByQuery(ids, lStrQuery, asOf, skipWiOfflineVersion, shouldGetUpdateID, useCacheUpdates, fromBaseline).Tag as List<IWorkItem>;
+                    List<IWorkItem> wis = mWiProject.GetWorkItemsByQuery(lNewIds.ToArray(), lStrQuery, asOf, skipWiOfflineVersion, shouldGetUpdateID, useCacheUpdates, fromBaseline).Tag as List<IWorkItem>;
 
                     if (wis != null && wis.Count > 0)
                     {
@@ -1540,7 +1540,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             // Unsaved elements (Id 0) are matched to Id-0 results by position. The k-th such
             // result is paired with the k-th unsaved input. The order of new items in the results
             // must therefore follow their order in the input.
-            List<IServerElement> servElementsWithZeroId = serverElements.FindAll(se => se.Id == 0);
+            List<IServerElement> servElementsWithZeroId = serverElements.FindAll(se => se != null && se.Id == 0 && workItemsList.Contains(((ServerElement)se).WorkItem));
             foreach (OperationResult opRes in res)
             {
                 IWorkItem workItem = opRes.Tag as IWorkItem;
@@ -1558,12 +1558,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         {
                             // Results with a nonzero id are matched by id. This also applies to
                             // new items whose result already carries the server-assigned id.
-                            serverElement = serverElements.Find(se => se.Id == workItem.Id);
+                            serverElement = serverElements.Find(se => se != null && se.Id == workItem.Id);
                         }
                     }
                     else
                     {
-                        serverElement = serverElements.Find(se => se.Id == workItem.Id);
+                        serverElement = serverElements.Find(se => se != null && se.Id == workItem.Id);
                     }
                     if (serverElement != null)
                     {
