@@ -162,9 +162,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         /// <returns>The requested property</returns>
         public IServerElementProperty TryGetById(int id)
         {
-            // Even when TryGetById finds nothing, the result is a wrapper around null rather than
-            // null.
-            return new ServerElementProperty(mFields.TryGetById(id));
+            // When TryGetById finds nothing, the result is null.
+            Torrarix.TfsClients.Api.IField field = mFields.TryGetById(id);
+            return field == null ? null : new ServerElementProperty(field);
         }
 
         /// <summary>
@@ -205,9 +205,11 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
         public IEnumerator<IServerElementProperty> GetEnumerator()
         {
-            // Enumerates only the fields already cached by name lookups, not every field, so it
-            // can yield fewer items than Count.
-            return mInternalList.Values.GetEnumerator();
+            // Enumerates every field of the collection, wrapping each one.
+            for (int i = 0; i < mFields.Count; i++)
+            {
+                yield return new ServerElementProperty(mFields[i]);
+            }
         }
 
         #endregion
@@ -216,7 +218,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return mInternalList.Values.GetEnumerator();
+            return GetEnumerator();
         }
 
         #endregion
