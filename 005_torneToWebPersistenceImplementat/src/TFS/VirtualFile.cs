@@ -146,7 +146,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public static string UpdateFileName(string serverPath, string newFileName)
         {
             string oldFileName = GetFileName(serverPath);
-            serverPath = serverPath.Replace(oldFileName, newFileName);
+            // GetFileName takes the last segment up to its first ".", after its first "_", so the
+            // old name ends at that dot; only those characters are replaced, not the id prefix or
+            // the extension ("/f/12_doc.docx" renamed to "spec" gives "/f/12_spec.docx").
+            int nameStart = serverPath.LastIndexOf("/", System.StringComparison.CurrentCulture) + 1;
+            int nameEnd = serverPath.IndexOf(".", nameStart, System.StringComparison.CurrentCulture);
+            serverPath = serverPath.Substring(0, nameEnd - oldFileName.Length) + newFileName + serverPath.Substring(nameEnd);
             return serverPath;
 
         }
