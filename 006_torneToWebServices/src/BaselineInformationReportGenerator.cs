@@ -698,6 +698,10 @@ namespace torneTo.Web.Services
                     writer.RenderEndTag();
 
                     writer.RenderEndTag();
+
+                    writer.RenderEndTag();
+
+                    writer.RenderEndTag();
                 }
             }
 
@@ -1452,7 +1456,7 @@ namespace torneTo.Web.Services
             DateTime totalTimeVal = new DateTime(timeInTicks);
             DebugLogger.LogInfo("Time taken to get image is: " + totalTimeVal.Minute + " mins " + totalTimeVal.Second + " secs.");
             DebugLogger.LogDebug("ReportGenerator.GetImageFromUrl(): End");
-            return fileDestination;
+            return string.Empty;
         }
 
         private Image GetSourceImage(string imageBase)
