@@ -261,7 +261,7 @@ namespace torneTo.Web.Services
                                 sourceBaseline = baselineRepository.GetBaseline(newBaseline.SourceBaseline.RelServerPath, double.NaN);
                             }
 
-                            if (newBaseline.IsDrectLinksStoreInMongo)
+                            if (newBaseline.IsDrectLinksStoreInMongo && sourceBaseline != null)
                             {
                                 if (sourceBaseline.IsDirectLinksExists)
                                 {
@@ -281,7 +281,7 @@ namespace torneTo.Web.Services
                             }
 
                             DebugLogger.LogInfo("Create Baseline from Baseline: " + newBaseline.BaselineLabel + " isGetLatestLinks " + isGetLatestLinks
-                                + " and  is DrectLinks Exists In Source Baseline " + sourceBaseline.IsDirectLinksExists
+                                + " and  is DrectLinks Exists In Source Baseline " + (sourceBaseline != null && sourceBaseline.IsDirectLinksExists)
                                 + " and isDrectLinksStoreInMongo " + newBaseline.IsDrectLinksStoreInMongo
                                 + " and newBaseline.BaselineCreationRevisionState " + newBaseline.BaselineCreationRevisionState);
                             Baseline baseline = new Baseline(newBaseline.SourceBaseline.BaselineLabel, newBaseline.SourceBaseline.RelServerPath,
@@ -423,6 +423,7 @@ namespace torneTo.Web.Services
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
+                throw;
             }
             ticks = DateTime.Now.Ticks - ticks;
             newBaseline.Properties.CreatedBy = WebUtility.UrlEncode(newBaseline.Properties.CreatedBy);
