@@ -389,7 +389,7 @@ namespace torneTo.Web.Services
                                                     // source key. It assumes at most one link per target
                                                     // id; SingleOrDefault throws if two source items map
                                                     // to the same target id.
-                                                    int targetWorkItemId = sourceTargetLink.Where(link => link.Value.Id == serverElement.Id).Select(s => s.Key).SingleOrDefault();
+                                                    int targetWorkItemId = sourceTargetLink.Where(link => link.Value != null && link.Value.Id == serverElement.Id).Select(s => s.Key).SingleOrDefault();
                                                     convertedId = targetWorkItemId.ToString();
                                                     // The revision comes from the caller's original
                                                     // selection, keyed by the source id as a string. If
