@@ -279,7 +279,7 @@ namespace torneTo.Web.Services
                             // the links are copied from the source instead of being regenerated.
                             // When the source has none and the latest revisions are requested,
                             // both link generation and the MD5 hash calculation are turned off.
-                            if (newBaseline.IsDrectLinksStoreInMongo)
+                            if (newBaseline.IsDrectLinksStoreInMongo && sourceBaseline != null)
                             {
                                 if (sourceBaseline.IsDirectLinksExists)
                                 {
@@ -347,8 +347,8 @@ namespace torneTo.Web.Services
                                                           directLinks,
                                                           false,                                                           
                                                           shouldGenerateLinks,
-                                                          newBaseline.IsDrectLinksStoreInMongo,
-                                                          true // Mongodb project based collection name to store everything in same collection.
+                                                          true, // Mongodb project based collection name to store everything in same collection.
+                                                          newBaseline.IsDrectLinksStoreInMongo
                                                       ).Result;
                         }
                         
