@@ -26,5 +26,17 @@ namespace torneTo.Tests.BAL
             Assert.Equal("Start > Check > Accept > ", cases[0].ScenarioDescriptionString);
             Assert.Equal("Start > Check > Reject > ", cases[1].ScenarioDescriptionString);
         }
+
+        [Fact]
+        public void StartShapeSentWithEmptyIncomingPointsStillStartsThePath()
+        {
+            var start = new ShapeDef { ID = 1, Name = "s1", Text = "Start", IncomingPoints = new int[0], OutgoingPoints = new[] { 10 } };
+            var end = new ShapeDef { ID = 2, Name = "s2", Text = "End", IncomingPoints = new[] { 10 }, OutgoingPoints = new int[0] };
+            var page = new PageDef { ID = 8, Name = "Login", Shapes = new ShapeDefList { start, end }, Connects = new ConnectDefList { Connect(10, start, end) } };
+
+            ScenarioDefList cases = new DiagramScenarioGenerator(page).GetTestCases();
+
+            Assert.Equal("Start > End > ", Assert.Single(cases).ScenarioDescriptionString);
+        }
     }
 }
