@@ -256,10 +256,15 @@ namespace torneTo.BAL
             Utility.Log(LogLevel.Debug, "ResourceRepository.Save::Start");
             if (withWorkItem)
             {
-                // The work item id must resolve to an item here. There is no null check before
-                // RelServerPath is read.
+                // A work item id that resolves to no item is only logged, like a missing file.
                 ScItemCollection scItemCollection = GetScItemCollection(type, true, true, false, false, false);
                 ScItem scItem = FindScItemByWorkItemId(fileServerpath, scItemCollection);
+                if (scItem == null)
+                {
+                    Utility.Log(LogLevel.Error, "scItem is NULL");
+                    Utility.Log(LogLevel.Debug, "ResourceRepository.Save::End");
+                    return;
+                }
                 fileServerpath = scItem.RelServerPath;
             }
             using (MemoryStream stream = new MemoryStream())
