@@ -60,7 +60,14 @@ namespace torneTo.BAL
 
 
                         ScItemCollection scItemCollection = this.GetScItemCollection(type, true, true, false, false,false);
-                        item = FindScItemByWorkItemId(strPath, scItemCollection).RelServerPath;
+                        ScItem scItem = FindScItemByWorkItemId(strPath, scItemCollection);
+                        if (scItem == null)
+                        {
+                            Utility.Log(LogLevel.Error, string.Format("{0} not found.Either it is deleted or renamed", strPath));
+                            Utility.Log(LogLevel.Error, "ResourceRepository.GetFileStatus::End");
+                            return scItemStatus;
+                        }
+                        item = scItem.RelServerPath;
                     }
                     if (mSourceControl.LastException != null)
                     {
