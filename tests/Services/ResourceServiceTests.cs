@@ -228,6 +228,47 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AFileIsDeletedWithItsWorkItemsFromAFolderWithAnUnderscoreInItsName()
+        {
+            InCall((service, repository) =>
+            {
+                Assert.NotNull(repository.AddFolder("My_Docs", "/", Type));
+                Assert.NotNull(repository.AddFile("b", "/My_Docs", Type, new MemoryStream(Encoding.UTF8.GetBytes("note"))));
+                repository.GetScItemCollection(Type, false, false, true);
+                string result = service.Delete(true, JsonConvert.SerializeObject(new DeleteJobData { Name = "b", RelServerPath = "/My_Docs/b.snt", Type = Type, isDeleteWI = true }));
+                Assert.Equal(WAStatusCode.HardDeleteCompleteWithoutWorkItems, JsonConvert.DeserializeObject<DeleteJobResult>(result).WaStatusCode);
+            });
+        }
+
+        /// <summary>The new-document dialog's listing of the user's template folders, on a workspace without a Basic folder.</summary>
+        [Fact]
+        public void TheBasicOnlyTemplateListingHoldsTheUsersFoldersWithoutABasicFolder()
+        {
+            InCall((service, repository) =>
+            {
+                List<string> folders = service.GetTemplateFolders(FileType.SmartDocs, true, true).Select(folder => folder.Name).ToList();
+                Assert.Contains(CommonUtility.GetMetaTemplateFolderName(FileType.SmartDocs), folders);
+                Assert.Contains(CommonUtility.GetMyTemplateFolderName(FileType.SmartDocs), folders);
+                Assert.Contains(CommonUtility.GetRecycleBinTemplateFolderName(FileType.SmartDocs), folders);
+            });
+        }
+
+        /// <summary>A template left at the top of an older version's My Templates folder is moved to the new one.</summary>
+        [Fact]
+        public void TheTemplateListingMovesTheOldMyTemplatesFilesToTheNewFolder()
+        {
+            InCall((service, repository) =>
+            {
+                string old = CommonUtility.GetOldTemplateFolderPath(FileType.SmartNote) + "\\My Templates";
+                string name = "Old" + Guid.NewGuid().ToString("N") + ".snt";
+                Directory.CreateDirectory(old);
+                File.WriteAllText(old + "\\" + name, "template");
+                service.GetTemplateFolders(FileType.SmartNote, false, false);
+                Assert.Equal("template", File.ReadAllText(CommonUtility.GetMyTemplateFolderPath(FileType.SmartNote) + "\\" + name));
+            });
+        }
+
+        [Fact]
         public void ACheckedOutFileIsNeitherDeletedNorMoved()
         {
             InCall((service, repository) =>
