@@ -168,6 +168,26 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void VariantsOfTwoWorkItemsMadeInOneCallEachTakeTheirOwnSourcesGroup()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                var info = new CreateVariantInfoCollection { TargetProjectGuid = new Guid("5a1e0000-0000-0000-0000-000000000002"), TargetProjectName = "SampleProject",
+                    VariantInfoCollection = new List<CreateVariantInfo> { new CreateVariantInfo { WorkItemId = 2, WorkItemRev = 1, WorkItemUpdateId = 1, WorkItemType = "User Story", LinkComment = "v" },
+                        new CreateVariantInfo { WorkItemId = 3, WorkItemRev = 1, WorkItemUpdateId = 1, WorkItemType = "User Story", LinkComment = "v" } } };
+                List<Variant> variants = new VariantManagementService().CreateNewVariant(info, true).TargetVariantCollection;
+
+                Assert.Equal(2, variants.Count);
+                Assert.All(variants, variant => Assert.Equal("VG" + variant.SourceWorkItem.WorkItemId, variant.VariantGroup));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void APackagesItemSwitchedToItsVariantIsReplacedByTheVariant()
         {
             BaselineProjectServiceTests.Connected();
