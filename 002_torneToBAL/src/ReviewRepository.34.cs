@@ -67,15 +67,10 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogError(ex);
                 DebugLogger.LogDebug(ex.Message);
-                // The lock is also released in the finally block, so after an exception the
-                // release call runs twice. No exception escapes this method: failures are only
-                // logged.
-                RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
-            }
-            finally
-            {
-                // The review lock key is released on every path, including success and the
-                // empty-result path, so the next run of the task is not blocked.
+                // UpdateReviewingItemsStatesAndHistory releases its lock itself when it returns or
+                // throws its own fault, so this release is for an exception thrown while it holds
+                // the lock; after one of its own faults it is a second release. No exception escapes
+                // this method: failures are only logged.
                 RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
             }
             DebugLogger.LogEnd("ReviewRepository", "UpdateReviewStateTask");
