@@ -614,10 +614,10 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        // The per-item counter goes up while the total goes down. The NoResponse
-                        // list holds three empty strings, one fewer than a rated response.
-                        notRatedCount++;
-                        totalNotRespondedCount--;
+                        // Both counters are left as they are: the custom report starts the item's
+                        // count from every approver and the total from every approver of every
+                        // item, so this response is already in both. The NoResponse list holds
+                        // three empty strings, one fewer than a rated response.
                         // Add response metadata to the Dictionary
                         var dict = new Dictionary<string, List<string>>();
                         var reponseMetadatalist = new List<string>();
