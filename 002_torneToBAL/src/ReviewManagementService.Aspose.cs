@@ -127,6 +127,9 @@ namespace torneTo.BAL
                         // is not used further in this method.
                         int reviewApprovalCount = responsesDataCollection.Count();
 
+                        // The previous response's discussion and linked-items rows end merged, so the
+                        // merge is cleared before this response's cells.
+                        builder.CellFormat.HorizontalMerge = CellMerge.None;
                         builder.InsertCell();
                         builder.Write(responsesData.Role);
                         _ = builder.InsertCell();
@@ -345,6 +348,7 @@ namespace torneTo.BAL
 
 
             builder.CellFormat.Shading.BackgroundPatternColor = Color.White;
+            builder.CellFormat.HorizontalMerge = CellMerge.None;
             _ = builder.InsertCell();
             builder.Write(@"#");
             _ = builder.InsertCell();
