@@ -47,5 +47,23 @@ namespace torneTo.Tests.BAL
             ReviewResponseItem read = Assert.Single(repository.GetResponsesFromMongo(reviewId, 2, false).Result);
             Assert.Equal(ResponseState.Approved, read.ResponseState);
         }
+
+        /// <summary>A review requested without a link keeps its meta info.</summary>
+        [Fact]
+        public void AReviewRequestedWithoutAUrlIsStoredInMongo()
+        {
+            IPersistenceServer server = Connect();
+            var repository = new ReviewRepository(server, null);
+            var alice = new UserInfo { Id = server.TfsLoggedInUserInfo.Id, Name = "Alice Admin", EmailId = "alice@sample.test" };
+            var request = new ReviewRequest
+            {
+                Subject = "Review without a link", InitiatedBy = alice, Approvers = new List<UserInfo> { alice },
+                ReviewItems = new List<ReviewItemInfo> { new ReviewItemInfo { ItemId = 2, ItemRevisionNumber = 1, ItemType = "User Story" } },
+                DueDate = "2099-12-31"
+            };
+            OperationResult created = repository.RequestReview(request, null).Result.Item1;
+            Assert.Equal(OperationStatusTypes.Success, created.OperationStatus);
+            Assert.Null(repository.GetReviewMetaInfoFromMongo(((ReviewRequestResult)created.Tag).ReviewId).Url);
+        }
     }
 }
