@@ -53,10 +53,8 @@ namespace torneTo.BAL
         /// <param name="levelCount">Count of total levels</param>
         private void GetLinksHierarchyRecursive(int[] linkedIds, int[] linkedRevisions, WorkItemInfoCollection workItemInfos, GetWorkItemParameters parentParam, ref int levelCount,int parentId, StringBuilder cateredIds, DateTime fileCreationTime, string module)
         {
-            // Recursion stops once the shared level counter passes 8. The counter goes up once for
-            // every child that recurses, not once per depth, and it is passed by ref and never
-            // lowered. So the cap is on total descents across the whole traversal, and later
-            // siblings can be cut off even when they are shallow.
+            // Recursion stops once the level counter passes 8. The counter goes up before each
+            // child recurses and down after it, so the cap is on depth along the current branch.
             if (levelCount > 8)
             {
                 return;
@@ -121,6 +119,7 @@ namespace torneTo.BAL
                         {
                             levelCount += 1;
                             GetLinksHierarchyRecursive(updatedWorkItemIds, updatedWorkItemRevisionIds, workItemInfos, childWorkItemParam, ref levelCount, tempWorkItem.Id, cateredIds, fileCreationTime, module);
+                            levelCount -= 1;
                         }
                     }
                 }
