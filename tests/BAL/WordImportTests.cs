@@ -62,5 +62,15 @@ namespace torneTo.Tests.BAL
             Assert.Equal(OperationStatusTypes.Failed, result.OperationStatus);
             Assert.Equal(WAStatusCode.RootNodeMissing, result.Tag);
         }
+
+        [Fact]
+        public void AFileThatIsNotAWordDocumentFailsWithTheLoadError()
+        {
+            OperationResult result = new WordImportRepository(null).CompileWord(new MemoryStream(new byte[] { 1, 2, 3, 4 }), "<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\"/></RulesSets>").Result;
+
+            Assert.Equal(OperationStatusTypes.Failed, result.OperationStatus);
+            Assert.Equal(WAStatusCode.ErrRetreivingRemoteRequirementsContent, result.Tag);
+            Assert.NotNull(result.ExceptionObject);
+        }
     }
 }
