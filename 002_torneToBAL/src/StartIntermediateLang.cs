@@ -103,14 +103,19 @@ namespace torneTo.BAL
                     int startpos = int.Parse(startIndex);
                     string value = string.Empty;
                     string parseValue = paresTreeItem.Value;
-                    // A start of zero or less, or one at or past the text length, keeps the value
-                    // empty while the start position still goes unchanged to SplitHtml.
+                    // A start at or past the text length keeps the value empty, and a start of
+                    // zero or less keeps the whole text; the start position still goes unchanged
+                    // to SplitHtml.
                     if (startpos > 0 && parseValue.Length > startpos)
                     {
                         // The start is moved to a whole-word boundary before cutting, so the plain
                         // text and the HTML split both use the adjusted position.
                         startpos = CommonUtility.GetCompleteWordIndexForStartIndex(parseValue, startpos);
                         value = parseValue.Substring(startpos);
+                    }
+                    else if (startpos <= 0)
+                    {
+                        value = parseValue;
                     }
                     string propName = string.Empty;
                     // The -1 end is passed to SplitHtml as the end position of the split.
