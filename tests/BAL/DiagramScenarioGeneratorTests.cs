@@ -1,3 +1,4 @@
+using System.Linq;
 using torneTo.BAL;
 using Xunit;
 
@@ -37,6 +38,21 @@ namespace torneTo.Tests.BAL
             ScenarioDefList cases = new DiagramScenarioGenerator(page).GetTestCases();
 
             Assert.Equal("Start > End > ", Assert.Single(cases).ScenarioDescriptionString);
+        }
+
+        [Fact]
+        public void BranchReachingAVisitedShapeKeepsItsUseCase()
+        {
+            var start = new ShapeDef { ID = 1, Name = "s1", Text = "Start" };
+            var check = new ShapeDef { ID = 2, Name = "s2", Text = "Check" };
+            var review = new ShapeDef { ID = 3, Name = "s3", Text = "Review" };
+            var done = new ShapeDef { ID = 4, Name = "s4", Text = "Done" };
+            var page = new PageDef { ID = 7, Name = "Order", Shapes = new ShapeDefList { start, check, review, done },
+                Connects = new ConnectDefList { Connect(10, start, check), Connect(11, check, review), Connect(12, review, done), Connect(13, check, done) } };
+
+            ScenarioDefList cases = new DiagramScenarioGenerator(page).GetUseCases();
+
+            Assert.Equal(new[] { "13->4", "1->10->2->11->3->12->4" }, cases.Select(c => c.ScenarioStepString));
         }
     }
 }
