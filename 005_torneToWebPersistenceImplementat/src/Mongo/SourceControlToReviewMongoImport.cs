@@ -49,6 +49,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             DebugLogger.LogDebug("SourceControlToReviewMongoImport- ImportCore() : Start");
 
             OperationResult operationResult = null;
+            OperationResult failedResult = null;
             try
             {
                 // Discover all.
@@ -65,12 +66,25 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     }
 
                     operationResult = Copy(sourceControlItem);
-                    // With abort off, a failure is not fatal, and only the result of the last file
-                    // is returned. With no files at all the result is null.
-                    if (operationResult.OperationStatus != OperationStatusTypes.Success && mAbortOnError)
+                    // With abort off, a failure is not fatal, and the first failure is returned
+                    // in place of the last file's result. With no files at all the result is null.
+                    if (operationResult.OperationStatus != OperationStatusTypes.Success)
                     {
-                        break;
+                        if (failedResult == null)
+                        {
+                            failedResult = operationResult;
+                        }
+
+                        if (mAbortOnError)
+                        {
+                            break;
+                        }
                     }
+                }
+
+                if (failedResult != null)
+                {
+                    operationResult = failedResult;
                 }
             }
             catch (Exception e)
