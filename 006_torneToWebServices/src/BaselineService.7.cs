@@ -358,7 +358,7 @@ namespace torneTo.Web.Services
                                     // copy map. SingleOrDefault throws if two source items point
                                     // at the same target. If none match, fkey becomes an empty
                                     // string.
-                                    var fkey = Convert.ToString(copiedWorkItemsInfo.Where(link => link.Value.Id == wid.WorkItemId).Select(s => s.Key).SingleOrDefault());
+                                    var fkey = Convert.ToString(copiedWorkItemsInfo.Where(link => link.Value != null && link.Value.Id == wid.WorkItemId).Select(s => s.Key).SingleOrDefault());
                                     var reversion = copyParam.SelectedWIs.Where(k => k.Key == fkey).Select(v => v.Value).SingleOrDefault();
                                     // FirstOrDefault returns null when no selected detail has this
                                     // source id, and reading WorkItemUpdateId from it then throws.
