@@ -156,7 +156,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         }
 
         /// <summary>
-        /// External behaves same as GetByID.
+        /// Same as GetById, except that null is returned when no field has the id.
         /// </summary>
         /// <param name="id">Id of the property.</param>
         /// <returns>The requested property</returns>

@@ -149,9 +149,9 @@ namespace Integration.TFS.TFS2017.Implementation
 
         public IField TryGetById(int id)
         {
-            // A missing id still yields a Field wrapper around whatever TryGetById returns, not a
-            // null IField.
-            IField field = new Field(fCollection.TryGetById(id));
+            // A missing id yields null, not a Field wrapper around null.
+            Microsoft.TeamFoundation.WorkItemTracking.Client.Field found = fCollection.TryGetById(id);
+            IField field = found == null ? null : new Field(found);
             return field;
         }
     }
