@@ -105,5 +105,21 @@ namespace torneTo.Tests.Persistence
             IServerElementBase[] found = server.ServerElements.Get(activeStories.Id, true);
             Assert.Equal(new[] { 2 }, found.Select(element => element.Id).ToArray());
         }
+
+        [Fact]
+        public void AnAsOfGetAnswersAnAlreadyReadWorkItemOnce()
+        {
+            IServerElementCollection elements = Connect().ServerElements;
+            Assert.NotNull(elements["1"]);
+            IServerElementBase[] found = elements.Get(new[] { 1, 2 }, false, false, DateTime.UtcNow);
+            Assert.Equal(new[] { 1, 2 }, found.Select(element => element.Id).OrderBy(id => id).ToArray());
+        }
+
+        [Fact]
+        public void AWorkItemsPropertiesEnumerateEveryField()
+        {
+            var story = (IServerElement)Connect().ServerElements["2"];
+            Assert.Equal(story.Properties.Count, story.Properties.Count());
+        }
     }
 }

@@ -129,6 +129,17 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void ABaselineIsCreatedFromASourceBaselineNamedWithoutItsPath()
+        {
+            InCall(service =>
+            {
+                var baseline = new Baseline { BaselineLabel = "B" + Guid.NewGuid().ToString("N"), RelServerPath = "/", SelectedWisIds = new List<int> { 1 }, Properties = new BaselineProperties(),
+                    SourceBaseline = new BaselineInfo { BaselineLabel = "Release 1", RelServerPath = "" } };
+                Assert.NotNull(service.CreateBaseline(baseline, 0));
+            });
+        }
+
+        [Fact]
         public void ABaselineIsRenamedByItsLabelAsTheUiNamesIt()
         {
             InCall(service =>
