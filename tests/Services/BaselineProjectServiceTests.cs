@@ -7,6 +7,7 @@ using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
+using System.Text.RegularExpressions;
 using System.Web;
 using AzureDevOpsStandIn;
 using torneTo.BAL;
@@ -261,6 +262,19 @@ namespace torneTo.Tests.Services
                     Assert.Contains("Link Type", text);
                     Assert.Contains("Tested By", text);
                 }
+            });
+        }
+
+        [Fact]
+        public void ABaselinesDetailedReportClosesEveryTableItOpens()
+        {
+            InCall(service =>
+            {
+                string path = "/" + Create(service, 1, 2) + ".baseline", name = "R" + Guid.NewGuid().ToString("N");
+                service.GenerateBaselineDetailedReport(new ReportGenerationParameters { ReportName = name, FirstBaselineLabel = path, ShowAllWorkItems = true });
+                string html = File.ReadAllText(Path.Combine(Path.GetTempPath(), name + ".html"));
+                Assert.Equal(Regex.Matches(html, "<table").Count, Regex.Matches(html, "</table>").Count);
+                Assert.Equal(Regex.Matches(html, "<tr").Count, Regex.Matches(html, "</tr>").Count);
             });
         }
 
