@@ -301,6 +301,7 @@ namespace torneTo.Web.UI.Controllers
                 string previousFileName = scFileItem.RelServerPath.Substring(scFileItem.RelServerPath.LastIndexOf('/'));
                 string updatedRelServerPath = string.Format("{0}{1}", parentPath, previousFileName);
                 scFileItem.RelServerPath = updatedRelServerPath;
+                scFileItem.ParentFolderPath = parentPath;
 
             }
             else
@@ -312,6 +313,7 @@ namespace torneTo.Web.UI.Controllers
                     string previousFolderName = scFolderItem.RelServerPath.Substring(scFolderItem.RelServerPath.LastIndexOf('/'));
                     string updatedRelServerPath = string.Format("{0}{1}", parentPath, previousFolderName);
                     scFolderItem.RelServerPath = updatedRelServerPath;
+                    scFolderItem.ParentFolderPath = parentPath;
                     //Update Children
                     if (scFolderItem.Children != null)
                     {
