@@ -55,6 +55,8 @@ namespace torneTo.Web.Common
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
+                lock (scItemCollectionLock)
+                {
                 // Load ScItemCollection from Redis as a Json serialized string
                 ScItemCollection scItemCollection = new ScItemCollection();
                 string scItemCollectionAsJsonString = RedisHelper.LoadFromCache(scItemDirectoryUpdationModel.RedisScItemsKey);
@@ -99,6 +101,7 @@ namespace torneTo.Web.Common
                 {
                     operationResult.Message = WAStatusCode.ResourceRenameFailed.ToString();
                 }
+                }
             }
             catch (WebFaultException<ExceptionDetails>)
             {
@@ -117,6 +120,8 @@ namespace torneTo.Web.Common
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
+                lock (scItemCollectionLock)
+                {
                 if (scItemDirectoryUpdationModel.ScItemMetaFileInfo.IsFolder)
                 {
                     var checkOutFileUpdationModel = new CheckOutFileUpdationModel
@@ -176,6 +181,7 @@ namespace torneTo.Web.Common
                 {
                     operationResult.Message = WAStatusCode.ResourceSoftDeleteFailed.ToString();
                 }
+                }
             }
             catch (WebFaultException<ExceptionDetails>)
             {
@@ -194,6 +200,8 @@ namespace torneTo.Web.Common
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
+                lock (scItemCollectionLock)
+                {
                 // Load ScItemCollection from Redis as a Json serialized string
                 ScItemCollection scItemCollection = new ScItemCollection();
                 string scItemCollectionAsJsonString = RedisHelper.LoadFromCache(scItemDirectoryUpdationModel.RedisScItemsKey);
@@ -218,6 +226,7 @@ namespace torneTo.Web.Common
 
                     operationResult = new OperationResult(OperationStatusTypes.Success);
                 }
+                }
             }
             catch (WebFaultException<ExceptionDetails>)
             {
@@ -236,6 +245,8 @@ namespace torneTo.Web.Common
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
+                lock (scItemCollectionLock)
+                {
                 // Load ScItemCollection from Redis as a Json serialized string
                 ScItemCollection scItemCollection = new ScItemCollection();
                 string scItemCollectionAsJsonString = RedisHelper.LoadFromCache(scItemDirectoryUpdationModel.RedisScItemsKey);
@@ -280,6 +291,7 @@ namespace torneTo.Web.Common
                 {
                     operationResult.Message = WAStatusCode.ResourceMoveItemFailed.ToString();
                 }
+                }
             }
             catch (WebFaultException<ExceptionDetails>)
             {
@@ -298,6 +310,8 @@ namespace torneTo.Web.Common
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             try
             {
+                lock (scItemCollectionLock)
+                {
                 // Load ScItemCollection from Redis as a Json serialized string
                 ScItemCollection scItemCollection = new ScItemCollection();
                 string scItemCollectionAsJsonString = RedisHelper.LoadFromCache(scItemDirectoryUpdationModel.RedisScItemsKey);
@@ -341,6 +355,7 @@ namespace torneTo.Web.Common
                 else
                 {
                     operationResult.Message = WAStatusCode.ResourceCopyItemFailed.ToString();
+                }
                 }
             }
             catch (WebFaultException<ExceptionDetails>)
