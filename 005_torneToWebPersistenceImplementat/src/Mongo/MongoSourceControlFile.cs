@@ -44,6 +44,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
         private IsSyncToTFSAllowed mIsSyncToTFSAllowed = null;
 
+        private bool mRefreshFailed;
+
         #endregion D A T A
 
         #region C O N S T R U C T O R S
@@ -191,7 +193,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult GetLatest()
         {
             Refresh();
-            return OperationResult.SuccessWithNoMessage;
+            return mRefreshFailed ? new OperationResult(OperationStatusTypes.Failed) : OperationResult.SuccessWithNoMessage;
         }
 
         public OperationResult GetSpecificVersion(string version)
@@ -236,7 +238,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         public OperationResult GetLatest(bool rebuildItems)
         {
             Refresh();
-            return OperationResult.SuccessWithNoMessage;
+            return mRefreshFailed ? new OperationResult(OperationStatusTypes.Failed) : OperationResult.SuccessWithNoMessage;
         }
 
         public void Refresh(bool refreshStatus)
@@ -256,9 +258,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // If the lookup throws, the stale mFile is kept. A null result would replace it
                 // and make later property reads throw.
                 mFile = mSourceController.GetFileById(mFile.FileId);
+                mRefreshFailed = false;
             }
             catch (Exception e)
             {
+                mRefreshFailed = true;
                 DebugLogger.LogError(e);
             }
         }
