@@ -141,7 +141,7 @@ namespace torneTo.BAL.Repositories
                     DebugLogger.LogInfo("Domain Not Found");
                 }
 
-                if (mrUsers.Count > 0)
+                if (mrUsers != null && mrUsers.Count > 0)
                 {
                     foreach (MrUser mr in mrUsers)
                     {
