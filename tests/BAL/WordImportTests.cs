@@ -55,6 +55,13 @@ namespace torneTo.Tests.BAL
         }
 
         [Fact]
+        public void AnEndAtTheCloseOfATextRunCutsTheHtmlThere()
+        {
+            // The End rule cuts a paragraph's HTML at the same index as its text.
+            Assert.Equal("<p>Hello </p>", CommonUtility.SplitHtml("<p>Hello <b>World</b> again</p>", 0, 6));
+        }
+
+        [Fact]
         public void RuleSetWithoutRulesSetsRootFailsWithRootNodeMissing()
         {
             OperationResult result = new WordImportRepository(null).CompileWord(Docx(), "<Rules><Heading1 WiType=\"Feature\"/></Rules>").Result;
