@@ -52,9 +52,9 @@ namespace torneTo.BAL
             }
             var segments = oldAreaORIterationPath.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
             var bestPath = string.Empty;
-            // Starts below the lowest score MatchDepth can return (-1), so the first node visited
-            // is always accepted. The result is therefore empty only when the node collection is
-            // empty.
+            // Starts at the lowest score MatchDepth can return (-1), so a node is accepted only when
+            // its first segment matches. With no match the result is empty, and the callers then
+            // keep their default path.
             int max = -1;
 
             // A path with a single segment is returned unchanged and is not checked against the

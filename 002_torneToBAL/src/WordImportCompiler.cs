@@ -1164,8 +1164,9 @@ namespace torneTo.BAL
                 // syntax applied; the item and its whole subtree are left out.
                 if (parseTreeItem.SymanticInfo != (SymanticInfo.Removed | SymanticInfo.Ignore | SymanticInfo.NotSelectRule))
                 {
-                    // A Removed or Ignore item is left out itself only when it has a rule and no
-                    // syntax. Its children are still visited.
+                    // A Removed or Ignore item is left out only when it has a rule and no syntax. A
+                    // Removed item is left out with its children; an Ignore item's children are
+                    // still visited.
                     if (parseTreeItem.SymanticInfo != SymanticInfo.Removed || parseTreeItem.SyntaxInfo != SyntaxInfo.None
                             || parseTreeItem.ProductionRules == null)
                     {
