@@ -86,41 +86,27 @@ namespace torneTo.BAL.Repositories
 								// 1 h 2 min logs as 2 mins.
 								ticks = (DateTime.Now.Ticks - ticks);
 								DebugLogger.LogInfo($"***Time taken to perform Remove and Create Link: {new System.DateTime(ticks).Minute}mins and {new System.DateTime(ticks).Second}secs and {new System.DateTime(ticks).Millisecond} milliseconds.");
-								switch (dragType)
-								{
-									case DragType.INSIDE:
-										{
-											targetItem.Children.Add(foundItem);
-										}
-										break;
-									case DragType.BEFORE:
-										{
-											// targetSection.Index is used as a zero-based position
-											// here, and it must not be larger than the current
-											// child count.
-											targetItem.Children.Insert(targetSection.Index, foundItem);
-										}
-										break;
-								}
-
-								UpdateSiblingsMetaInfo(parentItem, ref tfsLinksMetaInfo);
-								UpdateSiblingsMetaInfo(targetItem, ref tfsLinksMetaInfo);
 							}
-							else
+
+							switch (dragType)
 							{
-								switch (dragType)
-								{
-									case DragType.INSIDE:
+								case DragType.INSIDE:
+									{
 										targetItem.Children.Add(foundItem);
-										break;
-									case DragType.BEFORE:
+									}
+									break;
+								case DragType.BEFORE:
+									{
+										// targetSection.Index is used as a zero-based position
+										// here, and it must not be larger than the current
+										// child count.
 										targetItem.Children.Insert(targetSection.Index, foundItem);
-										break;
-								}
-
-								UpdateSiblingsMetaInfo(parentItem, ref tfsLinksMetaInfo);
-								UpdateSiblingsMetaInfo(targetItem, ref tfsLinksMetaInfo);
+									}
+									break;
 							}
+
+							UpdateSiblingsMetaInfo(parentItem, ref tfsLinksMetaInfo);
+							UpdateSiblingsMetaInfo(targetItem, ref tfsLinksMetaInfo);
 						}
 						else
 						{

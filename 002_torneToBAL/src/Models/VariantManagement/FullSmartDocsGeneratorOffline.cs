@@ -467,11 +467,7 @@ namespace torneTo.BAL.Models.VariantManagement
 
                 var linksToRemove = new List<RevLink>();
 
-                IEnumerable<RevLink> parentLinks;
-                lock (mVersionPackage.Items)
-                {
-                    parentLinks = mVersionPackage.GetLinksTo(currentRevWiInfo).ToList();
-                }
+                var parentLinks = mVersionPackage.GetLinksTo(currentRevWiInfo);
                 // Children are followed only when the item's type exists in the template.
                 // Otherwise the section is a leaf and ChildCount stays 0.
                 if (currentRevWiInfo.WorkItemTypeExistInTemplate)
