@@ -90,6 +90,10 @@ namespace torneTo.Web.Services
                     throw new CustomWebServiceException(Web.Common.WAStatusCode.UnAuthorized, debugInfoString);
                 }
             }
+            catch (CustomWebServiceException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 DebugLogger.LogError(e);
@@ -195,14 +199,14 @@ namespace torneTo.Web.Services
             BALCommon.LogRequestInfo();
             IPersistenceServer persistenceServer = BALCommon.GetPersistenceServer();
 
-            IBaselineRepository baselineRepository = new BaselineRepository(persistenceServer);
+            IBaselineRepository baselineRepository = persistenceServer == null ? null : new BaselineRepository(persistenceServer);
             WorkItemInfoCollection workItemInfoCollection = new WorkItemInfoCollection();
             List<int> deletedWorkItemIdCollection = new List<int>();
 
             // Missing settings or settings that are not strings become null and are passed on as
             // null.
-            string collectionName = (persistenceServer.ServerSettings.Settings)["collectionName"] as string;
-            string collectionId = (persistenceServer.ServerSettings.Settings)["collectionId"] as string;
+            string collectionName = persistenceServer == null ? null : (persistenceServer.ServerSettings.Settings)["collectionName"] as string;
+            string collectionId = persistenceServer == null ? null : (persistenceServer.ServerSettings.Settings)["collectionId"] as string;
             string pattern = CommonUtility.GetDateTimePattern(collectionId, collectionName);
             bool showTimeStamp = CommonUtility.GetTimeStampShowSetting(collectionId, collectionName);
             double tzOffset = reportGenerationParameters.TZOffset;
@@ -395,10 +399,16 @@ namespace torneTo.Web.Services
                 catch (Exception exception)
                 {
                     DebugLogger.LogError(exception);
+                    DifferenceReportOutput failedDifferenceReportOutput = new DifferenceReportOutput();
+                    failedDifferenceReportOutput.ReportName = reportGenerationParameters.ReportName;
+                    failedDifferenceReportOutput.ReportOutputType = reportGenerationParameters.ReportOutputType;
+                    failedDifferenceReportOutput.Success = false;
+                    DebugLogger.LogEnd("BaselineService", methodName: "GenerateDifferenceReport");
+                    return failedDifferenceReportOutput;
                 }
             }
 
-            // If the document could not be produced, the .html temp file is returned if it exists.
+            // If no document was built and no error occurred, the .html temp file is returned if it exists.
             // Otherwise FileBytes is null, while Success is still set to true.
             FileInfo anotherFileInfo = new FileInfo(anotherCompleteFilePath);
             if (anotherFileInfo.Exists)
