@@ -360,10 +360,9 @@ namespace torneTo.Web.Services
                                     // string.
                                     var fkey = Convert.ToString(copiedWorkItemsInfo.Where(link => link.Value != null && link.Value.Id == wid.WorkItemId).Select(s => s.Key).SingleOrDefault());
                                     var reversion = copyParam.SelectedWIs.Where(k => k.Key == fkey).Select(v => v.Value).SingleOrDefault();
-                                    // FirstOrDefault returns null when no selected detail has this
-                                    // source id, and reading WorkItemUpdateId from it then throws.
-                                    // The outer catch handles that.
-                                    var updateId = copyParam.SelectedWorkItemDetails.FirstOrDefault(k => k.WorkItemId == fkey).WorkItemUpdateId;
+                                    // When no selected detail has this source id, the update id is
+                                    // null and is stored as 0 below.
+                                    var updateId = copyParam.SelectedWorkItemDetails.Where(k => k.WorkItemId == fkey).Select(k => k.WorkItemUpdateId).FirstOrDefault();
                                     wirel.WorkItemId = Convert.ToInt32(fkey);
                                     wirel.RevisionId = Convert.ToInt32(reversion);
                                     // An empty or blank update id is stored as 0 rather than
@@ -439,8 +438,11 @@ namespace torneTo.Web.Services
                                     newBaselineInfo.TeamName = copyParam.TargetTeamName;
                                     newBaselineInfo.CollectionName = copyParam.TargetCollectionName;
                                     // attaching target baseline with source baseline
-                                    oopennedBaseline.RelServerPath = copyParam.OpennedBaselineLabel;
-                                    sourceBaselineRepository.BindBaselineWithBaseline(oopennedBaseline, newBaselineInfo);
+                                    if (oopennedBaseline != null)
+                                    {
+                                        oopennedBaseline.RelServerPath = copyParam.OpennedBaselineLabel;
+                                        sourceBaselineRepository.BindBaselineWithBaseline(oopennedBaseline, newBaselineInfo);
+                                    }
                                     if (createdBaseline == null)
                                     {
                                         DebugLogger.LogDebug("Baseline is null");
