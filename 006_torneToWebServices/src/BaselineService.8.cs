@@ -149,7 +149,7 @@ namespace torneTo.Web.Services
                 foreach (var workitemInfo in workitemsList)
                 {
                     DateTime reviewedDate;
-                    if (!string.IsNullOrEmpty(workitemInfo.RevisedDate) && DateTime.TryParse(workitemInfo.RevisedDate, out reviewedDate))
+                    if (!string.IsNullOrEmpty(workitemInfo.RevisedDate) && DateTime.TryParse(workitemInfo.RevisedDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out reviewedDate))
                     {
                         reviewedDatelist.Add(new Tuple<int, DateTime, int?, DateTime?>(workitemInfo.WorkItemId, reviewedDate, null, dateTimeEndOfDay));
                     }
