@@ -198,6 +198,7 @@ namespace torneTo.Web.Services {
                                     if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.TitleAndDescription.ToString(), StringComparison.CurrentCulture) == 0) {
                                         foreach (IServerElement my in fetchedTargetItem) {
                                             if (my != null) {
+                                                bool isItemMerged = false;
                                                 // The outer test asks whether the source changed
                                                 // since the baseline. The inner test asks whether
                                                 // the target already differs from the new source
@@ -207,6 +208,7 @@ namespace torneTo.Web.Services {
                                                     if (string.Compare(myWorkItem.Title, my.Title, StringComparison.CurrentCulture) != 0 || string.Compare(myWorkItem.Description, my.Description, StringComparison.CurrentCulture) != 0) {
                                                         //not equal, then update target
                                                         isBaselineMerged = true;
+                                                        isItemMerged = true;
                                                         my.Open();
                                                         //Update Title
                                                         IServerElementProperty descriptionField;
@@ -240,7 +242,7 @@ namespace torneTo.Web.Services {
                                                         }
                                                     }
                                                 }
-                                                if (isBaselineMerged) {
+                                                if (isItemMerged) {
                                                     targetWIList.Add(my);
                                                 }
                                             }
