@@ -163,8 +163,8 @@ namespace torneTo.Web.Services
                         // the lookup relies on that entry having been written alongside the Redis
                         // key.
                         workItemInfosCache = workItemInfosPerUser[tokenKey];
-                        // This timestamp change is only persisted to Redis if a new work item is
-                        // added further down.
+                        // This timestamp change is only persisted to Redis if a work item is
+                        // added or replaced further down.
                         workItemInfosCache.LastAccessedTicks = DateTime.Now.Ticks;
                         workItemsPerUser = workItemInfosCache.WorkItemInfos;
                     }
@@ -203,6 +203,11 @@ namespace torneTo.Web.Services
                     if (workItemsPerUser.ContainsKey(workItemInfo.WorkItemId))
                     {
                         workItemsPerUser[workItemInfo.WorkItemId] = workItemInfo;
+                        if (Global.EnableLoadBalancer)
+                        {
+                            RedisHelper.SaveInCache(tokenKey + " : WorkItemsPerUser", Newtonsoft.Json.JsonConvert.SerializeObject(workItemInfosPerUser), TimeSpan.FromHours(24d));
+                        }
+
                         continue;
                     }
 
@@ -213,7 +218,7 @@ namespace torneTo.Web.Services
                         // Only reached when a new id was added; the whole user dictionary is
                         // reserialized and saved once per added item, so a batch of 50 new items
                         // costs 50 Redis writes. Replacing an existing id takes the branch above
-                        // and is not saved here.
+                        // and is saved there.
                         RedisHelper.SaveInCache(tokenKey + " : WorkItemsPerUser", Newtonsoft.Json.JsonConvert.SerializeObject(workItemInfosPerUser), TimeSpan.FromHours(24d));
                     }
                 }
