@@ -59,6 +59,7 @@ namespace torneTo.Web.Services
 
                 return response;
             }
+            private set { }
         }
     }
 
