@@ -144,8 +144,8 @@ namespace torneTo.Web.Services.Common
                                 var response = wExp.Response as HttpWebResponse;
                                 // A WebException with no HTTP response, such as a DNS or socket
                                 // failure, does not stop the loop, so it is retried. Any HTTP
-                                // status other than 401 keeps the previous operationResult.
-                                if (response == null)
+                                // status other than 401 is handled the same way.
+                                if (response == null || response.StatusCode != HttpStatusCode.Unauthorized)
                                 {
                                     error.Details = wExp.Message;
                                     error.Status = 20;
@@ -646,13 +646,18 @@ namespace torneTo.Web.Services.Common
             // "/sites/team/Docs/a.docx".
             string fileUrl = string.Format("{0}/{1}", parentFolderUri, fileName);
             bool stop = false;
-            // This loop allows at most two attempts. A retry sends the same fileStream again
-            // without rewinding it.
+            long startPosition = (fileStream != null && fileStream.CanSeek) ? fileStream.Position : 0;
+            // This loop allows at most two attempts. A retry sends the same fileStream again,
+            // rewound to its starting position when the stream supports seeking.
             for (int index = 0; index < 2 && !stop; index++) //loop to remove errors on ExecuteQuery since we have seen it
             {
                 if (index > 0)
                 {
                     DebugLogger.LogDebug(CONST_FAILED_TO_EXECUTE_QUERY_TRYING_AGAIN);
+                    if (fileStream.CanSeek)
+                    {
+                        fileStream.Position = startPosition;
+                    }
                 }
                 try
                 {
