@@ -246,8 +246,8 @@ namespace torneTo.Web.Services.Common
                             lstRetrivedWorkItems = OperationResult.Tag as List<object>;
                         }
 
-                        // An empty, non-null list would throw on index 0 here.
-                        if (lstRetrivedWorkItems != null)
+                        // Index 0 is read only when the list has at least one entry.
+                        if (lstRetrivedWorkItems != null && lstRetrivedWorkItems.Count > 0)
                         {
                             firstNextRevTfsWorkItem = lstRetrivedWorkItems[0];
                             secondNextRevTfsWorkItem = lstRetrivedWorkItems[0];
