@@ -434,6 +434,7 @@ namespace torneTo.Web.Services
                             if (isCheckOut)
                             {
                                 //update file and checkin
+                                memory.Position = 0;
                                 OperationResult operationResult = controlFile.UpdateFile(memory, true);
                                 if (operationResult.OperationStatus == OperationStatusTypes.Success)
                                 {
@@ -620,7 +621,7 @@ namespace torneTo.Web.Services
                                         RevisionNumber = link.WorkItemInfo.RevisionNumber,
                                         Iteration = link.WorkItemInfo.Iteration,
                                         AreaPath = link.WorkItemInfo.AreaPath,
-                                        AssignedTo = element.Properties["System.AssignedTo"].Value.ToString(),
+                                        AssignedTo = element.Properties["System.AssignedTo"] != null && element.Properties["System.AssignedTo"].Value != null ? element.Properties["System.AssignedTo"].Value.ToString() : string.Empty,
                                         Attachements = (link.WorkItemInfo.Attachments),
                                         Tags = link.WorkItemInfo.Tags,
                                         Estimation = link.WorkItemInfo.Estimation
