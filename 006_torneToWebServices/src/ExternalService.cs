@@ -758,9 +758,10 @@ namespace torneTo.Web.Services
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged here. The caller gets whatever Result and Error had
-                // been set so far.
+                // Exceptions are logged and returned to the caller as an error.
                 DebugLogger.LogError(ex);
+                response.Result = null;
+                response.Error = GetExceptionAsResponseError(ex);
             }
 
             if (response.Error != null)
@@ -1022,8 +1023,7 @@ namespace torneTo.Web.Services
                         }
                     }
                     DifferenceReportOutput diffReportOutput = commonService.GenerateBaselineSmartReport(reportGenParam);
-                    // When report generation fails, nothing sets an error and the response stays
-                    // as validation left it.
+                    // When report generation fails, an operation-failed error is returned.
                     if (diffReportOutput != null && diffReportOutput.Success)
                     {
                         string val = string.Empty;
@@ -1061,6 +1061,16 @@ namespace torneTo.Web.Services
                                 Message = redisOperationResult.Message
                             };
                         }
+                    }
+                    else
+                    {
+                        response.Result = null;
+                        response.Error = new ResponseError
+                        {
+                            Name = CONST_OPERATION_FAILED_EXCEPTION_CODE,
+                            Code = 10,
+                            Message = CONST_OPERATION_FAILED_EXCEPTION_MSG
+                        };
                     }
                 }
                 else
@@ -1394,13 +1404,13 @@ namespace torneTo.Web.Services
 
 
                                     // The shared list is narrowed here to baseline files whose
-                                    // path text starts with the requested folder. The match is a
-                                    // plain string prefix, not a path-segment match.
+                                    // path lies under the requested folder. The match is on the
+                                    // folder path followed by '/'.
                                     ScItemFilePathCollection =
                                         ScItemFilePathCollection.Where(
                                             x =>
                                             (x.RelServerPath.Contains(CONST_BASELINE_EXTENSION)) &&
-                                            x.RelServerPath.StartsWith(baselineExternalParam.Folder)).ToList();
+                                            x.RelServerPath.StartsWith(baselineExternalParam.Folder.TrimEnd('/') + "/")).ToList();
                                     Dictionary<ScItem, int> allResults = new Dictionary<ScItem, int>();
 
                                     string folder = baselineExternalParam.Folder;
@@ -1753,6 +1763,16 @@ namespace torneTo.Web.Services
                         }
                     }
                 }
+                else
+                {
+                    response.Result = null;
+                    response.Error = new ResponseError
+                    {
+                        Name = CONST_RESOURCE_NOT_FOUND_EXCEPTION_CODE,
+                        Code = 1001,
+                        Message = CONST_FILE_NOT_EXIST_MSG
+                    };
+                }
             }
             catch (CustomWebServiceException ex)
             {
@@ -1766,8 +1786,10 @@ namespace torneTo.Web.Services
             }
             catch (Exception ex)
             {
-                // Other exceptions are only logged. The response keeps whatever was set before.
+                // Other exceptions are logged and returned to the caller as an error.
                 DebugLogger.LogError(ex);
+                response.Result = null;
+                response.Error = GetExceptionAsResponseError(ex);
             }
 
             if (response.Error != null)
@@ -3039,13 +3061,13 @@ namespace torneTo.Web.Services
                                     }
 
 
-                                    // Keeps only paths that contain ".smd" and start with the
-                                    // requested folder text.
+                                    // Keeps only paths that contain ".smd" and lie under the
+                                    // requested folder.
                                     ScItemFilePathCollection =
                                         ScItemFilePathCollection.Where(
                                             x =>
                                             (x.RelServerPath.Contains(CONST_SMARTDOC_EXTENSION)) &&
-                                            x.RelServerPath.StartsWith(smartDocsExternalParam.Folder)).ToList();
+                                            x.RelServerPath.StartsWith(smartDocsExternalParam.Folder.TrimEnd('/') + "/")).ToList();
                                     Dictionary<ScItem, int> allResults = new Dictionary<ScItem, int>();
 
                                     string folder = smartDocsExternalParam.Folder;
@@ -3823,9 +3845,10 @@ namespace torneTo.Web.Services
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged. The response may carry neither a result nor an
-                // error.
+                // Exceptions are logged and returned to the caller as an error.
                 DebugLogger.LogError(ex);
+                response.Result = null;
+                response.Error = GetExceptionAsResponseError(ex);
             }
             DebugLogger.LogEnd("ExternalService", "GetReviewDetailsInBatch");
             return response;
