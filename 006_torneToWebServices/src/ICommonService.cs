@@ -141,6 +141,7 @@ namespace torneTo.Web.Services
         /// </summary>
         /// <param name="workItemComparisionModelCollection"></param>
         /// <returns></returns>
+        [OperationContract]
         [WebInvoke(UriTemplate = "workitem/comparision/state")]
         string GetWorkItemComparisionState(string workItemComparisionModelCollection);
 
