@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Web;
 using DotNetOpenAuth.Messaging;
@@ -24,7 +25,7 @@ namespace torneTo.Web.Services.OAuth
         /// Dictionary of opened project sessions against unique url or token key.
         /// key is unnique url and value is WorkSpaceSession
         /// </summary>
-        private IDictionary<string, WorkSpaceSession> mTokenCacheCollection = new Dictionary<string, WorkSpaceSession>();
+        private IDictionary<string, WorkSpaceSession> mTokenCacheCollection = new ConcurrentDictionary<string, WorkSpaceSession>();
         /// <summary>
         /// A dictionary containing access tokens and secrets, and the token they're associated with.
         /// </summary>
@@ -348,7 +349,7 @@ namespace torneTo.Web.Services.OAuth
                     if (tempTokenCollection.ContainsKey(tokenKey))
                     {
                         tempTokenCollection[tokenKey] = session;
-                        isUpdated = true;
+                        isUpdated = RedisHelper.SaveInCache(tokenKey + " : WorkSpaceSession", JsonConvert.SerializeObject(tempTokenCollection), TimeSpan.FromHours(24));
                     }
                 }
             }
@@ -376,9 +377,29 @@ namespace torneTo.Web.Services.OAuth
         public bool IsUserLoggedIn(string username)
         {            
             bool isLoggedIn = false;
-            // Only the in-memory dictionary is searched, whatever EnableLoadBalancer says. The
-            // compare is culture-aware and case-sensitive, and every session must have a non-null
-            // User.
+            // With the load balancer enabled, the sessions listed in the shared index are searched
+            // first; the in-memory dictionary is always searched. The compare is culture-aware and
+            // case-sensitive, and every session must have a non-null User.
+            if (Global.EnableLoadBalancer)
+            {
+                IList<string> tokenList = AuthorizedTokenResponses;
+                if (tokenList != null)
+                {
+                    foreach (var itemKey in tokenList)
+                    {
+                        if (RedisHelper.KeyExist(itemKey + " : WorkSpaceSession"))
+                        {
+                            var itemSessionData = RedisHelper.LoadFromCache(itemKey + " : WorkSpaceSession");
+                            Dictionary<string, WorkSpaceSession> tempTokenCollection = JsonConvert.DeserializeObject<Dictionary<string, WorkSpaceSession>>(itemSessionData);
+                            WorkSpaceSession itemSession = tempTokenCollection[itemKey];
+                            if (string.Compare(username, itemSession.User.Login, StringComparison.CurrentCulture) == 0)
+                            {
+                                return true;
+                            }
+                        }
+                    }
+                }
+            }
             foreach (var session in mTokenCacheCollection.Values)
             {
                 if (string.Compare(username, session.User.Login, StringComparison.CurrentCulture) == 0)
@@ -473,6 +494,7 @@ namespace torneTo.Web.Services.OAuth
                         tempTokenCollection[tokenKey].LibraryFolders = null;
                         tempTokenCollection[tokenKey].Server = null;
                     }
+                    RedisHelper.SaveInCache(tokenKey + " : WorkSpaceSession", JsonConvert.SerializeObject(tempTokenCollection), TimeSpan.FromHours(24));
                 }
                 else
                 {
