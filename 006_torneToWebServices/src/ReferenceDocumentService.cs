@@ -236,6 +236,11 @@ namespace torneTo.Web.Services
             DebugLogger.LogDebug("ReferenceDocumentService.DownloadFile: Start");
             long ticks = DateTime.Now.Ticks;
             Stream output = null;
+            CustomWebServiceException webExcep = null;
+            if (!ValidateRequest(ref webExcep) && webExcep != null)
+            {
+                throw webExcep;
+            }
             try
             {
                 BALCommon.LogRequestInfo();
