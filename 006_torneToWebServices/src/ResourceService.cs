@@ -247,7 +247,15 @@ namespace torneTo.Web.Services
                             endTag = serviceDataParam.EndTag;
                         }
 
-                        byte[] imagebytes = File.ReadAllBytes(serviceDataParam.ImagePath);
+                        string imageFullPath = Path.GetFullPath(serviceDataParam.ImagePath);
+                        string workspaceRoot = Path.GetFullPath(BALCommon.WorkspaceFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                        if (!imageFullPath.StartsWith(workspaceRoot, StringComparison.OrdinalIgnoreCase))
+                        {
+                            DebugLogger.LogInfo("Image path is outside the workspace folder.");
+                            return;
+                        }
+
+                        byte[] imagebytes = File.ReadAllBytes(imageFullPath);
 
                         using (MemoryStream imageStream = new MemoryStream(imagebytes))
                         {
