@@ -720,7 +720,7 @@ namespace torneTo.Web.Services
                 html.AddStyleAttribute(HtmlTextWriterStyle.MarginLeft, "5px");
                 html.AddStyleAttribute("vertical-align", "top");
                 html.RenderBeginTag(HtmlTextWriterTag.Span);
-                html.Write(discusionModel.Content);
+                html.Write(string.IsNullOrEmpty(discusionModel.Content) ? discusionModel.Content : new Ganss.Xss.HtmlSanitizer().Sanitize(discusionModel.Content));
                 html.RenderEndTag();
                 html.RenderEndTag(); //Td
                 html.RenderEndTag(); //Tr
