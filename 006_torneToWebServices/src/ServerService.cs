@@ -465,6 +465,8 @@ namespace torneTo.Web.Services
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
+                DebugLogger.LogEnd("ServerService", "GetTfsServerInstanceId");
+                throw;
             }
             DebugLogger.LogEnd("ServerService", "GetTfsServerInstanceId");
             return instanceId;
