@@ -623,8 +623,8 @@ namespace torneTo.Web.Services {
                     // example "Spec" and "docx" give "Spec.docx".
                     DocumentManagementResponse documentManagementResponse = commonRepository.UploadDMSFile(oauthToken, exportFileResult.FilesPath.LocalPath, smartDocExportFileInfo.RepoFolderPath, smartDocExportFileInfo.DocName + "." + smartDocExportFileInfo.DocType, smartDocExportFileInfo.IsOverWrite);
                     exportFileResult.Message = documentManagementResponse.message;
-                    // Success is taken straight from the isError field of the response.
-                    exportFileResult.Success = documentManagementResponse.isError;
+                    // Success is the inverse of the isError field of the response.
+                    exportFileResult.Success = !documentManagementResponse.isError;
                     exportFileResult.Code = documentManagementResponse.code;
                 }
 
