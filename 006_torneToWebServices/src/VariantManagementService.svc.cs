@@ -711,11 +711,17 @@ namespace torneTo.Web.Services
 
                     //Get Persistence Server
                     var createdPersistanceServerOperationResult = BALCommon.CreatePersistanceServer(serversettings, credentials, tokenheader);
-                    // If creating the target server fails, no error is raised here; the repository
-                    // call runs with a null target server.
+                    // If creating the target server fails, no error is raised here; null is
+                    // returned without calling the repository.
                     if (createdPersistanceServerOperationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         targetPersistanceServer = createdPersistanceServerOperationResult.Tag as IPersistenceServer;
+                    }
+                    else
+                    {
+                        DebugLogger.LogInfo("Target Persistance Server could not be created.");
+                        DebugLogger.LogEnd("VariantManagementService", "CreateReplaceVariant");
+                        return smartDocsResult;
                     }
                 }
 
@@ -1178,9 +1184,8 @@ namespace torneTo.Web.Services
                         smartDocExportFileInfo.DocName + "." + smartDocExportFileInfo.DocType.ToString(), smartDocExportFileInfo.IsOverWrite);
 
                    returnValue.Message = response.message;
-                   // Success is set from isError as written, so its meaning follows the response's
-                   // flag directly.
-                   returnValue.Success = response.isError;
+                   // Success is the inverse of the response's error flag.
+                   returnValue.Success = !response.isError;
                    returnValue.Code = response.code;
                 }
                
