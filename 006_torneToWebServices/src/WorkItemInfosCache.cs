@@ -34,8 +34,8 @@ namespace torneTo.Web.Services
         [DataMember(Name = "LastAccessTimeDuration")]
         public TimeSpan LastAccessTimeDuration
         {
-            // Computed on read and has no setter; whether the data contract serializer can handle
-            // that is left to the serializer.
+            // Computed on read; the private setter exists only for the data contract serializer and
+            // ignores the value.
             get
             {
                 // With zero ticks this gives TimeSpan.Zero, so a never-touched entry looks freshly
@@ -50,6 +50,10 @@ namespace torneTo.Web.Services
                 }
 
                 return returnTime;
+            }
+
+            private set
+            {
             }
         }
     }
