@@ -164,6 +164,13 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers {
                 }
             }
 
+            if (response == null) {
+                response = this.Json(new {
+                    resultStatus = false,
+                    selectedTreeNode = relServerPath
+                });
+            }
+
             // JsonResult's default serializer length limit would fail on large review lists, so
             // the limit is raised to the maximum.
             response.MaxJsonLength = int.MaxValue;
