@@ -368,7 +368,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                 WorkItemInfo item = workItemInfoCollection[index];
                 // workItemUrl is a format string whose placeholder takes the work item id.
                 wiLink = string.Format(workItemUrl, item.WorkItemId);
-                // Only the title is HTML-encoded; the id, type and link are inserted as given.
+                // The title and type are HTML-encoded; the id and link are inserted as given.
                 string wiTitle = HttpUtility.HtmlEncode(item.WorkItemTitle);
                 string wiRow = "<tr>" +
                     "<td valign=top  style='padding-left:4px;border: 1px solid black;'>" +
@@ -376,7 +376,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     "<a style='cursor:pointer; color: #007acc;' href='" + wiLink + "' target='_blank'>" + item.WorkItemId.ToString() + "</a></p></td>" +
                     "<td valign=top  style='padding-left:4px;border: 1px solid black;'>" +
                     "<p align=left style='margin: 0in; margin-bottom: .0001pt; font-size: 11.0pt; font-family:Calibri,sans-serif;text-align:left'>" +
-                    item.WorkItemType +
+                    HttpUtility.HtmlEncode(item.WorkItemType) +
                     "</p>" +
                     "</td>" +
                     "<td valign=top  style='padding-left:4px;border: 1px solid black;'>" +
