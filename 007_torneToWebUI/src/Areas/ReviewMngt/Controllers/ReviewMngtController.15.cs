@@ -517,7 +517,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 
             bool result = SendReviewMacroRequest(reqReviewMacroData).Result;
             DebugLogger.LogDebug("ReviewMngtController.ReviewMacroSend(): End");
-            return Json(new { success = true });
+            return Json(new { success = result });
         }
 
         #endregion
