@@ -90,7 +90,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                                     // The same review may also appear in the assigned-to-me cache;
                                     // it is patched there too so both lists agree.
                                     List<ReviewRequestInfo> assignedToMeRequestReviewItemsInfo = AssignToMeReviewRequestInfoCollection;
-                                    for (int j = 0; j < assignedToMeRequestReviewItemsInfo.Count; j++)
+                                    for (int j = 0; assignedToMeRequestReviewItemsInfo != null && j < assignedToMeRequestReviewItemsInfo.Count; j++)
                                     {
                                         ReviewRequestInfo assignreqinfo = assignedToMeRequestReviewItemsInfo[j];
                                         if (assignreqinfo != null && assignreqinfo.ReviewId == reqWorkItemId)
@@ -656,8 +656,9 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             }
 
             // Titles that both parse as integers sort numerically, so "2" comes before "10"; mixed
-            // or text titles sort as strings. Sort throws on a null collection, which a failed
-            // background job leaves here.
+            // or text titles sort as strings. A null collection, which a failed background job
+            // leaves here, is not sorted.
+            if (reviewRequestInfoCollection != null)
             reviewRequestInfoCollection.Sort(delegate (ReviewRequestInfo d1, ReviewRequestInfo d2)
             {
                 int d1Id;
@@ -737,6 +738,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             }
             // Uses the same ordering as the my-reviews list: numeric titles by value, the rest by
             // string.
+            if (assignToMeReviewItemCollection != null)
             assignToMeReviewItemCollection.Sort(delegate (ReviewRequestInfo d1, ReviewRequestInfo d2)
             {
                 int d1Id;
