@@ -404,10 +404,10 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 					RevisionInfo revInfo = revisionInfo[positionIndex];
 					revisionInfo.RemoveAt(positionIndex);
 					revInfo.ReviewStatus = revInfo.RevisionNumber + " (Last Approved/Last Reviewed)";
-					// With more than one item left, the revision goes back to its old index.
-					// Otherwise it is appended. For [5,4] with revision 5 marked, removing index 0
-					// leaves [4], and Add gives [4,5].
-					if (revisionInfo.Count > 1)
+					// The revision goes back to its old index, which always lies within the list
+					// after removal. For [5,4] with revision 5 marked, removing index 0 leaves [4],
+					// and Insert at 0 gives [5,4].
+					if (positionIndex <= revisionInfo.Count)
 					{
 						revisionInfo.Insert(positionIndex, revInfo);
 					}
@@ -431,7 +431,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 						RevisionInfo revInfo = revisionInfo[positionIndex];
 						revisionInfo.RemoveAt(positionIndex);
 						revInfo.ReviewStatus = revInfo.RevisionNumber + " (Last Reviewed)";
-						if (revisionInfo.Count > 1)
+						if (positionIndex <= revisionInfo.Count)
 						{
 							revisionInfo.Insert(positionIndex, revInfo);
 						}
@@ -452,7 +452,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 						RevisionInfo revInfo = revisionInfo[positionIndex];
 						revisionInfo.RemoveAt(positionIndex);
 						revInfo.ReviewStatus = revInfo.RevisionNumber + " (Last Approved)";
-						if (revisionInfo.Count > 1)
+						if (positionIndex <= revisionInfo.Count)
 						{
 							revisionInfo.Insert(positionIndex, revInfo);
 						}
@@ -529,9 +529,9 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 					UpdateIdInfo updateInfo = updateInfos[positionIndex];
 					updateInfos.RemoveAt(positionIndex);
 					updateInfo.ReviewStatus = updateInfo.UpdateId + " (Last Approved/Last Reviewed)";
-					// Reinserted at its old index when more than one item remains, otherwise
-					// appended to the end.
-					if (updateInfos.Count > 1)
+					// Reinserted at its old index, which always lies within the list after
+					// removal.
+					if (positionIndex <= updateInfos.Count)
 					{
 						updateInfos.Insert(positionIndex, updateInfo);
 					}
@@ -553,7 +553,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 						UpdateIdInfo updateInfo = updateInfos[positionIndex];
 						updateInfos.RemoveAt(positionIndex);
 						updateInfo.ReviewStatus = updateInfo.UpdateId + " (Last Reviewed)";
-						if (updateInfos.Count > 1)
+						if (positionIndex <= updateInfos.Count)
 						{
 							updateInfos.Insert(positionIndex, updateInfo);
 						}
@@ -572,7 +572,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 						UpdateIdInfo updateInfo = updateInfos[positionIndex];
 						updateInfos.RemoveAt(positionIndex);
 						updateInfo.ReviewStatus = updateInfo.UpdateId + " (Last Approved)";
-						if (updateInfos.Count > 1)
+						if (positionIndex <= updateInfos.Count)
 						{
 							updateInfos.Insert(positionIndex, updateInfo);
 						}
