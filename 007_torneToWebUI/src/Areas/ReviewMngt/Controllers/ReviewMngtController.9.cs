@@ -448,6 +448,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 
             // The returned item can be large, so the JSON length limit is raised to the maximum.
             jsonAction.MaxJsonLength = Int32.MaxValue;
+            jsonAction.JsonRequestBehavior = JsonRequestBehavior.AllowGet;
             DebugLogger.LogDebug("ReviewMngtController.GetOpenByUrlFile() :: End");
             return jsonAction;
         }
