@@ -192,9 +192,9 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 					}
 				}
 				ExportFileResult result = GetSmartReport(settings, paramater, tokenKey, isGetHtml, timeZoneOffset, isAllowedTestApiWork);
-				if (result == null && mLastExceptionDetails != null)
+				if (result == null)
 				{
-					string message = ExceptionHelper.ReportException(mLastExceptionDetails);
+					string message = mLastExceptionDetails != null ? ExceptionHelper.ReportException(mLastExceptionDetails) : null;
 					operationResult.Message = message;
 				}
 				else
@@ -357,7 +357,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 				tokenKey = TokenKey;
 
 			string serviceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
-			ExportFileResult result = new ExportFileResult();
+			ExportFileResult result = null;
 			try
 			{
 				using (HttpClient client = new HttpClient())
