@@ -273,8 +273,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
         }
 
         /// <summary>
-        /// Section ids are posted as one JSON string; the file path goes unencoded in the query, so
-        /// paths with spaces, '&amp;' or '#' may be cut short or misread.
+        /// Section ids are posted as one JSON string; the caller URL-encodes the file path for the query.
         /// </summary>
         private async Task<SmartDocsResult> RemoveSectionFromDocumentToService(string filepath, string sectionUniqueIds)
         {
@@ -283,7 +282,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             var docsResult = new SmartDocsResult();
 
             float ampPm = GetTimeZoneOffsetByUtcSetting();
-            var queryString = string.Format("/smartdoc/removesection?filePath=" + filepath + "&displayPropertiesKey=" + displayPropertiesKey + "&tzoffset=" + ampPm);
+            var queryString = string.Format("/smartdoc/removesection?filePath=" + filepath + "&displayPropertiesKey=" + HttpUtility.UrlEncode(displayPropertiesKey) + "&tzoffset=" + ampPm);
             var endPoint = string.Format("{0}{1}{2}", mServiceAddress, SERVICE_SMARTDOCS, queryString);
             try
             {
@@ -485,7 +484,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             string displayPropertiesKey = base.Request.Headers[CONST_SMDFILE_DISPLAY_PROPERTIES_KEY];
             var queryString = string.Format("/smartdoc/getdocument?filePath={0}" +
                                             "&displayPropertiesKey={1}&updateFileToUniqueId={2}&tzoffset={3}",
-                                            filePath, displayPropertiesKey, updateFileToUniqueId, ampPm);
+                                            HttpUtility.UrlEncode(filePath), HttpUtility.UrlEncode(displayPropertiesKey), updateFileToUniqueId, ampPm);
             var endPoint = string.Format("{0}{1}{2}", mServiceAddress, SERVICE_SMARTDOCS, queryString);
             try
             {
@@ -621,7 +620,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             // No display properties key or timezone offset is sent here, unlike the other section
             // updates.
             var queryString = string.Format("/smartdoc/updatechangeworkitemtype" +
-                "?filePath={0}&workItemId={1}", filePath, workItemId);
+                "?filePath={0}&workItemId={1}", HttpUtility.UrlEncode(filePath), workItemId);
             var endPoint = string.Format("{0}{1}{2}", mServiceAddress, SERVICE_SMARTDOCS, queryString);
             try
             {
