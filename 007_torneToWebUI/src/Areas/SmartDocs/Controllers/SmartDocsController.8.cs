@@ -248,9 +248,9 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 
         /// <summary>
         /// Asks the backend to rename or change the templates at serverPaths, optionally sending
-        /// new content. isSuccess is true only for TemplateNameChanged. On an error response or an
-        /// exception, nothing is assigned to the result, so callers get an empty JsonResult with no
-        /// data instead of a { message, isSuccess } object.
+        /// new content. isSuccess is true only for TemplateNameChanged. On an error response that
+        /// carries details, nothing is assigned to the result, so callers get an empty JsonResult with no
+        /// data instead of a { message, isSuccess } object. An exception gives its message with isSuccess false.
         /// </summary>
         private JsonResult ChangeTemplateFromService(List<string> serverPaths, string fileContent)
         {
@@ -306,10 +306,12 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
             catch (AggregateException ex)
             {
                 DebugLogger.LogError(ex.InnerException ?? ex);
+                jsonResult = Json(new { message = ex.Message, isSuccess = false }, JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
+                jsonResult = Json(new { message = ex.Message, isSuccess = false }, JsonRequestBehavior.AllowGet);
             }
             DebugLogger.LogDebug("SmartDocsController.GetTemplatesInfoFromService: End");
             return jsonResult;
