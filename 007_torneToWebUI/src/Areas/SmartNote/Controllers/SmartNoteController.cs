@@ -554,7 +554,7 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
         {
             DebugLogger.LogDebug("SmartNoteController.GetMediaLibraryImagesFromUrl() :: Start");
 
-            string userToCheck = !string.IsNullOrEmpty(userName) ? userName : this.UserName;
+            string userToCheck = this.UserName;
 
             if (string.IsNullOrEmpty(userToCheck))
             {
@@ -887,7 +887,7 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
                         ScItemCollection initialFolderFileCollection = null;
                         if (JobManager.WaitWhileSucceeded(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTNOTE_JOB_ID)) == JobStates.Succeeded)
                         {
-                            initialFolderFileCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTNOTE_JOB_ID));
+                            initialFolderFileCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTNOTE_JOB), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All });
                             RedisHelper.RemoveFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_SMARTNOTE_JOB_ID);
                         }
 
