@@ -325,11 +325,11 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
                     {
-                        info = await response.Content.ReadAsAsync<DocumentManagementResponse>();
+                        info = await response.Content.ReadAsAsync<DocumentManagementResponse>().ConfigureAwait(false);
                     }
                     else
                     {
-                        mLastExceptionOccured = await response.Content.ReadAsAsync<ExceptionDetails>();
+                        mLastExceptionOccured = await response.Content.ReadAsAsync<ExceptionDetails>().ConfigureAwait(false);
                         if (mLastExceptionOccured == null)
                         {
                             response.EnsureSuccessStatusCode();
