@@ -560,11 +560,13 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
 
                     if (response.IsSuccessStatusCode)
                     {
-                        resultAttachment = await response.Content.ReadAsAsync<Common.Entities.AttachmentInfo>();
+                        resultAttachment = await response.Content.ReadAsAsync<Common.Entities.AttachmentInfo>()
+                            .ConfigureAwait(false);
                     }
                     else
                     {
-                        mLastExceptionOccured = await response.Content.ReadAsAsync<Common.ExceptionDetails>();
+                        mLastExceptionOccured = await response.Content.ReadAsAsync<Common.ExceptionDetails>()
+                            .ConfigureAwait(false);
 
                         if (mLastExceptionOccured != null)
                         {
