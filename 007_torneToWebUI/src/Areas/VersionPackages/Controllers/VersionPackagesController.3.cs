@@ -303,7 +303,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                 {
                     rootTypes = smartDocsResult.SmartDocsSectionCollection[0].Type;
                 }
-                uniqueWiTypes = GetWorkItemTypesFromTemplate(smartDocsResult.SmartDocsFile.Template, rootTypes);
+                uniqueWiTypes = GetWorkItemTypesFromTemplate(smartDocsResult.SmartDocsFile.Template, rootTypes) ?? new List<string>();
                 // The root type and the mapped types can repeat across template levels, so
                 // duplicates are removed here. The recursive collector keeps them.
                 uniqueWiTypes = uniqueWiTypes.Distinct().ToList();
