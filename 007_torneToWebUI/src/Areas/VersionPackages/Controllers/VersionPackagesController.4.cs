@@ -56,9 +56,9 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
                 // Element 0 is taken as the root. The code does not check that it has no parent.
                 SmartDocsSection RootSection = smartDocsSectionCollection[0];
 
-                // First-level sections are the direct children of the root. Their count sets how
-                // many Index values (1..count) are looked up below.
-                var FirsLevelItems = smartDocsSectionCollection.FindAll(section => section.ParentId == RootSection.Id).ToList();
+                // First-level sections are the direct children of the root, ordered by Index.
+                // Each of them is looked up below.
+                var FirsLevelItems = smartDocsSectionCollection.FindAll(section => section.ParentId == RootSection.Id).OrderBy(section => section.Index).ToList();
 
                 // With no first-level children there is nothing to reorder, so the original
                 // collection is returned, not a new one.
@@ -71,18 +71,16 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 
                 result.Add(RootSection);
 
-                // The loop runs over expected Index values, not over the FirsLevelItems list. If
-                // the Index values skip a number, the section at the higher Index is never
-                // reached. For example, with two children indexed 1 and 3, only Index 1 and Index
-                // 2 are looked up.
+                // The loop runs over the FirsLevelItems list in Index order, so gaps or
+                // duplicates in the Index values do not drop any section.
                 for (int i = 0; i < FirsLevelItems.Count; i++)
                 {
-                    int aspectedIndex = i + 1;
                     // The position is in the original flat list, so it can be used as the start of
                     // the contiguous block copied below.
-                    int SectionItemIndex = smartDocsSectionCollection.FindIndex(section => section.ParentId == RootSection.Id && section.Index == aspectedIndex);
+                    SmartDocsSection firstLevelItem = FirsLevelItems[i];
+                    int SectionItemIndex = smartDocsSectionCollection.FindIndex(section => ReferenceEquals(section, firstLevelItem));
 
-                    // No child carries this Index, so nothing is added for it.
+                    // The section was not found, so nothing is added for it.
                     if (SectionItemIndex == -1)
                         continue;
 
@@ -194,10 +192,10 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             // user's time.
             float timezoneOffset = GetTimeZoneOffsetByUtcSetting();
 
-            // Only the values placed here go into the query string, and they are not URL-encoded.
-            // A filePath containing '&', '#' or spaces would change the query.
+            // Only the values placed here go into the query string. The filePath is URL-encoded
+            // because it may contain characters such as '&', '#' or spaces.
             string suffixUrl = string.Format("/versionManagement/getSmartDocsOnRevVersionPackage?filePath={0}&pagingUniqueId={1}&pagingStartIndex={2}" +
-                "&pagingNumberOfItems={3}&tzOffset={4}", filePath, pagingUniqueId, pagingStartIndex, pagingNumberOfItems, timezoneOffset);
+                "&pagingNumberOfItems={3}&tzOffset={4}", HttpUtility.UrlEncode(filePath), pagingUniqueId, pagingStartIndex, pagingNumberOfItems, timezoneOffset);
             // serviceUri is an absolute address, so the BaseAddress set on the client does not
             // change where the request goes.
             string serviceUri = string.Format("{0}{1}{2}", mServiceAddress, SERVICE_VARIANT_MANAGEMENT, suffixUrl);
