@@ -313,10 +313,12 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             bool success = false;
             String errorMessage = string.Empty;
 
-            // Values go into the query without URL encoding. String.Format turns null optional
+            // Values go into the query URL encoded. String.Format turns null optional
             // arguments into empty strings, so description=null is sent as "description=".
             string path = String.Format(@"/versionManagement/createPackageVariant?packageName={0}&folder={1}&template={2}&description={3}&tags={4}&comments={5}&propagationType={6}&linkSubPackageType={7}&prefix={8}&postfix={9}&projectGuid={10}",
-                packageName, folder, template, description, tags, comments, propagationType, linkSubPackageType, prefix, postfix, projectGuid);
+                HttpUtility.UrlEncode(packageName), HttpUtility.UrlEncode(folder), HttpUtility.UrlEncode(template), HttpUtility.UrlEncode(description),
+                HttpUtility.UrlEncode(tags), HttpUtility.UrlEncode(comments), propagationType, linkSubPackageType,
+                HttpUtility.UrlEncode(prefix), HttpUtility.UrlEncode(postfix), HttpUtility.UrlEncode(projectGuid));
 
             ScFileItem fileItem = null;
             string serviceUri = String.Format("{0}{1}{2}", mServiceAddress, SERVICE_VARIANT_MANAGEMENT, path);
