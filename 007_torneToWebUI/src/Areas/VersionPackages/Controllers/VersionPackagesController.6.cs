@@ -668,10 +668,9 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             {
                 ExportFileResult fileResult = GetSmartReport(dict, paramater, tokenKey, isGetHtml, timeZoneOffset);
 
-                // A report together with recorded exception details returns Failure with the
-                // reported message. Every other case, including a null fileResult, returns Success
-                // carrying fileResult.
-                if (fileResult != null && mLastExceptionDetails != null)
+                // Recorded exception details return Failure with the reported message, whether or
+                // not a report was produced. Every other case returns Success carrying fileResult.
+                if (mLastExceptionDetails != null)
                 {
                     string message = ExceptionHelper.ReportException(mLastExceptionDetails);
                     operationResult.Message = message;
