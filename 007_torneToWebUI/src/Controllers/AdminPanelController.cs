@@ -246,7 +246,7 @@ namespace torneTo.Web.UI.Controllers
             }
 
             DebugLogger.LogEnd("AdminPanelController", "DownloadAuditReport");
-            throw ex;
+            throw ex ?? new Exception("No audit trail data available.");
         }
 
         /// <summary>
@@ -505,6 +505,13 @@ namespace torneTo.Web.UI.Controllers
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
+                jsonResult = Json(new
+                {
+                    Error = false,
+                    ExceptionOccurred = true,
+                    Message = ex.Message,
+                    Status = WAStatusCode.UnhandledExceptionGeneric.ToString(),
+                }, JsonRequestBehavior.AllowGet);
             }
 
             DebugLogger.LogDebug("AdminPanelController.SaveGeneralSettings(): End");
@@ -1084,7 +1091,19 @@ namespace torneTo.Web.UI.Controllers
             MvcApplication.AppInsights.TrackEvent("Save Admin Panel Version Package Settings", new Dictionary<string, string> { { "Module", "Version Package" } });
             ModuleType moduleType = torneTo.Web.Common.ModuleType.VersionPackageSettings;
             string moduleTypeStr = moduleType.ToString();
-            CollectionSettings collectionSetting = JsonConvert.DeserializeObject<CollectionSettings>(RedisHelper.LoadFromCache(collectionId), new ModuleConverter());
+            string collectionSettingsJson = RedisHelper.LoadFromCache(collectionId);
+            if (string.IsNullOrEmpty(collectionSettingsJson))
+            {
+                DebugLogger.LogError("AdminPanelController.SaveVersionPackageSettings(): Collection settings not found in cache.");
+                return Json(new
+                {
+                    Error = false,
+                    ExceptionOccurred = true,
+                    Message = "Collection settings not found in cache.",
+                    Status = WAStatusCode.UnhandledExceptionGeneric.ToString(),
+                }, JsonRequestBehavior.AllowGet);
+            }
+            CollectionSettings collectionSetting = JsonConvert.DeserializeObject<CollectionSettings>(collectionSettingsJson, new ModuleConverter());
             Module module = collectionSetting.UserSettings.VersionPackageSettings;
             VersionPackageSettings versionPackageSettings = module as VersionPackageSettings;
             if (versionPackageSettings != null)
