@@ -480,7 +480,10 @@ namespace torneTo.Web.UI.Controllers
             if (this.UsersInfo == null)
             {
                 var tfsUsers = this.GetTfsUsersinfo(tokenKey).Result;
-                PopulateStakeHoldersListAndSetSession(tfsUsers);
+                if (tfsUsers != null)
+                {
+                    PopulateStakeHoldersListAndSetSession(tfsUsers);
+                }
             }
             DebugLogger.LogDebug("BaseController.GetStakeHoldersUsingAsyncTask(): Start");
             return UsersInfo;
@@ -542,9 +545,9 @@ namespace torneTo.Web.UI.Controllers
             {
                 StakeHolderInfo subStakeHolder = new StakeHolderInfo { DisplayName = stakeHolderInfo.DisplayName, EmailAddress = stakeHolderInfo.EmailAddress, AccountName = stakeHolderInfo.AccountName, DomainName = stakeHolderInfo.DomainName, Id = stakeHolderInfo.Id, IsCurrentUser = stakeHolderInfo.IsCurrentUser, StakeholderAssociatedGroup = group };
 
-                // Matching compares Id strings exactly, so every entry already in the list needs a
-                // non-null Id for ToString to succeed.
-                StakeHolderInfo siihaveasSubstakeholder = allStakeHolders.FirstOrDefault(s => s.Id.ToString() == group.GroupId.ToString());
+                // Matching compares Id strings exactly. Entries already in the list without an Id
+                // are skipped.
+                StakeHolderInfo siihaveasSubstakeholder = allStakeHolders.FirstOrDefault(s => s.Id != null && s.Id.ToString() == group.GroupId.ToString());
                 if (siihaveasSubstakeholder != null)
                 {
                     if (siihaveasSubstakeholder.SubStakeholders == null)
