@@ -385,7 +385,7 @@ namespace torneTo.Web.UI.Controllers
                 string sourceDomain = sourceUrl[2];
                 string targetDomain = targetUrl[2];
                 
-                if (sourceDomain.ToLower().StartsWith(targetDomain.ToLower()))
+                if (string.Equals(sourceDomain, targetDomain, StringComparison.OrdinalIgnoreCase))
                     return TokenKey;
             }
             else
