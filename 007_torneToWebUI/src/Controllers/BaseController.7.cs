@@ -222,10 +222,8 @@ namespace torneTo.Web.UI.Controllers
                         ScFolderItem scFolderItem = item as ScFolderItem;
                         if (scFolderItem != null && scFolderItem.Children != null)
                         {
-                            var scItem = GetScItemByRelServerPath(relServerPath, scFolderItem.Children);
-                            if (scItem != null)
+                            if (DeleteScItemByRelServerPath(relServerPath, scFolderItem.Children))
                             {
-                                scFolderItem.Children.Remove(scItem);
                                 return true;
                             }
                             continue;
@@ -724,8 +722,7 @@ namespace torneTo.Web.UI.Controllers
         }
         /// <summary>
         /// Adds a copy of a file next to the copied one. Only files are cloned; when the copied
-        /// item is a folder, cloneScItem stays null and that null is still added to the parent or
-        /// root.
+        /// item is a folder, cloneScItem stays null and nothing is added to the parent or root.
         /// </summary>
         public OperationResult AfterCopyOperationCommpleted(string data, string result, string sessionName, ScItemCollection itemCollection)
         {
@@ -780,7 +777,7 @@ namespace torneTo.Web.UI.Controllers
                         }
                         //Add Clone to parent    
                         ScItem parentScItem = GetScItemByRelServerPath(copyJobResult.ParentFolderPath, itemCollection);
-                        if (parentScItem != null)
+                        if (cloneScItem != null && parentScItem != null)
                         {
                             ScFolderItem scFolderItem = parentScItem as ScFolderItem;
                             if (scFolderItem != null)
@@ -791,7 +788,7 @@ namespace torneTo.Web.UI.Controllers
                             }
 
                         }
-                        else if (copyJobResult.ParentFolderPath == "/")
+                        else if (cloneScItem != null && copyJobResult.ParentFolderPath == "/")
                         {
                             itemCollection.Add(cloneScItem);
                         }
