@@ -60,8 +60,8 @@ namespace torneTo.Web.UI.Controllers
 
         /// <summary>
         /// Calls GetSystemDefinedProperties on SmartDocsService with the caller's values in the
-        /// query string. Only url is URL-encoded here, so versionId, filePath and fileName are sent
-        /// exactly as they come in.
+        /// query string. url is URL-encoded here, and versionId, filePath and fileName are encoded
+        /// where the query string is built.
         /// </summary>
         private JsonResult GetSystemDefinedPropertiesFromService(bool withValue, int rootId, string versionId, string url, string filePath, string fileName)
         {
@@ -85,7 +85,7 @@ namespace torneTo.Web.UI.Controllers
                     // through.
                     float timeZoneOffset = GetTimeZoneOffsetByUtcSetting(null, null);
                     response = httpClient.GetAsync(apiUrl + "/Services/SmartDocsService.svc/GetSystemDefinedProperties?withValue=" + withValue + "&rootId="
-                                                           + rootId + "&versionId=" + versionId + "&url=" + url + "&filePath=" + filePath + "&fileName=" + fileName + "&timezoneOffset=" + timeZoneOffset).Result;
+                                                           + rootId + "&versionId=" + HttpUtility.UrlEncode(versionId) + "&url=" + url + "&filePath=" + HttpUtility.UrlEncode(filePath) + "&fileName=" + HttpUtility.UrlEncode(fileName) + "&timezoneOffset=" + timeZoneOffset).Result;
                     // A non-success status throws here and lands in the catch below, so the
                     // following else branch, which reads ExceptionDetails, is not reached.
                     response.EnsureSuccessStatusCode();
@@ -356,6 +356,11 @@ namespace torneTo.Web.UI.Controllers
                 WorkItemStatesInfoCollection = workItemStates;
                 // Removing both keys after reading them lets a later null collection queue a fresh
                 // job.
+                RedisHelper.RemoveFromCache(tokenKey + WORKITEM_STATES_INFO_JOB_ID);
+                RedisHelper.RemoveFromCache(tokenKey + WORKITEM_STATES_INFO_JOB);
+            }
+            else if (WorkItemStatesInfoCollection == null && waitForData)
+            {
                 RedisHelper.RemoveFromCache(tokenKey + WORKITEM_STATES_INFO_JOB_ID);
                 RedisHelper.RemoveFromCache(tokenKey + WORKITEM_STATES_INFO_JOB);
             }
