@@ -295,13 +295,13 @@ namespace torneTo.Web.UI.Controllers
                     
                     if (response.IsSuccessStatusCode)
                     {
-                        emailIaSendResult = await response.Content.ReadAsAsync<WAStatusCode>();
+                        emailIaSendResult = await response.Content.ReadAsAsync<WAStatusCode>().ConfigureAwait(false);
                     }
                     else
                     {
                         try
                         {
-                            mLastExceptionOccured = await response.Content.ReadAsAsync<ExceptionDetails>();
+                            mLastExceptionOccured = await response.Content.ReadAsAsync<ExceptionDetails>().ConfigureAwait(false);
                         }
                         catch (Exception exp)
                         {
