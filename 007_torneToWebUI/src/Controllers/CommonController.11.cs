@@ -222,13 +222,20 @@ namespace torneTo.Web.UI.Controllers
                 else
                 {
                     //Alert the user about the problem
-                    mLastExceptionOccured = response.Content.ReadAsAsync<ExceptionDetails>().Result;
+                    try
+                    {
+                        mLastExceptionOccured = response.Content.ReadAsAsync<ExceptionDetails>().Result;
+                    }
+                    catch (Exception ex)
+                    {
+                        DebugLogger.LogError(ex); // If value cannot be serialized from response
+                    }
                     isException = true;
                     
                     if (mLastExceptionOccured == null)
                     {
                         exMessage = "Unable to create work item";
-                        response.EnsureSuccessStatusCode();
+                        DebugLogger.LogError(exMessage + ": " + response.StatusCode);
                     }
                     else
                     {
@@ -254,7 +261,6 @@ namespace torneTo.Web.UI.Controllers
                 client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
                 client.Timeout = new TimeSpan(0, 10, 0);
                 var response = client.PostAsJsonAsync(address + "/Services/ProjectService.svc/GetParentWiInfo", workItemIds).Result;
-                response.EnsureSuccessStatusCode();
                 if (response.IsSuccessStatusCode)
                 {
                     successData = response.Content.ReadAsAsync<WorkItemInfoCollection>().Result;
