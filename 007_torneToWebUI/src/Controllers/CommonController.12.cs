@@ -185,7 +185,10 @@ namespace torneTo.Web.UI.Controllers
                                 }
                             }
                         }
-                        return resultReport;
+                        if (resultReport != null)
+                        {
+                            return resultReport;
+                        }
                     }
                 }
             }
