@@ -305,6 +305,7 @@ namespace torneTo.Web.UI.Controllers
         /// create new smart report configuration file
         /// </summary>
         /// <param name="fileContent"></param>
+        [HttpPost]
         public JsonResult CreateSmartReportConfigFile(string fileName, string componentName, string fileContent)
         {
             DebugLogger.LogDebug("CommonController.CreateSmartReportConfigFile : Start");
@@ -606,7 +607,17 @@ namespace torneTo.Web.UI.Controllers
 
                     if (classNames == null || classNames.Count < 1)
                     {
-                        smartReportConfigurationInfo.CssFilesDependantInfo.ForEach(x => x.XmlDependantFiles.Add(filePath));
+                        smartReportConfigurationInfo.CssFilesDependantInfo.ForEach(x =>
+                        {
+                            if (x.XmlDependantFiles == null)
+                            {
+                                x.XmlDependantFiles = new List<string>();
+                            }
+                            if (!x.XmlDependantFiles.Contains(filePath))
+                            {
+                                x.XmlDependantFiles.Add(filePath);
+                            }
+                        });
                     }
                     else
                     {
