@@ -198,7 +198,7 @@ namespace torneTo.Web.UI.Controllers
                     UIUtility.GetFileTypesByComponent(componentName);
 
                 FileType fileType = (FileType)Enum.Parse(typeof(FileType), fileTypeStr);
-                templates = GetTemplatesTask(fileType, folderName, isTemplateCompatiblityEnable, withContent).Result;
+                templates = GetTemplatesTask(fileType, folderName, isTemplateCompatiblityEnable, withContent).Result ?? new TemplateFileCollection();
 
                 if (templates != null && templates.Count > 0)
                 {
@@ -288,7 +288,7 @@ namespace torneTo.Web.UI.Controllers
                     }
                     else
                     {
-                        mLastExceptionDetails = await response.Content.ReadAsAsync<ExceptionDetails>();
+                        mLastExceptionDetails = await response.Content.ReadAsAsync<ExceptionDetails>().ConfigureAwait(false);
                         if (mLastExceptionDetails != null)
                         {
                             DebugLogger.LogError(mLastExceptionDetails.Details);
