@@ -134,6 +134,7 @@ namespace torneTo.Web.UI.Controllers
                         if (folderList == null)
                         {
                             response.EnsureSuccessStatusCode();
+                            folderList = new List<TemplateFolder>();
                         }
                     }
                     else
