@@ -174,8 +174,8 @@ namespace torneTo.Web.UI.Controllers
                     // HttpClient gives up.
                     client.Timeout = new TimeSpan(0, 10, 0);
 
-                    // The file name is appended unescaped to the query string.
-                    string apiUrl = serviceAddress + "/Services/ResourceService.svc/resources/addfileattachmenttoserver?filename=" + fileName;
+                    // The file name is escaped before it is appended to the query string.
+                    string apiUrl = serviceAddress + "/Services/ResourceService.svc/resources/addfileattachmenttoserver?filename=" + Uri.EscapeDataString(fileName);
 
                     // The Base64 text is sent as a JSON string body, so the payload is about a
                     // third larger than the file.
