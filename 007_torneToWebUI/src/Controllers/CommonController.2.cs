@@ -606,6 +606,8 @@ namespace torneTo.Web.UI.Controllers
         /// Copy test plan from service.        
         /// </summary>
         /// <returns>Returns true after test plan copy from service, otherwise false</returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult CopyTestPlan(CopyTestPlanParam copyTestPlanParam)
         {
             DebugLogger.LogStart("CommonController", "CopyTestPlan");
