@@ -430,7 +430,7 @@ namespace torneTo.Web.UI.Controllers
                 dataStream = target.ToArray();
             }
             string filePath = Path.GetTempPath();
-            data.FilePath = Path.Combine(filePath, fileName);
+            data.FilePath = Path.Combine(filePath, Guid.NewGuid().ToString("N") + "_" + fileName);
             if (data.FilePath != null)
             {
                 System.IO.File.WriteAllBytes(data.FilePath, dataStream);
