@@ -223,11 +223,12 @@ namespace torneTo.Web.UI.Controllers
                         if (data.Success)
                         {
                             igSignalR = new IgSignalrUtility();
+                            DateTime streamDeadline = DateTime.UtcNow + client.Timeout;
 
                             Task task = new Task(() =>
                             {
                                 bool shouldContinue = true;
-                                while (shouldContinue)
+                                while (shouldContinue && DateTime.UtcNow < streamDeadline)
                                 {
                                     string tokenConsumed = "", tokenLimit = "";
                                     string stopStreamKey = chatObj.RedisStreamId + ":stop_stream";
