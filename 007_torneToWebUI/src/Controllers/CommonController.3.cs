@@ -44,9 +44,9 @@ namespace torneTo.Web.UI.Controllers
                 // GetProjectWiTypesAndLinTypes.
                 workItems.AddRange(TfsProjectInfo.HiddenWorkItemTypes.ToList());
 
-                // Virtual types are added only when the string contains a comma. A single name
-                // without a comma is ignored.
-                if (!string.IsNullOrEmpty(virtualWorkItem) && virtualWorkItem.Contains(','))
+                // Virtual types are given as a comma-separated list. A single name without a
+                // comma is added as one type.
+                if (!string.IsNullOrEmpty(virtualWorkItem))
                 {
                     var virtualWorkItems = virtualWorkItem.Split(',').ToList();
                     workItems.AddRange(virtualWorkItems); //adding vitual WI types
@@ -234,7 +234,7 @@ namespace torneTo.Web.UI.Controllers
             JsonResult result = new JsonResult();
             var wiItemFolderCollection = GetAllQueriesFromService(onlyFlat).Result;
 
-            if (!addMyQueries)
+            if (!addMyQueries && wiItemFolderCollection != null)
             {
                 // Only the first top-level folder named exactly "My Queries" is removed. The match
                 // is case-sensitive, and nested folders are not checked.
@@ -307,7 +307,7 @@ namespace torneTo.Web.UI.Controllers
 
             JsonResult result = null;
             var wiItemFolderCollection = GetAllQueriesFromService().Result;
-            for (int i = 0; i < wiItemFolderCollection.Count; i++)
+            for (int i = 0; wiItemFolderCollection != null && i < wiItemFolderCollection.Count; i++)
             {
                 if (wiItemFolderCollection[i].Name == "My Queries")
                 {
