@@ -247,7 +247,7 @@ namespace torneTo.Web.UI.Controllers
             }
 
             List<StakeHolderInfo> lstStakeholdersInfo = GetStakeHoldersInfoCore().Result;
-            List<string> lstStakeHolders = stakeHolders.Split(',').ToList();
+            List<string> lstStakeHolders = (stakeHolders ?? string.Empty).Split(',').ToList();
 
             if (lstStakeholdersInfo == null)
             {
