@@ -290,10 +290,12 @@ namespace torneTo.Web.UI.Controllers
             catch (AggregateException ae)
             {
                 DebugLogger.LogError(ae.InnerException ?? ae);
+                throw;
             }
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
+                throw;
             }
             DebugLogger.LogDebug("CommonController.AddWorkItemDisucssions(): End");
             return discussion;
