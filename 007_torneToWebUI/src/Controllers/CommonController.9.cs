@@ -164,7 +164,7 @@ namespace torneTo.Web.UI.Controllers
                 float timeZoneOffset = GetTimeZoneOffsetByUtcSetting();
                 bool isTimestampShowSetting = GetTimeStampShowSetting();
                 string pattern = GetDateTimePattern();
-                string secondRevisedDateTimeString = workItemPartsComparison.WorkItemBasicsComparison.SecondWorkItemChangedDate;
+                string secondRevisedDateTimeString = workItemPartsComparison.WorkItemBasicsComparison?.SecondWorkItemChangedDate;
 
                 // The change date is parsed with the invariant culture. If parsing fails, the raw
                 // string is shown as is rather than dropped.
@@ -173,7 +173,7 @@ namespace torneTo.Web.UI.Controllers
 
                     workItemPartsComparison.WorkItemBasicsComparison.SecondWorkItemChangedDateForDisplay = CommonUtility.GetFormattedDateTimePattern(secondRevisedDateTime, pattern, timeZoneOffset, true, isTimestampShowSetting);
                 }
-                else
+                else if (workItemPartsComparison.WorkItemBasicsComparison != null)
                 {
                     workItemPartsComparison.WorkItemBasicsComparison.SecondWorkItemChangedDateForDisplay = secondRevisedDateTimeString;
                 }
@@ -189,9 +189,9 @@ namespace torneTo.Web.UI.Controllers
                     RevisionNumber = firstWorkItemId != secondWorkItemId ? firstWorkItemRevisionId : firstWorkItemRevisionId == secondWorkItemRevisionId ? firstWorkItemRevisionId : 0,
                     WorkItemUpdateId = firstWorkItemUpdateId != secondWorkItemUpdateId ? firstWorkItemUpdateId : firstWorkItemUpdateId == secondWorkItemUpdateId ? firstWorkItemUpdateId : 0,
                     WorkItemPropertiesCollection = new WorkItemPropertiesCollection(),
-                    RevisedBy = workItemPartsComparison.WorkItemBasicsComparison.SecondWorkItemChangedBy,
-                    RevisedDate = workItemPartsComparison.WorkItemBasicsComparison.SecondWorkItemChangedDateForDisplay,
-                    SecondRevisedDateTimeString = workItemPartsComparison.WorkItemBasicsComparison.SecondWorkItemChangedDate,
+                    RevisedBy = workItemPartsComparison.WorkItemBasicsComparison?.SecondWorkItemChangedBy,
+                    RevisedDate = workItemPartsComparison.WorkItemBasicsComparison?.SecondWorkItemChangedDateForDisplay,
+                    SecondRevisedDateTimeString = workItemPartsComparison.WorkItemBasicsComparison?.SecondWorkItemChangedDate,
                     WorkItemsDirectLinkInfo = new WorkItemDirectLinksInfo { WorkItemId = firstWorkItemId, LinkInfos = new List<LinkInfo>() },
                     Attachments = new List<AttachmentInfo>(),
                     WorkItemLayoutInfo = workItemPartsComparison.WorkItemLayoutInfo,
@@ -237,7 +237,7 @@ namespace torneTo.Web.UI.Controllers
                             // as comparison markup from both values.
                             if (fcres.FieldType == "Html")
                             {
-                                comparedValue = fcres.FieldFirstValue.ToString();
+                                comparedValue = fcres.FieldFirstValue?.ToString() ?? string.Empty;
                             }
                             else
                             {
@@ -282,7 +282,7 @@ namespace torneTo.Web.UI.Controllers
                                 value = workItemPartsComparison.WorkItemBasicsComparison.TestCaseStepsFieldComparisonResult.FieldFirstValue.ToString();
                                 // Paragraph markup is stripped from the steps text. All three
                                 // patterns ignore case.
-                                value = Regex.Replace(value, "<BR/></P>", "</P", RegexOptions.IgnoreCase);
+                                value = Regex.Replace(value, "<BR/></P>", "</P>", RegexOptions.IgnoreCase);
                                 value = Regex.Replace(value, "<P>", "", RegexOptions.IgnoreCase);
                                 value = Regex.Replace(value, "</P>", "", RegexOptions.IgnoreCase);
                                 // An existing Steps property from the field loop is overwritten
@@ -318,7 +318,7 @@ namespace torneTo.Web.UI.Controllers
                                 value = workItemPartsComparison.WorkItemBasicsComparison.TestCaseParameterFieldComparisonResult.FieldFirstValue.ToString();
                                 // Unlike the steps branch, string.Replace here matches case
                                 // exactly.
-                                value = value.Replace("<BR/></P>", "</P");
+                                value = value.Replace("<BR/></P>", "</P>");
                                 value = value.Replace("<P>", "");
                                 value = value.Replace("</P>", "");
                                 // An existing Parameter values property is overwritten instead of
