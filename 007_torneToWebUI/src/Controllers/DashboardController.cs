@@ -598,7 +598,7 @@ namespace torneTo.Web.UI.Controllers
                             // creating simulations is also checked.
                             if (LicenseInformation != null && LicenseInformation.LicenseType == LicenseType.FreeTrial)
                             {
-                                if (feedBackEnabled == @"true" && TfsProjectInfo.FeedbackAvailable &&
+                                if (feedBackEnabled == @"true" && TfsProjectInfo != null && TfsProjectInfo.FeedbackAvailable &&
                                     !CommonUtility.HasConfigurationState(
                                         ConfigurationStateFields.IsProjectConfigurationFailed) &&
                                     IsContentAllowed(@"torneTo.Web.FeedBack", @"torneTo.Web.Simulation.New"))
@@ -606,7 +606,7 @@ namespace torneTo.Web.UI.Controllers
                                     viewModel.ShowRequestFeedBackItem = false;
                                 }
                             }
-                            else if (feedBackEnabled == @"true" && TfsProjectInfo.FeedbackAvailable &&
+                            else if (feedBackEnabled == @"true" && TfsProjectInfo != null && TfsProjectInfo.FeedbackAvailable &&
                                      !CommonUtility.HasConfigurationState(
                                          ConfigurationStateFields.IsProjectConfigurationFailed))
                             {
@@ -690,7 +690,7 @@ namespace torneTo.Web.UI.Controllers
                         {
                             // Review management requires project feedback support. Without it, the
                             // tile is replaced by a notification.
-                            if (TfsProjectInfo.FeedbackAvailable)
+                            if (TfsProjectInfo != null && TfsProjectInfo.FeedbackAvailable)
                             {
                                 tileDesc = CONST_REVIEWMNGT_TILE_DESC;
                                 tileColor = CONST_REVIEWMNGT_TILE_COLOR;
