@@ -136,7 +136,10 @@ namespace torneTo.Web.UI.Controllers
                     return Json(new DataSourceResult { Errors = mLastExceptionOccured.Details });
                 }
 
-                FeedBackResponseCollection.Add(ContextItemWorkItemId, feedbackList);
+                if (feedbackList != null)
+                {
+                    FeedBackResponseCollection.Add(ContextItemWorkItemId, feedbackList);
+                }
             }
             else if (FeedBackResponseCollection.ContainsKey(ContextItemWorkItemId))
             {
@@ -151,13 +154,16 @@ namespace torneTo.Web.UI.Controllers
                     return Json(new DataSourceResult { Errors = mLastExceptionOccured.Details });
                 }
 
-                FeedBackResponseCollection.Add(ContextItemWorkItemId, feedbackList);
+                if (feedbackList != null)
+                {
+                    FeedBackResponseCollection.Add(ContextItemWorkItemId, feedbackList);
+                }
             }
 
             feedbackList = UpdateDateTimePatternOfResponses(feedbackList);
 
             DebugLogger.LogDebug("FeedbackResponseController.FeedbackRead(): End");
-            return Json(feedbackList.ToDataSourceResult(request));
+            return Json((feedbackList ?? new List<FeedbackResponseModel>()).ToDataSourceResult(request));
         }
 
         private List<FeedbackResponseModel> UpdateDateTimePatternOfResponses(List<FeedbackResponseModel> responses)
