@@ -146,8 +146,8 @@ namespace torneTo.Web.UI.Controllers
             var result = torneTo.Web.Common.RedisHelper.LoadFromCache(clientJobGuid + CONST_JOB_CONTROLLER_OPERATION_RESULT_MESSAGE);
             if (jobState == torneTo.Web.UI.Utilities.JobStates.Succeeded)
             {
-                // If the job succeeded but cached nothing (for example, because the service call
-                // threw), no message is queued and the browser gets no notification.
+                // If the job succeeded but cached nothing (for example, because data or uri was
+                // empty), no message is queued and the browser gets no notification.
                 if (!string.IsNullOrEmpty(result))
                 {
                     JobMessageResult jobMessageResult = Newtonsoft.Json.JsonConvert.DeserializeObject<JobMessageResult>(result);
@@ -393,8 +393,8 @@ namespace torneTo.Web.UI.Controllers
                         else
                         {
                             // A non-success reply is read as ExceptionDetails. If that yields
-                            // null, EnsureSuccessStatusCode throws, and the job ends with nothing
-                            // cached.
+                            // null, EnsureSuccessStatusCode throws, and the catch below caches an
+                            // error result.
                             mLastExceptionOccured = response.Content.ReadAsAsync<torneTo.Web.Common.ExceptionDetails>().Result;
                             if (mLastExceptionOccured == null)
                             {
@@ -411,13 +411,15 @@ namespace torneTo.Web.UI.Controllers
                 }
                 catch (AggregateException ae)
                 {
-                    // Exceptions are only logged, and JobManager still sees the job as finished
-                    // normally.
+                    // Exceptions are logged and cached as an error result, and JobManager still
+                    // sees the job as finished normally.
                     torneTo.Web.Common.DebugLogger.LogError(ae.InnerException == null ? ae : ae.InnerException);
+                    torneTo.Web.Common.RedisHelper.SaveInCache(jobGuid + CONST_JOB_CONTROLLER_OPERATION_RESULT_MESSAGE, Newtonsoft.Json.JsonConvert.SerializeObject(new JobMessageResult { Data = data, Result = (ae.InnerException ?? ae).Message, OperationStatus = torneTo.Web.Common.OperationStatusTypes.Failed.ToString(), Component = component, Operation = operation }), TimeSpan.FromHours(24));
                 }
                 catch (Exception exception)
                 {
                     torneTo.Web.Common.DebugLogger.LogError(exception);
+                    torneTo.Web.Common.RedisHelper.SaveInCache(jobGuid + CONST_JOB_CONTROLLER_OPERATION_RESULT_MESSAGE, Newtonsoft.Json.JsonConvert.SerializeObject(new JobMessageResult { Data = data, Result = exception.Message, OperationStatus = torneTo.Web.Common.OperationStatusTypes.Failed.ToString(), Component = component, Operation = operation }), TimeSpan.FromHours(24));
                 }
             }
             torneTo.Web.Common.DebugLogger.LogDebug("JobController.StartJob():: end");
