@@ -304,11 +304,9 @@ namespace torneTo.Web.UI.Controllers
                                                     //search for team in all the loaded teams collection
                                                     foreach (var teamCollection in allProjectTeamsCollection)
                                                     {
-                                                        // Cached teams are looked up by ProjectUri, but new
-                                                        // entries below are added under projectInfo.id. A
-                                                        // project cached by id is therefore not found here
-                                                        // and its teams are fetched again.
-                                                        if (teamCollection.Key == projectInfo.ProjectUri)
+                                                        // Cached teams are looked up by projectInfo.id, the
+                                                        // same key under which new entries below are added.
+                                                        if (teamCollection.Key == projectInfo.id)
                                                         {
                                                             teamCollectionResult = allProjectTeamsCollection[teamCollection.Key];
 
@@ -383,7 +381,7 @@ namespace torneTo.Web.UI.Controllers
                                                         //search for team in all the loaded teams collection
                                                         foreach (var teamCollection in allProjectTeamsCollection)
                                                         {
-                                                            if (teamCollection.Key == projectInfo.ProjectUri)
+                                                            if (teamCollection.Key == projectInfo.id)
                                                             {
                                                                 teamCollectionResult = allProjectTeamsCollection[teamCollection.Key];
 
@@ -463,7 +461,7 @@ namespace torneTo.Web.UI.Controllers
                                                         var projectTeamCollectionFound = false;
                                                         foreach (var teamCollection in allProjectTeamsCollection)
                                                         {
-                                                            if (teamCollection.Key == projectInfo.ProjectUri)
+                                                            if (teamCollection.Key == projectInfo.id)
                                                             {
                                                                 teamCollectionResult = allProjectTeamsCollection[teamCollection.Key];
 
