@@ -123,7 +123,7 @@ namespace torneTo.Web.UI.Controllers
                         // Runs of whitespace collapse to one space, so "a   b" searches as "a b".
                         searchItem = System.Text.RegularExpressions.Regex.Replace(searchItem, @"\s+", " ");
                     }
-                    searchItems = await component.SearchByTitle(searchItem, searchType);
+                    searchItems = await component.SearchByTitle(searchItem, searchType) ?? new SearchItemCollection();
 
                     // Work item results are returned without screen metadata; every other type is
                     // tagged with its container and address.
@@ -132,8 +132,7 @@ namespace torneTo.Web.UI.Controllers
                         searchItems = addMetaDataToCollection(searchItems, searchTypeMap);
                     }
                 }
-                // SearchByTitle may yield null, in which case null is returned to the caller and
-                // AddRange receives it.
+                // SearchByTitle may yield null, in which case an empty collection is used instead.
                 if (searchItems == null || searchItems.Count == 0)
                 {
                     DebugLogger.LogDebug("TorneTo4TFSController.SearchForTypeahead() :: Not found from service");
