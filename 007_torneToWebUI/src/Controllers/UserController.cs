@@ -422,7 +422,7 @@ namespace torneTo.Web.UI.Controllers
 
             if (null != oAuthCallCoreResult)
             {
-                if ((WAStatusCode)oAuthCallCoreResult.Tag == WAStatusCode.ParameterMissing)
+                if (oAuthCallCoreResult.Tag is WAStatusCode && (WAStatusCode)oAuthCallCoreResult.Tag == WAStatusCode.ParameterMissing)
                 {
                     return RedirectToAction("EmbedOMInstructions", "VSOTorneTo4TFS");
                 }
