@@ -480,8 +480,12 @@ namespace torneTo.Web.UI.Controllers
                     client.DefaultRequestHeaders.Add("tokenkey", tokenKey);
                     client.Timeout = new TimeSpan(0, 10, 0);
 
-                    // The comment is posted as a JSON string exactly as received. It is not
-                    // sanitized on this path, unlike the create paths.
+                    // The comment is sanitized as on the create paths, then posted as a JSON
+                    // string.
+                    if (!string.IsNullOrEmpty(updatedComment))
+                    {
+                        updatedComment = SecurityHelper.SanitizeInput(updatedComment);
+                    }
                     var response = await client.PostAsJsonAsync(uri, updatedComment);
                     response.EnsureSuccessStatusCode();
 
