@@ -205,6 +205,7 @@ namespace torneTo.Web.UI.Models
                     string url = uri.OriginalString.Replace(uri.AbsolutePath, string.Empty);
 
                     url = string.Format("{0}/User/ShowGitRepoCreationHelp", url);
+                    url = HttpUtility.HtmlEncode(url);
 
                     // Only the online configuration gets a clickable anchor; otherwise the URL is
                     // shown as plain text.
