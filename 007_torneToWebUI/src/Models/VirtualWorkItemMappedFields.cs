@@ -430,8 +430,6 @@ namespace torneTo.Web.UI.Models
                 return new List<WorkItemFieldsInfo> {
                     new WorkItemFieldsInfo()
                     {
-                        // The State entry below carries Name "ID", so it sorts next to the ID
-                        // field and shares that name.
                         Label = "ID",
                         ReferenceName = "System.Id",
                         Name = "ID",
@@ -448,7 +446,7 @@ namespace torneTo.Web.UI.Models
                     {
                         Label = "State",
                         ReferenceName = "System.State",
-                        Name = "ID",
+                        Name = "State",
                         Type  = "State"
                     },
                     new WorkItemFieldsInfo()
