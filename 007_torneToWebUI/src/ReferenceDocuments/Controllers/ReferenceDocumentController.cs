@@ -190,15 +190,15 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
 
             try
             {
-                // folderUri and parentFolderUri go into the query string as they are, with no
-                // encoding.
+                // folderUri and parentFolderUri are URL-encoded before they go into the query
+                // string.
                 var serviceUri =
                     string.Format(
                         "{0}{1}/FolderWithItem?fUri={2}&pUri={3}",
                         mServiceAddress,
                         SERVICE_REFERENCE_DOCUMENT_PATH,
-                        folderUri,
-                        parentFolderUri);
+                        HttpUtility.UrlEncode(folderUri),
+                        HttpUtility.UrlEncode(parentFolderUri));
 
                 using (var client = new HttpClient())
                 {
@@ -468,8 +468,8 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
                     "{0}{1}/CreateFolder?name={2}&pUri={3}",
                     mServiceAddress,
                     SERVICE_REFERENCE_DOCUMENT_PATH,
-                    newFolderName,
-                    parentFolderId);
+                    HttpUtility.UrlEncode(newFolderName),
+                    HttpUtility.UrlEncode(parentFolderId));
             try
             {
                 using (var client = new HttpClient())
@@ -1712,8 +1712,13 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
             if (folder == null)
             {
                 folder = this.CreateFolderThroughService(folderName, parentFolderId).Result;
-                // Assumes a non-null result. CreateFolderThroughService returns null only for an
-                // empty parent id or folder name, and both were ruled out above.
+                // A null result means the service could not be reached or answered with no body.
+                if (folder == null)
+                {
+                    DebugLogger.LogDebug("ReferenceDocumentController.CreateFolder: End");
+                    return this.Json(new { folder = string.Empty, error = string.Format(CONST_NEW_FOLDER_ERROR, folderName) });
+                }
+
                 if (folder.ExceptionDetails != null)
                 {
                     var error = folder.ExceptionDetails.Status;
@@ -1959,7 +1964,7 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
                 return this.Json(new { isError = true, error = (this.Session["ExceptionValue"] as Exception).Message }, JsonRequestBehavior.AllowGet);
             }
 
-            if (folder == null)
+            if (folder == null || folder.ExceptionDetails != null)
             {
                 DebugLogger.LogDebug("ReferenceDocumentController.RefreshReferenceDocument(): Start");
                 return this.Json(new { isError = true, error = "Unable to get baselines from the server." }, JsonRequestBehavior.AllowGet);
@@ -2056,8 +2061,8 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
             }
 
             this.SetCachedFolder(folder);
-            // Assumes Files is non-null on a successfully loaded library.
-            DataSourceResult result_child = folder.Files.ToDataSourceResult(request);
+            // A failed load leaves Files null; an empty grid is returned in that case.
+            DataSourceResult result_child = (folder.Files ?? new ReferenceDocumentFileInfoCollection()).ToDataSourceResult(request);
             JsonResult jResult_child = this.Json(result_child, JsonRequestBehavior.AllowGet);
             jResult_child.MaxJsonLength = int.MaxValue;
             DebugLogger.LogDebug("ReferenceDocumentController.PopulateReferenceDocument: End");
