@@ -512,8 +512,8 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     client.DefaultRequestHeaders.Add("SetServerUriId", serverUriId);
                     client.Timeout = new TimeSpan(0, 10, 0);
 
-                    // The label is HTML-encoded before it goes into the query string.
-                    string encodedBaselineName = HttpUtility.HtmlEncode(newBaselineLabel);
+                    // The label is URL-encoded before it goes into the query string.
+                    string encodedBaselineName = Uri.EscapeDataString(newBaselineLabel);
 
                     string queryServiceUri = serviceAddress + "/Services/BaselineService.svc/tfsbaselines/exists?label=" + encodedBaselineName;
 
