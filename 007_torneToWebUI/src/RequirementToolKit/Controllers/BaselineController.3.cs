@@ -244,10 +244,11 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         /// <returns>baseline info if successful else null</returns>
         private ScItem GetBaselineInfoFromCache(string baselineLabel)
         {
-            // Lookup key is server URL plus "/" plus collection name, then ProjectUri plus the
+            // Lookup key is server URL plus "/" plus collection name (server URL alone when the
+            // project collection is skipped), then ProjectUri plus the
             // team name. A missing server or project entry gives null, as does no baseline whose
             // name equals baselineLabel. Throws if AllBaselines has not been created yet.
-            string serverKey = TfsServerURL + "/" + ProjectCollectionName;
+            string serverKey = CommonUtility.HasConfigurationState(ConfigurationStateFields.SkipProjectCollection) ? TfsServerURL : TfsServerURL + "/" + ProjectCollectionName;
 
             ScItem baselineItem = null;
 
