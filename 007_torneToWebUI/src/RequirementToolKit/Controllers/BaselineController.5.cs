@@ -197,7 +197,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                             else
                             {
                                 // Get Comparison results
-                                baselineWorkItemComparisonResultCollection = GetBaselineComparisonWithCurrentState(fbl, pageSize, page, isContextualComparison).Result;
+                                baselineWorkItemComparisonResultCollection = GetBaselineComparisonWithCurrentState(fbl, pageSize, 1, isContextualComparison, comparedBaselineType: comparedBaselineType).Result;
                                 baselineWorkItemComparisonResultCollection = PopulateDummyDataCollection(baselineWorkItemComparisonResultCollection, count);
 
                                 RedisHelper.SaveInCache(pageOneKey, JsonConvert.SerializeObject(baselineWorkItemComparisonResultCollection), TimeSpan.FromHours(24));
