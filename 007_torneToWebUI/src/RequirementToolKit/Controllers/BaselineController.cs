@@ -441,7 +441,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     // because the service compares every item on the page.
                     client.Timeout = new TimeSpan(0, 15, 0);
                     HttpResponseMessage response =
-                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/compare?fbl={fBaselineLabel}&sbl={sBaselineLabel}&pageNumber={pageNumber}&pageSize={pageSize}&isContextualComparison={isContextualComparison}").Result;
+                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/compare?fbl={HttpUtility.UrlEncode(fBaselineLabel)}&sbl={HttpUtility.UrlEncode(sBaselineLabel)}&pageNumber={pageNumber}&pageSize={pageSize}&isContextualComparison={isContextualComparison}").Result;
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
                     {
@@ -483,7 +483,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
                     client.Timeout = new TimeSpan(0, 15, 0);
                     HttpResponseMessage response =
-                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/baselinecomparecount?fbl={fBaselineLabel}&sbl={sBaselineLabel}").Result;
+                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/baselinecomparecount?fbl={HttpUtility.UrlEncode(fBaselineLabel)}&sbl={HttpUtility.UrlEncode(sBaselineLabel)}").Result;
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
                     {
@@ -528,7 +528,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
                     client.Timeout = new TimeSpan(0, 15, 0);
                     HttpResponseMessage response =
-                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/baselinecomparequerytypecount?fbl={fBaselineLabel}&sbl={sBaselineLabel}").Result;
+                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/baselinecomparequerytypecount?fbl={HttpUtility.UrlEncode(fBaselineLabel)}&sbl={HttpUtility.UrlEncode(sBaselineLabel)}").Result;
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
                     {
@@ -579,7 +579,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     client.DefaultRequestHeaders.Add("tokenkey", tokenKeyTemp);
                     client.Timeout = new TimeSpan(0, 15, 0);
                     HttpResponseMessage response =
-                       client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/comparebaselinequery?fbl={fBaselineLabel}&sbl={sBaselineLabel}&pageNumber={pageNumber}&pageSize={pageSize}&IsContextualComparison={isContextualComparison}").Result;
+                       client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/comparebaselinequery?fbl={HttpUtility.UrlEncode(fBaselineLabel)}&sbl={HttpUtility.UrlEncode(sBaselineLabel)}&pageNumber={pageNumber}&pageSize={pageSize}&IsContextualComparison={isContextualComparison}").Result;
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
                     {
@@ -651,7 +651,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     //GetAsync is an HttpClient method , it is used to asynchronously fetch data from the server
                     // which will ultimately return to HttpResponseMessage variable "response"
                     HttpResponseMessage response =
-                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/comparewithcurr?bl={baselineLabel}&pageSize={pageSize}&pageNumber={pageNumber}&IsContextualComparison={isContextualComparison}&comparedBaselineType={comparedBaselineType}").Result;
+                        client.GetAsync($"{uri}/Services/BaselineService.svc/tfsbaselines/comparewithcurr?bl={HttpUtility.UrlEncode(baselineLabel)}&pageSize={pageSize}&pageNumber={pageNumber}&IsContextualComparison={isContextualComparison}&comparedBaselineType={comparedBaselineType}").Result;
                    //EnsureSuccessStatusCode throws an exception if operation isn't successful.
                     response.EnsureSuccessStatusCode();
                     //if API call is successful
@@ -718,7 +718,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     // PostAsJsonAsync serializes the full collection on each call, so the request
                     // size grows with the whole comparison, not with the page.
                     HttpResponseMessage response = client.PostAsJsonAsync(
-                        $"{uri}/Services/BaselineService.svc/tfsbaselines/comparewithcurrbypagesize?bl={baselineLabel}&firstIndex={firstIndex}&lastIndex={lastIndex}",
+                        $"{uri}/Services/BaselineService.svc/tfsbaselines/comparewithcurrbypagesize?bl={HttpUtility.UrlEncode(baselineLabel)}&firstIndex={firstIndex}&lastIndex={lastIndex}",
                         CompleteBaselineWorkItemComparisonResultCollection).Result;
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
