@@ -7,6 +7,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
     /// Revision status information of a work item.
     /// </summary>
     [Serializable]
+    [DataContract]
     public class RevisionResponseStatusInfo
     {
         /// <summary>
