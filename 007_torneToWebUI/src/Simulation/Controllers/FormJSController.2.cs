@@ -485,8 +485,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                 {
                     var xmlDoc = new XmlDocument();
                     xmlDoc.Load(path);
-                    var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name='" + controlGroupName + "']");
-                    var selectedControlIDNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name='" + controlGroupName + "']//Control[@id='" + controlID + "']") : null;
+                    var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]");
+                    var selectedControlIDNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]//Control[@id=" + XPathLiteral(controlID) + "]") : null;
                     if (selectedControlIDNode == null && selectedNode != null)
                     {
                         if (selectedNode.Attributes.GetNamedItem("name").Value.ToString().ToLower() == controlGroupName.ToString().ToLower())
@@ -519,6 +519,15 @@ namespace torneTo.Web.UI.Simulation.Controllers
             }
             return Json(new { success = isAdded, isFilePresent = isUpdated, savedPath = savedPath });
         }
+        private static string XPathLiteral(string value)
+        {
+            value = value ?? "";
+            if (!value.Contains("'"))
+                return "'" + value + "'";
+            if (!value.Contains("\""))
+                return "\"" + value + "\"";
+            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
+        }
         [HttpPost]
         public JsonResult SaveCss()
         {
@@ -530,6 +539,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                 var file = Request.Files[i];
                 var fileSize = file.ContentLength;
                 fileName = Path.GetFileName(file.FileName);
+                if (!string.Equals(Path.GetExtension(fileName), ".css", StringComparison.OrdinalIgnoreCase))
+                    continue;
                 var contentType = file.ContentType;
                 Stream fileContent = file.InputStream;
                 string savepath = GetPath("~/Areas/Simulation/Content/Export/css/") + fileName;
@@ -561,6 +572,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                     savepath = utility.removeEscapingChars(savepath, filelist);
                 var contentType = file.ContentType;
                 Stream fileContent = file.InputStream;
+                if (!isImageFile(savepath))
+                    continue;
                 var urlList = Request.Form["saveUrl"].Split(',');
                 for (int j = 0; j < urlList.Length; j++)
                 {
@@ -607,8 +620,9 @@ namespace torneTo.Web.UI.Simulation.Controllers
         [HttpPost]
         public ActionResult Deleteimage(string[] folderPath, string fileName)
         {
-            if(fileName!=null)
+            if(fileName!=null && isImageFile(fileName))
             {
+                fileName = Path.GetFileName(fileName);
                 for (int i = 0; i < folderPath.Length; i++)
                 {
                     var file = new System.IO.FileInfo(GetPath(folderPath[i] + "/" + fileName));
@@ -625,6 +639,9 @@ namespace torneTo.Web.UI.Simulation.Controllers
         [HttpPost]
         public ActionResult UpdateCss(string fileName, string url, string selectorText, string content)
         {
+            if (!string.Equals(Path.GetExtension(fileName), ".css", StringComparison.OrdinalIgnoreCase))
+                return Content("");
+            fileName = Path.GetFileName(fileName);
             var path = GetPath("/" + url + "\\" + fileName);
 
             if (System.IO.File.Exists(path))
@@ -633,6 +650,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                 using (StreamReader reader = new StreamReader(path))
                 {
                     string[] spliter1 = reader.ReadToEnd().Replace("\n", string.Empty).Replace("\r", string.Empty).Split(new string[] { selectorText }, StringSplitOptions.None);
+                    if (spliter1.Length < 2)
+                        return Content("");
                     string beforeContent = spliter1[0];
                     int index = spliter1[1].IndexOf('}');
                     var afterContent = spliter1[1].Substring(index + 1, spliter1[1].Count() - (index + 1));
