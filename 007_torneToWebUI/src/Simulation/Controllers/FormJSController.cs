@@ -68,6 +68,11 @@ namespace torneTo.Web.UI.Simulation.Controllers
             try
             {
                 DebugLogger.LogDebug("FormJSController.DownloadPageFromTfsTask() :: Start");
+                if (Path.GetFileName(fileName) != fileName)
+                {
+                    DebugLogger.LogDebug("FormJSController.DownloadPageFromTfsTask() :: End");
+                    return Json(new { success = false, message = "Unable to open file.", isFileResult = false }, JsonRequestBehavior.AllowGet);
+                }
                 string downloadFileContent = string.Empty;
                 string exportPath = string.Empty;
                 exportPath = UserExportPath + @"\Export\";
@@ -97,7 +102,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
                     {
-                        var strResult = await response.Content.ReadAsStringAsync();
+                        var strResult = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                         downloadFileContent = strResult;
                         try
                         {
@@ -262,7 +267,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                     ExceptionDetails ex = null;
                     if (response.IsSuccessStatusCode)
                     {
-                        var isSuccess = await response.Content.ReadAsAsync<bool>();
+                        var isSuccess = await response.Content.ReadAsAsync<bool>().ConfigureAwait(false);
                         DebugLogger.LogDebug("FormJSController.CheckOutPageFromTfsTask() :: End");
                         if (isSuccess)
                         {
@@ -272,7 +277,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                     }
                     else
                     {
-                        ex = await response.Content.ReadAsAsync<ExceptionDetails>();
+                        ex = await response.Content.ReadAsAsync<ExceptionDetails>().ConfigureAwait(false);
                         if (ex != null)
                         {
                             DebugLogger.LogError(ex.Details);
