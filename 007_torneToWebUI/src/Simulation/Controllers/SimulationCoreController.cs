@@ -86,7 +86,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
             DebugLogger.LogDebug("SimulationCoreController.ConvertFolderExplorerCollectionForSyncfusion() :: Start");
             ScItemCollection scItemCollection = new ScItemCollection();
             ScFolderItem scFolderItem = new ScFolderItem { RelServerPath = "/", Name = "Requirements Definition" };
-            ConvertFolderExplorerItemForSyncfusion(tempScItemCollection, scFolderItem);
+            if (tempScItemCollection != null)
+                ConvertFolderExplorerItemForSyncfusion(tempScItemCollection, scFolderItem);
             scItemCollection.Add(scFolderItem);
             DebugLogger.LogDebug("SimulationCoreController.ConvertFolderExplorerCollectionForSyncfusion() :: End");
             return scItemCollection;
@@ -206,8 +207,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
         private ScItemCollection GetFoldersAndFilesCollectionFromDictionary()
         {
             // This returns null when the session has no dictionary yet or nothing has been stored
-            // for the current project and team. Callers such as AddScitemInSession would then fail
-            // with a null reference when the item goes to the root path.
+            // for the current project and team. Callers must handle that case, as AddScitemInSession
+            // does when the item goes to the root path.
             var fileAndFolderCollectionDictionary = FolderAndFileCollectionDictionary;
             ScItemCollection scItemCollection = null;
 
@@ -232,6 +233,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                 // collection. Any other value is matched against folder ids, not server paths.
                 if (parentPath == "/")
                 {
+                    if (FolderAndFileCollection == null)
+                        FolderAndFileCollection = new ScItemCollection();
                     FolderAndFileCollection.Add(scItem);
                 }
                 else
