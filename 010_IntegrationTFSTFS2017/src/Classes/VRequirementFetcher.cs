@@ -113,12 +113,16 @@ namespace Integration.TFS.TFS2017.Classes
                     }
                     if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
-                        // Results from the newer planning client are applied only when parent
-                        // items exist. Without them the suites are still cached, but no items are
-                        // built from them here.
+                        // Results from the newer planning client are linked under the parent
+                        // items when they exist. Without them the suites become the top-level
+                        // requirement items.
                         if (parentVirtualItems.Count > 0)
                         {
                             parentVirtualItems = ExtractAndUpdateDataWithRespectToPlanClient(parentVirtualItems, operationResult.Tag, random, virtualData);
+                        }
+                        else
+                        {
+                            parentVirtualItems = PopulateSuiteVirtualWorkItems(operationResult.Tag, random, virtualData);
                         }
 
                         virtualData.TestSuites = operationResult;
@@ -723,7 +727,7 @@ namespace Integration.TFS.TFS2017.Classes
                             DebugLogger.LogDebug("suiteItem == null");
                             continue;
                         }
-                        if (suiteItem.SuiteType == "Requirement")
+                        if (suiteItem.SuiteType == "RequirementTestSuite")
                         {
                             requirementTestSuites.Add(suiteItem);
                             storyIds.Add(suiteItem.RequirementId);
