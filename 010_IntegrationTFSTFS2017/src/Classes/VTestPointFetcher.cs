@@ -180,6 +180,7 @@ namespace Integration.TFS.TFS2017.Classes
                         operationResult.ExceptionObject.InnerException.InnerException.Message.ToLower().Contains("api resource location"))
                     {
                         List<Microsoft.TeamFoundation.TestManagement.WebApi.TestPoint> testPoints = _wiProject.GetTestPointsByPlanIdAndSuiteId(testPlanSuiteIds);
+                        virtualWorkItems = PopulateVirtualWorkItemsForTestWebApi(virtualWorkItems, testPoints, virtualData, random);
                     }
                 }
             }
@@ -570,8 +571,11 @@ namespace Integration.TFS.TFS2017.Classes
 
                                         // The total includes points with no Results, so it can be
                                         // larger than the sum of the five outcome counts.
-                                        totalCount++;
-                                        if (testPoint.Results != null)
+                                        if (isValidConfig == true)
+                                        {
+                                            totalCount++;
+                                        }
+                                        if (isValidConfig == true && testPoint.Results != null)
                                         {
                                             if(string.Compare(testPoint.Results.Outcome.ToString().ToLower(), "failed") == 0)
                                             {
