@@ -286,10 +286,7 @@ namespace Integration.TFS.TFS2017.Classes
                                                     DebugLogger.LogInfo("result.TestSuite == null");
                                                 }
                                                 // newRunId is only non-zero for the first result of
-                                                // each run that has a suite. GetTestResultAttachment
-                                                // ignores runId 0, so later results of the same run,
-                                                // and results without a suite, get an empty
-                                                // "Attachment" value.
+                                                // each run that has a suite.
                                                 if (result.TestSuite != null && result.TestSuite.Id != null && !dictionaryRunSuite.Keys.Contains(Convert.ToInt32(run.Id)))
                                                 {
                                                    newRunId = Convert.ToInt32(run.Id);
@@ -780,7 +777,7 @@ namespace Integration.TFS.TFS2017.Classes
                                                     tuples.Add(new Tuple<string, object, string>("Build Number", buildName, WIFieldType.Integer.ToString()));
                                                     
 
-                                                    string attachmentContent = GetTestResultAttachment(newRunId, result.Id, attachments);
+                                                    string attachmentContent = GetTestResultAttachment(Convert.ToInt32(run.Id), result.Id, attachments);
 
                                                     tuples.Add(new Tuple<string, object, string>(constAttachment, attachmentContent, WIFieldType.Html.ToString()));
 
