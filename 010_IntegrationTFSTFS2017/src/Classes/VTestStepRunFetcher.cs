@@ -5,6 +5,7 @@ using Torrarix.TfsClients.Api;
 using torneTo.Web.Common;
 using Integration.TFS.Utility;
 using System.Linq;
+using System.Globalization;
 using Microsoft.TeamFoundation.TestManagement.WebApi;
 using Microsoft.VisualStudio.Services.Common;
 
@@ -638,7 +639,7 @@ namespace Integration.TFS.TFS2017.Classes
                 if (itemStep.StepIdentifier.Contains(";"))
                 {
                     string[] ids = itemStep.StepIdentifier.Split(';');
-                    stepId = Convert.ToDouble(itemStep.Id.ToString() + '.' + ids[1]);
+                    stepId = Convert.ToDouble(itemStep.Id.ToString() + '.' + ids[1], CultureInfo.InvariantCulture);
                 }
                 results.Title = title;
                 results.VType = "Test Step Run";
