@@ -57,8 +57,8 @@ namespace Integration.TFS.TFS2017.Classes
 
                     if (parentData == null)
                     {
-                        // These ParentIds are overwritten whenever the plan query returns a list,
-                        // even an empty one, so they only survive when RunFlatQuery returns null.
+                        // Chosen ParentIds are kept; the plan query only supplies ids when none
+                        // are chosen.
                         if (definition.ParentIds != null)
                         {
                             planIds = definition.ParentIds;
@@ -66,10 +66,10 @@ namespace Integration.TFS.TFS2017.Classes
                         string qryPlan = planQuery;
                         qryPlan = qryPlan.Replace("@project", EscapeWiqlValue(_wiProject.Name));
                         List<IWorkItem> workItemPlans = _wiProject.RunFlatQuery(qryPlan, false);
-                        if (workItemPlans != null)
+                        if (workItemPlans != null && (definition.ParentIds == null || definition.ParentIds.Count == 0))
                         {
-                            // Every plan in the project becomes a candidate, not only chosen ones,
-                            // when no parent items are passed in.
+                            // Every plan in the project becomes a candidate when no parent items
+                            // are passed in and no plan ids are chosen.
                             planIds = workItemPlans.Select(x => Convert.ToInt32(x.Id)).ToList();
                         }
                     }
@@ -100,9 +100,9 @@ namespace Integration.TFS.TFS2017.Classes
                         }
                         else
                         {
-                            // Specific suite ids are fetched against the first plan only; planIds
-                            // must be non-empty here or indexing [0] throws into the outer catch.
-                            if (definition.Ids.Count > 0)
+                            // Specific suite ids are fetched directly for a single plan; with
+                            // several plans all their suites are fetched and filtered by id later.
+                            if (definition.Ids.Count > 0 && planIds.Count == 1)
                             {
                                 res = _wiProject.GetSuitesByPlanSuiteIds(planIds[0], definition.Ids);
                             }
