@@ -177,7 +177,7 @@ namespace Integration.TFS.TFS2017.Implementation
             // list.
             string commentAuthor = revision.GetTagLine();
             commentAuthor = FilterAddedByValue(commentAuthor);
-            Discussion discussion = new Discussion(commentAuthor, revisionHistoryField.Value.ToString()
+            Discussion discussion = new Discussion(commentAuthor, revisionHistoryField?.Value.ToString() ?? string.Empty
                 , DateTime.Parse(revision.Fields[CoreField.ChangedDate].Value.ToString()));
             return discussion;
         }
