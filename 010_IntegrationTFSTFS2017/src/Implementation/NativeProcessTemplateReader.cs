@@ -86,9 +86,8 @@ namespace Integration.TFS.TFS2017.Implementation
             mProcessTemplateKey = nativeProcessTemplateKey;
             mWorkItemTypes = workItemTypeDefinitions;
 
-            // A cached key skips the server entirely. The extraction path is still set to a fresh
-            // temp folder that is never filled. So EvaluateXPath only finds files already held in
-            // the cache; for anything else it gets a missing file and returns null.
+            // A cached key loads the cached entries first. The template is still extracted from
+            // the server below, so EvaluateXPath can read files not yet held in the cache.
             if (RedisHelper.KeyExist(nativeProcessTemplateKey))
             {
                 try
@@ -114,7 +113,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     DebugLogger.LogDebug((e.InnerException ?? e));
                 }
             }
-            else
+            if (mProcessTemplateExtractionPath != null)
             {
                 try
                 {
@@ -184,10 +183,11 @@ namespace Integration.TFS.TFS2017.Implementation
                 // keeps separate instances from sharing a folder.
                 ZipFile.ExtractToDirectory(templateZip, mProcessTemplateExtractionPath);
 
-                // Seeds the cache with an empty map, so later readers take the cache branch and
-                // the key exists for EvaluateXPath to extend. Files are added to the cache only as
-                // they are first queried.
-                RedisHelper.SaveInCache(nativeProcessTemplateKey, JsonConvert.SerializeObject(new Dictionary<string, string>()));
+                // Seeds the cache with an empty map when it is absent, so later readers take the
+                // cache branch and the key exists for EvaluateXPath to extend. Files are added to
+                // the cache only as they are first queried.
+                if (!RedisHelper.KeyExist(nativeProcessTemplateKey))
+                    RedisHelper.SaveInCache(nativeProcessTemplateKey, JsonConvert.SerializeObject(new Dictionary<string, string>()));
                 }
                 }
                 }
@@ -358,9 +358,8 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// True whenever the server lookup did not fail. This includes the cache path and the
-        /// two-argument constructor's missing-property exit, where the path is kept but no files
-        /// were extracted.
+        /// True whenever the server lookup did not fail. This includes the missing-property exits,
+        /// where the path is kept but no files were extracted.
         /// </summary>
         public bool IsProcessTemplateLoaded
         {
