@@ -1931,7 +1931,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         continue;
 
                     string linkType;
-                    if (!string.IsNullOrEmpty(mParentLinkImmutableName) || linkInfo.Rel == mParentLinkImmutableName)
+                    if (!string.IsNullOrEmpty(mParentLinkImmutableName) && linkInfo.Rel == mParentLinkImmutableName)
                     {
                         linkType = "Parent";
                     }
@@ -2017,7 +2017,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                 }
                 string linkType = string.Empty;
-                if (!string.IsNullOrEmpty(mParentLinkImmutableName) || linkInfo2.Rel == mParentLinkImmutableName)
+                if (!string.IsNullOrEmpty(mParentLinkImmutableName) && linkInfo2.Rel == mParentLinkImmutableName)
                 {
                     linkType = "Parent";
                 }
