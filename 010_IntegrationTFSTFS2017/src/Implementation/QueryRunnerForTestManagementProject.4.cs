@@ -372,9 +372,17 @@ namespace Integration.TFS.TFS2017.Implementation
                 // testCaseIDs[i].
                 for (var i = 0; i < taskList.Count; i++)
                 {
-                    // Wait throws if a task faulted, which ends the loop in the outer catch. Test
-                    // cases whose tasks come later are then missing from the map.
-                    taskList[i].Wait();
+                    // Wait throws if a task faulted. That test case is logged and skipped, and
+                    // test cases whose tasks come later are still read.
+                    try
+                    {
+                        taskList[i].Wait();
+                    }
+                    catch (Exception ex)
+                    {
+                        DebugLogger.LogError(ex);
+                        continue;
+                    }
                     if (taskList[i].Status == TaskStatus.RanToCompletion)
                     {
                         try
