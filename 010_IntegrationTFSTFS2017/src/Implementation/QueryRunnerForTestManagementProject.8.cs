@@ -415,7 +415,7 @@ namespace Integration.TFS.TFS2017.Implementation
             {
                 operationResult = new OperationResult(OperationStatusTypes.Success, testSuiteList, exception);
             }
-            else if (exception.InnerException.Message.Contains("api resource location"))
+            else if (exception.InnerException.Message.ToLower().Contains("api resource location"))
             {
                 operationResult = new OperationResult(OperationStatusTypes.Failed, testSuiteList, exception);
             }
@@ -438,8 +438,8 @@ namespace Integration.TFS.TFS2017.Implementation
 
             try
             {
-                // Skip is null and top is 100, so at most 100 results are requested for the run.
-                testCaseResultList = WIProject.TestManagementWebApiClient.GetTestResultsAsync(WIProject.Id, runId, details, null, 100).Result;
+                // Results are requested in pages of 100 until every result of the run is read.
+                testCaseResultList = GetAllTestResultsOfRun(runId, details);
             }
             catch (Exception e)
             {
@@ -447,6 +447,26 @@ namespace Integration.TFS.TFS2017.Implementation
             }
 
             return testCaseResultList;
+        }
+        private List<TestCaseResult> GetAllTestResultsOfRun(int runId, ResultDetails details)
+        {
+            List<TestCaseResult> allResults = new List<TestCaseResult>();
+            int skip = 0;
+            while (true)
+            {
+                List<TestCaseResult> page = WIProject.TestManagementWebApiClient.GetTestResultsAsync(WIProject.Id, runId, details, skip, 100).Result;
+                if (page == null || page.Count == 0)
+                {
+                    break;
+                }
+                allResults.AddRange(page);
+                if (page.Count < 100)
+                {
+                    break;
+                }
+                skip += page.Count;
+            }
+            return allResults;
         }
         /// <summary>
         /// Failed runs are logged and left out, so callers cannot tell a run with no results from a
@@ -466,7 +486,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     {
                         // Each lambda captures its own foreach variable item, so each task queries
                         // its own run id.
-                        var q = WIProject.TestManagementWebApiClient.GetTestResultsAsync(WIProject.Id, item, details, null, 100).Result;
+                        var q = GetAllTestResultsOfRun(item, details);
                         return q;
                     });
                     tasks.Add(task);
