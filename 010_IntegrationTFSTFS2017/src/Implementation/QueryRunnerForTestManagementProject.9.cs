@@ -103,8 +103,8 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
             }
 
-            // Matching below compares suite Ids instead of relying on this equality.
-            testSuites = testSuites.Distinct().ToList();
+            // Suites are kept once per Id; matching below compares suite Ids as well.
+            testSuites = testSuites.GroupBy(s => s.Id).Select(g => g.First()).ToList();
 
             // Turns the case-to-suites map around, for example case 1 in suites A and B plus case
             // 2 in B gives A: [1], B: [1, 2].
