@@ -86,10 +86,10 @@ namespace Integration.TFS.TFS2017.Implementation
                                         {
                                             sDisplayName = filter.Attributes[Const_LinkType].Value;
                                             // A missing FilterOn attribute counts as the forward
-                                            // direction. Only the exact lowercase text
-                                            // "reversename" selects reverse ends, because the
-                                            // comparison is case-sensitive.
-                                            bool FilterOnForwardLink = filter.Attributes[Const_FilterOn] == null || string.Compare(filter.Attributes[Const_FilterOn].Value, "reversename", StringComparison.CurrentCulture) != 0;//FilterOn="ReverseName"
+                                            // direction. Only the text "reversename", in any
+                                            // letter case, selects reverse ends, because the
+                                            // comparison ignores case.
+                                            bool FilterOnForwardLink = filter.Attributes[Const_FilterOn] == null || string.Compare(filter.Attributes[Const_FilterOn].Value, "reversename", StringComparison.OrdinalIgnoreCase) != 0;//FilterOn="ReverseName"
                                             // A filter's LinkType is matched by substring against
                                             // each link end's immutable name, and only ends whose
                                             // direction agrees with FilterOn are considered. The
