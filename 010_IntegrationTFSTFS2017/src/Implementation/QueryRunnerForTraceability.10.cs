@@ -179,12 +179,12 @@ namespace Integration.TFS.TFS2017.Implementation
                                     // A missing match gives a default pair whose key is null. The
                                     // item is then converted with null columns and keeps its own
                                     // type name.
-                                    if (!kvp.Equals(default(KeyValuePair<string, object>)))
+                                    if (!kvp.Equals(default(KeyValuePair<string, List<string>>)))
                                     {
                                         columns = kvp.Value;
                                     }
                                     HorizontalMatrixWIModel horizontalMatrixWIModel = ConvertToHorizontalMatrixWIModel(workItemCollection1[x], columns, dateTimeFormat, tzoffset, isTimeStampShow);
-                                    if (!kvp.Equals(default(KeyValuePair<string, object>)))
+                                    if (!kvp.Equals(default(KeyValuePair<string, List<string>>)))
                                     {
                                         // The configured spelling of the type name replaces the
                                         // server's spelling, so rows group under the names the
