@@ -317,7 +317,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     queryToBeParse = queryToBeParse.Replace("@ids", SourceWorkItemIds);
                     queryOutput.UpdatedQueryString = queryToBeParse;
                 }
-                Query wiql = new Query(this.WIProject.LocalWIProject.Store, queryToBeParse);
+                Query wiql = new Query(this.WIProject.LocalWIProject.Store, queryToBeParse, Context);
                 queryOutput.QueryForWorkItemType = wiql;
                 isLinkQuery = wiql.IsLinkQuery;
                 isTreeQuery = wiql.IsTreeQuery;
