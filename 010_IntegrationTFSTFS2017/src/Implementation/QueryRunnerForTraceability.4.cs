@@ -236,17 +236,14 @@ namespace Integration.TFS.TFS2017.Implementation
                                     var testCaseData = GetTestStep(Convert.ToInt32(testcaseResult.TestCase.Id), false);
                                     foreach (var actionResult in iteration.ActionResults)
                                     {
-                                        // Steps are matched by checking whether the action path
-                                        // contains the step id as a substring. Step 1 therefore
-                                        // also matches a path containing "12", and the first step
-                                        // in list order wins. Steps stays null if GetTestStep
-                                        // failed, which would throw here.
-                                        var stepResult = testCaseData.Steps.Find(x => actionResult.ActionPath.Contains(x.Id.ToString()));
+                                        // Steps are matched by comparing the whole action path
+                                        // with the step id in its eight-digit hex form. Steps stays
+                                        // null if GetTestStep failed, which would throw here.
+                                        var stepResult = testCaseData.Steps.Find(x => string.Equals(actionResult.ActionPath, x.Id.ToString("x8"), StringComparison.OrdinalIgnoreCase));
                                         HorizontalMatrixWIModel stepModel = new HorizontalMatrixWIModel();
-                                        // stepResult is dereferenced before the null check below,
-                                        // so an unmatched action result throws and aborts the
-                                        // remaining build.
-                                        stepModel.id = stepResult.Id;
+                                        // An unmatched action result keeps the default id.
+                                        if (stepResult != null)
+                                            stepModel.id = stepResult.Id;
                                         stepModel.title = "Run " + testcaseResult.TestRun.Id + " - " + testcaseResult.TestSuite.Name + " / " + testcaseResult.TestCaseTitle;
                                         stepModel.wiType = "Test Step Run";
                                         if (stepResult != null)
@@ -425,13 +422,13 @@ namespace Integration.TFS.TFS2017.Implementation
                                                             if (iteration.ActionResults != null)
                                                             {
                                                                 // Same per-iteration reload of the test case and
-                                                                // substring step matching as in GetTestRun. Here
+                                                                // step matching as in GetTestRun. Here
                                                                 // stepResult is only used after null checks, but a
                                                                 // null Steps list still throws.
                                                                 var testCaseData = GetTestStep(Convert.ToInt32(testCaseResult.TestCase.Id), false);
                                                                 foreach (var actionResult in iteration.ActionResults)
                                                                 {
-                                                                    var stepResult = testCaseData.Steps.Find(x => actionResult.ActionPath.Contains(x.Id.ToString()));
+                                                                    var stepResult = testCaseData.Steps.Find(x => string.Equals(actionResult.ActionPath, x.Id.ToString("x8"), StringComparison.OrdinalIgnoreCase));
                                                                     HorizontalMatrixWIModel stepModel = new HorizontalMatrixWIModel();
                                                                     // The step node's id is the iteration id, so all
                                                                     // steps of one iteration share an id. The action
