@@ -226,6 +226,14 @@ namespace Integration.TFS.TFS2017.Implementation
             return wiqlOperator;
         }
 
+        private static bool IsWiqlListOperator(string wiqlOperator)
+        {
+            if (string.IsNullOrEmpty(wiqlOperator))
+                return false;
+            string op = wiqlOperator.Trim();
+            return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>
         /// Builds " AND &lt;area&gt; AND &lt;iteration&gt;" for appending inside a WHERE group.
         /// With includeSource the prefix "[Source]." is placed before each field, for link queries.
@@ -251,10 +259,10 @@ namespace Integration.TFS.TFS2017.Implementation
             iterationClause = string.Format("[System.IterationPath] {0} '{1}'", iterationOperator, iterationPath);
 
             // "In" needs a parenthesised list, so the clause is rebuilt as "[System.AreaPath] In
-            // ('path')". The test is case-sensitive, so "in" keeps the plain form.
-            if (areaOperator == "In")
+            // ('path')". The test ignores case and also covers "Not In".
+            if (IsWiqlListOperator(areaOperator))
                 areaClause = string.Format("[System.AreaPath] {0} ('{1}')", areaOperator, areaPath);
-            if (iterationOperator == "In")
+            if (IsWiqlListOperator(iterationOperator))
                 iterationClause = string.Format("[System.IterationPath] {0} ('{1}')", iterationOperator, iterationPath);
 
             return string.Format(" AND {2}{0} AND {2}{1}", areaClause, iterationClause, source);
@@ -357,7 +365,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         WorkItemReference[] workItemRefs = null;
                         if (queryStringFP.QueryType == QueryType.Flat)
                         {
-                            workItemRefs = queryStringFP.WorkItems.ToArray();
+                            workItemRefs = includeTopLevelWI ? queryStringFP.WorkItems.ToArray() : new WorkItemReference[0];
                         }
                         else
                         {
@@ -366,19 +374,19 @@ namespace Integration.TFS.TFS2017.Implementation
                             if (includeLinkedWI)
                             {
                                 // Both ends of each relation are taken, so top-level items and
-                                // their links are mixed together here. The includeTopLevelWI flag
-                                // is not applied on this path.
+                                // their links are mixed together here. Without includeTopLevelWI
+                                // only the targets of real links are kept.
                                 workItemRelations.ForEach((link) =>
                                 {
-                                    if (link.Source != null)
+                                    if (link.Source != null && includeTopLevelWI)
                                         workItemRefsColl.Add(link.Source);
 
-                                    if (link.Target != null)
+                                    if (link.Target != null && (includeTopLevelWI || (link.Source != null && link.Source.Id > 0)))
                                         workItemRefsColl.Add(link.Target);
 
                                 });
                             }
-                            else
+                            else if (includeTopLevelWI)
                             {
                                 workItemRelations.ForEach((link) =>
                                 {
@@ -518,9 +526,8 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                 }
 
-                // Unlike the flat branch, an empty non-null list here produces "In ()", which is
-                // not valid WIQL.
-                if (wiIDs != null)
+                // As in the flat branch, an empty list adds no ID filter.
+                if (wiIDs != null && wiIDs.Count > 0)
                 {
                     string wiIDsFormat = string.Join(",", wiIDs.Distinct());
                     queryInfo.Add(String.Format("[Source].[System.Id] In ({0}) ", wiIDsFormat));
@@ -606,8 +613,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                 }
 
-                // This version skips the ID filter on an empty list, where the other overload
-                // would write "In ()".
+                // As in the other overload, an empty list adds no ID filter.
                 if (wiIDs != null && wiIDs.Count > 0)
                 {
                     string wiIDsFormat = string.Join(",", wiIDs.Distinct());
