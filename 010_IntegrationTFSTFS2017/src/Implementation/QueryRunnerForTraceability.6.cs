@@ -178,6 +178,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             }
                         }
 
+                        wiIDs = wiIDs.Distinct().ToList();
                         workItemsPageWise = GetWorkItemsPageWise(wiIDs, WorkItemExpand.Fields);
                     }
                 }
