@@ -158,8 +158,8 @@ namespace Integration.TFS.TFS2017.Implementation
                 if (target != null && bAllowLink)
                 {
                     // The link is removed from the children's copy, not from workItemLinks, which
-                    // the caller is still enumerating. Descendants that read the shared
-                    // WorkItemLinkInfos still see it.
+                    // the caller is still enumerating. Descendants receive that copy, so they no
+                    // longer see it.
                     workItemLinks2.Remove(linkInfo2);
                     target.level = level;
                     target.linkType = linkName;
@@ -255,14 +255,14 @@ namespace Integration.TFS.TFS2017.Implementation
 
             HorizontalMatrixWIModel item = null;
 
-            // This is a fresh QueryOutput per call, carrying only the shared lists and the column
-            // set chosen for `current`. SourceWorkItemIDs and the other fields are not passed
-            // down.
+            // This is a fresh QueryOutput per call, carrying only the shared lists, the links left
+            // for the children and the column set chosen for `current`. SourceWorkItemIDs and the
+            // other fields are not passed down.
             var queryPara = new QueryOutput();
             queryPara.LinkedWorkItemIDs = queryOutput.LinkedWorkItemIDs;
             queryPara.IsSpecificWorkItems = queryOutput.IsSpecificWorkItems;
             queryPara.LinkedMatrixDataSource = queryOutput.LinkedMatrixDataSource;
-            queryPara.WorkItemLinkInfos = queryOutput.WorkItemLinkInfos;
+            queryPara.WorkItemLinkInfos = workItemLinksForChildren;
             if (customFields == null)
             {
                 queryPara.HorizontalMatrixQueryBasedTypeFields = queryOutput.HorizontalMatrixQueryBasedTypeFields;
