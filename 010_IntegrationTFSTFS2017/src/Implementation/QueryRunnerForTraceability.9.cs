@@ -199,6 +199,7 @@ namespace Integration.TFS.TFS2017.Implementation
             // When there is no current item (currentId 0), level is reset to 0 here. Otherwise the
             // expression leaves level as computed above, because the postfix increment yields the
             // old value.
+            int childLevel = level;
             level = (currentId != 0) ? level++ : 0;
             // Links are removed from this copy rather than from workItemLinks. The Where/Select
             // below enumerates workItemLinks while the delegate removes entries, so removing from
@@ -219,7 +220,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     List<HorizontalMatrixQueryBasedTypeField> childCustomField = hmCustomFields;
                     // Each child starts from the full hmCustomFields list. The recursive call
                     // trims that list to entries after the child's own label.
-                    child.links = WalkLinksForHorizontalMatrixForQuerybased(workItemLinksForChildren, childCustomField, child, wiCache, level + 1, traversaDictionary, collection: collection, dateTimeFormat: dateTimeFormat, tzoffset: tzoffset, isTimeStampShow: isTimeStampShow);
+                    child.links = WalkLinksForHorizontalMatrixForQuerybased(workItemLinksForChildren, childCustomField, child, wiCache, childLevel, traversaDictionary, collection: collection, dateTimeFormat: dateTimeFormat, tzoffset: tzoffset, isTimeStampShow: isTimeStampShow);
                 }
             }
 
