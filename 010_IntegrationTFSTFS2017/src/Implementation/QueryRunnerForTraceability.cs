@@ -242,7 +242,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     {
                         // VirtualLink is removed from the caller's own field objects, so the
                         // change is visible after the call.
-                        hmCustomField.LinkTypes.Remove("VirtualLink");
+                        if (hmCustomField.LinkTypes != null) hmCustomField.LinkTypes.Remove("VirtualLink");
                     }
                     var output = CreateLinkedQueryString(hmCustomFields, null);
                     queries = output.Item1;
@@ -444,7 +444,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         // With a single field there are no links to follow, so this is a flat
                         // WorkItem query with the IDs inlined. Link mode is turned off because
                         // mode() only applies to link queries.
-                        queryStringTemp = string.Format(@"SELECT [System.Id], [System.WorkItemType], [System.Title], [System.AssignedTo], [System.State], [System.IterationPath], [System.AreaPath] FROM WorkItem WHERE ([System.Id] In ({0}) AND [System.WorkItemType] = '{1}') ", strIds, EscapeWiqlLiteral(hmCustomFields[0].WiType));
+                        queryStringTemp = string.Format(@"SELECT [System.Id], [System.WorkItemType], [System.Title], [System.AssignedTo], [System.State], [System.IterationPath], [System.AreaPath] FROM WorkItems WHERE ([System.Id] In ({0}) AND [System.WorkItemType] = '{1}') ", strIds, EscapeWiqlLiteral(hmCustomFields[0].WiType));
                     }
                     else
                     {
