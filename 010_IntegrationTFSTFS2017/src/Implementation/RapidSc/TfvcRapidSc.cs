@@ -152,7 +152,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
                     // folder's own name is kept. For example, with fromDir "$/Proj/", the item
                     // "$/Proj/A/x.txt" becomes "A/x.txt".
                     fromMinusProject = string.IsNullOrEmpty(fromDir) ? fromMinusProject.Substring(("$/" + data.ProjectName).Length) : fromMinusProject.Substring(fromDir.Length);
-                    toPath2 = toPath == "$/" + data.ProjectName ? toPath + fromMinusProject : toPath + "/" + fromMinusProject;
+                    toPath2 = toPath == "$/" + data.ProjectName || toPath.EndsWith("/") ? toPath + fromMinusProject : toPath + "/" + fromMinusProject;
 
                     // The items are processed in the order the server returned them. Each folder
                     // is added through its own changeset, and files depend on their parent folder
