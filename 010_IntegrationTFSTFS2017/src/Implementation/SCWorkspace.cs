@@ -571,9 +571,9 @@ namespace Integration.TFS.TFS2017.Implementation
       try
       {
         result = mWorkspace.Undo(item, GetRecursionType(recursion));
-        // Same rule as PendDelete: a single-item undo (result 1) does not release the lock, and
-        // paths with no extension are treated as folders and never released.
-        if (result > 1 && System.IO.Path.HasExtension(item))
+        // The lock is released once any change was undone; paths with no extension are treated
+        // as folders and never released.
+        if (result > 0 && System.IO.Path.HasExtension(item))
         {
           ReleaseFile(item);
         }
@@ -591,9 +591,8 @@ namespace Integration.TFS.TFS2017.Implementation
       try
       {
         result = mWorkspace.Undo(GetPendingChanges(pendingChanges));
-        // Locks are released only when more than one change was undone; undoing one pending change
-        // leaves its lock held.
-        if (result > 1)
+        // Locks are released once any change was undone.
+        if (result > 0)
         {
           ReleaseFiles(pendingChanges);
         }
