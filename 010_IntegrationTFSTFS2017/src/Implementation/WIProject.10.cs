@@ -522,10 +522,15 @@ namespace Integration.TFS.TFS2017.Implementation
                         List<WorkItemUpdate> updatesList = null;
                         // The cache key joins the collection id and the work item id, so equal ids
                         // in different collections never share an entry. A cache miss or disabled
-                        // caching falls through to the batched fetch below.
+                        // caching falls through to the batched fetch below, as does a latest lookup
+                        // or a cached list that lacks the requested revision.
                         if (useCacheUpdates)
                         {
                             updatesList = RedisHelper.Get<List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemUpdate>>($"WIUpdt.{this.TfsClient.CollectionId}.{tuple.Item1}");
+                            if (updatesList != null && ((!tuple.Item3.HasValue && !tuple.Item4.HasValue) || (tuple.Item3.HasValue && !updatesList.Exists(update => update.Rev >= tuple.Item3))))
+                            {
+                                updatesList = null;
+                            }
                         }
 
                         WorkItemUpdate matchedUpdate = null;
@@ -533,8 +538,8 @@ namespace Integration.TFS.TFS2017.Implementation
                         {
                             updatesList = this.GetUpdateIdBatchWise(witClient, new Guid(this.Id), tuple.Item1);
                             // The fetched list is written back with a three-hour expiry. Until it
-                            // expires, updates made on the server after this point are not seen by
-                            // later cached lookups.
+                            // expires, updates made on the server after this point may not be seen
+                            // by later cached lookups by as-of date.
                             RedisHelper.Set($"WIUpdt.{this.TfsClient.CollectionId}.{tuple.Item1}", updatesList, TimeSpan.FromHours(3));
                         }
 
