@@ -279,8 +279,8 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <summary>
         /// Pages through all updates of one work item in the given project,
         /// CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL at a time. It returns null when the item has no
-        /// updates or the first request fails. If a later page fails, it returns the pages already
-        /// collected, with no sign that the list is incomplete.
+        /// updates or the first request fails. If a later page fails, the exception is rethrown
+        /// so an incomplete list is never returned.
         /// </summary>
         private List<WorkItemUpdate> GetUpdateIdBatchWise(WorkItemTrackingHttpClient workItemTrackingHttpClient, Guid projectId, int workItemId)
         {
@@ -328,9 +328,14 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception ex)
             {
-                // Errors are swallowed, so callers must treat null or a short list as "no more
-                // history" and not as a failure signal.
+                // A failure of the first request is swallowed and gives null. A failure of a
+                // later page is rethrown, so a partial list is never returned as complete.
                 DebugLogger.LogError(ex);
+                if (combinedWorkItemUpdateList != null)
+                {
+                    DebugLogger.LogEnd(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
+                    throw;
+                }
             }
             DebugLogger.LogEnd(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
             return combinedWorkItemUpdateList;
