@@ -553,9 +553,9 @@ namespace Integration.TFS.TFS2017.Implementation
                 });
 
                 // The tasks are created unstarted. RunTaskPool starts them with at most 50 running
-                // at once, and Wait blocks until all finish, so the Result reads that follow do
+                // at once, and GetResult blocks until all finish, so the Result reads that follow do
                 // not block.
-                CommonUtility.RunTaskPool(fetchUpdateTasks, 50).Wait();
+                CommonUtility.RunTaskPool(fetchUpdateTasks, 50).GetAwaiter().GetResult();
                 // The indexer assigns rather than adds, so a work item id given twice keeps the
                 // result of its last task.
                 fetchUpdateTasks.ForEach(task => workItemUpdateIds[task.Result.Item1] = task.Result.Item2);
