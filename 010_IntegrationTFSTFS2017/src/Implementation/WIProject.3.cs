@@ -439,7 +439,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     // A field that is missing, or whose value has an empty string form, is left
                     // out of the patch and only logged. An item with no usable fields still gets a
                     // request with an empty patch document.
-                    string fieldValue = fwi.Fields.Contains(field) ? fwi.Fields[field].Value.ToString() : String.Empty;
+                    string fieldValue = fwi.Fields.Contains(field) ? Convert.ToString(fwi.Fields[field].Value) : String.Empty;
                     if (fieldValue != String.Empty)
                     {
                         updateDocument.Add(new JsonPatchOperation()
@@ -581,10 +581,14 @@ namespace Integration.TFS.TFS2017.Implementation
 
                 for (int i = 0; i < workItems.Count; i++)
                 {
-                    // The indexer throws KeyNotFoundException for any item whose Id is missing
-                    // from the lookup, including those skipped above. This indexer runs outside
-                    // the try, so the exception reaches the caller unwrapped.
-                    items.Add(new WorkItem(workItems[i], this, _teamProjectCollection.Credentials, updateIdHashtable[workItems[i].Id]));
+                    // Items whose Id is missing from the lookup, including those skipped above,
+                    // are left out of the result.
+                    int updateId;
+                    if (!updateIdHashtable.TryGetValue(workItems[i].Id, out updateId))
+                    {
+                        continue;
+                    }
+                    items.Add(new WorkItem(workItems[i], this, _teamProjectCollection.Credentials, updateId));
                 }
                 
             }
@@ -661,9 +665,9 @@ namespace Integration.TFS.TFS2017.Implementation
             try
             {
                 DebugLogger.LogInfo("work item Id : " + wiId);
-                // The async delete is started but not awaited, so Success only means the request
-                // was issued. A server-side failure does not reach the catch block.
+                // The async delete is waited on, so a server-side failure reaches the catch block.
                 var wiDelete = WorkItemTrackingWebApiClient.DeleteWorkItemAsync( wiId);
+                wiDelete.Wait();
                              operationResult = new OperationResult(OperationStatusTypes.Success);
             }
             catch (Exception e)
