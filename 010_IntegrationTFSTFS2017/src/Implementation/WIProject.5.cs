@@ -111,12 +111,11 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
 
                 // Ids are assigned and the tree is built only when the query returned at least one
-                // test plan or suite. Otherwise ds stays the empty source created at the start.
-                if (planIds.Count > 0 || suiteIds.Count > 0)
+                // test plan, suite or requirement. Otherwise ds stays the empty source created at the start.
+                if (planIds.Count > 0 || suiteIds.Count > 0 || pbiIds.Count > 0)
                 {
                     // Only the first definition and its first child get ids. Which list they
-                    // receive depends on their VType, so a PBI root gets the requirement ids even
-                    // though the check above is on plans and suites.
+                    // receive depends on their VType, so a PBI root gets the requirement ids.
                     if (definitions[0].VType == VType.VTestPlan)
                     {
                         definitions[0].Ids = planIds;
