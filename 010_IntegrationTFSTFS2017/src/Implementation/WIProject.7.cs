@@ -198,7 +198,7 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
-        /// Compares two lists position by position, by VType only; Children are not visited here.
+        /// Compares two lists position by position, by VType and recursively by Children.
         /// Returns true only when both lists have equal length and the same kind at every index.
         /// Any exception is logged, and the flag keeps whatever value it held when the exception
         /// was raised.
@@ -219,7 +219,8 @@ namespace Integration.TFS.TFS2017.Implementation
                 // check.
                 for (int i = 0; i < sequence1.Count; i++)
                 {
-                    if (sequence1[i].VType != sequence2[i].VType)
+                    if (sequence1[i].VType != sequence2[i].VType
+                        || !CompareSequences(sequence1[i].Children ?? new List<VirtualWorkItemDefinition>(), sequence2[i].Children ?? new List<VirtualWorkItemDefinition>()))
                     {
                         same = false;
                     }
