@@ -44,10 +44,11 @@ namespace Integration.TFS.TFS2017.Implementation
                             if (rel.Rel != "AttachedFile" && rel.Rel != "Hyperlink")
                             {
                                 var s = rel.Url.Split('/');
-                                // A relation without a "name" attribute, or a URL whose last
-                                // segment is not an integer, throws. That exception fails the
-                                // whole call, not just that item.
-                                wis.Add(new Tuple<string, Int32>(rel.Attributes["name"].ToString(), Int32.Parse(s[s.Length - 1])));
+                                // A relation without a "name" attribute throws. That exception
+                                // fails the whole call, not just that item. A URL whose last
+                                // segment is not an integer is skipped.
+                                if (Int32.TryParse(s[s.Length - 1], out int targetId))
+                                    wis.Add(new Tuple<string, Int32>(rel.Attributes["name"].ToString(), targetId));
                             }
                         });
                     }
