@@ -9,6 +9,7 @@ using Microsoft.VisualStudio.Services.WebApi.Patch.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ReferenceLink = Microsoft.VisualStudio.Services.WebApi.ReferenceLink;
 
 namespace Integration.TFS.TFSVSO.Implementation
 {
@@ -43,6 +44,19 @@ namespace Integration.TFS.TFSVSO.Implementation
                     this.mInnerList.Add(new VsoLink(relation[i], mRelationTypes));
                 }
             }
+        }
+
+        private int GetRelationIndex(int index)
+        {
+            int count = -1;
+            for (int i = 0; i < this.mWorkItem.Relations.Count; i++)
+            {
+                if (this.mWorkItem.Relations[i].Rel != "AttachedFile" && ++count == index)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         internal WorkItem InternalWorkitem
@@ -239,13 +253,13 @@ namespace Integration.TFS.TFSVSO.Implementation
                 JsonPatchOperation cashPatchOperationItem = null;
 
                 // Walks from the last index down to 0, so each removal path still names the same
-                // relation once earlier removals in the same document have been applied. For
-                // example, with 3 links the paths are /relations/2, /relations/1, /relations/0.
+                // relation once earlier removals in the same document have been applied. Each index
+                // is mapped to its position in the full relations array, so attachments are kept.
                 for (int i = this.mInnerList.Count - 1; i >= 0; i--)
                 {
                     cashPatchOperationItem = new JsonPatchOperation();
                     cashPatchOperationItem.Operation = Operation.Remove;
-                    cashPatchOperationItem.Path = "/relations/" + i.ToString();
+                    cashPatchOperationItem.Path = "/relations/" + GetRelationIndex(i).ToString();
 
                     cacheMasterPatchDocument.Add(cashPatchOperationItem);
                 }
@@ -287,7 +301,9 @@ namespace Integration.TFS.TFSVSO.Implementation
 
             // Checks only whether the location appears among the link values; the link name is not
             // compared.
-            return (mWorkItem.Links.Links.Values.Contains(link.Location));
+            return (mWorkItem.Links.Links.Values.Any(v =>
+                (v is ReferenceLink && ((ReferenceLink)v).Href == link.Location) ||
+                (v is IEnumerable<ReferenceLink> && ((IEnumerable<ReferenceLink>)v).Any(r => r.Href == link.Location))));
         }
 
         public int IndexOf(ILink link)
@@ -335,9 +351,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                     JsonPatchOperation cashPatchOperationItem = new JsonPatchOperation();
                     cashPatchOperationItem.Operation = Operation.Remove;
                     // The index comes from mInnerList, which leaves out "AttachedFile" relations,
-                    // but the path indexes the server's full relations array. The two only line up
-                    // when no attachment comes before the matched link.
-                    cashPatchOperationItem.Path = "/relations/" + index.ToString();
+                    // so it is mapped to its position in the server's full relations array.
+                    cashPatchOperationItem.Path = "/relations/" + GetRelationIndex(index).ToString();
                     cacheMasterPatchDocument.Add(cashPatchOperationItem);
 
                     try
@@ -370,7 +385,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 JsonPatchOperation cashPatchOperationItem = new JsonPatchOperation();
                 cashPatchOperationItem.Operation = Operation.Remove;
-                cashPatchOperationItem.Path = "/relations/" + index.ToString();
+                cashPatchOperationItem.Path = "/relations/" + GetRelationIndex(index).ToString();
                 cacheMasterPatchDocument.Add(cashPatchOperationItem);
 
                 try
