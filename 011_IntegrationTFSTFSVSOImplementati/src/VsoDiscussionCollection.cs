@@ -101,9 +101,12 @@ namespace Integration.TFS.TFSVSO.Implementation
 					operation = replaceOperation;
 
 					var client = new WorkItemTrackingHttpClient(mWiTrackingHttpClientParam.BaseUri, TFSUtility.GetVssCredentials(mWiTrackingHttpClientParam));
-					// Save returns null on failure, which leaves mWorkItem null and makes later
-					// calls on this collection fail.
-					mWorkItem = mWorkItem.Save(client, new JsonPatchOperation[] { operation });
+					// Save returns null on failure; the current mWorkItem is then kept and null is
+					// returned.
+					var savedWorkItem = mWorkItem.Save(client, new JsonPatchOperation[] { operation });
+					if (savedWorkItem == null)
+						return null;
+					mWorkItem = savedWorkItem;
 					GetAllDiscussions();
 				}
 				else
@@ -115,7 +118,10 @@ namespace Integration.TFS.TFSVSO.Implementation
 					operation = addOperation;
 
 					var client = new WorkItemTrackingHttpClient(mWiTrackingHttpClientParam.BaseUri, TFSUtility.GetVssCredentials(mWiTrackingHttpClientParam));
-					mWorkItem = mWorkItem.Save(client, new JsonPatchOperation[] { operation });
+					var savedWorkItem = mWorkItem.Save(client, new JsonPatchOperation[] { operation });
+					if (savedWorkItem == null)
+						return null;
+					mWorkItem = savedWorkItem;
 					GetAllDiscussions();
 				}
 				// Assumes the comment just saved is the last revision with history; an empty list
