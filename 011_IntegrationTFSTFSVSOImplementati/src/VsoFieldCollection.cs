@@ -91,9 +91,10 @@ namespace Integration.TFS.TFSVSO.Implementation
 						VsoField vsoField_1 = mInnerList.Find(delegate(VsoField f) { return f.ReferenceName == vsoFieldDefinition.ReferenceName; });
 						if (vsoField_1 == null)
 						{
-							// If no server field matches, null is passed and the placeholder
-							// constructor throws; the exception is logged and population stops.
+							// If no server field matches, the definition is skipped.
 							WorkItemField workItemField = mwWorkItemFields.Find(delegate(WorkItemField field) { return field.ReferenceName == vsoFieldDefinition.ReferenceName || field.Name == vsoFieldDefinition.Name; });
+							if (workItemField == null)
+								continue;
 							VsoField newVsoField = new VsoField(mWorkItem, workItemField, vsoFieldDefinition);
 							mInnerList.Add(newVsoField);
 						}
