@@ -98,9 +98,22 @@ namespace Integration.TFS.TFSVSO.Implementation
 		{
 			get
 			{
-				// Returns the runtime type of the field metadata object, not the type of the
-				// field's values.
-				return mWorkItemField.GetType();
+				// Returns the type of the field's values.
+				switch (mWorkItemField.Type)
+				{
+					case Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.FieldType.Integer:
+						return typeof(int);
+					case Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.FieldType.Double:
+						return typeof(double);
+					case Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.FieldType.DateTime:
+						return typeof(DateTime);
+					case Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.FieldType.Boolean:
+						return typeof(bool);
+					case Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.FieldType.Guid:
+						return typeof(Guid);
+					default:
+						return typeof(string);
+				}
 			}
 		}
 		public Torrarix.TfsClients.Api.WIFieldType FieldType
