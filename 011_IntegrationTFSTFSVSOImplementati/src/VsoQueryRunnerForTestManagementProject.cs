@@ -101,14 +101,13 @@ namespace Integration.TFS.TFSVSO.Implementation
                         XmlNode xn = xnl[i];
                         if (xn == null || !xn.HasChildNodes)
                             continue;
-                        // The XPath starts with "//", so it searches the whole document rather
-                        // than only under xn. Every linkscontroloptions node therefore sees the
-                        // same filter set.
-                        string xPath = "//workitemlinkfilters [@filtertype='include']/filter";
+                        // The XPath starts with ".//", so it searches only under xn. Each
+                        // linkscontroloptions node therefore sees its own filter set.
+                        string xPath = ".//workitemlinkfilters [@filtertype='include']/filter";
                         XmlNodeList nodes = xn.SelectNodes(xPath);
                         if (nodes == null || nodes.Count == 0)
                             continue;
-                        xPath = "//workitemtypefilters [@filtertype='include']/filter";
+                        xPath = ".//workitemtypefilters [@filtertype='include']/filter";
                         XmlNodeList witnodes = xn.SelectNodes(xPath);
                         if (witnodes == null || witnodes.Count == 0)
                             continue;
