@@ -99,10 +99,10 @@ namespace Integration.TFS.TFSVSO.Implementation
                     {
                         // skips if target is already added with qualifiers specified.
                         bool isContains = false;
-                        // Starts at 1, so a later target whose type already appeared anywhere from
-                        // index 1 up to k-1 is skipped; its link types were already merged by the
+                        // Starts at j, so a later target whose type already appeared anywhere from
+                        // index j up to k-1 is skipped; its link types were already merged by the
                         // forward scan below when that earlier occurrence was processed.
-                        for (int l = 1; l < k; l++)
+                        for (int l = j; l < k; l++)
                         {
                             isContains = hmCustomFields[l].WiType == targetHmCustomField.WiType;
                             if (isContains) break;
