@@ -225,13 +225,14 @@ namespace Integration.TFS.TFSVSO.Implementation
 
             if (level > 0)
                 level--;
+            int childLevel = level;
 
             int currentId = 0;
             if (current != null)
                 currentId = Convert.ToInt32(current.id);
 
-            // With no current item the walk is treated as at its last level, so only the links
-            // whose source id is 0 are taken and their children get an empty collection.
+            // With no current item only the links whose source id is 0 are taken; those items are
+            // stamped level 0 and their children walk the remaining depth.
             if (currentId == 0)
                 level = 0;
 
@@ -249,7 +250,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     if (wi != null)
                     {
                         //Get the children of the current parent
-                        wi.childrens = WalkLinks(workItemLinksForChildren, wi, wiCache, level + 1, traverseLinks);
+                        wi.childrens = WalkLinks(workItemLinksForChildren, wi, wiCache, childLevel, traverseLinks);
                     }
                 }
             }
