@@ -560,10 +560,14 @@ namespace Integration.TFS.TFSVSO.Implementation
                          }
                      }
                      // An uncached target is built from the query configuration and the link
-                     // itself. The cached instance is otherwise modified in place, with no copy.
+                     // itself. A cached instance already placed by another link is copied first.
                      if (wiModel == null)
                      {
                          wiModel = ConvertToHorizontalMatrixWIModelForQueryBased(customFieldListForQuery, linkInfo2, TFSUtility.GetVssCredentials(mWiTrackingHttpClientParam), dateTimeFormat, tzoffset, isTimeStampShow);
+                     }
+                     else if (bFilter && (!string.IsNullOrEmpty(wiModel.linkType) || (wiModel.links != null && wiModel.links.Count > 0)))
+                     {
+                         wiModel = CreateCopy(wiModel, 0, null);
                      }
 
                      // A typed link whose type is not found leaves bFilter false, so the link is
