@@ -131,7 +131,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         var linkedWITypes = customFieldItem.Select(wi => wi.LinkTypes).ToList();
                         if (linkedWITypes != null && linkedWITypes.Count > 0)
                         {
-                            var linkedWITypesAll = linkedWITypes.SelectMany(x => x).ToList();
+                            var linkedWITypesAll = linkedWITypes.SelectMany(x => (IEnumerable<string>)x ?? new[] { CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL }).ToList();
                             // If any entry allows all, or none lists link types, the whole type
                             // collapses to the single allow-all marker. So one permissive entry
                             // overrides specific ones. With [Parent] and [*], the result is [*].
@@ -192,7 +192,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                             var linkedWITypes = customFieldItem.Select(wi => wi.LinkTypes).ToList();
                             if (linkedWITypes != null && linkedWITypes.Count > 0)
                             {
-                                var linkedWITypesAll = linkedWITypes.SelectMany(x => x).ToList();
+                                var linkedWITypesAll = linkedWITypes.SelectMany(x => (IEnumerable<string>)x ?? new[] { CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL }).ToList();
                                 if (linkedWITypesAll == null || linkedWITypesAll.Count == 0 || linkedWITypesAll.Contains(CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL))
                                 {
                                     linkTypesToFilter.Add(CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL);
