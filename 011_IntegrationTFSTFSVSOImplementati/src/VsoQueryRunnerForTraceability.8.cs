@@ -348,14 +348,17 @@ namespace Integration.TFS.TFSVSO.Implementation
 
             TraceabilityWILinkCollection traceabilityWiLinkCollection = new TraceabilityWILinkCollection();
 
-            // linkType and topology are declared outside the loop and never reset. A relation with
-            // no matching type, or a matched type without topology, keeps the values from the
-            // previous relation.
+            // linkType and topology are declared outside the loop and reset for each relation. A
+            // relation with no matching type, or a matched type without topology, gets empty
+            // values.
             string linkType = string.Empty;
             string topology = string.Empty;
 
             for (int i =0; i< links.Count; i++)
             {
+                linkType = string.Empty;
+                topology = string.Empty;
+
                 // The lookup is a linear scan over all relation types for each link, compared by
                 // reference name without regard to case.
                 foreach(string strKeyInfo in relationTypes.Keys)
