@@ -196,7 +196,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 var replaceForRemainTags = new Regex("<[^>]*(>|$)", RegexOptions.Multiline);
                 // This runs before the tag strip, so runs of non-word characters between a closing
                 // '>' and the next '<' are dropped rather than left as stray text.
-                var replaceForWhiteSpaceBetweenTags = new Regex(@"(>|$)(\W|\n|\r)+<", RegexOptions.Multiline);
+                var replaceForWhiteSpaceBetweenTags = new Regex(@"(>|$)\W+<", RegexOptions.Multiline);
 
                 resultText = WebUtility.HtmlDecode(resultText);
                 resultText = replaceForWhiteSpaceBetweenTags.Replace(resultText, "><");
