@@ -122,7 +122,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         continue;
 
                     if (mostRecentUpdatedRev == null)
-                        mostRecentUpdatedRev = new VsoRevision((VsoWorkItem)rev.WorkItem, 0);
+                        mostRecentUpdatedRev = rev;
                     locHashTable.Add(fieldId, mostRecentUpdatedRev);
                 }
             }
