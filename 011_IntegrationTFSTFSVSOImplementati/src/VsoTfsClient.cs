@@ -94,10 +94,13 @@ namespace Integration.TFS.TFSVSO.Implementation
             }
 
             // The project client is rebuilt because credentials are fixed when an HTTP client is
-            // constructed. It keeps the previous base address, so this requires a prior successful
-            // Connect.
+            // constructed. It keeps the previous base address, so it is rebuilt only while a
+            // project client exists.
             mVssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(this.mOAuthAccessToken));
-            mProjectHttpClient = new ProjectHttpClient(this.mProjectHttpClient.BaseAddress, mVssCredentials);
+            if (this.mProjectHttpClient != null)
+            {
+                mProjectHttpClient = new ProjectHttpClient(this.mProjectHttpClient.BaseAddress, mVssCredentials);
+            }
             if (this.mWiProject != null)
             {
                 // The work-item project receives both the token credentials and a network
@@ -458,9 +461,6 @@ namespace Integration.TFS.TFSVSO.Implementation
         /// </summary>
         public ICollection<ITFSProjectInfo> GetProjects()
         {
-            TeamProject wiProject = null;
-            TFSProjectInfo tfsProjectInfo = null;
-
             List<ITFSProjectInfo> projectInfoList = new List<ITFSProjectInfo>();
 
             try
@@ -492,12 +492,15 @@ namespace Integration.TFS.TFSVSO.Implementation
                     // and handed to RunTaskPool.
                     var task = new Task(() =>
                     {
-                        wiProject = mProjectHttpClient.GetProject(teamProjectref.Id.ToString(), true, false).Result;
+                        TeamProject teamProject = mProjectHttpClient.GetProject(teamProjectref.Id.ToString(), true, false).Result;
                         // Here Git support is read from the gitEnabled capability, while
                         // CreateWiProject uses sourceControlType.
-                        bool isGit = Convert.ToBoolean(wiProject.Capabilities["versioncontrol"]["gitEnabled"]);
-                        tfsProjectInfo = new TFSProjectInfo(wiProject.Url, wiProject.Name, wiProject.State.ToString(), wiProject.Capabilities["processTemplate"]["templateName"], wiProject.Id, isGit);
-                        projectInfoList.Add(tfsProjectInfo);
+                        bool isGit = Convert.ToBoolean(teamProject.Capabilities["versioncontrol"]["gitEnabled"]);
+                        TFSProjectInfo projectInfo = new TFSProjectInfo(teamProject.Url, teamProject.Name, teamProject.State.ToString(), teamProject.Capabilities["processTemplate"]["templateName"], teamProject.Id, isGit);
+                        lock (projectInfoList)
+                        {
+                            projectInfoList.Add(projectInfo);
+                        }
                     });
 
                     tasks.Add(task);
@@ -1460,6 +1463,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         {
             Helper.Log(LogLevel.Debug, "Start - VsoTfsClient.GetTfsUsersByDisplayNames()");
             TfsUserInfo tfsUserInfo = null;
+            List<TfsUserInfo> tfsUsers = new List<TfsUserInfo>();
             try
             {
                 Uri serverUri = null;
@@ -1479,32 +1483,40 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 var identityHttpClient = new IdentityHttpClient(serverUri, mVssCredentials);
 
-                try
+                foreach (var name in displayName)
                 {
-                    var identities = identityHttpClient.ReadIdentitiesAsync(IdentitySearchFilter.DisplayName, displayName[0], QueryMembership.None).Result;
-
-                    Helper.Log(LogLevel.Debug, "##Identities count: " + identities.Count.ToString());
-
-                    identities.ForEach(identity =>
+                    tfsUserInfo = null;
+                    try
                     {
-                        string accountName = identity.Properties["Account"].ToString();
-                        string mailAddress = identity.Properties["Mail"].ToString();
-                        string domain = identity.Properties["Domain"].ToString();
-                        if (!string.IsNullOrEmpty(accountName))
+                        var identities = identityHttpClient.ReadIdentitiesAsync(IdentitySearchFilter.DisplayName, name, QueryMembership.None).Result;
+
+                        Helper.Log(LogLevel.Debug, "##Identities count: " + identities.Count.ToString());
+
+                        identities.ForEach(identity =>
                         {
-                            tfsUserInfo = new TfsUserInfo()
+                            string accountName = identity.Properties["Account"].ToString();
+                            string mailAddress = identity.Properties["Mail"].ToString();
+                            string domain = identity.Properties["Domain"].ToString();
+                            if (!string.IsNullOrEmpty(accountName))
                             {
-                                AccountName = accountName,
-                                DisplayName = string.IsNullOrEmpty(identity.CustomDisplayName) ? identity.DisplayName : identity.CustomDisplayName,
-                                DomainName = domain,
-                                EmailAddress = mailAddress,
-                                Id = identity.Id.ToString()
-                            };
-                        }
-                    });
-                }
-                catch (Exception)
-                {
+                                tfsUserInfo = new TfsUserInfo()
+                                {
+                                    AccountName = accountName,
+                                    DisplayName = string.IsNullOrEmpty(identity.CustomDisplayName) ? identity.DisplayName : identity.CustomDisplayName,
+                                    DomainName = domain,
+                                    EmailAddress = mailAddress,
+                                    Id = identity.Id.ToString()
+                                };
+                            }
+                        });
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    if (tfsUserInfo != null)
+                    {
+                        tfsUsers.Add(tfsUserInfo);
+                    }
                 }
             }
             catch (Exception ex)
@@ -1512,7 +1524,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 Helper.Log(LogLevel.Error, ex);
             }
             Helper.Log(LogLevel.Debug, "End - VsoTfsClient.GetTfsUsersByDisplayNames()");
-            return new List<TfsUserInfo>() { tfsUserInfo };
+            return tfsUsers;
         }
 
         public bool GetTfsUserByWIFieldProperty(object property, out TfsUserInfo tfsUserInfo)
@@ -1587,6 +1599,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         {
             Helper.Log(LogLevel.Debug, "Start - VsoTfsClient.GetTfsUsersByAccountNames()");
             TfsUserInfo tfsUserInfo = null;
+            List<TfsUserInfo> tfsUsers = new List<TfsUserInfo>();
             try
             {
                 Uri serverUri = null;
@@ -1606,34 +1619,42 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 var identityHttpClient = new IdentityHttpClient(serverUri, mVssCredentials);
 
-                var identities = identityHttpClient.ReadIdentitiesAsync(IdentitySearchFilter.AccountName, userAccountNames[0], QueryMembership.None).Result;
-
-                Helper.Log(LogLevel.Debug, "##Identities count: " + identities.Count.ToString());
-
-                identities.ForEach(identity =>
+                foreach (var name in userAccountNames)
                 {
-                    string accountName = identity.Properties["Account"].ToString();
-                    string mailAddress = identity.Properties["Mail"].ToString();
-                    string domain = identity.Properties["Domain"].ToString();
-                    if (!string.IsNullOrEmpty(accountName))
+                    tfsUserInfo = null;
+                    var identities = identityHttpClient.ReadIdentitiesAsync(IdentitySearchFilter.AccountName, name, QueryMembership.None).Result;
+
+                    Helper.Log(LogLevel.Debug, "##Identities count: " + identities.Count.ToString());
+
+                    identities.ForEach(identity =>
                     {
-                        tfsUserInfo = new TfsUserInfo()
+                        string accountName = identity.Properties["Account"].ToString();
+                        string mailAddress = identity.Properties["Mail"].ToString();
+                        string domain = identity.Properties["Domain"].ToString();
+                        if (!string.IsNullOrEmpty(accountName))
                         {
-                            AccountName = accountName,
-                            DisplayName = string.IsNullOrEmpty(identity.CustomDisplayName) ? identity.DisplayName : identity.CustomDisplayName,
-                            DomainName = domain,
-                            EmailAddress = mailAddress,
-                            Id = identity.Id.ToString()
-                        };
+                            tfsUserInfo = new TfsUserInfo()
+                            {
+                                AccountName = accountName,
+                                DisplayName = string.IsNullOrEmpty(identity.CustomDisplayName) ? identity.DisplayName : identity.CustomDisplayName,
+                                DomainName = domain,
+                                EmailAddress = mailAddress,
+                                Id = identity.Id.ToString()
+                            };
+                        }
+                    });
+                    if (tfsUserInfo != null)
+                    {
+                        tfsUsers.Add(tfsUserInfo);
                     }
-                });
+                }
             }
             catch (Exception ex)
             {
                 Helper.Log(LogLevel.Error, ex);
             }
             Helper.Log(LogLevel.Debug, "End - VsoTfsClient.GetTfsUserByAccountName()");
-            return new List<TfsUserInfo>() { tfsUserInfo };
+            return tfsUsers;
         }
 
         /// <summary>
@@ -1924,12 +1945,13 @@ namespace Integration.TFS.TFSVSO.Implementation
             UserProfileImageInfo resultObj = null;
             try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://app.vssps.visualstudio.com/_apis/profile/profiles/{91b6ea8b-6e36-407f-a84c-c8835d0e1f45}/avatar");
+                TfsUserInfo profileUser = GetTfsUserByAccountName(userAccountName);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://app.vssps.visualstudio.com/_apis/profile/profiles/" + profileUser.Id + "/avatar");
                 request.ContentType = "application/octet-stream";
                 request.Method = "GET";
                 request.Credentials = CredentialCache.DefaultNetworkCredentials;
-                // The token is sent wrapped in braces inside the Bearer header value.
-                request.Headers.Add("Authorization", "Bearer {" + this.mOAuthAccessToken + "}");
+                // The token is sent as the Bearer header value.
+                request.Headers.Add("Authorization", "Bearer " + this.mOAuthAccessToken);
 
                 using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
                 {
@@ -1937,12 +1959,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                     {
                         using (Stream stream = response.GetResponseStream())
                         {
-                            // The body is read as text and re-encoded as UTF-8. The image type is
+                            // The body is read as raw bytes. The image type is
                             // always reported as png, whatever the server sent.
-                            StreamReader sr = new StreamReader(stream);
-                            string data = sr.ReadToEnd();
+                            MemoryStream ms = new MemoryStream();
+                            stream.CopyTo(ms);
                             resultObj = new UserProfileImageInfo();
-                            resultObj.ImageData = Encoding.UTF8.GetBytes(data);
+                            resultObj.ImageData = ms.ToArray();
                             resultObj.ImageType = "png";
                         }
                     }
@@ -2130,7 +2152,10 @@ namespace Integration.TFS.TFSVSO.Implementation
                         var getWiTypesTasks = new Task(() =>
                         {
                             var workItemsForProject = workItemTrackingHttpClient.GetWorkItemTypesAsync(project.ProjectId).Result;
-                            projectWiTypes.Add(project.ProjectId, workItemsForProject);
+                            lock (projectWiTypes)
+                            {
+                                projectWiTypes.Add(project.ProjectId, workItemsForProject);
+                            }
                         });
 
                         tasks.Add(getWiTypesTasks);
@@ -2175,17 +2200,20 @@ namespace Integration.TFS.TFSVSO.Implementation
                                     
                                 }
                             }
-                            var workItemFieldsInfoObj = workItemFieldsInfo.Find(st => st.Type == workitemType);
-                            if (workItemFieldsInfoObj == null)
+                            lock (workItemFieldsInfo)
                             {
-                                workItemFieldsInfo.Add(new WorkItemFieldsInfo() { Type = workitemType, AllowedValues = allowedValues });
-                            }
-                            else
-                            {
-                                // Types with the same name in different templates merge their
-                                // values. Union removes duplicates and keeps the first-seen order.
-                                var allowedValuesTemp = workItemFieldsInfoObj.AllowedValues.Union(allowedValues).ToList();
-                                workItemFieldsInfoObj.AllowedValues = allowedValuesTemp;
+                                var workItemFieldsInfoObj = workItemFieldsInfo.Find(st => st.Type == workitemType);
+                                if (workItemFieldsInfoObj == null)
+                                {
+                                    workItemFieldsInfo.Add(new WorkItemFieldsInfo() { Type = workitemType, AllowedValues = allowedValues });
+                                }
+                                else
+                                {
+                                    // Types with the same name in different templates merge their
+                                    // values. Union removes duplicates and keeps the first-seen order.
+                                    var allowedValuesTemp = workItemFieldsInfoObj.AllowedValues.Union(allowedValues).ToList();
+                                    workItemFieldsInfoObj.AllowedValues = allowedValuesTemp;
+                                }
                             }
 
                         });
