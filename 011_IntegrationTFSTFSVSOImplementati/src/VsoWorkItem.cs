@@ -182,6 +182,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     catch (Exception ex)
                     {
                         Helper.Log(LogLevel.Error, ex);
+                        break;
                     }
                     workItemLinksBatches.Add(reportingWorkItemLinksBatch);
                 } while (!(reportingWorkItemLinksBatch.IsLastBatch));
@@ -196,6 +197,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     WorkItemRelationType workItemReference;
                     foreach (ReportingWorkItemLinksBatch linksBatch in workItemLinksBatches)
                     {
+                        workItemReferenceNames.Clear();
                         foreach (WorkItemRelation relation in linksBatch.Values)
                         {
                             // Relations missing any of the four attributes read below are skipped,
@@ -505,7 +507,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
         public bool IsNew
         {
-            get { return !(mWorkItem.Id.HasValue); }
+            get { return mWorkItem == null || !(mWorkItem.Id.HasValue); }
         }
 
         public bool IsOpen
@@ -576,12 +578,12 @@ namespace Integration.TFS.TFSVSO.Implementation
         {
             get
             {
-                return (mFieldCollection["System.TeamProject"].Value).ToString();
+                return (mFieldCollection["System.Reason"].Value).ToString();
             }
 
             set
             {
-                mFieldCollection["System.TeamProject"].Value = value;
+                mFieldCollection["System.Reason"].Value = value;
             }
         }
 
@@ -803,6 +805,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 {
                     updateDoc = new JsonPatchDocument();
                     updateDoc.AddRange(operations);
+                    List<string> defaultedFields = new List<string>();
                     // Each pass either succeeds, or changes the patch document and tries again, or
                     // sets isSuccess to end the loop with an error. A rejection that names a field
                     // therefore costs one more request per named field.
@@ -858,17 +861,24 @@ namespace Integration.TFS.TFSVSO.Implementation
                                     if (invalidField != null)
                                     {
                                         // If the patch already sets the rejected field, that
-                                        // operation is dropped and the rest is sent again. Only
+                                        // operation is dropped and the rest is sent again, unless
+                                        // it is a default added here, which ends the save. Only
                                         // when the patch does not touch the field is a default
                                         // value added, so a required field that was left out gets
                                         // filled.
                                         JsonPatchOperation operation = updateDoc.Find(patch => patch.Path.Contains(invalidField.ReferenceName));
-                                        if (operation != null)
+                                        if (operation != null && defaultedFields.Contains(invalidField.ReferenceName))
+                                        {
+                                            isSuccess = true;
+                                            res = new OperationResult(OperationStatusTypes.Failed, "Failed to save workitem.");
+                                        }
+                                        else if (operation != null)
                                         {
                                             updateDoc.Remove(operation);
                                         }
                                         else
                                         {
+                                            defaultedFields.Add(invalidField.ReferenceName);
                                             var defaultValue = new object();
                                             bool isSpecialCase = false;
                                             // These two fields get fixed defaults before the
