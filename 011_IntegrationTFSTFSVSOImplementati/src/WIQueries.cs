@@ -34,8 +34,8 @@ namespace Integration.TFS.TFSVSO.Implementation
         private IWIQueryItem[] GetQueryItems()
         {
             List<IWIQueryItem> queries = new List<IWIQueryItem>();
-            // HasChildren.Value throws if the server left HasChildren unset.
-            if (_queryFolder.HasChildren.Value == true)
+            // A HasChildren left unset by the server counts as no children.
+            if (_queryFolder.HasChildren == true)
                 if( _queryFolder.Children != null)
                     for (int i = 0; i < _queryFolder.Children.Count; i++)
                     {
@@ -55,7 +55,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         private IWIQueryFolder[] GetQueryFolders()
         {
             List<IWIQueryFolder> queryFolders = new List<IWIQueryFolder>();
-            if( _queryFolder.HasChildren.Value ==true)
+            if( _queryFolder.HasChildren ==true)
                 if( _queryFolder.Children != null)
                     for (int i = 0; i < _queryFolder.Children.Count; i++)
                     {
