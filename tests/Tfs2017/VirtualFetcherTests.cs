@@ -30,6 +30,14 @@ namespace torneTo.Tests.Tfs2017
         }
 
         [Fact]
+        public void RequirementsComeBackWithNoParentItems()
+        {
+            var project = Tfs2017ClientTests.Connect(out _).Project;
+            var items = project.GetVirtuaItems(Def(VType.Requirement), new List<int>());
+            Assert.Contains(items, i => i.Title == "User signs in with a password");
+        }
+
+        [Fact]
         public void PointsOfOtherConfigurationsAreLeftOut()
         {
             var project = Tfs2017ClientTests.Connect(out _).Project;
