@@ -21,6 +21,16 @@ namespace torneTo.Tests.Tfs2017
         }
 
         [Fact]
+        public void QueryLinksCarryTheirLinkTypeName()
+        {
+            var project = Tfs2017ClientTests.Connect(out _).Project;
+            var query = VsoStandIn.Store.Queries.First(q => q.Path == "Shared Queries/Stories and Tests");
+            int storyId = Tfs2017ClientTests.Id("User signs in with a password"), tc1 = Tfs2017ClientTests.Id("Sign in with a valid password");
+            var story = Assert.Single(project.GetWorkItemsByQuery(query.Id, false).WorkItems, w => w.Id == storyId);
+            Assert.Equal("Tested By", story.Children.First(c => c.Id == tc1).RelationshipToParent);
+        }
+
+        [Fact]
         public void TypeMatrixHoldsTheItemsUnderItsAreaAndIteration()
         {
             var project = Tfs2017ClientTests.Connect(out _).Project;
