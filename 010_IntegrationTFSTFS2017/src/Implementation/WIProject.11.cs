@@ -36,7 +36,9 @@ namespace Integration.TFS.TFS2017.Implementation
                         // writes it.
                         List<WorkItemUpdate> workItemUpdatesList = RedisHelper.Get<List<WorkItemUpdate>>($"WIUpdt.{TfsClient.CollectionId}.{tuple.Item1}");
                         WorkItemUpdate selectedUpdate = null;
-                        if (workItemUpdatesList == null)
+                        // A latest lookup, or a cached list that lacks the requested revision,
+                        // fetches the history again.
+                        if (workItemUpdatesList == null || (tuple.Item3 == null && tuple.Item4 == null) || (tuple.Item3 != null && !workItemUpdatesList.Exists(update => update.Rev >= tuple.Item3)))
                         {
                             workItemUpdatesList = GetUpdateIdBatchWise(workItemTrackingHttpClient, new Guid(Id), tuple.Item1);
                             RedisHelper.Set<List<WorkItemUpdate>>($"WIUpdt.{TfsClient.CollectionId}.{tuple.Item1}", workItemUpdatesList, TimeSpan.FromHours(3));
