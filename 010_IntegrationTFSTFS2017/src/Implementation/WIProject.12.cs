@@ -383,7 +383,13 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             catch (Exception ex)
             {
+                // As in the other overload, a failure of a later page is rethrown.
                 DebugLogger.LogError(ex);
+                if (combinedWorkItemUpdateList != null)
+                {
+                    DebugLogger.LogEnd(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
+                    throw;
+                }
             }
             DebugLogger.LogEnd(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
             return combinedWorkItemUpdateList;
