@@ -690,7 +690,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     fetchUpdateTasks.Add(t);
                 });
 
-                CommonUtility.RunTaskPool(fetchUpdateTasks, 50).Wait();
+                CommonUtility.RunTaskPool(fetchUpdateTasks, 50).GetAwaiter().GetResult();
                 // Results are added in input order, one per input tuple, so duplicate work item
                 // ids produce duplicate entries here.
                 fetchUpdateTasks.ForEach(task => workItemUpdateIds.Add(task.Result));
