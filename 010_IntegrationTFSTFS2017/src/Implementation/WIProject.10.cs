@@ -604,7 +604,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 // The tasks are created unstarted and passed to the pool runner with a limit of
                 // 50. Each work item's update history is fetched separately, so large inputs cost
                 // one request per item not found in the cache.
-                CommonUtility.RunTaskPool(fetchUpdateTasks, 50).Wait();
+                CommonUtility.RunTaskPool(fetchUpdateTasks, 50).GetAwaiter().GetResult();
 
                 // Results are keyed by work item id. When the same id appears twice, the later
                 // task's value overwrites the earlier one.
