@@ -31,5 +31,23 @@ namespace torneTo.Tests.Tfs2017
             Assert.Equal(new[] { id }, history.Select(c => c.ChangesetId));
             Assert.Equal("Sign-out", history[0].Comment);
         }
+
+        [Fact]
+        public void CopyFolderPutsTheItemsUnderTheDestination()
+        {
+            var store = VsoStandIn.Store;
+            var credential = new NetworkCredential("alice", "alice-pass", "SAMPLE");
+            string to = "$/" + VsoStandIn.Project + "/Copy" + store.Changesets.Count;
+            var sc = RapidSourceControlFactory.GetInstance(RapidSourceControlTypes.Tfvc);
+            var data = new RapidScData { BaseUri = VsoStandIn.Collection, Credential = credential, ProjectId = store.FindProject(VsoStandIn.Project).Id, ProjectName = VsoStandIn.Project, Comments = "Copy" };
+            data.ServerPath = to;
+            Assert.Equal(OperationStatusTypes.Success, sc.AddFolder(data).OperationStatus);
+            data.ServerPath = "$/" + VsoStandIn.Project + "/src";
+            data.NewServerPath = to + "/src";
+            Assert.Equal(OperationStatusTypes.Success, sc.CopyFolder(data).OperationStatus);
+
+            var vcs = new TfsTeamProjectCollection(VsoStandIn.Collection, credential).GetService<VersionControlServer>();
+            Assert.True(vcs.ServerItemExists(to + "/src/Login.cs", ItemType.File));
+        }
     }
 }
