@@ -39,6 +39,20 @@ namespace torneTo.Tests.Tfs2017
         }
 
         [Fact]
+        public void TheLatestUpdateIdFollowsASave()
+        {
+            IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
+            IWorkItem task = project.CreateNewWorkItem("Task");
+            task.Title = "Update id task";
+            Assert.Equal(OperationStatusTypes.Success, task.Save(true).OperationStatus);
+            var latest = new List<Tuple<int, DateTime, int?, DateTime?>> { Tuple.Create(task.Id, DateTime.Now, (int?)null, (DateTime?)null) };
+            int first = project.GetWorkItemsUpdateIds(latest)[task.Id];
+            task.Title = "Update id task, renamed";
+            Assert.Equal(OperationStatusTypes.Success, task.Save(true).OperationStatus);
+            Assert.Equal(first + 1, project.GetWorkItemsUpdateIds(latest)[task.Id]);
+        }
+
+        [Fact]
         public void AnUpdatesLinksAreNamedByTheirLinkTypeEnd()
         {
             IWIProject project = Tfs2017ClientTests.Connect(out _).Project;
