@@ -86,5 +86,33 @@ namespace torneTo.Tests.Vso
             Assert.Equal(story, row.id);
             Assert.Equal(new[] { tc1, tc2 }, row.links.Select(l => l.id).OrderBy(i => i));
         }
+
+        [Fact]
+        public void RemovingALinkKeepsTheAttachmentBeforeIt()
+        {
+            var project = Connect(VsoStandIn.Token, out _).Project;
+            var created = project.CreateNewWorkItem("Task");
+            created.Fields["System.Title"].Value = "Attach the sign-in log";
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sign-in-" + Guid.NewGuid().ToString("N") + ".log");
+            System.IO.File.WriteAllText(file, "alice signed in");
+            Assert.Equal(0, created.Attachments.Add(file));
+            Assert.Equal(OperationStatusTypes.Success, created.Save().OperationStatus);
+
+            var item = project.GetItem(created.Id, 0);
+            Assert.Equal(OperationStatusTypes.Success, item.Links.AddHyperlinkLinkInWorkItem(item.Id, "http://example.com/sign-in", "spec").OperationStatus);
+            item.Links.RemoveAt(0);
+
+            item = project.GetItem(created.Id, 0);
+            Assert.Equal(1, item.Attachments.Count);
+            Assert.Equal(0, item.Links.Count);
+        }
+
+        [Fact]
+        public void UsersAreFoundForEveryDisplayName()
+        {
+            var client = Connect(VsoStandIn.Token, out _);
+            var names = new[] { "Alice Admin", "Bob Tester" };
+            Assert.Equal(names, client.GetTfsUsersByDisplayNames(names).Select(u => u.DisplayName));
+        }
     }
 }
