@@ -44,13 +44,13 @@ namespace torneTo.Tests.Services
             }
         }
 
-        internal static string NewDocument()
+        internal static string NewDocument(string name = "Spec ")
         {
-            return NewDocument(out _, out _);
+            return NewDocument(out _, out _, name);
         }
 
         /// <summary>A document of Feature 1 made with a template saved through the services: features hold their user stories.</summary>
-        private static string NewDocument(out string templateName, out SmartDocsTemplate template)
+        private static string NewDocument(out string templateName, out SmartDocsTemplate template, string name = "Spec ")
         {
             var story = new SmartDocsTemplateItem { wiType = "User Story", linkTypes = new List<string> { Hierarchy }, links = new SmartDocsTemplateItemCollection() };
             template = new SmartDocsTemplate { TemplateGuid = Guid.NewGuid().ToString(), RootWI = "Feature", WIMappings = new List<SmartDocsTemplateItem>
@@ -62,7 +62,7 @@ namespace torneTo.Tests.Services
 
             var document = new SmartDocsFile { DocumentGuid = Guid.NewGuid().ToString(), Template = template,
                 SmartDocsMetaInfo = new SmartDocsMetaInfo { UniqueId = Guid.NewGuid().ToString(), Id = 1, Type = "Feature", ParentPath = string.Empty, ParentTypePath = "/", Children = new List<SmartDocsMetaInfo>() } };
-            ScFileItem file = new ResourceService().AddFile(new UploadDataInfo { FileName = "Spec " + Guid.NewGuid().ToString("N"), ParentFolder = "/", Type = FileType.SmartDocs.ToString(),
+            ScFileItem file = new ResourceService().AddFile(new UploadDataInfo { FileName = name + Guid.NewGuid().ToString("N"), ParentFolder = "/", Type = FileType.SmartDocs.ToString(),
                 FileData = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(document)), WithWorkItem = true, WorkItemId = "1", TemplateName = templateName }).Result;
             Assert.Equal(1u, file.FileId);
             return file.RelServerPath;
