@@ -765,8 +765,8 @@ namespace torneTo.Web.UI.Controllers
 
         /// <summary>
         /// Searches one module by title. It returns an empty collection for an unknown module or an
-        /// empty search term. Errors are logged and the collection is returned as is, which may be
-        /// null if the component returned null.
+        /// empty search term. Errors are logged and the collection is returned as is; a null
+        /// result from the component is returned as an empty collection.
         /// </summary>
         public async Task<SearchItemCollection> SearchForTypeahead(string searchItem, string searchType, string searchTypeMap)
         {
@@ -787,7 +787,7 @@ namespace torneTo.Web.UI.Controllers
                     searchItem = Regex.Replace(searchItem, @"\s+", " ");
 
                     // Request that the component perform its search.
-                    itemCollection = await component.SearchByTitle(searchItem, searchType);
+                    itemCollection = await component.SearchByTitle(searchItem, searchType) ?? new SearchItemCollection();
 
                     // Work item results are left as the component returns them. Other modules get
                     // the container id and URL of their area so the client can open them.
@@ -797,7 +797,6 @@ namespace torneTo.Web.UI.Controllers
                     }
                 }
 
-                // Logging only. This does not replace a null result with an empty collection.
                 if (itemCollection == null || itemCollection.Count == 0)
                 {
                     DebugLogger.LogDebug("PeldaDex4TFSController.SearchForTypeahead() :: Not found from service");
