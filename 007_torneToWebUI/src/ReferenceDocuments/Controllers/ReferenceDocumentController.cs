@@ -268,8 +268,8 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
                         "{0}{1}/RefreshFolderItems?fUri={2}&pUri={3}",
                         mServiceAddress,
                         SERVICE_REFERENCE_DOCUMENT_PATH,
-                        folderUri,
-                        parentFolderUri);
+                        Uri.EscapeDataString(folderUri),
+                        Uri.EscapeDataString(parentFolderUri ?? string.Empty));
 
                 using (var client = new HttpClient())
                 {
@@ -377,7 +377,7 @@ namespace torneTo.Web.UI.ReferenceDocuments.Controllers
                 return folderColl;
             }
 
-            serviceUri = mServiceAddress + "/Services/ReferenceDocumentService.svc/FolderCollection?fUri=" + uri;
+            serviceUri = mServiceAddress + "/Services/ReferenceDocumentService.svc/FolderCollection?fUri=" + Uri.EscapeDataString(uri);
             try
             {
                 using (var client = new HttpClient())
