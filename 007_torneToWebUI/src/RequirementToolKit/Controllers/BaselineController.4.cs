@@ -187,7 +187,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                             DebugLogger.LogDebug("BaselineController.GetBaselineWorkItemComparisonResultWithSecon : Third Check is true-- Key exist false:" + pagekey);
                             // Contextual comparison is always off in the filter path, whatever
                             // isContextualComparison is.
-                            baselineWorkItemComparisonResultCollection = GetBaselineComparison(fbl, sbl, pageSize, page, null, false).Result;
+                            baselineWorkItemComparisonResultCollection = GetBaselineComparison(fbl, sbl, pageSize, 1, null, false).Result;
                             baselineWorkItemComparisonResultCollection = PopulateDummyDataCollection(baselineWorkItemComparisonResultCollection, count);
                             RedisHelper.SaveInCache(pagekey, JsonConvert.SerializeObject(baselineWorkItemComparisonResultCollection), TimeSpan.FromHours(24));
                         }
