@@ -145,11 +145,8 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
     {
     }
 
-    /// <summary>
-    /// This type has no DataContract, so the data contract serializer ignores these DataMember
-    /// names and uses the public property names instead.
-    /// </summary>
     [Serializable]
+    [DataContract]
     public class UpdateResponseStatusInfo
     {
         [DataMember(Name = "workitemId")]
