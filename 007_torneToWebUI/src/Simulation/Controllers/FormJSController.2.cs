@@ -405,8 +405,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
             {
                 var xmlDoc = new XmlDocument();
                 xmlDoc.Load(path);
-                var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name='" + controlGroupName + "']");
-                var sNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name='" + controlGroupName + "']//Control[@id='" + controlID + "']") : null;
+                var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]");
+                var sNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]//Control[@id=" + XPathLiteral(controlID) + "]") : null;
                 if (sNode != null && selectedNode != null)
                     nodeExist = true;
             }
