@@ -162,6 +162,11 @@ namespace torneTo.Web.UI.Simulation.Controllers
             try
             {
                 DebugLogger.LogDebug("FormJSController.DownloadPageFromTfsAndCheckOutTask() :: Start");
+                if (Path.GetFileName(fileName) != fileName)
+                {
+                    DebugLogger.LogDebug("FormJSController.DownloadPageFromTfsAndCheckOutTask() :: End");
+                    return Json(new { success = false, message = "Unable to open file.", isFileResult = false }, JsonRequestBehavior.AllowGet);
+                }
                 string downloadFileContent = string.Empty;
                 string exportPath = string.Empty;
                 exportPath = UserExportPath + @"\Export\";
@@ -192,7 +197,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                     response.EnsureSuccessStatusCode();
                     if (response.IsSuccessStatusCode)
                     {
-                        var strResult = await response.Content.ReadAsStringAsync();
+                        var strResult = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                         downloadFileContent = strResult;
                         try
                         {
