@@ -69,6 +69,23 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void AControlJoinsAGroupWhoseNameHasAnApostrophe()
+        {
+            string xmlPath = Path.Combine(Path.GetTempPath(), "formjs-controls-" + System.Guid.NewGuid() + ".xml");
+            File.WriteAllText(xmlPath, "<Controls><ControlGroup name=\"Bob's buttons\"/></Controls>");
+            FormJSController controller = Controller();
+            try
+            {
+                Assert.True((bool)Data(controller.SaveAsControl(new[] { xmlPath }, "Bob's buttons", "ok", "OK", "<Control id=\"ok\" icon=\"\">v1</Control>", false))["success"]);
+                Assert.True((bool)Data(controller.CheckControlExist(xmlPath, "Bob's buttons", "ok"))["exist"]);
+            }
+            finally
+            {
+                File.Delete(xmlPath);
+            }
+        }
+
+        [Fact]
         public void PageCountIsOfTheKindAskedForInEveryFolder()
         {
             FormJSController controller = Controller();
