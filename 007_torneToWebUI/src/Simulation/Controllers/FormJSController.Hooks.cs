@@ -133,13 +133,13 @@ namespace torneTo.Web.UI.Simulation.Controllers
                     client.DefaultRequestHeaders.Add("tokenkey", TokenKey);
                     client.Timeout = new TimeSpan(0, 10, 0);
                     HttpContent content = new StringContent(CommonUtility.Serialize<string>(JsonConvert.SerializeObject(deleteJobData)), Encoding.UTF8, "application/json");
-                    HttpResponseMessage response = await client.PostAsync(ServiceAddress + SERVICE_RESOURCE_PATH + "/resources/delete?softDelete=false", content);
+                    HttpResponseMessage response = await client.PostAsync(ServiceAddress + SERVICE_RESOURCE_PATH + "/resources/delete?softDelete=false", content).ConfigureAwait(false);
                     if (!response.IsSuccessStatusCode)
                     {
-                        ExceptionDetails details = await response.Content.ReadAsAsync<ExceptionDetails>();
+                        ExceptionDetails details = await response.Content.ReadAsAsync<ExceptionDetails>().ConfigureAwait(false);
                         return new OperationResult(OperationStatusTypes.Failed, false, new Exception(details != null ? details.Details : response.StatusCode.ToString()));
                     }
-                    bool isDeleted = IsHardDeleteComplete(await response.Content.ReadAsAsync<string>());
+                    bool isDeleted = IsHardDeleteComplete(await response.Content.ReadAsAsync<string>().ConfigureAwait(false));
                     if (isDeleted && folderAndFileCollection != null)
                     {
                         DeleteScItemByRelServerPath(relServerPath, folderAndFileCollection);
