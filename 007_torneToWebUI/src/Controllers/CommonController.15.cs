@@ -246,7 +246,7 @@ namespace torneTo.Web.UI.Controllers
             TemplateFileCollection templates = new TemplateFileCollection();
             if (!String.IsNullOrEmpty(folderName))
             {
-                templates = GetTemplatesTask(fileType, folderName, isTemplateCompatiblityEnable, withContent, isCalledFromTemplateDesigner, loadDocumentTemplateFiles).Result;
+                templates = GetTemplatesTask(fileType, folderName, isTemplateCompatiblityEnable, withContent, isCalledFromTemplateDesigner, loadDocumentTemplateFiles).Result ?? new TemplateFileCollection();
 
             }
             DebugLogger.LogDebug("CommonController.GetTemplatesFiles(): End");
