@@ -171,7 +171,7 @@ namespace torneTo.Web.UI.Controllers
             // Blocks on the async fetch with .Result.
             List<StakeHolderInfo> lstStakeholdersInfo = GetStakeHoldersInfoCore().Result;
             // stakeHolders is a comma-separated list of selected ids; "a,b" becomes ["a","b"].
-            List<string> lstStakeHolders = stakeHolders.Split(',').ToList();
+            List<string> lstStakeHolders = (stakeHolders ?? string.Empty).Split(',').ToList();
 
             if (lstStakeholdersInfo == null)
             {
