@@ -118,7 +118,7 @@ namespace torneTo.Web.UI.Controllers
 
             try
             {
-                param.FilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetFileName(fileName));
+                param.FilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + System.IO.Path.GetFileName(fileName));
                 System.IO.File.WriteAllBytes(param.FilePath, word);
 
                 param.RuleSet = ruleSet;
