@@ -50,7 +50,7 @@ namespace torneTo.Web.UI.Controllers
                     client.Timeout = new TimeSpan(0, 10, 0);
 
 
-                    HttpResponseMessage response = client.GetAsync(serviceAddress + "/Services/ResourceService.svc/resources/getrulesetfilecontent?filePath=" + ruleSetFilePath + "&fileType=" + fileType.ToString()).Result; ;
+                    HttpResponseMessage response = client.GetAsync(serviceAddress + "/Services/ResourceService.svc/resources/getrulesetfilecontent?filePath=" + HttpUtility.UrlEncode(ruleSetFilePath) + "&fileType=" + fileType.ToString()).Result; ;
 
                     if (response.IsSuccessStatusCode)
                     {
