@@ -102,6 +102,21 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void APageTwoFoldersDownLeavesTheTreeWhenDeleted()
+        {
+            FormJSController controller = Controller();
+            var cart = new ScFolderItem { Name = "Cart", RelServerPath = "/Flows/Cart", Children = new ScItemCollection
+            {
+                new ScFileItem { Name = "Pay", RelServerPath = "/Flows/Cart/Pay.html", FileId = 4, FileType = "Simulation" }
+            } };
+            controller.AfterPopulateFolderExplorer(new ScItemCollection { new ScFolderItem { Name = "Flows", RelServerPath = "/Flows", Children = new ScItemCollection { cart } } });
+
+            controller.DeleteScItemFromSession("4");
+
+            Assert.Equal(0, controller.GetItemsCount("").Result.Count);
+        }
+
+        [Fact]
         public void UnlinkingOneWorkItemOfAControlKeepsItsOtherLinks()
         {
             FormJSController controller = Controller();
