@@ -65,6 +65,17 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void ASingleVirtualWorkItemTypeIsListedWithTheProjectTypes()
+        {
+            var controller = UiTestContext.WithRequest(new CommonController(), "/Common/GetTFSProjectWorkitemTypes");
+            controller.TfsProjectInfo = new Web.UI.Models.TfsProjectInfo { WorkItemTypes = new[] { "Bug" }, HiddenWorkItemTypes = new string[0] };
+
+            JObject answer = JObject.FromObject(controller.GetTFSProjectWorkitemTypes("Epic Group").Data);
+
+            Assert.Equal(new[] { "Bug", "Epic Group" }, answer["data"].Select(type => (string)type));
+        }
+
+        [Fact]
         public void BaselineOfNoWorkItemsIsRefused()
         {
             JObject answer = CreateBaseline("{\"selectedWorkItems\":[],\"htmlDescription\":\"<p>Notes</p>\"}");
