@@ -500,6 +500,13 @@ namespace torneTo.Web.UI.Controllers
                 else
                 {
                     DebugLogger.LogError("AdminPanelController.SaveGeneralSettings(): Collection settings not found in cache.");
+                    jsonResult = Json(new
+                    {
+                        Error = false,
+                        ExceptionOccurred = true,
+                        Message = "Collection settings not found in cache.",
+                        Status = WAStatusCode.UnhandledExceptionGeneric.ToString(),
+                    }, JsonRequestBehavior.AllowGet);
                 }
             }
             catch (Exception ex)
