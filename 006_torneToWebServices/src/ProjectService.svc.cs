@@ -2452,7 +2452,7 @@ namespace torneTo.Web.Services
                                                 }
 
                                                 data = stepHtml;
-                                                data = data.Replace("<BR/></P>", "</P");
+                                                data = data.Replace("<BR/></P>", "</P>");
                                                 data = data.Replace("<P>", "");
                                                 data = data.Replace("</P>", "");
                                                 WorkItemProperties stepsProperty = null;
@@ -2513,7 +2513,7 @@ namespace torneTo.Web.Services
                                                     steps.FieldGroups.Add(parameterGroup);
                                                 }
                                                 data = parameterHtml;
-                                                data = data.Replace("<BR/></P>", "</P");
+                                                data = data.Replace("<BR/></P>", "</P>");
                                                 data = data.Replace("<P>", "");
                                                 data = data.Replace("</P>", "");
                                                 // This search assumes WorkItemPropertiesCollection
