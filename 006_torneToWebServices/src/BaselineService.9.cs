@@ -268,8 +268,10 @@ namespace torneTo.Web.Services {
                                                 // earlier item can be overwritten. sourceToken is
                                                 // passed for both sides even when the target uses a
                                                 // different token.
-                                                SuccessReturnStatus = BalCommonUtility.CopyWorkItemsFieldsAfterComparison(myWorkItem, sourceWorkItem, targetPS, my, sourceEmbeddedPath, "", "", targetEmbeddedPath, sourceToken, ref isBaselineMerged, false, myWorkItem.AreaPath, myWorkItem.IterationPath, serverElementHtmlPropertyReferences);
-                                                if (isBaselineMerged) {
+                                                bool isItemMerged = false;
+                                                SuccessReturnStatus = BalCommonUtility.CopyWorkItemsFieldsAfterComparison(myWorkItem, sourceWorkItem, targetPS, my, sourceEmbeddedPath, "", "", targetEmbeddedPath, sourceToken, ref isItemMerged, false, myWorkItem.AreaPath, myWorkItem.IterationPath, serverElementHtmlPropertyReferences);
+                                                if (isItemMerged) {
+                                                    isBaselineMerged = true;
                                                     targetWIList.Add(my);
                                                 }
                                             }
@@ -334,10 +336,12 @@ namespace torneTo.Web.Services {
                                     if (string.Compare(mergeFieldTypes.ToString(), MergeBaselinesFieldTypes.TitleAndDescription.ToString(), StringComparison.CurrentCulture) == 0) {
                                         foreach (IServerElement target in targetWorkitems) {
                                             if (target != null) {
+                                                bool isItemMerged = false;
                                                 if (string.Compare(targetOld.Title, sourceWorkItem.Title, StringComparison.CurrentCulture) != 0 || string.Compare(targetOld.Description, sourceWorkItem.Description, StringComparison.CurrentCulture) != 0) {
                                                     if (string.Compare(target.Title, sourceWorkItem.Title, StringComparison.CurrentCulture) != 0 || string.Compare(target.Description, sourceWorkItem.Description, StringComparison.CurrentCulture) != 0) {
                                                         //not equal, then update target
                                                         isBaselineMerged = true;
+                                                        isItemMerged = true;
                                                         target.Open();
                                                         //Update Title
                                                         IServerElementProperty descriptionField;
@@ -366,7 +370,7 @@ namespace torneTo.Web.Services {
                                                         }
                                                     }
                                                 }
-                                                if (isBaselineMerged) {
+                                                if (isItemMerged) {
                                                     sourceWIList.Add(target);
                                                 }
                                             }
@@ -385,8 +389,10 @@ namespace torneTo.Web.Services {
                                                 // The arguments are ordered (changed item, its old
                                                 // revision, server to write, item to write), which
                                                 // mirrors line 201.
-                                                SuccessReturnStatus = BalCommonUtility.CopyWorkItemsFieldsAfterComparison(sourceWorkItem, targetOld, sourcePS, target, sourceEmbeddedPath, "", "", targetEmbeddedPath, sourceToken, ref isBaselineMerged, false, sourceWorkItem.AreaPath, sourceWorkItem.IterationPath, serverElementHtmlPropertyReferences);
-                                                if (isBaselineMerged) {
+                                                bool isItemMerged = false;
+                                                SuccessReturnStatus = BalCommonUtility.CopyWorkItemsFieldsAfterComparison(sourceWorkItem, targetOld, sourcePS, target, sourceEmbeddedPath, "", "", targetEmbeddedPath, sourceToken, ref isItemMerged, false, sourceWorkItem.AreaPath, sourceWorkItem.IterationPath, serverElementHtmlPropertyReferences);
+                                                if (isItemMerged) {
+                                                    isBaselineMerged = true;
                                                     sourceWIList.Add(target);
                                                 }
                                             }
