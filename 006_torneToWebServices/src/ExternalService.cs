@@ -3477,6 +3477,16 @@ namespace torneTo.Web.Services
                                 };
                             }
                         }
+                        else
+                        {
+                            response.Result = null;
+                            response.Error = new ResponseError
+                            {
+                                Name = CONST_OPERATION_FAILED_EXCEPTION_CODE,
+                                Code = 10,
+                                Message = CONST_OPERATION_FAILED_EXCEPTION_MSG
+                            };
+                        }
                     }
                     else
                     {
