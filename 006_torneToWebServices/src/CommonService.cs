@@ -602,7 +602,7 @@ namespace torneTo.Web.Services
 
                             docmgmtResponse = commonRepositoryObj.UploadDMSFile(dmsAccessToken, filePath, reportGenerationParameters.RepoFolderPath, reportGenerationParameters.ReportName + "." + reportGenerationParameters.ReportOutputType.ToString(), reportGenerationParameters.IsOverWrite);
                             differenceReportOutput.Message = docmgmtResponse.message;
-                            differenceReportOutput.Success = docmgmtResponse.isError;
+                            differenceReportOutput.Success = !docmgmtResponse.isError;
                             differenceReportOutput.Code = docmgmtResponse.code;
                         }
 
