@@ -125,6 +125,23 @@ namespace torneTo.Tests.Services
             Assert.Equal(new[] { label + " 2 by the API" }, infos.Result.Select(info => info.BaselineLabel + " " + info.WorkItemsCount + " " + info.Description));
         }
 
+        /// <summary>A folder's baselines leave out those of a folder whose name begins with the folder's name.</summary>
+        [Fact]
+        public void AFoldersBaselinesAreOnlyThoseUnderIt()
+        {
+            string folder = "/F" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            foreach (string inFolder in new[] { folder, folder + "0" })
+            {
+                BaselineExternalParam param = Connection(new BaselineExternalParam { BaselineLabel = "B", Folder = inFolder, WorkItemIds = new[] { 2 }, RevisionIds = new[] { 1 }, UserPassword = "alice-pass" });
+                param.OAuthAccessToken = null;
+                Assert.Null(InRequest(() => new ExternalService().CreateBaseline(param)).Error);
+            }
+            AllBaselinesExternalParam all = Connection(new AllBaselinesExternalParam { Folder = folder, UserPassword = "alice-pass" });
+            all.OAuthAccessToken = null;
+            ExternalServiceGetAllBaselines answer = InRequest(() => new ExternalService().GetAllBaselines(all));
+            Assert.Equal(new[] { folder }, answer.Result.Select(baseline => baseline.FolderName));
+        }
+
         [Fact]
         public void AReportIsDownloadedByItsIdUnderItsReportName()
         {
