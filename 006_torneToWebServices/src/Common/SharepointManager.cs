@@ -1013,11 +1013,16 @@ namespace torneTo.Web.Services.Common
             bool stop = false;
             ClientContext clientContext = ClientContext;
             bool isUndoCheckOutExecuted = false;
+            long startPosition = (fileStream != null && fileStream.CanSeek) ? fileStream.Position : 0;
             for (int index = 0; index < 2 && !stop; index++) //loop to remove errors on ExecuteQuery since we have seen it
             {
                 if (index > 0)
                 {
                     DebugLogger.LogDebug(CONST_FAILED_TO_EXECUTE_QUERY_TRYING_AGAIN);
+                    if (fileStream.CanSeek)
+                    {
+                        fileStream.Position = startPosition;
+                    }
                 }
                 try
                 {
