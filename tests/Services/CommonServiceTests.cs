@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.ServiceModel;
 using System.Text;
 using System.Web;
+using torneTo.Tests.UI;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities;
 using torneTo.Web.Services;
@@ -55,6 +58,22 @@ namespace torneTo.Tests.Services
             finally
             {
                 HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>The work items' comparison state is answered on its route, as the screens ask for it.</summary>
+        [Fact]
+        public void TheWorkItemsComparisonStateIsAnsweredOnItsRoute()
+        {
+            string token = BaselineProjectServiceTests.Connected();
+            HttpContext.Current = null;
+            using (ServiceHost host = ScreensOverTheServicesHostTests.Host<CommonService>(UiTestContext.FreePort()))
+            using (var client = new WebClient())
+            {
+                client.Headers["tokenkey"] = token;
+                client.Headers["Content-Type"] = "application/json";
+                string answer = client.UploadString(host.BaseAddresses[0] + "/workitem/comparision/state", "\"[{\\\"WorkItemId\\\":1,\\\"SourceRevisionNumber\\\":1}]\"");
+                Assert.Contains("WorkItemId", answer);
             }
         }
     }
