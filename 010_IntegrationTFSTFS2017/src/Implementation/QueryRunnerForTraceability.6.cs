@@ -550,6 +550,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
             if (level > 0)
                 level--;
+            int childLevel = level;
             int currentId = 0;
             if (current != null)
                 currentId = Convert.ToInt32(current.id);
@@ -573,7 +574,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     child = links[index];
                     if (child != null)
                     {
-                        child.childrens = WalkLinks(workItemLinksForChildren, linkTypes, child, wiCache, level + 1, traverseLinks);
+                        child.childrens = WalkLinks(workItemLinksForChildren, linkTypes, child, wiCache, childLevel, traverseLinks);
                     }
                 }
             }
