@@ -329,7 +329,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             List<List<string>> linkTypesForWILists = hmCustomFields4WI.Select(wi => wi.LinkTypes).ToList();
                             if (linkTypesForWILists != null && linkTypesForWILists.Count > 0)
                             {
-                                List<string> linkTypesAll = linkTypesForWILists.SelectMany(x => x).ToList();
+                                List<string> linkTypesAll = linkTypesForWILists.SelectMany(x => (IEnumerable<string>)x ?? new[] { CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL }).ToList();
                                 // An empty combined list is treated like allow-all. Fields with no
                                 // link types therefore do not restrict links.
                                 if (linkTypesAll == null || linkTypesAll.Count == 0 || linkTypesAll.Contains(CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL))
@@ -388,7 +388,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             List<List<string>> linkTypesForWILists = hmCustomFields4WI.Select(wi => wi.LinkTypes).ToList();
                             if (linkTypesForWILists != null && linkTypesForWILists.Count > 0)
                             {
-                                List<string> linkTypesAll = linkTypesForWILists.SelectMany(x => x).ToList();
+                                List<string> linkTypesAll = linkTypesForWILists.SelectMany(x => (IEnumerable<string>)x ?? new[] { CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL }).ToList();
                                 // An empty combined list is treated like allow-all. Fields with no
                                 // link types therefore do not restrict links.
                                 if (linkTypesAll == null || linkTypesAll.Count == 0 || linkTypesAll.Contains(CONST_HORIZONTALMATRIX_LINKTYPE_FILTER_ALLOW_ALL))
