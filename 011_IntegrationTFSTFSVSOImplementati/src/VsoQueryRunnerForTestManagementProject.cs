@@ -755,10 +755,17 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 for (int i = 0; i < tasks.Count; i++)
                 {
-                    // Wait throws when a task faults, which ends the loop in the outer catch.
-                    // Cases after the failure are then missing from the map, and cases before it
-                    // keep their entries.
-                    tasks[i].Wait();
+                    // Wait throws when a task faults. That case is logged and skipped, and cases
+                    // after it are still read.
+                    try
+                    {
+                        tasks[i].Wait();
+                    }
+                    catch (Exception e)
+                    {
+                        DebugLogger.LogError(e);
+                        continue;
+                    }
                     if (tasks[i].Status == TaskStatus.RanToCompletion)
                     {
                         try
