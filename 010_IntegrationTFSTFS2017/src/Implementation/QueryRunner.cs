@@ -1349,6 +1349,14 @@ namespace Integration.TFS.TFS2017.Implementation
             return colWITotalCount.ToString() + ":" + rowWITotalCount.ToString();
         }
 
+        private static bool IsWiqlListOperator(string wiqlOperator)
+        {
+            if (string.IsNullOrEmpty(wiqlOperator))
+                return false;
+            string op = wiqlOperator.Trim();
+            return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
+        }
+
         private string GetTmAreaIterationClause(TraceabilityMatrixCustomeFields tmCustomFields, bool includeSource = false)
         {
             string areaClause = string.Empty;
@@ -1368,13 +1376,14 @@ namespace Integration.TFS.TFS2017.Implementation
             }
             areaClause = string.Format("[System.AreaPath] {0} '{1}'", tmCustomFields.areaOperator, areaPath);
             iterationClause = string.Format("[System.IterationPath] {0} '{1}'", tmCustomFields.iterationOperator, iterationPath);
-            // The "In" operator needs a parenthesised list, so the literal is wrapped, giving
-            // [System.AreaPath] In ('path'). Other operators take the bare literal.
-            if (tmCustomFields.areaOperator == "In")
+            // The "In" and "Not In" operators, in any letter case, need a parenthesised list, so
+            // the literal is wrapped, giving [System.AreaPath] In ('path'). Other operators take
+            // the bare literal.
+            if (IsWiqlListOperator(tmCustomFields.areaOperator))
             {
                 areaClause = string.Format("[System.AreaPath] {0} ('{1}')", tmCustomFields.areaOperator, areaPath);
             }
-            if (tmCustomFields.iterationOperator == "In")
+            if (IsWiqlListOperator(tmCustomFields.iterationOperator))
             {
                 iterationClause = string.Format("[System.IterationPath] {0} ('{1}')", tmCustomFields.iterationOperator, iterationPath);
             }
