@@ -183,14 +183,15 @@ namespace Integration.TFS.TFSVSO.Implementation
             {
                 String areaClause = String.Format("[System.AreaPath] {0} '{1}'", CheckWiqlOperator(hmCustomFields[0].AreaOperator), EscapeWiqlValue(hmCustomFields[0].AreaPath));
                 String iterationClause = String.Format("[System.IterationPath] {0} '{1}'", CheckWiqlOperator(hmCustomFields[0].IterationOperator), EscapeWiqlValue(hmCustomFields[0].Iteration));
-                // For "In" the area clause is rebuilt as a parenthesized list, replacing the
-                // single-value form built above. The line above still validates the operator, so
-                // an unsupported operator throws before either form is used.
-                if (hmCustomFields[0].AreaOperator == "In")
+                // For "In" or "Not In", in any letter case, the area clause is rebuilt as a
+                // parenthesized list, replacing the single-value form built above. The line above
+                // still validates the operator, so an unsupported operator throws before either
+                // form is used.
+                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaClause = String.Format("[System.AreaPath] {0} ('{1}')", hmCustomFields[0].AreaOperator, EscapeWiqlList(hmCustomFields[0].AreaPath));
                 }
-                if (hmCustomFields[0].IterationOperator == "In")
+                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterationClause = String.Format("[System.IterationPath] {0} ('{1}')", hmCustomFields[0].IterationOperator, EscapeWiqlList(hmCustomFields[0].Iteration));
                 }
@@ -332,12 +333,20 @@ namespace Integration.TFS.TFSVSO.Implementation
             "Contains Words", "Not Contains Words", "Ever", "Not Ever", "In Group", "Not In Group"
         };
 
+        private static bool IsWiqlListOperator(string op)
+        {
+            if (string.IsNullOrEmpty(op))
+                return false;
+            op = op.Trim();
+            return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
+        }
+
         private static string CheckWiqlOperator(string op)
         {
             // The operator is checked against the allow-list after trimming, but the untrimmed
             // value is returned. " Under " passes the check and is emitted with its spaces.
-            // Comparison ignores case, so "under" is accepted, yet the "In" branches in the
-            // callers match only the exact "In".
+            // Comparison ignores case, so "under" is accepted; the "In" branches in the callers
+            // ignore case too and also cover "Not In".
             if (op == null || !WiqlOperators.Contains(op.Trim()))
             {
                 throw new ArgumentException("Unsupported WIQL operator: " + op);
@@ -365,13 +374,13 @@ namespace Integration.TFS.TFSVSO.Implementation
 
             areaClause = String.Format("[System.AreaPath] {0} '{1}'", CheckWiqlOperator(tmCustomFields.areaOperator), EscapeWiqlValue(tmCustomFields.areaPath));
             iterationClause = String.Format("[System.IterationPath] {0} '{1}'", CheckWiqlOperator(tmCustomFields.iterationOperator), EscapeWiqlValue(tmCustomFields.iterationPath));
-            // "In" takes a list written as a','b, which becomes ('a','b'). Any other allowed
-            // operator compares against the single quoted value.
-            if (tmCustomFields.areaOperator == "In")
+            // "In" or "Not In" takes a list written as a','b, which becomes ('a','b'). Any other
+            // allowed operator compares against the single quoted value.
+            if (IsWiqlListOperator(tmCustomFields.areaOperator))
             {
                 areaClause = String.Format("[System.AreaPath] {0} ('{1}')", tmCustomFields.areaOperator, EscapeWiqlList(tmCustomFields.areaPath));
             }
-            if (tmCustomFields.iterationOperator == "In")
+            if (IsWiqlListOperator(tmCustomFields.iterationOperator))
             {
                 iterationClause = String.Format("[System.IterationPath] {0} ('{1}')", tmCustomFields.iterationOperator, EscapeWiqlList(tmCustomFields.iterationPath));
             }
@@ -405,11 +414,11 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 areaClause = String.Format("[Target].[System.AreaPath] {0} '{1}'", CheckWiqlOperator(hmCustomFields[0].AreaOperator), EscapeWiqlValue(hmCustomFields[0].AreaPath));
                 iterationClause = String.Format("[Target].[System.IterationPath] {0} '{1}'", CheckWiqlOperator(hmCustomFields[0].IterationOperator), EscapeWiqlValue(hmCustomFields[0].Iteration));
-                if (hmCustomFields[0].AreaOperator == "In")
+                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaClause = String.Format("[Target].[System.AreaPath] {0} ('{1}')", hmCustomFields[0].AreaOperator, EscapeWiqlList(hmCustomFields[0].AreaPath));
                 }
-                if (hmCustomFields[0].IterationOperator == "In")
+                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterationClause = String.Format("[Target].[System.IterationPath] {0} ('{1}')", hmCustomFields[0].IterationOperator, EscapeWiqlList(hmCustomFields[0].Iteration));
                 }
@@ -421,12 +430,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                     includeSourceText, CheckWiqlOperator(hmCustomFields[0].AreaOperator), EscapeWiqlValue(hmCustomFields[0].AreaPath));
                 iterationClause = String.Format("{0}[System.IterationPath] {1} '{2}'",
                     includeSourceText, CheckWiqlOperator(hmCustomFields[0].IterationOperator), EscapeWiqlValue(hmCustomFields[0].Iteration));
-                if (hmCustomFields[0].AreaOperator == "In")
+                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaClause = String.Format("{0}[System.AreaPath] {1} ('{2}')",
                         includeSourceText, hmCustomFields[0].AreaOperator, EscapeWiqlList(hmCustomFields[0].AreaPath));
                 }
-                if (hmCustomFields[0].IterationOperator == "In")
+                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterationClause = String.Format("{0}[System.IterationPath] {1} ('{2}')",
                         includeSourceText, hmCustomFields[0].IterationOperator, EscapeWiqlList(hmCustomFields[0].Iteration));
