@@ -66,7 +66,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                     if (hmCustomFields.Count == 1)
                     {
                         showHierarchy = false;
-                        wiqlQuery = $@"SELECT [System.Id], [System.WorkItemType], [System.Title], [System.AssignedTo], [System.State], [System.IterationPath], [System.AreaPath] FROM WorkItem WHERE ([System.Id] In ({commaSeperatedIds}) AND [System.WorkItemType] = '{EscapeWiqlValue(hmCustomFields[0].WiType)}') ";
+                        wiqlQuery = $@"SELECT [System.Id], [System.WorkItemType], [System.Title], [System.AssignedTo], [System.State], [System.IterationPath], [System.AreaPath] FROM WorkItems WHERE ([System.Id] In ({commaSeperatedIds}) AND [System.WorkItemType] = '{EscapeWiqlValue(hmCustomFields[0].WiType)}') ";
                     }
                     else
                     {
