@@ -61,8 +61,8 @@ namespace Integration.TFS.TFSVSO.Implementation
             PlanClient.GetTestConfigurationsAsync(Id).Result.Select(c => new TestConfigModel { Id = c.Id, Name = c.Name, Description = c.Description, IsDefault = c.IsDefault, State = (TestConfigState)c.State, Values = (c.Values ?? new List<Microsoft.VisualStudio.Services.TestManagement.TestPlanning.WebApi.NameValuePair>()).Select(v => new KeyValuePair<string, string>(v.Name, v.Value)).ToList() }).ToList();
 
         /// <summary>
-        /// Whether the test API serves the definition tree. 010's WIProject.CheckTestValidation compares its allowed
-        /// shapes with the tree by their roots: one tree, under the project or under a shared-steps suite.
+        /// Whether the test API serves the definition tree: one tree, under the project or under a shared-steps suite.
+        /// Only the root is compared; 010's WIProject.CheckTestValidation compares whole trees with its allowed shapes.
         /// </summary>
         public bool ValidationForTestApi(List<VirtualWorkItemDefinition> virtualWorkItemDefinition) =>
             virtualWorkItemDefinition?.Count == 1 && (virtualWorkItemDefinition[0].VType == VType.Project || virtualWorkItemDefinition[0].VType == VType.SSuite);
