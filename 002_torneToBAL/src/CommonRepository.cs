@@ -185,7 +185,7 @@ namespace torneTo.BAL
         public DocumentManagementResponse UploadDMSFile(string OAuthAccessToken, string filePath, string repoFolderPath, string ReportName, bool isOverwrite = false)
         {
             DebugLogger.LogStart("CommonRepository", "UploadDMSFile");
-            torneTo.Web.Common.DocumentManagementResponse documentManagementResponse = new torneTo.Web.Common.DocumentManagementResponse();
+            torneTo.Web.Common.DocumentManagementResponse documentManagementResponse = new torneTo.Web.Common.DocumentManagementResponse { isError = true };
 
             try
             {

@@ -371,7 +371,7 @@ namespace torneTo.BAL
         public async Task<DocumentManagementResponse> UploadDMSFile(string OAuthAccessToken, string filePath, string repoFolderPath, string ReportName, bool isOverwrite = false)
         {
             FoldersCollection foldersCollection = new FoldersCollection();
-            DocumentManagementResponse DocResponse = new DocumentManagementResponse();
+            DocumentManagementResponse DocResponse = new DocumentManagementResponse { isError = true };
             try
             {
                 MultipartFormDataContent form = new MultipartFormDataContent();
@@ -379,8 +379,7 @@ namespace torneTo.BAL
                 byte[] fileBytes = File.ReadAllBytes(filePath);
                 ByteArrayContent ByteArrayfileContent = new ByteArrayContent(fileBytes);
                 // A file that cannot be read, or any other exception, is logged. The caller then
-                // receives a freshly constructed DocumentManagementResponse with nothing set by
-                // this method.
+                // receives a DocumentManagementResponse with only isError set.
                 DocResponse = await UploadDMSFile(OAuthAccessToken, ByteArrayfileContent, repoFolderPath, ReportName, isOverwrite);
             }
             catch (Exception ex)
@@ -401,7 +400,8 @@ namespace torneTo.BAL
         public async Task<DocumentManagementResponse> UploadDMSFile(string OAuthAccessToken, ByteArrayContent fileContent, string repoFolderPath, string ReportName, bool isOverwrite = false)
         {
             FoldersCollection foldersCollection = new FoldersCollection();
-            DocumentManagementResponse DocResponse = new DocumentManagementResponse();
+            // Only the server's answer clears isError: every path that sends nothing is a failure.
+            DocumentManagementResponse DocResponse = new DocumentManagementResponse { isError = true };
             try
             {
                 if (await DMSServiceIsRunning(OAuthAccessToken))
