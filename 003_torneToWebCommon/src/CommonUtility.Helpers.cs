@@ -339,6 +339,15 @@ namespace torneTo.Web.Common
             return nodes == null ? new List<Tuple<string, string>>() : nodes.Select(n => Tuple.Create(n.OuterHtml, n.GetAttributeValue(attributeName, string.Empty))).ToList();
         }
 
+        /// <summary>Whether a WIQL operator takes a parenthesised list: "In" or "Not In", in any letter case.</summary>
+        public static bool IsWiqlListOperator(string wiqlOperator)
+        {
+            if (string.IsNullOrEmpty(wiqlOperator))
+                return false;
+            string op = wiqlOperator.Trim();
+            return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>Encrypts text with AES-256 (CBC) under a Base64 key and init vector; returns Base64.</summary>
         public static string EncryptStringAES256(string plainText, string keyBase64, string ivBase64)
         {

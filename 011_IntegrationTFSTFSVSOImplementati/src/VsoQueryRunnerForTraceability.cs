@@ -187,11 +187,11 @@ namespace Integration.TFS.TFSVSO.Implementation
                 // parenthesized list, replacing the single-value form built above. The line above
                 // still validates the operator, so an unsupported operator throws before either
                 // form is used.
-                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaClause = String.Format("[System.AreaPath] {0} ('{1}')", hmCustomFields[0].AreaOperator, EscapeWiqlList(hmCustomFields[0].AreaPath));
                 }
-                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterationClause = String.Format("[System.IterationPath] {0} ('{1}')", hmCustomFields[0].IterationOperator, EscapeWiqlList(hmCustomFields[0].Iteration));
                 }
@@ -333,14 +333,6 @@ namespace Integration.TFS.TFSVSO.Implementation
             "Contains Words", "Not Contains Words", "Ever", "Not Ever", "In Group", "Not In Group"
         };
 
-        private static bool IsWiqlListOperator(string op)
-        {
-            if (string.IsNullOrEmpty(op))
-                return false;
-            op = op.Trim();
-            return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
-        }
-
         private static string CheckWiqlOperator(string op)
         {
             // The operator is checked against the allow-list after trimming, but the untrimmed
@@ -376,11 +368,11 @@ namespace Integration.TFS.TFSVSO.Implementation
             iterationClause = String.Format("[System.IterationPath] {0} '{1}'", CheckWiqlOperator(tmCustomFields.iterationOperator), EscapeWiqlValue(tmCustomFields.iterationPath));
             // "In" or "Not In" takes a list written as a','b, which becomes ('a','b'). Any other
             // allowed operator compares against the single quoted value.
-            if (IsWiqlListOperator(tmCustomFields.areaOperator))
+            if (CommonUtility.IsWiqlListOperator(tmCustomFields.areaOperator))
             {
                 areaClause = String.Format("[System.AreaPath] {0} ('{1}')", tmCustomFields.areaOperator, EscapeWiqlList(tmCustomFields.areaPath));
             }
-            if (IsWiqlListOperator(tmCustomFields.iterationOperator))
+            if (CommonUtility.IsWiqlListOperator(tmCustomFields.iterationOperator))
             {
                 iterationClause = String.Format("[System.IterationPath] {0} ('{1}')", tmCustomFields.iterationOperator, EscapeWiqlList(tmCustomFields.iterationPath));
             }
@@ -414,11 +406,11 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 areaClause = String.Format("[Target].[System.AreaPath] {0} '{1}'", CheckWiqlOperator(hmCustomFields[0].AreaOperator), EscapeWiqlValue(hmCustomFields[0].AreaPath));
                 iterationClause = String.Format("[Target].[System.IterationPath] {0} '{1}'", CheckWiqlOperator(hmCustomFields[0].IterationOperator), EscapeWiqlValue(hmCustomFields[0].Iteration));
-                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaClause = String.Format("[Target].[System.AreaPath] {0} ('{1}')", hmCustomFields[0].AreaOperator, EscapeWiqlList(hmCustomFields[0].AreaPath));
                 }
-                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterationClause = String.Format("[Target].[System.IterationPath] {0} ('{1}')", hmCustomFields[0].IterationOperator, EscapeWiqlList(hmCustomFields[0].Iteration));
                 }
@@ -430,12 +422,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                     includeSourceText, CheckWiqlOperator(hmCustomFields[0].AreaOperator), EscapeWiqlValue(hmCustomFields[0].AreaPath));
                 iterationClause = String.Format("{0}[System.IterationPath] {1} '{2}'",
                     includeSourceText, CheckWiqlOperator(hmCustomFields[0].IterationOperator), EscapeWiqlValue(hmCustomFields[0].Iteration));
-                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaClause = String.Format("{0}[System.AreaPath] {1} ('{2}')",
                         includeSourceText, hmCustomFields[0].AreaOperator, EscapeWiqlList(hmCustomFields[0].AreaPath));
                 }
-                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterationClause = String.Format("{0}[System.IterationPath] {1} ('{2}')",
                         includeSourceText, hmCustomFields[0].IterationOperator, EscapeWiqlList(hmCustomFields[0].Iteration));

@@ -1349,14 +1349,6 @@ namespace Integration.TFS.TFS2017.Implementation
             return colWITotalCount.ToString() + ":" + rowWITotalCount.ToString();
         }
 
-        private static bool IsWiqlListOperator(string wiqlOperator)
-        {
-            if (string.IsNullOrEmpty(wiqlOperator))
-                return false;
-            string op = wiqlOperator.Trim();
-            return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
-        }
-
         private string GetTmAreaIterationClause(TraceabilityMatrixCustomeFields tmCustomFields, bool includeSource = false)
         {
             string areaClause = string.Empty;
@@ -1379,11 +1371,11 @@ namespace Integration.TFS.TFS2017.Implementation
             // The "In" and "Not In" operators, in any letter case, need a parenthesised list, so
             // the literal is wrapped, giving [System.AreaPath] In ('path'). Other operators take
             // the bare literal.
-            if (IsWiqlListOperator(tmCustomFields.areaOperator))
+            if (CommonUtility.IsWiqlListOperator(tmCustomFields.areaOperator))
             {
                 areaClause = string.Format("[System.AreaPath] {0} ('{1}')", tmCustomFields.areaOperator, areaPath);
             }
-            if (IsWiqlListOperator(tmCustomFields.iterationOperator))
+            if (CommonUtility.IsWiqlListOperator(tmCustomFields.iterationOperator))
             {
                 iterationClause = string.Format("[System.IterationPath] {0} ('{1}')", tmCustomFields.iterationOperator, iterationPath);
             }

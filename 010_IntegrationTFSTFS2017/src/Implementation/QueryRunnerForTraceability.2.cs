@@ -252,11 +252,11 @@ namespace Integration.TFS.TFS2017.Implementation
                 // For "In", the value is wrapped in parentheses, for example
                 // "[Target].[System.AreaPath] In ('A')". For "Under" or "=", it stays a bare
                 // quoted literal.
-                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaclause = string.Format("[Target].[System.AreaPath] {0} ('{1}')", hmCustomFields[0].AreaOperator, AreaPath);
                 }
-                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterclause = string.Format("[Target].[System.IterationPath] {0} ('{1}')", hmCustomFields[0].IterationOperator, Iteration);
                 }
@@ -267,11 +267,11 @@ namespace Integration.TFS.TFS2017.Implementation
 
                 areaclause = string.Format("{0}[System.AreaPath] {1} '{2}'", sourceTag, hmCustomFields[0].AreaOperator, AreaPath);
                 iterclause = string.Format("{0}[System.IterationPath] {1} '{2}'", sourceTag, hmCustomFields[0].IterationOperator, Iteration);
-                if (IsWiqlListOperator(hmCustomFields[0].AreaOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].AreaOperator))
                 {
                     areaclause = string.Format("{0}[System.AreaPath] {1} ('{2}')", sourceTag, hmCustomFields[0].AreaOperator, AreaPath);
                 }
-                if (IsWiqlListOperator(hmCustomFields[0].IterationOperator))
+                if (CommonUtility.IsWiqlListOperator(hmCustomFields[0].IterationOperator))
                 {
                     iterclause = string.Format("{0}[System.IterationPath] {1} ('{2}')", sourceTag, hmCustomFields[0].IterationOperator, Iteration);
                 }

@@ -226,14 +226,6 @@ namespace Integration.TFS.TFS2017.Implementation
             return wiqlOperator;
         }
 
-        private static bool IsWiqlListOperator(string wiqlOperator)
-        {
-            if (string.IsNullOrEmpty(wiqlOperator))
-                return false;
-            string op = wiqlOperator.Trim();
-            return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
-        }
-
         /// <summary>
         /// Builds " AND &lt;area&gt; AND &lt;iteration&gt;" for appending inside a WHERE group.
         /// With includeSource the prefix "[Source]." is placed before each field, for link queries.
@@ -260,9 +252,9 @@ namespace Integration.TFS.TFS2017.Implementation
 
             // "In" needs a parenthesised list, so the clause is rebuilt as "[System.AreaPath] In
             // ('path')". The test ignores case and also covers "Not In".
-            if (IsWiqlListOperator(areaOperator))
+            if (CommonUtility.IsWiqlListOperator(areaOperator))
                 areaClause = string.Format("[System.AreaPath] {0} ('{1}')", areaOperator, areaPath);
-            if (IsWiqlListOperator(iterationOperator))
+            if (CommonUtility.IsWiqlListOperator(iterationOperator))
                 iterationClause = string.Format("[System.IterationPath] {0} ('{1}')", iterationOperator, iterationPath);
 
             return string.Format(" AND {2}{0} AND {2}{1}", areaClause, iterationClause, source);
