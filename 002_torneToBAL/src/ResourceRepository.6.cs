@@ -685,7 +685,7 @@ namespace torneTo.BAL
                         if (rootNode != null)
                         {
 
-                            XmlNode controlGroup = rootNode.SelectSingleNode("//ControlGroup[@name=" + ToXPathLiteral(controlGroupName) + "]");
+                            XmlNode controlGroup = rootNode.SelectSingleNode("//ControlGroup[@name=" + CommonUtility.ToXPathLiteral(controlGroupName) + "]");
 
                             if (controlGroup != null)
                             {
@@ -700,7 +700,7 @@ namespace torneTo.BAL
 
                                 if (customControl != null)
                                 {
-                                    XmlNode nodeExists = controlGroup.SelectSingleNode("//ControlGroup[@name=" + ToXPathLiteral(controlGroupName) + "]//Control[@id=" + ToXPathLiteral(controlID) + "]");
+                                    XmlNode nodeExists = controlGroup.SelectSingleNode("//ControlGroup[@name=" + CommonUtility.ToXPathLiteral(controlGroupName) + "]//Control[@id=" + CommonUtility.ToXPathLiteral(controlID) + "]");
                                     if (nodeExists == null)
                                     {
                                         controlGroup.AppendChild(customControl);
@@ -735,14 +735,6 @@ namespace torneTo.BAL
             }
             Utility.Log(LogLevel.Error, "ResourceRepository.SaveAsCustomControls :: End");
             return fileStream;
-        }
-
-        private static string ToXPathLiteral(string value)
-        {
-            if (value == null) return "''";
-            if (!value.Contains("'")) return "'" + value + "'";
-            if (!value.Contains("\"")) return "\"" + value + "\"";
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
         }
 
         /// <summary>

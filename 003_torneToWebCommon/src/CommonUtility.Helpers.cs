@@ -348,6 +348,15 @@ namespace torneTo.Web.Common
             return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>The value as an XPath string literal: quoted with ' or ", or built with concat() when it holds both.</summary>
+        public static string ToXPathLiteral(string value)
+        {
+            if (value == null) return "''";
+            if (!value.Contains("'")) return "'" + value + "'";
+            if (!value.Contains("\"")) return "\"" + value + "\"";
+            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
+        }
+
         /// <summary>Encrypts text with AES-256 (CBC) under a Base64 key and init vector; returns Base64.</summary>
         public static string EncryptStringAES256(string plainText, string keyBase64, string ivBase64)
         {

@@ -405,8 +405,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
             {
                 var xmlDoc = new XmlDocument();
                 xmlDoc.Load(path);
-                var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]");
-                var sNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]//Control[@id=" + XPathLiteral(controlID) + "]") : null;
+                var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name=" + CommonUtility.ToXPathLiteral(controlGroupName) + "]");
+                var sNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name=" + CommonUtility.ToXPathLiteral(controlGroupName) + "]//Control[@id=" + CommonUtility.ToXPathLiteral(controlID) + "]") : null;
                 if (sNode != null && selectedNode != null)
                     nodeExist = true;
             }
@@ -485,8 +485,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                 {
                     var xmlDoc = new XmlDocument();
                     xmlDoc.Load(path);
-                    var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]");
-                    var selectedControlIDNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name=" + XPathLiteral(controlGroupName) + "]//Control[@id=" + XPathLiteral(controlID) + "]") : null;
+                    var selectedNode = xmlDoc.DocumentElement.SelectSingleNode("//ControlGroup[@name=" + CommonUtility.ToXPathLiteral(controlGroupName) + "]");
+                    var selectedControlIDNode = selectedNode != null ? selectedNode.SelectSingleNode("//ControlGroup[@name=" + CommonUtility.ToXPathLiteral(controlGroupName) + "]//Control[@id=" + CommonUtility.ToXPathLiteral(controlID) + "]") : null;
                     if (selectedControlIDNode == null && selectedNode != null)
                     {
                         if (selectedNode.Attributes.GetNamedItem("name").Value.ToString().ToLower() == controlGroupName.ToString().ToLower())
@@ -518,15 +518,6 @@ namespace torneTo.Web.UI.Simulation.Controllers
                 }
             }
             return Json(new { success = isAdded, isFilePresent = isUpdated, savedPath = savedPath });
-        }
-        private static string XPathLiteral(string value)
-        {
-            value = value ?? "";
-            if (!value.Contains("'"))
-                return "'" + value + "'";
-            if (!value.Contains("\""))
-                return "\"" + value + "\"";
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
         }
         [HttpPost]
         public JsonResult SaveCss()
