@@ -500,29 +500,29 @@ namespace torneTo.Web.UI.Controllers
                 else
                 {
                     DebugLogger.LogError("AdminPanelController.SaveGeneralSettings(): Collection settings not found in cache.");
-                    jsonResult = Json(new
-                    {
-                        Error = false,
-                        ExceptionOccurred = true,
-                        Message = "Collection settings not found in cache.",
-                        Status = WAStatusCode.UnhandledExceptionGeneric.ToString(),
-                    }, JsonRequestBehavior.AllowGet);
+                    jsonResult = SettingsNotSaved("Collection settings not found in cache.");
                 }
             }
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
-                jsonResult = Json(new
-                {
-                    Error = false,
-                    ExceptionOccurred = true,
-                    Message = ex.Message,
-                    Status = WAStatusCode.UnhandledExceptionGeneric.ToString(),
-                }, JsonRequestBehavior.AllowGet);
+                jsonResult = SettingsNotSaved(ex.Message);
             }
 
             DebugLogger.LogDebug("AdminPanelController.SaveGeneralSettings(): End");
             return jsonResult;
+        }
+
+        /// <summary>The answer of a settings save that failed, in the shape SaveModuleSettingsToService answers.</summary>
+        private JsonResult SettingsNotSaved(string message)
+        {
+            return Json(new
+            {
+                Error = false,
+                ExceptionOccurred = true,
+                Message = message,
+                Status = WAStatusCode.UnhandledExceptionGeneric.ToString(),
+            }, JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>
@@ -1102,13 +1102,7 @@ namespace torneTo.Web.UI.Controllers
             if (string.IsNullOrEmpty(collectionSettingsJson))
             {
                 DebugLogger.LogError("AdminPanelController.SaveVersionPackageSettings(): Collection settings not found in cache.");
-                return Json(new
-                {
-                    Error = false,
-                    ExceptionOccurred = true,
-                    Message = "Collection settings not found in cache.",
-                    Status = WAStatusCode.UnhandledExceptionGeneric.ToString(),
-                }, JsonRequestBehavior.AllowGet);
+                return SettingsNotSaved("Collection settings not found in cache.");
             }
             CollectionSettings collectionSetting = JsonConvert.DeserializeObject<CollectionSettings>(collectionSettingsJson, new ModuleConverter());
             Module module = collectionSetting.UserSettings.VersionPackageSettings;
