@@ -46,8 +46,8 @@ start_app() { # name webroot fastcgi-port
   echo $! > "$RUN/$1.pid"
   cd "$ROOT"
 }
-start_app services "$ROOT/006_torneToWebServices" $SERVICES_FCGI
-start_app ui "$ROOT/007_torneToWebUI" $UI_FCGI
+start_app services "$ROOT/torneTo.Web.Services" $SERVICES_FCGI
+start_app ui "$ROOT/torneTo.Web.UI" $UI_FCGI
 
 server_block() { # port webroot fastcgi-port
   cat <<CONF
@@ -71,15 +71,15 @@ events {}
 http {
   access_log $RUN/nginx-access.log;
   client_max_body_size 100m;
-$(server_block $UI_PORT "$ROOT/007_torneToWebUI" $UI_FCGI)
-$(server_block $SERVICES_PORT "$ROOT/006_torneToWebServices" $SERVICES_FCGI)
+$(server_block $UI_PORT "$ROOT/torneTo.Web.UI" $UI_FCGI)
+$(server_block $SERVICES_PORT "$ROOT/torneTo.Web.Services" $SERVICES_FCGI)
   # The Azure DevOps stand-in's server address (http://127.0.0.1/tfs/...): its clients work on the store in process,
   # and this answers the address over HTTP, as the services' server check (005 Server.CheckTfsServerAccessible) asks it.
   # A reference document's Uri (that address and the file's server-relative URL) answers the file from the SharePoint
   # stand-in's folder (006's SharePoint.StandIn.Folder setting).
   server {
     listen 127.0.0.1:80;
-    root $ROOT/006_torneToWebServices/App_Data/sharepoint-standin;
+    root $ROOT/torneTo.Web.Services/App_Data/sharepoint-standin;
     location / { try_files \$uri @standin; }
     location @standin { return 200 "Azure DevOps stand-in\n"; }
   }

@@ -130,7 +130,7 @@ namespace torneTo.Tests.Services
         {
             // The work item mapping as the services app reads it from its App_Data at the first lookup (through the request's MapPath, which the tests' requests can't do).
             FieldInfo mapping = typeof(BALCommon).GetField("mWorkItemMappingReader", BindingFlags.NonPublic | BindingFlags.Static);
-            mapping.SetValue(null, Activator.CreateInstance(mapping.FieldType, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "006_torneToWebServices", "App_Data", "WorkItemMapping.xml")));
+            mapping.SetValue(null, Activator.CreateInstance(mapping.FieldType, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "torneTo.Web.Services", "App_Data", "WorkItemMapping.xml")));
             InCall((service, repository) =>
             {
                 ScFileItem page = service.AddFile(new UploadDataInfo { FileName = "Login", ParentFolder = "/Docs", Type = "Simulation", FileData = Encoding.UTF8.GetBytes("<form>login</form>"), WithWorkItem = true }).Result;

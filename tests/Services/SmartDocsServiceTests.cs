@@ -31,7 +31,7 @@ namespace torneTo.Tests.Services
         /// </summary>
         private static void ColoursCached()
         {
-            var colours = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "006_torneToWebServices", "App_Data", "ColorCodeMapping.xml"))
+            var colours = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "torneTo.Web.Services", "App_Data", "ColorCodeMapping.xml"))
                 .Descendants("WorkItemColor").ToDictionary(c => (string)c.Attribute("wiName"), c => (string)c.Attribute("wiColorCode"));
             RedisHelper.SaveInCache("SmartDocsColorCodeMapping", JsonConvert.SerializeObject(colours));
         }

@@ -78,8 +78,8 @@ namespace torneTo.Tests.UI
         private static string FindRoot()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "007_torneToWebUI"))) return Path.Combine(dir.FullName, "007_torneToWebUI");
-            throw new DirectoryNotFoundException("007_torneToWebUI");
+                if (Directory.Exists(Path.Combine(dir.FullName, "torneTo.Web.UI"))) return Path.Combine(dir.FullName, "torneTo.Web.UI");
+            throw new DirectoryNotFoundException("torneTo.Web.UI");
         }
 
         /// <summary>The site's start: the UI's areas and routes, its settings, and its views through the engine below.</summary>

@@ -38,14 +38,14 @@ namespace torneTo.Tests.UI
         public override void Clear() { items.Clear(); }
     }
 
-    /// <summary>Maps an app path to the UI's web root, 007_torneToWebUI beside tests/.</summary>
+    /// <summary>Maps an app path to the UI's web root, torneTo.Web.UI beside tests/.</summary>
     internal class FakeServer : HttpServerUtilityBase
     {
         public override string MapPath(string path)
         {
             var folder = new System.IO.DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
-            while (!System.IO.Directory.Exists(System.IO.Path.Combine(folder.FullName, "007_torneToWebUI"))) folder = folder.Parent;
-            return System.IO.Path.Combine(folder.FullName, "007_torneToWebUI", path.TrimStart('~', '/'));
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(folder.FullName, "torneTo.Web.UI"))) folder = folder.Parent;
+            return System.IO.Path.Combine(folder.FullName, "torneTo.Web.UI", path.TrimStart('~', '/'));
         }
     }
 
