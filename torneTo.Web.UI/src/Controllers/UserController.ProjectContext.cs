@@ -364,7 +364,7 @@ namespace torneTo.Web.UI.Controllers
                         }
                         this.TfsProjectInfo = tfsProjectInfo;
 
-                        //Bug 276690: Clear ImageFigure Color should work after reassigning color to Cluster
+                        //Clear ImageFigure Color should work after reassigning color to Cluster
                         if (this.ColorCodeDictionary == null)
                             LoadColorCodeMappingXml();
 
@@ -510,7 +510,7 @@ namespace torneTo.Web.UI.Controllers
        /// <summary>
         /// This call checks if User has opened same project afresh or had GetLatest. Accordingly 
         /// update user RecentList.
-        /// CR-6616 bug:269938:User is connected to the team other than the team selected from the 
+        /// User is connected to the team other than the team selected from the 
         /// Recent list.To overcome this scenario, team guid is added to check if both project and
         /// team are same
         /// </summary>
