@@ -547,14 +547,14 @@ namespace torneTo.Web.UI.Controllers
 
                 // Matching compares Id strings exactly. Entries already in the list without an Id
                 // are skipped.
-                StakeHolderInfo siihaveasSubstakeholder = allStakeHolders.FirstOrDefault(s => s.Id != null && s.Id.ToString() == group.GroupId.ToString());
-                if (siihaveasSubstakeholder != null)
+                StakeHolderInfo groupStakeHolder = allStakeHolders.FirstOrDefault(s => s.Id != null && s.Id.ToString() == group.GroupId.ToString());
+                if (groupStakeHolder != null)
                 {
-                    if (siihaveasSubstakeholder.SubStakeholders == null)
+                    if (groupStakeHolder.SubStakeholders == null)
                     {
-                        siihaveasSubstakeholder.SubStakeholders = new List<StakeHolderInfo>();
+                        groupStakeHolder.SubStakeholders = new List<StakeHolderInfo>();
                     }
-                    siihaveasSubstakeholder.SubStakeholders.Add(subStakeHolder);
+                    groupStakeHolder.SubStakeholders.Add(subStakeHolder);
                 }
                 else
                 {

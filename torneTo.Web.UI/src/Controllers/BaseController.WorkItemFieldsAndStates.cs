@@ -549,12 +549,12 @@ namespace torneTo.Web.UI.Controllers
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     client.DefaultRequestHeaders.Add("tokenkey", tokenKey);
                     client.Timeout = new TimeSpan(0, 10, 0);
-                    var projetvWiWIState = "workitemfields/state?";
+                    var workItemStatePath = "workitemfields/state?";
                     var getAllProjectWiType = "getAllProjectWiTypeAndStates=" + getAllProjectWiTypeAndStates.ToString();
                     var getForceToRef = "forceToRefresh=" + forceToRefresh.ToString();
                     // Example: with both flags false the path ends in
                     // "workitemfields/state?getAllProjectWiTypeAndStates=False&forceToRefresh=False".
-                    var requestUri = baseAddress + "/Services/ProjectService.svc/" + projetvWiWIState + getAllProjectWiType + "&" + getForceToRef;
+                    var requestUri = baseAddress + "/Services/ProjectService.svc/" + workItemStatePath + getAllProjectWiType + "&" + getForceToRef;
                     var response = client.GetAsync(requestUri).Result;
                     if (response.IsSuccessStatusCode)
                     {

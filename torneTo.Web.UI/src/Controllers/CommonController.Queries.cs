@@ -131,9 +131,9 @@ namespace torneTo.Web.UI.Controllers
                     // Ten minutes, because layout retrieval for many types can be slow.
                     client.Timeout = new TimeSpan(00, 10, 00);
 
-                    string serviceEndNpoint = serviceBaseUri + "/Services/ProjectService.svc/getWorkItemsLayoutInfos";
+                    string serviceEndpoint = serviceBaseUri + "/Services/ProjectService.svc/getWorkItemsLayoutInfos";
 
-                    HttpResponseMessage response = client.PostAsJsonAsync(serviceEndNpoint, workItemTypes).Result;
+                    HttpResponseMessage response = client.PostAsJsonAsync(serviceEndpoint, workItemTypes).Result;
                     // A non-success status throws here. The throw is caught and logged below, and
                     // null is returned.
                     response.EnsureSuccessStatusCode();

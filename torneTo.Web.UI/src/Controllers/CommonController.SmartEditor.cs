@@ -124,17 +124,17 @@ namespace torneTo.Web.UI.Controllers
         private string ConvertImagetoBase64(HttpPostedFileBase myFile, bool isImage)
         {
             DebugLogger.LogDebug("CommonController.ConvertImagetoBase64(): Start");
-            string phtoVal = string.Empty;
+            string base64Value = string.Empty;
             try
             {
                 if (Path.GetExtension(myFile.FileName) == null)
                 {
-                    return phtoVal;
+                    return base64Value;
                 }
 
                 if (string.IsNullOrEmpty(Path.GetFileName(myFile.FileName)))
                 {
-                    return phtoVal;
+                    return base64Value;
                 }
 
                 int ContentLength = myFile.ContentLength;
@@ -142,7 +142,7 @@ namespace torneTo.Web.UI.Controllers
                 // 3000-byte array and a 4000-character Base64 string.
                 Byte[] myContent = new Byte[ContentLength];
                 myFile.InputStream.Read(myContent, 0, ContentLength);
-                phtoVal = Convert.ToBase64String(myContent);
+                base64Value = Convert.ToBase64String(myContent);
             }
             catch (Exception ex)
             {
@@ -150,7 +150,7 @@ namespace torneTo.Web.UI.Controllers
             }
 
             DebugLogger.LogDebug("CommonController.ConvertImagetoBase64(): End");
-            return phtoVal;
+            return base64Value;
         }
 
         /// <summary>

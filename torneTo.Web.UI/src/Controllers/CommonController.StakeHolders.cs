@@ -4,7 +4,7 @@ using Microsoft.ApplicationInsights;
 using System.Web.Mvc;
 using torneTo.Web.Common;
 using torneTo.Web.UI.Models;
-using Finexp=torneTo.Web.UI.Models.JQX_QueryDropDown;
+using QueryDropDown=torneTo.Web.UI.Models.JQX_QueryDropDown;
 using System.Linq;
 
 using System.Xml.Linq;
@@ -22,26 +22,26 @@ namespace torneTo.Web.UI.Controllers
         /// Returns Query Folders (treeview with child structure (same as dialog box - org.)).  Allows User to select Query that contain child.
         ///	can't assign values directly because it will create the same instance of ComboTreeQueryFolderTreeViewItem.
         /// </summary>
-        private List<Finexp.ComboTreeQueryFolderTreeViewItem> GetQueryFolderEjTreeGridViewItemCollection(Finexp.WIQueryFolderCollection folderCollection, ref int id, int parentid, Finexp.ComboTreeQueryFolderTreeViewItem item)
+        private List<QueryDropDown.ComboTreeQueryFolderTreeViewItem> GetQueryFolderEjTreeGridViewItemCollection(QueryDropDown.WIQueryFolderCollection folderCollection, ref int id, int parentid, QueryDropDown.ComboTreeQueryFolderTreeViewItem item)
         {
             DebugLogger.LogDebug("CommonController.GetQueryFolderEjTreeGridViewItemCollection(): Start");
 
-            List<Finexp.ComboTreeQueryFolderTreeViewItem> ItemCollection = new List<Finexp.ComboTreeQueryFolderTreeViewItem>();
-            List<Finexp.ComboTreeQueryFolderTreeViewItem> temp = null; ;
-            Finexp.ComboTreeQueryFolderTreeViewItem treeitem = null;
+            List<QueryDropDown.ComboTreeQueryFolderTreeViewItem> ItemCollection = new List<QueryDropDown.ComboTreeQueryFolderTreeViewItem>();
+            List<QueryDropDown.ComboTreeQueryFolderTreeViewItem> temp = null; ;
+            QueryDropDown.ComboTreeQueryFolderTreeViewItem treeitem = null;
 
             if (folderCollection != null)
             {
-                foreach (Finexp.WIQueryFolder folder in folderCollection)
+                foreach (QueryDropDown.WIQueryFolder folder in folderCollection)
                 {
                     //can't assign values directly because it will create the same instance of ComboTreeQueryFolderTreeViewItem
                     //so need this patch of code
 
-                    item = new Finexp.ComboTreeQueryFolderTreeViewItem { text = folder.Name, id = (id + 1), parentid = parentid, hasChildren = folder.hasChildren, value = "Folder" };
+                    item = new QueryDropDown.ComboTreeQueryFolderTreeViewItem { text = folder.Name, id = (id + 1), parentid = parentid, hasChildren = folder.hasChildren, value = "Folder" };
                     ItemCollection.Add(item);
 
                     if (item.children == null)
-                        item.children = new List<Finexp.ComboTreeQueryFolderTreeViewItem>();
+                        item.children = new List<QueryDropDown.ComboTreeQueryFolderTreeViewItem>();
 
 
                     // Keeps the counter at the last id handed out, so the next sibling or query
@@ -63,12 +63,12 @@ namespace torneTo.Web.UI.Controllers
 
                         // Queries are only added for folders flagged hasChildren, so that flag
                         // must be set first, as SetHasChildrenProperty does.
-                        temp = new List<Finexp.ComboTreeQueryFolderTreeViewItem>();
-                        foreach (Finexp.WIQueryItem subQuery in folder.Queries)
+                        temp = new List<QueryDropDown.ComboTreeQueryFolderTreeViewItem>();
+                        foreach (QueryDropDown.WIQueryItem subQuery in folder.Queries)
                         {
                             // Query nodes keep the query id in value, while folder nodes carry the
                             // literal "Folder", which is how a caller tells the two apart.
-                            treeitem = new Finexp.ComboTreeQueryFolderTreeViewItem { text = subQuery.Name, id = (id + 1), parentid = item.id, value = subQuery.id, hasChildren = subQuery.hasChildren, querytext = subQuery.QueryText };
+                            treeitem = new QueryDropDown.ComboTreeQueryFolderTreeViewItem { text = subQuery.Name, id = (id + 1), parentid = item.id, value = subQuery.id, hasChildren = subQuery.hasChildren, querytext = subQuery.QueryText };
                             id = id + 1;
                             temp.Add(treeitem);
                         }
@@ -82,33 +82,33 @@ namespace torneTo.Web.UI.Controllers
             DebugLogger.LogDebug("CommonController.GetQueryFolderTreeViewItemCollection(): End");
             return ItemCollection;
         }
-        private List<Finexp.QueryFolderTreeViewItem> GetQueryFolderTreeViewItemCollection(Finexp.WIQueryFolderCollection folderCollection)
+        private List<QueryDropDown.QueryFolderTreeViewItem> GetQueryFolderTreeViewItemCollection(QueryDropDown.WIQueryFolderCollection folderCollection)
         {
             DebugLogger.LogDebug("CommonController.GetQueryFolderTreeViewItemCollection(): Start");
 
-            List<Finexp.QueryFolderTreeViewItem> ItemCollection = new List<Finexp.QueryFolderTreeViewItem>();
-            Finexp.QueryFolderTreeViewItem item = null;
-            Finexp.QueryFolderTreeViewItem subitem = null;
+            List<QueryDropDown.QueryFolderTreeViewItem> ItemCollection = new List<QueryDropDown.QueryFolderTreeViewItem>();
+            QueryDropDown.QueryFolderTreeViewItem item = null;
+            QueryDropDown.QueryFolderTreeViewItem subitem = null;
 
             if (folderCollection != null)
             {
-                foreach (Finexp.WIQueryFolder folder in folderCollection)
+                foreach (QueryDropDown.WIQueryFolder folder in folderCollection)
                 {
                     // The id holds "Folder" for folders and the query id for queries; tree node
                     // ids are not unique here.
-                    item = new Finexp.QueryFolderTreeViewItem { text = folder.Name, id = "Folder", hasChildren = folder.hasChildren };
+                    item = new QueryDropDown.QueryFolderTreeViewItem { text = folder.Name, id = "Folder", hasChildren = folder.hasChildren };
                     // Subfolders are added before the folder's own queries, so in each children
                     // list the folders come first.
                     item.children = GetQueryFolderTreeViewItemCollection(folder.SubFolders);
 
 
                     if (item.children == null)
-                        item.children = new List<Finexp.QueryFolderTreeViewItem>();
+                        item.children = new List<QueryDropDown.QueryFolderTreeViewItem>();
 
 
-                    foreach (Finexp.WIQueryItem subQuery in folder.Queries)
+                    foreach (QueryDropDown.WIQueryItem subQuery in folder.Queries)
                     {
-                        subitem = new Finexp.QueryFolderTreeViewItem { text = subQuery.Name, id = subQuery.id, hasChildren = subQuery.hasChildren, QueryText=subQuery.QueryText };
+                        subitem = new QueryDropDown.QueryFolderTreeViewItem { text = subQuery.Name, id = subQuery.id, hasChildren = subQuery.hasChildren, QueryText=subQuery.QueryText };
                         item.children.Add(subitem);
                     }
 
@@ -124,7 +124,7 @@ namespace torneTo.Web.UI.Controllers
         /// Sets hasChildren on every folder at this level and, through recursion, on nested folders
         /// that have contents.
         /// </summary>
-        private void SetHasChildrenProperty(Finexp.WIQueryFolderCollection folderCollection)
+        private void SetHasChildrenProperty(QueryDropDown.WIQueryFolderCollection folderCollection)
         {
             DebugLogger.LogDebug("CommonController.SetHasChildrenProperty(): Start");
             if (folderCollection == null)
@@ -132,7 +132,7 @@ namespace torneTo.Web.UI.Controllers
                 DebugLogger.LogDebug("CommonController.SetHasChildrenProperty(): End");
                 return;
             }
-            foreach (Finexp.WIQueryFolder folder in folderCollection)
+            foreach (QueryDropDown.WIQueryFolder folder in folderCollection)
             {
                 // A folder counts as having children when it has queries or subfolders; recursion
                 // only goes into folders that do.

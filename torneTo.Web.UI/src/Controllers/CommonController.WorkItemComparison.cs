@@ -105,7 +105,7 @@ namespace torneTo.Web.UI.Controllers
 
                 // The tasks are created cold and started together below, so all five loads run at
                 // once before any await.
-                Task<WorkItemPartsComparisonResult> propertiesPanetTask = new Task<WorkItemPartsComparisonResult>(() => WorkItemPanelPropertiesPane(workItemPanelItemsInfo, workItemPartsComparison));
+                Task<WorkItemPartsComparisonResult> propertiesPaneTask = new Task<WorkItemPartsComparisonResult>(() => WorkItemPanelPropertiesPane(workItemPanelItemsInfo, workItemPartsComparison));
                 Task<WorkItemPartsComparisonResult> linksTask = new Task<WorkItemPartsComparisonResult>(() => WorkItemPanelLinksPane(workItemPanelItemsInfo));
                 Task<WorkItemPartsComparisonResult> attachmentsTask = new Task<WorkItemPartsComparisonResult>(() => WorkItemPanelAttachmentsPane(workItemPanelItemsInfo, workItemPartsComparison));
                 // The collection id and name are copied into locals on the request thread. The
@@ -114,7 +114,7 @@ namespace torneTo.Web.UI.Controllers
                 var projectCollecctionName = ProjectCollectionName;
                 Task<List<ConfigField>> configuredFieldsTask = new Task<List<ConfigField>>(() => GetWorkItemDisplayFieldsForCompare(projectCollecctionId, projectCollecctionName));
                 Task<List<string>> comparelinksConfigTask = new Task<List<string>>(() => GetCompareLinksConfigurations(projectCollecctionId, projectCollecctionName));
-                propertiesPanetTask.Start();
+                propertiesPaneTask.Start();
                 linksTask.Start();
                 attachmentsTask.Start();
                 configuredFieldsTask.Start();
@@ -123,7 +123,7 @@ namespace torneTo.Web.UI.Controllers
 
                 // These awaits run in sequence, but every task is already running, so the total
                 // wait is about the slowest load, not the sum.
-                WorkItemPartsComparisonResult propComparison = await propertiesPanetTask;
+                WorkItemPartsComparisonResult propComparison = await propertiesPaneTask;
                 WorkItemPartsComparisonResult linksComparison = await linksTask;
                 WorkItemPartsComparisonResult attachmkentsComparison = await attachmentsTask;
 

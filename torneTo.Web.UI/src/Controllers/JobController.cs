@@ -365,10 +365,10 @@ namespace torneTo.Web.UI.Controllers
                 {
                     // The "ServiceAddress" app setting must be an absolute URI, or new Uri throws
                     // and the error is only logged.
-                    var varW2MpasServiceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
+                    var serviceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
                     using (var client = new HttpClient())
                     {
-                        client.BaseAddress = new Uri(varW2MpasServiceAddress);
+                        client.BaseAddress = new Uri(serviceAddress);
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         client.DefaultRequestHeaders.Add("tokenkey", accessTokenKey);
@@ -438,10 +438,10 @@ namespace torneTo.Web.UI.Controllers
             {
                 try
                 {
-                    var varW2MpasServiceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
+                    var serviceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
                     using (var client = new HttpClient())
                     {
-                        client.BaseAddress = new Uri(varW2MpasServiceAddress);
+                        client.BaseAddress = new Uri(serviceAddress);
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         client.DefaultRequestHeaders.Add("tokenkey", accessTokenKey);
@@ -505,17 +505,17 @@ namespace torneTo.Web.UI.Controllers
             {
                 try
                 {
-                    var varW2MpasServiceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
+                    var serviceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
                     using (var client = new HttpClient())
                     {
-                        client.BaseAddress = new Uri(varW2MpasServiceAddress);
+                        client.BaseAddress = new Uri(serviceAddress);
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         client.DefaultRequestHeaders.Add("tokenkey", accessTokenKey);
                         client.Timeout = new TimeSpan(0, 10, 0);
                         // The path is appended to ServiceAddress itself, so the URL sent here is
                         // absolute.
-                        var response = await client.PostAsJsonAsync(varW2MpasServiceAddress + "/Services/JobService.svc/job/jobresult", serviceJobGuid);
+                        var response = await client.PostAsJsonAsync(serviceAddress + "/Services/JobService.svc/job/jobresult", serviceJobGuid);
                         if (response.IsSuccessStatusCode)
                         {
                             string jobResult = await response.Content.ReadAsAsync<string>();
@@ -571,15 +571,15 @@ namespace torneTo.Web.UI.Controllers
             {
                 try
                 {
-                    var varW2MpasServiceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
+                    var serviceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
                     using (var client = new HttpClient())
                     {
-                        client.BaseAddress = new Uri(varW2MpasServiceAddress);
+                        client.BaseAddress = new Uri(serviceAddress);
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         client.DefaultRequestHeaders.Add("tokenkey", accessTokenKey);
                         client.Timeout = new TimeSpan(0, 10, 0);
-                        var response = await client.PostAsJsonAsync(varW2MpasServiceAddress + "/Services/JobService.svc/job/jobstate", jobId);
+                        var response = await client.PostAsJsonAsync(serviceAddress + "/Services/JobService.svc/job/jobstate", jobId);
                         if (response.IsSuccessStatusCode)
                         {
                             // The body must deserialize as a JobStates value.
