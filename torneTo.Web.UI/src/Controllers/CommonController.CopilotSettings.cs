@@ -441,7 +441,7 @@ namespace torneTo.Web.UI.Controllers
             ".dotm"
         };
         private string mServiceAddress = ConfigurationManager.AppSettings["ServiceAddress"];
-        internal static string ripdataconfig(string input)
+        internal static string GetInnerTextFromHtml(string input)
         {
             var document = new HtmlAgilityPack.HtmlDocument();
             document.LoadHtml(input);
