@@ -66,7 +66,6 @@ namespace torneTo.Web.UI.Controllers
                 return RedirectToAction("SignIn", "User", new { area = "" });
             }
 
-            /* PBI #367 */
             string ServerUrl = null;
             string CollectionName = null;
             string ProjectName = null;
@@ -159,7 +158,6 @@ namespace torneTo.Web.UI.Controllers
             }
             else // if trying to open specific item via tfsconnecterId
             {
-                /*# PBI 1010*/
                 //if there is a Query string param provided, insert the header in request for other web to know this is an external command flow
                 if (TempData["Guid"] != null)
                 {
@@ -171,7 +169,7 @@ namespace torneTo.Web.UI.Controllers
                     TempData.Remove("Guid");
                 }
 
-                //check the session of server and TFS the user is connected to - PBI 902
+                //check the session of server and TFS the user is connected to
                 if (TfsServerURL != null && ProjectCollectionName != null
                     && this.ProjectName != null && CheckValueInTfsServerUrlCollection(ServerUrl) &&
                     CheckValueInProjectCollectionNameCollection(CollectionName) &&
