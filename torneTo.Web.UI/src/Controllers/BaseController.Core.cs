@@ -252,8 +252,8 @@ namespace torneTo.Web.UI.Controllers
     protected const string RULES_CONFIGURATION_SHOW_ASK_FOR_PWD = "ShowAskForPassword";
     protected const string RULES_CONFIGURATION_CHECKED_ASK_FOR_PWD = "CheckedAskForPassword";
     protected const string RULES_CONFIGURATION_SHOW_STATES = "ShowStates";
-    protected const string RULES_CONFIGURATION_SHOW_AUTOClOSE = "ShowAutoClose";
-    protected const string RULES_CONFIGURATION_CHECKED_AUTOClOSE = "CheckedAutoClose";
+    protected const string RULES_CONFIGURATION_SHOW_AUTOCLOSE = "ShowAutoClose";
+    protected const string RULES_CONFIGURATION_CHECKED_AUTOCLOSE = "CheckedAutoClose";
     protected const string CONFIG_SHOW_DUEDATE = "ShowDueDate";
     protected const string CONFIG_DEFAULT_DUEDATE_CHEKED = "DefaultDueDateChecked";
     protected const string CONFIG_DEFAULT_DUEDATE_VALUE = "DefaultDueDateValue";

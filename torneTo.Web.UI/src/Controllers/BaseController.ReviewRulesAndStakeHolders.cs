@@ -263,10 +263,10 @@ namespace torneTo.Web.UI.Controllers
                             ConfigField showRulesStatesField = reviewSettings.RulesConfigurations.ConfigField.Find(cf => string.Compare(cf.Name, RULES_CONFIGURATION_SHOW_STATES, StringComparison.CurrentCulture) == 0);
                             collectionSettingsFields.Add(showRulesStatesField);
 
-                            ConfigField showAutoCloseField = reviewSettings.RulesConfigurations.ConfigField.Find(cf => string.Compare(cf.Name, RULES_CONFIGURATION_SHOW_AUTOClOSE, StringComparison.CurrentCulture) == 0);
+                            ConfigField showAutoCloseField = reviewSettings.RulesConfigurations.ConfigField.Find(cf => string.Compare(cf.Name, RULES_CONFIGURATION_SHOW_AUTOCLOSE, StringComparison.CurrentCulture) == 0);
                             collectionSettingsFields.Add(showAutoCloseField);
 
-                            ConfigField checkAlwaysSetAutoCloseField = reviewSettings.RulesConfigurations.ConfigField.Find(cf => string.Compare(cf.Name, RULES_CONFIGURATION_CHECKED_AUTOClOSE, StringComparison.CurrentCulture) == 0);
+                            ConfigField checkAlwaysSetAutoCloseField = reviewSettings.RulesConfigurations.ConfigField.Find(cf => string.Compare(cf.Name, RULES_CONFIGURATION_CHECKED_AUTOCLOSE, StringComparison.CurrentCulture) == 0);
                             collectionSettingsFields.Add(checkAlwaysSetAutoCloseField);
                         }
 
@@ -394,11 +394,11 @@ namespace torneTo.Web.UI.Controllers
                         {
                             reviewRulesSectionSettings.RulesStatesVisible = cf.Value;
                         }
-                        else if (cf.Name == RULES_CONFIGURATION_SHOW_AUTOClOSE)
+                        else if (cf.Name == RULES_CONFIGURATION_SHOW_AUTOCLOSE)
                         {
                             reviewRulesSectionSettings.ShowAutoCloseCheckBox = cf.Value;
                         }
-                        else if (cf.Name == RULES_CONFIGURATION_CHECKED_AUTOClOSE)
+                        else if (cf.Name == RULES_CONFIGURATION_CHECKED_AUTOCLOSE)
                         {
                             reviewRulesSectionSettings.IsAutoCloseSilent = cf.Value;
                         }
