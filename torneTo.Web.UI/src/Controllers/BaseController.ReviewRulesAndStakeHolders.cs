@@ -503,17 +503,17 @@ namespace torneTo.Web.UI.Controllers
             string current = LoginUserInfo.AccountName;
             foreach (var item in tfsUsers)
             {
-                string accountName = (string)item.Value["AccountName"];
+                string accountName = item.Value["AccountName"];
                 StakeHolderInfo stHolder = new StakeHolderInfo();
-                stHolder.DisplayName = (string)item.Value["DisplayName"];
-                stHolder.EmailAddress = (string)item.Value["MailAddress"];
-                stHolder.AccountName = (string)item.Value["AccountName"];
-                stHolder.DomainName = (string)item.Value["Domain"];
-                stHolder.UserStatus = (string)item.Value["UserStatus"];
-                var groups = CommonUtility.Deserialize<List<IdentityAssociatedGroup>>((string)item.Value["IdentityAssociatedGroups"]);
+                stHolder.DisplayName = item.Value["DisplayName"];
+                stHolder.EmailAddress = item.Value["MailAddress"];
+                stHolder.AccountName = item.Value["AccountName"];
+                stHolder.DomainName = item.Value["Domain"];
+                stHolder.UserStatus = item.Value["UserStatus"];
+                var groups = CommonUtility.Deserialize<List<IdentityAssociatedGroup>>(item.Value["IdentityAssociatedGroups"]);
                 if (item.Value.ContainsKey("Id"))
                 {
-                    stHolder.Id = (string)item.Value["Id"];
+                    stHolder.Id = item.Value["Id"];
                 }
                 // The current user is flagged by an exact, case-sensitive match on account name.
                 if (current == accountName)

@@ -30,7 +30,7 @@ namespace torneTo.Web.UI.Controllers
     {
       get
       {
-        var uri = (string) null;
+        string uri = null;
         // An absent cookie gives an empty string, not null, so the cookie branch below is skipped
         // rather than looking up a null key.
         string uiGUID = (Request.Cookies.AllKeys.Contains(BaseController.UI_GUID) ? Request.Cookies[BaseController.UI_GUID].Value : string.Empty);
