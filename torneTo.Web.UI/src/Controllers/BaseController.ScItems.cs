@@ -705,7 +705,7 @@ namespace torneTo.Web.UI.Controllers
                 string error = string.Empty;
                 mLastExceptionDetails = JsonConvert.DeserializeObject<ExceptionDetails>(jobResultData.Result);
                 // Status 16 gets a fixed message instead of the reported exception text.
-                if (mLastExceptionDetails.Status == 16)
+                if (mLastExceptionDetails.Status == (int)WAStatusCode.InternalError)
                 {
                     error = "Some error occurred! ";
                 }

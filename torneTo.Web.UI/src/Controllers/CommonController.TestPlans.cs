@@ -623,7 +623,7 @@ namespace torneTo.Web.UI.Controllers
                 // formatted by ExceptionHelper.ReportException. The JSON always carries Result,
                 // IsWriteException and ErrorMessage, and ErrorMessage stays empty when no
                 // exception details were recorded.
-                if (mLastExceptionOccured.Status == 16)
+                if (mLastExceptionOccured.Status == (int)WAStatusCode.InternalError)
                 {
                     message = "Copy Test Plan Fail";
                 }
