@@ -289,18 +289,18 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         private void UpdateReviewStateInSession(int reqWorkItemId, ReviewRequest reviewRequest)
         {
             var collectionUri = TfsServerURL + @"/" + ProjectCollectionName;
-            var tempReqReviewRequestInfo = AssignedToMeItemsInfo;
-            var tReqReviewRequestInfo = MyReviewItemsInfo;
-            if (tReqReviewRequestInfo != null)
+            var assignedToMeItemsInfo = AssignedToMeItemsInfo;
+            var myReviewItemsInfo = MyReviewItemsInfo;
+            if (myReviewItemsInfo != null)
             {
-                if (tReqReviewRequestInfo.ContainsKey(collectionUri))
+                if (myReviewItemsInfo.ContainsKey(collectionUri))
                 {
                     // The cache key is the project URI with the team name added, or the project
                     // URI alone when there is no team name. It must match the key used when the
                     // lists were stored.
-                    if (tReqReviewRequestInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
+                    if (myReviewItemsInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
                     {
-                        ReviewRequestInfo reviewRequestInfo = tReqReviewRequestInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
+                        ReviewRequestInfo reviewRequestInfo = myReviewItemsInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
                         if (reviewRequestInfo != null)
                         {
                             if (reviewRequestInfo.ReviewState == ReviewStates.Closed)
@@ -313,13 +313,13 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     }
                 }
             }
-            if (tempReqReviewRequestInfo != null)
+            if (assignedToMeItemsInfo != null)
             {
-                if (tempReqReviewRequestInfo.ContainsKey(collectionUri))
+                if (assignedToMeItemsInfo.ContainsKey(collectionUri))
                 {
-                    if (tempReqReviewRequestInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
+                    if (assignedToMeItemsInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
                     {
-                        ReviewRequestInfo reviewRequestInfo = tempReqReviewRequestInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
+                        ReviewRequestInfo reviewRequestInfo = assignedToMeItemsInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
                         if (reviewRequestInfo != null)
                         {
                             if (reviewRequestInfo.ReviewState == ReviewStates.Closed)
@@ -346,23 +346,23 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
 
             ChangeReviewStateInfo res = new ChangeReviewStateInfo();
             res.StatusCode = WAStatusCode.EVENT_UNKNOWN;
-            ReviewStates reviewExpertState = ReviewStates.Openned;
+            ReviewStates newReviewState = ReviewStates.Openned;
             bool result = true;
 
             if (reqWorkItemId>0)
             {
                 if(reviewState=="1") // Completed
                 {
-                    reviewExpertState = ReviewStates.Closed;
+                    newReviewState = ReviewStates.Closed;
                 }
                 else if(reviewState=="2") // Discussion
                 {
-                    reviewExpertState = ReviewStates.Draft;
+                    newReviewState = ReviewStates.Draft;
                 }
                 ReviewResponseAction reviewResponseAction = new ReviewResponseAction()
                 {
                     ReviewId = reqWorkItemId,
-                    ReviewStates = reviewExpertState,
+                    ReviewStates = newReviewState,
                     EmailSubject = CONST_REVIEW_COMPLETE_EMAIL_SUBJECT,
                     EmailContent = CONST_REVIEW_COMPLETE_EMAIL_CONTENT
 
@@ -391,27 +391,27 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             else
             {
                 var collectionUri = TfsServerURL + @"/" + ProjectCollectionName;
-                var tempReqReviewRequestInfo = AssignedToMeItemsInfo;
-                var tReqReviewRequestInfo = MyReviewItemsInfo;
-                if (tReqReviewRequestInfo != null)
+                var assignedToMeItemsInfo = AssignedToMeItemsInfo;
+                var myReviewItemsInfo = MyReviewItemsInfo;
+                if (myReviewItemsInfo != null)
                 {
-                    if (tReqReviewRequestInfo.ContainsKey(collectionUri))
+                    if (myReviewItemsInfo.ContainsKey(collectionUri))
                     {
-                        if (tReqReviewRequestInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
+                        if (myReviewItemsInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
                         {
-                            ReviewRequestInfo reviewRequestInfo = tReqReviewRequestInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
+                            ReviewRequestInfo reviewRequestInfo = myReviewItemsInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
                             if (reviewRequestInfo != null)
                             {
                                 // When the backend reports that an expired review was moved to
                                 // discussion, the cache marks it Closed instead. The state
                                 // variable is changed here, so the second list below sees the
                                 // already-changed value.
-                                if(res.ReviewExpired && reviewExpertState==ReviewStates.Draft)
+                                if(res.ReviewExpired && newReviewState==ReviewStates.Draft)
                                 {
-                                    reviewExpertState = ReviewStates.Closed;
+                                    newReviewState = ReviewStates.Closed;
                                  }
-                                reviewRequestInfo.ReviewState = reviewExpertState;
-                                if(reviewExpertState == ReviewStates.Closed)
+                                reviewRequestInfo.ReviewState = newReviewState;
+                                if(newReviewState == ReviewStates.Closed)
                                 {
                                     var tempClosedReviewState = res.CloseReviewStatus;
                                     reviewRequestInfo.CloseReviewStatus = tempClosedReviewState;
@@ -425,21 +425,21 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                         }
                     }
                 }
-                if (tempReqReviewRequestInfo != null)
+                if (assignedToMeItemsInfo != null)
                 {
-                    if (tempReqReviewRequestInfo.ContainsKey(collectionUri))
+                    if (assignedToMeItemsInfo.ContainsKey(collectionUri))
                     {
-                        if (tempReqReviewRequestInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
+                        if (assignedToMeItemsInfo[collectionUri].ContainsKey(ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)))
                         {
-                            ReviewRequestInfo reviewRequestInfo = tempReqReviewRequestInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
+                            ReviewRequestInfo reviewRequestInfo = assignedToMeItemsInfo[collectionUri][ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName)].FirstOrDefault(x => x.ReviewId == reqWorkItemId);
                             if (reviewRequestInfo != null)
                             {
-                                if (res.ReviewExpired && reviewExpertState == ReviewStates.Draft)
+                                if (res.ReviewExpired && newReviewState == ReviewStates.Draft)
                                 {
-                                    reviewExpertState = ReviewStates.Closed;
+                                    newReviewState = ReviewStates.Closed;
                                 }
-                                reviewRequestInfo.ReviewState = reviewExpertState;
-                                if (reviewExpertState == ReviewStates.Closed)
+                                reviewRequestInfo.ReviewState = newReviewState;
+                                if (newReviewState == ReviewStates.Closed)
                                 {
                                     var tempClosedReviewState = res.CloseReviewStatus;
                                     reviewRequestInfo.CloseReviewStatus = tempClosedReviewState;
