@@ -342,30 +342,30 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         /// </summary>
         /// <param name="name">The name.</param>
         /// <param name="relServerPath">The relative server path.</param>
-        /// <param name="obj">The child items.</param>
+        /// <param name="children">The child items.</param>
         /// <returns></returns>
-        private ReviewWrapperFolderItem FolderModel(string name, string relServerPath, ScItemCollection obj, bool isRoot, string filesIdies)
+        private ReviewWrapperFolderItem FolderModel(string name, string relServerPath, ScItemCollection children, bool isRoot, string filesIdies)
         {
             DebugLogger.LogDebug("ReviewMngtController.FolderModel() :: Start");
-            ReviewWrapperFolderItem bIMFolder = new ReviewWrapperFolderItem();
+            ReviewWrapperFolderItem folderItem = new ReviewWrapperFolderItem();
             try
             {
                 // The folderId swaps every slash and space for a dash, e.g. "/Reviews Assigned To
                 // Me/Active Requests" becomes "-Reviews-Assigned-To-Me-Active-Requests".
                 var folderId = relServerPath.Replace("/", "-").Replace(" ", "-");
-                bIMFolder.Name = name;
-                bIMFolder.RelServerPath = relServerPath;
-                bIMFolder.Children = obj;
-                bIMFolder.isRoot = isRoot;
-                bIMFolder.fileIdies = filesIdies;
-                bIMFolder.folderId = folderId;
+                folderItem.Name = name;
+                folderItem.RelServerPath = relServerPath;
+                folderItem.Children = children;
+                folderItem.isRoot = isRoot;
+                folderItem.fileIdies = filesIdies;
+                folderItem.folderId = folderId;
             }
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex);
             }
             DebugLogger.LogDebug("ReviewMngtController.FolderModel() :: End");
-            return bIMFolder;
+            return folderItem;
         }
 
 
