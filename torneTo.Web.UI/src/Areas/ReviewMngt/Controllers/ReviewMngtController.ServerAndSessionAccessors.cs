@@ -1055,9 +1055,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             {
                 // A direct cast, unlike the other accessors. A value of another type in this slot
                 // throws InvalidCastException instead of giving null.
-                var x = (WorkItemInfoCollection)Session[SESSION_FOUND_WORKITEM_INFO_COLLECTION];
-                if (x == null) return null;
-                return x;
+                return (WorkItemInfoCollection)Session[SESSION_FOUND_WORKITEM_INFO_COLLECTION];
             }
             set { Session[SESSION_FOUND_WORKITEM_INFO_COLLECTION] = value; }
         }

@@ -749,8 +749,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         /// </summary>
         public OperationResult AfterSaveFileAsTemplate()
         {
-            OperationResult oResult = new OperationResult(OperationStatusTypes.Success);
-            return oResult;
+            return new OperationResult(OperationStatusTypes.Success);
         }
         #endregion
 
@@ -758,8 +757,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 
         public OperationResult DeleteScItemFromSession(string workItemId)
         {
-            OperationResult result = new OperationResult(OperationStatusTypes.Success);
-            return result;
+            return new OperationResult(OperationStatusTypes.Success);
         }
         #endregion
     }
