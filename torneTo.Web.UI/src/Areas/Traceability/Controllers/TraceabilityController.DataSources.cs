@@ -42,7 +42,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
 
             if (tGridDataSource.rowDataSource != null && tGridDataSource.rowDataSource.Count > 0)
             {
-                int index = tGridDataSource.rowDataSource.FindIndex(x => (int)x.id == intCurrentWId);
+                int index = tGridDataSource.rowDataSource.FindIndex(x => x.id == intCurrentWId);
                 if (index > -1)
                 {
                     TraceabilityWIModel objWi = tGridDataSource.rowDataSource[index];
@@ -127,7 +127,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
 
             if (tGridDataSource.rowDataSource != null && tGridDataSource.rowDataSource.Count > 0)
             {
-                int index = tGridDataSource.rowDataSource.FindIndex(x => (int)x.id == intCurrentWId);
+                int index = tGridDataSource.rowDataSource.FindIndex(x => x.id == intCurrentWId);
                 if (index > -1)
                 {
                     TraceabilityWIModel objWi = tGridDataSource.rowDataSource[index];
