@@ -27,7 +27,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                                         IBaselineComponent,
                                         IVersionable
     {
-        #region << implementing ISmartReportGenerator >>
+        #region << Close, cancel and remind >>
 
         public ActionResult CreateBaselineFromReviewOptions()
         {
@@ -378,7 +378,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
             });
         }
 
-        #endregion << implementing ISmartReportGenerator >>
+        #endregion << Close, cancel and remind >>
         public ActionResult SmartDocsJqxDropdown()
         {
             return PartialView("SmartDocsJqxDropdown", "SmartDocs");

@@ -212,7 +212,7 @@ namespace torneTo.Web.UI.Areas.SmartDocs.Controllers
 		}
 		#endregion
 
-		#region ICountableComponent
+		#region ISmartReportGenerator count
 		public OperationResult GetSmartReportCount(string data, string component)
 		{
 			DebugLogger.LogDebug("SmartDocsController.GetSmartReportCount() :: Start");

@@ -406,7 +406,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
 
 
         #endregion
-        #region IFileManagement and IWIManagment Events, Methods and Properties
+        #region IFileManagement Events, Methods and Properties
 
         public OperationResult BeforeCreateFile(string fileName, string fileType, string parentPath)
         {
@@ -675,7 +675,7 @@ namespace torneTo.Web.UI.Areas.Traceability.Controllers
         }
         #endregion
 
-        #region ICountableComponent, IWIManagment Events, Methods and Properties
+        #region IWIManagment Events, Methods and Properties
         public OperationResult BeforeCreateLinkedWorkItem(string wiType, string wiTitle, string linkType, string workitemId)
         {
             return new OperationResult(OperationStatusTypes.Success);

@@ -49,7 +49,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             DebugLogger.LogEnd("VersionPackagesController", "CheckVersionPackFileExist");
             return json;
         }
-        #region ISmartReportGenerator Implementation
+        #region Tab selection
 
         public void SetSelectedTab()
         {
@@ -546,7 +546,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             return jsonResult;
         }
 
-        #region IVersionable Implementation
+        #region Revisions
 
         public ActionResult GetAllRevisionsInfoOfWorkitem(int workItemId)
         {
@@ -588,7 +588,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             return json;
         }
 
-        #region VersionPackageFanatics
+        #region VersionPackage helpers
 
         /// <summary>
         /// Loads the version package files and folders

@@ -600,7 +600,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 
         #endregion
 
-        #region IJobManagment
+        #region IFileManagement explorers
         public OperationResult BeforePopulateFolderExplorer()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforePopulateFolderExplorer");
@@ -642,7 +642,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         }
         #endregion
 
-        #region IWIManagment
+        #region IFileManagement checkout
         public OperationResult BeforeDiscardCheckout()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeDiscardCheckout");
@@ -663,7 +663,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         public ScItemCollection FilesAndFolderCollection { get; private set; }
         #endregion
 
-        #region IVersionable
+        #region IFileManagement folders
         public OperationResult BeforeAddNewFolder()
         {
             DebugLogger.LogStart(nameof(VersionPackagesController), "BeforeAddNewFolder");
@@ -689,7 +689,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         }
         #endregion
 
-        #region IRollbackable
+        #region IFileManagement templates
         /// <summary>
         /// Turns a serialized SmartDocsFile into template JSON. Null or empty content passes
         /// through unchanged and counts as success.
@@ -753,7 +753,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         }
         #endregion
 
-        #region ISectionable
+        #region IFileManagement session
 
         public OperationResult DeleteScItemFromSession(string workItemId)
         {
