@@ -244,7 +244,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                     folder.Name = UIUtility.GetComponentDisplayName(componentName);
                     folder.RelServerPath = "/";
                     folder.Children = new ScItemCollection();
-                    folderCollection.Add((ScFolderItem)folder);
+                    folderCollection.Add(folder);
                     // Children are replaced after the folder is added to the collection, which
                     // still holds a reference to the same folder object, so the new children are
                     // sent.
