@@ -1080,7 +1080,7 @@ namespace torneTo.BAL
         /// <summary>
         /// Comapre first and second baseline workitems.
         /// </summary>
-        /// <param name="isCalledFromBaselineToQueryComparision">isCalledFromBaselineToQueryComparision for bug 38939</param>
+        /// <param name="isCalledFromBaselineToQueryComparision">isCalledFromBaselineToQueryComparision</param>
         /// <returns></returns>
         internal OperationResult ExecuteBaselineComparisonToBaseLine(WorkItemInfoCollection firstWorkItemInfos,
                                         WorkItemInfoCollection secondWorkItemInfos,
@@ -1503,7 +1503,7 @@ namespace torneTo.BAL
                                         {
                                             secondWorkItemLinks = secondWorkItemDirectLinksDict[firstWorkItemInfo.WorkItemId];
                                         }
-                                        if (secondWorkItemLinks == null && isCalledFromBaselineToQueryComparision) // for bug 38939
+                                        if (secondWorkItemLinks == null && isCalledFromBaselineToQueryComparision)
                                         {
                                             if (lstServerElementsOfSecondNextRev.Count > 0 && revTaskInfoNext != null && revTaskInfoNext.Result != null)
                                             {
