@@ -221,7 +221,7 @@ namespace torneTo.BAL
                         string applicationLaunchInstructions = string.Empty;
                         if (node != null)
                         {
-                            applicationLaunchInstructions = node.Select(p => p.InnerHtml).FirstOrDefault() as string;
+                            applicationLaunchInstructions = node.Select(p => p.InnerHtml).FirstOrDefault();
                         }
 
                         // updating application launch instructions in all the feedback request items created on TFS
@@ -330,7 +330,7 @@ namespace torneTo.BAL
                         if (requestWorkItem != null && requestWorkItem.Type == "Feedback Request")
                         {
                             // If Type of feedback request is of Review Management type then skip rest of the process here
-                            if (((IServerElement)requestWorkItem).Properties["Microsoft.VSTS.Feedback.ApplicationType"].Value as string == CONST_REVIEW_MNGT_REQ_APP_TYPE_VALUE)
+                            if (requestWorkItem.Properties["Microsoft.VSTS.Feedback.ApplicationType"].Value as string == CONST_REVIEW_MNGT_REQ_APP_TYPE_VALUE)
                             {
                                 continue;
                             }
@@ -340,7 +340,7 @@ namespace torneTo.BAL
 
                             if (requestWorkItem.Links.Count == 0)
                             {
-                                Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
+                                Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", requestWorkItem.Id));
                             }
                             else
                             {
@@ -350,7 +350,7 @@ namespace torneTo.BAL
 
                                     if (linkReqWk == null)
                                     {
-                                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
+                                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", requestWorkItem.Id));
                                         continue;
                                     }
 
@@ -390,7 +390,7 @@ namespace torneTo.BAL
                                     }
                                     else
                                     {
-                                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", ((IServerElement)requestWorkItem).Id));
+                                        Utility.Log(torneTo.Web.Common.LogLevel.Debug, string.Format("{0} does not exist for {1}", "Feedback Response", requestWorkItem.Id));
                                     }
                                 }
                             }
