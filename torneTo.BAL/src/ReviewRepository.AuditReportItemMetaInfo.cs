@@ -206,12 +206,11 @@ namespace torneTo.BAL
                                     var foundUserTfs = allReviewTfsUserInfos.FirstOrDefault(u => u.Id == id);
                                     if (foundUserTfs is not null)
                                     {
-                                        var tempUserInfo = foundUserTfs as TfsUserInfo;
                                         // A user can be both approver and stakeholder, and the
                                         // Contains check keeps them from being listed twice.
-                                        if (tempUserInfo is not null && !lstTfsUserInfo.Contains(tempUserInfo))
+                                        if (foundUserTfs is not null && !lstTfsUserInfo.Contains(foundUserTfs))
                                         {
-                                            lstTfsUserInfo.Add(tempUserInfo);
+                                            lstTfsUserInfo.Add(foundUserTfs);
                                         }
                                     }
                                 }
@@ -232,10 +231,9 @@ namespace torneTo.BAL
                                     var foundUserTfs = allReviewTfsUserInfos.FirstOrDefault(u => u.Id == id);
                                     if (foundUserTfs is not null)
                                     {
-                                        var tempUserInfo = foundUserTfs as TfsUserInfo;
-                                        if (tempUserInfo is not null && !lstTfsUserInfo.Contains(tempUserInfo))
+                                        if (foundUserTfs is not null && !lstTfsUserInfo.Contains(foundUserTfs))
                                         {
-                                            lstTfsUserInfo.Add(tempUserInfo);
+                                            lstTfsUserInfo.Add(foundUserTfs);
                                         }
                                     }
                                 }
@@ -281,7 +279,7 @@ namespace torneTo.BAL
                         // DateTime.MaxValue formatted with the invariant culture, so the text does
                         // not depend on the server's locale.
                         var responseTime = DateTime.MaxValue.ToString(CultureInfo.InvariantCulture);
-                        responseData = responseMetaInfo.ReviewResponseData as ReviewResponseData;
+                        responseData = responseMetaInfo.ReviewResponseData;
                         if (responseData is not null)
                         {
                             responseTime = responseData.ResponseTime;

@@ -368,7 +368,7 @@ namespace torneTo.BAL
                 var getReviewWorkItemTask = new Task(() =>
                 {
                     var list = mPersistenceServer.ServerElements.Get(new int[] { workItemInfos.AllWorkItemIDs[0] }, false, true, true, null, true, true);
-                    elements = list.Cast<IServerElement>().Select(item => item as IServerElement).ToList();
+                    elements = list.Cast<IServerElement>().ToList();
                 });
 
                 approvalTask.Start();
@@ -605,9 +605,9 @@ namespace torneTo.BAL
 
             try
             {
-                // This cast refers to the same list object as reviewInfo.Approvers, so the name
+                // This refers to the same list object as reviewInfo.Approvers, so the name
                 // and contact updates below also change the review info passed in.
-                approvers = (List<UserInfo>)reviewInfo.Approvers;
+                approvers = reviewInfo.Approvers;
                 //Get user information from PersistenceServer by reviewid
                 List<Guid> userIds = new List<Guid>();
                 foreach (var approver in reviewInfo.Approvers)

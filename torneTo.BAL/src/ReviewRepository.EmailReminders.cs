@@ -306,11 +306,11 @@ namespace torneTo.BAL
             try
             {
                 var isAllResponded = false;
-                var collectionId = ((IReadOnlyDictionary<string, object>)this.mPersistenceServer.ServerSettings.Settings)["collectionId"] as string;
-                var collectionName = ((IReadOnlyDictionary<string, object>)this.mPersistenceServer.ServerSettings.Settings)["collectionName"];
+                var collectionId = this.mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
+                var collectionName = this.mPersistenceServer.ServerSettings.Settings["collectionName"];
                 
-                var tfsServerUrl = ((IReadOnlyDictionary<string, object>)this.mPersistenceServer.ServerSettings.Settings)["SetServerUri"].ToString();
-                var projectName = ((IReadOnlyDictionary<string, object>)this.mPersistenceServer.ServerSettings.Settings)["SetProjectName"].ToString();
+                var tfsServerUrl = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
+                var projectName = this.mPersistenceServer.ServerSettings.Settings["SetProjectName"].ToString();
                 bool isConfiguration = CommonUtility.HasConfigurationState(ConfigurationStateFields.Standalone);
                 string reviewAutoEmailInfoJSON = string.Empty;
                 var reviewAutoEmailInfoRedisKey = string.Empty;

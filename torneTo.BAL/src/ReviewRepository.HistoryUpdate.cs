@@ -380,7 +380,7 @@ namespace torneTo.BAL
 			{
 				// Every history item is expected to be among the fetched elements. If one is
 				// missing, this returns null and the next line throws.
-				IServerElement serverElementForCurrentItem = serverElements.FirstOrDefault(e => e.Id == itemId) as IServerElement;
+				IServerElement serverElementForCurrentItem = serverElements.FirstOrDefault(e => e.Id == itemId);
 				int updateId = 0;
 				if (updateIds.ContainsKey(serverElementForCurrentItem.Id))
 				{

@@ -73,8 +73,8 @@ namespace torneTo.BAL
             // collection replace the section passed in.
             if (CommonUtility.HasConfigurationState(ConfigurationStateFields.EmailCredentialsFromAdminPanel))
             {
-                var collectionId = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionId"] as string;
-                var collectionName = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionName"] as string;
+                var collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"] as string;
+                var collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
                 smtpSection = SettingsHelper.GetSmtpSectionFromAdminPanel(smtpSection, collectionName, collectionId);
             }
 

@@ -228,7 +228,7 @@ namespace torneTo.BAL
 				if (existingResponse != null && existingResponse.Id != requestId)
 				{
 					existingResponse.PartialOpen();
-					currentResponseState = ((object)existingResponse.Properties["Microsoft.VSTS.Common.Rating"].Value).ToString();
+					currentResponseState = existingResponse.Properties["Microsoft.VSTS.Common.Rating"].Value.ToString();
 					if (currentResponseState == CONST_RESP_NOT_GIVEN_VALUE || currentResponseState == CONST_RESP_ACCEPTED_VALUE || currentResponseState == CONST_RESP_REJECTED_VALUE)
 					{
 						// set the new review status - meta info is not updated for the unaffected responses, only the review and its response item is updated
@@ -236,7 +236,7 @@ namespace torneTo.BAL
 						existingResponse.Properties["Microsoft.VSTS.Common.Rating"].Value = (responseItem.ResponseState == ResponseState.Approved ? CONST_RESP_ACCEPTED_VALUE : CONST_RESP_REJECTED_VALUE);
 
 
-						string sysInfoFieldValue = ((object)existingResponse.Properties[CONST_SYSTEM_INFO_FIELD].Value).ToString();
+						string sysInfoFieldValue = existingResponse.Properties[CONST_SYSTEM_INFO_FIELD].Value.ToString();
 						ReviewResponseData sysInfo = GetResponseDataFromJson(sysInfoFieldValue);
 						if (sysInfo != null)
 						{

@@ -253,7 +253,7 @@ namespace torneTo.BAL
                                         var fieldsToUpdate = new List<string>() { "System.History" };
 
                                         var elementList = new List<IServerElement>();
-                                        elementList.Add(reviewItemResource as IServerElement);
+                                        elementList.Add(reviewItemResource);
                                         string setServerUri = mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
                                         var authAccessToken = (mPersistenceServer.ServerSettings.ServerCredential.Items["CreoAuthAccessToken"] ?? string.Empty).ToString();
                                         var saveResp = mPersistenceServer.ServerElements.UpdateFieldsRestAPI(elementList, authAccessToken, setServerUri, fieldsToUpdate);
