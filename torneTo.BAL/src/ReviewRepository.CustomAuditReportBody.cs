@@ -349,7 +349,7 @@ namespace torneTo.BAL
 
 
             // Evaluate Work Item Link
-            // User should be able to see all the work items which has been updated as per ALM45-4876
+            // User should be able to see all the work items which has been updated
 
             if (wiLinks == null || wiLinks.Count() == 0)
             {
