@@ -568,9 +568,8 @@ namespace torneTo.BAL
                             if (configFields.Exists(field => field.Name == "WorkItemDisplayPropertiesForCompare"))
                             {
                                 wiFieldsForCompare = configFields.Find(field => field.Name == "WorkItemDisplayPropertiesForCompare");
-                                List<string> temp = wiFieldsForCompare != null ?
+                                displayProperties = wiFieldsForCompare != null ?
                                   wiFieldsForCompare.Value.Split(',').ToList() : null;
-                                displayProperties = temp;
                             }
                         }
                     }
