@@ -98,21 +98,21 @@ namespace torneTo.BAL
         /// </summary>
         public ShapeDefList DetectStartingNodes()
         {
-            ArrayList list = new ArrayList();
+            ArrayList addedShapeIds = new ArrayList();
             this.startNodes = new ShapeDefList();
-            foreach (ShapeDef def in this.Shapes)
+            foreach (ShapeDef shape in this.Shapes)
             {
-                if (def.IncomingPoints == null || def.IncomingPoints.Length == 0)
+                if (shape.IncomingPoints == null || shape.IncomingPoints.Length == 0)
                 {
-                    foreach (ConnectDef def2 in this.Connects)
+                    foreach (ConnectDef connect in this.Connects)
                     {
-                        if (((def2.SourceShape.ID == def.ID) && 
-                            (def2.ArrowAssociation == ArrowAssociation.Destination)) && 
-                            (def2.ConnectionDirection == ConnectionDirection.Unidirectional) && 
-                            (!this.RelationPointingToStartNode(def.ID) && !list.Contains(def.ID)))
+                        if (((connect.SourceShape.ID == shape.ID) && 
+                            (connect.ArrowAssociation == ArrowAssociation.Destination)) && 
+                            (connect.ConnectionDirection == ConnectionDirection.Unidirectional) && 
+                            (!this.RelationPointingToStartNode(shape.ID) && !addedShapeIds.Contains(shape.ID)))
                         {
-                            list.Add(def.ID);
-                            this.startNodes.Add(def);
+                            addedShapeIds.Add(shape.ID);
+                            this.startNodes.Add(shape);
                         }
                     }
                 }
@@ -126,15 +126,15 @@ namespace torneTo.BAL
         /// </summary>
         private bool RelationPointingToStartNode(int id)
         {
-            bool flag = false;
-            foreach (ConnectDef def in this.Connects)
+            bool isPointedTo = false;
+            foreach (ConnectDef connect in this.Connects)
             {
-                if (def.DestinationShape.ID == id)
+                if (connect.DestinationShape.ID == id)
                 {
-                    flag = true;
+                    isPointedTo = true;
                 }
             }
-            return flag;
+            return isPointedTo;
         }
 
         /// <summary>
@@ -142,14 +142,14 @@ namespace torneTo.BAL
         /// </summary>
         public ShapeDefList DetectEndNodes()
         {
-            ArrayList list = new ArrayList();
+            ArrayList addedShapeIds = new ArrayList();
             this.endNodes = new ShapeDefList();
-            foreach (ShapeDef def in this.Shapes)
+            foreach (ShapeDef shape in this.Shapes)
             {
-                if ((def.OutgoingPoints.Count() == 0) && !list.Contains(def.ID))
+                if ((shape.OutgoingPoints.Count() == 0) && !addedShapeIds.Contains(shape.ID))
                 {
-                    list.Add(def.ID);
-                    this.endNodes.Add(def);
+                    addedShapeIds.Add(shape.ID);
+                    this.endNodes.Add(shape);
                 }
             }
             return this.endNodes;
@@ -161,24 +161,24 @@ namespace torneTo.BAL
         /// </summary>
         public void ManipulateEndNodes()
         {
-            ShapeDefList list = this.DetectStartingNodes();
-            ConnectDefList list2 = new ConnectDefList();
-            foreach (ShapeDef def in list)
+            ShapeDefList startShapes = this.DetectStartingNodes();
+            ConnectDefList startConnects = new ConnectDefList();
+            foreach (ShapeDef startShape in startShapes)
             {
-                foreach (ConnectDef def2 in this.Connects)
+                foreach (ConnectDef connect in this.Connects)
                 {
-                    if (def2.SourceShape.ID == def.ID)
+                    if (connect.SourceShape.ID == startShape.ID)
                     {
-                        list2.Add(def2);
+                        startConnects.Add(connect);
                     }
                 }
             }
-            foreach (ConnectDef def3 in list2)
+            foreach (ConnectDef startConnect in startConnects)
             {
-                foreach (ShapeDef def4 in this.Shapes)
+                foreach (ShapeDef shape in this.Shapes)
                 {
-                    int num = def3.DestinationShape.ID;
-                    int iD = def4.ID;
+                    int destinationId = startConnect.DestinationShape.ID;
+                    int shapeId = shape.ID;
                 }
             }
         }
@@ -232,9 +232,9 @@ namespace torneTo.BAL
         /// </summary>
         public void CreateScenarioStepString()
         {
-            foreach (StepDef def in this.Steps)
+            foreach (StepDef step in this.Steps)
             {
-                this.ScenarioStepString = this.ScenarioStepString + def.ID + "->";
+                this.ScenarioStepString = this.ScenarioStepString + step.ID + "->";
             }
             int index = this.ScenarioStepString.LastIndexOf("->", StringComparison.CurrentCulture);
             if (index > 0)
@@ -249,15 +249,15 @@ namespace torneTo.BAL
         /// </summary>
         private void CreateScenarioNarrationString()
         {
-            foreach (StepDef def in this.Steps)
+            foreach (StepDef step in this.Steps)
             {
-                if (!string.IsNullOrEmpty(def.Text))
+                if (!string.IsNullOrEmpty(step.Text))
                 {
-                    this.ScenarioNarrationString = this.ScenarioNarrationString + def.Text + "->";
+                    this.ScenarioNarrationString = this.ScenarioNarrationString + step.Text + "->";
                 }
                 else
                 {
-                    this.ScenarioNarrationString = this.ScenarioNarrationString + def.Name + "->";
+                    this.ScenarioNarrationString = this.ScenarioNarrationString + step.Name + "->";
                 }
             }
             int index = this.ScenarioNarrationString.LastIndexOf("->", StringComparison.CurrentCulture);
