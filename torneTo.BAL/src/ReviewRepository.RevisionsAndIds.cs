@@ -169,19 +169,19 @@ namespace torneTo.BAL
                                     // nothing.
                                     if (approvedCount == reviewMetaInfo.Approvers.Count)
                                     {
-                                        var rsStatus = GetReviewClosedType(reviewMetaInfo);
+                                        var closedType = GetReviewClosedType(reviewMetaInfo);
                                         // The review URL is stored as a template, and "[reviewId]"
                                         // is replaced with the numeric ID.
                                         var url = reviewMetaInfo.Url.Replace("[reviewId]", reviewMetaInfo.ReviewId.ToString());
-                                        var rSs = new ReviewerApprovedRevision();
-                                        var rSta = new List<ReviewStatus>() { new ReviewStatus() { ReviewId = reviewMetaInfo.ReviewId, ClosedType = rsStatus, ReviewUrl = url } };
-                                        rSs.ReviewStatus = rSta;
-                                        rSs.ItemRequestRevision = itemReviewRev;
-                                        rSs.ItemRequestUpdateId = itemReviewUpdateId;
-                                        rSs.ItemCloseRevision = resItemRev;
-                                        rSs.ItemCloseUpdateId = resItemUpdateId;
-                                        rSs.ResponderType = responderType;
-                                        reviewerApprovedRevisionCollection.Add(rSs);
+                                        var approvedRevision = new ReviewerApprovedRevision();
+                                        var reviewStatuses = new List<ReviewStatus>() { new ReviewStatus() { ReviewId = reviewMetaInfo.ReviewId, ClosedType = closedType, ReviewUrl = url } };
+                                        approvedRevision.ReviewStatus = reviewStatuses;
+                                        approvedRevision.ItemRequestRevision = itemReviewRev;
+                                        approvedRevision.ItemRequestUpdateId = itemReviewUpdateId;
+                                        approvedRevision.ItemCloseRevision = resItemRev;
+                                        approvedRevision.ItemCloseUpdateId = resItemUpdateId;
+                                        approvedRevision.ResponderType = responderType;
+                                        reviewerApprovedRevisionCollection.Add(approvedRevision);
                                     }
                                 }
                             }
@@ -198,10 +198,10 @@ namespace torneTo.BAL
                                     maxRevNumber = collectionAgainstReview.Max(resp => resp.ReviewingItemResponseRev);
                                     maxUpdateId = collectionAgainstReview.Max(resp => resp.ReviewingItemResponseUpdateId);
                                 }
-                                var rsStatus = GetReviewClosedType(reviewMetaInfo);
+                                var closedType = GetReviewClosedType(reviewMetaInfo);
                                 reviewerApprovedRevisionCollection.Add(new ReviewerApprovedRevision()
                                 {
-                                    ReviewStatus = new List<ReviewStatus>() { new ReviewStatus() { ReviewId = reviewMetaInfo.ReviewId, ClosedType = rsStatus, ReviewUrl = url } },
+                                    ReviewStatus = new List<ReviewStatus>() { new ReviewStatus() { ReviewId = reviewMetaInfo.ReviewId, ClosedType = closedType, ReviewUrl = url } },
                                     ResponderType = ResponderType.Reviewer,
                                     ItemRequestRevision = itemReviewRev,
                                     ItemRequestUpdateId = itemReviewUpdateId,

@@ -382,18 +382,18 @@ namespace torneTo.BAL
                     comment = comment.Replace("@accountname", mPersistenceServer.TfsLoggedInUserInfo.AccountName);
 
                     UpdateCommentInReviewMetaInfoAndSeverElement(requestElement, reviewMetaInfo, comment);
-                    Dictionary<ReviewItemInfo, List<ReviewResponseMetaInfo>> dcs = GetReviewResponseMetaInfosOfAllItems(reviewMetaInfo, null, false);
+                    Dictionary<ReviewItemInfo, List<ReviewResponseMetaInfo>> responsesByItem = GetReviewResponseMetaInfosOfAllItems(reviewMetaInfo, null, false);
                     bool responseHistoryBoolValue = false, isResponseRejected = false;
-                    foreach (KeyValuePair<ReviewItemInfo, List<ReviewResponseMetaInfo>> val in dcs)
+                    foreach (KeyValuePair<ReviewItemInfo, List<ReviewResponseMetaInfo>> val in responsesByItem)
                     {
-                        ReviewItemInfo dc = val.Key;
-                        List<ReviewResponseMetaInfo> dcm = val.Value;
-                        if (dc != null)
+                        ReviewItemInfo reviewItemInfo = val.Key;
+                        List<ReviewResponseMetaInfo> itemResponses = val.Value;
+                        if (reviewItemInfo != null)
                         {
                             responseHistoryBoolValue = false;
                             if (isResponseRejected == false)
                             {
-                                foreach (ReviewResponseMetaInfo resMetaInfos in dcm)
+                                foreach (ReviewResponseMetaInfo resMetaInfos in itemResponses)
                                 {
                                     if (resMetaInfos != null && resMetaInfos.ResponderRating == ResponseState.Rejected)
                                     {
