@@ -1102,15 +1102,15 @@ namespace torneTo.BAL
                     System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime sBaselineCreationTime);
                 // allWorkItems holds the union of both baselines, with the first baseline's entry
                 // kept on duplicate ids. The contextual link checks test link targets against this
-                // set, and state2 holds the same ids in the same order.
+                // set, and allWorkItemIds holds the same ids in the same order.
                 WorkItemInfoCollection allWorkItems = new WorkItemInfoCollection();
-                List<int> state2 = new List<int>();
+                List<int> allWorkItemIds = new List<int>();
                 if (firstWorkItemInfos != null)
                 {
                     foreach (var item in firstWorkItemInfos)
                     {
                         allWorkItems.Add(item);
-                        state2.Add(item.WorkItemId);
+                        allWorkItemIds.Add(item.WorkItemId);
                     }
                 }
                 if (secondWorkItemInfos != null)
@@ -1120,7 +1120,7 @@ namespace torneTo.BAL
                         if (!allWorkItems.Exists(x => x.WorkItemId == item2.WorkItemId))
                         {
                             allWorkItems.Add(item2);
-                            state2.Add(item2.WorkItemId);
+                            allWorkItemIds.Add(item2.WorkItemId);
                         }
                     }
 
@@ -1419,7 +1419,7 @@ namespace torneTo.BAL
                                             }
                                         }
                                     }
-                                    resultStatus = CompareWorkitemPropertiesAndLinks(firstWorkItemOfNextRev, secondWorkItemOfNextRev, collectionName, collectionId, firstWorkItemLinks, secondWorkItemLinks, persistenceServer, isContextualComparison, true, state2);
+                                    resultStatus = CompareWorkitemPropertiesAndLinks(firstWorkItemOfNextRev, secondWorkItemOfNextRev, collectionName, collectionId, firstWorkItemLinks, secondWorkItemLinks, persistenceServer, isContextualComparison, true, allWorkItemIds);
 
                                     // The extra link pass runs only in contextual mode and only
                                     // when the status differs from the enum's zero value. A row
@@ -1569,7 +1569,7 @@ namespace torneTo.BAL
                                         }
                                     }
 
-                                    var resultStatus = CompareWorkitemPropertiesAndLinks(firstWorkItemOfNextRev, secondWorkItemOfNextRev, collectionName, collectionId, firstWorkItemLinks, secondWorkItemLinks, persistenceServer, isContextualComparison, true, state2);
+                                    var resultStatus = CompareWorkitemPropertiesAndLinks(firstWorkItemOfNextRev, secondWorkItemOfNextRev, collectionName, collectionId, firstWorkItemLinks, secondWorkItemLinks, persistenceServer, isContextualComparison, true, allWorkItemIds);
 
                                     if (isContextualComparison && resultStatus != default(WorkItemComparisonResultEnum))
                                     {
