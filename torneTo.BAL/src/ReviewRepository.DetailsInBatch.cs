@@ -259,19 +259,19 @@ namespace torneTo.BAL
                         #region Getting Review Reports
                         if (reviewMetaInfo.ReviewAttachment != null && reviewMetaInfo.ReviewAttachment.Count > 0)
                         {
-                            var OnlineReports = new List<ReviewReport>();
-                            foreach (var item1 in reviewMetaInfo.ReviewAttachment.GroupBy(a => a.AttachmentType))
+                            var onlineReports = new List<ReviewReport>();
+                            foreach (var attachmentsOfType in reviewMetaInfo.ReviewAttachment.GroupBy(a => a.AttachmentType))
                             {
                                 // Within one attachment type the entry with the highest
                                 // AttachmentId counts as the latest report. For example, three
                                 // report attachments with IDs 4, 9 and 7 produce one entry with Id
                                 // 9.
-                                int latestReportId = item1.Max(r => r.AttachmentId);
-                                ReviewAttachment report = item1.FirstOrDefault(g => g.AttachmentId == latestReportId);
-                                ReviewReportType reportType = item1.Key;
-                                OnlineReports.Add(new ReviewReport { TypeId = (int)reportType, Type = reportType.ToString(), Id = report.AttachmentId });
+                                int latestReportId = attachmentsOfType.Max(r => r.AttachmentId);
+                                ReviewAttachment report = attachmentsOfType.FirstOrDefault(g => g.AttachmentId == latestReportId);
+                                ReviewReportType reportType = attachmentsOfType.Key;
+                                onlineReports.Add(new ReviewReport { TypeId = (int)reportType, Type = reportType.ToString(), Id = report.AttachmentId });
                             }
-                            reviewRequestDetails.ReviewReports = OnlineReports;
+                            reviewRequestDetails.ReviewReports = onlineReports;
                         }
     
                         #endregion
