@@ -374,11 +374,9 @@ namespace torneTo.BAL
                     }
                     //if all links are created 
                     var reviewResponse = mReviewResponseMetaInfo;
-                    // reviewLinkMetaInfoCollection1 and reviewLinkMetaInfoCollection are the same
-                    // list. Storing it back on the response makes the additions below reach the
+                    // Storing the list back on the response makes the additions below reach the
                     // Mongo update.
                     var reviewLinkMetaInfoCollection = mReviewResponseMetaInfo.ReviewLinkMetaInfoCollection ?? new ReviewLinkMetaInfoCollection();
-                    var reviewLinkMetaInfoCollection1 = reviewLinkMetaInfoCollection;
                     mReviewResponseMetaInfo.ReviewLinkMetaInfoCollection = reviewLinkMetaInfoCollection;
 
                     foreach (var item in linkedWorkItems)
@@ -387,7 +385,7 @@ namespace torneTo.BAL
                         // Ids already present in the response are skipped. Such items are left out
                         // of both the stored links and the returned view model, even though the
                         // tracker link call succeeded for them.
-                        if (serverElement != null && !reviewLinkMetaInfoCollection1.Any(li => li.LinkedWorkItemInfo.WorkItemId == serverElement.Id))
+                        if (serverElement != null && !reviewLinkMetaInfoCollection.Any(li => li.LinkedWorkItemInfo.WorkItemId == serverElement.Id))
                         {
                             serverElementsWhoseLinkIsAdded.Add(serverElement);
                             //If link is successfully added on TFS, update Mongo DB data                            
@@ -408,7 +406,7 @@ namespace torneTo.BAL
                                 LinkType = linkType,
                                 LinkedWorkItemInfo = reviewLinkedWorkItemInfo
                             };
-                            reviewLinkMetaInfoCollection1.Add(reviewLinkMetaInfo);
+                            reviewLinkMetaInfoCollection.Add(reviewLinkMetaInfo);
                         }
                     }
                     //update MongoDB
