@@ -200,10 +200,10 @@ namespace torneTo.BAL
                                 // Only the link just added is returned, wrapped in a new
                                 // collection, so the caller can merge it without reloading the
                                 // whole list.
-                                var reviewLinkMetaInfoCollection1 = new ReviewLinkMetaInfoCollection();
-                                reviewLinkMetaInfoCollection1.Add(reviewLinkMetaInfo);
+                                var addedLinkCollection = new ReviewLinkMetaInfoCollection();
+                                addedLinkCollection.Add(reviewLinkMetaInfo);
 
-                                object serializedValue = CommonUtility.Serialize(reviewLinkMetaInfoCollection1);
+                                object serializedValue = CommonUtility.Serialize(addedLinkCollection);
                                 operationResult = new OperationResult(OperationStatusTypes.Success, serializedValue);
                             }
                         }
