@@ -110,10 +110,9 @@ namespace torneTo.BAL
                         IServerElementDefinition firstDef = mPersistenceServer.ServerElements.GetDefinition(fWI.Type);
                         logic.WorkItemComparerParams.FirstWorkItemDef = firstDef;
 
-                        WorkItemReportLogic itemLogic = logic;
                         // The cast assumes Tag holds a BaselineWorkItemComparisonResult; on an
                         // inner error Tag is null and the item is skipped.
-                        BaselineWorkItemComparisonResult workItemCompareResult = (BaselineWorkItemComparisonResult)itemLogic.ExecuteWorkItemComparisonForReport().Tag;
+                        BaselineWorkItemComparisonResult workItemCompareResult = (BaselineWorkItemComparisonResult)logic.ExecuteWorkItemComparisonForReport().Tag;
                         if (workItemCompareResult != null)
                         {
                             workItemCompareResult.IsOpposite = false;
