@@ -373,7 +373,6 @@ namespace torneTo.BAL
                         throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.Unauthorized);                        
                     }
                     //if all links are created 
-                    var reviewResponse = mReviewResponseMetaInfo;
                     // Storing the list back on the response makes the additions below reach the
                     // Mongo update.
                     var reviewLinkMetaInfoCollection = mReviewResponseMetaInfo.ReviewLinkMetaInfoCollection ?? new ReviewLinkMetaInfoCollection();

@@ -329,7 +329,6 @@ namespace torneTo.BAL
                     reviewState = userInfo.State;
             }
 
-              var objFeedback = lstReviews;
               var objReviewSummary = new ReviewRequestInfo
               {
                   ReviewId = reviewElement.Id,
@@ -372,7 +371,7 @@ namespace torneTo.BAL
                   InitiatorUserInfo = reviewMetaInfo.InitiatorUserInfo,
                   CreatedOn = reviewMetaInfo.CreatedOn
               };
-              objFeedback.Add(objReviewSummary);
+              lstReviews.Add(objReviewSummary);
 
             DebugLogger.LogEnd("ReviewRepository", "SetReviewItemsList");
 
