@@ -231,14 +231,14 @@ namespace torneTo.BAL.Repositories
                     if (!string.IsNullOrEmpty(jsonContent))
                     {
                         smartDocsFile = JsonConvert.DeserializeObject<SmartDocsFile>(jsonContent);
-                        result = new OperationResult(OperationStatusTypes.Success, (object)smartDocsFile);
+                        result = new OperationResult(OperationStatusTypes.Success, smartDocsFile);
                     }
                 }
             }
             catch (Exception ex)
             {
-                DebugLogger.LogError((object)ex);
-                result = new OperationResult(OperationStatusTypes.Failed, (object)null, ex);
+                DebugLogger.LogError(ex);
+                result = new OperationResult(OperationStatusTypes.Failed, null, ex);
             }
             DebugLogger.LogEnd("SmartDocsRepository", "GetSmartDocFileModelWithStatus");
             return result;
@@ -352,7 +352,7 @@ namespace torneTo.BAL.Repositories
             }
             catch (Exception ex)
             {
-                DebugLogger.LogError((object)ex);
+                DebugLogger.LogError(ex);
             }
             DebugLogger.LogEnd("SmartDocsRepository", "GetSectionsDisplayProperties");
             return UWICollection;

@@ -128,7 +128,7 @@ namespace torneTo.BAL.Repositories
                     throw new Exception("Failed to create WorkItem of type:" + workItemType + ", message: '" + operationResult.Message + "' exception:" + operationResult.ExceptionObject?.Message);
                 }
 
-                IServerElement newServerElement = (IServerElement)(object)operationResult.Tag;
+                IServerElement newServerElement = (IServerElement)operationResult.Tag;
 
                 //by default from template.
                 UpdateDefaultNInheritedProperties(contextServerElement, newServerElement, smartDocsTemplateItem);
