@@ -39,12 +39,11 @@ namespace torneTo.BAL.Repositories
                 {
                     if (string.Compare(templateRuleItem.wiType, serverElement.Type, StringComparison.InvariantCulture) != 0)
                     {
-                        WebFaultException<ExceptionDetails> exceptionDetails = new WebFaultException<ExceptionDetails>(new ExceptionDetails()
+                        throw new WebFaultException<ExceptionDetails>(new ExceptionDetails()
                         {
                             Details = "Template rules are not follow in this hierarchy: " + " " + parentTypePath,
                             Status = (int)WAStatusCode.SmartDocs_Template_Rule_Violate
                         }, HttpStatusCode.InternalServerError);
-                        throw exceptionDetails;
                     }
                 }
 

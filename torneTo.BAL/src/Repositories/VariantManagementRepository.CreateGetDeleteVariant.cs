@@ -76,9 +76,8 @@ namespace torneTo.BAL.Repositories
                 if (createVariantInfos.VariantInfoCollection.Count != secondaryServerElements.Length)
                 {
                     string strDetails = CONST_WI_NOT_FOUND_ERR_MSG;
-                    WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
+                    throw new WebFaultException<ExceptionDetails>(
                         new ExceptionDetails() { Details = strDetails, Status = 257 }, HttpStatusCode.InternalServerError);
-                    throw faultException;
                 }
 
                 List<OperationResult> opRes;
@@ -107,9 +106,8 @@ namespace torneTo.BAL.Repositories
                     else if (result.Tag is ExceptionDetails && (result.Tag as ExceptionDetails).Status == 218)
                     {
                         string strDetails = CONST_WI_NOT_FOUND_ERR_MSG;
-                        WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
+                        throw new WebFaultException<ExceptionDetails>(
                             new ExceptionDetails() { Details = strDetails, Status = 257 }, HttpStatusCode.InternalServerError);
-                        throw faultException;
                     }
                 }
 
@@ -165,9 +163,8 @@ namespace torneTo.BAL.Repositories
                     if (saveResult1)
                     {
                         string strDetails = CONST_REQUIRED_FIELDS_ERR_MSG;
-                        WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
+                        throw new WebFaultException<ExceptionDetails>(
                              new ExceptionDetails() { Details = strDetails, Status = 257 }, HttpStatusCode.InternalServerError);
-                        throw faultException;
                     }
 
 
@@ -248,9 +245,8 @@ namespace torneTo.BAL.Repositories
                     else
                     {
                         string strDetails = mongoAddOperationResult.Message;
-                        WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
+                        throw new WebFaultException<ExceptionDetails>(
                             new ExceptionDetails() { Details = strDetails, Status = 257 }, HttpStatusCode.InternalServerError);
-                        throw faultException;
                     }
 
                 }
@@ -297,9 +293,8 @@ namespace torneTo.BAL.Repositories
                     if ((lstOriginalServerElements == null) || lstOriginalServerElements.Length == 0)
                     {
                         string strDetails = CONST_WI_NOT_FOUND_ERR_MSG;
-                        WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
+                        throw new WebFaultException<ExceptionDetails>(
                        new ExceptionDetails() { Details = strDetails, Status = 258 }, HttpStatusCode.InternalServerError);
-                        throw faultException;
                     }
                     else
                     {
@@ -359,9 +354,8 @@ namespace torneTo.BAL.Repositories
                 if (operationResult == null || operationResult.OperationStatus != OperationStatusTypes.Success)
                 {
                     string strDetails = operationResult.Message;
-                    WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
+                    throw new WebFaultException<ExceptionDetails>(
                              new ExceptionDetails() { Details = strDetails, Status = 259 }, HttpStatusCode.InternalServerError);
-                    throw faultException;
                 }
 
             }
@@ -389,9 +383,8 @@ namespace torneTo.BAL.Repositories
                 if (opResultAlreadyExist == null || opResultAlreadyExist.OperationStatus != OperationStatusTypes.Success)
                 {
                     string strDetails = opResultAlreadyExist.Message;
-                    WebFaultException<ExceptionDetails> faultException = new WebFaultException<ExceptionDetails>(
+                    throw new WebFaultException<ExceptionDetails>(
                           new ExceptionDetails() { Details = strDetails, Status = 259 }, HttpStatusCode.InternalServerError);
-                    throw faultException;
                 }
 
                 VariantCollection lstVariantCollection = opResultAlreadyExist.Tag as VariantCollection;
