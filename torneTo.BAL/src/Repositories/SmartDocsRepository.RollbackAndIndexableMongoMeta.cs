@@ -69,15 +69,15 @@ namespace torneTo.BAL.Repositories
 									if (updatedSmartDocFileModel.SmartDocsMetaInfo != null)
 									{
 										string smartdocDisplayPropertiesRedisKey = string.Empty;
-										bool flag = false;
-										bool flag2 = false;
-										SmartDocsResult smartDocsResult2 = new SmartDocsResult();
-										SmartDocsSectionCollection smartDocsSectionFlatCollection = GetSmartDocsSectionFlatCollection(updatedSmartDocFileModel.SmartDocsMetaInfo, updatedSmartDocFileModel.Template, ref smartdocDisplayPropertiesRedisKey, ref flag, ref flag2, false, false, true, null, false, tzoffset, false, null, false, null);
-										smartDocsResult2.SmartDocsFile = updatedSmartDocFileModel;
-										smartDocsResult2.SmartDocsSectionCollection = smartDocsSectionFlatCollection;
-										smartDocsResult2.SmartdocDisplayPropertiesRedisKey = smartdocDisplayPropertiesRedisKey;
-										string text = CommonUtility.Serialize<SmartDocsResult>(smartDocsResult2);
-										if (!string.IsNullOrEmpty(text))
+										bool metaInfoUpdated = false;
+										bool isWiTypeChanged = false;
+										SmartDocsResult rolledBackResult = new SmartDocsResult();
+										SmartDocsSectionCollection smartDocsSectionFlatCollection = GetSmartDocsSectionFlatCollection(updatedSmartDocFileModel.SmartDocsMetaInfo, updatedSmartDocFileModel.Template, ref smartdocDisplayPropertiesRedisKey, ref metaInfoUpdated, ref isWiTypeChanged, false, false, true, null, false, tzoffset, false, null, false, null);
+										rolledBackResult.SmartDocsFile = updatedSmartDocFileModel;
+										rolledBackResult.SmartDocsSectionCollection = smartDocsSectionFlatCollection;
+										rolledBackResult.SmartdocDisplayPropertiesRedisKey = smartdocDisplayPropertiesRedisKey;
+										string serializedResult = CommonUtility.Serialize<SmartDocsResult>(rolledBackResult);
+										if (!string.IsNullOrEmpty(serializedResult))
 										{
 											if (rollbackParam.RollbackStructureChecked)
 											{
@@ -87,7 +87,7 @@ namespace torneTo.BAL.Repositories
 												// rebuilt content.
 												CheckInSmartDocsFile(updatedSmartDocFileModel, rollbackParam.FilePath, false);
 											}
-											rollbackVersionResult.VersionContent = text;
+											rollbackVersionResult.VersionContent = serializedResult;
 											rollbackVersionResult.OperationStatus = true;
 											rollbackVersionResult.WaStatusCode = WAStatusCode.Rollback_Successfull;
 										}
@@ -171,23 +171,23 @@ namespace torneTo.BAL.Repositories
 			DebugLogger.LogStart("SmartDocsRepository", "RollbackDocument");
 			try
 			{
-				bool flag = false;
-				List<SmartDocsMetaInfo> list = new List<SmartDocsMetaInfo>();
-				SmartDocRepoUtility.GetSmartDocsMetaInfoCollectionRecursively(latestFile.SmartDocsMetaInfo, ref list);
-				if (list.Count > 0)
+				bool isSaved = false;
+				List<SmartDocsMetaInfo> metaInfos = new List<SmartDocsMetaInfo>();
+				SmartDocRepoUtility.GetSmartDocsMetaInfoCollectionRecursively(latestFile.SmartDocsMetaInfo, ref metaInfos);
+				if (metaInfos.Count > 0)
 				{
 					// Ids come from the current outline, not from the version. Work items added
 					// after that version have no matching section, so they keep their current
 					// values. Distinct stops an item that is referenced more than once from being
 					// fetched twice.
-					int[] array = list.Select((SmartDocsMetaInfo meta) => meta.Id).Distinct().ToArray<int>();
-					IServerElementBase[] array2 = mPersistenceServer.ServerElements.Get(array, true, true, true, null, false, true);
-					if (array2 != null && array2.Count<IServerElementBase>() > 0)
+					int[] workItemIds = metaInfos.Select((SmartDocsMetaInfo meta) => meta.Id).Distinct().ToArray<int>();
+					IServerElementBase[] serverElementBases = mPersistenceServer.ServerElements.Get(workItemIds, true, true, true, null, false, true);
+					if (serverElementBases != null && serverElementBases.Count<IServerElementBase>() > 0)
 					{
-						List<IServerElement> list2 = array2.OfType<IServerElement>().ToList<IServerElement>();
-						if (list2.Count > 0)
+						List<IServerElement> serverElements = serverElementBases.OfType<IServerElement>().ToList<IServerElement>();
+						if (serverElements.Count > 0)
 						{
-							foreach (IServerElement serverElement in list2)
+							foreach (IServerElement serverElement in serverElements)
 							{
 								// Sections are matched to work items by Id alone. A work item with
 								// no section in the version is skipped here but still passed to
@@ -226,12 +226,12 @@ namespace torneTo.BAL.Repositories
 							}
 							// Success means no result reports Failure. An empty result list
 							// therefore also counts as success.
-							flag = !mPersistenceServer.ServerElements.BatchSave(list2, false).Any((OperationResult op) => op.OperationStatus == OperationStatusTypes.Failed);
+							isSaved = !mPersistenceServer.ServerElements.BatchSave(serverElements, false).Any((OperationResult op) => op.OperationStatus == OperationStatusTypes.Failed);
 						}
 					}
 				}
 				DebugLogger.LogEnd("SmartDocsRepository", "RollbackDocument");
-				return flag;
+				return isSaved;
 			}
 			catch (Exception ex)
 			{
@@ -306,39 +306,39 @@ namespace torneTo.BAL.Repositories
 			DebugLogger.LogStart("SmartDocsRepository", "SearchIndexableMongoMeta");
 			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
 			ArtifactsInfoCollection artifactsInfoCollection = new ArtifactsInfoCollection();
-			List<ISearchPart> list = null;
-			List<MetaFile<SmartDocsFile>> list2 = null;
+			List<ISearchPart> searchParts = null;
+			List<MetaFile<SmartDocsFile>> metaFiles = null;
 			switch (searchClause.Criteria)
 			{
 			case SearchCriteria.ElementIdWithinSmartDocs:
-				list = new List<ISearchPart>();
+				searchParts = new List<ISearchPart>();
 				// Data must convert to an int. Convert.ToInt32 throws on non-numeric text instead
 				// of returning a failure result.
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "metaModel.SmartDocsMetaInfoFlatList.Id",
 					Value = Convert.ToInt32(searchClause.Data),
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(int)
 				});
-				list.Add(new SearchOperator
+				searchParts.Add(new SearchOperator
 				{
 					OperatorBtwClauses = OperatorBtwClause.And
 				});
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "isDeleted",
 					Value = false,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(bool)
 				});
-				list.Add(new SearchOperator
+				searchParts.Add(new SearchOperator
 				{
 					OperatorBtwClauses = OperatorBtwClause.And
 				});
 				// Matching is limited to one collection. With the default Guid, only entries whose
 				// collectionId is an empty Guid can match.
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "collectionId",
 					Value = collectionId,
@@ -347,10 +347,10 @@ namespace torneTo.BAL.Repositories
 				});
 				// Only these fields are projected, so the returned meta files carry no MetaModel
 				// content.
-				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "fileId", "collectionId", "collectionName", "projectId", "projectName", "teamId", "teamName" });
-				if (list2 != null && list2.Count > 0)
+				metaFiles = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts, new List<string> { "fileId", "collectionId", "collectionName", "projectId", "projectName", "teamId", "teamName" });
+				if (metaFiles != null && metaFiles.Count > 0)
 				{
-					artifactsInfoCollection = MongoSearchHelper.SearchBy<SmartDocsFile>(mPersistenceServer, list2, FileType.SmartDocs);
+					artifactsInfoCollection = MongoSearchHelper.SearchBy<SmartDocsFile>(mPersistenceServer, metaFiles, FileType.SmartDocs);
 					if (artifactsInfoCollection != null && artifactsInfoCollection.Count > 0)
 					{
 						// Results found this way carry no work item update id, so a fixed
@@ -366,91 +366,91 @@ namespace torneTo.BAL.Repositories
 				operationResult = new OperationResult(OperationStatusTypes.Success, artifactsInfoCollection);
 				break;
 			case SearchCriteria.FileIdWithVersion:
-				list = new List<ISearchPart>();
+				searchParts = new List<ISearchPart>();
 				// Data must be a List<Guid> for the In operator to match fileId values.
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "fileId",
 					Operator = OperatorInParam.In,
 					Value = searchClause.Data,
 					TypeofValue = typeof(List<Guid>)
 				});
-				list.Add(new SearchOperator
+				searchParts.Add(new SearchOperator
 				{
 					OperatorBtwClauses = OperatorBtwClause.And
 				});
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "isDeleted",
 					Value = false,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(bool)
 				});
-				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "fileId" });
-				if (list2 != null && list2.Count > 0)
+				metaFiles = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts, new List<string> { "fileId" });
+				if (metaFiles != null && metaFiles.Count > 0)
 				{
-					List<Guid> list3 = list2.Select((MetaFile<SmartDocsFile> mf) => mf.FileId).ToList<Guid>();
-					operationResult = new OperationResult(OperationStatusTypes.Success, list3);
+					List<Guid> foundFileIds = metaFiles.Select((MetaFile<SmartDocsFile> mf) => mf.FileId).ToList<Guid>();
+					operationResult = new OperationResult(OperationStatusTypes.Success, foundFileIds);
 				}
 				break;
 			case SearchCriteria.IsTeamIndexed:
 			case SearchCriteria.VersionId:
-				list = new List<ISearchPart>();
+				searchParts = new List<ISearchPart>();
 				// Finds the team that owns the file holding the given version id (as
 				// ResourceRepository.GetVersionFileTeamGuid asks for it). Only the first match is used.
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "metaModel.FileVersions.Versions.VersionId",
 					Value = searchClause.Data,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(string)
 				});
-				list.Add(new SearchOperator
+				searchParts.Add(new SearchOperator
 				{
 					OperatorBtwClauses = OperatorBtwClause.And
 				});
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "isDeleted",
 					Value = false,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(bool)
 				});
-				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "teamId" });
-				if (list2 != null && list2.Count > 0)
+				metaFiles = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts, new List<string> { "teamId" });
+				if (metaFiles != null && metaFiles.Count > 0)
 				{
 					// TeamId is returned as a string, not as a Guid.
-					object obj = (list2.FirstOrDefault<MetaFile<SmartDocsFile>>() == null) ? string.Empty : list2.FirstOrDefault<MetaFile<SmartDocsFile>>().TeamId.ToString();
-					operationResult = new OperationResult(OperationStatusTypes.Success, obj);
+					object teamId = (metaFiles.FirstOrDefault<MetaFile<SmartDocsFile>>() == null) ? string.Empty : metaFiles.FirstOrDefault<MetaFile<SmartDocsFile>>().TeamId.ToString();
+					operationResult = new OperationResult(OperationStatusTypes.Success, teamId);
 				}
 				break;
 			case SearchCriteria.TemplateId:
 			case SearchCriteria.TemplateGuid:
-				list = new List<ISearchPart>();
+				searchParts = new List<ISearchPart>();
 				// TemplateGuid is compared as a string, so Data must use the same text format as
 				// the stored value.
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "metaModel.Template.TemplateGuid",
 					Value = searchClause.Data,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(string)
 				});
-				list.Add(new SearchOperator
+				searchParts.Add(new SearchOperator
 				{
 					OperatorBtwClauses = OperatorBtwClause.And
 				});
-				list.Add(new SearchParam
+				searchParts.Add(new SearchParam
 				{
 					Name = "isDeleted",
 					Value = false,
 					Operator = OperatorInParam.Equals,
 					TypeofValue = typeof(bool)
 				});
-				list2 = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, list, new List<string> { "fileId", "collectionId", "collectionName", "projectId", "projectName", "teamId", "teamName" });
-				if (list2 != null && list2.Count > 0)
+				metaFiles = MongoSearchHelper.FindMetaFiles<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts, new List<string> { "fileId", "collectionId", "collectionName", "projectId", "projectName", "teamId", "teamName" });
+				if (metaFiles != null && metaFiles.Count > 0)
 				{
-					operationResult = new OperationResult(OperationStatusTypes.Success, list2);
+					operationResult = new OperationResult(OperationStatusTypes.Success, metaFiles);
 				}
 				break;
 			}
@@ -460,17 +460,17 @@ namespace torneTo.BAL.Repositories
 
 		private List<MetaFile<SmartDocsFile>> FindMetaFiles(List<ISearchPart> searchParts, List<string> projectionList = null)
 		{
-			List<MetaFile<SmartDocsFile>> list = null;
+			List<MetaFile<SmartDocsFile>> metaFiles = null;
 			// Without a projection, whole documents including MetaModel are loaded.
 			if (projectionList == null || projectionList.Count == 0)
 			{
-				list = MongoSearchHelper.Search<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts);
+				metaFiles = MongoSearchHelper.Search<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts);
 			}
 			else
 			{
-				list = MongoSearchHelper.SearchAndProject<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts, projectionList, true);
+				metaFiles = MongoSearchHelper.SearchAndProject<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts, projectionList, true);
 			}
-			return list;
+			return metaFiles;
 		}
 
 		/// <summary>
@@ -479,30 +479,30 @@ namespace torneTo.BAL.Repositories
 		/// </summary>
 		public List<Guid> FilterFileIds(List<Guid> fileIds)
 		{
-			List<Guid> list = new List<Guid>();
-			List<string> list2 = new List<string>();
-			list2.Add("fileId");
-			List<ISearchPart> list3 = new List<ISearchPart>();
-			list3.Add(new SearchParam
+			List<Guid> missingFileIds = new List<Guid>();
+			List<string> projectionList = new List<string>();
+			projectionList.Add("fileId");
+			List<ISearchPart> searchParts = new List<ISearchPart>();
+			searchParts.Add(new SearchParam
 			{
 				Name = "fileId",
 				Operator = OperatorInParam.In,
 				Value = fileIds,
 				TypeofValue = typeof(List<Guid>)
 			});
-			List<MetaFile<SmartDocsFile>> list4 = MongoSearchHelper.SearchAndProject<MetaFile<SmartDocsFile>>(MongoCollectionName, list3, list2, true);
-			if (list4 != null && list4.Count > 0)
+			List<MetaFile<SmartDocsFile>> foundMetaFiles = MongoSearchHelper.SearchAndProject<MetaFile<SmartDocsFile>>(MongoCollectionName, searchParts, projectionList, true);
+			if (foundMetaFiles != null && foundMetaFiles.Count > 0)
 			{
 				// The order of the input is kept. Except also removes duplicate ids from the
 				// result.
-				list = fileIds.Except(list4.Select((MetaFile<SmartDocsFile> mf) => mf.FileId).ToList<Guid>()).ToList<Guid>();
+				missingFileIds = fileIds.Except(foundMetaFiles.Select((MetaFile<SmartDocsFile> mf) => mf.FileId).ToList<Guid>()).ToList<Guid>();
 			}
 			else
 			{
 				// When nothing matches, the caller's own list instance is returned, not a copy.
-				list = fileIds;
+				missingFileIds = fileIds;
 			}
-			return list;
+			return missingFileIds;
 		}
 	}
 }
