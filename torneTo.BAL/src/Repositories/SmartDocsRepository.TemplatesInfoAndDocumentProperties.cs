@@ -407,13 +407,13 @@ namespace torneTo.BAL.Repositories
                     // section properties.
                     if (documentVersionContent.RevisionId > 0)
                     {
-                        IServerElementBase serverelementResult2 = this.mPersistenceServer.ServerElements.Get(documentVersionContent.Id, documentVersionContent.RevisionId, true,true);
-                        if (serverelementResult2 != null)
+                        IServerElementBase revisionElementBase = this.mPersistenceServer.ServerElements.Get(documentVersionContent.Id, documentVersionContent.RevisionId, true,true);
+                        if (revisionElementBase != null)
                         {
-                            IServerElement serverElement2 = serverelementResult2 as IServerElement;
-                            if (serverElement2 != null)
+                            IServerElement revisionElement = revisionElementBase as IServerElement;
+                            if (revisionElement != null)
                             {
-                                result = this.AddDocumentTypedWIProperties(serverElement2, udpCollection);
+                                result = this.AddDocumentTypedWIProperties(revisionElement, udpCollection);
                             }
                         }
                     }
@@ -465,20 +465,20 @@ namespace torneTo.BAL.Repositories
                             if (serverElementProperty.Value != null && !serverElementProperty.IsHtml)
                             {
                                 string text2 = serverElementProperty.Value.ToString();
-                                bool flag = false;
+                                bool nameAlreadyAdded = false;
                                 // When a property with the same display name is already present,
                                 // its value wins over the server value. A second entry is still
                                 // appended, so names can repeat in the result.
-                                DocumentPropertyModel documentPropertyModel2 = documentPropertyModelCollection.DocumentProperties.Find((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name);
+                                DocumentPropertyModel addedProperty = documentPropertyModelCollection.DocumentProperties.Find((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name);
                                 if (documentPropertyModelCollection.DocumentProperties.Exists((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name))
                                 {
-                                    flag = true;
+                                    nameAlreadyAdded = true;
                                 }
                                 documentPropertyModelCollection.DocumentProperties.Add(new DocumentPropertyModel
                                 {
                                     PropertyName = serverElementProperty.Name,
                                     PropertyRefName = serverElementProperty.ReferenceName,
-                                    PropertyValue = (flag ? documentPropertyModel2.PropertyValue : serverElementProperty.Value.ToString()),
+                                    PropertyValue = (nameAlreadyAdded ? addedProperty.PropertyValue : serverElementProperty.Value.ToString()),
                                     PropertyScope = DocPropertyScope.View
                                 });
                             }
@@ -533,17 +533,17 @@ namespace torneTo.BAL.Repositories
                                         continue;
                                     }
                                     string text2 = p.PropertyValue.ToString();
-                                    bool flag = false;
-                                    DocumentPropertyModel documentPropertyModel2 = documentPropertyModelCollection.DocumentProperties.Find((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name);
+                                    bool nameAlreadyAdded = false;
+                                    DocumentPropertyModel addedProperty = documentPropertyModelCollection.DocumentProperties.Find((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name);
                                     if (documentPropertyModelCollection.DocumentProperties.Exists((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name))
                                     {
-                                        flag = true;
+                                        nameAlreadyAdded = true;
                                     }
                                     documentPropertyModelCollection.DocumentProperties.Add(new DocumentPropertyModel
                                     {
                                         PropertyName = p.PropertyName,
                                         PropertyRefName = p.ReferenceName,
-                                        PropertyValue = (flag ? documentPropertyModel2.PropertyValue : p.PropertyValue.ToString()),
+                                        PropertyValue = (nameAlreadyAdded ? addedProperty.PropertyValue : p.PropertyValue.ToString()),
                                         PropertyScope = DocPropertyScope.View
                                     });
                                 }
