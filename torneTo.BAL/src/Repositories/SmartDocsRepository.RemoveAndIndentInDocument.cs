@@ -349,7 +349,7 @@ namespace torneTo.BAL.Repositories
             }
         }
 
-        private bool RemoveSectionIntoDocument(SmartDocsFile smartDocsFile, string sectionForRemoveUniqueIds, ref SmartDocsMetaInfoCollection metaInfoCollection, ref SmartDocsMetaInfoCollection updatedSiblings)
+        private bool RemoveSectionIntoDocument(SmartDocsFile smartDocsFile, string sectionForRemoveUniqueIds, ref SmartDocsMetaInfoCollection removedSections, ref SmartDocsMetaInfoCollection updatedSiblings)
         {
             DebugLogger.LogStart("SmartDocsRepository", "UpdateSectionIntoDocument");
             bool isUpdated = false;
@@ -372,12 +372,12 @@ namespace torneTo.BAL.Repositories
 
                                 if (childForRemove != null)
                                 {
-                                    isUpdated = RemoveSectionMetaInfo(childForRemove, sdDocument, ref metaInfoCollection, ref updatedSiblings);
+                                    isUpdated = RemoveSectionMetaInfo(childForRemove, sdDocument, ref removedSections, ref updatedSiblings);
                                 }
                                 else
                                 {
                                     // isUpdated reflects only the most recent id processed.
-                                    isUpdated = RemoveSectionMetaInfoRecursively(uniqueId, sdDocument, ref isUpdated, ref metaInfoCollection, ref updatedSiblings);
+                                    isUpdated = RemoveSectionMetaInfoRecursively(uniqueId, sdDocument, ref isUpdated, ref removedSections, ref updatedSiblings);
                                 }
                             }
 

@@ -140,12 +140,12 @@ namespace torneTo.BAL.Repositories
                         // stored version, so NewVersionId is ignored here.
                         if (versionComparision.CompareWithLatest)
                         {
-                            string pageInfoHtmlStr = string.Empty;
-                            bool isAllowNonUserEditableSynonyms = false;
-                            bool isAllowNonUserEditableOrconyms = false;
-                            // The page info string and the two synonym/orconym flags are required
+                            string displayPropertiesRedisKey = string.Empty;
+                            bool metaInfoUpdated = false;
+                            bool isWiTypeChanged = false;
+                            // The display properties key and the two change flags are required
                             // ref arguments; their results are not used here.
-                            sourceSections = GetSmartDocsSectionFlatCollection(smartDocFile.SmartDocsMetaInfo, smartDocFile.Template, ref pageInfoHtmlStr, ref isAllowNonUserEditableSynonyms, ref isAllowNonUserEditableOrconyms, false, true, true, null, false, tzoffset);
+                            sourceSections = GetSmartDocsSectionFlatCollection(smartDocFile.SmartDocsMetaInfo, smartDocFile.Template, ref displayPropertiesRedisKey, ref metaInfoUpdated, ref isWiTypeChanged, false, true, true, null, false, tzoffset);
                         }
                         else
                         {

@@ -302,9 +302,9 @@ namespace torneTo.BAL.Repositories
 							}
 							else
 							{
-								string rootSectionOutPut = string.Empty;
-								bool hasDisparityInOriginalAndCopyTargetTemplateVersions = false;
-								bool isTargetFoundInCopyContent = false;
+								string displayPropertiesRedisKey = string.Empty;
+								bool metaInfoUpdated = false;
+								bool isWiTypeChanged = false;
 
 								SmartDocsSectionCollection normalizedModelCollection = null;
 
@@ -313,11 +313,11 @@ namespace torneTo.BAL.Repositories
 									// The flat section collection is serialized into the result
 									// for the caller. With no copied work items, the call simply
 									// omits that argument.
-									normalizedModelCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref rootSectionOutPut, ref hasDisparityInOriginalAndCopyTargetTemplateVersions, ref isTargetFoundInCopyContent, false, false, true, null, false, tzoffset, isTargetedToSecondaryProject, null, false, copiedWorkItems.ToArray());
+									normalizedModelCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref displayPropertiesRedisKey, ref metaInfoUpdated, ref isWiTypeChanged, false, false, true, null, false, tzoffset, isTargetedToSecondaryProject, null, false, copiedWorkItems.ToArray());
 								}
 								else
 								{
-									normalizedModelCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref rootSectionOutPut, ref hasDisparityInOriginalAndCopyTargetTemplateVersions, ref isTargetFoundInCopyContent, false, false, true, null, false, tzoffset, isTargetedToSecondaryProject);
+									normalizedModelCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref displayPropertiesRedisKey, ref metaInfoUpdated, ref isWiTypeChanged, false, false, true, null, false, tzoffset, isTargetedToSecondaryProject);
 								}
 
 								if (normalizedModelCollection != null)

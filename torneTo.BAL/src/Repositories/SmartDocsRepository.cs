@@ -528,15 +528,15 @@ namespace torneTo.BAL.Repositories
 
             Utility.Log(LogLevel.Info, String.Format("Time taken From GenerateDocumentFromChunksHtml is: {0}min:{1}sec:{2}mil", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));
 
-            var exportFileResult1 = new ExportFileResult();
-            exportFileResult1.FileBytes = chunksBytes;
-            exportFileResult1.Success = true;
-            exportFileResult1.FilesPath = filePathResult;
-            exportFileResult1.Html = html;
+            var exportFileResult = new ExportFileResult();
+            exportFileResult.FileBytes = chunksBytes;
+            exportFileResult.Success = true;
+            exportFileResult.FilesPath = filePathResult;
+            exportFileResult.Html = html;
 
             DebugLogger.LogEnd("SmartDocsRepository", "GenerateHMSmartReportDatasource");
 
-            return exportFileResult1;
+            return exportFileResult;
         }
 
         /// <summary>
@@ -626,22 +626,22 @@ namespace torneTo.BAL.Repositories
                 SmartDocsFile smartDocsFile = GetSmartDocFileModel(filePath, false);
                 if (smartDocsFile != null)
                 {
-                    SmartDocsMetaInfoCollection updatefile = new SmartDocsMetaInfoCollection();
-                    SmartDocsMetaInfoCollection removefile = new SmartDocsMetaInfoCollection();
+                    SmartDocsMetaInfoCollection removedSections = new SmartDocsMetaInfoCollection();
+                    SmartDocsMetaInfoCollection updatedSiblings = new SmartDocsMetaInfoCollection();
 
                     // Nothing is rebuilt or saved unless the removal changed the document. In that
                     // case the caller gets an empty result.
-                    if (RemoveSectionIntoDocument(smartDocsFile, sectionForRemoveUniqueIds, ref updatefile, ref removefile))
+                    if (RemoveSectionIntoDocument(smartDocsFile, sectionForRemoveUniqueIds, ref removedSections, ref updatedSiblings))
                     {
                         string redisId = string.Empty;
-                        bool convertToSmartDocsFlatCollection = false;
-                        bool useSection = false;
+                        bool metaInfoUpdated = false;
+                        bool isWiTypeChanged = false;
 
                         // The flat collection is rebuilt from the pruned tree and saved to Redis,
                         // and its key is returned so the client can read the refreshed display
                         // properties.
-                        SmartDocsSectionCollection smartDocsSectionCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref redisId, ref convertToSmartDocsFlatCollection,
-                            ref useSection, cacheDisplayProperties: true, tzoffset: tzoffset);
+                        SmartDocsSectionCollection smartDocsSectionCollection = GetSmartDocsSectionFlatCollection(smartDocsFile.SmartDocsMetaInfo, smartDocsFile.Template, ref redisId, ref metaInfoUpdated,
+                            ref isWiTypeChanged, cacheDisplayProperties: true, tzoffset: tzoffset);
 
                         smartDocsResult.SmartDocsSectionCollection = smartDocsSectionCollection;
                         smartDocsResult.SmartdocDisplayPropertiesRedisKey = redisId;
