@@ -198,9 +198,9 @@ namespace torneTo.BAL.Repositories
                     // From this point the section list must match the create list in both count
                     // and order.
                     smartDocsSectionCollection = ExcludeDeletedSmartDocsSection(smartDocsSectionCollection);
-                    var devCrates = new Dictionary<string, string>();
-                    // devCrates is passed empty and is not read afterwards in this method.
-                    var batchCreations = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).ServerElements.BatchCreate(sourceWorkItemTypes.ToList(), devCrates);
+                    var defaultValues = new Dictionary<string, string>();
+                    // defaultValues is passed empty and is not read afterwards in this method.
+                    var batchCreations = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).ServerElements.BatchCreate(sourceWorkItemTypes.ToList(), defaultValues);
                     var targetServerElements = new List<IServerElementBase>();
                     foreach (OperationResult batchCreation in batchCreations)
                     {

@@ -159,8 +159,8 @@ namespace torneTo.BAL.Repositories
                         createVariantInfos.VariantInfoCollection.Remove(createVariantInfo);
                     }
 
-                    bool saveResult1 = mPersistenceServer.ServerElements.BatchSave(lstTargetElements, true).Any(op => op.OperationStatus == OperationStatusTypes.Failed);
-                    if (saveResult1)
+                    bool anySaveFailed = mPersistenceServer.ServerElements.BatchSave(lstTargetElements, true).Any(op => op.OperationStatus == OperationStatusTypes.Failed);
+                    if (anySaveFailed)
                     {
                         string strDetails = CONST_REQUIRED_FIELDS_ERR_MSG;
                         throw new WebFaultException<ExceptionDetails>(

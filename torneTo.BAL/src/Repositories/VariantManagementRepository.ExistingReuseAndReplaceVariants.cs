@@ -447,11 +447,11 @@ namespace torneTo.BAL.Repositories
                     }
                 }
                 var updatedSectionResult = new List<SmartDocsResult>();
-                foreach (var histo in updatedSection)
+                foreach (var sectionCollection in updatedSection)
                 {
                     SmartDocsResult smartDocsResult = new SmartDocsResult
                     {
-                        SmartDocsSectionCollection = histo
+                        SmartDocsSectionCollection = sectionCollection
                     };
                     updatedSectionResult.Add(smartDocsResult);
                 }

@@ -266,8 +266,8 @@ namespace torneTo.BAL.Repositories {
                     // or when it has SourceNodeDeleted. For example, a value with both bits set
                     // still triggers a single add.
                     if ((packageLink.PropagationType & RevPropagationType.Add) == RevPropagationType.Add || (packageLink.PropagationType & RevPropagationType.SourceNodeDeleted) == RevPropagationType.SourceNodeDeleted) {
-                        var pm = new Models.VariantManagement.PropagationManager(mRevWiFieldsDetailMode, mPersistenceServer, packageLink.Id, contextRevWorkItemInfo, packageLink.PropagationType, parentPath, linkType);
-                        pm.PerformAdd();
+                        var propagationManager = new Models.VariantManagement.PropagationManager(mRevWiFieldsDetailMode, mPersistenceServer, packageLink.Id, contextRevWorkItemInfo, packageLink.PropagationType, parentPath, linkType);
+                        propagationManager.PerformAdd();
                     }
                 }
             } catch (Exception ex) {
@@ -287,8 +287,8 @@ namespace torneTo.BAL.Repositories {
                     if ((packageLink.PropagationType & RevPropagationType.Delete) == RevPropagationType.Delete || (packageLink.PropagationType & RevPropagationType.SourceNodeDeleted) == RevPropagationType.SourceNodeDeleted) {
                         // The link type is passed as null, because a delete does not create a
                         // link.
-                        var pm = new Models.VariantManagement.PropagationManager(mRevWiFieldsDetailMode, mPersistenceServer, packageLink.Id, contextRevWorkItemInfo, packageLink.PropagationType, parentPath, null);
-                        pm.PerformDelete();
+                        var propagationManager = new Models.VariantManagement.PropagationManager(mRevWiFieldsDetailMode, mPersistenceServer, packageLink.Id, contextRevWorkItemInfo, packageLink.PropagationType, parentPath, null);
+                        propagationManager.PerformDelete();
                     }
                 }
             } catch (Exception ex) {

@@ -45,15 +45,15 @@ namespace torneTo.BAL.Repositories
                 StringBuilder liveWorkItemIds = new StringBuilder();
                 // Only live items are checked against the sections already traversed on the cached
                 // page. Non-live items may be added again even when their id is already there.
-                foreach (RevWorkItemInfo revWw in addExistingWorkItemDto.WorkItemsToAdd)
+                foreach (RevWorkItemInfo workItemToAdd in addExistingWorkItemDto.WorkItemsToAdd)
                 {
-                    if (revWw.IsLive)
+                    if (workItemToAdd.IsLive)
                     {
-                        if (pagingCache.TraversedItems.Contains(revWw.WorkItemId.ToString()))
+                        if (pagingCache.TraversedItems.Contains(workItemToAdd.WorkItemId.ToString()))
                         {
                             // Each id is followed by " ,". Trimming one character later removes
                             // only the last comma, so "12 ,34 ," becomes "12 ,34 ".
-                            liveWorkItemIds.Append(revWw.WorkItemId.ToString() + " ,");
+                            liveWorkItemIds.Append(workItemToAdd.WorkItemId.ToString() + " ,");
                         }
                     }
                 }

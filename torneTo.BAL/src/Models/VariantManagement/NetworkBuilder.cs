@@ -534,9 +534,9 @@ namespace torneTo.BAL.Models.VariantManagement
                     if ((childServerElements != null) && (childServerElements.Count > 0))
                     {
                         //Variant Work Item info(reverse data)
-                        foreach (var serverElement1 in childServerElements)
+                        foreach (var childElement in childServerElements)
                         {
-                            var operationResult = mongoVariantController.GetVariantInfo(serverElement1.Id,
+                            var operationResult = mongoVariantController.GetVariantInfo(childElement.Id,
                                 Variant.COLLECTION_NAME);
                             if (operationResult.OperationStatus == OperationStatusTypes.Success)
                             {

@@ -598,9 +598,9 @@ namespace torneTo.BAL.Models.VariantManagement
             // The first pass groups children by variant group. A source work item stays in only
             // the group seen most recently. A target is added to its group only when no other
             // group already holds it.
-            foreach (Tuple<IServerElement, string> dsu in children)
+            foreach (Tuple<IServerElement, string> childAndLinkType in children)
             {
-                IServerElement childServerElement = dsu.Item1;
+                IServerElement childServerElement = childAndLinkType.Item1;
                 OperationResult operationResult = Mongocontroller.GetVariantInfo(childServerElement.Id, Variant.COLLECTION_NAME);
                 if (operationResult.OperationStatus == OperationStatusTypes.Success)
                 {
@@ -647,15 +647,15 @@ namespace torneTo.BAL.Models.VariantManagement
                 }
             }
 
-            foreach (Tuple<IServerElement, string> dsu in children)
+            foreach (Tuple<IServerElement, string> childAndLinkType in children)
             {
-                IServerElement childServerElement = dsu.Item1;
+                IServerElement childServerElement = childAndLinkType.Item1;
 
                 // Work items excluded from the package under this parent are never added again.
                 if (mVersionPackage.IsExcludedWorkItem(currentRevWiInfo, childServerElement.Id))
                     continue;
 
-                string linkType = dsu.Item2;
+                string linkType = childAndLinkType.Item2;
                 RevLink linkFromPrevUpdationIfAny = Array.Find(linksTo, (link) =>
                 {
                     return link.FromWorkItem.WorkItemId == serverElement.Id &&
@@ -683,7 +683,7 @@ namespace torneTo.BAL.Models.VariantManagement
                 if (linkFromPrevUpdationIfAny == null)
                 {
                     //get the rev_workitem_info for the child and link from current to child.
-                    bool addGril3D = true;
+                    bool addChild = true;
                     RevVariantInfo revVariantInfo = null;
                     if (variantGroup != string.Empty)
                     {
@@ -695,7 +695,7 @@ namespace torneTo.BAL.Models.VariantManagement
                         // the member whose group key is "VG" followed by its own id.
                         if (targetVariantWIs[variantGroup].Count > 0)
                         {
-                            addGril3D = false;
+                            addChild = false;
                         }
                         else
                         {
@@ -709,11 +709,11 @@ namespace torneTo.BAL.Models.VariantManagement
                             }
                             else
                             {
-                                addGril3D = false;
+                                addChild = false;
                             }
                         }
                     }
-                    if (addGril3D)
+                    if (addChild)
                     {
                         SmartDocsTemplateItem templateItem = null;
                         // For a recursive template item, a child of the same type uses the same
