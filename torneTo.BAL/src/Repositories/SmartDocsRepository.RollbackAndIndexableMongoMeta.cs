@@ -297,7 +297,6 @@ namespace torneTo.BAL.Repositories
 
 		public OperationResult DeleteIndexableMongoMeta(Guid projectId, List<Guid> fileIds, bool isSoftDelete)
 		{
-			OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed, null);
 			return MongoMetaModelHelper.DeleteMongoMetaModel<SmartDocsFile>(MongoCollectionName, projectId, fileIds, isSoftDelete);
 		}
 

@@ -453,18 +453,15 @@ namespace torneTo.BAL.Repositories
                 if (serverElement != null && serverElement.Properties != null && serverElement.Properties.Count > 0)
                 {
                     IServerElementPropertyCollection properties = serverElement.Properties;
-                    string empty = string.Empty;
                     for (int i = 0; i < properties.Count; i++)
                     {
                         IServerElementProperty serverElementProperty = properties[i];
-                        empty = string.Empty;
                         if (serverElementProperty != null)
                         {
                             DebugLogger.LogInfo($"Property Reference Name {serverElementProperty.ReferenceName}");
                             // HTML properties and properties with a null value are left out.
                             if (serverElementProperty.Value != null && !serverElementProperty.IsHtml)
                             {
-                                string text2 = serverElementProperty.Value.ToString();
                                 bool nameAlreadyAdded = false;
                                 // When a property with the same display name is already present,
                                 // its value wins over the server value. A second entry is still
@@ -513,14 +510,12 @@ namespace torneTo.BAL.Repositories
                 if (smartDocsSection.Properties != null && smartDocsSection.Properties.Count > 0)
                 {
                     IServerElementPropertyCollection properties = serverElement.Properties;
-                    string empty = string.Empty;
                     foreach (WorkItemProperties p in (List<WorkItemProperties>)smartDocsSection.Properties)
                     {
                         try
                         {
                             if (p != null)
                             {
-                                empty = string.Empty;
                                 DebugLogger.LogInfo($"Property Reference Name {p.ReferenceName}");
                                 // A reference name that the live element no longer has yields null
                                 // and is skipped. An exception is logged per property, so one bad
@@ -532,7 +527,6 @@ namespace torneTo.BAL.Repositories
                                     {
                                         continue;
                                     }
-                                    string text2 = p.PropertyValue.ToString();
                                     bool nameAlreadyAdded = false;
                                     DocumentPropertyModel addedProperty = documentPropertyModelCollection.DocumentProperties.Find((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name);
                                     if (documentPropertyModelCollection.DocumentProperties.Exists((DocumentPropertyModel x) => x.PropertyName == serverElementProperty.Name))

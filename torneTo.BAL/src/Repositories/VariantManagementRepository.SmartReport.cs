@@ -45,7 +45,6 @@ namespace torneTo.BAL.Repositories
             List<IServerElementBase> listServerElements = new List<IServerElementBase>();
             ExportFileResult exportFileResultModel = new ExportFileResult();
             List<IServerElement> lstWIModelAsFullServerElement = new List<IServerElement>();
-            int[] wiRevisionIDs = null;
             List<IServerElement> serverElement = null;
             Dictionary<int, Dictionary<string, string>> dictGlobalVariables = null;
             SmartReportUtility smartReport = new SmartReportUtility(persistenceServer);
