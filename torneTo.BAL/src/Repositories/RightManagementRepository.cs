@@ -541,13 +541,13 @@ namespace torneTo.BAL.Repositories
                             // Works on clones so that the per-group values set below do not change
                             // the shared defaults object.
                             var featuresGroupsClone = Clone(group.FeaturesGroups);
-                            for (var intFcgIt = 0; intFcgIt < featuresGroupsClone.Count; intFcgIt++)
+                            for (var featureGroupIndex = 0; featureGroupIndex < featuresGroupsClone.Count; featureGroupIndex++)
                             {
-                                FeaturesGroups featuresGroups = featuresGroupsClone[intFcgIt];
+                                FeaturesGroups featuresGroups = featuresGroupsClone[featureGroupIndex];
                                 featuresGroups.SectionId = group.SectionId;
-                                for (var intPrmIt = 0; intPrmIt < groupPermissions.Length; intPrmIt++)
+                                for (var permissionIndex = 0; permissionIndex < groupPermissions.Length; permissionIndex++)
                                 {
-                                    var permission = groupPermissions[intPrmIt];
+                                    var permission = groupPermissions[permissionIndex];
                                     var pms = permission.Permission;
                                     // Only the first feature of a feature group decides its stored
                                     // state. A feature group with no matching permission is left
@@ -585,7 +585,7 @@ namespace torneTo.BAL.Repositories
 
             DebugLogger.LogStart(nameof(RightManagementRepository), nameof(GetModuleSectionEnableValue));
 
-            var disableOnUi = PermissionState.Allow.ToString();
+            var sectionState = PermissionState.Allow.ToString();
 
             for (var i = 0; i < groupPermissions.Length; i++)
             {
@@ -599,7 +599,7 @@ namespace torneTo.BAL.Repositories
 
             DebugLogger.LogEnd(nameof(RightManagementRepository), nameof(GetModuleSectionEnableValue));
 
-            return disableOnUi;
+            return sectionState;
         }
 
         private IList<T> Clone<T>(IList<T> listToClone) where T : ICloneable

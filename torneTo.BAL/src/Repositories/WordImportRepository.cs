@@ -55,12 +55,12 @@ namespace torneTo.BAL.Repositories
                         EmbedImages = true
                     };
                     saveoptions.UseSemanticElements = true;
-                    Stream steam = new MemoryStream();
-                    this.documentGem.Save(steam, saveoptions);
+                    Stream htmlStream = new MemoryStream();
+                    this.documentGem.Save(htmlStream, saveoptions);
 
-                    byte[] outputByteArray = new byte[steam.Length];
-                    steam.Position = 0;
-                    steam.Read(outputByteArray, 0, (int)steam.Length);
+                    byte[] outputByteArray = new byte[htmlStream.Length];
+                    htmlStream.Position = 0;
+                    htmlStream.Read(outputByteArray, 0, (int)htmlStream.Length);
                     var html = Encoding.UTF8.GetString(outputByteArray);
 
                     response.ReportName = "Test";

@@ -154,12 +154,12 @@ namespace torneTo.BAL.Models.VariantManagement
                     //add new tasks to tasks list while dequeing items from queue
                     while (mProcessingQueue.TryDequeue(out var t))
                     {
-                        System.Threading.Tasks.Task<SmartDocsSectionCollection> task5 = new System.Threading.Tasks.Task<SmartDocsSectionCollection>(delegate (object state)
+                        System.Threading.Tasks.Task<SmartDocsSectionCollection> sectionTask = new System.Threading.Tasks.Task<SmartDocsSectionCollection>(delegate (object state)
                         {
                             SmartDocsSection item = (SmartDocsSection)state;
                             return RefreshSmartDocsSection(item);
                         }, t);
-                        tasks.Add(task5);
+                        tasks.Add(sectionTask);
 
                         // At most 30 tasks are created per pass. Any remaining queued sections
                         // stay in the queue and are dequeued on a later pass, after a slot has
@@ -502,8 +502,8 @@ namespace torneTo.BAL.Models.VariantManagement
 
                     //Run query to get the children..
                     List<int> workItemIdsToGet = new List<int>();
-                    List<int> workItemIdsToRemove = new List<int>();
-                    List<int> workItemIdsToGetType30 = new List<int>();
+                    List<int> testCaseRevisions = new List<int>();
+                    List<int> testCaseIdsToGet = new List<int>();
                     // The ids are de-duplicated, because a work item can be linked more than once
                     // under different link types.
                     wisToGet.ForEach((tuple) =>
@@ -529,13 +529,13 @@ namespace torneTo.BAL.Models.VariantManagement
                             && mTestCaseDetailedCollectionCache != null
                             && mTestCaseDetailedCollectionCache.Exists(x => x.TestCaseID == serverElementfromCache.Id) == false)
                         {
-                            workItemIdsToGetType30.Add(serverElementfromCache.Id);
-                            workItemIdsToRemove.Add(-1);
+                            testCaseIdsToGet.Add(serverElementfromCache.Id);
+                            testCaseRevisions.Add(-1);
                         }
                     }
                     //Get all the test case info in one call (planid, modelid, canonapath etc.) and add to cache.
                     var testCaseDetailedInfos = mPersistenceServer.ServerElements.GetTestCaseCollection
-                        (workItemIdsToGetType30, workItemIdsToRemove, true);
+                        (testCaseIdsToGet, testCaseRevisions, true);
                     if (testCaseDetailedInfos != null && testCaseDetailedInfos.Count > 0)
                     {
                         foreach (var testCase in testCaseDetailedInfos)

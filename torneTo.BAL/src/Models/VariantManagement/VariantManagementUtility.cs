@@ -591,7 +591,7 @@ namespace torneTo.BAL.Models.VariantManagement
                         }
                     });
 
-                    IServerElementBase[] iservers = persistenceServer.ServerElements.GetItems(ids, revs, true, false);
+                    IServerElementBase[] revisionElementBases = persistenceServer.ServerElements.GetItems(ids, revs, true, false);
 
                     TestCaseDetailedCollection testCaseDetailedInfoCollection = persistenceServer.ServerElements.GetTestCaseCollection(testCaseWiIds, testCaseWiRevs, true);
 
@@ -600,14 +600,14 @@ namespace torneTo.BAL.Models.VariantManagement
                         testCaseDetailedInfos.AddRange(testCaseDetailedInfoCollection);
                     }
 
-                    List<IServerElement> convWis = new List<IServerElement>();
+                    List<IServerElement> revisionElements = new List<IServerElement>();
 
-                    iservers.ToList().ForEach(ele =>
+                    revisionElementBases.ToList().ForEach(ele =>
                     {
-                        convWis.Add((IServerElement)ele);
+                        revisionElements.Add((IServerElement)ele);
                     });
 
-                    serverElements.AddRange(convWis);
+                    serverElements.AddRange(revisionElements);
                 }
 
                 retVal = serverElements.ToArray();
@@ -851,12 +851,12 @@ namespace torneTo.BAL.Models.VariantManagement
                             rev = -1;
                         }
 
-                        List<int> revisons = new List<int>()
+                        List<int> revisions = new List<int>()
                         {
                             rev
                         };
 
-                        TestCaseDetailedCollection testCaseDetailedInfoCollection = persistenceServer.ServerElements.GetTestCaseCollection(ids, revisons, true);
+                        TestCaseDetailedCollection testCaseDetailedInfoCollection = persistenceServer.ServerElements.GetTestCaseCollection(ids, revisions, true);
 
                         if (testCaseDetailedInfoCollection != null && testCaseDetailedInfoCollection.Count > 0)
                         {
