@@ -464,7 +464,6 @@ namespace torneTo.BAL.Models.VariantManagement
             {
                 for (int cntr = 0; cntr < linkCollection.Count; cntr++)
                 {
-                    List<string> ltyps = new List<string>();
                     IServerElementRelatedLink supposedRelatedLink = linkCollection[cntr] as IServerElementRelatedLink;
                     if (supposedRelatedLink != null)
                     {
@@ -476,7 +475,6 @@ namespace torneTo.BAL.Models.VariantManagement
                             {
                                 linkedWISofType.Add(supposedRelatedLink.RelatedWorkItemId);
                             }
-                            ltyps.Add(supposedRelatedLink.Name);
                             children.Add(new Tuple<IServerElement, string>(mWisCache[supposedRelatedLink.RelatedWorkItemId], supposedRelatedLink.Name));
                         }
                         else if (revLinkWiIds.Contains(supposedRelatedLink.RelatedWorkItemId))  // if deleted and not refreshed
