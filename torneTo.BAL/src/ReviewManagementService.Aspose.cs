@@ -46,7 +46,7 @@ namespace torneTo.BAL
 
             // The line break moves the counts summary under the heading without starting a new
             // paragraph.
-            builder.InsertBreak(BreakType.LineBreak); //Ia#63634: //Aspose#636385
+            builder.InsertBreak(BreakType.LineBreak);
 
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Normal;
             builder.Write("(Approved: " + apprCount + " - Rejected: " + rejCount + " - Responded: " + respCount + " - No Response: " + notRespCount + ")");

@@ -437,7 +437,7 @@ namespace torneTo.BAL
     }
 
     /// <summary>
-    /// Logic used before RFXCM-2017, general method used for getting links structure
+    /// Older logic, general method used for getting links structure
     /// </summary>
     /// <param name="workItemInfos"></param>
     /// <returns></returns>
