@@ -58,12 +58,12 @@ namespace torneTo.BAL
         {
 
 
-            builder.InsertBreak(BreakType.LineBreak);//Aspose#636387
+            builder.InsertBreak(BreakType.LineBreak);
             builder.Font.Bold = true;
             builder.Font.Size = 10;
 
             //Create a table containing column header titles and content.
-            Table table1 = builder.StartTable(); //Aspose#636388 Start
+            Table table1 = builder.StartTable();
             builder.RowFormat.Height = 10;
             builder.InsertCell();
 
@@ -194,7 +194,7 @@ namespace torneTo.BAL
                         }
                         _ = builder.InsertCell();
 
-                        //Aspose#636392 --Aspose#636393 Disccussions column fixed
+                        //Disccussions column fixed
                         if (string.IsNullOrEmpty(responsesData.Comments))
                         {
                             builder.Write(CONST_NOT_APPLICABLE);
@@ -206,7 +206,7 @@ namespace torneTo.BAL
                             // own.
                             builder.InsertHtml(responsesData.Comments, true);
                         }
-                        _ = builder.EndRow(); //Aspose#636393
+                        _ = builder.EndRow();
 
                         //clipping
                         table.AllowAutoFit = true;
@@ -251,7 +251,7 @@ namespace torneTo.BAL
                             _ = builder.InsertCell();
                             builder.CellFormat.HorizontalMerge = CellMerge.First;
 
-                            //Aspose#636388  Table for each linked works item AS 
+                            //Table for each linked works item AS 
                             GetAssociatedLinksInfoDetailsTable(builder, doc, associatedLinksInfoCollection, workItemUrl, responsesData.ResponseId.ToString());
 
                             _ = builder.InsertCell();
@@ -323,7 +323,6 @@ namespace torneTo.BAL
             DiscussionModelCollection discussionModelCollectionList = discussionModelCollection[responseKey];
             //Starting a new table inside existing table to show discussion information 
             Table table = builder.StartTable();
-            //Aspose#636388 
             table.SetBorders(LineStyle.Double, 2, Color.FromArgb(79, 129, 189));
             builder.Font.Size = 10;
             builder.Font.Bold = true;
@@ -435,7 +434,7 @@ namespace torneTo.BAL
                 associatedLinksInfoCollectionList = associatedLinksInfoCollection[linksKey];
             }
 
-            /*Aspose#636388
+            /*
              * write linked items header in the paragraph. since linked work items can't access as column we have to do paragraph write using bullets format. 
              * no support while multiple tables in one row. always tables are added vertically in one column.
              * not able to control border color, bg color, as it's paragraph. 
@@ -495,7 +494,7 @@ namespace torneTo.BAL
                 }
             }
 
-            //Aspose#636388 make each cell block style
+            //make each cell block style
             _ = builder.EndRow();
 
             //clipping
@@ -558,10 +557,10 @@ namespace torneTo.BAL
 
         public void GetCustomAuditReportPurposeSection(DocumentBuilder builder, ReviewReportType reportType, string purpose)
         {
-            builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Title; //Aspose#636385
+            builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Title;
             builder.Write(@"Purpose:");
             builder.InsertStyleSeparator();
-            builder.InsertBreak(BreakType.LineBreak);  //Aspose#636385
+            builder.InsertBreak(BreakType.LineBreak);
 
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Normal;
             // For report types other than Approval and Review, no purpose sentence is written, but
@@ -578,7 +577,7 @@ namespace torneTo.BAL
             builder.Writeln();
 
             builder.InsertStyleSeparator();
-            builder.InsertBreak(BreakType.PageBreak);  //Aspose#636385
+            builder.InsertBreak(BreakType.PageBreak);
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Title;
 
             if (reportType == ReviewReportType.ApprovalAuditReport)
@@ -591,7 +590,7 @@ namespace torneTo.BAL
             }
 
             builder.InsertStyleSeparator();
-            builder.InsertBreak(BreakType.LineBreak);  //Aspose#636385
+            builder.InsertBreak(BreakType.LineBreak);
 
             // An empty purpose skips the table. A null purpose is not equal to the empty string,
             // so it enters the block, and anything thrown there is logged and the open table is
@@ -601,8 +600,8 @@ namespace torneTo.BAL
                 bool tableOpen = false;
                 try
                 {
-                    //Starting a new table inside existing table to show Purpose information  Start -Aspose#636385
-                    Table table = builder.StartTable();//Aspose#636388 
+                    //Starting a new table inside existing table to show Purpose information  Start
+                    Table table = builder.StartTable();
                     tableOpen = true;
                     builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Normal;
                     _ = builder.InsertCell();
@@ -623,7 +622,7 @@ namespace torneTo.BAL
                     // this table's settings.
                     builder.RowFormat.ClearFormatting();
                     builder.CellFormat.ClearFormatting();
-                    //Starting a new table inside existing table to show Purpose information  End -Aspose#636385
+                    //Starting a new table inside existing table to show Purpose information  End
                 }
                 catch (Exception ex)
                 {
@@ -637,15 +636,15 @@ namespace torneTo.BAL
             }
 
             builder.InsertStyleSeparator();
-            builder.InsertBreak(BreakType.LineBreak);//Aspose#636385
+            builder.InsertBreak(BreakType.LineBreak);
 
 
         }
 
         public void GetCustomAuditReportFrontPageSection(DocumentBuilder builder, string imagePath, ReviewReportType reportType, ReviewAuditReportApprovalAndReviewalMetaData auditReportMetaData, string dateTimeFormat = null, float tzoffset = 0f, bool isTimeStampShow = true)
         {
-            builder.InsertBreak(BreakType.LineBreak);  //Aspose#636385
-            builder.InsertBreak(BreakType.LineBreak);  //Aspose#636385
+            builder.InsertBreak(BreakType.LineBreak);
+            builder.InsertBreak(BreakType.LineBreak);
             builder.ParagraphFormat.StyleIdentifier = StyleIdentifier.Normal;
             builder.Font.Bold = true;
 
@@ -662,7 +661,7 @@ namespace torneTo.BAL
             //Review Details
             builder.Write("Name: ");
             builder.Font.Bold = false;
-            builder.Writeln(auditReportMetaData.ReviewTitle); //Aspose#636386
+            builder.Writeln(auditReportMetaData.ReviewTitle);
 
             builder.Font.Bold = true;
             builder.Write("Work Item ID: ");
@@ -675,7 +674,6 @@ namespace torneTo.BAL
             builder.Writeln(((auditReportMetaData.Author == null || auditReportMetaData.Author.DisplayName == null) ? string.Empty : auditReportMetaData.Author.DisplayName) + ((auditReportMetaData.Author == null || auditReportMetaData.Author.AccountName == null) ? string.Empty : " (" + auditReportMetaData.Author.AccountName + ")"));
          
 
-            //Aspose#636386
             builder.Font.Bold = true;
             builder.Write("Start on: ");
             builder.Font.Bold = false;
@@ -723,7 +721,7 @@ namespace torneTo.BAL
             builder.Write("No. of Work Items: ");
             builder.Font.Bold = false;
             builder.Writeln(auditReportMetaData.WiCount.ToString());
-            builder.InsertBreak(BreakType.LineBreak);  //Aspose#636385
+            builder.InsertBreak(BreakType.LineBreak);
 
             //Source Review Details if it is an Approval Audit report
             if (reportType == ReviewReportType.ApprovalAuditReport)
@@ -735,10 +733,9 @@ namespace torneTo.BAL
                 if (srcInfo == null)
                 {
                     builder.Write("Source Review: ");
-                    builder.Font.Color = Color.FromArgb(23, 54, 93);    //Aspose#636386
+                    builder.Font.Color = Color.FromArgb(23, 54, 93);
                     builder.Writeln(CONST_NOT_APPLICABLE);
 
-                    //Aspose#636386
                     builder.Font.Color = Color.Black;
                     builder.Write("Name:");
                     builder.Font.Bold = false;
@@ -772,7 +769,6 @@ namespace torneTo.BAL
                 else
                 {
                     builder.Writeln("Source Review: ");
-                    //Aspose#636386
                     builder.Write("Name: ");
                     builder.Font.Bold = false;
                     builder.Writeln(srcInfo.ReviewTitle);
@@ -825,7 +821,7 @@ namespace torneTo.BAL
 
             builder.InsertStyleSeparator();
             // The page break puts the purpose section on a new page after the front page.
-            builder.InsertBreak(BreakType.PageBreak); //Aspose#636385
+            builder.InsertBreak(BreakType.PageBreak);
         }
 
     }
