@@ -61,13 +61,13 @@ namespace torneTo.BAL
                         item = scItem.RelServerPath;
 
                         // A pending source-control exception takes priority over the lookup and is
-                        // reported as status 16 with its message.
+                        // reported as InternalError with its message.
                         if (mSourceControl.LastException != null)
                         {
                             Utility.Log(LogLevel.Info, "sourceControl.LastException::" + mSourceControl.LastException.Message);
                             Utility.Log(LogLevel.Debug, "ResourceRepository.EditFile::End");
                             ExceptionDetails details = new ExceptionDetails();
-                            details.Status = 16;
+                            details.Status = (int)WAStatusCode.InternalError;
                             details.Details = mSourceControl.LastException.Message;
                             return new OperationResult(OperationStatusTypes.Failed, details);
                         }
@@ -86,7 +86,7 @@ namespace torneTo.BAL
                             {
                                 Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                                 ExceptionDetails exceptionDetails = new ExceptionDetails();
-                                exceptionDetails.Status = 13;
+                                exceptionDetails.Status = (int)WAStatusCode.ItemNotFound;
                                 exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
                                 return new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                             }
@@ -100,12 +100,12 @@ namespace torneTo.BAL
                                 file = mSourceControl.ActiveRootDirectory.Get(serverPath) as ISourceControlFile;
                             }
                             // Both lookups failing is reported the same way as a missing path,
-                            // with status 13.
+                            // with ItemNotFound.
                             if (file == null)
                             {
                                 Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                                 ExceptionDetails exceptionDetails = new ExceptionDetails();
-                                exceptionDetails.Status = 13;
+                                exceptionDetails.Status = (int)WAStatusCode.ItemNotFound;
                                 exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
                                 return new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                             }
@@ -122,7 +122,7 @@ namespace torneTo.BAL
                         Utility.Log(LogLevel.Info, "sourceControl.LastException::" + mSourceControl.LastException.Message);
                         Utility.Log(LogLevel.Debug, "ResourceRepository.EditFile::End");
                         ExceptionDetails details = new ExceptionDetails();
-                        details.Status = 16;
+                        details.Status = (int)WAStatusCode.InternalError;
                         details.Details = mSourceControl.LastException.Message;
                         return new OperationResult(OperationStatusTypes.Failed, details);
                     }
@@ -138,7 +138,7 @@ namespace torneTo.BAL
                         {
                             Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                             ExceptionDetails exceptionDetails = new ExceptionDetails();
-                            exceptionDetails.Status = 13;
+                            exceptionDetails.Status = (int)WAStatusCode.ItemNotFound;
                             exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
                             return new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                         }
@@ -152,7 +152,7 @@ namespace torneTo.BAL
                         {
                             Utility.Log(LogLevel.Info, string.Format("{0} not found.Either it is deleted or renamed", serverPath));
                             ExceptionDetails exceptionDetails = new ExceptionDetails();
-                            exceptionDetails.Status = 13;
+                            exceptionDetails.Status = (int)WAStatusCode.ItemNotFound;
                             exceptionDetails.Details = string.Format("{0} not found.Either it is deleted or renamed", serverPath);
                             return new OperationResult(OperationStatusTypes.Failed, exceptionDetails);
                         }

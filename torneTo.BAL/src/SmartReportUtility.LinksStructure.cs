@@ -41,7 +41,7 @@ namespace torneTo.BAL
       else
       {
         ExceptionDetails expDetail = new ExceptionDetails();
-        expDetail.Status = 133;
+        expDetail.Status = (int)WAStatusCode.INVALID_PARAMETERS;
         DebugLogger.LogDebug("ProjectRepository.GetSmartReportHtmlByQueryString::End");
         throw new WebFaultException<ExceptionDetails>(expDetail, HttpStatusCode.InternalServerError);
       }

@@ -783,7 +783,7 @@ namespace torneTo.BAL
                     }
 
                     exceptionDetails.Details = "File doesnot exist on server.";
-                    exceptionDetails.Status = 161;
+                    exceptionDetails.Status = (int)WAStatusCode.ItemDoesnotExists;
                 }
                 else
                 {
