@@ -255,7 +255,7 @@ namespace torneTo.BAL
       // Items start at level 2 for the roots' direct links; when the level passes 9, the parent's
       // links are replaced by an empty list and the former children are moved up to the top level.
       // Their own subtrees are kept and are not checked again.
-      if (levelCount > 9)
+      if (levelCount > SMART_REPORT_MAXIMUM_HIERARCHY_LEVEL)
       {
         smartReportParentParam.Links = new List<SmartReportParam>();
         if (dataSource != null)
