@@ -362,13 +362,13 @@ namespace torneTo.BAL
                 }
                 WorkItemInfoCollection mineLevelWorkItems = new WorkItemInfoCollection();
                 string wiQuery = CONST_PARENT_WORKITEM_INFO.Replace("@Ids", string.Format("{0}", workItemIdsString));
-                foreach (IServerElement item in this.mPersistenceServer.ServerElements.GetByQuery(wiQuery, false, true, 0, true, true).Cast<IServerElement>().Select(item => item).ToList())
+                foreach (IServerElement item in this.mPersistenceServer.ServerElements.GetByQuery(wiQuery, false, true, 0, true, true).Cast<IServerElement>().ToList())
                 {
                     WorkItemInfoCollection SCMLevelWorkItems = new WorkItemInfoCollection();
                     WorkItemInfo miwDetails = this.SetFieldsOfWorkItemInfo(item);
                     // Only one level of children is read, so grandchildren are not included in the
                     // result.
-                    foreach (IServerElement SCMitem in item.Children.Cast<IServerElement>().Select(childItem => childItem).ToList())
+                    foreach (IServerElement SCMitem in item.Children.Cast<IServerElement>().ToList())
                     {
                         WorkItemInfo SCMDetails = this.SetFieldsOfWorkItemInfo(SCMitem);
                         SCMLevelWorkItems.Add(SCMDetails);

@@ -220,10 +220,10 @@ namespace torneTo.BAL
                             {
                                 // Without an update record, links are read from revision link
                                 // info, where the link type is already a reference name.
-                                currentWILinksWithRevisionId = mVirtualEntityWILinkInfo.Where(x => x.SourceId == parentWIID).Select(y => y).ToList();
+                                currentWILinksWithRevisionId = mVirtualEntityWILinkInfo.Where(x => x.SourceId == parentWIID).ToList();
                                 if (!isAnyLinkType)
                                 {
-                                    currentWILinksWithRevisionId = currentWILinksWithRevisionId.Where(x => linkTypes.Contains(x.LinkTypeReferenceName)).Select(y => y).ToList();
+                                    currentWILinksWithRevisionId = currentWILinksWithRevisionId.Where(x => linkTypes.Contains(x.LinkTypeReferenceName)).ToList();
                                 }
                                 if (currentWILinksWithRevisionId == null || currentWILinksWithRevisionId.Count == 0)
                                 {

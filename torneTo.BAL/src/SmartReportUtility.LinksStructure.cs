@@ -26,7 +26,7 @@ namespace torneTo.BAL
 
       if (serverElements != null && serverElements.Length > 0)
       {
-        List<IServerElement> lstSE = serverElements.Cast<IServerElement>().Select(item => item).ToList();
+        List<IServerElement> lstSE = serverElements.Cast<IServerElement>().ToList();
         reportPath = GetValidExtentionedFilePath(reportPath, ConfigurationItem.Xml);
         cssPath = GetValidExtentionedFilePath(cssPath, ConfigurationItem.Css);
         if (!string.IsNullOrEmpty(reportPath))

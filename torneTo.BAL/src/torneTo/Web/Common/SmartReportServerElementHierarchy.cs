@@ -723,7 +723,7 @@ namespace torneTo.Web.Common
                             // a next level. Otherwise Links stays unset.
                             if (serverElement.Children != null && serverElement.Children.Count() > 0 && xmlHierarchy.links != null && xmlHierarchy.links.Count > 0)
                             {
-                                List<IServerElement> ChildServerElements = serverElement.Children.Cast<IServerElement>().Select(element => element).ToList();
+                                List<IServerElement> ChildServerElements = serverElement.Children.Cast<IServerElement>().ToList();
                                 smartReportServerElement.Links = CreateLinkHierarchy(ChildServerElements, xmlHierarchy.links, null, true, serverElement.Id);
                             }
 
