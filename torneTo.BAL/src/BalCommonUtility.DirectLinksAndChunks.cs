@@ -482,7 +482,7 @@ namespace torneTo.BAL
                 var exportDocument = firstDocument.Value;
                 bool bFlag = false;
                 // isTable always describes the chunk being merged next. It starts from the first
-                // chunk's tag and is then recomputed through TblAppend by looking ahead one chunk.
+                // chunk's tag and is then recomputed through IsTableChunk by looking ahead one chunk.
                 if (workHtmlChunks[0].Item1 == CONST_HTML_TABLE)
                 {
                     isTable = true;
@@ -566,7 +566,7 @@ namespace torneTo.BAL
                                     // Looks ahead to the next chunk. Once the next chunk is not a
                                     // table, or this is the last chunk, the merged table is
                                     // considered finished and its width is set.
-                                    isTable = TblAppend((Task<KeyValuePair<String, Document>>)chunkTasks[i + 1]);
+                                    isTable = IsTableChunk((Task<KeyValuePair<String, Document>>)chunkTasks[i + 1]);
                                 }
                                 else
                                 {
@@ -589,7 +589,7 @@ namespace torneTo.BAL
                             int length = chunkTasks.Count;
                             if (i + 1 < length)
                             {
-                                isTable = TblAppend((Task<KeyValuePair<String, Document>>)chunkTasks[i + 1]);
+                                isTable = IsTableChunk((Task<KeyValuePair<String, Document>>)chunkTasks[i + 1]);
                             }
                             if (isTable)
                             {

@@ -168,7 +168,7 @@ namespace torneTo.BAL
             DebugLogger.LogEnd("BalCommonUtility", "CreateDocumentsFromHtmlInChunks");
             // The Aspose license is set before any conversion task starts.
             SetAsposeLicense();
-            List<Task> lstServerElementGetTasks = new List<Task>();
+            List<Task> chunkDocumentTasks = new List<Task>();
             try
             {
                 foreach (var tpl in lsTuplesHtml)
@@ -194,10 +194,10 @@ namespace torneTo.BAL
 
                         }
                     });
-                    lstServerElementGetTasks.Add(task);
+                    chunkDocumentTasks.Add(task);
                 }
 
-                CommonUtility.RunTaskPool(lstServerElementGetTasks, 2).Wait();
+                CommonUtility.RunTaskPool(chunkDocumentTasks, 2).Wait();
             }
             catch (Exception ex)
             {
@@ -206,7 +206,7 @@ namespace torneTo.BAL
             DebugLogger.LogEnd("BalCommonUtility", "CreateDocumentsFromHtmlInChunks");
             // The tasks are returned in the same order as the chunks, so results can be put
             // together in document order.
-            return lstServerElementGetTasks;
+            return chunkDocumentTasks;
         }
 
         /// <summary>
@@ -422,10 +422,10 @@ namespace torneTo.BAL
                 }
             }
         }
-        private static bool TblAppend(Task lstServerElementGetTasks)
+        private static bool IsTableChunk(Task chunkTask)
         {
             bool isTable = false;
-            if (((Task<KeyValuePair<string, Document>>)lstServerElementGetTasks).Result.Key == CONST_HTML_TABLE)
+            if (((Task<KeyValuePair<string, Document>>)chunkTask).Result.Key == CONST_HTML_TABLE)
             {
                 isTable = true;
             }

@@ -777,7 +777,7 @@ namespace torneTo.BAL
                 }
                 // Runs without being awaited: the next-revision elements kept in
                 // lstServerElementsNextRevAlongWithIds are disposed only after 5 seconds, pausing
-                // another 5 seconds at every CONST_COPY_WORMITEM_DISPOSAL_THRESHOLD items,
+                // another 5 seconds at every CONST_COPY_WORKITEM_DISPOSAL_THRESHOLD items,
                 // starting with the first.
                 Task disposalTask = new Task(
                 () =>
@@ -789,7 +789,7 @@ namespace torneTo.BAL
                     {
                         if (workItem.Value != null)
                         {
-                            if (counter % CONST_COPY_WORMITEM_DISPOSAL_THRESHOLD == 0)
+                            if (counter % CONST_COPY_WORKITEM_DISPOSAL_THRESHOLD == 0)
                             {
                                 // wait for target system to catch up
                                 Thread.Sleep(5000);

@@ -34,7 +34,7 @@ namespace torneTo.BAL
         private const string CONST_SMART_WORD_TEMPLATE_FOLDER = "SmartReport Templates";
         private const string CONST_SMART_WORD_CSS_CENTRAL_FOLDER = "Css";
         private const string CONST_WORK_ITEM_TREE_QUERY_WITH_IDS = "SELECT [System.Id], [System.WorkItemType], [System.Title], [System.AssignedTo], [System.State], [System.Tags] FROM WorkItemLinks WHERE ([Source].[System.TeamProject] = @project  AND  [Source].[System.WorkItemType] <> ''  AND  [Source].[System.Id] IN (@Ids)) And ([System.Links.LinkType] = 'System.LinkTypes.Hierarchy-Forward') And ([Target].[System.WorkItemType] <> ''  AND  [Target].[System.Id] IN (@Ids)) mode(Recursive)";
-        private const int CONST_COPY_WORMITEM_DISPOSAL_THRESHOLD = 25;
+        private const int CONST_COPY_WORKITEM_DISPOSAL_THRESHOLD = 25;
         private const string CONST_BASELINE_COMPONENT_NAME = "torneToWebBaseline";
         public BaselineRepository(IPersistenceServer persistenceServer)
         {

@@ -174,7 +174,7 @@ namespace torneTo.BAL
             return isRunning;
         }
 
-        private string getTfsUsernfo()
+        private string GetTfsUserInfo()
         {
             // Returns "" on any failure. The upload checks for this before it adds the user
             // header.
@@ -406,7 +406,7 @@ namespace torneTo.BAL
             {
                 if (await DMSServiceIsRunning(OAuthAccessToken))
                 {
-                    string user = getTfsUsernfo();
+                    string user = GetTfsUserInfo();
                     string sourceControlType = getSourceControlType();
                     string DMSServicePath = BalCommonUtility.GetDMSServicePath();
                     string extractedCollectionName = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionName"].ToString();

@@ -126,7 +126,7 @@ namespace torneTo.BAL
         }
 
 
-        private string PrepareImageTag1(string src, string style)
+        private string PrepareImageTagWithLineBreak(string src, string style)
         {
             DebugLogger.LogDebug("ImageHandler.PrepareImageTag(): Start");
             DebugLogger.LogDebug("ImageHandler.PrepareImageTag(): End");
