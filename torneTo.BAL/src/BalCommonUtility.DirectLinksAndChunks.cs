@@ -566,7 +566,7 @@ namespace torneTo.BAL
                                     // Looks ahead to the next chunk. Once the next chunk is not a
                                     // table, or this is the last chunk, the merged table is
                                     // considered finished and its width is set.
-                                    isTable = IsTableChunk((Task<KeyValuePair<String, Document>>)chunkTasks[i + 1]);
+                                    isTable = IsTableChunk(chunkTasks[i + 1]);
                                 }
                                 else
                                 {
@@ -589,7 +589,7 @@ namespace torneTo.BAL
                             int length = chunkTasks.Count;
                             if (i + 1 < length)
                             {
-                                isTable = IsTableChunk((Task<KeyValuePair<String, Document>>)chunkTasks[i + 1]);
+                                isTable = IsTableChunk(chunkTasks[i + 1]);
                             }
                             if (isTable)
                             {

@@ -69,7 +69,7 @@ namespace torneTo.BAL
             // labels with no separator. So labels "ab"+"c" and "a"+"bc" produce the same key.
             // HttpContext.Current must be non-null, so this works only inside a web request.
             RedisHelper.SaveInCache(HttpContext.Current.Request.Headers["tokenkey"] + "BaselineCompare:" + firstBaseLineLabel + secondBaseLineLabel, totalCount.ToString(), TimeSpan.FromDays(1));
-            operationResult = new OperationResult(OperationStatusTypes.Success, (object)totalCount);
+            operationResult = new OperationResult(OperationStatusTypes.Success, totalCount);
             DebugLogger.LogInfo("BaselineRepository.ExecuteBaselineComparisonCount() End");
             return operationResult;
 
@@ -175,7 +175,7 @@ namespace torneTo.BAL
             // This uses the same key layout as the baseline-to-baseline count, so both methods
             // share one cache entry for the same pair of labels.
             RedisHelper.SaveInCache(HttpContext.Current.Request.Headers["tokenkey"] + "BaselineCompare:" + firstBaseLineLabel + secondBaseLineLabel, totalCount.ToString(), TimeSpan.FromDays(1));
-            operationResult = new OperationResult(OperationStatusTypes.Success, (object)totalCount);
+            operationResult = new OperationResult(OperationStatusTypes.Success, totalCount);
             DebugLogger.LogInfo("BaselineRepository.ExecuteBaselineComparisonQueryTypeCount() End");
             return operationResult;
         }

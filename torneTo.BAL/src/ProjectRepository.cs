@@ -343,7 +343,7 @@ namespace torneTo.BAL
                             IServerElement earlierWi = result[i - 1] as IServerElement;
                             if (earlierWi != null)
                             {
-                                ids1.Add((int)earlierWi.Id);
+                                ids1.Add(earlierWi.Id);
                                 var workItem = this.GetCoreWorkItems(ids1, null).Tag as List<object>;
                                 // workItem is not null-checked before Count. A null Tag from the
                                 // refetch would throw here.

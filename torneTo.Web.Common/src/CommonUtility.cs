@@ -116,14 +116,14 @@ namespace torneTo.Web.Common
                 {
                     // The as cast yields null when the stored object is not a GeneralSettings.
                     // That null passes through the defaults method unchanged and is written back.
-                    GeneralSettings generalSettings = (object)collectionSetting.UserSettings.GeneralSettings as GeneralSettings;
+                    GeneralSettings generalSettings = collectionSetting.UserSettings.GeneralSettings as GeneralSettings;
                     generalSettings = CommonUtility.SetDefaultGeneralSettingsValuesToCollection(generalSettings);
                     collectionSetting.UserSettings.GeneralSettings = generalSettings;
                 }
 
                 if (collectionSetting.UserSettings.ReviewManagementSettings != null)
                 {
-                    ReviewManagementSettings reviewSettings = (object)collectionSetting.UserSettings.ReviewManagementSettings as ReviewManagementSettings;
+                    ReviewManagementSettings reviewSettings = collectionSetting.UserSettings.ReviewManagementSettings as ReviewManagementSettings;
                     reviewSettings = CommonUtility.SetDefaultReviewSettingsValuesToCollection(reviewSettings);
                     collectionSetting.UserSettings.ReviewManagementSettings = reviewSettings;
                 }
@@ -133,20 +133,20 @@ namespace torneTo.Web.Common
                 if (collectionSetting.UserSettings.BaselineSettings != null)
 
                 {
-                    BaselineSettings baselineSettings = (object)collectionSetting.UserSettings.BaselineSettings as BaselineSettings;
+                    BaselineSettings baselineSettings = collectionSetting.UserSettings.BaselineSettings as BaselineSettings;
                     baselineSettings = CommonUtility.SetDefaultBaselineSettingsValuesToCollection(baselineSettings);
                     collectionSetting.UserSettings.BaselineSettings = baselineSettings;
                 }
 
                 if (collectionSetting.UserSettings.SmartDocsSettings != null)
                 {
-                    SmartDocsSettings smartDocsSettings = (object)collectionSetting.UserSettings.SmartDocsSettings as SmartDocsSettings;
+                    SmartDocsSettings smartDocsSettings = collectionSetting.UserSettings.SmartDocsSettings as SmartDocsSettings;
                     smartDocsSettings = CommonUtility.SetDefaultSmartDocsSettingsValuesToCollection(smartDocsSettings);
                     collectionSetting.UserSettings.SmartDocsSettings = smartDocsSettings;
                 }
                 if (collectionSetting.UserSettings.VersionPackageSettings != null)
                 {
-                    VersionPackageSettings versionPkgSettings = (object)collectionSetting.UserSettings.VersionPackageSettings as VersionPackageSettings;
+                    VersionPackageSettings versionPkgSettings = collectionSetting.UserSettings.VersionPackageSettings as VersionPackageSettings;
                     versionPkgSettings = CommonUtility.SetDefaultVersionPkgValuesToCollection(versionPkgSettings);
                     collectionSetting.UserSettings.VersionPackageSettings = versionPkgSettings;
                 }
