@@ -394,8 +394,8 @@ namespace torneTo.BAL
             {
                 Task task = new Task(() =>
                 {
-                    var filedsNameNeeedsToChange = new List<string>() { "System.History" };
-                    var chunkOperOperationResults = persistenceServer.ServerElements.UpdateFieldsRestAPI(serverElementsChunk.ToList(), accessToken, attachmentServiceRestApiBaseUri, filedsNameNeeedsToChange);
+                    var fieldsNameNeedsToChange = new List<string>() { "System.History" };
+                    var chunkOperOperationResults = persistenceServer.ServerElements.UpdateFieldsRestAPI(serverElementsChunk.ToList(), accessToken, attachmentServiceRestApiBaseUri, fieldsNameNeedsToChange);
                     // Several chunk tasks can finish at the same moment, and List<T>.AddRange is
                     // not thread-safe. Every append to the shared results list must stay inside
                     // this lock.
@@ -657,7 +657,7 @@ namespace torneTo.BAL
             }
         }
 
-        public static string GetQueryStringToFetchLinksInfo(int sourcWiId, LinkedWorkItemsFilter linkWifilter)
+        public static string GetQueryStringToFetchLinksInfo(int sourceWiId, LinkedWorkItemsFilter linkWifilter)
         {
             DebugLogger.LogStart("BalCommonUtility", "GetQueryStringToFetchLinksInfo");
             string query = string.Empty;
@@ -706,7 +706,7 @@ namespace torneTo.BAL
                             linkTypeQueryFilter = string.Empty;
                         }
                     }
-                    var joinFormat = string.Format(" [Source].[System.Id] In ({0})", sourcWiId);
+                    var joinFormat = string.Format(" [Source].[System.Id] In ({0})", sourceWiId);
                     if (!string.IsNullOrEmpty(linkTypeQueryFilter))
                     {
                         joinFormat = string.Format("{0} AND [System.Links.LinkType] In ({1})", joinFormat, linkTypeQueryFilter);

@@ -621,10 +621,10 @@ namespace torneTo.BAL
 
                         foreach (IServerElement workItem in lstserverElement)
                         {
-                            List<LinkInfo> linkInforamationCollection = GetWorkItemLinkInfoCollection(workItem, fileCreationTime, includeAllLinks, mutlipleLinkTypeList, checkAdminSettingLinkTypes, linkedWIIds);
+                            List<LinkInfo> linkInformationCollection = GetWorkItemLinkInfoCollection(workItem, fileCreationTime, includeAllLinks, mutlipleLinkTypeList, checkAdminSettingLinkTypes, linkedWIIds);
                             // Add throws on a duplicate id within a batch, which faults this task
                             // and surfaces when it is awaited.
-                            dictTemp.Add(workItem.Id, linkInforamationCollection);
+                            dictTemp.Add(workItem.Id, linkInformationCollection);
                         }
 
                         return dictTemp;
@@ -803,11 +803,11 @@ namespace torneTo.BAL
         public static bool IsReportingWithAspose()
         {
             DebugLogger.LogDebug("BalCommonUtility.IsReportingWithAspose() : Start");
-            bool isReportingWithApose = false;
+            bool isReportingWithAspose = false;
             try
             {
                 // A missing or unparsable setting leaves the flag false.
-                bool.TryParse(ConfigurationManager.AppSettings[CONST_REPORTING_WITH_ASPOSE], out isReportingWithApose);
+                bool.TryParse(ConfigurationManager.AppSettings[CONST_REPORTING_WITH_ASPOSE], out isReportingWithAspose);
             }
             catch (Exception ex)
             {
@@ -815,7 +815,7 @@ namespace torneTo.BAL
             }
 
             DebugLogger.LogDebug("BalCommonUtility.IsReportingWithAspose() : End");
-            return isReportingWithApose;
+            return isReportingWithAspose;
         }
 
         /// <summary>

@@ -25,20 +25,20 @@ namespace torneTo.BAL
         {
             DebugLogger.LogInfo("BaselineRepository.ExecuteBaselineComparisonCount() Start");
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
-            Baseline firstBaoseline = null;
+            Baseline firstBaseline = null;
             // Each baseline is read first from its local binary file. When the file is missing,
             // unreadable or holds no label, it is loaded with GetBaseline and written back, so
             // later calls can read it from disk.
             var firstBasePath = this.GetBaselineFilePath(firstBaseLineLabel);
             // A null path means the label is not a plain file name. In that case no file is read
             // or written, and the baseline always comes from GetBaseline.
-            firstBaoseline = firstBasePath == null ? null : CommonUtility.ReadFromBinaryFile<Baseline>(firstBasePath);
-            if (firstBaoseline == null || string.IsNullOrEmpty(firstBaoseline.BaselineLabel))
+            firstBaseline = firstBasePath == null ? null : CommonUtility.ReadFromBinaryFile<Baseline>(firstBasePath);
+            if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
             {
-                firstBaoseline = this.GetBaseline(firstBaseLineLabel);
+                firstBaseline = this.GetBaseline(firstBaseLineLabel);
                 if (firstBasePath != null)
                 {
-                    CommonUtility.WriteToBinaryFile<Baseline>(firstBasePath, firstBaoseline);
+                    CommonUtility.WriteToBinaryFile<Baseline>(firstBasePath, firstBaseline);
                 }
             }
 
@@ -62,7 +62,7 @@ namespace torneTo.BAL
                 return operationResult;
             }
 
-            WorkItemInfoCollection firstWorkItemInfos = firstBaoseline.WorkItemInfos;
+            WorkItemInfoCollection firstWorkItemInfos = firstBaseline.WorkItemInfos;
             WorkItemInfoCollection secondWorkItemInfos = secondBaseline.WorkItemInfos;
             int totalCount = this.GetTwoBaselineInfoActualResultCount(firstWorkItemInfos, secondWorkItemInfos);
             // The cache key joins the request's tokenkey header, "BaselineCompare:" and both
@@ -136,15 +136,15 @@ namespace torneTo.BAL
             // item set of the project whose id is secondBaseLineLabel, not a saved baseline.
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
             DebugLogger.LogInfo("BaselineRepository.ExecuteBaselineComparisonQueryTypeCount() Start");
-            Baseline firstBaoseline = null;
+            Baseline firstBaseline = null;
             string filePath = this.GetBaselineFilePath(firstBaseLineLabel);
-            firstBaoseline = filePath == null ? null : CommonUtility.ReadFromBinaryFile<Baseline>(filePath);
-            if (firstBaoseline == null || string.IsNullOrEmpty(firstBaoseline.BaselineLabel))
+            firstBaseline = filePath == null ? null : CommonUtility.ReadFromBinaryFile<Baseline>(filePath);
+            if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
             {
-                firstBaoseline = this.GetBaseline(firstBaseLineLabel);
+                firstBaseline = this.GetBaseline(firstBaseLineLabel);
                 if (filePath != null)
                 {
-                    CommonUtility.WriteToBinaryFile(filePath, firstBaoseline);
+                    CommonUtility.WriteToBinaryFile(filePath, firstBaseline);
                 }
             }
 
@@ -153,7 +153,7 @@ namespace torneTo.BAL
                 return operationResult;
             }
 
-            WorkItemInfoCollection firstWorkItemInfos = firstBaoseline.WorkItemInfos;
+            WorkItemInfoCollection firstWorkItemInfos = firstBaseline.WorkItemInfos;
             WorkItemInfoCollection secondWorkItemInfos = new WorkItemInfoCollection();
             ProjectRepository projectRepo = new ProjectRepository(this.mPersistenceServer);
             Guid outGuidToBaseline;
@@ -195,15 +195,15 @@ namespace torneTo.BAL
             // identified by secondBaseLineLabel. When that label is not a Guid, the method returns
             // the initial Error result without comparing.
             OperationResult operationResult = new OperationResult(OperationStatusTypes.Failed);
-            Baseline firstBaoseline = null;
+            Baseline firstBaseline = null;
             string filePath = this.GetBaselineFilePath(firstBaseLineLabel);
-            firstBaoseline = filePath == null ? null : CommonUtility.ReadFromBinaryFile<Baseline>(filePath);
-            if (firstBaoseline == null || string.IsNullOrEmpty(firstBaoseline.BaselineLabel))
+            firstBaseline = filePath == null ? null : CommonUtility.ReadFromBinaryFile<Baseline>(filePath);
+            if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
             {
-                firstBaoseline = this.GetBaseline(firstBaseLineLabel);
+                firstBaseline = this.GetBaseline(firstBaseLineLabel);
                 if (filePath != null)
                 {
-                    CommonUtility.WriteToBinaryFile(filePath, firstBaoseline);
+                    CommonUtility.WriteToBinaryFile(filePath, firstBaseline);
                 }
             }
 
@@ -222,7 +222,7 @@ namespace torneTo.BAL
                     return operationResult;
                 }
 
-                WorkItemInfoCollection firstWorkItemInfos = firstBaoseline.WorkItemInfos;
+                WorkItemInfoCollection firstWorkItemInfos = firstBaseline.WorkItemInfos;
                 WorkItemInfoCollection actualSecondBaseline = new WorkItemInfoCollection();
                 if (secondWorkItemInfos != null)
                 {
@@ -350,10 +350,10 @@ namespace torneTo.BAL
                 {
                     BaselineComparerParams =
                     {
-                        FirstBaselineCreationDate = firstBaoseline.Properties.CreatedDate,
+                        FirstBaselineCreationDate = firstBaseline.Properties.CreatedDate,
                         SecondBaselineCreationDate = "----------"
                     }
-                }.ExecuteBaselineComparisonToBaseLine(firstWorkItemInfos, actualSecondBaseline, firstWorkItems, actualSecondWorkItems, lstServerElementsOfNextRev, lstServerElementsOfLastRev, firstIndex, lastIndex, collectionName, collectionId, this.mPersistenceServer, pageNumber, pageSize, firstBaseLineLabel, secondBaseLineLabel, isContextualComparison, firstBaoseline.IsDirectLinksExists, this,true);
+                }.ExecuteBaselineComparisonToBaseLine(firstWorkItemInfos, actualSecondBaseline, firstWorkItems, actualSecondWorkItems, lstServerElementsOfNextRev, lstServerElementsOfLastRev, firstIndex, lastIndex, collectionName, collectionId, this.mPersistenceServer, pageNumber, pageSize, firstBaseLineLabel, secondBaseLineLabel, isContextualComparison, firstBaseline.IsDirectLinksExists, this,true);
             }
 
             return operationResult;
@@ -381,23 +381,23 @@ namespace torneTo.BAL
                 }
 
                 //// Get the baseline information based on label.
-                Baseline firstBaoseline = null;
+                Baseline firstBaseline = null;
                 string filePath = this.GetBaselineFilePath(baseLineLabel);
                 CompareBaselineTypes parsedBaselineType;
                 // The disk copy is used only for a Full comparison type. Any other value, or one
                 // that fails to parse, reloads the baseline with GetBaseline on every call.
                 if (filePath != null && Enum.TryParse(comparedBaselineType, out parsedBaselineType) && parsedBaselineType == CompareBaselineTypes.Full)
-                    firstBaoseline = CommonUtility.ReadFromBinaryFile<Baseline>(filePath);
+                    firstBaseline = CommonUtility.ReadFromBinaryFile<Baseline>(filePath);
                 //Loading existing baseline if Baselinetype is Full else get a partial baselin every time as in previous version.
                 else
-                    firstBaoseline = this.GetBaseline(baseLineLabel);
+                    firstBaseline = this.GetBaseline(baseLineLabel);
 
-                if (firstBaoseline == null || string.IsNullOrEmpty(firstBaoseline.BaselineLabel))
+                if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
                 {
                     // A fresh load also replaces a disk copy that has no label. This can overwrite
                     // the cached file even for non-Full types when a path exists.
-                    firstBaoseline = this.GetBaseline(baseLineLabel);
-                    if (firstBaoseline == null)
+                    firstBaseline = this.GetBaseline(baseLineLabel);
+                    if (firstBaseline == null)
                     {
                         operationResult = new OperationResult(OperationStatusTypes.Failed, "Couldn't get " + baseLineLabel + " Baseline");
                         return operationResult;
@@ -405,12 +405,12 @@ namespace torneTo.BAL
 
                     if (filePath != null)
                     {
-                        CommonUtility.WriteToBinaryFile(filePath, firstBaoseline);
+                        CommonUtility.WriteToBinaryFile(filePath, firstBaseline);
                     }
                 }
 
                 //// Get first and second workitems info from base line.
-                WorkItemInfoCollection firstWorkItemInfos = firstBaoseline.WorkItemInfos;//Contains pair of work item and reversion number
+                WorkItemInfoCollection firstWorkItemInfos = firstBaseline.WorkItemInfos;//Contains pair of work item and reversion number
                 bool workItemUpdateIdNotExists = false;
                 if (firstWorkItemInfos != null && firstWorkItemInfos.Count > 0)
                 {
@@ -539,7 +539,7 @@ namespace torneTo.BAL
 
                 CompareBaselineModel baseLineModel = new CompareBaselineModel()
                 {
-                    Baseline = firstBaoseline,
+                    Baseline = firstBaseline,
                     FirstWorkItemInfos = firstWorkItemInfos,
                     FirstWorkItems = firstWorkItemsArray.ToArray(),
                     SecondWorkItems = secondWorkItems.ToArray(),
@@ -555,7 +555,7 @@ namespace torneTo.BAL
                 };
 
                 BaselineComparer baselineComparer = new BaselineComparer();
-                baselineComparer.BaselineComparerParams.FirstBaselineCreationDate = firstBaoseline.Properties.CreatedDate;
+                baselineComparer.BaselineComparerParams.FirstBaselineCreationDate = firstBaseline.Properties.CreatedDate;
                 // A null second date marks the comparison as baseline-to-current-state for the
                 // comparer.
                 baselineComparer.BaselineComparerParams.SecondBaselineCreationDate = null;//Always should be null

@@ -712,14 +712,14 @@ namespace torneTo.BAL
                               IServerElement srcElement = lstSourceServerElements.Find(
                                   wi => wi.Id == targetWorkItem.Key);
 
-                              var targeElement = targetWorkItem.Value;
-                              if (srcElement != null && targeElement != null)
+                              var targetElement = targetWorkItem.Value;
+                              if (srcElement != null && targetElement != null)
                               {
                                   CreateLinkWithSourceItem(
                                       linkToSourceItemTypeToCopy, linkComments,
                                       targetProjectPersistenceServer, targetWorkItem.Value,
                                       srcElement, sbLog, copyWorkItemsSumary);
-                                  elementsToSave.Add(targeElement);
+                                  elementsToSave.Add(targetElement);
                               }
                           }
                           OperationResult[] batchSaveResults = targetProjectPersistenceServer.ServerElements.BatchSave(elementsToSave, true);

@@ -159,7 +159,7 @@ namespace torneTo.BAL
                                 // though elements were opened and edited.
                                 if (editWorkItemInfo.WorkItemInfo.Any(x => x.AnyWorkItemFieldValueUpdated))
                                 {
-                                    List<IServerElement> serverElementsToBeUpadted = new List<IServerElement>();
+                                    List<IServerElement> serverElementsToBeUpdated = new List<IServerElement>();
                                     // Rebuilds the save list in request order rather than server
                                     // order, so chunks are saved in the order the client sent the
                                     // items. A duplicated id in the request adds the same element
@@ -171,13 +171,13 @@ namespace torneTo.BAL
                                         IServerElement serverElement = serverElements.Find(x => editItem != null && x.Id == editItem.WorkItemId);
                                         if (serverElement != null)
                                         {
-                                            serverElementsToBeUpadted.Add(serverElement);
+                                            serverElementsToBeUpdated.Add(serverElement);
                                         }
                                     }
                                     // Each result carries its element in Tag; results are matched
                                     // back to request items through that element's id, so their
                                     // order need not follow the input.
-                                    List<OperationResult> operationResultRequests = SaveBatchInChunks(serverElementsToBeUpadted, false);
+                                    List<OperationResult> operationResultRequests = SaveBatchInChunks(serverElementsToBeUpdated, false);
                                     for (int t = 0; t < operationResultRequests.Count; t++)
                                     {
                                         OperationResult or = operationResultRequests[t];

@@ -47,9 +47,9 @@ namespace torneTo.BAL
                 {
                     ScItemCollection scItemCollection = null;
                     // Get the source node name
-                    int lastedNode = sourceNode.LastIndexOf('/');
-                    string sourceRelPath = sourceNode.Substring(0, lastedNode);
-                    string sourceUpdatedName = sourceNode.Substring(lastedNode + 1);
+                    int lastSlashIndex = sourceNode.LastIndexOf('/');
+                    string sourceRelPath = sourceNode.Substring(0, lastSlashIndex);
+                    string sourceUpdatedName = sourceNode.Substring(lastSlashIndex + 1);
                     if (string.IsNullOrEmpty(sourceRelPath))
                     {
                         sourceRelPath = "/";
@@ -332,8 +332,8 @@ namespace torneTo.BAL
                         ScItem scItem = UpdateScItemInfoAndRenameCopiedScFolderItem(item, copyJobResult, sourceNode, targetNode, sourceUpdatedName, scItemCollection);
                         if (scItem != null)
                         {
-                            string serilizedScItem = JsonConvert.SerializeObject(scItem);
-                            relServerPathDictionary.Add(copyJobResult.CopiedRelServerPath, serilizedScItem);
+                            string serializedScItem = JsonConvert.SerializeObject(scItem);
+                            relServerPathDictionary.Add(copyJobResult.CopiedRelServerPath, serializedScItem);
                         }
                     }
                     else if (item is ScFolderItem sourceFolderItem)

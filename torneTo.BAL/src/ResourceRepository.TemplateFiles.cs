@@ -502,10 +502,10 @@ namespace torneTo.BAL
                         // type is removed for good with File.Delete.
                         if (type == FileType.SmartDocs)
                         {
-                            string existdFilepath = FilePath;
+                            string existingFilePath = FilePath;
                             FilePath = string.Format("{0}\\{1}", ServerFolderPath, Guid.NewGuid().ToString() + "_" + fileName + Extension);
                             EnsurePathInFolder(FilePath, ServerFolderPath);
-                            File.Move(existdFilepath, FilePath);
+                            File.Move(existingFilePath, FilePath);
                             File.Move(FilePath, Path.ChangeExtension(FilePath, ".del"));
                             DebugLogger.LogInfo("Soft Deleted file : " + fileName + " and filePath : " + FilePath + " and ext changed to .del from .smd");
                         } else

@@ -79,9 +79,9 @@ namespace torneTo.BAL
 
                             if (links != null && links.Count > 0)
                             {
-                                var temdataf = new SmartReportDataSource();
-                                temdataf.AddRange(links);
-                                workItemData.Links = temdataf;
+                                var linksDataSource = new SmartReportDataSource();
+                                linksDataSource.AddRange(links);
+                                workItemData.Links = linksDataSource;
                             }
                         }
 
@@ -338,9 +338,9 @@ namespace torneTo.BAL
                         List<SmartReportData> links = new List<SmartReportData>();
                         links.AddRange(workItemData1.Links);
                         links = SetSharedStepsPropertiesInDataSource(links);
-                        var tempp = new SmartReportDataSource();
-                        tempp.AddRange(links);
-                        workItemData1.Links = tempp;
+                        var linksDataSource = new SmartReportDataSource();
+                        linksDataSource.AddRange(links);
+                        workItemData1.Links = linksDataSource;
                     }
                 }
 
@@ -400,9 +400,9 @@ namespace torneTo.BAL
                         List<SmartReportData> links = new List<SmartReportData>();
                         links.AddRange(workItemData1.Links);
                         links = SetTestResultPropertyInDataSource(links);
-                        var temppp = new SmartReportDataSource();
-                        temppp.AddRange(links);
-                        workItemData1.Links = temppp;
+                        var linksDataSource = new SmartReportDataSource();
+                        linksDataSource.AddRange(links);
+                        workItemData1.Links = linksDataSource;
                     }
                 }
 

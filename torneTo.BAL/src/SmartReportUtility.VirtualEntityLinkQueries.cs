@@ -263,7 +263,7 @@ namespace torneTo.BAL
             // steps merge into.
             List<int> linkedWithoutRevWIIDs = QueryVirtualEntityLinkedWorkItem(reportHierarchy.AllVirtualEntityLinkedWIParentIDs,
                 virtualEntityLinkedWIProperty);
-            bool recordManualyUpdateWIInfo = false;
+            bool recordManuallyUpdatedWIInfo = false;
             mVirtualLinkedManualWIUpdateIds = null;
             if (virtualEntityLinkedWIProperty == null || virtualEntityLinkedWIProperty.properties == null || virtualEntityLinkedWIProperty.properties.Count == 0)
             {
@@ -300,14 +300,14 @@ namespace torneTo.BAL
                                 wiRevBasedIDs.Remove(pair.Key);
                             }
                         }
-                        recordManualyUpdateWIInfo = true;
+                        recordManuallyUpdatedWIInfo = true;
                     }
                 }
             }
             // The returned list is never null. It starts empty and gets the target ids found by
             // update id.
             linkedWIIDs = GetVirtualEntityLinkedWorkItemIds(wiUpdateIds, virtualEntityLinkedWIProperty);
-            if (linkedWIIDs != null && linkedWIIDs.Count > 0 && recordManualyUpdateWIInfo)
+            if (linkedWIIDs != null && linkedWIIDs.Count > 0 && recordManuallyUpdatedWIInfo)
             {
                 // The passed dictionary is kept only when the update-based lookup found at least
                 // one linked item.

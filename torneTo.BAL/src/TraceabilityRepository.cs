@@ -67,17 +67,17 @@ namespace torneTo.BAL {
 			Stopwatch stopwatch = new Stopwatch();
 			stopwatch.Start();
 			var queryResult = persistenceServer.ServerElements.GetByFlatQuery(planQuery, false);
-			var tetsPlans = new List<ItemHierarchy>();
+			var testPlans = new List<ItemHierarchy>();
 			// Only the id and the title of each plan are kept for the hierarchy list.
 			for (int i = 0; i < queryResult.Length; i++) {
 				var item = queryResult[i];
 				var planData = new ItemHierarchy();
 				planData.id = item.Id; planData.title = item.Name;
-				tetsPlans.Add(planData);
+				testPlans.Add(planData);
             }
 			stopwatch.Stop();
 			Utility.Log(LogLevel.Debug, "Time taken From Tfs Lib to get work items of types: " +"()" + " is: " + stopwatch.Elapsed.Minutes + "Mins and " + stopwatch.Elapsed.Seconds + "secs.");
-			return tetsPlans;
+			return testPlans;
 		}
 		public static List<ItemHierarchy> GetTestSuiteByPlanId(IPersistenceServer persistenceServer,int planId)
 		{
@@ -228,7 +228,7 @@ namespace torneTo.BAL {
 			return result;
 		}
 
-        private static List<IServerElement> GetServerElements(IPersistenceServer persistenceServer,List<int> workItemIDs,List<int> revisionWIIDs,bool isRevisionBassedWI=false) {
+        private static List<IServerElement> GetServerElements(IPersistenceServer persistenceServer,List<int> workItemIDs,List<int> revisionWIIDs,bool isRevisionBasedWI=false) {
 			// Returns null rather than an empty list when there are no ids, so callers must check
 			// for null.
 			if (workItemIDs == null || workItemIDs.Count == 0) {
@@ -241,7 +241,7 @@ namespace torneTo.BAL {
 			// Revision-based fetching is used only when every id has a matching revision at the
 			// same index. If the counts differ, or revisions are null, the ids are fetched by
 			// batched query instead and revisions are not applied.
-			if (isRevisionBassedWI && revisionWIIDs != null && workItemIDs.Count == revisionWIIDs.Count)
+			if (isRevisionBasedWI && revisionWIIDs != null && workItemIDs.Count == revisionWIIDs.Count)
             {
 				queryResult = persistenceServer.ServerElements.GetItems(workItemIDs.ToArray(), revisionWIIDs.ToArray(), true, true, true);
 				Watch.Stop();
