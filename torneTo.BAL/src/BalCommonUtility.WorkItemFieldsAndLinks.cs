@@ -39,7 +39,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("BalCommonUtility", "CopyWorkItemsFields");
             string field = string.Empty;
-            WAStatusCode result = 0;
+            WAStatusCode result = WAStatusCode.Success;
 
             List<IServerElementProperty> lstsrcFields = null;
             if (referenceNamesList != null && referenceNamesList.Count > 0)
@@ -213,7 +213,7 @@ namespace torneTo.BAL
             DebugLogger.LogDebug("BalCommonUtility.CopyWorkItemsFieldsAfterComparison::Start");
             string field = string.Empty;
             string collectionId = targetProjectPersistanceServer.ServerSettings.Settings["collectionId"].ToString();
-            WAStatusCode status = 0;
+            WAStatusCode status = WAStatusCode.Success;
 
             // The team field is set on the target before any field is compared, so the value it
             // sets can be overwritten if the source's own value differs.
