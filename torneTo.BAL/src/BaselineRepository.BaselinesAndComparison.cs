@@ -231,8 +231,7 @@ namespace torneTo.BAL
 
         public BaselineCollection GetAllBaselines(double tzOffset)
         {
-            BaselineCollection collection = new BaselineCollection();
-            return collection;
+            return new BaselineCollection();
         }
 
         public Baseline GetBaseline(string label, double tzOffset = double.NaN)
