@@ -158,7 +158,7 @@ namespace torneTo.BAL
                 // The engine's own error text is logged before the exception, since the exception
                 // alone may not carry it.
                 string err = SS.GetError();
-                DebugLogger.LogError("syncfussion SFGetXMLUniqueCssList: " + err);
+                DebugLogger.LogError("Syncfusion SFGetXMLUniqueCssList: " + err);
                 DebugLogger.LogError(e);
                 // Unlike SFGetXMLWorkitems and SFValidateXML, this wrapper rethrows, so callers
                 // must handle the failure.
@@ -184,14 +184,14 @@ namespace torneTo.BAL
             catch (Exception e)
             {
                 string err = SS.GetError();
-                DebugLogger.LogError("syncfussion SFGetXMLWorkitems: " + err);
-                DebugLogger.LogError("syncfussion SFGetXMLWorkitems: " + err);
+                DebugLogger.LogError("Syncfusion SFGetXMLWorkitems: " + err);
+                DebugLogger.LogError("Syncfusion SFGetXMLWorkitems: " + err);
                 DebugLogger.LogError(e);
             }
             // An empty result is only logged, never raised.
             if (workitems is null || workitems.Count == 0)
             {
-                DebugLogger.LogError("syncfussion SFGetXMLWorkitems is null/empty");
+                DebugLogger.LogError("Syncfusion SFGetXMLWorkitems is null/empty");
             }
 
             return workitems;
@@ -226,7 +226,7 @@ namespace torneTo.BAL
             catch (Exception e)
             {
                 string err = SS.GetError();
-                DebugLogger.LogError("syncfussion SFGetHtml: " + err);
+                DebugLogger.LogError("Syncfusion SFGetHtml: " + err);
                 DebugLogger.LogError(e);
                 // Rendering failures propagate to the caller after logging.
                 throw e;
@@ -234,7 +234,7 @@ namespace torneTo.BAL
             oWatch.Stop();
             // The last field is total milliseconds, not the remainder. For 1 min 5.25 s this logs
             // "1:5:65250".
-            DebugLogger.LogDebug(string.Format("Time taken to Syncfussion GetHtml is : {0}:{1}:{2} min:sec:mil", oWatch.Elapsed.Minutes, oWatch.Elapsed.Seconds, oWatch.ElapsedMilliseconds));
+            DebugLogger.LogDebug(string.Format("Time taken to Syncfusion GetHtml is : {0}:{1}:{2} min:sec:mil", oWatch.Elapsed.Minutes, oWatch.Elapsed.Seconds, oWatch.ElapsedMilliseconds));
             DebugLogger.LogDebug("SmartReportUtility.SFGetHtml: End");
             return htmlStr;
         }
@@ -252,12 +252,12 @@ namespace torneTo.BAL
             try
             {
                 Validate = SS.ValidateXML(xmlContent);
-                DebugLogger.LogDebug("syncfussion SFValidateXML is " + Validate.ToString());
+                DebugLogger.LogDebug("Syncfusion SFValidateXML is " + Validate.ToString());
             }
             catch (Exception e)
             {
                 string err = SS.GetError();
-                DebugLogger.LogError("syncfussion SFValidateXML: " + err);
+                DebugLogger.LogError("Syncfusion SFValidateXML: " + err);
                 DebugLogger.LogError(e);
             }
             return Validate;
