@@ -552,9 +552,9 @@ namespace torneTo.BAL
                     html = doc.DocumentNode.OuterHtml;
                 }
             }
-            catch (Exception replaceNodeInInsDeleteTags)
+            catch (Exception ex)
             {
-                DebugLogger.LogError(replaceNodeInInsDeleteTags);
+                DebugLogger.LogError(ex);
             }
             return html;
         }
@@ -740,9 +740,9 @@ namespace torneTo.BAL
 
 
             }
-            catch (Exception differnceReportSaveWorkItemComparisionModelToRedis)
+            catch (Exception ex)
             {
-                DebugLogger.LogError(differnceReportSaveWorkItemComparisionModelToRedis);
+                DebugLogger.LogError(ex);
             }
             DebugLogger.LogEnd("BalCommonUtility", "SaveWorkItemComparisionModelToRedis");
             return result;
@@ -783,9 +783,9 @@ namespace torneTo.BAL
                     return null;
                 }
             }
-            catch (Exception differnceReportGetWorkItemComparisionModelFromRedis)
+            catch (Exception ex)
             {
-                DebugLogger.LogError(differnceReportGetWorkItemComparisionModelFromRedis);
+                DebugLogger.LogError(ex);
                 DebugLogger.LogEnd("BalCommonUtility", "GetWorkItemComparisionModelFromRedis");
                 return null;
             }
@@ -820,9 +820,9 @@ namespace torneTo.BAL
                 DebugLogger.LogEnd("BalCommonUtility", "GetDifferenceReportWorkItemIdsFromRedis");
                 return parsedWorkItemIds;
             }
-            catch (Exception differnceReportGetWorkItemIdsFromRedis)
+            catch (Exception ex)
             {
-                DebugLogger.LogError(differnceReportGetWorkItemIdsFromRedis);
+                DebugLogger.LogError(ex);
                 // On failure the ids gathered so far are logged and returned, not null.
                 if (parsedWorkItemIds != null && parsedWorkItemIds.Count > 0)
                 {
