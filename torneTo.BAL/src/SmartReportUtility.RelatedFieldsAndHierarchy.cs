@@ -216,7 +216,7 @@ namespace torneTo.BAL
                                         }
                                         // Newlines and the ^p marker are turned into spaces before
                                         // HTML handling, so multi-line text is shown on one line.
-                                        propertyValue = propertyValue.ToString().Replace("\n", " ");
+                                        propertyValue = propertyValue.Replace("\n", " ");
                                         propertyValue = propertyValue.Replace("^p", " ");
                                         if (lProp.IsHtml)
                                         {
