@@ -367,7 +367,7 @@ namespace Integration.TFS.TFS2017.Classes
                                                                                         }
 
                                                                                         VirtualWorkItem virResult = new VirtualWorkItem();
-                                                                                        //Create new virtual work item for testy steps during new object of the current step is in issue: CIG-3033
+                                                                                        //Create new virtual work item for test steps during new object of the current step
                                                                                         //Name, Duration, ErrorMessage, Comment and Test Parameters issues fixed.
 
                                                                                         virResult = CreateVirtualWorkItem(random, stepToTest, actionModel, title, j, attachments, parameters);
@@ -455,7 +455,7 @@ namespace Integration.TFS.TFS2017.Classes
                     {
                         try
                         {
-                            // CIG-3033 : Test step actual results were removed after migration.
+                            // Test step actual results were removed after migration.
                             // In few instances parameterised test case ActionPath hexvalue string convert to single int value, so handled.
                             // TFS secify test steps with hexa decimal binary numbers so convert it as long.
                             if (string.IsNullOrEmpty(item.StepIdentifier))
@@ -568,7 +568,7 @@ namespace Integration.TFS.TFS2017.Classes
                     {
                         try
                         {
-                            // CIG-3033 : Test step actual results were removed after migration.
+                            // Test step actual results were removed after migration.
                             // In few instances parameterised test case ActionPath hexvalue string convert to single int value, so handled.
                             // TFS secify test steps with hexa decimal binary numbers so convert it as long.                            
                             if (string.IsNullOrEmpty(item.StepIdentifier))

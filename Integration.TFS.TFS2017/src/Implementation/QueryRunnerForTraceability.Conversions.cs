@@ -104,7 +104,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 links = new TraceabilityWILinkCollection()
             };
 
-            /// convert to links only if need to traverse next level. If we dont do this OHQ-58982 
+            /// convert to links only if need to traverse next level.
             if (traceabilityWIModel != null && traverseLinks)
             {
                 //convert links of work item to specific format
@@ -644,7 +644,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             mTestCaseIDForTestResult.Add(workItem.Id);
                         }
 
-                        // OHQ-8386 - There is a comma separated link comment issue in the Horizontal Matrix
+                        // There is a comma separated link comment issue in the Horizontal Matrix
                         if (item != LinkComment)
                         {
                             customFields.Add(new Tuple<string, string>(item, outputString));
@@ -720,7 +720,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             mTestCaseIDForTestResult.Add(workItem.Id);
                         }
 
-                        // OHQ-8386 - There is a comma separated link comment issue in the Horizontal Matrix
+                        // There is a comma separated link comment issue in the Horizontal Matrix
                         if (item != LinkComment)
                         {
                             customFields.Add(new Tuple<string, string>(item, outputString));

@@ -190,7 +190,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 {
                     if (wiIDs.Count > 0)
                     {
-                        if (wiIDs.Count > 50) //ID chunks for bug 1784 And ID chunks for bug 1288
+                        if (wiIDs.Count > 50) //ID chunks
                         {
                             int chunkSize = 50;
                             int upperLimit = wiIDs.Count;
@@ -509,7 +509,6 @@ namespace Integration.TFS.TFS2017.Implementation
                 List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> tempwiCol = task.Result;
                 if (tempwiCol != null && tempwiCol.Count > 0)
                 {
-                    //Added Lock for bug 58994
                     lock (wiCol)
                     {
                         wiCol.AddRange(tempwiCol);
