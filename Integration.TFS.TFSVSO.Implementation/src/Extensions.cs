@@ -256,7 +256,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                                                     // Uses the first type in the list, not the type of
                                                     // item i, so every string default in a batch is
                                                     // named after workItemTypes[0].
-                                                    value = string.Format("New {0}", (object)workItemTypes[0]);
+                                                    value = string.Format("New {0}", workItemTypes[0]);
                                                     break;
                                                 case Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.FieldType.Integer:
                                                     value = 0;

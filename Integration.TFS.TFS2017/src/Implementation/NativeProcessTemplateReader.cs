@@ -39,12 +39,12 @@ namespace Integration.TFS.TFS2017.Implementation
             {
                   //Find the collection, team project, of interest
                 IProcessTemplates processTemplate =
-                     ((TfsConnection)server).GetService(
+                     server.GetService(
                         typeof(IProcessTemplates)
                      ) as IProcessTemplates;
                   //Find the team project properties, of interest
                 ICommonStructureService css
-                     = ((TfsConnection)server).GetService<ICommonStructureService>();
+                     = server.GetService<ICommonStructureService>();
                 string name = string.Empty, uri = string.Empty;
                 int status = 0;
                 ProjectProperty[] properties = null;
@@ -119,12 +119,12 @@ namespace Integration.TFS.TFS2017.Implementation
                 {
                 //Find the collection, team project, of interest
                 IProcessTemplates processTemplate =
-                     ((TfsConnection)server).GetService(
+                     server.GetService(
                         typeof(IProcessTemplates)
                      ) as IProcessTemplates;
                 //Find the team project properties, of interest
                 ICommonStructureService css
-                     = ((TfsConnection)server).GetService<ICommonStructureService>();
+                     = server.GetService<ICommonStructureService>();
                 string teamProjectName = string.Empty;
                 string projectUri1 = string.Empty;
                 int projectState = 0;

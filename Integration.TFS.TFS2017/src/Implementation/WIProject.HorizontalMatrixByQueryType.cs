@@ -183,7 +183,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         others.Remove(field);
                         // The plan id comes from the first ParentIds entry and the suites from
                         // Ids. If several Test Case Result rows exist, the last one wins.
-                        testPlanId = (int)field.ParentIds[0];
+                        testPlanId = field.ParentIds[0];
                         suiteIds = field.Ids;
                     }
                     else if (field.WiType == "Test Case")

@@ -289,8 +289,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 List<IWorkItem> wiCollectionTemp = vWIQueryRunner.FetchVirtualWorkItem(list, ids, isSkipTestCase, dateTimeFormatInfo, hasTestRun);
                 foreach (WorkItem item in wiCollectionTemp)
                 {
-                    IWorkItem wi = ((IWorkItem)item);
-                    wiCollection.Add(wi);
+                    wiCollection.Add(item);
                 }
             }
             catch (Exception ex)
