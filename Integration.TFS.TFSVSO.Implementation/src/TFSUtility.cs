@@ -181,19 +181,19 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 else
                 {
-                    Uri urish = new Uri(newUri);
+                    Uri parsedUri = new Uri(newUri);
 
-                    if (String.IsNullOrEmpty(urish.PathAndQuery))
+                    if (String.IsNullOrEmpty(parsedUri.PathAndQuery))
                     {
-                        serverUri = urish.ToString();
+                        serverUri = parsedUri.ToString();
                     }
                     else
                     {
                         // Without a "/tfs" segment only scheme, host and port are kept. The path
                         // and query are found in the full string and everything from there on is
                         // removed.
-                        int lastIndexToRemove = urish.ToString().IndexOf(urish.PathAndQuery);
-                        serverUri = urish.ToString().Remove(lastIndexToRemove);
+                        int lastIndexToRemove = parsedUri.ToString().IndexOf(parsedUri.PathAndQuery);
+                        serverUri = parsedUri.ToString().Remove(lastIndexToRemove);
                     }
                 }
 

@@ -315,12 +315,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                             group x by x.TestPoint.Id
                             into xGTP
                             select xGTP.FirstOrDefault()).ToList();
-                        int i11BufferRows = caseResults.Count();
+                        int resultCount = caseResults.Count();
                         TestCaseResult testCaseResult = null;
                         // A new list is made per test case. If the query throws, the entry added
                         // below keeps whatever results were gathered before the failure.
                         testCaseResults = new List<TestCaseResultInfo>();
-                        for (int ii = 0; ii < i11BufferRows; ii++)
+                        for (int ii = 0; ii < resultCount; ii++)
                         {
                             testCaseResult = caseResults[ii];
                             if (testCaseResult == null)
@@ -1137,14 +1137,14 @@ namespace Integration.TFS.TFSVSO.Implementation
             DebugLogger.LogStart("VsoQueryRunnerForTestManagementProject", "GetTestSuitesByIdsAndUpdateModelByRequirementIds");
             return testCaseDetailedCollection;
         }
-        List<TestSuite> GetTestSuitesByPlanIdAndSuiteId(IDictionary<int, int> ints)
+        List<TestSuite> GetTestSuitesByPlanIdAndSuiteId(IDictionary<int, int> suiteIdsPlanIds)
         {
             List<TestSuite> suites = new List<TestSuite>();
             DebugLogger.LogStart("VsoQueryRunnerForTestManagementProject", "GetTestSuitesByPlanIdAndSuiteId");
             try
             {
                 List<Task<TestSuite>> testSuiteTasks = new List<Task<TestSuite>>();
-                foreach (var pair in ints)
+                foreach (var pair in suiteIdsPlanIds)
                 {
                     Task<TestSuite> task = new Task<TestSuite>(() =>
                     {

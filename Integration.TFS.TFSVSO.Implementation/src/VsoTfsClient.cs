@@ -2002,13 +2002,13 @@ namespace Integration.TFS.TFSVSO.Implementation
                         List<string> ccArray = new List<string>();
                         var tfsProvider = new Microsoft.TeamFoundation.Work.WebApi.WorkHttpClient(this.mProjectHttpClient.BaseAddress, TFSUtility.GetVssCredentials(mWiTrackingHttpClientParam));
                         var context = new Microsoft.TeamFoundation.Core.WebApi.Types.TeamContext(gProjectGuid, gTeamGuid);
-                        var tee = tfsProvider.GetTeamFieldValuesAsync(context).Result;
-                        var fName = tee.Values;
-                        foreach (var val in fName)
+                        var teamFieldValues = tfsProvider.GetTeamFieldValuesAsync(context).Result;
+                        var fieldValues = teamFieldValues.Values;
+                        foreach (var val in fieldValues)
                         {
                             ccArray.Add(val.Value);
                         }
-                        bActivated.Add(tee.Field.ReferenceName, ccArray);
+                        bActivated.Add(teamFieldValues.Field.ReferenceName, ccArray);
                     }
                 }
             }

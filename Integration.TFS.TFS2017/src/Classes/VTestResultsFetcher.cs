@@ -820,12 +820,12 @@ namespace Integration.TFS.TFS2017.Classes
                                         tempTuples.Add(new Tuple<string, object, string>("Blocked Tests", blocked, WIFieldType.Integer.ToString()));
                                         tempTuples.Add(new Tuple<string, object, string>("Build Number", buildName, WIFieldType.Integer.ToString()));
 
-                                        var vrops = populateProperties(tempTuples);
+                                        var runTotals = populateProperties(tempTuples);
 
                                         // run.VirtualProperties must already exist, or the per-run
                                         // catch logs the error and the totals are lost. Repeated
                                         // fetches over the same run append duplicate properties.
-                                        run.VirtualProperties.AddRange(vrops);
+                                        run.VirtualProperties.AddRange(runTotals);
                                     }
                                     catch (Exception ex)
                                     {

@@ -279,13 +279,13 @@ namespace Integration.TFS.TFS2017.Classes
                                                                                 // numbers them after the originals. With 4 steps and
                                                                                 // 2 shared steps, the shared ones become records 5
                                                                                 // and 6.
-                                                                                var item23 = info.Steps;
+                                                                                var allSteps = info.Steps;
                                                                                 // Add new shared steps to item array 
-                                                                                item23.AddRange(sharedSteps);
+                                                                                allSteps.AddRange(sharedSteps);
                                                                                 // j counts every entry, including null ones, so
                                                                                 // record numbers keep the list position even when a
                                                                                 // step is skipped.
-                                                                                foreach (var stepToTest in item23)
+                                                                                foreach (var stepToTest in allSteps)
                                                                                 {
                                                                                     j++;
                                                                                     

@@ -431,8 +431,8 @@ namespace Integration.TFS.TFS2017.Classes
                     insideTick = DateTime.Now.Ticks - insideTick;
                     // Elapsed ticks are read through a DateTime, so Minute wraps after an hour and
                     // anything above 59 minutes is not shown.
-                    DateTime middd = new DateTime(insideTick);
-                    DebugLogger.LogInfo("Time taken to get my requests is: " + middd.Minute + "mins and " + middd.Second + "secs.");
+                    DateTime elapsedTime = new DateTime(insideTick);
+                    DebugLogger.LogInfo("Time taken to get my requests is: " + elapsedTime.Minute + "mins and " + elapsedTime.Second + "secs.");
                     DebugLogger.LogInfo("End add test cases in suites");
                     // A test case in several suites is recorded once.
                     testCaseIdss = testCaseIdss.Distinct().ToList();

@@ -428,17 +428,17 @@ namespace Integration.TFS.TFS2017.Implementation
                             }
                             else
                             {
-                                var listoflitters = point.Url;
-                                var indexofmarkt = listoflitters.IndexOf(@"/Suites/");
+                                var pointUrl = point.Url;
+                                var segmentIndex = pointUrl.IndexOf(@"/Suites/");
                                 // The point URL carries the suite as "/Suites/{id}/"; 8 is the
                                 // length of "/Suites/", so the index moves past it. For
                                 // ".../Suites/42/points/7", remaining is "42/points/7" and the id
                                 // read is 42. A trailing id with no slash after it is not read, so
                                 // suiteId stays 0.
-                                if (indexofmarkt > 0)
+                                if (segmentIndex > 0)
                                 {
-                                    indexofmarkt = indexofmarkt + 8;
-                                    var remaining = listoflitters.Substring(indexofmarkt);
+                                    segmentIndex = segmentIndex + 8;
+                                    var remaining = pointUrl.Substring(segmentIndex);
                                     if (!string.IsNullOrEmpty(remaining))
                                     {
                                         var indexofslash = remaining.IndexOf(@"/");
@@ -541,16 +541,16 @@ namespace Integration.TFS.TFS2017.Implementation
                             }
                             else
                             {
-                                var listoflitters = point.Url;
-                                var indexofmarkt = listoflitters.IndexOf(@"/Plans/");
+                                var pointUrl = point.Url;
+                                var segmentIndex = pointUrl.IndexOf(@"/Plans/");
                                 // Same scheme as the suite id: 7 is the length of "/Plans/", so
                                 // ".../Plans/5/Suites/42/..." yields plan id 5. When nothing is
                                 // found planId stays -1, and the suite is then recorded in
                                 // suiteIds but not in suiteIdsPlanIds.
-                                if (indexofmarkt > 0)
+                                if (segmentIndex > 0)
                                 {
-                                    indexofmarkt = indexofmarkt + 7;
-                                    var remaining = listoflitters.Substring(indexofmarkt);
+                                    segmentIndex = segmentIndex + 7;
+                                    var remaining = pointUrl.Substring(segmentIndex);
                                     if (!string.IsNullOrEmpty(remaining))
                                     {
                                         var indexofslash = remaining.IndexOf(@"/");
@@ -666,15 +666,14 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 if (details != null && details.Count > 0)
                 {
-                    IEnumerable<TestCaseDetailedInfo> rrtt = details;
-                    foreach (var itt in rrtt)
+                    foreach (var testCaseDetail in details)
                     {
-                        if (itt?.TestCaseResults != null && itt.TestCaseResults.Count > 1)
+                        if (testCaseDetail?.TestCaseResults != null && testCaseDetail.TestCaseResults.Count > 1)
                         {
                             // Newest run first, then newest result, then highest point id, so
                             // callers reading the first entry get the latest outcome. Entries
                             // without a run or result id hold 0 there and sort last.
-                            itt.TestCaseResults = itt.TestCaseResults.OrderByDescending(r => r.TestRunId).ThenByDescending(r => r.TestResultId).ThenByDescending(r => r.TestPointId).ToList();
+                            testCaseDetail.TestCaseResults = testCaseDetail.TestCaseResults.OrderByDescending(r => r.TestRunId).ThenByDescending(r => r.TestResultId).ThenByDescending(r => r.TestPointId).ToList();
                         }
                     }
                 }

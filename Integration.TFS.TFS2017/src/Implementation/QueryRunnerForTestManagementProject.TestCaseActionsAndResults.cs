@@ -38,10 +38,10 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             DebugLogger.LogStart(ClassName, MethodBase.GetCurrentMethod().Name);
 
-            var patcSeq = testBase.Actions.Count;
+            var actionCount = testBase.Actions.Count;
             TestCasesStep testCaseStep = null;
             var tempSteps = new List<TestCasesStep>();
-            for (var i1 = 0; i1 < patcSeq; i1++)
+            for (var i1 = 0; i1 < actionCount; i1++)
             {
                 // A fresh step object is made for each action. The shared step branch fills this
                 // one, because it does not call FormattedTestCaseSteps.

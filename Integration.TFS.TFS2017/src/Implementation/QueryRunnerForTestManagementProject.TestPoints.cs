@@ -15,30 +15,30 @@ namespace Integration.TFS.TFS2017.Implementation
         /// Keys are suite ids and values are plan ids, as passed to GetTestSuiteByIdAsync. Any
         /// failure is logged and whatever suites were collected before it are returned.
         /// </summary>
-        private List<TestSuite> GetTestSuitesByPlanIdAndSuiteId(IDictionary<int, int> ints)
+        private List<TestSuite> GetTestSuitesByPlanIdAndSuiteId(IDictionary<int, int> suiteIdsPlanIds)
         {
-            List<TestSuite> efgf = new List<TestSuite>();
+            List<TestSuite> suites = new List<TestSuite>();
             DebugLogger.LogStart(nameof(QueryRunnerForTestManagementProject), nameof(GetTestSuitesByPlanIdAndSuiteId));
             try
             {
-                List<Task<TestSuite>> toto = new List<Task<TestSuite>>();
-                foreach (KeyValuePair<int, int> pair in ints)
+                List<Task<TestSuite>> suiteTasks = new List<Task<TestSuite>>();
+                foreach (KeyValuePair<int, int> pair in suiteIdsPlanIds)
                 {
-                    Task<TestSuite> tpm = new Task<TestSuite>(
+                    Task<TestSuite> suiteTask = new Task<TestSuite>(
                         () =>
                         {
                             return WIProject.TestManagementWebApiClient.GetTestSuiteByIdAsync(WIProject.Id, pair.Value, pair.Key).Result;
                         });
-                    toto.Add(tpm);
+                    suiteTasks.Add(suiteTask);
                 }
                 // Tasks are created unstarted; RunTaskPool runs them with at most 20 at a time,
                 // and the wait must finish before any Result is read.
-                CommonUtility.RunTaskPool(toto, 20).Wait();
-                foreach (Task<TestSuite> tpmf in toto)
+                CommonUtility.RunTaskPool(suiteTasks, 20).Wait();
+                foreach (Task<TestSuite> suiteTask in suiteTasks)
                 {
                     // A single failed suite request throws here and ends the loop, so the
                     // remaining suites are not added.
-                    efgf.Add(tpmf.Result);
+                    suites.Add(suiteTask.Result);
                 }
             }
             catch (Exception ex)
@@ -46,7 +46,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 DebugLogger.LogError(ex);
             }
             DebugLogger.LogEnd(nameof(QueryRunnerForTestManagementProject), nameof(GetTestSuitesByPlanIdAndSuiteId));
-            return efgf;
+            return suites;
         }
 
         /// <summary>
@@ -111,14 +111,14 @@ namespace Integration.TFS.TFS2017.Implementation
         {
 
             DebugLogger.LogStart(nameof(QueryRunnerForTestManagementProject), nameof(GetTestPointsPageWise));
-            List<TestPoint> efgf = new List<TestPoint>();
+            List<TestPoint> points = new List<TestPoint>();
             try
             {
                 // Test case ids are sent in pages of 25 per query; for example 60 ids give queries
                 // of 25, 25 and 10.
                 int pageCount = 25;
                 int numTestcaseIds = testcaseIds.Count;
-                var toto = new List<Task<TestPointsQuery>>();
+                var pointTasks = new List<Task<TestPointsQuery>>();
                 for (int start = 0; start < numTestcaseIds; start = start + pageCount)
                 {
                     var tc = testcaseIds;
@@ -130,17 +130,17 @@ namespace Integration.TFS.TFS2017.Implementation
                     query.PointsFilter.TestcaseIds = range;
                     string orderBy = "TestRunId desc, TestPointId desc";
                     query.OrderBy = orderBy;
-                    var tpm = new Task<TestPointsQuery>(
+                    var pointTask = new Task<TestPointsQuery>(
                             () =>
                             {
                                 return WIProject.TestManagementWebApiClient.GetPointsByQueryAsync(query, WIProject.Id).Result;
                             });
-                    toto.Add(tpm);
+                    pointTasks.Add(pointTask);
                 }
-                CommonUtility.RunTaskPool(toto, 20).Wait();
-                foreach (var tpmf in toto)
+                CommonUtility.RunTaskPool(pointTasks, 20).Wait();
+                foreach (var pointTask in pointTasks)
                 {
-                    var lastquery = tpmf.Result;
+                    var lastquery = pointTask.Result;
                     // A page whose query result or point list is null is skipped and logged rather
                     // than failing the whole call.
                     if (lastquery == null || lastquery.Points == null)
@@ -150,7 +150,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                     else
                     {
-                        efgf.AddRange(lastquery.Points);
+                        points.AddRange(lastquery.Points);
                     }
                 }
             }
@@ -160,7 +160,7 @@ namespace Integration.TFS.TFS2017.Implementation
             }
 
             DebugLogger.LogEnd(nameof(QueryRunnerForTestManagementProject), nameof(GetTestPointsPageWise));
-            return efgf;
+            return points;
         }
 
         /// <summary>
@@ -316,8 +316,8 @@ namespace Integration.TFS.TFS2017.Implementation
                             // The recursive call gets the client list tk in the same order as
                             // TestpointTokenLst, which it indexes by position in place of the
                             // default client.
-                            Tuple<int, int, string> tpk = new Tuple<int, int, string>(pair[loopCount].Item1, pair[loopCount].Item2, tokenval);
-                            TestpointTokenLst.Add(tpk);
+                            Tuple<int, int, string> nextPage = new Tuple<int, int, string>(pair[loopCount].Item1, pair[loopCount].Item2, tokenval);
+                            TestpointTokenLst.Add(nextPage);
                             tk.Add(thisclient);
                         }
                         
@@ -391,10 +391,10 @@ namespace Integration.TFS.TFS2017.Implementation
                     Tuple<int, int, string> pair = new Tuple<int, int, string>(planId, suiteId, null);
                     pairs.Add(pair);
                 }
-                OperationResult pnt = GetTestPointsByPlanClientByPlanIdAndSuiteId(pairs);
-                if(pnt.OperationStatus == OperationStatusTypes.Success)
+                OperationResult pointsResult = GetTestPointsByPlanClientByPlanIdAndSuiteId(pairs);
+                if(pointsResult.OperationStatus == OperationStatusTypes.Success)
                 {
-                    List<PlanTestPoint> points = (List<PlanTestPoint>)pnt.Tag;
+                    List<PlanTestPoint> points = (List<PlanTestPoint>)pointsResult.Tag;
                     VirtualWorkItemDefinition VITDef = new VirtualWorkItemDefinition();
                     VITDef.VProperties = new List<string>();
                     Classes.VTestPointFetcher VTFetcher = new Classes.VTestPointFetcher(VITDef, WIProject, null);

@@ -274,10 +274,10 @@ namespace Integration.TFS.TFS2017.Implementation
                             {
                             // The query is narrowed to the IDs found above, so the test case
                             // lookup sees only those items.
-                            string idStrligHere = string.Join(",", wiIDs.ToArray());
-                            string ddddd = string.Format(@" AND [System.Id] IN ({0})", idStrligHere);
+                            string idsText = string.Join(",", wiIDs.ToArray());
+                            string idClause = string.Format(@" AND [System.Id] IN ({0})", idsText);
 
-                            string newGeneratedQuery = query + ddddd;
+                            string newGeneratedQuery = query + idClause;
                             List<Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem> workItemsList = RunFlatQuery(newGeneratedQuery);
                             // If the narrowed query returns items, the found IDs are passed as the
                             // test case IDs. Otherwise the two ID lists are swapped in the call.

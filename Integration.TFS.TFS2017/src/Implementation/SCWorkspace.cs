@@ -840,10 +840,10 @@ namespace Integration.TFS.TFS2017.Implementation
       try
       {
         Microsoft.TeamFoundation.VersionControl.Client.ItemSpec itemSpec = new Microsoft.TeamFoundation.VersionControl.Client.ItemSpec(serverFilePath, (Microsoft.TeamFoundation.VersionControl.Client.RecursionType)itemRecursionType);
-        var extItemss = mWorkspace.GetExtendedItems(new Microsoft.TeamFoundation.VersionControl.Client.ItemSpec[] { itemSpec },
+        var extendedItems = mWorkspace.GetExtendedItems(new Microsoft.TeamFoundation.VersionControl.Client.ItemSpec[] { itemSpec },
                                                     Microsoft.TeamFoundation.VersionControl.Client.DeletedState.NonDeleted,
                                                     (Microsoft.TeamFoundation.VersionControl.Client.ItemType)itemType);
-        foreach (Microsoft.TeamFoundation.VersionControl.Client.ExtendedItem ei in extItemss[0])
+        foreach (Microsoft.TeamFoundation.VersionControl.Client.ExtendedItem ei in extendedItems[0])
         {
           extItem = ei;
           // Only items with no deletion id are kept; the null test cannot stop a null item,
