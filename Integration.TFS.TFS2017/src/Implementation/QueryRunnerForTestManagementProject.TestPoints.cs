@@ -400,9 +400,9 @@ namespace Integration.TFS.TFS2017.Implementation
                     Classes.VTestPointFetcher VTFetcher = new Classes.VTestPointFetcher(VITDef, WIProject, null);
                     // One Random instance is shared across all points created in this call.
                     Random RandomWIdGenerator = new Random();
-                    foreach (PlanTestPoint TestCaseResult in points)
+                    foreach (PlanTestPoint point in points)
                     {
-                        VirtualWorkItem vi = VTFetcher.CreateVirtualWorkItem(RandomWIdGenerator, TestCaseResult, null, "Test Case Result");
+                        VirtualWorkItem vi = VTFetcher.CreateVirtualWorkItem(RandomWIdGenerator, point, null, "Test Case Result");
                         vi.VType = "Test Case Result";
                         vis.Add(vi);
                     }
@@ -427,9 +427,9 @@ namespace Integration.TFS.TFS2017.Implementation
             VITDef.VProperties = new List<string>();
             Classes.VTestPointFetcher VTFetcher = new Classes.VTestPointFetcher(VITDef, WIProject, null);
             Random RandomWIdGenerator = new Random();
-            foreach (PlanTestPoint TestCaseResult in points)
+            foreach (PlanTestPoint point in points)
             {
-                VirtualWorkItem vi = VTFetcher.CreateVirtualWorkItem(RandomWIdGenerator, TestCaseResult, null, "Test Case Result");
+                VirtualWorkItem vi = VTFetcher.CreateVirtualWorkItem(RandomWIdGenerator, point, null, "Test Case Result");
                 vi.VType = "Test Case Result";
                 vis.Add(vi);
             }
