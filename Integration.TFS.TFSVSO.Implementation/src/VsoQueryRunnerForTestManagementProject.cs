@@ -410,8 +410,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             {
                 Task<TestCaseDetailedCollection> task = (new Task<TestCaseDetailedCollection>(() =>
                 {
-                    TestCaseDetailedCollection ttt = RunTestResultQueryUsingTestSuite(testCaseIDs);
-                    return ttt;
+                    return RunTestResultQueryUsingTestSuite(testCaseIDs);
                 }));
                 task.Start();
                 tasks.Add(task);

@@ -560,9 +560,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
             }
             // chunkSize stays -1 when no divisor fits, and then the task count itself is returned.
-            int husk = (chunkSize == -1) ? taskCountToBeRun : itemCount / chunkSize;
-
-            return husk;
+            return (chunkSize == -1) ? taskCountToBeRun : itemCount / chunkSize;
         }
         #endregion
     }
