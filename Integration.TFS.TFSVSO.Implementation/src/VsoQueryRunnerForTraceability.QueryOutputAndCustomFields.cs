@@ -219,7 +219,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         /// With no load task this returns an empty list. Otherwise it blocks until the task
         /// completes and returns null if the task failed.
         /// </summary>
-        private List<TraceabilityTestResult> TraceabiltityTestResults
+        private List<TraceabilityTestResult> TraceabilityTestResults
         {
             get
             {
@@ -237,7 +237,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 }
                 catch (Exception ex)
                 {
-                    DebugLogger.LogError(ex, @"VsoQueryRunnerForTraceability.TraceabiltityTestResults");
+                    DebugLogger.LogError(ex, @"VsoQueryRunnerForTraceability.TraceabilityTestResults");
                 }
 
                 return resultCol;

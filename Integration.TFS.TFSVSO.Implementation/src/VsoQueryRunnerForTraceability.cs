@@ -89,9 +89,9 @@ namespace Integration.TFS.TFSVSO.Implementation
 
             grigDataSource.rowDataSource = taskRowWiCol.Result;
             grigDataSource.columnDataSource = taskColumnWiCol.Result;
-            // TraceabiltityTestResults is read after the row and column queries complete, so any
+            // TraceabilityTestResults is read after the row and column queries complete, so any
             // test results they gathered are included.
-            grigDataSource.testResults = TraceabiltityTestResults;
+            grigDataSource.testResults = TraceabilityTestResults;
             return grigDataSource;
         }
 
@@ -131,7 +131,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             var grigDataSource = new TraceabilityGridDataSource();
             grigDataSource.rowDataSource = taskRowWiCol.Result;
             grigDataSource.columnDataSource = taskColumnWiCol.Result;
-            grigDataSource.testResults = TraceabiltityTestResults;
+            grigDataSource.testResults = TraceabilityTestResults;
 
             return grigDataSource;
         }

@@ -558,7 +558,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// Blocks until the test result task finishes. It gives an empty list when no task exists,
         /// and null if the task failed.
         /// </summary>
-        private List<TraceabilityTestResult> TraceabiltityTestResults
+        private List<TraceabilityTestResult> TraceabilityTestResults
         {
             get
             {
@@ -572,7 +572,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 }
                 catch (Exception ex)
                 {
-                    DebugLogger.LogError(ex, "QueryRunnerForTraceability.TraceabiltityTestResults");
+                    DebugLogger.LogError(ex, "QueryRunnerForTraceability.TraceabilityTestResults");
                 }
                 return mTestCaseResultCol;
             }

@@ -82,7 +82,7 @@ namespace Integration.TFS.TFS2017.Implementation
             matrixDataSource.columnDataSource = columnProcessing.Result;
             // Test results are read after both tasks end, because row/column processing is where
             // they get filled in.
-            matrixDataSource.testResults = TraceabiltityTestResults;
+            matrixDataSource.testResults = TraceabilityTestResults;
             
             return matrixDataSource;
         }
@@ -114,7 +114,7 @@ namespace Integration.TFS.TFS2017.Implementation
             TraceabilityGridDataSource traceabilityGridDataSource = new TraceabilityGridDataSource();
             traceabilityGridDataSource.rowDataSource = rowProcessing.Result;
             traceabilityGridDataSource.columnDataSource = columnProcessing.Result;
-            traceabilityGridDataSource.testResults = TraceabiltityTestResults;
+            traceabilityGridDataSource.testResults = TraceabilityTestResults;
 
             return traceabilityGridDataSource;
         }

@@ -415,13 +415,13 @@ namespace Integration.TFS.TFS2017.Implementation
 
         /// <summary>
         /// Sends one JSON patch per item over the REST batch API, splitting the requests into
-        /// chunks of CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL. The same constant is also the status
+        /// chunks of CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL. The same constant is also the status
         /// code counted as success.
         /// </summary>
         public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> items,string oAuthAccessToken,string serverUri, List<string> fieldsToUpdate)
         {
             DebugLogger.LogStart("WIProject", "UpdateFieldsRestAPI");
-            int operationalLevel = CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL;
+            int operationalLevel = CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL;
             List<OperationResult> operationResults = new List<OperationResult>();
             List<WitBatchRequest> workItemBatchRequest = new List<WitBatchRequest>();
             // Without a token (a password session) the update goes with the connection's own credentials.
@@ -502,7 +502,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         WitBatchResponse batchOpResponse = batchOpsResponse[opActionCounter];
                         // A response whose code differs from this constant is reported as Failed,
                         // with no exception attached.
-                        if (batchOpResponse.Code == CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL)
+                        if (batchOpResponse.Code == CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL)
                         {
                             or = new OperationResult(OperationStatusTypes.Success, fwi);
                         }

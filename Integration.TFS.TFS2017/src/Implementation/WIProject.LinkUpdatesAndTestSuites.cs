@@ -278,7 +278,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
         /// <summary>
         /// Pages through all updates of one work item in the given project,
-        /// CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL at a time. It returns null when the item has no
+        /// CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL at a time. It returns null when the item has no
         /// updates or the first request fails. If a later page fails, the exception is rethrown
         /// so an incomplete list is never returned.
         /// </summary>
@@ -286,7 +286,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             DebugLogger.LogStart(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
 
-            int batchSize = CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL;
+            int batchSize = CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL;
             bool moreRecords = true;
             int skip = 0;
             List<WorkItemUpdate> combinedWorkItemUpdateList = null;
@@ -349,7 +349,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             DebugLogger.LogStart(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name);
 
-            int batchSize = CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL;
+            int batchSize = CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL;
             bool moreRecords = true;
             List<WorkItemUpdate> combinedWorkItemUpdateList = null;
 

@@ -60,7 +60,7 @@ namespace Integration.TFS.TFS2017.Implementation
         private Dictionary<string,XmlDocument> mTypeBasedFormLayout;
         private const string CONST_REF_HIDDEN_CATEGORY = "Microsoft.HiddenCategory";
         private const string CONST_ATT_FIELD_NAME_FORM_LAYOUT_CONTROL = "FieldName";
-        private const int CONT_WORK_ITEM_UPDATE_ID_FETCH_LEVEL = 200;
+        private const int CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL = 200;
         private const string CONST_STRING_MR4DEVOPSAPI_MODE = "API";
 
         private WorkItemStore _workItemStore;
