@@ -48,7 +48,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
         public TraceabilityGridDataSource RunQuery(TraceabilityMatrixQueryTypeField tmCustomeFields)
         {
-            var grigDataSource = new TraceabilityGridDataSource();
+            var gridDataSource = new TraceabilityGridDataSource();
 
             // The cached test-result task is cleared so this run does not reuse results left by an
             // earlier query on the same instance.
@@ -87,12 +87,12 @@ namespace Integration.TFS.TFSVSO.Implementation
             // throws an AggregateException.
             Task.WaitAll(taskRowWiCol, taskColumnWiCol);
 
-            grigDataSource.rowDataSource = taskRowWiCol.Result;
-            grigDataSource.columnDataSource = taskColumnWiCol.Result;
+            gridDataSource.rowDataSource = taskRowWiCol.Result;
+            gridDataSource.columnDataSource = taskColumnWiCol.Result;
             // TraceabilityTestResults is read after the row and column queries complete, so any
             // test results they gathered are included.
-            grigDataSource.testResults = TraceabilityTestResults;
-            return grigDataSource;
+            gridDataSource.testResults = TraceabilityTestResults;
+            return gridDataSource;
         }
 
         public TraceabilityGridDataSource RunQuery(TraceabilityMatrixCustomeFields tmCustomFields)
@@ -128,12 +128,12 @@ namespace Integration.TFS.TFSVSO.Implementation
 
             Task.WaitAll(taskRowWiCol, taskColumnWiCol);
 
-            var grigDataSource = new TraceabilityGridDataSource();
-            grigDataSource.rowDataSource = taskRowWiCol.Result;
-            grigDataSource.columnDataSource = taskColumnWiCol.Result;
-            grigDataSource.testResults = TraceabilityTestResults;
+            var gridDataSource = new TraceabilityGridDataSource();
+            gridDataSource.rowDataSource = taskRowWiCol.Result;
+            gridDataSource.columnDataSource = taskColumnWiCol.Result;
+            gridDataSource.testResults = TraceabilityTestResults;
 
-            return grigDataSource;
+            return gridDataSource;
         }
 
         public HorizontalMatrixDataSource RunQueryForHorizontalMatrix(HorizontalMatrixQueryTypeField hmQuertyTyeField,

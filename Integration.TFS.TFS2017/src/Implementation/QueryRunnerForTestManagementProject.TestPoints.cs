@@ -245,9 +245,9 @@ namespace Integration.TFS.TFS2017.Implementation
             Exception exception = new Exception();
             try
             {
-                List<Task<List<PlanTestPoint>>> ts = new List<Task<List<PlanTestPoint>>>();
+                List<Task<List<PlanTestPoint>>> pointTasks = new List<Task<List<PlanTestPoint>>>();
                 
-                List<TestPlanHttpClient> ClientLst = new List<TestPlanHttpClient>();
+                List<TestPlanHttpClient> taskClients = new List<TestPlanHttpClient>();
                 for (int loopCount = 0; loopCount < pair.Count; loopCount++)
                 {
                     Tuple<int, int, string> item = pair[loopCount];
@@ -267,15 +267,15 @@ namespace Integration.TFS.TFS2017.Implementation
                             thisClient = clients[loopCount];
                         }
 
-                        Task<List<PlanTestPoint>> x = new Task<List<PlanTestPoint>>(
+                        Task<List<PlanTestPoint>> pointTask = new Task<List<PlanTestPoint>>(
                             () =>
                             {
                                 // item.Item3 is the continuation token; null asks for the first
                                 // page.
                                 return thisClient.GetPointsListAsync(WIProject.Id, item.Item1, item.Item2, null, null, item.Item3, true, true, null).Result;
                             });
-                        ClientLst.Add(thisClient);
-                        ts.Add(x);
+                        taskClients.Add(thisClient);
+                        pointTasks.Add(pointTask);
                     }
                     catch (Exception ex)
                     {
@@ -284,17 +284,17 @@ namespace Integration.TFS.TFS2017.Implementation
                     }
                 }
 
-                CommonUtility.RunTaskPool(ts, 20).Wait();
+                CommonUtility.RunTaskPool(pointTasks, 20).Wait();
 
-                List<Tuple<int, int, string>> TestpointTokenLst = new List<Tuple<int, int, string>>();
-                List<TestPlanHttpClient> tk = new List<TestPlanHttpClient>();
-                for (int loopCount = 0; loopCount < ts.Count; loopCount++)
+                List<Tuple<int, int, string>> nextPages = new List<Tuple<int, int, string>>();
+                List<TestPlanHttpClient> nextPageClients = new List<TestPlanHttpClient>();
+                for (int loopCount = 0; loopCount < pointTasks.Count; loopCount++)
                 {
-                    Task<List<PlanTestPoint>> task = ts[loopCount];
-                    // ClientLst and ts are filled together, so index loopCount pairs each task
+                    Task<List<PlanTestPoint>> task = pointTasks[loopCount];
+                    // taskClients and pointTasks are filled together, so index loopCount pairs each task
                     // with the client that ran it; an exception between the two Add calls would
                     // shift this pairing.
-                    TestPlanHttpClient thisclient = ClientLst[loopCount];
+                    TestPlanHttpClient taskClient = taskClients[loopCount];
                     try
                     {
                         points.AddRange(task.Result);
@@ -303,22 +303,22 @@ namespace Integration.TFS.TFS2017.Implementation
                         // client instance served several triples it holds whichever response came
                         // last; passing separate clients per triple keeps the token tied to its
                         // own request.
-                        System.Net.Http.Headers.HttpResponseHeaders cntype = thisclient.LastResponseContext.Headers;
-                        if (cntype.Contains("x-ms-continuationtoken"))
+                        System.Net.Http.Headers.HttpResponseHeaders responseHeaders = taskClient.LastResponseContext.Headers;
+                        if (responseHeaders.Contains("x-ms-continuationtoken"))
                         {
-                            var tokenvals = cntype.GetValues("x-ms-continuationtoken");
+                            var tokenvals = responseHeaders.GetValues("x-ms-continuationtoken");
                             foreach (var value in tokenvals)
                             {
                                 // Only the first value of the header is used as the next token.
                                 tokenval = value;
                                 break;
                             }
-                            // The recursive call gets the client list tk in the same order as
-                            // TestpointTokenLst, which it indexes by position in place of the
+                            // The recursive call gets the client list nextPageClients in the same order as
+                            // nextPages, which it indexes by position in place of the
                             // default client.
                             Tuple<int, int, string> nextPage = new Tuple<int, int, string>(pair[loopCount].Item1, pair[loopCount].Item2, tokenval);
-                            TestpointTokenLst.Add(nextPage);
-                            tk.Add(thisclient);
+                            nextPages.Add(nextPage);
+                            nextPageClients.Add(taskClient);
                         }
                         
                     }
@@ -328,15 +328,15 @@ namespace Integration.TFS.TFS2017.Implementation
                         exception = ex;
                     }
                 }
-                if (TestpointTokenLst.Count > 0)
+                if (nextPages.Count > 0)
                 {
                     // Pages from the next round are appended only when that round reports Success;
                     // otherwise they are dropped and this round's points are still returned.
-                    OperationResult tpointTokenoperation = GetTestPointsByPlanClientByPlanIdAndSuiteId(TestpointTokenLst, tk);
-                    if (tpointTokenoperation.OperationStatus == OperationStatusTypes.Success)
+                    OperationResult nextPagesResult = GetTestPointsByPlanClientByPlanIdAndSuiteId(nextPages, nextPageClients);
+                    if (nextPagesResult.OperationStatus == OperationStatusTypes.Success)
                     {
-                        List<PlanTestPoint> tpointToken = (List<PlanTestPoint>)tpointTokenoperation.Tag;
-                        points.AddRange(tpointToken);
+                        List<PlanTestPoint> nextPagePoints = (List<PlanTestPoint>)nextPagesResult.Tag;
+                        points.AddRange(nextPagePoints);
                     }
                 }
 
