@@ -418,8 +418,8 @@ namespace Integration.TFS.TFSVSO.Implementation
             try
             {
                 // NOTE VSTS Token 
-                VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
-                ProcessHttpClient processHttpClient = new ProcessHttpClient(serverUri, credentialish);
+                VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
+                ProcessHttpClient processHttpClient = new ProcessHttpClient(serverUri, vssCredentials);
                 Task<List<Process>> getProcessesTask = processHttpClient.GetProcessesAsync();
                 List<Process> processes = getProcessesTask.Result;
                 List<string> pTypes = new List<string>();
@@ -451,8 +451,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 string procTempName = string.Empty;
 
                 // NOTE VSTS Token 
-                VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
-                ProjectHttpClient projHttpClient = new ProjectHttpClient(serverUri, credentialish);
+                VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
+                ProjectHttpClient projHttpClient = new ProjectHttpClient(serverUri, vssCredentials);
                 // The project is fetched with its capabilities, and the template name is read from
                 // the "processTemplate" capability. A missing key throws and is reported as an
                 // Error.
@@ -495,8 +495,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Collection))
                 {
                     // NOTE VSTS Token 
-                    VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
-                    ProjectCollectionHttpClient projCollHttpClient = new ProjectCollectionHttpClient(serverUri, credentialish);
+                    VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
+                    ProjectCollectionHttpClient projCollHttpClient = new ProjectCollectionHttpClient(serverUri, vssCredentials);
                     var lst = projCollHttpClient.GetProjectCollections().Result;
 
                     foreach (var item in lst)
@@ -539,8 +539,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 Helper.Log(LogLevel.Debug, "accessToken: " + (string.IsNullOrEmpty(accessToken) ? "<empty>" : "<provided>"));
 
                 // NOTE VSTS Token 
-                VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
-                ProjectHttpClient projHttpClient = new ProjectHttpClient(serverUri, credentialish);
+                VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
+                ProjectHttpClient projHttpClient = new ProjectHttpClient(serverUri, vssCredentials);
                 List<TeamProjectReference> allTeamProjectReferences = new List<TeamProjectReference>();
 
                 // NOTE: Paged List
@@ -718,8 +718,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 {
 
                     // NOTE VSTS Token 
-                    VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
-                    ProjectHttpClient projHttpClient = new ProjectHttpClient(serverUri, credentialish);
+                    VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(accessToken));
+                    ProjectHttpClient projHttpClient = new ProjectHttpClient(serverUri, vssCredentials);
                     Task<IPagedList<TeamProjectReference>> task = projHttpClient.GetProjects();
                     // Success means only that a non-null first page of projects came back.
                     // Authentication errors surface as exceptions and are caught by the outer
@@ -842,8 +842,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 myServerUri = GetServerUriWithCollectionOnly(myServerUri);
 
                 // NOTE VSTS Token 
-                VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
-                ProjectHttpClient projHttpClient = new ProjectHttpClient(myServerUri, credentialish);
+                VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
+                ProjectHttpClient projHttpClient = new ProjectHttpClient(myServerUri, vssCredentials);
                 List<string> processTemplates = new List<string>();
                 List<TeamProjectReference> allTeamProjectReferences = GetAllProjects(projHttpClient);
 
@@ -856,7 +856,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                         // NOTE WorkItemType entity
                         List<WorkItemType> workItemTypes = new List<WorkItemType>();
 
-                        WorkItemTrackingHttpClient wiTracHttpClient = new WorkItemTrackingHttpClient(myServerUri, credentialish);
+                        WorkItemTrackingHttpClient wiTracHttpClient = new WorkItemTrackingHttpClient(myServerUri, vssCredentials);
                         for (int loop = 0; loop < allTeamProjects.Count; loop++)
                         {
                             ITFSProjectInfo teamProjectInfo = allTeamProjects[loop];
@@ -903,8 +903,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 myServerUri = GetServerUriWithCollectionOnly(myServerUri);
 
                 // NOTE VSTS Token 
-                VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
-                ProjectHttpClient projHttpClient = new ProjectHttpClient(myServerUri, credentialish);
+                VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
+                ProjectHttpClient projHttpClient = new ProjectHttpClient(myServerUri, vssCredentials);
                 List<TeamProjectReference> allTeamProjectReferences = GetAllProjects(projHttpClient);
 
                 if (allTeamProjectReferences != null && allTeamProjectReferences.Count > 0)
@@ -913,7 +913,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                     if (allTeamProjects != null && allTeamProjects.Count > 0)
                     {
-                        WorkItemTrackingHttpClient wiTracHttpClient = new WorkItemTrackingHttpClient(myServerUri, credentialish);
+                        WorkItemTrackingHttpClient wiTracHttpClient = new WorkItemTrackingHttpClient(myServerUri, vssCredentials);
 
                         // An empty wiType gathers the fields of every type across all templates.
                         // Fields are deduplicated by reference name, and the first one seen is
@@ -1017,8 +1017,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 myServerUri = GetServerUriWithCollectionOnly(myServerUri);
 
                 // NOTE VSTS Token 
-                VssCredentials credentialish = new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
-                ProjectHttpClient projHttpClient = new ProjectHttpClient(myServerUri, credentialish);
+                VssCredentials vssCredentials = new VssCredentials(new VssOAuthAccessTokenCredential(oAuthAccessToken));
+                ProjectHttpClient projHttpClient = new ProjectHttpClient(myServerUri, vssCredentials);
                 List<TeamProjectReference> allTeamProjectReferences = GetAllProjects(projHttpClient);
                 // Unlike the sibling methods, this one does not check for an empty reference list
                 // first. GetProjectInfos then just returns an empty list.
@@ -1026,7 +1026,7 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 if (allTeamProjects != null && allTeamProjects.Count > 0)
                 {
-                    WorkItemTrackingHttpClient witHttpClient = new WorkItemTrackingHttpClient(myServerUri, credentialish);
+                    WorkItemTrackingHttpClient witHttpClient = new WorkItemTrackingHttpClient(myServerUri, vssCredentials);
                     for (int loop = 0; loop < allTeamProjects.Count; loop++)
                     {
                         ITFSProjectInfo teamProjectInfo = allTeamProjects[loop];

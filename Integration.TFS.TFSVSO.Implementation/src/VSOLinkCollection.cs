@@ -130,12 +130,12 @@ namespace Integration.TFS.TFSVSO.Implementation
             {
                 string relLink = "Hyperlink";
                 JsonPatchDocument cacheMasterPatchDocument = new JsonPatchDocument();
-                JsonPatchOperation cashPatchOperationItem = new JsonPatchOperation();
+                JsonPatchOperation cachePatchOperationItem = new JsonPatchOperation();
                
                 WorkItemRelation linkEntry = new WorkItemRelation();
 
-                cashPatchOperationItem.Operation = Operation.Add;
-                cashPatchOperationItem.Path = "/relations/-";
+                cachePatchOperationItem.Operation = Operation.Add;
+                cachePatchOperationItem.Path = "/relations/-";
 
                 linkEntry.Attributes = new Dictionary<string, object>();
                 linkEntry.Attributes.Add("comment", comments);
@@ -145,8 +145,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                 linkEntry.Title = location;
                 linkEntry.Url = location;
 
-                cashPatchOperationItem.Value = linkEntry;
-                cacheMasterPatchDocument.Add(cashPatchOperationItem);
+                cachePatchOperationItem.Value = linkEntry;
+                cacheMasterPatchDocument.Add(cachePatchOperationItem);
                 WorkItemTrackingHttpClient client = new WorkItemTrackingHttpClient(mWiTrackingHttpClientParam.BaseUri, TFSUtility.GetVssCredentials(mWiTrackingHttpClientParam));
                 // .Result blocks until the update finishes, and any failure reaches the catch
                 // wrapped in an AggregateException. That is why the VssServiceException is looked

@@ -97,12 +97,12 @@ namespace Integration.TFS.TFS2017.Implementation
                         {
                             foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem wi in wiCol)
                             {
-                                foreach (HorizontalMatrixQueryBasedTypeField hmForHlier in hmCustomFields)
+                                foreach (HorizontalMatrixQueryBasedTypeField queryField in hmCustomFields)
                                 {
                                     // An item is added once per collection that holds it, because
                                     // the break stops at the first field set listing it.
                                     // Duplicates across collections are removed below by Distinct.
-                                    int index = hmForHlier.WorkItemIds.FindIndex(x => x == wi.Id);
+                                    int index = queryField.WorkItemIds.FindIndex(x => x == wi.Id);
                                     if (index > -1)
                                     {
                                         thisQueryIds.Add(wi.Id);
@@ -213,16 +213,16 @@ namespace Integration.TFS.TFS2017.Implementation
                             {
                                 Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItem wi = wicol[j];                             
                                 //find and add all the custom fields in wiBasedCustomField @ConvertToHorizontalMatrixWIModelQuerybasedType
-                                foreach (HorizontalMatrixQueryBasedTypeField hmForHlier in queryOutput.HorizontalMatrixQueryBasedTypeFields)
+                                foreach (HorizontalMatrixQueryBasedTypeField queryField in queryOutput.HorizontalMatrixQueryBasedTypeFields)
                                 {
                                     // Having multiple fields with same name
-                                    wiBasedCustomField.AddRange(hmForHlier.CustomFields);
+                                    wiBasedCustomField.AddRange(queryField.CustomFields);
                                     // A row is made only for the field sets that list this item.
                                     // An item listed in several sets gives several rows.
-                                    int index = hmForHlier.WorkItemIds.FindIndex(x => x == wi.Id);
+                                    int index = queryField.WorkItemIds.FindIndex(x => x == wi.Id);
                                     if (index > -1)
                                     {
-                                        HorizontalMatrixWIModel s = ConvertToHorizontalMatrixWIModelQuerybasedType(wi, hmForHlier, dateTimeFormat, tzoffset, isTimeStampShow);
+                                        HorizontalMatrixWIModel s = ConvertToHorizontalMatrixWIModelQuerybasedType(wi, queryField, dateTimeFormat, tzoffset, isTimeStampShow);
                                         // Rows with an id of zero or less are dropped.
                                         if (s != null && s.id > 0)
                                         {
@@ -273,12 +273,12 @@ namespace Integration.TFS.TFS2017.Implementation
                 Helper.Log(LogLevel.Error, ex + " @ QueryRunnerForTraceability.RunQueryForHorizontalForQueryBased()");
             }
             // Store Traceability Test Result asynchronously and fill it in Traceability Dataset when done.
-            Stopwatch ste = new Stopwatch();
-            ste.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             // This runs after an error too, in which case results may still be the empty source.
             results = SetTestResultFieldInDataSourceForQueryBasedType(results, hmCustomFields, 0);
-            ste.Stop();
-            Helper.Log(LogLevel.Debug, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", mTestCaseIDForTestResult.Count, ste.Elapsed.Minutes, ste.Elapsed.Seconds, ste.Elapsed.Milliseconds));
+            stopwatch.Stop();
+            Helper.Log(LogLevel.Debug, string.Format("Time taken to TestCaseResult of work item count {0} is {1}:{2}:{3} min:secs:mil ", mTestCaseIDForTestResult.Count, stopwatch.Elapsed.Minutes, stopwatch.Elapsed.Seconds, stopwatch.Elapsed.Milliseconds));
             DebugLogger.LogInfo("QueryRunnerForTraceability.RunQueryForHorizontalForQueryBased() End");
             return results;
         }

@@ -661,15 +661,15 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             Helper.IsNull(queryString);
 
-            Query queryecr = new Query(this.WIProject.LocalWIProject.Store, queryString);
+            Query workItemQuery = new Query(this.WIProject.LocalWIProject.Store, queryString);
 
             List<WorkItemLinkInfo> links = null;
 
             try
             {
-                if (queryecr.IsLinkQuery || queryecr.IsTreeQuery)
+                if (workItemQuery.IsLinkQuery || workItemQuery.IsTreeQuery)
                 {
-                    List<WorkItemLinkInfo> tempLinks2 = queryecr.RunLinkQuery().ToList();
+                    List<WorkItemLinkInfo> tempLinks2 = workItemQuery.RunLinkQuery().ToList();
 
                     if (tempLinks2 != null && tempLinks2.Count > 0)
                     {
