@@ -415,8 +415,8 @@ namespace Integration.TFS.TFS2017.Implementation
 
         /// <summary>
         /// Sends one JSON patch per item over the REST batch API, splitting the requests into
-        /// chunks of CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL. The same constant is also the status
-        /// code counted as success.
+        /// chunks of CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL. A response code of 200 (OK) is counted
+        /// as success.
         /// </summary>
         public List<OperationResult> UpdateFieldsRestAPI(IList<IWorkItem> items,string oAuthAccessToken,string serverUri, List<string> fieldsToUpdate)
         {
@@ -500,9 +500,9 @@ namespace Integration.TFS.TFS2017.Implementation
                     try
                     {
                         WitBatchResponse batchOpResponse = batchOpsResponse[opActionCounter];
-                        // A response whose code differs from this constant is reported as Failed,
-                        // with no exception attached.
-                        if (batchOpResponse.Code == CONST_WORK_ITEM_UPDATE_ID_FETCH_LEVEL)
+                        // A response whose code is not OK is reported as Failed, with no exception
+                        // attached.
+                        if (batchOpResponse.Code == (int)System.Net.HttpStatusCode.OK)
                         {
                             or = new OperationResult(OperationStatusTypes.Success, fwi);
                         }
