@@ -290,7 +290,7 @@ namespace Integration.TFS.TFS2017.Classes
                     // and the test case items are built once and cached.
                     if (metaInfos.Count == 0)
                     {
-                        TestCaseMetaInformation testCaseMetaInformation = _wiProject.GetTestCasesByPlanSuiteId1(planSuiteIds);
+                        TestCaseMetaInformation testCaseMetaInformation = _wiProject.GetTestCaseMetaInformationByPlanSuiteId(planSuiteIds);
                         metaInfos = testCaseMetaInformation.MetaInfos;
                         virtualData.AllTestCaseIds = testCaseMetaInformation.AllTestCaseIds;
                         virtualData.TestCaseMetaInfos = testCaseMetaInformation.MetaInfos;

@@ -17,7 +17,7 @@ namespace Integration.TFS.TFS2017.Implementation
 {
     partial class QueryRunnerForTestManagementProject : QueryRunner
     {
-        public TestCaseMetaInformation GetTestCasesByPlanSuiteId1(List<KeyValuePair<int, int>> pairs)
+        public TestCaseMetaInformation GetTestCaseMetaInformationByPlanSuiteId(List<KeyValuePair<int, int>> pairs)
         {
             DebugLogger.LogStart("QueryRunnerForTestManagementProject", "GetTestCasesByPlanSuiteId");
 

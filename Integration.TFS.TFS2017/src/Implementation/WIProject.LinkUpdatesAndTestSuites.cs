@@ -732,11 +732,11 @@ namespace Integration.TFS.TFS2017.Implementation
         /// and generate test case meta infromation object.
         /// </summary>
         /// <param name="pairs">key value pair which contain PlanId as a key and TestSuitId as a valu pair</param>
-        public TestCaseMetaInformation GetTestCasesByPlanSuiteId1(List<KeyValuePair<int, int>> pairs)
+        public TestCaseMetaInformation GetTestCaseMetaInformationByPlanSuiteId(List<KeyValuePair<int, int>> pairs)
         {
             TestCaseMetaInformation testCaseMetaInfo = null;
             var queryRunner = new QueryRunnerForTestManagementProject(_project.Store.TeamProjectCollection, _project.Name, this, _teamProjectCollection.Credentials);
-            testCaseMetaInfo = queryRunner.GetTestCasesByPlanSuiteId1(pairs);
+            testCaseMetaInfo = queryRunner.GetTestCaseMetaInformationByPlanSuiteId(pairs);
             return testCaseMetaInfo;
         }
 
