@@ -52,7 +52,7 @@ namespace Integration.Mongo.MongoMeta
             {
                 BsonDocument document = mCollection.Find(Key(projectId, fileId)).FirstOrDefault();
                 return document == null ? new OperationResult(OperationStatusTypes.Failed, "Meta file not found.")
-                    : new OperationResult(OperationStatusTypes.Success, (object)BsonSerializer.Deserialize<T>(document));
+                    : new OperationResult(OperationStatusTypes.Success, BsonSerializer.Deserialize<T>(document));
             });
         }
 

@@ -47,7 +47,7 @@ namespace Integration.Mongo.Review
                 reviewMetaInfo.Id = existing != null ? existing.Id : (reviewMetaInfo.Id != Guid.Empty ? reviewMetaInfo.Id : Guid.NewGuid());
                 reviewMetaInfo.ProjectId = mProjectId;
                 mReviews.ReplaceOne(r => r.Id == reviewMetaInfo.Id, reviewMetaInfo, new ReplaceOptions { IsUpsert = true });
-                return new OperationResult(OperationStatusTypes.Success, (object)reviewMetaInfo);
+                return new OperationResult(OperationStatusTypes.Success, reviewMetaInfo);
             }
             catch (Exception ex)
             {
@@ -82,7 +82,7 @@ namespace Integration.Mongo.Review
         /// </summary>
         public OperationResult GetAssignedToUserReviews(string userId)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)AllReviews()
+            return Run(() => new OperationResult(OperationStatusTypes.Success, AllReviews()
                 .Where(r => (r.StakeHolders ?? new List<UserInfo>()).Concat(r.Approvers ?? new List<UserInfo>()).Any(u => u.Id == userId)).ToList()));
         }
 
@@ -108,7 +108,7 @@ namespace Integration.Mongo.Review
                 List<int> reviewIds = mReviews.Find(filter).ToList()
                     .Where(r => r.Items != null && r.Items.Any(i => workItemWithStartToEndRevs.Any(w => w.WorkItemId == i.ItemId && w.StartToEndRev != null && w.StartToEndRev.Contains(i.ItemRevisionNumber))))
                     .Select(r => r.ReviewId).Distinct().ToList();
-                return new OperationResult(OperationStatusTypes.Success, (object)reviewIds);
+                return new OperationResult(OperationStatusTypes.Success, reviewIds);
             });
         }
 
@@ -200,7 +200,7 @@ namespace Integration.Mongo.Review
                 {
                     responseMetaInfo.ReviewLinkMetaInfoCollection = links;
                 }
-                return new OperationResult(OperationStatusTypes.Success, (object)responseMetaInfo);
+                return new OperationResult(OperationStatusTypes.Success, responseMetaInfo);
             });
         }
 
@@ -213,7 +213,7 @@ namespace Integration.Mongo.Review
                 {
                     Responses(false).InsertMany(responseMetaInfos);
                 }
-                return new OperationResult(OperationStatusTypes.Success, (object)responseMetaInfos);
+                return new OperationResult(OperationStatusTypes.Success, responseMetaInfos);
             });
         }
 
@@ -222,7 +222,7 @@ namespace Integration.Mongo.Review
             return Run(() =>
             {
                 ReplaceOneResult result = Responses(isWorkItemFieldsResponseMetaInfo).ReplaceOne(r => r.Id == responseMetaInfo.Id, responseMetaInfo);
-                return result.MatchedCount > 0 ? new OperationResult(OperationStatusTypes.Success, (object)responseMetaInfo) : new OperationResult(OperationStatusTypes.Failed, "Response not found.");
+                return result.MatchedCount > 0 ? new OperationResult(OperationStatusTypes.Success, responseMetaInfo) : new OperationResult(OperationStatusTypes.Failed, "Response not found.");
             });
         }
 
@@ -272,7 +272,7 @@ namespace Integration.Mongo.Review
         /// </summary>
         public OperationResult GetReviewingItemLastApprovedNReviewdRevision(int reviewingItemId)
         {
-            return Run(() => new OperationResult(OperationStatusTypes.Success, (object)Responses(false)
+            return Run(() => new OperationResult(OperationStatusTypes.Success, Responses(false)
                 .Find(r => r.ReviewingWorkItemId == reviewingItemId && r.Responded).ToList().Select(r => r.ReviewingItemRequestRev).DefaultIfEmpty(0).Max()));
         }
 
@@ -301,7 +301,7 @@ namespace Integration.Mongo.Review
                     && (noneOf(responseParam.ResponseCustomState) || (r.ReviewResponseData != null && responseParam.ResponseCustomState.Contains(r.ReviewResponseData.ResponseCustomState)))).ToList();
                 int pageLimit = Math.Max(responseParam.PageLimit, 1);
                 int pageNumber = Math.Max(responseParam.PageNumber, 1);
-                return new OperationResult(OperationStatusTypes.Success, (object)new ReviewResponseMetaCollection
+                return new OperationResult(OperationStatusTypes.Success, new ReviewResponseMetaCollection
                 {
                     ReviewId = responseParam.ReviewId,
                     ReviewResponseMetaItems = responses.Skip((pageNumber - 1) * pageLimit).Take(pageLimit).ToList(),

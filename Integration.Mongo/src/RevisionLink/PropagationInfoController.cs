@@ -39,7 +39,7 @@ namespace Integration.Mongo.RevisionLink
                     info.AddedDateUtc = DateTime.UtcNow;
                 }
                 mPropagationInfos.InsertMany(propagationInfos);
-                return new OperationResult(OperationStatusTypes.Success, (object)propagationInfos);
+                return new OperationResult(OperationStatusTypes.Success, propagationInfos);
             });
         }
     }

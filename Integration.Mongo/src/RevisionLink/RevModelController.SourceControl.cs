@@ -60,18 +60,18 @@ namespace Integration.Mongo.RevisionLink
                 {
                     folder = GetFolderByServerPath(folder.ServerPath + "/" + workingFolderName) ?? AddFolder(workingFolderName, folder, f => f.IsWorkingFolderRoot = true);
                 }
-                return new OperationResult(OperationStatusTypes.Success, (object)folder);
+                return new OperationResult(OperationStatusTypes.Success, folder);
             });
         }
 
         public OperationResult CreateTeamFolder(IMongoModelSCFolder projectFolder)
         {
-            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)AddFolder(mTeamName, projectFolder, f => f.IsTeamRoot = true)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, AddFolder(mTeamName, projectFolder, f => f.IsTeamRoot = true)));
         }
 
         public OperationResult CreateWorkingFolder(IMongoModelSCFolder parentFolder)
         {
-            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)AddFolder(mWorkingFolderName, parentFolder, f => f.IsWorkingFolderRoot = true)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, AddFolder(mWorkingFolderName, parentFolder, f => f.IsWorkingFolderRoot = true)));
         }
 
         #endregion
@@ -172,7 +172,7 @@ namespace Integration.Mongo.RevisionLink
                     }
                     folder = child ?? AddFolder(names[i], folder, null);
                 }
-                return new OperationResult(OperationStatusTypes.Success, (object)folder);
+                return new OperationResult(OperationStatusTypes.Success, folder);
             });
         }
 
@@ -216,7 +216,7 @@ namespace Integration.Mongo.RevisionLink
                     CreatedBy = UserName, CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow
                 };
                 Files().InsertOne(file);
-                return new OperationResult(OperationStatusTypes.Success, (object)file);
+                return new OperationResult(OperationStatusTypes.Success, file);
             });
         }
 
@@ -255,7 +255,7 @@ namespace Integration.Mongo.RevisionLink
                     return new OperationResult(OperationStatusTypes.Failed, "Folder already exists in the target folder.");
                 }
                 CopyTree(source, target);
-                return new OperationResult(OperationStatusTypes.Success, (object)GetFolderByServerPath(target.ServerPath + "/" + source.Name));
+                return new OperationResult(OperationStatusTypes.Success, GetFolderByServerPath(target.ServerPath + "/" + source.Name));
             });
         }
 
@@ -502,7 +502,7 @@ namespace Integration.Mongo.RevisionLink
                 file.ServerPath = newPath + file.ServerPath.Substring(from.Length);
                 Files().ReplaceOne(f => f.ItemId == file.ItemId, file);
             }
-            return new OperationResult(OperationStatusTypes.Success, (object)item);
+            return new OperationResult(OperationStatusTypes.Success, item);
         }
 
         /// <summary>

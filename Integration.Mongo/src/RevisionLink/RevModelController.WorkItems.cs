@@ -115,7 +115,7 @@ namespace Integration.Mongo.RevisionLink
                 };
                 package.Items.Add(newLink);
                 SavePackage(package);
-                return new OperationResult(OperationStatusTypes.Success, (object)newLink);
+                return new OperationResult(OperationStatusTypes.Success, newLink);
             });
         }
 
@@ -180,7 +180,7 @@ namespace Integration.Mongo.RevisionLink
                     relations.ChildRelations.AddRange(links.Select(link => new RevChildRelationInfo { ChildItemPath = link.ToWorkItem.Path, ChildLinkType = link.LinkType, Depth = depth }));
                     parents = links.Select(link => link.ToWorkItem.Path).Distinct().ToList();
                 }
-                return new OperationResult(OperationStatusTypes.Success, (object)relations);
+                return new OperationResult(OperationStatusTypes.Success, relations);
             });
         }
 

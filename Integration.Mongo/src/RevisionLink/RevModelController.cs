@@ -61,7 +61,7 @@ namespace Integration.Mongo.RevisionLink
                 RevVersionPackage package = !string.IsNullOrEmpty(versionPackageId)
                     ? FindPackage(versionPackageId)
                     : mPackages.Find(p => p.CollectionId == mCollectionId && p.Folder == projectId && p.VersionPackageName == workspaceId).FirstOrDefault();
-                return new OperationResult(OperationStatusTypes.Success, (object)package);
+                return new OperationResult(OperationStatusTypes.Success, package);
             });
         }
 
@@ -79,7 +79,7 @@ namespace Integration.Mongo.RevisionLink
             {
                 Stamp(versionPackage);
                 mPackages.ReplaceOne(p => p.Id == versionPackage.Id, versionPackage, new ReplaceOptions { IsUpsert = true });
-                return new OperationResult(OperationStatusTypes.Success, (object)versionPackage);
+                return new OperationResult(OperationStatusTypes.Success, versionPackage);
             });
         }
 
@@ -92,7 +92,7 @@ namespace Integration.Mongo.RevisionLink
             {
                 Stamp(versionPackage);
                 return mPackages.ReplaceOne(p => p.Id == versionPackage.Id, versionPackage).MatchedCount > 0
-                    ? new OperationResult(OperationStatusTypes.Success, (object)versionPackage) : new OperationResult(OperationStatusTypes.Failed, "Version package not found.");
+                    ? new OperationResult(OperationStatusTypes.Success, versionPackage) : new OperationResult(OperationStatusTypes.Failed, "Version package not found.");
             });
         }
 
@@ -119,7 +119,7 @@ namespace Integration.Mongo.RevisionLink
                 copy.AddedDateUtc = DateTime.UtcNow;
                 Stamp(copy);
                 mPackages.InsertOne(copy);
-                return new OperationResult(OperationStatusTypes.Success, (object)copy);
+                return new OperationResult(OperationStatusTypes.Success, copy);
             });
         }
 
@@ -147,7 +147,7 @@ namespace Integration.Mongo.RevisionLink
             return MongoUtility.Run(() =>
             {
                 RevVersionPackageTemplate template = Templates().Find(t => t.PackageId == packageId).FirstOrDefault();
-                return template == null ? new OperationResult(OperationStatusTypes.Failed, "Template not found.") : new OperationResult(OperationStatusTypes.Success, (object)template);
+                return template == null ? new OperationResult(OperationStatusTypes.Failed, "Template not found.") : new OperationResult(OperationStatusTypes.Success, template);
             });
         }
 
@@ -157,7 +157,7 @@ namespace Integration.Mongo.RevisionLink
             {
                 template.LastUpdateDateUtc = DateTime.UtcNow;
                 Templates().ReplaceOne(t => t.PackageId == template.PackageId, template, new ReplaceOptions { IsUpsert = true });
-                return new OperationResult(OperationStatusTypes.Success, (object)template);
+                return new OperationResult(OperationStatusTypes.Success, template);
             });
         }
 
@@ -188,7 +188,7 @@ namespace Integration.Mongo.RevisionLink
                 };
                 AddComment(link, comments);
                 mPackageLinks.InsertOne(link);
-                return new OperationResult(OperationStatusTypes.Success, (object)link);
+                return new OperationResult(OperationStatusTypes.Success, link);
             });
         }
 
@@ -207,7 +207,7 @@ namespace Integration.Mongo.RevisionLink
                 AddComment(link, comments);
                 mPackageLinks.UpdateOne(l => l.Id == link.Id, Builders<RevPackageToPackageLink>.Update.Set(l => l.PropagationType, link.PropagationType)
                     .Set(l => l.LastUpdatedBy, link.LastUpdatedBy).Set(l => l.LastUpdateDateUtc, link.LastUpdateDateUtc).Set(l => l.Comments, link.Comments));
-                return new OperationResult(OperationStatusTypes.Success, (object)link);
+                return new OperationResult(OperationStatusTypes.Success, link);
             });
         }
 
@@ -222,7 +222,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult GetAllLinkedPackages(string packageId)
         {
-            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)mPackageLinks.Find(l => l.FromPackageId == packageId).ToList()));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, mPackageLinks.Find(l => l.FromPackageId == packageId).ToList()));
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace Integration.Mongo.RevisionLink
                     query &= filter.Eq(VERSION_IDS, versionId);
                 }
                 List<RevPackageToPackageLink> links = mPackageLinks.Find(query).ToList();
-                return new OperationResult(OperationStatusTypes.Success, (object)ToLinkInfos(links, isIncludedAs));
+                return new OperationResult(OperationStatusTypes.Success, ToLinkInfos(links, isIncludedAs));
             });
         }
 
@@ -286,7 +286,7 @@ namespace Integration.Mongo.RevisionLink
                     LastUpdatedUtc = DateTime.UtcNow
                 };
                 mLinks.InsertOne(link);
-                return new OperationResult(OperationStatusTypes.Success, (object)link);
+                return new OperationResult(OperationStatusTypes.Success, link);
             });
         }
 
@@ -295,7 +295,7 @@ namespace Integration.Mongo.RevisionLink
         /// </summary>
         public OperationResult GetLinks(int fromWorkItemId, int toWorkItemId)
         {
-            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)mLinks.Find(l => l.CollectionId == mCollectionId && !l.ToBeDeleted
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, mLinks.Find(l => l.CollectionId == mCollectionId && !l.ToBeDeleted
                 && l.FromWorkItem.WorkItemId == fromWorkItemId && l.ToWorkItem.WorkItemId == toWorkItemId).ToList()));
         }
 

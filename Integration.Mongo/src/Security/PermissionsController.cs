@@ -46,13 +46,13 @@ namespace Integration.Mongo.Security
                     Permissions = new PermissionCollection()
                 };
                 mGroups.InsertOne(group);
-                return new OperationResult(OperationStatusTypes.Success, (object)group);
+                return new OperationResult(OperationStatusTypes.Success, group);
             });
         }
 
         public OperationResult GetGroups(GroupAssociation association, Guid associationId)
         {
-            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)FindGroups(association, associationId)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, FindGroups(association, associationId)));
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Integration.Mongo.Security
         public OperationResult GetGroupByTfsGroupId(Guid tfsGroupId, Guid projectId)
         {
             return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success,
-                (object)FindGroups(GroupAssociation.Project, projectId).FirstOrDefault(g => g.MemberTfsGroups != null && g.MemberTfsGroups.Count > 0 && g.MemberTfsGroups[0] == tfsGroupId)));
+                FindGroups(GroupAssociation.Project, projectId).FirstOrDefault(g => g.MemberTfsGroups != null && g.MemberTfsGroups.Count > 0 && g.MemberTfsGroups[0] == tfsGroupId)));
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace Integration.Mongo.Security
         /// </summary>
         public OperationResult GetParentGroups(Group group)
         {
-            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, (object)ParentGroups(group)));
+            return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success, ParentGroups(group)));
         }
 
         public OperationResult UpdateGroup(Guid groupId, string fileVersion, bool isAadGroup)
@@ -147,7 +147,7 @@ namespace Integration.Mongo.Security
                 {
                     return new OperationResult(OperationStatusTypes.Failed, "Group not found.");
                 }
-                return new OperationResult(OperationStatusTypes.Success, (object)EffectivePermissions(new[] { group }));
+                return new OperationResult(OperationStatusTypes.Success, EffectivePermissions(new[] { group }));
             });
         }
 
@@ -158,7 +158,7 @@ namespace Integration.Mongo.Security
         public OperationResult GetTfsUserEffectivePermissions(Guid userId, Guid projectId)
         {
             return MongoUtility.Run(() => new OperationResult(OperationStatusTypes.Success,
-                (object)EffectivePermissions(FindGroups(GroupAssociation.Project, projectId).Where(g => g.MemberTfsUsers != null && g.MemberTfsUsers.Contains(userId)))));
+                EffectivePermissions(FindGroups(GroupAssociation.Project, projectId).Where(g => g.MemberTfsUsers != null && g.MemberTfsUsers.Contains(userId)))));
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace Integration.Mongo.Security
                 group.MemberTfsUsers = group.MemberTfsUsers ?? new GuidCollection();
                 change(group);
                 mGroups.ReplaceOne(g => g.Id == groupId, group);
-                return new OperationResult(OperationStatusTypes.Success, (object)group);
+                return new OperationResult(OperationStatusTypes.Success, group);
             });
         }
 

@@ -220,7 +220,7 @@ namespace Integration.Mongo.SourceControl
                     CreatedBy = GetCurrentUserId()
                 };
                 mFolders.InsertOne(folder);
-                return new OperationResult(OperationStatusTypes.Success, (object)folder);
+                return new OperationResult(OperationStatusTypes.Success, folder);
             });
         }
 
@@ -243,7 +243,7 @@ namespace Integration.Mongo.SourceControl
                 file.FileContentId = StoreContent(contents);
                 file.CurrentChangesetId = AddChangeset(file, FileChangeTypes.Add);
                 mFiles.InsertOne(file);
-                return new OperationResult(OperationStatusTypes.Success, (object)file);
+                return new OperationResult(OperationStatusTypes.Success, file);
             });
         }
 
@@ -301,7 +301,7 @@ namespace Integration.Mongo.SourceControl
                 file.IsDeleted = true;
                 file.CurrentChangesetId = AddChangeset(file, FileChangeTypes.Delete);
                 Save(file);
-                return new OperationResult(OperationStatusTypes.Success, (object)file.FileId);
+                return new OperationResult(OperationStatusTypes.Success, file.FileId);
             });
         }
 
@@ -324,7 +324,7 @@ namespace Integration.Mongo.SourceControl
                 }
                 folder.IsDeleted = true;
                 Save(folder);
-                return new OperationResult(OperationStatusTypes.Success, (object)fileIds);
+                return new OperationResult(OperationStatusTypes.Success, fileIds);
             });
         }
 
@@ -379,7 +379,7 @@ namespace Integration.Mongo.SourceControl
                 }
                 copy.CurrentChangesetId = AddChangeset(copy, FileChangeTypes.Add);
                 mFiles.InsertOne(copy);
-                return new OperationResult(OperationStatusTypes.Success, (object)copy);
+                return new OperationResult(OperationStatusTypes.Success, copy);
             });
         }
 
@@ -449,7 +449,7 @@ namespace Integration.Mongo.SourceControl
             {
                 Guid userId = GetCurrentUserId();
                 UnCommitedFileContent content = mUnCommitedContents.Find(c => c.FileId == file.FileId && c.UserId == userId).FirstOrDefault();
-                return content == null ? new OperationResult(OperationStatusTypes.Failed, "No uncommitted contents.") : new OperationResult(OperationStatusTypes.Success, (object)content);
+                return content == null ? new OperationResult(OperationStatusTypes.Failed, "No uncommitted contents.") : new OperationResult(OperationStatusTypes.Success, content);
             });
         }
 
@@ -465,14 +465,14 @@ namespace Integration.Mongo.SourceControl
         private OperationResult Save(File file)
         {
             mFiles.ReplaceOne(f => f.FileId == file.FileId, file);
-            return new OperationResult(OperationStatusTypes.Success, (object)file);
+            return new OperationResult(OperationStatusTypes.Success, file);
         }
 
         private OperationResult Save(Folder folder)
         {
             folder.Timestamp = DateTime.UtcNow;
             mFolders.ReplaceOne(f => f.FolderId == folder.FolderId, folder);
-            return new OperationResult(OperationStatusTypes.Success, (object)folder);
+            return new OperationResult(OperationStatusTypes.Success, folder);
         }
 
         private Guid StoreContent(byte[] contents)
