@@ -37,13 +37,9 @@ namespace Integration.Mongo.Utility
 
         public T GetFile(Guid fileId)
         {
-            T tmp;
             try
             {
-                var tempId = fileId.AsObjectId();
-                tmp = ByteArrayToObject(_gridFs.DownloadAsBytes(tempId));
-              
-                return tmp;
+                return ByteArrayToObject(_gridFs.DownloadAsBytes(fileId.AsObjectId()));
             }
             catch (Exception ex)
             {
