@@ -284,7 +284,7 @@ namespace Integration.Mongo.DataTree
 
             var collection = this.mMongoClient.GetDatabase(this.mDbName).GetCollection<MongoTreeNode>(MongoTreeNode.COLLECTION_NAME);
 
-            MongoTreeNode exceptedMongoTreeNode = null;
+            MongoTreeNode foundTreeNode = null;
 
             // The partition term keeps an id from another partition from being found here.
             var filter = Builders<MongoTreeNode>.Filter.Eq("_id", nodeId) & Builders<MongoTreeNode>.Filter.Eq("partitionId", this.mPartitionId);
@@ -298,7 +298,7 @@ namespace Integration.Mongo.DataTree
                     {
                         // _id is unique, so the first document of the first non-empty batch is the
                         // only possible match.
-                        exceptedMongoTreeNode = batch.First();
+                        foundTreeNode = batch.First();
                         break;
                     }
                 }
@@ -306,7 +306,7 @@ namespace Integration.Mongo.DataTree
 
             DebugLogger.LogDebug("DataTreeManager.GetNodeByIdCore() - End");
 
-            return exceptedMongoTreeNode;
+            return foundTreeNode;
         }
 
         /// <summary>
