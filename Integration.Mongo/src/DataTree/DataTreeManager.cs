@@ -111,7 +111,7 @@ namespace Integration.Mongo.DataTree
             {
                 mMongoClient = new MongoClient(connectionString);
                 mDbName = dataBaseName;
-                mPartitionId = new Guid(partitionId.ToString());
+                mPartitionId = partitionId;
             }
             catch (Exception ex)
             {
