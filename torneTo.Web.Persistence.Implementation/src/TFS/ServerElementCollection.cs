@@ -394,10 +394,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 // Upper bound on concurrently running chunk tasks, handed to
                 // CommonUtility.RunTaskPool.
-                int lThreadPoolMaxRun = 20;
+                int lThreadPoolMaxRun = TFSConstants.MAX_DEGREE_OF_PARALLELISM;
                 List<List<int>> lIdsChunk = new List<List<int>>();
                 List<List<int>> lRevisionsChunk = new List<List<int>>();
-                int lchunkSize = 50;
+                int lchunkSize = TFSConstants.MAX_CHUNK_SIZE;
 
                 for (int i = 0; i < ids.Length; i += lchunkSize)
                 {
@@ -462,13 +462,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public async Task<IServerElementBase[]> GetItemsIndividuallyAsync(int[] ids, int[] revisions, bool skipWiOfflineVersion,
             bool anyProject)
         {
-            var lThreadPoolMaxRun = 20;
+            var lThreadPoolMaxRun = TFSConstants.MAX_DEGREE_OF_PARALLELISM;
             var wiCount = ids.Length;
 
             List<int[]> lidChunk = new List<int[]>();
             List<int[]> lrevisionChunk = new List<int[]>();
 
-            var lchunkSize = 50;
+            var lchunkSize = TFSConstants.MAX_CHUNK_SIZE;
 
             for (int i = 0; i < wiCount; i += lchunkSize)
             {
