@@ -510,8 +510,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
             // Output order is chunk order, then position within the chunk, which matches the order
             // of ids.
-            var t = CommonUtility.RunTaskPool(lTaskCollection, lThreadPoolMaxRun);
-            t.Wait();
+            CommonUtility.RunTaskPool(lTaskCollection, lThreadPoolMaxRun).Wait();
             for (int i = 0; i < lTaskCollection.Count; i++)
             {
                 lTaskCollection[i].Wait();
@@ -612,8 +611,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
                     // The wait finishes only after all chunks have completed. Results are then
                     // read in chunk order, so the output follows the order of ids.
-                    var lrr = CommonUtility.RunTaskPool(lTaskCollection, lThreadPoolMaxRun);
-                    lrr.Wait();
+                    CommonUtility.RunTaskPool(lTaskCollection, lThreadPoolMaxRun).Wait();
 
                     for (int j = 0; j < lTaskCollection.Count; j++)
                     {
