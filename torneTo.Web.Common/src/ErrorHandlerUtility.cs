@@ -36,7 +36,7 @@ namespace torneTo.Web.Common
                     {
                         Details = error.Message,
                         HttpStatusCode = HttpStatusCode.InternalServerError,
-                        Status = 16
+                        Status = (int)WAStatusCode.InternalError
                     };
                 }
                 // Set the Http Status Code (which acts as our Application specific error indicator)
