@@ -154,11 +154,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         {
                             if (withCreatedInfo)
                             {
-                                // A changeset with ChangeType 1 is read as the creation. Only the
+                                // A changeset with ChangeType Add is read as the creation. Only the
                                 // first one in the returned order is used.
                                 FileChangeset createdAction = changesets.ToList().Find(delegate (FileChangeset chset)
                                 {
-                                    return chset.ChangeType == 1;
+                                    return chset.ChangeType == FileChangeTypes.Add;
                                 });
                                 if (createdAction != null)
                                 {
@@ -178,10 +178,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                             if (withModifiedInfo)
                             {
                                 // The modifier is taken from the last changeset whose type is
-                                // neither 1 nor 4.
+                                // neither Add nor Delete.
                                 FileChangeset modifiedAction = changesets.ToList().FindLast(delegate (FileChangeset chset)
                                 {
-                                    return ((chset.ChangeType != 1) && (chset.ChangeType != 4));
+                                    return ((chset.ChangeType != FileChangeTypes.Add) && (chset.ChangeType != FileChangeTypes.Delete));
                                 });
                                 if (modifiedAction != null)
                                 {
