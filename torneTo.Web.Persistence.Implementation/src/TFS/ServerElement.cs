@@ -248,12 +248,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                             // several LinkInfo entries below.
                             if (!wiDictionary.ContainsKey(linkRelatedWi.RelatedWorkItemId))
                             {
-                                linkWorkItemtypes.Add((linkRelatedWi as ILink).Name);
+                                linkWorkItemtypes.Add(linkRelatedWi.Name);
                                 wiDictionary.Add(linkRelatedWi.RelatedWorkItemId, linkWorkItemtypes);
                             }
                             else
                             {
-                                linkWorkItemtypes.Add((linkRelatedWi as ILink).Name);
+                                linkWorkItemtypes.Add(linkRelatedWi.Name);
                                 List<string> existingList = wiDictionary[linkRelatedWi.RelatedWorkItemId];
                                 existingList.Add(linkWorkItemtypes[0]);
                                 wiDictionary[linkRelatedWi.RelatedWorkItemId] = existingList;
@@ -713,9 +713,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         IRelatedLink linkRelatedWi = collection[i] as IRelatedLink;
                         if (null != linkRelatedWi && linkRelatedWi.RelatedWorkItemId == linkId)
                         {
-                            if (customlinkType.Equals((linkRelatedWi as ILink).Name, StringComparison.OrdinalIgnoreCase))
+                            if (customlinkType.Equals(linkRelatedWi.Name, StringComparison.OrdinalIgnoreCase))
                             {
-                                linkType = (linkRelatedWi as ILink).Name;
+                                linkType = linkRelatedWi.Name;
                                 break;
                             }
                         }
@@ -734,7 +734,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     IRelatedLink linkRelatedWi = collection[i] as IRelatedLink;
                     if (null != linkRelatedWi && linkRelatedWi.RelatedWorkItemId == linkId)
                     {
-                        linkType = (linkRelatedWi as ILink).Name;
+                        linkType = linkRelatedWi.Name;
                         break;
                     }
                 }
@@ -756,7 +756,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     // In bidirectional mode either the forward name or the reverse name of an
                     // existing link counts as a match; otherwise only the reverse name is
                     // compared. Comparison ignores case.
-                    if (null != linkRelatedWi && linkRelatedWi.RelatedWorkItemId == linkId && ((linkRelatedWi as ILink).Name.Equals(linkType, StringComparison.InvariantCultureIgnoreCase) || linkRelatedWi.ReverseName.Equals(linkType, StringComparison.InvariantCultureIgnoreCase)))
+                    if (null != linkRelatedWi && linkRelatedWi.RelatedWorkItemId == linkId && (linkRelatedWi.Name.Equals(linkType, StringComparison.InvariantCultureIgnoreCase) || linkRelatedWi.ReverseName.Equals(linkType, StringComparison.InvariantCultureIgnoreCase)))
                     {
                         return true;
                     }
@@ -991,7 +991,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                 // The link name is compared with a case-sensitive ==, unlike the
                                 // case-insensitive checks in IsAlreadyLinked and
                                 // GetLinkTypeOfLinkedWorkItem.
-                                if ((linkRelatedWi as ILink).Name == linkType)
+                                if (linkRelatedWi.Name == linkType)
                                 {
                                     links.Remove(linkRelatedWi);
                                     // Each matched id is removed so it is deleted at most once per
@@ -1257,7 +1257,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         {
                             // A null filter means every link type is taken; otherwise the link
                             // name must match a listed name exactly, with case.
-                            if (addSpecificLinkTypeChildrens == null || addSpecificLinkTypeChildrens.Contains((linkRelatedWi as ILink).Name))
+                            if (addSpecificLinkTypeChildrens == null || addSpecificLinkTypeChildrens.Contains(linkRelatedWi.Name))
                             {
                                 // This writes into the field wiDictionary, which is never cleared
                                 // here, so entries from earlier calls are kept, but a name already
@@ -1265,12 +1265,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                                 // map to decide how to build its result.
                                 if (!wiDictionary.ContainsKey(linkRelatedWi.RelatedWorkItemId))
                                 {
-                                    linkWorkItemtypes.Add((linkRelatedWi as ILink).Name);
+                                    linkWorkItemtypes.Add(linkRelatedWi.Name);
                                     wiDictionary.Add(linkRelatedWi.RelatedWorkItemId, linkWorkItemtypes);
                                 }
                                 else
                                 {
-                                    linkWorkItemtypes.Add((linkRelatedWi as ILink).Name);
+                                    linkWorkItemtypes.Add(linkRelatedWi.Name);
                                     List<string> existingList = wiDictionary[linkRelatedWi.RelatedWorkItemId];
                                     if (!existingList.Contains(linkWorkItemtypes[0]))
                                     {

@@ -33,10 +33,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                // The full name pins the library's link interface. If the wrapped object does not
-                // implement it, the as-cast gives null and this throws NullReferenceException
-                // rather than InvalidCastException.
-                return (mHyperLink as Torrarix.TfsClients.Api.ILink).Name;
+                return mHyperLink.Name;
             }
         }
 
@@ -47,11 +44,11 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                return (mHyperLink as Torrarix.TfsClients.Api.ILink).Comment;
+                return mHyperLink.Comment;
             }
             set
             {
-                (mHyperLink as Torrarix.TfsClients.Api.ILink).Comment = value;
+                mHyperLink.Comment = value;
             }
         }
 
@@ -62,11 +59,11 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                return (mHyperLink as Torrarix.TfsClients.Api.ILink).IsLocked;
+                return mHyperLink.IsLocked;
             }
             set
             {
-                (mHyperLink as Torrarix.TfsClients.Api.ILink).IsLocked = value;
+                mHyperLink.IsLocked = value;
             }
         }
 
@@ -77,7 +74,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                return (mHyperLink as Torrarix.TfsClients.Api.ILink).IsNew;
+                return mHyperLink.IsNew;
             }
         }
     }

@@ -101,10 +101,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             if (disposing)
             {
-                // The wrapped collection is cast to IDisposable, so it must implement that
-                // interface or Dispose throws an InvalidCastException.
                 if(mWorkItemLinkCollectiion!=null)
-                   ((IDisposable)mWorkItemLinkCollectiion).Dispose();
+                   mWorkItemLinkCollectiion.Dispose();
             }
         }
 

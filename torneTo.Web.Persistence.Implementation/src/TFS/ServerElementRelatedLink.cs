@@ -26,9 +26,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                // If the wrapped object does not implement the library's link interface, the
-                // as-cast yields null and this line throws NullReferenceException.
-                return (mRelatedLink as Torrarix.TfsClients.Api.ILink).Name;
+                return mRelatedLink.Name;
             }
         }
 
@@ -39,11 +37,11 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                return (mRelatedLink as Torrarix.TfsClients.Api.ILink).Comment;
+                return mRelatedLink.Comment;
             }
             set
             {
-                (mRelatedLink as Torrarix.TfsClients.Api.ILink).Comment = value;
+                mRelatedLink.Comment = value;
             }
         }
         /// <summary>
@@ -53,11 +51,11 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                return (mRelatedLink as Torrarix.TfsClients.Api.ILink).IsLocked;
+                return mRelatedLink.IsLocked;
             }
             set
             {
-                (mRelatedLink as Torrarix.TfsClients.Api.ILink).IsLocked = value;
+                mRelatedLink.IsLocked = value;
             }
         }
 
@@ -68,7 +66,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         {
             get
             {
-                return (mRelatedLink as Torrarix.TfsClients.Api.ILink).IsNew;
+                return mRelatedLink.IsNew;
             }
         }
 

@@ -107,7 +107,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 if (!iadded.Contains(i))
                 {
-                    var sLink = (ILinkInfo)secondWILinks[i];
+                    var sLink = secondWILinks[i];
                     if (sLink != null)
                     {
                         var res2 = workItemInfoAndIdsDictionary[sLink.RelatedWorkItemId];
@@ -194,7 +194,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             {
                 if (!iadded.Contains(i))
                 {
-                    var sLink = (ILinkInfo)secondWILinks[i];
+                    var sLink = secondWILinks[i];
                     if (sLink != null)
                     {
                         var res2 = workItemInfoAndIdsDictionary[sLink.RelatedWorkItemId];
