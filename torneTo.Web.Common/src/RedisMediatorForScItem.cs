@@ -73,13 +73,13 @@ namespace torneTo.Web.Common
                 }
                 Dictionary<string, string> scItemFileCollection = new Dictionary<string, string>();
                 // Rename ScItemMetaFileInfo in ScItemCollection
-                OperationResult removeScItemResult = scItemCollection.RenameScItem(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, ref scItemFileCollection);
-                if (removeScItemResult.OperationStatus == OperationStatusTypes.Success)
+                OperationResult renameScItemResult = scItemCollection.RenameScItem(scItemDirectoryUpdationModel.ScItemMetaFileInfo, scItemDirectoryUpdationModel.RelServerPath, scItemDirectoryUpdationModel.ParentServerPath, scItemDirectoryUpdationModel.WithWorkItemId, ref scItemFileCollection);
+                if (renameScItemResult.OperationStatus == OperationStatusTypes.Success)
                 {
                     // Update Redis string for scItemCollection
                     scItemCollectionAsJsonString = Newtonsoft.Json.JsonConvert.SerializeObject(scItemCollection, jsonSerializerSettings);
                     RedisHelper.SaveInCache(scItemDirectoryUpdationModel.RedisScItemsKey, scItemCollectionAsJsonString, cacheDuration);
-                    operationResult = new OperationResult(OperationStatusTypes.Success, removeScItemResult.Tag)
+                    operationResult = new OperationResult(OperationStatusTypes.Success, renameScItemResult.Tag)
                     {
                         Message = WAStatusCode.ResourceRenameSuccess.ToString()
                     };
