@@ -40,7 +40,7 @@ namespace torneTo.Web.Persistence
         /// Most lookups take an access token key that picks the caller's session. Both flags
         /// default to false.
         /// </summary>
-        ICollection<string> GetWorkitemTypes(string accessTokenKey, bool withHiddenWorkItemsTyp = false, bool isGetWorkItemTypesForShowLoginDialog = false);
+        ICollection<string> GetWorkitemTypes(string accessTokenKey, bool withHiddenWorkItemTypes = false, bool isGetWorkItemTypesForShowLoginDialog = false);
         // Get charmApplication Hidden Work Item Types
         ICollection<string> GetHiddenWorkitemTypes(string accessTokenKey);
         List<WorkItemFieldsInfo> GetWorkitemFields(string tokenKey);

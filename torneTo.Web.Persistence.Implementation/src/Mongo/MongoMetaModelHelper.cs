@@ -45,8 +45,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             }
             else
             {
-                FilterDefinition<T> covertedFilterDef = Integration.Mongo.Utility.MongoGenericUtility<T>.GenerateFilterDefinition(searchPart);
-                return controller.UpdateMetaFile(projectId, fileId, meta, covertedFilterDef);
+                FilterDefinition<T> convertedFilterDef = Integration.Mongo.Utility.MongoGenericUtility<T>.GenerateFilterDefinition(searchPart);
+                return controller.UpdateMetaFile(projectId, fileId, meta, convertedFilterDef);
             }
         }
 

@@ -233,11 +233,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     Guid modifiedByObjectId = new Guid(file.ModifiedBy);
                     if (modifiedByObjectId != Guid.Empty)
                     {
-                        User modifliedBy = mongoSourceController.GetUser(modifiedByObjectId);
-                        if (modifliedBy != null)
+                        User modifiedBy = mongoSourceController.GetUser(modifiedByObjectId);
+                        if (modifiedBy != null)
                         {
-                            scItem.ModifiedBy = modifliedBy.AccountName;
-                            scItem.ModifiedByName = modifliedBy.DisplayName;
+                            scItem.ModifiedBy = modifiedBy.AccountName;
+                            scItem.ModifiedByName = modifiedBy.DisplayName;
                         }
                     }
                 }

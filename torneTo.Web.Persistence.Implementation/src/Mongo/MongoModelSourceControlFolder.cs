@@ -629,12 +629,12 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // choice is reused for the destination. Callers must pass both relative paths in
                 // the same form, either both with or both without a leading "/".
                 string sourcePath = this.mServerPath + (oldRelServerPath.StartsWith("/") ? string.Empty : "/") + oldRelServerPath;
-                string destinyPath = this.mServerPath + (oldRelServerPath.StartsWith("/") ? string.Empty : "/") + newRelServerPath;
+                string destinationPath = this.mServerPath + (oldRelServerPath.StartsWith("/") ? string.Empty : "/") + newRelServerPath;
                 // Only the destination's parent folder is passed to the controller. The part after
                 // the last "/" is dropped here. For example, "$/App/Docs/Reqs/a.docx" gives
                 // "$/App/Docs/Reqs".
-                int indexOfParent = destinyPath.LastIndexOf("/", StringComparison.CurrentCulture);
-                string parentPath = destinyPath.Remove(indexOfParent);
+                int indexOfParent = destinationPath.LastIndexOf("/", StringComparison.CurrentCulture);
+                string parentPath = destinationPath.Remove(indexOfParent);
 
                 if (isFile)
                 {

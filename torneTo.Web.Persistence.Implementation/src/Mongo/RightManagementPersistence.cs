@@ -165,18 +165,18 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         List<Guid> memberTfsUsers = logGroup.MemberTfsUsers;
                         // Users on the server but not in the stored group. For example, server
                         // {A,B} and stored {B,C} give {A} here and {C} on the next line.
-                        List<Guid> loggerUsermemberTfsUsers = tfsUserInfoList.Except(memberTfsUsers).ToList();
-                        List<Guid> tfsUserInfoLoggerUserMemTfsList = memberTfsUsers.Except(tfsUserInfoList).ToList();
+                        List<Guid> usersToAdd = tfsUserInfoList.Except(memberTfsUsers).ToList();
+                        List<Guid> usersToRemove = memberTfsUsers.Except(tfsUserInfoList).ToList();
 
                         GuidCollection mem = new GuidCollection();
-                        mem.AddRange(loggerUsermemberTfsUsers);
+                        mem.AddRange(usersToAdd);
 
                         GuidCollection member = new GuidCollection();
-                        member.AddRange(tfsUserInfoLoggerUserMemTfsList);
+                        member.AddRange(usersToRemove);
 
                         // The flag names here are swapped relative to the work each branch does.
                         // Both flags only feed the push decision, so the result is the same.
-                        if (loggerUsermemberTfsUsers.Count > 0)
+                        if (usersToAdd.Count > 0)
                         {
                             needDeleteMemberUser = true;
                             if (mPermissionController.AssignMemberTfsUsers(logGroup.Id, mem, true).OperationStatus != OperationStatusTypes.Success)
@@ -185,7 +185,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                             }
                         }
 
-                        if (tfsUserInfoLoggerUserMemTfsList.Count > 0)
+                        if (usersToRemove.Count > 0)
                         {
                             needAddMemberUser = true;
                             if (mPermissionController.RemoveMemberTfsUsers(logGroup.Id, member).OperationStatus != OperationStatusTypes.Success)
@@ -226,7 +226,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         /// </summary>
         private static Asgard.Group IterateDbGroup(Asgard.Group[] allGroups, TfsGroup tfsGroup)
         {
-            Asgard.Group logGpoup = null;
+            Asgard.Group logGroup = null;
             if (allGroups == null)
             {
                 DebugLogger.LogInfo("allGroups is null");
@@ -238,7 +238,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     if (logicalGroup.MemberTfsGroups[0] == tfsGroup.GroupGuid)
                     {
-                        logGpoup = logicalGroup;
+                        logGroup = logicalGroup;
                         break;
                     }
                 }
@@ -248,7 +248,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     continue;
                 }
             }
-            return logGpoup;
+            return logGroup;
         }
         public OperationResult GetTfsGroupEffectivePermission(TfsGroup tfsGroup)
         {

@@ -141,10 +141,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     workItemInfo.WorkItemTitle = workTitleNode.InnerText;
                 }
 
-                var workItemTypeeNode = workItemNode.SelectSingleNode(CONST_NODE_WORKITEM_TYPE);
-                if (workItemTypeeNode != null)
+                var workItemTypeNode = workItemNode.SelectSingleNode(CONST_NODE_WORKITEM_TYPE);
+                if (workItemTypeNode != null)
                 {
-                    workItemInfo.WorkItemType = workItemTypeeNode.InnerText;
+                    workItemInfo.WorkItemType = workItemTypeNode.InnerText;
                 }
 
                 var workItemCreatedNode = workItemNode.SelectSingleNode(CONST_NODE_WORKITEM_REV_DATE);

@@ -129,10 +129,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public Dictionary<string, List<string>> TeamFieldInfo { get { return mTeamField; } }
         public bool FeedbackAvailable { get { return Project.WorkItemTypes.Contains("Feedback Request"); } }
 
-        public ICollection<string> GetWorkitemTypes(string accessTokenKey, bool withHiddenWorkItemsTyp = false, bool isGetWorkItemTypesForShowLoginDialog = false)
+        public ICollection<string> GetWorkitemTypes(string accessTokenKey, bool withHiddenWorkItemTypes = false, bool isGetWorkItemTypesForShowLoginDialog = false)
         {
             ICollection<string> types = isGetWorkItemTypesForShowLoginDialog ? Project.WorkItemTypesForShowLoginDialog : Project.WorkItemTypes;
-            return withHiddenWorkItemsTyp ? types.Union(Project.HiddenWorkItemTypes).ToList() : types;
+            return withHiddenWorkItemTypes ? types.Union(Project.HiddenWorkItemTypes).ToList() : types;
         }
 
         public ICollection<string> GetHiddenWorkitemTypes(string accessTokenKey) { return Project.HiddenWorkItemTypes; }

@@ -2126,12 +2126,12 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             return this.mWorkItem.CopyAttachmentTo(attachmentLocalPath, (targetServerElement as ServerElement).mWorkItem);
         }
 
-        private OperationResult SetTeamFieldValue(IWorkItem wokItem)
+        private OperationResult SetTeamFieldValue(IWorkItem workItem)
         {
             OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
-                if (mTeamField != null && wokItem != null)
+                if (mTeamField != null && workItem != null)
                 {
                     foreach (KeyValuePair<string, List<string>> keyValuePair in mTeamField)
                     {
@@ -2144,7 +2144,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         if (listValue.Count > 0)
                         {
                             teamFieldvalue = listValue[0];
-                            wokItem.Fields[teamFieldKey].Value = teamFieldvalue;
+                            workItem.Fields[teamFieldKey].Value = teamFieldvalue;
                             // Success means at least one team field was set; with no usable
                             // entries the result stays Failure.
                             result = new OperationResult(OperationStatusTypes.Success);

@@ -327,8 +327,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         OperationResult fromVersionPackageOperationResult = revModelController.GetVersionPackage(null, null, fromPackageId);
                         if (fromVersionPackageOperationResult.OperationStatus == OperationStatusTypes.Success)
                         {
-                            RevVersionPackage fromVersionPackge = fromVersionPackageOperationResult.Tag as RevVersionPackage;
-                            SyncRevVersionPackageIntoSourceControl(fromVersionPackge, revModelController, true);
+                            RevVersionPackage fromVersionPackage = fromVersionPackageOperationResult.Tag as RevVersionPackage;
+                            SyncRevVersionPackageIntoSourceControl(fromVersionPackage, revModelController, true);
                         }
                     }
                     catch (Exception ex)
@@ -364,8 +364,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         OperationResult fromVersionPackageOperationResult = revModelController.GetVersionPackage(null, null, fromPackageId);
                         if (fromVersionPackageOperationResult.OperationStatus == OperationStatusTypes.Success)
                         {
-                            RevVersionPackage fromVersionPackge = fromVersionPackageOperationResult.Tag as RevVersionPackage;
-                            SyncRevVersionPackageIntoSourceControl(fromVersionPackge, revModelController, true);
+                            RevVersionPackage fromVersionPackage = fromVersionPackageOperationResult.Tag as RevVersionPackage;
+                            SyncRevVersionPackageIntoSourceControl(fromVersionPackage, revModelController, true);
                         }
                     }
                     catch (Exception ex)
@@ -400,9 +400,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         OperationResult fromVersionPackageOperationResult = revModelController.GetVersionPackage(null, null, fromPackageId);
                         if (fromVersionPackageOperationResult.OperationStatus == OperationStatusTypes.Success)
                         {
-                            RevVersionPackage fromVersionPackge = fromVersionPackageOperationResult.Tag as RevVersionPackage;
+                            RevVersionPackage fromVersionPackage = fromVersionPackageOperationResult.Tag as RevVersionPackage;
 
-                            SyncRevVersionPackageIntoSourceControl(fromVersionPackge, revModelController, true);
+                            SyncRevVersionPackageIntoSourceControl(fromVersionPackage, revModelController, true);
                         }
                     }
                     catch (Exception ex)

@@ -12,7 +12,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS {
         private string mLocalPath;
         private string mCheckedOutby;
 
-        public VirtualFolder(string serverPath, ItemStatuses status, string checckedoutby) {
+        public VirtualFolder(string serverPath, ItemStatuses status, string checkedOutBy) {
             // Name is the text after the last "/", e.g. "$/Proj/Docs" gives "Docs"; a path with no
             // "/" is kept whole, and one ending in "/" gives an empty name. A null serverPath
             // throws here.
@@ -20,7 +20,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS {
             this.mServerPath = serverPath;
             this.mSubItems = new List<IVirtualItem>();
             this.mStatus = status;
-            this.mCheckedOutby = checckedoutby;
+            this.mCheckedOutby = checkedOutBy;
         }
 
         public string Name {
