@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence.Interfaces;
-using Asgard = Integration.Mongo.Security;
+using MongoSecurity = Integration.Mongo.Security;
 using System.Threading.Tasks;
 
 namespace torneTo.Web.Persistence.Implementation.Mongo
@@ -63,8 +63,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 // This same result is passed to DeleteTfsGroupsInDb below. Deletion therefore
                 // works from the list read before any groups were added here, and new groups are
                 // never deleted in the same call.
-                OperationResult result = mPermissionController.GetGroups(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
-                Asgard.Group[] allGroups = result.Tag as Asgard.Group[];
+                OperationResult result = mPermissionController.GetGroups(MongoSecurity.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
+                MongoSecurity.Group[] allGroups = result.Tag as MongoSecurity.Group[];
                 // If the read fails, nothing is added here. Deletion then skips too because it
                 // checks the same status, but the member and user steps still run against a fresh
                 // read.
@@ -75,7 +75,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         bool isTrue = false;
                         if (allGroups != null && allGroups.Length > 0)
                         {
-                            foreach (Asgard.Group logicalGroup in allGroups)
+                            foreach (MongoSecurity.Group logicalGroup in allGroups)
                             {
                                 // A stored group with no linked server group can never match. It
                                 // is logged and skipped instead of throwing on index 0.
@@ -116,18 +116,18 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                 // Reread after adds and deletes so the member and user steps see the new groups
                 // and their ids.
-                result = mPermissionController.GetGroups(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
-                allGroups = result.Tag as Asgard.Group[];
+                result = mPermissionController.GetGroups(MongoSecurity.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
+                allGroups = result.Tag as MongoSecurity.Group[];
 
                 DebugLogger.LogInfo("Add/Delete tfsGroupMembers");
                 foreach (TfsGroup tfsGroup in tfsGroups)
                 {
                     TfsGroupCollection memberTfsGroups = tfsGroup.Children;
                     GuidCollection childGroup = new GuidCollection();
-                    Asgard.Group logGroup = IterateDbGroup(allGroups, tfsGroup);
+                    MongoSecurity.Group logGroup = IterateDbGroup(allGroups, tfsGroup);
                     foreach (TfsGroup memtfsGroup in memberTfsGroups)
                     {
-                        Asgard.Group memlogGroup = IterateDbGroup(allGroups, memtfsGroup);
+                        MongoSecurity.Group memlogGroup = IterateDbGroup(allGroups, memtfsGroup);
                         if (memlogGroup != null)
                         {
                             // Only links not already present are collected, so an existing link is
@@ -158,7 +158,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     // Every user Id must parse as a Guid; a bad one throws and is caught by the
                     // outer handler, which ends the whole sync.
                     List<Guid> tfsUserInfoList = tfsUserInfos.Select(userInfo => new Guid(userInfo.Id)).ToList();  
-                    Asgard.Group logGroup = IterateDbGroup(allGroups, tfsGroup);
+                    MongoSecurity.Group logGroup = IterateDbGroup(allGroups, tfsGroup);
 
                     if (logGroup != null)
                     {
@@ -211,7 +211,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     // Fire and forget: the method returns before the push finishes, and any
                     // failure in the task is not seen here. The lambda reads tfsGroups when the
                     // task runs.
-                    Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid); });
+                    Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(MongoSecurity.GroupAssociation.Project, tfsGroups[0].ProjectGuid); });
                 }
             }
             catch (Exception ex)
@@ -224,15 +224,15 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         /// Returns the stored group whose first linked server group equals tfsGroup.GroupGuid.
         /// Returns null when allGroups is null or nothing matches.
         /// </summary>
-        private static Asgard.Group IterateDbGroup(Asgard.Group[] allGroups, TfsGroup tfsGroup)
+        private static MongoSecurity.Group IterateDbGroup(MongoSecurity.Group[] allGroups, TfsGroup tfsGroup)
         {
-            Asgard.Group logGroup = null;
+            MongoSecurity.Group logGroup = null;
             if (allGroups == null)
             {
                 DebugLogger.LogInfo("allGroups is null");
                 return null;
             }
-            foreach (Asgard.Group logicalGroup in allGroups)
+            foreach (MongoSecurity.Group logicalGroup in allGroups)
             {
                 if (logicalGroup.MemberTfsGroups != null && logicalGroup.MemberTfsGroups.Count > 0)
                 {
@@ -306,7 +306,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             operationResult = mPermissionController.GetGroupByTfsGroupId(tfsGroupGuid, projectGuid);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
-                Asgard.Group logicalGroup = operationResult.Tag as Asgard.Group;
+                MongoSecurity.Group logicalGroup = operationResult.Tag as MongoSecurity.Group;
 
                 // The value is parsed without regard to case, e.g. "ALLOW" becomes Allow. An
                 // unknown name throws ArgumentException out of this method.
@@ -322,10 +322,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                         operationResult = mPermissionController.GetParentGroups(logicalGroup);
                         if (operationResult.OperationStatus == OperationStatusTypes.Success)
                         {
-                            Asgard.Group[] parentGroups = operationResult.Tag as Asgard.Group[];
+                            MongoSecurity.Group[] parentGroups = operationResult.Tag as MongoSecurity.Group[];
                             if (parentGroups != null)
                             {
-                                foreach (Asgard.Group parentGroup in parentGroups)
+                                foreach (MongoSecurity.Group parentGroup in parentGroups)
                                 {
                                     foreach (Permission permission in parentGroup.Permissions)
                                     {
@@ -356,7 +356,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     if (operationResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         DebugLogger.LogInfo("UpdateAllGroupsOnServer start in task from SetGroupsPermissions");
-                        Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(Asgard.GroupAssociation.Project, projectGuid); });
+                        Task.Factory.StartNew(() => { mPermissionController.UpdateAllGroupsOnServer(MongoSecurity.GroupAssociation.Project, projectGuid); });
                     }
                 }
             }
@@ -378,11 +378,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             DebugLogger.LogStart("RightManagementPersistence", "UpdateGroupsInDb");
 
-            OperationResult result = mPermissionController.GetGroups(Asgard.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
-            Asgard.Group[] allGroups = result.Tag as Asgard.Group[];
+            OperationResult result = mPermissionController.GetGroups(MongoSecurity.GroupAssociation.Project, tfsGroups[0].ProjectGuid);
+            MongoSecurity.Group[] allGroups = result.Tag as MongoSecurity.Group[];
             foreach (TfsGroup tfsGroup in tfsGroups)
             {
-                Asgard.Group logicalGroup = IterateDbGroup(allGroups, tfsGroup);
+                MongoSecurity.Group logicalGroup = IterateDbGroup(allGroups, tfsGroup);
 
                 if (tfsGroup.IsAdminGroup)
                 {
@@ -426,7 +426,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                                                                                      tfsGroups[0].ProjectGuid);
             if (groupResult.OperationStatus == OperationStatusTypes.Success)
             {
-                Asgard.Group logGroup = groupResult.Tag as Asgard.Group;
+                MongoSecurity.Group logGroup = groupResult.Tag as MongoSecurity.Group;
                 if (logGroup == null)
                 {
                     DebugLogger.LogInfo(ERROR_GET_GROUP);
@@ -473,11 +473,11 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             bool needRemove = false;
             if (getAllGroupsResult.OperationStatus == OperationStatusTypes.Success)
             {
-                Asgard.Group[] allGroups = getAllGroupsResult.Tag as Asgard.Group[];
+                MongoSecurity.Group[] allGroups = getAllGroupsResult.Tag as MongoSecurity.Group[];
 
                 if (allGroups != null)
                 {
-                    foreach (Asgard.Group group in allGroups)
+                    foreach (MongoSecurity.Group group in allGroups)
                     {
                         bool isDeleted = false;
                         if (group.MemberTfsGroups.Count == 0)
@@ -502,13 +502,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             return needRemove;
         }
 
-        private bool DeleteTfsGroupMembersInDb(TfsGroup tfsGroup, Asgard.Group[] allGroups)
+        private bool DeleteTfsGroupMembersInDb(TfsGroup tfsGroup, MongoSecurity.Group[] allGroups)
         {
             DebugLogger.LogStart("RightManagementPersistence", "DeleteTfsGroupMembersInDb");
             bool needUpdate = false;
             if (tfsGroup != null)
             {
-                Asgard.Group logGroup = IterateDbGroup(allGroups, tfsGroup);
+                MongoSecurity.Group logGroup = IterateDbGroup(allGroups, tfsGroup);
                 if (logGroup != null)
                 {
                     // childGroups refers to logGroup.MemberGroups itself, not a copy. The removals
@@ -517,7 +517,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     GuidCollection childGroups = logGroup.MemberGroups;
                     foreach (TfsGroup memtfsGroup in tfsGroup.Children)
                     {
-                        Asgard.Group memGroup = IterateDbGroup(allGroups, memtfsGroup);
+                        MongoSecurity.Group memGroup = IterateDbGroup(allGroups, memtfsGroup);
                         if (memGroup != null && (logGroup.MemberGroups.Exists(x => x == memGroup.Id)))
                         {
                             childGroups.Remove(memGroup.Id);
@@ -544,7 +544,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         /// <summary>
         /// The append argument is ignored, and permissions are always appended.
         /// </summary>
-        private OperationResult AssignGroupPermission(Asgard.Group logicalGroup, PermissionCollection permissionCollection, bool append = true)
+        private OperationResult AssignGroupPermission(MongoSecurity.Group logicalGroup, PermissionCollection permissionCollection, bool append = true)
         {
             DebugLogger.LogStart("RightManagementPersistence", "AssignGroupPermission");
             OperationResult operationResult = mPermissionController.AssignGroupPermissions(logicalGroup.Id, permissionCollection, true);
@@ -552,7 +552,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             return operationResult;
         }
 
-        private OperationResult AddMemberUsers(TfsGroup tfsGroup, Asgard.Group logicalGroup, bool append = true)
+        private OperationResult AddMemberUsers(TfsGroup tfsGroup, MongoSecurity.Group logicalGroup, bool append = true)
         {
             DebugLogger.LogStart("RightManagementPersistence", "AddMemberUsers");
 
@@ -568,7 +568,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
             return operationResult;
         }
 
-        private OperationResult AddMemberTfsGroups(TfsGroup tfsGroup, Asgard.Group logicalGroup, bool append = true)
+        private OperationResult AddMemberTfsGroups(TfsGroup tfsGroup, MongoSecurity.Group logicalGroup, bool append = true)
         {
             DebugLogger.LogStart("RightManagementPersistence", "AddMemberTfsGroups");
 
@@ -622,10 +622,10 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 DebugLogger.LogEnd("RightManagementPersistence", "AddNewTfsGroupInDb");
                 return;
             }
-            OperationResult operationResult = mPermissionController.AddGroup(tfsGroup.Name, Asgard.GroupAssociation.Project, tfsGroup.ProjectGuid, tfsGroup.IsAdminGroup, fileVersion, tfsGroup.IsAadGroup);
+            OperationResult operationResult = mPermissionController.AddGroup(tfsGroup.Name, MongoSecurity.GroupAssociation.Project, tfsGroup.ProjectGuid, tfsGroup.IsAdminGroup, fileVersion, tfsGroup.IsAadGroup);
             if (operationResult.OperationStatus == OperationStatusTypes.Success)
             {
-                Asgard.Group logicalGroup = operationResult.Tag as Asgard.Group;
+                MongoSecurity.Group logicalGroup = operationResult.Tag as MongoSecurity.Group;
                 if (logicalGroup != null)
                 {
                     if (tfsGroup.IsAdminGroup)
