@@ -92,8 +92,8 @@ namespace Integration.Mongo.Variant_Management
             DebugLogger.LogStart(nameof(MongoVariantController), nameof(GetVariantInfo));
             var result = new OperationResult(OperationStatusTypes.Failed);
             VariantCollection collection = new VariantCollection();
-            List<Variant> sourceVariantColection = new List<Variant>();
-            List<Variant> targetVariantColection = new List<Variant>();
+            List<Variant> sourceVariantCollection = new List<Variant>();
+            List<Variant> targetVariantCollection = new List<Variant>();
             try
             {
                 var dataBase = mMongoClient.GetDatabase(mDbName);
@@ -102,16 +102,16 @@ namespace Integration.Mongo.Variant_Management
                 // TargetVariantCollection. Only records not soft-deleted and belonging to
                 // mCollectionId are read.
                 var sourceFilter = GetSourceVariantFilter(sourceWorkItemId, false);
-                using (var varinatCursor = variantCollection.FindSync(sourceFilter))
+                using (var variantCursor = variantCollection.FindSync(sourceFilter))
                 {
-                    while (varinatCursor.MoveNext())
+                    while (variantCursor.MoveNext())
                     {
-                        var variants = varinatCursor.Current;
+                        var variants = variantCursor.Current;
                         if (variants != null && variants.Any())
                         {
                             foreach (var variant in variants)
                             {
-                                targetVariantColection.Add(variant);
+                                targetVariantCollection.Add(variant);
                             }
                         }
                     }
@@ -120,16 +120,16 @@ namespace Integration.Mongo.Variant_Management
                 // Records where this item is the target lead to its sources, so they fill
                 // SourceVariantCollection.
                 var targetFilter = GetTargetVariantFilter(sourceWorkItemId, false);
-                using (var varinatCursor = variantCollection.FindSync(targetFilter))
+                using (var variantCursor = variantCollection.FindSync(targetFilter))
                 {
-                    while (varinatCursor.MoveNext())
+                    while (variantCursor.MoveNext())
                     {
-                        var variants = varinatCursor.Current;
+                        var variants = variantCursor.Current;
                         if (variants != null && variants.Any())
                         {
                             foreach (var variant in variants)
                             {
-                                sourceVariantColection.Add(variant);
+                                sourceVariantCollection.Add(variant);
                             }
                         }
                     }
@@ -137,8 +137,8 @@ namespace Integration.Mongo.Variant_Management
 
                     
 
-                collection.SourceVariantCollection = sourceVariantColection;
-                collection.TargetVariantCollection = targetVariantColection;
+                collection.SourceVariantCollection = sourceVariantCollection;
+                collection.TargetVariantCollection = targetVariantCollection;
                 // Finding no records on either side returns Failure with no message, the same
                 // status as an error.
                 if (collection.SourceVariantCollection.Count > 0 || collection.TargetVariantCollection.Count > 0)
@@ -174,22 +174,22 @@ namespace Integration.Mongo.Variant_Management
 
                 // A group listed twice is queried twice, and its records are appended twice under
                 // one key. A null list throws and is reported as Failure.
-                foreach (var varGoup in variantGroups)
+                foreach (var variantGroup in variantGroups)
                 {
-                    var varinatFilter = GetVariantGroupFilter(varGoup, false);
-                    using (var varinatCursor = variantCollection.FindSync(varinatFilter))
+                    var variantFilter = GetVariantGroupFilter(variantGroup, false);
+                    using (var variantCursor = variantCollection.FindSync(variantFilter))
                     {
-                        while (varinatCursor.MoveNext())
+                        while (variantCursor.MoveNext())
                         {
-                            var variants = varinatCursor.Current;
+                            var variants = variantCursor.Current;
                             // The key is added only inside the cursor loop, so a group whose query
                             // returns no batch may have no entry. Callers should not expect every
                             // requested group to be a key.
-                            if (!groupWiseVariantLookUp.ContainsKey(varGoup))
-                                groupWiseVariantLookUp.Add(varGoup, new List<Variant>());
+                            if (!groupWiseVariantLookUp.ContainsKey(variantGroup))
+                                groupWiseVariantLookUp.Add(variantGroup, new List<Variant>());
                             if (variants != null && variants.Any())
                             {
-                                groupWiseVariantLookUp[varGoup].AddRange(variants);
+                                groupWiseVariantLookUp[variantGroup].AddRange(variants);
                             }
                         }
                     }
@@ -293,12 +293,12 @@ namespace Integration.Mongo.Variant_Management
 
 
                     Builders<Variant>.Projection.Include(x => x.SourceWorkItem.WorkItemId);
-                    using (var varinatCursor = variantCollection.FindSync(variantFilter))
+                    using (var variantCursor = variantCollection.FindSync(variantFilter))
                     {
-                        while (varinatCursor.MoveNext())
+                        while (variantCursor.MoveNext())
                         {
 
-                            var variant = varinatCursor.Current;
+                            var variant = variantCursor.Current;
                             if (variant != null && variant.Any())
                             {
                                 result = new OperationResult(OperationStatusTypes.Success, response);
@@ -316,12 +316,12 @@ namespace Integration.Mongo.Variant_Management
 
 
                     Builders<Variant>.Projection.Include(x => x.TargetWorkItem.WorkItemId);
-                    using (var varinatCursor = variantCollection.FindSync(variantFilter))
+                    using (var variantCursor = variantCollection.FindSync(variantFilter))
                     {
-                        while (varinatCursor.MoveNext())
+                        while (variantCursor.MoveNext())
                         {
 
-                            var variant = varinatCursor.Current;
+                            var variant = variantCursor.Current;
                             if (variant != null && variant.Any())
                             {
                                 result = new OperationResult(OperationStatusTypes.Success, response);
