@@ -113,8 +113,8 @@ namespace torneTo.Web.Common
                             {
                                 item.Message = message;
                             }
-                            string modifedValue = CommonUtility.Serialize<Notification>(item);
-                            database.HashSet(NOTIFICATION_IDS_HASH_KEY, id, modifedValue);
+                            string modifiedValue = CommonUtility.Serialize<Notification>(item);
+                            database.HashSet(NOTIFICATION_IDS_HASH_KEY, id, modifiedValue);
                             result = true;
                         }
                     }

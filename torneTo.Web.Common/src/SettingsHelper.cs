@@ -1007,7 +1007,7 @@ namespace torneTo.Web.Common
                 string outGoingServer = null;
                 string userName = null;
                 string password = null;
-                string enableSSl = null;
+                string enableSsl = null;
                 string fromEmailAddrs = null;
                 // Missing keys stay null, which fails the completeness checks below.
                 if (configValueDict.ContainsKey("OutgoingMailServer"))
@@ -1028,7 +1028,7 @@ namespace torneTo.Web.Common
                 }
                 if (configValueDict.ContainsKey("EnableSSL"))
                 {
-                    enableSSl = configValueDict["EnableSSL"];
+                    enableSsl = configValueDict["EnableSSL"];
                 }
                 if (configValueDict.ContainsKey("FromEmailAddress"))
                 {
@@ -1037,7 +1037,7 @@ namespace torneTo.Web.Common
                 bool enableSslValue;
                 // A missing or unparseable EnableSSL value is treated as false, so username and
                 // password become optional.
-                bool.TryParse(enableSSl, out enableSslValue);
+                bool.TryParse(enableSsl, out enableSslValue);
                 bool canReadAdminConfig = false;
                 if (enableSslValue)
                 {
