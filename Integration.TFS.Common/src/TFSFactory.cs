@@ -109,7 +109,6 @@ namespace Integration.TFS.Common
         /// </summary>
         private static TFSClientType GetInstalledTfsClientVersion()
         {
-            var clientVersion = default(Version);
             // Unknown is returned only if the try block throws, and GetTFSClient turns it into a
             // null client.
             var returnVal = TFSClientType.None;

@@ -94,7 +94,7 @@ namespace torneTo.Web.Common
                         };
                         CheckOutItemInfoCollection checkOutItemInfoCollection = RedisMediatorForCheckOutItem.GetCheckOutFileInfoCollection(checkOutFileUpdationModel);
 
-                        var updateCheckOutInfoResult = RedisMediatorForCheckOutItem.UpdateCheckOutFileInfoCollection(checkOutFileUpdationModel, checkOutItemInfoCollection, scItemFileCollection, scItemDirectoryUpdationModel.SourceControlPath);
+                        RedisMediatorForCheckOutItem.UpdateCheckOutFileInfoCollection(checkOutFileUpdationModel, checkOutItemInfoCollection, scItemFileCollection, scItemDirectoryUpdationModel.SourceControlPath);
                     }
                 }
                 else
@@ -284,7 +284,7 @@ namespace torneTo.Web.Common
                         };
                         CheckOutItemInfoCollection checkOutItemInfoCollection = RedisMediatorForCheckOutItem.GetCheckOutFileInfoCollection(checkOutFileUpdationModel);
 
-                        var updateCheckOutInfoResult = RedisMediatorForCheckOutItem.UpdateCheckOutFileInfoCollection(checkOutFileUpdationModel, checkOutItemInfoCollection, scItemFileCollection, scItemDirectoryUpdationModel.SourceControlPath);
+                        RedisMediatorForCheckOutItem.UpdateCheckOutFileInfoCollection(checkOutFileUpdationModel, checkOutItemInfoCollection, scItemFileCollection, scItemDirectoryUpdationModel.SourceControlPath);
                     }
                 }
                 else
@@ -349,7 +349,7 @@ namespace torneTo.Web.Common
                         };
                         CheckOutItemInfoCollection checkOutItemInfoCollection = RedisMediatorForCheckOutItem.GetCheckOutFileInfoCollection(checkOutFileUpdationModel);
 
-                        var updateCheckOutInfoResult = RedisMediatorForCheckOutItem.UpdateCheckOutFileInfoCollection(checkOutFileUpdationModel, checkOutItemInfoCollection, scItemFileCollection, scItemDirectoryUpdationModel.SourceControlPath);
+                        RedisMediatorForCheckOutItem.UpdateCheckOutFileInfoCollection(checkOutFileUpdationModel, checkOutItemInfoCollection, scItemFileCollection, scItemDirectoryUpdationModel.SourceControlPath);
                     }
                 }
                 else

@@ -137,7 +137,6 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
                     if (oResult.OperationStatus == OperationStatusTypes.Success)
                     {
                         List<RevPackageToPackageLink> versionPackageLinks = null;
-                        List<RevPackageToPackageLink> linkedPackages = new List<RevPackageToPackageLink>();
                         if (mRapidScData != null)
                         {
                             RevVersionPackage versionPackage = oResult.Tag as RevVersionPackage;
