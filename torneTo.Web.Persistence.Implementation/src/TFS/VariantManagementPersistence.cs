@@ -31,7 +31,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         private string mAppFolderName;
         private const string CONST_VARIANT_MANAGEMENT_WORKING_FOLDER_NAME = "RevVersionPackage";
         private const string CONST_VARIANT_META_INFO_ENCRYPTION_ENABLED_CONFIGURATION = "VariantManagement.AutoSync.Encryption.Enabled";
-        private const string CONST_VARIANT_MANGEMENT_AUTO_SYNC_ENABLED = "VariantManagement.MongoDBToTFS.AutoSync.Enabled";
+        private const string CONST_VARIANT_MANAGEMENT_AUTO_SYNC_ENABLED = "VariantManagement.MongoDBToTFS.AutoSync.Enabled";
 
         internal static string CONST_RESOURCE_CHECKED_OUT_TO_OTHER = "Can not perform save/update {0}. {1} is checked out by {2}";
 
@@ -65,7 +65,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 if (!_isAutoSyncEnabled.HasValue)
                 {
                     bool encryptionEnabled;
-                    if (Boolean.TryParse(ConfigurationManager.AppSettings[CONST_VARIANT_MANGEMENT_AUTO_SYNC_ENABLED], out encryptionEnabled))
+                    if (Boolean.TryParse(ConfigurationManager.AppSettings[CONST_VARIANT_MANAGEMENT_AUTO_SYNC_ENABLED], out encryptionEnabled))
                     {
                         _isAutoSyncEnabled = encryptionEnabled;
                     }

@@ -34,7 +34,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
 
         private const string CONST_VARIANT_MANAGEMENT_WORKING_FOLDER_NAME = "RevVersionPackage";
         private const string CONST_VARIANT_META_INFO_ENCRYPTION_ENABLED_CONFIGURATION = "VariantManagement.AutoSync.Encryption.Enabled";
-        private const string CONST_VARIANT_MANGEMENT_AUTO_SYNC_ENABLED = "VariantManagement.MongoDBToTFS.AutoSync.Enabled";
+        private const string CONST_VARIANT_MANAGEMENT_AUTO_SYNC_ENABLED = "VariantManagement.MongoDBToTFS.AutoSync.Enabled";
 
         private bool? _isEncryptionEnabled;
         private bool? IsEncryptionEnabled
@@ -66,7 +66,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo.VariantManagement
                 if (!_isAutoSyncEnabled.HasValue)
                 {
                     bool isAutoSyncEnabled;
-                    if (bool.TryParse(ConfigurationManager.AppSettings[CONST_VARIANT_MANGEMENT_AUTO_SYNC_ENABLED], out isAutoSyncEnabled))
+                    if (bool.TryParse(ConfigurationManager.AppSettings[CONST_VARIANT_MANAGEMENT_AUTO_SYNC_ENABLED], out isAutoSyncEnabled))
                     {
                         _isAutoSyncEnabled = isAutoSyncEnabled;
                     }
