@@ -232,9 +232,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
         {
             DebugLogger.LogStart(nameof(MongoModelSourceControlFolder), nameof(AddFile));
             // This overload forwards to the stream overload with the given description and tags.
-            OperationResult operationResultOperationResult = this.AddFile(stream, fileName, template, description, tags, smartDocsTemplate);
+            OperationResult operationResult = this.AddFile(stream, fileName, template, description, tags, smartDocsTemplate);
             DebugLogger.LogEnd(nameof(MongoModelSourceControlFolder), nameof(AddFile));
-            return operationResultOperationResult;
+            return operationResult;
         }
 
         /// <summary>
