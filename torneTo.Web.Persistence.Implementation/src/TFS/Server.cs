@@ -87,7 +87,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
-            ITfsUtility objTFSyUtil = objTFSClient.GetTfsUtility();
+            ITfsUtility objTFSUtil = objTFSClient.GetTfsUtility();
             // A stored access token takes precedence over user name and password, and every lookup
             // in this class follows the same rule.
             if (this.mServerSettings.ServerCredential.Items.ContainsKey(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN))
@@ -96,7 +96,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 // mode; otherwise its presence alone counts as success.
                 if (CommonUtility.HasConfigurationState(ConfigurationStateFields.Embed)||CommonUtility.HasConfigurationState(ConfigurationStateFields.Tfs))
                 {
-                    result = PersistenceUtility.GetOperationResult(objTFSyUtil.ValidateCredentials(serverUri, null, this.ServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString()));
+                    result = PersistenceUtility.GetOperationResult(objTFSUtil.ValidateCredentials(serverUri, null, this.ServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString()));
                 }
                 else
                     result = new OperationResult(OperationStatusTypes.Success);
@@ -104,7 +104,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
             {
                 ICredentials credentials = this.GetCredentialsObject();
-                result = PersistenceUtility.GetOperationResult(objTFSyUtil.ValidateCredentials(serverUri, credentials, null));
+                result = PersistenceUtility.GetOperationResult(objTFSUtil.ValidateCredentials(serverUri, credentials, null));
             }
 
             // Clearing the settings on error makes every later lookup that checks for null return
@@ -138,18 +138,18 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
-            ITfsUtility objTFSyUtil = objTFSClient.GetTfsUtility();
+            ITfsUtility objTFSUtil = objTFSClient.GetTfsUtility();
 
             if (this.mServerSettings.ServerCredential.Items.ContainsKey(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN))
             {
                 oauthAccessToken = this.mServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString();
 
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProjectCollectionList(serverUri, null, oauthAccessToken));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProjectCollectionList(serverUri, null, oauthAccessToken));
             }
             else
             {
                 credentials = this.GetCredentialsObject();
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProjectCollectionList(serverUri, credentials, null));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProjectCollectionList(serverUri, credentials, null));
             }
 
             if (clientResult.OperationStatus == OperationStatusTypes.Success && clientResult.Tag is IProjectCollectionNode[])
@@ -242,7 +242,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                 else
                     objTFSClient = TFSFactory.GetTFSClient();
 
-                ITfsUtility objTFSyUtil = objTFSClient.GetTfsUtility();
+                ITfsUtility objTFSUtil = objTFSClient.GetTfsUtility();
 
                 if (networkCredential == null)
                 {
@@ -252,18 +252,18 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         string oauthAccessToken = this.mServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString();
                         // The last argument is false for token calls and true for credential
                         // calls, so the two paths ask the client for different behaviour.
-                        clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProjectList(serverUri, collectionName, folderCollectionGuid, null, oauthAccessToken, onlyGit, false));
+                        clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProjectList(serverUri, collectionName, folderCollectionGuid, null, oauthAccessToken, onlyGit, false));
                     }
                     else
                     {
                         PersistenceUtility.Log(LogLevel.Debug, "this.mServerSettings.ServerCredential.Items.ContainsKey(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN) :: Fail");
                         ICredentials credentials = this.GetCredentialsObject();
-                        clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProjectList(serverUri, collectionName, folderCollectionGuid, credentials, null, onlyGit, true));
+                        clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProjectList(serverUri, collectionName, folderCollectionGuid, credentials, null, onlyGit, true));
                     }
                 }
                 else
                 {
-                    clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProjectList(serverUri, collectionName, folderCollectionGuid, networkCredential, null, onlyGit, true));
+                    clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProjectList(serverUri, collectionName, folderCollectionGuid, networkCredential, null, onlyGit, true));
                 }
 
                 if (clientResult != null && clientResult.Tag != null && clientResult.OperationStatus == OperationStatusTypes.Success && clientResult.Tag is ITFSProjectInfo[])
@@ -314,17 +314,17 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
-            ITfsUtility objTFSyUtil = objTFSClient.GetTfsUtility();
+            ITfsUtility objTFSUtil = objTFSClient.GetTfsUtility();
             if (this.mServerSettings.ServerCredential.Items.ContainsKey(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN))
             {
                 string oauthAccessToken = this.mServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString();
 
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProcessTemplatesOfCollection(serverUri, folderCollectionGuid, null, oauthAccessToken));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProcessTemplatesOfCollection(serverUri, folderCollectionGuid, null, oauthAccessToken));
             }
             else
             {
                 ICredentials credentials = this.GetCredentialsObject();
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProcessTemplatesOfCollection(serverUri, folderCollectionGuid, credentials, null));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProcessTemplatesOfCollection(serverUri, folderCollectionGuid, credentials, null));
             }
 
             if (clientResult.OperationStatus == OperationStatusTypes.Success && clientResult.Tag is String[])
@@ -354,17 +354,17 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
-            ITfsUtility objTFSyUtil = objTFSClient.GetTfsUtility();
+            ITfsUtility objTFSUtil = objTFSClient.GetTfsUtility();
             if (this.mServerSettings.ServerCredential.Items.ContainsKey(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN))
             {
                 string oauthAccessToken = this.mServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN].ToString();
 
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProcessTemplateOfProject(serverUri, folderCollectionGuid, projectName, null, oauthAccessToken));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProcessTemplateOfProject(serverUri, folderCollectionGuid, projectName, null, oauthAccessToken));
             }
             else
             {
                 ICredentials credentials = this.GetCredentialsObject();
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetProcessTemplateOfProject(serverUri, folderCollectionGuid, projectName, credentials, null));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetProcessTemplateOfProject(serverUri, folderCollectionGuid, projectName, credentials, null));
             }
 
             if (clientResult.OperationStatus == OperationStatusTypes.Success && clientResult.Tag is string)
@@ -407,18 +407,18 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
-            ITfsUtility objTFSyUtil = objTFSClient.GetTfsUtility();
+            ITfsUtility objTFSUtil = objTFSClient.GetTfsUtility();
             if (this.mServerSettings.ServerCredential.Items.ContainsKey(TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN))
             {
                 // A stored null token becomes an empty string here, whereas the other lookups call
                 // ToString and would throw on null.
                 string oauthAccessToken = Convert.ToString(this.mServerSettings.ServerCredential.Items[TFSConstants.PARAM_CREDENTIAL_OAUTH_ACCESS_TOKEN] ?? string.Empty);
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetTeams(serverUri, collectionName, collectionGuid, projectUri, null, projectName, oauthAccessToken));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetTeams(serverUri, collectionName, collectionGuid, projectUri, null, projectName, oauthAccessToken));
             }
             else
             {
                 ICredentials credentials = this.GetCredentialsObject();
-                clientResult = PersistenceUtility.GetOperationResult(objTFSyUtil.GetTeams(serverUri, collectionName, collectionGuid, projectUri, credentials, null, null));
+                clientResult = PersistenceUtility.GetOperationResult(objTFSUtil.GetTeams(serverUri, collectionName, collectionGuid, projectUri, credentials, null, null));
             }
 
             if (clientResult.OperationStatus == OperationStatusTypes.Success && clientResult.Tag is TfsTeamCollection)
@@ -504,10 +504,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
             else
                 objTFSClient = TFSFactory.GetTFSClient();
 
-            ITfsUtility objTFSyUtil = objTFSClient.GetTfsUtility();
+            ITfsUtility objTFSUtil = objTFSClient.GetTfsUtility();
             ICredentials cred = this.GetCredentialsObject();
             DebugLogger.LogDebug("Server.GetTfsServerInstanceId() :: START");
-            return objTFSyUtil.GetTfsServerInstanceId(serverUrl, cred);
+            return objTFSUtil.GetTfsServerInstanceId(serverUrl, cred);
         }
 
         /// <summary>
