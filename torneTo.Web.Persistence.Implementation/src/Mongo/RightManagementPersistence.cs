@@ -72,7 +72,7 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     foreach (TfsGroup tfsGroup in tfsGroups)
                     {
-                        bool isTrue = false;
+                        bool hasStoredGroup = false;
                         if (allGroups != null && allGroups.Length > 0)
                         {
                             foreach (MongoSecurity.Group logicalGroup in allGroups)
@@ -87,13 +87,13 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
 
                                 if (tfsGroup.GroupGuid == logicalGroup.MemberTfsGroups[0])
                                 {
-                                    isTrue = true;
+                                    hasStoredGroup = true;
                                     break;
                                 }
                             }
                             // A server group with no stored counterpart is created with the
                             // default rights and its users.
-                            if (!isTrue)
+                            if (!hasStoredGroup)
                             {
                                 needUpdate = true;
                                 AddNewTfsGroupInDb(tfsGroup, permissions, fileVersion);

@@ -171,9 +171,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     IWorkItemInfo fWorkItemInfo = firstWorkItemInfos[i];
                     if (fWorkItemInfo != null)
                     {
-                        IWorkItemInfo secondWordWorkItemInfo = FindWorkItemIdByIdFromList(secondWorkItemInfos, fWorkItemInfo.WorkItemId);
+                        IWorkItemInfo secondWorkItemInfo = FindWorkItemIdByIdFromList(secondWorkItemInfos, fWorkItemInfo.WorkItemId);
                        
-                        if (secondWordWorkItemInfo == null)
+                        if (secondWorkItemInfo == null)
                         {
                             var baselineWorkItemComparisonResult = new BaselineWorkItemComparisonResult
                             {
@@ -188,7 +188,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                         else
                         {
                             var fRev = fWorkItemInfo.RevisionNumber;
-                            var sRev = secondWordWorkItemInfo.RevisionNumber;
+                            var sRev = secondWorkItemInfo.RevisionNumber;
 
                             var baselineWorkItemComparisonResult = new BaselineWorkItemComparisonResult
                             {
