@@ -34,8 +34,8 @@ namespace torneTo.Web.Common
         /// <summary>The MR4DevOpsApplicationMode setting (how this instance of the program runs).</summary>
         public static string MR4DevOpsApplicationMode => ConfigurationManager.AppSettings["MR4DevOpsApplicationMode"];
 
-        /// <summary>The DalvoRoApplicationMode setting.</summary>
-        public static string DalvoRoApplicationMode => ConfigurationManager.AppSettings["DalvoRoApplicationMode"];
+        /// <summary>The MR4DevOpsApplicationMode setting, under the name some callers use.</summary>
+        public static string DalvoRoApplicationMode => MR4DevOpsApplicationMode;
 
         public static void SetLoggerInstance(ILogger logger)
         {
