@@ -42,7 +42,7 @@ namespace torneTo.Tests.UI
             Assert.Equal("Simulation", data.DataTokens["area"]);
             Assert.Equal("FormJS", data.Values["controller"]);
             Assert.Contains(typeof(FormJSController).Namespace, (string[])data.DataTokens["Namespaces"]);
-            // The extension host's module link (VSOTorneTo4TFSController.14).
+            // The extension host's module link (VSOTorneTo4TFSController.AdminPagesAndHostHooks).
             Assert.Equal("FormJS", routes.GetRouteData(new FakeHttpContext("/Simulation/Simulation/Simulation")).Values["controller"]);
         }
 

@@ -20,7 +20,7 @@ namespace torneTo.Web.UI.Controllers
     {
         /// <summary>
         /// Builds the smart report of the work items the WIQL in settings["wiql"] finds, through the
-        /// project service, as the id-based report in part .16 does. A failure is logged (the
+        /// project service, as the id-based report in piece .SmartReportByIds does. A failure is logged (the
         /// service's error details kept in mLastExceptionOccured) and an empty result is returned.
         /// </summary>
         private async Task<ExportFileResult> GetSmartReportDataByQueryText(Dictionary<string, string> settings, string tokenKey, bool getHtml, float timeZoneOffset, LicenseInfo licInfo)

@@ -14,7 +14,7 @@ namespace torneTo.Web.UI.Areas.Simulation
 
         public override void RegisterArea(AreaRegistrationContext context)
         {
-            // The extension host opens the module at /Simulation/Simulation/Simulation (VSOTorneTo4TFSController.14).
+            // The extension host opens the module at /Simulation/Simulation/Simulation (VSOTorneTo4TFSController.AdminPagesAndHostHooks).
             context.MapRoute(
                 "Simulation_module",
                 "Simulation/Simulation/Simulation",
