@@ -47,7 +47,7 @@ namespace torneTo.Web.UI.Models
 
         [Required(ErrorMessageResourceName = "ValidationMsgEmail", ErrorMessageResourceType = typeof(User))]
         [RestrictDomain(ErrorMessageResourceName = "ValidationMsgRestrictDomain", ErrorMessageResourceType = typeof(User))]
-        //Bug#9468 - Allow the user to authenticate TFS using PAT token
+        // Allow the user to authenticate TFS using PAT token
         public string EmailAddress 
         {
             get
@@ -62,7 +62,7 @@ namespace torneTo.Web.UI.Models
 
         [Required(ErrorMessageResourceName = "ValidationMsgPassword", ErrorMessageResourceType = typeof(User))]
         [DataType(DataType.Password)]
-        //Bug#9468 - Allow the user to authenticate TFS using PAT token
+        // Allow the user to authenticate TFS using PAT token
         [AllowHtml]
         public string Password { get; set; }
 
@@ -113,7 +113,7 @@ namespace torneTo.Web.UI.Models
         }
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
-            // bug#20574 dont reqire domain name to attach alm server
+            // dont reqire domain name to attach alm server
 
             if (Convert.ToString(value).Contains("\\"))
             {

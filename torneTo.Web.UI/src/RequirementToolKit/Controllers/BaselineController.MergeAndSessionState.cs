@@ -100,7 +100,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                             // before connecting, so the connect call always gets a team guid.
                             if (string.IsNullOrEmpty(targetBaseline.TeamGuid))
                             {
-                                targetBaseline.TeamGuid = TeamGUID; //SC-2994: Hard Coded the team guid if tamguid contains empty   
+                                targetBaseline.TeamGuid = TeamGUID; // Hard Coded the team guid if tamguid contains empty   
                             }
                             // The JsonResult.Data is round-tripped through JSON to turn the
                             // anonymous or untyped result into a TfsProjectInfo. If connect failed
