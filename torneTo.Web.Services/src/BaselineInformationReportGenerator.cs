@@ -331,8 +331,7 @@ namespace torneTo.Web.Services
 
             #endregion
 
-            string str = stringWriter.ToString();
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion
@@ -708,8 +707,7 @@ namespace torneTo.Web.Services
             writer.RenderEndTag();
             writer.RenderEndTag();
 
-            string str = stringWriter.ToString();
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion
@@ -747,8 +745,7 @@ namespace torneTo.Web.Services
 
             writer.RenderEndTag();
 
-            string str = stringWriter.ToString();
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion
@@ -812,8 +809,7 @@ namespace torneTo.Web.Services
                 baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + "- " + EncodeHtmlTypeContent(baselineWorkItemComparisonResult.FirstWorkItemTitle));
             writer.RenderEndTag();
 
-            string str = stringWriter.ToString();
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion
@@ -838,8 +834,7 @@ namespace torneTo.Web.Services
 
             writer.RenderEndTag();
 
-            string str = stringWriter.ToString();
-            return str;
+            return stringWriter.ToString();
         }
         #endregion
 
@@ -1382,8 +1377,7 @@ namespace torneTo.Web.Services
 
             writer.RenderEndTag();
 
-            string str = stringWriter.ToString();
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion

@@ -4121,8 +4121,7 @@ namespace torneTo.Web.Services
             // Returns '/' plus the last segment. For example, "/a/b" gives "/b", and "/" gives "/"
             // because the last segment is empty.
             var extractStringfirst = folderName.Split('/').LastOrDefault();
-            String extractedString = "/" + extractStringfirst;
-            return extractedString;
+            return "/" + extractStringfirst;
         }
 
         private bool IsFolderExist(List<string> paths, string folderName)

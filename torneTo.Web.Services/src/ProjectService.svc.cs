@@ -3301,8 +3301,7 @@ namespace torneTo.Web.Services
             if (result.OperationStatus == OperationStatusTypes.Success)
             {
                 DebugLogger.LogDebug("ProjectService.GetAttachmentContent()::End");
-                var attachment = (Web.Common.Entities.AttachmentInfo)result.Tag;
-                return attachment;
+                return (Web.Common.Entities.AttachmentInfo)result.Tag;
             }
 
             //// exception

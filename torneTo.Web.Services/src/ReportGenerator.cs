@@ -3258,8 +3258,7 @@ namespace torneTo.Web.Services
                 }
             }
 
-            string html = stringWriter.ToString();
-            return html;
+            return stringWriter.ToString();
         }
 
         /// <summary>

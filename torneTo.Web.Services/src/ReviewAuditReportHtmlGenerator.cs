@@ -49,8 +49,7 @@ namespace torneTo.Web.Services
 
         internal string GenerateReport(IPersistenceServer persistenceServer, string dateTimeFormat = null, float tzoffset = 0, bool isTimeStampShow = true)
         {
-            var prototypeTable = GenerateHtmlData(persistenceServer, dateTimeFormat, tzoffset, isTimeStampShow);
-            return prototypeTable;
+            return GenerateHtmlData(persistenceServer, dateTimeFormat, tzoffset, isTimeStampShow);
         }
 
         private string GenerateHtmlData(IPersistenceServer persistenceServer, string dateTimeFormat, float tzoffset = 0, bool isTimeStampShow = true)

@@ -198,8 +198,7 @@ namespace torneTo.Web.Services {
                     SmartDocsRepository smartDocsRepository = this.SmartDocsRepositoryFactory(persistenceServer, FileType.SmartDocs.ToString());
                     // The success path returns from here, so LogEnd is written only on the
                     // InvalidParameter path.
-                    var result = smartDocsRepository.UpdateSectionProperties(smartDocsSection);
-                    return result;
+                    return smartDocsRepository.UpdateSectionProperties(smartDocsSection);
                 }
             }
             catch (Exception error)

@@ -851,8 +851,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
         {
             get
             {
-                var coll = GetAllBaselinesCollection();
-                return coll;
+                return GetAllBaselinesCollection();
             }
             set
             {

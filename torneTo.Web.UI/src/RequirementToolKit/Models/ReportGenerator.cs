@@ -45,8 +45,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
         /// <returns>Final Report in string.</returns>
         internal string GenerateReport()
         {
-            string htmlreport = GenerateHtmlData();
-            return htmlreport;
+            return GenerateHtmlData();
         }
 
         private string GenerateHtmlData()

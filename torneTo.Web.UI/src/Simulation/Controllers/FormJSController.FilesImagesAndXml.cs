@@ -750,8 +750,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
 
         public string GetExtensionFromType(string fileType)
         {
-            string extension = "html";
-            return extension;
+            return "html";
         }
     }
 }

@@ -136,8 +136,7 @@ namespace torneTo.Web.UI.Simulation.Models
                             newImage.Save(url + imgobj.filename, imgFormat);
                         }
 
-                        string base64Str = Convert.ToBase64String(memoryStream.ToArray());
-                        return base64Str;
+                        return Convert.ToBase64String(memoryStream.ToArray());
                     }
                 }
                 catch (Exception)
