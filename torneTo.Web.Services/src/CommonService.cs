@@ -995,7 +995,7 @@ namespace torneTo.Web.Services
                 catch (Exception exception)
                 {
                     DebugLogger.LogError(exception);
-                    operationResult = new OperationResult(OperationStatusTypes.Failed, (object)exception);
+                    operationResult = new OperationResult(OperationStatusTypes.Failed, exception);
                     operationResult.Message = "Unable to read the file.";
                 }
             }

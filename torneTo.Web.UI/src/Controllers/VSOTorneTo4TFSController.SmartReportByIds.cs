@@ -53,7 +53,7 @@ namespace torneTo.Web.UI.Controllers
         // settings must hold workitemIds, selectedRowsIds, workItemUrl, reportPath, cssPath, wiql,
         // isSkipTestCase and component; a missing key throws KeyNotFoundException, which is logged
         // below.
-        IList<int> workItemIds = (IList<int>) new JavaScriptSerializer().Deserialize<IList<int>>(settings["workitemIds"]).ToList<int>();
+        IList<int> workItemIds = new JavaScriptSerializer().Deserialize<IList<int>>(settings["workitemIds"]).ToList<int>();
         // These three values are encoded in place, so the caller's dictionary is changed and they
         // are not encoded again when the query string is built.
         settings["selectedRowsIds"] = WebUtility.UrlEncode(settings["selectedRowsIds"]);
@@ -81,7 +81,7 @@ namespace torneTo.Web.UI.Controllers
             if (this.mLastExceptionOccured == null)
               response.EnsureSuccessStatusCode();
             else
-              DebugLogger.LogError((object) this.mLastExceptionOccured.Details);
+              DebugLogger.LogError(this.mLastExceptionOccured.Details);
           }
         }
       }
@@ -89,11 +89,11 @@ namespace torneTo.Web.UI.Controllers
       {
         // Blocking on .Result wraps failures in AggregateException, so the inner exception is
         // logged instead.
-        DebugLogger.LogError((object) (ex.InnerException ?? (Exception) ex));
+        DebugLogger.LogError(ex.InnerException ?? ex);
       }
       catch (Exception ex)
       {
-        DebugLogger.LogError((object) ex);
+        DebugLogger.LogError(ex);
       }
       DebugLogger.LogEnd("VSOTorneTo4TFSController", "GetSmartReportDataByWorkItemIds");
       return result;
