@@ -561,10 +561,10 @@ namespace torneTo.Web.Services
                         workItemInfo.RevisedBy = wi.Revision > 1 ? wi.ChangedBy : wi.CreatedBy;
                         var param = wi.Properties["System.AssignedTo"].Value.ToString();
                         workItemInfo.AssignedTo = param;
-                        var ws = new BaselineService();
-                        var wc = new WorkItemInfoCollection { workItemInfo };
+                        var baselineService = new BaselineService();
+                        var workItemInfos = new WorkItemInfoCollection { workItemInfo };
                         // The built info is cached straight away so that later reads can reuse it.
-                        ws.CacheWorkItemInfos(wc);
+                        baselineService.CacheWorkItemInfos(workItemInfos);
                     }
                 }
             }
@@ -2412,11 +2412,11 @@ namespace torneTo.Web.Services
                             // parameter HTML is merged into the Steps page.
                             if (workItemInfo.WorkItemType == "Test Case")
                             {
-                                var tcfv = persistenceServer.ServerElements.GetTestCaseSteps(serverElement.Id, serverElement.Revision);
-                                if (tcfv != null)
+                                var testCaseDetails = persistenceServer.ServerElements.GetTestCaseSteps(serverElement.Id, serverElement.Revision);
+                                if (testCaseDetails != null)
                                 {
-                                    var stepHtml = CommonUtility.GetHtmlOfTestCaseFieldForRevision(tcfv);
-                                    var parameterHtml = CommonUtility.GenerateHtmlOfTestCaseParameterField(tcfv);
+                                    var stepHtml = CommonUtility.GetHtmlOfTestCaseFieldForRevision(testCaseDetails);
+                                    var parameterHtml = CommonUtility.GenerateHtmlOfTestCaseParameterField(testCaseDetails);
                                     if (!string.IsNullOrEmpty(stepHtml) || !string.IsNullOrEmpty(parameterHtml))
                                     {
                                         var pages = workItemInfo.WorkItemLayoutInfo.Pages;

@@ -58,7 +58,7 @@ namespace torneTo.Web.UI.Controllers
         /// <param name="selectedTab"></param>
         private string GetSelectedModuleUrl(string selectedTab)
         {
-            string Url = string.Empty;
+            string moduleUrl = string.Empty;
 
             if (!string.IsNullOrEmpty(selectedTab))
             {
@@ -69,64 +69,64 @@ namespace torneTo.Web.UI.Controllers
                 switch (selectedTab.ToLower())
                 {
                     case "simulation":
-                        Url = "/Simulation/Simulation/Simulation";
-                        DebugLogger.LogDebug("##Loading:\u00A0tab:\u00A0" + Url);
+                        moduleUrl = "/Simulation/Simulation/Simulation";
+                        DebugLogger.LogDebug("##Loading:\u00A0tab:\u00A0" + moduleUrl);
                         break;
                     case "baseline":
-                        Url = "/RequirementToolkit/Baseline/ViewBaselines";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/RequirementToolkit/Baseline/ViewBaselines";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "reviewmanagement":
-                        Url = "/ReviewMngt/ReviewMngt/ReviewMngt";
-                        DebugLogger.LogDebug("##Loading:\u00A0tab:\u00A0" + Url);
+                        moduleUrl = "/ReviewMngt/ReviewMngt/ReviewMngt";
+                        DebugLogger.LogDebug("##Loading:\u00A0tab:\u00A0" + moduleUrl);
                         break;
                     case "traceability":
-                        Url = "/Traceability/Traceability/Traceability";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/Traceability/Traceability/Traceability";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "diagram":
-                        Url = "/Model/Model/Model";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/Model/Model/Model";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "qwizard":
-                        Url = "/QWizard/QWizard/QWizard";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/QWizard/QWizard/QWizard";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "advreporting":
-                        Url = "/Reporting/Reporting/Reporting";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/Reporting/Reporting/Reporting";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "smartnote":
-                        Url = "/SmartNote/SmartNote/SmartNote";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/SmartNote/SmartNote/SmartNote";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "smartdocs":
-                        Url = "/SmartDocs/SmartDocs/SmartDocs";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/SmartDocs/SmartDocs/SmartDocs";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "alicebot":
-                        Url = "/AliceBot/AliceBot/AliceBot";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/AliceBot/AliceBot/AliceBot";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "usecase":
-                        Url = "/Usecase/Usecase/Usecase";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/Usecase/Usecase/Usecase";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "versionpackages":
-                        Url = "/VersionPackages/VersionPackages/VersionPackages";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/VersionPackages/VersionPackages/VersionPackages";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     case "copilotchat":
-                        Url = "/VSOTorneTo4TFS/copilotchat";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/VSOTorneTo4TFS/copilotchat";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                     default:
-                        Url = "/RequirementToolkit/Baseline/ViewBaselines";
-                        DebugLogger.LogDebug("##Loading: tab: " + Url);
+                        moduleUrl = "/RequirementToolkit/Baseline/ViewBaselines";
+                        DebugLogger.LogDebug("##Loading: tab: " + moduleUrl);
                         break;
                 }
             }
-            return Url;
+            return moduleUrl;
         }
 
         public ActionResult copilotchat()
@@ -191,13 +191,13 @@ namespace torneTo.Web.UI.Controllers
             {
                 WorkItemInfoCollection workItemInfoCollection = new WorkItemInfoCollection();
 
-                var cr = VSOWorkItemInfoCollection;
-                if (cr != null)
+                var heldWorkItems = VSOWorkItemInfoCollection;
+                if (heldWorkItems != null)
                 {
                     // Items already held are kept only when no incoming item has the same
                     // WorkItemId, so a re-fetched item replaces its older copy. This is O(n*m)
                     // over the two lists.
-                    var filteredlist = cr.FindAll
+                    var filteredlist = heldWorkItems.FindAll
                         (oldele => workItemCollection.All(newele => oldele.WorkItemId != newele.WorkItemId));
 
                     // Fresh items go first and surviving older items follow. For example, held
@@ -242,12 +242,12 @@ namespace torneTo.Web.UI.Controllers
             {
                 WorkItemInfoCollection workItemInfoCollection = new WorkItemInfoCollection();
                 Baseline baseLine = new Baseline();
-                var cr = VSOWorkItemInfoCollection;
-                if (cr != null)
+                var heldWorkItems = VSOWorkItemInfoCollection;
+                if (heldWorkItems != null)
                 {
                     // This uses the same merge rule as AfterGetWorkItemByIds: fetched items win on
                     // a WorkItemId clash and are placed ahead of the older items that survive.
-                    var filteredlist = cr.FindAll
+                    var filteredlist = heldWorkItems.FindAll
                         (oldele => workItemCollection.All(newele => oldele.WorkItemId != newele.WorkItemId));
 
                     workItemInfoCollection.AddRange(workItemCollection);
