@@ -158,7 +158,6 @@ namespace torneTo.Web.Services
                     }
 
                     IList<IDictionary<string, object>> navigateRelationData = new List<IDictionary<string, object>>();
-                    Dictionary<string, object> allItemsNode = null;
                     WorkItemInfoCollection selectedWorkitems = new WorkItemInfoCollection();
                     bool isTagCreationMode = false;
                     if (string.Compare(CommonUtility.MR4DevOpsApplicationMode, CONST_STRING_MR4DEVOPSAPI_MODE, StringComparison.CurrentCultureIgnoreCase) == 0)

@@ -149,7 +149,6 @@ namespace torneTo.Web.Services
                     }
 
                     IList<IDictionary<string, object>> workItemInfoList = new List<IDictionary<string, object>>();
-                    IDictionary<string, object> infoDictionary = null;
 
                     var selectedWorkItemsCache = new WorkItemInfoCollection(); 
 

@@ -512,7 +512,6 @@ namespace torneTo.Web.Services
                         else
                         {
                             OperationResult operationResult;
-                            BaselineComparisonResult baselineComparisonResult = null;
                             // Both enum names are lowered before comparing, so only
                             // ContextualDifference selects the query-based comparison. Every other
                             // compare type uses the plain comparison.

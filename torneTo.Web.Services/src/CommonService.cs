@@ -501,7 +501,6 @@ namespace torneTo.Web.Services
             var persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
             DocumentManagementResponse docmgmtResponse = new DocumentManagementResponse();
             ImageHandler handler = new ImageHandler(persistenceServer);
-            bool isRemoved = false;
             var asposeFlag = BalCommonUtility.IsReportingWithAspose();
             bool isAsposeLicenseSet = false;
             if (asposeFlag)

@@ -1095,7 +1095,6 @@ namespace torneTo.Web.Services
                 // extensions.
                 exportFileResult.FilesPath.Docx = Path.GetTempPath() + fileName + ".docx";
                 exportFileResult.FilesPath.Pdf = Path.GetTempPath() + fileName + ".pdf";
-                var b = exportFileResult.FilesPath.PdfStream;
 
                 // An existing file at the path is deleted before the new bytes are written.
                 if (File.Exists(exportFileResult.FilesPath.Pdf))
@@ -3297,7 +3296,6 @@ namespace torneTo.Web.Services
 
             var projectRepository = new ProjectRepository(persistenceServer);
             var result = projectRepository.GetAttachmentContent(attachmentInfos);                    
-            var statusCode = 0;
             if (result.OperationStatus == OperationStatusTypes.Success)
             {
                 DebugLogger.LogDebug("ProjectService.GetAttachmentContent()::End");

@@ -398,7 +398,6 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart("ReferenceDocumentService", "DeleteFile");
             ReferenceDocumentFileInfoCollection output = null;
             CustomWebServiceException webExcep = null;
-            bool status = false;
             bool isContinue = true;
             ExceptionDetails exceptionDetails = null;
             string fileuri = string.Empty;
@@ -594,7 +593,6 @@ namespace torneTo.Web.Services
             ReferenceDocumentFileInfo output = null;
             CustomWebServiceException webExcep = null;
             bool isContinue = true;
-            ExceptionDetails exceptionDetails = null;
             string fileUri = string.Empty;
             string parentFolderUri = string.Empty;
 

@@ -98,7 +98,6 @@ namespace torneTo.Web.Services
 
             long lngTicks = DateTime.Now.Ticks;
 
-            ScFileItem scFileItem = null;
             Stream resultStream = null;
             BALCommon.LogRequestInfo();
 
@@ -137,7 +136,6 @@ namespace torneTo.Web.Services
 
             long lngTicks = DateTime.Now.Ticks;
 
-            ScFileItem scFileItem = null;
             ISourceControlFile resultStream = null;
             BALCommon.LogRequestInfo();
             HttpRequestMessageProperty httpRequestPropertyObj = OperationContext.Current.IncomingMessageProperties[Constants.HTTP_REQUEST] as HttpRequestMessageProperty;
@@ -784,7 +782,6 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart(ServiceConstants.CLASS_RESOURCE_SERVICE, ServiceConstants.Methods.EDIT_FILE);
             long lngTicks = DateTime.Now.Ticks;
 
-            ScFileItem scFileItem = null;
             Stream resultStream = null;
             BALCommon.LogRequestInfo();
 
@@ -1179,7 +1176,6 @@ namespace torneTo.Web.Services
             DebugLogger.LogStart(ServiceConstants.CLASS_RESOURCE_SERVICE, methodName);
 
             long lngTicks = DateTime.Now.Ticks;
-            ScItemCollection scItemCollection = null;
             List<ScFileItem> scItems = new List<ScFileItem>();
             ResourceRepository repository = null;
             BALCommon.LogRequestInfo();

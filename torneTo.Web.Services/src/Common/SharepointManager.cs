@@ -193,8 +193,6 @@ namespace torneTo.Web.Services.Common
         public static OperationResult GetAllList(string siteTitle)
         {
             DebugLogger.LogDebug("SharepointManager.GetAllList: Start");
-            List list = null;
-            ListTemplate listTemplate = null;
 
             OperationResult operationResult = null;
             operationResult = Connect();
@@ -610,7 +608,6 @@ namespace torneTo.Web.Services.Common
             DebugLogger.LogDebug("SharepointManager.UploadFile: Start");
             OperationResult operationResult = Connect();
             ClientContext clientContext = ClientContext;
-            Microsoft.SharePoint.Client.File fileToUpload = null;
             string message = string.Format("{0} '{1}'", CONST_FAILED_TO_UPLOAD_FILE, fileName);
             ExceptionDetails exceptionObj = null;
             if (operationResult.OperationStatus != OperationStatusTypes.Success || !connectionTried.Item2)
@@ -1314,7 +1311,6 @@ namespace torneTo.Web.Services.Common
         private static Microsoft.SharePoint.Client.File GetCachedFile(string fileUri, string parentFolderUri)
         {
             DebugLogger.LogDebug("SharepointManager.GetCachedFile: Start");
-            bool isValidParameters = true;
             Microsoft.SharePoint.Client.Folder folder = null;
             Microsoft.SharePoint.Client.File file = null;
             DebugLogger.LogDebug("fileUri: " + fileUri);
@@ -1361,7 +1357,6 @@ namespace torneTo.Web.Services.Common
         private static Microsoft.SharePoint.Client.Folder GetCachedLibrary(string folderUrl)
         {
             DebugLogger.LogDebug("SharepointManager.GetCachedLibrary: Start");
-            bool isValidParameters = false;
             Microsoft.SharePoint.Client.Folder folder = null;
             if (string.IsNullOrEmpty(folderUrl))
             {
