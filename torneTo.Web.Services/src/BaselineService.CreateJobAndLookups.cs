@@ -47,7 +47,7 @@ namespace torneTo.Web.Services
                     WorkItemInfosCache workItemsCache = null;
                     Dictionary<int, WorkItemInfo> allWorkitemsCache = null;
                     
-                    var t = new BaselineRepository(persistenceServer);
+                    var baselineRepository = new BaselineRepository(persistenceServer);
                      
                     // This path fetches work items fresh from the repository instead of relying on
                     // what an earlier request cached for this user. The other two branches read
@@ -70,15 +70,15 @@ namespace torneTo.Web.Services
                                 workItemRevisionNumbers.Add(info.RevisionNumber);
                             }
                             // This Select quries is working from .Net so call the alternate method to get workitems with revision number.
-                            workItems = t.GetWorkItems(workItemIds, workItemRevisionNumbers);
+                            workItems = baselineRepository.GetWorkItems(workItemIds, workItemRevisionNumbers);
                         }
                         else if (newBaseline.GetByQueryString)
                         {
-                            workItems = t.GetWorkItems(newBaseline.QueryString);
+                            workItems = baselineRepository.GetWorkItems(newBaseline.QueryString);
                         }
                         else
                         {
-                            workItems = t.GetWorkItems(newBaseline.SelectedWisIds, false, false);
+                            workItems = baselineRepository.GetWorkItems(newBaseline.SelectedWisIds, false, false);
                         }
                        
                         workItemsCache = new WorkItemInfosCache();
@@ -236,7 +236,7 @@ namespace torneTo.Web.Services
                         // or source baseline passed in.
                         if (newBaseline.SourceBaseline == null)
                         {
-                            status = t.CreateBaseLine(                                    
+                            status = baselineRepository.CreateBaseLine(                                    
                                     newBaseline.BaselineLabel,                                    
                                     newBaseline.RelServerPath,
                                     newBaseline.ServerUrl,
@@ -272,7 +272,7 @@ namespace torneTo.Web.Services
                             // path. NaN is passed for the time zone offset.
                             if (newBaseline.SourceBaseline != null && !string.IsNullOrEmpty(newBaseline.SourceBaseline.RelServerPath))
                             {
-                                sourceBaseline = t.GetBaseline(newBaseline.SourceBaseline.RelServerPath, double.NaN);
+                                sourceBaseline = baselineRepository.GetBaseline(newBaseline.SourceBaseline.RelServerPath, double.NaN);
                             }
                             // When direct links are kept in Mongo and the source already has them,
                             // the links are copied from the source instead of being regenerated.
@@ -322,7 +322,7 @@ namespace torneTo.Web.Services
                                 true // Needed to Get workitems from the cache
                             );
 
-                            status = t.CreateBaseLine(                                    
+                            status = baselineRepository.CreateBaseLine(                                    
                                                           newBaseline.BaselineLabel,                                                                                    
                                                           newBaseline.RelServerPath,
                                                           newBaseline.ServerUrl,
@@ -541,8 +541,8 @@ namespace torneTo.Web.Services
                 }
                 else
                 {
-                    var t = new BaselineRepository(persistenceServer);
-                    result = t.GetAllBaselinesInfo(tzoffset);
+                    var baselineRepository = new BaselineRepository(persistenceServer);
+                    result = baselineRepository.GetAllBaselinesInfo(tzoffset);
                 }
             }
             catch (Exception e)
@@ -576,7 +576,7 @@ namespace torneTo.Web.Services
                 }
                 else
                 {
-                    var t = new BaselineRepository(persistenceServer);
+                    var baselineRepository = new BaselineRepository(persistenceServer);
                     
                     // The cache key here is the "tokenkey" request header, not an access token
                     // parameter. A baseline is cached only for the project URI that is current for
@@ -611,7 +611,7 @@ namespace torneTo.Web.Services
                             result = baselines.Find(delegate(Baseline b) { return b.BaselineLabel == label; });
                             if (result == null)
                             {
-                                result = t.GetBaseline(label, tzoffset);
+                                result = baselineRepository.GetBaseline(label, tzoffset);
                                 if (result != null)
                                 {
                                     baselines.Add(result);
@@ -622,7 +622,7 @@ namespace torneTo.Web.Services
                         }
                         else
                         {
-                            result = t.GetBaseline(label, tzoffset);
+                            result = baselineRepository.GetBaseline(label, tzoffset);
                             if (result != null)
                             {
                                 BaselineCollection baselines = new BaselineCollection();
@@ -637,7 +637,7 @@ namespace torneTo.Web.Services
                     {
                         // A baseline that was not found is never cached, so a missing label goes
                         // to the repository on every request.
-                        result = t.GetBaseline(label, tzoffset);
+                        result = baselineRepository.GetBaseline(label, tzoffset);
                         if (result != null)
                         {
                             Dictionary<string, BaselineCollection> projectBasedBaselines = new Dictionary<string, BaselineCollection>();
@@ -691,8 +691,8 @@ namespace torneTo.Web.Services
                 }
                 else
                 {
-                    var t = new BaselineRepository(persistenceServer);
-                    result = t.GetWorkItems(workItemIds, shouldGetUpdateID, useCacheUpdates);
+                    var baselineRepository = new BaselineRepository(persistenceServer);
+                    result = baselineRepository.GetWorkItems(workItemIds, shouldGetUpdateID, useCacheUpdates);
                     CacheWorkItemInfos(result);                    
                 }
             }
