@@ -1805,9 +1805,7 @@ namespace torneTo.Web.Services
             DebugLogger.LogInfo("Time taken to get users is: " + new DateTime(endTicks).Second.ToString() + "secs.");
             DebugLogger.LogEnd("AuthenticationService", "IsAdminCollectionUser");
 
-            string jsonResponse = CommonUtility.Serialize(isCollectionAdminUser);
-
-            return jsonResponse;
+            return CommonUtility.Serialize(isCollectionAdminUser);
         }
 
         /// <summary>

@@ -41,9 +41,7 @@ namespace torneTo.Web.Services
 
         internal string GenerateReport(IPersistenceServer persistenceServer)
         {
-            string completeHtmlData = GenerateHtmlData(persistenceServer);
-
-            return completeHtmlData;
+            return GenerateHtmlData(persistenceServer);
         }
 
         private string GenerateHtmlData(IPersistenceServer persistenceServer)
@@ -120,9 +118,7 @@ namespace torneTo.Web.Services
             writer.RenderEndTag();
             writer.Write("</html>");
 
-            string str = stringWriter.ToString();
-
-            return str;
+            return stringWriter.ToString();
         }
         private string GenerateCSS()
         {
@@ -140,9 +136,7 @@ namespace torneTo.Web.Services
             writer.Write("th.row_border_workItems_heading  {border-collapse: collapse;border-bottom: 1pt solid rgb(79,129,189); border-top: 1pt solid rgb(79,129,189); border-left: 1pt solid rgb(79,129,189);}");
             writer.Write("th.row_border_workItems_heading_right {border-collapse: collapse;border-right: 1pt solid rgb(79,129,189);}");
 
-            string str = stringWriter.ToString();
-
-            return str;
+            return stringWriter.ToString();
         }
 
         #region Front
@@ -357,9 +351,7 @@ namespace torneTo.Web.Services
             // line breaks
             writer.WriteFullBeginTag("br/");
 
-            string str = stringWriter.ToString();
-
-            return str;
+            return stringWriter.ToString();
         }
 
         private string GetWorkItemDetailsTable()
@@ -568,9 +560,7 @@ namespace torneTo.Web.Services
             writer.RenderEndTag();
 
 
-            string str = stringWriter.ToString();
-
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion
@@ -787,9 +777,7 @@ namespace torneTo.Web.Services
             string wiAttachmentsHtml = GenerateWorkItemAttachmentsHtml(baselineWorkItemComparisonResult, paraNum, index, isSame);
             writer.Write(wiAttachmentsHtml);
              
-            string str = stringWriter.ToString();
-
-            return str;
+            return stringWriter.ToString();
         }
 
         #region Work Item Details - Main Heading
@@ -1010,9 +998,7 @@ namespace torneTo.Web.Services
 
             writer.RenderEndTag();
 
-            string str = stringWriter.ToString();
-
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion
@@ -1247,9 +1233,7 @@ namespace torneTo.Web.Services
 
 
 
-            string str = stringWriter.ToString();
-
-            return str;
+            return stringWriter.ToString();
         }
 
         #endregion
