@@ -113,7 +113,7 @@ namespace Aspose.Words
             {
                 OpenXmlElement v = p.Value is bool bo ? new VT.VTBool(bo ? "true" : "false") : p.Value is int n ? new VT.VTInt32(n.ToString(CultureInfo.InvariantCulture))
                     : p.Value is double d ? new VT.VTDouble(d.ToString(CultureInfo.InvariantCulture)) : p.Value is DateTime dt ? new VT.VTFileTime(dt.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"))
-                    : (OpenXmlElement)new VT.VTLPWSTR(p.ToString());
+                    : new VT.VTLPWSTR(p.ToString());
                 props.Append(new CP.CustomDocumentProperty(v) { FormatId = "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}", PropertyId = pid++, Name = p.Name });
             }
             pkg.AddCustomFilePropertiesPart().Properties = props;
@@ -154,7 +154,7 @@ namespace Aspose.Words
             return r;
         }
 
-        OpenXmlElement Block(Node n) => n is Table t ? (OpenXmlElement)Table(t) : n is Paragraph p ? Paragraph(p) : new W.Paragraph();
+        OpenXmlElement Block(Node n) => n is Table t ? Table(t) : n is Paragraph p ? Paragraph(p) : new W.Paragraph();
 
         W.Paragraph Paragraph(Paragraph p)
         {
@@ -200,7 +200,7 @@ namespace Aspose.Words
                 if (pos < text.Length)
                 {
                     var c = text[pos++];
-                    run.Append(c == '\t' ? new W.TabChar() : c == '\f' ? new W.Break { Type = W.BreakValues.Page } : (OpenXmlElement)new W.Break());
+                    run.Append(c == '\t' ? new W.TabChar() : c == '\f' ? new W.Break { Type = W.BreakValues.Page } : new W.Break());
                 }
             }
             return run;
