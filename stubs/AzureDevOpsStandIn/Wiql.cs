@@ -137,7 +137,7 @@ namespace AzureDevOpsStandIn
                 var name = t.Substring(1);
                 v = macros.TryGetValue(name, out var m) ? m : name.Equals("today", StringComparison.OrdinalIgnoreCase) ? (object)DateTime.UtcNow.Date : throw new WiqlException("Unknown macro " + t);
                 if ((Is("+") || Is("-")) && Peek(1) != null && double.TryParse(Peek(1), NumberStyles.Any, CultureInfo.InvariantCulture, out var n))
-                { var sign = Next() == "-" ? -1 : 1; Next(); v = v is DateTime dt ? (object)dt.AddDays(sign * n) : Convert.ToDouble(v) + sign * n; }
+                { var sign = Next() == "-" ? -1 : 1; Next(); v = v is DateTime dt ? dt.AddDays(sign * n) : Convert.ToDouble(v) + sign * n; }
             }
             else if (double.TryParse(t, NumberStyles.Any, CultureInfo.InvariantCulture, out var d)) v = d;
             else v = t;
@@ -204,7 +204,7 @@ namespace AzureDevOpsStandIn
             }
             return (o ?? l.OrderBy(x => x.w.Id)).ToList();
         }
-        static object Sortable(object v) => v is long || v is int || v is double ? (object)Convert.ToDouble(v) : v;
+        static object Sortable(object v) => v is long || v is int || v is double ? Convert.ToDouble(v) : v;
         class Cmp : IComparer<object>
         {
             public static readonly Cmp I = new Cmp();
@@ -226,11 +226,11 @@ namespace AzureDevOpsStandIn
                 case Not x: return !Eval(x.N, sw, s, tw, t, rel);
                 case Bin b:
                     var l = Eval(b.L, sw, s, tw, t, rel); var r = Eval(b.R, sw, s, tw, t, rel);
-                    if (b.Op == "AND") return l == false || r == false ? false : l == null || r == null ? (bool?)null : true;
-                    return l == true || r == true ? true : l == null || r == null ? (bool?)null : false;
+                    if (b.Op == "AND") return l == false || r == false ? false : l == null || r == null ? null : true;
+                    return l == true || r == true ? true : l == null || r == null ? null : false;
                 case Cond c:
                     if (IsLinkQuery && c.Field.Equals("System.Links.LinkType", StringComparison.OrdinalIgnoreCase))
-                        return rel == null ? (bool?)null : c.Negate ^ c.Values.Any(v => LinkMatches(rel, Convert.ToString(v)));
+                        return rel == null ? null : c.Negate ^ c.Values.Any(v => LinkMatches(rel, Convert.ToString(v)));
                     var target = IsLinkQuery && c.Prefix.Equals("Target", StringComparison.OrdinalIgnoreCase);
                     var (w, rev) = target ? (tw, t) : (sw, s);
                     if (rev == null) return null;
