@@ -265,7 +265,7 @@ namespace GemBox.Document
         {
             var bytes = File.ReadAllBytes(path);
             bool zip = bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K';
-            return Load(new MemoryStream(bytes), zip ? (LoadOptions)LoadOptions.DocxDefault : LoadOptions.HtmlDefault);
+            return Load(new MemoryStream(bytes), zip ? LoadOptions.DocxDefault : LoadOptions.HtmlDefault);
         }
         public static DocumentModel Load(string path, LoadOptions options) { using (var s = File.OpenRead(path)) return Load(s, options); }
         public static DocumentModel Load(Stream stream, LoadOptions options)
@@ -283,7 +283,7 @@ namespace GemBox.Document
         public void Save(string path)
         {
             var e = Path.GetExtension(path).ToLowerInvariant();
-            Save(path, IsHtml(path) ? new HtmlSaveOptions() : e == ".pdf" ? new PdfSaveOptions() : (SaveOptions)new DocxSaveOptions());
+            Save(path, IsHtml(path) ? new HtmlSaveOptions() : e == ".pdf" ? new PdfSaveOptions() : new DocxSaveOptions());
         }
         public void Save(string path, SaveOptions options) { using (var f = File.Create(path)) Save(f, options); }
         public void Save(Stream stream, SaveOptions options)

@@ -206,7 +206,7 @@ namespace GemBox.Document
                     var rp = new W.RunProperties { Bold = r.CharacterFormat.Bold ? new W.Bold() : null, Italic = r.CharacterFormat.Italic ? new W.Italic() : null };
                     wp.Append(new W.Run(rp, new W.Text(Clean(r.Text)) { Space = SpaceProcessingModeValues.Preserve }));
                 }
-                else if (i is SpecialCharacter sc) wp.Append(new W.Run(sc.CharacterType == SpecialCharacterType.Tab ? new W.TabChar() : sc.CharacterType == SpecialCharacterType.PageBreak ? new W.Break { Type = W.BreakValues.Page } : (OpenXmlElement)new W.Break()));
+                else if (i is SpecialCharacter sc) wp.Append(new W.Run(sc.CharacterType == SpecialCharacterType.Tab ? new W.TabChar() : sc.CharacterType == SpecialCharacterType.PageBreak ? new W.Break { Type = W.BreakValues.Page } : new W.Break()));
                 else if (i is Picture pic) wp.Append(Image(main, pic, ++id));
                 else if (i is BookmarkStart bs) { open[bs.Name] = ++id; wp.Append(new W.BookmarkStart { Name = bs.Name, Id = id.ToString() }); }
                 else if (i is BookmarkEnd be && open.TryGetValue(be.Name, out var bid)) wp.Append(new W.BookmarkEnd { Id = bid.ToString() });
