@@ -216,7 +216,7 @@ namespace Kendo.Mvc.UI
                     else if (s[pos] == '\'') { pos++; break; }
                     else sb.Append(s[pos]);
                 }
-                return date ? (object)DateTime.Parse(sb.ToString(), CultureInfo.InvariantCulture) : sb.ToString();
+                return date ? DateTime.Parse(sb.ToString(), CultureInfo.InvariantCulture) : sb.ToString();
             }
             string t = Token(s, ref pos);
             decimal d; bool b;
