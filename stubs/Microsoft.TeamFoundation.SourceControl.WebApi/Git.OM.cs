@@ -43,7 +43,7 @@ namespace Microsoft.TeamFoundation.SourceControl.WebApi
             {
                 var text = r.ContentBase64 == null ? "" : Encoding.UTF8.GetString(Convert.FromBase64String(r.ContentBase64));
                 var prop = typeof(ItemModel).GetProperty("Content");
-                prop.SetValue(item, prop.PropertyType == typeof(string) ? (object)text : new ItemContent { Content = text, ContentType = ItemContentType.RawText });
+                prop.SetValue(item, prop.PropertyType == typeof(string) ? text : new ItemContent { Content = text, ContentType = ItemContentType.RawText });
             }
             return item;
         }

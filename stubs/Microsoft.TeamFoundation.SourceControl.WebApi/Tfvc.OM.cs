@@ -39,7 +39,7 @@ namespace Microsoft.TeamFoundation.SourceControl.WebApi
             if (rec == null || rec == VersionControlRecursionType.None || !p.StartsWith(scope + "/", StringComparison.OrdinalIgnoreCase)) return false;
             return rec == VersionControlRecursionType.Full || p.IndexOf('/', scope.Length + 1) < 0;
         }
-        static int? Version(TfvcVersionDescriptor d) => d != null && d.VersionType == TfvcVersionType.Changeset ? int.Parse(d.Version) : (int?)null;
+        static int? Version(TfvcVersionDescriptor d) => d != null && d.VersionType == TfvcVersionType.Changeset ? int.Parse(d.Version) : null;
         TfvcItem Item(TfvcItemRecord r, bool content)
         {
             var item = ToItem(r, Store.Changesets.FirstOrDefault(c => c.Id == r.ChangesetId));
@@ -52,7 +52,7 @@ namespace Microsoft.TeamFoundation.SourceControl.WebApi
         static void SetContent(ItemModel item, string text)
         {
             var p = typeof(ItemModel).GetProperty("Content");
-            p.SetValue(item, p.PropertyType == typeof(string) ? (object)text : new ItemContent { Content = text, ContentType = ItemContentType.RawText });
+            p.SetValue(item, p.PropertyType == typeof(string) ? text : new ItemContent { Content = text, ContentType = ItemContentType.RawText });
         }
 
         public Task<List<TfvcItem>> GetItemsAsync(Guid project, string scopePath = null, VersionControlRecursionType? recursionLevel = null, bool? includeLinks = null, TfvcVersionDescriptor versionDescriptor = null, object userState = null) => Call(_ =>
