@@ -210,7 +210,7 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
     public class TestConfigurationHelper : HelperBase
     {
         internal TestConfigurationHelper(OmTestManagementTeamProject p) { P = p; }
-        public IList<ITestConfiguration> Query(string q) => P.S.TestConfigurations.Where(c => c.Project == P.TeamProjectName && TcmQuery.Match(q, f => f == "name" ? c.Name : f == "configurationid" || f == "id" ? (object)c.Id : null))
+        public IList<ITestConfiguration> Query(string q) => P.S.TestConfigurations.Where(c => c.Project == P.TeamProjectName && TcmQuery.Match(q, f => f == "name" ? c.Name : f == "configurationid" || f == "id" ? c.Id : null))
             .Select(c => (ITestConfiguration)new OmTestConfiguration { Id = c.Id, Name = c.Name, IsDefault = c.IsDefault }).ToList();
     }
 
@@ -224,7 +224,7 @@ namespace Microsoft.TeamFoundation.TestManagement.Client
         public ITestPointCollection QueryTestPoints(string q)
         {
             var c = new ITestPointCollection();
-            c.AddRange(P.S.TestPoints.Where(t => t.PlanId == Id && TcmQuery.Match(q, f => f == "testcaseid" ? t.TestCaseId : f == "suiteid" ? t.SuiteId : f == "pointid" || f == "id" ? t.Id : f == "configurationid" ? (object)t.ConfigurationId : null))
+            c.AddRange(P.S.TestPoints.Where(t => t.PlanId == Id && TcmQuery.Match(q, f => f == "testcaseid" ? t.TestCaseId : f == "suiteid" ? t.SuiteId : f == "pointid" || f == "id" ? t.Id : f == "configurationid" ? t.ConfigurationId : null))
                 .Select(t => (ITestPoint)new OmTestPoint { P = P, R = t, Plan = this }));
             return c;
         }
