@@ -28,7 +28,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi
         {
             var next = w.Revisions.FirstOrDefault(x => x.Rev == r.Rev + 1);
             var f = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (var kv in r.Fields) if (fields == null || fields.Contains(kv.Key, StringComparer.OrdinalIgnoreCase)) f[kv.Key] = kv.Value is long l && l <= int.MaxValue && l >= int.MinValue ? (object)(int)l : kv.Value;
+            foreach (var kv in r.Fields) if (fields == null || fields.Contains(kv.Key, StringComparer.OrdinalIgnoreCase)) f[kv.Key] = kv.Value is long l && l <= int.MaxValue && l >= int.MinValue ? (int)l : kv.Value;
             if (fields == null) f["System.RevisedDate"] = next?.ChangedDate ?? MaxRevised;
             var wi = new WorkItem { Id = w.Id, Rev = r.Rev, Fields = f, Url = HostStore.WorkItemUrl(w.Id) };
             if (expand == WorkItemExpand.Relations || expand == WorkItemExpand.All)
@@ -215,9 +215,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.WebApi
             var children = Store.Queries.Where(c => c.Project == q.Project && c.Path.StartsWith(q.Path + "/") && c.Path.IndexOf('/', q.Path.Length + 1) < 0).ToList();
             return new QueryHierarchyItem
             {
-                Id = q.Id, Name = name, Path = q.Path, IsFolder = q.IsFolder ? true : (bool?)null, IsPublic = q.IsPublic, HasChildren = children.Count > 0, Url = HostStore.BaseUrl + "_apis/wit/queries/" + q.Id,
+                Id = q.Id, Name = name, Path = q.Path, IsFolder = q.IsFolder ? true : null, IsPublic = q.IsPublic, HasChildren = children.Count > 0, Url = HostStore.BaseUrl + "_apis/wit/queries/" + q.Id,
                 Wiql = expand == QueryExpand.Wiql || expand == QueryExpand.All ? q.Wiql : null,
-                QueryType = q.IsFolder ? (QueryType?)null : q.QueryType == "tree" ? QueryType.Tree : q.QueryType == "oneHop" ? QueryType.OneHop : QueryType.Flat,
+                QueryType = q.IsFolder ? null : q.QueryType == "tree" ? QueryType.Tree : q.QueryType == "oneHop" ? QueryType.OneHop : QueryType.Flat,
                 Children = depth > 0 && children.Count > 0 ? children.Select(c => ToQueryItem(c, expand, depth - 1)).ToList() : null,
             };
         }
