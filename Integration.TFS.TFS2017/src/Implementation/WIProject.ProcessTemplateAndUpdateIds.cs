@@ -466,7 +466,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     // Rev is passed only when latest is false. ChangedDate is passed as the as-of
                     // filter only when latest is false and byChangedDate is true. When latest is
                     // true, both are null, so the newest update is chosen.
-                    workItemWithChangedDateTimeInfo.Add(new Tuple<int, DateTime, int?, DateTime?>(workItems[i].Id, workItems[i].ChangedDate, (!latest ? workItems[i].Rev : (int?)null), !latest && byChangedDate ? workItems[i].ChangedDate : (DateTime?)null));
+                    workItemWithChangedDateTimeInfo.Add(new Tuple<int, DateTime, int?, DateTime?>(workItems[i].Id, workItems[i].ChangedDate, (!latest ? workItems[i].Rev : null), !latest && byChangedDate ? workItems[i].ChangedDate : null));
                 }
             }
             // The second argument is useCacheUpdates, so this path always reads the cache first.
@@ -494,8 +494,8 @@ namespace Integration.TFS.TFS2017.Implementation
                 new Tuple<int, DateTime, int?, DateTime?>(
                     workItemId,
                     revisedDate,
-                    revision != -1 ? revision : (int?)null,
-                    asOfDateTime != default(DateTime) ? asOfDateTime : (DateTime?)null)
+                    revision != -1 ? revision : null,
+                    asOfDateTime != default(DateTime) ? asOfDateTime : null)
             };
             var revIds = GetWorkItemsUpdateIds(workItemInfo, useCacheUpdates: true);
 
@@ -640,8 +640,8 @@ namespace Integration.TFS.TFS2017.Implementation
                 new Tuple<int, DateTime, int?, DateTime?>(
                     workItemId,
                     revisedDate,
-                    revision != -1 ? revision : (int?)null,
-                    asOfDateTime != default(DateTime) ? asOfDateTime : (DateTime?)null)
+                    revision != -1 ? revision : null,
+                    asOfDateTime != default(DateTime) ? asOfDateTime : null)
             };
             var revisionInfo = GetWorkItemsUpdates(workItemInfo);
 
