@@ -112,7 +112,7 @@ namespace Integration.TFS.TFS2017.Implementation
                             // caller.
                             if (workItemDefinition != null && !string.IsNullOrEmpty(workItemDefinition.DisplayForm))
                             {
-                                var workItemDisplayForm = workItemDefinition.DisplayForm as string;
+                                var workItemDisplayForm = workItemDefinition.DisplayForm;
                                 xmlDocument = new XmlDocument();
                                 xmlDocument.LoadXml(workItemDisplayForm);
                             }
@@ -240,7 +240,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                 if (workItemDefinition != null && !string.IsNullOrEmpty(workItemDefinition.DisplayForm))
                 {
-                    var workItemDisplayForm = workItemDefinition.DisplayForm as string;
+                    var workItemDisplayForm = workItemDefinition.DisplayForm;
                     xmlDocument = new XmlDocument();
                     xmlDocument.LoadXml(workItemDisplayForm);
                 }

@@ -268,7 +268,7 @@ namespace Integration.TFS.TFS2017.Implementation
         {
             // Starts as Fail with no payload. A type that is not found, or any exception, returns
             // Fail; a match returns Success with the node list, which may be empty.
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, (string)null);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, null);
             XmlDocument workitemXmlDoc = null;
            
                 try

@@ -285,7 +285,7 @@ namespace Integration.TFS.TFS2017.Implementation
                     queryStrings = queryStringWithOutput.Item1;
                     queryOutput = queryStringWithOutput.Item2;
 
-                    horizontalQuery = RunQueryForHorizontal((List<string>)queryStrings, hmQueryTypeField.CustomRows, (List<QueryOutput>)queryOutput, dateTimeFormat, tzoffset, isTimeStampShow);
+                    horizontalQuery = RunQueryForHorizontal(queryStrings, hmQueryTypeField.CustomRows, queryOutput, dateTimeFormat, tzoffset, isTimeStampShow);
 
                     //Keep only rows of the first level work items
                     var hmWIModel = new HorizontalMatrixDataSource();

@@ -46,7 +46,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                 step = new TestCasesStep();
                                 if (action is ITestStep)
                                 {
-                                    var testStep = (ITestStep)action as ITestStep;
+                                    var testStep = (ITestStep)action;
                                     // FormattedTestCaseSteps may return null, and such steps are
                                     // dropped rather than added as empty entries.
                                     step = FormattedTestCaseSteps(testStep);
@@ -57,7 +57,7 @@ namespace Integration.TFS.TFS2017.Implementation
                                 }
                                 else if (action is ISharedStep)
                                 {
-                                    var sharedStep = (ISharedStep)action as ISharedStep;
+                                    var sharedStep = (ISharedStep)action;
                                     TestBaseHelper helper1 = new TestBaseHelper();
                                     ITestBase testBase1 = helper1.Create();
                                     var wk = this.WIProject.WorkItemTrackingWebApiClient.GetWorkItemAsync(this.WIProject.Id, sharedStep.SharedStepId, expand: WorkItemExpand.All).Result;

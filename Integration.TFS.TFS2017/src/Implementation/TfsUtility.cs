@@ -574,7 +574,7 @@ namespace Integration.TFS.TFS2017.Implementation
                 {
                     if (string.IsNullOrEmpty(stRepoName))
                     {
-                        stRepoName = projectName as string;
+                        stRepoName = projectName;
                         rep = string.Concat(serverUri, "/", "_git", "/", stRepoName);
                         rep = new Uri(rep).ToString();
                         // altRepoName is empty in this branch. In the other branches it holds the
