@@ -48,8 +48,6 @@ namespace Integration.TFS.TFS2017.Classes
             List<VirtualWorkItem> result = new List<VirtualWorkItem>();
             try
             {
-                //Update the hasUpdated flag to identify the data need to sync duing process.
-                bool hasUpdated = false;
                 //Assisgn parent fetcher
                 if (parentFetcher != null)
                 {

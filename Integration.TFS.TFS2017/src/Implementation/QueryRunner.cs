@@ -1329,9 +1329,6 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <returns>the total count as string</returns>
         public string GetQueryCountForWIType(TraceabilityMatrixCustomeFields tmCustomFields)
         {
-            TraceabilityWIModelCollection rowWItraceabilityWIModelCollection = null;
-            TraceabilityWIModelCollection colWItraceabilityWIModelCollection = null;
-
             string areaIterationClause = GetTmAreaIterationClause(tmCustomFields);
             string queryString1 = CreateQueryString(false, null, tmCustomFields.rowWIType, string.Empty, null, areaIterationClause, true);
             string queryString2 = CreateQueryString(false, null, tmCustomFields.colWIType, string.Empty, null, areaIterationClause, true);
@@ -1612,7 +1609,6 @@ namespace Integration.TFS.TFS2017.Implementation
                     revision = revisionIds[index]
                 }).ToDictionary(x => x.id, x => x.revision);
 
-                int batchSize = 200;
                 int batchCount = workItemsData.Count;
                 List<Task<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem>> taskPool = new List<Task<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItem>>();
                 foreach (KeyValuePair<int, int> witData in workItemsData)

@@ -29,7 +29,6 @@ namespace Integration.TFS.TFS2017.Implementation
             List<int> wiIDs = new List<int>();
             List<WorkItemLinkInfo> workItemQueryLinks = null;
             bool hasLinkedWIIDs = linkedWIIDs != null && linkedWIIDs.Count > 0;
-            List<TraceabilityTestResult> tcResultCol = null;
             try
             {
                 if (CommonUtility.HasConfigurationState(ConfigurationStateFields.DisableWebAPIForLinkedWI))
@@ -360,7 +359,6 @@ namespace Integration.TFS.TFS2017.Implementation
                 if (testCaseDetailInfoFromServer != null && testCaseDetailInfoFromServer.Count > 0)
                 {
                     TestCaseDetailedInfo testCaseDetail = null;
-                    List<int> linkToWITestResults = null;
                     List<TestCaseResultInfo> caseResults = null;
                     int linkWiId = 0;
                     for (int index = 0; index < testCaseDetailInfoFromServer.Count; index++)
@@ -446,7 +444,6 @@ namespace Integration.TFS.TFS2017.Implementation
             int upperLimit = workItemIDs.Count;
 
             //Logic of calculating chunks { Start }
-            int limit = 20;
             int numberOfIterations = -1;
             // Finds the smallest divisor d (1 to 19) that brings upperLimit / d down to 20 or
             // fewer. For 100 IDs, d = 5 gives 20 iterations, so each chunk holds 100 / 20 = 5 IDs.

@@ -260,9 +260,6 @@ namespace Integration.TFS.TFS2017.Implementation
 
                 queryEditorContext.Add("project", this.WIProject.LocalWIProject.Name);
 
-                bool isLinkQuery = false;
-                bool isTreeQuery = false;
-                int index = 0;
                 List<int> ids = new List<int>();
                 int iteration = -1;
 

@@ -1790,9 +1790,6 @@ namespace Integration.TFS.TFS2017.Implementation
                
                 TfsTeamProjectCollection destTeamProject = null;
                 var teamProjects = new List<TeamProjectReference>();
-                var projectsToTake = 0;
-                var iteration = 0;
-                IEnumerable<TeamProjectReference> teams = null;
                 
                 // The token credential is built unconditionally because the REST client below uses
                 // it on every path.

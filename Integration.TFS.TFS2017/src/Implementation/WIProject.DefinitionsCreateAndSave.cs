@@ -147,7 +147,6 @@ namespace Integration.TFS.TFS2017.Implementation
         private List<WorkItemTypeFieldInstance> GetWiFieldInstancesRestApi(string wiType)
         {
             List<WorkItemTypeFieldInstance> workItemTypeFieldInstances = null;
-            const string methodLogs = "WIProject.GetWiFieldInstancesRestApi ";
             // A null or empty type skips the lookup and returns null.
             if (!string.IsNullOrEmpty(wiType))
             {
