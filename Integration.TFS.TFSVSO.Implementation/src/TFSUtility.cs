@@ -578,7 +578,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 {
                     getProjectTasks.ForEach(task =>
                     {
-                        Task<TeamProject> t = task as Task<TeamProject>;
+                        Task<TeamProject> t = task;
                         if (t != null)
                         {
                             t.Wait();
@@ -1108,7 +1108,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             {
                 getProjectTasks.ForEach(task =>
                 {
-                    Task<TeamProject> t = task as Task<TeamProject>;
+                    Task<TeamProject> t = task;
                     if (t != null)
                     {
                         t.Wait();

@@ -56,12 +56,12 @@ namespace Integration.TFS.TFSVSO.Implementation
                     return null;
                 }
 
-                string fieldRefName = ((Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemFieldReference)mWorkItemFieldItemTypeFieldInstances[index]).ReferenceName;
+                string fieldRefName = mWorkItemFieldItemTypeFieldInstances[index].ReferenceName;
 
                 // The instance is found again by reference name, so with duplicate reference names
                 // the first match is used, not necessarily the one at this index. Either lookup
                 // may yield null when the full field list lacks the field.
-                return new VsoFieldDefinition(mWiTrackingHttpClientParam, mWorkItemFieldItemTypeFieldInstances.Find(field => ((Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemFieldReference)field).ReferenceName == fieldRefName),
+                return new VsoFieldDefinition(mWiTrackingHttpClientParam, mWorkItemFieldItemTypeFieldInstances.Find(field => field.ReferenceName == fieldRefName),
                     mAllWorkItemFields.Find(field => field.ReferenceName == fieldRefName), IsFieldVisibleOnUI(fieldRefName));
             }
         }
@@ -73,14 +73,14 @@ namespace Integration.TFS.TFSVSO.Implementation
                 // Matches on reference name or display name, both case-sensitive; when several
                 // match, the first in list order wins.
                 List<WorkItemTypeFieldInstance> definitionList =
-                    mWorkItemFieldItemTypeFieldInstances.Where(c => ((Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemFieldReference)c).ReferenceName == name
-                    || ((Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemFieldReference)c).Name == name
+                    mWorkItemFieldItemTypeFieldInstances.Where(c => c.ReferenceName == name
+                    || c.Name == name
                     ).ToList
                     ();
 
                 if (definitionList.Any())
                 {
-                    string fieldRefName = ((Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemFieldReference)definitionList[0]).ReferenceName;
+                    string fieldRefName = definitionList[0].ReferenceName;
 
                     return new VsoFieldDefinition(mWiTrackingHttpClientParam, definitionList[0], mAllWorkItemFields.Find(instance => instance.ReferenceName == fieldRefName), IsFieldVisibleOnUI(fieldRefName));
                 }

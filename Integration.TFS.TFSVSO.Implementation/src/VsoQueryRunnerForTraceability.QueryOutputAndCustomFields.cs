@@ -112,8 +112,8 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                         // VSTS service seems to not treat the returned datetime kind as UTC (even if the ResolveDateTimeOffsetValue converted to UTC datetime)
                         // So, Utc shift is applied during formatting afterwards for now
-                        var isDateToUtcApply = CommonUtility.GetIsDateToUtcApplyValue(((DateTime)dateTime).Kind);
-                        fieldValue = CommonUtility.GetFormattedDateTimePattern((DateTime)dateTime, dateTimeFormat, tzoffset, isDateToUtcApply, isTimeStampShow);
+                        var isDateToUtcApply = CommonUtility.GetIsDateToUtcApplyValue(dateTime.Kind);
+                        fieldValue = CommonUtility.GetFormattedDateTimePattern(dateTime, dateTimeFormat, tzoffset, isDateToUtcApply, isTimeStampShow);
                     }
                     var horizontalField = new Tuple<string, string>(fieldName, fieldValue);
 
@@ -175,7 +175,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 matrixDataSource.Add(new HorizontalMatrixWIModel
                 {
                     id = links[i].GetWorkItemId(),
-                    linkRefName = ((WITModels.Link)links[i]).Rel
+                    linkRefName = links[i].Rel
                 });
             }
 

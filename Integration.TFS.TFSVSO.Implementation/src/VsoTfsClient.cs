@@ -1070,11 +1070,11 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                     if (group.IsContainer)
                     {
-                        ((System.Collections.Generic.List<Microsoft.VisualStudio.Services.Identity.Identity>)groupsIdentitiesCollection).Add(group);
+                        groupsIdentitiesCollection.Add(group);
                     }
                 }
 
-                DebugLogger.LogInfo("TfsGroupAndTeamCollectionCount: " + ((System.Collections.Generic.List<Microsoft.VisualStudio.Services.Identity.Identity>)groupsIdentitiesCollection).Count.ToString());
+                DebugLogger.LogInfo("TfsGroupAndTeamCollectionCount: " + groupsIdentitiesCollection.Count.ToString());
 
                 var tfsTeamCollection = new TfsTeamCollection();
 
@@ -1083,7 +1083,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 if (TFSUtility.IsOnPremTFS(vssPsServerUrl) && !string.IsNullOrEmpty(collectionId) && !string.IsNullOrEmpty(projectUri))
                 {
                     tfsTeamCollection = GetTeams(Guid.Parse(collectionId), projectUri);
-                    DebugLogger.LogInfo("TfsTeamCollectionCount:" + ((System.Collections.Generic.List<TfsTeam>)tfsTeamCollection).Count.ToString());
+                    DebugLogger.LogInfo("TfsTeamCollectionCount:" + tfsTeamCollection.Count.ToString());
                 }
 
                 foreach (var group in ((System.Collections.Generic.List<Microsoft.VisualStudio.Services.Identity.Identity>)groupsIdentitiesCollection))
@@ -1247,7 +1247,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                             GroupGuid = m_identities[membershipdescriptor].Id
                         };
 
-                        ((System.Collections.Generic.List<TfsGroup>)parentGroup).Add(memberGroup);
+                        parentGroup.Add(memberGroup);
                     }
                 }
                 catch (Exception ex) { DebugLogger.LogError(ex); };
@@ -1264,7 +1264,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             groupModelObj.MemberOfGroups = parentGroup;
             groupModelObj.MemberTfsUsers = groupUsers;
 
-            DebugLogger.LogInfo("GroupName: " + group.DisplayName + " UsersCount: " + groupUsers.Count.ToString() + " membersCount: " + ((System.Collections.Generic.List<TfsGroup>)childrenGroups).Count.ToString() + " membersCount: " + ((System.Collections.Generic.List<TfsGroup>)parentGroup).Count.ToString());
+            DebugLogger.LogInfo("GroupName: " + group.DisplayName + " UsersCount: " + groupUsers.Count.ToString() + " membersCount: " + childrenGroups.Count.ToString() + " membersCount: " + parentGroup.Count.ToString());
             DebugLogger.LogEnd("TFSClient", "SetTfsGroupModel");
             return groupModelObj;
         }

@@ -199,7 +199,7 @@ namespace Integration.TFS.TFSVSO.Implementation
         public List<int> GetValidWorkItemsIds(List<int> workItemsIds) =>
             WorkItemClient.GetWorkItemsAsync(workItemsIds, new[] { "System.Id" }, null, null, WorkItemErrorPolicy.Omit).Result.Where(w => w != null).Select(w => w.Id.Value).ToList();
 
-        public IWorkItem CreateNewWorkItem(string workItemType) => CreateNewWorkItem(workItemType, (IDictionary<string, string>)null);
+        public IWorkItem CreateNewWorkItem(string workItemType) => CreateNewWorkItem(workItemType, null);
         public IWorkItem CreateNewWorkItem(string workItemType, bool refreshCache)
         {
             if (refreshCache)
