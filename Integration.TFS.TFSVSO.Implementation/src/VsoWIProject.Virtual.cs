@@ -65,7 +65,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                 .SelectMany(p => PlanClient.GetTestSuitesForPlanAsync(Id, p).Result).Where(x => s.Suite != 0 ? x.Id == s.Suite : ids.Count == 0 || ids.Contains(x.Id));
 
         private IEnumerable<Microsoft.TeamFoundation.TestManagement.WebApi.TestCaseResult> ScopeResults(VScope s) =>
-            (s.Run != 0 ? new List<int> { s.Run } : TestManagementClient.GetTestRunsAsync(Id, planId: s.Plan == 0 ? (int?)null : s.Plan).Result.Select(r => r.Id).ToList())
+            (s.Run != 0 ? new List<int> { s.Run } : TestManagementClient.GetTestRunsAsync(Id, planId: s.Plan == 0 ? null : s.Plan).Result.Select(r => r.Id).ToList())
                 .SelectMany(r => TestManagementClient.GetTestResultsAsync(Id, r).Result)
                 .Where(r => (s.Suite == 0 || r.TestSuite?.Id == s.Suite.ToString()) && (s.Point == 0 || r.TestPoint?.Id == s.Point.ToString()) && (s.TestCase == 0 || r.TestCase?.Id == s.TestCase.ToString()));
 
@@ -91,7 +91,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                             ("Plan Id", p.TestPlan.Id), ("Suite Id", p.TestSuite.Id), ("Test Case Id", p.testCaseReference.Id), ("Build Number", p.Results.LastRunBuildNumber)),
                             s.With(v => { v.Plan = p.TestPlan.Id; v.Suite = p.TestSuite.Id; v.TestCase = p.testCaseReference.Id; v.Point = p.Id; }))).ToList();
                 case VType.TestRun:
-                    return TestManagementClient.GetTestRunsAsync(Id, planId: s.Plan == 0 ? (int?)null : s.Plan, includeRunDetails: true).Result.Where(r => s.Suite == 0 || ScopeResults(s.With(v => v.Run = r.Id)).Any())
+                    return TestManagementClient.GetTestRunsAsync(Id, planId: s.Plan == 0 ? null : s.Plan, includeRunDetails: true).Result.Where(r => s.Suite == 0 || ScopeResults(s.With(v => v.Run = r.Id)).Any())
                         .Select(r => Tuple.Create(Virtual("Test Run", r.Id, r.Name, r.State, ("Start Date", r.StartedDate), ("Completed Date", r.CompletedDate), ("Total Test", r.TotalTests), ("Pass Test", r.PassedTests), ("Owner", r.Owner?.DisplayName), ("Build Number", r.BuildNumber)),
                             s.With(v => v.Run = r.Id))).ToList();
                 case VType.TestResults:

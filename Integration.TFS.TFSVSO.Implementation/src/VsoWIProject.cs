@@ -286,7 +286,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             GetWorkItemsByQuery(queryString).ToList();
         public IList<IWorkItem> GetWorkItemsByQuery(string queryString, bool transformToList = true, int top = 0, bool shouldGetUpdateID = true, bool useCacheUpdates = true)
         {
-            var result = WorkItemClient.QueryByWiqlAsync(new Wiql { Query = queryString }, mTeamProject.Id, null, top > 0 ? top : (int?)null).Result;
+            var result = WorkItemClient.QueryByWiqlAsync(new Wiql { Query = queryString }, mTeamProject.Id, null, top > 0 ? top : null).Result;
             var ids = QueryIds(result);
             return ids.Count == 0 ? new List<IWorkItem>() : GetItems(ids.ToArray(), true, null);
         }
