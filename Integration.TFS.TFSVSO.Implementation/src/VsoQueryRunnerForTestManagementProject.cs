@@ -274,7 +274,6 @@ namespace Integration.TFS.TFSVSO.Implementation
             // The loop walks every requested id, so ids with no results still get an entry with an
             // empty title.
             int CountTestResult = testCaseIDs.Count();
-            TestCaseDetailedInfo testCaseDetailedInfo = null;
           
             List<TestCaseResultInfo> testCaseResults = null;
 

@@ -240,8 +240,6 @@ namespace Integration.TFS.TFSVSO.Implementation
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
                 parameters.Add("project", _wiProject.Name);
 
-                bool continueToFetchSourceWI = false;
-                bool isSpecificWorkItems = false;
                 int queryIndex = 0;
                 foreach (var queryOutput in queryOutputs)
                 {

@@ -409,7 +409,6 @@ namespace Integration.TFS.TFSVSO.Implementation
                 var bindingVariables = new Dictionary<string, string>();
                 bindingVariables.Add("project", _wiProject.Name);
                 bool isFlatQueryType = false;
-                bool anyResultsFromQueryBased = false;
                 int index = 0;
 
                 foreach (QueryOutput queryOutput in queryOutputs)

@@ -97,10 +97,6 @@ namespace Integration.TFS.TFSVSO.Implementation
 
         public TraceabilityGridDataSource RunQuery(TraceabilityMatrixCustomeFields tmCustomFields)
         {
-            TraceabilityWIModelCollection columnDataSource = null;
-            TraceabilityWIModelCollection rowDataSource = null;
-          
-
             mTaskTestCaseResultCol = null;
             string areaIterationClause = GetTmAreaIterationClause(tmCustomFields);
             // The row query is a link query, so its area and iteration filter must name [Source]
