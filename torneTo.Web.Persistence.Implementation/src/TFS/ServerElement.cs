@@ -666,7 +666,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
         public OperationResult IsLinkedToExistingWorkItem(int linkedIds, List<string> linkTypes = null)
         {
             DebugLogger.LogStart("SmartDocsRepository", "IsLinkedToExistingWorkItem");
-            OperationResult result = new OperationResult(OperationStatusTypes.Failed, (string)null);
+            OperationResult result = new OperationResult(OperationStatusTypes.Failed, null);
             string linkType = string.Empty;
             try
             {
@@ -2087,7 +2087,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
                     else
                     {
                         PersistenceUtility.Log(LogLevel.Error, resultCreateLinkWorkItem.ExceptionObject);
-                        result = new OperationResult(OperationStatusTypes.Failed, (string)null);
+                        result = new OperationResult(OperationStatusTypes.Failed, null);
                         result.Message = "Failed to create Link to new work item";
                         return result;
                     }
