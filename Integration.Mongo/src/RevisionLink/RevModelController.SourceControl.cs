@@ -478,7 +478,7 @@ namespace Integration.Mongo.RevisionLink
         {
             List<RevVersionPackageFolder> folders = LoadFolders();
             List<RevVersionPackageFile> files = LoadFiles();
-            IMongoModelSCItem item = changeFile != null ? (IMongoModelSCItem)files.FirstOrDefault(f => SamePath(f.ServerPath, oldPath, isCaseSensitive))
+            IMongoModelSCItem item = changeFile != null ? files.FirstOrDefault(f => SamePath(f.ServerPath, oldPath, isCaseSensitive))
                 : folders.FirstOrDefault(f => SamePath(f.ServerPath, oldPath, isCaseSensitive));
             if (item == null)
             {
