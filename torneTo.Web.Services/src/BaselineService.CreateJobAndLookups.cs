@@ -231,7 +231,6 @@ namespace torneTo.Web.Services
                     {
                         DebugLogger.LogInfo("Baseline: " + newBaseline.BaselineLabel + " - Entered in the lock.");
                         bool shouldGenerateLinks = true;
-                        bool shouldCalculateMd5hash = true;
                         // Without a source baseline, a fresh baseline is created with no previous
                         // or source baseline passed in.
                         if (newBaseline.SourceBaseline == null)
@@ -292,7 +291,6 @@ namespace torneTo.Web.Services
                                 if (!sourceBaseline.IsDirectLinksExists && newBaseline.BaselineCreationRevisionState == BaselineCreationRevisionState.CreateBaselineWithLatestRevision)
                                 {
                                     shouldGenerateLinks = false;
-                                    shouldCalculateMd5hash = false;
                                 }
                             }
 
