@@ -163,8 +163,8 @@ namespace torneTo.Web.Services
 
             BalCommonUtility.SetAsposeLicense();
 
-            var teamProjectName = ((IReadOnlyDictionary<string, object>)persistenceServer.ServerSettings.Settings)["collectionName"] as string;
-            var collectionIdentifier = ((IReadOnlyDictionary<string, object>)persistenceServer.ServerSettings.Settings)["collectionId"] as string;
+            var teamProjectName = persistenceServer.ServerSettings.Settings["collectionName"] as string;
+            var collectionIdentifier = persistenceServer.ServerSettings.Settings["collectionId"] as string;
 
             string dateTimeFormat = CommonUtility.GetDateTimePattern(collectionIdentifier, teamProjectName);
             bool isTimeStampShow = CommonUtility.GetTimeStampShowSetting(collectionIdentifier, teamProjectName);
