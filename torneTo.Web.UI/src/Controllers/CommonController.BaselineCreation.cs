@@ -230,7 +230,7 @@ namespace torneTo.Web.UI.Controllers
             DebugLogger.LogDebug($"Baseline creation time parsed {isCreatedDateValid.ToString()}: string value: {result.Properties.CreatedDate}");
             DebugLogger.LogDebug($"Baseline creation time parsed: {isCreatedDateValid.ToString()}: {createDate.ToString(CultureInfo.CurrentCulture)}");
 
-            ScItem fileItem = (ScFileItem)
+            ScItem fileItem =
                             new ScFileItem
                             {
                                 Name = result.BaselineLabel,

@@ -69,7 +69,7 @@ namespace torneTo.Web.UI.Controllers
             }
             catch (AggregateException Ex)
             {
-                DebugLogger.LogError(Ex.InnerException != null ? (Exception)Ex.InnerException : Ex);
+                DebugLogger.LogError(Ex.InnerException != null ? Ex.InnerException : Ex);
             }
             catch (Exception Ex)
             {
@@ -114,7 +114,7 @@ namespace torneTo.Web.UI.Controllers
             }
             catch (AggregateException Ex)
             {
-                DebugLogger.LogError(Ex.InnerException != null ? (Exception)Ex.InnerException : Ex);
+                DebugLogger.LogError(Ex.InnerException != null ? Ex.InnerException : Ex);
             }
             catch (Exception Ex)
             {
@@ -171,7 +171,7 @@ namespace torneTo.Web.UI.Controllers
             }
             catch (AggregateException Ex)
             {
-                DebugLogger.LogError(Ex.InnerException != null ? (Exception)Ex.InnerException : Ex);
+                DebugLogger.LogError(Ex.InnerException != null ? Ex.InnerException : Ex);
             }
             catch (Exception Ex)
             {
@@ -253,7 +253,7 @@ namespace torneTo.Web.UI.Controllers
             }
             catch (AggregateException Ex)
             {
-                DebugLogger.LogError(Ex.InnerException != null ? (Exception)Ex.InnerException : Ex);
+                DebugLogger.LogError(Ex.InnerException != null ? Ex.InnerException : Ex);
             }
             catch (Exception Ex)
             {
@@ -317,7 +317,7 @@ namespace torneTo.Web.UI.Controllers
             }
             catch (AggregateException Ex)
             {
-                DebugLogger.LogError(Ex.InnerException != null ? (Exception)Ex.InnerException : Ex);
+                DebugLogger.LogError(Ex.InnerException != null ? Ex.InnerException : Ex);
                 throw (Ex);
             }
             catch (Exception Ex)

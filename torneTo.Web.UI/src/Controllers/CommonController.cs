@@ -485,7 +485,7 @@ namespace torneTo.Web.UI.Controllers
             }
             catch (AggregateException aex)
             {
-                DebugLogger.LogError((Exception)(aex.InnerException ?? aex));
+                DebugLogger.LogError(aex.InnerException ?? aex);
             }
             catch (Exception ex)
             {

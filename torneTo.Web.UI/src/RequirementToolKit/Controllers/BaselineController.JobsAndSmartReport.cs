@@ -260,10 +260,10 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                              providerDependent = UIUtility.GetBaselineableComponent(ComponentName.torneToWebBaseline.ToString(), ControllerContext);                           
                          }
 
-                         provider.AfterCreateBaseline(newBaseline as ScFileItem, CONST_BL_FILETYPE, baselineResultData.RelServerPath, baselineResultData.ReviewId);
+                         provider.AfterCreateBaseline(newBaseline, CONST_BL_FILETYPE, baselineResultData.RelServerPath, baselineResultData.ReviewId);
                          if (null != providerDependent)
                          {
-                             providerDependent.AfterCreateBaseline(newBaseline as ScFileItem, CONST_BL_FILETYPE, baselineResultData.RelServerPath, baselineResultData.ReviewId);
+                             providerDependent.AfterCreateBaseline(newBaseline, CONST_BL_FILETYPE, baselineResultData.RelServerPath, baselineResultData.ReviewId);
                          }
                          
 

@@ -106,7 +106,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                             // anonymous or untyped result into a TfsProjectInfo. If connect failed
                             // and returned no SecondaryProjectGuid, this sends an empty or null
                             // guid in the header below.
-                            targetTfsProjectGuidForMerge = (JsonConvert.DeserializeObject<TfsProjectInfo>(JsonConvert.SerializeObject(uController.ConnectSecondaryProject(targetBaseline.ProjectUri, targetBaseline.ServerUrl, targetBaseline.RootFolder, targetBaseline.CollectionName, TfsServerURL, TeamGUID, targetBaseline.TeamName, targetBaseline.TeamGuid).Data)) as TfsProjectInfo).SecondaryProjectGuid;
+                            targetTfsProjectGuidForMerge = JsonConvert.DeserializeObject<TfsProjectInfo>(JsonConvert.SerializeObject(uController.ConnectSecondaryProject(targetBaseline.ProjectUri, targetBaseline.ServerUrl, targetBaseline.RootFolder, targetBaseline.CollectionName, TfsServerURL, TeamGUID, targetBaseline.TeamName, targetBaseline.TeamGuid).Data)).SecondaryProjectGuid;
                         }    
                     }
                     // ## Merge on different TFS server

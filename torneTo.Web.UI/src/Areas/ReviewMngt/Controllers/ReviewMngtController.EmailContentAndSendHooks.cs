@@ -213,7 +213,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
                         Approvers = reqReviewData.Approvers,
                         Description = reqReviewData.Description,
                         IsUpdateReview = false,
-                        EmailIds = (null as List<string>),
+                        EmailIds = null,
                         Title = reqReviewData.Subject,
                     };
                     ReviewEmailModel reviewEmailModel = ReviewEmailContent(reviewEmailDetails, reqReviewData.InitiatedBy.Name, false);
