@@ -142,13 +142,13 @@ namespace torneTo.Web.UI.Controllers
                 {
                     for (int witIdx = 0; witIdx < workItemTypeList.Count; witIdx++)
                     {
-                        var single = LinkedWorkItemCollectionObject[idx].WorkItemType;
+                        var linkedWorkItemType = LinkedWorkItemCollectionObject[idx].WorkItemType;
                         var wit = workItemTypeList[witIdx];
                         // Only a case-only mismatch triggers the rewrite: "bug" vs project type
                         // "Bug" is replaced with "Bug", while an exact match or an unrelated name
                         // leaves the value as is. The first case-insensitive match in project
                         // order wins.
-                        if (string.Compare(single, wit, StringComparison.CurrentCultureIgnoreCase) == 0 && string.Compare(single, wit, StringComparison.CurrentCulture) != 0)
+                        if (string.Compare(linkedWorkItemType, wit, StringComparison.CurrentCultureIgnoreCase) == 0 && string.Compare(linkedWorkItemType, wit, StringComparison.CurrentCulture) != 0)
                         {
                             LinkedWorkItemCollectionObject[idx].WorkItemType = workItemTypeList[witIdx];
                             break;

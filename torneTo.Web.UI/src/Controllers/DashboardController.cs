@@ -1009,13 +1009,13 @@ namespace torneTo.Web.UI.Controllers
         {
             DebugLogger.LogDebug(@"DashboardController.DashBoardTeamRoomUrl(): Start");
 
-            var temRoomUrl = string.Empty;
+            var teamRoomUrl = string.Empty;
             // This blocks until the async lookup finishes. The lookup handles its own failures and
             // returns an empty string, so the JSON always has a TeamRoomUrl field.
-            temRoomUrl = GetTfsTeamRoomUrl().Result;
+            teamRoomUrl = GetTfsTeamRoomUrl().Result;
             DebugLogger.LogDebug(@"DashboardController.DashBoardTeamRoomUrl(): End");
             // AllowGet is required because MVC rejects JSON results for GET requests by default.
-            return Json(new { TeamRoomUrl = temRoomUrl }, JsonRequestBehavior.AllowGet);
+            return Json(new { TeamRoomUrl = teamRoomUrl }, JsonRequestBehavior.AllowGet);
         }
 
         #region Private Methods
@@ -1027,7 +1027,7 @@ namespace torneTo.Web.UI.Controllers
         private async Task<string> GetTfsTeamRoomUrl()
         {
             DebugLogger.LogDebug(@"DashboardController.GetTfsTeamRoomUrl(): start");
-            var temRoomUrl = string.Empty;
+            var teamRoomUrl = string.Empty;
             try
             {
                 // ServiceAddress is both the base address and the prefix of the request URL. A
@@ -1052,7 +1052,7 @@ namespace torneTo.Web.UI.Controllers
                     if (responseMessage.IsSuccessStatusCode)
                     {
                         // The body is expected to be a JSON string.
-                        temRoomUrl =
+                        teamRoomUrl =
                             await responseMessage.Content.ReadAsAsync<string>();
                     }
                 }
@@ -1068,7 +1068,7 @@ namespace torneTo.Web.UI.Controllers
                 DebugLogger.LogError(exception);
             }
             DebugLogger.LogDebug(@"DashboardController.GetTfsTeamRoomUrl(): End");
-            return temRoomUrl;
+            return teamRoomUrl;
         }
 
         /// <summary>

@@ -1239,8 +1239,8 @@ namespace torneTo.Web.UI.Areas.AliceBot.Controllers
                 if (!RedisHelper.KeyExist(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_ALICEBOT_JOB_ID))
                 {
                     // create a job to push item and subitems in redis. 
-                    string getAllFolderExcelHierarchyLCELBoardJobID = JobManager.Add(() => GetAllFolderExplorerHierarchyJob(tokenKey), null);
-                    RedisHelper.SaveInCache(tokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_ALICEBOT_JOB_ID, getAllFolderExcelHierarchyLCELBoardJobID, TimeSpan.FromHours(24));
+                    string jobId = JobManager.Add(() => GetAllFolderExplorerHierarchyJob(tokenKey), null);
+                    RedisHelper.SaveInCache(tokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_ALICEBOT_JOB_ID, jobId, TimeSpan.FromHours(24));
                     DebugLogger.LogDebug($"AliceBotController.GetItemsCount(): End");
                     countableComponentResult = new CountableComponentResult
                     {

@@ -157,7 +157,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                 // TypeNameHandling.All writes .NET type names into the JSON so derived ScItem
                 // types come back as the same types. Every reader of this cache entry must use the
                 // same setting.
-                var _jsonSerializerSettings = new JsonSerializerSettings
+                var jsonSerializerSettings = new JsonSerializerSettings
                 {
                     TypeNameHandling = TypeNameHandling.All
                 };
@@ -168,7 +168,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                 DebugLogger.LogDebug("Reporting FolderFileCollection.Count" + allFolderExplorerHierachyCollection.Count);
                 // The 24-hour expiry keeps an unclaimed hierarchy from staying in Redis
                 // indefinitely. Readers remove the entry once they have copied it into session.
-                RedisHelper.SaveInCache(tokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB, JsonConvert.SerializeObject(allFolderExplorerHierachyCollection, _jsonSerializerSettings), TimeSpan.FromHours(24));
+                RedisHelper.SaveInCache(tokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB, JsonConvert.SerializeObject(allFolderExplorerHierachyCollection, jsonSerializerSettings), TimeSpan.FromHours(24));
                 DebugLogger.LogDebug(tokenKey + " : GetAllFolderExplorerHierarchyReportingJobsaved in Redis.");
                 DebugLogger.LogDebug("Reporting controller Job Completed.");
             }
@@ -599,7 +599,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                 if (RedisHelper.KeyExist(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB_ID))
                 {
                     string jobId = RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB_ID);
-                    var _jsonSerializerSettings = new JsonSerializerSettings
+                    var jsonSerializerSettings = new JsonSerializerSettings
                     {
                         TypeNameHandling = TypeNameHandling.All
                     };
@@ -607,7 +607,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                     // explorer load may wait on the hierarchy build.
                     if (JobManager.WaitWhileSucceeded(jobId) == JobStates.Succeeded)
                     {
-                        var allFolderExplorerHierachyCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB), _jsonSerializerSettings);
+                        var allFolderExplorerHierachyCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB), jsonSerializerSettings);
                         ReportingFolderAndFileCollection = allFolderExplorerHierachyCollection;
                         // Only the data key is removed. The job-id key stays, so a later call with
                         // empty session would wait on the old job and find no data.
@@ -773,11 +773,11 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                         ScItemCollection allFolderExplorerHierachyCollection = null;
                         if (JobManager.WaitWhileSucceeded(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB_ID)) == JobStates.Succeeded)
                         {
-                            var _jsonSerializerSettings = new JsonSerializerSettings
+                            var jsonSerializerSettings = new JsonSerializerSettings
                             {
                                 TypeNameHandling = TypeNameHandling.All
                             };
-                            allFolderExplorerHierachyCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB), _jsonSerializerSettings);
+                            allFolderExplorerHierachyCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB), jsonSerializerSettings);
                             // Here the job-id key is removed but the data key is kept. This is the
                             // opposite of BeforePopulateFolderExplorer.
                             RedisHelper.RemoveFromCache(TokenKey + ALL_FOLDER_EXPLORER_HIERARCHY_REPORTING_JOB_ID);
@@ -860,11 +860,11 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                         // failed job stays cached until its key expires.
                         if (JobManager.GetJobState(RedisHelper.LoadFromCache(TokenKey + " : GetAllFolderExplorerHierarchyReportingJobId")) == JobStates.Succeeded)
                         {
-                            var _jsonSerializerSettings1 = new JsonSerializerSettings
+                            var jsonSerializerSettings = new JsonSerializerSettings
                             {
                                 TypeNameHandling = TypeNameHandling.All
                             };
-                            var allFolderExplorerHierachyCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(tokenKey + " : GetAllFolderExplorerHierarchyReportingJob"), _jsonSerializerSettings1);
+                            var allFolderExplorerHierachyCollection = JsonConvert.DeserializeObject<ScItemCollection>(RedisHelper.LoadFromCache(tokenKey + " : GetAllFolderExplorerHierarchyReportingJob"), jsonSerializerSettings);
                             this.ReportingFolderAndFileCollection = allFolderExplorerHierachyCollection;
                             //Remove the Cache keys as it will take space in Cache.
                             RedisHelper.RemoveFromCache(TokenKey + " : GetAllFolderExplorerHierarchyReportingJobId");

@@ -1673,10 +1673,10 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
 
                 if (!string.IsNullOrEmpty(workItem))
                 {
-                    var splitR = workItem.Split(chArray);
-                    if (splitR.Length == 1)
+                    var workItemIdParts = workItem.Split(chArray);
+                    if (workItemIdParts.Length == 1)
                     {
-                        var workItemId = int.Parse(splitR[0]);
+                        var workItemId = int.Parse(workItemIdParts[0]);
                         smartReportParam.WorkItemId = workItemId;
                         allWorkItemIDs.Add(workItemId);
                         workItemIDsRevisions.Add(smartReportParam);
@@ -1730,10 +1730,10 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
 
                 if (!string.IsNullOrEmpty(workItem))
                 {
-                    var splitR = workItem.Split(chArray);
-                    if (splitR.Length == 1)
+                    var workItemIdParts = workItem.Split(chArray);
+                    if (workItemIdParts.Length == 1)
                     {
-                        var workItemId = int.Parse(splitR[0]);
+                        var workItemId = int.Parse(workItemIdParts[0]);
                         smartReportParam.WorkItemId = workItemId;
                         allWorkItemIDs.Add(workItemId);
                         workItemIDsRevisions.Add(smartReportParam);
