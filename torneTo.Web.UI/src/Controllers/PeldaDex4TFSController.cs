@@ -66,10 +66,10 @@ namespace torneTo.Web.UI.Controllers
                 return RedirectToAction("SignIn", "User", new { area = "" });
             }
 
-            string ServerUrl = null;
-            string CollectionName = null;
-            string ProjectName = null;
-            string TeamGUID = null;
+            string serverUrl = null;
+            string collectionName = null;
+            string projectName = null;
+            string teamGuid = null;
             string id = null;
             // Read once before the property is cleared below, so the fallback values survive the
             // reset.
@@ -84,48 +84,48 @@ namespace torneTo.Web.UI.Controllers
                 // Each value comes from TempData when IgExternalCommand stored it (user already
                 // signed in). Otherwise it comes from the tuple kept across sign-in. TempData
                 // takes priority per key, not for the whole set.
-                ServerUrl = TempData["sUrl"] as string;
+                serverUrl = TempData["sUrl"] as string;
             }
             else
             {
                 if (iExternalCommInfo != null)
                 {
-                    ServerUrl = iExternalCommInfo.Item1;
+                    serverUrl = iExternalCommInfo.Item1;
                 }
             }
             if (TempData.ContainsKey("cName"))
             {
-                CollectionName = TempData["cName"] as string;
+                collectionName = TempData["cName"] as string;
             }
             else
             {
                 if (iExternalCommInfo != null)
                 {
-                    CollectionName = iExternalCommInfo.Item2;
+                    collectionName = iExternalCommInfo.Item2;
                 }
             }
             if (TempData.ContainsKey("pName"))
             {
-                ProjectName = TempData["pName"] as string;
+                projectName = TempData["pName"] as string;
             }
             else
             {
                 if (iExternalCommInfo != null)
                 {
-                    ProjectName = iExternalCommInfo.Item3;
+                    projectName = iExternalCommInfo.Item3;
                 }
             }
             // This key is "tGUID", while the sign-in cleanup above removes "tName". The "tGUID"
             // key is cleared only in the no-project branch at the end.
             if (TempData.ContainsKey("tGUID"))
             {
-                TeamGUID = TempData["tGUID"] as string;
+                teamGuid = TempData["tGUID"] as string;
             }
             else
             {
                 if (iExternalCommInfo != null)
                 {
-                    TeamGUID = iExternalCommInfo.Item4;
+                    teamGuid = iExternalCommInfo.Item4;
                 }
             }
             if (TempData.ContainsKey("id"))
@@ -145,7 +145,7 @@ namespace torneTo.Web.UI.Controllers
             IgExternalCommandInfo = null;
 
             //if any of the params needed is missing, set the view bag as false
-            if (string.IsNullOrEmpty(ServerUrl) || string.IsNullOrEmpty(CollectionName) || string.IsNullOrEmpty(ProjectName) || string.IsNullOrEmpty(id))
+            if (string.IsNullOrEmpty(serverUrl) || string.IsNullOrEmpty(collectionName) || string.IsNullOrEmpty(projectName) || string.IsNullOrEmpty(id))
             {
                 ViewBag.ExternalCommand = false;
                 // A normal open gets a fresh UI GUID, so any GUID left from a previous external
@@ -171,16 +171,16 @@ namespace torneTo.Web.UI.Controllers
 
                 //check the session of server and TFS the user is connected to
                 if (TfsServerURL != null && ProjectCollectionName != null
-                    && this.ProjectName != null && CheckValueInTfsServerUrlCollection(ServerUrl) &&
-                    CheckValueInProjectCollectionNameCollection(CollectionName) &&
-                        CheckValueInTeamGuidCollection(TeamGUID, ProjectName))
+                    && this.ProjectName != null && CheckValueInTfsServerUrlCollection(serverUrl) &&
+                    CheckValueInProjectCollectionNameCollection(collectionName) &&
+                        CheckValueInTeamGuidCollection(teamGuid, projectName))
                 {
-                    var UiGuid = GetProjectNameUiGuidByValue(ProjectName);
+                    var UiGuid = GetProjectNameUiGuidByValue(projectName);
 
                     // A project-level UI GUID can belong to a different team. If so, the GUID
                     // mapped to the requested team is used instead.
-                    if (CheckUiGuidInTeamGuidCollection(UiGuid) && GetTeamGuidValueByUiGuid(UiGuid) != TeamGUID)
-                        UiGuid = GetTeamGuidUiGuidByValue(TeamGUID);
+                    if (CheckUiGuidInTeamGuidCollection(UiGuid) && GetTeamGuidValueByUiGuid(UiGuid) != teamGuid)
+                        UiGuid = GetTeamGuidUiGuidByValue(teamGuid);
 
                     ViewBag.ProjectConnectedSuccessfully = true;
                     ViewBag.UiGuid = UiGuid;
@@ -202,17 +202,17 @@ namespace torneTo.Web.UI.Controllers
                     ViewBag.ExternalCommand = true;
                     ViewBag.ProjectConnectedSuccessfully = false;
                     //check if the current instance of IG 4 is connected to the data server provided by IG4WEB 
-                    var isIGConnected = TfsServerURL == ServerUrl;
-                    var isCollecitonSelected = CollectionName == ProjectCollectionName;
-                    var isProjectSelected = ProjectName == this.ProjectName;
+                    var isIGConnected = TfsServerURL == serverUrl;
+                    var isCollecitonSelected = collectionName == ProjectCollectionName;
+                    var isProjectSelected = projectName == this.ProjectName;
 
                     // The link can carry the literal text "null" for "no team". It is turned into
                     // a real null so the team checks below treat it as absent.
-                    TeamGUID = TeamGUID == "null" ? null : TeamGUID;
+                    teamGuid = teamGuid == "null" ? null : teamGuid;
 
                     // Compares the team GUID from the link with TeamName. Unless those hold the
                     // same kind of value, this is false and forces the reconnection path.
-                    var isTeamSelected = TeamGUID == TeamName;
+                    var isTeamSelected = teamGuid == TeamName;
 
                     // Different server: a full authenticate-and-connect to the linked project is
                     // done first. The session state then changes, and the reconnection block below
@@ -225,8 +225,8 @@ namespace torneTo.Web.UI.Controllers
 
                         // Tag carries the UI GUID of the new connection. It is copied into
                         // ViewBag, TempData and the request header below.
-                        var result = obj.AuthenticateAndConnect(ServerUrl, CollectionName, ProjectName: ProjectName,
-                            SelectedTeam: TeamGUID, UserTimeZoneOffset: UserTimeZoneOffset,
+                        var result = obj.AuthenticateAndConnect(serverUrl, collectionName, ProjectName: projectName,
+                            SelectedTeam: teamGuid, UserTimeZoneOffset: UserTimeZoneOffset,
                             authOrConnect: AuthenticateOrConnect.AuthenticateAndConnect);
 
                         // If connection is NOT success, then redirect to the appropriate message to user.
@@ -262,7 +262,7 @@ namespace torneTo.Web.UI.Controllers
                         var isProjectFound = false;
                         // A missing team counts as found, so the project search stops without
                         // loading teams.
-                        var isTeamFound = string.IsNullOrEmpty(TeamGUID);
+                        var isTeamFound = string.IsNullOrEmpty(teamGuid);
                         var teamName = string.Empty;
                         ProjectNode projectInfo = null;
                         ProjectNode selectedCollection = null;
@@ -276,7 +276,7 @@ namespace torneTo.Web.UI.Controllers
                             foreach (var collection in AllTeamCollection)
                             {
                                 if (collection.Key != null &&
-                                    VstsHandler.GetServerCompatibleCollectionName(ServerUrl, collection.Key.Name) == CollectionName)
+                                    VstsHandler.GetServerCompatibleCollectionName(serverUrl, collection.Key.Name) == collectionName)
                                 {
                                     isCollectionFound = true;
                                     selectedCollection = collection.Key;
@@ -286,7 +286,7 @@ namespace torneTo.Web.UI.Controllers
                                     {
                                         foreach (var project in projectNodeCollection)
                                         {
-                                            if (project.Name == ProjectName)
+                                            if (project.Name == projectName)
                                             {
                                                 isProjectFound = true;
                                                 projectInfo = project;
@@ -308,7 +308,7 @@ namespace torneTo.Web.UI.Controllers
                                                         {
                                                             teamCollectionResult = allProjectTeamsCollection[teamCollection.Key];
 
-                                                            isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                            isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                             projectTeamCollectionFound = true;
                                                             break;
                                                         }
@@ -323,7 +323,7 @@ namespace torneTo.Web.UI.Controllers
                                                     // project's id key is already present.
                                                     teamCollectionResult = obj.TeamCollection(projectInfo.CollectionGuid.ToString(), projectInfo.id);
                                                     allProjectTeamsCollection.Add(projectInfo.id, teamCollectionResult);
-                                                    isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                    isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                     AllProjectTeamsCollection = allProjectTeamsCollection;
                                                 }
                                                 else
@@ -332,7 +332,7 @@ namespace torneTo.Web.UI.Controllers
                                                         new Dictionary<string, ProjectNodeCollection>();
                                                     teamCollectionResult = obj.TeamCollection(projectInfo.CollectionGuid.ToString(), projectInfo.id);
                                                     allProjectTeamsCollection.Add(projectInfo.id, teamCollectionResult);
-                                                    isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                    isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                     AllProjectTeamsCollection = allProjectTeamsCollection;
                                                 }
                                                 break;
@@ -358,14 +358,14 @@ namespace torneTo.Web.UI.Controllers
                                 foreach (var collection in AllTeamCollection)
                                 {
                                     if (collection.Key != null &&
-                                        VstsHandler.GetServerCompatibleCollectionName(ServerUrl, collection.Key.Name) == CollectionName)
+                                        VstsHandler.GetServerCompatibleCollectionName(serverUrl, collection.Key.Name) == collectionName)
                                     {
                                         var projectNodeCollection = collection.Value;
                                         if (projectNodeCollection != null)
                                         {
                                             foreach (var project in projectNodeCollection)
                                             {
-                                                if (project.Name == ProjectName)
+                                                if (project.Name == projectName)
                                                 {
                                                     isProjectFound = true;
                                                     projectInfo = project;
@@ -383,7 +383,7 @@ namespace torneTo.Web.UI.Controllers
                                                             {
                                                                 teamCollectionResult = allProjectTeamsCollection[teamCollection.Key];
 
-                                                                isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                                isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                                 projectTeamCollectionFound = true;
                                                                 break;
                                                             }
@@ -393,7 +393,7 @@ namespace torneTo.Web.UI.Controllers
 
                                                         teamCollectionResult = obj.TeamCollection(projectInfo.CollectionGuid.ToString(), projectInfo.id);
                                                         allProjectTeamsCollection.Add(projectInfo.id, teamCollectionResult);
-                                                        isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                        isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                         AllProjectTeamsCollection = allProjectTeamsCollection;
                                                     }
                                                     else
@@ -402,7 +402,7 @@ namespace torneTo.Web.UI.Controllers
                                                             new Dictionary<string, ProjectNodeCollection>();
                                                         teamCollectionResult = obj.TeamCollection(projectInfo.CollectionGuid.ToString(), projectInfo.id);
                                                         allProjectTeamsCollection.Add(projectInfo.id, teamCollectionResult);
-                                                        isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                        isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                         AllProjectTeamsCollection = allProjectTeamsCollection;
                                                     }
                                                     break;
@@ -427,8 +427,8 @@ namespace torneTo.Web.UI.Controllers
                                 AllTeamCollection.Where(
                                     collection =>
                                         collection.Key != null &&
-                                        VstsHandler.GetServerCompatibleCollectionName(ServerUrl, collection.Key.Name) ==
-                                        CollectionName).Select(collection => collection.Key).FirstOrDefault();
+                                        VstsHandler.GetServerCompatibleCollectionName(serverUrl, collection.Key.Name) ==
+                                        collectionName).Select(collection => collection.Key).FirstOrDefault();
                             //if the collection provided is found
                             if (selectedCollectionFound != null)
                             {
@@ -439,14 +439,14 @@ namespace torneTo.Web.UI.Controllers
                                 foreach (var collection in AllTeamCollection)
                                 {
                                     if (collection.Key != null &&
-                                        VstsHandler.GetServerCompatibleCollectionName(ServerUrl, collection.Key.Name) == CollectionName)
+                                        VstsHandler.GetServerCompatibleCollectionName(serverUrl, collection.Key.Name) == collectionName)
                                     {
                                         var projectNodeCollection = collection.Value;
                                         if (projectNodeCollection != null)
                                         {
                                             foreach (var project in projectNodeCollection)
                                             {
-                                                if (project.Name == ProjectName)
+                                                if (project.Name == projectName)
                                                 {
                                                     isProjectFound = true;
                                                     projectInfo = project;
@@ -463,7 +463,7 @@ namespace torneTo.Web.UI.Controllers
                                                             {
                                                                 teamCollectionResult = allProjectTeamsCollection[teamCollection.Key];
 
-                                                                isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                                isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                                 projectTeamCollectionFound = true;
                                                                 break;
                                                             }
@@ -473,7 +473,7 @@ namespace torneTo.Web.UI.Controllers
 
                                                         teamCollectionResult = obj.TeamCollection(projectInfo.CollectionGuid.ToString(), projectInfo.id);
                                                         allProjectTeamsCollection.Add(projectInfo.id, teamCollectionResult);
-                                                        isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                        isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                         AllProjectTeamsCollection = allProjectTeamsCollection;
                                                     }
                                                     else
@@ -482,7 +482,7 @@ namespace torneTo.Web.UI.Controllers
                                                             new Dictionary<string, ProjectNodeCollection>();
                                                         teamCollectionResult = obj.TeamCollection(projectInfo.CollectionGuid.ToString(), projectInfo.id);
                                                         allProjectTeamsCollection.Add(projectInfo.id, teamCollectionResult);
-                                                        isTeamFound = TeamFound(teamCollectionResult, TeamGUID, ref teamName);
+                                                        isTeamFound = TeamFound(teamCollectionResult, teamGuid, ref teamName);
                                                         AllProjectTeamsCollection = allProjectTeamsCollection;
                                                     }
                                                     break;
@@ -504,7 +504,7 @@ namespace torneTo.Web.UI.Controllers
                             var TeamProjectName = projectInfo.id;
                             // With no team in the link, the project's teams are loaded before
                             // connecting. The returned list itself is not used here.
-                            if (string.IsNullOrEmpty(TeamGUID))
+                            if (string.IsNullOrEmpty(teamGuid))
                             {
                                 obj.TeamCollection(TeamProjectCollectionPath, TeamProjectName);
                             }
@@ -516,14 +516,14 @@ namespace torneTo.Web.UI.Controllers
                             // needed. Otherwise authentication alone is requested.
                             if (isIGConnected)
                             {
-                                connectionResult = obj.AuthenticateAndConnect(ServerUrl, CollectionName, TeamProjectName, ProjectName,
-                                    teamName, TeamGUID, UserTimeZoneOffset,
+                                connectionResult = obj.AuthenticateAndConnect(serverUrl, collectionName, TeamProjectName, projectName,
+                                    teamName, teamGuid, UserTimeZoneOffset,
                                     authOrConnect: AuthenticateOrConnect.ConnectOnly);
                             }
                             else
                             {
-                                connectionResult = obj.AuthenticateAndConnect(ServerUrl, CollectionName, TeamProjectName, ProjectName,
-                                    teamName, TeamGUID, UserTimeZoneOffset,
+                                connectionResult = obj.AuthenticateAndConnect(serverUrl, collectionName, TeamProjectName, projectName,
+                                    teamName, teamGuid, UserTimeZoneOffset,
                                     authOrConnect: AuthenticateOrConnect.AuthenticateOnly);
                             }
 
@@ -593,7 +593,7 @@ namespace torneTo.Web.UI.Controllers
                 }
 
                 ViewBag.SelectedTab = SelectedTab;
-                ViewBag.ExternalCommandProjectName = ProjectName;
+                ViewBag.ExternalCommandProjectName = projectName;
                 ViewBag.ExternalCommandId = id;
             }
            

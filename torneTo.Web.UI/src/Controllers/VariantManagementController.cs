@@ -538,8 +538,8 @@ namespace torneTo.Web.UI.Controllers
             // array.
             int[] workitemids = { sourceWorkItemId };
 
-            VariantFetchLevel VariantFetchLevel = VariantFetchLevel.ExistingVariant;
-            var parameters = $"/VariantManagement/IsVariantExists?variantFetchLevel={VariantFetchLevel.ToString()}";
+            VariantFetchLevel variantFetchLevel = VariantFetchLevel.ExistingVariant;
+            var parameters = $"/VariantManagement/IsVariantExists?variantFetchLevel={variantFetchLevel.ToString()}";
             var uri = $"{mServiceAddress}{SERVICE_VARIANT_MANAGEMENT}{parameters}";
 
             try

@@ -1449,10 +1449,10 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                     // The data must deserialize to RenameJobData. Malformed data throws, which the
                     // empty catch turns into an Error result with no payload.
                     RenameJobData jsonData = JsonConvert.DeserializeObject<RenameJobData>(data);
-                    ScItemCollection FilesAndFolderCollection = this.QWizardFolderAndFileCollection;
-                    if (FilesAndFolderCollection != null)
+                    ScItemCollection filesAndFolderCollection = this.QWizardFolderAndFileCollection;
+                    if (filesAndFolderCollection != null)
                     {
-                        ScItem itemToSet = GetScItemByRelServerPath(jsonData.RelServerPath, FilesAndFolderCollection);
+                        ScItem itemToSet = GetScItemByRelServerPath(jsonData.RelServerPath, filesAndFolderCollection);
                         if (itemToSet != null)
                         {
                             itemToSet.Name = jsonData.OldValue;
@@ -1461,7 +1461,7 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                             // path "/F/B" becomes "/F/A". Every occurrence of the new value in the
                             // path is replaced.
                             itemToSet.RelServerPath = itemToSet.RelServerPath.Replace(jsonData.NewValue, jsonData.OldValue);
-                            this.QWizardFolderAndFileCollection = FilesAndFolderCollection;
+                            this.QWizardFolderAndFileCollection = filesAndFolderCollection;
                         }
                     }
 
@@ -1484,18 +1484,18 @@ namespace torneTo.Web.UI.Areas.QWizard.Controllers
                 if (operation == "Move")
                 {
                     MoveJobResult jsonData = JsonConvert.DeserializeObject<MoveJobResult>(data);
-                    ScItemCollection FilesAndFolderCollection = this.QWizardFolderAndFileCollection;
-                    if (FilesAndFolderCollection != null)
+                    ScItemCollection filesAndFolderCollection = this.QWizardFolderAndFileCollection;
+                    if (filesAndFolderCollection != null)
                     {
                         ScItem itemToSet =
-                            GetScItemByRelServerPath(jsonData.OldRelServerPath, FilesAndFolderCollection);
+                            GetScItemByRelServerPath(jsonData.OldRelServerPath, filesAndFolderCollection);
                         if (itemToSet != null)
                         {
                             // The item is found by its old path and has the new path segment
                             // replaced back with the old one. For example, with new "/X/Doc" and
                             // old "/Y/Doc", the path "/X/Doc" becomes "/Y/Doc".
                             itemToSet.RelServerPath = itemToSet.RelServerPath.Replace(jsonData.RelServerPath, jsonData.OldRelServerPath);
-                            this.QWizardFolderAndFileCollection = FilesAndFolderCollection;
+                            this.QWizardFolderAndFileCollection = filesAndFolderCollection;
                         }
                     }
 
