@@ -159,13 +159,13 @@ namespace torneTo.Web.UI.Controllers
 
             // When the cast produced null, this call receives a null collection; the earlier
             // empty-id branch is the only path that always serializes an empty model.
-            DataSourceResult result1 = LinkedWorkItemCollectionObject.ToDataSourceResult(dataSourceRequest);
-            JsonResult result2 = Json(result1);
+            DataSourceResult dataSourceResult = LinkedWorkItemCollectionObject.ToDataSourceResult(dataSourceRequest);
+            JsonResult jsonResult = Json(dataSourceResult);
 
-            result2.MaxJsonLength = int.MaxValue;
+            jsonResult.MaxJsonLength = int.MaxValue;
             DebugLogger.LogDebug("AllLinksController.PopulateAllLinksControlListView() :: End");
 
-            return result2;
+            return jsonResult;
         }
 
 
