@@ -46,10 +46,9 @@ namespace torneTo.BAL
             String result = String.Empty;
             try
             {
-                // The "as" cast gives null when ConfigureParamsPair is not a List<PropertyPair>.
-                // In that case, and when any exception is caught, the method returns String.Empty,
-                // not the input HTML.
-                List<PropertyPair> configParamsList = fieldValueExist.ConfigureParamsPair as List<PropertyPair>;
+                // When ConfigureParamsPair is null, and when any exception is caught, the method
+                // returns String.Empty, not the input HTML.
+                List<PropertyPair> configParamsList = fieldValueExist.ConfigureParamsPair;
                 if (configParamsList != null)
                 {
                     // Each pair replaces every literal, case-sensitive "{{Name}}" in the same

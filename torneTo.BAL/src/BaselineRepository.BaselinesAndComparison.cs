@@ -202,7 +202,7 @@ namespace torneTo.BAL
                     if (createdBaseline.BindWithReview)
                     {
                         DebugLogger.LogInfo("Baseline should be bind with review.");
-                        ReviewRepository reviewRepo = new ReviewRepository(mPersistenceServer, (string)null);
+                        ReviewRepository reviewRepo = new ReviewRepository(mPersistenceServer, null);
                         Dictionary<string, int> dictBindReview = new Dictionary<string, int>();
                         dictBindReview.Add(createdBaseline.SourceControlFileItem.RelServerPath, createdBaseline.ReviewId);
                         reviewRepo.BindBaselineWithReview(dictBindReview, new List<int>(), false);
@@ -346,7 +346,7 @@ namespace torneTo.BAL
 
         public OperationResult ExecuteWorkItemComparison(string componentName, object firstWorkItem, object firstWorkItemOfNextRev, object secondWorkItem, object secondWorkItemOfNextRev, MatchLinkTimeToFileCreationTime matchLinkTimeToFileCreationTime, string part, DateTime firstBaselineCreationTime, DateTime secondBaselineCreationTime, bool comparingWithCurrentVersion, bool existsInFirstBaseline, bool existsInSecondBaseline, string firstBaselineName, string secondBaselineName, bool isCompareProperties = false, bool isShowAllFields = false, bool isContextualLinkComparison = false, WorkItemInfoCollection allBaselineWorkItemsInfoCollection = null, WorkItemsDirectLinksInfo workItemsDirectLinksInfo = null, bool isShowRevisionInfoOnly = false, float tzoffset = 0, WorkItemPropertiesCollection layoutProperties = null, bool useFirstWiAsofLinks = false, bool useSecondWiAsofLinks = false, bool compareVersions = false)
         {
-            OperationResult op = new OperationResult(OperationStatusTypes.Failed, (string)null);
+            OperationResult op = new OperationResult(OperationStatusTypes.Failed, null);
             IServerElement firstBaselineWorkItem = firstWorkItem as IServerElement;
             IServerElement secondBaselineWorkItem = secondWorkItem as IServerElement;
             IServerElement firstBaselineLinkedWorkItem = firstWorkItemOfNextRev as IServerElement;

@@ -657,7 +657,7 @@ namespace torneTo.BAL
                     // Area and iteration nodes are passed into the copy tasks, but the wait on
                     // them happens only here, after the tasks were built.
                     getAreaIterationNodesTask.Wait();
-                    CommonUtility.RunTaskPool(lstCopyWorkItemTasks as IEnumerable<Task>, 20).Wait();
+                    CommonUtility.RunTaskPool(lstCopyWorkItemTasks, 20).Wait();
                     foreach (Task<Dictionary<int, IServerElement>> getTask in lstCopyWorkItemTasks)
                     {
                         getTask.Wait();

@@ -362,7 +362,7 @@ namespace torneTo.BAL
             {
                 try
                 {
-                    var defaultField = (defaultWorkItem.Properties[fldIndex] as IServerElementProperty);
+                    var defaultField = defaultWorkItem.Properties[fldIndex];
 
                     if (defaultField == null)
                     {

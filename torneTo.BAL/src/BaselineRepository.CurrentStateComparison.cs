@@ -459,7 +459,7 @@ namespace torneTo.BAL
         /// </summary>
         public OperationResult GetCoreWorkItems(List<int> workItemIds, List<int> workItemRevIds = null)
         {
-            var opResult = new OperationResult(OperationStatusTypes.Failed, (string)null);
+            var opResult = new OperationResult(OperationStatusTypes.Failed, null);
 
             try
             {

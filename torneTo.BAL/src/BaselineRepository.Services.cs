@@ -104,7 +104,7 @@ namespace torneTo.BAL
             {
                 return new BindingInfoCollection();
             }
-            return new ReviewRepository(mPersistenceServer, (string)null).BindBaselineWithReview(dictionary, reviewIds, isParamInt);
+            return new ReviewRepository(mPersistenceServer, null).BindBaselineWithReview(dictionary, reviewIds, isParamInt);
         }
 
         /// <summary>
@@ -138,12 +138,12 @@ namespace torneTo.BAL
         /// </summary>
         public ExportFileResult GenerateSmartReport(SmartReportParamCollection workItemInfos, bool onlyBodyHtml = false, float tzoffset = 0.0f)
         {
-            return new ReviewRepository(mPersistenceServer, (string)null).GenerateSmartReport(workItemInfos, onlyBodyHtml, tzoffset);
+            return new ReviewRepository(mPersistenceServer, null).GenerateSmartReport(workItemInfos, onlyBodyHtml, tzoffset);
         }
 
         public string GenerateSmartReportDatasource(SmartReportParamCollection workItemInfos, bool onlyBodyHtml = false, float tzOffset = 0)
         {
-            return new ReviewRepository(mPersistenceServer, (string)null).GenerateSmartReportDatasource(workItemInfos, onlyBodyHtml, tzOffset);
+            return new ReviewRepository(mPersistenceServer, null).GenerateSmartReportDatasource(workItemInfos, onlyBodyHtml, tzOffset);
         }
     }
 }

@@ -158,7 +158,7 @@ namespace torneTo.BAL
 
         private OperationResult GetCoreWorkItems(List<int> workItemIds, List<int> workItemRevIds = null)
         {
-            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, (string)null);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed, null);
             try
             {
                 List<object> workItemDetails = new List<object>();

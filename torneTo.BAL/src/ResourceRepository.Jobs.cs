@@ -26,7 +26,7 @@ namespace torneTo.BAL
             {
                 throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)WAStatusCode.ResourceSoftDeleteCheckOut }, HttpStatusCode.InternalServerError);
             }
-            ScItem scItemInfo = isFolder ? (ScItem)new ScFolderItem { Name = name } : new ScFileItem { Name = name, FileType = type };
+            ScItem scItemInfo = isFolder ? new ScFolderItem { Name = name } : new ScFileItem { Name = name, FileType = type };
             OperationResult deleteResult = mSourceControl.UpdateScItemDirectory(GetJobDirectoryModel(scItemInfo, relServerPath, null, type, isFolder, withWorkItemId), ScItemDirectoryUpdationAction.Delete);
             DebugLogger.LogEnd("ResourceRepository", "SoftDelete");
             return deleteResult.OperationStatus == OperationStatusTypes.Success ? WAStatusCode.HardDeleteReady.ToString() : deleteResult.Message;
@@ -63,7 +63,7 @@ namespace torneTo.BAL
                 {
                     throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)WAStatusCode.ResourceCheckedOut }, HttpStatusCode.InternalServerError);
                 }
-                ScItem scItemInfo = isFolder ? (ScItem)new ScFolderItem { Name = name } : new ScFileItem { Name = name, FileType = type };
+                ScItem scItemInfo = isFolder ? new ScFolderItem { Name = name } : new ScFileItem { Name = name, FileType = type };
                 OperationResult moveScItemResult = mSourceControl.UpdateScItemDirectory(GetJobDirectoryModel(scItemInfo, relServerPath, parentPath, type, isFolder, withWorkItemId), ScItemDirectoryUpdationAction.Move);
                 if (moveScItemResult.OperationStatus == OperationStatusTypes.Success)
                 {

@@ -520,7 +520,7 @@ namespace torneTo.BAL
                         DebugLogger.LogError(String.Format("{0} not found.Either it is deleted or renamed", serverPath));
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)DataStatus.NotFound }, HttpStatusCode.InternalServerError);
                     }
-                    ISourceControlItem sourceControlItem = mSourceControl.ActiveRootDirectory.GetByServerPath(serverPath) ?? (ISourceControlItem)mSourceControl.ActiveRootDirectory.Get(serverPath);
+                    ISourceControlItem sourceControlItem = mSourceControl.ActiveRootDirectory.GetByServerPath(serverPath) ?? mSourceControl.ActiveRootDirectory.Get(serverPath);
 
                     if (sourceControlItem != null)
                     {
@@ -598,7 +598,7 @@ namespace torneTo.BAL
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)DataStatus.AlreadyExists }, HttpStatusCode.InternalServerError);
                     }
                     ISourceControlItem sourceControlItem = mSourceControl.ActiveRootDirectory.GetByServerPath(oldServerPath)
-                        ?? (ISourceControlItem)mSourceControl.ActiveRootDirectory.Get(oldServerPath);
+                        ?? mSourceControl.ActiveRootDirectory.Get(oldServerPath);
 
                     if (sourceControlItem != null)
                     {
@@ -678,7 +678,7 @@ namespace torneTo.BAL
                         Utility.Log(LogLevel.Error, String.Format("{0} not found.Either it is deleted or renamed", relServerPath));
                         throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Status = (int)DataStatus.NotFound }, HttpStatusCode.InternalServerError);
                     }
-                    ISourceControlItem sourceControlItem = mSourceControl.ActiveRootDirectory.GetByServerPath(relServerPath) ?? (ISourceControlItem)mSourceControl.ActiveRootDirectory.Get(relServerPath);
+                    ISourceControlItem sourceControlItem = mSourceControl.ActiveRootDirectory.GetByServerPath(relServerPath) ?? mSourceControl.ActiveRootDirectory.Get(relServerPath);
 
                     if (sourceControlItem != null)
                     {

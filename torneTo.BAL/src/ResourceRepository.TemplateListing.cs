@@ -59,7 +59,7 @@ namespace torneTo.BAL
                     string sourcePath = this.mSourceControl.ServerPath + itemServerPath;
                     // Looks the item up by server path first and then by general lookup. The
                     // lookup as ISourceControlFile below runs only if both gave null.
-                    ISourceControlItem scElement = ((ISourceControlItem)this.mSourceControl.ActiveRootDirectory).GetByServerPath(sourcePath) ?? this.mSourceControl.ActiveRootDirectory.Get(sourcePath) as ISourceControlItem;
+                    ISourceControlItem scElement = this.mSourceControl.ActiveRootDirectory.GetByServerPath(sourcePath) ?? this.mSourceControl.ActiveRootDirectory.Get(sourcePath);
 
                     if (scElement == null)
                     {

@@ -263,9 +263,9 @@ namespace torneTo.BAL
                 {
                     string apiMethod = "getAll";
                     string DMSServicePath = BalCommonUtility.GetDMSServicePath();
-                    string extractedCollectionName = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionName"].ToString();
-                    string extractedCollectionId = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionId"].ToString();
-                    string extractedUrl = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["SetServerUri"].ToString();
+                    string extractedCollectionName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
+                    string extractedCollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
+                    string extractedUrl = mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
 
                     // Set the collection name directly before sending the URL
                     extractedUrl = SetCollectionNameInServerUrl(extractedUrl, extractedCollectionName);
@@ -409,9 +409,9 @@ namespace torneTo.BAL
                     string user = GetTfsUserInfo();
                     string sourceControlType = getSourceControlType();
                     string DMSServicePath = BalCommonUtility.GetDMSServicePath();
-                    string extractedCollectionName = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionName"].ToString();
-                    string extractedCollectionId = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionId"].ToString();
-                    string extractedUrl = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["SetServerUri"].ToString();
+                    string extractedCollectionName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
+                    string extractedCollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
+                    string extractedUrl = mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
 
                     // Set the collection name directly before sending the URL
                     extractedUrl = SetCollectionNameInServerUrl(extractedUrl, extractedCollectionName);
@@ -544,9 +544,9 @@ namespace torneTo.BAL
                     tfsprojectGuid = tfsprojectGuid.Replace("{", "").Replace("}", "");
                 }
 
-                string extractedCollectionId = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionId"].ToString();
-                string extractedCollectionName = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["collectionName"].ToString();
-                string connectedTeamGuid = ((IReadOnlyDictionary<string, object>)mPersistenceServer.ServerSettings.Settings)["connectedteamguid"].ToString();
+                string extractedCollectionId = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
+                string extractedCollectionName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
+                string connectedTeamGuid = mPersistenceServer.ServerSettings.Settings["connectedteamguid"].ToString();
                 // A null TfsLoggedInUserInfo throws here, and the method returns null.
                 string userGuid = mPersistenceServer.TfsLoggedInUserInfo.Id;
                 string sourceControlType = getSourceControlType();
@@ -596,9 +596,8 @@ namespace torneTo.BAL
             ScItemCollection scItemCollection = new ScItemCollection();
 
             // Precondition: the instance was built with a file type the constructor maps. A null
-            // mSourceControl makes this line throw rather than return. A source control that does
-            // not implement IBlobPersistence also throws, with InvalidCastException.
-            if (!((IBlobPersistence)mSourceControl).IsSourceControl || string.IsNullOrEmpty(type))
+            // mSourceControl makes this line throw rather than return.
+            if (!mSourceControl.IsSourceControl || string.IsNullOrEmpty(type))
             {
                 Utility.Log(LogLevel.Error, "Persistance Server is Null.");
                 Utility.Log(LogLevel.Debug, "ResourceRepository.GetScItemMetaInfoCollection::End");

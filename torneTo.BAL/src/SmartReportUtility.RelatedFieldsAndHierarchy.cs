@@ -293,7 +293,7 @@ namespace torneTo.BAL
                                         // every file before any inline image.
                                         for (int i = 0; i < cnt; i++)
                                         {
-                                            IServerElementAttachment attachedFile = (IServerElementAttachment)attachments[i];
+                                            IServerElementAttachment attachedFile = attachments[i];
                                             propertyValue += PrepareDownloadTag(attachedFile, attachedFile.Uri.ToString(), "");
                                         }
                                         for (int j = 0; j < cnt; j++)

@@ -456,8 +456,8 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        tableCell.Blocks.Insert(0, (Paragraph)paragraphStart);
-                        tableCell.Blocks.Insert(tableCell.Blocks.Count, (Paragraph)paragraphEnd);
+                        tableCell.Blocks.Insert(0, paragraphStart);
+                        tableCell.Blocks.Insert(tableCell.Blocks.Count, paragraphEnd);
 
                         if (((Paragraph)tableCell.Blocks[0]).Inlines.Count == 0)
                         {

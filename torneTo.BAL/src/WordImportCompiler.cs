@@ -81,7 +81,7 @@ namespace torneTo.BAL
                         
                         // The as-casts give null when a step returns a Tag of a different type;
                         // the later steps depend on these types.
-                        List<IToken> tokens = tokenMetaInfo.TokenCollection as List<IToken>;
+                        List<IToken> tokens = tokenMetaInfo.TokenCollection;
                        
                         OperationResult wordParseTreeResult = GenerateWordParseTree(tokens, productionRuleInfo);
                         if (wordParseTreeResult.OperationStatus == OperationStatusTypes.Success)

@@ -79,8 +79,8 @@ namespace torneTo.BAL.Repositories
                             workItemProperties = GetWorkItemProperties(element, dataitem.displayProps, false, dataitem.displayPropsNumbering, ref systemTagFields, null, testCaseDetailedCollection);
                         }
                         string projectId = string.Empty;
-                        var projectIdkey = ((IReadOnlyDictionary<String, Object>)mPersistenceServer.ServerSettings.Settings)["collectionId"].ToString();
-                        var projectName = ((IReadOnlyDictionary<String, Object>)mPersistenceServer.ServerSettings.Settings)["collectionName"].ToString();
+                        var projectIdkey = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
+                        var projectName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
                         ConfigureParameterField configureProjectIdField = new ConfigureParameterField();
                         // When loading from the secondary project no project id is resolved, so
                         // the configure field stays empty and no configure value pair is attached.
@@ -351,8 +351,8 @@ namespace torneTo.BAL.Repositories
             {
                 // Project settings are read again on every recursive call; the projectId passed
                 // down is the one resolved once at the root.
-                var projectIdkey = ((IReadOnlyDictionary<String, Object>)mPersistenceServer.ServerSettings.Settings)["collectionId"].ToString();
-                var projectName = ((IReadOnlyDictionary<String, Object>)mPersistenceServer.ServerSettings.Settings)["collectionName"].ToString();
+                var projectIdkey = mPersistenceServer.ServerSettings.Settings["collectionId"].ToString();
+                var projectName = mPersistenceServer.ServerSettings.Settings["collectionName"].ToString();
                 ConfigureParameterField configureProjectIdField = new ConfigureParameterField();
                 if (!isChangeProject)
                 {
@@ -620,7 +620,7 @@ namespace torneTo.BAL.Repositories
             {
                 // The read-only list is fetched once per call, keyed by the collection id from the
                 // server settings, and reused for every property.
-                Feature readOnlyFieldsFromAdminPanel = CommonUtility.GetReadOnlyFieldsFromAdminPanelReadOnlySection(((IReadOnlyDictionary<String, Object>)mPersistenceServer.ServerSettings.Settings)["collectionId"] as String);
+                Feature readOnlyFieldsFromAdminPanel = CommonUtility.GetReadOnlyFieldsFromAdminPanelReadOnlySection(mPersistenceServer.ServerSettings.Settings["collectionId"] as String);
                 foreach (WorkItemProperties property in childSection.Properties)
                 {
                     // Each property is written inside its own try block, so one failing field is

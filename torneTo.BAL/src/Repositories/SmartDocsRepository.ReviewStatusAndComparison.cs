@@ -56,7 +56,7 @@ namespace torneTo.BAL.Repositories
                                    {
                                       versionMeta.Status = "Cancelled";
                                    }
-                                   else if (reviewMetaInfo.State == (ReviewStates)ReviewStates.Closed)
+                                   else if (reviewMetaInfo.State == ReviewStates.Closed)
                                    {
                                       // All four rejection variants, including the forced
                                       // ones, map to the single "Rejected" status.

@@ -323,7 +323,7 @@ namespace torneTo.BAL.Repositories
             {
                 // guids must be a JSON string array. Input that fails to parse is logged by the
                 // catch, and an empty collection is returned.
-                string[] workingItemInstanceGuids = (string[])JsonConvert.DeserializeObject<string[]>(guids);
+                string[] workingItemInstanceGuids = JsonConvert.DeserializeObject<string[]>(guids);
 
                 // When the cache key is missing or the cached list is empty, an empty collection
                 // is returned.

@@ -376,7 +376,7 @@ namespace torneTo.BAL.Repositories
                 IServerElementBase[] virtualServerElementsArrayCast = new IServerElementBase[serverElements.Length + firstElement.Length];
                 Array.Copy(firstElement, virtualServerElementsArrayCast, firstElement.Length);
                 Array.Copy(serverElements, 0, virtualServerElementsArrayCast, firstElement.Length, serverElements.Length);
-                virtualElements = virtualServerElementsArrayCast.Cast<IServerElement>().Select(item => (IServerElement)item).ToList();
+                virtualElements = virtualServerElementsArrayCast.Cast<IServerElement>().ToList();
             }
 
 
@@ -435,7 +435,7 @@ namespace torneTo.BAL.Repositories
 
                 if (serverElements != null && serverElements.Length > 0)
                 {
-                    elements = serverElements.Cast<IServerElement>().Select(item => (IServerElement)item).ToList();
+                    elements = serverElements.Cast<IServerElement>().ToList();
                 }
                 
             }

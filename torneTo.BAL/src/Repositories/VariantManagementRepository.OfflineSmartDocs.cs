@@ -316,12 +316,12 @@ namespace torneTo.BAL.Repositories
                     });
                 List<IServerElementBase> wisFromPackage = new List<IServerElementBase>();
                 IServerElementBase[] serverElements =  mPersistenceServer.ServerElements.Get(wisToGet.ToArray(), true, true, true);
-                wisFromPackage.AddRange(((IServerElementBase[])(serverElements)).ToList());
+                wisFromPackage.AddRange(serverElements.ToList());
                 
                 if (shouldGetUpdateId && wisToGetWithUpdateId.Count > 0)
                 {
                     IServerElementBase[] serverElementsWithUpdateIds = mPersistenceServer.ServerElements.Get(wisToGetWithUpdateId.ToArray(), true, true, true, null, shouldGetUpdateId);
-                    wisFromPackage.AddRange(((IServerElementBase[])(serverElementsWithUpdateIds)).ToList());
+                    wisFromPackage.AddRange(serverElementsWithUpdateIds.ToList());
                 }
 
                 TestCaseDetailedCollection testCaseDetailedInfosLocal = mPersistenceServer.ServerElements.GetTestCaseCollection(testCaseWisToGet, testCaseWisRevToGet, true);

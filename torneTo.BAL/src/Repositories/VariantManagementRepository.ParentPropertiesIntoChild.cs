@@ -23,7 +23,7 @@ namespace torneTo.BAL.Repositories
                     if (childServerElement.Properties.Contains(item.Name) && pServerElement.Properties.Contains(item.Name))
                     {
                         IServerElementProperty spropImage = childServerElement.Properties[item.Name];
-                        IServerElementProperty parentServerElementProperty = (IServerElementProperty)pServerElement.Properties[item.Name];
+                        IServerElementProperty parentServerElementProperty = pServerElement.Properties[item.Name];
                         // An indexer hit can still yield null, so both entries are checked before
                         // the value is assigned.
                         if (spropImage != null && parentServerElementProperty != null)

@@ -162,7 +162,7 @@ namespace torneTo.BAL.Repositories
 
                     if (serverElements != null && serverElements.Length > 0)
                     {
-                        serverElement = serverElements.Cast<IServerElement>().Select(item => item as IServerElement).ToList();
+                        serverElement = serverElements.Cast<IServerElement>().ToList();
                     }
                 }
 

@@ -515,7 +515,7 @@ namespace torneTo.BAL.Models.VariantManagement
 
                     foreach (IServerElement element in mPersistenceServer.ServerElements.GetByQuery(iDsAsString, true, true, 0, true, false))
                     {
-                        IServerElement serverElementfromCache = element as IServerElement;
+                        IServerElement serverElementfromCache = element;
                         lock (mWisCache)
                         {
                             mWisCache[element.Id] = serverElementfromCache;
