@@ -123,8 +123,6 @@ namespace torneTo.BAL
             
             try
             {
-                List<string> reviewReportApprovalSignatureSummary = null;
-
                 // DocumentBuilder writes into the output document.
                 DocumentBuilder builder = new DocumentBuilder(templateDocument);
                 // Content is added after everything already in the template, starting on a new

@@ -762,7 +762,7 @@ namespace torneTo.Web.Common
             string wiType = serverElement.Type;
             int workItemId = serverElement.Id;
             int linkedWorkItemUpdateId = -1;
-            int testCaseId = -1, tempTestCaseId = -1;
+            int tempTestCaseId = -1;
 
             if (serverElement.Properties.Contains(CONST_REF_TESTCASEID))
             {
