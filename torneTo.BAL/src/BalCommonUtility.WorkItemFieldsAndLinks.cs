@@ -49,8 +49,8 @@ namespace torneTo.BAL
                 lstsrcFields = new List<IServerElementProperty>();
                 foreach (string referenceName in referenceNamesList)
                 {
-                    IServerElementProperty field1 = srcWorkItem.Properties[referenceName];
-                    lstsrcFields.Add(field1);
+                    IServerElementProperty requestedField = srcWorkItem.Properties[referenceName];
+                    lstsrcFields.Add(requestedField);
                 }
             }
             else

@@ -595,12 +595,12 @@ namespace torneTo.BAL
 
                         existingWorkItems.Add(id);
 
-                        var result2 = persistenceServer.ServerElements.Get(existingWorkItems.ToArray(), true, true, true);
+                        var existingServerElements = persistenceServer.ServerElements.Get(existingWorkItems.ToArray(), true, true, true);
 
-                        if (result2.Length > 0)
+                        if (existingServerElements.Length > 0)
                         {
                             result = new OperationResult(OperationStatusTypes.Success, id);
-                            serverElement = result2[0] as IServerElement;
+                            serverElement = existingServerElements[0] as IServerElement;
                         }
                     }
                     else

@@ -127,14 +127,14 @@ namespace torneTo.BAL
             // The running collection grows across both baselines. It later feeds the deleted-id
             // lookup and deletedWorkItemIds.
             totalInfoCollection.AddRange(firstWorkItemInfosCollection);
-            int count1 = firstWorkItemInfosCollection.Count;
-            int[] firstWorkItemIdsList = new int[count1];
-            int[] firstWorkItemRevisionsList = new int[count1];
+            int firstWorkItemCount = firstWorkItemInfosCollection.Count;
+            int[] firstWorkItemIdsList = new int[firstWorkItemCount];
+            int[] firstWorkItemRevisionsList = new int[firstWorkItemCount];
 
             Dictionary<int, int> firstWiRevision = new Dictionary<int, int>();
 
 
-            for (int counter = 0; counter < count1; counter++)
+            for (int counter = 0; counter < firstWorkItemCount; counter++)
             {
                 firstWorkItemIdsList[counter] = firstWorkItemInfosCollection[counter].WorkItemId;
                 firstWorkItemRevisionsList[counter] = firstWorkItemInfosCollection[counter].RevisionNumber;
@@ -593,12 +593,12 @@ namespace torneTo.BAL
             GetDeletedWorkItemIds(firstSecondWorkItemIds);
 
 
-            int count1 = firstWorkItemInfosCollection.Count;
-            int[] firstWorkItemIdsList = new int[count1];
-            int[] firstWorkItemRevisionsList = new int[count1];
-            int[] firstWorkItemNextRevisionsList = new int[count1];
+            int firstWorkItemCount = firstWorkItemInfosCollection.Count;
+            int[] firstWorkItemIdsList = new int[firstWorkItemCount];
+            int[] firstWorkItemRevisionsList = new int[firstWorkItemCount];
+            int[] firstWorkItemNextRevisionsList = new int[firstWorkItemCount];
 
-            for (int counter = 0; counter < count1; counter++)
+            for (int counter = 0; counter < firstWorkItemCount; counter++)
             {
                 firstWorkItemIdsList[counter] = firstWorkItemInfosCollection[counter].WorkItemId;
                 firstWorkItemRevisionsList[counter] = firstWorkItemInfosCollection[counter].RevisionNumber;
@@ -620,7 +620,7 @@ namespace torneTo.BAL
                 {
                     isNullNextItem = true;
                 }
-                for (int index = 0; index < count1; index++)
+                for (int index = 0; index < firstWorkItemCount; index++)
                 {
                     if (isNullNextItem)
                     {
@@ -801,11 +801,11 @@ namespace torneTo.BAL
             }
 
             WorkItemInfoCollection firstWorkItemInfosCollection = firstBaseline.WorkItemInfos;
-            int count1 = firstWorkItemInfosCollection.Count;
-            int[] firstWorkItemIdsList = new int[count1];
-            int[] firstWorkItemRevisionsList = new int[count1];
+            int firstWorkItemCount = firstWorkItemInfosCollection.Count;
+            int[] firstWorkItemIdsList = new int[firstWorkItemCount];
+            int[] firstWorkItemRevisionsList = new int[firstWorkItemCount];
 
-            for (int counter = 0; counter < count1; counter++)
+            for (int counter = 0; counter < firstWorkItemCount; counter++)
             {
                 firstWorkItemIdsList[counter] = firstWorkItemInfosCollection[counter].WorkItemId;
                 firstWorkItemRevisionsList[counter] = firstWorkItemInfosCollection[counter].RevisionNumber;
@@ -822,8 +822,8 @@ namespace torneTo.BAL
                 firstWorkItemsList.Add(firstWorkItems[i] as IServerElement);
             }
 
-            firstWorkItemRevisionsList = new int[count1];
-            for (int counter = 0; counter < count1; counter++)
+            firstWorkItemRevisionsList = new int[firstWorkItemCount];
+            for (int counter = 0; counter < firstWorkItemCount; counter++)
             {
                 // The next revision after the snapshot, for example 3 becomes 4.
                 firstWorkItemRevisionsList[counter] = firstWorkItemInfosCollection[counter].RevisionNumber + 1;
@@ -839,7 +839,7 @@ namespace torneTo.BAL
 
             // Items without a later revision come back null. Their indexes are kept so the current
             // state fetched below lands in the same position.
-            for (int i = 0; i < count1; i++)
+            for (int i = 0; i < firstWorkItemCount; i++)
             {
                 IServerElement item = firstWorkItemsNext[i] as IServerElement;
                 if (item == null)

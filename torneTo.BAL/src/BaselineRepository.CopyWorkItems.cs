@@ -123,10 +123,10 @@ namespace torneTo.BAL
                                 //Check if links are already present
                                 bool addLink = true;
 
-                                for (int index2 = 0; index2 < sourceParentWorkItem.Links.Count; index2++)
+                                for (int linkIndex = 0; linkIndex < sourceParentWorkItem.Links.Count; linkIndex++)
                                 {
                                     IServerElementRelatedLink serverElementRelatedLink =
-                                        sourceParentWorkItem.Links[index2] as IServerElementRelatedLink;
+                                        sourceParentWorkItem.Links[linkIndex] as IServerElementRelatedLink;
                                     if (serverElementRelatedLink != null)
                                     {
                                         // addLink is reassigned on every related link, but the
@@ -187,9 +187,9 @@ namespace torneTo.BAL
                         parentWorkItem.SyncToLatest();
                         //Check if links are already present
                         bool addLink = true;
-                        for (int index2 = 0; index2 < parentWorkItem.Links.Count; index2++)
+                        for (int linkIndex = 0; linkIndex < parentWorkItem.Links.Count; linkIndex++)
                         {
-                            IServerElementRelatedLink serverElementRelatedLink = parentWorkItem.Links[index2] as IServerElementRelatedLink;
+                            IServerElementRelatedLink serverElementRelatedLink = parentWorkItem.Links[linkIndex] as IServerElementRelatedLink;
                             if (serverElementRelatedLink != null)
                             {
                                 // Any existing related link to the child, whatever its type, stops

@@ -104,10 +104,10 @@ namespace torneTo.BAL
                         // These are the ids that got no later revision. The loop below fills them
                         // in from the baseline revision itself, so every requested id still has
                         // one entry in the list.
-                        List<int> defferentWorkItemIds = sourceWorkItem.Except(list).ToList();
+                        List<int> differentWorkItemIds = sourceWorkItem.Except(list).ToList();
                         foreach (var workItem in firstBaselineItems)
                         {
-                            if (defferentWorkItemIds.Contains(workItem.Id))
+                            if (differentWorkItemIds.Contains(workItem.Id))
                             {
                                 // The baseline revision stands in for the missing later one, so
                                 // the comparer sees no link change for items untouched since the
@@ -231,10 +231,10 @@ namespace torneTo.BAL
                         List<int> sourceWorkItem = firstWorkItemIds.ToList();
                         // These ids have no revision after the first baseline. They are filled in
                         // below from the first baseline's own items.
-                        List<int> defferentWorkItemIds = sourceWorkItem.Except(workItemIdsOfFWIS).ToList();
+                        List<int> differentWorkItemIds = sourceWorkItem.Except(workItemIdsOfFWIS).ToList();
                         foreach (var workItem in firstBaselineItems)
                         {
-                            if (defferentWorkItemIds.Contains(workItem.Id))
+                            if (differentWorkItemIds.Contains(workItem.Id))
                             {
                                 firstWorkItemsFromServerList.Add(workItem as IServerElement);
                             }
@@ -263,10 +263,10 @@ namespace torneTo.BAL
                             // The difference is taken against the first baseline's ids, so any id
                             // with no later second-side revision is filled from
                             // secondBaselineItems.
-                            List<int> defferentWorkItemIds2 = sourceWorkItem2.Except(workItemIdsOfSWIS).ToList();
+                            List<int> differentWorkItemIds2 = sourceWorkItem2.Except(workItemIdsOfSWIS).ToList();
                             foreach (var workItem in secondBaselineItems)
                             {
-                                if (defferentWorkItemIds2.Contains(workItem.Id))
+                                if (differentWorkItemIds2.Contains(workItem.Id))
                                 {
                                     secondWorkItemsFromServerList.Add(workItem as IServerElement);
                                 }
@@ -385,10 +385,10 @@ namespace torneTo.BAL
                         List<int> sourceWorkItem = firstWorkItemIds.ToList();
                         // These are ids with no revision past the first baseline. Their baseline
                         // revision stands in for them below.
-                        List<int> defferentWorkItemIds = sourceWorkItem.Except(workItemIdsOfFWIS).ToList();
+                        List<int> differentWorkItemIds = sourceWorkItem.Except(workItemIdsOfFWIS).ToList();
                         foreach (var workItem in firstBaselineItems)
                         {
-                            if (defferentWorkItemIds.Contains(workItem.Id))
+                            if (differentWorkItemIds.Contains(workItem.Id))
                             {
                                 firstWorkItemsFromServerList.Add(workItem as IServerElement);
                             }
@@ -412,10 +412,10 @@ namespace torneTo.BAL
                                 }
                             }
                             List<int> sourceWorkItem2 = firstWorkItemIds.ToList();
-                            List<int> defferentWorkItemIds2 = sourceWorkItem2.Except(workItemIdsOfSWIS).ToList();
+                            List<int> differentWorkItemIds2 = sourceWorkItem2.Except(workItemIdsOfSWIS).ToList();
                             foreach (var workItem in secondBaselineItems)
                             {
-                                if (defferentWorkItemIds2.Contains(workItem.Id))
+                                if (differentWorkItemIds2.Contains(workItem.Id))
                                 {
                                     secondWorkItemsFromServerList.Add(workItem as IServerElement);
                                 }

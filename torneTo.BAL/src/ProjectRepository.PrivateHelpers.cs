@@ -201,9 +201,9 @@ namespace torneTo.BAL
                     }
                 }
 
-                IServerElementBase[] serverElements1 = elements.ToArray();
+                IServerElementBase[] serverElementBases = elements.ToArray();
 
-               if (serverElements1 != null)
+               if (serverElementBases != null)
                 {
                     foreach (IServerElement element in elements)
                     {

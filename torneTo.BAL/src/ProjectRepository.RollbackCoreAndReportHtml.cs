@@ -197,12 +197,12 @@ namespace torneTo.BAL
                             {
                                 for (int countInner = 0; countInner < countIndex; countInner++)
                                 {
-                                    IServerElementProperty property1 = serverElement.Properties[countInner];
-                                    if (property1.Name == "Test Case Id")
+                                    IServerElementProperty innerProperty = serverElement.Properties[countInner];
+                                    if (innerProperty.Name == "Test Case Id")
                                     {
-                                        if (!testCaseCollection.Contains(property1.Value?.ToString()))
+                                        if (!testCaseCollection.Contains(innerProperty.Value?.ToString()))
                                         {
-                                            testCaseCollection.Add(property1.Value?.ToString());
+                                            testCaseCollection.Add(innerProperty.Value?.ToString());
                                             if (serverElement.Properties.Contains(ProjectConstantData.CONST_TEST_SUITE_FIELD_RESOLVEDBY))
                                             {
                                                 // The approval state is read from the element's
@@ -220,9 +220,9 @@ namespace torneTo.BAL
                                             }
                                         }
                                     }
-                                    else if (property1.Name == ProjectConstantData.CONST_TESTPLAN_FIELD_OUTCOME)
+                                    else if (innerProperty.Name == ProjectConstantData.CONST_TESTPLAN_FIELD_OUTCOME)
                                     {
-                                        var outCome = property1.Value?.ToString();
+                                        var outCome = innerProperty.Value?.ToString();
                                         // Any outcome that is not empty and not "Active"
                                         // (case-insensitive) counts as executed. This is counted
                                         // per test point, not per distinct case, so two points of
@@ -245,12 +245,12 @@ namespace torneTo.BAL
                                 testCaseCount++;
                                 for (int countInner = 0; countInner < countIndex; countInner++)
                                 {
-                                    IServerElementProperty property1 = serverElement.Properties[countInner];
+                                    IServerElementProperty innerProperty = serverElement.Properties[countInner];
                                     // Only the first resolved-by property is used. The break stops
                                     // double counting if the field appears more than once.
-                                    if (property1.Name == ProjectConstantData.CONST_TEST_SUITE_FIELD_RESOLVEDBY)
+                                    if (innerProperty.Name == ProjectConstantData.CONST_TEST_SUITE_FIELD_RESOLVEDBY)
                                     {
-                                        if (string.IsNullOrEmpty(property1.Value?.ToString()))
+                                        if (string.IsNullOrEmpty(innerProperty.Value?.ToString()))
                                         {
                                             testNotApprovedCount++;
                                             break;
@@ -314,7 +314,7 @@ namespace torneTo.BAL
             }
 
             //Split entire work items into batch with 19 count. It was analyized, 19 is the optimum number that will fetch testcase and plan type works from TFS.
-            var result1 = CommonUtility.SplitList(workItemIdCollection.ToList(), batchCount);
+            var workItemIdBatches = CommonUtility.SplitList(workItemIdCollection.ToList(), batchCount);
             List<Task<List<IServerElementBase>>> taskList = new List<Task<List<IServerElementBase>>>();
             try
             {
@@ -356,7 +356,7 @@ namespace torneTo.BAL
                             }
                         }
 
-                        foreach (List<int> ints in result1)
+                        foreach (List<int> ints in workItemIdBatches)
                         {
                             //Create task for each batch
                             Task<List<IServerElementBase>> backlogItems = new Task<List<IServerElementBase>>(() =>
@@ -393,7 +393,7 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        foreach (List<int> ints in result1)
+                        foreach (List<int> ints in workItemIdBatches)
                         {
                             //Create task for each batch
                             Task<List<IServerElementBase>> backlogItems = new Task<List<IServerElementBase>>(() => {
@@ -534,20 +534,20 @@ namespace torneTo.BAL
                 }
             }
             string smartResult = string.Empty;
-            string wiql1 = string.Empty;
+            string queryText = string.Empty;
             if (!string.IsNullOrEmpty(wiql))
             {
-                wiql1 = wiql;
+                queryText = wiql;
                 // Passing the ids string sends the call down the caller-query branch. The date
                 // format and test plan info are passed as null there, so testPlanInfo is left
                 // untouched.
-                smartResult = GetSmartReportHtmlByQueryString(workItemIds, wiql1, reportPath, cssPath, workItemUrl, isAllowedTestApiWork, isSkipTestCase, ids, tzoffset, null,null, testConfiguration, component);
+                smartResult = GetSmartReportHtmlByQueryString(workItemIds, queryText, reportPath, cssPath, workItemUrl, isAllowedTestApiWork, isSkipTestCase, ids, tzoffset, null,null, testConfiguration, component);
             }
             else
             {
                 // Passing null ids sends the call down the template WIQL branch, where test plan
                 // counts can be written into testPlanInfo.
-                smartResult = GetSmartReportHtmlByQueryString(workItemIds, wiql1, reportPath, cssPath, workItemUrl, isAllowedTestApiWork, isSkipTestCase, null, tzoffset, dateTimeFormatInfo,testPlanInfo,testConfiguration, component);
+                smartResult = GetSmartReportHtmlByQueryString(workItemIds, queryText, reportPath, cssPath, workItemUrl, isAllowedTestApiWork, isSkipTestCase, null, tzoffset, dateTimeFormatInfo,testPlanInfo,testConfiguration, component);
             }
             DebugLogger.LogDebug("ProjectRepository.GetSmartReportHtmlByWorkItemIds:: End");
             return smartResult;

@@ -329,7 +329,7 @@ namespace torneTo.BAL
             {
                 for (int i = 0; i < result.Count; i++)
                 {
-                    List<int> ids1 = new List<int>();
+                    List<int> previousWorkItemIds = new List<int>();
                     IServerElement wi = result[i] as IServerElement;
                     // i+1 even means i is odd, the revision+1 slot. If that revision exists, it is
                     // returned as is.
@@ -343,8 +343,8 @@ namespace torneTo.BAL
                             IServerElement earlierWi = result[i - 1] as IServerElement;
                             if (earlierWi != null)
                             {
-                                ids1.Add(earlierWi.Id);
-                                var workItem = this.GetCoreWorkItems(ids1, null).Tag as List<object>;
+                                previousWorkItemIds.Add(earlierWi.Id);
+                                var workItem = this.GetCoreWorkItems(previousWorkItemIds, null).Tag as List<object>;
                                 // workItem is not null-checked before Count. A null Tag from the
                                 // refetch would throw here.
                                 if (workItem.Count > 0 && workItem[0] != null)
@@ -372,7 +372,7 @@ namespace torneTo.BAL
         public bool IsWorkItemDescriptionReadOnly(string workItemId)
         {
             DebugLogger.LogStart($"{nameof(ProjectRepository)}", $"{nameof(IsWorkItemDescriptionReadOnly)}");
-            bool bRetVal = false;
+            bool isReadOnly = false;
             try
             {
                 var workItem = this.mPersistenceServer.ServerElements[workItemId] as IServerElement;
@@ -390,7 +390,7 @@ namespace torneTo.BAL
                     workItem.SyncToLatest();
                     if (workItem.Properties[CONST_DESCRIPTION].IsEditable == false)
                     {
-                        bRetVal = true;
+                        isReadOnly = true;
                     }
                 }
             }
@@ -400,7 +400,7 @@ namespace torneTo.BAL
             }
 
             DebugLogger.LogEnd($"{nameof(ProjectRepository)}", $"{nameof(IsWorkItemDescriptionReadOnly)}");
-            return bRetVal;
+            return isReadOnly;
         }
         #endregion
 

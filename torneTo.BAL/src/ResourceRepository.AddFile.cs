@@ -495,7 +495,7 @@ namespace torneTo.BAL
 
                         //Update files information.
                         scItemDirectoryUpdationModel.ScItemMetaFileInfo = tResult;
-                        var result1 = mSourceControl.UpdateScItemDirectory(scItemDirectoryUpdationModel, ScItemDirectoryUpdationAction.Add);
+                        var directoryUpdateResult = mSourceControl.UpdateScItemDirectory(scItemDirectoryUpdationModel, ScItemDirectoryUpdationAction.Add);
                         // Post-add hooks run before the listing result is checked, so they run
                         // even when the listing update failed. PDOC files additionally notify
                         // variant management.
@@ -508,7 +508,7 @@ namespace torneTo.BAL
                             VariantManagementRepository variantManagementRepository = new VariantManagementRepository(mPersistenceServer);
                             variantManagementRepository.AfterAddFile(tResult);
                         }
-                        if (result1.OperationStatus != OperationStatusTypes.Success)
+                        if (directoryUpdateResult.OperationStatus != OperationStatusTypes.Success)
                         {
                             Utility.Log(LogLevel.Error, string.Format("Failed to update meta file for {0}", name));
                             var exceptionDetails = new ExceptionDetails { Details = string.Format("Failed to update meta file for {0}", name), Status = ErrorCodes.OperationFailed };

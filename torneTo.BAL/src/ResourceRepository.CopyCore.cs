@@ -145,18 +145,18 @@ namespace torneTo.BAL
                                     Guid.TryParse(connectedteamfolder, out teamGuid);
 
                                     TfsTeamCollection teamCollectionParams = mPersistenceServer.GetTeamCollection(Guid.Parse(id), projectId, projectName);
-                                    TfsTeam t1 = new TfsTeam();
+                                    TfsTeam team = new TfsTeam();
 
                                     if (teamGuid == Guid.Empty || connectedteamfolder == string.Empty)
                                     {
-                                        t1 = teamCollectionParams.Find(t => t.IsDefaultTeam);
+                                        team = teamCollectionParams.Find(t => t.IsDefaultTeam);
                                     }
                                     else
                                     {
-                                        t1 = teamCollectionParams.Find(t => t.TeamId == teamGuid);
+                                        team = teamCollectionParams.Find(t => t.TeamId == teamGuid);
                                     }
-                                    teamGuid = t1.TeamId;
-                                    teamName = t1.Name;
+                                    teamGuid = team.TeamId;
+                                    teamName = team.Name;
 
                                     ISourceControlFile scFile = operationResult.Tag as ISourceControlFile;
                                     OperationResult getResult = scFile.GetFileStream();

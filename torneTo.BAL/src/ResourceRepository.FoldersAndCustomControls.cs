@@ -492,7 +492,7 @@ namespace torneTo.BAL
             string imgName;
             OperationResult result;
             string imgUrl;
-            Image img1;
+            Image image;
             if (isVso)
             {
                 img = Image.FromStream(imageStream);
@@ -516,11 +516,11 @@ namespace torneTo.BAL
             }
             else
             {
-                img1 = Image.FromStream(imageStream);
-                img1.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                image = Image.FromStream(imageStream);
+                image.Save(path, System.Drawing.Imaging.ImageFormat.Png);
                 imgUri = new Uri(path);
                 newDesc = "<img alt=\"Embedded Image\" id=\"saveAsImg\" src=\""
-                            + imgUri + "\" width=\"" + img1.Width.ToString() + "\" height=\"" + img1.Height.ToString() + "\" class=\"img-responsive\" />";
+                            + imgUri + "\" width=\"" + image.Width.ToString() + "\" height=\"" + image.Height.ToString() + "\" class=\"img-responsive\" />";
             }
 
             if (string.IsNullOrEmpty(newDesc))

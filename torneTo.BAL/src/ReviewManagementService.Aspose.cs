@@ -63,7 +63,7 @@ namespace torneTo.BAL
             builder.Font.Size = 10;
 
             //Create a table containing column header titles and content.
-            Table table1 = builder.StartTable();
+            Table outerTable = builder.StartTable();
             builder.RowFormat.Height = 10;
             builder.InsertCell();
 
@@ -296,12 +296,12 @@ namespace torneTo.BAL
                 table.SetBorders(LineStyle.Single, 1.0, Color.FromArgb(79, 129, 189));
             }
 
-            table1.AllowAutoFit = true;
-            table1.AutoFit(AutoFitBehavior.AutoFitToWindow);
-            table1.LeftPadding = 0;
-            table1.RightPadding = 0;
-            table1.ClearBorders();
-            table1.SetBorders(LineStyle.Single, 1.0, Color.FromArgb(79, 129, 189));
+            outerTable.AllowAutoFit = true;
+            outerTable.AutoFit(AutoFitBehavior.AutoFitToWindow);
+            outerTable.LeftPadding = 0;
+            outerTable.RightPadding = 0;
+            outerTable.ClearBorders();
+            outerTable.SetBorders(LineStyle.Single, 1.0, Color.FromArgb(79, 129, 189));
             
             builder.EndTable();
             builder.EndTable();

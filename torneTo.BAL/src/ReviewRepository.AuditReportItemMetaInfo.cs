@@ -81,9 +81,9 @@ namespace torneTo.BAL
                                 {
                                     if (!link.LinkedWorkItemInfo.WorkItemId.Equals(responseMetaInfo.ResponseId))
                                     {
-                                        var link1 = new ReviewAuditReportAssociatedLinksInfo();
-                                        link1.WorkItemTargetId = link.LinkedWorkItemInfo.WorkItemId;
-                                        responseRelatedLinks.Add(link1);
+                                        var associatedLinkInfo = new ReviewAuditReportAssociatedLinksInfo();
+                                        associatedLinkInfo.WorkItemTargetId = link.LinkedWorkItemInfo.WorkItemId;
+                                        responseRelatedLinks.Add(associatedLinkInfo);
                                     }
                                 }
                             }

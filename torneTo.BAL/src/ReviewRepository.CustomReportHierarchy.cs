@@ -315,8 +315,8 @@ namespace torneTo.BAL
                 return null;
             }
             oTime = DateTime.Now.Ticks - oTime;
-            var t1 = new DateTime(oTime);
-            DebugLogger.LogInfo("Time taken to update all display names is: " + t1.Minute.ToString() + "mins: " + t1.Second.ToString() + "secs.");
+            var elapsedTime = new DateTime(oTime);
+            DebugLogger.LogInfo("Time taken to update all display names is: " + elapsedTime.Minute.ToString() + "mins: " + elapsedTime.Second.ToString() + "secs.");
             DebugLogger.LogEnd("ReviewRepository", "UpdateAllUserCurrentDisplayName");
             return reviewData;
         }

@@ -430,10 +430,10 @@ namespace torneTo.BAL
                                     // Response discussions are read by the legacy response work
                                     // item id and resolved the same way as the review's
                                     // discussions.
-                                    var operationResult1 = discussionRepository.GetDiscussions(responseWorkItem.Id.ToString(), true);
-                                    if (operationResult1 != null && operationResult1.OperationStatus == OperationStatusTypes.Success)
+                                    var discussionsResult = discussionRepository.GetDiscussions(responseWorkItem.Id.ToString(), true);
+                                    if (discussionsResult != null && discussionsResult.OperationStatus == OperationStatusTypes.Success)
                                     {
-                                        var discussions = operationResult1.Tag as DiscussionModelCollection;
+                                        var discussions = discussionsResult.Tag as DiscussionModelCollection;
                                         if (discussions != null)
                                         {
                                             foreach (DiscussionModel discussionModel in discussions)

@@ -557,7 +557,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("ReviewRepository", "GenerateLegacyAuditReportDocumentAspose");
             bool generateFile = false;
-            long time1 = System.DateTime.Now.Ticks;
+            long startTicks = System.DateTime.Now.Ticks;
             try
             {
                 ////For DateTime Format pattern start
@@ -584,7 +584,7 @@ namespace torneTo.BAL
                 generateFile = true;
                 // Ticks are 100 ns each, so dividing by 10,000,000 gives whole seconds. For
                 // example, 1,250,000,000 ticks gives 125 s, which is logged as "2mins 5secs".
-                long totalSeconds = ((System.DateTime.Now.Ticks - time1) / 10000000);
+                long totalSeconds = ((System.DateTime.Now.Ticks - startTicks) / 10000000);
                 int minutes = (int)(totalSeconds / 60);
                 int seconds = (int)(totalSeconds % 60);
                 DebugLogger.LogInfo("Time taken to generate word document and attach with work item is: " + minutes.ToString() + "mins " + seconds.ToString() + "secs.");

@@ -56,11 +56,11 @@ namespace torneTo.BAL
                 if (closeReviews != null && closeReviews.Count > 0)
                 { 
                     DebugLogger.LogInfo($"Close Review count is: " + $"{closeReviews.Count}");
-                    var mongoStart1 = DateTime.Now.Ticks;
+                    var mongoTicks = DateTime.Now.Ticks;
                     List<ReviewResponseMetaInfo> reviewResponseMetaInfoCollectionFromMongo = GetResponseMetaInfoCollection(reviewdItemId, false);
-                    mongoStart1 = DateTime.Now.Ticks - mongoStart1;
-                    var st1 = new DateTime(mongoStart1);
-                    DebugLogger.LogInfo($"Time take to get WorkItem resonses metainfo is: " + $" Minutes {st1.Minute} and Second {st1.Second}");
+                    mongoTicks = DateTime.Now.Ticks - mongoTicks;
+                    var mongoElapsed = new DateTime(mongoTicks);
+                    DebugLogger.LogInfo($"Time take to get WorkItem resonses metainfo is: " + $" Minutes {mongoElapsed.Minute} and Second {mongoElapsed.Second}");
                     DebugLogger.LogInfo($"WorkItem id " + $"{reviewdItemId}" + " and response count is: " + $"{reviewResponseMetaInfoCollectionFromMongo.Count}");
                     for (int i = 0; i < closeReviews.Count; i++)
                     {

@@ -290,11 +290,11 @@ namespace torneTo.BAL
                 //We need to release the key based lock before raising the exception
                 RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
                 DebugLogger.LogError(CONST_REVIEW_INVALID_PARAMETERS);
-                ExceptionDetails err1 = new ExceptionDetails();
-                err1.Status = (int)WAStatusCode.InvalidParameters;
+                ExceptionDetails invalidParametersError = new ExceptionDetails();
+                invalidParametersError.Status = (int)WAStatusCode.InvalidParameters;
 
                 DebugLogger.LogDebug("ReviewRepository.ChangeReviewState::End");
-                throw new WebFaultException<ExceptionDetails>(err1, HttpStatusCode.InternalServerError);
+                throw new WebFaultException<ExceptionDetails>(invalidParametersError, HttpStatusCode.InternalServerError);
             }
 
             TimeSpan lockTimeout = TimeSpan.FromMinutes(5);
@@ -310,11 +310,11 @@ namespace torneTo.BAL
                 //We need to release the key based lock before raising the exception
                 RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
                 lockReleased = true;
-                ExceptionDetails err2 = new ExceptionDetails();
-                err2.Status = (int)WAStatusCode.ReviewNotFound;
+                ExceptionDetails reviewNotFoundError = new ExceptionDetails();
+                reviewNotFoundError.Status = (int)WAStatusCode.ReviewNotFound;
 
                 DebugLogger.LogDebug("ReviewRepository.ChangeReviewState::End");
-                throw new WebFaultException<ExceptionDetails>(err2, HttpStatusCode.InternalServerError);
+                throw new WebFaultException<ExceptionDetails>(reviewNotFoundError, HttpStatusCode.InternalServerError);
             }
             IServerElement requestElement = (IServerElement)reviewItemElement[0];
             //deserialize the mrdata
@@ -325,12 +325,12 @@ namespace torneTo.BAL
                 RedisHelper.ReleaseKeyBasedLock("Review-Lock-Key");
                 lockReleased = true;
                 DebugLogger.LogDebug("Feedback Request with id: " + requestElement.Id + " did not have valid meta info");
-                ExceptionDetails err2 = new ExceptionDetails();
-                err2.Status = (int)WAStatusCode.ReviewMetaInfoNotValid;
-                err2.Details = "Feedback Request with id: " + requestElement.Id + " did not have valid meta info";
+                ExceptionDetails invalidMetaInfoError = new ExceptionDetails();
+                invalidMetaInfoError.Status = (int)WAStatusCode.ReviewMetaInfoNotValid;
+                invalidMetaInfoError.Details = "Feedback Request with id: " + requestElement.Id + " did not have valid meta info";
 
                 DebugLogger.LogDebug("ReviewRepository.ChangeReviewState::End");
-                throw new WebFaultException<ExceptionDetails>(err2, HttpStatusCode.InternalServerError);
+                throw new WebFaultException<ExceptionDetails>(invalidMetaInfoError, HttpStatusCode.InternalServerError);
             }
             //get the total number of stakeholders
             int totalNumberOfApprovers = reviewMetaInfo.Approvers?.Count ?? 0;

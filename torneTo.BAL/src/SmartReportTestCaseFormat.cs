@@ -226,7 +226,7 @@ namespace torneTo.BAL
                     }
 
                     // If no template was supplied, uri stays empty and the link gets no Uri.
-                    SmartReportFieldValueModel value1 = new SmartReportFieldValueModel(sharedParameters.SharedParamId.ToString() + ": " + sharedParameters.SharedParamTitle, SmartReportFieldValueModel.FieldTypeEnum.Hyperlink)
+                    SmartReportFieldValueModel sharedParameterValue = new SmartReportFieldValueModel(sharedParameters.SharedParamId.ToString() + ": " + sharedParameters.SharedParamTitle, SmartReportFieldValueModel.FieldTypeEnum.Hyperlink)
                     {
                         Uri = string.IsNullOrEmpty(uri) ? null : new Uri(uri),
                         AddClassAttribute = true,
@@ -238,7 +238,7 @@ namespace torneTo.BAL
                         {
                             Value = new List<SmartReportFieldValueModel>()
                             {
-                                value1,
+                                sharedParameterValue,
                                 value2
                             }
                         }

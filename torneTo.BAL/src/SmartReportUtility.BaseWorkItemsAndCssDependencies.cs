@@ -271,7 +271,7 @@ namespace torneTo.BAL
                 {
                     for (int total = 0; total < workItemsObjectsLocal.Count; total++)
                     {
-                        List<int> ids1 = new List<int>();
+                        List<int> previousWorkItemIds = new List<int>();
                         IServerElement currentCount = workItemsObjectsLocal[total];
                         // Every second element (positions 1, 3, 5...) is the r+1 revision. A null
                         // there means no such revision was returned, so the latest revision of the
@@ -283,9 +283,9 @@ namespace torneTo.BAL
                                 IServerElement prevCount = workItemsObjectsLocal[total - 1];
                                 if (prevCount != null)
                                 {
-                                    ids1.Add(prevCount.Id);
+                                    previousWorkItemIds.Add(prevCount.Id);
                                     List<IServerElement> workItemsPrev =
-                                        GetBaseWorkItems(ids1, null).Tag as List<IServerElement>;
+                                        GetBaseWorkItems(previousWorkItemIds, null).Tag as List<IServerElement>;
                                     // GetBaseWorkItems returns a null Tag on failure, so
                                     // workItemsPrev is null in that case and this dereference
                                     // would throw inside the lock.

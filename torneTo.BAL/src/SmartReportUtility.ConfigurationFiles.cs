@@ -337,9 +337,9 @@ namespace torneTo.BAL
                                 }
                             }
 
-                            for (int index2 = 0; index2 < propertyElement.Value.Count; index2++)
+                            for (int filterIndex = 0; filterIndex < propertyElement.Value.Count; filterIndex++)
                             {
-                                Filter filter = propertyElement.Value[index2];
+                                Filter filter = propertyElement.Value[filterIndex];
                                 filter.propertyValue = Uri.UnescapeDataString(filter.propertyValue);
 
                                 OperatorType operatorType = (OperatorType)Enum.Parse(typeof(OperatorType), filter.operatorType, true);
@@ -347,7 +347,7 @@ namespace torneTo.BAL
 
                                 if (!string.IsNullOrEmpty(filter.propertyValue))
                                 {
-                                    if (index2 > 0 || index > 0)
+                                    if (filterIndex > 0 || index > 0)
                                     {
                                         if (operatorType == OperatorType.And && operatorValue == OperatorValue.Contains)
                                         {
@@ -505,9 +505,9 @@ namespace torneTo.BAL
                                                 }
                                             }
 
-                                            for (int index2 = 0; index2 < propertyElement.Value.Count; index2++)
+                                            for (int filterIndex = 0; filterIndex < propertyElement.Value.Count; filterIndex++)
                                             {
-                                                Filter filter = propertyElement.Value[index2];
+                                                Filter filter = propertyElement.Value[filterIndex];
                                                 filter.propertyValue = Uri.UnescapeDataString(filter.propertyValue);
 
                                                 OperatorType operatorType = (OperatorType)Enum.Parse(typeof(OperatorType), filter.operatorType, true);
@@ -515,7 +515,7 @@ namespace torneTo.BAL
 
                                                 if (!string.IsNullOrEmpty(filter.propertyValue))
                                                 {
-                                                    if (index2 > 0 || index > 0)
+                                                    if (filterIndex > 0 || index > 0)
                                                     {
                                                         if (operatorType == OperatorType.And && operatorValue == OperatorValue.Contains)
                                                         {

@@ -237,15 +237,15 @@ namespace torneTo.BAL
                         finalList = new List<List<PropertyPair>>();
                         if (finalWIIDToAppend != null && finalWIIDToAppend.Count > 0)
                         {
-                            SmartReportData slectedWorkItem = null;
+                            SmartReportData selectedWorkItem = null;
                             foreach (int selectedWorkItemId in finalWIIDToAppend)
                             {
                                 innerlist = new List<PropertyPair>();
                                 // Only the first cached linked item with that id and an allowed
                                 // type is used. Targets not in the cache are skipped silently.
-                                slectedWorkItem = mVirtualEntityLinkedWI.FirstOrDefault(x => x.WorkItemId == selectedWorkItemId && (isAnyWIType || wiTypes.Contains(x.WorkItemType)));
+                                selectedWorkItem = mVirtualEntityLinkedWI.FirstOrDefault(x => x.WorkItemId == selectedWorkItemId && (isAnyWIType || wiTypes.Contains(x.WorkItemType)));
 
-                                if (slectedWorkItem == null || string.IsNullOrEmpty( slectedWorkItem.WorkItemType) || slectedWorkItem.Properties == null || slectedWorkItem.Properties.Count == 0)
+                                if (selectedWorkItem == null || string.IsNullOrEmpty( selectedWorkItem.WorkItemType) || selectedWorkItem.Properties == null || selectedWorkItem.Properties.Count == 0)
                                     continue;
 
                                 string propValue = string.Empty;
@@ -253,10 +253,10 @@ namespace torneTo.BAL
                                 {
                                     // Requested fields are matched by exact, case-sensitive name;
                                     // fields the target lacks are left out, not emitted empty.
-                                    int count1 = slectedWorkItem.Properties.FindIndex(x => x.Name == propName);
-                                    if (!string.IsNullOrEmpty(propName) && count1 >= 0)
+                                    int propertyIndex = selectedWorkItem.Properties.FindIndex(x => x.Name == propName);
+                                    if (!string.IsNullOrEmpty(propName) && propertyIndex >= 0)
                                     {
-                                        propValue = slectedWorkItem.Properties[count1].Value;
+                                        propValue = selectedWorkItem.Properties[propertyIndex].Value;
                                         innerlist.Add(new PropertyPair() { Name = propName, Value = propValue });
                                     }
                                 }
@@ -266,7 +266,7 @@ namespace torneTo.BAL
                                 // default URL.
                                 if (!string.IsNullOrEmpty(mDefaultWorkItemURL) && values.properties.Keys.Contains("System.Id"))
                                 {
-                                    workItemURL = mDefaultWorkItemURL.Replace("openedWorkItemId", slectedWorkItem.WorkItemId.ToString());
+                                    workItemURL = mDefaultWorkItemURL.Replace("openedWorkItemId", selectedWorkItem.WorkItemId.ToString());
                                     innerlist.Add(new PropertyPair() { Name = "workItemUrl", Value = workItemURL });
                                 }
                                 finalList.Add(innerlist);
@@ -332,15 +332,15 @@ namespace torneTo.BAL
                 // rebuilt as a new collection from the result.
                 for (int itemcount = 0; itemcount < dataSource.Count; itemcount++)
                 {
-                    SmartReportData workItemData1 = dataSource[itemcount];
-                    if (workItemData1 != null && workItemData1.Links != null && workItemData1.Links.Count != 0)
+                    SmartReportData dataSourceItem = dataSource[itemcount];
+                    if (dataSourceItem != null && dataSourceItem.Links != null && dataSourceItem.Links.Count != 0)
                     {
                         List<SmartReportData> links = new List<SmartReportData>();
-                        links.AddRange(workItemData1.Links);
+                        links.AddRange(dataSourceItem.Links);
                         links = SetSharedStepsPropertiesInDataSource(links);
                         var linksDataSource = new SmartReportDataSource();
                         linksDataSource.AddRange(links);
-                        workItemData1.Links = linksDataSource;
+                        dataSourceItem.Links = linksDataSource;
                     }
                 }
 
@@ -394,15 +394,15 @@ namespace torneTo.BAL
 
                 for (int itemcount = 0; itemcount < dataSource.Count; itemcount++)
                 {
-                    SmartReportData workItemData1 = dataSource[itemcount];
-                    if (workItemData1 != null && workItemData1.Links != null && workItemData1.Links.Count != 0)
+                    SmartReportData dataSourceItem = dataSource[itemcount];
+                    if (dataSourceItem != null && dataSourceItem.Links != null && dataSourceItem.Links.Count != 0)
                     {
                         List<SmartReportData> links = new List<SmartReportData>();
-                        links.AddRange(workItemData1.Links);
+                        links.AddRange(dataSourceItem.Links);
                         links = SetTestResultPropertyInDataSource(links);
                         var linksDataSource = new SmartReportDataSource();
                         linksDataSource.AddRange(links);
-                        workItemData1.Links = linksDataSource;
+                        dataSourceItem.Links = linksDataSource;
                     }
                 }
 

@@ -204,16 +204,16 @@ namespace torneTo.BAL
                         {
                             continue;
                         }
-                        XMLStrct xmlParentWiNode1 = xmlWiHierarchy.links.FirstOrDefault(x => String.Equals(x.workItemType, wiType, StringComparison.InvariantCultureIgnoreCase));
-                        if (xmlParentWiNode1 == null)
+                        XMLStrct matchedXmlWiNode = xmlWiHierarchy.links.FirstOrDefault(x => String.Equals(x.workItemType, wiType, StringComparison.InvariantCultureIgnoreCase));
+                        if (matchedXmlWiNode == null)
                         {
-                            xmlParentWiNode1 = xmlWiHierarchy.links.FirstOrDefault(x => String.Equals(x.workItemType, CONST_TYPE_ANY, StringComparison.InvariantCultureIgnoreCase));
+                            matchedXmlWiNode = xmlWiHierarchy.links.FirstOrDefault(x => String.Equals(x.workItemType, CONST_TYPE_ANY, StringComparison.InvariantCultureIgnoreCase));
                         }
-                        if (xmlParentWiNode1 == null)
+                        if (matchedXmlWiNode == null)
                         {
                             continue;
                         }
-                        xmlParentWiNode = xmlParentWiNode1;
+                        xmlParentWiNode = matchedXmlWiNode;
                     }
                     else
                     {
@@ -425,9 +425,9 @@ namespace torneTo.BAL
                             // Test Step Runs with the same id are duplicates only when both carry
                             // the same non-empty "IterationId". This name is matched exactly. Runs
                             // from different iterations, or runs with no iteration, are all kept.
-                            var testStepRun_1 = itemData.Properties?.FirstOrDefault(p => p.Name == "IterationId")?.Value;
-                            var testStepRun_2 = data.Properties?.FirstOrDefault(p => p.Name == "IterationId")?.Value;
-                            if (string.IsNullOrEmpty(testStepRun_1) || string.IsNullOrEmpty(testStepRun_2) || !(testStepRun_1 == testStepRun_2))
+                            var itemIterationId = itemData.Properties?.FirstOrDefault(p => p.Name == "IterationId")?.Value;
+                            var dataIterationId = data.Properties?.FirstOrDefault(p => p.Name == "IterationId")?.Value;
+                            if (string.IsNullOrEmpty(itemIterationId) || string.IsNullOrEmpty(dataIterationId) || !(itemIterationId == dataIterationId))
                             {
                             }
                             else

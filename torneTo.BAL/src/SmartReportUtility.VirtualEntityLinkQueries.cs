@@ -149,8 +149,8 @@ namespace torneTo.BAL
                 return linkedWIIds;
             }
             DebugLogger.LogStart("SmartReportUtility", "QueryVirtualEntityLinkedWorkItem");
-            Stopwatch sw1 = new Stopwatch();
-            sw1.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             string workItemType = string.Join(",", new string[] { virtualEntityLinkedWIProperty.workItemType });
 
             List<string> workItemTypeStr = workItemType.Split(',').ToList<string>();
@@ -229,8 +229,8 @@ namespace torneTo.BAL
                 // revision-based overload.
                 mVirtualEntityLinkedWI = RunFlatQueryToGetLinkedWIInfo(linkedWIIds, virtualEntityLinkedWIProperty);
             }
-            sw1.Stop();
-            DebugLogger.LogDebug(string.Format("Time taken to get QueryVirtualEntityLinkedWorkItem is : {0}", sw1.Elapsed));
+            stopwatch.Stop();
+            DebugLogger.LogDebug(string.Format("Time taken to get QueryVirtualEntityLinkedWorkItem is : {0}", stopwatch.Elapsed));
             DebugLogger.LogEnd("SmartReportUtility", "QueryVirtualEntityLinkedWorkItem");
 
             return linkedWIIds;

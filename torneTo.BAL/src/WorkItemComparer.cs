@@ -1123,12 +1123,12 @@ namespace torneTo.BAL
                             }
                             else
                             {
-                                object timeToShow1 = null;
+                                object secondTimeToShow = null;
                                 if (tempSFieldInfo.FieldType == "DateTime" && tempSFieldInfo.Value != null)
                                 {
                                     var tempSFieldInfoDateTimeValue = Convert.ToDateTime(tempSFieldInfo.Value);
                                         var isUtc = CommonUtility.GetIsDateToUtcApplyValue(tempSFieldInfoDateTimeValue.Kind);
-                                        timeToShow1 = CommonUtility.GetFormattedDateTimePattern(tempSFieldInfoDateTimeValue, formattedPatternDate, tzoffset, isUtc, timeIsShowingSetting);
+                                        secondTimeToShow = CommonUtility.GetFormattedDateTimePattern(tempSFieldInfoDateTimeValue, formattedPatternDate, tzoffset, isUtc, timeIsShowingSetting);
                                 }
 
                                 if (tempSFieldInfo.Value is Microsoft.VisualStudio.Services.WebApi.IdentityRef) 
@@ -1138,9 +1138,9 @@ namespace torneTo.BAL
                                         tempSFieldInfo.Value = tfsUserInfoSecond.DisplayName;
                                     }
                                 }
-                                if (timeToShow1 != null)
+                                if (secondTimeToShow != null)
                                 {
-                                    comparisonResult.FieldSecondValue = timeToShow1;
+                                    comparisonResult.FieldSecondValue = secondTimeToShow;
                                 }
                                 else
                                 {
@@ -2964,8 +2964,8 @@ namespace torneTo.BAL
                     baselineWorkItemComparisonResult.SecondRevisionId = tempS.Revision.ToString();
                     baselineWorkItemComparisonResult.SecondWorkItemUpdateId = tempSUpdateId.ToString();
                 }
-                int revisionNumber = tempF.Revision;
-                int revisionNumber1 = tempS.Revision;
+                int firstRevisionNumber = tempF.Revision;
+                int secondRevisionNumber = tempS.Revision;
                 // Update ids are preferred over revision numbers when the first side has one. For
                 // example, update ids 12 and 15 mark the item changed even if the revision numbers
                 // happen to be equal. Revisions are used only when no positive first update id
@@ -2988,15 +2988,15 @@ namespace torneTo.BAL
                 }
                 else
                 {
-                    if (revisionNumber < revisionNumber1)
+                    if (firstRevisionNumber < secondRevisionNumber)
                     {
                         WorkItemComparerParams.IsChanged = true;
                     }
-                    if (revisionNumber > revisionNumber1)
+                    if (firstRevisionNumber > secondRevisionNumber)
                     {
                         WorkItemComparerParams.IsChanged = true;
                     }
-                    if (revisionNumber == revisionNumber1 && !WorkItemComparerParams.IsComparerWorkItemNotFound)
+                    if (firstRevisionNumber == secondRevisionNumber && !WorkItemComparerParams.IsComparerWorkItemNotFound)
                     {
                         WorkItemComparerParams.IsChanged = false;
                     }
@@ -3074,7 +3074,7 @@ namespace torneTo.BAL
 
                 // Equal revisions on a two-sided item with no detected differences force NoChange,
                 // even though IsChanged was decided from update ids above.
-                if (revisionNumber == revisionNumber1 && !WorkItemComparerParams.IsComparerWorkItemNotFound && !isWorkItemChanged)
+                if (firstRevisionNumber == secondRevisionNumber && !WorkItemComparerParams.IsComparerWorkItemNotFound && !isWorkItemChanged)
                 {
                     baselineWorkItemComparisonResult.BaselineWorkItemComparisonStatus = WorkItemComparisonResultEnum.NoChange;
                 }                        

@@ -458,8 +458,8 @@ namespace torneTo.BAL.Repositories
             stopWatch.Restart();
             if (elements != null && elements.Count > 0)
             {
-                string tokenKeyHeaderValue1 = System.Web.HttpContext.Current.Request.Headers["tokenkey"];
-                string projectId = persistenceServer.ConnectedProjectId(tokenKeyHeaderValue1);
+                string tokenKey = System.Web.HttpContext.Current.Request.Headers["tokenkey"];
+                string projectId = persistenceServer.ConnectedProjectId(tokenKey);
                 string collectionId = (persistenceServer.ServerSettings.Settings["collectionId"]).ToString();
                 string collectionName = (persistenceServer.ServerSettings.Settings["collectionName"]).ToString();
 
