@@ -480,7 +480,7 @@ namespace torneTo.BAL
                 bool isTable = false;
                 var firstDocument = firstTask.Result;
                 var exportDocument = firstDocument.Value;
-                bool bFlag = false;
+                bool tableFollowsText = false;
                 // isTable always describes the chunk being merged next. It starts from the first
                 // chunk's tag and is then recomputed through IsTableChunk by looking ahead one chunk.
                 if (workHtmlChunks[0].Item1 == CONST_HTML_TABLE)
@@ -525,17 +525,17 @@ namespace torneTo.BAL
                                     }
                                 }
 
-                                // bFlag is set when a non-table chunk is followed by a table
+                                // tableFollowsText is set when a non-table chunk is followed by a table
                                 // chunk. In that case the table chunk is appended as its own
                                 // continuous section instead of having its rows merged into an
                                 // earlier table. That keeps table rows from joining a table that
                                 // sits before the intervening text.
-                                if (lastTable == null || bFlag)
+                                if (lastTable == null || tableFollowsText)
                                 {
                                     section.PageSetup.SectionStart = SectionStart.Continuous;
                                     var importNode = exportDocument.ImportNode(section, true, ImportFormatMode.KeepSourceFormatting);
                                     exportDocument.AppendChild(importNode);
-                                    bFlag = false;
+                                    tableFollowsText = false;
                                 }
                                 else
                                 {
@@ -593,15 +593,15 @@ namespace torneTo.BAL
                             }
                             if (isTable)
                             {
-                                bFlag = true;
+                                tableFollowsText = true;
                             }
                             
                             // When a table chunk arrives while isTable is false, it was appended
-                            // as a whole section above, so there is no pending table for bFlag to
+                            // as a whole section above, so there is no pending table for tableFollowsText to
                             // protect. The flag is reset.
                             if (fieldType == CONST_HTML_TABLE)
                             {
-                                bFlag = false;
+                                tableFollowsText = false;
                             }
                         }
                     }

@@ -129,7 +129,7 @@ namespace torneTo.BAL
 			DebugLogger.LogDebug("ReviewRepository.CheckReviewIsOfCurrentTeam::Start");
 			// The default is true. A null element, missing team settings or empty keys all treat
 			// the review as belonging to the current team.
-			bool boolRet = true;
+			bool isCurrentTeam = true;
 			if (serverElement is not null)
 			{
 				var teamFields = this.mPersistenceServer.TeamFieldInfo;
@@ -161,7 +161,7 @@ namespace torneTo.BAL
 									DebugLogger.LogDebug("Team field value" + setting.Value);
 									// No break here, so the loop goes on to check the remaining
 									// fields. The result is still false.
-									boolRet = false;
+									isCurrentTeam = false;
 								}
 							}
 							else
@@ -173,7 +173,7 @@ namespace torneTo.BAL
 									DebugLogger.LogDebug("Review element id: " + serverElement.Id + " is not of current team or project.");
 									DebugLogger.LogDebug("Work item field value" + serverElementFieldValue);
 									DebugLogger.LogDebug("Team field value" + setting.Value);
-									boolRet = false;
+									isCurrentTeam = false;
 									// The first mismatch on a non-area field ends the check.
 									break;
 								}
@@ -183,7 +183,7 @@ namespace torneTo.BAL
 				}
 			}
 			DebugLogger.LogDebug("ReviewRepository.CheckReviewIsOfCurrentTeam::End");
-			return boolRet;
+			return isCurrentTeam;
 		}
 
 		/// <summary>

@@ -581,10 +581,10 @@ namespace torneTo.BAL
                 reviewRequestDetails.ReviewComments = comments;
                 reviewRequestDetails.WorkItems = GetReviewWorkItemsFromReviewMetaInfo(reportCollectionsFromMongo.Items);
 
-                var obj = new List<ReviewRequestDetails>();
-                obj.Add(reviewRequestDetails);
+                var reviewRequestDetailsList = new List<ReviewRequestDetails>();
+                reviewRequestDetailsList.Add(reviewRequestDetails);
                 // A single review is still returned inside a list.
-                operationResult = new OperationResult(OperationStatusTypes.Success, obj, null);
+                operationResult = new OperationResult(OperationStatusTypes.Success, reviewRequestDetailsList, null);
             }
             catch (Exception e)
             {

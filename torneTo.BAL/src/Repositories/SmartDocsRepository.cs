@@ -191,21 +191,21 @@ namespace torneTo.BAL.Repositories
             {
                 // Each entry is treated as an IServerElement, because both Id and Children are
                 // read from the cast value.
-                var val = serverElements[i] as IServerElement;
+                var serverElement = serverElements[i] as IServerElement;
                 // Only elements whose Id is in the query list survive, and only the children of a
                 // surviving element are filtered further, so a dropped element's whole subtree
                 // goes with it.
-                if (QueryworkitemIds.Contains(val.Id))
+                if (QueryworkitemIds.Contains(serverElement.Id))
                 {
-                    if (val.Children.Length > 0)
+                    if (serverElement.Children.Length > 0)
                     {
-                        var updatedChild = filter(val.Children, QueryworkitemIds);
-                        val.Children = updatedChild;
+                        var updatedChild = filter(serverElement.Children, QueryworkitemIds);
+                        serverElement.Children = updatedChild;
                     }
                 }
                 else
                 {
-                    workItemsToBeRemoved.Add(val.Id);
+                    workItemsToBeRemoved.Add(serverElement.Id);
                 }
             }
 
@@ -332,9 +332,9 @@ namespace torneTo.BAL.Repositories
             ReviewReportApprovalSignature responseSignature = null;
             //used for adding signature if revicewId is valid
             Task<ReviewReportApprovalSignature> approvalSignatureTask = null;
-            int temp;
+            int parsedReviewId;
             // A signature is fetched only when ReviewId parses to an integer above zero.
-            if (workItemInfos != null && !string.IsNullOrEmpty(workItemInfos.ReviewId) && Int32.TryParse(workItemInfos.ReviewId, out temp) && temp > 0)
+            if (workItemInfos != null && !string.IsNullOrEmpty(workItemInfos.ReviewId) && Int32.TryParse(workItemInfos.ReviewId, out parsedReviewId) && parsedReviewId > 0)
             { 
                 // The task is started here so the signature lookup runs while the work items are
                 // fetched. It is awaited just before the HTML is built.
