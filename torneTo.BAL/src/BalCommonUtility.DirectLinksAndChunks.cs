@@ -157,8 +157,8 @@ namespace torneTo.BAL
 
                 for (int i = 1; i < workItemsIds.Count; i++)
                 {
-                    var dd = workItemsIds[i];
-                    wiIds = wiIds + "," + dd;
+                    var nextId = workItemsIds[i];
+                    wiIds = wiIds + "," + nextId;
                 }
 
                 string wiLinkQuery = string.Format(CONST_GET_DIRECT_LINKS_QUERY, wiIds);
@@ -248,8 +248,8 @@ namespace torneTo.BAL
 
                 for (int i = 1; i < workItemsIds.Count; i++)
                 {
-                    var dd = workItemsIds[i];
-                    wiIds = wiIds + "," + dd;
+                    var nextId = workItemsIds[i];
+                    wiIds = wiIds + "," + nextId;
                 }
 
                 string wiLinkQuery = string.Format(CONST_GET_ALL_TYPES_DIRECT_LINKS_QUERY, wiIds);

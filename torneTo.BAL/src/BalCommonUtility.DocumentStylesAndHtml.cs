@@ -538,9 +538,9 @@ namespace torneTo.BAL
                 // in the layout.
                 foreach (Row row in table.Rows)
                 {
-                    foreach (Cell cell2 in row.Cells)
+                    foreach (Cell rowCell in row.Cells)
                     {
-                        var cellParagraphs = cell2.GetChildNodes(NodeType.Paragraph, false);
+                        var cellParagraphs = rowCell.GetChildNodes(NodeType.Paragraph, false);
                         if (cellParagraphs != null && cellParagraphs.Count > 0)
                             para = cellParagraphs[0] as Paragraph;
                         if (para != null)

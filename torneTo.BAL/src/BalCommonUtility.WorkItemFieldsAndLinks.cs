@@ -633,14 +633,14 @@ namespace torneTo.BAL
                     listOfAggregatedTask.Add(t);
                 }
 
-                foreach (Task<Dictionary<int, List<LinkInfo>>> tt in listOfAggregatedTask)
+                foreach (Task<Dictionary<int, List<LinkInfo>>> aggregatedTask in listOfAggregatedTask)
                 {
-                    var tmpData = await tt;
+                    var linkInfosByWorkItemId = await aggregatedTask;
 
                     // Partial results are merged in task order. A work item id that appears twice
                     // makes ToDictionary throw, and the catch then returns only the results merged
                     // so far.
-                    dictionaryLinkInfos = dictionaryLinkInfos.Concat(tmpData).ToDictionary(x => x.Key, x => x.Value);
+                    dictionaryLinkInfos = dictionaryLinkInfos.Concat(linkInfosByWorkItemId).ToDictionary(x => x.Key, x => x.Value);
                 }
             }
             catch (Exception ex)

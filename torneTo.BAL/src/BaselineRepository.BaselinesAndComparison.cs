@@ -557,11 +557,11 @@ namespace torneTo.BAL
                         }
                         List<int> unionWths = arrFirstWidsArr.ToList()
                             .Except(firstCollectWids).ToList();
-                        foreach (IServerElementBase iw in firstBasebaselineWorkItems)
+                        foreach (IServerElementBase baselineWorkItem in firstBasebaselineWorkItems)
                         {
-                            if (unionWths.Contains(iw.Id))
+                            if (unionWths.Contains(baselineWorkItem.Id))
                             {
-                                firstBaselineWorkItems.Add(iw as IServerElement);
+                                firstBaselineWorkItems.Add(baselineWorkItem as IServerElement);
                             }
                         }
                         if (arrSecondWidsArr.Count() > 0)

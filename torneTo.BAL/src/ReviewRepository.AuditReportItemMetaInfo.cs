@@ -514,14 +514,14 @@ namespace torneTo.BAL
 
                 // Each response is fetched one at a time and blocks on Result, so this runs in
                 // time linear in the number of responses, with no overlap between the fetches.
-                var ls = GetResponses(responseMetaInfo.ResponseId, rootWorkItemOfReview).Result;
+                var reviewResponseItems = GetResponses(responseMetaInfo.ResponseId, rootWorkItemOfReview).Result;
                 // Only the approved, rejected and additional-information-requested ratings are
                 // collected. Responses with any other rating are fetched but not added to any
                 // list.
                 if (responseMetaInfo.ResponderRating is ResponseState.Approved)
                 {
                     var response = new List<string>();
-                    foreach (var reviewResponseItem in ls)
+                    foreach (var reviewResponseItem in reviewResponseItems)
                     {
                         response.Add(reviewResponseItem.ResponseContent);
                     }
@@ -538,7 +538,7 @@ namespace torneTo.BAL
                 else if (responseMetaInfo.ResponderRating is ResponseState.Rejected)
                 {
                     var response = new List<string>();
-                    foreach (var reviewResponseItem in ls)
+                    foreach (var reviewResponseItem in reviewResponseItems)
                     {
                         response.Add(reviewResponseItem.ResponseContent);
                     }
@@ -555,7 +555,7 @@ namespace torneTo.BAL
                 else if (responseMetaInfo.ResponderRating is ResponseState.ChangeRequested)
                 {
                     var response = new List<string>();
-                    foreach (var reviewResponseItem in ls)
+                    foreach (var reviewResponseItem in reviewResponseItems)
                     {
                         response.Add(reviewResponseItem.ResponseContent);
                     }

@@ -572,9 +572,9 @@ namespace torneTo.BAL
             else
             {
                 DebugLogger.LogError(CONST_REVIEW_INVALID_PARAMETERS);
-                var et = new ExceptionDetails() { Status = (int)WAStatusCode.InvalidParameter };
+                var invalidParameterError = new ExceptionDetails() { Status = (int)WAStatusCode.InvalidParameter };
                 DebugLogger.LogDebug("ReviewRepository.GetResponses::End");
-                throw new WebFaultException<ExceptionDetails>(et, HttpStatusCode.InternalServerError);
+                throw new WebFaultException<ExceptionDetails>(invalidParameterError, HttpStatusCode.InternalServerError);
             }
 
             DebugLogger.LogDebug("ReviewRepository.GetResponses::End");
