@@ -762,10 +762,10 @@ namespace torneTo.BAL
                 // callers cannot tell these cases apart.
                 if (RedisHelper.KeyExist(key))
                 {
-                    string comparsionString = RedisHelper.LoadFromCache(key);
-                    if (comparsionString != null)
+                    string comparisonString = RedisHelper.LoadFromCache(key);
+                    if (comparisonString != null)
                     {
-                        WorkItemComparisionResultForRedis comparision = JsonConvert.DeserializeObject<WorkItemComparisionResultForRedis>(comparsionString);
+                        WorkItemComparisionResultForRedis comparision = JsonConvert.DeserializeObject<WorkItemComparisionResultForRedis>(comparisonString);
                         DebugLogger.LogEnd("BalCommonUtility", "GetWorkItemComparisionModelFromRedis");
                         return comparision;
                     }

@@ -79,12 +79,12 @@ namespace torneTo.BAL
                         DebugLogger.LogInfo("compareBaselineModel.Baseline.IsDirectLinksExists: " + compareBaselineModel.Baseline.IsDirectLinksExists);
                         if (compareBaselineModel.Baseline?.WorkItemInfos != null && compareBaselineModel.Baseline.WorkItemInfos.Count > 0)
                         {
-                            WorkItemInfoCollection childColleciton = compareBaselineModel.Baseline.WorkItemInfos;
-                            if (childColleciton != null && childColleciton.Count > 0)
+                            WorkItemInfoCollection childCollection = compareBaselineModel.Baseline.WorkItemInfos;
+                            if (childCollection != null && childCollection.Count > 0)
                             {
                                 foreach (IServerElementBase item in compareBaselineModel.FirstWorkItems)
                                 {
-                                    WorkItemInfo currentworkItemInfo = childColleciton.Find(x => x.WorkItemId == item.Id);
+                                    WorkItemInfo currentworkItemInfo = childCollection.Find(x => x.WorkItemId == item.Id);
                                     if (currentworkItemInfo?.WorkItemsDirectLinkInfo?.LinkInfos != null && currentworkItemInfo.WorkItemsDirectLinkInfo.LinkInfos.Count > 0)
                                     {
                                         List<LinkInfo> listLinkInfos = compareBaselineModel.Repository.FilterLinksByAdminPanelConfiguration(currentworkItemInfo.WorkItemsDirectLinkInfo.LinkInfos, types);
@@ -2565,7 +2565,7 @@ namespace torneTo.BAL
         public List<BaselineWorkItemComparisonResult> ExecuteDeletedWorkItemsComparison(WorkItemInfoCollection firstWorkItemInfoCollection, WorkItemInfoCollection secondWorkItemInfoCollection, List<int> deletedworkitemiIds)
         {
             DebugLogger.LogStart("BaselineComparer", "ExecuteDeletedWorkItemsComparison");
-            List<BaselineWorkItemComparisonResult> deletedworkitemiInfos = new List<BaselineWorkItemComparisonResult>();
+            List<BaselineWorkItemComparisonResult> deletedWorkItemInfos = new List<BaselineWorkItemComparisonResult>();
             BaselineWorkItemComparisonResult workItemResult = null;
             WorkItemInfo secondWorkItemInfo = null;
             try
@@ -2649,7 +2649,7 @@ namespace torneTo.BAL
                     }
                     // An id found in neither collection adds the row built for the previous id
                     // again, or null for the first id.
-                    deletedworkitemiInfos.Add(workItemResult);
+                    deletedWorkItemInfos.Add(workItemResult);
                 }
             }
             catch (Exception exx)
@@ -2657,7 +2657,7 @@ namespace torneTo.BAL
                 DebugLogger.LogError(exx);
             }
             DebugLogger.LogEnd("BaselineComparer", "ExecuteDeletedWorkItemsComparison");
-            return deletedworkitemiInfos;
+            return deletedWorkItemInfos;
         }
     }
 }

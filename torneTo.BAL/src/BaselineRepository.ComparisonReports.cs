@@ -638,14 +638,14 @@ namespace torneTo.BAL
             }
 
             IServerElementBase[] secondWorkItems = null;
-            ProjectRepository prjReposit = new ProjectRepository(mPersistenceServer);
+            ProjectRepository projectRepository = new ProjectRepository(mPersistenceServer);
             List<IServerElement> secondWorkItemsList = new List<IServerElement>();
             List<IServerElement> secondWorkItemsNextList = new List<IServerElement>();
 
             // The second side is the query result only when the label parses as a Guid.
             if (Guid.TryParse(secondBaseLineLabel, out Guid testCollId) == true)
             {
-                IServerElementBase[] items = prjReposit.GetWorkItemsServerElements(testCollId);
+                IServerElementBase[] items = projectRepository.GetWorkItemsServerElements(testCollId);
 
                 List<IServerElementBase> secondItemsListTemp = new List<IServerElementBase>();
 

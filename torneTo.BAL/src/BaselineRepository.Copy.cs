@@ -86,7 +86,7 @@ namespace torneTo.BAL
         /// only the title is set.
         /// </summary>
         private void CopyConfigurableField(IServerElement sourceElement, IPersistenceServer targetProjectPersistenceServer, IServerElement newWorkItem, StringBuilder sbLog,
-            string prefix, string postfix, StringBuilder copyFieldsSumary, string accessTokenKey, int fieldCount, bool isReuseBaseline = false, string areaPath = null, string iterationPath = null)
+            string prefix, string postfix, StringBuilder copyFieldsSummary, string accessTokenKey, int fieldCount, bool isReuseBaseline = false, string areaPath = null, string iterationPath = null)
         {
             DebugLogger.LogStart("BaselineRepository", "CopyConfigurableField");
             BaselineSettings baselineSettings = fieldCount > 0 ? GetBaselineSettings() : null;
@@ -104,7 +104,7 @@ namespace torneTo.BAL
                     }
                     else
                     {
-                        copyFieldsSumary.AppendLine("Work Item Id: " + sourceElement.Id + ", Field not set: " + field.Name);
+                        copyFieldsSummary.AppendLine("Work Item Id: " + sourceElement.Id + ", Field not set: " + field.Name);
                     }
                 }
             }

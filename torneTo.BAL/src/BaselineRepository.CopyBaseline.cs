@@ -24,9 +24,9 @@ namespace torneTo.BAL
             long lngTicks = DateTime.Now.Ticks;// performance tracking
             OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             StringBuilder sbLog = new StringBuilder();
-            StringBuilder onylErrorLog = new StringBuilder();
-            StringBuilder copyWorkItemsSumary = new StringBuilder();
-            StringBuilder copyFieldsSumary = new StringBuilder();
+            StringBuilder onlyErrorLog = new StringBuilder();
+            StringBuilder copyWorkItemsSummary = new StringBuilder();
+            StringBuilder copyFieldsSummary = new StringBuilder();
             List<int> copyResult = new List<int>();
 
             IDictionary<string, object> projectSetting = copyBaselineParams["ProjectSetting"] as IDictionary<string, object>;
@@ -73,7 +73,7 @@ namespace torneTo.BAL
                         wiCol.Add(wiInfo);
                     }
                 }
-                Dictionary<int, int> lstPosibleWorkItems = new Dictionary<int, int>();
+                Dictionary<int, int> lstPossibleWorkItems = new Dictionary<int, int>();
                 List<string> scWITypes = targetProjectPersistenceServer.GetWorkitemTypes(accessTokenKey, true, false).ToList();
                 DebugLogger.LogDebug("TargterProjectWorkItemTypes:Count= " + scWITypes.Count);
                 if (scWITypes == null || scWITypes.Count == 0)
@@ -86,29 +86,29 @@ namespace torneTo.BAL
                     {
                         if (scWITypes.Contains(wiInfo.WorkItemType))
                         {
-                            lstPosibleWorkItems.Add(wiInfo.WorkItemId, wiInfo.RevisionNumber);
+                            lstPossibleWorkItems.Add(wiInfo.WorkItemId, wiInfo.RevisionNumber);
                         }
                         else
                         {
-                            if (copyWorkItemsSumary.Length == 0)
+                            if (copyWorkItemsSummary.Length == 0)
                             {
                                 if (isReuseBaseline)
                                 {
-                                    copyWorkItemsSumary.AppendLine("Unable to reuse following work items:");
+                                    copyWorkItemsSummary.AppendLine("Unable to reuse following work items:");
                                 }
                                 else
                                 {
-                                    copyWorkItemsSumary.AppendLine("Unable to copy following work items:");
+                                    copyWorkItemsSummary.AppendLine("Unable to copy following work items:");
                                 }
                             }
-                            copyWorkItemsSumary.AppendLine("Work Item Id: " + wiInfo.WorkItemId + ", Revision: " + wiInfo.RevisionNumber + ", Work Item Type: " + wiInfo.WorkItemType);
+                            copyWorkItemsSummary.AppendLine("Work Item Id: " + wiInfo.WorkItemId + ", Revision: " + wiInfo.RevisionNumber + ", Work Item Type: " + wiInfo.WorkItemType);
                         }
                     }
                 }
 
                 Dictionary<int, IServerElement> lstSourceVsTargetWorkItems = new Dictionary<int, IServerElement>();
-                DebugLogger.LogDebug("ListPosibleWorkItems:Count=" + lstPosibleWorkItems.Count);
-                if (lstPosibleWorkItems.Count > 0)
+                DebugLogger.LogDebug("ListPosibleWorkItems:Count=" + lstPossibleWorkItems.Count);
+                if (lstPossibleWorkItems.Count > 0)
                 {
                     #region Get ServerElements from Collection
 
@@ -137,8 +137,8 @@ namespace torneTo.BAL
                     }
                     IServerElementBase[] serverElementBases =
                         await mPersistenceServer.ServerElements.GetItemsIndividuallyAsync(
-                            lstPosibleWorkItems.Keys.ToArray(),
-                            lstPosibleWorkItems.Values.ToArray(),
+                            lstPossibleWorkItems.Keys.ToArray(),
+                            lstPossibleWorkItems.Values.ToArray(),
                             true,
                             true);
                     // Only counted when the credential has no "CreoAuthAccessToken" item; when
@@ -165,13 +165,13 @@ namespace torneTo.BAL
                     // Asks for revision + 1 of every snapshot item, e.g. id 42 at revision 7 is
                     // fetched as 42 at revision 8, so link history recorded after the snapshot
                     // revision can be read.
-                    System.Collections.Generic.Dictionary<int, int> lstPosibleWorkItemNextRev = new Dictionary<int, int>();
-                    foreach (var wi in lstPosibleWorkItems)
+                    System.Collections.Generic.Dictionary<int, int> lstPossibleWorkItemNextRev = new Dictionary<int, int>();
+                    foreach (var wi in lstPossibleWorkItems)
                     {
-                        lstPosibleWorkItemNextRev.Add(wi.Key, wi.Value + 1);
+                        lstPossibleWorkItemNextRev.Add(wi.Key, wi.Value + 1);
                     }
-                    var rtwis = mPersistenceServer.ServerElements.GetItems(lstPosibleWorkItemNextRev.Keys.ToArray(),
-                        lstPosibleWorkItemNextRev.Values.ToArray(), true, true, true);
+                    var rtwis = mPersistenceServer.ServerElements.GetItems(lstPossibleWorkItemNextRev.Keys.ToArray(),
+                        lstPossibleWorkItemNextRev.Values.ToArray(), true, true, true);
                     var nullAtIndexs = new List<int>();
                     for (var index = 0; index < rtwis.Length; index++)
                     {
@@ -179,7 +179,7 @@ namespace torneTo.BAL
                         // Relies on the results coming back in the same order as the dictionary
                         // was enumerated when the key and value arrays were built;
                         // ElementAt(index) maps each result back to its id.
-                        var wiId = lstPosibleWorkItemNextRev.ElementAt(index).Key;
+                        var wiId = lstPossibleWorkItemNextRev.ElementAt(index).Key;
                         if (workItem == null)
                             nullAtIndexs.Add(wiId);
                         lstServerElementsNextRevAlongWithIds.Add(wiId, workItem);
@@ -211,7 +211,7 @@ namespace torneTo.BAL
                                 {
                                     // Only links whose target is also part of this copy are kept,
                                     // since the copies can only link to each other.
-                                    if (lstPosibleWorkItems.ContainsKey(wiLink.TargetId))
+                                    if (lstPossibleWorkItems.ContainsKey(wiLink.TargetId))
                                     {
                                         lstLinkedWorkItemToSource.Add(wiLink.TargetId);
                                         // DateTime.MaxValue for the opened snapshot time selects
@@ -301,19 +301,19 @@ namespace torneTo.BAL
                       IServerElement srcWorkItem = wiChunksListItem[i];
                       DebugLogger.LogDebug("Entered copySourceWorkItemsTask");
                       // Reset to 0 for every item, so a missing source item is always reported
-                      // with the id and revision of the first entry in lstPosibleWorkItems.
+                      // with the id and revision of the first entry in lstPossibleWorkItems.
                       int indexWorkItem = 0;
                       if (srcWorkItem == null)
                       {
-                          onylErrorLog.AppendLine(string.Format(
+                          onlyErrorLog.AppendLine(string.Format(
                               "Failed to get workitem having id {0} and revision {1}.",
-                              lstPosibleWorkItems.Keys.ElementAt(indexWorkItem),
-                              lstPosibleWorkItems.Values.ElementAt(indexWorkItem)));
+                              lstPossibleWorkItems.Keys.ElementAt(indexWorkItem),
+                              lstPossibleWorkItems.Values.ElementAt(indexWorkItem)));
 
-                          copyWorkItemsSumary.AppendLine(string.Format(
+                          copyWorkItemsSummary.AppendLine(string.Format(
                               "Unable to get Work Item Id: {0}, Revision: {1}, Work Item Type: Unknown",
-                              lstPosibleWorkItems.Keys.ElementAt(indexWorkItem),
-                              lstPosibleWorkItems.Values.ElementAt(indexWorkItem)));
+                              lstPossibleWorkItems.Keys.ElementAt(indexWorkItem),
+                              lstPossibleWorkItems.Values.ElementAt(indexWorkItem)));
                           indexWorkItem++;
                       }
                       else
@@ -327,8 +327,8 @@ namespace torneTo.BAL
                               prefixTitle,
                               postfixTitle,
                               sbLog,
-                              copyWorkItemsSumary,
-                              copyFieldsSumary,
+                              copyWorkItemsSummary,
+                              copyFieldsSummary,
                               accessTokenKey,
                               tagsFieldValue,
                               isReuseBaseline,
@@ -356,25 +356,25 @@ namespace torneTo.BAL
                           {
                               if (isReuseBaseline)
                               {
-                                  onylErrorLog.AppendLine(string.Format(
+                                  onlyErrorLog.AppendLine(string.Format(
                                       "Failed to reuse workitem of type {1}.",
                                       srcWorkItem.Id, srcWorkItem.Type));
                               }
                               else
                               {
-                                  onylErrorLog.AppendLine(string.Format(
+                                  onlyErrorLog.AppendLine(string.Format(
                                       "Failed to copy workitem {0} of type {1}.",
                                       srcWorkItem.Id, srcWorkItem.Type));
                               }
 
                               // The "id:type" entry is appended only when the type name does not
                               // already appear anywhere in the error log.
-                              if (!onylErrorLog.ToString().Contains(srcWorkItem.Type))
+                              if (!onlyErrorLog.ToString().Contains(srcWorkItem.Type))
                               {
-                                  onylErrorLog.AppendLine(string.Format(
+                                  onlyErrorLog.AppendLine(string.Format(
                                       "{0}:{1},", srcWorkItem.Id, srcWorkItem.Type));
                               }
-                              copyWorkItemsSumary.AppendLine("Unable to create Work Item Id: " + srcWorkItem.Id + ", Revision: " + srcWorkItem.Rev + ", Work Item Type: " + srcWorkItem.Type);
+                              copyWorkItemsSummary.AppendLine("Unable to create Work Item Id: " + srcWorkItem.Id + ", Revision: " + srcWorkItem.Rev + ", Work Item Type: " + srcWorkItem.Type);
                           }
                       }
                       }
@@ -420,13 +420,13 @@ namespace torneTo.BAL
                                   {
                                       if (isReuseBaseline)
                                       {
-                                          onylErrorLog.AppendLine(string.Format(
+                                          onlyErrorLog.AppendLine(string.Format(
                                               "Failed to reuse workitem {0} of type {1}.",
                                               sourceElement.Id, sourceElement.Type));
                                       }
                                       else
                                       {
-                                          onylErrorLog.AppendLine(string.Format(
+                                          onlyErrorLog.AppendLine(string.Format(
                                               "Failed to copy workitem {0} of type {1}.",
                                               sourceElement.Id, sourceElement.Type));
                                       }
@@ -446,13 +446,13 @@ namespace torneTo.BAL
                                               // Unauthorized authonomous area change
                                               if (isReuseBaseline)
                                               {
-                                                  onylErrorLog.AppendLine("Unable to reuse workitem: The current user does not have permissions to the defined area-path.");
-                                                  copyWorkItemsSumary.AppendLine("Unable to reuse work item: The current user does not have permissions to the defined area-path.");
+                                                  onlyErrorLog.AppendLine("Unable to reuse workitem: The current user does not have permissions to the defined area-path.");
+                                                  copyWorkItemsSummary.AppendLine("Unable to reuse work item: The current user does not have permissions to the defined area-path.");
                                               }
                                               else
                                               {
-                                                  onylErrorLog.AppendLine("Unable to Copy: The current user does not have permissions to the defined area-path.");
-                                                  copyWorkItemsSumary.AppendLine("Unable to Copy: The current user does not have permissions to the defined area-path.");
+                                                  onlyErrorLog.AppendLine("Unable to Copy: The current user does not have permissions to the defined area-path.");
+                                                  copyWorkItemsSummary.AppendLine("Unable to Copy: The current user does not have permissions to the defined area-path.");
                                               }
                                               chunkIgnoreFurtherExecution = true;
                                               ignoreFurtherExecution = true;
@@ -482,20 +482,20 @@ namespace torneTo.BAL
                                                   // text into both logs.
                                                   if (errorStatusAsString.Equals("readonly"))
                                                   {
-                                                      copyWorkItemsSumary.Append("An error occurred while creating the baseline due to the read-only field ");
-                                                      copyWorkItemsSumary.Append(fieldName).Append(". ");
+                                                      copyWorkItemsSummary.Append("An error occurred while creating the baseline due to the read-only field ");
+                                                      copyWorkItemsSummary.Append(fieldName).Append(". ");
                                                   }
                                                   else
                                                   {
-                                                      onylErrorLog.AppendLine(errorAsString);
-                                                      copyWorkItemsSumary.AppendLine(errorAsString);
+                                                      onlyErrorLog.AppendLine(errorAsString);
+                                                      copyWorkItemsSummary.AppendLine(errorAsString);
                                                   }
                                                   chunkIgnoreFurtherExecution = false;
                                               }
                                               else
                                               {
-                                                  onylErrorLog.AppendLine(" ReadOnly, InvalidNotOldValue.");
-                                                  copyWorkItemsSumary.AppendLine(" ReadOnly, InvalidNotOldValue.");
+                                                  onlyErrorLog.AppendLine(" ReadOnly, InvalidNotOldValue.");
+                                                  copyWorkItemsSummary.AppendLine(" ReadOnly, InvalidNotOldValue.");
                                                   chunkIgnoreFurtherExecution = false;
                                               }
                                           }
@@ -503,13 +503,13 @@ namespace torneTo.BAL
                                           {
                                               if (isReuseBaseline)
                                               {
-                                                  onylErrorLog.AppendLine(string.Format(
+                                                  onlyErrorLog.AppendLine(string.Format(
                                                       "Failed to reuse workitem {0} of type {1}.",
                                                       sourceElement.Id, sourceElement.Type));
                                               }
                                               else
                                               {
-                                                  onylErrorLog.AppendLine(string.Format(
+                                                  onlyErrorLog.AppendLine(string.Format(
                                                       "Failed to copy workitem {0} of type {1}.",
                                                       sourceElement.Id, sourceElement.Type));
                                               }
@@ -519,13 +519,13 @@ namespace torneTo.BAL
                                       {
                                           if (isReuseBaseline)
                                           {
-                                              onylErrorLog.AppendLine(string.Format(
+                                              onlyErrorLog.AppendLine(string.Format(
                                                   "Failed to reuse workitem {0} of type {1}.",
                                                   sourceElement.Id, sourceElement.Type));
                                           }
                                           else
                                           {
-                                              onylErrorLog.AppendLine(string.Format(
+                                              onlyErrorLog.AppendLine(string.Format(
                                                   "Failed to copy workitem {0} of type {1}.",
                                                   sourceElement.Id, sourceElement.Type));
                                           }
@@ -537,13 +537,13 @@ namespace torneTo.BAL
                               {
                                   if (isReuseBaseline)
                                   {
-                                      onylErrorLog.AppendLine(string.Format(
+                                      onlyErrorLog.AppendLine(string.Format(
                                           "Failed to reuse workitem {0} of type {1}.",
                                           sourceElement.Id, sourceElement.Type));
                                   }
                                   else
                                   {
-                                      onylErrorLog.AppendLine(string.Format(
+                                      onlyErrorLog.AppendLine(string.Format(
                                           "Failed to copy workitem {0} of type {1}.",
                                           sourceElement.Id, sourceElement.Type));
                                   }
@@ -572,25 +572,25 @@ namespace torneTo.BAL
                                       }
                                   }
 
-                                  if (!onylErrorLog.ToString().Contains(sourceElement.Type))
+                                  if (!onlyErrorLog.ToString().Contains(sourceElement.Type))
                                   {
-                                      onylErrorLog.AppendLine(string.Format(
+                                      onlyErrorLog.AppendLine(string.Format(
                                           "{1},", sourceElement.Id, sourceElement.Type));
                                   }
 
-                                  onylErrorLog.AppendLine(result.Message);
+                                  onlyErrorLog.AppendLine(result.Message);
                                   if (builder.Length > 0)
                                   {
                                       if (isReuseBaseline)
                                       {
-                                          copyWorkItemsSumary.AppendLine(
+                                          copyWorkItemsSummary.AppendLine(
                                               "Unable to create Work Item due to the read-only fields in: " + builder.ToString() +
                                               ", Unable to Reuse Work Item: " + sourceElement.Id +
                                               ", Revision: " + sourceElement.Rev + ", Work Item Type: " + sourceElement.Type);
                                       }
                                       else
                                       {
-                                          copyWorkItemsSumary.AppendLine(
+                                          copyWorkItemsSummary.AppendLine(
                                               "Unable to create Work Item due to the read-only fields in: " + builder.ToString() +
                                               ", Unable to Copy Work Item: " + sourceElement.Id +
                                               ", Revision: " + sourceElement.Rev + ", Work Item Type: " + sourceElement.Type);
@@ -600,13 +600,13 @@ namespace torneTo.BAL
                                   {
                                       if (isReuseBaseline)
                                       {
-                                          copyWorkItemsSumary.AppendLine(
+                                          copyWorkItemsSummary.AppendLine(
                                               "Unable to Reuse Work Item: " + sourceElement.Id +
                                               ", Revision: " + sourceElement.Rev + ", Work Item Type: " + sourceElement.Type);
                                       }
                                       else
                                       {
-                                          copyWorkItemsSumary.AppendLine(
+                                          copyWorkItemsSummary.AppendLine(
                                               "Unable to Copy Work Item: " + sourceElement.Id +
                                               ", Revision: " + sourceElement.Rev + ", Work Item Type: " + sourceElement.Type);
                                       }
@@ -628,7 +628,7 @@ namespace torneTo.BAL
                       // not, before the second BatchSave writes them.
                       if (sourceElement != null)
                       {
-                          CopyConfigurableField(sourceElement, targetProjectPersistenceServer, element.Value, sbLog, prefixTitle, postfixTitle, copyFieldsSumary, accessTokenKey, fieldCount, isReuseBaseline, areaPath, iterationPath);
+                          CopyConfigurableField(sourceElement, targetProjectPersistenceServer, element.Value, sbLog, prefixTitle, postfixTitle, copyFieldsSummary, accessTokenKey, fieldCount, isReuseBaseline, areaPath, iterationPath);
                           ValidateFields(element.Value, sbLog);
                       }
                       else
@@ -673,7 +673,7 @@ namespace torneTo.BAL
                     // the disposal tasks start.
                     if (ignoreFurtherExecution)
                     {
-                        return new OperationResult(OperationStatusTypes.Failed, new TFS.CopyResult(copyResult, onylErrorLog.ToString(), copyWorkItemsSumary.ToString()));
+                        return new OperationResult(OperationStatusTypes.Failed, new TFS.CopyResult(copyResult, onlyErrorLog.ToString(), copyWorkItemsSummary.ToString()));
                     }
 
                     #endregion
@@ -718,7 +718,7 @@ namespace torneTo.BAL
                                   CreateLinkWithSourceItem(
                                       linkToSourceItemTypeToCopy, linkComments,
                                       targetProjectPersistenceServer, targetWorkItem.Value,
-                                      srcElement, sbLog, copyWorkItemsSumary);
+                                      srcElement, sbLog, copyWorkItemsSummary);
                                   elementsToSave.Add(targetElement);
                               }
                           }
@@ -767,13 +767,13 @@ namespace torneTo.BAL
                     }
                     #endregion
 
-                    string copierResult = copyWorkItemsSumary.ToString() + copyFieldsSumary.ToString();
-                    opResult = new OperationResult(OperationStatusTypes.Success, new TFS.CopyResult(copyResult, onylErrorLog.ToString(), copierResult), lstSourceVsTargetWorkItems);
+                    string copierResult = copyWorkItemsSummary.ToString() + copyFieldsSummary.ToString();
+                    opResult = new OperationResult(OperationStatusTypes.Success, new TFS.CopyResult(copyResult, onlyErrorLog.ToString(), copierResult), lstSourceVsTargetWorkItems);
                 }
                 else
                 {
-                    string copierResult = copyWorkItemsSumary.ToString() + copyFieldsSumary.ToString();
-                    opResult = new OperationResult(OperationStatusTypes.Failed, new TFS.CopyResult(copyResult, onylErrorLog.ToString(), copierResult));
+                    string copierResult = copyWorkItemsSummary.ToString() + copyFieldsSummary.ToString();
+                    opResult = new OperationResult(OperationStatusTypes.Failed, new TFS.CopyResult(copyResult, onlyErrorLog.ToString(), copierResult));
                 }
                 // Runs without being awaited: the next-revision elements kept in
                 // lstServerElementsNextRevAlongWithIds are disposed only after 5 seconds, pausing

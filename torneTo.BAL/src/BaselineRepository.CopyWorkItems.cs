@@ -38,10 +38,10 @@ namespace torneTo.BAL
         /// <param name="newWorkItem"></param>
         /// <param name="srcWorkItem"></param>
         /// <param name="sbLog"></param>
-        /// <param name="copyWorkItemsSumary"></param>
+        /// <param name="copyWorkItemsSummary"></param>
         private void CreateLinkWithSourceItem(string linkedItemTypeToCopy, string linkComments, IPersistenceServer targetProjectPersistanceServer,
            IServerElement newWorkItem, IServerElement srcWorkItem,
-           StringBuilder sbLog, StringBuilder copyWorkItemsSumary)
+           StringBuilder sbLog, StringBuilder copyWorkItemsSummary)
         {
             var targetServerSettings = Convert.ToString(targetProjectPersistanceServer.ServerSettings.Settings["SetServerUri"]);
             // Keeps the text before the last "//" in each server URI so that two projects on the
@@ -67,9 +67,9 @@ namespace torneTo.BAL
                     sbLog.Append(string.Format("'{0}' link is not created with source item", linkedItemTypeToCopy));
                     // The summary records each invalid link type only once, however many items
                     // fail with it.
-                    if (!copyWorkItemsSumary.ToString().Contains("'" + linkedItemTypeToCopy + "' " + "Selected link type is not valid"))
+                    if (!copyWorkItemsSummary.ToString().Contains("'" + linkedItemTypeToCopy + "' " + "Selected link type is not valid"))
                     {
-                        copyWorkItemsSumary.Append(string.Format("'{0}' " + "Selected link type is not valid",
+                        copyWorkItemsSummary.Append(string.Format("'{0}' " + "Selected link type is not valid",
                        linkedItemTypeToCopy));
                     }
                 }
@@ -223,7 +223,7 @@ namespace torneTo.BAL
         }
 
         private OperationResult CopyWorkItemToTargetProject(IServerElement srcWorkItem, IPersistenceServer targetProjectPersistanceServer,
-            string prefix, string postfix, StringBuilder sbLog, StringBuilder copyWorkItemSumary, StringBuilder copyFieldsSumary, string accessTokenKey,
+            string prefix, string postfix, StringBuilder sbLog, StringBuilder copyWorkItemSummary, StringBuilder copyFieldsSummary, string accessTokenKey,
             string tagsFieldValue, bool isReuseBaseline = false, string areaPath = null, string iterationPath = null, WrapperCollection<ISCNode> areaNodes = null, WrapperCollection<ISCNode> iterationNodes = null)
         {
             DebugLogger.LogDebug("BaselineRepository.CopyWorkItemToTargetProject::Start");
@@ -278,13 +278,13 @@ namespace torneTo.BAL
                         DebugLogger.LogDebug("Default copy of work item is created successfully.");
                         defaultWorkItem = defaultCopyResult.Tag as IServerElement;
                         CopyFields(collectionId, defaultWorkItem, srcWorkItem, targetProjectPersistanceServer, newWorkItem,
-                        sbLog, prefix, postfix, copyFieldsSumary, accessTokenKey, tagsFieldValue, isReuseBaseline, areaPath, iterationPath, areaNodes, iterationNodes);
+                        sbLog, prefix, postfix, copyFieldsSummary, accessTokenKey, tagsFieldValue, isReuseBaseline, areaPath, iterationPath, areaNodes, iterationNodes);
                     }
                     else
                     {
                         DebugLogger.LogDebug("Default copy of work item is not created successfully. Old logic of copy field is used.");
                         CopyFields(collectionId, srcWorkItem, srcWorkItem, targetProjectPersistanceServer, newWorkItem,
-                        sbLog, prefix, postfix, copyFieldsSumary, accessTokenKey, tagsFieldValue, isReuseBaseline, areaPath, iterationPath, areaNodes, iterationNodes);
+                        sbLog, prefix, postfix, copyFieldsSummary, accessTokenKey, tagsFieldValue, isReuseBaseline, areaPath, iterationPath, areaNodes, iterationNodes);
                     }
 
 
@@ -299,7 +299,7 @@ namespace torneTo.BAL
                 else
                 {
                     DebugLogger.LogDebug("Work Item Creation With particulat type is failed");
-                    copyWorkItemSumary.AppendLine("Work Item Id: " + srcWorkItem.Id + ", Revision: " + srcWorkItem.Rev + ", Work Item Type: " + srcWorkItem.Type);
+                    copyWorkItemSummary.AppendLine("Work Item Id: " + srcWorkItem.Id + ", Revision: " + srcWorkItem.Rev + ", Work Item Type: " + srcWorkItem.Type);
                     result = new OperationResult(OperationStatusTypes.Failed);
                 }
 
@@ -629,8 +629,8 @@ namespace torneTo.BAL
                 DebugLogger.LogEnd("BaselineRepository", "SetDefaultAreaIterationPath");
                 return areaIterationValue;
             }
-            string legecyValue = srcField.Value as string;
-            if (string.IsNullOrEmpty(legecyValue))
+            string legacyValue = srcField.Value as string;
+            if (string.IsNullOrEmpty(legacyValue))
             {
                 DebugLogger.LogEnd("BaselineRepository", "SetDefaultAreaIterationPath");
                 return areaIterationValue;
@@ -639,7 +639,7 @@ namespace torneTo.BAL
             // source project name, is dropped and the rest from the backslash on is kept, e.g.
             // "Proj\Team\Web" yields "\Team\Web", which is then searched for in the target node
             // paths.
-            int index = legecyValue.IndexOf(@"\", StringComparison.InvariantCulture);
+            int index = legacyValue.IndexOf(@"\", StringComparison.InvariantCulture);
             if (index <= 0)
             {
                 DebugLogger.LogEnd("BaselineRepository", "SetDefaultAreaIterationPath");
@@ -647,7 +647,7 @@ namespace torneTo.BAL
             }
             // Substring from index to the end always keeps at least the backslash, so this result
             // is never empty when reached.
-            string areaIterationSubString = legecyValue.Substring(index, legecyValue.Length - index);
+            string areaIterationSubString = legacyValue.Substring(index, legacyValue.Length - index);
             if (string.IsNullOrEmpty(areaIterationSubString))
             {
                 DebugLogger.LogEnd("BaselineRepository", "SetDefaultAreaIterationPath");

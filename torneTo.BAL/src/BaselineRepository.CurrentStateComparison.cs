@@ -538,13 +538,13 @@ namespace torneTo.BAL
             if ((result != null) && (result.Length > 0))
             {
                 IServerElement workItem = result[0] as IServerElement;
-                IServerElementRevisionCollection workItemVerisions = workItem.Revisions;
-                if ((workItemVerisions != null) && (workItemVerisions.Count > 0))
+                IServerElementRevisionCollection workItemVersions = workItem.Revisions;
+                if ((workItemVersions != null) && (workItemVersions.Count > 0))
                 {
-                    for (int index = 0; index < workItemVerisions.Count; index++)
+                    for (int index = 0; index < workItemVersions.Count; index++)
                     {
                         RevisionInfo revisionInfo = new RevisionInfo();
-                        IServerElementRevision workItemVersion = workItemVerisions[index];
+                        IServerElementRevision workItemVersion = workItemVersions[index];
                         // Null revisions are skipped, but Id still counts by position, so the Ids
                         // may have gaps.
                         if (workItemVersion != null)

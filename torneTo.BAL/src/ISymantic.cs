@@ -675,13 +675,13 @@ namespace torneTo.BAL
         {
             if (tokenBlock != null)
             {
-                string untillNextValue = GetValue();
-                if (!string.IsNullOrEmpty(untillNextValue))
+                string untilNextValue = GetValue();
+                if (!string.IsNullOrEmpty(untilNextValue))
                 {
                     // WiType is checked before the general identifier list, even though that list
                     // also contains it. For WiType, the match depends on the production rule
                     // declaring a WiType IL symbol, not on the token block's name.
-                    if (untillNextValue.ToLower(CultureInfo.CurrentCulture) == SymbolEnums.WiType.ToString().ToLower(CultureInfo.CurrentCulture))
+                    if (untilNextValue.ToLower(CultureInfo.CurrentCulture) == SymbolEnums.WiType.ToString().ToLower(CultureInfo.CurrentCulture))
                     {
                         if (productionRule != null)
                         {
@@ -698,9 +698,9 @@ namespace torneTo.BAL
                         }
                     }
                     else if (this.AttributeValueInfo.AllowedIdentifiers.
-                            Exists(allowedIdentifier => { return allowedIdentifier.ToLower(CultureInfo.CurrentCulture) == untillNextValue.ToLower(CultureInfo.CurrentCulture); }))
+                            Exists(allowedIdentifier => { return allowedIdentifier.ToLower(CultureInfo.CurrentCulture) == untilNextValue.ToLower(CultureInfo.CurrentCulture); }))
                     {
-                        if (tokenBlock.Name.ToString().ToLower(CultureInfo.CurrentCulture) == untillNextValue.ToLower(CultureInfo.CurrentCulture))
+                        if (tokenBlock.Name.ToString().ToLower(CultureInfo.CurrentCulture) == untilNextValue.ToLower(CultureInfo.CurrentCulture))
                         {
                             currentSyntaxInfo = SyntaxInfo.None;
                         }

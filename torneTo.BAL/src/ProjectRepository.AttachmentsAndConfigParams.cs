@@ -425,11 +425,11 @@ namespace torneTo.BAL
                 ImageHandler handler = new ImageHandler(mPersistenceServer);
                 // A fresh GUID keys the temporary images created for this document, so the cleanup
                 // below removes only this call's images.
-                string tempImagsGuid = Guid.NewGuid().ToString();
-                byte[] documentFromChunksHtml = BalCommonUtility.GenerateDocumentFromChunksHtml(handler.EditWorkItemImageHtml(SmartSectionHtml, false, true, tempImagsGuid), exportedFilesPath, mPersistenceServer);
+                string tempImagesGuid = Guid.NewGuid().ToString();
+                byte[] documentFromChunksHtml = BalCommonUtility.GenerateDocumentFromChunksHtml(handler.EditWorkItemImageHtml(SmartSectionHtml, false, true, tempImagesGuid), exportedFilesPath, mPersistenceServer);
                 // Cleanup runs in the background without being awaited, after the document bytes
                 // are already built, so an error in it does not reach the caller.
-                Task.Run((() => handler.RemoveTempImages(tempImagsGuid)));
+                Task.Run((() => handler.RemoveTempImages(tempImagesGuid)));
                 exportFileResult = new ExportFileResult { FileBytes = documentFromChunksHtml, Success = true, Html = SmartSectionHtml, FilesPath = exportedFilesPath };
             }
             DebugLogger.LogDebug("ProjectRepository.GetSmartReportByWorkItemId:: End");

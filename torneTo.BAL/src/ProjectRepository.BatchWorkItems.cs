@@ -175,7 +175,7 @@ namespace torneTo.BAL
         public WorkItemInfoCollection CreateBatchWorkItem(WorkItemInfoCollection workItemInfoCollection)
         {
             List<IServerElement> workItemCollection = new List<IServerElement>();
-            WorkItemInfoCollection workItemsforConvertion = new WorkItemInfoCollection();
+            WorkItemInfoCollection workItemsForConversion = new WorkItemInfoCollection();
             List<WorkItemInfo> committedWitInfos = new List<WorkItemInfo>();
 
             //1. Go through each work item info to create server elements in following steps.
@@ -196,7 +196,7 @@ namespace torneTo.BAL
                     if (workItem == null)
                     {
                         witInfo.StatusCode = WAStatusCode.WorkItemTypeNotFoundOnServer;
-                        workItemsforConvertion.Add(witInfo);
+                        workItemsForConversion.Add(witInfo);
 
                         // Skipping here leaves this entry out of both workItemCollection and
                         // committedWitInfos, so the positional pairing in step 14 still lines up.
@@ -241,7 +241,7 @@ namespace torneTo.BAL
                     // Any failed Create is reported with the same code as a missing type, whatever
                     // the real cause was.
                     witInfo.StatusCode = WAStatusCode.WorkItemTypeNotFoundOnServer;
-                    workItemsforConvertion.Add(witInfo);
+                    workItemsForConversion.Add(witInfo);
 
                 }
             }
@@ -268,7 +268,7 @@ namespace torneTo.BAL
                         if (saveResult.OperationStatus != OperationStatusTypes.Success)
                         {
                             witInfo.StatusCode = WAStatusCode.WorkItemTypeNotFoundOnServer;
-                            workItemsforConvertion.Add(witInfo);
+                            workItemsForConversion.Add(witInfo);
                         }
                         else
                         {

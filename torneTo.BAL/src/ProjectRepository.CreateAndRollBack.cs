@@ -415,7 +415,7 @@ namespace torneTo.BAL
                     // HttpContext. The token is captured here, on the request thread, and passed
                     // into the tasks.
                     string accessTokenKey = HttpContext.Current.Request.Headers["tokenkey"];
-                    Dictionary<string, List<string>> refrenceNameDictionary = new Dictionary<string, List<string>>();
+                    Dictionary<string, List<string>> referenceNameDictionary = new Dictionary<string, List<string>>();
 
                     // get work items with revisio using batches of 50 work items
                     int batchCount = 50;
@@ -462,7 +462,7 @@ namespace torneTo.BAL
 
                                 // Dictionary.Add throws if the service returns the same work item
                                 // type twice, and the catch below then reports RollbackFailed.
-                                refrenceNameDictionary.Add(workItemType, fieldList);
+                                referenceNameDictionary.Add(workItemType, fieldList);
                             }
                         }
                     }
@@ -486,7 +486,7 @@ namespace torneTo.BAL
                             {
                                 CommonUtility.RunTaskPool(halfBatch.Select(workItemWithRev => new Task(() =>
                                 {
-                                    var batchResult = this.ProcessRollBackCore(workItemWithRev, rollbackWorkItem, accessTokenKey, refrenceNameDictionary);
+                                    var batchResult = this.ProcessRollBackCore(workItemWithRev, rollbackWorkItem, accessTokenKey, referenceNameDictionary);
                                     // The tasks finish in any order and List is not thread safe,
                                     // so adding a result without the lock could lose entries. The
                                     // order of listResult is therefore not the order of the
@@ -503,7 +503,7 @@ namespace torneTo.BAL
                     {
                         CommonUtility.RunTaskPool(workItemsWithRev.Select(workItemWithRev => new Task(() =>
                         {
-                            var batchResult = this.ProcessRollBackCore(workItemWithRev, rollbackWorkItem, accessTokenKey, refrenceNameDictionary);
+                            var batchResult = this.ProcessRollBackCore(workItemWithRev, rollbackWorkItem, accessTokenKey, referenceNameDictionary);
                             lock (listResult)
                             {
                                 listResult.Add(batchResult);

@@ -368,8 +368,8 @@ namespace torneTo.BAL
 
                             IServerElementPropertyCollection serverElementPropertyCollection = sElement.Properties;
                             WorkItemPropertiesCollection workItemPropertiesCollection = new WorkItemPropertiesCollection();
-                            WorkItemPropertiesCollection columsPropertiesCollection = new WorkItemPropertiesCollection();
-                            WorkItemPropertiesCollection additionalColumsPropertiesCollection = new WorkItemPropertiesCollection();
+                            WorkItemPropertiesCollection columnsPropertiesCollection = new WorkItemPropertiesCollection();
+                            WorkItemPropertiesCollection additionalColumnsPropertiesCollection = new WorkItemPropertiesCollection();
 
                             if (serverElementPropertyCollection == null)
                             {
@@ -480,7 +480,7 @@ namespace torneTo.BAL
                                                     // IsReadOnly is the inverse of the server's
                                                     // editability flag for that field.
                                                     bool checkIsEditable = serverElementProperty.IsEditable;
-                                                    columsPropertiesCollection.Add(new WorkItemProperties()
+                                                    columnsPropertiesCollection.Add(new WorkItemProperties()
                                                     {
                                                         PropertyValue = propertyValue,
                                                         PropertyName = propertyName,
@@ -510,7 +510,7 @@ namespace torneTo.BAL
                                                 if (refName != null && columns.Exists(x => x.ReferenceName == refName))
                                                 {
                                                     
-                                                    additionalColumsPropertiesCollection.Add(new WorkItemProperties()
+                                                    additionalColumnsPropertiesCollection.Add(new WorkItemProperties()
                                                     {
                                                         PropertyValue = serverElementPropertyCollection[refName].Value.ToString(),
                                                         PropertyName = serverElementPropertyCollection[refName].Name,
@@ -528,7 +528,7 @@ namespace torneTo.BAL
                                 }
 
                                 //sort the WorkItemPropertiesCollection
-                                columsPropertiesCollection.Sort(delegate(WorkItemProperties x, WorkItemProperties y)
+                                columnsPropertiesCollection.Sort(delegate(WorkItemProperties x, WorkItemProperties y)
                                 {
                                     // Sorts by label using the current culture, ordinal ties left
                                     // as found; Title and Type are appended afterwards, so they
@@ -537,7 +537,7 @@ namespace torneTo.BAL
                                 }
                                 );
 
-                                workItemPropertiesCollection.AddRange(columsPropertiesCollection);
+                                workItemPropertiesCollection.AddRange(columnsPropertiesCollection);
                             }
 
 
@@ -562,7 +562,7 @@ namespace torneTo.BAL
                                 // Requested columns already filled from hidden fields are not
                                 // added again; the rest are copied from shown fields, Title or
                                 // Type, keeping their formatted values.
-                                List<string> existingColumns = additionalColumsPropertiesCollection.Select((x) => x.ReferenceName).ToList();
+                                List<string> existingColumns = additionalColumnsPropertiesCollection.Select((x) => x.ReferenceName).ToList();
                                 foreach (var column in columns.Where(column => !existingColumns.Contains(column.ReferenceName)).ToList())
                                 {
                                     // A requested column with no matching shown property is
@@ -570,7 +570,7 @@ namespace torneTo.BAL
                                     WorkItemProperties workItemProperties = workItemPropertiesCollection.FirstOrDefault(x => x.ReferenceName == column.ReferenceName);
                                     if (workItemProperties != null)
                                     {
-                                        additionalColumsPropertiesCollection.Add(new WorkItemProperties()
+                                        additionalColumnsPropertiesCollection.Add(new WorkItemProperties()
                                         {
                                             PropertyValue = workItemProperties.PropertyValue,
                                             PropertyName = workItemProperties.PropertyName,
@@ -587,7 +587,7 @@ namespace torneTo.BAL
                                 WorkItemType = sElement.Type,
                                 WorkItemProperty = workItemPropertiesCollection,
                                 WorkItemRev = sElement.Rev,
-                                Columns = additionalColumsPropertiesCollection,
+                                Columns = additionalColumnsPropertiesCollection,
                             });
                         }
                     }

@@ -20,9 +20,9 @@ namespace torneTo.BAL
         /// <param name="workItemWithRev">work item with rev</param>
         /// <param name="rollbackWorkItem">roll back work item</param>
         /// <param name="accessTokenKey">access token key</param>
-        /// <param name="refrenceNameDictionary">refernce name Dictionary</param>
+        /// <param name="referenceNameDictionary">refernce name Dictionary</param>
         /// <returns>operation list of result</returns>
-        private OperationResult[] ProcessRollBackCore(Dictionary<int, int> workItemWithRev, RollbackWorkItem rollbackWorkItem, string accessTokenKey, Dictionary<string, List<string>> refrenceNameDictionary)
+        private OperationResult[] ProcessRollBackCore(Dictionary<int, int> workItemWithRev, RollbackWorkItem rollbackWorkItem, string accessTokenKey, Dictionary<string, List<string>> referenceNameDictionary)
         {
             DebugLogger.LogStart(nameof(ProjectRepository), nameof(ProcessRollBackCore));
             StringBuilder sbErrors = new StringBuilder();
@@ -99,9 +99,9 @@ namespace torneTo.BAL
                     // The per-type field lists are cached in the caller's dictionary. Passing the
                     // same dictionary across calls avoids rebuilding the list for each work item
                     // type.
-                    if (refrenceNameDictionary.ContainsKey(dstWitem.Type))
+                    if (referenceNameDictionary.ContainsKey(dstWitem.Type))
                     {
-                        references = refrenceNameDictionary[dstWitem.Type];
+                        references = referenceNameDictionary[dstWitem.Type];
                     }
                     else
                     {
@@ -110,7 +110,7 @@ namespace torneTo.BAL
                         // items of the same type reuse the cached list, which already holds Title,
                         // so it is not added again.
                         references.Add(WorkItemSystemReferenceNames.Title);
-                        refrenceNameDictionary.Add(dstWitem.Type, references);
+                        referenceNameDictionary.Add(dstWitem.Type, references);
                     }
                     // Passing the reference list limits the copy to the rich text fields and the
                     // title. All other fields keep their current values.

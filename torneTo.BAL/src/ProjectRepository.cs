@@ -244,12 +244,12 @@ namespace torneTo.BAL
                     return exportResult;
                 }
                 ImageHandler imageHandler = new ImageHandler(mPersistenceServer);
-                string tempImagsGuid = Guid.NewGuid().ToString();
+                string tempImagesGuid = Guid.NewGuid().ToString();
                 // Images are rewritten into temporary files under a fresh GUID so that concurrent
                 // exports do not share files. They are removed in the background once the bytes
                 // exist, and the result does not wait for that cleanup.
-                var bytes = BalCommonUtility.GenerateDocumentFromChunksHtml(imageHandler.EditWorkItemImageHtml(reportHtml, false, true, tempImagsGuid), exportFilePathResult, mPersistenceServer);
-                Task.Run(() => imageHandler.RemoveTempImages(tempImagsGuid));
+                var bytes = BalCommonUtility.GenerateDocumentFromChunksHtml(imageHandler.EditWorkItemImageHtml(reportHtml, false, true, tempImagesGuid), exportFilePathResult, mPersistenceServer);
+                Task.Run(() => imageHandler.RemoveTempImages(tempImagesGuid));
                 exportResult = new ExportFileResult() { FileBytes = bytes, Success = true, Html = reportHtml, FilesPath = exportFilePathResult };
             }
             catch (WebFaultException<ExceptionDetails> ex)

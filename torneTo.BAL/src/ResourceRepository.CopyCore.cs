@@ -505,14 +505,14 @@ namespace torneTo.BAL
                     parentFolderPath = "/";
                 }
 
-                ScItem foundedItem = null;
-                foundedItem = FirstLevelSearchScItemByName(name, parentFolderPath, isFolder, itemCollection);
-                if (foundedItem != null)
+                ScItem foundItem = null;
+                foundItem = FirstLevelSearchScItemByName(name, parentFolderPath, isFolder, itemCollection);
+                if (foundItem != null)
                 {
                     updatedName += " - Copy";
-                    if (foundedItem.IsFolder)
+                    if (foundItem.IsFolder)
                     {
-                        return FindScItembyAppendCopyInName(updatedName, foundedItem.ParentFolderPath, itemCollection, isFolder);
+                        return FindScItembyAppendCopyInName(updatedName, foundItem.ParentFolderPath, itemCollection, isFolder);
                     }
                     return FindScItembyAppendCopyInName(updatedName, parentFolderPath, itemCollection, isFolder);
                 }
@@ -533,21 +533,21 @@ namespace torneTo.BAL
         /// <returns></returns>
         private ScItem FirstLevelSearchScItemByName(string name, string parentPath, bool isFolder, ScItemCollection itemCollection)
         {
-            ScItem foundedItem = null;
+            ScItem foundItem = null;
             if (string.IsNullOrEmpty(name) == false)
             {
                 if (parentPath == "/")
                 {
-                    foundedItem = itemCollection.Find(item => (item != null && string.Compare(item.Name, name, StringComparison.CurrentCultureIgnoreCase) == 0 &&
+                    foundItem = itemCollection.Find(item => (item != null && string.Compare(item.Name, name, StringComparison.CurrentCultureIgnoreCase) == 0 &&
                                                                string.Compare(item.ParentFolderPath, parentPath, StringComparison.CurrentCultureIgnoreCase) == 0
                                                                && item.IsFolder == isFolder));
                 }
                 else
                 {
-                    foundedItem = itemCollection.FindScItemUsingServerPath(parentPath);
+                    foundItem = itemCollection.FindScItemUsingServerPath(parentPath);
                     // If Item Founded then Check in its children either have same file exists or not, if so then return this item
                     // Else get the parent of this founded item recursively
-                    if (foundedItem is ScFolderItem folderItem)
+                    if (foundItem is ScFolderItem folderItem)
                     {
                         if (folderItem.hasChildren && folderItem.Children != null && folderItem.Children.Count > 0)
                         {
@@ -555,21 +555,21 @@ namespace torneTo.BAL
                             {
                                 if (string.Compare(child.Name, name, StringComparison.CurrentCultureIgnoreCase) == 0 && child.IsFolder == isFolder)
                                 {
-                                    foundedItem = child;
+                                    foundItem = child;
                                     break;
                                 }
-                                foundedItem = null;
+                                foundItem = null;
                             }
                         }
                         else
                         {
-                            foundedItem = null;
+                            foundItem = null;
                         }
                     }
                 }
             }
 
-            return foundedItem;
+            return foundItem;
         }
 
         /// <summary>

@@ -336,7 +336,7 @@ namespace torneTo.BAL
         public OperationResult CreateNestedFolders(string folderPath, string module)
         {
             DebugLogger.LogStart("ResourceRepository", "CreateNestedFolders");
-            OperationResult createfolderopreation = new OperationResult(OperationStatusTypes.Failed);
+            OperationResult createFolderOperation = new OperationResult(OperationStatusTypes.Failed);
             if (folderPath.Length > 1)
             {
                 if (folderPath.StartsWith("/"))
@@ -356,11 +356,11 @@ namespace torneTo.BAL
                         var status = (WAStatusCode)Enum.Parse(typeof(WAStatusCode), ex.Detail.Status.ToString());
                         if (!(status.Equals(WAStatusCode.FolderAlreadyExists))
                             &&
-                            (createfolderopreation.OperationStatus == OperationStatusTypes.Failed)
+                            (createFolderOperation.OperationStatus == OperationStatusTypes.Failed)
                             )
                         {
                             ExceptionDetails exceptionDetails = new ExceptionDetails();
-                            exceptionDetails.Details = createfolderopreation.Message;
+                            exceptionDetails.Details = createFolderOperation.Message;
                             exceptionDetails.Status = (int)WAStatusCode.FolderCreationFailed;
                             DebugLogger.LogEnd("ResourceRepository", "CreateNestedFolders");
                             throw new WebFaultException<ExceptionDetails>(
@@ -376,14 +376,14 @@ namespace torneTo.BAL
                     }
                 }
                 if (scFolder != null) folderPath = scFolder.Name;
-                createfolderopreation = new OperationResult(OperationStatusTypes.Success, folderPath);
+                createFolderOperation = new OperationResult(OperationStatusTypes.Success, folderPath);
             }
             else
             {
-                createfolderopreation = new OperationResult(OperationStatusTypes.Success, folderPath);
+                createFolderOperation = new OperationResult(OperationStatusTypes.Success, folderPath);
             }
             DebugLogger.LogEnd("ResourceRepository", "CreateNestedFolders");
-            return createfolderopreation;
+            return createFolderOperation;
         }
 
         /// <summary>
@@ -673,13 +673,13 @@ namespace torneTo.BAL
                     {
                         Directory.CreateDirectory(folderPath);
                     }
-                    string customContolsXmlFilePath = folderPath + CONST_CUSTOM_CONTROLS_FILE_NAME;
-                    if (File.Exists(customContolsXmlFilePath))
+                    string customControlsXmlFilePath = folderPath + CONST_CUSTOM_CONTROLS_FILE_NAME;
+                    if (File.Exists(customControlsXmlFilePath))
                     {
                         XmlNode customControl = null;
 
                         XmlDocument xDoc = new XmlDocument();
-                        xDoc.Load(customContolsXmlFilePath);
+                        xDoc.Load(customControlsXmlFilePath);
                         XmlElement rootNode = xDoc.DocumentElement;
 
                         if (rootNode != null)
@@ -709,7 +709,7 @@ namespace torneTo.BAL
                                     {
                                         controlGroup.ReplaceChild(customControl, nodeExists);
                                     }
-                                    xDoc.Save(customContolsXmlFilePath);
+                                    xDoc.Save(customControlsXmlFilePath);
 
                                 }
                             }
@@ -722,10 +722,10 @@ namespace torneTo.BAL
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.XmlResolver = null;
                         xmlDoc.Load(customControlsXmlStream);
-                        xmlDoc.Save(customContolsXmlFilePath);
+                        xmlDoc.Save(customControlsXmlFilePath);
                     }
 
-                    fileStream = new StreamReader(customContolsXmlFilePath).BaseStream;
+                    fileStream = new StreamReader(customControlsXmlFilePath).BaseStream;
                 }
 
             }

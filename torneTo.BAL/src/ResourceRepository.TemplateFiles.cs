@@ -446,15 +446,15 @@ namespace torneTo.BAL
                         // The GUID prefix keeps each soft-deleted name unique, so deleting the
                         // same name again never collides. The ".del" suffix marks the folder as
                         // deleted.
-                        string toBeDelatedfolderPath = string.Format("{0}\\{1}", ServerFolderPath, Guid.NewGuid().ToString() + "_" + TemplateRelativeServerPath + ".del");
+                        string toBeDeletedFolderPath = string.Format("{0}\\{1}", ServerFolderPath, Guid.NewGuid().ToString() + "_" + TemplateRelativeServerPath + ".del");
 
                         EnsurePathInFolder(folderPath, ServerFolderPath);
-                        EnsurePathInFolder(toBeDelatedfolderPath, ServerFolderPath);
+                        EnsurePathInFolder(toBeDeletedFolderPath, ServerFolderPath);
 
                         if (Directory.Exists(folderPath))
                         {
-                            Directory.Move(folderPath, toBeDelatedfolderPath);
-                            DebugLogger.LogInfo("Soft Deleted folder : " + TemplateRelativeServerPath + " and folderPath : " + toBeDelatedfolderPath + " and name updated with .del");
+                            Directory.Move(folderPath, toBeDeletedFolderPath);
+                            DebugLogger.LogInfo("Soft Deleted folder : " + TemplateRelativeServerPath + " and folderPath : " + toBeDeletedFolderPath + " and name updated with .del");
                         }
                         else
                         {

@@ -186,7 +186,7 @@ namespace torneTo.BAL {
                 // This text stays in place only when no responder had both an id and a time
                 // string.
                 string latestApprovedTimeStr = "Not Avaliable";
-                string lastestResponsestatus = "";
+                string latestResponseStatus = "";
                 string noResponseTime = "";
                 string stateVal = string.Empty;
                 if (approversResponsetime != null && approversResponsetime.Count > 0) {
@@ -244,10 +244,10 @@ namespace torneTo.BAL {
                 if (reviewHeaderInfo.State == ReviewStates.Openned) {
                     latestApprovedTimeStr = "Date is not applicable as review is still Open.";
                     noResponseTime = latestApprovedTimeStr;
-                    lastestResponsestatus = "Pending";
+                    latestResponseStatus = "Pending";
                 } else if (reviewHeaderInfo.State == ReviewStates.Closed) {
-                    string reivewClosedDate = CommonUtility.GetFormattedDateTimePattern(reviewHeaderInfo.EndDate, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
-                    noResponseTime = "Review Closed at, " + reivewClosedDate;
+                    string reviewClosedDate = CommonUtility.GetFormattedDateTimePattern(reviewHeaderInfo.EndDate, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
+                    noResponseTime = "Review Closed at, " + reviewClosedDate;
 
                     //To check whether any of the approvers has pending workitems
                     int totalPendingChecks = 0;
@@ -263,12 +263,12 @@ namespace torneTo.BAL {
                     // overall status.
                     if (totalPendingChecks > 0 && totalPendingChecks > releasedCount) {
                         latestApprovedTimeStr = noResponseTime;
-                        lastestResponsestatus = "Pending";
+                        latestResponseStatus = "Pending";
                     } else if (hasApprovers) {
-                        lastestResponsestatus = ResponseState.Approved.ToString();
+                        latestResponseStatus = ResponseState.Approved.ToString();
                         latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(latestApprovedTime, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
                     } else if (hasAnyRejection) {
-                        lastestResponsestatus = ResponseState.Rejected.ToString();
+                        latestResponseStatus = ResponseState.Rejected.ToString();
                         latestApprovedTimeStr = CommonUtility.GetFormattedDateTimePattern(latestRejectedTime, format: smartReportParam.UserDateTimeFormat, userTimeZoneOffset: smartReportParam.UserTimeZoneOffset, isDateToUTCApplied: false, isTimeStampShow: smartReportParam.UserIsTimeStampShow);
                     }
                 }
@@ -281,7 +281,7 @@ namespace torneTo.BAL {
 
                 // The per-approver pending pass runs only when the overall status is Pending, so
                 // it covers Open reviews and closed ones with too few responses.
-                if (totalItems > 0 && lastestResponsestatus == "Pending") {
+                if (totalItems > 0 && latestResponseStatus == "Pending") {
                     string userId = string.Empty;
                     bool isPending = false;
                     int countApprovers = 0;
@@ -312,7 +312,7 @@ namespace torneTo.BAL {
                             approvalsummary.Add(new ReviewReportApprovalSignatureSummary {
                                 ResponderId = userId,
                                 ResponseTime = latestApprovedTimeStr,
-                                State = lastestResponsestatus
+                                State = latestResponseStatus
                             });
                         }
                     }
@@ -325,7 +325,7 @@ namespace torneTo.BAL {
                     WorkitemApprovals = responses,
                     Summary = approvalsummary,
                     LatestResponseTime = latestApprovedTimeStr,
-                    LatestResponseStatus = lastestResponsestatus,
+                    LatestResponseStatus = latestResponseStatus,
                     NoResponseTime = noResponseTime
                 };
             }

@@ -38,14 +38,14 @@ namespace torneTo.BAL
                 var currentUserId = mPersistenceServer.TfsLoggedInUserInfo.Id;
                 var currentUserName = mPersistenceServer.TfsLoggedInUserInfo.DisplayName;
                 var referencePath = GetReviewUserSettings(CONST_MR_DATA, SettingsType.ConfigField);
-                string refrenceField = string.Empty;
+                string referenceField = string.Empty;
                 if (!string.IsNullOrEmpty(referencePath))
                 {
-                    refrenceField = referencePath;
+                    referenceField = referencePath;
                 }
                 else
                 {
-                    refrenceField = "Microsoft.VSTS.Feedback.ApplicationLaunchInstructions";
+                    referenceField = "Microsoft.VSTS.Feedback.ApplicationLaunchInstructions";
                 }
 
                 if (areaPath != null)
@@ -83,20 +83,20 @@ namespace torneTo.BAL
                     {
                         var projectName = mPersistenceServer.GetConnectedProjectName(string.Empty);
                         tfsReviewBases = mPersistenceServer.ServerElements.GetByQuery(
-                            string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_AREAPATH, refrenceField,
-                                refrenceField, currentUserId, CONST_AREA_PATH_OPERATOR_UNDER, projectName));
+                            string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_AREAPATH, referenceField,
+                                referenceField, currentUserId, CONST_AREA_PATH_OPERATOR_UNDER, projectName));
                     }
                     else if (!string.IsNullOrEmpty(areaPathOperator) && !string.IsNullOrEmpty(areaPath))
                     {
                         isAreaPathFilterApplied = true;
                         tfsReviewBases = mPersistenceServer.ServerElements.GetByQuery(
-                            string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_AREAPATH, refrenceField,
-                            refrenceField, currentUserId, areaPathOperator, areaPath));
+                            string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_AREAPATH, referenceField,
+                            referenceField, currentUserId, areaPathOperator, areaPath));
                     }
                     else
                     {
                         tfsReviewBases = mPersistenceServer.ServerElements.GetByQuery(
-                            string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY, refrenceField, refrenceField, currentUserId));
+                            string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY, referenceField, referenceField, currentUserId));
 
                         //To check whether Team field is configured for the request workitem or not
                         if (tfsReviewBases.Length > 0)
@@ -143,19 +143,19 @@ namespace torneTo.BAL
                             {
                                 var projectName = mPersistenceServer.GetConnectedProjectName(string.Empty);
                                 reviewBasesFromMongo = mPersistenceServer.ServerElements.GetByQuery(
-                                    string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_AREAPATH_AND_IDS, refrenceField,
+                                    string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_AREAPATH_AND_IDS, referenceField,
                                         CONST_AREA_PATH_OPERATOR_UNDER, projectName, ids));
                             }
                             else if (!string.IsNullOrEmpty(areaPathOperator) && !string.IsNullOrEmpty(areaPath))
                             {
                                 reviewBasesFromMongo = mPersistenceServer.ServerElements.GetByQuery(
                                     string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_AREAPATH_AND_IDS,
-                                    refrenceField, areaPathOperator, areaPath, ids));
+                                    referenceField, areaPathOperator, areaPath, ids));
                             }
                             else
                             {
                                 reviewBasesFromMongo = mPersistenceServer.ServerElements.GetByQuery(
-                                    string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_IDS, refrenceField, ids));
+                                    string.Format(CONST_ASSIGNED_TO_ME_REVIEWS_QUERY_WITH_IDS, referenceField, ids));
                                 //To check whether Team field is configured for the request workitem or not
                                 if (reviewBasesFromMongo.Length > 0)
                                 {

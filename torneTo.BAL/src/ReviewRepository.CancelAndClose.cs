@@ -550,7 +550,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogDebug("ReviewRepository.CheckIfReviewAssignedToMe::Start");
             string currentUserId = mPersistenceServer.TfsLoggedInUserInfo.Id;
-            bool asignedToMe = false;
+            bool assignedToMe = false;
 
             if (reviewMetaInfo != null)
             {
@@ -567,11 +567,11 @@ namespace torneTo.BAL
                 }))
                 )
                 {
-                    asignedToMe = true;
+                    assignedToMe = true;
                 }
             }
             DebugLogger.LogDebug("ReviewRepository.CheckIfReviewAssignedToMe::End");
-            return asignedToMe;
+            return assignedToMe;
         }
 
         /// <summary>

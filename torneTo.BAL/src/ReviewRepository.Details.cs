@@ -515,16 +515,16 @@ namespace torneTo.BAL
 
                             smartReportHierarchyInfos = new List<SmartReportParam> { sp };
                         }
-                        List<SmartDocsMetaInfo> hierarchialSmartReportSections = new List<SmartDocsMetaInfo>();
+                        List<SmartDocsMetaInfo> hierarchicalSmartReportSections = new List<SmartDocsMetaInfo>();
                         if (isReviewIndirectlyBinded)
                         {
-                            hierarchialSmartReportSections = variantManagementRepos.CreateSmartDocsMetaInfosWithSmartDocsHierarchy(smartReportHierarchyInfos);
+                            hierarchicalSmartReportSections = variantManagementRepos.CreateSmartDocsMetaInfosWithSmartDocsHierarchy(smartReportHierarchyInfos);
                         }
                         else
                         {
-                            hierarchialSmartReportSections = variantManagementRepos.CreateSmartDocsMetaInfosWithSmartReportHierarchy(smartReportHierarchyInfos);
+                            hierarchicalSmartReportSections = variantManagementRepos.CreateSmartDocsMetaInfosWithSmartReportHierarchy(smartReportHierarchyInfos);
                         }
-                        reviewMetaInfo.SmartDocsMetaInfos = hierarchialSmartReportSections;
+                        reviewMetaInfo.SmartDocsMetaInfos = hierarchicalSmartReportSections;
                         mPersistenceServer.ReviewPersistence.SaveReviewMetaInfo(reviewMetaInfo);
                     }
                     #endregion As Smart Docs attached

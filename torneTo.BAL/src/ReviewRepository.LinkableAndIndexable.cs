@@ -248,7 +248,7 @@ namespace torneTo.BAL
             try
             {
                 // workItemId is already an int, so this conversion leaves the value unchanged.
-                var wotkItemIdAsInt = Convert.ToInt32(workItemId);
+                var workItemIdAsInt = Convert.ToInt32(workItemId);
                 // The linked work items are fetched first, so an unknown or empty id list fails
                 // before Mongo is read.
                 var linkedWorkItems = mPersistenceServer.ServerElements.Get(linkedIds, true, true, true, null, true, true);
@@ -261,7 +261,7 @@ namespace torneTo.BAL
                     throw customException;
                 }
                 //First get review response info from mongoDB
-                var mReviewResponseMetaInfo = GetResponseMetaInfoFromMongo(wotkItemIdAsInt, false);
+                var mReviewResponseMetaInfo = GetResponseMetaInfoFromMongo(workItemIdAsInt, false);
                 if (mReviewResponseMetaInfo != null)
                 {
                     ExceptionDetails exceptionDetails = new ExceptionDetails();
@@ -412,11 +412,11 @@ namespace torneTo.BAL
                     if (mPersistenceServer.ReviewPersistence.UpdateReviewResponseMetaInfo(mReviewResponseMetaInfo, false).OperationStatus == OperationStatusTypes.Success)
                     {                        
                         #region BindResultViewModel Set links LinkedWorkItemInfoViewModel ...                        
-                        IServerElement[] serverElemnets = serverElementsWhoseLinkIsAdded.ToArray();
+                        IServerElement[] serverElements = serverElementsWhoseLinkIsAdded.ToArray();
                         var workItemInfoCollection = new WorkItemInfoCollection();
                         // Only the newly recorded work items are converted. An all-duplicate
                         // request returns Success with an empty collection.
-                        BalCommonUtility.ConvertToWorkItemInfo(serverElemnets, workItemInfoCollection, null, null, ServerElementFetchLevel.Links, false, null, false, true);
+                        BalCommonUtility.ConvertToWorkItemInfo(serverElements, workItemInfoCollection, null, null, ServerElementFetchLevel.Links, false, null, false, true);
                         #endregion
                         operationResult = new OperationResult(OperationStatusTypes.Success, workItemInfoCollection);
                     }
@@ -452,10 +452,10 @@ namespace torneTo.BAL
             {
                 try
                 {
-                    var wotkItemIdAsInt = Convert.ToInt32(workItemId);
+                    var workItemIdAsInt = Convert.ToInt32(workItemId);
 
                     //First get review response info from mongoDB
-                    var mReviewResponseMetaInfo = GetResponseMetaInfoFromMongo(wotkItemIdAsInt, false);
+                    var mReviewResponseMetaInfo = GetResponseMetaInfoFromMongo(workItemIdAsInt, false);
                     if (mReviewResponseMetaInfo != null)
                     {
                         // Removes every stored link whose linked work item id appears in linkIds.
@@ -621,10 +621,10 @@ namespace torneTo.BAL
                 {
                     if (reviewRequest.Approvers != null)
                     {
-                        var removeDeletedApporverInformation = reviewRequest.Approvers.Find(p => p.Id == deletedApprover.Id);
-                        if (removeDeletedApporverInformation != null)
+                        var removeDeletedApproverInformation = reviewRequest.Approvers.Find(p => p.Id == deletedApprover.Id);
+                        if (removeDeletedApproverInformation != null)
                         {
-                            reviewRequest.DeletedApprovers.Remove(removeDeletedApporverInformation);
+                            reviewRequest.DeletedApprovers.Remove(removeDeletedApproverInformation);
                         }
                     }
 

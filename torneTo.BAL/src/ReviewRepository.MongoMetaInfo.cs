@@ -205,10 +205,10 @@ namespace torneTo.BAL
                                 if (reviewMetaInfo.ReviewResponseData != null && reviewMetaInfo.ReviewResponseData.ResponseCustomStateInfos != null
                                     && reviewMetaInfo.ReviewResponseData.ResponseCustomStateInfos.ResponseCustomStateUserInfo != null)
                                 {
-                                    var responsUser = reviewMetaInfo.ReviewResponseData.ResponseCustomStateInfos.ResponseCustomStateUserInfo;
-                                    if (responsUser.Id != null)
+                                    var responseUser = reviewMetaInfo.ReviewResponseData.ResponseCustomStateInfos.ResponseCustomStateUserInfo;
+                                    if (responseUser.Id != null)
                                     {
-                                        AddReviewUsersIdToList(responsUser.Id);
+                                        AddReviewUsersIdToList(responseUser.Id);
                                     }
 
                                 }
@@ -362,10 +362,10 @@ namespace torneTo.BAL
                 respondedUser.Approvers = GetRespondedUsers(approvers);
             }
 
-            var reviwers = respondedUser.Reviewers;
-            if (reviwers != null)
+            var reviewers = respondedUser.Reviewers;
+            if (reviewers != null)
             {
-                respondedUser.Reviewers = GetRespondedUsers(reviwers);
+                respondedUser.Reviewers = GetRespondedUsers(reviewers);
             }
 
             DebugLogger.LogEnd("ReviewManagementService", "GetUsersResponseInfoFromMetaInfo");

@@ -164,12 +164,12 @@ namespace torneTo.BAL
                                 reviewRequestInfo.CreatedOn = reviewRequest.CreatedOn;
 
                                 //Merge the approvers and Stakeholders
-                                List<UserInfo> recievers = new List<UserInfo>(reviewRequest.Approvers);
+                                List<UserInfo> receivers = new List<UserInfo>(reviewRequest.Approvers);
                                 // Stakeholders receive the same e-mail as approvers. Duplicates
                                 // between the two lists are not removed.
                                 if (reviewRequest.StakeHolders != null && reviewRequest.StakeHolders.Count > 0)
                                 {
-                                    recievers.AddRange(reviewRequest.StakeHolders);
+                                    receivers.AddRange(reviewRequest.StakeHolders);
                                 }
 
                                 var toSenders = new List<UserInfo>() { reviewRequest.InitiatedBy };
@@ -182,7 +182,7 @@ namespace torneTo.BAL
                                     smtpSection = SettingsHelper.GetSmtpSectionFromAdminPanel(smtpSection, collectionName, collectionId);
                                 }
 
-                                OperationResult sendEmailResult = this.SendEmail(smtpSection, recievers, reviewRequest.EmailContent, reviewRequest.EmailSubject, toSenders, requestWorkItem.Id);
+                                OperationResult sendEmailResult = this.SendEmail(smtpSection, receivers, reviewRequest.EmailContent, reviewRequest.EmailSubject, toSenders, requestWorkItem.Id);
 
                                 if (sendEmailResult.OperationStatus == OperationStatusTypes.Success)
                                 {

@@ -57,13 +57,13 @@ namespace torneTo.BAL
                     {
                         DebugLogger.LogDebug("Feedback Request with id: " + requestWorkItem.Id.ToString() + " did not have valid meta info");
 
-                        ExceptionDetails reviewExeption = new ExceptionDetails() { Status = (int)WorkflowState.MetaInfoNotFound, Details = "Feedback Request with id: " + requestWorkItem.Id.ToString() + " did not have valid meta info" };
+                        ExceptionDetails reviewException = new ExceptionDetails() { Status = (int)WorkflowState.MetaInfoNotFound, Details = "Feedback Request with id: " + requestWorkItem.Id.ToString() + " did not have valid meta info" };
 
                         DebugLogger.LogDebug("ReviewRepository.GetResponsesFromMongo::End");
 
                         // Every fault here is sent as HTTP 500. Callers tell the causes apart by
                         // the WorkflowState value in ExceptionDetails.Status.
-                        throw new WebFaultException<ExceptionDetails>(reviewExeption, System.Net.HttpStatusCode.InternalServerError);
+                        throw new WebFaultException<ExceptionDetails>(reviewException, System.Net.HttpStatusCode.InternalServerError);
                     }
 
                     reviewResponseItems = GetReviewResponseItemsOfReviewingItem(reviewId, workItemId, isWorkItemFieldsResponseMetaInfo);
@@ -72,12 +72,12 @@ namespace torneTo.BAL
                 {
                     DebugLogger.LogInfo("Failed to get request work item");
 
-                    ExceptionDetails responseExeption = new ExceptionDetails();
-                    responseExeption.Status = (int)WorkflowState.FeedbackRequestNotFound;
+                    ExceptionDetails responseException = new ExceptionDetails();
+                    responseException.Status = (int)WorkflowState.FeedbackRequestNotFound;
 
                     DebugLogger.LogDebug("ReviewRepository.GetResponsesFromMongo::End");
 
-                    throw new WebFaultException<ExceptionDetails>(responseExeption, System.Net.HttpStatusCode.InternalServerError);
+                    throw new WebFaultException<ExceptionDetails>(responseException, System.Net.HttpStatusCode.InternalServerError);
                 }
             }
             else
@@ -129,12 +129,12 @@ namespace torneTo.BAL
                 {
                     DebugLogger.LogInfo("Failed to get reviewing work item");
 
-                    ExceptionDetails responseExeption = new ExceptionDetails();
-                    responseExeption.Status = (int)WorkflowState.ReviewingwItemNotFound;
+                    ExceptionDetails responseException = new ExceptionDetails();
+                    responseException.Status = (int)WorkflowState.ReviewingwItemNotFound;
 
                     DebugLogger.LogEnd("ReviewRepository", "GetAllReviewResponsesAgainstWorkitem");
 
-                    throw new WebFaultException<ExceptionDetails>(responseExeption, System.Net.HttpStatusCode.InternalServerError);
+                    throw new WebFaultException<ExceptionDetails>(responseException, System.Net.HttpStatusCode.InternalServerError);
                 }
             }
             else
@@ -197,12 +197,12 @@ namespace torneTo.BAL
             {
                 DebugLogger.LogInfo("Failed to get reviewing work item");
 
-                ExceptionDetails responseExeption = new ExceptionDetails();
-                responseExeption.Status = (int)WorkflowState.ReviewingwItemNotFound;
+                ExceptionDetails responseException = new ExceptionDetails();
+                responseException.Status = (int)WorkflowState.ReviewingwItemNotFound;
 
                 DebugLogger.LogEnd("ReviewRepository", "GetAllFilteredReviewResponses");
 
-                throw new WebFaultException<ExceptionDetails>(responseExeption, System.Net.HttpStatusCode.InternalServerError);
+                throw new WebFaultException<ExceptionDetails>(responseException, System.Net.HttpStatusCode.InternalServerError);
             }
 
             DebugLogger.LogEnd("ReviewRepository", "GetAllFilteredReviewResponses");

@@ -355,13 +355,13 @@ namespace torneTo.BAL
                         ILinksCollection links = requestWorkItemRevision.Links;
                         for (int j = 0; j < links.Count; j++)
                         {
-                            ServerElementRelatedLink responeLink = links[j] as ServerElementRelatedLink;
-                            if (responeLink != null)
+                            ServerElementRelatedLink responseLink = links[j] as ServerElementRelatedLink;
+                            if (responseLink != null)
                             {
                                 // Only links named "Related" that point at this response work item
                                 // count.
-                                if (responeLink.Name == "Related" &&
-                                    responeLink.RelatedWorkItemId == responseWorkItem.Id)
+                                if (responseLink.Name == "Related" &&
+                                    responseLink.RelatedWorkItemId == responseWorkItem.Id)
                                 {
                                     string assignedTo = responseWorkItem.Properties[CONST_ASSIGNED_TO_FIELD].Value as string;
                                     string responseRating = responseWorkItem.Properties[CONST_RESP_WI_RATING_FIELD].Value as string;

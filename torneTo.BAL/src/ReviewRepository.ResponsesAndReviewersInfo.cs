@@ -640,23 +640,23 @@ namespace torneTo.BAL
                 for (int x = 0; x < lstReviewersInfo.Count; x++)
                 {
 
-                    ReviewersInfo reviwerInfo = lstReviewersInfo[x];
+                    ReviewersInfo reviewerInfo = lstReviewersInfo[x];
                     // Totals are accumulated per reviewer type. Only stakeholders whose review is
                     // completed add to the completed count, which is compared with
                     // noOfStakeHolders below.
-                    if (reviwerInfo.ReviewerType == ReviewerType.Approver)
+                    if (reviewerInfo.ReviewerType == ReviewerType.Approver)
                     {
-                        noOfApproversItemsCount = noOfApproversItemsCount + reviwerInfo.TotalCount;
-                        noOfApproversApprovedCount = noOfApproversApprovedCount + reviwerInfo.ApprovedCount;
-                        noOfApproversRejectedCount = noOfApproversRejectedCount + reviwerInfo.RejectedCount;
-                        noOfApproversNotRatedCount = noOfApproversNotRatedCount + reviwerInfo.NotRatedCount;
+                        noOfApproversItemsCount = noOfApproversItemsCount + reviewerInfo.TotalCount;
+                        noOfApproversApprovedCount = noOfApproversApprovedCount + reviewerInfo.ApprovedCount;
+                        noOfApproversRejectedCount = noOfApproversRejectedCount + reviewerInfo.RejectedCount;
+                        noOfApproversNotRatedCount = noOfApproversNotRatedCount + reviewerInfo.NotRatedCount;
                     }
-                    else if (reviwerInfo.ReviewerType == ReviewerType.StakeHolder)
+                    else if (reviewerInfo.ReviewerType == ReviewerType.StakeHolder)
                     {
-                        noOfStakeHoldersItemcount = noOfStakeHoldersItemcount + reviwerInfo.TotalCount;
-                        noOfStakeHoldersApprovedCount = noOfStakeHoldersApprovedCount + reviwerInfo.ApprovedCount;
-                        noOfStakeHoldersNotRatedCount = noOfStakeHoldersNotRatedCount + reviwerInfo.NotRatedCount;
-                        if (reviwerInfo.ReviewCompleted)
+                        noOfStakeHoldersItemcount = noOfStakeHoldersItemcount + reviewerInfo.TotalCount;
+                        noOfStakeHoldersApprovedCount = noOfStakeHoldersApprovedCount + reviewerInfo.ApprovedCount;
+                        noOfStakeHoldersNotRatedCount = noOfStakeHoldersNotRatedCount + reviewerInfo.NotRatedCount;
+                        if (reviewerInfo.ReviewCompleted)
                         {
                             approvers_StakeHolders_Completedreview_Count = approvers_StakeHolders_Completedreview_Count + 1;
                         }

@@ -80,12 +80,12 @@ namespace torneTo.BAL
                     // caller gets ReviewRequestNotFound and nothing is written.
                     if (sElementsResp == null || sElementsResp.Count < 2 || sElementsResp[0] == null || sElementsResp[1] == null)
                     {
-                        var wfResposneNull = new ExceptionDetails
+                        var wfResponseNull = new ExceptionDetails
                         {
                             Status = (int)WAStatusCode.ReviewRequestNotFound
                         };
                         DebugLogger.LogDebug("ReviewRepository.SendResponse::End");
-                        throw new WebFaultException<ExceptionDetails>(wfResposneNull, System.Net.HttpStatusCode.InternalServerError);
+                        throw new WebFaultException<ExceptionDetails>(wfResponseNull, System.Net.HttpStatusCode.InternalServerError);
                     }
                     var reviewRequest = sElementsResp[0];
                     var reviewedItems = sElementsResp.Skip(1).ToList();

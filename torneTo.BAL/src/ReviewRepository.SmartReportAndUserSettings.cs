@@ -567,13 +567,13 @@ namespace torneTo.BAL
                                 var dict = new Dictionary<string, List<string>>();
                                 // The list order is fixed and read by position: comment, response
                                 // time, response revision, update id.
-                                var reponseMetadatalist = new List<string>();
-                                reponseMetadatalist.Add(comments);
-                                reponseMetadatalist.Add(respondedTime);
-                                reponseMetadatalist.Add(responseMetaInfo.ReviewingItemResponseRev.ToString());
-                                reponseMetadatalist.Add(responseMetaInfo.ReviewingItemResponseUpdateId.ToString());
+                                var responseMetadataList = new List<string>();
+                                responseMetadataList.Add(comments);
+                                responseMetadataList.Add(respondedTime);
+                                responseMetadataList.Add(responseMetaInfo.ReviewingItemResponseRev.ToString());
+                                responseMetadataList.Add(responseMetaInfo.ReviewingItemResponseUpdateId.ToString());
 
-                                dict.Add(CONST_RESP_ACCEPTED_HISTORY_VALUE, reponseMetadatalist);
+                                dict.Add(CONST_RESP_ACCEPTED_HISTORY_VALUE, responseMetadataList);
                                 // A rating moves a response out of not-responded, so both
                                 // not-responded counters go down and can become negative.
                                 notRatedCount--;
@@ -589,12 +589,12 @@ namespace torneTo.BAL
 
                                 // Add response metadata to the Dictionary
                                 var dict = new Dictionary<string, List<string>>();
-                                var reponseMetadatalist = new List<string>();
-                                reponseMetadatalist.Add(comments);
-                                reponseMetadatalist.Add(respondedTime);
-                                reponseMetadatalist.Add(responseMetaInfo.ReviewingItemResponseRev.ToString());
-                                reponseMetadatalist.Add(responseMetaInfo.ReviewingItemResponseUpdateId.ToString());
-                                dict.Add(CONST_RESP_REJECTED_HISTORY_VALUE, reponseMetadatalist); 
+                                var responseMetadataList = new List<string>();
+                                responseMetadataList.Add(comments);
+                                responseMetadataList.Add(respondedTime);
+                                responseMetadataList.Add(responseMetaInfo.ReviewingItemResponseRev.ToString());
+                                responseMetadataList.Add(responseMetaInfo.ReviewingItemResponseUpdateId.ToString());
+                                dict.Add(CONST_RESP_REJECTED_HISTORY_VALUE, responseMetadataList); 
                                 notRatedCount--;
                                 totalNotRespondedCount--;
                                 responseDataCollection.Add(responseMetaInfo.ResponderInfo.DisplayName, dict);
@@ -620,11 +620,11 @@ namespace torneTo.BAL
                         // three empty strings, one fewer than a rated response.
                         // Add response metadata to the Dictionary
                         var dict = new Dictionary<string, List<string>>();
-                        var reponseMetadatalist = new List<string>();
-                        reponseMetadatalist.Add("");
-                        reponseMetadatalist.Add("");
-                        reponseMetadatalist.Add("");
-                        dict.Add("NoResponse", reponseMetadatalist);
+                        var responseMetadataList = new List<string>();
+                        responseMetadataList.Add("");
+                        responseMetadataList.Add("");
+                        responseMetadataList.Add("");
+                        dict.Add("NoResponse", responseMetadataList);
                         // An empty display name is stored under "Static", so a second unnamed
                         // non-responder causes a duplicate-key exception.
                         if (string.IsNullOrEmpty(responseMetaInfo.ResponderInfo.DisplayName))

@@ -243,13 +243,13 @@ namespace torneTo.BAL
                 {
                     TfsUserInfo user = mPersistenceServer.TfsLoggedInUserInfo;
 
-                    EffectivePersmission[] persmissions = mPersistenceServer.RightManagementPersistence.GetUserFeatureRights(user, mProjectId);
+                    EffectivePersmission[] permissions = mPersistenceServer.RightManagementPersistence.GetUserFeatureRights(user, mProjectId);
 
-                    foreach (var persmission in persmissions)
+                    foreach (var permission in permissions)
                     {
-                        if (persmission.Permission.FeatureId == featureId)
+                        if (permission.Permission.FeatureId == featureId)
                         {
-                            if (persmission.Permission.State == PermissionState.Allow || persmission.Permission.State == PermissionState.NotSet)
+                            if (permission.Permission.State == PermissionState.Allow || permission.Permission.State == PermissionState.NotSet)
                             {
                                 result = true;
                                 break;

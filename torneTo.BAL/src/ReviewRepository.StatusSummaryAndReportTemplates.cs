@@ -531,14 +531,14 @@ namespace torneTo.BAL
                 // Only the first type in the list is returned, although all listed types are
                 // requested. An empty list throws here, and the exception is caught, logged and
                 // the empty layout returned.
-                string workItemTypeIdetifier = workItemtype[0];
+                string workItemTypeIdentifier = workItemtype[0];
                 Dictionary<string, WorkItemLayoutInfo> workItemLayoutInfoDictionary = mPersistenceServer.GetWorkItemsLayoutInfos(workItemtype, accessToken, false);
 
                 if (workItemLayoutInfoDictionary != null)
                 {
                     // A dictionary without the first type's key throws KeyNotFoundException. That
                     // exception is caught below with the same empty result.
-                    workItemLayoutInfo = workItemLayoutInfoDictionary[workItemTypeIdetifier];
+                    workItemLayoutInfo = workItemLayoutInfoDictionary[workItemTypeIdentifier];
                 }
             }
             catch (Exception exception)

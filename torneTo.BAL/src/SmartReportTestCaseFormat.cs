@@ -420,18 +420,18 @@ namespace torneTo.BAL
 
             for (int i = 0; i < attachmentInfos.Count; i++)
             {
-                var attachemnetInfo = attachmentInfos[i];
-                if (attachemnetInfo != null && !string.IsNullOrEmpty(attachemnetInfo.FileName))
+                var attachmentInfo = attachmentInfos[i];
+                if (attachmentInfo != null && !string.IsNullOrEmpty(attachmentInfo.FileName))
                 {
                     try
                     {
-                        string fileExt = System.IO.Path.GetExtension(attachemnetInfo.FileName);
-                        string fileName = System.IO.Path.GetFileNameWithoutExtension(attachemnetInfo.FileName);
+                        string fileExt = System.IO.Path.GetExtension(attachmentInfo.FileName);
+                        string fileName = System.IO.Path.GetFileNameWithoutExtension(attachmentInfo.FileName);
                         // The extension match is case-sensitive, so ".PNG" gets no preview.
                         isImageType = !string.IsNullOrEmpty(fileExt) && CONST_IMG_FILE_EXT.Contains(fileExt);
-                        modelValues.Add(new SmartReportFieldValueModel(attachemnetInfo.FileName, SmartReportFieldValueModel.FieldTypeEnum.Hyperlink)
+                        modelValues.Add(new SmartReportFieldValueModel(attachmentInfo.FileName, SmartReportFieldValueModel.FieldTypeEnum.Hyperlink)
                         {
-                            Uri = attachemnetInfo.Uri,
+                            Uri = attachmentInfo.Uri,
                             AddClassAttribute = true,
                             ClassName = CONST_FILE_CLICKEVENT_CLASS
                         });
@@ -445,7 +445,7 @@ namespace torneTo.BAL
                                 {
                                     new SmartReportFieldValueModel(string.Empty, SmartReportFieldValueModel.FieldTypeEnum.Image)
                                     {
-                                        Uri = attachemnetInfo.Uri
+                                        Uri = attachmentInfo.Uri
                                     }
                                 }
                             });

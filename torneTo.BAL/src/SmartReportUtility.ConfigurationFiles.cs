@@ -39,19 +39,19 @@ namespace torneTo.BAL
             int[] workItemIdToGetLastSaveAtRev = new int[workItemInfos.AllWorkItemIDs.Count];
             int[] workItemRevIdToGetLastSavedAtRev = new int[workItemInfos.AllWorkItemIDs.Count];
 
-            int workItemIndx = 0;
+            int workItemIndex = 0;
 
             foreach (int id in workItemInfos.AllWorkItemIDs)
             {
                 SmartReportParam info = workItemInfos.WorkItemList.Find(item => item.WorkItemId == id);
 
-                workItemId[workItemIndx] = id;
-                workItemRevisionId[workItemIndx] = info.WorkItemRevisionId;
+                workItemId[workItemIndex] = id;
+                workItemRevisionId[workItemIndex] = info.WorkItemRevisionId;
 
-                workItemIdToGetLastSaveAtRev[workItemIndx] = id;
-                workItemRevIdToGetLastSavedAtRev[workItemIndx] = info.WorkItemRevisionId + 1;
+                workItemIdToGetLastSaveAtRev[workItemIndex] = id;
+                workItemRevIdToGetLastSavedAtRev[workItemIndex] = info.WorkItemRevisionId + 1;
 
-                workItemIndx = workItemIndx + 1;
+                workItemIndex = workItemIndex + 1;
             }
 
             // 1. Workitems are loaded at the revision following their baseline revision. These are the first pool's workitems

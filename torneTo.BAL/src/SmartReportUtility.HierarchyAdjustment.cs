@@ -505,10 +505,10 @@ namespace torneTo.BAL
                 return true;
             }
 
-            bool arePartentItemsDefaultLink = true;
+            bool areParentItemsDefaultLink = true;
             if (isInnerHierarchy)
             {
-                arePartentItemsDefaultLink = (xmlHierarchy.FindIndex(x => x.linkTypes == null || x.linkTypes.Count > 1
+                areParentItemsDefaultLink = (xmlHierarchy.FindIndex(x => x.linkTypes == null || x.linkTypes.Count > 1
                                                                               || !string.Equals(x.linkTypes[0], defaultLinkTypeFilter, StringComparison.OrdinalIgnoreCase)) == -1);
             }
             else
@@ -519,25 +519,25 @@ namespace torneTo.BAL
                 xmlHierarchyItems.RemoveAt(0);
                 if (xmlHierarchyItems != null & xmlHierarchyItems.Count > 0)
                 {
-                    arePartentItemsDefaultLink = (xmlHierarchyItems.FindIndex(x => x.linkTypes == null || x.linkTypes.Count > 1
+                    areParentItemsDefaultLink = (xmlHierarchyItems.FindIndex(x => x.linkTypes == null || x.linkTypes.Count > 1
                                                                                || !string.Equals(x.linkTypes[0], defaultLinkTypeFilter, StringComparison.OrdinalIgnoreCase)) == -1);
                 }
             }
 
-            if (arePartentItemsDefaultLink)
+            if (areParentItemsDefaultLink)
             {
                 // Each node's nested links are checked as an inner hierarchy, so every node there,
                 // including the first, must match.
                 for (int count = 0; count < xmlHierarchy.Count; count++)
                 {
-                    arePartentItemsDefaultLink = IsDefaultLinkDefinedOnly(xmlHierarchy[count].links, defaultLinkTypeFilter, true);
-                    if (!arePartentItemsDefaultLink)
+                    areParentItemsDefaultLink = IsDefaultLinkDefinedOnly(xmlHierarchy[count].links, defaultLinkTypeFilter, true);
+                    if (!areParentItemsDefaultLink)
                     {
                         break;
                     }
                 }
             }
-            return arePartentItemsDefaultLink;
+            return areParentItemsDefaultLink;
         }
 
         private List<IServerElementLinkDetail> QueryForLinkTypeFilter(List<int> wiIds)

@@ -39,7 +39,7 @@ namespace torneTo.BAL
                 configValues = BalCommonUtility.GetConfigureParameterFieldValues(srElement.ServerElement, configField);
             }
 
-            string hiperlink_URL = string.Empty;
+            string hyperlinkUrl = string.Empty;
             SmartReportData smartReportDetails = null;
 
             smartReportDetails = new SmartReportData();
@@ -338,12 +338,12 @@ namespace torneTo.BAL
             // URL is set.
             if (!string.IsNullOrEmpty(mDefaultWorkItemURL))
             {
-                hiperlink_URL = mDefaultWorkItemURL.Replace("openedWorkItemId", srElement.ServerElement.Id.ToString());
+                hyperlinkUrl = mDefaultWorkItemURL.Replace("openedWorkItemId", srElement.ServerElement.Id.ToString());
             }
 
             PropertyPair workItemURLProp = new PropertyPair();
             workItemURLProp.Name = "workItemUrl";
-            workItemURLProp.Value = hiperlink_URL;
+            workItemURLProp.Value = hyperlinkUrl;
             smartReportDetails.Properties.Add(workItemURLProp);
             #endregion
 

@@ -400,7 +400,7 @@ namespace torneTo.BAL
                 }
 
                 List<string> properties = new List<string>();
-                List<Tuple<string, object>> propertDetails = wi.properties;
+                List<Tuple<string, object>> propertyDetails = wi.properties;
 
                 if (wi.links.Count > 0)
                 {
@@ -418,7 +418,7 @@ namespace torneTo.BAL
                     virtualWiDef.Children = new List<VirtualWorkItemDefinition>();
                 }
 
-                foreach (var property in propertDetails)
+                foreach (var property in propertyDetails)
                 {
                     properties.Add(property.Item1);
                 }
@@ -467,7 +467,7 @@ namespace torneTo.BAL
                 return null;
             }
 
-            SmartReportDataSource retSmartReportHirachy = null;
+            SmartReportDataSource retSmartReportHierarchy = null;
 
             Stopwatch sw = new Stopwatch();
             sw.Start();
@@ -489,12 +489,12 @@ namespace torneTo.BAL
                 this.mIsVirtualEntityWIExist = false;
                 this.mIsReportForRevisionWIIds = false;
                 this.mIsVirtualEntityLinkedWITypeRevBased = isVirtualEntityLinkedWITypeRevBased;
-                retSmartReportHirachy = GenerateSmartReportHierarchy(serverElements, mWiXmlHierarchy, workItemInfos, isSorting, false, configField, tzoffset, versionProperties, fileType, sortingAsPerXML);
+                retSmartReportHierarchy = GenerateSmartReportHierarchy(serverElements, mWiXmlHierarchy, workItemInfos, isSorting, false, configField, tzoffset, versionProperties, fileType, sortingAsPerXML);
 
                 // sorting by workitem idd
-                if (isSorting == true && retSmartReportHirachy != null && retSmartReportHirachy.Count > 0)
+                if (isSorting == true && retSmartReportHierarchy != null && retSmartReportHierarchy.Count > 0)
                 {
-                    retSmartReportHirachy.Sort(delegate (SmartReportData d1, SmartReportData d2) { return d1.WorkItemId.CompareTo(d2.WorkItemId); });
+                    retSmartReportHierarchy.Sort(delegate (SmartReportData d1, SmartReportData d2) { return d1.WorkItemId.CompareTo(d2.WorkItemId); });
                 }
             }
             catch (Exception ex)
@@ -506,7 +506,7 @@ namespace torneTo.BAL
             DebugLogger.LogDebug(string.Format("Time taken to get SmartReportDatasource is : {0}min:{1}sec:{2}mil", sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
 
             DebugLogger.LogEnd("SmartReportUtility", "GenerateSmartReportDatasource");
-            return retSmartReportHirachy;
+            return retSmartReportHierarchy;
         }
 
         /// <summary>
@@ -543,7 +543,7 @@ namespace torneTo.BAL
             }
 
             List<SmartReportParam> workItemInfos = smartReportParamCol.WorkItemList;
-            SmartReportDataSource retSmartReportHirachy = null;
+            SmartReportDataSource retSmartReportHierarchy = null;
             Stopwatch sw = new Stopwatch();
             try
             {
@@ -578,12 +578,12 @@ namespace torneTo.BAL
                 Utility.Log(LogLevel.Debug, string.Format("Time taken From GetLinksStructureInfo is: {0}min:{1}sec:{2}mil", sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
                 sw.Restart();
 
-                retSmartReportHirachy = GenerateSmartReportHierarchy(serverElements, mWiXmlHierarchy, workItemInfos, isSorting, mIsReportForRevisionWIIds, null, tzoffset);
+                retSmartReportHierarchy = GenerateSmartReportHierarchy(serverElements, mWiXmlHierarchy, workItemInfos, isSorting, mIsReportForRevisionWIIds, null, tzoffset);
 
                 // sorting by workitem idd
-                if (isSorting == true && retSmartReportHirachy != null && retSmartReportHirachy.Count > 0)
+                if (isSorting == true && retSmartReportHierarchy != null && retSmartReportHierarchy.Count > 0)
                 {
-                    retSmartReportHirachy.Sort(delegate (SmartReportData d1, SmartReportData d2) { return d1.WorkItemId.CompareTo(d2.WorkItemId); });
+                    retSmartReportHierarchy.Sort(delegate (SmartReportData d1, SmartReportData d2) { return d1.WorkItemId.CompareTo(d2.WorkItemId); });
                 }
             }
             catch (Exception ex)
@@ -595,7 +595,7 @@ namespace torneTo.BAL
             DebugLogger.LogDebug(string.Format("Time taken to get SmartReportDatasource is : {0}min:{1}sec:{2}mil", sw.Elapsed.Minutes, sw.Elapsed.Seconds, sw.Elapsed.Milliseconds));
 
             DebugLogger.LogEnd("SmartReportUtility", "GenerateSmartReportDatasourceOnRevisionId");
-            return retSmartReportHirachy;
+            return retSmartReportHierarchy;
         }
 
         /// <summary>

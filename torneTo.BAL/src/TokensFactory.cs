@@ -505,7 +505,7 @@ namespace torneTo.BAL
         private List<IToken> GenerateTokenCollection(string completeHtmlWithIds)
         {
             DebugLogger.LogStart("TokensFactory", "GenerateTokenCollection");
-            var tokensColection = new List<IToken>();
+            var tokensCollection = new List<IToken>();
             IToken currentToken = null;
             try
             {
@@ -575,7 +575,7 @@ namespace torneTo.BAL
 
                     if (currentToken != null)
                     {
-                        tokensColection.Add(currentToken);
+                        tokensCollection.Add(currentToken);
                     }
                 }
             }
@@ -585,7 +585,7 @@ namespace torneTo.BAL
             }
 
             DebugLogger.LogEnd("TokensFactory", "GenerateTokenCollection");
-            return tokensColection;
+            return tokensCollection;
         }
 
         /// <summary>

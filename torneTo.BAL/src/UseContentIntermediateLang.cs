@@ -223,7 +223,7 @@ namespace torneTo.BAL
                 {
                     // Both sides of the condition are lower-cased and the paragraph text is
                     // trimmed, but the stored value is the untrimmed original.
-                    string paresTreeItemValue = paresTreeItem.Value.Trim().ToLower(System.Globalization.CultureInfo.CurrentCulture);
+                    string parseTreeItemValue = paresTreeItem.Value.Trim().ToLower(System.Globalization.CultureInfo.CurrentCulture);
                     string value = paresTreeItem.Value;
                     string variableName = string.Empty;
                     if (AttributeInfos.Exists(attInfo => attInfo.Name == SymbolEnums.Name))
@@ -276,7 +276,7 @@ namespace torneTo.BAL
                                         {
                                             if (conditionInfo.ValueInfo.Operator == OperatorEnum.Equal)
                                             {
-                                                if (string.Compare(paresTreeItemValue, conditionAttributeValue, StringComparison.CurrentCulture) == 0)
+                                                if (string.Compare(parseTreeItemValue, conditionAttributeValue, StringComparison.CurrentCulture) == 0)
                                                 {
                                                     if (variables.ContainsKey(variableName))
                                                     {
@@ -294,7 +294,7 @@ namespace torneTo.BAL
                                             }
                                             else if (conditionInfo.ValueInfo.Operator == OperatorEnum.NotEqual)
                                             {
-                                                if (string.Compare(paresTreeItemValue, conditionAttributeValue, StringComparison.CurrentCulture) != 0)
+                                                if (string.Compare(parseTreeItemValue, conditionAttributeValue, StringComparison.CurrentCulture) != 0)
                                                 {
                                                     if (variables.ContainsKey(variableName))
                                                     {
@@ -315,7 +315,7 @@ namespace torneTo.BAL
                                         {
                                             if (conditionInfo.ValueInfo.Operator == OperatorEnum.Equal)
                                             {
-                                                if (paresTreeItemValue.StartsWith(conditionAttributeValue, StringComparison.CurrentCulture))
+                                                if (parseTreeItemValue.StartsWith(conditionAttributeValue, StringComparison.CurrentCulture))
                                                 {
                                                     if (variables.ContainsKey(variableName))
                                                     {
@@ -333,7 +333,7 @@ namespace torneTo.BAL
                                             }
                                             else if (conditionInfo.ValueInfo.Operator == OperatorEnum.NotEqual)
                                             {
-                                                if (!paresTreeItemValue.StartsWith(conditionAttributeValue, StringComparison.CurrentCulture))
+                                                if (!parseTreeItemValue.StartsWith(conditionAttributeValue, StringComparison.CurrentCulture))
                                                 {
                                                     if (variables.ContainsKey(variableName))
                                                     {

@@ -129,10 +129,10 @@ namespace torneTo.BAL
                         // the enum name; parsing ignores case.
                         if (Enum.TryParse(mappedFolder, true, out modulesRulesetPath))
                         {
-                            EmbedTempletes isEmbeddedTempletes;
+                            EmbedTempletes isEmbeddedTemplates;
                             // When embedding is off, modules that also parse as EmbedTempletes are
                             // skipped.
-                            if (!isEmbedded && Enum.TryParse(mappedFolder, true, out isEmbeddedTempletes))
+                            if (!isEmbedded && Enum.TryParse(mappedFolder, true, out isEmbeddedTemplates))
                                 continue;
                             else
                             {

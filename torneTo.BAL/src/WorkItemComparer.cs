@@ -1013,7 +1013,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("##--WorkItemComparer", "CompareFields");
             FieldComparisonResultCollection fieldComparisonResultCollection = new FieldComparisonResultCollection();
-            List<int> seenFedlIndex = new List<int>();
+            List<int> seenFieldIndex = new List<int>();
             IServerElementPropertyCollection tempFField = WorkItemComparerParams.FirstWorkItem.Properties;
             IServerElementPropertyCollection tempSField = WorkItemComparerParams.SecondWorkItem.Properties;
             string collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
@@ -1160,7 +1160,7 @@ namespace torneTo.BAL
                                 // The status compares the raw values, after identity replacement,
                                 // not the HTML-encoded or date-formatted display strings.
                                 comparisonResult.FieldComparisonStatus = DetectingFieldComparisonResult(tempFFieldInfo, tempSFieldInfo);
-                                seenFedlIndex.Add(tempSFieldIndex);
+                                seenFieldIndex.Add(tempSFieldIndex);
                                 if ((WorkItemComparerParams.IsSummarize) && (comparisonResult.FieldComparisonStatus == ComparisonResultEnum.NotApplicable || comparisonResult.FieldComparisonStatus == ComparisonResultEnum.None))
                                 {
 
@@ -1180,7 +1180,7 @@ namespace torneTo.BAL
             // reported as NotApplicable, so summaries omit them.
             for (int i = 0; i < tempSField.Count; i++)
             {
-                if (!seenFedlIndex.Contains(i))
+                if (!seenFieldIndex.Contains(i))
                 {
                     IServerElementProperty tempSFieldInfo = tempSField[i];
                     if (tempSFieldInfo != null)
@@ -1258,7 +1258,7 @@ namespace torneTo.BAL
         {
             DebugLogger.LogStart("##--WorkItemComparer", "CompareFieldsForReport");
             FieldComparisonResultCollection fieldComparisonResultCollection = new FieldComparisonResultCollection();
-            List<int> seenFedlIndex = new List<int>();
+            List<int> seenFieldIndex = new List<int>();
             IServerElementPropertyCollection tempFField = WorkItemComparerParams.FirstWorkItem.Properties;
             IServerElementPropertyCollection tempSField = WorkItemComparerParams.SecondWorkItem.Properties;
             string firstWiType = WorkItemComparerParams.FirstWorkItem.Type;
@@ -1345,7 +1345,7 @@ namespace torneTo.BAL
                                             {
                                                 comparisonResult.FieldSecondValue = tempSFieldInfo.Value;
                                                 comparisonResult.FieldComparisonStatus = DetectingFieldComparisonResult(tempFFieldInfo, tempSFieldInfo);
-                                                seenFedlIndex.Add(tempSFieldIndex);
+                                                seenFieldIndex.Add(tempSFieldIndex);
                                                 if ((WorkItemComparerParams.IsSummarize) && (comparisonResult.FieldComparisonStatus == ComparisonResultEnum.NotApplicable || comparisonResult.FieldComparisonStatus == ComparisonResultEnum.None))
                                                 {
                                                 }
@@ -1455,7 +1455,7 @@ namespace torneTo.BAL
                                     {
                                         comparisonResult.FieldSecondValue = tempSFieldInfo.Value;
                                         comparisonResult.FieldComparisonStatus = DetectingFieldComparisonResult(tempFFieldInfo, tempSFieldInfo);
-                                        seenFedlIndex.Add(tempSFieldIndex);
+                                        seenFieldIndex.Add(tempSFieldIndex);
                                         if ((WorkItemComparerParams.IsSummarize) && (comparisonResult.FieldComparisonStatus == ComparisonResultEnum.NotApplicable || comparisonResult.FieldComparisonStatus == ComparisonResultEnum.None))
                                         {
 
@@ -1473,7 +1473,7 @@ namespace torneTo.BAL
                     }
                     for (int i = 0; i < tempSField.Count; i++)
                     {
-                        if (!seenFedlIndex.Contains(i))
+                        if (!seenFieldIndex.Contains(i))
                         {
                             IServerElementProperty tempSFieldInfo = tempSField[i];
                             if (tempSFieldInfo != null)
@@ -3011,7 +3011,7 @@ namespace torneTo.BAL
                 string collectionName = mPersistenceServer.ServerSettings.Settings["collectionName"] as string;
                 string collectionId = mPersistenceServer.ServerSettings.Settings["collectionId"]  as string;
                 Dictionary<string, List<string>> workItemPropertiesCollection = SettingsHelper.GetPropertiesFromAdminPanel(SettingsType.WorkItemProperty, collectionName, collectionId, "WorkItemDisplayPropertiesForCompare");
-                List<string> mutlipleLinkTypeList = SettingsHelper.GetMultipleLinkTypes(collectionName, collectionId);
+                List<string> multipleLinkTypeList = SettingsHelper.GetMultipleLinkTypes(collectionName, collectionId);
                 baselineWorkItemComparisonResult.BasicComparisonResult = CompareBasicsForReport(wiFieldsTypeDict,workItemPropertiesCollection);
                 // The branch order matters. The one-sided case must be checked before the plain
                 // unchanged case, because both have IsChanged false but only the one-sided case
@@ -3024,19 +3024,19 @@ namespace torneTo.BAL
                 }
                 else if (WorkItemComparerParams.IsSummarize && !WorkItemComparerParams.IsChanged)
                 {
-                    baselineWorkItemComparisonResult.LinkComparisonResultList = CompareLinksForReport(mutlipleLinkTypeList, isSummarize,isContextualLinkComparison, baselineAllWorkItemIds);
+                    baselineWorkItemComparisonResult.LinkComparisonResultList = CompareLinksForReport(multipleLinkTypeList, isSummarize,isContextualLinkComparison, baselineAllWorkItemIds);
                 }
                 else if (!WorkItemComparerParams.IsChanged)
                 {
                     baselineWorkItemComparisonResult.FieldComparisonResultList = CompareFieldsForReportWhenNoChange(wiFieldsTypeDict, workItemPropertiesCollection, isSummarize);                            
                     baselineWorkItemComparisonResult.AttachmentComparisonResultList = CompareAttachmentsForReportWhenNoChange();
-                    baselineWorkItemComparisonResult.LinkComparisonResultList = CompareLinksForReport(mutlipleLinkTypeList, isSummarize,isContextualLinkComparison, baselineAllWorkItemIds);
+                    baselineWorkItemComparisonResult.LinkComparisonResultList = CompareLinksForReport(multipleLinkTypeList, isSummarize,isContextualLinkComparison, baselineAllWorkItemIds);
                 }
                 else
                 {
                     baselineWorkItemComparisonResult.FieldComparisonResultList = CompareFieldsForReport(wiFieldsTypeDict, workItemPropertiesCollection, isSummarize);
                     baselineWorkItemComparisonResult.AttachmentComparisonResultList = CompareAttachmentsForReport();
-                    baselineWorkItemComparisonResult.LinkComparisonResultList = CompareLinksForReport(mutlipleLinkTypeList, isSummarize,isContextualLinkComparison, baselineAllWorkItemIds);
+                    baselineWorkItemComparisonResult.LinkComparisonResultList = CompareLinksForReport(multipleLinkTypeList, isSummarize,isContextualLinkComparison, baselineAllWorkItemIds);
                 }
 
                 // The overall status starts as NoChange. It becomes Change if any basic field, any

@@ -90,13 +90,13 @@ namespace torneTo.BAL.Repositories
 
             rightManagementDefaultFeatures.TfsGroupCollection = lstTfsGroups;
 
-            var featuresPermisionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
+            var featuresPermissionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
 
             var fileVersion = rightManagementDefaultFeatures.Version;
 
             // Stores every cached group with the file's default feature states and version before
             // the selected group's permissions are read back.
-            AddConnectedTfsUserGroups(lstTfsGroups, featuresPermisionDic, fileVersion);
+            AddConnectedTfsUserGroups(lstTfsGroups, featuresPermissionDic, fileVersion);
 
             GetTfsGroupEffectivePermission(lstTfsGroupGuid, rightManagementDefaultFeatures);
 
@@ -126,19 +126,19 @@ namespace torneTo.BAL.Repositories
 
             if (applyPermissions)
             {
-                var effectivePersmissions = GetTfsUserFeaturesRights();
+                var effectivePermissions = GetTfsUserFeaturesRights();
                 // An empty array, as opposed to null, means nothing is stored for this user yet.
                 // The store is seeded once and the lookup retried. A null result skips this and is
                 // returned as is.
-                if (effectivePersmissions != null && effectivePersmissions.Length == 0)
+                if (effectivePermissions != null && effectivePermissions.Length == 0)
                 {
                     UpdateDb();
 
-                    effectivePersmissions = GetTfsUserFeaturesRights();
+                    effectivePermissions = GetTfsUserFeaturesRights();
 
-                    if (effectivePersmissions != null && effectivePersmissions.Length != 0)
+                    if (effectivePermissions != null && effectivePermissions.Length != 0)
                     {
-                        return effectivePersmissions;
+                        return effectivePermissions;
                     }
                     else
                     {
@@ -146,14 +146,14 @@ namespace torneTo.BAL.Repositories
                         // If seeding still yields no rights, every feature and module section from
                         // the defaults file is returned as Denied, so an unseeded user gets no
                         // access.
-                        var effectivePersmissionsList = new List<EffectivePersmission>();
+                        var effectivePermissionsList = new List<EffectivePersmission>();
                         var permissions = new List<Permission>(new PermissionCollection());
 
                         var rightManagementDefaultFeatures = ReadDefaultFile();
 
-                        var featuresPermisionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
+                        var featuresPermissionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
 
-                        permissions.AddRange(featuresPermisionDic.Select(feaKeyValuePair => new Permission
+                        permissions.AddRange(featuresPermissionDic.Select(feaKeyValuePair => new Permission
                         {
                             FeatureId = feaKeyValuePair.Key,
                             State = PermissionState.Deny,
@@ -162,44 +162,44 @@ namespace torneTo.BAL.Repositories
 
                         foreach (var permission in permissions)
                         {
-                            effectivePersmissionsList.Add(new EffectivePersmission()
+                            effectivePermissionsList.Add(new EffectivePersmission()
                             {
                                 Permission = permission,
                                 IsInherited = false
                             });
                         }
-                        effectivePersmissions = effectivePersmissionsList.ToArray();
+                        effectivePermissions = effectivePermissionsList.ToArray();
                     }
 
-                    return effectivePersmissions;
+                    return effectivePermissions;
                 }
 
                 DebugLogger.LogEnd(nameof(RightManagementRepository), nameof(GetTfsUserEffectiveRights));
 
-                return effectivePersmissions;
+                return effectivePermissions;
             }
             else
             {
                 // With enforcement off, every feature and section in the defaults file is Allow,
                 // each with a fresh Id on every call.
                 var permissions = new PermissionCollection();
-                var effectivePersmissionsList = new List<EffectivePersmission>();
+                var effectivePermissionsList = new List<EffectivePersmission>();
                 var rightManagementDefaultFeatures = ReadDefaultFile();
-                var featuresPermisionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
-                permissions.AddRange(featuresPermisionDic.Select(feaKeyValuePair => new Permission
+                var featuresPermissionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
+                permissions.AddRange(featuresPermissionDic.Select(feaKeyValuePair => new Permission
                 {
                     FeatureId = feaKeyValuePair.Key,
                     State = PermissionState.Allow,
                     Id = Guid.NewGuid()
                 }));
 
-                effectivePersmissionsList.AddRange(permissions.Select(permission => new EffectivePersmission()
+                effectivePermissionsList.AddRange(permissions.Select(permission => new EffectivePersmission()
                 {
                     Permission = permission,
                     IsInherited = false
                 }));
 
-                return effectivePersmissionsList.ToArray();
+                return effectivePermissionsList.ToArray();
             }
         }
 
@@ -281,9 +281,9 @@ namespace torneTo.BAL.Repositories
 
                 var fileVersion = rightManagementDefaultFeatures.Version;
 
-                var featuresPermisionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
+                var featuresPermissionDic = ExtractDefaultFeatures(rightManagementDefaultFeatures);
 
-                AddConnectedTfsUserGroups(lstTfsGroups, featuresPermisionDic, fileVersion);
+                AddConnectedTfsUserGroups(lstTfsGroups, featuresPermissionDic, fileVersion);
             }
             catch (Exception ex)
             {
@@ -366,7 +366,7 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart(nameof(RightManagementRepository), nameof(ExtractDefaultFeatures));
 
-            var featuresPermisionDic = new Dictionary<string, string>();
+            var featuresPermissionDic = new Dictionary<string, string>();
             if (rightManagementDefaultFeatures.ModulesGroups != null)
             {
                 foreach (var group in rightManagementDefaultFeatures.ModulesGroups)
@@ -382,7 +382,7 @@ namespace torneTo.BAL.Repositories
                             value = PermissionState.Allow;
                         }
                       
-                        featuresPermisionDic.Add(group.SectionId, value.ToString());
+                        featuresPermissionDic.Add(group.SectionId, value.ToString());
 
                         // FeaturesGroups is not null-checked here, unlike in the other readers of
                         // the file, so a non-common section without it throws.
@@ -393,7 +393,7 @@ namespace torneTo.BAL.Repositories
                                 // Dictionary.Add throws if a feature id appears twice or matches a
                                 // section id, so ids in the file must be unique across sections
                                 // and features.
-                                featuresPermisionDic.Add(feature, featureGroup.Value);
+                                featuresPermissionDic.Add(feature, featureGroup.Value);
                             }
                         }
                     }
@@ -403,15 +403,15 @@ namespace torneTo.BAL.Repositories
 
             DebugLogger.LogEnd(nameof(RightManagementRepository), nameof(ExtractDefaultFeatures));
 
-            return featuresPermisionDic;
+            return featuresPermissionDic;
 
         }
 
-        private void AddConnectedTfsUserGroups(List<TfsGroup> lstTfsGroups, Dictionary<string, string> featuresPermisionDic, string fileVersion)
+        private void AddConnectedTfsUserGroups(List<TfsGroup> lstTfsGroups, Dictionary<string, string> featuresPermissionDic, string fileVersion)
         {
             DebugLogger.LogStart(nameof(RightManagementRepository), nameof(AddConnectedTfsUserGroups));
 
-            mPersistenceServer.RightManagementPersistence.AddTfsGroupInDb(lstTfsGroups, featuresPermisionDic, fileVersion);
+            mPersistenceServer.RightManagementPersistence.AddTfsGroupInDb(lstTfsGroups, featuresPermissionDic, fileVersion);
 
             DebugLogger.LogEnd(nameof(RightManagementRepository), nameof(AddConnectedTfsUserGroups));
 
@@ -464,11 +464,11 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogStart(nameof(RightManagementRepository), nameof(GetTfsUserFeaturesRights));
 
             var tfsUserInfo = mPersistenceServer.TfsLoggedInUserInfo;
-            EffectivePersmission[] effectivePersmissions = mPersistenceServer.RightManagementPersistence.GetUserFeatureRights(tfsUserInfo, mProjectId);
+            EffectivePersmission[] effectivePermissions = mPersistenceServer.RightManagementPersistence.GetUserFeatureRights(tfsUserInfo, mProjectId);
 
             DebugLogger.LogEnd(nameof(RightManagementRepository), nameof(GetTfsUserFeaturesRights));
 
-            return effectivePersmissions;
+            return effectivePermissions;
         }
 
         private List<TfsGroup> GetTfsGroups(string oauthAccessToken)

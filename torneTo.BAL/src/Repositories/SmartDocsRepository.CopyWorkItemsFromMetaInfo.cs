@@ -232,11 +232,11 @@ namespace torneTo.BAL.Repositories
                     }
                     if (targetServerElements != null && (targetServerElements.Count > 0 || sourceWorkItemTypes.Count() > 0))
                     {
-                        List<IServerElement> targetServerElemensList = targetServerElements.Cast<IServerElement>().ToList();
+                        List<IServerElement> targetServerElementsList = targetServerElements.Cast<IServerElement>().ToList();
                         // If even one creation fails, the copy is aborted, because the later step
                         // that pairs elements with sections by index would otherwise be
                         // misaligned.
-                        if (targetServerElemensList.Count != sourceWorkItemTypes.Count())
+                        if (targetServerElementsList.Count != sourceWorkItemTypes.Count())
                         {
                             // some thing went wrong or user doesn't have enough permissions
                             throw new WebFaultException<ExceptionDetails>(new ExceptionDetails() { Details = String.Format("Clone cannot be created due to missing data."), Status = (int)CopyDocumentReturns.CopyFile_CloneNotCreated }, HttpStatusCode.InternalServerError);
@@ -248,7 +248,7 @@ namespace torneTo.BAL.Repositories
                         // Sections and created elements are matched by position i, so the two
                         // lists must stay in the same order; the count check above only proves
                         // they have the same length.
-                        for (int i = 0; i < targetServerElemensList.Count; i++)
+                        for (int i = 0; i < targetServerElementsList.Count; i++)
                         {
                             // Indexing by i assumes the section list is at least as long as the
                             // created list, which the count check guarantees.
@@ -281,7 +281,7 @@ namespace torneTo.BAL.Repositories
                                     }
                                 }
                             }
-                            var serverElement = targetServerElemensList[i];
+                            var serverElement = targetServerElementsList[i];
                             serverElement.Title = smartDocsSectionFlat.Title;
                             if (isOnlyFieldToCopy)
                             {
@@ -362,12 +362,12 @@ namespace torneTo.BAL.Repositories
                             // Elements for repeated sections were never given a title in the loop
                             // above, so they are filtered out here and never saved. The filter
                             // assumes every kept section has a non-empty title.
-                            var targetServerObjects = targetServerElemensList.FindAll(ele=>ele.Title != string.Empty);
+                            var targetServerObjects = targetServerElementsList.FindAll(ele=>ele.Title != string.Empty);
                             operationResults = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).ServerElements.BatchSave(targetServerObjects, false);
                         }
                         else
                         {
-                            operationResults = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).ServerElements.BatchSave(targetServerElemensList, false);
+                            operationResults = (isChangeProject ? mSecondaryPersistenceServer : mPersistenceServer).ServerElements.BatchSave(targetServerElementsList, false);
                         }
 
                         bool toCheck = operationResults.Any(op => op.OperationStatus == OperationStatusTypes.Failed);                                                                        
@@ -376,7 +376,7 @@ namespace torneTo.BAL.Repositories
                         {
                             DebugLogger.LogInfo("SmartDocsRepository -- GenerateCopyWorkItemsFromMetaInfo -- item failed to save");
                             // Failed saves are retried after the mandatory fields are filled in.
-                            SetMandatoryFieldsAndSave(operationResults, targetServerElemensList, targetServerElements, isChangeProject, copyFileParams);
+                            SetMandatoryFieldsAndSave(operationResults, targetServerElementsList, targetServerElements, isChangeProject, copyFileParams);
                         }
                         // This must run after the batch save. Each slot that belonged to a
                         // repeated section is pointed at the element of the first section with the
@@ -389,25 +389,25 @@ namespace torneTo.BAL.Repositories
                             {
                                 int theId = fromDuplicate.Key;
                                 int dupIndex = fromDuplicate.Value;
-                                var srvElm = targetServerElemensList[dupIndex];
+                                var srvElm = targetServerElementsList[dupIndex];
                                 foreach (var duplicateData in mapFromDuplicates)
                                 {
                                     if (duplicateData.Value == theId)
                                     {
-                                        targetServerElemensList[duplicateData.Key] = srvElm;
+                                        targetServerElementsList[duplicateData.Key] = srvElm;
                                         targetServerElements[duplicateData.Key] = srvElm;
                                     }
                                 }
 
                             }
                         }
-                        if (targetServerElemensList.Count > 0)
+                        if (targetServerElementsList.Count > 0)
                         {
-                            wisCache.AddRange(targetServerElemensList);
+                            wisCache.AddRange(targetServerElementsList);
                             // After the remap, the repeated slots share an element and so share an
                             // Id. These Ids tell GenerateNestedCopyWorkItem which diagram
                             // duplicate-attachment failures it may ignore.
-                            List<int> duplicatesIdsForMap = targetServerElemensList.GroupBy(x => x.Id).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
+                            List<int> duplicatesIdsForMap = targetServerElementsList.GroupBy(x => x.Id).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
                             // Create the rootNode
                             int rootId = rootMetaInfo.Id;
                             string rootname = string.Empty;
@@ -416,13 +416,13 @@ namespace torneTo.BAL.Repositories
                             // The first created element is taken as the copy of the root, so the
                             // root must be first in the flat section order. It is removed from the
                             // list so that the children match only the remaining elements.
-                            var rootWorkItem = targetServerElemensList.FirstOrDefault();
+                            var rootWorkItem = targetServerElementsList.FirstOrDefault();
                             if (rootWorkItem != null)
                             {
                                 rootMetaInfo.Id = rootWorkItem.Id;
                                 rootname = string.Format(CONST_DIAGRAM_NAME_FORMAT, rootWorkItem.Title, rootWorkItem.Id);
                                 roottype = rootWorkItem.Type;
-                                targetServerElemensList.RemoveAt(0);
+                                targetServerElementsList.RemoveAt(0);
                             }
 
                             // rootId still holds the source root id, which was read before
@@ -458,7 +458,7 @@ namespace torneTo.BAL.Repositories
                                     node.ParentId = rootMetaInfo.Id;
                                     node.ParentPath = string.Format("/{0}", rootMetaInfo.Id);
                                     node.IsWiTypeChange = false;
-                                    GenerateNestedCopyWorkItem(node, targetServerElemensList, metaCollection, duplicatesIdsForMap, isChangeProject);
+                                    GenerateNestedCopyWorkItem(node, targetServerElementsList, metaCollection, duplicatesIdsForMap, isChangeProject);
                                 }
                             }
                             // Create the links

@@ -448,13 +448,13 @@ namespace torneTo.BAL.Repositories
                 {
                     // Only the first duplicated id goes into the message, even if several ids
                     // repeat.
-                    var whatIsDupliacate = (from x in WorkItemDetails
+                    var whatIsDuplicate = (from x in WorkItemDetails
                                             group x by x.Id into g
                                             where g.Count() > 1
                                             select g.Key).FirstOrDefault();
                     enumStatusCode = WAStatusCode.SmartDocs_Dup_Link;
                     operationResult = new OperationResult(OperationStatusTypes.Failed, enumStatusCode);
-                    strMessage = CONST_DUPLICATE_WI_SIBLING_MSG.Replace("@workitemId", "'" + whatIsDupliacate.ToString() + "'");
+                    strMessage = CONST_DUPLICATE_WI_SIBLING_MSG.Replace("@workitemId", "'" + whatIsDuplicate.ToString() + "'");
 
                 }
                 else // isParentAvailableInExcelLinks means parent id is avaibalbe in children. Like cyclic dependency.

@@ -133,16 +133,16 @@ namespace torneTo.BAL.Repositories
                 if (smartDocsMetaInfo != null) {
                     // This is a linear search for each node, so the whole walk costs nodes times
                     // list length.
-                    SmartDocsMetaInfo changedtMetaInfo = updatedMetaInfoList.Find(metaInfo => metaInfo.UniqueId == smartDocsMetaInfo.UniqueId);
-                    if (changedtMetaInfo != null) {
-                        smartDocsMetaInfo.IsWiTypeChange = changedtMetaInfo.IsWiTypeChange;
-                        smartDocsMetaInfo.WorkItemTypeExistInTemplate = changedtMetaInfo.WorkItemTypeExistInTemplate;
+                    SmartDocsMetaInfo changedMetaInfo = updatedMetaInfoList.Find(metaInfo => metaInfo.UniqueId == smartDocsMetaInfo.UniqueId);
+                    if (changedMetaInfo != null) {
+                        smartDocsMetaInfo.IsWiTypeChange = changedMetaInfo.IsWiTypeChange;
+                        smartDocsMetaInfo.WorkItemTypeExistInTemplate = changedMetaInfo.WorkItemTypeExistInTemplate;
                         // Type, TypeGuid and ParentTypePath are copied together because the
                         // template lookup uses ParentTypePath with TypeGuid. Updating only some of
                         // them would resolve the wrong hierarchy.
-                        smartDocsMetaInfo.Type = changedtMetaInfo.Type;
-                        smartDocsMetaInfo.TypeGuid = changedtMetaInfo.TypeGuid;
-                        smartDocsMetaInfo.ParentTypePath = changedtMetaInfo.ParentTypePath;
+                        smartDocsMetaInfo.Type = changedMetaInfo.Type;
+                        smartDocsMetaInfo.TypeGuid = changedMetaInfo.TypeGuid;
+                        smartDocsMetaInfo.ParentTypePath = changedMetaInfo.ParentTypePath;
                     }
                     if (smartDocsMetaInfo.Children != null && smartDocsMetaInfo.Children.Count > 0) {
                         foreach (SmartDocsMetaInfo metaInfo in smartDocsMetaInfo.Children) {

@@ -357,10 +357,10 @@ namespace torneTo.BAL.Repositories
             {
                 // The input is a JSON array of unique ids. Each id is looked up among top-level
                 // sections first, and the whole tree is searched only when it is not found there.
-                var uniqieIds = JsonConvert.DeserializeObject<string[]>(sectionForRemoveUniqueIds);
-                for (int counter = 0; counter < uniqieIds.Length; counter++)
+                var uniqueIds = JsonConvert.DeserializeObject<string[]>(sectionForRemoveUniqueIds);
+                for (int counter = 0; counter < uniqueIds.Length; counter++)
                 {
-                    var uniqueId = uniqieIds[counter];
+                    var uniqueId = uniqueIds[counter];
                     if (smartDocsFile != null && !string.IsNullOrEmpty(uniqueId))
                     {
                         var sdDocument = smartDocsFile.SmartDocsMetaInfo;

@@ -64,15 +64,15 @@ namespace torneTo.BAL.Repositories
 
                                 if (saveResult.OperationStatus == OperationStatusTypes.Success)
                                 {
-                                    var serverElemnt = parent[0] as IServerElement;
-                                    if (serverElemnt != null)
+                                    var serverElement = parent[0] as IServerElement;
+                                    if (serverElement != null)
                                     {
                                         // The link is added from the parent's side, and the parent
                                         // is saved again to store it. If that save fails, the
                                         // child item is kept but has no link, and the method
                                         // returns false.
-                                        serverElemnt.Links.AddLinkedWorkItem(resultServerElement.Id, CONST_CHILD_WI_LINK_TYPE, string.Empty);
-                                        var linkResult = serverElemnt.Save(true);
+                                        serverElement.Links.AddLinkedWorkItem(resultServerElement.Id, CONST_CHILD_WI_LINK_TYPE, string.Empty);
+                                        var linkResult = serverElement.Save(true);
 
                                         if (linkResult.OperationStatus == OperationStatusTypes.Success)
                                         {

@@ -126,10 +126,10 @@ namespace torneTo.BAL.Repositories
                                     break;
                                 case "Created Date":
                                     documentPropertyModel.PropertyName = field.Name;
-                                    string createdAtPushlish = string.Empty;
+                                    string createdAtPublish = string.Empty;
                                     if (rootWorkItem == null)
                                     {
-                                        createdAtPushlish = "N/A";
+                                        createdAtPublish = "N/A";
                                     }
                                     else
                                     {
@@ -138,9 +138,9 @@ namespace torneTo.BAL.Repositories
                                         // to be applied.
                                         bool isUtc = CommonUtility.GetIsDateToUtcApplyValue(rootWorkItem.CreatedDate.Kind);
                                         bool isShowTimeStamp = CommonUtility.GetTimeStampShowSetting(collID, collectionName);
-                                        createdAtPushlish = CommonUtility.GetFormattedDateTimePattern(rootWorkItem.CreatedDate, pattern, documentDefinedPropertiesRequestModel.Tzoffset, isUtc, isShowTimeStamp);
+                                        createdAtPublish = CommonUtility.GetFormattedDateTimePattern(rootWorkItem.CreatedDate, pattern, documentDefinedPropertiesRequestModel.Tzoffset, isUtc, isShowTimeStamp);
                                     }
-                                    documentPropertyModel.PropertyValue = createdAtPushlish;
+                                    documentPropertyModel.PropertyValue = createdAtPublish;
                                     result.DocumentProperties.Add(documentPropertyModel);
                                     break;
                                 case "Versioned By":

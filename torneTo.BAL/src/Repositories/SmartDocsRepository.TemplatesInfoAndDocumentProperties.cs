@@ -28,7 +28,7 @@ namespace torneTo.BAL.Repositories
             DebugLogger.LogDebug("SmartDocsRepository.GetTemplatesInfo::Start");
 
             //Templates collection to be returned to user
-            List<SmartDoctemplateInfo> templatFiles = new List<SmartDoctemplateInfo>();
+            List<SmartDoctemplateInfo> templateFiles = new List<SmartDoctemplateInfo>();
             try
             {
                 if (mResourceRepository != null)
@@ -114,9 +114,9 @@ namespace torneTo.BAL.Repositories
                                         templateInfo.IsExistInPhysicalFolder = true;
                                         // Tasks from different chunks add to the same list at the
                                         // same time, so every Add has to hold this lock.
-                                        lock (templatFiles)
+                                        lock (templateFiles)
                                         {
-                                            templatFiles.Add(templateInfo);
+                                            templateFiles.Add(templateInfo);
                                         }
                                     }
                                     else
@@ -134,9 +134,9 @@ namespace torneTo.BAL.Repositories
                                             TemplateGuid = templateGuid,
                                             IsExistInPhysicalFolder = false
                                         };
-                                        lock (templatFiles)
+                                        lock (templateFiles)
                                         {
-                                            templatFiles.Add(unknownTemplateInfo);
+                                            templateFiles.Add(unknownTemplateInfo);
                                         }
                                     }
                                 }
@@ -146,7 +146,7 @@ namespace torneTo.BAL.Repositories
                     }
                     // At most 20 chunk tasks run at a time, and the call blocks until all of them
                     // finish. The results are added by several threads, so the order of
-                    // templatFiles does not follow the order of filePaths.
+                    // templateFiles does not follow the order of filePaths.
                     CommonUtility.RunTaskPool(tasks, 20).Wait();
                 }
             }
@@ -157,7 +157,7 @@ namespace torneTo.BAL.Repositories
 
             DebugLogger.LogDebug("SmartDocsRepository.GetTemplatesInfo::End");
 
-            return templatFiles;
+            return templateFiles;
         }
 
         /// <summary>

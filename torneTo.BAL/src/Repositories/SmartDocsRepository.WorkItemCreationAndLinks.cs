@@ -48,17 +48,17 @@ namespace torneTo.BAL.Repositories
                 {
                     workitemType = GetDiagramMappingWorkItemType(smartDocsSection.RefName, smartDocsSection.Type);
                 }
-                ICollection<string> validWorkItemPropertieList = mPersistenceServer.GetWorkitemTypes(null);
-                if (validWorkItemPropertieList != null && validWorkItemPropertieList.Count > 0)
+                ICollection<string> validWorkItemPropertyList = mPersistenceServer.GetWorkitemTypes(null);
+                if (validWorkItemPropertyList != null && validWorkItemPropertyList.Count > 0)
                 {
                     try
                     {
                         // Match the type case-insensitively, then adopt the server's exact
                         // spelling, so "bug" becomes the server's "Bug". A failure here is only
                         // logged, and the section's own spelling is kept.
-                        if (validWorkItemPropertieList.Any(type => string.Compare(type.ToLower(), workitemType.ToLower(), StringComparison.InvariantCulture) == 0))
+                        if (validWorkItemPropertyList.Any(type => string.Compare(type.ToLower(), workitemType.ToLower(), StringComparison.InvariantCulture) == 0))
                         {
-                            string result = validWorkItemPropertieList.ToList().First(x => x.ToLower() == workitemType.ToLower());
+                            string result = validWorkItemPropertyList.ToList().First(x => x.ToLower() == workitemType.ToLower());
 
                             if (!string.IsNullOrEmpty(result))
                             {
@@ -94,7 +94,7 @@ namespace torneTo.BAL.Repositories
                         }
                         if (template != null)
                         {
-                            tmpTemplItem = GetChildrenHierarchy(smartDocsSection.ParentTypePath, template, dicColorCodeMapping, smartDocsSection.TypeGuid, validWorkItemPropertieList);
+                            tmpTemplItem = GetChildrenHierarchy(smartDocsSection.ParentTypePath, template, dicColorCodeMapping, smartDocsSection.TypeGuid, validWorkItemPropertyList);
                         }
                         if (tmpTemplItem != null)
                         {
@@ -144,8 +144,8 @@ namespace torneTo.BAL.Repositories
                         ////Setting default assigned to user on work item create - Start
                         if (newWorkitem.Properties["System.AssignedTo"] != null && string.IsNullOrEmpty(newWorkitem.Properties["System.AssignedTo"].Value.ToString()))
                         {
-                            string tFSLoggedInuserName = mPersistenceServer.TfsLoggedInUserInfo.DisplayName;
-                            newWorkitem.Properties["System.AssignedTo"].Value = tFSLoggedInuserName;
+                            string tfsLoggedInUserName = mPersistenceServer.TfsLoggedInUserInfo.DisplayName;
+                            newWorkitem.Properties["System.AssignedTo"].Value = tfsLoggedInUserName;
                         }
                         ////Setting default assigned to user on work item create - End
 
@@ -213,7 +213,7 @@ namespace torneTo.BAL.Repositories
                                 // created but never linked.
                                 if ((parentServerElement != null) && (!smartDocsSection.IsGhostLink) && (isNonGhostParentExist))
                                 {
-                                    SmartDocsTemplateItem docsTemplItem = GetChildrenHierarchy(smartDocsSection.ParentTypePath, template, dicColorCodeMapping, smartDocsSection.TypeGuid, validWorkItemPropertieList);
+                                    SmartDocsTemplateItem docsTemplItem = GetChildrenHierarchy(smartDocsSection.ParentTypePath, template, dicColorCodeMapping, smartDocsSection.TypeGuid, validWorkItemPropertyList);
                                     if (docsTemplItem != null)
                                     {
                                         if ((docsTemplItem.linkTypes != null) && (docsTemplItem.linkTypes.Count > 0))
@@ -389,7 +389,7 @@ namespace torneTo.BAL.Repositories
         private OperationResult AddExistingLinkInWorkItems(IServerElement serverElement, IServerElement createdServerElement)
         {
             DebugLogger.LogStart("SmartDocsRepository", "AddExistingLinkInWorkItems");
-            OperationResult opResut = new OperationResult(OperationStatusTypes.Failed);
+            OperationResult opResult = new OperationResult(OperationStatusTypes.Failed);
             string workItemLinkName = string.Empty;
             try
             {
@@ -419,14 +419,14 @@ namespace torneTo.BAL.Repositories
                                 && string.Compare(serverElement.WorkItemLinks[i].RemovedBy, "TFS Everyone", StringComparison.InvariantCulture) == 0
                                 )
                             {
-                                opResut = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, workItemLinkName, null);
+                                opResult = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, workItemLinkName, null);
 
                                 // If a child link is rejected, a related link to the same target
                                 // is tried instead, so the item still ends up connected.
-                                if (opResut.OperationStatus == OperationStatusTypes.Failed
+                                if (opResult.OperationStatus == OperationStatusTypes.Failed
                                     && string.Compare(workItemLinkName, CONST_CHILD_WI_LINK_TYPE, StringComparison.InvariantCulture) == 0)
                                 {
-                                    opResut = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, CONST_RELATED_WI_LINK_TYPE, null);
+                                    opResult = createdServerElement.CreateLinkToExistingWorkItem(workItemIdstoLink, CONST_RELATED_WI_LINK_TYPE, null);
                                 }
                             }
                         }
@@ -439,9 +439,9 @@ namespace torneTo.BAL.Repositories
 
                     // The save depends only on the result of the last link attempted. Earlier
                     // successes are not saved here if the final attempt failed or was skipped.
-                    if (opResut.OperationStatus == OperationStatusTypes.Success)
+                    if (opResult.OperationStatus == OperationStatusTypes.Success)
                     {
-                        opResut = createdServerElement.Save();
+                        opResult = createdServerElement.Save();
                     }
                 }
             }
@@ -450,7 +450,7 @@ namespace torneTo.BAL.Repositories
                 DebugLogger.LogError(ex.Message);
             }
             DebugLogger.LogEnd("SmartDocsRepository", "AddExistingLinkInWorkItems");
-            return opResut;
+            return opResult;
         }
 
         private Task AddHyperLinksInWorkItems(IServerElement serverElement, IServerElement createdServerElement)
@@ -497,9 +497,9 @@ namespace torneTo.BAL.Repositories
         {
             DebugLogger.LogStart("SmartDocsRepository", "IsWorkItemsAlreadyLinked");
             int iTargetWorkitemId = createdServerElement.Id;
-            OperationResult opResut = serverElement.IsLinkedToExistingWorkItem(iTargetWorkitemId, linkTypes);
+            OperationResult opResult = serverElement.IsLinkedToExistingWorkItem(iTargetWorkitemId, linkTypes);
             DebugLogger.LogEnd("SmartDocsRepository", "IsWorkItemsAlreadyLinked");
-            return opResut;
+            return opResult;
         }
 
         private void CopyAttachments(IServerElement srcWorkItem, IServerElement newWorkItem, bool isChangeProject)

@@ -462,13 +462,13 @@ namespace torneTo.BAL.Repositories
             // The links leading to the item come from the package, and the utility expands them
             // into the related link keys to clear. The item's own flag is cleared last.
             RevLink[] toLinks =  versionPackage.GetLinksTo(workItemInfo);
-            List<string> revItemStrignListToRemove = new List<string>();
+            List<string> revItemStringListToRemove = new List<string>();
             foreach (var revLink in toLinks)
             {
                 string[] revItemStrignList = VariantManagementUtility.CollectLinksToRemove(versionPackage, revLink);
-                revItemStrignListToRemove.AddRange(revItemStrignList);
+                revItemStringListToRemove.AddRange(revItemStrignList);
             }
-            foreach (var revItemString in revItemStrignListToRemove)
+            foreach (var revItemString in revItemStringListToRemove)
             {
                 var removeRevLink = versionPackage.GetRevLink(revItemString);
                 // GetRevLink is assumed to resolve every key from CollectLinksToRemove. A null

@@ -525,13 +525,13 @@ namespace torneTo.BAL.Repositories
                         {
                             // Root items are matched by WorkItemId. Items only present in the
                             // updated package have no match and do not count as a type change.
-                            RevWorkItemInfo origionalWorkItem = oldRevVersionPackage.RootItems.FirstOrDefault(info => info.WorkItemId == updatedRevWorkItem.WorkItemId);
-                            if (origionalWorkItem != null)
+                            RevWorkItemInfo originalWorkItem = oldRevVersionPackage.RootItems.FirstOrDefault(info => info.WorkItemId == updatedRevWorkItem.WorkItemId);
+                            if (originalWorkItem != null)
                             {
                                 // A change of whether the type exists in the template also counts,
                                 // even when the Type is unchanged.
-                                if (updatedRevWorkItem.Type != origionalWorkItem.Type ||
-                                    (updatedRevWorkItem.Type == origionalWorkItem.Type && origionalWorkItem.WorkItemTypeExistInTemplate != updatedRevWorkItem.WorkItemTypeExistInTemplate))  //comparing Type rather than TypeName , to take care custom types which are available in multiple sources.
+                                if (updatedRevWorkItem.Type != originalWorkItem.Type ||
+                                    (updatedRevWorkItem.Type == originalWorkItem.Type && originalWorkItem.WorkItemTypeExistInTemplate != updatedRevWorkItem.WorkItemTypeExistInTemplate))  //comparing Type rather than TypeName , to take care custom types which are available in multiple sources.
                                 {
                                     isTypeChanges = true;
                                     break;
@@ -577,12 +577,12 @@ namespace torneTo.BAL.Repositories
                 {
                     foreach (RevLink updatedRevWorkItemLink in updatedRevWorkItemLinks)
                     {
-                        RevLink origionalWorkItemLink = oldRevVersionPackage.GetLinksTo(revWorkItemInfo)
+                        RevLink originalWorkItemLink = oldRevVersionPackage.GetLinksTo(revWorkItemInfo)
                                                         .FirstOrDefault(link => link.FromWorkItem.WorkItemId == updatedRevWorkItemLink.FromWorkItem.WorkItemId && link.ToWorkItem.WorkItemId == updatedRevWorkItemLink.ToWorkItem.WorkItemId);
-                        if (origionalWorkItemLink != null)
+                        if (originalWorkItemLink != null)
                         {
-                            if (updatedRevWorkItemLink.ToWorkItem.Type != origionalWorkItemLink.ToWorkItem.Type ||
-                                    (updatedRevWorkItemLink.ToWorkItem.Type == origionalWorkItemLink.ToWorkItem.Type && origionalWorkItemLink.ToWorkItem.WorkItemTypeExistInTemplate != updatedRevWorkItemLink.ToWorkItem.WorkItemTypeExistInTemplate))  //comparing Type rather than TypeName , to take care custom types which are available in multiple sources
+                            if (updatedRevWorkItemLink.ToWorkItem.Type != originalWorkItemLink.ToWorkItem.Type ||
+                                    (updatedRevWorkItemLink.ToWorkItem.Type == originalWorkItemLink.ToWorkItem.Type && originalWorkItemLink.ToWorkItem.WorkItemTypeExistInTemplate != updatedRevWorkItemLink.ToWorkItem.WorkItemTypeExistInTemplate))  //comparing Type rather than TypeName , to take care custom types which are available in multiple sources
                             {
                                 isTypeChanges = true;
                                 break;

@@ -120,10 +120,10 @@ namespace torneTo.BAL.Repositories
         private string GetUniqueFolderName()
         {
             DebugLogger.LogStart("WordImportService", "GetUniqueFolderName");
-            var currentCofig = CommonUtility.GetUniqueFolderName();
+            var currentConfig = CommonUtility.GetUniqueFolderName();
             string currentFolderName = string.Empty;
 
-            if (!string.IsNullOrEmpty(currentCofig))
+            if (!string.IsNullOrEmpty(currentConfig))
             {
                 var serverUrl = this.mPersistenceServer.ServerSettings.Settings["SetServerUri"].ToString();
 
@@ -133,7 +133,7 @@ namespace torneTo.BAL.Repositories
                     currentFolderName = uri.Host;
                 }
 
-                if (currentCofig == "Collection")
+                if (currentConfig == "Collection")
                 {
                     currentFolderName = currentFolderName + @"\" + this.mPersistenceServer.ServerSettings.Settings["collectionName"]?.ToString();
                 }
