@@ -65,5 +65,28 @@ namespace torneTo.Tests.Mongo
             gridFs.DeleteFile(id);
             Assert.ThrowsAny<Exception>(() => gridFs.GetFile(id));
         }
+
+        [Fact]
+        public void GridFsBuildsNoObjectOfAnotherTypeFromTheStoredBytes()
+        {
+            Guid id = Guid.NewGuid();
+            new MongoGridFs<StoredNote>(MongoUtility.GetDatabase()).AddFile(new StoredNote(), id, "note.bin");
+            StoredNote.Built = false;
+
+            Assert.ThrowsAny<Exception>(() => new MongoGridFs<byte[]>(MongoUtility.GetDatabase()).GetFile(id));
+            Assert.False(StoredNote.Built);
+        }
+
+        [Serializable]
+        private class StoredNote
+        {
+            public static bool Built;
+
+            [System.Runtime.Serialization.OnDeserialized]
+            private void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+            {
+                Built = true;
+            }
+        }
     }
 }

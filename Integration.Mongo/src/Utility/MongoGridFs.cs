@@ -4,6 +4,7 @@ using MongoDB.Driver.GridFS;
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Integration.Mongo.Utility
@@ -74,7 +75,7 @@ namespace Integration.Mongo.Utility
         {
             using (var memStream = new MemoryStream())
             {
-                var binForm = new BinaryFormatter();
+                var binForm = new BinaryFormatter { Binder = new StoredTypeBinder() };
                 memStream.Write(arrBytes, 0, arrBytes.Length);
                 memStream.Seek(0, SeekOrigin.Begin);
                 var obj = (T)binForm.Deserialize(memStream);
@@ -92,10 +93,25 @@ namespace Integration.Mongo.Utility
 
         private T DeserializeFromStream(MemoryStream stream)
         {
-            var formatter = new BinaryFormatter();
+            var formatter = new BinaryFormatter { Binder = new StoredTypeBinder() };
             stream.Seek(0, SeekOrigin.Begin);
             var o = (T)formatter.Deserialize(stream);
             return o;
+        }
+
+        /// <summary>
+        /// Admits only the stored type T, so bytes written as another type build no object.
+        /// </summary>
+        private sealed class StoredTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName != typeof(T).FullName)
+                {
+                    throw new SerializationException("Unexpected stored type " + typeName);
+                }
+                return typeof(T);
+            }
         }
     }
 }
