@@ -121,5 +121,22 @@ namespace torneTo.Tests.Persistence
             var story = (IServerElement)Connect().ServerElements["2"];
             Assert.Equal(story.Properties.Count, story.Properties.Count());
         }
+
+        [Fact]
+        public void ARootGroupAddedAfterAnAdminGroupGetsTheDefaultRights()
+        {
+            Guid project = Guid.NewGuid();
+            Func<string, bool, TfsGroup> group = (name, isAdmin) => new TfsGroup { Name = name, ProjectGuid = project, GroupGuid = Guid.NewGuid(), IsAdminGroup = isAdmin,
+                Children = new TfsGroupCollection(), MemberOfGroups = new TfsGroupCollection(), MemberTfsUsers = new List<TfsUserInfo>() };
+            string serverId = Guid.NewGuid().ToString();
+
+            new torneTo.Web.Persistence.Implementation.Mongo.RightManagementPersistence("server", serverId)
+                .AddTfsGroupInDb(new List<TfsGroup> { group("Admins", true), group("Readers", false) }, new Dictionary<string, string> { { "feature", "Deny" } }, "1.0");
+
+            var groups = (Integration.Mongo.Security.Group[])new Integration.Mongo.Security.PermissionsController("server", serverId)
+                .GetGroups(Integration.Mongo.Security.GroupAssociation.Project, project).Tag;
+            Assert.Equal(PermissionState.Allow, groups.Single(g => g.Name == "Admins").Permissions.Single().State);
+            Assert.Equal(PermissionState.Deny, groups.Single(g => g.Name == "Readers").Permissions.Single().State);
+        }
     }
 }

@@ -56,9 +56,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 bool needAddMemberUser = false;
                 bool needDeleteMemberUser = false;
 
-                // Default rights are built once and shared by every new group. An admin group sets
-                // every state in this collection to Allow, which also changes the collection
-                // passed to later groups in the same call.
+                // Default rights are built once and shared by every new group. An admin group gets
+                // its own copy set to Allow, so this collection stays unchanged for later groups
+                // in the same call.
                 PermissionCollection permissions = this.GetPermissions(featuresPermission);
                 // This same result is passed to DeleteTfsGroupsInDb below. Deletion therefore
                 // works from the list read before any groups were added here, and new groups are
@@ -630,9 +630,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     if (tfsGroup.IsAdminGroup)
                     {
-                        // Admin groups get every default right as Allow. This changes the shared
-                        // collection, so later root groups in the same sync also receive Allow.
-                        pc.ForEach(x => x.State = PermissionState.Allow);
+                        // Admin groups get every default right as Allow, in a collection of their
+                        // own, so later root groups in the same sync keep the shared defaults.
+                        pc = SetPermissionCollection(pc.Select(x => x.FeatureId).ToList(), PermissionState.Allow);
                         AssignGroupPermission(logicalGroup, pc);
                     }
 
