@@ -1,8 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
 using torneTo.BAL;
+using torneTo.Tests.Services;
+using torneTo.Web.Common;
 using torneTo.Web.Persistence;
+using torneTo.Web.Services;
 using Xunit;
 
 namespace torneTo.Tests.BAL
@@ -35,6 +40,26 @@ namespace torneTo.Tests.BAL
             Assert.Equal(Enumerable.Range(1, history.Count), history.Select(revision => revision.Id));
             Assert.Equal(story.RevisionNumber, history.Last().RevisionNumber);
             Assert.All(history, revision => Assert.False(string.IsNullOrEmpty(revision.LastChangedBy)));
+        }
+
+        /// <summary>A baseline file that holds nothing is no baseline: counting it against itself answers a failure.</summary>
+        [Fact]
+        public void AnEmptyBaselineFileCountsAsAFailedComparison()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                IPersistenceServer server = BALCommon.GetPersistenceServer();
+                string name = "Empty" + Guid.NewGuid().ToString("N");
+                ScFileItem file = new ResourceRepository(server, FileType.Baselining.ToString()).AddFile(name, "/", FileType.Baselining.ToString(), new MemoryStream());
+
+                OperationResult count = new BaselineRepository(server).ExecuteBaselineComparisonCount(file.RelServerPath, file.RelServerPath);
+                Assert.Equal(OperationStatusTypes.Failed, count.OperationStatus);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
     }
 }

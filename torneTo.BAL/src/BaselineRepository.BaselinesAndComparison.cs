@@ -467,6 +467,11 @@ namespace torneTo.BAL
                 if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
                 {
                     firstBaseline = GetBaseline(firstBaseLineLabel);
+                    if (firstBaseline == null)
+                    {
+                        return op;
+                    }
+
                     if (isFirstFileInFolder)
                     {
                         CommonUtility.WriteToBinaryFile<Baseline>(firstFilePath, firstBaseline);
@@ -479,6 +484,11 @@ namespace torneTo.BAL
                 if (secondBaseline == null || string.IsNullOrEmpty(secondBaseline.BaselineLabel))
                 {
                     secondBaseline = GetBaseline(secondBaseLineLabel);
+                    if (secondBaseline == null)
+                    {
+                        return op;
+                    }
+
                     if (isSecondFileInFolder)
                     {
                         CommonUtility.WriteToBinaryFile<Baseline>(secondFilePath, secondBaseline);

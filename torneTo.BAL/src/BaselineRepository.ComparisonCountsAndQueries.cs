@@ -19,7 +19,7 @@ namespace torneTo.BAL
         /// <summary>
         /// Counts distinct work item ids across two saved baselines, caches that count for one day
         /// and returns it as the success payload. Returns an Error result when either label is null
-        /// or empty.
+        /// or empty, or when either baseline cannot be read.
         /// </summary>
         public OperationResult ExecuteBaselineComparisonCount(string firstBaseLineLabel, string secondBaseLineLabel)
         {
@@ -36,6 +36,11 @@ namespace torneTo.BAL
             if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
             {
                 firstBaseline = this.GetBaseline(firstBaseLineLabel);
+                if (firstBaseline == null)
+                {
+                    return operationResult;
+                }
+
                 if (firstBasePath != null)
                 {
                     CommonUtility.WriteToBinaryFile<Baseline>(firstBasePath, firstBaseline);
@@ -48,6 +53,11 @@ namespace torneTo.BAL
             if (secondBaseline == null || string.IsNullOrEmpty(secondBaseline.BaselineLabel))
             {
                 secondBaseline = this.GetBaseline(secondBaseLineLabel);
+                if (secondBaseline == null)
+                {
+                    return operationResult;
+                }
+
                 if (secondBasePath != null)
                 {
                     CommonUtility.WriteToBinaryFile<Baseline>(secondBasePath, secondBaseline);
@@ -142,6 +152,11 @@ namespace torneTo.BAL
             if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
             {
                 firstBaseline = this.GetBaseline(firstBaseLineLabel);
+                if (firstBaseline == null)
+                {
+                    return operationResult;
+                }
+
                 if (filePath != null)
                 {
                     CommonUtility.WriteToBinaryFile(filePath, firstBaseline);
@@ -201,6 +216,11 @@ namespace torneTo.BAL
             if (firstBaseline == null || string.IsNullOrEmpty(firstBaseline.BaselineLabel))
             {
                 firstBaseline = this.GetBaseline(firstBaseLineLabel);
+                if (firstBaseline == null)
+                {
+                    return operationResult;
+                }
+
                 if (filePath != null)
                 {
                     CommonUtility.WriteToBinaryFile(filePath, firstBaseline);
