@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using torneTo.Web.Common;
 using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
+using torneTo.Tests.Vso;
 using torneTo.Web.Services;
 using Xunit;
 
@@ -203,6 +204,31 @@ namespace torneTo.Tests.Services
 
                 sections = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection;
                 Assert.Equal(new[] { package.PackageRoot.WorkItemId, 2, variant }, sections.Select(s => s.Id));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void APackagesItemChangedAsOfADateIsPinnedToItsRevisionOfThatDate()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                SmartDocsSection root = NewPackage(out string path, out RevVersionPackage package, out string paging);
+                AddStories(root, paging, 2);
+                paging = Guid.NewGuid().ToString();
+                var sections = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, paging, 0, 50).SmartDocsSectionCollection;
+                // Between the story's first and second revisions.
+                DateTime asOf = VsoStandIn.Store.GetWorkItem(2).Revisions[0].ChangedDate.AddMinutes(1);
+
+                new VariantManagementService().UpdateChangeWorkItemType(new List<VersionPackageSmartDocsDTO> { new VersionPackageSmartDocsDTO { ParentSmartDocsSection = sections[0], ContextSmartDocsSection = sections[1], PagingUniqueId = paging } }, -1, asOf);
+
+                RevWorkItemInfo story = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection.Single(s => s.Id == 2).TagSection.WorkItemInfo;
+                Assert.False(story.IsLive);
+                Assert.Equal(1, story.WorkItemRev);
             }
             finally
             {

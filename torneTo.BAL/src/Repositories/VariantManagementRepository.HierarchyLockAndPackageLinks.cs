@@ -322,7 +322,8 @@ namespace torneTo.BAL.Repositories
         private SmartDocsSectionCollection UpdateChangeWiTypeCore(SmartDocsSection parentSmartDocsSection, SmartDocsSection contextSmartDocsSection, SmartDocDisplayPropsCollection columns, int revId = -1, DateTime asOfDate = default(DateTime), bool isLive = false, float tzOffset = 0.0f)
         {
             // Same remove-and-reinsert pattern as SetWorkItemVersionCore. Here the version is
-            // given as a revision or a date, and the update id is always -1.
+            // given as a revision or a date. A date without a revision is resolved to the item's
+            // update at that date; a revision alone leaves the update id -1.
             DebugLogger.LogStart("VariantManagementRepository", "UpdateChangeWiTypeCore");
             SmartDocsSectionCollection addContextSDCol = null;
             try
@@ -358,6 +359,8 @@ namespace torneTo.BAL.Repositories
                 }
 
 
+                UpdateInfo asOfUpdate = revId == -1 && !isLive ? mPersistenceServer.ServerElements.GetWorkItemUpdate(contextSmartDocsSection.Id, DateTime.Now, -1, asOfDate) : null;
+
                 // Remove SmartDoc Section
                 int index = contextSmartDocsSection.Index;
                 bool isLast = parentSmartDocsSection.LastChildId == contextSmartDocsSection.UniqueId;
@@ -370,8 +373,8 @@ namespace torneTo.BAL.Repositories
                 RevisionLink.RevWorkItemInfo workItemInfo = new RevisionLink.RevWorkItemInfo
                 {
                     WorkItemId = contextSmartDocsSection.Id,
-                    WorkItemUpdateId = -1,
-                    WorkItemRev = revId,
+                    WorkItemUpdateId = asOfUpdate != null ? asOfUpdate.Id : -1,
+                    WorkItemRev = asOfUpdate != null ? asOfUpdate.Rev : revId,
                     Type = contextSmartDocsSection.Type,
                     IsLive = isLive
                 };
