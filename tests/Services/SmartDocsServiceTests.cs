@@ -252,6 +252,26 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AReviewBoundToADocumentIsStoredInItAndReportedAsDone()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                string path = NewDocument();
+                var repository = new torneTo.BAL.Repositories.SmartDocsRepository(BALCommon.GetPersistenceServer(), FileType.SmartDocs.ToString());
+
+                OperationResult bound = repository.BindReviewWithSmartDocs(new VersionMeta { VersionId = "v1", CreatedDate = "01/01/2025" }, path, 42, "Review of the spec", false, "ReviewManagement");
+
+                Assert.Equal(OperationStatusTypes.Success, bound.OperationStatus);
+                Assert.True(new SmartDocsService().GetSmartDocsDocument(path, string.Empty, string.Empty, false, 0).SmartDocsFile.LinkModules.ModuleList.Single().LinkInfo.ContainsKey("42"));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void SmartReportOfWorkItemIdsComesBackAsAWordDocument()
         {
             BaselineProjectServiceTests.Connected();

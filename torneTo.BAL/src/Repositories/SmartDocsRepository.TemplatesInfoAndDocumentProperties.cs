@@ -247,8 +247,7 @@ namespace torneTo.BAL.Repositories
         public OperationResult BindReviewWithSmartDocs(VersionMeta versionMeta, string relServerPath, int reviewId, string reviewTitle, bool reviewAssignedToMe, string componentName)
         {
             DebugLogger.LogInfo("SmartDocsRepository.BindReviewWithSmartDocs():: Start");
-            // This result is never changed, so the method reports RepositoryOperationFailed even
-            // after the check-in succeeds.
+            // The result turns to Success only once the check-in below gives a changeset id.
             OperationResult result = new OperationResult(OperationStatusTypes.Failed);
             try
             {
@@ -301,7 +300,10 @@ namespace torneTo.BAL.Repositories
 
                     // The link is changed only in memory until this check-in writes the file back
                     // to relServerPath.
-                    CheckInSmartDocsFile(smartDocsFile, relServerPath, false);
+                    if (CheckInSmartDocsFile(smartDocsFile, relServerPath, false) > 0)
+                    {
+                        result = new OperationResult(OperationStatusTypes.Success);
+                    }
 
                 }
             }
