@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using torneTo.BAL;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
@@ -46,6 +47,31 @@ namespace torneTo.Tests.BAL
             Assert.Equal("http://127.0.0.1/review/" + reviewId, stored.Url);
             ReviewResponseItem read = Assert.Single(repository.GetResponsesFromMongo(reviewId, 2, false).Result);
             Assert.Equal(ResponseState.Approved, read.ResponseState);
+        }
+
+        /// <summary>Two baselines bound to two reviews in one call give one binding each.</summary>
+        [Fact]
+        public void EachReviewBoundToABaselineInOneCallGetsItsBinding()
+        {
+            IPersistenceServer server = Connect();
+            var repository = new ReviewRepository(server, null);
+            var alice = new UserInfo { Id = server.TfsLoggedInUserInfo.Id, Name = "Alice Admin", EmailId = "alice@sample.test" };
+            var ids = new List<int>();
+            for (int i = 0; i < 2; i++)
+            {
+                var request = new ReviewRequest
+                {
+                    Subject = "Review of baseline " + i, InitiatedBy = alice, Approvers = new List<UserInfo> { alice },
+                    ReviewItems = new List<ReviewItemInfo> { new ReviewItemInfo { ItemId = 2, ItemRevisionNumber = 1, ItemType = "User Story" } },
+                    DueDate = "2099-12-31"
+                };
+                ids.Add(((ReviewRequestResult)repository.RequestReview(request, null).Result.Item1.Tag).ReviewId);
+            }
+
+            BindingInfoCollection bindings = repository.BindBaselineWithReview(new Dictionary<string, int> { { "/First", ids[0] }, { "/Second", ids[1] } }, new List<int>(), false);
+
+            Assert.Equal(new[] { "/First " + ids[0], "/Second " + ids[1] }, bindings.Select(binding => binding.key + " " + binding.value));
+            Assert.Equal("/Second", repository.GetReviewMetaInfoFromMongo(ids[1]).RelServerPath);
         }
 
         /// <summary>A review requested without a link keeps its meta info.</summary>

@@ -137,7 +137,6 @@ namespace torneTo.BAL
                 }
 
                 string relPathofReviewDoc = string.Empty;
-                int intReviewId = 0;
                 foreach (var revId in lstReqIds)
                 {
                     if (!isParamInt)
@@ -148,7 +147,6 @@ namespace torneTo.BAL
                         {
                             if (kvpair.Value == revId)
                             {
-                                intReviewId = revId;
                                 relPathofReviewDoc = kvpair.Key;
                                 break;
                             }
@@ -160,14 +158,14 @@ namespace torneTo.BAL
                     ReviewMetaInfo reviewInfo = this.GetReviewMetaInfoFromMongo(revId, false);
                     reviewInfo.RelServerPath = relPathofReviewDoc;
                     mPersistenceServer.ReviewPersistence.SaveReviewMetaInfo(reviewInfo, false);
+
+                    // One binding per review: its path (empty when isParamInt clears it) and its id.
+                    BindingInfo bindInfo = new BindingInfo();
+                    bindInfo.key = relPathofReviewDoc;
+                    bindInfo.value = revId.ToString();
+
+                    infoCollection.Add(bindInfo);
                 }
-
-                // Only one binding is added, built from the values left by the last loop pass.
-                BindingInfo bindInfo = new BindingInfo();
-                bindInfo.key = relPathofReviewDoc;
-                bindInfo.value = intReviewId.ToString();
-
-                infoCollection.Add(bindInfo);
             }
             catch (Exception e)
             {
