@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using torneTo.BAL;
+using torneTo.Tests.Vso;
 using torneTo.Web.Common;
 using torneTo.Web.Persistence;
 using Xunit;
@@ -72,6 +74,31 @@ namespace torneTo.Tests.BAL
 
             Assert.Equal(new[] { "/First " + ids[0], "/Second " + ids[1] }, bindings.Select(binding => binding.key + " " + binding.value));
             Assert.Equal("/Second", repository.GetReviewMetaInfoFromMongo(ids[1]).RelServerPath);
+        }
+
+        /// <summary>
+        /// Of two responses the first fails to link to its reviewed item (it is linked to it already): only the second
+        /// is linked to the request, and each result stays at its own response's index.
+        /// </summary>
+        [Fact]
+        public void OnlyResponsesLinkedToTheirItemsAreLinkedToTheRequestAtTheirOwnIndex()
+        {
+            IPersistenceServer server = Connect();
+            List<IServerElement> created = server.ServerElements.BatchCreate(new List<string> { "Task", "Task", "Task" }).Select(result => (IServerElement)result.Tag).ToList();
+            foreach (IServerElement element in created)
+            {
+                element.Properties["System.Title"].Value = "Response link check";
+                Assert.Equal(OperationStatusTypes.Success, element.Save().OperationStatus);
+            }
+            IServerElement request = created[0];
+            List<IServerElement> responses = created.Skip(1).ToList();
+            Assert.Equal(OperationStatusTypes.Success, responses[0].CreateLinkToExistingWorkItem(new[] { 2 }, "Related", null).OperationStatus);
+
+            var results = (List<OperationResult>)typeof(ReviewRepository).GetMethod("LinkWorkItemsWithRespWorkItemsInBatch", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new ReviewRepository(server, null), new object[] { responses, request, new List<int> { 2, 2 } });
+
+            Assert.Equal(new[] { "Failed", "Success" }, results.Select(result => result.OperationStatus.ToString()));
+            Assert.Equal(new[] { responses[1].Id }, VsoStandIn.Store.GetWorkItem(request.Id).Current.Relations.Where(r => r.Rel == "System.LinkTypes.Hierarchy-Forward").Select(r => r.TargetId));
         }
 
         /// <summary>A review requested without a link keeps its meta info.</summary>

@@ -180,7 +180,7 @@ namespace torneTo.BAL
                     //linking Response WIs with requestWorkitem
                     List<string> reqlinkedWiLinkTypes = new List<string>(), reqlinkedWiComments = new List<string>();
                     List<IServerElement> finalResponseWIList = new List<IServerElement>();
-                    List<int> requestWorkItemIdList = new List<int>();
+                    List<int> requestWorkItemIdList = new List<int>(), requestLinkIndexList = new List<int>();
 
                     // The request item is added once for each reviewed item whose first link
                     // succeeded. If every first link failed, the second batch is skipped and the
@@ -199,9 +199,13 @@ namespace torneTo.BAL
                     {
                         for (int i = 0; i < responseElementList.Count; i++)
                         {
-                            reqlinkedWiLinkTypes.Add(CONST_REQ_TO_RESP_LINK_TYPE);
-                            reqlinkedWiComments.Add("");
-                            requestWorkItemIdList.Add(responseElementList[i].Id);
+                            if (!isFailedList[i])
+                            {
+                                reqlinkedWiLinkTypes.Add(CONST_REQ_TO_RESP_LINK_TYPE);
+                                reqlinkedWiComments.Add("");
+                                requestWorkItemIdList.Add(responseElementList[i].Id);
+                                requestLinkIndexList.Add(i);
+                            }
                         }
                         linkfinalResWithreqWIListResults = mPersistenceServer.ServerElements.AddLinkedWorkItemInBatch(finalResponseWIList
                         , requestWorkItemIdList
@@ -209,23 +213,25 @@ namespace torneTo.BAL
                         , reqlinkedWiComments);
                     }
 
-                    // Second-batch results are written to the same indexes as the first batch. A
-                    // request-link outcome therefore replaces the item-link outcome at that index,
-                    // and a failure here is reported as LINK_TO_REQ_WI_API_ERROR.
-                    for (int i = 0; i < linkfinalResWithreqWIListResults.Count; i++)
+                    // Second-batch result j belongs to the pair at requestLinkIndexList[j], and is
+                    // written to that pair's index. A request-link outcome therefore replaces the
+                    // item-link outcome there, and a failure here is reported as
+                    // LINK_TO_REQ_WI_API_ERROR.
+                    for (int j = 0; j < linkfinalResWithreqWIListResults.Count; j++)
                     {
-                        if (linkfinalResWithreqWIListResults[i].OperationStatus != OperationStatusTypes.Success)
+                        int i = requestLinkIndexList[j];
+                        if (linkfinalResWithreqWIListResults[j].OperationStatus != OperationStatusTypes.Success)
                         {
                             batchLinkWorkItemsResult[i] = new OperationResult(OperationStatusTypes.Failed, WAStatusCode.LINK_TO_REQ_WI_API_ERROR);
 
-                            if (linkfinalResWithreqWIListResults[i].ExceptionObject == null)
+                            if (linkfinalResWithreqWIListResults[j].ExceptionObject == null)
                             {
-                                batchLinkWorkItemsResult[i].Message = linkfinalResWithreqWIListResults[i].Message;
+                                batchLinkWorkItemsResult[i].Message = linkfinalResWithreqWIListResults[j].Message;
                             }
                             else
                             {
-                                DebugLogger.LogError(linkfinalResWithreqWIListResults[i].ExceptionObject);
-                                batchLinkWorkItemsResult[i].Message = linkfinalResWithreqWIListResults[i].ExceptionObject.Message;
+                                DebugLogger.LogError(linkfinalResWithreqWIListResults[j].ExceptionObject);
+                                batchLinkWorkItemsResult[i].Message = linkfinalResWithreqWIListResults[j].ExceptionObject.Message;
                             }
 
                             DebugLogger.LogDebug("Failed to link response WI: " + responseElementList[i].Id +
