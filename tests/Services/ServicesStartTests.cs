@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
 using System.Web;
 using Newtonsoft.Json.Linq;
@@ -93,6 +95,69 @@ namespace torneTo.Tests.Services
             }
             finally
             {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void TwoSignInsPendingAtTheOAuthServiceAtOnceEachEndWithTheirOwnUser()
+        {
+            // The services' settings of the current request, set as for the OAuth service; left as they were at the end.
+            var changed = new System.Collections.Generic.List<NameValueCollection>();
+            Action useOAuthService = () =>
+            {
+                NameValueCollection settings = System.Configuration.ConfigurationManager.AppSettings;
+                typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
+                settings["OAuthSvcEnabled"] = "true";
+                settings["OAuthHandler"] = "http://127.0.0.1/oauth/authorize";
+                changed.Add(settings);
+            };
+            // BeginAuthenticate as the UI calls it; the query of the callback that the browser is sent to the provider with.
+            Func<string, string, string> begin = (login, password) =>
+            {
+                var channel = (IContextChannel)new WebChannelFactory<IAuthenticationService>(new WebHttpBinding(), new Uri("http://127.0.0.1/Services/AuthenticationService.svc")).CreateChannel();
+                try
+                {
+                    using (new OperationContextScope(channel))
+                    {
+                        var request = new HttpRequestMessageProperty();
+                        request.Headers["id"] = login;
+                        request.Headers["domain"] = "SAMPLE";
+                        request.Headers["pwd"] = HttpUtility.UrlEncode(CommonUtility.EncryptString(password, "YOUR_PASSPHRASE", "YOUR_SALT", "MD5", 3, "YOUR_INIT_VECTOR", 256));
+                        request.Headers["SetServerUri"] = HttpUtility.UrlEncode(ServerUri);
+                        request.Headers["callback"] = "http://127.0.0.1:8080/User/GetAccessKey";
+                        request.Headers["consumerkey"] = "torneTo";
+                        request.Headers["consumersecret"] = "torneTo-secret";
+                        var message = Message.CreateMessage(MessageVersion.None, "BeginAuthenticate");
+                        message.Properties[HttpRequestMessageProperty.Name] = request;
+                        typeof(OperationContext).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).First(f => f.FieldType == typeof(Message)).SetValue(OperationContext.Current, message);
+                        WebOperationContext.Current.IncomingRequest.UriTemplateMatch = new UriTemplateMatch { RequestUri = new Uri("http://127.0.0.1/Services/AuthenticationService.svc/BeginAuthenticate") };
+                        Request();
+                        useOAuthService();
+                        new AuthenticationService().BeginOAuthAuthenticate(null);
+                        return new Uri(HttpUtility.ParseQueryString(new Uri(HttpContext.Current.Response.RedirectLocation).Query)["oauth_callback"]).Query.TrimStart('?');
+                    }
+                }
+                finally
+                {
+                    channel.Abort();
+                    HttpContext.Current = null;
+                }
+            };
+            try
+            {
+                string aliceCallback = begin("alice", "alice-pass");
+                begin("bob", "bob-pass");
+                // The provider sends alice back to her callback with her token; the UI passes its query on to EndAuthenticate.
+                string query = (aliceCallback.Length > 0 ? aliceCallback + "&" : string.Empty) + "oauth_token=alice-oauth-" + Guid.NewGuid().ToString("N");
+                HttpContext.Current = new HttpContext(new HttpRequest(string.Empty, "http://127.0.0.1/Services/AuthenticationService.svc/EndAuthenticate?" + query, query), new HttpResponse(new StringWriter()));
+                useOAuthService();
+                string token = new AuthenticationService().EndOAuthAuthenticate();
+                Assert.Equal("alice", Global.TokenManager.GetSession(token).User.Login);
+            }
+            finally
+            {
+                changed.ForEach(settings => { settings.Remove("OAuthSvcEnabled"); settings.Remove("OAuthHandler"); });
                 HttpContext.Current = null;
             }
         }

@@ -511,9 +511,11 @@ namespace torneTo.Web.Services
                 string consumerKey = WebOperationContext.Current.IncomingRequest.Headers["consumerkey"];
                 string consumerSecret = WebOperationContext.Current.IncomingRequest.Headers["consumersecret"];
 
-                HttpContext.Current.Application["dummySession"] = session1;
+                // Each pending sign-in has its own slot; its key goes out in the callback's query and comes back to EndAuthenticate.
+                string pendingSessionKey = Guid.NewGuid().ToString();
+                HttpContext.Current.Application["dummySession" + pendingSessionKey] = session1;
                 UriBuilder sUb = new UriBuilder(oAuthCallback);
-                sUb.Query = null;
+                sUb.Query = "pendingsession=" + pendingSessionKey;
                 OAuthClient.PreparaUserAuthReq(WebOperationContext.Current.IncomingRequest.UriTemplateMatch.RequestUri.ToString(), sUb.Uri, OAuthClient.OAuthHandler, consumerKey, consumerSecret);
             }
             else
@@ -617,8 +619,10 @@ namespace torneTo.Web.Services
                 throw new CustomWebServiceException(WAStatusCode.RequiredParameterMissing, message);
             }
 
-            // Get the session from the cache
-            WorkSpaceSession session = HttpContext.Current.Application["dummySession"] as WorkSpaceSession;
+            // Get the session of this sign-in from the cache, and free its slot
+            string pendingSlot = "dummySession" + HttpContext.Current.Request.QueryString["pendingsession"];
+            WorkSpaceSession session = HttpContext.Current.Application[pendingSlot] as WorkSpaceSession;
+            HttpContext.Current.Application.Remove(pendingSlot);
 
             if (session != null)
             {

@@ -33,9 +33,8 @@ namespace torneTo.Web.Services.OAuth
             HttpContext.Current.Application["consumersecret"] = consumerSecret;
             WebConsumer consumer = CreateConsumer(authHandler, consumerKey, consumerSecret);
 
-            /// To trim the query strings from callback url.
+            /// The callback url keeps its query: the pending sign-in's key, which the provider sends back on the callback.
             UriBuilder ub = new UriBuilder(strCallback);
-            ub.Query = null;
 
             Dictionary<string, string> extArgs = new Dictionary<string, string>()
             {
