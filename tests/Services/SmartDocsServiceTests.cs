@@ -272,6 +272,25 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void AWordDocumentOutsideTheUploadFolderIsNeitherPreviewedNorUploaded()
+        {
+            BaselineProjectServiceTests.Connected();
+            string docx = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Guid.NewGuid() + ".docx");
+            try
+            {
+                File.WriteAllBytes(docx, WordImportTests.Docx().ToArray());
+                const string ruleSet = "<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\"/></RulesSets>";
+                Assert.Throws<System.ServiceModel.Web.WebFaultException<ExceptionDetails>>(() => new WordImportService().GetPreviewHTML(new PreviewParam { FilePath = docx, RuleSet = ruleSet }).GetAwaiter().GetResult());
+                Assert.Throws<ArgumentException>(() => new WordImportService().UploadWordImportFile(new UploadFile { FileName = "spec.docx", FilePath = docx }));
+            }
+            finally
+            {
+                File.Delete(docx);
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void SmartReportOfWorkItemIdsComesBackAsAWordDocument()
         {
             BaselineProjectServiceTests.Connected();

@@ -30,6 +30,11 @@ namespace torneTo.Web.Services
                 if (server == null)
                     DebugLogger.LogInfo("Persistance Server is Null.");
                 WordImportRepository wordImportRepository = new WordImportRepository(server);
+                if (uploadfileinfo.FilePath != null)
+                {
+                    uploadfileinfo.FilePath = GetUploadedFilePath(uploadfileinfo.FilePath);
+                }
+
                 document = wordImportRepository.UploadWordImportFile(uploadfileinfo);
             }
             catch (Exception e)
@@ -38,6 +43,24 @@ namespace torneTo.Web.Services
             }
             DebugLogger.LogEnd("CommonService", "UploadWordImportFile");
             return document;
+        }
+
+        /// <summary>
+        /// The full path of a Word document that the UI has uploaded: the UI leaves it in the temp folder, and a path
+        /// outside that folder is refused.
+        /// </summary>
+        /// <param name="filePath">The document's path.</param>
+        /// <returns>The full path of the document.</returns>
+        private static string GetUploadedFilePath(string filePath)
+        {
+            string uploadFolder = Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(filePath);
+            if (!fullPath.StartsWith(uploadFolder, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ArgumentException("The file is not in the upload folder.", nameof(filePath));
+            }
+
+            return fullPath;
         }
 
         public async Task<PreviewOutput> GetPreviewHTML(PreviewParam previewParam)
@@ -58,7 +81,7 @@ namespace torneTo.Web.Services
                 else
                 {
                     WordImportRepository wordImportRepository = new WordImportRepository(server);
-                    byte[] wordByteArray = File.ReadAllBytes(previewParam.FilePath);
+                    byte[] wordByteArray = File.ReadAllBytes(GetUploadedFilePath(previewParam.FilePath));
                     Stream docStream = new MemoryStream(wordByteArray);
                     OperationResult result = await wordImportRepository.CompileWord(docStream, previewParam.RuleSet);
 
