@@ -36,6 +36,29 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>A report takes a Word template that the template listing offers; a document kept elsewhere is no template.</summary>
+        [Fact]
+        public void AReportTakesAListedTemplateButNoDocumentOutsideTheTemplateFolders()
+        {
+            ReviewManagementServiceTests.Connect();
+            string elsewhere = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
+            try
+            {
+                var service = new CommonService();
+                string listed = service.GetFoldersAndFilesByConfiguration(new[] { ".docx" }, SelectFilePluginConfig.ReviewResultsReport).SelectMany(folder => folder.Files).First().FilePath;
+                Func<string, ReportGenerationParameters> report = template => new ReportGenerationParameters { Data = "<p>Report body</p>", ReportName = "Report " + Guid.NewGuid().ToString("N"), ReportOutputType = ReportOutputType.docx, TemplatePath = template };
+                Assert.True(service.GenerateBaselineSmartReport(report(listed)).Success);
+
+                File.WriteAllBytes(elsewhere, BAL.WordImportTests.Docx().ToArray());
+                Assert.Throws<ArgumentException>(() => service.GenerateBaselineSmartReport(report(elsewhere)));
+            }
+            finally
+            {
+                File.Delete(elsewhere);
+                HttpContext.Current = null;
+            }
+        }
+
         /// <summary>The SmartNote template listing offers the default template, and a SmartNote report of two items made with it holds their titles.</summary>
         [Fact]
         public void TheSmartNoteTemplateListingOffersATemplateThatReportsTheItems()

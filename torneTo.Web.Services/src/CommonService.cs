@@ -78,6 +78,31 @@ namespace torneTo.Web.Services
         }
 
         /// <summary>
+        /// Checks that a report's template is in the workspace's template folders (Templates or My Templates), where the
+        /// template listing finds it; an empty path (no template) passes.
+        /// </summary>
+        /// <param name="templatePath">The template path.</param>
+        private static void CheckTemplatePath(string templatePath)
+        {
+            if (string.IsNullOrEmpty(templatePath))
+            {
+                return;
+            }
+
+            string fullPath = Path.GetFullPath(templatePath);
+            foreach (string folder in new[] { "Templates", "My Templates" })
+            {
+                string templateFolder = Path.GetFullPath(Path.Combine(BALCommon.WorkspaceFolder, "torneTo4TFS", folder)) + Path.DirectorySeparatorChar;
+                if (fullPath.StartsWith(templateFolder, StringComparison.OrdinalIgnoreCase))
+                {
+                    return;
+                }
+            }
+
+            throw new ArgumentException("The template is not in a template folder.", nameof(templatePath));
+        }
+
+        /// <summary>
         /// This function sends the specified content.
         /// </summary>
         /// <returns>
@@ -254,6 +279,7 @@ namespace torneTo.Web.Services
             DifferenceReportOutput differenceReportOutput = new DifferenceReportOutput();
             try
             {
+                CheckTemplatePath(reportGenerationParameters.TemplatePath);
                 if (string.Compare(reportGenerationParameters.ReportOutputType.ToString(), ReportOutputType.docx.ToString(), StringComparison.CurrentCulture) == 0 && File.Exists(reportGenerationParameters.TemplatePath))
                 {
                     Aspose.Words.Document templateDocument = new Aspose.Words.Document(reportGenerationParameters.TemplatePath);
@@ -496,6 +522,7 @@ namespace torneTo.Web.Services
         public DifferenceReportOutput GenerateBaselineSmartReport(ReportGenerationParameters reportGenerationParameters)
         {
             DebugLogger.LogStart(nameof(CommonService), nameof(this.GenerateBaselineSmartReport));
+            CheckTemplatePath(reportGenerationParameters.TemplatePath);
             string tokenKey = HttpUtility.UrlDecode(HttpContext.Current.Request.Headers["tokenkey"]);
             string dmsAccessToken = string.Empty;
             var persistenceServer = BALCommon.GetPersistenceServer(null, null, null);
