@@ -485,7 +485,9 @@ namespace torneTo.BAL
 
         private string MakeDescriptionWithImage(string oldDesc, string itemName, Stream imageStream, bool isVso, string startTag="",string endTag="", string description = "")
         {
-            string path = Path.GetTempPath() + "\\" + itemName + CONST_PNG_EXTENSION;
+            // Only the name part of itemName is taken (a folder part of either separator is dropped), so the
+            // image is written in the temp folder itself.
+            string path = Path.GetTempPath() + "\\" + Path.GetFileName(itemName?.Replace('\\', '/')) + CONST_PNG_EXTENSION;
             Uri imgUri;
             string newDesc = string.Empty;
             Image img;

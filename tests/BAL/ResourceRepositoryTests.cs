@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
+using torneTo.BAL;
+using torneTo.Web.Common;
+using torneTo.Web.Persistence;
+using Xunit;
+
+namespace torneTo.Tests.BAL
+{
+    /// <summary>The resource tree's files, folders and pictures of the sample project through the resource repository, each test in a team of its own.</summary>
+    public class ResourceRepositoryTests
+    {
+        /// <summary>The sample project as BaselineRepositoryTests connects it, in a team of the test's own (so its cached trees are its own).</summary>
+        private static IPersistenceServer Connect()
+        {
+            var settings = new Dictionary<string, object>
+            {
+                { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002" },
+                { "SetProjectName", "SampleProject" }, { "ScRootFolder", "$/SampleProject" }, { "applicationfolder", "torneTo" },
+                { "connectedteamfolder", "Team " + Guid.NewGuid().ToString("N") }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
+                { "collectionName", "DefaultCollection" }, { "collectionId", "5a1e0000-0000-0000-0000-000000000001" }
+            };
+            var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" } };
+            return (IPersistenceServer)PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, settings, credentials, Path.GetTempPath(), null, false, false).Tag;
+        }
+
+        private static MemoryStream Content(string text)
+        {
+            return new MemoryStream(Encoding.UTF8.GetBytes(text));
+        }
+
+        [Fact]
+        public void AMockupImageSavedUnderANameWithAFolderPartIsWrittenInTheTempFolderAndShownInTheDescription()
+        {
+            IPersistenceServer server = Connect();
+            var task = (IServerElement)server.ServerElements.Create("Task").Tag;
+            task.Name = "Mockup";
+            Assert.Equal(OperationStatusTypes.Success, task.Save(new Dictionary<string, object>()).OperationStatus);
+            string name = "Login" + Guid.NewGuid().ToString("N");
+            using (var image = new MemoryStream())
+            {
+                using (var bitmap = new System.Drawing.Bitmap(4, 3))
+                {
+                    bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
+                }
+                image.Position = 0;
+                new ResourceRepository(server, "Diagram").SaveAsImage(image, task.Id.ToString(), "Mockups/" + name);
+            }
+
+            Assert.Single(Directory.GetFiles(Path.GetTempPath(), "*" + name + ".Png"));
+            var saved = (IServerElement)server.ServerElements[task.Id.ToString()];
+            saved.SyncToLatest();
+            Assert.Contains(name + ".Png", saved.Properties["System.Description"].Value.ToString());
+        }
+    }
+}
