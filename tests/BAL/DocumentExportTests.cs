@@ -102,6 +102,18 @@ namespace torneTo.Tests.BAL
         }
 
         [Fact]
+        public void AWorkItemSectionAfterATableOfTheReportIsKeptInTheWordDocument()
+        {
+            var paths = new ExportFilePathResult();
+            BalCommonUtility.GenerateDocumentFromChunksHtml("<html><body><div><table><tr><td>Steps</td></tr></table>"
+                + "<div class=\"wiStart\"></div><p>Users sign in.</p><div class=\"wiEnd\"></div></div></body></html>", paths, BaselineRepositoryTests.Connect());
+
+            string text = WordText(paths.DocsStream);
+            Assert.Contains("Steps", text);
+            Assert.Contains("Users sign in.", text);
+        }
+
+        [Fact]
         public void TraceabilitySectionReportsTheMatrixOfItsQuery()
         {
             string template = Template();

@@ -481,9 +481,10 @@ namespace torneTo.BAL
                 var firstDocument = firstTask.Result;
                 var exportDocument = firstDocument.Value;
                 bool tableFollowsText = false;
-                // isTable always describes the chunk being merged next. It starts from the first
-                // chunk's tag and is then recomputed through IsTableChunk by looking ahead one chunk.
-                if (workHtmlChunks[0].Item1 == CONST_HTML_TABLE)
+                // isTable always describes the chunk being merged next. It starts true only when the
+                // first chunk is a table and the second one too (whose rows then join the first
+                // table), and is then recomputed through IsTableChunk by looking ahead one chunk.
+                if (workHtmlChunks[0].Item1 == CONST_HTML_TABLE && chunkTasks.Count > 1 && IsTableChunk(chunkTasks[1]))
                 {
                     isTable = true;
                 }
