@@ -56,5 +56,21 @@ namespace torneTo.Tests.BAL
             saved.SyncToLatest();
             Assert.Contains(name + ".Png", saved.Properties["System.Description"].Value.ToString());
         }
+
+        [Fact]
+        public void AnEmptySmartDocsFileAskedWithItsTemplateContentIsAddedWithTheTemplate()
+        {
+            var repository = new ResourceRepository(Connect(), "SmartDocs");
+            var template = new SmartDocsTemplate { TemplateGuid = Guid.NewGuid().ToString(), RootWI = "Feature", WIMappings = new List<SmartDocsTemplateItem>() };
+            string templateName = "Features " + Guid.NewGuid().ToString("N");
+            repository.SaveAsTemplate(new TemplateFile { Name = templateName, FileType = FileType.SmartDocs, IsMetaTemplate = true, FileContent = JsonConvert.SerializeObject(new SmartDocsFile { Template = template }) });
+
+            ScFileItem file = repository.AddFile("Spec " + Guid.NewGuid().ToString("N"), "/", "SmartDocs", new MemoryStream(), templateName: templateName, getTemplateFileContent: true);
+
+            using (var reader = new StreamReader(repository.GetFile(file.RelServerPath, "SmartDocs", false)))
+            {
+                Assert.Contains(template.TemplateGuid, reader.ReadToEnd());
+            }
+        }
     }
 }

@@ -144,10 +144,10 @@ namespace torneTo.BAL
                     }
                     if (getTemplateFileContent)
                     {
-                        // Disposing the reader also disposes templateFileContent. If content was
-                        // just set to that same stream, the Position reset below and every later
-                        // read act on a disposed stream.
-                        using (StreamReader reader = new StreamReader(templateFileContent))
+                        // The reader leaves templateFileContent open: content may have just been
+                        // set to that same stream, which the Position reset below and every later
+                        // read still use.
+                        using (StreamReader reader = new StreamReader(templateFileContent, System.Text.Encoding.UTF8, true, 1024, true))
                         {
                             var templateContent = reader.ReadToEnd();
                             if (!(string.IsNullOrEmpty(templateContent)))
