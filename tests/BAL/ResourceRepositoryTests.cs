@@ -72,5 +72,16 @@ namespace torneTo.Tests.BAL
                 Assert.Contains(template.TemplateGuid, reader.ReadToEnd());
             }
         }
+
+        [Fact]
+        public void AUseCaseIsFoundAmongTheItemsAskedByItsType()
+        {
+            IPersistenceServer server = Connect();
+            ScFileItem useCase = new ResourceRepository(server, "Usecase").AddFile("Sign-in " + Guid.NewGuid().ToString("N"), "/", "Usecase", Content("<div/>"));
+
+            List<ScFileItem> found = new ResourceRepository(server, "Scenario").GetScItems(new Dictionary<string, List<string>> { { "Usecase", new List<string> { useCase.id } } }, server);
+
+            Assert.Equal(new[] { useCase.RelServerPath }, found.Select(item => item.RelServerPath));
+        }
     }
 }

@@ -218,9 +218,9 @@ namespace torneTo.BAL
                     if (fileType == FileType.Model)
                         this.mSourceControl = persistenceServer.ModelPersistance as ISourceControl;
                     else if (fileType == FileType.Usecase)
-                        this.mSourceControl = persistenceServer.Persistence as ISourceControl;
-                    else if (fileType == FileType.Template)
                         this.mSourceControl = persistenceServer.UsecasePersistence as ISourceControl;
+                    else if (fileType == FileType.Template)
+                        this.mSourceControl = persistenceServer.Persistence as ISourceControl;
 
                     var scItemCollection = GetScItemCollection(key, true, true, false, false, false);
 
