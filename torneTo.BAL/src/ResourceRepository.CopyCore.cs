@@ -272,7 +272,8 @@ namespace torneTo.BAL
                                                     TFSProjectUri = mPersistenceServer.ServerSettings.Settings["SetProjectUri"].ToString(),
                                                     TeamName = (mPersistenceServer.ServerSettings.Settings["connectedteamfolder"] ?? string.Empty).ToString(),
                                                     GitRepoName = CommonUtility.GetGitProjectBasedRepoName(repoName, colName, colId),
-                                                    FileType = type
+                                                    FileType = type,
+                                                    ScFolderName = mSourceControl.ActiveRootDirectory.Name
                                                 };
 
                                                 var cachedItems = JsonConvert.SerializeObject(scItemCollection, serializerSettings);
