@@ -83,5 +83,20 @@ namespace torneTo.Tests.BAL
 
             Assert.Equal(new[] { useCase.RelServerPath }, found.Select(item => item.RelServerPath));
         }
+
+        [Fact]
+        public void ACopiedFolderIsInTheTreeBesideItsSourceWhoseFilesKeepTheirPaths()
+        {
+            var repository = new ResourceRepository(Connect(), "SmartNote");
+            Assert.NotNull(repository.AddFolder("Docs", "/", "SmartNote"));
+            Assert.NotNull(repository.AddFolder("Other", "/", "SmartNote"));
+            Assert.NotNull(repository.AddFile("a", "/Docs", "SmartNote", Content("note")));
+
+            Assert.NotNull(repository.CopyOperation("Docs", "/Docs", "/Other", "SmartNote", false, false));
+
+            ScItemCollection tree = repository.GetScItemCollection("SmartNote");
+            Assert.NotNull(tree.FindScItemUsingServerPath("/Docs/a.snt"));
+            Assert.NotNull(tree.FindScItemUsingServerPath("/Other/Docs/a.snt"));
+        }
     }
 }

@@ -208,10 +208,12 @@ namespace torneTo.BAL
                                 {
                                     if (selectedNode is ScFolderItem srcFolderItem)
                                     {
+                                        // The copy gets its own clone of the children, so rewriting
+                                        // the copied items leaves the source folder's items as they are.
                                         ScFolderItem copiedScFolderItem = new ScFolderItem()
                                         {
                                             IsFolder = srcFolderItem.IsFolder,
-                                            Children = srcFolderItem.Children,
+                                            Children = CommonUtility.DeepClone(srcFolderItem.Children),
                                             CreatedBy = srcFolderItem.CreatedBy,
                                             CreatedDate = srcFolderItem.CreatedDate,
                                             hasChildren = srcFolderItem.hasChildren,
@@ -399,7 +401,9 @@ namespace torneTo.BAL
 
                             if (operationResult.OperationStatus == OperationStatusTypes.Success)
                             {
-                                ScFileItem copiedScFile = scItemCollection.FindScItemUsingServerPath(updatedCopyJobResult.CopiedRelServerPath) as ScFileItem;
+                                // item is the copied folder's own file item (a lookup by the
+                                // copied path would find the source's).
+                                ScFileItem copiedScFile = srcFileItem;
                                 if (copiedScFile != null)
                                 {
                                     copiedScFile.RelServerPath = updatedCopyJobResult.RelServerPath;
