@@ -46,5 +46,16 @@ namespace torneTo.Tests.UI
             Assert.Equal("SmartDocs", data.Values["action"]);
             Assert.Contains("torneTo.Web.UI.Areas.SmartDocs.Controllers", (string[])data.DataTokens["Namespaces"]);
         }
+
+        [Fact]
+        public void PackageLinksAreRemovedOnlyByAPostOfTheScreensForm()
+        {
+            foreach (string action in new[] { "RemovePackageVariantLink", "RemoveSubPackageLink", "RemoveLinkedPackageLink" })
+            {
+                System.Reflection.MethodInfo remove = typeof(torneTo.Web.UI.Controllers.VariantManagementController).GetMethod(action);
+                Assert.True(remove.IsDefined(typeof(HttpPostAttribute), true), action);
+                Assert.True(remove.IsDefined(typeof(ValidateAntiForgeryTokenAttribute), true), action);
+            }
+        }
     }
 }

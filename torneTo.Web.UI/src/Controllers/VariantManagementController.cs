@@ -753,6 +753,8 @@ namespace torneTo.Web.UI.Controllers
         /// Removes the variant link between two packages with an HTTP DELETE. Both ids are sent
         /// escaped in the query string.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<JsonResult> RemovePackageVariantLink(string fromPackageId, string toPackageId)
         {
             DebugLogger.LogStart(nameof(VariantManagementController), nameof(RemovePackageVariantLink));
@@ -1057,6 +1059,8 @@ namespace torneTo.Web.UI.Controllers
         /// Removes a sub-package link with an HTTP DELETE and no body. The backend's boolean answer
         /// becomes the success field.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<JsonResult> RemoveSubPackageLink(string fromPackageId, string toPackageId)
         {
             DebugLogger.LogStart(nameof(VariantManagementController), nameof(RemoveSubPackageLink));
@@ -1260,6 +1264,8 @@ namespace torneTo.Web.UI.Controllers
         /// Removes a linked-package link. upLink must match the direction used when the link was
         /// created, because it is part of the delete request.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<JsonResult> RemoveLinkedPackageLink(string fromPackageId, string toPackageId, bool upLink)
         {
             DebugLogger.LogStart(nameof(VariantManagementController), nameof(RemoveLinkedPackageLink));
