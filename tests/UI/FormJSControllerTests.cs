@@ -161,6 +161,23 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void APageIsDownloadedFromTheWebAppsFolderButNotFromElsewhere()
+        {
+            string elsewhere = Path.Combine(Path.GetTempPath(), "formjs-page-" + System.Guid.NewGuid() + ".html");
+            File.WriteAllText(elsewhere, "<p>page</p>");
+            try
+            {
+                FormJSController controller = Controller();
+                Assert.Equal("Home.html", Assert.IsType<FilePathResult>(controller.downloadPage("~/Pages/Home.html")).FileDownloadName);
+                Assert.Throws<System.UnauthorizedAccessException>(() => controller.downloadPage(elsewhere));
+            }
+            finally
+            {
+                File.Delete(elsewhere);
+            }
+        }
+
+        [Fact]
         public void DeleteThatTheServiceDidNotDoIsReportedAsFailed()
         {
             JObject answer = Data(Controller().DeleteFileFromServer("/Flows/Login.html"));

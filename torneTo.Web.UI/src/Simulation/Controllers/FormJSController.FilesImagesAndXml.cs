@@ -81,6 +81,13 @@ namespace torneTo.Web.UI.Simulation.Controllers
         {
             return utility.GetPath(path);
         }
+
+        /// <summary>Whether the path is inside the folder.</summary>
+        private static bool IsInsideFolder(string path, string folder)
+        {
+            string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
         [HttpPost]
         public ActionResult GetUserFileNames(List<Selectors> selectors)
         {
@@ -157,6 +164,11 @@ namespace torneTo.Web.UI.Simulation.Controllers
         public FileResult downloadPage(string url)
         {
             url = GetPath(url);
+            // A page is downloaded from the web app's folder or from the user's own content folder, where the pages he opens are kept.
+            if (!IsInsideFolder(url, GetPath("~/")) && (string.IsNullOrEmpty(PublicPath) || !IsInsideFolder(url, UserExportPath)))
+            {
+                throw new UnauthorizedAccessException("The requested file is not available for download");
+            }
             string fullName = Path.GetFileName(url);
             string extensions = Path.GetExtension(url);
             string fileType = "application/" + extensions;
