@@ -22,6 +22,47 @@ namespace torneTo.Tests.UI
             return JObject.FromObject(Assert.IsType<JsonResult>(result).Data);
         }
 
+        /// <summary>A site on a free local port whose every address answers a small PNG; it counts the requests.</summary>
+        private sealed class ImageSite : System.IDisposable
+        {
+            private readonly System.Net.HttpListener listener = new System.Net.HttpListener();
+            public readonly string Address = "http://127.0.0.1:" + UiTestContext.FreePort() + "/";
+            public int Requests;
+
+            public ImageSite()
+            {
+                var png = new MemoryStream();
+                using (var image = new System.Drawing.Bitmap(4, 4)) image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                listener.Prefixes.Add(Address);
+                listener.Start();
+                new System.Threading.Thread(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        System.Net.HttpListenerContext context;
+                        try { context = listener.GetContext(); } catch (System.Exception) { return; }
+                        System.Threading.Interlocked.Increment(ref Requests);
+                        context.Response.ContentType = "image/png";
+                        context.Response.ContentLength64 = png.Length;
+                        context.Response.OutputStream.Write(png.ToArray(), 0, (int)png.Length);
+                        context.Response.Close();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose() { listener.Close(); }
+        }
+
+        /// <summary>The Simulation designer's "save from the web" of an image of the site into a new folder, on a tab connected to the server.</summary>
+        private static string SaveFromTheWeb(ImageSite site, string folder, string server)
+        {
+            FormJSController controller = Controller();
+            controller.Request.Headers[Web.UI.Controllers.BaseController.UI_GUID] = "tab1";
+            controller.TfsServerURL = server;
+            string url = site.Address + "logo.png";
+            return Assert.IsType<ContentResult>(controller.SaveFilesFromWeb(new[] { folder }, url, "logo", url, "image", false)).Content;
+        }
+
         [Fact]
         public void SimulationHooksComeFromTheControllerThatHasThem()
         {
@@ -174,6 +215,24 @@ namespace torneTo.Tests.UI
             finally
             {
                 File.Delete(elsewhere);
+            }
+        }
+
+        [Fact]
+        public void AnImageOfTheWebIsSavedInTheFolderAndAnswered()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "formjs-images-" + System.Guid.NewGuid());
+            using (var site = new ImageSite())
+            {
+                try
+                {
+                    Assert.Contains("data:image/png;base64,", SaveFromTheWeb(site, folder, site.Address + "tfs"));
+                    Assert.True(File.Exists(Path.Combine(folder, "logo.png")));
+                }
+                finally
+                {
+                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
+                }
             }
         }
 

@@ -482,7 +482,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                         {
                             Directory.CreateDirectory(serverPath);
                         }
-                        while (System.IO.File.Exists(serverPath + @"\" + fileName))
+                        while (System.IO.File.Exists(Path.Combine(serverPath, fileName)))
                         {
 
                             if (Path.HasExtension(myUri.LocalPath))
@@ -499,7 +499,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                         {
                             using (Image img = Image.FromStream(req.GetResponse().GetResponseStream()))
                             {
-                                img.Save(serverPath + @"\" + fileName);
+                                img.Save(Path.Combine(serverPath, fileName));
                                 strImgString = GetImageObjAsString(serverPath, fileName, Path.GetExtension(fileName));
                             }
                         }
@@ -510,7 +510,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
                             req.Accept = "text/html";
                             using (Image img = Image.FromStream(req.GetResponse().GetResponseStream()))
                             {
-                                img.Save(serverPath + @"\" + fileName);
+                                img.Save(Path.Combine(serverPath, fileName));
                                 strImgString = GetImageObjAsString(serverPath, fileName, Path.GetExtension(fileName));
                             }
                         }
