@@ -497,7 +497,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                         }
                         try
                         {
-                            using (Image img = Image.FromStream(req.GetResponse().GetResponseStream()))
+                            using (System.Net.WebResponse response = req.GetResponse())
+                            using (Image img = Image.FromStream(response.GetResponseStream()))
                             {
                                 img.Save(Path.Combine(serverPath, fileName));
                                 strImgString = GetImageObjAsString(serverPath, fileName, Path.GetExtension(fileName));
@@ -508,7 +509,8 @@ namespace torneTo.Web.UI.Simulation.Controllers
                             req = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(fileUrl);
                             req.UserAgent = ".NET Framework Test Client";
                             req.Accept = "text/html";
-                            using (Image img = Image.FromStream(req.GetResponse().GetResponseStream()))
+                            using (System.Net.WebResponse response = req.GetResponse())
+                            using (Image img = Image.FromStream(response.GetResponseStream()))
                             {
                                 img.Save(Path.Combine(serverPath, fileName));
                                 strImgString = GetImageObjAsString(serverPath, fileName, Path.GetExtension(fileName));

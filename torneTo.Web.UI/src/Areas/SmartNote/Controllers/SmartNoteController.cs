@@ -426,7 +426,8 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
                         }
                     }
 
-                    using (var image = System.Drawing.Image.FromStream(request.GetResponse().GetResponseStream()))
+                    using (var response = request.GetResponse())
+                    using (var image = System.Drawing.Image.FromStream(response.GetResponseStream()))
                     {
                         image.Save(saveLocation + fileName);
                     }
