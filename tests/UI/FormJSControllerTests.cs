@@ -255,6 +255,26 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void AnImageIsFetchedFromTheWebOrTheConnectedServerButNoOtherLocalHost()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "formjs-images-" + System.Guid.NewGuid());
+            using (var site = new ImageSite())
+            {
+                try
+                {
+                    SaveFromTheWeb(site, folder, site.Address + "tfs");
+                    Assert.Equal(1, site.Requests);
+                    Assert.Equal("", SaveFromTheWeb(site, folder, "http://127.0.0.1/tfs"));
+                    Assert.Equal(1, site.Requests);
+                }
+                finally
+                {
+                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
         public void DeleteThatTheServiceDidNotDoIsReportedAsFailed()
         {
             JObject answer = Data(Controller().DeleteFileFromServer("/Flows/Login.html"));

@@ -497,6 +497,10 @@ namespace torneTo.Web.UI.Simulation.Controllers
                         }
                         try
                         {
+                            if (!IsWebAddressToFetch(webUrl))
+                            {
+                                throw new System.Net.WebException("Not an address to fetch: " + webUrl);
+                            }
                             using (System.Net.WebResponse response = req.GetResponse())
                             using (Image img = Image.FromStream(response.GetResponseStream()))
                             {
@@ -506,6 +510,10 @@ namespace torneTo.Web.UI.Simulation.Controllers
                         }
                         catch
                         {
+                            if (!IsWebAddressToFetch(fileUrl))
+                            {
+                                throw;
+                            }
                             req = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(fileUrl);
                             req.UserAgent = ".NET Framework Test Client";
                             req.Accept = "text/html";

@@ -384,6 +384,10 @@ namespace torneTo.Web.UI.Areas.SmartNote.Controllers
                 }
                 if (string.Compare(type.ToLower(), CONST_IMAGE, StringComparison.CurrentCulture) == 0)
                 {
+                    if (!IsWebAddressToFetch(webUrl))
+                    {
+                        return Json(new { success = false, message = "Only an image of the web or of the connected server can be added." });
+                    }
                     var request = (HttpWebRequest)WebRequest.Create(webUrl);
                     request.UserAgent = CONST_USER_AGENT;
                     request.Accept = "text/html";
