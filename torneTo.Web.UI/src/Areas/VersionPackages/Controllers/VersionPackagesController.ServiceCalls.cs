@@ -474,8 +474,8 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
         }
 
         /// <summary>
-        /// Changes work item types for every DTO in the collection in one request. revId and isLive
-        /// select the revision the change applies to. The result is the list returned by the
+        /// Changes work item types for every DTO in the collection in one request. revId, asOfDate
+        /// and isLive select the revision the change applies to. The result is the list returned by the
         /// service, or an empty list on failure.
         /// </summary>
         private async Task<List<SmartDocsResult>> UpdateChangeWorkItemTypeCore(List<VersionPackageSmartDocsDTO> collection, bool isLive, int revId, DateTime asOfDate)
@@ -486,7 +486,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
 
             float timezoneOffset = GetTimeZoneOffsetByUtcSetting();
 
-            string suffixUrl = string.Format("/versionManagement/updateChangeWorkItemType?revId={0}&isLive={1}&tzOffset={2}", revId, isLive, timezoneOffset);
+            string suffixUrl = string.Format("/versionManagement/updateChangeWorkItemType?revId={0}&asOfDate={1}&isLive={2}&tzOffset={3}", revId, Uri.EscapeDataString(asOfDate.ToString("o")), isLive, timezoneOffset);
             string serviceUri = string.Format("{0}{1}{2}", mServiceAddress, SERVICE_VARIANT_MANAGEMENT, suffixUrl);
 
             try
