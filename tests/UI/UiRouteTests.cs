@@ -57,5 +57,20 @@ namespace torneTo.Tests.UI
                 Assert.True(remove.IsDefined(typeof(ValidateAntiForgeryTokenAttribute), true), action);
             }
         }
+
+        [Fact]
+        public void APostedPackageRootKeepsItsEmptyParentPath()
+        {
+            var posted = new System.Collections.Specialized.NameValueCollection { { "[0].ParentSmartDocsSection.TagSection.WorkItemInfo.ParentPath", "" }, { "[0].ParentSmartDocsSection.TagSection.WorkItemInfo.Type", "Feature" } };
+            var binding = new ModelBindingContext
+            {
+                ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, typeof(System.Collections.Generic.List<torneTo.Web.Common.Entities.RevisionLink.VersionPackageSmartDocsDTO>)),
+                ValueProvider = new NameValueCollectionValueProvider(posted, System.Globalization.CultureInfo.InvariantCulture)
+            };
+
+            var collection = (System.Collections.Generic.List<torneTo.Web.Common.Entities.RevisionLink.VersionPackageSmartDocsDTO>)new DefaultModelBinder().BindModel(new ControllerContext(), binding);
+
+            Assert.Equal(string.Empty, collection[0].ParentSmartDocsSection.TagSection.WorkItemInfo.ParentPath);
+        }
     }
 }

@@ -79,7 +79,10 @@ namespace torneTo.Web.Common.Entities.RevisionLink
         [DataMember(Name = "fieldValues")]
         public RevWorkItemFieldValues FieldValues { get; set; }
 
+        // A root item's empty parent path stays empty when the UI binds a posted section, as the
+        // package cache's path comparisons read it.
         [DataMember(Name = "parentPath")]
+        [System.ComponentModel.DataAnnotations.DisplayFormat(ConvertEmptyStringToNull = false)]
         public string ParentPath { get; set; }
 
         public string Path
