@@ -348,6 +348,15 @@ namespace torneTo.Web.Common
             return op.Equals("In", StringComparison.OrdinalIgnoreCase) || op.Equals("Not In", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>Whether the path, resolved, lies inside the folder; a sibling folder whose name starts the same is not inside.</summary>
+        public static bool IsPathInsideFolder(string folder, string path)
+        {
+            string root = Path.GetFullPath(folder);
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+                root += Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>The value as an XPath string literal: quoted with ' or ", or built with concat() when it holds both.</summary>
         public static string ToXPathLiteral(string value)
         {

@@ -89,11 +89,9 @@ namespace torneTo.Web.Services
                 return;
             }
 
-            string fullPath = Path.GetFullPath(templatePath);
             foreach (string folder in new[] { "Templates", "My Templates" })
             {
-                string templateFolder = Path.GetFullPath(Path.Combine(BALCommon.WorkspaceFolder, "torneTo4TFS", folder)) + Path.DirectorySeparatorChar;
-                if (fullPath.StartsWith(templateFolder, StringComparison.OrdinalIgnoreCase))
+                if (CommonUtility.IsPathInsideFolder(Path.Combine(BALCommon.WorkspaceFolder, "torneTo4TFS", folder), templatePath))
                 {
                     return;
                 }

@@ -53,14 +53,12 @@ namespace torneTo.Web.Services
         /// <returns>The full path of the document.</returns>
         private static string GetUploadedFilePath(string filePath)
         {
-            string uploadFolder = Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string fullPath = Path.GetFullPath(filePath);
-            if (!fullPath.StartsWith(uploadFolder, StringComparison.OrdinalIgnoreCase))
+            if (!CommonUtility.IsPathInsideFolder(Path.GetTempPath(), filePath))
             {
                 throw new ArgumentException("The file is not in the upload folder.", nameof(filePath));
             }
 
-            return fullPath;
+            return Path.GetFullPath(filePath);
         }
 
         public async Task<PreviewOutput> GetPreviewHTML(PreviewParam previewParam)

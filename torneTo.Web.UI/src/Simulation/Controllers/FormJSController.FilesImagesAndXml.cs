@@ -81,13 +81,6 @@ namespace torneTo.Web.UI.Simulation.Controllers
         {
             return utility.GetPath(path);
         }
-
-        /// <summary>Whether the path is inside the folder.</summary>
-        private static bool IsInsideFolder(string path, string folder)
-        {
-            string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
         [HttpPost]
         public ActionResult GetUserFileNames(List<Selectors> selectors)
         {
@@ -165,7 +158,7 @@ namespace torneTo.Web.UI.Simulation.Controllers
         {
             url = GetPath(url);
             // A page is downloaded from the web app's folder or from the user's own content folder, where the pages he opens are kept.
-            if (!IsInsideFolder(url, GetPath("~/")) && (string.IsNullOrEmpty(PublicPath) || !IsInsideFolder(url, UserExportPath)))
+            if (!CommonUtility.IsPathInsideFolder(GetPath("~/"), url) && (string.IsNullOrEmpty(PublicPath) || !CommonUtility.IsPathInsideFolder(UserExportPath, url)))
             {
                 throw new UnauthorizedAccessException("The requested file is not available for download");
             }
