@@ -15,13 +15,14 @@ namespace torneTo.Tests.BAL
     /// <summary>Work items of the Azure DevOps stand-in's sample project through the baseline repository.</summary>
     public class BaselineRepositoryTests
     {
-        internal static IPersistenceServer Connect()
+        /// <summary>The sample project connected as alice, in the given team folder.</summary>
+        internal static IPersistenceServer Connect(string teamFolder = "SampleProject Team")
         {
             var settings = new Dictionary<string, object>
             {
                 { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002" },
                 { "SetProjectName", "SampleProject" }, { "ScRootFolder", "$/SampleProject" }, { "applicationfolder", "torneTo" },
-                { "connectedteamfolder", "SampleProject Team" }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
+                { "connectedteamfolder", teamFolder }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
                 { "collectionName", "DefaultCollection" }, { "collectionId", "5a1e0000-0000-0000-0000-000000000001" }
             };
             var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" } };

@@ -17,15 +17,7 @@ namespace torneTo.Tests.BAL
         /// <summary>The sample project as BaselineRepositoryTests connects it, in a team of the test's own (so its cached trees are its own).</summary>
         private static IPersistenceServer Connect()
         {
-            var settings = new Dictionary<string, object>
-            {
-                { "SetServerUri", "http://127.0.0.1/tfs/DefaultCollection" }, { "SetProjectUri", "5a1e0000-0000-0000-0000-000000000002" },
-                { "SetProjectName", "SampleProject" }, { "ScRootFolder", "$/SampleProject" }, { "applicationfolder", "torneTo" },
-                { "connectedteamfolder", "Team " + Guid.NewGuid().ToString("N") }, { "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003" },
-                { "collectionName", "DefaultCollection" }, { "collectionId", "5a1e0000-0000-0000-0000-000000000001" }
-            };
-            var credentials = new Dictionary<string, object> { { "CreUserName", "alice" }, { "CrePassword", "alice-pass" }, { "CreUserDomain", "SAMPLE" } };
-            return (IPersistenceServer)PersistenceServerFactory.CreateServer(PersitenceServerTypes.TeamFoundationServer, settings, credentials, Path.GetTempPath(), null, false, false).Tag;
+            return BaselineRepositoryTests.Connect("Team " + Guid.NewGuid().ToString("N"));
         }
 
         private static MemoryStream Content(string text)

@@ -219,32 +219,14 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
-        public void AnImageOfTheWebIsSavedInTheFolderAndAnswered()
+        public void EachOfThreeImagesOfOneSiteIsSavedInTheFolderAndAnswered()
         {
             string folder = Path.Combine(Path.GetTempPath(), "formjs-images-" + System.Guid.NewGuid());
             using (var site = new ImageSite())
             {
                 try
                 {
-                    Assert.Contains("data:image/png;base64,", SaveFromTheWeb(site, folder, site.Address + "tfs"));
-                    Assert.True(File.Exists(Path.Combine(folder, "logo.png")));
-                }
-                finally
-                {
-                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
-                }
-            }
-        }
-
-        [Fact]
-        public void EachOfThreeImagesOfOneSiteIsSaved()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "formjs-images-" + System.Guid.NewGuid());
-            using (var site = new ImageSite())
-            {
-                try
-                {
-                    for (int i = 0; i < 3; i++) SaveFromTheWeb(site, folder, site.Address + "tfs");
+                    for (int i = 0; i < 3; i++) Assert.Contains("data:image/png;base64,", SaveFromTheWeb(site, folder, site.Address + "tfs"));
                     Assert.Equal(new[] { "logo.png", "logo_copy.png", "logo_copy_copy.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name.Length));
                 }
                 finally
