@@ -18,6 +18,17 @@ namespace torneTo.Tests.TfsClientsApi
                 return string.Join("|", locked, bob.IsFileLocked("$/Proj/a.smd", false), bob.IsFileLocked("$/Proj/a.smd", true),
                     bob.ReleaseFile("$/Proj/a.smd"), bob.GetLockOwner("$/Proj/a.smd"), alice.ReleaseFile("$/Proj/a.smd"), alice.IsFileLocked("$/Proj/a.smd", false));
             }
+
+            public string LockAsBobThenTwoAsAliceAndReleaseAlicesTogether(string projectUri)
+            {
+                var alice = new TfsFileCommonLockingManager("alice", projectUri, "Team", "Proj");
+                var bob = new TfsFileCommonLockingManager("bob", projectUri, "Team", "Proj");
+                bob.LockFile("$/proj/a.smd");
+                alice.LockFile("$/proj/b.smd");
+                alice.LockFile("$/proj/c.smd");
+                return string.Join("|", alice.ReleaseFiles(new[] { "$/proj/b.smd", "$/proj/c.smd" }), alice.IsFileLocked("$/proj/b.smd", false),
+                    alice.IsFileLocked("$/proj/c.smd", false), bob.GetLockOwner("$/proj/a.smd"));
+            }
         }
 
         [Fact]
@@ -26,6 +37,14 @@ namespace torneTo.Tests.TfsClientsApi
             var probe = SettingsDomain.Create<Probe>("RedisConnectionString", "127.0.0.1:6379");
 
             Assert.Equal("True|True|False|False|alice|True|False", probe.LockAsAliceThenTryAsBob("proj-" + Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void AUsersLocksAreReleasedTogetherBehindAnotherUsersLock()
+        {
+            var probe = SettingsDomain.Create<Probe>("RedisConnectionString", "127.0.0.1:6379");
+
+            Assert.Equal("True|False|False|bob", probe.LockAsBobThenTwoAsAliceAndReleaseAlicesTogether("proj-" + Guid.NewGuid()));
         }
     }
 }

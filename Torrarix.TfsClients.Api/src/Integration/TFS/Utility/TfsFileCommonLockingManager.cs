@@ -208,8 +208,7 @@ namespace Integration.TFS.Utility
         #region BulkLocking
 
         /// <summary>
-        /// Removal runs only when AreFilesLocked passes, and that check looks only at the first
-        /// cached entry.
+        /// Removal runs only when AreFilesLocked finds one of the paths locked by the current user.
         /// </summary>
         public bool ReleaseFiles(string[] serverPaths)
         {
@@ -246,8 +245,8 @@ namespace Integration.TFS.Utility
         }
 
         /// <summary>
-        /// The loop breaks on the first cached entry in every branch, so only that entry is
-        /// compared against the given paths; an empty cache gives false.
+        /// The cached entries are scanned until one matches a given path (with currentUser, one
+        /// held by the current user); an empty cache gives false.
         /// </summary>
         public bool AreFilesLocked(string[] serverPaths, bool currentUser)
         {
@@ -283,7 +282,7 @@ namespace Integration.TFS.Utility
                             }
                             if (!result)
                             {
-                                break;
+                                continue;
                             }
                             else
                             {
@@ -303,7 +302,7 @@ namespace Integration.TFS.Utility
                             }
                             if (!result)
                             {
-                                break;
+                                continue;
                             }
                             else
                             {
