@@ -66,6 +66,22 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void WorkItemFieldsAskedOfAProjectNotConnectedAreAnEmptyAnswer()
+        {
+            ServicesStartTests.Request("tokenkey", Connected(), "secondaryProjectGuid", Guid.NewGuid().ToString());
+            try
+            {
+                var request = new UpdateWorkItemCollection { new UpdateWorkItemInfo { WorkItemIds = new List<int> { 2 } } };
+                Assert.Null(new ProjectService().GetWorkItemWithHtmlFields(request, false, 0));
+                Assert.Null(new ProjectService().GetWorkItemFieldsByWorkItemId(request, false, 0));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void ExternalBaselineLookupOfAMissingBaselineIsAFault()
         {
             Connected();

@@ -3471,8 +3471,9 @@ namespace torneTo.Web.Services
             }
 
             // Error and GeneralException results become 404 faults when the tag holds
-            // ExceptionDetails or an Exception. A tag of any other kind returns null.
-            if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.Failed)
+            // ExceptionDetails or an Exception. A tag of any other kind, or no result (no
+            // persistence server, or no work item ids), returns null.
+            if (result != null && (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.Failed))
             {
                 if (result.Tag is ExceptionDetails)
                 {
@@ -3490,7 +3491,7 @@ namespace torneTo.Web.Services
                     throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.NotFound);
                 }
             }
-            else
+            else if (result != null)
             {
                 ret = result.Tag as UpdateWorkItemCollection;
             }
@@ -3523,7 +3524,7 @@ namespace torneTo.Web.Services
                     result = projectRepository.GetWorkItemFieldsByWorkItemIds(requestData, getConfigureParam, tzoffset);
                 }
                 
-                if (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.Failed)
+                if (result != null && (result.OperationStatus == OperationStatusTypes.Failed || result.OperationStatus == OperationStatusTypes.Failed))
                 {
                     if (result.Tag is ExceptionDetails)
                     {
@@ -3541,7 +3542,7 @@ namespace torneTo.Web.Services
                         throw new WebFaultException<ExceptionDetails>(exceptionDetails, HttpStatusCode.NotFound);
                     }
                 }
-                else
+                else if (result != null)
                 {
                     ret = result.Tag as UpdateWorkItemCollection;
                 }
