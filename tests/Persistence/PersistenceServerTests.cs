@@ -107,6 +107,22 @@ namespace torneTo.Tests.Persistence
         }
 
         [Fact]
+        public void AWorkItemsAttachmentCountFollowsAnAddAndARemove()
+        {
+            var story = (IServerElement)Connect().ServerElements["2"];
+            IServerElementAttachmentCollection attachments = story.Attachments;
+            int before = attachments.Count;
+            string file = Path.Combine(Path.GetTempPath(), "notes-" + Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(file, "notes");
+
+            int index = attachments.Add(file);
+            Assert.Equal(before + 1, attachments.Count);
+            Assert.Equal(Path.GetFileName(file), attachments[attachments.Count - 1].Name);
+            attachments.RemoveAt(index);
+            Assert.Equal(before, attachments.Count);
+        }
+
+        [Fact]
         public void AnAsOfGetAnswersAnAlreadyReadWorkItemOnce()
         {
             IServerElementCollection elements = Connect().ServerElements;

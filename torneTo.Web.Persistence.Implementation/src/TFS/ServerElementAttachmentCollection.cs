@@ -5,15 +5,16 @@ using Torrarix.TfsClients.Api;
 namespace torneTo.Web.Persistence.Implementation.TFS
 {
 	/// <summary>
-	/// Adapts the server attachment collection; Count is a cached snapshot, not a live value.
+	/// Adapts the server attachment collection; Count is a cached value, refreshed after this
+	/// collection's own changes and by RefreshCount.
 	/// </summary>
 	public class ServerElementAttachmentCollection : IServerElementAttachmentCollection
 	{
 		private Torrarix.TfsClients.Api.IAttachmentCollection mAttachmentCollection;
 
 		/// <summary>
-		/// Set at construction and by RefreshCount only; Add, Remove, RemoveAt and Clear leave it
-		/// stale until RefreshCount is called.
+		/// Set at construction and by RefreshCount, which Add, Remove, RemoveAt and Clear call
+		/// after changing the collection.
 		/// </summary>
 		private int mCount;
 
@@ -41,6 +42,7 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 		public void Clear()
 		{
 			mAttachmentCollection.Clear();
+			RefreshCount();
 		}
 
 		/// <summary>
@@ -110,11 +112,13 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 			}
 
 			mAttachmentCollection.Remove(attachment);
+			RefreshCount();
 		}
 
 		public void RemoveAt(int index)
 		{
 			mAttachmentCollection.RemoveAt(index);
+			RefreshCount();
 		}
 
 		public Dictionary<string, string> AttachmentDownloadedFiles
@@ -124,7 +128,9 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 
 		public int Add(string localFilePath)
 		{
-			return mAttachmentCollection.Add(localFilePath);
+			int index = mAttachmentCollection.Add(localFilePath);
+			RefreshCount();
+			return index;
 		}
 	}
 }
