@@ -62,6 +62,14 @@ namespace torneTo.Tests.BAL
         }
 
         [Fact]
+        public void ARangeCountsOnAcrossParagraphs()
+        {
+            // Positions run on from the first paragraph into the second; nothing after the end is kept.
+            Assert.Equal("<p></p><p>the password</p>", CommonUtility.SplitHtml("<p>Login</p><p>Reset the password</p>", 11, 23));
+            Assert.Equal("<p>Login</p>", CommonUtility.SplitHtml("<p>Login</p><p>Reset the password</p>", 0, 5));
+        }
+
+        [Fact]
         public void RuleSetWithoutRulesSetsRootFailsWithRootNodeMissing()
         {
             OperationResult result = new WordImportRepository(null).CompileWord(Docx(), "<Rules><Heading1 WiType=\"Feature\"/></Rules>").Result;

@@ -819,6 +819,12 @@ namespace torneTo.Web.Common
 
                     if (htmlDocument.DocumentNode != null && htmlDocument.DocumentNode.ChildNodes != null)
                     {
+                        // One count and one pair of start and end flags serve all top-level
+                        // elements, so positions run on across them.
+                        int catteredCharCount = 0;
+                        bool childStartIndexFound = false;
+                        bool childEndIndexFound = false;
+
                         // Loop through all the nodes of the html
                         foreach (HtmlNode node in htmlDocument.DocumentNode.ChildNodes)
                         {
@@ -859,17 +865,17 @@ namespace torneTo.Web.Common
                                             }
                                         }
 
-                                        // Each top-level element starts its own count at zero,
-                                        // with fresh start and end flags. Positions therefore
-                                        // restart for each top-level element with children.
-                                        int catteredCharCount = 0;
-                                        bool childStartIndexFound = false;
-                                        bool childEndIndexFound = false;
                                         // The shell is added before it is filled, so an element
-                                        // whose text lies outside the range still appears,
-                                        // possibly empty.
+                                        // whose text lies before the range still appears, empty.
                                         newHtmlNodes.Add(newNode);
                                         SplitHtmlNodes(node.ChildNodes, node, newNode, startIndex, endIndex, ref catteredCharCount, ref childStartIndexFound, ref childEndIndexFound);
+
+                                        // As in the nested walk, the nodes after the end are
+                                        // dropped.
+                                        if (childEndIndexFound == true)
+                                        {
+                                            break;
+                                        }
                                     }
                                 }
                                 else
