@@ -31,12 +31,15 @@ namespace Integration.TFS.TFS2017.Implementation
         /// <param name="virtualWorkItem">Virtual work item</param>
         internal Link(VirtualWorkItem virtualWorkItem)
         {
-            // With this constructor localLink stays null, so Name, Comment, IsLocked and IsNew
-            // throw NullReferenceException.
+            // With this constructor localLink stays null; Name, Comment, IsLocked and IsNew then
+            // answer as the VirtualLink wrapper of the same work item does.
             virtualLink = virtualWorkItem;
+            virtualLinkWrapper = new VirtualLink(virtualWorkItem);
         }
 
         VirtualWorkItem virtualLink = null;
+
+        VirtualLink virtualLinkWrapper = null;
 
 
         /// <summary>
@@ -74,7 +77,7 @@ namespace Integration.TFS.TFS2017.Implementation
         public string Name
         {
             // Reads through ArtifactLinkType, so a link without an artifact type throws here.
-            get { return localLink.ArtifactLinkType.Name; }
+            get { return localLink == null ? virtualLinkWrapper.Name : localLink.ArtifactLinkType.Name; }
         }
 
         /// <summary>
@@ -82,8 +85,8 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         public string Comment
         {
-            get { return localLink.Comment; }
-            set { localLink.Comment = value; }
+            get { return localLink == null ? virtualLinkWrapper.Comment : localLink.Comment; }
+            set { if (localLink == null) virtualLinkWrapper.Comment = value; else localLink.Comment = value; }
         }
 
         /// <summary>
@@ -91,8 +94,8 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         public bool IsLocked
         {
-            get { return localLink.IsLocked; }
-            set { localLink.IsLocked = value; }
+            get { return localLink == null ? virtualLinkWrapper.IsLocked : localLink.IsLocked; }
+            set { if (localLink == null) virtualLinkWrapper.IsLocked = value; else localLink.IsLocked = value; }
         }
 
         /// <summary>
@@ -100,7 +103,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// </summary>
         public bool IsNew
         {
-            get { return localLink.IsNew; }
+            get { return localLink == null ? virtualLinkWrapper.IsNew : localLink.IsNew; }
         }
         #endregion //ILink Members
     }
