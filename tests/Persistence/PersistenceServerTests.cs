@@ -138,6 +138,23 @@ namespace torneTo.Tests.Persistence
             Assert.Equal(story.Properties.Count, story.Properties.Count());
         }
 
+        /// <summary>A work item's changeset link is read by index beside its hyperlink, and reading its hyperlinks passes over it.</summary>
+        [Fact]
+        public void AChangesetLinkIsReadByIndexBesideAHyperlink()
+        {
+            var relations = new[]
+            {
+                new AzureDevOpsStandIn.RelationRecord { Rel = "ArtifactLink", Url = "vstfs:///VersionControl/Changeset/1", Attributes = { ["name"] = "Fixed in Changeset" } },
+                new AzureDevOpsStandIn.RelationRecord { Rel = "Hyperlink", Url = "http://127.0.0.1/spec" },
+            };
+            int id = torneTo.Tests.Vso.VsoStandIn.Store.Update(0, "Task", "SampleProject", new Dictionary<string, object> { ["System.Title"] = "Linked to changeset 1" }, relations, null, "Alice Admin <alice@sample.local>").Id;
+
+            var item = (IServerElement)Connect().ServerElements[id.ToString()];
+            Assert.Equal(2, item.Links.Count);
+            Assert.All(Enumerable.Range(0, item.Links.Count), index => Assert.NotNull(item.Links[index]));
+            Assert.NotNull(item.Links.GetHyperLinkCollection());
+        }
+
         [Fact]
         public void ARootGroupAddedAfterAnAdminGroupGetsTheDefaultRights()
         {

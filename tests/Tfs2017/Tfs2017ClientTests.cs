@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using AzureDevOpsStandIn;
 using Integration.TFS.Common;
 using torneTo.Tests.Vso;
 using torneTo.Web.Common;
@@ -37,6 +39,20 @@ namespace torneTo.Tests.Tfs2017
 
             Connect(out var refused, "wrong");
             Assert.Equal(OperationStatusTypes.Failed, refused.OperationStatus);
+        }
+
+        /// <summary>An external link (a changeset's) is read by index as any other link, and the collection finds it.</summary>
+        [Fact]
+        public void AChangesetLinkIsReadByIndex()
+        {
+            var client = Connect(out _);
+            var changeset = new RelationRecord { Rel = "ArtifactLink", Url = "vstfs:///VersionControl/Changeset/1", Attributes = { ["name"] = "Fixed in Changeset" } };
+            int id = VsoStandIn.Store.Update(0, "Task", VsoStandIn.Project, new Dictionary<string, object> { ["System.Title"] = "Fixed in changeset 1" }, new[] { changeset }, null, "Alice Admin <alice@sample.local>").Id;
+
+            ILinkCollection links = client.Project.GetItem(id, 1).Links;
+            ILink link = links[Assert.Single(Enumerable.Range(0, links.Count))];
+            Assert.NotNull(link);
+            Assert.True(links.Contains(link));
         }
     }
 }

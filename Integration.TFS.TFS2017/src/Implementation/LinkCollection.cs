@@ -119,8 +119,8 @@ namespace Integration.TFS.TFS2017.Implementation
                 else
                 {
                     Microsoft.TeamFoundation.WorkItemTracking.Client.Link lnk2 = links[index];
-                    // The exact runtime type is compared, so subclasses of RelatedLink or
-                    // Hyperlink, and any other link kind, fall through and yield null.
+                    // The exact runtime type is compared; any other link kind, such as an
+                    // external (changeset) link, gets the general Link wrapper.
                     Type type = lnk2.GetType();
                     if (typeof(Microsoft.TeamFoundation.WorkItemTracking.Client.RelatedLink).Equals(type))
                     {
@@ -129,6 +129,10 @@ namespace Integration.TFS.TFS2017.Implementation
                     else if (typeof(Microsoft.TeamFoundation.WorkItemTracking.Client.Hyperlink).Equals(type))
                     {
                         lnk = new HyperLink((Microsoft.TeamFoundation.WorkItemTracking.Client.Hyperlink)lnk2);
+                    }
+                    else
+                    {
+                        lnk = new Link(lnk2);
                     }
                 }
 

@@ -38,8 +38,8 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 		}
 
 		/// <summary>
-		/// Returns null for a link that is neither a related link nor a hyperlink, so callers must
-		/// handle null.
+		/// A link that is neither a related link nor a hyperlink, such as an external (changeset)
+		/// link, gets the general Link wrapper.
 		/// </summary>
 		public ILink this[int index]
 		{
@@ -55,6 +55,10 @@ namespace torneTo.Web.Persistence.Implementation.TFS
 				else if (tfsLink is IHyperLink)
 				{
 					link = new ServerElementHyperLink((IHyperLink)tfsLink);
+				}
+				else if (tfsLink != null)
+				{
+					link = new Link(tfsLink);
 				}
 
 				return link;
