@@ -519,9 +519,9 @@ namespace Integration.TFS.TFS2017.Implementation
       try
       {
         result = mWorkspace.PendDelete(path, GetRecursionType(recursion));
-        // The lock is released only when more than one change was pended and the path has an
-        // extension, so deleting a single file leaves its lock in place.
-        if (result > 1 && System.IO.Path.HasExtension(path))
+        // The lock is released once a change was pended; paths with no extension are treated
+        // as folders and never released.
+        if (result > 0 && System.IO.Path.HasExtension(path))
         {
           ReleaseFile(path);
         }
