@@ -151,6 +151,24 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>A work item type's fields, listed for a password sign-in, carry their allowed values.</summary>
+        [Fact]
+        public void AWorkItemTypesFieldsCarryTheirAllowedValuesForAPasswordSignIn()
+        {
+            // The values come through the server's field cache, which the listing fills: one that an earlier run filled is not this one's.
+            RedisHelper.RemoveFromCache("http://127.0.0.1/tfs/DefaultCollection | IsWiTypeFieldInstanceExist");
+            ServicesStartTests.Request("tokenkey", ServicesStartTests.SignIn(), "SetServerUri", HttpUtility.UrlEncode("http://127.0.0.1/tfs/DefaultCollection"), "WorkItemType", "User Story");
+            try
+            {
+                WorkItemFieldsInfo state = new AdminPanelService().GetWorkItemFieldsByWorkItemType().Single(field => field.ReferenceName == "System.State");
+                Assert.Equal(new[] { "New", "Active", "Resolved", "Closed" }, state.AllowedValues);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
         [Fact]
         public void TheDiagnosticFindsTheSignedInServerReachableWhenItAnswers()
         {

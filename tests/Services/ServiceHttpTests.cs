@@ -88,5 +88,14 @@ namespace torneTo.Tests.Services
             string json = Get<ServerService, IServerService>("/projectfolders", "tokenkey", token);
             Assert.Contains("DefaultCollection", json);
         }
+
+        /// <summary>For a password sign-in, the projects whose work item types match the connected one's are listed: the sample's two.</summary>
+        [Fact]
+        public void ServerServiceListsTheProjectsCompatibleWithTheConnectedOne()
+        {
+            string token = ServicesStartTests.SignIn();
+            string json = Get<ServerService, IServerService>("/GetCompatibleProjectsByWorkItemTypes?projectName=SampleProject", "tokenkey", token, "SetServerUri", HttpUtility.UrlEncode("http://127.0.0.1/tfs/DefaultCollection"));
+            Assert.Contains("SecondProject", json);
+        }
     }
 }

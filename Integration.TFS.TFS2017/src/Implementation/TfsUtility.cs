@@ -58,7 +58,7 @@ namespace Integration.TFS.TFS2017.Implementation
         /// is written only in the continuation after all project tasks end. Readers that wait on
         /// mStFieldTask's task therefore see the cache and its marker together.
         /// </summary>
-        private void RunWorkitemFieldInstanceRESTApiInTaskPool(Uri serverUri,TfsTeamProjectCollection tfs,VssOAuthAccessTokenCredential vssCredential,WorkItemStore workItemStore)
+        private void RunWorkitemFieldInstanceRESTApiInTaskPool(Uri serverUri,TfsTeamProjectCollection tfs,VssCredentials vssCredential,WorkItemStore workItemStore)
         {
             string methodLog = "TFSUtility.RunWorkitemFieldInstanceRESTApiInTaskPool";
             DebugLogger.LogDebug($"{methodLog}: START");
@@ -1466,27 +1466,30 @@ namespace Integration.TFS.TFS2017.Implementation
             {
                 Uri uri = new Uri(serverUrl);
                 TfsTeamProjectCollection teamProject = null;
-                VssOAuthAccessTokenCredential vssToken = null;
+                // The same credentials sign in the REST client of the background cache fill.
+                VssCredentials vssCredentials = null;
                 if (activeCredentials == null)
                 {
-                    vssToken = new VssOAuthAccessTokenCredential(oAuthAccessToken);
-                    teamProject = new TfsTeamProjectCollection(uri, vssToken);
+                    vssCredentials = new VssOAuthAccessTokenCredential(oAuthAccessToken);
+                    teamProject = new TfsTeamProjectCollection(uri, vssCredentials);
                 }
                 else if (IsTfsServiceCredentials(uri, activeCredentials))
                 {
                     VssBasicCredential bc = new VssBasicCredential(activeCredentials);
                     teamProject = new TfsTeamProjectCollection(uri, bc);
+                    vssCredentials = bc;
                 }
                 else
                 {
                     teamProject = new TfsTeamProjectCollection(uri, activeCredentials);
+                    vssCredentials = new WindowsCredential(activeCredentials);
                 }
 
                 WorkItemStore theStoreProject = teamProject.GetService<WorkItemStore>();
 
                 // This starts or reuses the background cache fill and returns without waiting.
                 // Each allowed-value lookup below blocks until that fill has finished.
-                RunWorkitemFieldInstanceRESTApiInTaskPool(uri, teamProject, vssToken, theStoreProject);
+                RunWorkitemFieldInstanceRESTApiInTaskPool(uri, teamProject, vssCredentials, theStoreProject);
 
                 string projectUri = string.Empty;
                 string wiTypeName = string.Empty;
@@ -1791,22 +1794,24 @@ namespace Integration.TFS.TFS2017.Implementation
                 TfsTeamProjectCollection destTeamProject = null;
                 var teamProjects = new List<TeamProjectReference>();
                 
-                // The token credential is built unconditionally because the REST client below uses
-                // it on every path.
-                var vssToken = new VssOAuthAccessTokenCredential(oAuthAccessToken);
+                // The REST client below uses these credentials on every path, the same as the
+                // collection's.
+                VssCredentials vssCredentials = new VssOAuthAccessTokenCredential(oAuthAccessToken);
 
                 if (activeCredentials == null)
                 {
-                    destTeamProject = new TfsTeamProjectCollection(uri, vssToken);
+                    destTeamProject = new TfsTeamProjectCollection(uri, vssCredentials);
                 }
                 else if (IsTfsServiceCredentials(uri, activeCredentials))
                 {
                     VssBasicCredential bc = new VssBasicCredential(activeCredentials);
                     destTeamProject = new TfsTeamProjectCollection(uri, bc);
+                    vssCredentials = bc;
                 }
                 else
                 {
                     destTeamProject = new TfsTeamProjectCollection(uri, activeCredentials);
+                    vssCredentials = new WindowsCredential(activeCredentials);
                 }
 
                 WorkItemStore destWorkItemStore = destTeamProject.GetService<WorkItemStore>();
@@ -1831,7 +1836,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
                         DebugLogger.LogInfo("url: " + urls);
 
-                        var teamProjectClient = new Microsoft.TeamFoundation.Core.WebApi.ProjectHttpClient(urls, vssToken);
+                        var teamProjectClient = new Microsoft.TeamFoundation.Core.WebApi.ProjectHttpClient(urls, vssCredentials);
                         if (sourceWorkItemTypes != null)
                         {
                             bool isCompatible = false;
