@@ -198,5 +198,27 @@ namespace torneTo.Tests.UI
             Assert.Equal("You are not allowed to use this feature. Please contact your administrator.", result.Message);
             Assert.Null(result.Tag);
         }
+
+        [Fact]
+        public void TestPlanCopiedByTheServiceIsASuccess()
+        {
+            string token = Services.ReviewManagementServiceTests.Connect();
+            System.Web.HttpContext.Current = null;
+            using (var services = Services.ServiceHttpTests.Host<Web.Services.ProjectService, Web.Services.IProjectService>())
+            {
+                RazorViews.UseUiSettings();
+                System.Configuration.ConfigurationManager.AppSettings["ServiceAddress"] = services.BaseAddresses[0].GetLeftPart(System.UriPartial.Authority);
+                var controller = Controller("/VSOTorneTo4TFS/CopyTestPlan");
+                controller.TokenKey = token;
+                controller.LicenseInformation = new LicenseInfo { AllowedFeatures = new List<string> { "torneTo.Web.TestManagementAPI" } };
+                string name = "Copy " + System.Guid.NewGuid().ToString("N");
+
+                OperationResult result = controller.CopyTestPlan(new CopyTestPlanParam { SourceTestPlanId = Vso.VsoStandIn.Store.TestPlans.First().Id, TestPlanName = name, CopyAllSuites = true });
+
+                Assert.Equal(OperationStatusTypes.Success, result.OperationStatus);
+                Assert.Equal(true, result.Tag);
+                Assert.Contains(Vso.VsoStandIn.Store.TestPlans, plan => plan.Name == name);
+            }
+        }
     }
 }

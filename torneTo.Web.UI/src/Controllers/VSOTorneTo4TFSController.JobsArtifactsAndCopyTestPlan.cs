@@ -399,11 +399,12 @@ namespace torneTo.Web.UI.Controllers
             if (string.IsNullOrEmpty(error) && this.mLastExceptionOccured != null)
             {
                 string exceptionString = Models.ExceptionHelper.ReportException(this.mLastExceptionOccured);
+                response.OperationStatus = OperationStatusTypes.Failed;
                 response.Message = exceptionString;
             }
             else
             {
-                response = new OperationResult(OperationStatusTypes.Failed, gridDataSource);
+                response = new OperationResult(gridDataSource ? OperationStatusTypes.Success : OperationStatusTypes.Failed, gridDataSource);
             }
             DebugLogger.LogEnd("VSOTorneTo4TFSController", "CopyTestPlan");
             return response;
