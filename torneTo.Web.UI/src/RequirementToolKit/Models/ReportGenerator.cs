@@ -614,7 +614,7 @@ namespace torneTo.Web.UI.RequirementToolKit.Models
             {
                 htmlTextWriter.AddStyleAttribute(HtmlTextWriterStyle.Color, this.colorB);
                 htmlTextWriter.RenderBeginTag("h4");
-                htmlTextWriter.Write(paraNum.ToString() + "." + index.ToString() + ". Work Item " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + " does not exist in " + EncodeHtmlTypeContent(ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline.BaselineLabel) + " Baseline");
+                htmlTextWriter.Write(paraNum.ToString() + "." + index.ToString() + ". Work Item " + baselineWorkItemComparisonResult.FirstWorkItemId.ToString() + " does not exist in " + (ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline == null ? "Current Version" : EncodeHtmlTypeContent(ReportGenerationParametersProp.BaselineComparisonResultProp.SecondBaseline.BaselineLabel) + " Baseline"));
                 htmlTextWriter.RenderEndTag();
             }
             else if (isSame)
