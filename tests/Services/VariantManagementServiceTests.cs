@@ -43,7 +43,7 @@ namespace torneTo.Tests.Services
         }
 
         /// <summary>A package made from a new template whose stories hang under the root; its path, and its root section as listed under the paging id that items are added on.</summary>
-        private static SmartDocsSection NewPackage(out string path, out RevVersionPackage package, out string paging)
+        internal static SmartDocsSection NewPackage(out string path, out RevVersionPackage package, out string paging)
         {
             string name = "T" + Guid.NewGuid().ToString("N");
             var story = new SmartDocsTemplateItem { wiType = "User Story", linkTypes = new List<string> { "System.LinkTypes.Hierarchy-Forward" }, links = new SmartDocsTemplateItemCollection() };

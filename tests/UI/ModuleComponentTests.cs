@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using torneTo.BAL;
 using torneTo.Tests.Services;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Services;
 using torneTo.Web.UI.Controllers;
 using Xunit;
@@ -65,6 +66,14 @@ namespace torneTo.Tests.UI
             public string Artifacts(string token, int workItemId)
             {
                 return Json(((JsonResult)Tab(new VSOTorneTo4TFSController(), "/VSOTorneTo4TFS/SearchMRArtifacts", token).SearchMRArtifacts(workItemId)).Data);
+            }
+
+            /// <summary>A variant of the package asked for with variants of its sub-packages, as the variant dialog posts it.</summary>
+            public string PackageVariantWithSubPackageVariants(string token, string sourcePackageId, string name, string template)
+            {
+                var packages = Tab(new Web.UI.Areas.VersionPackages.Controllers.VersionPackagesController(), "/VersionPackages/VersionPackages/CreatePackageVariant", token);
+                packages.LoginUserInfo = new TfsUserInfo { Id = "5a1e0000-0000-0000-0000-0000000000a1", AccountName = "alice", DisplayName = "Alice Admin", EmailAddress = "alice@sample.local", DomainName = "SAMPLE" };
+                return Json(packages.CreatePackageVariant(sourcePackageId, name, "/", template, createSubPkgVariant: true, prefix: "v_").Data);
             }
         }
 
@@ -137,6 +146,30 @@ namespace torneTo.Tests.UI
                 JObject links = JObject.Parse(ConnectedTab.Over(services).PageLinks(token, page.ToString()));
 
                 Assert.Equal(new[] { 2 }, links["Data"].Select(link => (int)link["WorkItemId"]));
+            }
+        }
+
+        [Fact]
+        public void AVariantAskedWithSubPackageVariantsHasAVariantOfEachSubPackage()
+        {
+            RevVersionPackage package = null, subPackage = null;
+            Connected(session =>
+            {
+                VariantManagementServiceTests.NewPackage(out _, out package, out _);
+                VariantManagementServiceTests.NewPackage(out _, out subPackage, out _);
+                Assert.True(new VariantManagementService().CreateSubPackageLink(package.Id, subPackage.Id));
+            });
+            string token = Connected();
+            using (var services = ServiceHttpTests.Host<VariantManagementService, IVariantManagementService>())
+            {
+                JObject answer = JObject.Parse(ConnectedTab.Over(services).PackageVariantWithSubPackageVariants(token, package.Id, "V" + Guid.NewGuid().ToString("N"), package.Template));
+
+                Assert.True((bool)answer["success"], (string)answer["errorMsg"]);
+                List<RevVersionPackageLinkInfo> subPackages = null;
+                Connected(session => subPackages = new VariantManagementService().GetSubPackages((string)answer["fileItem"]["fileContentGuid"]));
+                RevVersionPackageLinkInfo subVariant = Assert.Single(subPackages);
+                Assert.Equal("v_" + subPackage.VersionPackageName, subVariant.VersionPackageName);
+                Assert.NotEqual(subPackage.Id, subVariant.Id);
             }
         }
 

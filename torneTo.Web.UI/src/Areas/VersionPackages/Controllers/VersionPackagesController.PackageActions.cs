@@ -535,7 +535,7 @@ namespace torneTo.Web.UI.Areas.VersionPackages.Controllers
             {
                 // Blocks on the task. Any exception, including one thrown out of the task, is
                 // returned as Success false with its message.
-                jsonResult = CreatePackageVariantCore(sourcePackageId, packageName, folder, template, description, tags, comments, propagationType, linkSubPackageType, prefix, postfix, projectGuid).Result;
+                jsonResult = CreatePackageVariantCore(sourcePackageId, packageName, folder, template, description, tags, comments, propagationType, createSubPkgVariant ? (int)LinkSubPackageType.CreateVariant : linkSubPackageType, prefix, postfix, projectGuid).Result;
                 DebugLogger.LogEnd("VersionPackagesController", "CreatePackageVariant");
             }
             catch (Exception ex)
