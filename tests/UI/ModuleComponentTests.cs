@@ -174,6 +174,16 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void TheReportingTreeOfAProjectTheSessionHasNoneForIsEmpty()
+        {
+            var reporting = UiOverServices.Tab(new Web.UI.Areas.Reporting.Controllers.ReportingController(), "/Reporting/Reporting/Reporting", "token");
+            // The session keeps the reporting files of another collection only.
+            reporting.Session["allreportingfiles"] = new Dictionary<string, Dictionary<string, ScItemCollection>> { ["http://127.0.0.1/tfs/OtherCollection"] = new Dictionary<string, ScItemCollection>() };
+
+            Assert.Empty(reporting.FilesAndFolderCollection);
+        }
+
+        [Fact]
         public void TheExtensionsArtifactSearchListsAReviewHoldingTheWorkItem()
         {
             int reviewId = 0;

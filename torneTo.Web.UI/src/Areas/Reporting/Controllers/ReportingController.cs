@@ -665,8 +665,8 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                 var tfsserver = TfsServerURL + "/" + ProjectCollectionName + "";
                 var projectname = ProjectUri + (string.IsNullOrEmpty(TeamName) ? string.Empty : TeamName);
                 // When the cache has no entry for this server or project, a
-                // FileManagementController is created but not used. The lookup below still runs
-                // against the same dictionary.
+                // FileManagementController is created but not used, and an empty collection is
+                // returned.
                 if (AllReportingFilesinfo == null || !AllReportingFilesinfo.ContainsKey(tfsserver) || !AllReportingFilesinfo[tfsserver].ContainsKey(projectname))
                 {
                     FileManagementController fileManagementController = new FileManagementController();
@@ -674,7 +674,7 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                 }
 
                 var fileandcollection = AllReportingFilesinfo;
-                if (fileandcollection != null)
+                if (fileandcollection != null && fileandcollection.ContainsKey(tfsserver) && fileandcollection[tfsserver].ContainsKey(projectname))
                     return GetFileCollection(fileandcollection[tfsserver][projectname], "All");
                 return new ScItemCollection();
             }
