@@ -93,6 +93,46 @@ namespace torneTo.Tests.BAL
             Assert.Equal(new[] { responses[1].Id }, VsoStandIn.Store.GetWorkItem(request.Id).Current.Relations.Where(r => r.Rel == "System.LinkTypes.Hierarchy-Forward").Select(r => r.TargetId));
         }
 
+        /// <summary>
+        /// A review of a feature, its ten stories and a task under each: the hierarchy built for the review's view keeps
+        /// every story's task under its story, the later stories' as well as the first ones'.
+        /// </summary>
+        [Fact]
+        public void EachStoryOfAReviewedFeatureKeepsItsTaskInTheReviewHierarchy()
+        {
+            IPersistenceServer server = Connect();
+            List<IServerElement> items = server.ServerElements.BatchCreate(Enumerable.Repeat("Task", 21).ToList()).Select(result => (IServerElement)result.Tag).ToList();
+            foreach (IServerElement element in items)
+            {
+                element.Properties["System.Title"].Value = "Hierarchy item";
+                Assert.Equal(OperationStatusTypes.Success, element.Save().OperationStatus);
+            }
+            IServerElement feature = items[0];
+            List<IServerElement> stories = items.Skip(1).Take(10).ToList();
+            Assert.Equal(OperationStatusTypes.Success, feature.CreateLinkToExistingWorkItem(stories.Select(story => story.Id).ToArray(), "Child", null).OperationStatus);
+            for (int i = 0; i < stories.Count; i++)
+            {
+                Assert.Equal(OperationStatusTypes.Success, stories[i].CreateLinkToExistingWorkItem(new[] { items[11 + i].Id }, "Child", null).OperationStatus);
+            }
+            var repository = new ReviewRepository(server, null);
+            var alice = new UserInfo { Id = server.TfsLoggedInUserInfo.Id, Name = "Alice Admin", EmailId = "alice@sample.test" };
+            var request = new ReviewRequest
+            {
+                Subject = "Review of a feature", InitiatedBy = alice, Approvers = new List<UserInfo> { alice }, DueDate = "2099-12-31",
+                ReviewItems = items.Select(item => new ReviewItemInfo { ItemId = item.Id, ItemRevisionNumber = ((IServerElement)server.ServerElements.Get(new[] { item.Id }).First()).Revision, ItemType = "Task" }).ToList()
+            };
+            int reviewId = ((ReviewRequestResult)repository.RequestReview(request, null).Result.Item1.Tag).ReviewId;
+            ReviewMetaInfo metaInfo = repository.GetReviewMetaInfoFromMongo(reviewId);
+
+            typeof(ReviewRepository).GetMethod("GetVersionPackageSections", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(repository, new object[] { server.ServerElements.Get(new[] { reviewId }).First(), metaInfo, new ReviewDetails(), null, null, 0f, true });
+
+            SmartDocsMetaInfo featureSection = Assert.Single(Assert.Single(metaInfo.SmartDocsMetaInfos).Children);
+            Assert.Equal(feature.Id, featureSection.Id);
+            Assert.Equal(stories.Select(story => story.Id), featureSection.Children.Select(section => section.Id));
+            Assert.Equal(items.Skip(11).Select(task => task.Id), featureSection.Children.Select(section => Assert.Single(section.Children).Id));
+        }
+
         /// <summary>A review requested without a link keeps its meta info.</summary>
         [Fact]
         public void AReviewRequestedWithoutAUrlIsStoredInMongo()

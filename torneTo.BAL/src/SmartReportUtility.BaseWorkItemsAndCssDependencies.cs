@@ -35,9 +35,9 @@ namespace torneTo.BAL
         private void GetLinksStructureRecursive(int[] linkedIds, int[] linkedRevisions, SmartReportParamCollection workItemInfos, SmartReportParam parentParam, ref int levelCount,
             int parentId, StringBuilder cateredIds, DateTime fileCreationTime,List<IServerElement> latestWorkitemsObjects, List<IServerElement> currentWorkitemsObjects)
         {
-            // Recursion stops once levelCount passes 8. levelCount is passed by ref and only ever
-            // incremented, so it counts all recursive descents across siblings, not the current
-            // depth.
+            // Recursion stops once levelCount passes 8. levelCount is passed by ref and restored
+            // after each child call, so it counts the depth of the current branch and siblings
+            // start from the same depth.
             if (levelCount > 8)
             {
                 return;
@@ -110,6 +110,7 @@ namespace torneTo.BAL
                             GetLinksStructureRecursive(workItemLinksListId,
                                                     workItemLinksListRevision, workItemInfos, param,
                                                     ref levelCount, workItem.Id, cateredIds,fileCreationTime,latestWorkitemsObjects,currentWorkitemsObjects);
+                            levelCount--;
                         }
                     }
                 }
