@@ -13,12 +13,12 @@ namespace torneTo.Tests.Tfs2017
     /// <summary>010's object-model client over the Azure DevOps stand-in, signed in as the sample user.</summary>
     public class Tfs2017ClientTests
     {
-        internal static ITFSClient Connect(out OperationResult result, string password = "alice-pass")
+        internal static ITFSClient Connect(out OperationResult result, string password = "alice-pass", string project = VsoStandIn.Project)
         {
             var store = VsoStandIn.Store;
             var client = TFSFactory.GetTFSClient();
             client.ActiveCredentials = new NetworkCredential("alice", password, "SAMPLE");
-            result = client.Connect(VsoStandIn.Collection.ToString(), VsoStandIn.Project, store.FindProject(VsoStandIn.Project).Id.ToString(), VsoStandIn.Project + " Team", null, false, false);
+            result = client.Connect(VsoStandIn.Collection.ToString(), project, store.FindProject(project).Id.ToString(), project + " Team", null, false, false);
             return client;
         }
         internal static int Id(string title) => VsoStandIn.Store.WorkItems.First(w => (string)w.Revisions[0]["System.Title"] == title).Id;

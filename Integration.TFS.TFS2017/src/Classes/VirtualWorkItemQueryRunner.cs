@@ -456,7 +456,6 @@ namespace Integration.TFS.TFS2017.Classes
                                                 VirtualWorkItem runResOld = new VirtualWorkItem();
                                                 foreach (var runResNew in wiRunResults)
                                                 {
-                                                    runResOld = runResNew;
                                                     // First() throws when a result lacks "Plan Id",
                                                     // "Suite Id" or "Test Point Id"; the outer catch
                                                     // then ends the whole pass, so plans after that
@@ -480,6 +479,7 @@ namespace Integration.TFS.TFS2017.Classes
                                                             point.Links = new List<VirtualWorkItem>();
                                                         }
                                                         point.Links.Add(runResNew);
+                                                        runResOld = runResNew;
                                                         // Each point takes at most one result, the first
                                                         // match in run order, even if several results share
                                                         // the same plan, suite and point ids.
@@ -488,10 +488,7 @@ namespace Integration.TFS.TFS2017.Classes
                                                 }
                                                 // Runs after every point, matched or not. On a match
                                                 // it drops the matched result. With no match it
-                                                // drops the last result scanned, so that result can
-                                                // no longer reach later points. When the list is
-                                                // empty, it removes a fresh object and nothing
-                                                // changes.
+                                                // removes a fresh object and nothing changes.
                                                 wiRunResults.Remove(runResOld);
                                             }
                                         }
