@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using AzureDevOpsStandIn;
 using Integration.TFS.Common;
 using torneTo.Tests.Vso;
@@ -53,6 +55,20 @@ namespace torneTo.Tests.Tfs2017
             ILink link = links[Assert.Single(Enumerable.Range(0, links.Count))];
             Assert.NotNull(link);
             Assert.True(links.Contains(link));
+        }
+
+        [Fact]
+        public void TestResultsByTestCaseIdsGiveEachTestCaseItsTitleAndResults()
+        {
+            var project = Connect(out _).Project;
+            int tc1 = Id("Sign in with a valid password");
+            var runnerType = project.GetType().Assembly.GetType("Integration.TFS.TFS2017.Implementation.QueryRunnerForTestManagementProject");
+            var collection = (Microsoft.TeamFoundation.Client.TfsTeamProjectCollection)project.GetType().GetField("_teamProjectCollection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(project);
+            var runner = Activator.CreateInstance(runnerType, collection, VsoStandIn.Project, project, collection.Credentials);
+            var cases = (TestCaseDetailedCollection)runnerType.GetMethod("GetTestResultFromTestResultTableModel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, new object[] { new List<int> { tc1 } });
+            var testCase = Assert.Single(cases);
+            Assert.Equal((tc1, "Sign in with a valid password"), (testCase.TestCaseID, testCase.Title));
+            Assert.Contains(testCase.TestCaseResults, r => (r.TestPointId, r.TestResultId, r.TestRunId, r.Outcome, r.ConfigurationName) == (1, 100000, 1, "Passed", "Windows 10"));
         }
     }
 }

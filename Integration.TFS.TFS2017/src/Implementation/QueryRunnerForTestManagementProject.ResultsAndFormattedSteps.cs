@@ -151,6 +151,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
             try
             {
+                testResultCol.AddRange(GetTestResultsByTestCaseIds(testCaseIDs));
                 int totalTestCaseCount = testCaseIDs.Count();
                 for (int i = 0; i < totalTestCaseCount; i++)
                 {
