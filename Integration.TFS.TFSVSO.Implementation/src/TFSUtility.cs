@@ -189,11 +189,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                     }
                     else
                     {
-                        // Without a "/tfs" segment only scheme, host and port are kept. The path
-                        // and query are found in the full string and everything from there on is
-                        // removed.
-                        int lastIndexToRemove = parsedUri.ToString().IndexOf(parsedUri.PathAndQuery);
-                        serverUri = parsedUri.ToString().Remove(lastIndexToRemove);
+                        // Without a "/tfs" segment only scheme, host and port are kept.
+                        serverUri = parsedUri.GetLeftPart(UriPartial.Authority);
                     }
                 }
 

@@ -108,6 +108,13 @@ namespace torneTo.Tests.Vso
         }
 
         [Fact]
+        public void AnOnPremisesServerWithoutATfsFolderIsAddressedByItsHost()
+        {
+            Assert.Equal("http://127.0.0.1:8080/", TFSUtility.GetServerUriWithServerOnly("http://127.0.0.1:8080/").ToString());
+            Assert.Equal("http://127.0.0.1:8080/", TFSUtility.GetServerUriWithServerOnly("http://127.0.0.1:8080/Sample Collection").ToString());
+        }
+
+        [Fact]
         public void UsersAreFoundForEveryDisplayName()
         {
             var client = Connect(VsoStandIn.Token, out _);
