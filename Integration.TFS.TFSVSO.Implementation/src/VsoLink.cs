@@ -93,8 +93,12 @@ namespace Integration.TFS.TFSVSO.Implementation
             get
             {
                 bool val = false;
-                // Reading throws when the isLocked attribute is absent; an unparsable value reads
-                // as false.
+                // A missing isLocked attribute or an unparsable value reads as false.
+                if (!mWorkItemRelation.Attributes.ContainsKey("isLocked"))
+                {
+                    return val;
+                }
+
                 Boolean.TryParse(mWorkItemRelation.Attributes["isLocked"].ToString(), out val);
                 return val;
             }

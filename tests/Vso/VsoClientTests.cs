@@ -115,6 +115,20 @@ namespace torneTo.Tests.Vso
         }
 
         [Fact]
+        public void AHyperlinkSavedWithoutALockReadsAsUnlocked()
+        {
+            var project = Connect(VsoStandIn.Token, out _).Project;
+            var created = project.CreateNewWorkItem("Task");
+            created.Fields["System.Title"].Value = "Link the sign-in spec";
+            Assert.Equal(OperationStatusTypes.Success, created.Save().OperationStatus);
+            Assert.Equal(OperationStatusTypes.Success, project.GetItem(created.Id, 0).Links.AddHyperlinkLinkInWorkItem(created.Id, "http://example.com/sign-in", "spec").OperationStatus);
+
+            var links = project.GetItem(created.Id, 0).Links;
+            Assert.Equal(1, links.Count);
+            Assert.False(links[0].IsLocked);
+        }
+
+        [Fact]
         public void UsersAreFoundForEveryDisplayName()
         {
             var client = Connect(VsoStandIn.Token, out _);
