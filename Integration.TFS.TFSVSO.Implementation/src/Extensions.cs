@@ -95,24 +95,25 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 try
                 {
-                    // WaitAll throws if any batch faults, which skips the collection loop below,
-                    // so one failed batch leaves the result empty and the error is only logged.
+                    // WaitAll throws if any batch fails; the error is logged and the batches that
+                    // succeeded are still collected below.
                     Task.WaitAll(tasklist.ToArray());
-                    tasklist.ForEach(task =>
-                    {
-                        // Faulted batches are skipped so that reading Result does not throw.
-                        if (task.Status == TaskStatus.Faulted)
-                        {
-                            return;
-                        }
-
-                        retWorkItems.AddRange(((Task<List<WorkItem>>)task).Result);
-                    });
                 }
                 catch (AggregateException ae)
                 {
                     Helper.Log(LogLevel.Error, ae);
                 }
+
+                tasklist.ForEach(task =>
+                {
+                    // Failed batches are skipped so that reading Result does not throw.
+                    if (task.Status != TaskStatus.RanToCompletion)
+                    {
+                        return;
+                    }
+
+                    retWorkItems.AddRange(((Task<List<WorkItem>>)task).Result);
+                });
             }
             catch (AggregateException e)
             {
