@@ -176,7 +176,9 @@ namespace Integration.TFS.TFSVSO.Implementation
 
                 if (tfss.Contains("tfs"))
                 {
-                    int index = newUri.ToLower().IndexOf("/tfs", StringComparison.InvariantCultureIgnoreCase);
+                    // The search starts after the scheme's "//", so a host named "tfs..." is not
+                    // taken for the folder.
+                    int index = newUri.ToLower().IndexOf("/tfs", newUri.IndexOf("//") + 2, StringComparison.InvariantCultureIgnoreCase);
                     serverUri = newUri.Substring(0, index + 4);
                 }
                 else

@@ -115,6 +115,12 @@ namespace torneTo.Tests.Vso
         }
 
         [Fact]
+        public void AnOnPremisesServerNamedTfsKeepsItsHostBeforeTheTfsFolder()
+        {
+            Assert.Equal("http://tfs.sample.local/tfs", TFSUtility.GetServerUriWithServerOnly("http://tfs.sample.local/tfs/DefaultCollection").ToString());
+        }
+
+        [Fact]
         public void AHyperlinkSavedWithoutALockReadsAsUnlocked()
         {
             var project = Connect(VsoStandIn.Token, out _).Project;
