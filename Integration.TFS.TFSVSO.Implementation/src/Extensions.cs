@@ -278,6 +278,13 @@ namespace Integration.TFS.TFSVSO.Implementation
                                             }
                                         }
 
+                                        // A default the server has already refused for this
+                                        // field is not sent again, so the retries come to an end.
+                                        if (docList[i].Exists(o => o.Path == "/fields/" + tempField.ReferenceName && Equals(o.Value, value)))
+                                        {
+                                            continue;
+                                        }
+
                                         var operation = new JsonPatchOperation()
                                         {
                                             Operation = Microsoft.VisualStudio.Services.WebApi.Patch.Operation.Add,

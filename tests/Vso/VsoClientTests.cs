@@ -4,6 +4,11 @@ using System.Linq;
 using System.Net;
 using Integration.TFS.TFSVSO.Classes;
 using Integration.TFS.TFSVSO.Implementation;
+using Microsoft.TeamFoundation.WorkItemTracking.WebApi;
+using Microsoft.VisualStudio.Services.Common;
+using Microsoft.VisualStudio.Services.OAuth;
+using Microsoft.VisualStudio.Services.WebApi.Patch;
+using Microsoft.VisualStudio.Services.WebApi.Patch.Json;
 using torneTo.Web.Common;
 using Torrarix.TfsClients.Api;
 using Xunit;
@@ -132,6 +137,22 @@ namespace torneTo.Tests.Vso
             var links = project.GetItem(created.Id, 0).Links;
             Assert.Equal(1, links.Count);
             Assert.False(links[0].IsLocked);
+        }
+
+        [Fact]
+        public void CreatingATaskInAStateItsTypeLacksComesToAnEnd()
+        {
+            var http = new WorkItemTrackingHttpClient(VsoStandIn.Collection, new VssCredentials(new VssOAuthAccessTokenCredential(VsoStandIn.Token)));
+            var doc = new JsonPatchDocument
+            {
+                new JsonPatchOperation { Operation = Operation.Add, Path = "/fields/System.Title", Value = "Close the sign-in task" },
+                new JsonPatchOperation { Operation = Operation.Add, Path = "/fields/System.State", Value = "Resolved" }
+            };
+            var fields = new Dictionary<string, List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemField>> { ["Task"] = http.GetFieldsAsync().Result };
+            var create = System.Threading.Tasks.Task.Run(() => http.CreateWorkItemsAsync(new Dictionary<string, string>(), VsoStandIn.Store.FindProject(VsoStandIn.Project).Id, new List<string> { "Task" }, new List<JsonPatchDocument> { doc }, fields, null));
+
+            Assert.True(create.Wait(30000));
+            Assert.DoesNotContain(create.Result, r => r.OperationStatus == OperationStatusTypes.Success);
         }
 
         [Fact]
