@@ -141,7 +141,7 @@ namespace torneTo.Web.UI.Controllers
                 }
             }
             #endregion
-            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.ShowLoginDialog))
+            if (!CommonUtility.HasConfigurationState(ConfigurationStateFields.Vso) && !CommonUtility.HasConfigurationState(ConfigurationStateFields.ShowLoginDialog))
             {
                 #region OnPremise mode
                 DebugLogger.LogWarn("Application is not working in VSO mode, exiting from OAuth Call Handle");
