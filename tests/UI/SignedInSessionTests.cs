@@ -80,6 +80,27 @@ namespace torneTo.Tests.UI
                 return new[] { user.TokenKey, user.LoginUserInfo?.AccountName, string.Join(",", user.TfsProjectInfo?.WorkItemTypes ?? new string[0]) };
             }
 
+            /// <summary>A session signed in on a page without a tab id, connected to SampleProject, then moved to SecondProject's team; its token and server id.</summary>
+            public string[] ConnectAndMoveToTheSecondProject(string token)
+            {
+                UserController user = Controller(new UserController());
+                http.Request.Headers.Remove(BaseController.UI_GUID);
+                user.TokenKey = token;
+                user.ProjectCollectionId = "5a1e0000-0000-0000-0000-000000000001";
+                Assert.Equal(OperationStatusTypes.Success, user.AuthenticateAndConnect("http://127.0.0.1/tfs", "DefaultCollection", "vstfs:///Classification/TeamProject/5a1e0000-0000-0000-0000-000000000002",
+                    "SampleProject", string.Empty, "5a1e0000-0000-0000-0000-000000000003").OperationStatus);
+                user = Controller(new UserController());
+                http.Request.Headers.Remove(BaseController.UI_GUID);
+                user.UpdateTfsDataCore("http://127.0.0.1/tfs", "DefaultCollection", "vstfs:///Classification/TeamProject/5a1e0000-0000-0000-0000-000000000006",
+                    "SecondProject", "SecondProject Team", "5a1e0000-0000-0000-0000-000000000007", 0);
+                for (int i = 0; i < 100 && user.TfsProjectInfo?.ProjectName != "SecondProject"; i++)
+                {
+                    Thread.Sleep(200);
+                    user.GetProjectConnectionStatus();
+                }
+                return new[] { user.TokenKey, user.TfsServerInstanceId };
+            }
+
             /// <summary>The extension's entry, then the approver picker's list twice (its first call starts the users' job); the users flagged as the current one.</summary>
             public string[] EnterAndListTheStakeholders()
             {
@@ -217,6 +238,22 @@ namespace torneTo.Tests.UI
             Assert.Equal("DefaultCollection", BALCommon.GetPersistenceServer(tokenKey: answer[0]).ServerSettings.Settings["collectionName"]);
             Assert.Equal("SAMPLE\\alice", answer[1]);
             Assert.Contains("User Story", answer[2].Split(','));
+        }
+
+        /// <summary>Moving to another project connects it with the server's URL and its instance id, each in its own header.</summary>
+        [Fact]
+        public void AMoveToAnotherProjectGivesTheServicesTheServerUrlAndItsId()
+        {
+            string token = ServicesStartTests.SignIn();
+            string[] answer;
+            using (var services = new ServicesApp(typeof(AuthenticationService), typeof(ServerService)))
+                answer = TabOver(services).ConnectAndMoveToTheSecondProject(token);
+
+            var settings = BALCommon.GetPersistenceServer(tokenKey: answer[0])?.ServerSettings.Settings;
+            Assert.False(string.IsNullOrEmpty(answer[1]));
+            Assert.NotNull(settings);
+            Assert.Equal(answer[1], settings["SetServerUriId"]);
+            Assert.Equal("http://127.0.0.1/tfs/DefaultCollection", settings["SetServerUri"]);
         }
 
         /// <summary>The approver picker's list after the extension's entry flags the signed-in user, and only her, as the current user.</summary>

@@ -334,7 +334,7 @@ namespace torneTo.Web.UI.Controllers
 
                         request.Headers.Add("tokenkey", TokenKey);
                         request.Headers.Add("SetServerUri", HttpUtility.UrlEncode(serviceUri));
-                        request.Headers.Add("SetServerUri", HttpUtility.UrlEncode(serverUriId));
+                        request.Headers.Add("SetServerUriId", HttpUtility.UrlEncode(serverUriId));
                         request.Headers.Add("SetProjectUri", projectUri);
                         request.Headers.Add("ScRootFolder", HttpUtility.UrlEncode(rootFolder));
                         request.Headers.Add("connectedteamfolder", TeamGUID);
