@@ -39,6 +39,13 @@ namespace torneTo.Tests.UI
                 return answer.ToString();
             }
 
+            /// <summary>ReviewMngt/UpdateReviewResponseCustomState as the review screen sends it.</summary>
+            public string UpdateResponseCustomState(string token, int reviewId, int responseItemId, string customState)
+            {
+                var review = UiOverServices.Tab(new Web.UI.Areas.ReviewMngt.Controllers.ReviewMngtController(), "/ReviewMngt/ReviewMngt/UpdateReviewResponseCustomState", token);
+                return Newtonsoft.Json.JsonConvert.SerializeObject(review.UpdateReviewResponseCustomState(new ReviewResponseAction { ReviewId = reviewId, ResponseItemId = responseItemId, CustomState = customState }).Data);
+            }
+
             /// <summary>Common/Stackholders: the first call starts the users' job, the next one reads it.</summary>
             public string Stakeholders(string token, string user)
             {
@@ -90,6 +97,18 @@ namespace torneTo.Tests.UI
                 Assert.Equal(new[] { "Bob Tester", "ok", "Approved" }, new[] { (string)response["responderName"], (string)response["responderComment"], (string)response["responderState"] });
                 Assert.Equal("Resolved", VsoStandIn.Store.GetWorkItem(itemId).Current["System.State"]);
             }
+        }
+
+        /// <summary>A response that the services do not take (they do not answer) is not shown as sent: one response, all responses, a response's custom state.</summary>
+        [Fact]
+        public void AResponseTheServicesDoNotTakeIsNotShownAsSent()
+        {
+            ReviewScreen screen = Common.SettingsDomain.Create<ReviewScreen>("ServiceAddress", "http://127.0.0.1:" + UiTestContext.FreePort());
+            string response = "{\"reqReviewItemId\":\"1\",\"reviewItemId\":\"1\",\"responseItem\":{\"responseContent\":\"ok\",\"responseState\":0}}";
+
+            Assert.False((bool)JObject.Parse((string)JObject.Parse(screen.StartJob("tok-1", "bob", "SendReviewResponse", response))["data"])["IsSuccessfull"]);
+            Assert.False((bool)JObject.Parse((string)JObject.Parse(screen.StartJob("tok-1", "bob", "SendAllReviewResponse", response))["data"])["success"]);
+            Assert.False((bool)JObject.Parse(screen.UpdateResponseCustomState("tok-1", 1, 1, "Done"))["IsSuccessful"]);
         }
 
         /// <summary>The approver picker's list (FeedbackService's users): alice and bob, and the groups of each with their members.</summary>

@@ -32,14 +32,14 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         /// <summary>
         /// Posts one reviewer response to the review service and returns the service's result.
         /// Errors are logged here and never rethrown, so the caller always receives a
-        /// ReviewResponseResult. It is the preset one with ResponseStatus Ok unless a successful
-        /// reply replaced it.
+        /// ReviewResponseResult. It is the preset one with ResponseStatus ServiceUnavailable unless
+        /// a successful reply replaced it.
         /// </summary>
         private async System.Threading.Tasks.Task<ReviewResponseResult> SendReviewResponseTask(int reqReviewrWorkItemId, int reviewrWorkItemId, string reviewrWorkItemIds, string authenticationType, ReviewResponseListItem responseItem)
         {
             DebugLogger.LogDebug("ReviewMngt.SendReviewResponseTask(): Start");
             ReviewResponseResult responseStatusResult = new ReviewResponseResult();
-            responseStatusResult.ResponseStatus = WAStatusCode.Ok;
+            responseStatusResult.ResponseStatus = WAStatusCode.ServiceUnavailable;
 
             try
             {
@@ -107,15 +107,15 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         }
 
         /// <summary>
-        /// Posts a custom-state change for a review response. It returns WAStatusCode.Ok unless a
-        /// successful reply supplies another code. Failures are logged, not thrown.
+        /// Posts a custom-state change for a review response. It returns WAStatusCode.ServiceUnavailable
+        /// unless a successful reply supplies another code. Failures are logged, not thrown.
         /// </summary>
         private async Task<WAStatusCode> UpdateReviewResponseCustomStateTask(ReviewResponseAction reviewResponseAction)
         {
             DebugLogger.LogDebug("ReviewMngt.UpdateReviewResponseCustomStateTask(): Start");
 
-            // Set WAStatusCode.Ok by default
-            WAStatusCode setResponseStatusFieldResult = WAStatusCode.Ok;
+            // Set WAStatusCode.ServiceUnavailable by default
+            WAStatusCode setResponseStatusFieldResult = WAStatusCode.ServiceUnavailable;
 
             try
             {
@@ -181,8 +181,7 @@ namespace torneTo.Web.UI.Areas.ReviewMngt.Controllers
         private async System.Threading.Tasks.Task<ReviewResponseResult> SendAllReviewResponseTask(int reqReviewrWorkItemId, SendResponseInfo responseInfo)
         {
             DebugLogger.LogDebug("ReviewMngt.SendAllReviewResponseTask(): Start");
-            ReviewResponseResult reviewResponseStatusResult = new ReviewResponseResult();
-            reviewResponseStatusResult.ResponseStatus = WAStatusCode.Ok;
+            ReviewResponseResult reviewResponseStatusResult = null;
             var reviewResponse = responseInfo.ResponseItem;
             var saveHistoryInJob = responseInfo.SaveHistoryInJob;
             // Enum ToString() sends the member name, not its numeric value.
