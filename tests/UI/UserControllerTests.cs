@@ -78,44 +78,19 @@ namespace torneTo.Tests.UI
             }
         }
 
-        /// <summary>Services that answer the entry's sign-in, connect and diagnostics, keeping each call's name and token header.</summary>
-        private static HttpListener StartEntryServices(int port, System.Collections.Concurrent.ConcurrentQueue<string> calls)
-        {
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            new System.Threading.Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (HttpListenerException) { return; }
-                    string path = context.Request.Url.AbsolutePath;
-                    calls.Enqueue(path.Substring(path.LastIndexOf('/') + 1) + " " + context.Request.Headers["oauthtoken"]);
-                    string text = path.EndsWith("/BeginAuthenticate") ? "\"tok-1\"" : path.EndsWith("/Connect") ? "{\"ProjectName\":\"SampleProject\",\"ProjectUri\":\"p1\"}"
-                        : path.EndsWith("/diagnostic") ? "{\"isServiceRunning\":true,\"isRedisRunning\":true,\"isMongoDbServiceRunning\":true}" : "";
-                    byte[] body = Encoding.UTF8.GetBytes(text);
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
-            return listener;
-        }
-
         /// <summary>In the UI of an online (Vso) server the frame's entry signs in with the frame's token and connects.</summary>
         [Fact]
         public void TheOnlineEntrySignsInWithTheFramesToken()
         {
             int port = UiTestContext.FreePort();
             var calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
-            using (StartEntryServices(port, calls) as System.IDisposable)
+            using (VSOTorneTo4TFSControllerTests.StartServices(port, calls))
             {
                 var probe = Common.SettingsDomain.Create<OnlineEntryProbe>("ConfigurationStateFields", "Standalone, Vso",
                     "ServiceAddress", "http://127.0.0.1:" + port, "MRIsSecureSite", "false", "RedisConnectionString", "127.0.0.1:6379");
 
                 Assert.Equal("{\"success\":true,\"uiGuid\":\"tab-1\"}", probe.Enter());
-                Assert.Contains("BeginAuthenticate alice-token", calls);
+                Assert.Contains(calls, c => c.StartsWith("BeginAuthenticate ") && c.EndsWith(" False alice-token"));
                 Assert.Contains(calls, c => c.StartsWith("Connect "));
             }
         }

@@ -64,8 +64,9 @@ namespace torneTo.Tests.UI
             }
         }
 
-        /// <summary>The services as the extension's entry calls them: sign-in, disconnect, connect, diagnostics.</summary>
-        private static System.Net.HttpListener StartServices(int port, System.Collections.Concurrent.ConcurrentQueue<string> calls)
+        /// <summary>The services as the extension's entry calls them: sign-in, disconnect, connect, diagnostics. Each call is kept
+        /// with its id header, whether it carried a password and, where it has one, its token header.</summary>
+        internal static System.Net.HttpListener StartServices(int port, System.Collections.Concurrent.ConcurrentQueue<string> calls)
         {
             var listener = new System.Net.HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -77,7 +78,8 @@ namespace torneTo.Tests.UI
                     System.Net.HttpListenerContext context;
                     try { context = listener.GetContext(); } catch (System.Net.HttpListenerException) { return; }
                     string path = context.Request.Url.AbsolutePath;
-                    calls.Enqueue(path.Substring(path.LastIndexOf('/') + 1) + " " + context.Request.Headers["id"] + " " + (context.Request.Headers["pwd"] != null));
+                    calls.Enqueue(path.Substring(path.LastIndexOf('/') + 1) + " " + context.Request.Headers["id"] + " " + (context.Request.Headers["pwd"] != null)
+                        + (context.Request.Headers["oauthtoken"] is string token ? " " + token : ""));
                     string body = path.EndsWith("/BeginAuthenticate") ? "\"tok-1\"" : path.EndsWith("/Connect") ? "{\"ProjectName\":\"SampleProject\",\"ProjectUri\":\"p1\"}"
                         : path.EndsWith("/diagnostic") ? "{\"isServiceRunning\":true,\"isRedisRunning\":true,\"isMongoDbServiceRunning\":true}" : "";
                     byte[] bytes = System.Text.Encoding.UTF8.GetBytes(body);
