@@ -97,5 +97,16 @@ namespace torneTo.Tests.Services
             string json = Get<ServerService, IServerService>("/GetCompatibleProjectsByWorkItemTypes?projectName=SampleProject", "tokenkey", token, "SetServerUri", HttpUtility.UrlEncode("http://127.0.0.1/tfs/DefaultCollection"));
             Assert.Contains("SecondProject", json);
         }
+
+        /// <summary>For a token sign-in, each team counts its own members: the sample team's two, not the number of teams.</summary>
+        [Fact]
+        public void ServerServiceCountsEachTeamsOwnMembersForATokenSignIn()
+        {
+            var store = torneTo.Tests.Vso.VsoStandIn.Store;
+            string projectUri = "vstfs:///Classification/TeamProject/" + store.FindProject("SampleProject").Id;
+            string json = Get<ServerService, IServerService>("/projectfolders/" + store.Collections.Single(c => c.Name == "DefaultCollection").Id + "/projects/teams?projectUri=" + HttpUtility.UrlEncode(projectUri) + "&projectName=SampleProject",
+                "id", "alice", "domain", "SAMPLE", "oauthtoken", torneTo.Tests.Vso.VsoStandIn.Token, "SetServerUri", HttpUtility.UrlEncode("http://127.0.0.1/tfs/DefaultCollection"), "SetCollectionName", "DefaultCollection");
+            Assert.Contains("\"membersCount\":2", json);
+        }
     }
 }

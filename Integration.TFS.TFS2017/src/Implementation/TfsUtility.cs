@@ -1135,7 +1135,7 @@ namespace Integration.TFS.TFS2017.Implementation
                         {
                             Name = team.Name,
                             Description = team.Description,
-                            MembersCount = waTeams.Count,
+                            MembersCount = thClient.GetTeamMembersWithExtendedPropertiesAsync(projectName2, team.Id.ToString()).Result.Count,
                             CollectionId = projectCollectionGuid,
                             ProjectUri = projectUri,
                             TeamId = team.Id,
