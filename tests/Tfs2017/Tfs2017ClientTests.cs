@@ -57,6 +57,19 @@ namespace torneTo.Tests.Tfs2017
             Assert.True(links.Contains(link));
         }
 
+        /// <summary>The process templates of the collection are listed for the signed-in user, with a password or a token.</summary>
+        [Fact]
+        public void ProcessTemplatesAreListedWithTheCallersCredentialsOrToken()
+        {
+            var utility = TFSFactory.GetTFSClient().GetTfsUtility();
+            Guid collection = VsoStandIn.Store.Collections.Single(c => c.Name == "DefaultCollection").Id;
+            var byPassword = utility.GetProcessTemplatesOfCollection(new Uri("http://127.0.0.1/tfs/"), collection, new NetworkCredential("alice", "alice-pass", "SAMPLE"), null);
+            var byToken = utility.GetProcessTemplatesOfCollection(new Uri("http://127.0.0.1/tfs/"), collection, null, VsoStandIn.Token);
+            Assert.Equal(OperationStatusTypes.Success, byPassword.OperationStatus);
+            Assert.Contains("Agile", (string[])byPassword.Tag);
+            Assert.Equal((string[])byPassword.Tag, (string[])byToken.Tag);
+        }
+
         [Fact]
         public void TestResultsByTestCaseIdsGiveEachTestCaseItsTitleAndResults()
         {

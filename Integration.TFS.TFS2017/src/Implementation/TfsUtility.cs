@@ -619,7 +619,15 @@ namespace Integration.TFS.TFS2017.Implementation
             try
             {
                
-                TfsConfigurationServer tcs = TfsConfigurationServerFactory.GetConfigurationServer(serverUri);
+                // The server is opened with the caller's token, or else with its credentials as
+                // basic or Windows ones; the collection takes them from the server.
+                TfsConfigurationServer tcs = new TfsConfigurationServer(serverUri);
+                if (credentials == null)
+                    tcs.ClientCredentials = new VssOAuthAccessTokenCredential(accessToken);
+                else if (IsTfsServiceCredentials(serverUri, credentials))
+                    tcs.ClientCredentials = new VssBasicCredential(credentials);
+                else
+                    tcs.Credentials = credentials;
                 TfsTeamProjectCollection tpc = tcs.GetTeamProjectCollection(projectCollectionGuid);
                 IProcessTemplates pts = (IProcessTemplates)tpc.GetService(typeof(IProcessTemplates));
                 // The result is an array of template names in the order the server returns the
@@ -656,7 +664,15 @@ namespace Integration.TFS.TFS2017.Implementation
             OperationResult operationResult = null;
             try
             {
-                TfsConfigurationServer tcs = TfsConfigurationServerFactory.GetConfigurationServer(serverUri);
+                // The server is opened with the caller's token, or else with its credentials as
+                // basic or Windows ones; the collection takes them from the server.
+                TfsConfigurationServer tcs = new TfsConfigurationServer(serverUri);
+                if (credentials == null)
+                    tcs.ClientCredentials = new VssOAuthAccessTokenCredential(accessToken);
+                else if (IsTfsServiceCredentials(serverUri, credentials))
+                    tcs.ClientCredentials = new VssBasicCredential(credentials);
+                else
+                    tcs.Credentials = credentials;
                 TfsTeamProjectCollection tpc = tcs.GetTeamProjectCollection(projectCollectionGuid);
                 VersionControlServer vcs = tpc.GetService<VersionControlServer>();
                 ICommonStructureService iCss = tpc.GetService<ICommonStructureService>();
