@@ -177,6 +177,7 @@ namespace Integration.TFS.TFSVSO.Implementation
             var newWITypes = new List<string>();
             var newBatchPatch = new List<JsonPatchDocument>();
             var newWorkitemTasks = new List<Task<WorkItem>>();
+            var addedDefaults = new List<JsonPatchOperation>();
 
             try
             {
@@ -279,8 +280,10 @@ namespace Integration.TFS.TFSVSO.Implementation
                                         }
 
                                         // A default the server has already refused for this
-                                        // field is not sent again, so the retries come to an end.
-                                        if (docList[i].Exists(o => o.Path == "/fields/" + tempField.ReferenceName && Equals(o.Value, value)))
+                                        // field is not sent again, nor one made anew each pass
+                                        // (a bare object, the current time), so the retries come
+                                        // to an end.
+                                        if (docList[i].Exists(o => o.Path == "/fields/" + tempField.ReferenceName && (Equals(o.Value, value) || addedDefaults.Contains(o))))
                                         {
                                             continue;
                                         }
@@ -295,6 +298,7 @@ namespace Integration.TFS.TFSVSO.Implementation
                                         // The patch document is changed in place, so the caller's
                                         // document also carries the added default after this call.
                                         docList[i].Add(operation);
+                                        addedDefaults.Add(operation);
 
                                         // The retry type and patch are queued side by side so
                                         // their indexes stay matched when they replace the working

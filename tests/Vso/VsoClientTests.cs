@@ -156,6 +156,23 @@ namespace torneTo.Tests.Vso
         }
 
         [Fact]
+        public void CreatingATaskWhoseFieldOfAnotherTypeIsRefusedComesToAnEnd()
+        {
+            var http = new WorkItemTrackingHttpClient(VsoStandIn.Collection, new VssCredentials(new VssOAuthAccessTokenCredential(VsoStandIn.Token)));
+            // The server refuses the tags (plain text, a type with no default) on each try.
+            var doc = new JsonPatchDocument
+            {
+                new JsonPatchOperation { Operation = Operation.Add, Path = "/fields/System.Title", Value = "Tag the sign-in task" },
+                new JsonPatchOperation { Operation = Operation.Test, Path = "/fields/System.Tags", Value = "sign-in" }
+            };
+            var fields = new Dictionary<string, List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemField>> { ["Task"] = http.GetFieldsAsync().Result };
+            var create = System.Threading.Tasks.Task.Run(() => http.CreateWorkItemsAsync(new Dictionary<string, string>(), VsoStandIn.Store.FindProject(VsoStandIn.Project).Id, new List<string> { "Task" }, new List<JsonPatchDocument> { doc }, fields, null));
+
+            Assert.True(create.Wait(30000));
+            Assert.DoesNotContain(create.Result, r => r.OperationStatus == OperationStatusTypes.Success);
+        }
+
+        [Fact]
         public void UsersAreFoundForEveryDisplayName()
         {
             var client = Connect(VsoStandIn.Token, out _);
