@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web;
 using torneTo.Tests.UI;
 using torneTo.Web.Common;
@@ -55,6 +56,28 @@ namespace torneTo.Tests.Services
             finally
             {
                 File.Delete(elsewhere);
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>A Word report that waits on its document's save ends, unmade, once the save's running mark lapses.</summary>
+        [Fact]
+        public void AWordReportWaitingOnASaveEndsWhenTheSavesRunningMarkLapses()
+        {
+            ReviewManagementServiceTests.Connect();
+            try
+            {
+                var service = new CommonService();
+                string listed = service.GetFoldersAndFilesByConfiguration(new[] { ".docx" }, SelectFilePluginConfig.ReviewResultsReport).SelectMany(folder => folder.Files).First().FilePath;
+                string docGuid = Guid.NewGuid().ToString("N");
+                RedisHelper.SaveInCache(docGuid, torneTo.BAL.BalCommonUtility.TaskResult.Running.ToString(), TimeSpan.FromSeconds(2));
+
+                var report = Task.Run(() => service.GenerateSmartReport(new ReportGenerationParameters { DocGuid = docGuid, ReportName = "Report " + docGuid, ReportOutputType = ReportOutputType.docx, TemplatePath = listed }));
+                Assert.True(report.Wait(TimeSpan.FromSeconds(30)));
+                Assert.False(report.Result.Success);
+            }
+            finally
+            {
                 HttpContext.Current = null;
             }
         }

@@ -298,7 +298,7 @@ namespace torneTo.Web.Services
 
                         if (redisRegister == BalCommonUtility.TaskResult.Running.ToString())
                         {
-                            while (redisRegister != BalCommonUtility.TaskResult.Complete.ToString())
+                            while (redisRegister == BalCommonUtility.TaskResult.Running.ToString())
                             {
                                 System.Threading.Thread.Sleep(500);
                                 redisRegister = RedisHelper.LoadFromCache(guid);
