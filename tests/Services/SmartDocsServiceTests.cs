@@ -315,5 +315,38 @@ namespace torneTo.Tests.Services
                 HttpContext.Current = null;
             }
         }
+        /// <summary>The smart report job keeps the report it made as its job result.</summary>
+        [Fact]
+        public void SmartReportJobKeepsItsReportAsTheJobResult()
+        {
+            string token = BaselineProjectServiceTests.Connected();
+            string report = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                File.WriteAllText(report, "<SmartReport><WorkItem type=\"User Story\"><Property refName=\"System.Title\" label=\"Title\"/></WorkItem></SmartReport>");
+                File.WriteAllText(Path.ChangeExtension(report, ".css"), "div { color: black; }");
+                string jobGuid = Guid.NewGuid().ToString();
+
+                new SmartDocsService().GenerateSmartReportJob(token, jobGuid, CommonUtility.Serialize(new SmartReportParamCollection
+                {
+                    WorkItemList = new List<SmartReportParam> { new SmartReportParam { WorkItemId = 2 }, new SmartReportParam { WorkItemId = 3 } },
+                    AllWorkItemIDs = new List<int> { 2, 3 }, ReportFilePath = report, CssFilePath = Path.ChangeExtension(report, ".css"), DefaultWorkItemURL = "http://127.0.0.1/wi/"
+                }));
+
+                JobResultData job = CommonUtility.Deserialize<JobResultData>(RedisHelper.LoadFromCache("jobresultprefix" + jobGuid));
+                Assert.Equal(JobStatusTypes.Success, job.Status);
+                ExportFileResult result = CommonUtility.Deserialize<ExportFileResult>(job.Result);
+                Assert.True(result.Success);
+                string text = WordText(result.FilesPath.DocsStream);
+                Assert.Contains("User signs in with a password", text);
+                Assert.Contains("User resets the password", text);
+            }
+            finally
+            {
+                File.Delete(report);
+                File.Delete(Path.ChangeExtension(report, ".css"));
+                HttpContext.Current = null;
+            }
+        }
     }
 }

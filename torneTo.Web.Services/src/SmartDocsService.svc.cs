@@ -522,6 +522,7 @@ namespace torneTo.Web.Services {
                     // Background jobs pass a timezone offset of zero, so any times in the report
                     // come out without a client offset.
                     exportFileResult = SmartDocsRepository.GenerateHMSmartReportDatasource(persistenceServer, smartReportParams, 0);
+                    workResult = new TraceabilityService().GetJobResultData(CommonUtility.Serialize<ExportFileResult>(exportFileResult), JobStatusTypes.Success, null);
                 }
             }
             catch (WebFaultException<ExceptionDetails> webFaultError)
@@ -540,9 +541,8 @@ namespace torneTo.Web.Services {
             stopWatch.Stop();
             DebugLogger.LogDebug(string.Format("Time taken to Get Smart Report is {0}:{1}:{2} min:secs:mil ", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));
             // The result is cached whether the job succeeded or not, under the job guid with a
-            // fixed prefix, and kept for six hours. When the report is built without an exception,
-            // workResult is still the empty string, so readers of the key have to treat an empty
-            // value as the no-error case.
+            // fixed prefix, and kept for six hours. A built report is cached as a Success result
+            // that carries the serialized report.
             RedisHelper.SaveInCache("jobresultprefix" + jobGuid, workResult, TimeSpan.FromHours(6));
             DebugLogger.LogEnd("SmartDocsService", "GenerateSmartReportJob");
         }
