@@ -62,6 +62,20 @@ namespace torneTo.Tests.BAL
         }
 
         [Fact]
+        public void AParagraphEndOfZeroCutsNothingAndKeepsTheText()
+        {
+            const string ruleSet = "<RulesSets><Heading1 WiType=\"Feature\" Property=\"Title\">"
+                + "<Heading2 WiType=\"User Story\" Property=\"Title\" LinkType=\"Child\"><Paragraph Property=\"Description\" End=\"0\"/></Heading2>"
+                + "</Heading1></RulesSets>";
+
+            OperationResult result = new WordImportRepository(null).CompileWord(Docx(), ruleSet).Result;
+
+            Assert.Equal(OperationStatusTypes.Success, result.OperationStatus);
+            WorkItemMetaInfo feature = Assert.Single(((PreviewOutput)result.Tag).WorkItemMetaInfoColl);
+            Assert.Equal("A user can reset the password.", feature.Childern[0].Properties.Single(p => p.Name == "Description").Value);
+        }
+
+        [Fact]
         public void ARangeCountsOnAcrossParagraphs()
         {
             // Positions run on from the first paragraph into the second; nothing after the end is kept.

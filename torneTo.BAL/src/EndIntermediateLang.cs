@@ -160,7 +160,9 @@ namespace torneTo.BAL
             // Only the first match of each value is used, so repeated text in the paragraph can
             // shift the span.
             int firstIndex = wholeText.IndexOf(Value1, StringComparison.CurrentCulture);
-            int lastIndex = wholeText.IndexOf(Value2, StringComparison.CurrentCulture) + Value2.Length;
+            // An empty new value, as an End of zero or less gives, made no cut, so it counts as not
+            // found and the span runs to the end of the text.
+            int lastIndex = string.IsNullOrEmpty(Value2) ? -1 : wholeText.IndexOf(Value2, StringComparison.CurrentCulture) + Value2.Length;
 
             // A value not found falls back to the start, or to the end of the text, so the merge
             // still covers a valid range.
