@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using torneTo.BAL;
 using torneTo.Tests.Vso;
 using torneTo.Web.Common;
@@ -131,6 +132,31 @@ namespace torneTo.Tests.BAL
             Assert.Equal(feature.Id, featureSection.Id);
             Assert.Equal(stories.Select(story => story.Id), featureSection.Children.Select(section => section.Id));
             Assert.Equal(items.Skip(11).Select(task => task.Id), featureSection.Children.Select(section => Assert.Single(section.Children).Id));
+        }
+
+        /// <summary>
+        /// The direct links of a review on the latest revisions: an item of the other project, whose links the query
+        /// answers but which the connected project does not load, follows the sample's story and keeps none of its links.
+        /// </summary>
+        [Fact]
+        public void AnItemNotLoadedAfterALinkedItemGetsNoneOfItsDirectLinks()
+        {
+            IPersistenceServer server = Connect();
+            int other = VsoStandIn.Store.Update(0, "Task", "SecondProject", new Dictionary<string, object> { ["System.Title"] = "Other project's task" }, null, null, "Alice Admin <alice@sample.local>").Id;
+            VsoStandIn.Store.Update(0, "Task", "SecondProject", new Dictionary<string, object> { ["System.Title"] = "Its child" },
+                new[] { new AzureDevOpsStandIn.RelationRecord { Rel = "System.LinkTypes.Hierarchy-Reverse", TargetId = other, Url = "http://127.0.0.1/tfs/DefaultCollection/_apis/wit/workItems/" + other } }, null, "Alice Admin <alice@sample.local>");
+            var request = new ReviewRequest
+            {
+                IsReviewCreationOnLatestRevision = true,
+                ReviewItems = new List<ReviewItemInfo> { new ReviewItemInfo { ItemId = 2, ItemRevisionNumber = 1 }, new ReviewItemInfo { ItemId = other, ItemRevisionNumber = 1 } }
+            };
+
+            var links = (Task<WorkItemDirectLinksInfoWithSourceItemProperties>)typeof(ReviewRepository).GetMethod("GetAllDirectLinkInfos", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new ReviewRepository(server, null), new object[] { request });
+
+            WorkItemDirectLinksInfoCollection collection = links.Result.WorkItemDirectLinksInfoCollection;
+            Assert.NotEmpty(collection.Single(item => item.WorkItemId == 2).LinkInfos);
+            Assert.Empty(collection.Single(item => item.WorkItemId == other).LinkInfos);
         }
 
         /// <summary>A review requested without a link keeps its meta info.</summary>

@@ -284,11 +284,12 @@ namespace torneTo.BAL
 
                         if (workItemLinks != null)
                         {
+                            linkInfoList = new List<LinkInfo>();
                             foreach (var serverElementLinkDetail in workItemLinks)
                             {
                                 if (serverElements.Count > 0)
                                 {
-                                    var currentserverEle = serverElements.Find(x => x.Id == serverElementLinkDetail.SourceId);
+                                    var currentserverEle = serverElements.Find(x => x != null && x.Id == serverElementLinkDetail.SourceId);
                                     if (currentserverEle != null)
                                     {
                                         eachWorkItemLinks = currentserverEle.WorkItemLinks;
