@@ -90,6 +90,27 @@ namespace torneTo.Tests.Services
             }
         }
 
+        /// <summary>A story pinned by its first update alone is added at that update's revision.</summary>
+        [Fact]
+        public void AnItemPinnedByItsUpdateIdIsAddedAtThatUpdatesRevision()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                SmartDocsSection root = NewPackage(out string path, out RevVersionPackage package, out string paging);
+                new VariantManagementService().AddExistingWorkItem(new AddExistingWorkItemDTO { ContextSmartDocsSection = root, PagingUniqueId = paging,
+                    WorkItemsToAdd = new[] { new RevWorkItemInfo { WorkItemId = 2, Type = "User Story", IsLive = false, WorkItemRev = -1, WorkItemUpdateId = 1 } } });
+
+                RevWorkItemInfo story = new VariantManagementService().GetSmartDocsOnRevVersionPackage(path, null, Guid.NewGuid().ToString(), 0, 50).SmartDocsSectionCollection.Single(s => s.Id == 2).TagSection.WorkItemInfo;
+                Assert.False(story.IsLive);
+                Assert.Equal(new[] { 1, 1 }, new[] { story.WorkItemRev, story.WorkItemUpdateId });
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
         [Fact]
         public void TwoVersionsOfAPackageCompareAndThePackageRollsBackToTheFirst()
         {

@@ -183,9 +183,10 @@ namespace torneTo.BAL.Repositories
                     // Revision/UpdateID based work items
                     revWorkIdsToGet.ForEach((tuple) =>
                     {
-                        // Pinned items are fetched one at a time by id and revision. The update id
-                        // in the tuple is only used as part of the key.
-                        linkedServerElement = mPersistenceServer.ServerElements.Get(tuple.Item1, tuple.Item2, true, true) as IServerElement;
+                        // Pinned items are fetched one at a time by id and revision. An item pinned by
+                        // its update id alone takes the revision of that update.
+                        int revision = tuple.Item2 == -1 ? mPersistenceServer.ServerElements.GetUpdate(tuple.Item1, tuple.Item3).Rev : tuple.Item2;
+                        linkedServerElement = mPersistenceServer.ServerElements.Get(tuple.Item1, revision, true, true) as IServerElement;
                         asOfWorkItems.Add(tuple, linkedServerElement);
 
                         if (linkedServerElement.Type == "Test Case")
@@ -193,9 +194,9 @@ namespace torneTo.BAL.Repositories
                             testCaseRevWiToGet.Add(linkedServerElement.Id);
                             // A positive revision asks for test case details at that revision;
                             // zero or below becomes -1, the same value the live path sends.
-                            if (tuple.Item2 > 0)
+                            if (revision > 0)
                             {
-                                testCaseRevWiRevToGet.Add(tuple.Item2);
+                                testCaseRevWiRevToGet.Add(revision);
                             }
                             else
                             {
