@@ -29,6 +29,14 @@ namespace torneTo.Tests.TfsClientsApi
                 return string.Join("|", alice.ReleaseFiles(new[] { "$/proj/b.smd", "$/proj/c.smd" }), alice.IsFileLocked("$/proj/b.smd", false),
                     alice.IsFileLocked("$/proj/c.smd", false), bob.GetLockOwner("$/proj/a.smd"));
             }
+
+            public string LockAsBobThenLockAsAlice(string projectUri)
+            {
+                var alice = new TfsFileCommonLockingManager("alice", projectUri, "Team", "Proj");
+                var bob = new TfsFileCommonLockingManager("bob", projectUri, "Team", "Proj");
+                bob.LockFile("$/Proj/a.smd");
+                return string.Join("|", alice.LockFile("$/Proj/a.smd"), bob.LockFile("$/Proj/a.smd"), alice.GetLockOwner("$/Proj/a.smd"));
+            }
         }
 
         [Fact]
@@ -45,6 +53,14 @@ namespace torneTo.Tests.TfsClientsApi
             var probe = SettingsDomain.Create<Probe>("RedisConnectionString", "127.0.0.1:6379");
 
             Assert.Equal("True|False|False|bob", probe.LockAsBobThenTwoAsAliceAndReleaseAlicesTogether("proj-" + Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void AFileAnotherUserHoldsIsNotLockedForTheCurrentUser()
+        {
+            var probe = SettingsDomain.Create<Probe>("RedisConnectionString", "127.0.0.1:6379");
+
+            Assert.Equal("False|True|bob", probe.LockAsBobThenLockAsAlice("proj-" + Guid.NewGuid()));
         }
     }
 }

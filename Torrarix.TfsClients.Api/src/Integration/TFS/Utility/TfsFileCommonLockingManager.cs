@@ -58,8 +58,8 @@ namespace Integration.TFS.Utility
         #region Tfs Contoller Utility Methods
 
         /// <summary>
-        /// Returns true when any user already holds the lock, not only the current user, so a true
-        /// result does not mean the caller owns the file.
+        /// Returns true when the current user already holds the lock, and false when another user
+        /// holds it.
         /// </summary>
         public bool LockFile(string serverPath)
         {
@@ -68,7 +68,7 @@ namespace Integration.TFS.Utility
             {
                 if (IsFileLocked(serverPath, false))
                 {
-                    return true;
+                    return IsFileLocked(serverPath, true);
                 }
                 CheckOutItemInfo checkOutItemInfo = new CheckOutItemInfo()
                 {
