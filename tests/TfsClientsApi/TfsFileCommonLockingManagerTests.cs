@@ -30,6 +30,15 @@ namespace torneTo.Tests.TfsClientsApi
                     alice.IsFileLocked("$/proj/c.smd", false), bob.GetLockOwner("$/proj/a.smd"));
             }
 
+            public string LockTwoMixedCaseAndReleaseThemTogether(string projectUri)
+            {
+                var alice = new TfsFileCommonLockingManager("alice", projectUri, "Team", "Proj");
+                alice.LockFile("$/Proj/Docs/B.smd");
+                alice.LockFile("$/Proj/Docs/C.smd");
+                return string.Join("|", alice.ReleaseFiles(new[] { "$/Proj/Docs/B.smd", "$/Proj/Docs/C.smd" }), alice.IsFileLocked("$/Proj/Docs/B.smd", false),
+                    alice.IsFileLocked("$/Proj/Docs/C.smd", false));
+            }
+
             public string LockAsBobThenLockAsAlice(string projectUri)
             {
                 var alice = new TfsFileCommonLockingManager("alice", projectUri, "Team", "Proj");
@@ -53,6 +62,14 @@ namespace torneTo.Tests.TfsClientsApi
             var probe = SettingsDomain.Create<Probe>("RedisConnectionString", "127.0.0.1:6379");
 
             Assert.Equal("True|False|False|bob", probe.LockAsBobThenTwoAsAliceAndReleaseAlicesTogether("proj-" + Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void MixedCaseLocksAreReleasedTogether()
+        {
+            var probe = SettingsDomain.Create<Probe>("RedisConnectionString", "127.0.0.1:6379");
+
+            Assert.Equal("True|False|False", probe.LockTwoMixedCaseAndReleaseThemTogether("proj-" + Guid.NewGuid()));
         }
 
         [Fact]

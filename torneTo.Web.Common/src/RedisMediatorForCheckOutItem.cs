@@ -135,7 +135,7 @@ namespace torneTo.Web.Common
                         };
                          for (int i = 0; i < serverPaths.Length; i++)
                         {
-                            checkOutItemInfoCollection.RemoveAll(item => item.RelServerPath == serverPaths[i].ToLower());
+                            checkOutItemInfoCollection.RemoveAll(item => item.RelServerPath == serverPaths[i]);
                         }
 
                         string checkoutCosJsonString = JsonConvert.SerializeObject(checkOutItemInfoCollection, jsonSerializerSettings);

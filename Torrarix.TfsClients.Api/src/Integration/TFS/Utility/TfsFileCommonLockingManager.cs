@@ -268,10 +268,9 @@ namespace Integration.TFS.Utility
                         {
                             for (int j = 0; j < serverPaths.Length; j++)
                             {
-                                // Input paths are lowercased here but left unchanged in
-                                // IsFileLocked and GetLockOwner, so those methods can disagree
-                                // about mixed-case paths.
-                                if (item.RelServerPath == serverPaths[j].ToLower())
+                                // Paths are compared as LockFile stored them, as in IsFileLocked
+                                // and GetLockOwner.
+                                if (item.RelServerPath == serverPaths[j])
                                 {
                                     if (item.UserName == mLoggedInUser)
                                     {
@@ -293,7 +292,7 @@ namespace Integration.TFS.Utility
                         {
                             for (int j = 0; j < serverPaths.Length; j++)
                             {
-                                if (item.RelServerPath == serverPaths[j].ToLower())
+                                if (item.RelServerPath == serverPaths[j])
                                 {
                                     result = true;
                                     break;
