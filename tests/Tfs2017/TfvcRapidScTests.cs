@@ -8,6 +8,7 @@ using Microsoft.TeamFoundation.SourceControl.WebApi;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using torneTo.Tests.Vso;
 using torneTo.Web.Common;
+using Torrarix.TfsClients.Api;
 using Xunit;
 
 namespace torneTo.Tests.Tfs2017
@@ -48,6 +49,20 @@ namespace torneTo.Tests.Tfs2017
 
             var vcs = new TfsTeamProjectCollection(VsoStandIn.Collection, credential).GetService<VersionControlServer>();
             Assert.True(vcs.ServerItemExists(to + "/src/Login.cs", ItemType.File));
+        }
+
+        [Fact]
+        public void FileStructureWithNoPathIsTheProjectsTree()
+        {
+            var store = VsoStandIn.Store;
+            var credential = new NetworkCredential("alice", "alice-pass", "SAMPLE");
+            var sc = RapidSourceControlFactory.GetInstance(RapidSourceControlTypes.Tfvc);
+            var result = sc.GetFileStructure(new RapidScData { BaseUri = VsoStandIn.Collection, Credential = credential, ProjectId = store.FindProject(VsoStandIn.Project).Id, ProjectName = VsoStandIn.Project });
+            Assert.Equal(OperationStatusTypes.Success, result.OperationStatus);
+
+            var root = (IRapidScFolder)result.Tag;
+            Assert.Equal("$/" + VsoStandIn.Project, root.Path);
+            Assert.Contains("$/" + VsoStandIn.Project + "/src", root.Folders.Select(f => f.Path));
         }
     }
 }

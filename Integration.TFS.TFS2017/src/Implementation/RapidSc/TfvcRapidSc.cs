@@ -212,7 +212,8 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
 
         /// <summary>
         /// Returns the tree under data.ServerPath, fully recursive, at the latest version. An empty
-        /// ServerPath is sent to the server as null.
+        /// ServerPath is sent to the server as null, which lists the project's root "$/" plus
+        /// data.ProjectName, and the tree is rooted there.
         /// </summary>
         public OperationResult GetFileStructure(RapidScData data, bool includeData = false)
         {
@@ -257,7 +258,7 @@ namespace Integration.TFS.TFS2017.Implementation.RapidSc
                     }
                 }
 
-                TfvcRapidScFolder folder = GetScItems(items, data.ServerPath);
+                TfvcRapidScFolder folder = GetScItems(items, string.IsNullOrEmpty(data.ServerPath) ? "$/" + data.ProjectName : data.ServerPath);
                 result = new OperationResult(OperationStatusTypes.Success, folder);
             }
             catch (Exception e)
