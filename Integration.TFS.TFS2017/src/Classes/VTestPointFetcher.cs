@@ -615,6 +615,7 @@ namespace Integration.TFS.TFS2017.Classes
                                                 testCaseIds.Add(testPoint.testCaseReference.Id);
                                                 TestPointMetaInfo processedMetaInfo = new TestPointMetaInfo();
                                                 processedMetaInfo.PointIds = new List<int>();
+                                                processedMetaInfo.PlanId = testPoint.TestPlan.Id;
                                                 processedMetaInfo.TestCaseId = testPoint.testCaseReference.Id;
                                                 processedMetaInfo.PointIds.Add(testPoint.Id);
                                                 testPointMetaInfos.Add(processedMetaInfo);

@@ -220,7 +220,7 @@ namespace Integration.TFS.TFS2017.Implementation
 
         /// <summary>
         /// Same as GetTestResultsByTestCaseIds, but each query is narrowed by the test case id
-        /// together with that info's test point ids.
+        /// together with that info's test point ids and their plan.
         /// </summary>
         public IList<TestCaseResult> GetTestResultsByTestPointMetaInfos(List<TestPointMetaInfo> infos)
         {
@@ -239,8 +239,8 @@ namespace Integration.TFS.TFS2017.Implementation
                     filter.AutomatedTestName = "";
                     filter.TestCaseId = info.TestCaseId;
                     filter.TestPointIds = info.PointIds;
-                    // The test plan id is always sent as 1, whatever plan the points come from.
-                    filter.TestPlanId = 1;
+                    // The test plan id is the plan the points come from.
+                    filter.TestPlanId = info.PlanId;
                     filter.TestResultsContext = new TestResultsContext();
                     query.ResultsFilter = filter;
                     Task<TestResultsQuery> task = new Task<TestResultsQuery>(() =>

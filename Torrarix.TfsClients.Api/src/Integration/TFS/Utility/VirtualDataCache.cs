@@ -80,6 +80,7 @@ namespace Integration.TFS.Utility
 
     public class TestPointMetaInfo
     {
+        public int PlanId { get; set; }
         public int TestCaseId { get; set; }
         public List<int> PointIds { get; set; }
     }
