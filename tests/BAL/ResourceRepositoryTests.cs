@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.ServiceModel.Web;
 using System.Text;
 using Newtonsoft.Json;
 using torneTo.BAL;
@@ -74,6 +75,18 @@ namespace torneTo.Tests.BAL
             List<ScFileItem> found = new ResourceRepository(server, "Scenario").GetScItems(new Dictionary<string, List<string>> { { "Usecase", new List<string> { useCase.id } } }, server);
 
             Assert.Equal(new[] { useCase.RelServerPath }, found.Select(item => item.RelServerPath));
+        }
+
+        [Fact]
+        public void AFolderAddedWhileTheTreeCannotBeReadFailsAndIsNotSaidToExist()
+        {
+            IPersistenceServer server = Connect();
+            var settings = server.ServerSettings.Settings;
+            RedisHelper.SaveInCache(new ScItemDirectoryUpdationModel { TFSProjectUri = settings["SetProjectUri"].ToString(), TeamName = settings["connectedteamfolder"].ToString(), ScFolderName = "SmartNote", FileType = "SmartNote" }.RedisScItemsKey, "not a tree", TimeSpan.FromMinutes(1));
+
+            var fault = Assert.Throws<WebFaultException<ExceptionDetails>>(() => new ResourceRepository(server, "SmartNote").AddFolder("Docs", "/", "SmartNote"));
+
+            Assert.Equal((int)WAStatusCode.FolderCreationFailed, fault.Detail.Status);
         }
 
         [Fact]

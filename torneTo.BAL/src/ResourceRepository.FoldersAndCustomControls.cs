@@ -225,9 +225,10 @@ namespace torneTo.BAL
                         {
                             Utility.Log(LogLevel.Error, "Folder already exists");
                         }
+                        bool existCheckFailed = existResult.OperationStatus == OperationStatusTypes.Failed;
                         ExceptionDetails exceptionDetails = new ExceptionDetails();
-                        exceptionDetails.Details = string.Format("{0} already exists", folderName);
-                        exceptionDetails.Status = (int)WAStatusCode.FolderAlreadyExists;
+                        exceptionDetails.Details = existCheckFailed ? string.Format("Failed to add {0} on server", folderName) : string.Format("{0} already exists", folderName);
+                        exceptionDetails.Status = (int)(existCheckFailed ? WAStatusCode.FolderCreationFailed : WAStatusCode.FolderAlreadyExists);
                         Utility.Log(LogLevel.Error, "ResourceRepository.AddFolder::End");
                         throw new WebFaultException<ExceptionDetails>(
                              exceptionDetails,
