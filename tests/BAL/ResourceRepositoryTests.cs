@@ -90,6 +90,19 @@ namespace torneTo.Tests.BAL
         }
 
         [Fact]
+        public void AFileAddedWhileTheTreeCannotBeReadFailsAndIsNotSaidToExist()
+        {
+            IPersistenceServer server = Connect();
+            var settings = server.ServerSettings.Settings;
+            RedisHelper.SaveInCache(new ScItemDirectoryUpdationModel { TFSProjectUri = settings["SetProjectUri"].ToString(), TeamName = settings["connectedteamfolder"].ToString(), ScFolderName = "SmartNote", FileType = "SmartNote" }.RedisScItemsKey, "not a tree", TimeSpan.FromMinutes(1));
+
+            var fault = Assert.Throws<WebFaultException<ExceptionDetails>>(() => new ResourceRepository(server, "SmartNote").AddFile("a", "/", "SmartNote", Content("note")));
+
+            Assert.NotEqual((int)WAStatusCode.BaselineAlreadyExist, fault.Detail.Status);
+            Assert.Equal("Failed to add a on server", fault.Detail.Details);
+        }
+
+        [Fact]
         public void ACopiedFolderIsInTheTreeBesideItsSourceWhoseFilesKeepTheirPaths()
         {
             var repository = new ResourceRepository(Connect(), "SmartNote");

@@ -100,14 +100,15 @@ namespace torneTo.BAL
             //Also, check if work item exists and have some mapped files.
             OperationResult fileExistsResult = mSourceControl.IsScItemAlreadyExist(scItemDirectoryUpdationModel);
 
-            // A failed existence check is treated the same as "already exists". Tag is cast to
-            // bool unguarded, so on a non-failed result it must hold a boolean, or the cast
-            // throws.
+            // A failed existence check stops the add as a failure (OperationFailed), not as
+            // "already exists". Tag is cast to bool unguarded, so on a non-failed result it must
+            // hold a boolean, or the cast throws.
             if (fileExistsResult.OperationStatus == OperationStatusTypes.Failed || (bool)fileExistsResult.Tag)
             {
+                bool existCheckFailed = fileExistsResult.OperationStatus == OperationStatusTypes.Failed;
                 DebugLogger.LogDebug("ResourceRepository.AddFile:: fileExistsResult.OperationStatus == Failed");
                 Utility.Log(LogLevel.Error, string.Format("{0} already exists", name));
-                throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("{0} already exists", name), Status = ErrorCodes.FileAlreadyExists }, HttpStatusCode.InternalServerError);
+                throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = existCheckFailed ? string.Format("Failed to add {0} on server", name) : string.Format("{0} already exists", name), Status = existCheckFailed ? ErrorCodes.OperationFailed : ErrorCodes.FileAlreadyExists }, HttpStatusCode.InternalServerError);
             }
             //Check if it is a folder
             string actualParentPath = GetServerPath(parFolder);
