@@ -41,6 +41,13 @@ namespace torneTo.Tests.UI
                     Json(workspace.SearchForTorneTo(word, "torneToWebTfsWorkItem/torneToWebTfsWorkItem").Result.Data) };
             }
 
+            /// <summary>The dashboard's baseline count (Common/GetCounts), asked twice as the dashboard asks it again.</summary>
+            public string[] BaselineCounts(string token)
+            {
+                var common = Tab(new CommonController(), "/Common/GetCounts", token);
+                return new[] { Json(common.GetCounts("torneToWebBaseline").Result.Data), Json(common.GetCounts("torneToWebBaseline").Result.Data) };
+            }
+
             public string WorkItemsAt(string token, int[] ids, int[] revisions)
             {
                 return Tab(new WorkItemManagementController(), "/WorkItemManagement/GetWorkItemByIds", token).GetWorkItemByIds(ids.ToList(), null, revisions: revisions.ToList());
@@ -181,6 +188,26 @@ namespace torneTo.Tests.UI
             reporting.Session["allreportingfiles"] = new Dictionary<string, Dictionary<string, ScItemCollection>> { ["http://127.0.0.1/tfs/OtherCollection"] = new Dictionary<string, ScItemCollection>() };
 
             Assert.Empty(reporting.FilesAndFolderCollection);
+        }
+
+        /// <summary>A UI that keeps its baselines per server (the ProjectUri state) counts the project's baselines, the first time and again.</summary>
+        [Fact]
+        public void TheDashboardCountsTheBaselinesOfAUiKeepingThemPerServer()
+        {
+            // A session of a team of its own, with one baseline.
+            string token = null;
+            BaselineProjectServiceTests.InCall(service =>
+            {
+                token = HttpContext.Current.Request.Headers["tokenkey"];
+                Assert.NotNull(service.CreateBaseline(new Baseline { BaselineLabel = "Release " + Guid.NewGuid().ToString("N"), RelServerPath = "/", SelectedWisIds = new List<int> { 1 }, Properties = new BaselineProperties() }, 0));
+            });
+            using (var services = ServiceHttpTests.Host<ResourceService, IResourceService>())
+            {
+                string[] counts = Common.SettingsDomain.Create<ConnectedTab>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(UriPartial.Authority),
+                    "ConfigurationStateFields", "Standalone, Tfs, ProjectUri").BaselineCounts(token);
+
+                Assert.All(counts, count => Assert.Equal(1, (int)JObject.Parse(count)["torneToWebBaseline"]["Count"]));
+            }
         }
 
         [Fact]

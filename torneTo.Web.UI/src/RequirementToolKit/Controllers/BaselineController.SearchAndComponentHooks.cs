@@ -284,7 +284,8 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                     if (!RedisHelper.KeyExist(this.TokenKey + ALL_BASELINES_JOB_ID))
                     {
                         // Fetched fresh through the file-management controller, which shares this
-                        // controller's context. The result is not kept in this getter.
+                        // controller's context. Its AfterPopulateFolderExplorer hook keeps the list
+                        // as BaselineInfoCollection.
                         var result = controller.GetFoldersAndFilesCollection(fileType, ComponentName.torneToWebBaseline.ToString(), false, false, false, false, false, "").Result;
                     }
                     else
@@ -312,15 +313,15 @@ namespace torneTo.Web.UI.RequirementToolKit.Controllers
                         }
                     }
                 }
-                // Only AllBaselines being null is checked here. If it is non-null but lacks this
-                // account or project key, the indexer throws KeyNotFoundException.
-                if (AllBaselines != null)
+                // Without an entry under this account and project, the list is the one kept as
+                // BaselineInfoCollection (under its own key); an empty collection when none is kept.
+                if (AllBaselines != null && AllBaselines.ContainsKey(acctName) && AllBaselines[acctName].ContainsKey(projectName))
                 {
                     return GetFileCollection(AllBaselines[acctName][projectName], "All");
                 }
                 else
                 {
-                    return new ScItemCollection();
+                    return GetFileCollection(BaselineInfoCollection, "All");
                 }
             }
         }
