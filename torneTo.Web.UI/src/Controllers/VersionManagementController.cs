@@ -570,7 +570,7 @@ namespace torneTo.Web.UI.Controllers
             MvcApplication.AppInsights.TrackEvent("Create Version " + fileType.ToString(), new Dictionary<string, string> { { "Module", componentName } });
             if (versionable != null)
             {
-                operationResult = versionable.BeforeOpenVersion();
+                operationResult = versionable.BeforeCreateVersion();
             }
             if (operationResult.OperationStatus == OperationStatusTypes.CancelledByUser)
             {
