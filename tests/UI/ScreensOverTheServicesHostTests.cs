@@ -55,6 +55,14 @@ namespace torneTo.Tests.UI
                 return JsonConvert.SerializeObject(versions.CompareVersion(comparison, FileType.SmartDocs, "torneToWebSmartDocs").Data);
             }
 
+            /// <summary>VersionManagement/CreateVersion and DeleteVersion of a Smart Docs document as the version screen posts them; their answers.</summary>
+            public string[] CreateAndDeleteVersion(string token, string path)
+            {
+                var versions = UiOverServices.Tab(new VersionManagementController(), "/VersionManagement/CreateVersion", token);
+                return new[] { JsonConvert.SerializeObject(versions.CreateVersion(JsonConvert.SerializeObject(new CreateVersion { FilePath = path, VersionName = "v1" }), "torneToWebSmartDocs", FileType.SmartDocs)?.Data),
+                    JsonConvert.SerializeObject(versions.DeleteVersion(path, "1", "torneToWebSmartDocs", FileType.SmartDocs)?.Data) };
+            }
+
             /// <summary>A delete on the SmartNote screen showing the file: the job the screen starts, run as JobController runs it, and the screen's reading of its answer.</summary>
             public string[] Delete(string token, string data, string path)
             {
@@ -103,6 +111,20 @@ namespace torneTo.Tests.UI
                 JObject compared = JObject.Parse(screens.CompareVersions(token, comparison));
                 Assert.True((bool)compared["result"]);
                 Assert.Contains(compared["data"], section => (string)section["title"] == "Sign-in");
+            }
+        }
+
+        /// <summary>A version made or deleted of a document no longer there (the services answer that nothing was done) is not shown as made or deleted.</summary>
+        [Fact]
+        public void AVersionOfADocumentNoLongerThereIsNotShownAsCreatedOrDeleted()
+        {
+            string token = BaselineProjectServiceTests.Connected();
+            HttpContext.Current = null;
+            using (ServiceHost services = Host<ResourceService>(UiTestContext.FreePort()))
+            {
+                var screens = Common.SettingsDomain.Create<Screens>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(UriPartial.Authority));
+
+                Assert.All(screens.CreateAndDeleteVersion(token, "/Gone " + Guid.NewGuid().ToString("N") + ".smd"), answer => Assert.DoesNotContain("\"result\":true", answer));
             }
         }
 

@@ -609,7 +609,7 @@ namespace torneTo.Web.UI.Controllers
                 versionManagementResult = this.CreateVersions(createVersionData, fileType);
             }
 
-            if (versionManagementResult != null)
+            if (versionManagementResult != null && versionManagementResult.OperationStatus)
             {
                 if (versionable != null)
                 {
@@ -678,7 +678,7 @@ namespace torneTo.Web.UI.Controllers
                 versionManagementResult = this.DeleteVersions(filePath, versionId, fileType);
             }
 
-            if (versionManagementResult != null)
+            if (versionManagementResult != null && versionManagementResult.OperationStatus)
             {
                 if (versionable != null)
                 {
