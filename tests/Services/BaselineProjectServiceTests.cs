@@ -13,6 +13,7 @@ using AzureDevOpsStandIn;
 using torneTo.BAL;
 using torneTo.Tests.Vso;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Persistence;
 using torneTo.Web.Services;
 using Xunit;
@@ -74,6 +75,27 @@ namespace torneTo.Tests.Services
                 var request = new UpdateWorkItemCollection { new UpdateWorkItemInfo { WorkItemIds = new List<int> { 2 } } };
                 Assert.Null(new ProjectService().GetWorkItemWithHtmlFields(request, false, 0));
                 Assert.Null(new ProjectService().GetWorkItemFieldsByWorkItemId(request, false, 0));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>An item asked as it stands in its package (not live) after an item with links: the earlier item's linked work items are still filled in.</summary>
+        [Fact]
+        public void LinkedWorkItemsOfAnItemAreFilledInWhenAPackagesItemFollowsIt()
+        {
+            Connected();
+            try
+            {
+                int feature = Tfs2017.Tfs2017ClientTests.Id("Sign-in"), story = Tfs2017.Tfs2017ClientTests.Id("User resets the password");
+                var packaged = new SmartDocsSection { TagSection = new RevSmartSectionTag { WorkItemInfo = new RevWorkItemInfo { WorkItemId = story, IsLive = false } } };
+                var collection = new WorkItemInfoCollection { new WorkItemInfo { WorkItemId = feature, RevisionNumber = 2 }, new WorkItemInfo { WorkItemId = story, RevisionNumber = 1, ContextSection = packaged } };
+
+                WorkItemInfo first = new ProjectService().GetWorkItemsInfoCollectionByRevisions(collection, ServerElementFetchLevel.BasicProps | ServerElementFetchLevel.Links, true)[0];
+                Assert.NotEmpty(first.WorkItemsDirectLinkInfo.LinkInfos);
+                Assert.All(first.WorkItemsDirectLinkInfo.LinkInfos, link => Assert.NotNull(link.LinkedWorkItemInfo));
             }
             finally
             {

@@ -2586,7 +2586,6 @@ namespace torneTo.Web.Services
                                     wiLinkInfo = new WorkItemDirectLinksInfo();
                                     wiLinkInfo.WorkItemId = serverElement.Id;
                                     linkInfos = new List<BAL.LinkInfo>();
-                                    linkedWorkItemIds.Clear();                                        
 
                                     OperationResult operationResult = varManagementRepo.GetLinkedWorkItemsInPackage(info.ContextSection);
                                     if( (operationResult != null) && (operationResult.OperationStatus == OperationStatusTypes.Success))
@@ -2599,7 +2598,7 @@ namespace torneTo.Web.Services
                                         {
                                             // A linked id is added only once per item, even if the
                                             // package lists it more than once.
-                                            if (!(linkedWorkItemIds.Contains(linkedWorkItem.Item1.WorkItemId)))
+                                            if (!(linkInfos.Exists(link => link.RelatedWorkItemId == linkedWorkItem.Item1.WorkItemId)))
                                             {
                                                 linkInfos.Add(new BAL.LinkInfo
                                                 {
