@@ -12,6 +12,7 @@ using Newtonsoft.Json.Linq;
 using torneTo.BAL;
 using torneTo.Tests.Services;
 using torneTo.Web.Common;
+using torneTo.Web.Common.Entities.RevisionLink;
 using torneTo.Web.Common.Entities.Variant_Management;
 using torneTo.Web.Services;
 using torneTo.Web.UI.Areas.SmartNote.Controllers;
@@ -46,6 +47,13 @@ namespace torneTo.Tests.UI
                 JToken variantId = created.SelectToken("newVaraints.targetVariantCollection[0].targetWorkItem.workItemId");
                 JObject commented = variantId == null ? null : JObject.FromObject(variants.UpdatedVariantComments((int)variantId, "reworded").Result.Data);
                 return JsonConvert.SerializeObject(new { created = created["success"], error = created["errorMessage"], commented = commented?["success"] });
+            }
+
+            /// <summary>The package screen's link of one package to another as its linked package upward.</summary>
+            public string LinkPackages(string token, string fromPackageId, string toPackageId)
+            {
+                var variants = UiOverServices.Tab(new VariantManagementController(), "/VariantManagement/CreateLinkedPackageLink", token);
+                return JsonConvert.SerializeObject(variants.CreateLinkedPackageLink(fromPackageId, toPackageId, "linked").Result.Data);
             }
 
             public string CompareVersions(string token, string comparison)
@@ -125,6 +133,40 @@ namespace torneTo.Tests.UI
                 var screens = Common.SettingsDomain.Create<Screens>("ServiceAddress", services.BaseAddresses[0].GetLeftPart(UriPartial.Authority));
 
                 Assert.All(screens.CreateAndDeleteVersion(token, "/Gone " + Guid.NewGuid().ToString("N") + ".smd"), answer => Assert.DoesNotContain("\"result\":true", answer));
+            }
+        }
+
+        /// <summary>The screen leaves the propagation out of its choice: the link takes the services' default, Direct.</summary>
+        [Fact]
+        public void PackagesLinkedFromTheScreenPropagateDirectly()
+        {
+            string token = BaselineProjectServiceTests.Connected();
+            RevVersionPackage from, to;
+            try
+            {
+                VariantManagementServiceTests.NewPackage(out _, out from, out _);
+                VariantManagementServiceTests.NewPackage(out _, out to, out _);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+            int port = UiTestContext.FreePort();
+            using (Host<VariantManagementService>(port))
+            {
+                var screens = Common.SettingsDomain.Create<Screens>("ServiceAddress", "http://127.0.0.1:" + port);
+
+                Assert.True((bool)JObject.Parse(screens.LinkPackages(token, from.Id, to.Id))["success"]);
+            }
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                RevVersionPackageLinkInfo linked = Assert.Single(new VariantManagementService().GetLinkedPackages(from.Id).UpLinks);
+                Assert.Equal(RevPropagationType.Direct, linked.PropagationType);
+            }
+            finally
+            {
+                HttpContext.Current = null;
             }
         }
 

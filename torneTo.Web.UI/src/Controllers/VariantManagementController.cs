@@ -1134,7 +1134,7 @@ namespace torneTo.Web.UI.Controllers
             string errorMessage = string.Empty;
 
             // The bool is written with ToString, so the query carries "True" or "False".
-            var parameters = $"/versionManagement/createLinkedPackageLink?fromPackageId={EscapeQueryValue(fromPackageId)}&toPackageId={EscapeQueryValue(toPackageId)}&comments={EscapeQueryValue(comments)}&upLink={upLink}";
+            var parameters = $"/versionManagement/createLinkedPackageLink?fromPackageId={EscapeQueryValue(fromPackageId)}&toPackageId={EscapeQueryValue(toPackageId)}&comments={EscapeQueryValue(comments)}&upLink={upLink}&propagationType=1";
 
             bool result = false;
 
