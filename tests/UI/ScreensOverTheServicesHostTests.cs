@@ -49,11 +49,12 @@ namespace torneTo.Tests.UI
                 return JsonConvert.SerializeObject(new { created = created["success"], error = created["errorMessage"], commented = commented?["success"] });
             }
 
-            /// <summary>The package screen's link of one package to another as its linked package upward.</summary>
-            public string LinkPackages(string token, string fromPackageId, string toPackageId)
+            /// <summary>The package screen's links of one package to another: as its linked package upward, and as its sub-package.</summary>
+            public string[] LinkPackages(string token, string fromPackageId, string toPackageId)
             {
                 var variants = UiOverServices.Tab(new VariantManagementController(), "/VariantManagement/CreateLinkedPackageLink", token);
-                return JsonConvert.SerializeObject(variants.CreateLinkedPackageLink(fromPackageId, toPackageId, "linked").Result.Data);
+                return new[] { JsonConvert.SerializeObject(variants.CreateLinkedPackageLink(fromPackageId, toPackageId, "linked").Result.Data),
+                    JsonConvert.SerializeObject(variants.CreateSubPackageLink(fromPackageId, toPackageId, "sub").Result.Data) };
             }
 
             public string CompareVersions(string token, string comparison)
@@ -136,7 +137,7 @@ namespace torneTo.Tests.UI
             }
         }
 
-        /// <summary>The screen leaves the propagation out of its choice: the link takes the services' default, Direct.</summary>
+        /// <summary>The screen leaves the propagation out of its choice: the links take the services' default, Direct.</summary>
         [Fact]
         public void PackagesLinkedFromTheScreenPropagateDirectly()
         {
@@ -156,13 +157,14 @@ namespace torneTo.Tests.UI
             {
                 var screens = Common.SettingsDomain.Create<Screens>("ServiceAddress", "http://127.0.0.1:" + port);
 
-                Assert.True((bool)JObject.Parse(screens.LinkPackages(token, from.Id, to.Id))["success"]);
+                Assert.All(screens.LinkPackages(token, from.Id, to.Id), answer => Assert.True((bool)JObject.Parse(answer)["success"]));
             }
             BaselineProjectServiceTests.Connected();
             try
             {
                 RevVersionPackageLinkInfo linked = Assert.Single(new VariantManagementService().GetLinkedPackages(from.Id).UpLinks);
                 Assert.Equal(RevPropagationType.Direct, linked.PropagationType);
+                Assert.Equal(RevPropagationType.Direct, Assert.Single(new VariantManagementService().GetSubPackages(from.Id)).PropagationType);
             }
             finally
             {

@@ -995,7 +995,7 @@ namespace torneTo.Web.UI.Controllers
 
             // An omitted comment still sends "comments=" with an empty value, because
             // EscapeQueryValue turns "" into "".
-            var parameters = $"/versionManagement/createSubPackageLink?fromPackageId={EscapeQueryValue(fromPackageId)}&toPackageId={EscapeQueryValue(toPackageId)}&comments={EscapeQueryValue(comments)}";
+            var parameters = $"/versionManagement/createSubPackageLink?fromPackageId={EscapeQueryValue(fromPackageId)}&toPackageId={EscapeQueryValue(toPackageId)}&comments={EscapeQueryValue(comments)}&propagationType=1";
 
             bool result = false;
 
