@@ -100,7 +100,8 @@ namespace torneTo.Web.Services
         SmartDocsResult LockHierarchy([FromBodyAttribute]VersionPackageSmartDocsDTO vpSmDto, float tzOffset = 0);
 
         /// <summary>
-        /// upLink defaults to true and propagationType to 1.
+        /// upLink is meant as true and propagationType as 1 by default, but a query value left out
+        /// binds as false and 0, so callers send both.
         /// </summary>
         [OperationContract(Name = "createLinkedPackageLink")]
         [WebInvoke(UriTemplate = "versionManagement/createLinkedPackageLink?fromPackageId={fromPackageId}&toPackageId={toPackageId}&comments={comments}&upLink={upLink}&propagationType={propagationType}", Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
@@ -115,7 +116,8 @@ namespace torneTo.Web.Services
         RevVersionPackageLinkInfoDual GetLinkedPackages(string fromPackageId, string versionId = "");
 
         /// <summary>
-        /// Uses DELETE, so clients must send that verb; upLink defaults to true as on creation.
+        /// Uses DELETE, so clients must send that verb; upLink is meant as true by default, as on
+        /// creation, but one left out binds as false, so callers send it.
         /// </summary>
         [OperationContract(Name = "removeLinkedPackageLink")]
         [WebInvoke(UriTemplate = "versionManagement/removeLinkedPackageLink?fromPackageId={fromPackageId}&toPackageId={toPackageId}&upLink={upLink}", Method = "DELETE", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
