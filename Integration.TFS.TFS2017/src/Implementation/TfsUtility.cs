@@ -320,6 +320,22 @@ namespace Integration.TFS.TFS2017.Implementation
         }
 
         /// <summary>
+        /// Opens the configuration server with the caller's token, or else with its credentials as
+        /// basic or Windows ones, as GetTeams and GetProjectList open it.
+        /// </summary>
+        private static TfsConfigurationServer OpenConfigurationServer(Uri serverUri, ICredentials credentials, string accessToken)
+        {
+            TfsConfigurationServer tcs = new TfsConfigurationServer(serverUri);
+            if (credentials == null)
+                tcs.ClientCredentials = new VssOAuthAccessTokenCredential(accessToken);
+            else if (IsTfsServiceCredentials(serverUri, credentials))
+                tcs.ClientCredentials = new VssBasicCredential(credentials);
+            else
+                tcs.Credentials = credentials;
+            return tcs;
+        }
+
+        /// <summary>
         /// True only for a NetworkCredential with an empty domain against an https host ending in
         /// "visualstudio.com" or "dev.azure.com". Callers send such credentials as
         /// VssBasicCredential and everything else as Windows credentials. serverUri is only
@@ -619,15 +635,8 @@ namespace Integration.TFS.TFS2017.Implementation
             try
             {
                
-                // The server is opened with the caller's token, or else with its credentials as
-                // basic or Windows ones; the collection takes them from the server.
-                TfsConfigurationServer tcs = new TfsConfigurationServer(serverUri);
-                if (credentials == null)
-                    tcs.ClientCredentials = new VssOAuthAccessTokenCredential(accessToken);
-                else if (IsTfsServiceCredentials(serverUri, credentials))
-                    tcs.ClientCredentials = new VssBasicCredential(credentials);
-                else
-                    tcs.Credentials = credentials;
+                // The collection takes the caller's token or credentials from the server.
+                TfsConfigurationServer tcs = OpenConfigurationServer(serverUri, credentials, accessToken);
                 TfsTeamProjectCollection tpc = tcs.GetTeamProjectCollection(projectCollectionGuid);
                 IProcessTemplates pts = (IProcessTemplates)tpc.GetService(typeof(IProcessTemplates));
                 // The result is an array of template names in the order the server returns the
@@ -664,15 +673,8 @@ namespace Integration.TFS.TFS2017.Implementation
             OperationResult operationResult = null;
             try
             {
-                // The server is opened with the caller's token, or else with its credentials as
-                // basic or Windows ones; the collection takes them from the server.
-                TfsConfigurationServer tcs = new TfsConfigurationServer(serverUri);
-                if (credentials == null)
-                    tcs.ClientCredentials = new VssOAuthAccessTokenCredential(accessToken);
-                else if (IsTfsServiceCredentials(serverUri, credentials))
-                    tcs.ClientCredentials = new VssBasicCredential(credentials);
-                else
-                    tcs.Credentials = credentials;
+                // The collection takes the caller's token or credentials from the server.
+                TfsConfigurationServer tcs = OpenConfigurationServer(serverUri, credentials, accessToken);
                 TfsTeamProjectCollection tpc = tcs.GetTeamProjectCollection(projectCollectionGuid);
                 VersionControlServer vcs = tpc.GetService<VersionControlServer>();
                 ICommonStructureService iCss = tpc.GetService<ICommonStructureService>();
