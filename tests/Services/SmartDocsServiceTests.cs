@@ -294,39 +294,18 @@ namespace torneTo.Tests.Services
         public void SmartReportOfWorkItemIdsComesBackAsAWordDocument()
         {
             BaselineProjectServiceTests.Connected();
-            string report = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            try
-            {
-                const string title = "<Property refName=\"System.Title\" label=\"Title\"/>";
-                File.WriteAllText(report, "<SmartReport><WorkItem type=\"User Story\">" + title + "</WorkItem></SmartReport>");
-                File.WriteAllText(Path.ChangeExtension(report, ".css"), "div { color: black; }");
-
-                ExportFileResult result = new ProjectService().GetSmartReportByWorkItemIds(new List<int> { 2, 3 }, report, Path.ChangeExtension(report, ".css"), "http://127.0.0.1/wi/", string.Empty, false, false, true, string.Empty, string.Empty, 0);
-
-                Assert.True(result.Success);
-                string text = WordText(result.FilesPath.DocsStream);
-                Assert.Contains("User signs in with a password", text);
-                Assert.Contains("User resets the password", text);
-            }
-            finally
-            {
-                File.Delete(report);
-                File.Delete(Path.ChangeExtension(report, ".css"));
-                HttpContext.Current = null;
-            }
+            AssertTitleReportOfStories2And3(report =>
+                new ProjectService().GetSmartReportByWorkItemIds(new List<int> { 2, 3 }, report, Path.ChangeExtension(report, ".css"), "http://127.0.0.1/wi/", string.Empty, false, false, true, string.Empty, string.Empty, 0));
         }
+
         /// <summary>The smart report job keeps the report it made as its job result.</summary>
         [Fact]
         public void SmartReportJobKeepsItsReportAsTheJobResult()
         {
             string token = BaselineProjectServiceTests.Connected();
-            string report = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            try
+            AssertTitleReportOfStories2And3(report =>
             {
-                File.WriteAllText(report, "<SmartReport><WorkItem type=\"User Story\"><Property refName=\"System.Title\" label=\"Title\"/></WorkItem></SmartReport>");
-                File.WriteAllText(Path.ChangeExtension(report, ".css"), "div { color: black; }");
                 string jobGuid = Guid.NewGuid().ToString();
-
                 new SmartDocsService().GenerateSmartReportJob(token, jobGuid, CommonUtility.Serialize(new SmartReportParamCollection
                 {
                     WorkItemList = new List<SmartReportParam> { new SmartReportParam { WorkItemId = 2 }, new SmartReportParam { WorkItemId = 3 } },
@@ -335,7 +314,22 @@ namespace torneTo.Tests.Services
 
                 JobResultData job = CommonUtility.Deserialize<JobResultData>(RedisHelper.LoadFromCache("jobresultprefix" + jobGuid));
                 Assert.Equal(JobStatusTypes.Success, job.Status);
-                ExportFileResult result = CommonUtility.Deserialize<ExportFileResult>(job.Result);
+                return CommonUtility.Deserialize<ExportFileResult>(job.Result);
+            });
+        }
+
+        /// <summary>Writes a report template of each story's title (and its css), has <paramref name="makeReport"/> make the
+        /// report of stories 2 and 3 from it, and checks that the Word file holds both titles.</summary>
+        private static void AssertTitleReportOfStories2And3(Func<string, ExportFileResult> makeReport)
+        {
+            string report = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                File.WriteAllText(report, "<SmartReport><WorkItem type=\"User Story\"><Property refName=\"System.Title\" label=\"Title\"/></WorkItem></SmartReport>");
+                File.WriteAllText(Path.ChangeExtension(report, ".css"), "div { color: black; }");
+
+                ExportFileResult result = makeReport(report);
+
                 Assert.True(result.Success);
                 string text = WordText(result.FilesPath.DocsStream);
                 Assert.Contains("User signs in with a password", text);

@@ -142,29 +142,28 @@ namespace torneTo.Tests.Vso
         [Fact]
         public void CreatingATaskInAStateItsTypeLacksComesToAnEnd()
         {
-            var http = new WorkItemTrackingHttpClient(VsoStandIn.Collection, new VssCredentials(new VssOAuthAccessTokenCredential(VsoStandIn.Token)));
-            var doc = new JsonPatchDocument
+            AssertCreatingATaskComesToAnEndUnmade(new JsonPatchDocument
             {
                 new JsonPatchOperation { Operation = Operation.Add, Path = "/fields/System.Title", Value = "Close the sign-in task" },
                 new JsonPatchOperation { Operation = Operation.Add, Path = "/fields/System.State", Value = "Resolved" }
-            };
-            var fields = new Dictionary<string, List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemField>> { ["Task"] = http.GetFieldsAsync().Result };
-            var create = System.Threading.Tasks.Task.Run(() => http.CreateWorkItemsAsync(new Dictionary<string, string>(), VsoStandIn.Store.FindProject(VsoStandIn.Project).Id, new List<string> { "Task" }, new List<JsonPatchDocument> { doc }, fields, null));
-
-            Assert.True(create.Wait(30000));
-            Assert.DoesNotContain(create.Result, r => r.OperationStatus == OperationStatusTypes.Success);
+            });
         }
 
         [Fact]
         public void CreatingATaskWhoseFieldOfAnotherTypeIsRefusedComesToAnEnd()
         {
-            var http = new WorkItemTrackingHttpClient(VsoStandIn.Collection, new VssCredentials(new VssOAuthAccessTokenCredential(VsoStandIn.Token)));
             // The server refuses the tags (plain text, a type with no default) on each try.
-            var doc = new JsonPatchDocument
+            AssertCreatingATaskComesToAnEndUnmade(new JsonPatchDocument
             {
                 new JsonPatchOperation { Operation = Operation.Add, Path = "/fields/System.Title", Value = "Tag the sign-in task" },
                 new JsonPatchOperation { Operation = Operation.Test, Path = "/fields/System.Tags", Value = "sign-in" }
-            };
+            });
+        }
+
+        /// <summary>Creates a task from <paramref name="doc"/>, which the server refuses, and checks that the call ends within 30 s, unmade.</summary>
+        private static void AssertCreatingATaskComesToAnEndUnmade(JsonPatchDocument doc)
+        {
+            var http = new WorkItemTrackingHttpClient(VsoStandIn.Collection, new VssCredentials(new VssOAuthAccessTokenCredential(VsoStandIn.Token)));
             var fields = new Dictionary<string, List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemField>> { ["Task"] = http.GetFieldsAsync().Result };
             var create = System.Threading.Tasks.Task.Run(() => http.CreateWorkItemsAsync(new Dictionary<string, string>(), VsoStandIn.Store.FindProject(VsoStandIn.Project).Id, new List<string> { "Task" }, new List<JsonPatchDocument> { doc }, fields, null));
 
