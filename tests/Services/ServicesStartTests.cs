@@ -100,6 +100,24 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void ConnectToAProjectTheServerDoesNotHaveIsRefusedAndItsStatusIsAnErrorInConnection()
+        {
+            Request("tokenkey", SignIn(), "SetServerUri", ServerUri, "SetProjectUri", "5a1e0000-0000-0000-0000-0000000000ff", "ScRootFolder", "NoSuchProject",
+                "connectedteamfolder", "SampleProject Team", "connectedteamguid", "5a1e0000-0000-0000-0000-000000000003",
+                "SetCollectionName", "DefaultCollection", "collectionId", "5a1e0000-0000-0000-0000-000000000001");
+            try
+            {
+                var fault = Assert.Throws<WebFaultException<ExceptionDetails>>(() => new AuthenticationService().Connect());
+                Assert.Equal((int)WAStatusCode.ServerIssue, fault.Detail.Status);
+                Assert.Equal(ProjectStatus.ErrorInConnection, new AuthenticationService().GetTfsProjectConnectionStatus());
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void TwoSignInsPendingAtTheOAuthServiceAtOnceEachEndWithTheirOwnUser()
         {
             // The services' settings of the current request, set as for the OAuth service; left as they were at the end.

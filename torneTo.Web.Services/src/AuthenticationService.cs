@@ -253,6 +253,13 @@ namespace torneTo.Web.Services
                                 tfsProjectInfo.ConnectedTeamIsDefault = server.CheckConnectedTeamIsDefault();
                                 DebugLogger.LogThreadEnd(parentThreadId, "AuthenticationService", "Connection Created and Project Info Set");
                             }
+                            else
+                            {
+                                RedisHelper.SaveInCache(accessTokenKey + "ProjectConnectionKey", "ErrorInConnection");
+                                exceptionDetails.Details = result.ExceptionObject != null ? result.ExceptionObject.Message : result.Tag is WAStatusCode ? result.Message : "Failed to Create Persistance Server";
+                                exceptionDetails.Status = result.Tag is WAStatusCode ? (int)(WAStatusCode)result.Tag : (int)WAStatusCode.ServerIssue;
+                                throw faultException;
+                            }
                         }
                     }
                     else
