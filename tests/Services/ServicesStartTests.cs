@@ -118,6 +118,20 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void ATokenUpdateOfASessionNotYetConnectedToAProjectSucceeds()
+        {
+            Request("tokenkey", SignIn(), "oauthtoken", "alice-token");
+            try
+            {
+                Assert.True(new AuthenticationService().UpdateOAuthAccessToken());
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void TwoSignInsPendingAtTheOAuthServiceAtOnceEachEndWithTheirOwnUser()
         {
             // The services' settings of the current request, set as for the OAuth service; left as they were at the end.

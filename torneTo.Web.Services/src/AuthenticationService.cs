@@ -1675,7 +1675,8 @@ namespace torneTo.Web.Services
                     Dictionary<string, object> persistenceCredentials = new Dictionary<string, object>();
                     persistenceCredentials.Add("CreoAuthAccessToken", oAuthAccessToken);
                     persistenceCredentials.Add("CreUserName", session.User.Login);
-                    OperationResult result = session.PersistenceServer.UpdateServerCredentials(persistenceCredentials);
+                    // A session not yet connected has no persistence server: its user's token above is what Connect uses.
+                    OperationResult result = session.PersistenceServer == null ? new OperationResult(OperationStatusTypes.Success) : session.PersistenceServer.UpdateServerCredentials(persistenceCredentials);
                     isOAuthAccessTokenUpdated = (result.OperationStatus == OperationStatusTypes.Success);
                 }
                 else
