@@ -62,5 +62,28 @@ namespace torneTo.Tests.BAL
                 HttpContext.Current = null;
             }
         }
+
+        /// <summary>Two source relations naming the same target stop the baseline's XML: the create fails and stores no part of it.</summary>
+        [Fact]
+        public void ABaselineWhoseXmlCannotBeBuiltIsAFailedCreate()
+        {
+            BaselineProjectServiceTests.Connected();
+            try
+            {
+                IPersistenceServer server = BALCommon.GetPersistenceServer();
+                string label = "B" + Guid.NewGuid().ToString("N");
+                var items = new WorkItemInfoCollection { new WorkItemInfo { WorkItemId = 1, RevisionNumber = 1 }, new WorkItemInfo { WorkItemId = 2, RevisionNumber = 1 } };
+                var sources = new WorkItemRevisionRelationCollection { new WorkItemRevisionRelation { WorkItemId = 5, RevisionId = 1, TargetWorkItemId = 1 }, new WorkItemRevisionRelation { WorkItemId = 6, RevisionId = 1, TargetWorkItemId = 1 } };
+                var repository = new BaselineRepository(server);
+
+                OperationResult created = repository.CreateBaseLine(label, "/", null, null, null, null, null, null, null, items, sources, new BaselineProperties(), double.NaN, false, -1, null, null, null, null).Result;
+                Assert.Equal(OperationStatusTypes.Failed, created.OperationStatus);
+                Assert.Throws<CustomWebServiceException>(() => repository.GetBaseline("/" + label + ".baseline"));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
     }
 }

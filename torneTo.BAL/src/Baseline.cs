@@ -976,7 +976,7 @@ namespace torneTo.BAL
 				if (mSourceWiIdsRev != null)
 				{
 					// SingleOrDefault throws if two relations share the same TargetWorkItemId.
-					// GenerateXml catches that and returns the XML built up to that point.
+					// GenerateXml logs that and rethrows it, so no partial document is stored.
 					workItemRevisionRelation = mSourceWiIdsRev.SingleOrDefault((WorkItemRevisionRelation w) => w.TargetWorkItemId == item.WorkItemId);
 				}
 				if (workItemRevisionRelation != null)
@@ -1011,8 +1011,8 @@ namespace torneTo.BAL
 
 		/// <summary>
 		/// Sections are written as label, properties, direct-links flag, links, then work items.
-		/// The reader finds sections by name, so only the order inside each WI matters. On an
-		/// exception, the partly built document is still returned.
+		/// The reader finds sections by name, so only the order inside each WI matters. An
+		/// exception is logged and rethrown, so a partly built document is never returned.
 		/// </summary>
 		internal string GenerateXml()
 		{
@@ -1030,6 +1030,7 @@ namespace torneTo.BAL
 			catch (Exception e)
 			{
 				DebugLogger.LogError(e, e.Message);
+				throw;
 			}
 			DebugLogger.LogDebug("Baseline.GenerateXml::End");
 			return xmlDocument.InnerXml;
