@@ -424,12 +424,6 @@ namespace torneTo.BAL
                 {
                     workItemComparer.WorkItemComparerParams.MatchLinkTimeToFileCreationTime = matchLinkTimeToFileCreationTime;
 
-                    if (workItemComparer.WorkItemComparerParams.FirstBaselineWorkItemRevisionNumber == workItemComparer.WorkItemComparerParams.FirstRevisionId &&
-                        workItemComparer.WorkItemComparerParams.IsDirectLinksExists && string.Compare(componentName, CONST_BASELINE_COMPONENT_NAME, StringComparison.CurrentCulture) == 0)
-                    {
-                        workItemComparer.WorkItemComparerParams.IsSkipThreeSholdTimeComparison = true;
-                    }
-
                     if (workItemsDirectLinksInfo != null)
                     {
                         workItemComparer.WorkItemComparerParams.IsDirectLinksExists = workItemsDirectLinksInfo.IsFirstItemDirectLinksExist ? workItemsDirectLinksInfo.IsFirstItemDirectLinksExist : useSecondWiAsofLinks;
@@ -439,6 +433,12 @@ namespace torneTo.BAL
                         workItemComparer.WorkItemComparerParams.ComparingWithCurrentVersion = workItemsDirectLinksInfo.IsCompareWithCurrentVersion ? workItemsDirectLinksInfo.IsCompareWithCurrentVersion : false;
                         workItemComparer.WorkItemComparerParams.UseFirstWiAsofLinks = useFirstWiAsofLinks;
                         workItemComparer.WorkItemComparerParams.UseSecondWiAsofLinks = useSecondWiAsofLinks;
+                    }
+
+                    if (workItemComparer.WorkItemComparerParams.FirstBaselineWorkItemRevisionNumber == workItemComparer.WorkItemComparerParams.FirstRevisionId &&
+                        workItemComparer.WorkItemComparerParams.IsDirectLinksExists && string.Compare(componentName, CONST_BASELINE_COMPONENT_NAME, StringComparison.CurrentCulture) == 0)
+                    {
+                        workItemComparer.WorkItemComparerParams.IsSkipThreeSholdTimeComparison = true;
                     }
 
                     bool isIncludeLinkType;
