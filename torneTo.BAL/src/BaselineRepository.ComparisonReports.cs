@@ -195,16 +195,16 @@ namespace torneTo.BAL
             {
                 bool isNullSecondItem = false;
                 // If nothing at all came back for the next revisions, every item falls back to its
-                // snapshot revision. A null entry is replaced by its snapshot revision, so an item
-                // that was never edited compares to itself. Both lists are assumed to be aligned
-                // by index.
+                // snapshot revision, as do the items past the end of a shorter answer. A null entry
+                // is replaced by its snapshot revision, so an item that was never edited compares
+                // to itself. Both lists are assumed to be aligned by index.
                 if (firstWorkItemsWithNextRev.Count == 0)
                 {
                     isNullSecondItem = true;
                 }
                 for (int index = 0; index < firstWorkItemRevisionsList.Count(); index++)
                 {
-                    if (isNullSecondItem)
+                    if (isNullSecondItem || index >= firstWorkItemsWithNextRev.Count)
                     {
                         firstWorkItemsWithNextRev.Add(firstWorkItemsWithCurrentRev[index]);
                     }
@@ -375,7 +375,7 @@ namespace torneTo.BAL
                     }
                     for (int index = 0; index < secondWorkItemRevisionsList.Count(); index++)
                     {
-                        if (isNullSecondItem)
+                        if (isNullSecondItem || index >= secondWorkItemsNext.Count)
                         {
                             secondWorkItemsNext.Add(secondWorkItemsList[index]);
                         }
@@ -614,15 +614,16 @@ namespace torneTo.BAL
             try
             {
                 bool isNullNextItem = false;
-                // If nothing came back for the next revisions, or an entry is null, the item falls
-                // back to its snapshot revision. Errors are logged and the comparison continues.
+                // If nothing came back for the next revisions, or an entry is null or past the end
+                // of a shorter answer, the item falls back to its snapshot revision. Errors are
+                // logged and the comparison continues.
                 if (firstWorkItemsWithNextRev.Count == 0)
                 {
                     isNullNextItem = true;
                 }
                 for (int index = 0; index < firstWorkItemCount; index++)
                 {
-                    if (isNullNextItem)
+                    if (isNullNextItem || index >= firstWorkItemsWithNextRev.Count)
                     {
                         firstWorkItemsWithNextRev.Add(firstWorkItemsList[index]);
                     }
