@@ -82,6 +82,16 @@ namespace torneTo.Tests.UI
                 packages.LoginUserInfo = new TfsUserInfo { Id = "5a1e0000-0000-0000-0000-0000000000a1", AccountName = "alice", DisplayName = "Alice Admin", EmailAddress = "alice@sample.local", DomainName = "SAMPLE" };
                 return Json(packages.CreatePackageVariant(sourcePackageId, name, "/", template, createSubPkgVariant: true, prefix: "v_").Data);
             }
+
+            /// <summary>The report's sections (a component and a report path each) as the reporting screen posts them, each path encrypted and Base64URL-encoded.</summary>
+            public string SmartSections(string token, string[] componentsAndReportPaths)
+            {
+                Func<string, string> posted = path => Convert.ToBase64String(Encoding.UTF8.GetBytes(CommonUtility.EncryptString(path, "<passphrase>", "<salt>", "MD5", 3, "<initial-vector>", 256))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+                var sections = new Web.Common.Entities.Report.SmartSectionCollection();
+                for (int i = 0; i < componentsAndReportPaths.Length; i += 2)
+                    sections.Add(new Web.Common.Entities.Report.SmartSection { ComponentName = componentsAndReportPaths[i], ReportPath = posted(componentsAndReportPaths[i + 1]), CssPath = posted("/nonexistent/Report.css"), QueryGuid = Guid.Empty.ToString() });
+                return Json(Tab(new Web.UI.Areas.Reporting.Controllers.ReportingController(), "/Reporting/Reporting/GetSmartSectionsHtmlFromTask", token).GetSmartSectionsHtmlFromTask(sections).Result.Data);
+            }
         }
 
         /// <summary>Calls the services in process on alice's connected session; answers her token.</summary>
@@ -188,6 +198,29 @@ namespace torneTo.Tests.UI
             reporting.Session["allreportingfiles"] = new Dictionary<string, Dictionary<string, ScItemCollection>> { ["http://127.0.0.1/tfs/OtherCollection"] = new Dictionary<string, ScItemCollection>() };
 
             Assert.Empty(reporting.FilesAndFolderCollection);
+        }
+
+        [Fact]
+        public void AReportGroupWhoseCallFailsKeepsTheOtherGroupsSections()
+        {
+            string token = Connected();
+            string notAReport = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(notAReport, "plain text");
+            try
+            {
+                using (var services = ServiceHttpTests.Host<ReportingService, IReportingService>())
+                {
+                    // A query section whose report is gone, and a traceability section whose report is no report: the traceabilities' call fails.
+                    string answer = ConnectedTab.Over(services).SmartSections(token, new[] { null, "/nonexistent/Missing.xml", "torneToWebTraceability", notAReport });
+
+                    // The query section's entry is still answered.
+                    Assert.Single(JToken.Parse(answer));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(notAReport);
+            }
         }
 
         /// <summary>A UI that keeps its baselines per server (the ProjectUri state) counts the project's baselines, the first time and again.</summary>

@@ -334,10 +334,9 @@ namespace torneTo.Web.UI.Areas.Reporting.Controllers
                     var taskResult = task.Value.Result;
 
                     var taskResultHTMLList = new List<string>();
-                    // ExecuteReport returns null on any failure, so enumerating taskResult would
-                    // throw here. That exception is caught by the outer catch, which returns an
-                    // empty JsonResult.
-                    foreach (var result in taskResult)
+                    // ExecuteReport returns null on any failure. That group is read as one with no
+                    // results, so the sections of the other groups are still returned.
+                    foreach (var result in taskResult ?? new SmartReportResultCollection())
                     {
                         if (result.IsSuccess)
                         {
