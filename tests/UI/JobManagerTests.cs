@@ -51,6 +51,17 @@ namespace torneTo.Tests.UI
         }
 
         [Fact]
+        public void AWaitOnAJobWaitingForItsParentEndsOnceTheJobHasRun()
+        {
+            var release = new ManualResetEventSlim();
+            string parentJobId = JobManager.Add(() => release.Wait());
+            string jobId = JobManager.Add(parentJobId, () => release.Wait());
+            System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => release.Set());
+
+            Assert.Equal(JobStates.Succeeded, JobManager.WaitWhileSucceeded(jobId));
+        }
+
+        [Fact]
         public void AWatcherOfACancelledJobEnds()
         {
             var release = new ManualResetEventSlim();

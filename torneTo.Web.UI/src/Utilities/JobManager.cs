@@ -136,7 +136,7 @@ namespace torneTo.Web.UI.Utilities
                 JobStates jobStatus = GetJobState(jobId);
                 try
                 {
-                    if (jobStatus == JobStates.Queued || jobStatus == JobStates.Processing)
+                    if (jobStatus == JobStates.Queued || jobStatus == JobStates.Processing || jobStatus == JobStates.WaitingForParentTask)
                     {
                         do
                         {
