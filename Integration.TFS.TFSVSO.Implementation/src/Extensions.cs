@@ -282,9 +282,10 @@ namespace Integration.TFS.TFSVSO.Implementation
                                         // A default the server has already refused for this
                                         // field is not sent again, nor one made anew each pass
                                         // (a bare object, the current time), so the retries come
-                                        // to an end.
+                                        // to an end, with the item's failure.
                                         if (docList[i].Exists(o => o.Path == "/fields/" + tempField.ReferenceName && (Equals(o.Value, value) || addedDefaults.Contains(o))))
                                         {
+                                            operationResultList.Add(new OperationResult(OperationStatusTypes.Failed, null, ex));
                                             continue;
                                         }
 
@@ -309,6 +310,10 @@ namespace Integration.TFS.TFSVSO.Implementation
                                         var createWorkItemTask = workItemTrackingHttpClient.CreateWorkItemAsync(docList[i], projectGuid, workItemTypes[i]);
                                         newWorkitemTasks.Add(createWorkItemTask);
                                     }
+                                    else
+                                    {
+                                        operationResultList.Add(new OperationResult(OperationStatusTypes.Failed, null, ex));
+                                    }
                                 }
                                 catch (Exception ex1)
                                 {
@@ -317,8 +322,8 @@ namespace Integration.TFS.TFSVSO.Implementation
                             }
                             else
                             {
-                                // Only a message that starts with TF237111 is reported; any other
-                                // non-field error is dropped without a result.
+                                // A message that starts with TF237111 is reported with its 218
+                                // status; any other non-field error as a plain failure.
                                 if (exceptionMessage.IndexOf("TF237111", StringComparison.CurrentCulture) == 0)
                                 {
                                     // The 218 status is carried in the error details for the
@@ -326,6 +331,10 @@ namespace Integration.TFS.TFSVSO.Implementation
                                     var opr = new ExceptionDetails() { Details = exceptionMessage, Status = 218 };
 
                                     operationResultList.Add(new OperationResult(OperationStatusTypes.Failed, opr));
+                                }
+                                else
+                                {
+                                    operationResultList.Add(new OperationResult(OperationStatusTypes.Failed, null, ex));
                                 }
                             }
                         }

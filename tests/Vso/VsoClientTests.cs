@@ -160,7 +160,7 @@ namespace torneTo.Tests.Vso
             });
         }
 
-        /// <summary>Creates a task from <paramref name="doc"/>, which the server refuses, and checks that the call ends within 30 s, unmade.</summary>
+        /// <summary>Creates a task from <paramref name="doc"/>, which the server refuses, and checks that the call ends within 30 s, unmade, with the task's failure.</summary>
         private static void AssertCreatingATaskComesToAnEndUnmade(JsonPatchDocument doc)
         {
             var http = new WorkItemTrackingHttpClient(VsoStandIn.Collection, new VssCredentials(new VssOAuthAccessTokenCredential(VsoStandIn.Token)));
@@ -168,7 +168,16 @@ namespace torneTo.Tests.Vso
             var create = System.Threading.Tasks.Task.Run(() => http.CreateWorkItemsAsync(new Dictionary<string, string>(), VsoStandIn.Store.FindProject(VsoStandIn.Project).Id, new List<string> { "Task" }, new List<JsonPatchDocument> { doc }, fields, null));
 
             Assert.True(create.Wait(30000));
-            Assert.DoesNotContain(create.Result, r => r.OperationStatus == OperationStatusTypes.Success);
+            Assert.Equal(OperationStatusTypes.Failed, Assert.Single(create.Result).OperationStatus);
+        }
+
+        [Fact]
+        public void CreatingAWorkItemOfATypeTheProjectLacksAnswersItsFailure()
+        {
+            var http = new WorkItemTrackingHttpClient(VsoStandIn.Collection, new VssCredentials(new VssOAuthAccessTokenCredential(VsoStandIn.Token)));
+            var doc = new JsonPatchDocument { new JsonPatchOperation { Operation = Operation.Add, Path = "/fields/System.Title", Value = "Plan the sign-in epic" } };
+            var results = http.CreateWorkItemsAsync(new Dictionary<string, string>(), VsoStandIn.Store.FindProject(VsoStandIn.Project).Id, new List<string> { "Epic" }, new List<JsonPatchDocument> { doc }, new Dictionary<string, List<Microsoft.TeamFoundation.WorkItemTracking.WebApi.Models.WorkItemField>>(), null);
+            Assert.Equal(OperationStatusTypes.Failed, Assert.Single(results).OperationStatus);
         }
 
         [Fact]
