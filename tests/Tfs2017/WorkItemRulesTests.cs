@@ -74,6 +74,27 @@ namespace torneTo.Tests.Tfs2017
         }
 
         [Fact]
+        public void AQueryForTheIterationAfterTheLastStillAnswersItsOtherClause()
+        {
+            // A team of the second project whose current iteration is the project's last root iteration.
+            const string second = AzureDevOpsStandIn.HostStore.SecondProject;
+            var store = VsoStandIn.Store;
+            Guid team = Guid.NewGuid();
+            lock (store)
+            {
+                store.Nodes.Add(new AzureDevOpsStandIn.NodeRecord { Id = store.Nodes.Max(n => n.Id) + 1, Identifier = Guid.NewGuid(), Project = second, StructureType = "Iteration", Path = second + "\\Sprint 3", StartDate = DateTime.UtcNow.AddDays(-1), FinishDate = DateTime.UtcNow.AddDays(13) });
+                store.Teams.Add(new AzureDevOpsStandIn.TeamRecord { Id = team, Project = second, Name = "Release Team", DefaultArea = second, Members = { "alice" }, Iterations = { second + "\\Sprint 3" } });
+                store.Save();
+            }
+            int id = store.Update(0, "Task", second, new Dictionary<string, object> { ["System.Title"] = "Ship the release" }, null, null, "alice", false).Id;
+
+            IWIProject project = Tfs2017ClientTests.Connect(out _, project: second).Project;
+            IList<IWorkItem> found = project.GetWorkItemsByQuery("SELECT [System.Id] FROM WorkItems WHERE [System.TeamProject] = @Project AND ([System.Id] = " + id
+                + " OR [System.IterationPath] = @CurrentIteration('[SecondProject]\\Release Team <id:" + team + ">') + 1)");
+            Assert.Equal(new[] { id }, found.Select(w => w.Id));
+        }
+
+        [Fact]
         public void TheTypedHorizontalMatrixListsEachRowsLinks()
         {
             IWIProject project = Tfs2017ClientTests.Connect(out _).Project;

@@ -184,7 +184,9 @@ namespace Integration.TFS.TFS2017.Implementation
                                 var endIndex = queryText.IndexOf(")", queryText.IndexOf("<id:", StringComparison.OrdinalIgnoreCase));
                                 string toBeReplaced = queryText.Substring(startIndex, endIndex - startIndex + 1);
                                 // "+ 1" or "- 1" moves to the next or previous root iteration
-                                // after the current one. All occurrences of that text are then
+                                // after the current one; past the last root (or before the first)
+                                // there is none, and the path is left empty, as for a team without
+                                // a current iteration. All occurrences of that text are then
                                 // removed from the query.
                                 if (queryText.Contains("+ 1") || queryText.Contains("- 1"))
                                 {
@@ -196,13 +198,13 @@ namespace Integration.TFS.TFS2017.Implementation
                                         {
                                             if (queryText.Contains("+ 1"))
                                             {
-                                                currentIterationPath = this.WIProject.IterationRootNodes[i + 1].Path;
+                                                currentIterationPath = i + 1 < strTeamIterIndex ? this.WIProject.IterationRootNodes[i + 1].Path : null;
                                                 queryText = queryText.Replace("+ 1", "");
                                                 break;
                                             }
                                             else if (queryText.Contains("- 1"))
                                             {
-                                                currentIterationPath = this.WIProject.IterationRootNodes[i - 1].Path;
+                                                currentIterationPath = i > 0 ? this.WIProject.IterationRootNodes[i - 1].Path : null;
                                                 queryText = queryText.Replace("- 1", "");
                                                 break;
                                             }
@@ -224,13 +226,13 @@ namespace Integration.TFS.TFS2017.Implementation
                                         {
                                             if (queryText.Contains("+ 1"))
                                             {
-                                                currentIterationPath = this.WIProject.IterationRootNodes[i + 1].Path;
+                                                currentIterationPath = i + 1 < strTeamIterIndex ? this.WIProject.IterationRootNodes[i + 1].Path : null;
                                                 queryText = queryText.Replace("+ 1", "");
                                                 break;
                                             }
                                             else if (queryText.Contains("- 1"))
                                             {
-                                                currentIterationPath = this.WIProject.IterationRootNodes[i - 1].Path;
+                                                currentIterationPath = i > 0 ? this.WIProject.IterationRootNodes[i - 1].Path : null;
                                                 queryText = queryText.Replace("- 1", "");
                                                 break;
                                             }
@@ -477,13 +479,13 @@ namespace Integration.TFS.TFS2017.Implementation
                                 {
                                     if (qry.Contains("+ 1"))
                                     {
-                                        currentIterationPath = this.WIProject.IterationRootNodes[i + 1].Path;
+                                        currentIterationPath = i + 1 < strTeamIterIndex ? this.WIProject.IterationRootNodes[i + 1].Path : null;
                                         qry = qry.Replace("+ 1", "");
                                         break;
                                     }
                                     else if (qry.Contains("- 1"))
                                     {
-                                        currentIterationPath = this.WIProject.IterationRootNodes[i - 1].Path;
+                                        currentIterationPath = i > 0 ? this.WIProject.IterationRootNodes[i - 1].Path : null;
                                         qry = qry.Replace("- 1", "");
                                         break;
                                     }
