@@ -32,5 +32,14 @@ namespace torneTo.Tests.BAL
             Assert.Equal(byOther, item.Status.IsCheckedByOther);
             Assert.Equal("/Docs/Spec.docx", item.RelServerPath);
         }
+
+        [Fact]
+        public void AnAsOfDateAskedWithAnUpdateTheItemNeverHadIsNoDate()
+        {
+            var asOf = typeof(Utility).Assembly.GetType("torneTo.BAL.Models.VariantManagement.VariantManagementUtility").GetMethod("GetAsofDateTime")
+                .Invoke(null, new object[] { BaselineRepositoryTests.Connect(), 2, 999, 1 });
+
+            Assert.Null(asOf);
+        }
     }
 }

@@ -234,13 +234,12 @@ namespace torneTo.BAL.Models.VariantManagement
         }
 
         /// <summary>
-        /// Falls back to DateTime.Now on any failure: the error is only logged, and the call pauses
-        /// 500 ms and then returns the current time. Callers cannot tell a failure from a real
-        /// date.
+        /// Returns null on any failure: the error is logged, and the call pauses 500 ms and then
+        /// returns no date, so callers cannot take a failure for a real date.
         /// </summary>
         public static DateTime? GetAsofDateTime(IPersistenceServer persistenceServer, int workItemId, int updateId, int revisionId)
         {
-            DateTime? asOfDateTime = DateTime.Now;
+            DateTime? asOfDateTime = null;
 
             try
             {
