@@ -114,6 +114,18 @@ namespace torneTo.Tests.BAL
         }
 
         [Fact]
+        public void EachPdfExportWritesAFileOfItsOwnThatIsRemovedOnceRead()
+        {
+            var first = new ExportFilePathResult();
+            var second = new ExportFilePathResult();
+            BalCommonUtility.GenerateDocumentFromChunksHtml("<html><body><div><div class=\"wiStart\"></div><p>Users sign in.</p><div class=\"wiEnd\"></div></div></body></html>", first, BaselineRepositoryTests.Connect());
+            BalCommonUtility.GenerateDocumentFromChunksHtml("<html><body><div><div class=\"wiStart\"></div><p>Users sign out.</p><div class=\"wiEnd\"></div></div></body></html>", second, BaselineRepositoryTests.Connect());
+
+            Assert.NotEqual(first.Pdf, second.Pdf);
+            Assert.False(File.Exists(first.Pdf));
+        }
+
+        [Fact]
         public void TraceabilitySectionReportsTheMatrixOfItsQuery()
         {
             string template = Template();

@@ -612,12 +612,14 @@ namespace torneTo.BAL
                 Utility.Log(LogLevel.Info, string.Format("Time taken From appendDocument is: {0}min:{1}sec:{2}mil", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));
 
                 var tempPath = Path.GetTempPath();
-                var pfdFilePath = Path.Combine(tempPath, string.Format("{0}.{1}", CONST_TEMP_SMART_REPORT_NAME, ExportFiletOutputType.pdf));
+                var pfdFilePath = Path.Combine(tempPath, string.Format("{0}{1}.{2}", CONST_TEMP_SMART_REPORT_NAME, Guid.NewGuid(), ExportFiletOutputType.pdf));
                 stopWatch.Restart();
 
-                // The PDF is written to a fixed file name in the temp folder, so concurrent
-                // exports overwrite the same file. The bytes returned are read back from that file
-                // after the in-memory DOCX and PDF copies have been stored on filePathResult.
+                // The PDF is written to a file of this export's own in the temp folder, so
+                // concurrent exports do not share it. The bytes returned are read back from that
+                // file after the in-memory DOCX and PDF copies have been stored on filePathResult,
+                // and the file is then removed; filePathResult.Pdf keeps the name it was written
+                // under.
                 exportDocument.Save(pfdFilePath, new Aspose.Words.Saving.PdfSaveOptions()
                 {
                     OpenHyperlinksInNewWindow = true
@@ -640,6 +642,7 @@ namespace torneTo.BAL
                         Utility.Log(LogLevel.Info, string.Format("Time taken From saveDoc is: {0}min:{1}sec:{2}mil", stopWatch.Elapsed.Minutes, stopWatch.Elapsed.Seconds, stopWatch.Elapsed.Milliseconds));
                         FileInfo pfdfileInfo = new FileInfo(pfdFilePath);
                         byte[] pdfBytes = System.IO.File.ReadAllBytes(pfdfileInfo.FullName);
+                        pfdfileInfo.Delete();
                         filePathResult.Pdf = pfdfileInfo.FullName;
                         DebugLogger.LogEnd("BalCommonUtility", "GenerateDocumentFromChunksHtml");
                         return pdfBytes;
