@@ -220,8 +220,8 @@ namespace torneTo.BAL
                     result = serverElement.Save(new Dictionary<string, object>());
                     DebugLogger.LogDebug("ResourceRepository.AddFile:: after serverElement.Save!");
                     // A failed save with ExceptionDetails in Tag is rethrown as a fault. Without
-                    // details, only a log entry is written and execution continues, unless the
-                    // status is InvalidFieldValue, which is turned into a 403 just below.
+                    // details, it is logged and fails the add as well, unless the status is
+                    // InvalidFieldValue, which is turned into a 403 just below.
                     if (result.OperationStatus != OperationStatusTypes.Success)
                     {
                         DebugLogger.LogDebug("ResourceRepository.AddFile:: result.OperationStatus is fail!");
@@ -233,6 +233,10 @@ namespace torneTo.BAL
                         }
                         else
                             Utility.Log(LogLevel.Error, result.Message);
+                        if (result.OperationStatus != OperationStatusTypes.ValidationFailure)
+                        {
+                            throw new WebFaultException<ExceptionDetails>(new ExceptionDetails { Details = string.Format("Failed to add {0} on server", name), Status = ErrorCodes.OperationFailed }, HttpStatusCode.InternalServerError);
+                        }
                     }
                     if (result.OperationStatus == OperationStatusTypes.ValidationFailure)
                     {
