@@ -176,5 +176,14 @@ namespace torneTo.Tests.BAL
             Assert.Equal(OperationStatusTypes.Success, created.OperationStatus);
             Assert.Null(repository.GetReviewMetaInfoFromMongo(((ReviewRequestResult)created.Tag).ReviewId).Url);
         }
+
+        [Fact]
+        public void AReviewBoundToASmartDocThatIsNotThereIsNotSaidToBeBound()
+        {
+            OperationResult bound = new ReviewRepository(Connect(), null).BindReviewWithOtherComponent(
+                "{\"componentName\":\"torneToWebSmartDocs\",\"relServerPath\":\"/No such spec.smd\",\"operation\":\"FileBind\"}", 1, "Sign-in", false, null);
+
+            Assert.Equal(OperationStatusTypes.Failed, bound.OperationStatus);
+        }
     }
 }

@@ -814,7 +814,7 @@ namespace torneTo.BAL
                         if (!string.IsNullOrEmpty(compName) && string.Compare(compName, CONST_SMART_DOCS_COMPONENT, StringComparison.CurrentCulture) == 0)
                         {
                             // A missing relServerPath or operation key throws and lands in the
-                            // catch, which logs and still returns Success.
+                            // catch, which logs and returns Failed.
                             var relServerPath = linkCompData["relServerPath"].Value<string>();
                             var actionOperation = linkCompData["operation"].Value<string>();
                             bool? indirectBinding = linkCompData["indirectBinding"]?.Value<bool>();
@@ -868,10 +868,11 @@ namespace torneTo.BAL
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed, so callers get Success even when the bind
-                // failed partway.
+                // Exceptions are logged and returned as Failed with the exception, so callers can
+                // tell a bind that failed partway.
                 DebugLogger.LogError(ex);
                 DebugLogger.LogDebug(ex.Message);
+                result = new OperationResult(OperationStatusTypes.Failed, ex);
             }
             DebugLogger.LogDebug("ReviewRepository.BindReviewWithOtherComponent::End");
             return result;
