@@ -80,6 +80,19 @@ namespace torneTo.Tests.Persistence
             Assert.Equal("first", new StreamReader((Stream)reread.GetSpecificVersion(firstVersion).Tag).ReadToEnd());
         }
 
+        /// <summary>The copy of a project's stores onto itself finds the folder's first file checked out, so that file is not copied.</summary>
+        [Fact]
+        public void ACopyThatCannotCheckOutAFileOfAFolderIsNotReportedAsDone()
+        {
+            IPersistenceServer server = Connect("Team " + Guid.NewGuid().ToString("N"));
+            var folder = (ISourceControlFolder)((ISourceControl)server.SmartNotePersistance).ActiveRootDirectory.CreateFolder("Docs").Tag;
+            var first = (ISourceControlFile)folder.AddFile(new MemoryStream(Encoding.UTF8.GetBytes("a")), "a.snt", "").Tag;
+            folder.AddFile(new MemoryStream(Encoding.UTF8.GetBytes("b")), "b.snt", "");
+            Assert.Equal(OperationStatusTypes.Success, first.CheckOut(null).OperationStatus);
+
+            Assert.NotEqual(OperationStatusTypes.Success, server.CopyContentsToSecondaryPersistence(new Dictionary<string, object>(), Credentials, null).OperationStatus);
+        }
+
         [Fact]
         public void ReviewMetaInfoIsSavedAndReadBack()
         {

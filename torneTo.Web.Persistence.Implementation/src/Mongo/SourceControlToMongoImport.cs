@@ -255,9 +255,9 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                 {
                     result = Copy(itemsToBeCopied[i], destSourceControlFolder, ref importItemInfos);
 
-                    // This loop checks for Fail only, while the top-level loop stops on any
-                    // non-Success status. The first failure is returned for the folder.
-                    if (result.OperationStatus == OperationStatusTypes.Failed)
+                    // As in the top-level loop, any non-Success status is a failure. The first
+                    // failure is returned for the folder.
+                    if (result.OperationStatus != OperationStatusTypes.Success)
                     {
                         if (failedResult == null)
                         {
