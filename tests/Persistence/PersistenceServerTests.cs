@@ -93,6 +93,16 @@ namespace torneTo.Tests.Persistence
             Assert.NotEqual(OperationStatusTypes.Success, server.CopyContentsToSecondaryPersistence(new Dictionary<string, object>(), Credentials, null).OperationStatus);
         }
 
+        /// <summary>The copy of a project's stores onto itself finds the empty folder already there.</summary>
+        [Fact]
+        public void ACopyOfAnEmptyFolderThatIsAlreadyThereIsDone()
+        {
+            IPersistenceServer server = Connect("Team " + Guid.NewGuid().ToString("N"));
+            Assert.Equal(OperationStatusTypes.Success, ((ISourceControl)server.SmartNotePersistance).ActiveRootDirectory.CreateFolder("Empty").OperationStatus);
+
+            Assert.Equal(OperationStatusTypes.Success, server.CopyContentsToSecondaryPersistence(new Dictionary<string, object>(), Credentials, null).OperationStatus);
+        }
+
         [Fact]
         public void ReviewMetaInfoIsSavedAndReadBack()
         {

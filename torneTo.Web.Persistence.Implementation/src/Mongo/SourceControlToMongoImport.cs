@@ -238,6 +238,8 @@ namespace torneTo.Web.Persistence.Implementation.Mongo
                     // Of the matches, only a folder is taken; if every item with that name is a
                     // file, this is null and the copy fails below.
                     destSourceControlFolder = (ISourceControlFolder)(existingItems.Where(item => !item.IsFile)).FirstOrDefault();
+                    // A folder found is as good as one created, so one without children is copied.
+                    result = new OperationResult(OperationStatusTypes.Success);
                 }
                 if (destSourceControlFolder == null)
                 {
