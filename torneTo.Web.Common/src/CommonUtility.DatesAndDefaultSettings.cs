@@ -24,13 +24,13 @@ namespace torneTo.Web.Common
         /// </summary>
         public static string ExtractAndReplaceDateWithFormattedDateInString(string text, string extractFrom, string currentDateFormat, string requiredDateFormat, int dateLength, int ignoreCharLength)
         {
-            var result = string.Empty;
+            var result = text;
 
             try
             {
                 // If extractFrom is absent, IndexOf returns -1, so reading starts at
                 // extractFrom.Length + ignoreCharLength - 1 from the start of text. If the range
-                // runs past the end, Substring throws and the method returns an empty string.
+                // runs past the end, Substring throws and the method returns the text unchanged.
                 var index = text.IndexOf(extractFrom) + extractFrom.Length + ignoreCharLength;
                 DateTime extractedDate;
                 // The text is parsed with DateTimeStyles.None, so surrounding whitespace inside
@@ -49,8 +49,8 @@ namespace torneTo.Web.Common
                 }
                 else
                 {
-                    // A slice that does not parse leaves the input text unchanged. This differs
-                    // from the exception path, which yields an empty string.
+                    // A slice that does not parse leaves the input text unchanged, as the
+                    // exception path does.
                     return text;
                 }
             }
