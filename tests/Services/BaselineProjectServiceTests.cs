@@ -345,6 +345,16 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void WorkItemsThatConcurrentComparisonsKeepInTheCacheAreAllKept()
+        {
+            MethodInfo keep = typeof(Web.Services.Common.TfsDataRetrievalManager).GetMethod("SetWorkItemInCache", BindingFlags.NonPublic | BindingFlags.Instance);
+            string[] tokens = Enumerable.Range(0, 4000).Select(i => Guid.NewGuid().ToString()).ToArray();
+            System.Threading.Tasks.Parallel.ForEach(tokens, token => keep.Invoke(new Web.Services.Common.TfsDataRetrievalManager(),
+                new object[] { new TfsCompositeInfo { UserTokenKey = token, TfsProjectUri = "SampleProject" }, new object(), 1, 1, false, true }));
+            Assert.All(tokens, token => Assert.True(Global.WorkItemRepositoryDictionary.ContainsKey(token)));
+        }
+
+        [Fact]
         public void TwoBaselinesAreComparedPageByPageWithTheirStatuses()
         {
             InCall(service =>

@@ -27,6 +27,12 @@ namespace torneTo.Web.Services.Common
         private const string CONST_CURRENT_VERSION = "CurrentVer_";
 
         /// <summary>
+        /// Guards the global work item cache and the dictionaries inside it, which concurrent
+        /// requests read and change.
+        /// </summary>
+        private static readonly object CacheLock = new object();
+
+        /// <summary>
         /// Returns exactly four entries in the order first, second, first next, second next; any of
         /// them can be null when neither the cache nor the repository supplied it.
         /// </summary>
@@ -355,82 +361,85 @@ namespace torneTo.Web.Services.Common
         /// </summary>
         private void SetWorkItemInCache(TfsCompositeInfo tfsCompositeInfo, object workItem, int workItemId, int revisionId, bool isNextRev, bool isFirst)
         {
-            if (workItem != null)
+            lock (CacheLock)
             {
-                // The global dictionary is created here on first use.
-                if (Global.WorkItemRepositoryDictionary == null)
+                if (workItem != null)
                 {
-                    Global.WorkItemRepositoryDictionary = new Dictionary<string, WorkItemRepositoryCache>();
-                }
-
-                WorkItemRepositoryCache workItemRepositoryCache;
-                if (Global.WorkItemRepositoryDictionary.ContainsKey(tfsCompositeInfo.UserTokenKey))
-                {
-                    workItemRepositoryCache = Global.WorkItemRepositoryDictionary[tfsCompositeInfo.UserTokenKey];
-                }
-                else
-                {
-                    workItemRepositoryCache = new WorkItemRepositoryCache();
-                    workItemRepositoryCache.WorkItemsRepository = new Dictionary<string, TfsProjectInfo>();
-                    Global.WorkItemRepositoryDictionary.Add(tfsCompositeInfo.UserTokenKey, workItemRepositoryCache);
-                }
-
-
-                // Marks this user's cache as recently used.
-                workItemRepositoryCache.LastAccessedTicks = DateTime.Now.Ticks;
-
-                Dictionary<string, TfsProjectInfo> WorkItemsRepository = workItemRepositoryCache.WorkItemsRepository;
-                TfsProjectInfo tfsProjectInfo;
-                if (WorkItemsRepository.ContainsKey(tfsCompositeInfo.TfsProjectUri))
-                {
-                    tfsProjectInfo = WorkItemsRepository[tfsCompositeInfo.TfsProjectUri];
-                }
-                else
-                {
-                    tfsProjectInfo = new TfsProjectInfo();
-                    WorkItemsRepository.Add(tfsCompositeInfo.TfsProjectUri, tfsProjectInfo);
-                }
-
-
-                // Next-revision keys include the baseline creation time, so the same revision
-                // reached from different baselines is stored separately. DateTime.MaxValue means
-                // there is no baseline time, and then the time part is left out.
-                if (isNextRev)
-                {
-                    string baselineTime = string.Empty;
-                    if (isFirst)
+                    // The global dictionary is created here on first use.
+                    if (Global.WorkItemRepositoryDictionary == null)
                     {
-                        if (tfsCompositeInfo.FirstBaselineCreatedTime != DateTime.MaxValue)
+                        Global.WorkItemRepositoryDictionary = new Dictionary<string, WorkItemRepositoryCache>();
+                    }
+
+                    WorkItemRepositoryCache workItemRepositoryCache;
+                    if (Global.WorkItemRepositoryDictionary.ContainsKey(tfsCompositeInfo.UserTokenKey))
+                    {
+                        workItemRepositoryCache = Global.WorkItemRepositoryDictionary[tfsCompositeInfo.UserTokenKey];
+                    }
+                    else
+                    {
+                        workItemRepositoryCache = new WorkItemRepositoryCache();
+                        workItemRepositoryCache.WorkItemsRepository = new Dictionary<string, TfsProjectInfo>();
+                        Global.WorkItemRepositoryDictionary.Add(tfsCompositeInfo.UserTokenKey, workItemRepositoryCache);
+                    }
+
+
+                    // Marks this user's cache as recently used.
+                    workItemRepositoryCache.LastAccessedTicks = DateTime.Now.Ticks;
+
+                    Dictionary<string, TfsProjectInfo> WorkItemsRepository = workItemRepositoryCache.WorkItemsRepository;
+                    TfsProjectInfo tfsProjectInfo;
+                    if (WorkItemsRepository.ContainsKey(tfsCompositeInfo.TfsProjectUri))
+                    {
+                        tfsProjectInfo = WorkItemsRepository[tfsCompositeInfo.TfsProjectUri];
+                    }
+                    else
+                    {
+                        tfsProjectInfo = new TfsProjectInfo();
+                        WorkItemsRepository.Add(tfsCompositeInfo.TfsProjectUri, tfsProjectInfo);
+                    }
+
+
+                    // Next-revision keys include the baseline creation time, so the same revision
+                    // reached from different baselines is stored separately. DateTime.MaxValue means
+                    // there is no baseline time, and then the time part is left out.
+                    if (isNextRev)
+                    {
+                        string baselineTime = string.Empty;
+                        if (isFirst)
                         {
-                            // Invariant culture keeps the key text the same whatever the server
-                            // locale.
-                            baselineTime = tfsCompositeInfo.FirstBaselineCreatedTime.ToString(CultureInfo.InvariantCulture)+"_";
+                            if (tfsCompositeInfo.FirstBaselineCreatedTime != DateTime.MaxValue)
+                            {
+                                // Invariant culture keeps the key text the same whatever the server
+                                // locale.
+                                baselineTime = tfsCompositeInfo.FirstBaselineCreatedTime.ToString(CultureInfo.InvariantCulture)+"_";
+                            }
+                        }
+                        else
+                        {
+                            if (tfsCompositeInfo.SecondBaselineCreatedTime != DateTime.MaxValue)
+                            {
+                                baselineTime = tfsCompositeInfo.SecondBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                            }
+                        }
+
+                        // The current-version prefix is applied only to the second side here. Example:
+                        // "NextRev_CurrentVer_" + time + "_" + "12,8".
+                        string workItemKey = CONST_NEXT_REVISION + (!isFirst && tfsCompositeInfo.IsCurrentOfSecondWorkItem ? CONST_CURRENT_VERSION : string.Empty) + baselineTime + workItemId.ToString() + "," + revisionId.ToString();
+                        if (!tfsProjectInfo.WorkItemCollection.ContainsKey(workItemKey))
+                        {
+                            tfsProjectInfo.WorkItemCollection.Add(workItemKey, workItem);
                         }
                     }
                     else
                     {
-                        if (tfsCompositeInfo.SecondBaselineCreatedTime != DateTime.MaxValue)
+                        // Plain key, for example "12,7", or "CurrentVer_12,7" for the second side when
+                        // it is the current version.
+                        string workItemKey = ((!isFirst && tfsCompositeInfo.IsCurrentOfSecondWorkItem) ? CONST_CURRENT_VERSION : string.Empty) + workItemId.ToString() + "," + revisionId.ToString();
+                        if (!tfsProjectInfo.WorkItemCollection.ContainsKey(workItemKey))
                         {
-                            baselineTime = tfsCompositeInfo.SecondBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                            tfsProjectInfo.WorkItemCollection.Add(workItemKey, workItem);
                         }
-                    }
-
-                    // The current-version prefix is applied only to the second side here. Example:
-                    // "NextRev_CurrentVer_" + time + "_" + "12,8".
-                    string workItemKey = CONST_NEXT_REVISION + (!isFirst && tfsCompositeInfo.IsCurrentOfSecondWorkItem ? CONST_CURRENT_VERSION : string.Empty) + baselineTime + workItemId.ToString() + "," + revisionId.ToString();
-                    if (!tfsProjectInfo.WorkItemCollection.ContainsKey(workItemKey))
-                    {
-                        tfsProjectInfo.WorkItemCollection.Add(workItemKey, workItem);
-                    }
-                }
-                else
-                {
-                    // Plain key, for example "12,7", or "CurrentVer_12,7" for the second side when
-                    // it is the current version.
-                    string workItemKey = ((!isFirst && tfsCompositeInfo.IsCurrentOfSecondWorkItem) ? CONST_CURRENT_VERSION : string.Empty) + workItemId.ToString() + "," + revisionId.ToString();
-                    if (!tfsProjectInfo.WorkItemCollection.ContainsKey(workItemKey))
-                    {
-                        tfsProjectInfo.WorkItemCollection.Add(workItemKey, workItem);
                     }
                 }
             }
@@ -449,61 +458,64 @@ namespace torneTo.Web.Services.Common
                 return null;
             }
 
-            if (Global.WorkItemRepositoryDictionary != null && Global.WorkItemRepositoryDictionary.Count > 0 &&
-                Global.WorkItemRepositoryDictionary.ContainsKey(tfsCompositeInfo.UserTokenKey))
+            lock (CacheLock)
             {
-                WorkItemRepositoryCache workItemRepositoryCache = Global.WorkItemRepositoryDictionary[tfsCompositeInfo.UserTokenKey];
-
-                workItemRepositoryCache.LastAccessedTicks = DateTime.Now.Ticks;
-
-                Dictionary<string, TfsProjectInfo> WorkItemsRepository = workItemRepositoryCache.WorkItemsRepository;
-                if (WorkItemsRepository != null && WorkItemsRepository.Count > 0 && WorkItemsRepository.ContainsKey(tfsCompositeInfo.TfsProjectUri))
+                if (Global.WorkItemRepositoryDictionary != null && Global.WorkItemRepositoryDictionary.Count > 0 &&
+                    Global.WorkItemRepositoryDictionary.ContainsKey(tfsCompositeInfo.UserTokenKey))
                 {
-                    TfsProjectInfo tfsProjectInfo = WorkItemsRepository[tfsCompositeInfo.TfsProjectUri];
-                    if (tfsProjectInfo != null)
+                    WorkItemRepositoryCache workItemRepositoryCache = Global.WorkItemRepositoryDictionary[tfsCompositeInfo.UserTokenKey];
+
+                    workItemRepositoryCache.LastAccessedTicks = DateTime.Now.Ticks;
+
+                    Dictionary<string, TfsProjectInfo> WorkItemsRepository = workItemRepositoryCache.WorkItemsRepository;
+                    if (WorkItemsRepository != null && WorkItemsRepository.Count > 0 && WorkItemsRepository.ContainsKey(tfsCompositeInfo.TfsProjectUri))
                     {
-                        Dictionary<string, object> WorkItemCollection = tfsProjectInfo.WorkItemCollection;
-                        if (WorkItemCollection != null && WorkItemCollection.Count > 0)
+                        TfsProjectInfo tfsProjectInfo = WorkItemsRepository[tfsCompositeInfo.TfsProjectUri];
+                        if (tfsProjectInfo != null)
                         {
-                            if (isNextRev)
+                            Dictionary<string, object> WorkItemCollection = tfsProjectInfo.WorkItemCollection;
+                            if (WorkItemCollection != null && WorkItemCollection.Count > 0)
                             {
-                                string baselineTime = string.Empty;
-                                if (isFirst)
+                                if (isNextRev)
                                 {
-                                    if (tfsCompositeInfo.FirstBaselineCreatedTime != DateTime.MaxValue)
+                                    string baselineTime = string.Empty;
+                                    if (isFirst)
                                     {
-                                        baselineTime = tfsCompositeInfo.FirstBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        if (tfsCompositeInfo.FirstBaselineCreatedTime != DateTime.MaxValue)
+                                        {
+                                            baselineTime = tfsCompositeInfo.FirstBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        }
+                                    }
+                                    else
+                                    {
+                                        if (tfsCompositeInfo.SecondBaselineCreatedTime != DateTime.MaxValue)
+                                        {
+                                            baselineTime = tfsCompositeInfo.SecondBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        }
+                                    }
+                                    // Unlike the write, this key adds the current-version prefix
+                                    // whenever IsCurrentOfSecondWorkItem is set, including for the
+                                    // first side.
+                                    string workItemKey = CONST_NEXT_REVISION +
+                                                         (tfsCompositeInfo.IsCurrentOfSecondWorkItem
+                                                             ? CONST_CURRENT_VERSION
+                                                             : string.Empty) + baselineTime + workItemId.ToString() + "," + revisionId.ToString();
+
+                                    if (WorkItemCollection.ContainsKey(workItemKey))
+                                    {
+                                        workItem = WorkItemCollection[workItemKey];
                                     }
                                 }
                                 else
                                 {
-                                    if (tfsCompositeInfo.SecondBaselineCreatedTime != DateTime.MaxValue)
+                                    string workItemKey = (tfsCompositeInfo.IsCurrentOfSecondWorkItem
+                                                             ? CONST_CURRENT_VERSION
+                                                             : string.Empty) + workItemId.ToString() + "," + revisionId.ToString();
+
+                                    if (WorkItemCollection.ContainsKey(workItemKey))
                                     {
-                                        baselineTime = tfsCompositeInfo.SecondBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        workItem = WorkItemCollection[workItemKey];
                                     }
-                                }
-                                // Unlike the write, this key adds the current-version prefix
-                                // whenever IsCurrentOfSecondWorkItem is set, including for the
-                                // first side.
-                                string workItemKey = CONST_NEXT_REVISION +
-                                                     (tfsCompositeInfo.IsCurrentOfSecondWorkItem
-                                                         ? CONST_CURRENT_VERSION
-                                                         : string.Empty) + baselineTime + workItemId.ToString() + "," + revisionId.ToString();
-
-                                if (WorkItemCollection.ContainsKey(workItemKey))
-                                {
-                                    workItem = WorkItemCollection[workItemKey];
-                                }
-                            }
-                            else
-                            {
-                                string workItemKey = (tfsCompositeInfo.IsCurrentOfSecondWorkItem
-                                                         ? CONST_CURRENT_VERSION
-                                                         : string.Empty) + workItemId.ToString() + "," + revisionId.ToString();
-
-                                if (WorkItemCollection.ContainsKey(workItemKey))
-                                {
-                                    workItem = WorkItemCollection[workItemKey];
                                 }
                             }
                         }
@@ -523,58 +535,61 @@ namespace torneTo.Web.Services.Common
         {
             object workItem = null;
 
-            if (Global.WorkItemRepositoryDictionary != null && Global.WorkItemRepositoryDictionary.Count > 0 &&
-                Global.WorkItemRepositoryDictionary.ContainsKey(tfsCompositeInfo.UserTokenKey))
+            lock (CacheLock)
             {
-                WorkItemRepositoryCache workItemRepositoryCache = Global.WorkItemRepositoryDictionary[tfsCompositeInfo.UserTokenKey];
-
-                workItemRepositoryCache.LastAccessedTicks = DateTime.Now.Ticks;
-
-                Dictionary<string, TfsProjectInfo> WorkItemsRepository = workItemRepositoryCache.WorkItemsRepository;
-                if (WorkItemsRepository != null && WorkItemsRepository.Count > 0 && WorkItemsRepository.ContainsKey(tfsCompositeInfo.TfsProjectUri))
+                if (Global.WorkItemRepositoryDictionary != null && Global.WorkItemRepositoryDictionary.Count > 0 &&
+                    Global.WorkItemRepositoryDictionary.ContainsKey(tfsCompositeInfo.UserTokenKey))
                 {
-                    TfsProjectInfo tfsProjectInfo = WorkItemsRepository[tfsCompositeInfo.TfsProjectUri];
-                    if (tfsProjectInfo != null)
+                    WorkItemRepositoryCache workItemRepositoryCache = Global.WorkItemRepositoryDictionary[tfsCompositeInfo.UserTokenKey];
+
+                    workItemRepositoryCache.LastAccessedTicks = DateTime.Now.Ticks;
+
+                    Dictionary<string, TfsProjectInfo> WorkItemsRepository = workItemRepositoryCache.WorkItemsRepository;
+                    if (WorkItemsRepository != null && WorkItemsRepository.Count > 0 && WorkItemsRepository.ContainsKey(tfsCompositeInfo.TfsProjectUri))
                     {
-                        Dictionary<string, object> WorkItemCollection = tfsProjectInfo.WorkItemCollection;
-                        if (WorkItemCollection != null && WorkItemCollection.Count > 0)
+                        TfsProjectInfo tfsProjectInfo = WorkItemsRepository[tfsCompositeInfo.TfsProjectUri];
+                        if (tfsProjectInfo != null)
                         {
-                            if (isNextRev)
+                            Dictionary<string, object> WorkItemCollection = tfsProjectInfo.WorkItemCollection;
+                            if (WorkItemCollection != null && WorkItemCollection.Count > 0)
                             {
-                                string baselineTime = string.Empty;
-                                if (isFirst)
+                                if (isNextRev)
                                 {
-                                    if (tfsCompositeInfo.FirstBaselineCreatedTime != DateTime.MaxValue)
+                                    string baselineTime = string.Empty;
+                                    if (isFirst)
                                     {
-                                        baselineTime = tfsCompositeInfo.FirstBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        if (tfsCompositeInfo.FirstBaselineCreatedTime != DateTime.MaxValue)
+                                        {
+                                            baselineTime = tfsCompositeInfo.FirstBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        }
+                                    }
+                                    else
+                                    {
+                                        if (tfsCompositeInfo.SecondBaselineCreatedTime != DateTime.MaxValue)
+                                        {
+                                            baselineTime = tfsCompositeInfo.SecondBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        }
+                                    }
+                                    string workItemKey = CONST_NEXT_REVISION +
+                                                         (tfsCompositeInfo.IsCurrentOfSecondWorkItem
+                                                             ? CONST_CURRENT_VERSION
+                                                             : string.Empty) + baselineTime + workItemId.ToString() + "," + revisionId.ToString();
+
+                                    if (WorkItemCollection.ContainsKey(workItemKey))
+                                    {
+                                        WorkItemCollection.Remove(workItemKey);
                                     }
                                 }
                                 else
                                 {
-                                    if (tfsCompositeInfo.SecondBaselineCreatedTime != DateTime.MaxValue)
+                                    string workItemKey = (tfsCompositeInfo.IsCurrentOfSecondWorkItem
+                                                             ? CONST_CURRENT_VERSION
+                                                             : string.Empty) + workItemId.ToString() + "," + revisionId.ToString();
+
+                                    if (WorkItemCollection.ContainsKey(workItemKey))
                                     {
-                                        baselineTime = tfsCompositeInfo.SecondBaselineCreatedTime.ToString(CultureInfo.InvariantCulture) + "_";
+                                        WorkItemCollection.Remove(workItemKey);
                                     }
-                                }
-                                string workItemKey = CONST_NEXT_REVISION +
-                                                     (tfsCompositeInfo.IsCurrentOfSecondWorkItem
-                                                         ? CONST_CURRENT_VERSION
-                                                         : string.Empty) + baselineTime + workItemId.ToString() + "," + revisionId.ToString();
-
-                                if (WorkItemCollection.ContainsKey(workItemKey))
-                                {
-                                    WorkItemCollection.Remove(workItemKey);
-                                }
-                            }
-                            else
-                            {
-                                string workItemKey = (tfsCompositeInfo.IsCurrentOfSecondWorkItem
-                                                         ? CONST_CURRENT_VERSION
-                                                         : string.Empty) + workItemId.ToString() + "," + revisionId.ToString();
-
-                                if (WorkItemCollection.ContainsKey(workItemKey))
-                                {
-                                    WorkItemCollection.Remove(workItemKey);
                                 }
                             }
                         }
