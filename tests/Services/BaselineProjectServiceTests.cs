@@ -104,6 +104,23 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void TwoWorkItemsAssignedToTheSameUserBothGetTheUsersAccountAndEmail()
+        {
+            Connected();
+            try
+            {
+                // The feature and the story are both assigned to Alice.
+                var collection = new WorkItemInfoCollection { new WorkItemInfo { WorkItemId = 1, RevisionNumber = 1 }, new WorkItemInfo { WorkItemId = 2, RevisionNumber = 1 } };
+                var infos = new ProjectService().GetWorkItemsInfoCollectionByRevisions(collection, ServerElementFetchLevel.BasicProps);
+                Assert.Equal(new[] { "alice@sample.local", "alice@sample.local" }, infos.Select(info => info.AccountEmailAddress));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
         public void ExternalBaselineLookupOfAMissingBaselineIsAFault()
         {
             Connected();

@@ -2706,7 +2706,7 @@ namespace torneTo.Web.Services
                             try
                             {
                                 ////Check if user is not null.
-                                if (!string.IsNullOrEmpty(user) && !assignedToUsers.Values.Contains(user))
+                                if (!string.IsNullOrEmpty(user))
                                 {
                                     assignedToUsers.Add(workItemInfo, user);
                                 }
@@ -2742,7 +2742,7 @@ namespace torneTo.Web.Services
                     {
                         try
                         {
-                            var users = assignedToUsers.Values.ToArray();
+                            var users = assignedToUsers.Values.Distinct().ToArray();
                             // Display names are looked up in one call for all distinct assigned-to
                             // names, not once per item.
                             if (users != null && users.Count() > 0)
