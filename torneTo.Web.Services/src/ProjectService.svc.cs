@@ -2658,10 +2658,10 @@ namespace torneTo.Web.Services
                                             {
                                                 // A link counts when it was never removed, which is
                                                 // marked by a RemovedDate year equal to
-                                                // DateTime.MaxValue's year. It also counts when the
-                                                // revised date falls strictly between its added and
-                                                // removed dates.
-                                                if ((currentLink.RemovedDate.Year == DateTime.MaxValue.Year) ||
+                                                // DateTime.MaxValue's year, and was added by the
+                                                // revised date. It also counts when the revised date
+                                                // falls strictly between its added and removed dates.
+                                                if ((currentLink.RemovedDate.Year == DateTime.MaxValue.Year && revisedDate >= currentLink.AddedDate) ||
                                                     (revisedDate < currentLink.RemovedDate && revisedDate > currentLink.AddedDate))
                                                 {
                                                     linkInfos.Add(new BAL.LinkInfo
