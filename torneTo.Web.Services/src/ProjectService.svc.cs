@@ -3204,11 +3204,15 @@ namespace torneTo.Web.Services
                 ////returned updatstatus will be -1 if any error occures.
                 updateStatus = projectRepository.DeleteAttachment(workItem, attachmentInfos);
 
-                // The work item is saved only when the repository did not return -1. Success is
-                // reported as 0.
+                // The work item is saved only when the repository did not return -1; a save that
+                // fails is reported as -1 too. Success is reported as 0.
+                if (updateStatus != -1 && workItem.Save(true).OperationStatus != OperationStatusTypes.Success)
+                {
+                    updateStatus = -1;
+                }
+
                 if (updateStatus != -1)
                 {
-                    workItem.Save(true);
                     DebugLogger.LogDebug("ProjectService.DelAttachmentsInworkitem()::End");
 
                     return 0;
