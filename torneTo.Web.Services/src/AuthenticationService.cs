@@ -716,9 +716,12 @@ namespace torneTo.Web.Services
                             Global.AllBaselines.Remove(accessTokenKey);
                         }
 
-                        if (Global.WorkItemRepositoryDictionary != null && Global.WorkItemRepositoryDictionary.ContainsKey(accessTokenKey))
+                        lock (Common.TfsDataRetrievalManager.CacheLock)
                         {
-                            Global.WorkItemRepositoryDictionary.Remove(accessTokenKey);
+                            if (Global.WorkItemRepositoryDictionary != null && Global.WorkItemRepositoryDictionary.ContainsKey(accessTokenKey))
+                            {
+                                Global.WorkItemRepositoryDictionary.Remove(accessTokenKey);
+                            }
                         }
                     }
 

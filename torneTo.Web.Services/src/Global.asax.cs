@@ -451,20 +451,23 @@ namespace torneTo.Web.Services
                         usersBaselineTokenKeyList = new List<string>();
                         // This property may never have been assigned, so null means there is
                         // nothing to sweep.
-                        if (WorkItemRepositoryDictionary != null)
+                        lock (TfsDataRetrievalManager.CacheLock)
                         {
-                            foreach (var entry in WorkItemRepositoryDictionary)
+                            if (WorkItemRepositoryDictionary != null)
                             {
-                                if (TimeSpan.Compare(entry.Value.LastAccessTimeDuration, cacheTimeOut) > -1)
+                                foreach (var entry in WorkItemRepositoryDictionary)
                                 {
-                                    usersBaselineTokenKeyList.Add(entry.Key);
+                                    if (TimeSpan.Compare(entry.Value.LastAccessTimeDuration, cacheTimeOut) > -1)
+                                    {
+                                        usersBaselineTokenKeyList.Add(entry.Key);
+                                    }
                                 }
-                            }
-                            foreach (var tokenKey in usersBaselineTokenKeyList)
-                            {
-                                WorkItemRepositoryDictionary.Remove(tokenKey);
+                                foreach (var tokenKey in usersBaselineTokenKeyList)
+                                {
+                                    WorkItemRepositoryDictionary.Remove(tokenKey);
 
-                                DebugLogger.LogDebug("Work item repository cache of user with token key: " + tokenKey + " is removed.");
+                                    DebugLogger.LogDebug("Work item repository cache of user with token key: " + tokenKey + " is removed.");
+                                }
                             }
                         }
                     }

@@ -28,9 +28,9 @@ namespace torneTo.Web.Services.Common
 
         /// <summary>
         /// Guards the global work item cache and the dictionaries inside it, which concurrent
-        /// requests read and change.
+        /// requests read and change; log-off and the cache sweep take it too.
         /// </summary>
-        private static readonly object CacheLock = new object();
+        internal static readonly object CacheLock = new object();
 
         /// <summary>
         /// Returns exactly four entries in the order first, second, first next, second next; any of
