@@ -247,6 +247,18 @@ namespace torneTo.Tests.Services
             });
         }
 
+        [Fact]
+        public void ACopyWithoutItsTargetProjectIsRefusedAsABadRequest()
+        {
+            InCall(service =>
+            {
+                NameValueCollection headers = HttpContext.Current.Request.Headers;
+                headers["targtoken"] = headers["tokenkey"];
+                var fault = Assert.Throws<AggregateException>(() => service.CopyBaseline(new CopyParam { RelServerPath = "/", BaseLineComment = "Copy", sourceBaseline = new Baseline(), TargetProjectSrcFolder = "SampleProject" }).Result);
+                Assert.Equal((int)WAStatusCode.BadRequest_MissingRequiredParameters, Assert.IsType<CustomWebServiceException>(fault.InnerException).ExceptionDetail.Status);
+            });
+        }
+
         /// <summary>A Task and a Bug of the sample project, the Bug the Task's child; their ids.</summary>
         private static int[] TaskWithChildBug()
         {

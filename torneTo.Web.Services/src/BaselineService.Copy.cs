@@ -591,9 +591,10 @@ namespace torneTo.Web.Services
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and not rethrown. The caller gets whatever result fields
-                // were set before the failure.
+                // Exceptions are logged and rethrown, so the caller gets the failure (a bad request
+                // as 400) instead of the result fields set before it.
                 DebugLogger.LogError(ex);
+                throw;
             }
             finally
             {
