@@ -365,6 +365,20 @@ namespace torneTo.Tests.Services
         }
 
         [Fact]
+        public void ADetailedReportWithoutASessionIsNotAnsweredWithAnotherReportOfTheSameName()
+        {
+            InCall(service =>
+            {
+                string path = "/" + Create(service, 1) + ".baseline", name = "R" + Guid.NewGuid().ToString("N");
+                Assert.True(service.GenerateBaselineDetailedReport(new ReportGenerationParameters { ReportName = name, FirstBaselineLabel = path, ShowAllWorkItems = true }).Success);
+                HttpContext.Current.Request.Headers.Remove("tokenkey");
+                DifferenceReportOutput report = service.GenerateBaselineDetailedReport(new ReportGenerationParameters { ReportName = name, FirstBaselineLabel = path, ShowAllWorkItems = true });
+                Assert.False(report.Success);
+                Assert.Null(report.FileBytes);
+            });
+        }
+
+        [Fact]
         public void TheReportsComparisonOfTwoBaselinesNamesTheLinkTypes()
         {
             InCall(service =>

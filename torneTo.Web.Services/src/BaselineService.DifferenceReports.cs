@@ -579,6 +579,7 @@ namespace torneTo.Web.Services
             string completeFilePath = GetTempFilePath(reportName + ".html");
 
             byte[] bytes = null;
+            bool isHtmlWritten = false;
 
             try
             {
@@ -621,6 +622,7 @@ namespace torneTo.Web.Services
                             writer.WriteLine(generatedHtml);
                             writer.Close();
                         }
+                        isHtmlWritten = true;
 
                         GemBox.Document.ComponentInfo.SetLicense("YOUR-GEMBOX-LICENSE-KEY");
                         // Once the free limit is reached, processing continues in trial mode
@@ -662,10 +664,11 @@ namespace torneTo.Web.Services
                 DebugLogger.LogError(exception);
             }
 
-            // On failure, the HTML written earlier is returned if it exists. Otherwise FileBytes
-            // is null, while Success is still true.
+            // On failure, the HTML this request wrote earlier is returned. A file of the same name
+            // that this request did not write is another request's, so FileBytes stays null and
+            // Success is false.
             FileInfo anotherFileInfo = new FileInfo(completeFilePath);
-            if (anotherFileInfo.Exists)
+            if (isHtmlWritten && anotherFileInfo.Exists)
             {
                 bytes = File.ReadAllBytes(anotherFileInfo.FullName);
             }
@@ -673,7 +676,7 @@ namespace torneTo.Web.Services
             DifferenceReportOutput anotherDifferenceReportOutput = new DifferenceReportOutput();
             anotherDifferenceReportOutput.ReportName = reportGenerationParameters.ReportName;
             anotherDifferenceReportOutput.ReportOutputType = ReportOutputType.html;
-            anotherDifferenceReportOutput.Success = true;
+            anotherDifferenceReportOutput.Success = bytes != null;
             anotherDifferenceReportOutput.FileBytes = bytes;
 
             time = DateTime.Now.Ticks - time;
