@@ -124,17 +124,21 @@ namespace torneTo.Tests.Services
         public void DeletingAnAttachmentOfAWorkItemTheServerRefusesToSaveIsAFault()
         {
             Connected();
+            int id = 0;
             try
             {
                 // A Task left without its required title: the server refuses to save it.
                 var file = VsoStandIn.Store.AddAttachment("inserted.txt", new byte[] { 1 });
-                int id = VsoStandIn.Store.Update(0, "Task", VsoStandIn.Project, new Dictionary<string, object>(), new[] { new RelationRecord { Rel = "AttachedFile", Url = HostStore.AttachmentUrl(file.Id),
+                id = VsoStandIn.Store.Update(0, "Task", VsoStandIn.Project, new Dictionary<string, object>(), new[] { new RelationRecord { Rel = "AttachedFile", Url = HostStore.AttachmentUrl(file.Id),
                     Attributes = { ["name"] = file.FileName, ["comment"] = "smartnote insert file tag" } } }, null, "Alice Admin <alice@sample.local>").Id;
                 Assert.Throws<WebFaultException<ExceptionDetails>>(() => new ProjectService().DeleteAttachmentInWorkitem(new List<Web.Common.Entities.AttachmentInfo> { new Web.Common.Entities.AttachmentInfo { WorkitemId = id } }));
                 Assert.Single(VsoStandIn.Store.GetWorkItem(id).Current.Relations);
             }
             finally
             {
+                // Later tests read every item's title.
+                if (id != 0)
+                    VsoStandIn.Store.Update(id, "Task", VsoStandIn.Project, new Dictionary<string, object> { ["System.Title"] = "Titled again" }, null, null, "Alice Admin <alice@sample.local>");
                 HttpContext.Current = null;
             }
         }
